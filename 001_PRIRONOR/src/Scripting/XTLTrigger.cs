@@ -1,0 +1,17 @@
+using System.Windows.Forms;
+using PRIRONOR.Shared;
+using PRIRONOR.Util;
+using PRIRONOR.Charting;
+using PRIRONOR.MathFunctions;
+using Microsoft.CSharp;
+using System.CodeDom.Compiler;
+using PRIRONOR.ScriptLib;
+using PRIRONOR.Scripting;
+using PRIRONOR.Streamer;
+using System.Security.Cryptography.X509Certificates;
+using C1.Win.Calendar;
+using System.Security.Policy;
+
+namespace PRIRONOR.Scripting
+{
+}

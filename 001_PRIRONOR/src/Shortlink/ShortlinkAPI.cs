@@ -1,0 +1,6 @@
+using System.Windows.Forms;
+using PRIRONOR.Util;
+
+namespace PRIRONOR.Shortlink
+{
+}

@@ -1,0 +1,8 @@
+namespace PRIRONOR.Config
+{
+    public interface IContentWin
+    {
+        MTSymbol Symbol { get; set; }
+        int InstanceID { get; set; }
+    }
+}

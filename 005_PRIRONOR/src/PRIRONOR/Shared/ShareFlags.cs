@@ -1,0 +1,34 @@
+using System;
+
+namespace PRIRONOR.Shared
+{
+	[Flags]
+	public enum ShareTypes
+	{
+		/// <summary>
+		/// Values are single bits so several targets can be combined, for example Email | SMS =
+		/// 0x0C.
+		/// </summary>
+		None = 0x00,
+		File = 0x01, //not used
+		Clipboard = 0x02, //not used
+		Email = 0x04,
+		SMS = 0x08,
+		Twitter = 0x10,
+		StockTwits = 0x20,
+		Facebook = 0x40
+	}
+
+	[Flags]
+	public enum ShareFlags
+	{
+		None = 0x00,
+		Image = 0x01,
+		Text = 0x02,
+		ShortText = 0x04,
+		SelectedText = 0x08,
+		TextDelimiter = 0x10,
+		TextHeaders = 0x20,
+		HTML = 0x40
+	}
+}

@@ -1,0 +1,4 @@
+namespace PRIRONOR.Util
+{
+	public delegate void LogRolloverEventHandler(object sender, LogRolloverEventArgs e);
+}

@@ -1,0 +1,29 @@
+namespace System
+{
+    public static class EnumExtensions
+    {
+        /// <summary>
+        /// Wraps from the last member to the first, in Enum.GetValues order; a value not defined in
+        /// the enum yields the first member.
+        /// </summary>
+        public static T Next<T>(this T src) where T : struct
+        {
+            if (!typeof(T).IsEnum) throw new ArgumentException(String.Format("Argumnent {0} is not an Enum", typeof(T).FullName));
+
+            T[] Arr = (T[])Enum.GetValues(src.GetType());
+            int j = Array.IndexOf<T>(Arr, src) + 1;
+            return (Arr.Length == j) ? Arr[0] : Arr[j];
+        }
+        /// <summary>
+        /// Wraps from the first member to the last.
+        /// </summary>
+        public static T Prev<T>(this T src) where T : struct
+        {
+            if (!typeof(T).IsEnum) throw new ArgumentException(String.Format("Argumnent {0} is not an Enum", typeof(T).FullName));
+
+            T[] Arr = (T[])Enum.GetValues(src.GetType());
+            int j = Array.IndexOf<T>(Arr, src) - 1;
+            return (j == -1) ? Arr[Arr.Length - 1] : Arr[j];
+        }
+    }
+}

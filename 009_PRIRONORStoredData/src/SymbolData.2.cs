@@ -1,0 +1,55 @@
+using System;
+using System.Drawing.Design;
+using PRIRONOR.Util;
+using PRIRONOR.MTShared;
+using System.Xml.Serialization;
+using PRIRONOR.Shared;
+using Newtonsoft.Json;
+using PRIRONOR.Shared.CPT;
+
+namespace PRIRONOR.StoredData
+{
+    /// <summary>
+    /// Plain numbered values, not flags; combine none of them.
+    /// </summary>
+    public enum SymbolDataChangeType
+    {
+        NONE = 0x00,
+        Added = 0x0001,
+        Backfilled = 0x0002,
+        Edited = 0x0003,
+        Deleted = 0x0004,
+        Consolidated = 0x0005,
+        Unknown = 0x0006,
+        ScanChanged = 0x0007,
+    }
+
+    /// <summary>
+    /// Flag values stored in a long.
+    /// </summary>
+    [Flags]
+    public enum SymbolDataFlag : long
+    {
+        PortfolioSymbol   = 0x00001L,
+        NoVolume          = 0x00002L,
+        BidChange_Up      = 0x00004L,
+        BidChange_Down    = 0x00008L,
+        AskChange_Up      = 0x00010L,
+        AskChange_Down    = 0x00020L,
+        IsCryptoCurrency  = 0x00040L,
+
+    }
+
+    /// <summary>
+    /// Stored in one byte; 0 means not set.
+    /// </summary>
+    public enum ShortableEnum : byte
+    {
+        None = 0,
+        No = 1,
+        Yes = 2,
+        HTF1 = 3,
+        HTF2 = 4,
+        HTF3 = 5,
+    }
+}

@@ -3,6 +3,16 @@ namespace System
     public static class EnumExtensions
     {
         /// <summary>
+        /// The Description attribute of the value, translated where translation is on.
+        /// </summary>
+        public static string GetEnumString(this Enum value) { return PRIRONOR.Util.EnumUtil.GetEnumString(value); }
+
+        /// <summary>
+        /// The Description attribute of the value, never translated.
+        /// </summary>
+        public static string GetEnumStringBase(this Enum value) { return PRIRONOR.Util.EnumUtil.GetEnumStringBase(value); }
+
+        /// <summary>
         /// Wraps from the last member to the first, in Enum.GetValues order; a value not defined in
         /// the enum yields the first member.
         /// </summary>

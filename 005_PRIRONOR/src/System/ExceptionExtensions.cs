@@ -67,5 +67,21 @@ namespace System
             if ((Reason as AggregateException)?.InnerExceptions[0] is OperationCanceledException) return true;
             return false;
         }
+        /// <summary>
+        /// The HTTP status of the response carried by the exception; 0 when there is none.
+        /// </summary>
+        public static HttpStatusCode GetStatusCode(this WebException ex)
+        {
+            return (ex?.Response as HttpWebResponse)?.StatusCode ?? 0;
+        }
+        /// <summary>
+        /// The body of the response carried by the exception; null when there is none.
+        /// </summary>
+        public static string GetResponseString(this WebException ex)
+        {
+            var stream = ex?.Response?.GetResponseStream();
+            if (stream == null) return null;
+            using (var reader = new IO.StreamReader(stream)) return reader.ReadToEnd();
+        }
     }
 }

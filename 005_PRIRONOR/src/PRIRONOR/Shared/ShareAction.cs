@@ -1,5 +1,3 @@
-using PRIRONOR.Local;
-using PRIRONOR.Report;
 using PRIRONOR.Util;
 using System;
 using System.Diagnostics;

@@ -1,6 +1,4 @@
-using PRIRONOR.Game;
 using PRIRONOR.Shared;
-using PRIRONOR.Shared.Match3;
 using PRIRONOR.Util;
 using Newtonsoft.Json;
 using System;

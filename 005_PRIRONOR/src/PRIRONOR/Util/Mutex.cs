@@ -21,7 +21,7 @@ namespace PRIRONOR.Util
 
         public void Create()
         {
-            if (nameValue == null && nameValue.Length == 0)
+            if (nameValue == null || nameValue.Length == 0)
             {
                 throw new ArgumentNullException("nameValue");
             }

@@ -1,4 +1,3 @@
-using PRIRONOR.Local;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;

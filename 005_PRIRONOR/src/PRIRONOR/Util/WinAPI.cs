@@ -1,0 +1,224 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Linq;
+using System.Net;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Microsoft.Win32.SafeHandles;
+
+namespace PRIRONOR.Util
+{
+    /// <summary>
+    /// Calls into the Windows API, with the constants, structures and small helpers that go with
+    /// them.
+    /// </summary>
+    public static class WinAPI
+    {
+        public const string TraceMsgType = MTLogging.CAT_Info;
+        public const string TraceWrnType = MTLogging.CAT_Warning;
+        public const string TraceErrType = MTLogging.CAT_Error;
+        /// <summary>
+        /// The logging level from which the window manager traces its steps.
+        /// </summary>
+        public const int TraceMsgLevel = 100;
+
+        /// <summary>
+        /// With this on, code that touches a window from another thread turns
+        /// CheckForIllegalCrossThreadCalls off around the call.
+        /// </summary>
+        public static bool UseNewCrossThreadMethod { get; set; } = true;
+
+        public static bool CheckForIllegalCrossThreadCalls
+        {
+            get { return Control.CheckForIllegalCrossThreadCalls; }
+            set { Control.CheckForIllegalCrossThreadCalls = value; }
+        }
+
+        /// <summary>
+        /// True while one of this program's windows is the active one.
+        /// </summary>
+        public static bool AppIsFocused { get { return Form.ActiveForm != null; } }
+
+        public const int HTCLIENT = 1;
+        public static readonly IntPtr HWND_TOP = IntPtr.Zero;
+        public const int SC_MINIMIZE = 0xF020;
+        public const int SC_MAXIMIZE = 0xF030;
+        public const int SC_RESTORE = 0xF120;
+        public const int SWP_NOSIZE = 0x0001;
+        public const int SWP_NOMOVE = 0x0002;
+        public const int WM_SETCURSOR = 0x0020;
+        public const int WM_WINDOWPOSCHANGING = 0x0046;
+        public const int WM_NCACTIVATE = 0x0086;
+        public const int WM_SYSCOMMAND = 0x0112;
+
+        public enum WindowMessages : uint
+        {
+            WM_NCLBUTTONDOWN = 0x00A1,
+        }
+
+        public enum HitTest
+        {
+            HTCAPTION = 2,
+        }
+
+        [Flags]
+        public enum SetWindowPosFlags : uint
+        {
+            SWP_NOSIZE = 0x0001,
+            SWP_NOMOVE = 0x0002,
+            SWP_NOZORDER = 0x0004,
+            SWP_NOREDRAW = 0x0008,
+            SWP_NOACTIVATE = 0x0010,
+            SWP_SHOWWINDOW = 0x0040,
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct WINDOWPOS
+        {
+            public IntPtr hwnd;
+            public IntPtr hwndInsertAfter;
+            public int Left;
+            public int Top;
+            public int Width;
+            public int Height;
+            public int Flags;
+        }
+
+        [DllImport("user32.dll")]
+        public static extern bool BringWindowToTop(IntPtr hWnd);
+
+        [DllImport("user32.dll")]
+        public static extern bool DestroyIcon(IntPtr handle);
+
+        [DllImport("user32.dll")]
+        public static extern bool EnableWindow(IntPtr hWnd, bool bEnable);
+
+        [DllImport("user32.dll")]
+        public static extern IntPtr GetForegroundWindow();
+
+        [DllImport("user32.dll")]
+        public static extern IntPtr GetWindow(IntPtr hWnd, uint uCmd);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern bool GetWindowRect(IntPtr hWnd, out RECT lpRect);
+
+        [DllImport("user32.dll", CharSet = CharSet.Auto)]
+        public static extern int GetWindowText(IntPtr hWnd, StringBuilder lpString, int nMaxCount);
+
+        public static string GetWindowText(IntPtr hWnd)
+        {
+            StringBuilder text = new StringBuilder(1000);
+            return GetWindowText(hWnd, text, text.Capacity) > 0 ? text.ToString() : "";
+        }
+
+        [DllImport("user32.dll", CharSet = CharSet.Auto)]
+        public static extern bool SetWindowText(IntPtr hWnd, string lpString);
+
+        [DllImport("user32.dll")]
+        public static extern bool ReleaseCapture();
+
+        [DllImport("user32.dll")]
+        public static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, UIntPtr wParam, IntPtr lParam);
+
+        [DllImport("user32.dll", SetLastError = true)]
+        public static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, SetWindowPosFlags uFlags);
+
+        [DllImport("user32.dll")]
+        public static extern bool FlashWindowEx(ref FLASHWINFO pwfi);
+
+        [DllImport("kernel32.dll", CharSet = CharSet.Auto, SetLastError = true)]
+        public static extern SafeWaitHandle CreateMutex(IntPtr lpMutexAttributes, bool bInitialOwner, string lpName);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern bool ReleaseMutex(SafeWaitHandle hMutex);
+
+        [DllImport("winmm.dll", CharSet = CharSet.Auto)]
+        public static extern int mciSendString(string command, StringBuilder returnValue, int returnLength, IntPtr winHandle);
+
+        public static int mciSendString(string command, IntPtr returnValue, int returnLength, IntPtr winHandle)
+        {
+            return mciSendString(command, null, returnLength, winHandle);
+        }
+
+        /// <summary>
+        /// The addresses of a host name or IP literal; null where it can't be resolved and
+        /// throwOnError is false.
+        /// </summary>
+        public static IPAddress[] GetHostAddresses(string hostNameOrAddress, bool throwOnError)
+        {
+            try
+            {
+                IPAddress address;
+                if (IPAddress.TryParse(hostNameOrAddress, out address)) return new[] { address };
+                return Dns.GetHostAddresses(hostNameOrAddress);
+            }
+            catch (Exception)
+            {
+                if (throwOnError) throw;
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The installed .NET Framework version, such as "4.8"; the runtime's own version where the
+        /// registry doesn't say.
+        /// </summary>
+        public static string GetNETVersion()
+        {
+            try
+            {
+                string version = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full")?.GetValue("Version")?.ToString();
+                if (!string.IsNullOrEmpty(version)) return version;
+            }
+            catch (Exception) { }
+            return Environment.Version.ToString();
+        }
+
+        /// <summary>
+        /// Puts the images side by side, left to right, on one background, vertically centred.
+        /// </summary>
+        public static Image ImageCombine(IList<Image> images, Color backgroundColor, int pixelsBetweenImages = 0)
+        {
+            var list = images.Where(i => i != null).ToList();
+            if (list.Count == 0) return null;
+            int width = list.Sum(i => i.Width) + pixelsBetweenImages * (list.Count - 1);
+            int height = list.Max(i => i.Height);
+            Bitmap result = new Bitmap(width, height);
+            using (Graphics g = Graphics.FromImage(result))
+            {
+                g.Clear(backgroundColor);
+                int x = 0;
+                foreach (Image image in list)
+                {
+                    g.DrawImage(image, x, (height - image.Height) / 2, image.Width, image.Height);
+                    x += image.Width + pixelsBetweenImages;
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Draws the images one over the other: the first at the top left, the rest at location.
+        /// </summary>
+        public static Image ImageMerge(IList<Image> images, Color backgroundColor, Point location = default(Point))
+        {
+            var list = images.Where(i => i != null).ToList();
+            if (list.Count == 0) return null;
+            int width = Math.Max(list[0].Width, list.Skip(1).Select(i => location.X + i.Width).DefaultIfEmpty(0).Max());
+            int height = Math.Max(list[0].Height, list.Skip(1).Select(i => location.Y + i.Height).DefaultIfEmpty(0).Max());
+            Bitmap result = new Bitmap(width, height);
+            using (Graphics g = Graphics.FromImage(result))
+            {
+                g.Clear(backgroundColor);
+                g.DrawImage(list[0], 0, 0, list[0].Width, list[0].Height);
+                foreach (Image image in list.Skip(1))
+                    g.DrawImage(image, location.X, location.Y, image.Width, image.Height);
+            }
+            return result;
+        }
+    }
+}

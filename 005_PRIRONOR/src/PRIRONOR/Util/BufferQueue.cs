@@ -153,9 +153,8 @@ namespace PRIRONOR.Util
 
             int cnt = count; // Store count
 
-            // Dequeue lowers count to zero and clears the unique keys as a side effect. Count is
-            // restored below, but in unique mode the keys of items that stay in the queue are now
-            // marked false.
+            // Dequeue lowers count to zero and clears the unique keys as a side effect. Count and,
+            // in unique mode, the keys of the items that stay are restored below.
             Dequeue(tarr, 0, count, true); // Dequeue will clear the buffer; count is restored below
 
             buff = tarr;
@@ -164,6 +163,7 @@ namespace PRIRONOR.Util
             capacity = newcap;
             newpeekstart = -1;
             count = cnt;
+            if (IsUnique) for (int i = 0; i < cnt; i++) bufKeys[GetKey(tarr[i])] = true;
         }
 
 

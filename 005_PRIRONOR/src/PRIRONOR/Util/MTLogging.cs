@@ -8,7 +8,7 @@ namespace PRIRONOR.Util
     /// <summary>
     /// Singelton Global class to handle any application operation logging events
     /// </summary>
-    public static class MTLogging
+    public static partial class MTLogging
     {
         public static int BufferQueLogLevel = 20;
         public static Queue<string> Errors = new Queue<string>();

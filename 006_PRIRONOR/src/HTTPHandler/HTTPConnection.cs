@@ -388,6 +388,10 @@ namespace PRIRONOR.HTTPHandler
 			request.Method = MethodStr;
 
 			request.Referer = Referer;
+			if (!string.IsNullOrEmpty(ContentType))
+				request.ContentType = ContentType;
+			else if (!AllowNullContentType && PostData != null)
+				request.ContentType = "application/x-www-form-urlencoded";
 			if (AutomaticDecompression)
 				request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
 			if (CachePolicy != null)
@@ -536,7 +540,7 @@ namespace PRIRONOR.HTTPHandler
 											}
 											else
 											{
-												Trace.WriteLine($"Req# {reqNum}: HTTP: {_bytesRead:D5} STREAMING IN: {_StrBuffer.BinToMixedDisplay(0, _bytesRead)}", "~INF~");
+												Trace.WriteLine($"Req# {reqNum}: HTTP: {_bytesRead:D5} STREAMING IN: {BinToMixedDisplay(_StrBuffer, 0, _bytesRead)}", "~INF~");
 											}
 										}
 									}
@@ -869,8 +873,9 @@ namespace PRIRONOR.HTTPHandler
 					.GroupBy(X => X.Domain + X.Path + X.Name)   // this is equiv of primary key in database
 					.Select(group => group.First());            // Keep the first
 				capacity = distinctAllCookies.Count();
-				cc.Capacity = capacity + 2;
+				// PerDomainCapacity goes first: Capacity may not be set below it.
 				cc.PerDomainCapacity = capacity;
+				cc.Capacity = capacity + 2;
 				foreach (Cookie aCookie in distinctAllCookies)
 				{
 					cc.Add(aCookie);
@@ -879,8 +884,8 @@ namespace PRIRONOR.HTTPHandler
 			else
 			{
 				capacity = JSONArray.Count;
-				cc.Capacity = capacity * 2;
 				cc.PerDomainCapacity = capacity;
+				cc.Capacity = capacity * 2;
 
 				foreach (JObject jaO in JSONArray)
 				{

@@ -12,6 +12,7 @@ namespace PRIRONOR.HTTPServer
     {
         private readonly string response;
         public string ContentType = null;
+        public ContentResponse(int statusCode, string message = null) : this(statusCode, null, message) { }
         public ContentResponse(int statusCode, string statusDescription, string response)
             : base(statusCode, statusDescription)
         {

@@ -78,7 +78,7 @@ namespace PRIRONOR.SocketHandler
             Disconnecting = false;
             if (MainClient == null)
             {
-                MainClient = new TcpClient(TargetHost, TargetPort);
+                MainClient = new TcpClient(AddressFamily.InterNetwork);
                 if (_receiveBufferSize > 0)
                 {
                     MainClient.ReceiveBufferSize = _receiveBufferSize;
@@ -613,7 +613,7 @@ namespace PRIRONOR.SocketHandler
                     }
 
                     DataWaitHandle.Set();
-                    if (_bandwidth != null) _bandwidth.Add((long)bytesReceived);
+                    if (_bandwidth != null) _bandwidth.Add(bytesReceived);
                     // This resets the sentinel so a stale count from the last pass is never used
                     // again.
                     bytesReceived = -2;

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using PRIRONOR.Util;
 using SuperSocket.ClientEngine;
+using SuperSocket.ClientEngine.Proxy;
 using WebSocket4Net;
 
 namespace PRIRONOR.SocketHandler
@@ -297,7 +298,7 @@ namespace PRIRONOR.SocketHandler
                     }
                     catch (Exception ex)
                     {
-                        _ = MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, ex, "WEBSOCKET (" + Name + "): websocket_MessageReceived ERROR STREAMING IN: " + e.Message.SubstringBefore(ReceiveLogMaxMsgLength));
+                        MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, ex, "WEBSOCKET (" + Name + "): websocket_MessageReceived ERROR STREAMING IN: " + e.Message.SubstringBefore(ReceiveLogMaxMsgLength));
                         IsConnected = false;
                         CloseSocket();
                         OnError(new System.IO.ErrorEventArgs(ex));
@@ -503,7 +504,7 @@ namespace PRIRONOR.SocketHandler
                     var addr = WinAPI.GetHostAddresses(proxyServerAddress, false);
                     if (addr == null || addr.Length == 0)
                     {
-                        _ = MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.RetryCurrentAction, null, null, e, $"SOCKET({proxyServerAddress}) - couldnt find IP for proxy");
+                        MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.RetryCurrentAction, null, null, e, $"SOCKET({proxyServerAddress}) - couldnt find IP for proxy");
                         return null;
                     }
                     ipAddress = addr[0];
@@ -556,7 +557,7 @@ namespace PRIRONOR.SocketHandler
                     var addr = WinAPI.GetHostAddresses(proxyServerAddress, false);
                     if (addr == null || addr.Length == 0)
                     {
-                        _ = MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.RetryCurrentAction, null, null, e, $"SOCKET({proxyServerAddress}) - couldnt find IP for proxy");
+                        MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.RetryCurrentAction, null, null, e, $"SOCKET({proxyServerAddress}) - couldnt find IP for proxy");
                         return;
                     }
                     ipAddress = addr[0];
@@ -586,7 +587,7 @@ namespace PRIRONOR.SocketHandler
             if (e.Exception != null)
             {
                 HttpConnectProxy proxy = sender as HttpConnectProxy;
-                _ = MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.RetryCurrentAction, null, null, e.Exception, $"WEBSOCKET ({Name}): PROXY ERROR: proxyEndpoint={proxy?.ProxyEndPoint} proxy.TargetHostHame={proxy?.TargetHostHame} for {TargetHost} connected={e.Connected}");
+                MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.RetryCurrentAction, null, null, e.Exception, $"WEBSOCKET ({Name}): PROXY ERROR: proxyEndpoint={proxy?.ProxyEndPoint} proxy.TargetHostHame={proxy?.TargetHostHame} for {TargetHost} connected={e.Connected}");
             }
          }
 
@@ -619,7 +620,7 @@ namespace PRIRONOR.SocketHandler
             }
             catch (Exception e)
             {
-                _ = MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Alert, MTErrorObj.Actions.RetryCurrentAction, null, null, e, "WEBSOCKET (" + Name + "): DISCONNECT");
+                MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Alert, MTErrorObj.Actions.RetryCurrentAction, null, null, e, "WEBSOCKET (" + Name + "): DISCONNECT");
             }
         }
         private void CloseSocket()
@@ -919,7 +920,7 @@ namespace PRIRONOR.SocketHandler
                 }
                 catch (Exception e)
                 {
-                    _ = MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.RetryCurrentAction, null, null, e, $"SOCKET({Name}) - DISPOSE.CLOSE");
+                    MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.RetryCurrentAction, null, null, e, $"SOCKET({Name}) - DISPOSE.CLOSE");
 
                 }
             }

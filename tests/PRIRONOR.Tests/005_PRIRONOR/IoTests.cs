@@ -97,7 +97,7 @@ namespace PRIRONOR.Tests.Util
         /// <summary>Answers one SNTP request on 127.0.0.1:123 with the clock moved by offsetMs.</summary>
         private static Task Responder(UdpClient udp, double offsetMs, byte mode)
         {
-            return Task.Run(() =>
+            return Task.Factory.StartNew(() =>
             {
                 IPEndPoint from = null;
                 byte[] req = udp.Receive(ref from);
@@ -111,7 +111,7 @@ namespace PRIRONOR.Tests.Util
                 Array.Copy(stamp, 0, rep, 32, 8);
                 Array.Copy(stamp, 0, rep, 40, 8);
                 udp.Send(rep, rep.Length, from);
-            });
+            }, TaskCreationOptions.LongRunning);
         }
 
         [Theory]

@@ -105,12 +105,18 @@ namespace PRIRONOR.Threaded
         public void CopyTo(T[] array, int arrayIndex) { lock (m_List) m_List.CopyTo(array, arrayIndex); }
 
         /// <summary>
-        /// Runs code under the list's lock so that several operations happen as one step.
+        /// Runs code under the list's lock so that several operations happen as one step. The one
+        /// lock serves readers and writers alike, so Write changes nothing.
         /// </summary>
-        public void CallLocked(Action code)
+        public void CallLocked(Action code, bool Write = false)
         {
             lock (m_List) code();
         }
+
+        /// <summary>
+        /// Empties the list.
+        /// </summary>
+        public void Dispose() { Clear(); }
 
         public IEnumerator<T> GetEnumerator() { return ((IEnumerable<T>)ToArray()).GetEnumerator(); }
 

@@ -88,7 +88,7 @@ namespace PRIRONOR.Threaded
 
         public T Find(Predicate<T> match) { lock (m_List) return m_List.Find(match); }
 
-        public TList<T> FindAll(Predicate<T> match) { lock (m_List) return new TList<T>(m_List.FindAll(match)); }
+        public List<T> FindAll(Predicate<T> match) { lock (m_List) return m_List.FindAll(match); }
 
         public int FindIndex(Predicate<T> match) { lock (m_List) return m_List.FindIndex(match); }
 

@@ -224,6 +224,7 @@ namespace PRIRONOR
 						MTUtil._getUtcNowSynced = MTSettings.GetUtcNowSynced;
 
 					MTUtil._getHistEvents = GetHistEvents;
+					MTUtil._getTypeDesc = GetTypeDesc;
 					// Clock is redirected for every caller to MTSettings.GetUtcNowSynced.
 					Clock.ReplaceImplementation(() => MTSettings.GetUtcNowSynced());
 					NTPServerTime._requestSyncTime = MTSettings.SyncTime;

@@ -110,7 +110,7 @@ namespace PRIRONOR.Config
                 throw ex;
             }
 
-            if (!FileName.Contains(@"\"))
+            if (!FileName.Contains(Path.DirectorySeparatorChar))
             {
                 var ex = new ArgumentException("FileName", "File Name must include the path of the file");
                 ex.Source = "MTConfigBase.Open<T>";
@@ -298,7 +298,7 @@ namespace PRIRONOR.Config
 
         public virtual void Save(ICrypto CryptObj, string FileName)
         {
-            if (MTLogging.Level(MTLogging.INFO)) Trace.WriteLine($"CONFIG.SAVE: {FileName}", MTLogging.INFO);
+            if (MTLogging.Level(10)) Trace.WriteLine($"CONFIG.SAVE: {FileName}", MTLogging.INFO);
 
             ConfigLock.EnterReadLock();
             try

@@ -37,7 +37,7 @@ namespace PRIRONOR.Config
         }
 
         [DefaultValue(0)]
-        public MTLinkColor SymbolLinkColor = MTLinkColor.NoLink;
+        public MTLinkColor SymbolLinkColor = MTLinkColor.None;
 
         [DefaultValue(false)]
         public bool IsLocked = false;
@@ -88,7 +88,7 @@ namespace PRIRONOR.Config
         private MTSymbol _symbol;
         public virtual MTSymbol Symbol
         {
-            get => (SymbolLinkColor != MTLinkColor.NoLink && DisplayGroup == 30) ?
+            get => (SymbolLinkColor != MTLinkColor.None && DisplayGroup == 30) ?
                     (new MTSymbol($"SymbolLink:{SymbolLinkColor}")) : _symbol;
             set => _symbol = value;
         }

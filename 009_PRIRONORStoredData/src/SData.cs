@@ -542,7 +542,7 @@ namespace PRIRONOR.StoredData
                 }
                 catch (Exception ex)
                 {
-                    if (MTLogging.Level())
+                    if (MTLogging.Level(0))
                     {
                         MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Informational, MTErrorObj.Actions.Log, string.Format("SDATA.CloseMMF - ERROR getting file size: {0}", ex.Message), null, ex, "SDATA");
                     }
@@ -665,7 +665,7 @@ namespace PRIRONOR.StoredData
                     }
                     catch (Exception e)
                     {
-                        if (MTLogging.Level())
+                        if (MTLogging.Level(0))
                         {
                             MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Important, MTErrorObj.Actions.Log, string.Format("SDATA.CloseMMF - ERROR: {0}", e.Message), null, e, "SDATA");
                         }
@@ -689,8 +689,7 @@ namespace PRIRONOR.StoredData
         /// <returns></returns>
         public SymbolData GetSymbolItem(int Ind)
         {
-            // Valid indexes are 1 to ItemCount - 1, so slot 0 cannot be fetched here.
-            if (Ind < 1 || Ind >= ItemCount)
+            if (Ind < 0 || Ind >= ItemCount)
             {
                 var ae = new ArgumentOutOfRangeException(String.Format("Trying to get SData symbol item #{0} - ItemCount={1}", Ind, ItemCount));
                 ae.Source = "SData.GetSymbolItem";
@@ -822,7 +821,7 @@ namespace PRIRONOR.StoredData
 
                     ItemCount++;
 
-                    fixed (int* pArray = &Header.SymbolPage.FixedElementField)
+                    fixed (int* pArray = Header.SymbolPage)
                     {
                         // The header keeps a fixed array of symbol header pages. Slot NumSymbols
                         // is the next free entry, and the bound check above keeps it below
@@ -1340,7 +1339,7 @@ namespace PRIRONOR.StoredData
                         {
                             ClearResult = sd.ClearData();
                         }
-                        else ClearResult = sd.ClearDataOffset();
+                        else ClearResult = sd.ClearDataOffset(0);
                         Ret = ClearResult | Ret;
                     }
                     if(sd.NumTicks == 0 && sd.NumHistQuotes > 0 && sd.SubCount == 0)
@@ -2982,7 +2981,19 @@ namespace PRIRONOR.StoredData
                 // default, as the real value is not known until the header is read.
                 using (var a = MMF.CreateViewAccessor(0, Header.DataPageSize * 3))
                 {
-                    a.Read<FileHeader>(0, out Header);
+                    // Read through the view's pointer, as in SaveHeader (Mono cannot pass a struct
+                    // this large to the accessor's generic Read).
+                    unsafe
+                    {
+                        byte* p = null;
+                        a.SafeMemoryMappedViewHandle.AcquirePointer(ref p);
+                        try
+                        {
+                            fixed (FileHeader* h = &Header)
+                                Buffer.MemoryCopy(p + a.PointerOffset, h, sizeof(FileHeader), sizeof(FileHeader));
+                        }
+                        finally { a.SafeMemoryMappedViewHandle.ReleasePointer(); }
+                    }
                 }
                 // A header with no recorded growth time is treated as having just grown. That
                 // holds back an immediate consolidate, which requires 2 quiet days.
@@ -2993,6 +3004,34 @@ namespace PRIRONOR.StoredData
                 MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break, String.Format("SDATA.LoadHeader DataPageSize={0} - ERROR: {1}", Header.DataPageSize, ex.Message), null, ex, "SDATA");
                 var edi = ExceptionDispatchInfo.Capture(ex);
                 edi.Throw();
+            }
+        }
+
+        /// <summary>
+        /// Writes Header to the start of the file. While BatchMode is on, a save that is not
+        /// forced is only marked as pending and done when the batch ends. A forced save is also
+        /// flushed to disk.
+        /// </summary>
+        private unsafe void SaveHeader(bool Force)
+        {
+            if (!Force && BatchMode)
+            {
+                _batchModeSave = true;
+                return;
+            }
+            using (var a = MMF.CreateViewAccessor(0, sizeof(FileHeader)))
+            {
+                // Copied through the view's pointer: Mono cannot pass a struct this large to
+                // the accessor's generic Write.
+                byte* p = null;
+                a.SafeMemoryMappedViewHandle.AcquirePointer(ref p);
+                try
+                {
+                    fixed (FileHeader* h = &Header)
+                        Buffer.MemoryCopy(h, p + a.PointerOffset, sizeof(FileHeader), sizeof(FileHeader));
+                }
+                finally { a.SafeMemoryMappedViewHandle.ReleasePointer(); }
+                if (Force) a.Flush();
             }
         }
 
@@ -3118,7 +3157,7 @@ namespace PRIRONOR.StoredData
             {
                 unsafe
                 {
-                    fixed (int* pArray = &Header.SymbolPage.FixedElementField)
+                    fixed (int* pArray = Header.SymbolPage)
                     {
                         if (pArray[n] > 0)
                         {
@@ -3197,7 +3236,7 @@ namespace PRIRONOR.StoredData
             //clean up the rest of the items, they are duplicates
             unsafe
             {
-                fixed (int* pArray = &Header.SymbolPage.FixedElementField)
+                fixed (int* pArray = Header.SymbolPage)
                 {
                     // Table slots from n1 to numFound - 1 held entries that were dropped or moved
                     // down, so they are cleared. Slots past numFound were already 0.
@@ -3605,7 +3644,7 @@ namespace PRIRONOR.StoredData
                         foreach (var symbol in allSymbols)
                         {
                             var sd = Items.GetValueAddIfNotExist(symbol, () => new SymbolData(symbol));
-                            sd.Clear(doClearHistData: false);
+                            sd.Clear(false);
                             // ** BUT DOES NOT CLEAR HIGH/LOW, quote of data, isRegTrading
                         }
                     }
@@ -3740,7 +3779,7 @@ namespace PRIRONOR.StoredData
                 return ret;
             }
 
-            public List<KeyValuePair<string, bool>> Filter(PRIRONOR.Shared.SorterFilter filter)
+            public List<KeyValuePair<string, bool>> Filter(SorterFilter filter)
             {
                 filter.PrepFilter();
                 var symItemValues = Items.ValueList;

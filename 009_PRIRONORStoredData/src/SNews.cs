@@ -719,7 +719,7 @@ namespace PRIRONOR.StoredData
                 Symbols.Add("*ALL*");
             }
 
-            OnNewsChanged(Symbols, new DateTime(0), 0, ValueChangeType.FullReload);
+            OnNewsChanged(Symbols, new DateTime(0), 0, ValueChangeType.Changed);
         }
 
 
@@ -796,7 +796,7 @@ namespace PRIRONOR.StoredData
             }
 
             LastTimeStamps[S] = DateTime.MinValue;
-            OnNewsChanged(new string[] { S }, new DateTime(0), 0, ValueChangeType.RowInserted);
+            OnNewsChanged(new string[] { S }, new DateTime(0), 0, ValueChangeType.Added);
         }
 
 
@@ -1153,7 +1153,7 @@ namespace PRIRONOR.StoredData
                 // only as the catch-all subscription key.
                 newSymbols.Add("*ALL*");
 
-                OnNewsChanged(newSymbols, timestamp, NewsItemID, ValueChangeType.RowInserted);
+                OnNewsChanged(newSymbols, timestamp, NewsItemID, ValueChangeType.Added);
 
 
                 if (MTLogging.Level(MTNetMessageLevels.MessageReceived))
@@ -1584,7 +1584,7 @@ namespace PRIRONOR.StoredData
             if (string.IsNullOrWhiteSpace(item?.SymbolsStr))
                 return;
 
-            OnNewsChanged(item.SymbolsStr.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries), item.TimeStamp, item.NewsItemID, ValueChangeType.RowInserted);
+            OnNewsChanged(item.SymbolsStr.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries), item.TimeStamp, item.NewsItemID, ValueChangeType.Added);
         }
 
         /// <summary>
@@ -1592,7 +1592,7 @@ namespace PRIRONOR.StoredData
         /// released. This lets a handler subscribe or unsubscribe without deadlocking. Symbols with
         /// no subscription are skipped.
         /// </summary>
-        private void OnNewsChanged(IEnumerable<string> SymbolList, DateTime DT, int newsItemID, ValueChangeType changeType = ValueChangeType.RowInserted)
+        private void OnNewsChanged(IEnumerable<string> SymbolList, DateTime DT, int newsItemID, ValueChangeType changeType = ValueChangeType.Added)
         {
             List<NewsSubscription> NList = new List<NewsSubscription>();
             List<string> SList = new List<string>();

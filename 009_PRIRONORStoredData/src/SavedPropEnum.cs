@@ -1,4 +1,4 @@
-using PRIRONOR.MTShared;
+using PRIRONOR.Shared;
 using PRIRONOR.Util;
 using System.Security.Permissions;
 

@@ -1,11 +1,9 @@
 using System;
 using System.Drawing.Design;
 using PRIRONOR.Util;
-using PRIRONOR.MTShared;
 using System.Xml.Serialization;
 using PRIRONOR.Shared;
 using Newtonsoft.Json;
-using PRIRONOR.Shared.CPT;
 
 namespace PRIRONOR.StoredData
 {
@@ -22,6 +20,9 @@ namespace PRIRONOR.StoredData
         Consolidated = 0x0005,
         Unknown = 0x0006,
         ScanChanged = 0x0007,
+        Recalculated = 0x0008,
+        Reset = 0x0009,
+        BarCountChanged = 0x000A,
     }
 
     /// <summary>
@@ -30,6 +31,7 @@ namespace PRIRONOR.StoredData
     [Flags]
     public enum SymbolDataFlag : long
     {
+        None              = 0x00000L,
         PortfolioSymbol   = 0x00001L,
         NoVolume          = 0x00002L,
         BidChange_Up      = 0x00004L,

@@ -57,6 +57,21 @@ namespace PRIRONOR.StoredData
         }
         internal SymbolData(SData MMF, long PageNum, int ItemIndex, string sym) : this(MMF, (int)PageNum, ItemIndex, sym) { }
 
+        /// <summary>
+        /// For a symbol record about to be read from its page: the symbol itself comes from
+        /// FromStream.
+        /// </summary>
+        internal SymbolData(SData MMF, long PageNum, int ItemIndex) : base()
+        {
+            InstanceID = Interlocked.Increment(ref _nextInstanceID);
+            Ticks = new TickIndexer(this);
+            _MMF = MMF;
+            _MMFPageNum = (int)PageNum;
+            _ItemIndex = ItemIndex;
+            PageMap = new int[20000];
+            HistPageMap = new int[5];
+        }
+
         internal SymbolData(SData MMF, int PageNum, int ItemIndex, MTSymbol symbol) :
             this( MMF, PageNum, ItemIndex,symbol.Symbol)
         { }
@@ -1125,7 +1140,7 @@ namespace PRIRONOR.StoredData
             }
         }
 
-        public void CalculateOptionGreeks(double UnderlyingPrice, double Yield, DateTime? DateForCalc = null, double ZeroRiskRate = 0.01, OptGreekBasisEnum basis = OptGreekBasisEnum.Midpoint)
+        public void CalculateOptionGreeks(double UnderlyingPrice, double Yield, DateTime? DateForCalc = null, double ZeroRiskRate = 0.01, OptGreekBasisEnum basis = OptGreekBasisEnum.Midpoint2)
         {
             var osym = MTContract;
             // Yield arrives as a percent. Example: 1.5 becomes 0.015.
@@ -1145,14 +1160,14 @@ namespace PRIRONOR.StoredData
             double price = 0;
             switch (basis)
             {
-                case OptGreekBasisEnum.Last:
+                case OptGreekBasisEnum.LAST:
                     price = Last;
                     break;
-                case OptGreekBasisEnum.Midpoint:
+                case OptGreekBasisEnum.Midpoint2:
                     if (Bid != 0 && Ask != 0)
                         price = (Bid + Ask) / 2;
                     break;
-                case OptGreekBasisEnum.Mid_Last:
+                case OptGreekBasisEnum.Midpoint3:
                     if (Bid != 0 && Ask != 0)
                         price = (Bid + Ask + Last) / ((Last == 0) ? 2 : 3);
                     break;
@@ -4201,7 +4216,7 @@ namespace PRIRONOR.StoredData
                     var symType = MTSymbolContract.GetSymbolType(base.Symbol);
                     switch (symType)
                     {
-                        case SymbolType.Forex:
+                        case SymbolType.Cash:
                         case SymbolType.Future:
                         case SymbolType.Crypto:
                             break;

@@ -417,9 +417,6 @@ namespace PRIRONOR.StoredData
                             }
                         }
                         break;
-                        case SymbolType.Forex:
-                            // Returns at once; Forex never reaches the shared return below.
-                            return 0.01f;
                         case SymbolType.Future:
                             {
                                 // Picked by the contract root symbol. An unknown root falls to
@@ -461,19 +458,13 @@ namespace PRIRONOR.StoredData
                                 }
                             }
                             break;
-                        // Options and both spread types keep the 0.01 default.
-                        case SymbolType.Options:
+                        // Options keep the 0.01 default.
+                        case SymbolType.Option:
                             break;
+                        // Cash is the forex type.
                         case SymbolType.Crypto:
                         case SymbolType.Cash:
                             MinTick = 0.00001f;
-                            break;
-                        case SymbolType.Rates:
-                            MinTick = 0.0000000001f;
-                            break;
-                        case SymbolType.FutureSpread:
-                            break;
-                        case SymbolType.OptionSpread:
                             break;
                     }
                     return MinTick;
@@ -518,11 +509,8 @@ namespace PRIRONOR.StoredData
                     double d_CM = 1.0;
                     switch (MTSymbolContract.GetSymbolType(Symbol))
                     {
-                        case SymbolType.Forex:
                         case SymbolType.Future:
-                        case SymbolType.Options:
-                        case SymbolType.FutureSpread:
-                        case SymbolType.OptionSpread:
+                        case SymbolType.Option:
                         case SymbolType.Cash:
                             if (!String.IsNullOrWhiteSpace(Symbol))
                             {
@@ -898,6 +886,21 @@ namespace PRIRONOR.StoredData
         /// into the arrays in place.
         /// </summary>
         public SymbolPersistentData(string sym) : base(sym)
+        {
+            _companyname = new char[60];
+            CompanyName = "";
+            _exchange = new char[30];
+            Exchange = "";
+            _timeframeID = new char[16];
+            TimeFrameID = "";
+            _defaultTimeframeID = new char[16];
+            DefaultTimeFrameID = "";
+        }
+
+        /// <summary>
+        /// A record whose symbol is set later, when it is read with FromStream.
+        /// </summary>
+        protected SymbolPersistentData() : base()
         {
             _companyname = new char[60];
             CompanyName = "";

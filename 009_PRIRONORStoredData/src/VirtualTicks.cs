@@ -511,7 +511,7 @@ namespace PRIRONOR.StoredData
                 _cachePages[cachedPageIndex] = CPTPage;
             }
 
-            if (MTLogging.Level(MTLogging.Levels.CPT))
+            if (MTLogging.Level(MTLogging.DEBUG))
             {
                 // Checks that the page holds exactly one tick per index in its range; only traced
                 // at the CPT log level.
@@ -676,13 +676,7 @@ namespace PRIRONOR.StoredData
         /// </summary>
         public void Add(TickQuote item)
         {
-            // we don't backfill the last page here because we don't want to autobackfill the tail end of the chart
-            SymbolData.AddTick(item, 
-                               notify:true, 
-                               flush:false, 
-                               addToFile:false, 
-                               AutoBackfill: true, 
-                               backfillLastPage: false);
+            SymbolData.AddTick(item);
         }
 
         public void Clear()

@@ -187,12 +187,12 @@ namespace PRIRONOR.Shared {
 					if (Padding == 0 )
 						return "Dynamic (w/Padding)";
 					else
-						return string.Format("Dynamic (pad {0}{1})", Padding.NiceFormat(max: double.MaxValue, ci: System.Globalization.CultureInfo.CurrentCulture), PaddingType == PaddingTypeEnum.Absolute ? "" : "%");
+						return string.Format("Dynamic (pad {0}{1})", Padding.NiceFormat(BasedOn: double.MaxValue, culture: System.Globalization.CultureInfo.CurrentCulture), PaddingType == PaddingTypeEnum.Absolute ? "" : "%");
 				case AxisTypeEnum.Absolute:
 					if (AbsFrom == 0 && AbsTo == 0)
 						return "Absolute";
 					else
-						return string.Format("Absolute ({0} to {1})", AbsFrom.NiceFormat(max: double.MaxValue, ci: System.Globalization.CultureInfo.CurrentCulture), AbsTo.NiceFormat(max: double.MaxValue, ci: System.Globalization.CultureInfo.CurrentCulture));
+						return string.Format("Absolute ({0} to {1})", AbsFrom.NiceFormat(BasedOn: double.MaxValue, culture: System.Globalization.CultureInfo.CurrentCulture), AbsTo.NiceFormat(BasedOn: double.MaxValue, culture: System.Globalization.CultureInfo.CurrentCulture));
 				case AxisTypeEnum.Window:
 					if (WindowSize == 0)
 						return "Sliding Window";
@@ -200,7 +200,7 @@ namespace PRIRONOR.Shared {
 						if (WindowSizePercent)
 							return string.Format("Sliding Window ({0}%)", WindowSize.ToString("0.##", System.Globalization.CultureInfo.CurrentCulture));
 						else
-							return string.Format("Sliding Window ({0})", WindowSize.NiceFormat(ci: System.Globalization.CultureInfo.CurrentCulture, max: double.MaxValue));
+							return string.Format("Sliding Window ({0})", WindowSize.NiceFormat(culture: System.Globalization.CultureInfo.CurrentCulture, BasedOn: double.MaxValue));
 			}
 			return "";
 		}

@@ -1,6 +1,4 @@
-using PRIRONOR.Shared.Indicator;
 using PRIRONOR.Util;
-using PRIRONOR.Util.JSON;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -174,20 +174,20 @@ namespace PRIRONOR.Shared {
                         // that action, and 0 from it suppresses the error object.
                         ErrorActionStep = Actions.Reload;
                         if (ErrorHandler != null && (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
-                            MTErrorObj eos = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, ErrorActionStep, innerException: ei, contextData: LogText);
+                            MTErrorObj eos = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, ErrorActionStep, exception: ei, code: LogText);
                         }
                     } catch (System.InvalidOperationException ei) {
                         ErrorActionStep = ErrorAction;
                         if (ErrorActionStep == Actions.Default) ErrorActionStep = Actions.Ignore | Actions.Reload;
                         if (ErrorHandler != null && (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
-                            MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, ErrorActionStep, stackTrace: MiscUtil.StackTrace, innerException: ei, contextData: LogText);
+                            MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, ErrorActionStep, details: MiscUtil.StackTrace, exception: ei, code: LogText);
                             AddError(e);
                         }
 
                     } catch (Exception ei) {
                         ErrorActionStep = Actions.Ignore | Actions.AbortSession;
                         if (ErrorHandler != null && (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
-                            MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, ErrorActionStep, innerException: ei, contextData: LogText);
+                            MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, ErrorActionStep, exception: ei, code: LogText);
                         }
                     } finally {
                         // Better to trigger once for all previuos messages but some could not be lost cause the previous from itcall may not have been ended.
@@ -220,14 +220,14 @@ namespace PRIRONOR.Shared {
                 Actions ErrorActionStep = ErrorAction;
                 if (ErrorActionStep == Actions.Default) ErrorActionStep = Actions.Ignore | Actions.Reload;
                 if (ErrorHandler != null && (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
-                    MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, ErrorActionStep, innerException: ei, contextData: LogText);
+                    MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, ErrorActionStep, exception: ei, code: LogText);
                     AddError(e);
                 }
             } catch (System.ComponentModel.InvalidAsynchronousStateException ei) {
                 Actions ErrorActionStep = ErrorAction;
                 if (ErrorActionStep == Actions.Default) ErrorActionStep = Actions.Ignore | Actions.Reload;
                 if (ErrorHandler != null && (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
-                    MTErrorObj eos = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, ErrorActionStep, innerException: ei, contextData: LogText);
+                    MTErrorObj eos = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, ErrorActionStep, exception: ei, code: LogText);
                     AddError(eos);
                 }
             }
@@ -285,10 +285,10 @@ namespace PRIRONOR.Shared {
                             if (token.IsCancellationRequested) return;
                             code();
                         } catch (System.ComponentModel.InvalidAsynchronousStateException ei) {
-                            MTErrorObj errorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, Actions.Reload, innerException: ei, contextData: logText);
+                            MTErrorObj errorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, Actions.Reload, exception: ei, code: logText);
                             // Errors/Exceptions must be logged and reported. If something more must be custom done, better use MTTimer class.
                         } catch (Exception ei) {
-                            AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, Actions.Reload, innerException: ei, contextData: logText );
+                            AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, Actions.Reload, exception: ei, code: logText );
                         }
                     }, null);
                     dStep = 100;

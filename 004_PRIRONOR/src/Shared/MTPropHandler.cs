@@ -250,7 +250,7 @@ namespace PRIRONOR.Shared
                 PRIRONOR.Util.MTErrorObj.Severities severity = MTErrorObj.Severities.ERROR;
                 PRIRONOR.Util.MTErrorObj.Actions action = MTErrorObj.Actions.ABORT;
                 string junk = string.Format(@"propertyName={0}", propertyName);
-                MTError.AddError(errorType, severity, action, exception: ex, junk: junk);
+                MTError.AddError(errorType, severity, action, exception: ex, details: junk);
             }
             return false;
         }

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Linq;
 using System.Xml.Serialization;
 using PRIRONOR.Trading;
-using MTUtil;
 
 namespace PRIRONOR.Shared {
     /// <summary>
@@ -899,7 +898,7 @@ namespace PRIRONOR.Shared {
 
             // Direction comes from BuySell and Quantity from Qty as stored, so a negative Qty is
             // passed through unchanged.
-            newLeg.Action = BuySell ? OrderAction.BUY : OrderAction.SELL;
+            newLeg.Action = BuySell ? OrderAction.Buy : OrderAction.Sell;
             newLeg.Quantity = Qty;
             return newLeg;
         }

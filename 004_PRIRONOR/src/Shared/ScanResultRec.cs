@@ -1,6 +1,4 @@
 using PRIRONOR.Trading;
-using PRIRONOR.Trading.Scan;
-using MTUtil;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Timers;

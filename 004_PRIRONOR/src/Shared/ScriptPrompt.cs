@@ -1,8 +1,7 @@
 using System;
 using System.Windows.Forms;
 using PRIRONOR.Util;
-using MT.TaskDialog;
-using MT.Otherffs;
+using PRIRONOR.TaskDialog;
 
 namespace PRIRONOR.Shared
 {
@@ -154,8 +153,8 @@ namespace PRIRONOR.Shared
             dlgParams.MainInstruction = MainInstruction;
             dlgParams.Content = Content;
             dlgParams.ExpandedInfo = ExpandedInfo;
-            dlgParams.Buttons = Buttons;
-            dlgParams.MainIcon = MainIcon;
+            dlgParams.Buttons = (eTaskDialogButtons)Buttons;
+            dlgParams.MainIcon = (eSysIcons)MainIcon;
             dlgParams.IsModal = IsModal;
             dlgParams.PromptTimeoutSeconds = timeoutSeconds;
 
@@ -181,7 +180,7 @@ namespace PRIRONOR.Shared
                 TaskDialog.TaskDialog.LinkClickedResult = false;
                 var result = TaskDialog.TaskDialog.ShowTaskDialogBox(null, string.Format("{0} - {1}", Application.ProductName, Title),
                     MainInstruction, Content, ExpandedInfo, Footer, VerificationText, RadioButtons, CommandButtons,
-                    Buttons, MainIcon, FooterIcon, DefaultIndex, null, false);
+                    (eTaskDialogButtons)Buttons, (eSysIcons)MainIcon, (eSysIcons)FooterIcon, DefaultIndex, null, false);
                 // The button, radio, verification and link results are read from TaskDialog's
                 // static fields in this same queued action, right after the dialog closes. A later
                 // dialog could overwrite them.

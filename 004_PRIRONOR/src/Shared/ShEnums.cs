@@ -139,6 +139,11 @@ namespace PRIRONOR.Shared
 
         IsHTB = 1,
         IsHTBAvail = 2,
+        // The names the short-availability filter uses for the codes above.
+        HTB = IsHTB,
+        HTBPlus = IsHTBAvail,
+        DoublePlus = IsHTB | IsHTBAvail,
+        NotShortable = LocateNone,
         HasReserved = 4,
         ImbalanceBuy = 8,
         ImbalanceSell = 16,
@@ -178,6 +183,7 @@ namespace PRIRONOR.Shared
         Edited = 1L,
         UserDefined = 2L,
         Deleted = 4L,
+        IsMinorRevision = 8L,
     }
 
     public enum OptGreekBasisEnum
@@ -419,6 +425,8 @@ namespace PRIRONOR.Shared
         Firehose            =  200,
 
         Scan                =  220,
+
+        CoreDev             =  230,
     }
 
     [Flags]
@@ -458,11 +466,6 @@ namespace PRIRONOR.Shared
         /// </summary>
         Quotes              = L1 | L1NoStore | L2 | FullQuote,
     }
-
-    /// <summary>
-    /// Notification message broadcast for Sub events.
-    /// </summary>
-    public delegate void SubNotifyHandler(String sender, SubNotifyEventArgs args);
 
     [Flags]
     public enum SymbolType
@@ -523,7 +526,22 @@ namespace PRIRONOR.Shared
     {
         Added,
         Removed,
-        Changed
+        Changed,
+        Modified,
+        Updated,
+        Cleared,
+        Reset,
+        Refresh,
+        FullReload,
+        RowInserted,
+        Items,
+        Value,
+        ValueChanged,
+        ChangedVal,
+        Add,
+        Remove,
+        Delete,
+        Deleted,
     }
 
     /// <summary>

@@ -10,7 +10,7 @@ namespace PRIRONOR.Trading
         public MTFakeTradeTransaction Main;
         public double LimitOffsetValue = 0;
         public double StopOffsetValue = 0;
-        public OrderPriceType StopPriceType = OrderPriceType.Price;
+        public OrderPriceType StopPriceType = OrderPriceType.None;
         public bool BeingPlaced = true;
 
         public MTFakeTradeTransaction(MTFakeTradeTransaction _root, double costMult = 0)
@@ -34,7 +34,7 @@ namespace PRIRONOR.Trading
         /// </summary>
         public override double RemainingQTY { get => QTY; set => QTY = value; }
 
-        public OrderPriceType LimitPriceType { get; set; } = OrderPriceType.Price;
+        public OrderPriceType LimitPriceType { get; set; } = OrderPriceType.None;
 
         public double GetLimitPrice(double baseprice, AdjustPriceHadler _adjustPriceFunc)
         {

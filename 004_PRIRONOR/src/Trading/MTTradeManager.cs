@@ -192,26 +192,27 @@ namespace PRIRONOR.Trading
                 bool bDidConnect = false;
                 while (true)
                 {
-                    // Loaded ends the wait but leaves the result at FailedLogin. ConnectFail gives
-                    // FailedConnect. Restart, TradeReady and BuySellReady count as LoggedIn.
+                    // Login_Failed ends the wait but leaves the result at FailedLogin. Faulted_Out
+                    // gives FailedConnect. Just_Logged_In, Connecting and IdleOrStreaming count as
+                    // LoggedIn.
                     switch (tStreamer.State)
                     {
-                        case StreamerStates.Uninit:
-                        case StreamerStates.Connect:
+                        case StreamerStates.Pre_Login:
+                        case StreamerStates.Logging_In:
                             break;
-                        case StreamerStates.Loaded:
+                        case StreamerStates.Login_Failed:
                             bDidConnect = true;
                             break;
-                        case StreamerStates.ConnectFail:
+                        case StreamerStates.Faulted_Out:
                             retValue = StreamerNotify.FailedConnect;
                             bDidConnect = true;
                             break;
-                        case StreamerStates.Restart:
+                        case StreamerStates.Just_Logged_In:
                             retValue = StreamerNotify.LoggedIn;
                             bDidConnect = true;
                             break;
-                        case StreamerStates.TradeReady:
-                        case StreamerStates.BuySellReady:
+                        case StreamerStates.Connecting:
+                        case StreamerStates.IdleOrStreaming:
                             retValue = StreamerNotify.LoggedIn;
                             bDidConnect = true;
                             break;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using PRIRONOR.ExtensionMethods;
 using PRIRONOR.Shared;
 using PRIRONOR.Threaded;
 using PRIRONOR.Util;
@@ -51,16 +50,16 @@ namespace PRIRONOR.Trading
             Symbol = correctLeg.Symbol;
             Action = correctLeg.Action;
             OrderType = correctLeg.OrderType;
-            QTY = correctLeg.Quantity;
-            LimitPrice = correctLeg.LimitPrice;
-            StopPrice = correctLeg.StopPrice;
+            QTY = (double)correctLeg.Quantity;
+            LimitPrice = (double)correctLeg.LimitPrice;
+            StopPrice = (double)correctLeg.StopPrice;
             StopBasis = correctLeg.StopPriceType;
             TIF = correctLeg.TIF;
             StatusID = OrderStatus.None;
             Routing = correctLeg.Routing;
             // A missing display size is stored as 0. GetDescription shows a display size only when
             // it is above 0.
-            DisplaySize = correctLeg.DisplaySize ?? 0;
+            DisplaySize = (double)(correctLeg.DisplaySize ?? 0);
             SpInstructions = correctLeg.SpInstructions;
             OrderDT = MTUtil.UtcNowSynced;
         }
@@ -829,7 +828,7 @@ namespace PRIRONOR.Trading
             if (Fills == null || Fills.Count == 0)
                 return "";
             var each = new StringBuilder();
-            var tc = MTTradeManager.DISPLAY_TIMEZONE_ID.GetTimeConverter();
+            var tc = TimeConverterFactory.GetTimeConverter(MTTradeManager.DISPLAY_TIMEZONE_ID);
             int? offset = null;
             string qtyFormat = null;
             string priceFormat = null;

@@ -166,7 +166,7 @@ namespace PRIRONOR.Trading
           // A conditional order whose link is new or points at another first child is swapped
           // whole rather than merged, so the linked order data is replaced; these swaps send one
           // bulk notice instead of per-item notices.
-          if (rec.ConditionalType != ConditionalTypes.None && (existing.ConditionalType == ConditionalTypes.None || rec.FirstChildTransactionOrderID != existing.FirstChildTransactionOrderID))
+          if (rec.ConditionalType != OrderConditionalType.None && (existing.ConditionalType == OrderConditionalType.None || rec.FirstChildTransactionOrderID != existing.FirstChildTransactionOrderID))
           {// replace conditional linked item to update linked order
             Items.Remove(existing);
             Items.Add(rec);
@@ -405,7 +405,7 @@ namespace PRIRONOR.Trading
                 newItem.ParentOrder = oldItem.ParentOrder;
                 // A conditional type inherited with the parent is kept unless the incoming order
                 // carries its own.
-                if (newItem.ConditionalType == ConditionalTypes.None && newItem.ConditionalType != oldItem.ConditionalType) newItem.ConditionalType = oldItem.ConditionalType;
+                if (newItem.ConditionalType == OrderConditionalType.None && newItem.ConditionalType != oldItem.ConditionalType) newItem.ConditionalType = oldItem.ConditionalType;
               }
               newItem.LastUpdatedTicks = DateTime.UtcNow.Ticks;
               if (string.IsNullOrWhiteSpace(newItem.ClientOrderID)) newItem.ClientOrderID = oldItem.ClientOrderID;
@@ -561,7 +561,7 @@ namespace PRIRONOR.Trading
           }
 
           var psFormat = $"{(newTrans.IsBuy ? "Bought" : "Sold")} {newTrans.Symbol} {adjFill.QTY.ToString(qtyStr, MTTradeManager.CurrentCulture)} @ {adjFill.Price.ToString(priceStr, MTTradeManager.CurrentCulture)} : {newTrans.GetDescription()}";
-          var logRec = new MTTradeLogRec(newTrans.SiteID, newTrans.AccountID) { OrderID = newTrans.OrderID, Action = newTrans.Action, Activity = newTrans.IsPartialFill ? ActivityType.FIll : ActivityType.FIllTotal, Symbol = newTrans.Symbol, Desc = psFormat };
+          var logRec = new MTTradeLogRec(newTrans.SiteID, newTrans.AccountID) { OrderID = newTrans.OrderID, Action = newTrans.Action, Activity = newTrans.IsPartialFill ? ActivityType.OrderPartialFill : ActivityType.OrderFill, Symbol = newTrans.Symbol, Desc = psFormat };
           MTTradeManager.Current.TradeLog.AddItem(logRec);
         }//Notify Log
 

@@ -20,7 +20,7 @@ namespace PRIRONOR.Trading
                 case (OrderType.Limit):
                     ret = "LMT";
                     break;
-                case (OrderType.Stop):
+                case (OrderType.StopMarket):
                     ret = "STP";
                     break;
                 case (OrderType.StopLimit):
@@ -109,7 +109,7 @@ namespace PRIRONOR.Trading
                 case OrderType.TStopDLR:
                 case OrderType.TStopTick:
                 case OrderType.TStopLimit:
-                case OrderType.Stop:
+                case OrderType.StopMarket:
                 case OrderType.StopLimit:
                     // Limit, stop and trailing types keep the caller's set unchanged.
                     break;

@@ -390,7 +390,7 @@ namespace PRIRONOR.Trading
     }
 
     /// <summary>
-    /// Changes this leg in place and returns it. Prices of type Price, BidOffset or OffsetTicks are
+    /// Changes this leg in place and returns it. Prices of type None (a plain price), OffsetPoints or OffsetTicks are
     /// negated, so 1.50 becomes -1.50. Market, trailing-stop and on-open or on-close types keep
     /// their prices.
     /// </summary>
@@ -410,14 +410,14 @@ namespace PRIRONOR.Trading
         default:
           switch (LimitPriceType)
           {
-            case OrderPriceType.Price:
-            case OrderPriceType.BidOffset:
+            case OrderPriceType.None:
+            case OrderPriceType.OffsetPoints:
             case OrderPriceType.OffsetTicks: LimitPrice = -LimitPrice; break;
           }
           switch (StopPriceType)
           {
-            case OrderPriceType.Price:
-            case OrderPriceType.BidOffset:
+            case OrderPriceType.None:
+            case OrderPriceType.OffsetPoints:
             case OrderPriceType.OffsetTicks: StopPrice = -StopPrice; break;
           }
           break;

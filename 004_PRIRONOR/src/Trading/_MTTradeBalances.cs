@@ -389,15 +389,6 @@ namespace PRIRONOR.Trading
         }  
     }
 
-    public enum MTBalancesGroupFlag
-    {
-        None = 0,
-        /// <summary>
-        /// Flags are per key of a group and may be combined.
-        /// </summary>
-        NonZero = 0x01, // Hide if all keys == 0
-        String = 0x02, // OR statement - non zero if one of the items is String
-    }
 
     public class MTBalancesDisplayGroup
     {

@@ -1,0 +1,24 @@
+namespace System.Drawing
+{
+    public static class ColorExtensions
+    {
+        /// <summary>
+        /// Moves a colour toward another: level 0 keeps it, 1 gives the other, 0.5 the middle.
+        /// Alpha is blended too.
+        /// </summary>
+        public static Color Fade(this Color color, Color toward, double level)
+        {
+            level = Math.Max(0, Math.Min(1, level));
+            Func<int, int, int> mix = (a, b) => (int)Math.Round(a + (b - a) * level);
+            return Color.FromArgb(mix(color.A, toward.A), mix(color.R, toward.R), mix(color.G, toward.G), mix(color.B, toward.B));
+        }
+
+        /// <summary>
+        /// The colour seen when overlay is painted over back with the given opacity (0-255).
+        /// </summary>
+        public static Color Overlay(Color back, Color overlay, int alpha)
+        {
+            return Color.FromArgb(back.A, back.Fade(Color.FromArgb(back.A, overlay), alpha / 255d));
+        }
+    }
+}

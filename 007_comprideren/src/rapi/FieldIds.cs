@@ -3,7 +3,7 @@ namespace com.prideren.rapi
     /** 
      * OMnet Field ID definitions class for RApiPlus using OMnet protocol Version 9.4<p> 
      */
-    internal class FieldIds
+    internal partial class FieldIds
     {
         /**
          * \cond HIDDEN_SYMBOLS

@@ -1,5 +1,4 @@
 namespace com.prideren.omne.om {
-	using OMErrors = com.prideren.omne.om.OMErrors;
 
 	/// <summary>
 	/// The one-argument constructor leaves the type at OM_CONNECTION_NO_TYPE, which setType itself

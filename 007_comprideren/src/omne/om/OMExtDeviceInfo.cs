@@ -1,5 +1,4 @@
 using System;
-using OMEvent = com.prideren.omne.omevent.OMEvent;
 
 namespace com.prideren.omne.om
 {	

@@ -1,9 +1,6 @@
 using System;
 using com.prideren.omne;
 using com.prideren.omne.om;
-using com.prideren.omne.ssm;
-using com.prideren.omne.ond;
-using com.prideren.omne.ont;
 
 namespace com.prideren.omne.omnechannel
 {

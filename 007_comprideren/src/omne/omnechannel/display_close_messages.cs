@@ -1,7 +1,6 @@
 using System;
 using com.prideren.omne;
 using com.prideren.omne.om;
-using com.prideren.omne.ssm;
 
 namespace com.prideren.omne.omnechannel
 {

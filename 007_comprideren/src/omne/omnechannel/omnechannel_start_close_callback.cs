@@ -2,9 +2,6 @@ using System;
 using System.Net.Sockets;
 using com.prideren.omne;
 using com.prideren.omne.om;
-using com.prideren.omne.ssm;
-using com.prideren.omne.ont;
-using com.prideren.omne.ons;
 
 namespace com.prideren.omne.omnechannel
 {

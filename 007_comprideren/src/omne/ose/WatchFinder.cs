@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using com.prideren.omne;
 using com.prideren.omne.om;
-using com.prideren.omne.ond;
 
 namespace com.prideren.omne.ose
 {

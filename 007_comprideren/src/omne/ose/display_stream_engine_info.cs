@@ -4,8 +4,6 @@ using com.prideren.omne;
 using com.prideren.omne.omnechannel;
 using com.prideren.omne.ose;
 using com.prideren.omne.om;
-using com.prideren.omne.ons;
-using com.prideren.omne.ssm;
 
 namespace com.prideren.omne.ose
 {

@@ -1,8 +1,6 @@
 using System;
 using com.prideren.omne;
 using com.prideren.omne.om;
-using com.prideren.omne.ssm;
-using com.prideren.omne.ons;
 using com.prideren.omne.callbacks;
 
 namespace com.prideren.omne.ose

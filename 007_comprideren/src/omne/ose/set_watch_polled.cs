@@ -3,7 +3,6 @@ using com.prideren.omne;
 using com.prideren.omne.omnechannel;
 using com.prideren.omne.ose;
 using com.prideren.omne.om;
-using com.prideren.omne.ssm;
 
 namespace com.prideren.omne.ose
 {

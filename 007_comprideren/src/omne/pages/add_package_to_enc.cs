@@ -1,6 +1,5 @@
 using System;
 
-using OMEvent = com.prideren.omne.omevent.OMEvent;
 using OMException = com.prideren.omne.om.OMException;
 using OMMessage = com.prideren.omne.om.OMMessage;
 using OMErrors = com.prideren.omne.om.OMErrors;

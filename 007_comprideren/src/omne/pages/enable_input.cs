@@ -5,7 +5,6 @@ using OMMessage = com.prideren.omne.om.OMMessage;
 using OMErrors = com.prideren.omne.om.OMErrors;
 using OMMisc = com.prideren.omne.om.OMMisc;
 using OMNM = com.prideren.omne.om.OMNM;
-using OMEvent = com.prideren.omne.omevent.OMEvent;
 using OMDeviceInfo = com.prideren.omne.om.OMDeviceInfo;
 
 namespace com.prideren.omne.pages

@@ -1,7 +1,6 @@
 using System;
 using com.prideren.omne.om;
 
-using OMEvent = com.prideren.omne.omevent.OMEvent;
 
 namespace com.prideren.omne.pages
 {	

@@ -6,7 +6,6 @@ using OMErrors = com.prideren.omne.om.OMErrors;
 using OMMisc = com.prideren.omne.om.OMMisc;
 using OMNM = com.prideren.omne.om.OMNM;
 using OMLogger = com.prideren.omne.om.OMLogger;
-using OMEvent = com.prideren.omne.omevent.OMEvent;
 
 namespace com.prideren.omne.pages
 {	

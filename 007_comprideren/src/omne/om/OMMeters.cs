@@ -1,0 +1,43 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Text;
+using System.Threading;
+using com.prideren.omne.om;
+using com.prideren.omne.callbacks;
+using com.prideren.omne.omnechannel;
+using com.prideren.omne.ose;
+using com.prideren.rapi;
+
+namespace com.prideren.omne.om
+{
+    internal class OMDeviceMeters
+    {
+    }
+
+    internal class OMQueueMeters : OMDeviceMeters
+    {
+        public long OMgetBytesConsumed()
+        {
+            return default(long);
+        }
+        public long OMgetBytesQueued()
+        {
+            return default(long);
+        }
+    }
+
+    internal class OMStreamMeters : OMDeviceMeters
+    {
+        public OMAddress OMgetLocalAddress()
+        {
+            return default(OMAddress);
+        }
+        public OMAddress OMgetPeerAddress()
+        {
+            return default(OMAddress);
+        }
+    }
+}

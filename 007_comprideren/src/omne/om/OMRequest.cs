@@ -1,0 +1,46 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Text;
+using System.Threading;
+using com.prideren.omne.om;
+using com.prideren.omne.callbacks;
+using com.prideren.omne.omnechannel;
+using com.prideren.omne.ose;
+using com.prideren.rapi;
+
+namespace com.prideren.omne.om
+{
+    internal class OMRequest : OMPrimal
+    {
+        public string OMgetRequest()
+        {
+            return default(string);
+        }
+        public OMResponse OMgetRp(int p0)
+        {
+            return default(OMResponse);
+        }
+        public OMMessage OMgetRqMsg()
+        {
+            return default(OMMessage);
+        }
+        public OMNM OMgetRqNM()
+        {
+            return default(OMNM);
+        }
+        public void OMreset()
+        {
+        }
+    }
+
+    internal class OMResponse
+    {
+        public IList OMgetRpMsgs()
+        {
+            return default(IList);
+        }
+    }
+}

@@ -1,0 +1,192 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Text;
+using System.Threading;
+using com.prideren.omne.om;
+using com.prideren.omne.callbacks;
+using com.prideren.omne.omnechannel;
+using com.prideren.omne.ose;
+using com.prideren.rapi;
+
+namespace com.prideren.rapi
+{
+    internal class AccountWatchCtx : NewWatchCtx
+    {
+        
+        protected internal bool PRO_bSubscribeBracketInProgress;
+        protected internal bool PRO_bSubscribeOrderInProgress;
+        protected internal bool PRO_bUnsubscribeBracketInProgress;
+        protected internal bool PRO_bUnsubscribeOrderInProgress;
+        protected internal WatchInfo PRO_oLineInfoWatch;
+        protected internal WatchInfo PRO_oOrderReportWatch;
+        protected internal WatchInfo PRO_oQuoteInfoWatch;
+        protected internal WatchInfo PRO_oStopBracketWatch;
+        protected internal WatchInfo PRO_oTargetBracketWatch;
+    }
+
+    internal class AutoLiquidateWatchCb : BaseWatchCb
+    {
+        public AutoLiquidateWatchCb(TsConn p0)
+        {
+        }
+        public AutoLiquidateWatchCb()
+        {
+        }
+    }
+
+    internal class BaseWatchCb
+    {
+        protected internal virtual void protectedNotify(OMNM oNM, int iType, WatchInfo oWatch, object oContext) { }
+        protected internal BaseConn PRO_oConn;
+        protected internal REngine PRO_oEngine;
+        /// <summary>
+        /// Notices reach the connection's engine.
+        /// </summary>
+        public BaseWatchCb(BaseConn oConn)
+        {
+            PRO_oConn = oConn;
+            PRO_oEngine = oConn == null ? null : oConn.Engine;
+        }
+        public BaseWatchCb()
+        {
+        }
+    }
+
+    internal class EasyToBorrowWatchCb : BaseWatchCb
+    {
+        public EasyToBorrowWatchCb(TsConn p0)
+        {
+        }
+        public EasyToBorrowWatchCb()
+        {
+        }
+    }
+
+    internal class LineInfoWatchCb : BaseWatchCb
+    {
+        public LineInfoWatchCb(TsConn p0)
+        {
+        }
+        public LineInfoWatchCb()
+        {
+        }
+    }
+
+    internal class LoginWatchCb : BaseWatchCb
+    {
+        public LoginWatchCb(BaseConn p0)
+        {
+        }
+        public LoginWatchCb()
+        {
+        }
+    }
+
+    internal class LogoutWatchCb : BaseWatchCb
+    {
+        public LogoutWatchCb(BaseConn p0)
+        {
+        }
+        public LogoutWatchCb()
+        {
+        }
+    }
+
+    internal class NewWatchCtx
+    {
+        public virtual int[] KeyFlds { get { return null; } }
+        public virtual SubSymCtx addSymCtx(OMNM oNM) { return null; }
+        protected internal virtual string buildErrorMsg(int iRpCode) { return string.Empty; }
+        public virtual void connBroken() { }
+        public virtual SubSymCtx findSymCtx(OMNM oNM) { return null; }
+        protected internal virtual void undo(REngine oEngine, OMNM oNM, int iType) { }
+        public string[] KeyData { get; set; }
+        public WatchInfo Watch { get; set; }
+        public object Context { get; set; }
+        public SubscriptionFlags Flags { get; set; }
+        public NewWatchCtx(string[] asKeyData, SubscriptionFlags eFlags, object oUserCtx)
+        {
+            KeyData = asKeyData;
+            Flags = eFlags;
+        }
+        public NewWatchCtx()
+        {
+        }
+    }
+
+    internal class PriceRefDataWatchCb : BaseWatchCb
+    {
+        public PriceRefDataWatchCb(BaseConn p0)
+        {
+        }
+        public PriceRefDataWatchCb()
+        {
+        }
+    }
+
+    internal class QuoteInfoWatchCb : BaseWatchCb
+    {
+        public QuoteInfoWatchCb(TsConn p0)
+        {
+        }
+        public QuoteInfoWatchCb()
+        {
+        }
+    }
+
+    internal class SubSymCtx
+    {
+        public PriceRefData Prd { get; set; }
+        public NewWatchCtx GobWatchCtx { get; set; }
+        protected internal bool PRO_bRcvdAuxRefData;
+        protected internal bool PRO_bRcvdBestAsk;
+        protected internal bool PRO_bRcvdBestBid;
+        protected internal bool PRO_bRcvdClose;
+        protected internal bool PRO_bRcvdCloseMidPrice;
+        protected internal bool PRO_bRcvdClosingIndicator;
+        protected internal bool PRO_bRcvdHigh;
+        protected internal bool PRO_bRcvdHighBid;
+        protected internal bool PRO_bRcvdHighPriceLimit;
+        protected internal bool PRO_bRcvdLow;
+        protected internal bool PRO_bRcvdLowAsk;
+        protected internal bool PRO_bRcvdLowPriceLimit;
+        protected internal bool PRO_bRcvdMarketMode;
+        protected internal bool PRO_bRcvdMidPrice;
+        protected internal bool PRO_bRcvdOpen;
+        protected internal bool PRO_bRcvdOpenInterest;
+        protected internal bool PRO_bRcvdOpeningIndicator;
+        protected internal bool PRO_bRcvdPrints;
+        protected internal bool PRO_bRcvdPrintsCond;
+        protected internal bool PRO_bRcvdProjectedSettlement;
+        protected internal bool PRO_bRcvdRefData;
+        protected internal bool PRO_bRcvdSettlement;
+        protected internal bool PRO_bRcvdTradeVolume;
+        public void reset()
+        {
+        }
+    }
+
+    internal class TradeRouteWatchCb : BaseWatchCb
+    {
+        public TradeRouteWatchCb(TsConn p0)
+        {
+        }
+        public TradeRouteWatchCb()
+        {
+        }
+    }
+
+    internal class TradeRouteWatchCtx : NewWatchCtx
+    {
+        
+        public TradeRouteWatchCtx(object oContext)
+        {
+        }
+        public TradeRouteWatchCtx()
+        {
+        }
+    }
+}

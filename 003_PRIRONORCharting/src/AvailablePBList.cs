@@ -14,7 +14,7 @@ namespace PRIRONOR.Charting
     /// </summary>
     public sealed class AvailablePBList : IEnumerable<PaintbarFileHeader>
     {
-        private TList<PaintbarFileHeader> Items = new List<PaintbarFileHeader>();
+        private TList<PaintbarFileHeader> Items = new TList<PaintbarFileHeader>();
 
         public AvailablePBList() { }
 

@@ -9,7 +9,6 @@ namespace PRIRONOR.Charting
     using System.Xml.Serialization;
     using PRIRONOR.Util;
     using PRIRONOR.Shared;
-    using PRIRONOR.Shared.Requests;
     using C1.Win.C1Input;
     using Steema.TeeChart;
     using Steema.TeeChart.Drawing;
@@ -101,6 +100,11 @@ namespace PRIRONOR.Charting
         #endregion members
 
         #region State
+        // a structure of our state (Ichimoku keeps its state in the buffers)
+        struct State
+        {
+        }
+
         // a variable for saving/restoring our state
         private State SavedState;
         // a variable for saving calculated state

@@ -5,13 +5,13 @@ using System.Linq;
 using Steema.TeeChart;
 using System.Diagnostics;
 using Steema.TeeChart.Styles;
+using Steema.TeeChart.Drawing;
 using PRIRONOR.Shared;
 using System.ComponentModel;
 using PRIRONOR.Util;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
 using System.Globalization;
-using Trace = PRIRONOR.Util.Trace;
 using RegWin;
 
 

@@ -11,7 +11,7 @@ namespace PRIRONOR.Charting
   using System.Drawing;
   using System.Drawing.Drawing2D;
   
-  using MT.HelpProvider;
+  using PRIRONOR.HelpProvider;
   using PRIRONOR.RegWin;
   using PRIRONOR.Shared;
   using PRIRONOR.Util;
@@ -849,7 +849,7 @@ namespace PRIRONOR.Charting
   // -------------------------------------------------------------
 
   [Serializable()]
-  public class StateFIFOQueue : PRIRONOR.Util.FIFOQueue
+  public class StateFIFOQueue : FIFOQueue
   {
     public FIFOQueue Saved;
 

@@ -19,6 +19,16 @@ namespace PRIRONOR.Charting
     public class Editor_Paintbar : IndEditor
     {
         private const int ID_ALL_PARAMS = 0;
+        // The Ind_Paintbar parameters this editor shows or hides: the paintbar's name, its
+        // placement and its default shape. Ind_Paintbar has no colour-mode, shape-definition,
+        // shape-list or flip-flop parameter, so those IDs match no control.
+        private const int ID_PB_NAME = Ind_Paintbar.ID_Paintbar;
+        private const int ID_PB_PLACEMENT = Ind_Paintbar.ID_Placement;
+        private const int ID_PB_EXTRADATA = Ind_Paintbar.ID_Shape;
+        private const int ID_PB_COLORS = -1;
+        private const int ID_PB_SHAPEDEF = -1;
+        private const int ID_PB_SHAPES = -1;
+        private const int ID_PB_FLIPFLOP = -1;
         private const int LogLevelIndDetail = 11;
         private const int LogLevelIndDebug = 100;
 
@@ -71,7 +81,7 @@ namespace PRIRONOR.Charting
         {
             // Raised one second later, posted to the UI thread, as if the paint-bar name had
             // changed, so the fields are rebuilt for the current selection.
-            MTDelayedAction.DelayedAction(1000, () => { UIPost((a) => { OnParameterChanged(IndParamDef.ID_PB_NAME); }, null); }, "PaintbarIndicator", default(CancellationToken), false);
+            MTDelayedAction.DelayedAction(1000, () => { UIPost((a) => { OnParameterChanged(ID_PB_NAME); }, null); }, "PaintbarIndicator", default(CancellationToken), false);
         }
 
         /// <summary>
@@ -116,9 +126,9 @@ namespace PRIRONOR.Charting
 
                 try
                 {
-                    if (ParamID == IndParamDef.ID_PB_NAME || createAllFields)
+                    if (ParamID == ID_PB_NAME || createAllFields)
                     {
-                        string pbName = ParamValues[IndParamDef.ID_PB_NAME].StringValue;
+                        string pbName = ParamValues[ID_PB_NAME].StringValue;
                         if (String.IsNullOrEmpty(pbName))
                             return;
 
@@ -161,7 +171,7 @@ namespace PRIRONOR.Charting
                             {
                                 pb = Activator.CreateInstance(pbType) as PaintbarBase;
 
-                                ShowShapeParam = ParamValues[IndParamDef.ID_PB_EXTRADATA].IntValue;
+                                ShowShapeParam = ParamValues[ID_PB_EXTRADATA].IntValue;
 
                                 var host = ParentForm as IndEditorHost;
                                 if (host != null)
@@ -278,7 +288,7 @@ namespace PRIRONOR.Charting
 
                                                 // Numeric parameters take one per row, so the row is
                                                 // the offset from the first numeric ID.
-                                                row = (paramID - IndParamDef.PARAMID_FOR_NUMERIC) / 1; // always 1 pp
+                                                row = (paramID - IndParamDef.ID_PaintbarParameterStartNumeric) / 1; // always 1 pp
                                                 col = 0;
                                                 break;
 
@@ -296,16 +306,16 @@ namespace PRIRONOR.Charting
                                                     ParamValues[paramID].ColorValue = pb.ParamValues[paramID].ColorValue;
                                                 }
 
-                                                row = (paramID - IndParamDef.PARAMID_FOR_PBCOLORS) / numRads;
-                                                col = (paramID - IndParamDef.PARAMID_FOR_PBCOLORS - (row * numRads));
+                                                row = (paramID - IndParamDef.ID_Paintbar_Colors_Start) / numRads;
+                                                col = (paramID - IndParamDef.ID_Paintbar_Colors_Start - (row * numRads));
                                                 break;
 
                                             case 2:
                                                 if (!isAlert)
                                                     continue;
 
-                                                row = (paramID - IndParamDef.PARAMID_FOR_ALERTS) / numAlert;
-                                                col = (paramID - IndParamDef.PARAMID_FOR_ALERTS - (row * numAlert));
+                                                row = (paramID - IndParamDef.ID_Alert_Start) / numAlert;
+                                                col = (paramID - IndParamDef.ID_Alert_Start - (row * numAlert));
                                                 break;
                                         }
 
@@ -429,22 +439,22 @@ namespace PRIRONOR.Charting
                     }
 
                     // Now set visibilities of the appropriate controls
-                    if (ParamID == IndParamDef.ID_PB_NAME || ParamID == IndParamDef.ID_PB_PLACEMENT || createAllFields)
+                    if (ParamID == ID_PB_NAME || ParamID == ID_PB_PLACEMENT || createAllFields)
                     {
                         FieldCreated = false;
 
                         // Colour-related controls show only for the listed placements; any other
                         // placement hides them.
-                        PaintbarBase.PBPlacement placement = (PaintbarBase.PBPlacement)ParamValues[IndParamDef.ID_PB_PLACEMENT].IntValue;
+                        PaintbarBase.PBPlacement placement = (PaintbarBase.PBPlacement)ParamValues[ID_PB_PLACEMENT].IntValue;
                         bool showColors = false;
                         switch (placement)
                         {
-                            case PaintbarBase.PBPlacement.DisabledColors:
-                            case PaintbarBase.PBPlacement.SeparateWindow:
-                            case PaintbarBase.PBPlacement.Top:
-                            case PaintbarBase.PBPlacement.Bottom:
-                            case PaintbarBase.PBPlacement.PriceBars:
-                            case PaintbarBase.PBPlacement.BarColors:
+                            case PaintbarBase.PBPlacement.CandleColor:
+                            case PaintbarBase.PBPlacement.BandTop:
+                            case PaintbarBase.PBPlacement.BandMiddle:
+                            case PaintbarBase.PBPlacement.BandBottom:
+                            case PaintbarBase.PBPlacement.AboveCandle:
+                            case PaintbarBase.PBPlacement.BelowCandle:
                                 showColors = true;
                                 break;
                         }
@@ -462,30 +472,30 @@ namespace PRIRONOR.Charting
                             }
                             else if (editItems[i].Tag is ParVal)
                             {
-                                if ((editItems[i].Tag as ParVal).ID == IndParamDef.ID_PB_COLORS)
+                                if ((editItems[i].Tag as ParVal).ID == ID_PB_COLORS)
                                 {
                                     editItems[i].Visible = showColors && !hasCloud;
                                     editLabels[i].Visible = showColors && !hasCloud;
                                 }
-                                if ((editItems[i].Tag as ParVal).ID == IndParamDef.ID_PB_PLACEMENT)
+                                if ((editItems[i].Tag as ParVal).ID == ID_PB_PLACEMENT)
                                 {
                                     editItems[i].Visible = !hasCloud;
                                     editLabels[i].Visible = !hasCloud;
                                 }
-                                if ((editItems[i].Tag as ParVal).ID == IndParamDef.ID_PB_EXTRADATA)
+                                if ((editItems[i].Tag as ParVal).ID == ID_PB_EXTRADATA)
                                 {
                                     editItems[i].Visible = showColors && ShowShapeParam != 0 && !HideShapeParam && !hasCloud;
                                     editLabels[i].Visible = showColors && ShowShapeParam != 0 && !HideShapeParam && !hasCloud;
                                 }
-                                if ((editItems[i].Tag as ParVal).ID == IndParamDef.ID_PB_SHAPEDEF)
+                                if ((editItems[i].Tag as ParVal).ID == ID_PB_SHAPEDEF)
                                 {
                                     editItems[i].Visible = showColors && ShowShapeParam != 0 && !hasCloud;
                                 }
-                                if ((editItems[i].Tag as ParVal).ID == IndParamDef.ID_PB_SHAPES)
+                                if ((editItems[i].Tag as ParVal).ID == ID_PB_SHAPES)
                                 {
                                     editItems[i].Visible = showColors && !hasCloud;
                                 }
-                                if ((editItems[i].Tag as ParVal).ID == IndParamDef.ID_PB_FLIPFLOP)
+                                if ((editItems[i].Tag as ParVal).ID == ID_PB_FLIPFLOP)
                                 {
                                     editItems[i].Visible = !hasCloud;
                                     editLabels[i].Visible = !hasCloud;
@@ -587,8 +597,8 @@ namespace PRIRONOR.Charting
                     // they match the chart the values belong to.
                     switch (par.AvailableOnChart)
                     {
-                        case IndicatorShowType.Main:
-                        case IndicatorShowType.Subgraph:
+                        case IndicatorShowType.OnlyOnMain:
+                        case IndicatorShowType.OnlyOnSeparate:
                             if (!(ParamValues.OnChart == par.AvailableOnChart))     // see if it's the right chart
                                 continue;
                             break;
@@ -611,7 +621,7 @@ namespace PRIRONOR.Charting
                             }
                             else
                             {
-                                fld = MakeFloatSpinControl(par, pBase);
+                                fld = MakeFloatSpinControl(par, pBase, null);
                                 fld.Size = new System.Drawing.Size(fld.MeasureString(par.MinControlWidth, fld.Width), editControlHeight);
                             }
                             lbl = MakeLabel(par.Label);

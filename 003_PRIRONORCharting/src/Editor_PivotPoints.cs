@@ -5,8 +5,6 @@ namespace PRIRONOR.Charting
     using System;
     using System.Linq;
     using System.Drawing;
-    using Steema.TeeChart.Editors;
-    using Steema.TeeChart.Editors.Chart;
 
     using PRIRONOR.Shared;
     using PRIRONOR.Util;
@@ -117,7 +115,7 @@ namespace PRIRONOR.Charting
                 {
                     switch (param.AvailableOnChart)
                     {
-                        case IndicatorShowType.OnChartOnly:
+                        case IndicatorShowType.OnlyOnMain:
                         case IndicatorShowType.OnMain:
                             if (this.ParamValues.OnChart != param.AvailableOnChart)
                             {

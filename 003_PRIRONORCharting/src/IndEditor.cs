@@ -133,9 +133,9 @@ namespace PRIRONOR.Charting {
             Debug.WriteLine($"IndEditor CreateFields Creating: {l_ip.ID}, {l_ip.ParamType}");
           IndicatorShowType st = l_ip.AvailableOnChart;
           switch (st) {
-            case (IndicatorShowType.PriceOnly):
-            case (IndicatorShowType.SubChartOnly):
-              // PriceOnly and SubChartOnly parameters appear only when the chart type matches.
+            case (IndicatorShowType.OnlyOnMain):
+            case (IndicatorShowType.OnlyOnSeparate):
+              // OnlyOnMain and OnlyOnSeparate parameters appear only when the chart type matches.
               // Other show types always pass.
               if (ParamValues.OnChart != l_ip.AvailableOnChart)
                 continue;

@@ -377,14 +377,14 @@ namespace PRIRONOR.Charting
             if (((int)this.Buttons & (int)DialogButtons.AlertEdit) > 0)
             {
                 C1.Win.C1Input.C1Button btn = CreateSidebarButton(DialogButtons.AlertEdit);
-                System.Drawing.Image alertIcon = System.Drawing.ImageExtensions.CombineWith(MTUtil.GetAlertIndicator(), Properties.Resources.EditSmall);
+                System.Drawing.Image alertIcon = System.Drawing.ImageExtensions.CombineWith(MTUtil.GetAlertIndicator(), Properties.Resources.EditSmall, Color.Transparent);
                 btn.Image = alertIcon;
                 this.c1SuperTooltip1.SetToolTip(btn, "EDIT the Alert");
             }
             if (((int)this.Buttons & (int)DialogButtons.AlertDelete) > 0)
             {
                 C1.Win.C1Input.C1Button btn = CreateSidebarButton(DialogButtons.AlertDelete);
-                System.Drawing.Image alertIcon = System.Drawing.ImageExtensions.CombineWith(MTUtil.GetAlertIndicator(), Properties.Resources.DeleteSmall);
+                System.Drawing.Image alertIcon = System.Drawing.ImageExtensions.CombineWith(MTUtil.GetAlertIndicator(), Properties.Resources.DeleteSmall, Color.Transparent);
                 btn.Image = alertIcon;
                 this.c1SuperTooltip1.SetToolTip(btn, "REMOVE the Alert (leave the line)");
             }

@@ -585,7 +585,7 @@ namespace PRIRONOR.Charting
                 // On the first exception the whole draw is run once more with isRetry set; a
                 // second failure is only logged, and only at Recorder level.
                 if (!isRetry) return _drawCustomAfterSeries(g, series, CRect, align, true);
-                else if (MTLogging.Level(LoggingLevels.Recorder))
+                else if (MTLogging.Level((int)MTErrorObj.Severities.Recorder))
                 {
                     int totcount, midcount;
                     totcount = this.ShowOnlyUnbroken ? TheLines.threelines.Count : TheLines.threelines.Count + TheLines.fourlines.Count;

@@ -1,7 +1,6 @@
 using System;
 using Steema.TeeChart.Styles;
 using System.Collections.Generic;
-using PRIRONOR.Charting.Controls;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Globalization;
@@ -145,8 +144,8 @@ namespace PRIRONOR.Charting
         public override string ParamsString(CultureInfo culture = null)
         {
             return string.Format("{0},{1}",
-                ParamValues[(int)IND.ID_Period].LongValue.ToString(),
-                ParamValues[(int)IND.ID_ADXPeriod].LongValue.ToString()
+                ParamValues[ID_Period].LongValue.ToString(),
+                ParamValues[ID_ADXPeriod].LongValue.ToString()
             );
         }
 
@@ -158,15 +157,15 @@ namespace PRIRONOR.Charting
 
         protected override void SetValues()
         {
-            period = ParamValues[(int)IND.ID_Period].IntValue;
-            ADXperiod = ParamValues[(int)IND.ID_ADXPeriod].IntValue;
+            period = ParamValues[ID_Period].IntValue;
+            ADXperiod = ParamValues[ID_ADXPeriod].IntValue;
             fEMA = 2.0 / (period + 1);
             fEMAADX = 2.0 / (ADXperiod + 1);
-            UseWilder = ParamValues[(int)IND.ID_UseWilder].IntValue != 0;
+            UseWilder = ParamValues[ID_UseWilder].IntValue != 0;
 
-            UpSeries = (FastLine)PassedSeries[(Int32)SI.ID_Main];
-            DownSeries = (FastLine)PassedSeries[(Int32)SI.ID_Signal];
-            ADXSeries = (FastLine)PassedSeries[(Int32)SI.ID_2nd];
+            UpSeries = (FastLine)PassedSeries[0];
+            DownSeries = (FastLine)PassedSeries[1];
+            ADXSeries = (FastLine)PassedSeries[2];
 
             SetColorThicknessStyle(UpSeries, ID_ColorUp, ParamValues.OnChart == IndicatorShowType.OnMain);
             SetColorThicknessStyle(DownSeries, ID_ColorDown, ParamValues.OnChart == IndicatorShowType.OnMain);
@@ -206,7 +205,7 @@ namespace PRIRONOR.Charting
         public override int BarsNeededForAccurateValue()
         {
             // The warm-up covers both smoothing stages in sequence.
-            return AdjustForEMA(ParamValues[(int)IND.ID_Period].IntValue + ParamValues[(int)IND.ID_ADXPeriod].IntValue);
+            return AdjustForEMA(ParamValues[ID_Period].IntValue + ParamValues[ID_ADXPeriod].IntValue);
         }
 
         protected override void DoCalcAndPlaceValue(

@@ -1,7 +1,6 @@
 using System;
 using Steema.TeeChart.Styles;
 using System.Collections.Generic;
-using PRIRONOR.Charting.Controls;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Globalization;
@@ -116,18 +115,18 @@ namespace PRIRONOR.Charting
         public override string ParamsString(CultureInfo culture = null)
         {
             return string.Format("{0},{1},{2}",
-                ParamValues[(int)IND.ID_Period].LongValue.ToString(),
-                ParamValues[(int)IND.ID_ADXPeriod].LongValue.ToString(),
-                ParamValues[(int)IND.ID_TrailPeriod].LongValue.ToString()
+                ParamValues[ID_Period].LongValue.ToString(),
+                ParamValues[ID_ADXPeriod].LongValue.ToString(),
+                ParamValues[ID_TrailPeriod].LongValue.ToString()
             );
         }
 
         public string ColorParamsString(CultureInfo culture = null)
         {
             return string.Format("^1{0},{1},^2{2}",
-                ParamValues[(int)IND.ID_Period].LongValue.ToString(),
-                ParamValues[(int)IND.ID_ADXPeriod].LongValue.ToString(),
-                ParamValues[(int)IND.ID_TrailPeriod].LongValue.ToString()
+                ParamValues[ID_Period].LongValue.ToString(),
+                ParamValues[ID_ADXPeriod].LongValue.ToString(),
+                ParamValues[ID_TrailPeriod].LongValue.ToString()
             );
         }
 
@@ -140,17 +139,17 @@ namespace PRIRONOR.Charting
 
         protected override void SetValues()
         {
-            period = ParamValues[(int)IND.ID_Period].IntValue;
-            ADXRperiod = ParamValues[(int)IND.ID_ADXPeriod].IntValue;
-            trailperiod = ParamValues[(int)IND.ID_TrailPeriod].IntValue;
+            period = ParamValues[ID_Period].IntValue;
+            ADXRperiod = ParamValues[ID_ADXPeriod].IntValue;
+            trailperiod = ParamValues[ID_TrailPeriod].IntValue;
             // A trail period of 0 falls back to the DMI period.
             if (trailperiod == 0) trailperiod = period;
             fEMA = 2.0 / (period + 1);
             fEMAADXR = 2.0 / (ADXRperiod + 1);
-            UseWilder = ParamValues[(int)IND.ID_UseWilder].IntValue != 0;
+            UseWilder = ParamValues[ID_UseWilder].IntValue != 0;
 
-            ADXSeries = (FastLine)PassedSeries[(Int32)SI.ID_Main];
-            TrailSeries = (FastLine)PassedSeries[(Int32)SI.ID_Signal];
+            ADXSeries = (FastLine)PassedSeries[0];
+            TrailSeries = (FastLine)PassedSeries[1];
 
             SetColorThicknessStyle(ADXSeries, ID_ColorADX, ParamValues.OnChart == IndicatorShowType.OnMain);
             SetColorThicknessStyle(TrailSeries, ID_ColorTrail, ParamValues.OnChart == IndicatorShowType.OnMain);
@@ -200,7 +199,7 @@ namespace PRIRONOR.Charting
         {
             // The warm-up is the longer of the trail window and the EMA settling time of the
             // longer period.
-            return Math.Max(ParamValues[(int)IND.ID_TrailPeriod].IntValue, AdjustForEMA(Math.Max(ParamValues[(int)IND.ID_Period].IntValue, ParamValues[(int)IND.ID_ADXPeriod].IntValue)));
+            return Math.Max(ParamValues[ID_TrailPeriod].IntValue, AdjustForEMA(Math.Max(ParamValues[ID_Period].IntValue, ParamValues[ID_ADXPeriod].IntValue)));
         }
 
         protected override void DoCalcAndPlaceValue(

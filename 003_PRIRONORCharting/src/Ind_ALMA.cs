@@ -1,5 +1,4 @@
 using PRIRONOR.Shared;
-using MTUtil;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Styles;
 using System;
@@ -52,9 +51,9 @@ namespace PRIRONOR.Charting
 		public Ind_ALMA()
 		{
 			IndParamCollection pc = new IndParamCollection();
-			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_ALMA.ID_Period, "Period", 1, 20000, 20, 1, HotkeysString));
-			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_ALMA.ID_Sigma, "Sigma", 1, 20, 6, 1, HotkeysString));
-			pc.Add(IndParamDef.NewFloatSpinParam(Ind_ALMA.ID_Sample, "Sample", 0.05, 1, 0.5, 0.05, HotkeysString));
+			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_ALMA.ID_Period, "Period", 1, 20000, 20, 1));
+			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_ALMA.ID_Sigma, "Sigma", 1, 20, 6, 1));
+			pc.Add(IndParamDef.NewFloatSpinParam(Ind_ALMA.ID_Sample, "Sample", 0.05, 1, 0.5, 0.05));
 			pc.Add(IndParamDef.NewComboBoxParam(Ind_ALMA.ID_BasedOn, "Based On", 0, StandardBasedOnItems));
 			pc.Add(IndParamDef.NewColorStyleThicknessParam(Ind_ALMA.ID_ColorThick, "Line", Color.Empty));
 			this.ParamDefinitions = pc;

@@ -46,15 +46,15 @@ namespace PRIRONOR.Charting
         {
             IndParamCollection indParamDefinitions = new IndParamCollection();
 
-            indParamDefinitions.Add(IndParamDef.NewIntegerSpinParam(ID: ID_Period, Label: "Period", min: 1, max: 20000, _default: 20, increment: 1, formatString: "12345678"));
+            indParamDefinitions.Add(IndParamDef.NewIntegerSpinParam(ID_Period, "Period", 1, 20000, 20, 1, "12345678"));
 
-            indParamDefinitions.Add(IndParamDef.NewComboBoxParam(ID: ID_BasedOn, Label: "Based On", defaultItemIndex: 0, itemChoices: StandardBasedOnItems));
+            indParamDefinitions.Add(IndParamDef.NewComboBoxParam(ID_BasedOn, "Based On", 0, StandardBasedOnItems));
 
-            indParamDefinitions.Add(IndParamDef.NewIntegerSpinParam(ID: ID_Fast, Label: "Fast", min: 1, max: 5000, _default: 2, increment: 1, formatString: "12345678"));
+            indParamDefinitions.Add(IndParamDef.NewIntegerSpinParam(ID_Fast, "Fast", 1, 5000, 2, 1, "12345678"));
 
-            indParamDefinitions.Add(IndParamDef.NewIntegerSpinParam(ID: ID_Slow, Label: "Slow", min: 1, max: 5000, _default: 30, increment: 1, formatString: "12345678"));
+            indParamDefinitions.Add(IndParamDef.NewIntegerSpinParam(ID_Slow, "Slow", 1, 5000, 30, 1, "12345678"));
 
-            indParamDefinitions.Add(IndParamDef.NewColorStyleThicknessParam(ID: ID_ColorThick, Label: "Line", @default: System.Drawing.Color.Empty, thickness: 0));
+            indParamDefinitions.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThick, "Line", System.Drawing.Color.Empty, 0));
 
 
             ParamDefinitions = indParamDefinitions;

@@ -1,5 +1,4 @@
 using PRIRONOR.Shared;
-using MTUtil;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Styles;
 using System;
@@ -54,11 +53,11 @@ namespace PRIRONOR.Charting
 		public Ind_AMABinaryWave()
 		{
 			IndParamCollection pc = new IndParamCollection();
-			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_AMABinaryWave.ID_Period, "Period", 1, 20000, 20, 1, HotkeysString));
+			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_AMABinaryWave.ID_Period, "Period", 1, 20000, 20, 1));
 			pc.Add(IndParamDef.NewComboBoxParam(Ind_AMABinaryWave.ID_BasedOn, "Based On", 0, StandardBasedOnItems));
-			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_AMABinaryWave.ID_Fast, "Fast", 1, 5000, 2, 1, HotkeysString));
-			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_AMABinaryWave.ID_Slow, "Slow", 1, 5000, 30, 1, HotkeysString));
-			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_AMABinaryWave.ID_Percent, "Filter %", 1, 100, 15, 1, HotkeysString));
+			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_AMABinaryWave.ID_Fast, "Fast", 1, 5000, 2, 1));
+			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_AMABinaryWave.ID_Slow, "Slow", 1, 5000, 30, 1));
+			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_AMABinaryWave.ID_Percent, "Filter %", 1, 100, 15, 1));
 			pc.Add(IndParamDef.NewColorParam(Ind_AMABinaryWave.ID_ColorUp, "Positive", new MTColor(3)));
 			pc.Add(IndParamDef.NewColorParam(Ind_AMABinaryWave.ID_ColorDown, "Negative", new MTColor(4)));
 			this.ParamDefinitions = pc;

@@ -45,19 +45,19 @@ namespace PRIRONOR.Charting
         {
             IndParamCollection indParamDefinitions = new IndParamCollection();
 
-            indParamDefinitions.Add(IndParamDef.NewIntegerSpinParam(ID: ID_Period, Label: "Period", min: 1, max: 20000, _default: 20, increment: 1, formatString: "12345678"));
+            indParamDefinitions.Add(IndParamDef.NewIntegerSpinParam(ID_Period, "Period", 1, 20000, 20, 1, "12345678"));
 
-            indParamDefinitions.Add(IndParamDef.NewCheckBoxParam(ID: ID_ShowCenterLine, Label: "Show Center Line", defaultValue: 0));
+            indParamDefinitions.Add(IndParamDef.NewCheckBoxParam(ID_ShowCenterLine, "Show Center Line", 0));
 
             // Value slot 0 holds the colour, slot 1 the fill percentage and slot 2 the "show as
             // band" flag, as read in SetValues and DrawLegendLines.
-            indParamDefinitions.Add(IndParamDef.NewColorShadingParam(ID: ID_ShadeBand, Label: "Fill Band", @default: System.Drawing.Color.Empty, transparencyPerct: 30, doTransparency: true));
+            indParamDefinitions.Add(IndParamDef.NewColorShadingParam(ID_ShadeBand, "Fill Band", System.Drawing.Color.Empty, 30, true));
 
-            indParamDefinitions.Add(IndParamDef.NewColorStyleThicknessParam(ID: ID_ColorThickTop, Label: "Top Line", @default: System.Drawing.Color.Empty, thickness: 0));
+            indParamDefinitions.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickTop, "Top Line", System.Drawing.Color.Empty, 0));
 
-            indParamDefinitions.Add(IndParamDef.NewColorStyleThicknessParam(ID: ID_ColorThickBot, Label: "Btm Line", @default: System.Drawing.Color.Empty, thickness: 0));
+            indParamDefinitions.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickBot, "Btm Line", System.Drawing.Color.Empty, 0));
 
-            indParamDefinitions.Add(IndParamDef.NewColorStyleThicknessParam(ID: ID_ColorThickCent, Label: "Center", @default: System.Drawing.Color.Empty, thickness: 0));
+            indParamDefinitions.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickCent, "Center", System.Drawing.Color.Empty, 0));
 
             ParamDefinitions = indParamDefinitions;
 

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using Steema.TeeChart.Styles;
 using System.Collections.Generic;
-using PRIRONOR.Charting.Controls;
 using System.Drawing.Drawing2D;
 using System.Globalization;
 
@@ -69,7 +68,7 @@ namespace PRIRONOR.Charting
             ColorForValueToShow = null;
 
             // Both lines are excluded from tracing.
-            SeriesNotToTrace = new List<Int32> { (Int32)SI.ID_Main, (Int32)SI.ID_Signal };
+            SeriesNotToTrace = new List<Int32> { 0, 1 };
         }
 
         public override string LongNameWithParams
@@ -90,21 +89,21 @@ namespace PRIRONOR.Charting
 
         public override string ParamsString(CultureInfo culture = null)
         {
-            return string.Format("{0}", ParamValues[(int)IND.ID_EMA].LongValue.ToString());
+            return string.Format("{0}", ParamValues[ID_EMA].LongValue.ToString());
         }
 
         private double fEMA = 0;
 
         protected override void SetValues()
         {
-            int iEMA = ParamValues[(int)IND.ID_EMA].IntValue;
+            int iEMA = ParamValues[ID_EMA].IntValue;
 
             // Standard EMA weight; a signal period of 3 gives 2 / 4 = 0.5, and a period of 1 gives
             // 1, so the signal then equals the main line.
             fEMA = 2.0 / (iEMA + 1);
             
-            theSeries = (FastLine)PassedSeries[(Int32)SI.ID_Main];
-            sigSeries = (FastLine)PassedSeries[(Int32)SI.ID_Signal];
+            theSeries = (FastLine)PassedSeries[0];
+            sigSeries = (FastLine)PassedSeries[1];
 
             SetColorThicknessStyle(theSeries, ID_ColorThick, false);
             SetColorThicknessStyle(sigSeries, ID_ColorThickSignal, false);

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Xml.Serialization;
 using Steema.TeeChart.Styles;
 using System.Collections.Generic;
-using PRIRONOR.Charting.Controls;
 using System.Drawing.Drawing2D;
 using System.Globalization;
 
@@ -82,13 +81,13 @@ namespace PRIRONOR.Charting
         {
             get
             {
-                return string.Format("^1ARSI({0})", ParamValues[(int)IND.ID_Period].IntValue.ToString());
+                return string.Format("^1ARSI({0})", ParamValues[ID_Period].IntValue.ToString());
             }
         }
 
         public override string ParamsString(CultureInfo culture = null)
         {
-            return string.Format("{0}", ParamValues[(int)IND.ID_Period].IntValue.ToString());
+            return string.Format("{0}", ParamValues[ID_Period].IntValue.ToString());
         }
 
         private double EmaMultMain = 0;
@@ -99,12 +98,12 @@ namespace PRIRONOR.Charting
         private bool wilders;
         protected override void SetValues()
         {
-            period = ParamValues[(int)IND.ID_Period].IntValue;
-            wilders = ParamValues[(int)IND.ID_WildersEMA].IntValue != 0;
+            period = ParamValues[ID_Period].IntValue;
+            wilders = ParamValues[ID_WildersEMA].IntValue != 0;
             // Used only when Wilder smoothing is off.
             EmaMultMain = 2.0 / (period + 1.0);
             
-            SigSeries = (FastLine)PassedSeries[(Int32)SI.ID_Main];
+            SigSeries = (FastLine)PassedSeries[0];
 
             SetColorThicknessStyle(SigSeries, ID_ColorThickMain, false);
         }
@@ -137,7 +136,7 @@ namespace PRIRONOR.Charting
 
         public override int BarsNeededForAccurateValue()
         {
-            return AdjustForEMA(ParamValues[(int)IND.ID_Period].IntValue);
+            return AdjustForEMA(ParamValues[ID_Period].IntValue);
         }
 
         protected override void DoCalcAndPlaceValue(

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using PRIRONOR.Shared;
 using PRIRONOR.RegWin;
-using StoredData;
+using PRIRONOR.StoredData;
 using System.Globalization;
 using Steema.TeeChart.Styles;
 using Steema.TeeChart.Drawing;
@@ -134,8 +134,8 @@ namespace PRIRONOR.Charting
 
             // This indicator is only drawn on the main chart, so the sub-window and chart-type
             // choices are hidden.
-            pars[IndParamDef.ID_SHOWINSUBWINDOW].HideParam = true;
-            pars[IndParamDef.ID_TYPEOFCHART].HideParam = true;
+            pars[IndParamDef.ID_AdjustScale].HideParam = true;
+            pars[IndParamDef.ID_ShowCurrentValue].HideParam = true;
 
     		this.ParamDefinitions = pars;
 

@@ -110,7 +110,7 @@ namespace PRIRONOR.Charting
             Params1.Add(IndParamDef.NewFloatSpinParam(ID_TeethShift, "Teeth Shift", -100, 100, 5, 1, "12345678"));
             Params1.Add(IndParamDef.NewIntegerSpinParam(ID_Lips, "Lips", 1, 5000, 5, 1, "12345678"));
             Params1.Add(IndParamDef.NewFloatSpinParam(ID_LipsShift, "Lips Shift", -100, 100, 3, 1, "12345678"));
-            Params1.Add(IndParamDef.NewComboBoxParam(ID_BasedOn, "Based On", 4, Indicator.StandardBasedOnItems));
+            Params1.Add(IndParamDef.NewComboBoxParam(ID_BasedOn, "Based On", 4, StandardBasedOnItems));
             IndComboItem[] cbMAType = new IndComboItem[]
             {
                 new IndComboItem(0, "SMA"),

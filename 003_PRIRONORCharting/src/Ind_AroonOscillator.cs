@@ -1,5 +1,4 @@
 using PRIRONOR.Shared;
-using MTUtil;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Styles;
 using System;
@@ -56,7 +55,7 @@ namespace PRIRONOR.Charting
 		public Ind_AroonOscillator()
 		{
 			IndParamCollection pc = new IndParamCollection();
-			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_AroonOscillator.ID_Period, "Period", 1, 20000, 20, 1, HotkeysString));
+			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_AroonOscillator.ID_Period, "Period", 1, 20000, 20, 1));
 			IndComboItem[] items = new IndComboItem[] { new IndComboItem(Ind_AroonOscillator.Use_Close, "Close"), new IndComboItem(Ind_AroonOscillator.Use_HighLow, "High/Low") };
 			pc.Add(IndParamDef.NewComboBoxParam(ID_UseValue, "Based On", 1, items));
 			IndComboItem[] showitems = new IndComboItem[] { new IndComboItem(0, "Line"), new IndComboItem(1, "Area"), new IndComboItem(2, "Histogram") };

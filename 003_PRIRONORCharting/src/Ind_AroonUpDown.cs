@@ -1,5 +1,4 @@
 using PRIRONOR.Shared;
-using MTUtil;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Styles;
 using System;
@@ -53,7 +52,7 @@ namespace PRIRONOR.Charting
 		public Ind_AroonUpDown()
 		{
 			IndParamCollection pc = new IndParamCollection();
-			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_AroonUpDown.ID_Period, "Period", 1, 20000, 20, 1, HotkeysString));
+			pc.Add(IndParamDef.NewIntegerSpinParam(Ind_AroonUpDown.ID_Period, "Period", 1, 20000, 20, 1));
 			IndComboItem[] items = new IndComboItem[] { new IndComboItem(Ind_AroonUpDown.Use_Close, "Close"), new IndComboItem(Ind_AroonUpDown.Use_HighLow, "High/Low") };
 			pc.Add(IndParamDef.NewComboBoxParam(ID_UseValue, "Based On", 1, items));
 			pc.Add(IndParamDef.NewColorStyleThicknessParam(Ind_AroonUpDown.ID_ColorUp, "Up", new MTColor(1)));

@@ -154,7 +154,7 @@ namespace PRIRONOR.Charting
             iPar.Add(IndParamDef.NewMiscParam(ID_ColorEMA + 1, 0));
             iPar.Add(IndParamDef.NewColorParam(ID_ColorLowVol, "Low Volume", Color.White, false));
             iPar.Add(IndParamDef.NewColorParam(ID_ColorRegular, "Regular", Color.Silver, false));
-            iPar.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorEMA, "MA", new MTColor(Color.Empty), IndThicknessType.SolidOnly, DashStyle.Solid, false));
+            iPar.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorEMA, "MA", new MTColor(Color.Empty), 0, DashStyle.Solid, false));
 
             ParamDefinitions = iPar;
 
@@ -198,11 +198,9 @@ namespace PRIRONOR.Charting
             
             int y_pos = orig_y_pos;
 
-            if (ChartType == MTChartType.Candle 
-                || ChartType == MTChartType.HeikenAshi 
+            if (ChartType == MTChartType.Candlestick 
                 || ChartType == MTChartType.Line 
-                || ChartType == MTChartType.OHLC
-                || ChartType == MTChartType.Step)
+                || ChartType == MTChartType.OHLC)
             {
                 double offset = 0;
                 if (PassedOffsets != null && PassedOffsets.Length != 0)
@@ -225,7 +223,7 @@ namespace PRIRONOR.Charting
                     y_pos = YAxis.CalcYPosValue((s.YValues[pos] * CandleSize / TimeSpan.TicksPerMillisecond) / (now - (LastCandle.Timestamp - offset)));
             } 
 
-            else if (ChartType == MTChartType.Renko || ChartType == MTChartType.Kagi)
+            else if (ChartType == MTChartType.Renko || ChartType == MTChartType.PandF)
             {
                 // Renko and Kagi bars end on tick count, not time, so volume is scaled by the
                 // ticks still missing. For example, 300 volume over 30 of 100 ticks draws as 1000.

@@ -98,10 +98,10 @@ namespace PRIRONOR.Charting
             iPar.Add(IndParamDef.NewIntegerSpinParam(ID_IgnoreSeconds, "Ignore at start of period (sec)", 0, 5000, 0, 5, "0000000"));
             iPar.Add(IndParamDef.NewCheckBoxParam(ID_OnlyLast, "Use only last tick's spread on new candles"));  
 
-            iPar.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickMain, "Line", new MTColor(Color.Empty), IndThicknessType.SolidOnly, DashStyle.Solid));
-            iPar.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickSignal, "Signal", new MTColor(Color.Empty), IndThicknessType.SolidOnly, DashStyle.Solid));
-            iPar.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickMin, "Min", new MTColor(2), IndThicknessType.SolidOnly, DashStyle.Solid));
-            iPar.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickMax, "Max", new MTColor(1), IndThicknessType.SolidOnly, DashStyle.Solid));
+            iPar.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickMain, "Line", new MTColor(Color.Empty), 0, DashStyle.Solid));
+            iPar.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickSignal, "Signal", new MTColor(Color.Empty), 0, DashStyle.Solid));
+            iPar.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickMin, "Min", new MTColor(2), 0, DashStyle.Solid));
+            iPar.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickMax, "Max", new MTColor(1), 0, DashStyle.Solid));
 
             ParamDefinitions = iPar;
             

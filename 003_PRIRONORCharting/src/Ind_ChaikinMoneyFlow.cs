@@ -37,8 +37,8 @@ public class Ind_ChaikinMoneyFlow : Indicator
 	{
 	    IndParamCollection theParams = new IndParamCollection();
     	theParams.Add(IndParamDef.NewIntegerSpinParam(ID_Period, "Period", 1, 20000, 20, 1));
-    	theParams.Add(IndParamDef.NewColorParam(ID_ColorPositive, "Positive", new MTColor(MTColorSet.Status.Self), false));
-    	theParams.Add(IndParamDef.NewColorParam(ID_ColorNegative, "Negative", new MTColor(MTColorSet.Status.Others), false));
+    	theParams.Add(IndParamDef.NewColorParam(ID_ColorPositive, "Positive", new MTColor(MTColor.ID_Positive), false));
+    	theParams.Add(IndParamDef.NewColorParam(ID_ColorNegative, "Negative", new MTColor(MTColor.ID_Negative), false));
     	ParamDefinitions = theParams;
 
 		SeriesTypeList.Add(IndSeriesTypes.Area);

@@ -7,11 +7,9 @@ using System.Windows.Forms;
 
 using PRIRONOR.Shared;
 
-using TCharting;
 using TChLineStyleSeries = Steema.TeeChart.Styles.FastLine;
 using TChArea = Steema.TeeChart.Styles.Area;
 using TChBar = Steema.TeeChart.Styles.Bar;
-using TChBand = Steema.TeeChart.Styles.Band;
 using TChBandLine = Steema.TeeChart.Styles.BaseLine;
 
 

@@ -111,10 +111,10 @@ namespace PRIRONOR.Charting
 			IndParamCollection pc = new IndParamCollection();
 
 			pc.Add(IndParamDef.NewCheckBoxParam(ID_ShowArrows, "Show Arrows", 1, false));
-			pc.Add(IndParamDef.NewColorThicknessParam(ID_ColorRedLine, "Red Line", new MTColor(MTColor.ColorName.Red), 3));
-			pc.Add(IndParamDef.NewColorThicknessParam(ID_ColorGreenLine, "Green Line", new MTColor(MTColor.ColorName.Green), 3));
-			pc.Add(IndParamDef.NewColorParam(ID_ColorUp, "Cross Up", new MTColor(MTColor.ColorName.Green)));
-			pc.Add(IndParamDef.NewColorParam(ID_ColorDown, "Cross Down", new MTColor(MTColor.ColorName.Red)));
+			pc.Add(IndParamDef.NewColorThicknessParam(ID_ColorRedLine, "Red Line", new MTColor(Color.Red), 3));
+			pc.Add(IndParamDef.NewColorThicknessParam(ID_ColorGreenLine, "Green Line", new MTColor(Color.Green), 3));
+			pc.Add(IndParamDef.NewColorParam(ID_ColorUp, "Cross Up", new MTColor(Color.Green)));
+			pc.Add(IndParamDef.NewColorParam(ID_ColorDown, "Cross Down", new MTColor(Color.Red)));
 
 			ParamDefinitions = pc;
 
@@ -310,8 +310,8 @@ namespace PRIRONOR.Charting
 			try
 			{
 				// do not draw in these two cases
-				if (ParamValues[(int)IndParamID.ParamID_CandlesForeground].BooleanValue ||
-					ParamValues[(int)IndParamID.ParamID_CandlesCustomColor].BooleanValue)
+				if (ParamValues[IndParamDef.ID_HideOnChart].BooleanValue ||
+					ParamValues[IndParamDef.ID_HideAll].BooleanValue)
 				{
 					return false;
 				}

@@ -11,16 +11,11 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using Steema.TeeChart;
 using Steema.TeeChart.Tools;
-using Steema.TeeChart.ConicEdit;
-using Steema.TeeChart.ColSel;
 
-using DevComponents.DotNetBar;
 
 using PRIRONOR;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
-using PRIRONOR.UI;
-using PRIRONOR.UI.Controls;
 
 
 

@@ -75,7 +75,7 @@ namespace PRIRONOR.Charting
 			pc.Add(IndParamDef.NewIntegerSpinParam(ID_ROC2, "ROC Period 2", 1, 20000, 11, 1, "12345678"));
 			pc.Add(IndParamDef.NewIntegerSpinParam(ID_WMA, "WMA", 1, 20000, 10, 1, "12345678"));
 			pc.Add(IndParamDef.NewIntegerSpinParam(ID_Signal, "Signal", 1, 20000, 1, 1, "12345678"));
-			pc.Add(IndParamDef.NewComboBoxParam(ID_BasedOn, "Based On", (int)IndCandlePart.Close, Indicator.StandardBasedOnItems));
+			pc.Add(IndParamDef.NewComboBoxParam(ID_BasedOn, "Based On", 0, StandardBasedOnItems));
 			pc.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorMain, "Line", Color.Empty, 0, System.Drawing.Drawing2D.DashStyle.Solid));
 			pc.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorSig, "Signal", Color.Empty, 0, System.Drawing.Drawing2D.DashStyle.Solid));
 

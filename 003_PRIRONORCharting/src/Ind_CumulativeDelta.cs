@@ -9,8 +9,6 @@ using System.Windows.Forms;
 using Steema.TeeChart.Styles;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Tools;
-using Extensions;
-using Drawing;
 
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
@@ -135,8 +133,8 @@ namespace PRIRONOR.Charting
         {
             IndComboItem[] LineStyles = new IndComboItem[2]
             {
-                new IndComboItem((int)LineStyle.Points,"Percent"),
-                new IndComboItem((int)LineStyle.Line,"Absolute")
+                new IndComboItem(0,"Percent"),
+                new IndComboItem(1,"Absolute")
             };
 
             IndParamCollection Pars = new IndParamCollection();
@@ -148,8 +146,8 @@ namespace PRIRONOR.Charting
             Pars.Add(IndParamDef.NewIntegerSpinParam(ID_MaxTrade, "Max. Trade Size", 0.0, 100000000.0, 0.0, 100.0, "12345678"));
             Pars.Add(IndParamDef.NewCheckBoxParam(ID_AtBidAsk, "Only exactly at Bid or Ask", 0));
 
-            Pars.Add(IndParamDef.NewColorParam(ID_ColorUp, "Positive", new MTColor(ColorType_PInd.OverBought), false));
-            Pars.Add(IndParamDef.NewColorParam(ID_ColorDown, "Negative", new MTColor(ColorType_PInd.OverSold), false));
+            Pars.Add(IndParamDef.NewColorParam(ID_ColorUp, "Positive", new MTColor(MTColor.ID_Positive), false));
+            Pars.Add(IndParamDef.NewColorParam(ID_ColorDown, "Negative", new MTColor(MTColor.ID_Negative), false));
             Pars.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorEMA, "EMA", (MTColor)Color.Empty, 0, DashStyle.Solid, false));
 
             ParamDefinitions = Pars;

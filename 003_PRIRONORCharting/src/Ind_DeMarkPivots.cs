@@ -50,7 +50,7 @@ namespace PRIRONOR.Charting
 				new IndComboItem((int)PivotPeriodType.Daily, EnumUtil.GetEnumString(PivotPeriodType.Daily)),
 				new IndComboItem((int)PivotPeriodType.Weekly, EnumUtil.GetEnumString(PivotPeriodType.Weekly)),
 				new IndComboItem((int)PivotPeriodType.Monthly, EnumUtil.GetEnumString(PivotPeriodType.Monthly)),
-				new IndComboItem((int)PivotPeriodType.OptEx, "Opt. Expiration"),
+				new IndComboItem((int)PivotPeriodType.Expiration, "Opt. Expiration"),
 
 			};
 			pars.Add(IndParamDef.NewComboBoxParam(100010, "Period", 0, pers, true));

@@ -9,18 +9,13 @@ using System.Drawing.Printing;
 using System.Drawing.Imaging;
 using Steema.TeeChart;
 using Steema.TeeChart.Tools;
-using Steema.TeeChart.ConicEdit;
-using Steema.TeeChart.ColSel;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 
-using DevComponents.DotNetBar;
 
 using PRIRONOR;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
-using PRIRONOR.UI;
-using PRIRONOR.UI.Controls;
 
 namespace PRIRONOR.Charting
 {

@@ -8,8 +8,6 @@ using System.Windows.Forms;
 using Steema.TeeChart.Styles;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Tools;
-using Extensions;
-using Drawing;
 
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
@@ -99,8 +97,8 @@ namespace PRIRONOR.Charting
             Pars.Add(IndParamDef.NewIntegerSpinParam(ID_MaxTrade, "Max. Trade Size", 0.0, 100000000.0, 0.0, 100.0, "12345678"));
             Pars.Add(IndParamDef.NewCheckBoxParam(ID_AtBidAsk, "Only exactly at Bid or Ask", 0));
 
-            Pars.Add(IndParamDef.NewColorParam(ID_ColorUp, "Positive", new MTColor(ColorType_PInd.OverBought), false));
-            Pars.Add(IndParamDef.NewColorParam(ID_ColorDown, "Negative", new MTColor(ColorType_PInd.OverSold), false));
+            Pars.Add(IndParamDef.NewColorParam(ID_ColorUp, "Positive", new MTColor(MTColor.ID_Positive), false));
+            Pars.Add(IndParamDef.NewColorParam(ID_ColorDown, "Negative", new MTColor(MTColor.ID_Negative), false));
             Pars.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorEMA, "EMA", (MTColor)Color.Empty, 0, DashStyle.Solid, false));
 
             ParamDefinitions = Pars;

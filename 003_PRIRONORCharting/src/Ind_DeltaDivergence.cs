@@ -14,17 +14,14 @@ using PRIRONOR.Util;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Charting;
-using PRIRONOR.SSC;
 
 using C1.Win.C1InputPanel;
-using DevComponents.DotNetBar;
 using Steema.TeeChart;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Functions;
 using Steema.TeeChart.Styles;
 using Steema.TeeChart.Tools;
 
-using static PRIRONOR.Charting.BaseChartData;
 
 #endregion
 

@@ -68,8 +68,8 @@ namespace PRIRONOR.Charting
 
             p1.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickMain, "Line", Color.Empty));
 
-            p1.Add(IndParamDef.NewColorShadingParam(ID_ColorPositive, "Positive", new MTColor(IndClrSets.LightGreen), 100));
-            p1.Add(IndParamDef.NewColorShadingParam(ID_ColorNegative, "Negative", new MTColor(IndClrSets.Salmon), 100));
+            p1.Add(IndParamDef.NewColorShadingParam(ID_ColorPositive, "Positive", new MTColor(Color.LightGreen), 100));
+            p1.Add(IndParamDef.NewColorShadingParam(ID_ColorNegative, "Negative", new MTColor(Color.Salmon), 100));
 
             this.ParamDefinitions = p1;
 

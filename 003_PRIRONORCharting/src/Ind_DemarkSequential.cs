@@ -1,5 +1,4 @@
 using PRIRONOR.Shared;
-using PRIRONOR.Shared.Models;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -7,7 +6,7 @@ using System.Xml.Serialization;
 using Steema.TeeChart.Styles;
 using Steema.TeeChart.Drawing;
 using System.Drawing;
-using StoredData;
+using PRIRONOR.StoredData;
 using PRIRONOR.Util;
 
 namespace PRIRONOR.Charting

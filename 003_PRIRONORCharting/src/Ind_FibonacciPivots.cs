@@ -51,10 +51,10 @@ namespace PRIRONOR.Charting
             pc.Add(IndParamDef.NewCheckBoxParam(ID_ShowLineLabels, "Show Line Labels", 1, false));
             pc.Add(IndParamDef.NewCheckBoxParam(ID_ShowLinePrices, "Show Line Prices", 0, false));
 
-            PRIRONOR.Shared.IndComboItem[] bsItems = new PRIRONOR.Shared.IndComboItem[]{new IndComboItem((int)PivotPeriodType.Daily, PRIRONOR.Util.EnumUtil.GetEnumString(PivotPeriodType.Daily)),
+            IndComboItem[] bsItems = new IndComboItem[]{new IndComboItem((int)PivotPeriodType.Daily, PRIRONOR.Util.EnumUtil.GetEnumString(PivotPeriodType.Daily)),
                             new IndComboItem((int)PivotPeriodType.Weekly, PRIRONOR.Util.EnumUtil.GetEnumString(PivotPeriodType.Weekly)),
                             new IndComboItem((int)PivotPeriodType.Monthly, PRIRONOR.Util.EnumUtil.GetEnumString(PivotPeriodType.Monthly)),
-                            new IndComboItem((int)PivotPeriodType.OptExp, "Opt. Expiration")
+                            new IndComboItem((int)PivotPeriodType.Expiration, "Opt. Expiration")
                             };
             pc.Add(IndParamDef.NewComboBoxParam(100010, "Period", 0, bsItems, true));
             pc.Add(IndParamDef.NewCheckBoxParam(100011, "Show Period on Labels", 0, false));

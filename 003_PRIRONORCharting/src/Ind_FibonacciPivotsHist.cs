@@ -51,10 +51,10 @@ namespace PRIRONOR.Charting
 
             // Default comes first so the shared historical pivot base class treats it as the
             // standard period.
-            PRIRONOR.Shared.IndComboItem[] bsItems = new PRIRONOR.Shared.IndComboItem[]{new IndComboItem((int)PivotPeriodType.Default, PRIRONOR.Util.EnumUtil.GetEnumString(PivotPeriodType.Default)),    // To work with PivotPointsHist 
+            IndComboItem[] bsItems = new IndComboItem[]{new IndComboItem((int)PivotPeriodType.Default, PRIRONOR.Util.EnumUtil.GetEnumString(PivotPeriodType.Default)),    // To work with PivotPointsHist 
                             new IndComboItem((int)PivotPeriodType.Weekly, PRIRONOR.Util.EnumUtil.GetEnumString(PivotPeriodType.Weekly)),
                             new IndComboItem((int)PivotPeriodType.Monthly, PRIRONOR.Util.EnumUtil.GetEnumString(PivotPeriodType.Monthly)),
-                            new IndComboItem((int)PivotPeriodType.OptExp, "Opt. Expiration"),
+                            new IndComboItem((int)PivotPeriodType.Expiration, "Opt. Expiration"),
                             new IndComboItem((int)PivotPeriodType.Quarterly, PRIRONOR.Util.EnumUtil.GetEnumString(PivotPeriodType.Quarterly)),
                             new IndComboItem((int)PivotPeriodType.SemiYearly, "Semi-Yearly"),
                             new IndComboItem((int)PivotPeriodType.Yearly, PRIRONOR.Util.EnumUtil.GetEnumString(PivotPeriodType.Yearly)),

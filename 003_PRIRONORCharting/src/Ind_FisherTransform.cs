@@ -42,7 +42,7 @@ namespace PRIRONOR.Charting
             IndParamCollection pc = new IndParamCollection();
             pc.Add(IndParamDef.NewIntegerSpinParam(ID_Period, "Period", 1, 20000, 9));
             pc.Add(IndParamDef.NewIntegerSpinParam(ID_Signal, "Signal", 1, 5000, 2));
-            pc.Add(IndParamDef.NewComboBoxParam(ID_BasedOn, "Based On", (int)IndCandlePriceType.MedianPrice, StandardBasedOnItems));
+            pc.Add(IndParamDef.NewComboBoxParam(ID_BasedOn, "Based On", 4, StandardBasedOnItems));
             pc.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorMain, "Line", Color.Empty));
             pc.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorSig, "Signal", Color.Empty));
             this.ParamDefinitions = pc;

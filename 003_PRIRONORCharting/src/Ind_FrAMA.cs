@@ -37,7 +37,7 @@ namespace PRIRONOR.Charting
         {
             IndParamCollection pc = new IndParamCollection();
             pc.Add(IndParamDef.NewIntegerSpinParam(ID_Period, "Period", 1, 20000, 20));
-            pc.Add(IndParamDef.NewComboBoxParam(ID_BasedOn, "Based On", (int)IndCandlePriceType.ClosePrice, StandardBasedOnItems));
+            pc.Add(IndParamDef.NewComboBoxParam(ID_BasedOn, "Based On", 0, StandardBasedOnItems));
             pc.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThick, "Line", Color.Empty));
             this.ParamDefinitions = pc;
             SeriesTypeList.Add(IndSeriesTypes.Line);

@@ -74,8 +74,8 @@ namespace PRIRONOR.Charting
 			paramdefs.Add(IndParamDef.NewCheckBoxParam(ID_ShowBand, "Show Band", 1, false));
 			paramdefs.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickMain, "Line", defaultColor: (MTColor)System.Drawing.Color.Empty));
 			paramdefs.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickSignal, "Signal", defaultColor: (MTColor)System.Drawing.Color.Empty));
-			paramdefs.Add(IndParamDef.NewColorParam(ID_ColorPositive, "Positive", defaultValue: SolidHighlightingColors.Color1));
-			paramdefs.Add(IndParamDef.NewColorParam(ID_ColorNegative, "Negative", defaultValue: SolidHighlightingColors.Color2));
+			paramdefs.Add(IndParamDef.NewColorParam(ID_ColorPositive, "Positive", defaultColor: new MTColor(MTColor.ID_Positive)));
+			paramdefs.Add(IndParamDef.NewColorParam(ID_ColorNegative, "Negative", defaultColor: new MTColor(MTColor.ID_Negative)));
 			ParamDefinitions = paramdefs;
 			SeriesTypeList.Add(IndSeriesTypes.Band);
 			HighlightFlag_DetectBand = true;

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using System.Globalization;
 
 using PRIRONOR.Shared;
-using PRIRONOR.Utils;
+using PRIRONOR.Util;
 
 using Steema.TeeChart;
 using Steema.TeeChart.Styles;

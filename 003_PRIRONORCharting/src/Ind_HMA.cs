@@ -64,8 +64,8 @@ namespace PRIRONOR.Charting
 			paramdefs.Add(IndParamDef.NewFloatSpinParam(ID_Shift, "Shift", -100, 100, 0, 1, "12345678"));
 			paramdefs.Add(IndParamDef.NewComboBoxParam(ID_MA, "MA to use", 0, Adds));
 			paramdefs.Add(IndParamDef.NewComboBoxParam(ID_BasedOn, "Based On", 0, StandardBasedOnItems));
-			paramdefs.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThick, "Up", defaultColor: SolidHighlightingColors.Color3, defaultWidth: 0));
-			paramdefs.Add(IndParamDef.NewColorParam(ID_ColorDn, "Dn", defaultValue: SolidHighlightingColors.Color4));
+			paramdefs.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThick, "Up", defaultColor: new MTColor(3), defaultThick: 0));
+			paramdefs.Add(IndParamDef.NewColorParam(ID_ColorDn, "Dn", defaultColor: new MTColor(4)));
 			ParamDefinitions = paramdefs;
 			SeriesTypeList.Add(IndSeriesTypes.Line);
 			ValueToShow = new double[1];

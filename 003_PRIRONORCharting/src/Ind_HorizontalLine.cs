@@ -1,4 +1,3 @@
-using DevComponents.DotNetBar;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Util;

@@ -5,7 +5,6 @@ using System.Globalization;
 using Steema.TeeChart.Styles;
 using System.Windows.Forms;
 
-using PRIRONOR.Helpers;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
 

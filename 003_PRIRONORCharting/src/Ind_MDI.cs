@@ -9,7 +9,6 @@ using Steema.TeeChart.Styles;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using Steema.TeeChart.Drawing;
-using h = Steema.TeeChart.Styles.Highlight;
 using System.Globalization;
 
 namespace PRIRONOR.Charting

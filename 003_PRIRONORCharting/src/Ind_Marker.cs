@@ -10,7 +10,6 @@ using PRIRONOR.Shared;
 using PRIRONOR.Util;
 using Steema.TeeChart.Tools;
 using Steema.TeeChart;
-using h = Steema.TeeChart.Styles.Highlight;
 using Steema.TeeChart.Drawing;
 using System.Globalization;
 

@@ -14,6 +14,14 @@ namespace PRIRONOR.Charting
 	[Serializable]
 	public class Ind_MyPivots : Ind_PivotPoints, IIndicator
 	{
+		// Parameter IDs: the hidden days-back count, the period settings, and the pivot lines
+		// (offsets from the base class's checkbox and colour IDs).
+		public const int ID_NumOfRecentDaysDep = IndParamDef.ID_ValuesPerRow;
+		public const int ID_PivotPeriod = IndParamDef.ID_PivotPeriod;
+		public const int ID_ShowPeriodOnLabel = IndParamDef.ID_PivotPeriodLabel;
+		public const int ID_ShowInFuture = IndParamDef.ID_PivotShowFuture;
+		public const int ID_P = 0, ID_R1 = 1, ID_R2 = 2, ID_R3 = 3, ID_R4 = 4, ID_S1 = 5, ID_S2 = 6, ID_S3 = 7, ID_S4 = 8;
+
 
 		// Always override the following properties in the Main and REF class
 		public static IndFileHeader CurrentIndFileHeaderREF

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using PRIRONOR.Shared;
 using PRIRONOR.RegWin;
-using StoredData;
+using PRIRONOR.StoredData;
 using Steema.TeeChart.Styles;
 using Steema.TeeChart.Drawing;
 using Newtonsoft.Json;
@@ -64,11 +64,11 @@ namespace PRIRONOR.Charting
             IndParamCollection pars = new IndParamCollection();
 
 
-            pars[IndParamDef.ID_SHOWINSUBWINDOW].HideParam = true;
-            pars[IndParamDef.ID_TYPEOFCHART].HideParam = true;
+            pars[IndParamDef.ID_AdjustScale].HideParam = true;
+            pars[IndParamDef.ID_ShowCurrentValue].HideParam = true;
             //
-            pars.Add(IndParamDef.NewIntegerParam(TimeFrameID, null, 0, 5, 5, "12345678", null));
-            pars[TimeFrameID].HideParam = true;
+            pars.Add(IndParamDef.NewIntegerParam(IndParamDef.ID_ValuesPerRow, null, 0, 5, 5, "12345678", null));
+            pars[IndParamDef.ID_ValuesPerRow].HideParam = true;
             //
 
             pars.Add(IndParamDef.NewCheckBoxParam(ID_ShowLastDayOnly, "Show Only Last Set", 0, true));
@@ -80,16 +80,16 @@ namespace PRIRONOR.Charting
                 new IndComboItem( (int) PivotPeriodType.Default, PivotPeriodType.Default.GetEnumString()),
                 new IndComboItem( (int) PivotPeriodType.Weekly, PivotPeriodType.Weekly.GetEnumString()),
                 new IndComboItem( (int) PivotPeriodType.Monthly, PivotPeriodType.Monthly.GetEnumString()),
-                new IndComboItem( (int) PivotPeriodType.OptExpiration, "Opt. Expiration"),
+                new IndComboItem( (int) PivotPeriodType.Expiration, "Opt. Expiration"),
                 new IndComboItem( (int) PivotPeriodType.Quarterly, PivotPeriodType.Quarterly.GetEnumString()),
                 new IndComboItem( (int) PivotPeriodType.SemiYearly, "Semi-Yearly"),
                 new IndComboItem( (int) PivotPeriodType.Yearly, PivotPeriodType.Yearly.GetEnumString()),
             };
             // The combo item values are the PivotPeriodType values cast to int. The stored
             // parameter holds these enum values, not positions in the list.
-            pars.Add(IndParamDef.NewComboBoxParam(ID_PeriodType, "Period", 0, items, true));
-            pars.Add(IndParamDef.NewCheckBoxParam(ID_ShowPeriodOnLabel, "Show Period on Labels", 0, false));
-            pars.Add(IndParamDef.NewCheckBoxParam(ID_ShowInFuture, "Show In Future", 0, false));
+            pars.Add(IndParamDef.NewComboBoxParam(IndParamDef.ID_PivotPeriod, "Period", 0, items, true));
+            pars.Add(IndParamDef.NewCheckBoxParam(IndParamDef.ID_PivotPeriodLabel, "Show Period on Labels", 0, false));
+            pars.Add(IndParamDef.NewCheckBoxParam(IndParamDef.ID_PivotShowFuture, "Show In Future", 0, false));
             //
 
             AddPivotParams(pars, 0, "Pivot", true, false);

@@ -267,7 +267,7 @@ namespace PRIRONOR.Charting
             var y = YAxis.CalcYPosValue(ser.YValues[lin]);
             var ye = y;
 
-            if (ChartType == MTChartType.CandleOHLC || ChartType == MTChartType.Line || ChartType == MTChartType.HeikenAshi || ChartType == MTChartType.ColoredHollow || ChartType == MTChartType.IndividualOHLC)
+            if (ChartType == MTChartType.Candlestick || ChartType == MTChartType.Line || ChartType == MTChartType.OHLC)
             {
                 // For time-based charts the elapsed part of the candle is measured from its
                 // timestamp to the synced current time, capped at the candle's end.
@@ -279,7 +279,7 @@ namespace PRIRONOR.Charting
                 if (closecand > (double)LastCandle.Timestamp)
                     ye = YAxis.CalcYPosValue((ser.YValues[lin] * (double)CandleSize / TimeSpan.TicksPerMillisecond / (closecand - (double)LastCandle.Timestamp)));
             }
-            else if (ChartType == MTChartType.VolumeRenko || ChartType == MTChartType.VolumeRenko2)
+            else if (ChartType == MTChartType.Volume_Candlestick || ChartType == MTChartType.Volume_OHLC)
             {
                 if (PassedCandles == null || PassedCandles.Count == 0)
                     return;

@@ -38,7 +38,7 @@ namespace PRIRONOR.Charting
         {
            IndParamCollection paramDefs = new IndParamCollection();
 
-            paramDefs.Add(IndParamDef.NewComboBoxParam(ID_BasedOn,"Based On",(int)PriceBase.Close, StandardBasedOnItems, null)); //ID=1
+            paramDefs.Add(IndParamDef.NewComboBoxParam(ID_BasedOn,"Based On",0, StandardBasedOnItems, null)); //ID=1
             paramDefs.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickMain, "Line", System.Drawing.Color.Empty, 0, System.Drawing.Drawing2D.DashStyle.Solid, false));
             
             ParamDefinitions = paramDefs;

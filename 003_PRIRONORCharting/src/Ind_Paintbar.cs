@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Drawing;
 using System.Runtime.ExceptionServices;
 using Steema.TeeChart.Drawing;
-using Steema.TeeChart.RTL;
 using Steema.TeeChart.Styles;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
@@ -27,6 +26,11 @@ namespace PRIRONOR.Charting
         public const int ID_PlaceHolder  = 16;
         public const int ID_PlaceHolder1 = 17;
         public const int ID_AlignOn = 18;
+
+        // First IDs of the paintbar's colour, alert and numeric parameter slots.
+        public const int PB_FIRST_COLOR_PARAM = IndParamDef.ID_Paintbar_Colors_Start;
+        public const int PB_FIRST_ALERT_PARAM = IndParamDef.ID_Alert_Start;
+        public const int PB_FIRST_PARAM = IndParamDef.ID_PaintbarParameterStartNumeric;
 
         public new static IndFileHeader CurrentIndFileHeaderREF
         {
@@ -131,7 +135,7 @@ namespace PRIRONOR.Charting
                 param.Add(IndParamDef.NewFloatSpinParam(PB_FIRST_PARAM + i, "", 0, 9999, 1.000000000, 1, "9999999", true));
                 param[PB_FIRST_PARAM + i].DisableParam = true;
             }
-            param[Ind_OwnerProps_Type].HideParam = true;
+            param[IndParamDef.ID_AdjustScale].HideParam = true;
 
             ParamDefinitions = param;
             ValueToShow = new double[1];
@@ -192,7 +196,7 @@ namespace PRIRONOR.Charting
             if (ThePaintbar == null)
                 return false;
 
-            if (ParamValues[Ind_OwnerProps_Hidden].BooleanValue || ParamValues[Ind_OwnerProps_Hide].BooleanValue)
+            if (ParamValues[IndParamDef.ID_HideOnChart].BooleanValue || ParamValues[IndParamDef.ID_HideAll].BooleanValue)
                 return false;
 
             // The same paintbar is reached from both the before-series and after-series passes.
@@ -218,7 +222,7 @@ namespace PRIRONOR.Charting
             if (ThePaintbar == null)
                 return;
 
-            if (ParamValues[Ind_OwnerProps_Hidden].BooleanValue || ParamValues[Ind_OwnerProps_Hide].BooleanValue)
+            if (ParamValues[IndParamDef.ID_HideOnChart].BooleanValue || ParamValues[IndParamDef.ID_HideAll].BooleanValue)
                 return;
 
             // Mirror of DrawCustomAfterSeries: this pass paints only when background is set.
@@ -293,18 +297,18 @@ namespace PRIRONOR.Charting
             // undo it.
             switch (ThePaintbar.PresetPlacement)
             {
-                case PaintbarBase.PBPlacement.PAINTBAR:
-                case PaintbarBase.PBPlacement.BACKGROUND_TOP:
-                case PaintbarBase.PBPlacement.BACKGROUND_MIDTOP:
-                case PaintbarBase.PBPlacement.BACKGROUND_MIDDLE:
-                case PaintbarBase.PBPlacement.BACKGROUND_MIDBOT:
-                case PaintbarBase.PBPlacement.BACKGROUND_BOT:
-                case PaintbarBase.PBPlacement.BACKGROUND_ALL:
-                case PaintbarBase.PBPlacement.INDICATOR_TOP:
-                case PaintbarBase.PBPlacement.INDICATOR_MIDTOP:
-                case PaintbarBase.PBPlacement.INDICATOR_MIDDLE:
-                case PaintbarBase.PBPlacement.INDICATOR_MIDBOT:
-                case PaintbarBase.PBPlacement.INDICATOR_BOT:
+                case PaintbarBase.PBPlacement.CandleColor:
+                case PaintbarBase.PBPlacement.FullBackgnd:
+                case PaintbarBase.PBPlacement.HalfBackgndTop:
+                case PaintbarBase.PBPlacement.HalfBackgndBot:
+                case PaintbarBase.PBPlacement.ThirdBackgndTop:
+                case PaintbarBase.PBPlacement.ThirdBackgndMid:
+                case PaintbarBase.PBPlacement.ThirdBackgndBot:
+                case PaintbarBase.PBPlacement.QuarterBackgndTop:
+                case PaintbarBase.PBPlacement.QuarterBackgndMidTop:
+                case PaintbarBase.PBPlacement.QuarterBackgndMidBot:
+                case PaintbarBase.PBPlacement.QuarterBackgndBot:
+                case PaintbarBase.PBPlacement.CandleBack:
                     background = true; // forced background -> may be used to draw on main chart.
                     break;
                 default:

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PRIRONOR.DrawingTools.Charting;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 

@@ -82,8 +82,8 @@ namespace PRIRONOR.Charting
             Temp.Add(IndParamDef.NewFloatSpinParam(ID_Increment, "Increment", 0.001, 1.0, 0.02, 0.01, "1.00"));
             Temp.Add(IndParamDef.NewFloatSpinParam(ID_Maximum, "Maximum", 0.001, 2.0, 0.2, 0.01, "1.00"));
             Temp.Add(IndParamDef.NewFloatSpinParam(ID_MinGapPercent, "Min. Gap %", 0.0, 100.0, 0.5, 0.1, "100.0", false));
-            Temp.Add(IndParamDef.NewColorThicknessParam(ID_DotColorBelow, "Dots Below", new MTColor(MTColor.ChartColorIDs.Blue), 0, false));
-            Temp.Add(IndParamDef.NewColorThicknessParam(ID_DotColorAbove, "Dots Above", new MTColor(MTColor.ChartColorIDs.Blue), 0, false));
+            Temp.Add(IndParamDef.NewColorThicknessParam(ID_DotColorBelow, "Dots Below", new MTColor(Color.Blue), 0, false));
+            Temp.Add(IndParamDef.NewColorThicknessParam(ID_DotColorAbove, "Dots Above", new MTColor(Color.Blue), 0, false));
             Temp.Add(IndParamDef.NewColorParam(ID_UpArrow, "Up Arrow", Color.Lime, false));
             Temp.Add(IndParamDef.NewColorParam(ID_DnArrow, "Down Arrow", Color.Red, false));
 

@@ -6,9 +6,8 @@ using Steema.TeeChart.Styles;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Candle = PRIRONOR.Shared.ChartCandle;
+using Candle = PRIRONOR.Charting.ChartCandle;
 using Series = Steema.TeeChart.Styles.Series;
-using static PRIRONOR.Util.Logger;
 
 namespace PRIRONOR.Charting
 {

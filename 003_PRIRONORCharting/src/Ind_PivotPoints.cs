@@ -172,7 +172,7 @@ namespace PRIRONOR.Charting
 			ColorForValueToShow = null;
 		}
 
-		protected void AddPivotParams(IndParamCollection defs, int idOffset, string Name, bool DefaultOn, bool ForShade = false)
+		protected void AddPivotParams(IndParamCollection defs, int idOffset, string Name, bool DefaultOn = true, bool ForShade = false)
 		{
 			defs.Add(IndParamDef.NewCheckBoxParam(ID_PivotCheckBox + idOffset, Name, DefaultOn?1:0, false));
 

@@ -11,8 +11,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using static PRIRONOR.Util.Logger;
-using Candle = PRIRONOR.Shared.ChartCandle;
+using Candle = PRIRONOR.Charting.ChartCandle;
 using Series = Steema.TeeChart.Styles.Series;
 
 namespace PRIRONOR.Charting
@@ -367,7 +366,7 @@ namespace PRIRONOR.Charting
 
                         switch (PassedHistChartFreq.FreqType)
                         {
-                            case MTChartFreqType.Daily:
+                            case MTChartFreqType.Days:
                                 {
                                     if (PassedHistChartFreq.Value == 1)
                                     {
@@ -381,7 +380,7 @@ namespace PRIRONOR.Charting
                                     }
                                     break;
                                 }
-                            case MTChartFreqType.Hourly:
+                            case MTChartFreqType.Time:
                                 {
                                     if (PassedHistChartFreq.Value == 1)
                                     {
@@ -490,7 +489,7 @@ namespace PRIRONOR.Charting
                 // An incremental update only folds the newest quote into the last real period and
                 // recalculates from there.
                 HistPeriod p = periods[periods.Count - 2];
-                var lastquote = PassedHistQuotes.Last();
+                var lastquote = PassedHistQuotes[PassedHistQuotes.Length - 1];
                 p.C = lastquote.Close;
                 p.H = System.Math.Max(p.H, lastquote.High);
                 p.L = System.Math.Min(p.L, lastquote.Low);
@@ -559,7 +558,7 @@ namespace PRIRONOR.Charting
                             {
                                 var width = (period.end - period.start) * TimeSpan.TicksPerMillisecond;
                                 var start = (period.start) * TimeSpan.TicksPerMillisecond;
-                                var last = PassedHistQuotes.Last().QuoteDateTime.Ticks;
+                                var last = PassedHistQuotes[PassedHistQuotes.Length - 1].QuoteDateTime.Ticks;
                                 var div = last - start;
                                 var w = (period.endX - period.startX) * width / (last - start);
                                 if (w > maxwidht) maxwidht = w;

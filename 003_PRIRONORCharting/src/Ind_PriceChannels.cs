@@ -46,7 +46,7 @@ namespace PRIRONOR.Charting
             paramDefs.Add(IndParamDef.NewIntegerSpinParam(ID_Period, "Period",1,20000,20,1,"12345678", null)); //ID=1
             paramDefs.Add(IndParamDef.NewFloatSpinParam(ID_Shift,"Shift",-100,100,0,1,"12345678", null)); //ID=5
             IndComboItem[] ti ={ new IndComboItem(0,"High/Low"),new IndComboItem(1,"Close") };
-            paramDefs.Add(IndParamDef.NewComboBoxParam(ID_BasedOn,"Based On", (int)PriceChanBasedOn.HighLow, ti, null));
+            paramDefs.Add(IndParamDef.NewComboBoxParam(ID_BasedOn,"Based On", 0, ti, null));
             paramDefs.Add(IndParamDef.NewCheckBoxParam(ID_CurrentBar, "Use Current Bar", 0, null)); //ID=6
             paramDefs.Add(IndParamDef.NewCheckBoxParam(ID_ResetStartOfDay, "Reset each session", 0, null)); //ID=7
             paramDefs.Add(IndParamDef.NewMiscParam(ID_Misc, 0)); // ID = 8

@@ -42,7 +42,7 @@ namespace PRIRONOR.Charting
 
             paramDefs.Add(IndParamDef.NewIntegerSpinParam(ID_Period, "Period",1,20000,20,1,"12345678", null)); //ID=1
             paramDefs.Add(IndParamDef.NewIntegerSpinParam(ID_Signal, "Signal",1,5000,2,1,"12345678", null)); //ID=2
-            paramDefs.Add(IndParamDef.NewComboBoxParam(ID_BasedOn,"Based On",(int)PriceBase.Close, StandardBasedOnItems, null)); //ID=3
+            paramDefs.Add(IndParamDef.NewComboBoxParam(ID_BasedOn,"Based On",0, StandardBasedOnItems, null)); //ID=3
 
             paramDefs.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorMain, "Line", System.Drawing.Color.Empty, 0, System.Drawing.Drawing2D.DashStyle.Solid, false));
             paramDefs.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorSig, "Signal", System.Drawing.Color.Empty, 0, System.Drawing.Drawing2D.DashStyle.Solid, false));

@@ -5,7 +5,7 @@ using System.Drawing.Text;
 using System.Windows.Forms;
 
 using PRIRONOR.Shared;
-using PRIRONOR.Utils;
+using PRIRONOR.Util;
 
 using Steema.TeeChart;
 using Steema.TeeChart.Styles;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing.Drawing2D;
 using System.Globalization;
 using System.Linq;
-using PRIRONOR.Charting.Utilities;
 using PRIRONOR.Shared;
 using Steema.TeeChart.Styles;
 

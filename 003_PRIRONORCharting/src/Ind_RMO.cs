@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
-using PRIRONOR.Charting.Shared.Enums;
-using PRIRONOR.Charting.Utilities;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
 using Steema.TeeChart.Styles;
@@ -87,12 +85,12 @@ namespace PRIRONOR.Charting
             PD.Add(IndParamDef.NewIntegerSpinParam(ID_RMOPeriod, "Trend Period", 1, 5000, 81, 1));
             PD.Add(IndParamDef.NewCheckBoxParam(ID_ShowTrend, "Show Trend", 1, false));
             PD.Add(IndParamDef.NewCheckBoxParam(ID_ShowArrows, "Show Buy/Sell", 1, false));
-            PD.Add(IndParamDef.NewColorParam(ID_ImpulseUp, "Impulse Up", new MTColor(MTPresetColorsEnum.DarkGreen), false)); //Also see MakeAutoParamDefinition when changed
-            PD.Add(IndParamDef.NewColorParam(ID_ImpulseDown, "Impulse Down", new MTColor(MTPresetColorsEnum.DarkRed), false)); //Also see MakeAutoParamDefinition when changed
-            PD.Add(IndParamDef.NewColorShadingParam(ID_TrendUp, "Trend Up", new MTColor(MTPresetColorsEnum.DarkGreen), 30.0, true, false)); //Also see MakeAutoParamDefinition when changed
-            PD.Add(IndParamDef.NewColorShadingParam(ID_TrendDown, "Trend Down", new MTColor(MTPresetColorsEnum.DarkRed), 30.0, true, false)); //Also see MakeAutoParamDefinition when changed
-            PD.Add(IndParamDef.NewColorParam(ID_BuyArrow, "Up Arrow", new MTColor(MTPresetColorsEnum.DarkGreen), false)); //Also see MakeAutoParamDefinition when changed
-            PD.Add(IndParamDef.NewColorParam(ID_SellArrow, "Down Arrow", new MTColor(MTPresetColorsEnum.DarkRed), false)); //Also see MakeAutoParamDefinition when changed
+            PD.Add(IndParamDef.NewColorParam(ID_ImpulseUp, "Impulse Up", new MTColor(Color.DarkGreen), false)); //Also see MakeAutoParamDefinition when changed
+            PD.Add(IndParamDef.NewColorParam(ID_ImpulseDown, "Impulse Down", new MTColor(Color.DarkRed), false)); //Also see MakeAutoParamDefinition when changed
+            PD.Add(IndParamDef.NewColorShadingParam(ID_TrendUp, "Trend Up", new MTColor(Color.DarkGreen), 30.0, true, false)); //Also see MakeAutoParamDefinition when changed
+            PD.Add(IndParamDef.NewColorShadingParam(ID_TrendDown, "Trend Down", new MTColor(Color.DarkRed), 30.0, true, false)); //Also see MakeAutoParamDefinition when changed
+            PD.Add(IndParamDef.NewColorParam(ID_BuyArrow, "Up Arrow", new MTColor(Color.DarkGreen), false)); //Also see MakeAutoParamDefinition when changed
+            PD.Add(IndParamDef.NewColorParam(ID_SellArrow, "Down Arrow", new MTColor(Color.DarkRed), false)); //Also see MakeAutoParamDefinition when changed
             ParamDefinitions = PD;
             SeriesTypeList.Add(IndSeriesTypes.Bar);//SeriesTypeList Index is ValueSeries index
         }
@@ -204,7 +202,7 @@ namespace PRIRONOR.Charting
             // HLBuffer is a fixed ten-bar window that gives the high and low of the close over
             // which the swing is scaled.
             HLBuffer.Add(avBarValue);
-            HLBuffer.GetHighLow(out var maxHigh, out var minLow);
+            HLBuffer.GetHighLow(out double maxHigh, out double minLow);
 
             // The swing is the close's distance from the mean of the ten averages as a percent of
             // the ten-bar range; close 105, mean 100 and range 20 give 25. A flat range gives 0

@@ -174,7 +174,7 @@ namespace PRIRONOR.Charting
                     // and, for non-solid styles, its dash pattern.
                     using (Pen tmppen = new Pen(Color.White))
                     {
-                        tmppen.SetLineStyle(itsDashStyle);
+                        MTUtil.SetLineStyle(tmppen, itsDashStyle);
                         this.theSeries[i].LinePen.Style = tmppen.DashStyle;
                         if (tmppen.DashStyle != DashStyle.Solid)
                         {

@@ -115,10 +115,10 @@ namespace PRIRONOR.Charting
 				10, 1, CommonStrings.AllCharts, null));
 
 			parc.Add(IndParamDef.NewColorShadingParam(ID_ShadeBandBull, CommonStrings.BullishBand, 
-				new MTColor(ColorNum.Uptrend), 30, true, false));
+				new MTColor(MTColor.ID_Positive), 30, true, false));
 
 			parc.Add(IndParamDef.NewColorShadingParam(ID_ShadeBandBear, CommonStrings.BearishBand,
-				new MTColor(ColorNum.Downtrend), 30, true, false));
+				new MTColor(MTColor.ID_Negative), 30, true, false));
 
 			parc.Add(IndParamDef.NewIntegerSpinParam(ID_Overbought, CommonStrings.Overbought, 
 				50, 100, 70, 1, CommonStrings.AllCharts, null));
@@ -132,14 +132,14 @@ namespace PRIRONOR.Charting
 			parc.Add(IndParamDef.NewCheckBoxParam(ID_WildersEMA, CommonStrings.UseWildersEMA, 1, null));
 
 			parc.Add(IndParamDef.NewColorStyleThicknessParam( ID_ColorThick1,
-				CommonStrings.TopBullLine, new MTColor(ColorNum.Uptrend), 0, DashStyle.Solid, false));
+				CommonStrings.TopBullLine, new MTColor(MTColor.ID_Positive), 0, DashStyle.Solid, false));
 			parc.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThick2,
-				CommonStrings.BtmBullLine, new MTColor(ColorNum.Uptrend), 0, DashStyle.Solid, false));
+				CommonStrings.BtmBullLine, new MTColor(MTColor.ID_Positive), 0, DashStyle.Solid, false));
 
 			parc.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThick3,
-				CommonStrings.TopBearLine, new MTColor(ColorNum.Downtrend), 0, DashStyle.Solid, false));
+				CommonStrings.TopBearLine, new MTColor(MTColor.ID_Negative), 0, DashStyle.Solid, false));
 			parc.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThick4,
-				CommonStrings.BtmBearLine, new MTColor(ColorNum.Downtrend), 0, DashStyle.Solid, false));
+				CommonStrings.BtmBearLine, new MTColor(MTColor.ID_Negative), 0, DashStyle.Solid, false));
 
 			ParamDefinitions = parc;
 

@@ -146,7 +146,7 @@ namespace PRIRONOR.Charting
             LevelItems[5] = new IndComboItem(5, "50");
             // Item values index the OB/OS arrays in SetValues, so the order here must match those
             // arrays.
-            Params1.Add(IndParamDef.NewComboBoxParam(Ind_SlowRSI.ID_Levels, "Overbought/Oversold", (int)(3), LevelItems, defaultOnChart: false));
+            Params1.Add(IndParamDef.NewComboBoxParam(Ind_SlowRSI.ID_Levels, "Overbought/Oversold", (int)(3), LevelItems, false));
             Params1.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickMain, "Line"));
             Params1.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickSignal, "Signal"));
             Params1.Add(IndParamDef.NewColorShadingParam(ID_ColorPositive, "Positive", new MTColor(1)));

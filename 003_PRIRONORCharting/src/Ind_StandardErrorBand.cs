@@ -86,7 +86,7 @@ namespace PRIRONOR.Charting
 
             par.Add(IndParamDef.NewIntegerSpinParam(Ind_StandardErrorBand.ID_Period, "Period", 1, 20000, 20));
             par.Add(IndParamDef.NewFloatSpinParam(Ind_StandardErrorBand.ID_WidthPercent, "Width", 0.1, 100, 2, 0.01));
-            par.Add(IndParamDef.NewComboBoxParam(Ind_StandardErrorBand.ID_BasedOn, "Based On", 0, Ind_StandardErrorBand.StandardBasedOnItems, null));
+            par.Add(IndParamDef.NewComboBoxParam(Ind_StandardErrorBand.ID_BasedOn, "Based On", 0, StandardBasedOnItems, null));
             par.Add(IndParamDef.NewColorShadingParam(Ind_StandardErrorBand.ID_ShadeBand, "Fill Band", (MTColor)Color.Empty, 30, true, false));
             par.Add(IndParamDef.NewCheckBoxParam(Ind_StandardErrorBand.ID_ShowCenterLine, "Show Center Line", 0, false));
             par.Add(IndParamDef.NewColorStyleThicknessParam(Ind_StandardErrorBand.ID_ColorThickTop, "Upper", (MTColor)Color.Empty, 0, System.Drawing.Drawing2D.DashStyle.Solid));

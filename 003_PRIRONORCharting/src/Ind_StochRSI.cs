@@ -82,20 +82,20 @@ namespace PRIRONOR.Charting
             IndParamCollection coll1 = new IndParamCollection();
             // The stored combo values are not in display order: SMA is 0, Wilder's is 1 and EMA is
             // 2, and DoCalcAndPlaceValue switches on these stored values.
-            IndComboItem[] items1 = new IndComboItem[] { new IndComboItem(0L, "SMA"), new IndComboItem(2L, "EMA"), new IndComboItem(1L, "Wilder's") };
-            coll1.Add(IndParamDef.NewComboBoxParam(4, "Main MA Type", 1L, items1, false));
+            IndComboItem[] items1 = new IndComboItem[] { new IndComboItem(0, "SMA"), new IndComboItem(2, "EMA"), new IndComboItem(1, "Wilder's") };
+            coll1.Add(IndParamDef.NewComboBoxParam(4, "Main MA Type", 1, items1, false));
             coll1.Add(IndParamDef.NewIntegerSpinParam(1, "Period", 1.0, 20000.0, 20.0, 1.0, "12345678", null));
             // Only SMA (0) and EMA (2) are offered here, so the smoothing and signal switches
             // handle just those two cases.
-            IndComboItem[] items2 = new IndComboItem[] { new IndComboItem(0L, "SMA"), new IndComboItem(2L, "EMA") };
-            coll1.Add(IndParamDef.NewComboBoxParam(6, "Second. MA Type", 0L, items2, false));
+            IndComboItem[] items2 = new IndComboItem[] { new IndComboItem(0, "SMA"), new IndComboItem(2, "EMA") };
+            coll1.Add(IndParamDef.NewComboBoxParam(6, "Second. MA Type", 0, items2, false));
             coll1.Add(IndParamDef.NewIntegerSpinParam(2, "St. Period", 2.0, 5000.0, 14.0, 1.0, "12345678", null));
             coll1.Add(IndParamDef.NewIntegerSpinParam(7, "Smoothing", 1.0, 5000.0, 1.0, 1.0, "12345678", null));
             coll1.Add(IndParamDef.NewIntegerSpinParam(3, "Signal", 1.0, 5000.0, 1.0, 1.0, "12345678", null));
             // The selected index picks the band levels from the arrays in SetValues, so the order
             // here must match them: index 0 gives 100/0 and index 5 gives 50/50.
-            IndComboItem[] items3 = new IndComboItem[] { new IndComboItem(0L, "None"), new IndComboItem(1L, "90/10"), new IndComboItem(2L, "80/20"), new IndComboItem(3L, "70/30"), new IndComboItem(4L, "60/40"), new IndComboItem(5L, "50") };
-            coll1.Add(IndParamDef.NewComboBoxParam(5, "Overbought/Oversold", 2L, items3, false));
+            IndComboItem[] items3 = new IndComboItem[] { new IndComboItem(0, "None"), new IndComboItem(1, "90/10"), new IndComboItem(2, "80/20"), new IndComboItem(3, "70/30"), new IndComboItem(4, "60/40"), new IndComboItem(5, "50") };
+            coll1.Add(IndParamDef.NewComboBoxParam(5, "Overbought/Oversold", 2, items3, false));
             coll1.Add(IndParamDef.NewColorStyleThicknessParam(0x186a4, "Line", (MTColor)System.Drawing.Color.Empty, 0, DashStyle.Solid, false));
             coll1.Add(IndParamDef.NewColorStyleThicknessParam(0x186a5, "Signal", (MTColor)System.Drawing.Color.Empty, 0, DashStyle.Solid, false));
             coll1.Add(IndParamDef.NewColorShadingParam(0x186a6, "Positive", new MTColor(1), 100.0, true, false));

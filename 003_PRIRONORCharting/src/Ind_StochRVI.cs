@@ -71,9 +71,9 @@ namespace PRIRONOR.Charting
             coll1.Add(IndParamDef.NewIntegerSpinParam(3, "Signal", 1.0, 5000.0, 1.0, 1.0, "12345678", null));
             // A checked box stores a nonzero value, which SetValues turns into Wilder's smoothing;
             // unchecked uses an EMA with 2/(n+1).
-            coll1.Add(IndParamDef.NewCheckBoxParam(4, "Use Wilder's Smoothing", 1L, null));
-            IndComboItem[] items1 = new IndComboItem[] { new IndComboItem(0L, "None"), new IndComboItem(1L, "90/10"), new IndComboItem(2L, "80/20"), new IndComboItem(3L, "70/30"), new IndComboItem(4L, "60/40"), new IndComboItem(5L, "50") };
-            coll1.Add(IndParamDef.NewComboBoxParam(5, "Overbought/Oversold", 2L, items1, false));
+            coll1.Add(IndParamDef.NewCheckBoxParam(4, "Use Wilder's Smoothing", 1, null));
+            IndComboItem[] items1 = new IndComboItem[] { new IndComboItem(0, "None"), new IndComboItem(1, "90/10"), new IndComboItem(2, "80/20"), new IndComboItem(3, "70/30"), new IndComboItem(4, "60/40"), new IndComboItem(5, "50") };
+            coll1.Add(IndParamDef.NewComboBoxParam(5, "Overbought/Oversold", 2, items1, false));
             coll1.Add(IndParamDef.NewColorStyleThicknessParam(0x186a4, "Line", (MTColor)System.Drawing.Color.Empty, 0, DashStyle.Solid, false));
             coll1.Add(IndParamDef.NewColorStyleThicknessParam(0x186a5, "Signal", (MTColor)System.Drawing.Color.Empty, 0, DashStyle.Solid, false));
             coll1.Add(IndParamDef.NewColorShadingParam(0x186a6, "Positive", new MTColor(1), 100.0, true, false));

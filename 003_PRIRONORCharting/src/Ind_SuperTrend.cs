@@ -16,7 +16,6 @@ namespace PRIRONOR.Charting
     using global::PRIRONOR.Shared;
     using global::PRIRONOR.Util;
 
-    using global::PRIRONOR.BWin;
 
     [Serializable]
     public class Ind_SuperTrend : Indicator
@@ -95,8 +94,8 @@ namespace PRIRONOR.Charting
             t.Add(IndParamDef.NewIntegerSpinParam(Ind_SuperTrend.ID_Smooth, "Smooth", 1, 100, 1, 1, "12345678"));
             t.Add(IndParamDef.NewComboBoxParam(Ind_SuperTrend.ID_BasedOn, "Based On", 4, StandardBasedOnItems));
 
-            t.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorBot, "Long", (MTColor)Color.Empty, 0, System.Drawing.Drawing2D.DashStyle.Solid, RetrieveFromRegistry: false));
-            t.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorTop, "Short", (MTColor)Color.Empty, 0, System.Drawing.Drawing2D.DashStyle.Solid, RetrieveFromRegistry: false));
+            t.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorBot, "Long", (MTColor)Color.Empty, 0, System.Drawing.Drawing2D.DashStyle.Solid, false));
+            t.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorTop, "Short", (MTColor)Color.Empty, 0, System.Drawing.Drawing2D.DashStyle.Solid, false));
 
             this.ParamDefinitions = t;
 

@@ -16,7 +16,6 @@ namespace PRIRONOR.Charting
     using global::PRIRONOR.Shared;
     using global::PRIRONOR.Util;
 
-    using global::PRIRONOR.BWin;
 
     [Serializable]
     public class Ind_SupplyDemandZones : Indicator

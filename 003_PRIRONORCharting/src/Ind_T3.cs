@@ -57,7 +57,7 @@ namespace PRIRONOR.Charting
             // The minimum is just above zero, and the amplifier only enters through a, a² and a³
             // in the weights.
             coll1.Add(IndParamDef.NewFloatSpinParam(2, "Amplifier", 0.0099, 10.0, 0.5, 0.01, "12345678", null));
-            coll1.Add(IndParamDef.NewComboBoxParam(3, "Based On", 0L, StandardBasedOnItems, null));
+            coll1.Add(IndParamDef.NewComboBoxParam(3, "Based On", 0, StandardBasedOnItems, null));
             coll1.Add(IndParamDef.NewColorStyleThicknessParam(0x186a4, "Line", (MTColor)System.Drawing.Color.Empty, 0, DashStyle.Solid, false));
             this.ParamDefinitions = coll1;
             this.SeriesTypeList.Add(IndSeriesTypes.Line);

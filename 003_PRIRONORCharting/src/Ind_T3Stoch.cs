@@ -8,8 +8,6 @@ using System.Drawing.Drawing2D;
 using System.Globalization;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
-using PRIRONOR.Ext;
-using PRIRONOR.Charting.Smooths;
 using PRIRONOR.StoredData;
 
 using Steema.TeeChart.Tools;
@@ -105,8 +103,8 @@ namespace PRIRONOR.Charting
 
 			indP.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickMain, "Line", Color.Empty, 0, DashStyle.Solid, false));
 			indP.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickSignal, "Signal", Color.Empty, 0, DashStyle.Solid, false));
-			indP.Add(IndParamDef.NewColorParam(ID_ColorPositive, "Positive", new MTColor(MTColor.Lime), false));
-			indP.Add(IndParamDef.NewColorParam(ID_ColorNegative, "Negative", new MTColor(MTColor.Magenta), false));
+			indP.Add(IndParamDef.NewColorParam(ID_ColorPositive, "Positive", new MTColor(Color.Lime), false));
+			indP.Add(IndParamDef.NewColorParam(ID_ColorNegative, "Negative", new MTColor(Color.Magenta), false));
 
 			ParamDefinitions = indP;
 

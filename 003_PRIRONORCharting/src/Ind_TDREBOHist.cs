@@ -393,7 +393,7 @@ namespace PRIRONOR.Charting
             if (ShowPeriodLabel) ShowPeriod = "Y";
             switch (PassedHistChartFreq.FreqType)
             {
-              case MTChartFreqType.MTChartFreqMinute:
+              case MTChartFreqType.Days:
                 if (PassedHistChartFreq.Value == 1)
                 {
                   chosenType = PivotPeriodType.Monthly;
@@ -405,7 +405,7 @@ namespace PRIRONOR.Charting
                   if (ShowPeriodLabel) ShowPeriod = "M";
                 }
                 break;
-              case MTChartFreqType.MTChartFreqHour:
+              case MTChartFreqType.Time:
                 if (PassedHistChartFreq.Value == 1)
                 {
                   chosenType = PivotPeriodType.Monthly;

@@ -8,8 +8,6 @@ using System.Drawing.Drawing2D;
 using System.Globalization;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
-using PRIRONOR.Ext;
-using PRIRONOR.Charting.Smooths;
 using PRIRONOR.StoredData;
 
 using Steema.TeeChart.Tools;

@@ -8,9 +8,7 @@ using System.Drawing.Drawing2D;
 using System.Globalization;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
-using PRIRONOR.Ext;
 using PRIRONOR.StoredData;
-using PRIRONOR.Util.WinAPI;
 
 using Steema.TeeChart.Tools;
 using Steema.TeeChart.Styles;
@@ -101,9 +99,9 @@ namespace PRIRONOR.Charting
 			indP.Add(IndParamDef.NewCheckBoxParam(ID_ShowEMA, "Show EMA", 0, false));
 			indP.Add(IndParamDef.NewIntegerSpinParam(ID_Period, "EMA Period", 1, 5000, 20, 1));
 			indP.Add(IndParamDef.NewCheckBoxParam(ID_ScaleMax, "Scale by Max", 0, false));
-			indP.Add(IndParamDef.NewColorParam(ID_ColorUp, "Positive", new MTColor(MTColor.Teal), false));
-			indP.Add(IndParamDef.NewColorParam(ID_ColorDown, "Negative", new MTColor(MTColor.Red), false));
-			indP.Add(IndParamDef.NewColorParam(ID_ColorNeutral, "Neutral", new MTColor(MTColor.Gray), false));
+			indP.Add(IndParamDef.NewColorParam(ID_ColorUp, "Positive", new MTColor(Color.Teal), false));
+			indP.Add(IndParamDef.NewColorParam(ID_ColorDown, "Negative", new MTColor(Color.Red), false));
+			indP.Add(IndParamDef.NewColorParam(ID_ColorNeutral, "Neutral", new MTColor(Color.Gray), false));
 			indP.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorEMA, "EMA", Color.Empty, 0, DashStyle.Solid, false));
 
 			ParamDefinitions = indP;
@@ -163,11 +161,9 @@ namespace PRIRONOR.Charting
 			// chart type leaves y2 equal to y1 and nothing is drawn.
 			switch (ChartType)
 			{
-				case MTChartType.C_D1:
-				case MTChartType.C_H1:
-				case MTChartType.C_M1:
-				case MTChartType.C_S1:
-				case MTChartType.C_NonStandardTime:
+				case MTChartType.Line:
+				case MTChartType.Candlestick:
+				case MTChartType.OHLC:
 					// The estimate is capped at the end of the candle's interval, so a late clock
 					// cannot push the projection past the candle's close time.
 					estimate = Math.Min((double)(MTUtil.GetUtcNowSynced().Ticks / 10000), theSeries.XValues[lastval] + CandleInterval);
@@ -178,8 +174,7 @@ namespace PRIRONOR.Charting
 						y2 = YAxis.CalcYPosValue(theSeries.YValues[lastval] * CandleSize / 10000 / (estimate - LastCandle.Timestamp));
 					break;
 
-				case MTChartType.C_Tick_Renko:
-				case MTChartType.C_Time_Renko:
+				case MTChartType.Renko:
 					if ((PassedCandles == null) || (PassedCandles.Count == 0))	// no candles, nothing to project
 						return;
 

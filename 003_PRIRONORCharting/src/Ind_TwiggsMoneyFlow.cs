@@ -30,7 +30,7 @@ namespace PRIRONOR.Charting
             }
         }//* end property CurrentIndFileHeaderREF //*
 
-        public static PRIRONOR.Shared.IndicatorShowType ShowTypeREF
+        public static IndicatorShowType ShowTypeREF
         {
             get { return IndicatorShowType.OnMainLowerThird; }
         }//* end property ShowTypeREF //*

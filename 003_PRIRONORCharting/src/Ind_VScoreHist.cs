@@ -219,7 +219,7 @@ namespace PRIRONOR.Charting
                 else if (period == VWAPPeriod.Anchored)
                 {
                     HistPeriod hp = new HistPeriod();
-                    hp.start = Anchor.Ticks / DateTimeHelper.TicksPerDay;
+                    hp.start = Anchor.Ticks / TimeSpan.TicksPerDay;
                     // Anchored runs from the anchor date up to the last quote. An anchor after the
                     // last quote gives start > end and no values.
                     hp.end = PassedHistQuotes[PassedHistQuotes.Length - 1].QuoteDate;
@@ -243,21 +243,21 @@ namespace PRIRONOR.Charting
                             case VWAPPeriod.All:
                                 // All uses day 0 as start and an end one month past now, so every
                                 // quote falls inside one period.
-                                start = new DateTime(1, 1, 1).Ticks / DateTimeHelper.TicksPerDay;
+                                start = new DateTime(1, 1, 1).Ticks / TimeSpan.TicksPerDay;
                                 end = DateTime.Now.AddMonths(1);
                                 break;
                             case VWAPPeriod.Monthly:
-                                start = new DateTime(end.Year, end.Month, 1).Ticks / DateTimeHelper.TicksPerDay;
+                                start = new DateTime(end.Year, end.Month, 1).Ticks / TimeSpan.TicksPerDay;
                                 // Example: a quote on 14 Feb gives start 1 Feb and end 1 Mar
                                 // (exclusive).
-                                end = new DateTime(start * DateTimeHelper.TicksPerDay).AddMonths(1);
+                                end = new DateTime(start * TimeSpan.TicksPerDay).AddMonths(1);
                                 break;
                             case VWAPPeriod.Quarterly:
                                 // Integer division maps months 1-3, 4-6, 7-9 and 10-12 to 1, 4, 7
                                 // and 10.
                                 var firstMonthOfQuarter = ((end.Month - 1) / 3 * 3) + 1;
-                                start = new DateTime(end.Year, firstMonthOfQuarter, 1).Ticks / DateTimeHelper.TicksPerDay;
-                                end = new DateTime(start * DateTimeHelper.TicksPerDay).AddMonths(3);
+                                start = new DateTime(end.Year, firstMonthOfQuarter, 1).Ticks / TimeSpan.TicksPerDay;
+                                end = new DateTime(start * TimeSpan.TicksPerDay).AddMonths(3);
                                 break;
                             case VWAPPeriod.OptExp:
                                 DateTime j = DateTimeHelper.FindDay(end, DayOfWeek.Friday, 3);
@@ -266,37 +266,37 @@ namespace PRIRONOR.Charting
                                 // day after the previous month's third Friday.
                                 if (end > j)
                                 {
-                                    start = j.AddDays(1).Ticks / DateTimeHelper.TicksPerDay;
+                                    start = j.AddDays(1).Ticks / TimeSpan.TicksPerDay;
                                 }
                                 else
                                 {
                                     end = j.AddDays(1);
                                     j = DateTimeHelper.FindDay(j.AddMonths(-1), DayOfWeek.Friday, 3);
                                     
-                                    start = j.AddDays(1).Ticks / DateTimeHelper.TicksPerDay;
+                                    start = j.AddDays(1).Ticks / TimeSpan.TicksPerDay;
                                 }
 
                                 break;
                             case VWAPPeriod.Weekly:
                                 int num = (int)end.DayOfWeek;
                                 // This value is overwritten on the next line.
-                                start = end.AddDays(-num).Ticks / DateTimeHelper.TicksPerDay;
+                                start = end.AddDays(-num).Ticks / TimeSpan.TicksPerDay;
                                 start = DateTimeHelper.FindLastDay(end.AddDays(-1), Indicator.StartOfWeekFromSettings).Ticks /
-                                        DateTimeHelper.TicksPerDay;
+                                        TimeSpan.TicksPerDay;
                                 // One second is subtracted before adding 7 days, so the truncated
                                 // end day is start + 6. A quote on the seventh day therefore
                                 // closes this period.
-                                end = new DateTime(start * DateTimeHelper.TicksPerDay - TimeSpan.TicksPerSecond).AddDays(7);
+                                end = new DateTime(start * TimeSpan.TicksPerDay - TimeSpan.TicksPerSecond).AddDays(7);
                                 break;
                             case VWAPPeriod.Yearly:
-                                start = new DateTime(end.Year, 1, 1).Ticks / DateTimeHelper.TicksPerDay;
-                                end = new DateTime(start * DateTimeHelper.TicksPerDay).AddYears(1);
+                                start = new DateTime(end.Year, 1, 1).Ticks / TimeSpan.TicksPerDay;
+                                end = new DateTime(start * TimeSpan.TicksPerDay).AddYears(1);
                                 break;
                         }
 
                         HistPeriod hp = new HistPeriod();
                         hp.start = start;
-                        hp.end = end.Ticks / DateTimeHelper.TicksPerDay;
+                        hp.end = end.Ticks / TimeSpan.TicksPerDay;
                         offset--;
                         // Skips all older quotes dated on or after start, so the next pass begins
                         // in an earlier period. Quotes before start always belong to an earlier

@@ -51,12 +51,12 @@ namespace PRIRONOR.Charting
             }
         }//* end property CurrentIndFileHeaderREF //*
 
-        public static PRIRONOR.Shared.IndicatorShowType ShowTypeREF
+        public static IndicatorShowType ShowTypeREF
         {
             get { return IndicatorShowType.Separate; }
         }//* end property ShowTypeREF //*
 
-        public static PRIRONOR.Shared.IndicatorHistOrIntraday HistOrIntraREF
+        public static IndicatorHistOrIntraday HistOrIntraREF
         {
             get { return IndicatorHistOrIntraday.Both; }
         }//* end property HistOrIntraREF //* 

@@ -58,7 +58,7 @@ namespace PRIRONOR.Charting
             }
         }//* end property CurrentIndFileHeaderREF //*
 
-        public static PRIRONOR.Shared.IndicatorShowType ShowTypeREF
+        public static IndicatorShowType ShowTypeREF
         {
             get { return IndicatorShowType.OnMain; }
         }//* end property ShowTypeREF //*

@@ -54,7 +54,7 @@ namespace PRIRONOR.Charting {
       Params.Add (IndParamDef.NewComboBoxParam  (ID_ColorUsing,   "Color Using", 0, UsingItems));
       Params.Add (IndParamDef.NewCheckBoxParam  (ID_ShowProjected,"Show Projected",   1, false));
       Params.Add (IndParamDef.NewCheckBoxParam  (ID_ShowEMA,      "Show MA",     0, false));
-      Params.Add (IndParamDef.NewIntegerSpinParam  (ID_Period,      "MA Period",   1, 10000, 20, stepWidthInt:1));
+      Params.Add (IndParamDef.NewIntegerSpinParam  (ID_Period,      "MA Period",   1, 10000, 20, 1));
       Params.Add (IndParamDef.NewCheckBoxParam  (ID_ShowArea,      "Show MA as Area",  0, false));
       IndComboItem[] MATypeItems = new IndComboItem[] {
         new IndComboItem (0, "EMA"),
@@ -110,7 +110,7 @@ namespace PRIRONOR.Charting {
 
       // calculate height of projected volume bar, incl. partial volume of current candle, if applicable
       int yp2 = yp;
-      if ((ChartType == MTChartType.Candles) || (ChartType == MTChartType.Bars) || (ChartType == MTChartType.Line) || (ChartType == MTChartType.HighLow) || (ChartType == MTChartType.HalfCandle)) {
+      if ((ChartType == MTChartType.Candlestick) || (ChartType == MTChartType.OHLC) || (ChartType == MTChartType.Line)) {
         double Offsets = 0;
         if (PassedOffsets != null && PassedOffsets.Length != 0) {
           int OffsetIndex = PassedOffsets.Length - 1;
@@ -127,7 +127,7 @@ namespace PRIRONOR.Charting {
         // elapsed ms. Example: 300 traded after 15 s of a 60 s candle gives 300 * 600000000 /
         // 10000 / 15000 = 1200.
         if (CandleTimePassed > 0) yp2 = YAxis.CalcYPosValue (s.YValues[LastAppIndex] * CandleSize / 10000d / CandleTimePassed);
-      } else if ((ChartType == MTChartType.PointAndFigure) || (ChartType == MTChartType.Kagi)) {
+      } else if ((ChartType == MTChartType.PandF) || (ChartType == MTChartType.Renko)) {
         // Brick and reversal charts have no time basis, so the projection uses the fraction of the
         // candle's tick count that has been reached.
         yp2 = YAxis.CalcYPosValue (s.YValues[LastAppIndex] * CandleSize / LastCandle.NumTicks);    // always full candle heigth

@@ -68,7 +68,7 @@ namespace PRIRONOR.Charting
             IndParamCollection temp = new IndParamCollection();
             // The label is empty and the default is the opaque fill state, so this box sets fill
             // state rather than acting as a visible option.
-            temp.Add(IndParamDef.NewCheckBoxParam(9, "", (int)TransparentFillState.Opaque, null));
+            temp.Add(IndParamDef.NewCheckBoxParam(9, "", 0, null));
             // Price increment runs from 0.00000001 to 1000 with a default of 0.1 and a step of
             // 0.01.
             temp.Add(IndParamDef.NewFloatSpinParam(2, "Price Increment", 0.00000001, 1000, 0.1, 0.01, "1000.00"));
@@ -93,7 +93,7 @@ namespace PRIRONOR.Charting
             // Period defaults to the visible range, so a new study covers whatever the chart
             // shows.
             temp.Add(IndParamDef.NewComboBoxParam(10,"Period", (int)VbPPeriodType.Visible,periodvalues, null));
-            temp.Add(IndParamDef.NewComboBoxParam(11, "Based On", (int)Ind_VolumeByPriceBasedOn.Volume, StandardBasedOnItems,null));    
+            temp.Add(IndParamDef.NewComboBoxParam(11, "Based On", 0, StandardBasedOnItems,null));    
             temp.Add(IndParamDef.NewCheckBoxParam(7, "Extend Range", 0, null));
             // Range point percent runs from 1 to 100 with a default of 70.
             temp.Add(IndParamDef.NewIntegerSpinParam(3, "Range Point %", 1, 100, 70, 1, "100"));                                        
@@ -101,16 +101,16 @@ namespace PRIRONOR.Charting
             temp.Add(IndParamDef.NewCheckBoxParam(12, "Extend POC", 0, null));            
             temp.Add(IndParamDef.NewCheckBoxParam(4, "Last Period Only", 0, null));                        
             temp.Add(IndParamDef.NewCheckBoxParam(8, "Extend to Next Period", 0, null));                                    
-            temp.Add(IndParamDef.NewCheckBoxParam(13, "Translucent", (int)TransparentFillState.Transparent, null));                                                
+            temp.Add(IndParamDef.NewCheckBoxParam(13, "Translucent", 1, null));                                                
             // Width percent runs from 1 to 100 with a default of 70.
             temp.Add(IndParamDef.NewIntegerSpinParam(20, "Width %", 1, 100, 70, 1, "100"));
 
             // The four colour entries use the base class IDs for bar, mid, range and POC so the
             // base class can find them.
-            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_NonBidAskColor, "Bar", new MTColor((uint)ChartColors.gray), 45.0, true, false));
-            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_HighlightColor, "Mid", new MTColor((uint)ChartColors.blue), 45.0, true, false));
-            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_RangeHighlightColor, "Range", new MTColor((uint)ChartColors.yellow), 45.0, true, false));
-            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_POCHighlightColor, "POC", new MTColor((uint)ChartColors.blue), 45.0, true, false));
+            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_NonBidAskColor, "Bar", new MTColor(System.Drawing.Color.Gray), 45.0, true, false));
+            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_HighlightColor, "Mid", new MTColor(System.Drawing.Color.Blue), 45.0, true, false));
+            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_RangeHighlightColor, "Range", new MTColor(System.Drawing.Color.Yellow), 45.0, true, false));
+            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_POCHighlightColor, "POC", new MTColor(System.Drawing.Color.Blue), 45.0, true, false));
             
             // Assigned before the indexer below, which reads parameter 100002 from this
             // collection.
@@ -208,10 +208,10 @@ namespace PRIRONOR.Charting
             temp.Add(IndParamDef.NewMiscParam(15, 0d));                            
             // Session colouring defaults to 0, which is the "All" item.
             temp.Add(IndParamDef.NewComboBoxParam(16, "Colored by session time period", 0, sessionvalues, false));
-            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_NonBidAskColor, "Bar", new MTColor((uint)ChartColors.gray), 45.0, true, false));
-            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_HighlightColor, "Mid", new MTColor((uint)ChartColors.blue), 45.0, true, false));
-            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_RangeHighlightColor, "Range", new MTColor((uint)ChartColors.yellow), 45.0, true, false));
-            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_POCHighlightColor, "POC", new MTColor((uint)ChartColors.blue), 45.0, true, false));            
+            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_NonBidAskColor, "Bar", new MTColor(System.Drawing.Color.Gray), 45.0, true, false));
+            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_HighlightColor, "Mid", new MTColor(System.Drawing.Color.Blue), 45.0, true, false));
+            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_RangeHighlightColor, "Range", new MTColor(System.Drawing.Color.Yellow), 45.0, true, false));
+            temp.Add(IndParamDef.NewColorShadingParamNoCB(ID_POCHighlightColor, "POC", new MTColor(System.Drawing.Color.Blue), 45.0, true, false));            
             
             this.ParamDefinitions = temp;
             

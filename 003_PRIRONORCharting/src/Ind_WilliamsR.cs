@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Steema.TeeChart.WinForms.Drawing;
 using Steema.TeeChart;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Styles;
 using System.Drawing;
 using PRIRONOR.Shared;
-using PRIRONOR.Utils;
+using PRIRONOR.Util;
 using System.Globalization;
 using System.Drawing.Drawing2D;
 
@@ -71,8 +70,8 @@ namespace PRIRONOR.Charting
          pd.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickMain, "Line", Color.Empty,0, DashStyle.Solid, false));
          pd.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickSignal, "Signal", Color.Empty, 0, DashStyle.Solid, false));
 
-         pd.Add(IndParamDef.NewColorShadingParam(ID_ColorPositive, "Positive", new MTColor(NamedColorEntry.Green), 100, true, false));
-         pd.Add(IndParamDef.NewColorShadingParam(ID_ColorNegative, "Negative", new MTColor(NamedColorEntry.Red), 100, true, false));
+         pd.Add(IndParamDef.NewColorShadingParam(ID_ColorPositive, "Positive", new MTColor(Color.Green), 100, true, false));
+         pd.Add(IndParamDef.NewColorShadingParam(ID_ColorNegative, "Negative", new MTColor(Color.Red), 100, true, false));
 
          ParamDefinitions = pd;
          // Series 0 and 1 are the upper and lower bands, both carrying the %R value. Series 2 is
@@ -157,8 +156,8 @@ namespace PRIRONOR.Charting
          signal = ParamValues[ID_Signal].IntValue;
 
          bool OnMain = ParamValues.OnChart == IndicatorShowType.OnMain;
-         SetHighLowColors(Upper, ParamValues[ID_ColorPositive].Values[(int)NameColors.EColor].Boolean, ID_ColorThickMain, -1, ID_ColorPositive, -1, OnMain);
-         SetHighLowColors(Lower, ParamValues[ID_ColorNegative].Values[(int)NameColors.EColor].Boolean, ID_ColorThickMain, -1, -1,ID_ColorNegative, OnMain);
+         SetHighLowColors(Upper, ParamValues[ID_ColorPositive].Values[2].Boolean, ID_ColorThickMain, -1, ID_ColorPositive, -1, OnMain);
+         SetHighLowColors(Lower, ParamValues[ID_ColorNegative].Values[2].Boolean, ID_ColorThickMain, -1, -1,ID_ColorNegative, OnMain);
 
          SetColorThicknessStyle(Signal, ID_ColorThickSignal, OnMain);
 

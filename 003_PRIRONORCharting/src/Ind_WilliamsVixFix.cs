@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Steema.TeeChart.WinForms.Drawing;
 using Steema.TeeChart;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Styles;
 using System.Drawing;
 using PRIRONOR.Shared;
-using PRIRONOR.Utils;
+using PRIRONOR.Util;
 using System.Globalization;
 using System.Drawing.Drawing2D;
 

@@ -79,7 +79,7 @@ namespace PRIRONOR.Charting
 					new IndComboItem((int)PivotPeriodType.Daily, EnumUtil.GetEnumString(PivotPeriodType.Daily)),
 					new IndComboItem((int)PivotPeriodType.Weekly, EnumUtil.GetEnumString(PivotPeriodType.Weekly)),
 					new IndComboItem((int)PivotPeriodType.Monthly, EnumUtil.GetEnumString(PivotPeriodType.Monthly)),
-					new IndComboItem((int)PivotPeriodType.OptionsExpiration, "Opt. Expiration")
+					new IndComboItem((int)PivotPeriodType.Expiration, "Opt. Expiration")
 				};
 			// The combo item values are PivotPeriodType casts, so the stored integer is the enum
 			// value and not the position in this list.
@@ -272,7 +272,7 @@ namespace PRIRONOR.Charting
 					new IndComboItem((int)PivotPeriodType.Default, EnumUtil.GetEnumString(PivotPeriodType.Default)),
 					new IndComboItem((int)PivotPeriodType.Weekly, EnumUtil.GetEnumString(PivotPeriodType.Weekly)),
 					new IndComboItem((int)PivotPeriodType.Monthly, EnumUtil.GetEnumString(PivotPeriodType.Monthly)),
-					new IndComboItem((int)PivotPeriodType.OptionsExpiration, "Opt. Expiration"),
+					new IndComboItem((int)PivotPeriodType.Expiration, "Opt. Expiration"),
 					new IndComboItem((int)PivotPeriodType.Quarterly, EnumUtil.GetEnumString(PivotPeriodType.Quarterly)),
 					new IndComboItem((int)PivotPeriodType.SemiYearly, "Semi-Yearly"),
 					new IndComboItem((int)PivotPeriodType.Yearly, EnumUtil.GetEnumString(PivotPeriodType.Yearly)),

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using PRIRONOR.Shared;
 using PRIRONOR.RegWin;
-using StoredData;
+using PRIRONOR.StoredData;
 using System.Globalization;
 using Steema.TeeChart.Styles;
 using Steema.TeeChart.Drawing;

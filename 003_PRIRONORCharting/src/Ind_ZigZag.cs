@@ -156,10 +156,10 @@ namespace PRIRONOR.Charting
             inpc.Add(IndParamDef.NewCheckBoxParam(ID_ShowLabels, "Show Values", 0));
             inpc.Add(IndParamDef.NewCheckBoxParam(ID_ShowMinMax, "Show Min-Max %", 0));
             inpc.Add(IndParamDef.NewIntegerSpinParam(ID_FontSize, "Font Size", 6, 30, 7, 1, "00", false));
-            inpc.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickUp, "Zig Up", new MTColor(MTColor.Enum.Green), 0, DashStyle.Solid, false));
-            inpc.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickDn, "Zig Down", new MTColor(MTColor.Enum.Red), 0, DashStyle.Solid, false));
-            inpc.Add(IndParamDef.NewColorThicknessParam(ID_ColorThickRetraceUp, "Retrace High", new MTColor(MTColor.Enum.Green), 0, false));
-            inpc.Add(IndParamDef.NewColorThicknessParam(ID_ColorThickRetraceDn, "Retrace Low", new MTColor(MTColor.Enum.Red), 0, false));
+            inpc.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickUp, "Zig Up", new MTColor(Color.Green), 0, DashStyle.Solid, false));
+            inpc.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickDn, "Zig Down", new MTColor(Color.Red), 0, DashStyle.Solid, false));
+            inpc.Add(IndParamDef.NewColorThicknessParam(ID_ColorThickRetraceUp, "Retrace High", new MTColor(Color.Green), 0, false));
+            inpc.Add(IndParamDef.NewColorThicknessParam(ID_ColorThickRetraceDn, "Retrace Low", new MTColor(Color.Red), 0, false));
             inpc[100003].HideParam = true;
             inpc[100002].HideParam = true;
             ParamDefinitions = inpc;

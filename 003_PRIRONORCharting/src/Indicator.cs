@@ -65,13 +65,20 @@ namespace PRIRONOR.Charting
 		/// </summary>
 		public bool IsForScan = false;
 		/// <summary>
+		/// IDs of the first four colour/thickness/style parameters (colour parameters are numbered from 100200).
+		/// </summary>
+		public const int ID_ColorThicknessStyle = 100200;
+		public const int ID_ColorThicknessStyle2 = 100201;
+		public const int ID_ColorThicknessStyle3 = 100202;
+		public const int ID_ColorThicknessStyle4 = 100203;
+		/// <summary>
 		/// Enter any error created in the SetValue method here to persist the indicator error.
 		/// </summary>
 		public Exception IndicatorExecutionError = null;
 		private string _id = null;
 		private bool _needsTickData = false;
 		private bool _neverRecalcsCurrent = false;
-		private MTChartType _charttype = MTChartType.Candle;
+		private MTChartType _charttype = MTChartType.Candlestick;
 		/// <summary>
 		/// Actual Pixel Width of the Interval, set in MTChart.cs so special fixes to candle x values and overrides can be done.
 		/// </summary>
@@ -215,8 +222,8 @@ namespace PRIRONOR.Charting
 			new IndicatorListMember(typeof(Ind_EMA)),
 			new IndicatorListMember(typeof(Ind_Ergodic)),
 			new IndicatorListMember(typeof(Ind_ErgodicCandleOscillator)),
-			new IndicatorListMember(typeof(Ind_Events)),
-			new IndicatorListMember(typeof(Ind_EVWMA)),
+			// new IndicatorListMember(typeof(Ind_Events)), -- this indicator's class is not among the shipped sources
+			// new IndicatorListMember(typeof(Ind_EVWMA)), -- this indicator's class is not among the shipped sources
 			new IndicatorListMember(typeof(Ind_FastStoch)),
 			new IndicatorListMember(typeof(Ind_FibonacciPivots)),
 			new IndicatorListMember(typeof(Ind_FibonacciPivotsHist)),
@@ -261,13 +268,13 @@ namespace PRIRONOR.Charting
 			new IndicatorListMember(typeof(Ind_NumberOfTrades)),
 			new IndicatorListMember(typeof(Ind_NVI)),
 			new IndicatorListMember(typeof(Ind_OnBalanceVolume)),
-			new IndicatorListMember(typeof(Ind_OpeningRange)),
+			// new IndicatorListMember(typeof(Ind_OpeningRange)), -- this indicator's class is not among the shipped sources
 			new IndicatorListMember(typeof(Ind_Pace)),
 			new IndicatorListMember(typeof(Ind_Paintbar)),
 			new IndicatorListMember(typeof(Ind_PaintbarChopzone)),
 			new IndicatorListMember(typeof(Ind_PaintbarSidewinder)),
 			new IndicatorListMember(typeof(Ind_ParabolicSAR)),
-			new IndicatorListMember(typeof(Ind_PercentageTrend)),
+			// new IndicatorListMember(typeof(Ind_PercentageTrend)), -- this indicator's class is not among the shipped sources
 			new IndicatorListMember(typeof(Ind_PercentB)),
 			new IndicatorListMember(typeof(Ind_PivotPoints)),
 			new IndicatorListMember(typeof(Ind_PivotPointsHist)),
@@ -284,8 +291,8 @@ namespace PRIRONOR.Charting
 			new IndicatorListMember(typeof(Ind_QStick)),
 			new IndicatorListMember(typeof(Ind_QQE)),
 			new IndicatorListMember(typeof(Ind_RainbowOscillator)),
-			new IndicatorListMember(typeof(Ind_RegressionChannels)),
-			new IndicatorListMember(typeof(Ind_RegressionChannelsHist)),
+			// new IndicatorListMember(typeof(Ind_RegressionChannels)), -- this indicator's class is not among the shipped sources
+			// new IndicatorListMember(typeof(Ind_RegressionChannelsHist)), -- this indicator's class is not among the shipped sources
 			new IndicatorListMember(typeof(Ind_RelativePriceChannel)),
 			new IndicatorListMember(typeof(Ind_RelativeVolume)),
 			new IndicatorListMember(typeof(Ind_ReverseMACD)),
@@ -1285,6 +1292,17 @@ namespace PRIRONOR.Charting
 			// this will cause each indicator to clear all it's series and Recalculate.
 			SetValues();
 		}
+		/// <summary>
+		/// Whether the point x,y (chart pixels) hits this indicator on layer: by default, one of the
+		/// DetectRects the last draw left, on DetectRectLayer. Indicators that draw lines override it.
+		/// </summary>
+		public virtual bool Detect(Layer layer, List<Series> series, int x, int y)
+		{
+			if (layer != DetectRectLayer) return false;
+			foreach (Rectangle r in DetectRects)
+				if (r.Contains(x, y)) return true;
+			return false;
+		}
 		public bool Hidden
 		{
 			// The indicator is hidden if either of the two reserved flag parameters is set, so
@@ -1610,7 +1628,7 @@ namespace PRIRONOR.Charting
 		/// Convenience overload: the first and last values are computed into a scratch variable and
 		/// discarded.
 		/// </summary>
-		public static double GetSeriesMinMaxY(Series Ser, ref double min, ref double max, double xmin, double xmax, bool IgnoreZeros, double PercentWithin = 0)
+		public static double GetSeriesMinMaxY(Series Ser, ref double min, ref double max, double xmin, double xmax, bool IgnoreZeros = false, double PercentWithin = 0)
 		{
 			double d = 0;
 			return GetSeriesMinMaxY(Ser, ref d, ref d, ref min, ref max, xmin, xmax, IgnoreZeros, PercentWithin);
@@ -1947,7 +1965,7 @@ namespace PRIRONOR.Charting
 		/// </summary>
 		/// <param name="wid"></param>
 		/// <returns></returns>
-		public int highlightwidth(int wid)
+		public int highlightwidth(int wid = 1)
 		{
 			if (_highlighted && Chart_IndSelectHighlight && Chart_IndSelectThickness)
 			{

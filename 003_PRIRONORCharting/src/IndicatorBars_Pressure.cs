@@ -101,8 +101,8 @@ namespace PRIRONOR.Charting
 			ColorForValueToShow = new int[2];
 
 			// Hide param, so it will not be edited
-			ParamDefinitions[ID_ID].DefaultValue.IntValue = 1;
-			ParamDefinitions[ID_ID].HideParam = true;
+			ParamDefinitions[IndParamDef.ID_AdjustScale].DefaultValue.IntValue = 1;
+			ParamDefinitions[IndParamDef.ID_AdjustScale].HideParam = true;
 
 			// Histical data is not enough
 			NeedsTickData = true;

@@ -231,11 +231,11 @@ namespace PRIRONOR.Charting
 
 		}
 
-		IEnumerator<IndParamDef> IEnumerable<IndParamDef>.GetEnumerator()
+		public IEnumerator<IndParamDef> GetEnumerator()
 		{
 			return _list.GetEnumerator();
 		}
-		public System.Collections.IEnumerator GetEnumerator()
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 		{
 			return _list.GetEnumerator();
 		}
@@ -457,7 +457,7 @@ namespace PRIRONOR.Charting
 			return ret;
 		}
 
-		public static IndParamDef NewIntegerSpinParam(int id, string label, double min, double max, double defaultValue, double spinIncrement, string width = "12345678", bool? PaintbarRelevant = null)
+		public static IndParamDef NewIntegerSpinParam(int id, string label, double min, double max, double defaultValue, double spinIncrement = 1, string width = "12345678", bool? PaintbarRelevant = null)
 		{
 			IndParamDef ret = new IndParamDef(id, label, IndParamTypes.IntegerSpin, min, max, new ParVal() { FloatValue = defaultValue }, 0, width);
 			ret.MaxLength = 0;
@@ -481,7 +481,7 @@ namespace PRIRONOR.Charting
 			return ret;
 		}
 
-		public static IndParamDef NewCheckBoxParam(int id, string label, int defaultValue, bool? PaintbarRelevant = null)
+		public static IndParamDef NewCheckBoxParam(int id, string label, int defaultValue = 0, bool? PaintbarRelevant = null)
 		{
 			IndParamDef ret = new IndParamDef(id, label, IndParamTypes.CheckBox, 0, 0, new ParVal() { IntValue = defaultValue }, 0, "");
 			if (PaintbarRelevant != null) ret.RelevantToPaintbars = (bool)PaintbarRelevant;
@@ -502,23 +502,23 @@ namespace PRIRONOR.Charting
 			return ret;
 		}
 
-		public static IndParamDef NewColorStyleThicknessParam(int id, string label, PRIRONOR.Shared.MTColor defaultColor, int defaultThick, System.Drawing.Drawing2D.DashStyle lineStyle = System.Drawing.Drawing2D.DashStyle.Solid, bool? PaintbarRelevant = false)
+		public static IndParamDef NewColorStyleThicknessParam(int id, string label, PRIRONOR.Shared.MTColor defaultColor = null, int defaultThick = 0, System.Drawing.Drawing2D.DashStyle lineStyle = System.Drawing.Drawing2D.DashStyle.Solid, bool? PaintbarRelevant = false)
 		{
-			ParVal defVal = new ParVal() { ColorValue = defaultColor, ExtraIntValue = defaultThick };
+			ParVal defVal = new ParVal() { ColorValue = defaultColor ?? System.Drawing.Color.Empty, ExtraIntValue = defaultThick };
 			defVal.Values[2].Int = (int)lineStyle;
 			IndParamDef ret = new IndParamDef(id, label, IndParamTypes.ColorStyleThickness, 0, 0, defVal, 0, "");
 			if (PaintbarRelevant != null) ret.RelevantToPaintbars = (bool)PaintbarRelevant;
 			return ret;
 		}
 
-		public static IndParamDef NewColorThicknessParam(int id, string label, PRIRONOR.Shared.MTColor defaultColor, int defaultThick, bool? PaintbarRelevant = false)
+		public static IndParamDef NewColorThicknessParam(int id, string label, PRIRONOR.Shared.MTColor defaultColor = null, int defaultThick = 0, bool? PaintbarRelevant = false)
 		{
-			IndParamDef ret = new IndParamDef(id, label, IndParamTypes.ColorThickness, 0, 0, new ParVal() { ColorValue = defaultColor, ExtraIntValue = defaultThick }, 0, "");
+			IndParamDef ret = new IndParamDef(id, label, IndParamTypes.ColorThickness, 0, 0, new ParVal() { ColorValue = defaultColor ?? System.Drawing.Color.Empty, ExtraIntValue = defaultThick }, 0, "");
 			if (PaintbarRelevant != null) ret.RelevantToPaintbars = (bool)PaintbarRelevant;
 			return ret;
 		}
 
-		public static IndParamDef NewColorShadingParam(int id, string label, PRIRONOR.Shared.MTColor defaultColor, double defaultOpacity, bool defaultChecked, bool? PaintbarRelevant = false)
+		public static IndParamDef NewColorShadingParam(int id, string label, PRIRONOR.Shared.MTColor defaultColor, double defaultOpacity = 100, bool defaultChecked = true, bool? PaintbarRelevant = false)
 		{
 			ParVal defVal = new ParVal();
 			defVal.Values[0].Color = defaultColor;
@@ -565,7 +565,7 @@ namespace PRIRONOR.Charting
 			return ret;
 		}
 
-		public static IndParamDef NewMiscParam(int id, double placeholderWidth)
+		public static IndParamDef NewMiscParam(int id, double placeholderWidth = 0)
 		{
 			return new IndParamDef(id, null, IndParamTypes.Misc, 0, 0, new ParVal() { FloatValue = placeholderWidth, IntValue = Convert.ToInt32(placeholderWidth) }, 0, "");
 		}

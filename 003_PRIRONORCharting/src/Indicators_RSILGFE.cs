@@ -83,17 +83,17 @@ namespace PRIRONOR.Charting
                 P.Add(IndParamDef.NewIntegerSpinParam(1, "Fractal Energy", 1, 1000, 8, 1));
                 P.Add(IndParamDef.NewIntegerSpinParam(2, "GLength", 1, 1000, 13, 1));
                 P.Add(IndParamDef.NewIntegerSpinParam(3, "Beta", 1, 1000, 8, 1));
-                P.Add(IndParamDef.NewComboBoxParam(4, "Overbought/Oversold", 3,
+                P.Add(IndParamDef.NewComboBoxParam(4, "Overbought/Oversold", 3, new IndComboItem[] {
                                                     new IndComboItem(0, "None"),
                                                     new IndComboItem(1, "0.90/0.10"),
                                                     new IndComboItem(2, "0.80/0.20"),
                                                     new IndComboItem(3, "0.70/0.30"),
                                                     new IndComboItem(4, "0.60/0.40"),
-                                                    new IndComboItem(5, "0.50")));
+                                                    new IndComboItem(5, "0.50") }));
                 P.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickRSI, "RSI", (MTColor)Color.Empty));
                 P.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickFE, "FE", (MTColor)Color.Empty));
-                P.Add(IndParamDef.NewColorShadingParam(ID_ColorPositive, "Positive", new MTColor(ParValColorType.ColorLine1), 60));
-                P.Add(IndParamDef.NewColorShadingParam(ID_ColorNegative, "Negative", new MTColor(ParValColorType.ColorLine2), 60));
+                P.Add(IndParamDef.NewColorShadingParam(ID_ColorPositive, "Positive", new MTColor(MTColor.ID_Positive), 60));
+                P.Add(IndParamDef.NewColorShadingParam(ID_ColorNegative, "Negative", new MTColor(MTColor.ID_Negative), 60));
 
                 ParamDefinitions = P;
 
@@ -381,8 +381,8 @@ namespace PRIRONOR.Charting
                 P.Add(IndParamDef.NewCheckBoxParam(1, "Use Hilbert Transform", 1));
                 P.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorSine, "Sine", (MTColor)Color.Empty));
                 P.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorLead, "Lead", (MTColor)Color.Empty));
-                P.Add(IndParamDef.NewColorShadingParamNoCB(ID_ColorAbove, "Above", new MTColor(ParValColorType.ColorLine1), 40));
-                P.Add(IndParamDef.NewColorShadingParamNoCB(ID_ColorBelow, "Below", new MTColor(ParValColorType.ColorLine2), 40));
+                P.Add(IndParamDef.NewColorShadingParamNoCB(ID_ColorAbove, "Above", new MTColor(MTColor.ID_Positive), 40));
+                P.Add(IndParamDef.NewColorShadingParamNoCB(ID_ColorBelow, "Below", new MTColor(MTColor.ID_Negative), 40));
                 ParamDefinitions = P;
 
                 SeriesTypeList.Add(IndSeriesTypes.Band);

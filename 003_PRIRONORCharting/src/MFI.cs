@@ -84,8 +84,8 @@ namespace PRIRONOR.Charting
 
             newParamDefinitions.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickMain, "Line"));
             newParamDefinitions.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorThickSignal, "Signal"));
-            newParamDefinitions.Add(IndParamDef.NewColorShadingParam(ID_ColorPositive, "Positive", ChartColors.Up, 100, true));
-            newParamDefinitions.Add(IndParamDef.NewColorShadingParam(ID_ColorNegative, "Negative", ChartColors.Dn, 100, true));
+            newParamDefinitions.Add(IndParamDef.NewColorShadingParam(ID_ColorPositive, "Positive", new MTColor(MTColor.ID_Positive), 100, true));
+            newParamDefinitions.Add(IndParamDef.NewColorShadingParam(ID_ColorNegative, "Negative", new MTColor(MTColor.ID_Negative), 100, true));
 
             ParamDefinitions = newParamDefinitions;
             #endregion
@@ -151,7 +151,7 @@ namespace PRIRONOR.Charting
             Lower = (Steema.TeeChart.Styles.HighLow)PassedSeries[1];
             SigSeries = (Steema.TeeChart.Styles.FastLine)PassedSeries[2];
 
-            bool onmain = ParamValues.OnChart == Indicator.IndicatorShowType.OnMain;
+            bool onmain = ParamValues.OnChart == IndicatorShowType.OnMain;
             SetHighLowColors(Upper, ParamValues[Ind_MFI.ID_ColorPositive].Values[2].Boolean, ID_ColorThickMain, -1, ID_ColorPositive, -1, onmain);
             SetHighLowColors(Lower, ParamValues[Ind_MFI.ID_ColorNegative].Values[2].Boolean, ID_ColorThickMain, -1, -1, ID_ColorNegative, onmain);
             SetColorThicknessStyle(SigSeries, Ind_MFI.ID_ColorThickSignal, onmain);
@@ -396,8 +396,8 @@ namespace PRIRONOR.Charting
             MainSeries = (Steema.TeeChart.Styles.FastLine)PassedSeries[0];
             SigSeries = (Steema.TeeChart.Styles.FastLine)PassedSeries[1];
 
-            SetColorThicknessStyle(MainSeries, Ind_Momentum.ID_ColorMain, ParamValues.OnChart == Indicator.IndicatorShowType.OnMain);
-            SetColorThicknessStyle(SigSeries, Ind_Momentum.ID_ColorSig, ParamValues.OnChart == Indicator.IndicatorShowType.OnMain);
+            SetColorThicknessStyle(MainSeries, Ind_Momentum.ID_ColorMain, ParamValues.OnChart == IndicatorShowType.OnMain);
+            SetColorThicknessStyle(SigSeries, Ind_Momentum.ID_ColorSig, ParamValues.OnChart == IndicatorShowType.OnMain);
 
             if (signal == 1)
             {
@@ -520,8 +520,8 @@ namespace PRIRONOR.Charting
             newParamDefinitions.Add(IndParamDef.NewIntegerSpinParam(ID_Long, "Long", 1, 5000, 34, 1, "12345678"));
 
 
-            newParamDefinitions.Add(IndParamDef.NewColorParam(ID_ColorPositive, "Positive",ChartColors.Up));
-            newParamDefinitions.Add(IndParamDef.NewColorParam(ID_ColorNegative, "Negative",ChartColors.Dn));
+            newParamDefinitions.Add(IndParamDef.NewColorParam(ID_ColorPositive, "Positive",new MTColor(MTColor.ID_Positive)));
+            newParamDefinitions.Add(IndParamDef.NewColorParam(ID_ColorNegative, "Negative",new MTColor(MTColor.ID_Negative)));
 
             ParamDefinitions = newParamDefinitions;
             #endregion
@@ -689,8 +689,8 @@ namespace PRIRONOR.Charting
             newParamDefinitions.Add(IndParamDef.NewIntegerSpinParam(ID_LongPeriod, "Long", 1, 5000, 50, 1, "100000"));
             newParamDefinitions.Add(IndParamDef.NewIntegerSpinParam(ID_ShortPeriod, "Short", 1, 5000, 25, 1, "100000"));
 
-            newParamDefinitions.Add(IndParamDef.NewColorParam(ID_UpColor, "Up",ChartColors.Up));
-            newParamDefinitions.Add(IndParamDef.NewColorParam(ID_DownColor, "Down",ChartColors.Dn));
+            newParamDefinitions.Add(IndParamDef.NewColorParam(ID_UpColor, "Up",new MTColor(MTColor.ID_Positive)));
+            newParamDefinitions.Add(IndParamDef.NewColorParam(ID_DownColor, "Down",new MTColor(MTColor.ID_Negative)));
 
             ParamDefinitions = newParamDefinitions;
             #endregion

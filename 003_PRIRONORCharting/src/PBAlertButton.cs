@@ -1,4 +1,3 @@
-using C1.Util;
 using PRIRONOR.RegWin;
 using System;
 using System.Drawing;

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using StoredData;
+using PRIRONOR.StoredData;
 using PRIRONOR;
 using PRIRONOR.Util;
 

@@ -13,7 +13,6 @@ using PRIRONOR.Shared;
 using System.Drawing.Imaging;
 using System.ComponentModel;
 using PRIRONOR.StoredData;
-using PRIRONOR.Util.WinAPI;
 using PRIRONOR.Trading;
 using PRIRONOR.Threaded;
 using System.Runtime.ExceptionServices;
@@ -389,7 +388,7 @@ namespace PRIRONOR.Charting
                         ShapeFont = new Font(FontFamily.GenericSansSerif,
                                 20,
                                 System.Drawing.FontStyle.Bold);
-                        ShapeFontLetSize = ShapeFont.Measure("W");
+                        ShapeFontLetSize = "W".Measure(ShapeFont);
                         ShapeFontLetSize.Height *= 0.75f;
                         ShapeFontLetSize.Width *= 0.75f;
                     }
@@ -423,7 +422,7 @@ namespace PRIRONOR.Charting
                         ShapeFont = new Font(FontFamily.GenericSansSerif,
                                 20,
                                 System.Drawing.FontStyle.Bold);
-                        ShapeFontLetSize = ShapeFont.Measure("0");
+                        ShapeFontLetSize = "0".Measure(ShapeFont);
                         ShapeFontLetSize.Height *= 0.75f;
                         ShapeFontLetSize.Width *= 0.75f;
                     }
@@ -2883,10 +2882,10 @@ namespace PRIRONOR.Charting
 
             private void _currentBalances_ItemsChanged(object sender, EventArgs e)
             {
-                AccountValue = MTTradeManager.Current.GetBalanceValue(AccountKey, MTBalancesGroupFlag.EquitiesLongMarketValue);
-                Cash = MTTradeManager.Current.GetBalanceValue(AccountKey, MTBalancesGroupFlag.InitialCash);
-                DaytradeBP = MTTradeManager.Current.GetBalanceValue(AccountKey, MTBalancesGroupFlag.EquityITD);
-                OvernightBP = MTTradeManager.Current.GetBalanceValue(AccountKey, MTBalancesGroupFlag.EquityMaintenance);
+                AccountValue = MTTradeManager.Current.GetBalanceValue(AccountKey, MTBalancesGroupFlag.AccountValue);
+                Cash = MTTradeManager.Current.GetBalanceValue(AccountKey, MTBalancesGroupFlag.CashBP);
+                DaytradeBP = MTTradeManager.Current.GetBalanceValue(AccountKey, MTBalancesGroupFlag.DaytradingBP);
+                OvernightBP = MTTradeManager.Current.GetBalanceValue(AccountKey, MTBalancesGroupFlag.OvernightBP);
             }
 
             private void _currentPositions_ItemsChangedDetailed(object sender, ItemChangedDetailedArgs args)
@@ -2895,7 +2894,7 @@ namespace PRIRONOR.Charting
                 {
                     // A reset rebuilds all positions; any other change updates only the named
                     // symbol. Zero-quantity positions are removed.
-                    if (args.ItemType == ItemChangedType.Reset)
+                    if (args.IsMultiItem)
                     {
                         Position.Clear();
                         PositionPaid.Clear();
@@ -2931,7 +2930,7 @@ namespace PRIRONOR.Charting
             {
                 lock (LastFillQty)
                 {
-                    if (e.ItemType == ItemChangedType.Reset)
+                    if (e.IsMultiItem)
                     {
                         LastFillQty.Clear();
                         LastFillPrice.Clear();
@@ -2939,7 +2938,7 @@ namespace PRIRONOR.Charting
                         var transactionslist = _currentTransactions.GetItems(0, true);
                         foreach (MTTradeTransaction transitem in transactionslist)
                         {
-                            if (transitem.StatusID == OrderStatuses.Filled)
+                            if (transitem.StatusID == OrderStatus.Filled)
                             {
                                 DateTime filldt = default(DateTime);
                                 // For each symbol, the fill with the latest FilledDT wins.
@@ -2963,7 +2962,7 @@ namespace PRIRONOR.Charting
                         string sym = e.Symbol;
                         var transactionslist = _currentTransactions?.GetItemsBySymbol(sym);
                         var filled = (from transitem in ((IEnumerable)transactionslist).Cast<MTTradeTransaction>()
-                                      where transitem.StatusID == OrderStatuses.Filled
+                                      where transitem.StatusID == OrderStatus.Filled
                                       orderby transitem.FilledDT
                                       select transitem).ToList();
                         if (filled != null && filled.Count > 0)
@@ -4806,7 +4805,7 @@ namespace PRIRONOR.Charting
                     case 7: xpos = R.Left + R.Width / 2; ypos = R.Bottom; break;
 
                 }
-                XFORM xs = new XFORM(xpos, ypos, Angle);
+                WinAPI.XFORM xs = new WinAPI.XFORM(xpos, ypos, Angle);
 
                 gr.Transform = new System.Drawing.Drawing2D.Matrix(xs.eM11, xs.eM12, xs.eM21, xs.eM22, xs.eDx, xs.eDy);
             }

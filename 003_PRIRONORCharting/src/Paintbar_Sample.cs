@@ -11,10 +11,8 @@ using System.Diagnostics.CodeAnalysis;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
 using PRIRONOR.Charting;
-using PRIRONOR.SSC;
 
 using C1.Win.C1InputPanel;
-using DevComponents.DotNetBar;
 using Steema.TeeChart;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Functions;

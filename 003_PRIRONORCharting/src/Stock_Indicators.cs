@@ -5,7 +5,6 @@ using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Styles;
 using System.Drawing;
 using System.Xml.Serialization;
-using MTUtil;
 using System.Globalization;
 using PRIRONOR.Shared;
 

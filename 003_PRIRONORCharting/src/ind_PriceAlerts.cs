@@ -40,6 +40,10 @@ namespace PRIRONOR.Charting {
 
 		public const int ID_ColorLine = 100200;
 
+        struct State
+        {
+        }
+
         private State SavedState;
         private State CurrentState;
 

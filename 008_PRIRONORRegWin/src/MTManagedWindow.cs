@@ -36,6 +36,18 @@ namespace PRIRONOR.RegWin
             get { return base.IsDisposed; }
         }
 
+        /// <summary>
+        /// Keeps the creating thread's SynchronizationContext (WinForms installs one with the first
+        /// control), so UIPost and UISend reach this window's UI thread from the start.
+        /// </summary>
+        public MTManagedWindow()
+        {
+            IsJustMTManagedWindow = true;
+            _syncContext = SynchronizationContext.Current;
+            if (_syncContext != null)
+                _uiTaskScheduler = TaskScheduler.FromCurrentSynchronizationContext();
+        }
+
         #region CulturInfo methods
         /// <summary>
         /// Applies a per-window culture on the calling thread. The constructor runs on the thread

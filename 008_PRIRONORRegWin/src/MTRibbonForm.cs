@@ -724,7 +724,7 @@ namespace PRIRONOR.RegWin
 		ribbonform.OnBeforeChangingVisualStyle(args.NewStyle);
 		}
 
-	    if (MTLogging.Level(_loglevel: 0) && Debugger.IsAttached)
+	    if (MTLogging.Level(0) && Debugger.IsAttached)
 		Trace.WriteLine("======== SwitchToStyleOrTheme: win=" + args.ctrl.Name);
 
 	    Color ForeColor = MTThemes.GetColor(args.NewStyle, Theme_Color.GeneralForeColor);
@@ -875,11 +875,11 @@ namespace PRIRONOR.RegWin
 			Rectangle bounds;
 			if (MTThemes.IsTheme(args.NewStyle))
 			    {
-			    bounds = prevbounds.WinShadowGetOffsetRect(true);
+			    bounds = Win.WinShadowGetOffsetRect(prevbounds, true);
 			    }
 			else
 			    {
-			    bounds = prevbounds.WinShadowGetNoOffsetRect(true);
+			    bounds = Win.WinShadowGetNoOffsetRect(prevbounds, true);
 			    }
 			try
 			    {
@@ -910,6 +910,71 @@ namespace PRIRONOR.RegWin
 
 	protected virtual void OnVisualThemeChanged(VisualStyle NewStyle)
 	    {
+	    }
+
+	/// <summary>
+	/// Gives the C1 controls under ctrl the library style matching the new style (the Office2010
+	/// styles map directly, themes fall back to Silver and are drawn by the theme controller).
+	/// Other forms met on the way are left to their own switch.
+	/// </summary>
+	private static void SwitchTheControl(Control form, Control ctrl, VisualStyle newstyle, ref StyleSwitchState args)
+	    {
+	    if (ctrl is MTRibbonForm && ctrl != form) return;
+	    if (ctrl is C1FlexGrid)
+		{
+		C1FlexGrid grid = ctrl as C1FlexGrid;
+		grid.VisualStyle = FlexGridVisualStyle(newstyle);
+		StaticKludgeTotalStyleForGrid(grid, newstyle);
+		}
+	    else if (ctrl is C1Combo && !(ctrl is MTThemedComboBox))
+		(ctrl as C1Combo).VisualStyle = ListVisualStyle(newstyle);
+	    else if (ctrl is C1.Win.C1InputPanel.C1InputPanel)
+		(ctrl as C1.Win.C1InputPanel.C1InputPanel).VisualStyle = InputPanelVisualStyle(newstyle);
+	    else if (ctrl is C1TextBox)
+		(ctrl as C1TextBox).VisualStyle = InputVisualStyle(newstyle);
+	    else if (ctrl is C1Button)
+		(ctrl as C1Button).VisualStyle = InputVisualStyle(newstyle);
+	    else if (ctrl is C1CheckBox)
+		(ctrl as C1CheckBox).VisualStyle = InputVisualStyle(newstyle);
+	    else if (ctrl is C1SplitContainer)
+		(ctrl as C1SplitContainer).VisualStyle = SplitContainerVisualStyle(newstyle);
+
+	    foreach (Control c0 in ctrl.Controls)
+		SwitchTheControl(form, c0, newstyle, ref args);
+	    }
+
+	/// <summary>
+	/// Colours _ctrl and its children with the style's colours: input boxes get the input colours,
+	/// themed combos, check buttons and context menus recolour themselves, everything else takes the
+	/// general colours. A tag starting with "DONT" skips a control and its children, as in SetTheme;
+	/// other forms are left to their own switch.
+	/// </summary>
+	private static void SwitchColors(Control _main, Control _ctrl, Color ForeColor, Color BackColor, Color InputForeColor, Color InputBackColor, VisualStyle newstyle)
+	    {
+	    if (_ctrl is MTRibbonForm && _ctrl != _main) return;
+	    if (_ctrl.Tag is string && (_ctrl.Tag as string).StartsWith("DONT")) return;
+
+	    if (_ctrl is MTThemedComboBox)
+		(_ctrl as MTThemedComboBox).Recolor(newstyle);
+	    else if (_ctrl is MTCheckButton)
+		(_ctrl as MTCheckButton).InitColorsFromTheme();
+	    else if (_ctrl is TextBoxBase || _ctrl is NumericUpDown || _ctrl is ComboBox || _ctrl is ListBox)
+		{
+		_ctrl.ForeColor = InputForeColor;
+		_ctrl.BackColor = InputBackColor;
+		}
+	    else if (!(_ctrl is C1FlexGrid))
+		{
+		_ctrl.ForeColor = ForeColor;
+		_ctrl.BackColor = BackColor;
+		if (_ctrl is LinkLabel)
+		    (_ctrl as LinkLabel).LinkColor = MTThemes.GetColor(newstyle, Theme_Color.LinkLabelForeColor);
+		}
+	    if (_ctrl.ContextMenuStrip is MTThemedContextMenu)
+		(_ctrl.ContextMenuStrip as MTThemedContextMenu).SkinIt();
+
+	    foreach (Control cx in _ctrl.Controls)
+		SwitchColors(_main, cx, ForeColor, BackColor, InputForeColor, InputBackColor, newstyle);
 	    }
 
 	private static void SwitchComponents(Control form, ref StyleSwitchState args)

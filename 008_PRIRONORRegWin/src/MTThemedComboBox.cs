@@ -6,6 +6,7 @@ using C1.Win.C1Ribbon;
 using C1.Win.C1FlexGrid;
 using System.Collections.Generic;
 using PRIRONOR.Util;
+using VisualStyle = C1.Win.C1Ribbon.VisualStyle;
 
 namespace PRIRONOR.RegWin
 {
@@ -94,7 +95,7 @@ namespace PRIRONOR.RegWin
 			MTBack = MTThemes.GetColor(style, Theme_Color.ComboBack);
 			MTFore = MTThemes.GetColor(style, Theme_Color.ComboFore);
 			this.EditorBackColor = MTBack;
-			if (style == VisualStyle.Custom)
+			if (style == C1.Win.C1Ribbon.VisualStyle.Custom)
 			{
 				this.EditorForeColor = MTFore;
 				this.EditorBackColor = MTBack;

@@ -503,6 +503,19 @@ namespace PRIRONOR.RegWin {
 			if (Themes.TryGetValue(value, out C1.Win.C1Themes.C1Theme thme)) return thme;
 			return null;
 		}
+		/// <summary>
+		/// A background is a colour at the path itself or a brush below it ("Background", or the
+		/// first gradient colour "Color1"); the alternate path is tried the same way. Color.Empty
+		/// when neither has one.
+		/// </summary>
+		public static Color GetThemeBackColor(C1.Win.C1Themes.C1Theme theme, string Path, string AltPath = null) {
+			foreach (string p in new[] { Path, AltPath }) {
+				if (string.IsNullOrEmpty(p)) continue;
+				foreach (string q in new[] { p, p + "\\Background", p + "\\Color1" })
+					if (theme.HasValue(q)) return theme.GetColor(q);
+			}
+			return Color.Empty;
+		}
 		public static Color GetThemeColor(C1.Win.C1Themes.C1Theme theme, string Path, string AltPath = null) {
 			// Only the primary path is checked with HasValue; the alternate path is read
 			// unchecked, and Color.Empty is returned only when no alternate is given.

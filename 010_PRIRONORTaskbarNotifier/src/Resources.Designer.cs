@@ -26,7 +26,9 @@ namespace PRIRONOR.TaskbarNotifier {
       public static global::System.Resources.ResourceManager ResourceManager {
          get {
             if (object.ReferenceEquals(resourceMan, null)) {
-               global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("PRIRONOR.TaskbarNotifier.Resources", typeof(Resources).Assembly);
+               global::System.Resources.ResourceManager temp = new global::PRIRONOR.Util.PlaceholderResourceManager("PRIRONOR.TaskbarNotifier.Resources", typeof(Resources),
+                  // Skins are 350 x 100 and close buttons hold three 16 x 16 states side by side.
+                  name => name.StartsWith("skin") ? new global::System.Drawing.Size(350, 100) : name.ToLowerInvariant().Contains("close") ? new global::System.Drawing.Size(48, 16) : new global::System.Drawing.Size(16, 16));
                resourceMan = temp;
             }
             return resourceMan;

@@ -416,7 +416,7 @@ namespace PRIRONOR.TaskbarNotifier
                 // After more than 5 failed posts or sends, errors go to the error window instead
                 // of a popup.
                 UIPost(_showNextEvent, errorAction: PostErrorCount > 5 ? MTErrorObj.Actions.ErrWindow : MTErrorObj.Actions.Popup);
-            }, andReset: false);
+            }, ignoreIfActive: false);
         }
 
         /// <summary>

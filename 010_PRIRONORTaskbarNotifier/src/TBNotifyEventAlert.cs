@@ -9,9 +9,9 @@ namespace PRIRONOR.TaskbarNotifier
     /// </summary>
     public class TBNotifyEventAlert : TBNotifyEventBase
     {
-        public TBNotifyEventAlert() : this(MTDrivers.MTNotifyEventType.Alert) { }
+        public TBNotifyEventAlert() : this(MTNotifyEventType.Alert) { }
 
-        public TBNotifyEventAlert(MTDrivers.MTNotifyEventType notifyEventType) : base(notifyEventType)
+        public TBNotifyEventAlert(MTNotifyEventType notifyEventType) : base(notifyEventType)
         {
             DisplayWindowClass = typeof(TBNotifyWinAlert);
             // int.MaxValue keeps the window up until the user clicks or closes it, rather than
@@ -39,7 +39,7 @@ namespace PRIRONOR.TaskbarNotifier
 
             if (NotificationWindow != null)
             {
-                NotificationWindow.BackgroundImage = Properties.Resources.skinMTAlert;
+                NotificationWindow.BackgroundImage = Resources.skinMTAlert;
                 // The title and content rectangles start at x = 20 so they clear the 10-pixel-wide
                 // icon drawn at x = 7.
                 NotificationWindow.TitleRectangle = new Rectangle(20, 13, 270, 14);

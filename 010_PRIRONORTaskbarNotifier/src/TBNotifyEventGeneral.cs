@@ -6,13 +6,13 @@ namespace PRIRONOR.TaskbarNotifier
     /// </summary>
     public class TBNotifyEventGeneral : TBNotifyEventBase
     {
-        public TBNotifyEventGeneral() : this(MTDrivers.MTNotifyEventType.General) { }
+        public TBNotifyEventGeneral() : this(MTNotifyEventType.General) { }
 
         /// <summary>
         /// The notifyEventType argument is not passed on here, so this constructor relies on the
         /// base class default for the event type.
         /// </summary>
-        public TBNotifyEventGeneral(MTDrivers.MTNotifyEventType notifyEventType)
+        public TBNotifyEventGeneral(MTNotifyEventType notifyEventType)
         {
             DisplayWindowClass = typeof(TBNotifyWinGeneral);
         }

@@ -141,7 +141,7 @@ namespace PRIRONOR.TaskbarNotifier
                     {
                         case AlertButtonEnum.Clear:
                             {
-                                C1Button btnClear = CreateSidebarButton(buttonAlert, noText ? null : "&Clear", Properties.Resources.buttonClear);
+                                C1Button btnClear = CreateSidebarButton(buttonAlert, noText ? null : "&Clear", Resources.buttonClear);
                                 c1SuperTooltip1.SetToolTip(btnClear, string.Format("Clear this alert for {0}", AlertSymbol));
                                 panelBottom.Controls.Add(btnClear);
                             }
@@ -149,7 +149,7 @@ namespace PRIRONOR.TaskbarNotifier
 
                         case AlertButtonEnum.Edit:
                             {
-                                C1Button btnEdit = CreateSidebarButton(buttonAlert, noText ? null : "&Edit", Properties.Resources.buttonEdit);
+                                C1Button btnEdit = CreateSidebarButton(buttonAlert, noText ? null : "&Edit", Resources.buttonEdit);
                                 c1SuperTooltip1.SetToolTip(btnEdit, "Edit this alert");
                                 panelBottom.Controls.Add(btnEdit);
                             }
@@ -157,7 +157,7 @@ namespace PRIRONOR.TaskbarNotifier
 
                         case AlertButtonEnum.Disable:
                             {
-                                C1Button btnDisable = CreateSidebarButton(buttonAlert, noText ? null : "Disable", Properties.Resources.buttonDisable);
+                                C1Button btnDisable = CreateSidebarButton(buttonAlert, noText ? null : "Disable", Resources.buttonDisable);
                                 c1SuperTooltip1.SetToolTip(btnDisable, "Disable this alert");
                                 panelBottom.Controls.Add(btnDisable);
                             }
@@ -165,7 +165,7 @@ namespace PRIRONOR.TaskbarNotifier
 
                         case AlertButtonEnum.Delete:
                             {
-                                C1Button btnDelete = CreateSidebarButton(buttonAlert, noText ? null : "Delete", Properties.Resources.buttonDelete);
+                                C1Button btnDelete = CreateSidebarButton(buttonAlert, noText ? null : "Delete", Resources.buttonDelete);
                                 c1SuperTooltip1.SetToolTip(btnDelete, "Delete this alert entirely");
                                 panelBottom.Controls.Add(btnDelete);
                             }
@@ -173,7 +173,7 @@ namespace PRIRONOR.TaskbarNotifier
 
                         case AlertButtonEnum.LINK:
                             {
-                                C1Button btnLink = CreateSidebarButton(buttonAlert, noText ? null : "&Link", Properties.Resources.buttonLink);
+                                C1Button btnLink = CreateSidebarButton(buttonAlert, noText ? null : "&Link", Resources.buttonLink);
                                 c1SuperTooltip1.SetToolTip(btnLink, string.Format("Set {0} as the link symbol for a particular color group", AlertSymbol));
                                 panelBottom.Controls.Add(btnLink);
                             }
@@ -181,7 +181,7 @@ namespace PRIRONOR.TaskbarNotifier
 
                         case AlertButtonEnum.TRADE:
                             {
-                                C1Button btnTrade = CreateSidebarButton(buttonAlert, "&TRADE", Properties.Resources.buttonTrade);
+                                C1Button btnTrade = CreateSidebarButton(buttonAlert, "&TRADE", Resources.buttonTrade);
                                 c1SuperTooltip1.SetToolTip(btnTrade, string.Format("Open a Trade Ticket for {0}", AlertSymbol));
                                 panelBottom.Controls.Add(btnTrade);
                             }
@@ -189,7 +189,7 @@ namespace PRIRONOR.TaskbarNotifier
 
                         case AlertButtonEnum.OpenNEWS:
                             {
-                                C1Button btnOpenNEWS = CreateSidebarButton(buttonAlert, "&News", Properties.Resources.buttonNews.Resize(16, 16), true);
+                                C1Button btnOpenNEWS = CreateSidebarButton(buttonAlert, "&News", Resources.buttonNews.Resize(16, 16), true);
                                 c1SuperTooltip1.SetToolTip(btnOpenNEWS, string.Format("Open News for {0}", AlertSymbol));
                                 panelRight.Controls.Add(btnOpenNEWS);
                             }
@@ -197,7 +197,7 @@ namespace PRIRONOR.TaskbarNotifier
 
                         case AlertButtonEnum.OpenCHART:
                             {
-                                C1Button btnOpenCHART = CreateSidebarButton(buttonAlert, "&Chart", Properties.Resources.buttonChart, true);
+                                C1Button btnOpenCHART = CreateSidebarButton(buttonAlert, "&Chart", Resources.buttonChart, true);
                                 c1SuperTooltip1.SetToolTip(btnOpenCHART, string.Format("Open an Intraday Chart for {0}", AlertSymbol));
                                 panelRight.Controls.Add(btnOpenCHART);
                             }
@@ -208,7 +208,7 @@ namespace PRIRONOR.TaskbarNotifier
                         case AlertButtonEnum.OpenPort:
                         case AlertButtonEnum.OpenPortList:
                             {
-                                C1Button btnOpenPORT = CreateSidebarButton(buttonAlert, "&Port.", Properties.Resources.buttonPortfolio, true);
+                                C1Button btnOpenPORT = CreateSidebarButton(buttonAlert, "&Port.", Resources.buttonPortfolio, true);
                                 c1SuperTooltip1.SetToolTip(btnOpenPORT, string.Format("Open the Portfolio/Watchlist that contains {0}", AlertSymbol));
                                 panelRight.Controls.Add(btnOpenPORT);
                             }
@@ -332,9 +332,9 @@ namespace PRIRONOR.TaskbarNotifier
                             MTLinkColor determinedColor = PopulateLinkMenu(m, new EventHandler(LinkItem_Click));
 
                             // PopulateLinkMenu returns a colour only when exactly one group is in
-                            // use. Otherwise it returns Undefined and the menu holds the choices,
+                            // use. Otherwise it returns None and the menu holds the choices,
                             // which may be empty if no groups are in use.
-                            if (determinedColor != MTLinkColor.Undefined)
+                            if (determinedColor != MTLinkColor.None)
                                 LinkItem_Click(determinedColor, EventArgs.Empty);
                             else
                             // there are more than one - show the selection menu
@@ -499,7 +499,7 @@ namespace PRIRONOR.TaskbarNotifier
                 if (MTLogging.Level(10)) System.Diagnostics.Trace.WriteLine($"{nameof(TBNotifyWinAlert)} - PopulateLinkMenu FINISHED", "~INF~");
             }
 
-            return MTLinkColor.Undefined;
+            return MTLinkColor.None;
         }
 
         /// <summary>

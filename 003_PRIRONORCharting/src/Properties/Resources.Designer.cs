@@ -26,7 +26,7 @@ namespace PRIRONOR.Charting.Properties {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("PRIRONOR.Charting.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::PRIRONOR.Util.PlaceholderResourceManager("PRIRONOR.Charting.Properties.Resources", typeof(Resources));
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -6,7 +6,7 @@ namespace System.Drawing
         /// Moves a colour toward another: level 0 keeps it, 1 gives the other, 0.5 the middle.
         /// Alpha is blended too.
         /// </summary>
-        public static Color Fade(this Color color, Color toward, double level)
+        public static Color Fade(this Color color, Color toward, double level = 0.5)
         {
             level = Math.Max(0, Math.Min(1, level));
             Func<int, int, int> mix = (a, b) => (int)Math.Round(a + (b - a) * level);
@@ -16,9 +16,21 @@ namespace System.Drawing
         /// <summary>
         /// The colour seen when overlay is painted over back with the given opacity (0-255).
         /// </summary>
-        public static Color Overlay(Color back, Color overlay, int alpha)
+        public static Color Overlay(this Color back, Color overlay, int alpha)
         {
             return Color.FromArgb(back.A, back.Fade(Color.FromArgb(back.A, overlay), alpha / 255d));
+        }
+
+        /// <summary>The colour with an opacity of the given fraction (0-1).</summary>
+        public static Color Transpare(this Color color, double opacity)
+        {
+            return Color.FromArgb((int)Math.Round(255 * Math.Max(0, Math.Min(1, opacity))), color);
+        }
+
+        /// <summary>The colour with the given alpha (0-255).</summary>
+        public static Color Transpare(this Color color, int alpha)
+        {
+            return Color.FromArgb(Math.Max(0, Math.Min(255, alpha)), color);
         }
     }
 }

@@ -88,6 +88,27 @@ namespace PRIRONOR.Util
             public int Flags;
         }
 
+        /// <summary>A world transform (GDI XFORM): a rotation by angle degrees about the point x, y.</summary>
+        [StructLayout(LayoutKind.Sequential)]
+        public struct XFORM
+        {
+            public float eM11;
+            public float eM12;
+            public float eM21;
+            public float eM22;
+            public float eDx;
+            public float eDy;
+
+            public XFORM(float x, float y, float angle)
+            {
+                double r = angle * Math.PI / 180.0;
+                float cos = (float)Math.Cos(r), sin = (float)Math.Sin(r);
+                eM11 = cos; eM12 = sin; eM21 = -sin; eM22 = cos;
+                eDx = x - cos * x + sin * y;
+                eDy = y - sin * x - cos * y;
+            }
+        }
+
         [DllImport("user32.dll")]
         public static extern bool BringWindowToTop(IntPtr hWnd);
 

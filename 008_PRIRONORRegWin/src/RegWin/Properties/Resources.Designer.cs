@@ -28,7 +28,7 @@ namespace RegWin.Properties {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("RegWin.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::PRIRONOR.Util.PlaceholderResourceManager("RegWin.Properties.Resources", typeof(Resources));
                     resourceMan = temp;
                 }
                 return resourceMan;

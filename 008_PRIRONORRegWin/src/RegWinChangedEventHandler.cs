@@ -1,0 +1,4 @@
+namespace PRIRONOR.RegWin
+{
+	public delegate void RegWinChangedEventHandler(object sender, RegWinChangedEventArgs e);
+}

@@ -1,0 +1,207 @@
+// Stand-in for the ComponentOne WinForms controls, which no registry here serves.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace C1.Win.C1List
+{
+    public enum VisualStyle { Custom, System, Office2007Black, Office2007Blue, Office2007Silver, Office2010Black, Office2010Blue, Office2010Silver, Windows7 }
+    public enum ComboStyleEnum { DropdownCombo, SimpleCombo, DropdownList }
+    public enum DataModeEnum { Normal, AddItem, Storage }
+    public enum FlatModeEnum { Standard, Flat, Popup, System }
+    public enum LineStyleEnum { None, Single, Double, Raised, Inset }
+    public enum ScrollBarStyleEnum { None, Always, Automatic }
+
+    public delegate void OwnerDrawCellEventHandler(object sender, OwnerDrawCellEventArgs e);
+    public delegate void CloseEventHandler(object sender, EventArgs e);
+
+    /// <summary>A row to draw: the handler paints it and sets Handled, or the combo draws the text plainly.</summary>
+    public class OwnerDrawCellEventArgs : EventArgs
+    {
+        public OwnerDrawCellEventArgs(int row, int col, Style style, Rectangle cellRect, Graphics graphics, string text)
+        {
+            Row = row; Col = col; Style = style; CellRect = cellRect; Graphics = graphics; Text = text;
+        }
+
+        public int Row { get; }
+        public int Col { get; }
+        public Style Style { get; }
+        public Rectangle CellRect { get; }
+        public Graphics Graphics { get; }
+        public string Text { get; set; }
+        public bool Handled { get; set; }
+    }
+
+    /// <summary>Colours and font of one part of the list.</summary>
+    public class Style
+    {
+        public Style(string name) { Name = name; }
+        public string Name { get; }
+        public Color BackColor { get; set; }
+        public Color ForeColor { get; set; }
+        public Font Font { get; set; }
+    }
+
+    /// <summary>The list's named styles, reachable by name or by position.</summary>
+    public class StyleCollection : List<Style>
+    {
+        public Style this[string name] => Find(s => s.Name == name);
+    }
+
+    public class GridLines
+    {
+        public LineStyleEnum Style { get; set; } = LineStyleEnum.Single;
+        public Color Color { get; set; } = SystemColors.ControlDark;
+    }
+
+    public class ScrollBarInfo
+    {
+        public ScrollBarStyleEnum Style { get; set; } = ScrollBarStyleEnum.Automatic;
+    }
+
+    public class C1DisplayColumn
+    {
+        public bool OwnerDraw { get; set; }
+        public int Width { get; set; } = 100;
+        public bool Visible { get; set; } = true;
+    }
+
+    public class Split
+    {
+        public List<C1DisplayColumn> DisplayColumns { get; } = new List<C1DisplayColumn> { new C1DisplayColumn() };
+    }
+
+    /// <summary>
+    /// The list combo, on a plain ComboBox: rows added with AddItem are split into columns at
+    /// AddItemSeparator, the first column is what the box shows, and with owner draw on each row
+    /// is handed to DrawItem with the style it is in (Normal or HighlightRow).
+    /// </summary>
+    public class C1Combo : ComboBox, ISupportInitialize
+    {
+        readonly List<string[]> rows = new List<string[]>();
+
+        public C1Combo()
+        {
+            // The order keeps HighlightRow at index 6, where callers look for it.
+            foreach (var n in new[] { "Normal", "Heading", "Footer", "Selected", "Caption", "Inactive", "HighlightRow", "EvenRow", "OddRow", "RecordSelector", "Editor" })
+                Styles.Add(new Style(n) { BackColor = SystemColors.Window, ForeColor = SystemColors.WindowText });
+            foreach (var n in new[] { "Selected", "HighlightRow" })
+            {
+                Styles[n].BackColor = SystemColors.Highlight;
+                Styles[n].ForeColor = SystemColors.HighlightText;
+            }
+            Splits.Add(new Split());
+            ComboStyle = ComboStyleEnum.DropdownCombo;
+        }
+
+        public void BeginInit() { }
+        public void EndInit() { }
+
+        public VisualStyle VisualStyle { get; set; } = VisualStyle.Office2010Blue;
+        public StyleCollection Styles { get; } = new StyleCollection();
+        public Style SelectedStyle => Styles["Selected"];
+        public Style HighLightRowStyle => Styles["HighlightRow"];
+        public List<Split> Splits { get; } = new List<Split>();
+
+        public bool AllowColMove { get; set; }
+        public bool AllowColSelect { get; set; }
+        public bool AllowSort { get; set; }
+        public bool ColumnHeaders { get; set; } = true;
+        public int ColumnWidth { get; set; }
+        public bool ExtendRightColumn { get; set; }
+        public DataModeEnum DataMode { get; set; }
+        public char AddItemSeparator { get; set; } = ';';
+        public string Caption { get; set; } = "";
+        public CharacterCasing CharacterCasing { get; set; }
+        public Color DeadAreaBackColor { get; set; }
+        public int MaxLength { get; set; } = 32767;
+        public long MatchEntryTimeout { get; set; } = 2000;
+        public Cursor MouseCursor { get; set; } = Cursors.Default;
+        public GridLines RowDivider { get; } = new GridLines();
+        public Color RowSubDividerColor { get; set; }
+        public ScrollBarInfo HScrollBar { get; } = new ScrollBarInfo();
+        public ScrollBarInfo VScrollBar { get; } = new ScrollBarInfo();
+        public BorderStyle BorderStyle { get; set; } = BorderStyle.Fixed3D;
+        public new FlatModeEnum FlatStyle { get; set; }
+
+        public Color EditorBackColor { get => BackColor; set => BackColor = value; }
+        public Color EditorForeColor { get => ForeColor; set => ForeColor = value; }
+        public Font EditorFont { get => Font; set => Font = value; }
+
+        public ComboStyleEnum ComboStyle
+        {
+            get => comboStyle;
+            set
+            {
+                comboStyle = value;
+                DropDownStyle = value == ComboStyleEnum.DropdownList ? ComboBoxStyle.DropDownList
+                    : value == ComboStyleEnum.SimpleCombo ? ComboBoxStyle.Simple : ComboBoxStyle.DropDown;
+            }
+        }
+        ComboStyleEnum comboStyle;
+
+        public int ListCount => rows.Count;
+
+        public void AddItem(string item)
+        {
+            rows.Add((item ?? "").Split(AddItemSeparator));
+            Items.Add(rows[rows.Count - 1][0]);
+        }
+
+        public void RemoveItem(int index)
+        {
+            rows.RemoveAt(index);
+            Items.RemoveAt(index);
+        }
+
+        public void ClearItems()
+        {
+            rows.Clear();
+            Items.Clear();
+        }
+
+        /// <summary>The text of a cell; a row or column out of range gives null.</summary>
+        public string GetItemText(int row, int col)
+        {
+            if (row < 0 || row >= rows.Count || col < 0 || col >= rows[row].Length) return null;
+            return rows[row][col];
+        }
+
+        public new event OwnerDrawCellEventHandler DrawItem;
+        public event CloseEventHandler Close;
+        public event CancelEventHandler BeforeOpen;
+
+        public void ClearSelected() => SelectedIndex = -1;
+
+        protected override void OnDropDown(EventArgs e)
+        {
+            var c = new CancelEventArgs();
+            BeforeOpen?.Invoke(this, c);
+            if (c.Cancel) { DroppedDown = false; return; }
+            base.OnDropDown(e);
+        }
+
+        protected override void OnDropDownClosed(EventArgs e)
+        {
+            base.OnDropDownClosed(e);
+            Close?.Invoke(this, e);
+        }
+
+        protected override void OnDrawItem(DrawItemEventArgs e)
+        {
+            int row = e.Index >= 0 ? e.Index : SelectedIndex;
+            var style = (e.State & DrawItemState.Selected) != 0 && (e.State & DrawItemState.ComboBoxEdit) == 0
+                ? Styles["HighlightRow"] : Styles["Normal"];
+            var args = new OwnerDrawCellEventArgs(row, 0, style, e.Bounds, e.Graphics, row >= 0 ? GetItemText(row, 0) : Text);
+            if (DrawItem != null && (DrawMode != DrawMode.Normal || Splits[0].DisplayColumns[0].OwnerDraw))
+                DrawItem(this, args);
+            if (!args.Handled)
+            {
+                using (var b = new SolidBrush(style.BackColor)) e.Graphics.FillRectangle(b, e.Bounds);
+                using (var f = new SolidBrush(style.ForeColor)) e.Graphics.DrawString(args.Text ?? "", Font, f, e.Bounds);
+            }
+        }
+    }
+}

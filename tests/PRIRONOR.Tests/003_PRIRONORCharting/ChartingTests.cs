@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using PRIRONOR.Charting;
+using PRIRONOR.Shared;
+using Steema.TeeChart.Styles;
+using Xunit;
+
+namespace PRIRONOR.Tests.Charting
+{
+    /// <summary>A chart window as the indicators see it.</summary>
+    internal class FakeChartWindow : IChartWindow
+    {
+        public object TheWindow => this;
+        public string ColorSetID { get; set; } = "DEFAULT";
+        public Color ChartBackgroundColor => Color.Black;
+        public Color ChartTextColor => Color.White;
+    }
+
+    /// <summary>Runs indicators the way the chart window does: one series per declared series type.</summary>
+    internal static class Run
+    {
+        static Run() { MTColor.GetSettingsColor = (code, set) => Color.Gray; }
+
+        /// <summary>Candles from (open, high, low, close, volume) rows, one a minute.</summary>
+        public static List<ChartCandle> Candles(params double[][] rows)
+        {
+            var t0 = new DateTime(2024, 1, 2, 14, 30, 0, DateTimeKind.Utc);
+            return rows.Select((r, i) => new ChartCandle
+            {
+                candlenum = i, Open = r[0], High = r[1], Low = r[2], Close = r[3], Volume = r.Length > 4 ? r[4] : 0,
+                Timestamp = (t0.AddMinutes(i).Ticks - new DateTime(1970, 1, 1).Ticks) / TimeSpan.TicksPerMillisecond,
+            }).ToList();
+        }
+
+        /// <summary>Candles whose open, high, low and close all equal each close.</summary>
+        public static List<ChartCandle> Closes(params double[] closes) =>
+            Candles(closes.Select(c => new[] { c, c, c, c, 100 }).ToArray());
+
+        public static List<Series> Series(Indicator ind) => ind.SeriesTypeList.Select(t =>
+            t == IndSeriesTypes.Band ? new HighLow() : t == IndSeriesTypes.Bar ? new Bar() : t == IndSeriesTypes.Area ? new Area()
+            : t == IndSeriesTypes.Shape ? new Shape() : (Series)new FastLine()).ToList();
+
+        /// <summary>Calculates ind over candles and gives its series; X is the candle number, or with interval 60000 the time in ms.</summary>
+        public static List<Series> Calc(Indicator ind, List<ChartCandle> candles, Action<IndParamValueCollection> set = null, long interval = 1)
+        {
+            ind.Parent = new FakeChartWindow();
+            set?.Invoke(ind.ParamValues);
+            var series = Series(ind);
+            ind.Recalculate(candles, interval, series, true);
+            return series;
+        }
+
+        public static double[] Y(Series s) => Enumerable.Range(0, s.Count).Select(i => s.YValues[i]).ToArray();
+    }
+
+    internal class Tol : IEqualityComparer<double>
+    {
+        private readonly double eps;
+        public Tol(double eps) { this.eps = eps; }
+        public bool Equals(double a, double b) => Math.Abs(a - b) <= eps;
+        public int GetHashCode(double d) => 0;
+    }
+
+    public class IndicatorTests
+    {
+        [Fact]
+        public void SimpleAndExponentialAveragesFollowTheirFormulas()
+        {
+            var c = Run.Closes(10, 11, 12, 13, 14, 15);
+            var sma = Run.Y(Run.Calc(new Ind_SMA(), c, p => p[Ind_SMA.ID_Period].IntValue = 3)[0]);
+            // the window fills up first: 10, (10+11)/2, then (10+11+12)/3 ...
+            Assert.Equal(new[] { 10, 10.5, 11, 12, 13, 14 }, sma);
+
+            var ema = Run.Y(Run.Calc(new Ind_EMA(), c, p => p[Ind_EMA.ID_Period].FloatValue = 3)[0]);
+            // k = 2/(3+1) = 0.5, seeded with the first close: 10, 10.5, 11.25, 12.125, 13.0625, 14.03125
+            Assert.Equal(new[] { 10, 10.5, 11.25, 12.125, 13.0625, 14.03125 }, ema);
+        }
+
+        [Fact]
+        public void AverageTrueRangeCountsGapsFromThePreviousClose()
+        {
+            var c = Run.Candles(new double[] { 10, 11, 9, 10 }, new double[] { 10, 12, 10, 11 }, new double[] { 11, 15, 11, 14 },
+                new double[] { 14, 14, 8, 9 }, new double[] { 20, 22, 19, 21 });
+            var atr = Run.Y(Run.Calc(new Ind_AverageTrueRange(), c, p => { p[Ind_AverageTrueRange.ID_Period].IntValue = 3; p[Ind_AverageTrueRange.ID_UseEMA].IntValue = 0; })[0]);
+            // true ranges 2, 2, 4, 6 and 13 (the gap up from 9 to a high of 22); simple average of 3
+            Assert.Equal(new[] { 2, 2, 8 / 3.0, 4, 23 / 3.0 }, atr, new Tol(1e-9));
+        }
+
+        [Fact]
+        public void AdxUsesWildersSmoothingOfTheDirectionalMoves()
+        {
+            var c = Run.Candles(new double[] { 10, 11, 9, 10 }, new double[] { 10, 12, 10, 11 }, new double[] { 11, 11, 8, 9 });
+            var s = Run.Calc(new Ind_ADX(), c, p => { p[Ind_ADX.ID_Period].IntValue = 2; p[Ind_ADX.ID_ADXPeriod].IntValue = 2; p[Ind_ADX.ID_UseWilder].IntValue = 1; });
+            // +DM 1 then 0, -DM 0 then 2, TR 2 then 3: +DI 50, 12.5; -DI 0, 50; DX 100, 60; ADX 50, 55
+            Assert.Equal(new[] { 0, 50, 12.5 }, Run.Y(s[0]));
+            Assert.Equal(new[] { 0, 0, 50.0 }, Run.Y(s[1]));
+            Assert.Equal(new[] { 0, 50, 55.0 }, Run.Y(s[2]));
+        }
+
+        [Fact]
+        public void CutlerRsiAveragesGainsAndLossesOverThePeriod()
+        {
+            var s = Run.Calc(new Ind_RSI(), Run.Closes(10, 11, 12, 11, 13), p => { p[Ind_RSI.ID_Period].IntValue = 3; p[Ind_RSI.ID_RSIType].IntValue = 1; });
+            // no losses yet reads 50; then gains 1,1,0 / losses 0,0,1 give RS 2 (66.7), gains 1,0,2 / losses 0,1,0 give RS 3 (75)
+            Assert.Equal(new[] { 50, 50, 50, 200 / 3.0, 75 }, Run.Y(s[0]), new Tol(1e-9));
+        }
+
+        [Fact]
+        public void HistoricalVwapWeighsEachQuoteByItsVolume()
+        {
+            var day = new DateTime(2024, 1, 2);
+            var quotes = new[] { new HistQuote(100, day, 10, 10, 10, 10), new HistQuote(300, day.AddDays(1), 12, 12, 12, 12), new HistQuote(100, day.AddDays(2), 8, 8, 8, 8) };
+            var c = Run.Closes(10, 12, 8);
+            for (int i = 0; i < c.Count; i++) { var k = c[i]; k.FirstCandleTick = k.LastCandleTick = i; c[i] = k; }
+            var ind = new Ind_VWAPHist { PassedHistQuotes = new Indicator.PassedHistQuotesClass(quotes, false) };
+            var s = Run.Calc(ind, c, p => p[Ind_VWAPHist.ID_Period].IntValue = (int)VWAPPeriod.All);
+            // (1000) / 100, (1000 + 3600) / 400, (4600 + 800) / 500
+            Assert.Equal(new[] { 10, 11.5, 10.8 }, Run.Y(s[0]), new Tol(1e-9));
+        }
+
+        private class PivotProbe : Ind_MyPivots
+        {
+            public (double y, string label) Level(int id, float high, float low, float close)
+            {
+                RecalcedOffsets = new[] { new TimeOffset { DayHighSingle = high, DayLowSingle = low, DayCloseSingle = close } };
+                PreviousDay = 0;
+                var line = new PivotLine();
+                CalcPivot(ref line, id, 0);
+                return (line.y, line.label);
+            }
+        }
+
+        [Theory]
+        [InlineData(Ind_MyPivots.ID_P, 20, "P")]   // (24 + 16 + 20) / 3
+        [InlineData(Ind_MyPivots.ID_R1, 24, "R1")] // 2P - L
+        [InlineData(Ind_MyPivots.ID_S1, 16, "S1")] // 2P - H
+        [InlineData(Ind_MyPivots.ID_R2, 28, "R2")] // P + (H - L)
+        [InlineData(Ind_MyPivots.ID_S3, 4, "S3")]  // P - 2 (H - L)
+        public void FloorPivotsComeFromThePreviousDay(int id, double expected, string label)
+        {
+            var (y, l) = new PivotProbe().Level(id, 24, 16, 20);
+            Assert.Equal(expected, y, 9);
+            Assert.Equal(label, l);
+        }
+
+        [Fact]
+        public void BollingerBandsAreTheAveragePlusAndMinusPopulationDeviations()
+        {
+            var s = Run.Calc(new Ind_BollingerBands(), Run.Closes(1, 2, 3), p => { p[Ind_BollingerBands.ID_Period].IntValue = 3; p[Ind_BollingerBands.ID_StDev].FloatValue = 2; p[Ind_BollingerBands.ID_UseEMA].IntValue = 0; });
+            var band = (HighLow)s[0];
+            double sd = Math.Sqrt(2 / 3.0);
+            Assert.Equal(2, s[1].YValues[2], 9);
+            Assert.Equal(2 + 2 * sd, band.HighValues[2], 9);
+            Assert.Equal(2 - 2 * sd, band.LowValues[2], 9);
+        }
+
+        [Fact]
+        public void RateOfChangeComparesWithTheOldestCloseInTheWindow()
+        {
+            var s = Run.Calc(new Ind_ROC(), Run.Closes(10, 11, 12, 15), p => p[Ind_ROC.ID_Period].IntValue = 3);
+            Assert.Equal(new[] { 100, 10, 20, 400 / 11.0 }, Run.Y(s[0]), new Tol(1e-9));
+        }
+
+        [Fact]
+        public void RegressionTrendlineFitsAStraightSeriesExactly()
+        {
+            var ind = new Ind_SingleRegressionChannel();
+            Run.Calc(ind, Run.Closes(1, 2, 3, 4, 5), p => p[Ind_SingleRegressionChannel.ID_Period].IntValue = 5, 60000);
+            // the line is fitted to the finished bars (1 to 4) and carried to the last one; with no residuals the channel has no width
+            Assert.Equal(new[] { 5.0, 5.0, 5.0 }, ind.ValueToShow, new Tol(1e-9));
+        }
+
+        [Fact]
+        public void EngulfingIsFoundOnlyWhenTheBodyCoversThePreviousOne()
+        {
+            var cp = new CandlePatternsBase(new Ind_Patterns());
+            // a falling run of bear candles (close 10 + ago, open one higher) ...
+            for (int ago = 1; ago < 10; ago++) cp.SetAgo(ago, 11 + ago, 11.2 + ago, 9.8 + ago, 10 + ago);
+            // ... ended by a bull candle whose body (10.5 - 12.5) covers the last bear body (11 - 12)
+            cp.SetAgo(0, 10.5, 13, 10.4, 12.5);
+            Assert.Equal(1, cp.Engulfing(0));
+            cp.SetAgo(0, 11.2, 12, 11, 11.8);
+            Assert.Equal(0, cp.Engulfing(0));
+        }
+
+        [Fact]
+        public void APeriodLongerThanTheDataAveragesWhatThereIs()
+        {
+            var sma = Run.Y(Run.Calc(new Ind_SMA(), Run.Closes(10, 11, 12), p => p[Ind_SMA.ID_Period].IntValue = 50)[0]);
+            Assert.Equal(new[] { 10, 10.5, 11 }, sma);
+            var roc = Run.Y(Run.Calc(new Ind_ROC(), Run.Closes(10, 11, 12), p => p[Ind_ROC.ID_Period].IntValue = 50)[0]);
+            Assert.Equal(new[] { 100, 10, 20.0 }, roc, new Tol(1e-9));
+        }
+    }
+}
+
+namespace PRIRONOR.Tests.Charting
+{
+    [Collection("WinForms")]
+    public class EditorTests
+    {
+        [Fact]
+        public void EditingThePeriodRecalculatesTheIndicator()
+        {
+            var sma = new Ind_SMA();
+            var candles = Run.Closes(10, 11, 12, 13, 14, 15);
+            var series = Run.Calc(sma, candles, p => p[Ind_SMA.ID_Period].IntValue = 3);
+            Assert.Equal(14, series[0].YValues[5]);
+
+            using (var form = new System.Windows.Forms.Form())
+            {
+                var editor = (BaseIndEditor)Activator.CreateInstance(sma.GetParamEditorType());
+                form.Controls.Add(editor);
+                editor.Params = sma.ParamDefinitions;
+                editor.ParamValues = sma.ParamValues;
+                form.Show();
+                Assert.True(editor.NeededHeight > 0 && editor.NeededWidth > 0);
+
+                var changed = new List<string>();
+                editor.ParameterChanged += (s, e) => { changed.Add(e.PropertyName); sma.Recalculate(candles, 1, series, true); };
+                var box = editor.Controls.OfType<C1.Win.C1Input.C1NumericEdit>().Single(c => ((ParVal)c.Tag).ID == Ind_SMA.ID_Period);
+                box.Value = 2m;
+                Assert.Equal(new[] { Ind_SMA.ID_Period.ToString() }, changed);
+                Assert.Equal(2, sma.ParamValues[Ind_SMA.ID_Period].IntValue);
+                Assert.Equal(14.5, series[0].YValues[5]);   // (14 + 15) / 2
+
+                // a value outside the definition's range is not taken
+                box.Value = 0m;
+                Assert.Equal(2, sma.ParamValues[Ind_SMA.ID_Period].IntValue);
+            }
+        }
+    }
+}

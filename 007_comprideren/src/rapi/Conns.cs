@@ -23,9 +23,6 @@ namespace com.prideren.rapi
         public void getBars(ReplayBarParams oParams)
         {
         }
-        public void login(string sEnv4, string sIhUser, string sIhPassword, string sIhCnnctPt, object p4, int iEncoding, bool bConvertEncodingToAscii)
-        {
-        }
         public void logout()
         {
         }
@@ -115,9 +112,6 @@ namespace com.prideren.rapi
         public PnlConn(REngine oEngine, string sName) : base(oEngine, sName) { }
         
         public string CnnctPt { get; set; }
-        public void login(string sEnv3, string sTsUser, string sTsPassword, string sPnlCnnctPt, object p4, int iEncoding, bool bConvertEncodingToAscii)
-        {
-        }
         public void logout()
         {
         }
@@ -134,7 +128,7 @@ namespace com.prideren.rapi
 
     internal class Stethoscope
     {
-        public Stethoscope(BaseConn p0)
+        public Stethoscope(BaseConn oConn)
         {
         }
         public Stethoscope()

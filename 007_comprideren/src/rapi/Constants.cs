@@ -17,16 +17,16 @@ namespace com.prideren.rapi
     {
         public const int CB_PARM_EXCHANGE = 20001;
         public const int CB_PARM_SYMBOL = 20002;
-        public const int ERROR_BAD_ARGUMENT = 20003;
-        public const int ERROR_EMPTY_DOUBLE_VAL = 20004;
-        public const int PARM_EXCHANGE = 20005;
+        public const int ERROR_BAD_ARGUMENT = 6; // the code the records throw for a missing argument
+        public const int ERROR_EMPTY_DOUBLE_VAL = 11; // and for a NaN FtoqPrice
+        public const int PARM_EXCHANGE = FieldIds.MNM_EXCHANGE;
         public const int PARM_RP_REJECT_RPT_LST = 20006;
-        public const int PARM_SSBODATEUTC = 20007;
-        public const int PARM_SYMBOL = 20008;
-        public const int PARM_USECS = 20009;
-        public const int RPCODE_OK = 20010;
-        public const int SLC_CLOSE_PRICE = 20011;
-        public const int SLC_CLOSING_INDICATOR = 20012;
+        public const int PARM_SSBODATEUTC = FieldIds.MNM_SECONDS_SINCE_BOE;
+        public const int PARM_SYMBOL = FieldIds.MNM_SYMBOL;
+        public const int PARM_USECS = FieldIds.MNM_USECS;
+        public const int RPCODE_OK = (int)RetCode.Success;
+        public const int SLC_CLOSE_PRICE = FieldIds.MNM_CLOSE_TRADE_PRICE;
+        public const int SLC_CLOSING_INDICATOR = FieldIds.MNM_CLOSING_INDICATOR;
     }
 
     internal class Constants

@@ -56,6 +56,7 @@ namespace com.prideren.rapi
         public AccountInfo Account { get; set; } = new AccountInfo();
         internal void extract(OMNM oNM)
         {
+            Account.extract(oNM);
         }
     }
 
@@ -326,6 +327,10 @@ namespace com.prideren.rapi
         }
     }
 
+    /// <summary>
+    /// One ask level: the best ask (bQuote false) or a market depth ask update (bQuote
+    /// true), with the price scaled by the reference data's FtoqPrice.
+    /// </summary>
     public class AskInfo
     {
         public CallbackType CallbackType { get; set; }
@@ -339,19 +344,43 @@ namespace com.prideren.rapi
         public string Symbol { get; set; }
         public UpdateType UpdateType { get; set; }
         public int Usecs { get; set; }
-        internal void extract(OMNM oNM, object p1, bool p2)
+        internal void extract(OMNM oNM, PriceRefData oPrd, bool bQuote)
         {
+            if (oNM == null || oPrd == null)
+            {
+                throw OMErrors.OMcreate(6, this, "extract");
+            }
+            if (double.IsNaN(oPrd.FtoqPrice))
+            {
+                throw OMErrors.OMcreate(11, this, "extract");
+            }
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            int iSize, iImpliedSize, iNumOrders;
+            Price = Utils.extractPrice(oNM, bQuote ? FieldIds.MNM_MARKET_DEPTH_ASK_PRICE : FieldIds.MNM_ASK_PRICE, 0, oPrd);
+            Utils.extractInt32(oNM, bQuote ? FieldIds.MNM_MARKET_DEPTH_ASK_SIZE : FieldIds.MNM_ASK_SIZE, 0, 0, out iSize);
+            Utils.extractInt32(oNM, bQuote ? FieldIds.MNM_MARKET_DEPTH_IMPLICIT_ASK_SIZE : FieldIds.MNM_ASK_IMPLICIT_SIZE, 0, 0, out iImpliedSize);
+            Utils.extractInt32(oNM, bQuote ? FieldIds.MNM_MARKET_DEPTH_ASK_NO_OF_ORDERS : FieldIds.MNM_ASK_NO_OF_ORDERS, 0, 0, out iNumOrders);
+            Size = iSize;
+            ImpliedSize = iImpliedSize;
+            NumOrders = iNumOrders;
+            int iSsboe, iUsecs;
+            Utils.extractInt32(oNM, FieldIds.MNM_SECONDS_SINCE_BOE, 0, 0, out iSsboe);
+            Utils.extractInt32(oNM, FieldIds.MNM_USECS, 0, 0, out iUsecs);
+            Ssboe = iSsboe;
+            Usecs = iUsecs;
         }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return isMatch(oNM, false);
         }
-        internal static bool isMatch(OMNM oNM, bool p1)
+        internal static bool isMatch(OMNM oNM, bool bQuote)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(bQuote ? FieldIds.MNM_MARKET_DEPTH_ASK_PRICE : FieldIds.MNM_ASK_PRICE) > 0;
         }
-        internal AskInfo(OMNM oNM, object p1, bool p2)
+        internal AskInfo(OMNM oNM, PriceRefData oPrd, bool bQuote)
         {
+            extract(oNM, oPrd, bQuote);
         }
         public AskInfo()
         {
@@ -385,6 +414,10 @@ namespace com.prideren.rapi
     {
     }
 
+    /// <summary>
+    /// One bid level: the best bid (bQuote false) or a market depth bid update (bQuote
+    /// true), with the price scaled by the reference data's FtoqPrice.
+    /// </summary>
     public class BidInfo
     {
         public CallbackType CallbackType { get; set; }
@@ -398,19 +431,43 @@ namespace com.prideren.rapi
         public string Symbol { get; set; }
         public UpdateType UpdateType { get; set; }
         public int Usecs { get; set; }
-        internal void extract(OMNM oNM, object p1, bool p2)
+        internal void extract(OMNM oNM, PriceRefData oPrd, bool bQuote)
         {
+            if (oNM == null || oPrd == null)
+            {
+                throw OMErrors.OMcreate(6, this, "extract");
+            }
+            if (double.IsNaN(oPrd.FtoqPrice))
+            {
+                throw OMErrors.OMcreate(11, this, "extract");
+            }
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            int iSize, iImpliedSize, iNumOrders;
+            Price = Utils.extractPrice(oNM, bQuote ? FieldIds.MNM_MARKET_DEPTH_BID_PRICE : FieldIds.MNM_BID_PRICE, 0, oPrd);
+            Utils.extractInt32(oNM, bQuote ? FieldIds.MNM_MARKET_DEPTH_BID_SIZE : FieldIds.MNM_BID_SIZE, 0, 0, out iSize);
+            Utils.extractInt32(oNM, bQuote ? FieldIds.MNM_MARKET_DEPTH_IMPLICIT_BID_SIZE : FieldIds.MNM_BID_IMPLICIT_SIZE, 0, 0, out iImpliedSize);
+            Utils.extractInt32(oNM, bQuote ? FieldIds.MNM_MARKET_DEPTH_BID_NO_OF_ORDERS : FieldIds.MNM_BID_NO_OF_ORDERS, 0, 0, out iNumOrders);
+            Size = iSize;
+            ImpliedSize = iImpliedSize;
+            NumOrders = iNumOrders;
+            int iSsboe, iUsecs;
+            Utils.extractInt32(oNM, FieldIds.MNM_SECONDS_SINCE_BOE, 0, 0, out iSsboe);
+            Utils.extractInt32(oNM, FieldIds.MNM_USECS, 0, 0, out iUsecs);
+            Ssboe = iSsboe;
+            Usecs = iUsecs;
         }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return isMatch(oNM, false);
         }
-        internal static bool isMatch(OMNM oNM, bool p1)
+        internal static bool isMatch(OMNM oNM, bool bQuote)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(bQuote ? FieldIds.MNM_MARKET_DEPTH_BID_PRICE : FieldIds.MNM_BID_PRICE) > 0;
         }
-        internal BidInfo(OMNM oNM, object p1, bool p2)
+        internal BidInfo(OMNM oNM, PriceRefData oPrd, bool bQuote)
         {
+            extract(oNM, oPrd, bQuote);
         }
         public BidInfo()
         {
@@ -488,48 +545,132 @@ namespace com.prideren.rapi
         internal TradeRouteWatchCtx TradeRouteWatchCtx { get; set; }
     }
 
+    /// <summary>
+    /// Highest bid price of the session for one symbol, scaled by FtoqPrice.
+    /// </summary>
     public class HighBidPriceInfo
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public int Ssboe { get; set; }
+        public int Usecs { get; set; }
+        public double Price { get; set; }
+        internal void extract(OMNM oNM, PriceRefData oPrd)
+        {
+            if (oNM == null || oPrd == null)
+            {
+                throw OMErrors.OMcreate(6, this, "extract");
+            }
+            if (double.IsNaN(oPrd.FtoqPrice))
+            {
+                throw OMErrors.OMcreate(11, this, "extract");
+            }
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            Price = Utils.extractPrice(oNM, FieldIds.MNM_HIGHEST_BID_PRICE, 0, oPrd);
+            int iSsboe, iUsecs;
+            Utils.extractInt32(oNM, FieldIds.MNM_SECONDS_SINCE_BOE, 0, 0, out iSsboe);
+            Utils.extractInt32(oNM, FieldIds.MNM_USECS, 0, 0, out iUsecs);
+            Ssboe = iSsboe;
+            Usecs = iUsecs;
+        }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(FieldIds.MNM_HIGHEST_BID_PRICE) > 0;
         }
-        internal HighBidPriceInfo(OMNM oNM, object p1)
+        internal HighBidPriceInfo(OMNM oNM, PriceRefData oPrd)
         {
+            extract(oNM, oPrd);
         }
         public HighBidPriceInfo()
         {
         }
     }
 
+    /// <summary>
+    /// Session high price for one symbol, scaled by the reference data's FtoqPrice.
+    /// </summary>
     public class HighPriceInfo
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public int Ssboe { get; set; }
+        public int Usecs { get; set; }
+        public double Price { get; set; }
+        internal void extract(OMNM oNM, PriceRefData oPrd)
+        {
+            if (oNM == null || oPrd == null)
+            {
+                throw OMErrors.OMcreate(6, this, "extract");
+            }
+            if (double.IsNaN(oPrd.FtoqPrice))
+            {
+                throw OMErrors.OMcreate(11, this, "extract");
+            }
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            Price = Utils.extractPrice(oNM, FieldIds.MNM_HIGH_PRICE, 0, oPrd);
+            int iSsboe, iUsecs;
+            Utils.extractInt32(oNM, FieldIds.MNM_SECONDS_SINCE_BOE, 0, 0, out iSsboe);
+            Utils.extractInt32(oNM, FieldIds.MNM_USECS, 0, 0, out iUsecs);
+            Ssboe = iSsboe;
+            Usecs = iUsecs;
+        }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(FieldIds.MNM_HIGH_PRICE) > 0;
         }
-        internal HighPriceInfo(OMNM oNM, object p1)
+        internal HighPriceInfo(OMNM oNM, PriceRefData oPrd)
         {
+            extract(oNM, oPrd);
         }
         public HighPriceInfo()
         {
         }
     }
 
+    /// <summary>
+    /// Upper price limit for one symbol, scaled by FtoqPrice.
+    /// </summary>
     public class HighPriceLimitInfo
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public int Ssboe { get; set; }
+        public int Usecs { get; set; }
+        public double Price { get; set; }
+        internal void extract(OMNM oNM, PriceRefData oPrd)
+        {
+            if (oNM == null || oPrd == null)
+            {
+                throw OMErrors.OMcreate(6, this, "extract");
+            }
+            if (double.IsNaN(oPrd.FtoqPrice))
+            {
+                throw OMErrors.OMcreate(11, this, "extract");
+            }
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            Price = Utils.extractPrice(oNM, FieldIds.MNM_HIGH_PRICE_LIMIT, 0, oPrd);
+            int iSsboe, iUsecs;
+            Utils.extractInt32(oNM, FieldIds.MNM_SECONDS_SINCE_BOE, 0, 0, out iSsboe);
+            Utils.extractInt32(oNM, FieldIds.MNM_USECS, 0, 0, out iUsecs);
+            Ssboe = iSsboe;
+            Usecs = iUsecs;
+        }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(FieldIds.MNM_HIGH_PRICE_LIMIT) > 0;
         }
-        internal HighPriceLimitInfo(OMNM oNM, object p1)
+        internal HighPriceLimitInfo(OMNM oNM, PriceRefData oPrd)
         {
+            extract(oNM, oPrd);
         }
         public HighPriceLimitInfo()
         {
@@ -544,96 +685,277 @@ namespace com.prideren.rapi
     {
     }
 
+    /// <summary>
+    /// Lowest ask price of the session for one symbol, scaled by FtoqPrice.
+    /// </summary>
     public class LowAskPriceInfo
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public int Ssboe { get; set; }
+        public int Usecs { get; set; }
+        public double Price { get; set; }
+        internal void extract(OMNM oNM, PriceRefData oPrd)
+        {
+            if (oNM == null || oPrd == null)
+            {
+                throw OMErrors.OMcreate(6, this, "extract");
+            }
+            if (double.IsNaN(oPrd.FtoqPrice))
+            {
+                throw OMErrors.OMcreate(11, this, "extract");
+            }
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            Price = Utils.extractPrice(oNM, FieldIds.MNM_LOWEST_ASK_PRICE, 0, oPrd);
+            int iSsboe, iUsecs;
+            Utils.extractInt32(oNM, FieldIds.MNM_SECONDS_SINCE_BOE, 0, 0, out iSsboe);
+            Utils.extractInt32(oNM, FieldIds.MNM_USECS, 0, 0, out iUsecs);
+            Ssboe = iSsboe;
+            Usecs = iUsecs;
+        }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(FieldIds.MNM_LOWEST_ASK_PRICE) > 0;
         }
-        internal LowAskPriceInfo(OMNM oNM, object p1)
+        internal LowAskPriceInfo(OMNM oNM, PriceRefData oPrd)
         {
+            extract(oNM, oPrd);
         }
         public LowAskPriceInfo()
         {
         }
     }
 
+    /// <summary>
+    /// Session low price for one symbol, scaled by the reference data's FtoqPrice.
+    /// </summary>
     public class LowPriceInfo
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public int Ssboe { get; set; }
+        public int Usecs { get; set; }
+        public double Price { get; set; }
+        internal void extract(OMNM oNM, PriceRefData oPrd)
+        {
+            if (oNM == null || oPrd == null)
+            {
+                throw OMErrors.OMcreate(6, this, "extract");
+            }
+            if (double.IsNaN(oPrd.FtoqPrice))
+            {
+                throw OMErrors.OMcreate(11, this, "extract");
+            }
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            Price = Utils.extractPrice(oNM, FieldIds.MNM_LOW_PRICE, 0, oPrd);
+            int iSsboe, iUsecs;
+            Utils.extractInt32(oNM, FieldIds.MNM_SECONDS_SINCE_BOE, 0, 0, out iSsboe);
+            Utils.extractInt32(oNM, FieldIds.MNM_USECS, 0, 0, out iUsecs);
+            Ssboe = iSsboe;
+            Usecs = iUsecs;
+        }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(FieldIds.MNM_LOW_PRICE) > 0;
         }
-        internal LowPriceInfo(OMNM oNM, object p1)
+        internal LowPriceInfo(OMNM oNM, PriceRefData oPrd)
         {
+            extract(oNM, oPrd);
         }
         public LowPriceInfo()
         {
         }
     }
 
+    /// <summary>
+    /// Lower price limit for one symbol, scaled by FtoqPrice.
+    /// </summary>
     public class LowPriceLimitInfo
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public int Ssboe { get; set; }
+        public int Usecs { get; set; }
+        public double Price { get; set; }
+        internal void extract(OMNM oNM, PriceRefData oPrd)
+        {
+            if (oNM == null || oPrd == null)
+            {
+                throw OMErrors.OMcreate(6, this, "extract");
+            }
+            if (double.IsNaN(oPrd.FtoqPrice))
+            {
+                throw OMErrors.OMcreate(11, this, "extract");
+            }
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            Price = Utils.extractPrice(oNM, FieldIds.MNM_LOW_PRICE_LIMIT, 0, oPrd);
+            int iSsboe, iUsecs;
+            Utils.extractInt32(oNM, FieldIds.MNM_SECONDS_SINCE_BOE, 0, 0, out iSsboe);
+            Utils.extractInt32(oNM, FieldIds.MNM_USECS, 0, 0, out iUsecs);
+            Ssboe = iSsboe;
+            Usecs = iUsecs;
+        }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(FieldIds.MNM_LOW_PRICE_LIMIT) > 0;
         }
-        internal LowPriceLimitInfo(OMNM oNM, object p1)
+        internal LowPriceLimitInfo(OMNM oNM, PriceRefData oPrd)
         {
+            extract(oNM, oPrd);
         }
         public LowPriceLimitInfo()
         {
         }
     }
 
+    /// <summary>
+    /// Market mode (trading state) of one symbol.
+    /// </summary>
     public class MarketModeInfo
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public int Ssboe { get; set; }
+        public int Usecs { get; set; }
+        public string MarketMode { get; set; }
+        internal void extract(OMNM oNM)
+        {
+            if (oNM == null)
+            {
+                throw OMErrors.OMcreate(6, this, "extract");
+            }
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            MarketMode = oNM.OMgetDataString(FieldIds.MNM_MARKET_MODE, 0);
+            int iSsboe, iUsecs;
+            Utils.extractInt32(oNM, FieldIds.MNM_SECONDS_SINCE_BOE, 0, 0, out iSsboe);
+            Utils.extractInt32(oNM, FieldIds.MNM_USECS, 0, 0, out iUsecs);
+            Ssboe = iSsboe;
+            Usecs = iUsecs;
+        }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(FieldIds.MNM_MARKET_MODE) > 0;
         }
-        internal MarketModeInfo(OMNM oNM, object p1)
+        internal MarketModeInfo(OMNM oNM, PriceRefData oPrd)
         {
+            extract(oNM);
         }
         public MarketModeInfo()
         {
         }
     }
 
+    /// <summary>
+    /// Mid prices of the session for one symbol, scaled by FtoqPrice; the percent change is a ratio and is not scaled.
+    /// </summary>
     public class MidPriceInfo
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public int Ssboe { get; set; }
+        public int Usecs { get; set; }
+        public double OpenPrice { get; set; }
+        public double HighPrice { get; set; }
+        public double LowPrice { get; set; }
+        public double LastPrice { get; set; }
+        public double NetChange { get; set; }
+        public double PercentChange { get; set; }
+        internal void extract(OMNM oNM, PriceRefData oPrd)
+        {
+            if (oNM == null || oPrd == null)
+            {
+                throw OMErrors.OMcreate(6, this, "extract");
+            }
+            if (double.IsNaN(oPrd.FtoqPrice))
+            {
+                throw OMErrors.OMcreate(11, this, "extract");
+            }
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            OpenPrice = Utils.extractPrice(oNM, FieldIds.MNM_OPEN_MID_PRICE, 0, oPrd);
+            HighPrice = Utils.extractPrice(oNM, FieldIds.MNM_HIGH_MID_PRICE, 0, oPrd);
+            LowPrice = Utils.extractPrice(oNM, FieldIds.MNM_LOW_MID_PRICE, 0, oPrd);
+            LastPrice = Utils.extractPrice(oNM, FieldIds.MNM_LAST_MID_PRICE, 0, oPrd);
+            NetChange = Utils.extractPrice(oNM, FieldIds.MNM_MID_PRICE_NET_CHANGE, 0, oPrd);
+            double dPercentChange;
+            Utils.extractDouble(oNM, FieldIds.MNM_MID_PRICE_PERCENT_CHANGE, 0, out dPercentChange);
+            PercentChange = dPercentChange;
+            int iSsboe, iUsecs;
+            Utils.extractInt32(oNM, FieldIds.MNM_SECONDS_SINCE_BOE, 0, 0, out iSsboe);
+            Utils.extractInt32(oNM, FieldIds.MNM_USECS, 0, 0, out iUsecs);
+            Ssboe = iSsboe;
+            Usecs = iUsecs;
+        }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(FieldIds.MNM_OPEN_MID_PRICE) > 0 || oNM.OMgetFieldCount(FieldIds.MNM_HIGH_MID_PRICE) > 0 ||
+                   oNM.OMgetFieldCount(FieldIds.MNM_LOW_MID_PRICE) > 0 || oNM.OMgetFieldCount(FieldIds.MNM_LAST_MID_PRICE) > 0;
         }
-        internal MidPriceInfo(OMNM oNM, object p1)
+        internal MidPriceInfo(OMNM oNM, PriceRefData oPrd)
         {
+            extract(oNM, oPrd);
         }
         public MidPriceInfo()
         {
         }
     }
 
+    /// <summary>
+    /// Opening indicator for one symbol: the indicated price, scaled by FtoqPrice, and its size.
+    /// </summary>
     public class OpeningIndicatorInfo
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public int Ssboe { get; set; }
+        public int Usecs { get; set; }
+        public double Price { get; set; }
+        public int Size { get; set; }
+        internal void extract(OMNM oNM, PriceRefData oPrd)
+        {
+            if (oNM == null || oPrd == null)
+            {
+                throw OMErrors.OMcreate(6, this, "extract");
+            }
+            if (double.IsNaN(oPrd.FtoqPrice))
+            {
+                throw OMErrors.OMcreate(11, this, "extract");
+            }
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            Price = Utils.extractPrice(oNM, FieldIds.MNM_OPENING_INDICATOR, 0, oPrd);
+            int iSize;
+            Utils.extractInt32(oNM, FieldIds.MNM_OPENING_INDICATOR_VOLUME, 0, 0, out iSize);
+            Size = iSize;
+            int iSsboe, iUsecs;
+            Utils.extractInt32(oNM, FieldIds.MNM_SECONDS_SINCE_BOE, 0, 0, out iSsboe);
+            Utils.extractInt32(oNM, FieldIds.MNM_USECS, 0, 0, out iUsecs);
+            Ssboe = iSsboe;
+            Usecs = iUsecs;
+        }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(FieldIds.MNM_OPENING_INDICATOR) > 0;
         }
-        internal OpeningIndicatorInfo(OMNM oNM, object p1)
+        internal OpeningIndicatorInfo(OMNM oNM, PriceRefData oPrd)
         {
+            extract(oNM, oPrd);
         }
         public OpeningIndicatorInfo()
         {
@@ -668,16 +990,44 @@ namespace com.prideren.rapi
     {
     }
 
+    /// <summary>
+    /// Projected settlement price for one symbol, scaled by FtoqPrice.
+    /// </summary>
     public class ProjectedSettlementPriceInfo
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public int Ssboe { get; set; }
+        public int Usecs { get; set; }
+        public double Price { get; set; }
+        internal void extract(OMNM oNM, PriceRefData oPrd)
+        {
+            if (oNM == null || oPrd == null)
+            {
+                throw OMErrors.OMcreate(6, this, "extract");
+            }
+            if (double.IsNaN(oPrd.FtoqPrice))
+            {
+                throw OMErrors.OMcreate(11, this, "extract");
+            }
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            Price = Utils.extractPrice(oNM, FieldIds.MNM_PROJECTED_SETTLEMENT_PRICE, 0, oPrd);
+            int iSsboe, iUsecs;
+            Utils.extractInt32(oNM, FieldIds.MNM_SECONDS_SINCE_BOE, 0, 0, out iSsboe);
+            Utils.extractInt32(oNM, FieldIds.MNM_USECS, 0, 0, out iUsecs);
+            Ssboe = iSsboe;
+            Usecs = iUsecs;
+        }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(FieldIds.MNM_PROJECTED_SETTLEMENT_PRICE) > 0;
         }
-        internal ProjectedSettlementPriceInfo(OMNM oNM, object p1)
+        internal ProjectedSettlementPriceInfo(OMNM oNM, PriceRefData oPrd)
         {
+            extract(oNM, oPrd);
         }
         public ProjectedSettlementPriceInfo()
         {
@@ -718,16 +1068,48 @@ namespace com.prideren.rapi
         }
     }
 
+    /// <summary>
+    /// Settlement price for one symbol, scaled by FtoqPrice, with its date and price type.
+    /// </summary>
     public class SettlementPriceInfo
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public int Ssboe { get; set; }
+        public int Usecs { get; set; }
+        public double Price { get; set; }
+        public string Date { get; set; }
+        public string PriceType { get; set; }
+        internal void extract(OMNM oNM, PriceRefData oPrd)
+        {
+            if (oNM == null || oPrd == null)
+            {
+                throw OMErrors.OMcreate(6, this, "extract");
+            }
+            if (double.IsNaN(oPrd.FtoqPrice))
+            {
+                throw OMErrors.OMcreate(11, this, "extract");
+            }
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            Price = Utils.extractPrice(oNM, FieldIds.MNM_SETTLEMENT_PRICE, 0, oPrd);
+            Date = oNM.OMgetDataString(FieldIds.MNM_SETTLEMENT_DATE, 0);
+            PriceType = oNM.OMgetDataString(FieldIds.MNM_SETTLEMENT_PRICE_TYPE, 0);
+            int iSsboe, iUsecs;
+            Utils.extractInt32(oNM, FieldIds.MNM_SECONDS_SINCE_BOE, 0, 0, out iSsboe);
+            Utils.extractInt32(oNM, FieldIds.MNM_USECS, 0, 0, out iUsecs);
+            Ssboe = iSsboe;
+            Usecs = iUsecs;
+        }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(FieldIds.MNM_SETTLEMENT_PRICE) > 0;
         }
-        internal SettlementPriceInfo(OMNM oNM, object p1)
+        internal SettlementPriceInfo(OMNM oNM, PriceRefData oPrd)
         {
+            extract(oNM, oPrd);
         }
         public SettlementPriceInfo()
         {

@@ -13,10 +13,28 @@ using com.prideren.rapi;
 
 namespace com.prideren.rapi
 {
-    internal class OrderTreeElseCtx
+    /// <summary>
+    /// Keeps an order report notice whose reference data was missing, so it is handled again once
+    /// that data arrives.
+    /// </summary>
+    internal class OrderTreeElseCtx : BaseRqCtx
     {
-        public OrderTreeElseCtx(OrderReportWatchCb p0, OMNM oNM, int iType, WatchInfo oWatch, object oContext)
+        protected internal OrderReportWatchCb PRO_oCb;
+        protected internal OMNM PRO_oNM;
+        protected internal int PRO_iType;
+        protected internal WatchInfo PRO_oWatch;
+        protected internal object PRO_oContext;
+        public OrderTreeElseCtx(OrderReportWatchCb oCb, OMNM oNM, int iType, WatchInfo oWatch, object oContext)
         {
+            PRO_oCb = oCb;
+            PRO_oNM = oNM;
+            PRO_iType = iType;
+            PRO_oWatch = oWatch;
+            PRO_oContext = oContext;
+        }
+        protected internal override void redo()
+        {
+            PRO_oCb.protectedNotify(PRO_oNM, PRO_iType, PRO_oWatch, PRO_oContext);
         }
         public OrderTreeElseCtx()
         {

@@ -37,7 +37,7 @@ namespace com.prideren.rapi
         public bool TrailingStop { get; set; }
         public int TrailingStopTriggerTicks { get; set; }
         public bool TrailingStopTriggerTicksFlag { get; set; }
-        public bool validate(object p0)
+        public bool validate(int iEntryQty)
         {
             return default(bool);
         }

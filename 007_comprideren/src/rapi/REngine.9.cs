@@ -76,7 +76,7 @@ namespace com.prideren.rapi
                 return PRI_oTstDict.TryGetValue(sTst, out oTst);
             }
         }
-        public void addRqCtx(string sReqSeq, object p1)
+        public void addRqCtx(string sReqSeq, object oContext)
         {
         }
         private int PRI_iProceeding;

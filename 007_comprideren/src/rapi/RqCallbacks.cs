@@ -42,7 +42,7 @@ namespace com.prideren.rapi
 
     internal class ChangePasswordRqCb : BaseRqCb
     {
-        public ChangePasswordRqCb(TsConn p0)
+        public ChangePasswordRqCb(TsConn oConn) : base(oConn)
         {
         }
         public ChangePasswordRqCb()
@@ -52,7 +52,7 @@ namespace com.prideren.rapi
 
     internal class CreateUserDefinedSpreadRqCb : BaseRqCb
     {
-        public CreateUserDefinedSpreadRqCb(TsConn p0)
+        public CreateUserDefinedSpreadRqCb(TsConn oConn) : base(oConn)
         {
         }
         public CreateUserDefinedSpreadRqCb()
@@ -62,7 +62,7 @@ namespace com.prideren.rapi
 
     internal class ExitPositionRqCb : BaseRqCb
     {
-        public ExitPositionRqCb(TsConn p0)
+        public ExitPositionRqCb(TsConn oConn) : base(oConn)
         {
         }
         public ExitPositionRqCb()
@@ -72,7 +72,7 @@ namespace com.prideren.rapi
 
     internal class GetEasyToBorrowListRqCb : BaseRqCb
     {
-        public GetEasyToBorrowListRqCb(TsConn p0)
+        public GetEasyToBorrowListRqCb(TsConn oConn) : base(oConn)
         {
         }
         public GetEasyToBorrowListRqCb()
@@ -82,7 +82,7 @@ namespace com.prideren.rapi
 
     internal class GetExchangeRoutesRqCb : BaseRqCb
     {
-        public GetExchangeRoutesRqCb(TsConn p0)
+        public GetExchangeRoutesRqCb(TsConn oConn) : base(oConn)
         {
         }
         public GetExchangeRoutesRqCb()
@@ -92,7 +92,7 @@ namespace com.prideren.rapi
 
     internal class GetProductRmsSettingsRqCb : BaseRqCb
     {
-        public GetProductRmsSettingsRqCb(TsConn p0)
+        public GetProductRmsSettingsRqCb(TsConn oConn) : base(oConn)
         {
         }
         public GetProductRmsSettingsRqCb()
@@ -102,7 +102,7 @@ namespace com.prideren.rapi
 
     internal class LinkOrdersRqCb : BaseRqCb
     {
-        public LinkOrdersRqCb(TsConn p0)
+        public LinkOrdersRqCb(TsConn oConn) : base(oConn)
         {
         }
         public LinkOrdersRqCb()
@@ -112,7 +112,7 @@ namespace com.prideren.rapi
 
     internal class ListAccountsRqCb : BaseRqCb
     {
-        public ListAccountsRqCb(TsConn p0)
+        public ListAccountsRqCb(TsConn oConn) : base(oConn)
         {
         }
         public ListAccountsRqCb()
@@ -122,7 +122,7 @@ namespace com.prideren.rapi
 
     internal class ListExchangePermissionsRqCb : BaseRqCb
     {
-        public ListExchangePermissionsRqCb(TsConn p0)
+        public ListExchangePermissionsRqCb(TsConn oConn) : base(oConn)
         {
         }
         public ListExchangePermissionsRqCb()
@@ -132,7 +132,7 @@ namespace com.prideren.rapi
 
     internal class LoginInfoRqCb : BaseRqCb
     {
-        public LoginInfoRqCb(BaseConn p0)
+        public LoginInfoRqCb(BaseConn oConn) : base(oConn)
         {
         }
         public LoginInfoRqCb()
@@ -142,7 +142,7 @@ namespace com.prideren.rapi
 
     internal class ModifyOrderListRqCb : BaseRqCb
     {
-        public ModifyOrderListRqCb(TsConn p0)
+        public ModifyOrderListRqCb(TsConn oConn) : base(oConn)
         {
         }
         public ModifyOrderListRqCb()
@@ -152,7 +152,7 @@ namespace com.prideren.rapi
 
     internal class ModifyOrderRefDataRqCb : BaseRqCb
     {
-        public ModifyOrderRefDataRqCb(TsConn p0)
+        public ModifyOrderRefDataRqCb(TsConn oConn) : base(oConn)
         {
         }
         public ModifyOrderRefDataRqCb()
@@ -162,7 +162,7 @@ namespace com.prideren.rapi
 
     internal class PullOrdersRqCb : BaseRqCb
     {
-        public PullOrdersRqCb(TsConn p0)
+        public PullOrdersRqCb(TsConn oConn) : base(oConn)
         {
         }
         public PullOrdersRqCb()
@@ -172,7 +172,7 @@ namespace com.prideren.rapi
 
     internal class RothFillsRqCb : BaseRqCb
     {
-        public RothFillsRqCb(TsConn p0)
+        public RothFillsRqCb(TsConn oConn) : base(oConn)
         {
         }
         public RothFillsRqCb()
@@ -182,7 +182,7 @@ namespace com.prideren.rapi
 
     internal class ShowBracketsRqCb : BaseRqCb
     {
-        public ShowBracketsRqCb(TsConn p0)
+        public ShowBracketsRqCb(TsConn oConn) : base(oConn)
         {
         }
         public ShowBracketsRqCb()
@@ -192,7 +192,7 @@ namespace com.prideren.rapi
 
     internal class ShowOrderHistoryDatesRqCb : BaseRqCb
     {
-        public ShowOrderHistoryDatesRqCb(TsConn p0)
+        public ShowOrderHistoryDatesRqCb(TsConn oConn) : base(oConn)
         {
         }
         public ShowOrderHistoryDatesRqCb()
@@ -202,7 +202,7 @@ namespace com.prideren.rapi
 
     internal class ShowOrdersRqCb : BaseRqCb
     {
-        public ShowOrdersRqCb(TsConn p0)
+        public ShowOrdersRqCb(TsConn oConn) : base(oConn)
         {
         }
         public ShowOrdersRqCb()
@@ -212,7 +212,7 @@ namespace com.prideren.rapi
 
     internal class ShowQuotesRqCb : BaseRqCb
     {
-        public ShowQuotesRqCb(TsConn p0)
+        public ShowQuotesRqCb(TsConn oConn) : base(oConn)
         {
         }
         public ShowQuotesRqCb()
@@ -222,8 +222,15 @@ namespace com.prideren.rapi
 
     internal class SingleOrderHistoryRqCb : BaseRqCb
     {
-        public SingleOrderHistoryRqCb(TsConn p0, OrderReportWatchCb oOrderReportWatchCb, LineInfoWatchCb oLineInfoWatchCb)
+        protected internal OrderReportWatchCb PRO_oOrderReportWatchCb;
+        protected internal LineInfoWatchCb PRO_oLineInfoWatchCb;
+        /// <summary>
+        /// The order's history comes back as order reports and line updates, handed on to these.
+        /// </summary>
+        public SingleOrderHistoryRqCb(TsConn oConn, OrderReportWatchCb oOrderReportWatchCb, LineInfoWatchCb oLineInfoWatchCb) : base(oConn)
         {
+            PRO_oOrderReportWatchCb = oOrderReportWatchCb;
+            PRO_oLineInfoWatchCb = oLineInfoWatchCb;
         }
         public SingleOrderHistoryRqCb()
         {
@@ -232,7 +239,7 @@ namespace com.prideren.rapi
 
     internal class SubmitOrderRqCb : BaseRqCb
     {
-        public SubmitOrderRqCb(TsConn p0)
+        public SubmitOrderRqCb(TsConn oConn) : base(oConn)
         {
         }
         public SubmitOrderRqCb()
@@ -242,7 +249,7 @@ namespace com.prideren.rapi
 
     internal class SubmitQuoteCancelRqCb : BaseRqCb
     {
-        public SubmitQuoteCancelRqCb(TsConn p0)
+        public SubmitQuoteCancelRqCb(TsConn oConn) : base(oConn)
         {
         }
         public SubmitQuoteCancelRqCb()
@@ -252,7 +259,7 @@ namespace com.prideren.rapi
 
     internal class SubmitQuoteRqCb : BaseRqCb
     {
-        public SubmitQuoteRqCb(TsConn p0)
+        public SubmitQuoteRqCb(TsConn oConn) : base(oConn)
         {
         }
         public SubmitQuoteRqCb()
@@ -262,7 +269,7 @@ namespace com.prideren.rapi
 
     internal class TstDefRqCb : BaseRqCb
     {
-        public TstDefRqCb(BaseConn p0)
+        public TstDefRqCb(BaseConn oConn) : base(oConn)
         {
         }
         public TstDefRqCb()
@@ -272,7 +279,7 @@ namespace com.prideren.rapi
 
     internal class UpdateBracketLevelRqCb : BaseRqCb
     {
-        public UpdateBracketLevelRqCb(TsConn p0)
+        public UpdateBracketLevelRqCb(TsConn oConn) : base(oConn)
         {
         }
         public UpdateBracketLevelRqCb()

@@ -18,30 +18,79 @@ namespace com.prideren.rapi
         protected internal virtual void redo() { }
     }
 
+    /// <summary>
+    /// Keeps a spread creation's arguments so it is sent again once its legs' reference data or
+    /// tick size tables arrive.
+    /// </summary>
     internal class CreateUserDefinedSpreadRqCtx : BaseRqCtx
     {
-        public CreateUserDefinedSpreadRqCtx(TsConn p0, AccountInfo oAccount, string sExchange, string sTradeRoute, string sEntryType, string sStrategyType, ReadOnlyCollection<string> oLegSymbols, ReadOnlyCollection<int> oLegRatios, object oContext)
+        protected internal TsConn PRO_oConn;
+        protected internal AccountInfo PRO_oAccount;
+        protected internal string PRO_sExch;
+        protected internal string PRO_sTradeRoute;
+        protected internal string PRO_sEntryType;
+        protected internal string PRO_sStrategyType;
+        protected internal ReadOnlyCollection<string> PRO_oLegSymbols;
+        protected internal ReadOnlyCollection<int> PRO_oLegRatios;
+        protected internal object PRO_oContext;
+        public CreateUserDefinedSpreadRqCtx(TsConn oConn, AccountInfo oAccount, string sExchange, string sTradeRoute, string sEntryType, string sStrategyType, ReadOnlyCollection<string> oLegSymbols, ReadOnlyCollection<int> oLegRatios, object oContext)
         {
+            PRO_oConn = oConn;
+            PRO_oAccount = oAccount;
+            PRO_sExch = sExchange;
+            PRO_sTradeRoute = sTradeRoute;
+            PRO_sEntryType = sEntryType;
+            PRO_sStrategyType = sStrategyType;
+            PRO_oLegSymbols = oLegSymbols;
+            PRO_oLegRatios = oLegRatios;
+            PRO_oContext = oContext;
         }
         public CreateUserDefinedSpreadRqCtx()
         {
         }
+        protected internal override void redo()
+        {
+            PRO_oConn.createUserDefinedSpread(PRO_oAccount, PRO_sExch, PRO_sTradeRoute, PRO_sEntryType, PRO_sStrategyType, PRO_oLegSymbols, PRO_oLegRatios, PRO_oContext);
+        }
     }
 
+    /// <summary>
+    /// Keeps a position exit's arguments so it is sent again once the reference data arrives.
+    /// </summary>
     internal class ExitPositionRqCtx : BaseRqCtx
     {
-        public ExitPositionRqCtx(TsConn p0, AccountInfo oAccount, string sExchange, string sSymbol, string sEntryType, string sTradingAlgorithm, object oContext)
+        protected internal TsConn PRO_oConn;
+        protected internal AccountInfo PRO_oAccount;
+        protected internal string PRO_sExch;
+        protected internal string PRO_sSym;
+        protected internal string PRO_sEntryType;
+        protected internal string PRO_sTradingAlgorithm;
+        protected internal object PRO_oContext;
+        public ExitPositionRqCtx(TsConn oConn, AccountInfo oAccount, string sExchange, string sSymbol, string sEntryType, string sTradingAlgorithm, object oContext)
         {
+            PRO_oConn = oConn;
+            PRO_oAccount = oAccount;
+            PRO_sExch = sExchange;
+            PRO_sSym = sSymbol;
+            PRO_sEntryType = sEntryType;
+            PRO_sTradingAlgorithm = sTradingAlgorithm;
+            PRO_oContext = oContext;
         }
         public ExitPositionRqCtx()
         {
+        }
+        protected internal override void redo()
+        {
+            PRO_oConn.exitPosition(PRO_oAccount, PRO_sExch, PRO_sSym, PRO_sEntryType, PRO_sTradingAlgorithm, PRO_oContext);
         }
     }
 
     internal class GetEasyToBorrowListRqCtx : BaseRqCtx
     {
+        protected internal object PRO_oContext;
         public GetEasyToBorrowListRqCtx(object oContext)
         {
+            PRO_oContext = oContext;
         }
         public GetEasyToBorrowListRqCtx()
         {
@@ -50,8 +99,10 @@ namespace com.prideren.rapi
 
     internal class GetExchangeRoutesRqCtx : BaseRqCtx
     {
+        protected internal object PRO_oContext;
         public GetExchangeRoutesRqCtx(object oContext)
         {
+            PRO_oContext = oContext;
         }
         public GetExchangeRoutesRqCtx()
         {
@@ -60,8 +111,12 @@ namespace com.prideren.rapi
 
     internal class GetProductRmsSettingsRqCtx : BaseRqCtx
     {
+        protected internal AccountInfo PRO_oAccount;
+        protected internal object PRO_oContext;
         public GetProductRmsSettingsRqCtx(AccountInfo oAccount, object oContext)
         {
+            PRO_oAccount = oAccount;
+            PRO_oContext = oContext;
         }
         public GetProductRmsSettingsRqCtx()
         {
@@ -70,8 +125,10 @@ namespace com.prideren.rapi
 
     internal class ListAccountsRqCtx : BaseRqCtx
     {
-        public ListAccountsRqCtx(object p0)
+        protected internal object PRO_oContext;
+        public ListAccountsRqCtx(object oContext)
         {
+            PRO_oContext = oContext;
         }
         public ListAccountsRqCtx()
         {
@@ -80,8 +137,10 @@ namespace com.prideren.rapi
 
     internal class ListExchangePermissionsRqCtx : BaseRqCtx
     {
+        protected internal object PRO_oContext;
         public ListExchangePermissionsRqCtx(object oContext)
         {
+            PRO_oContext = oContext;
         }
         public ListExchangePermissionsRqCtx()
         {
@@ -90,24 +149,41 @@ namespace com.prideren.rapi
 
     internal class LoginInfoRqCtx : BaseRqCtx
     {
+        protected internal object PRO_oContext;
         public LoginInfoRqCtx(object oUserCtx)
         {
+            PRO_oContext = oUserCtx;
         }
         public LoginInfoRqCtx()
         {
         }
     }
 
+    /// <summary>
+    /// Keeps an order list modification so it is sent again once the reference data arrives.
+    /// </summary>
     internal class ModifyOrderListRqCtx : BaseRqCtx
     {
-        public ModifyOrderListRqCtx(TsConn p0, ReadOnlyCollection<ModifyOrderParams> oList)
+        protected internal TsConn PRO_oConn;
+        protected internal ReadOnlyCollection<ModifyOrderParams> PRO_oList;
+        public ModifyOrderListRqCtx(TsConn oConn, ReadOnlyCollection<ModifyOrderParams> oList)
         {
+            PRO_oConn = oConn;
+            PRO_oList = oList;
         }
         public ModifyOrderListRqCtx()
         {
         }
+        protected internal override void redo()
+        {
+            PRO_oConn.modifyOrderList(PRO_oList);
+        }
     }
 
+    /// <summary>
+    /// A price reference data request: the data asked for, and what to run again once it is
+    /// answered, either a request context to redo or a reply to hand again to its callback.
+    /// </summary>
     internal class PriceRefDataRqCtx : BaseRqCtx
     {
         protected internal BaseRqCb PRO_oRedoRpCb;
@@ -115,32 +191,23 @@ namespace com.prideren.rapi
         protected internal object PRO_oRedoRpCtx;
         protected internal BaseRqCtx PRO_oRedoRqCtx;
         protected internal List<KeyValuePair<string, PriceRefData>> PRO_oPrdDict;
-        public PriceRefDataRqCtx(CreateUserDefinedSpreadRqCtx oRqCtx, Dictionary<string, PriceRefData> oPriceRefDataDict)
+        public PriceRefDataRqCtx(BaseRqCtx oRedoRqCtx, Dictionary<string, PriceRefData> oPrdDict)
         {
+            PRO_oRedoRqCtx = oRedoRqCtx;
+            PRO_oPrdDict = new List<KeyValuePair<string, PriceRefData>>(oPrdDict);
         }
-        public PriceRefDataRqCtx(ExitPositionRqCtx oParams, PriceRefData oPrd)
+        public PriceRefDataRqCtx(BaseRqCtx oRedoRqCtx, PriceRefData oPrd)
         {
+            PRO_oRedoRqCtx = oRedoRqCtx;
+            PRO_oPrdDict = new List<KeyValuePair<string, PriceRefData>>();
+            PRO_oPrdDict.Add(new KeyValuePair<string, PriceRefData>(oPrd.Key, oPrd));
         }
-        public PriceRefDataRqCtx(ModifyOrderListRqCtx oModifyOrderListRqCtx, Dictionary<string, PriceRefData> oPrdDict)
+        public PriceRefDataRqCtx(OMRequest oRq, BaseRqCb oCb, BaseRqCtx oCtx, Dictionary<string, PriceRefData> oPrdDict)
         {
-        }
-        public PriceRefDataRqCtx(OrderTreeElseCtx oOtec, Dictionary<string, PriceRefData> prdMap)
-        {
-        }
-        public PriceRefDataRqCtx(SendOrderRqCtx oRqCtx, Dictionary<string, PriceRefData> oPrdDict)
-        {
-        }
-        public PriceRefDataRqCtx(SubmitQuoteCancelRqCtx oSubmitQuoteCancelRqCtx, PriceRefData oPrd)
-        {
-        }
-        public PriceRefDataRqCtx(SubmitQuoteRqCtx oSubmitQuoteRqCtx, PriceRefData oPrd)
-        {
-        }
-        public PriceRefDataRqCtx(GetPriceIncrInfoRqCtx oCtx, PriceRefData oRefData)
-        {
-        }
-        public PriceRefDataRqCtx(OMRequest oRq, BasePrdRqCb p1, BasePrdRqCtx oCtx, Dictionary<string, PriceRefData> p3)
-        {
+            PRO_oRedoRpRq = oRq;
+            PRO_oRedoRpCb = oCb;
+            PRO_oRedoRpCtx = oCtx;
+            PRO_oPrdDict = new List<KeyValuePair<string, PriceRefData>>(oPrdDict);
         }
         public PriceRefDataRqCtx()
         {
@@ -149,8 +216,18 @@ namespace com.prideren.rapi
 
     internal class RothFillsRqCtx : BaseRqCtx
     {
-        public RothFillsRqCtx(TsConn p0, AccountInfo oAccount, int iStartSsboe, int iEndSsboe, object oContext)
+        protected internal TsConn PRO_oConn;
+        protected internal AccountInfo PRO_oAccount;
+        protected internal int PRO_iStartSsboe;
+        protected internal int PRO_iEndSsboe;
+        protected internal object PRO_oContext;
+        public RothFillsRqCtx(TsConn oConn, AccountInfo oAccount, int iStartSsboe, int iEndSsboe, object oContext)
         {
+            PRO_oConn = oConn;
+            PRO_oAccount = oAccount;
+            PRO_iStartSsboe = iStartSsboe;
+            PRO_iEndSsboe = iEndSsboe;
+            PRO_oContext = oContext;
         }
         public RothFillsRqCtx()
         {
@@ -166,13 +243,35 @@ namespace com.prideren.rapi
         protected internal string PRO_sSym;
     }
 
+    /// <summary>
+    /// Keeps an order submission's arguments so the whole submit runs again once the reference
+    /// data or tick size tables arrive.
+    /// </summary>
     internal class SendOrderRqCtx : BaseRqCtx
     {
-        public SendOrderRqCtx(TsConn p0, string sRq, string sOrderOpType, bool bAcctOnce, ReadOnlyCollection<OrderParams> oList, BracketParams oBracketParams)
+        protected internal TsConn PRO_oConn;
+        protected internal string PRO_sRq;
+        protected internal string PRO_sOrderOpType;
+        protected internal string PRO_sOrderQtyCondition;
+        protected internal bool PRO_bAcctOnce;
+        protected internal ReadOnlyCollection<OrderParams> PRO_oList;
+        protected internal BracketParams PRO_oBracketParams;
+        public SendOrderRqCtx(TsConn oConn, string sRq, string sOrderOpType, string sOrderQtyCondition, bool bAcctOnce, ReadOnlyCollection<OrderParams> oList, BracketParams oBracketParams)
         {
+            PRO_oConn = oConn;
+            PRO_sRq = sRq;
+            PRO_sOrderOpType = sOrderOpType;
+            PRO_sOrderQtyCondition = sOrderQtyCondition;
+            PRO_bAcctOnce = bAcctOnce;
+            PRO_oList = oList;
+            PRO_oBracketParams = oBracketParams;
         }
         public SendOrderRqCtx()
         {
+        }
+        protected internal override void redo()
+        {
+            PRO_oConn.submitOrder(PRO_sRq, PRO_sOrderOpType, PRO_sOrderQtyCondition, PRO_bAcctOnce, PRO_oList, PRO_oBracketParams);
         }
     }
 
@@ -180,8 +279,14 @@ namespace com.prideren.rapi
     {
         public OMRequest oStopRq { get; set; }
         public OMRequest oTargetRq { get; set; }
-        public ShowBracketsRqCtx(TsConn p0, AccountInfo oAccount, object oContext)
+        protected internal TsConn PRO_oConn;
+        protected internal AccountInfo PRO_oAccount;
+        protected internal object PRO_oContext;
+        public ShowBracketsRqCtx(TsConn oConn, AccountInfo oAccount, object oContext)
         {
+            PRO_oConn = oConn;
+            PRO_oAccount = oAccount;
+            PRO_oContext = oContext;
         }
         public ShowBracketsRqCtx()
         {
@@ -190,8 +295,12 @@ namespace com.prideren.rapi
 
     internal class ShowOrderHistoryDatesRqCtx : BaseRqCtx
     {
-        public ShowOrderHistoryDatesRqCtx(TsConn p0, object oContext)
+        protected internal TsConn PRO_oConn;
+        protected internal object PRO_oContext;
+        public ShowOrderHistoryDatesRqCtx(TsConn oConn, object oContext)
         {
+            PRO_oConn = oConn;
+            PRO_oContext = oContext;
         }
         public ShowOrderHistoryDatesRqCtx()
         {
@@ -200,11 +309,28 @@ namespace com.prideren.rapi
 
     internal class ShowOrdersRqCtx : BaseRqCtx
     {
-        public ShowOrdersRqCtx(TsConn p0, AccountInfo oAccount, int iStartSsboe, int iEndSsboe, bool bAll, object oContext)
+        protected internal TsConn PRO_oConn;
+        protected internal AccountInfo PRO_oAccount;
+        protected internal int PRO_iStartSsboe;
+        protected internal int PRO_iEndSsboe;
+        protected internal bool PRO_bAll;
+        protected internal string PRO_sDate;
+        protected internal object PRO_oContext;
+        public ShowOrdersRqCtx(TsConn oConn, AccountInfo oAccount, int iStartSsboe, int iEndSsboe, bool bAll, object oContext)
         {
+            PRO_oConn = oConn;
+            PRO_oAccount = oAccount;
+            PRO_iStartSsboe = iStartSsboe;
+            PRO_iEndSsboe = iEndSsboe;
+            PRO_bAll = bAll;
+            PRO_oContext = oContext;
         }
-        public ShowOrdersRqCtx(TsConn p0, AccountInfo oAccount, string sDate, object oContext)
+        public ShowOrdersRqCtx(TsConn oConn, AccountInfo oAccount, string sDate, object oContext)
         {
+            PRO_oConn = oConn;
+            PRO_oAccount = oAccount;
+            PRO_sDate = sDate;
+            PRO_oContext = oContext;
         }
         public ShowOrdersRqCtx()
         {
@@ -213,8 +339,14 @@ namespace com.prideren.rapi
 
     internal class ShowQuotesRqCtx : BaseRqCtx
     {
-        public ShowQuotesRqCtx(TsConn p0, AccountInfo oAccount, object oContext)
+        protected internal TsConn PRO_oConn;
+        protected internal AccountInfo PRO_oAccount;
+        protected internal object PRO_oContext;
+        public ShowQuotesRqCtx(TsConn oConn, AccountInfo oAccount, object oContext)
         {
+            PRO_oConn = oConn;
+            PRO_oAccount = oAccount;
+            PRO_oContext = oContext;
         }
         public ShowQuotesRqCtx()
         {
@@ -223,8 +355,18 @@ namespace com.prideren.rapi
 
     internal class SingleOrderHistoryRqCtx : BaseRqCtx
     {
-        public SingleOrderHistoryRqCtx(TsConn p0, AccountInfo oAccount, string sOrderNum, string sDate, object oContext)
+        protected internal TsConn PRO_oConn;
+        protected internal AccountInfo PRO_oAccount;
+        protected internal string PRO_sOrderNum;
+        protected internal string PRO_sDate;
+        protected internal object PRO_oContext;
+        public SingleOrderHistoryRqCtx(TsConn oConn, AccountInfo oAccount, string sOrderNum, string sDate, object oContext)
         {
+            PRO_oConn = oConn;
+            PRO_oAccount = oAccount;
+            PRO_sOrderNum = sOrderNum;
+            PRO_sDate = sDate;
+            PRO_oContext = oContext;
         }
         public SingleOrderHistoryRqCtx()
         {
@@ -233,66 +375,91 @@ namespace com.prideren.rapi
 
     internal class SubmitOrderRqCtx : BaseRqCtx
     {
-        public SubmitOrderRqCtx(TsConn p0, ReadOnlyCollection<OrderParams> oList)
+        protected internal TsConn PRO_oConn;
+        protected internal ReadOnlyCollection<OrderParams> PRO_oList;
+        public SubmitOrderRqCtx(TsConn oConn, ReadOnlyCollection<OrderParams> oList)
         {
+            PRO_oConn = oConn;
+            PRO_oList = oList;
         }
         public SubmitOrderRqCtx()
         {
         }
     }
 
+    /// <summary>
+    /// Keeps a quote cancel list so it is sent again once the reference data arrives.
+    /// </summary>
     internal class SubmitQuoteCancelRqCtx : BaseRqCtx
     {
-        public SubmitQuoteCancelRqCtx(TsConn p0, ReadOnlyCollection<QuoteCancelParams> oList)
+        protected internal TsConn PRO_oConn;
+        protected internal ReadOnlyCollection<QuoteCancelParams> PRO_oList;
+        public SubmitQuoteCancelRqCtx(TsConn oConn, ReadOnlyCollection<QuoteCancelParams> oList)
         {
+            PRO_oConn = oConn;
+            PRO_oList = oList;
         }
         public SubmitQuoteCancelRqCtx()
         {
         }
+        protected internal override void redo()
+        {
+            PRO_oConn.submitQuoteCancel(PRO_oList);
+        }
     }
 
+    /// <summary>
+    /// Keeps a quote list so it is sent again once the reference data arrives.
+    /// </summary>
     internal class SubmitQuoteRqCtx : BaseRqCtx
     {
-        public SubmitQuoteRqCtx(TsConn p0, ReadOnlyCollection<QuoteParams> oList)
+        protected internal TsConn PRO_oConn;
+        protected internal ReadOnlyCollection<QuoteParams> PRO_oList;
+        public SubmitQuoteRqCtx(TsConn oConn, ReadOnlyCollection<QuoteParams> oList)
         {
+            PRO_oConn = oConn;
+            PRO_oList = oList;
         }
         public SubmitQuoteRqCtx()
         {
         }
+        protected internal override void redo()
+        {
+            PRO_oConn.submitQuote(PRO_oList);
+        }
     }
 
+    /// <summary>
+    /// A tick size table request: the tables asked for, and, as for price reference data, what
+    /// to run again once they are answered.
+    /// </summary>
     internal class TstDefRqCtx : BaseRqCtx
     {
+        protected internal BaseRqCb PRO_oRedoRpCb;
+        protected internal OMRequest PRO_oRedoRpRq;
+        protected internal object PRO_oRedoRpCtx;
+        protected internal BaseRqCtx PRO_oRedoRqCtx;
         protected internal List<KeyValuePair<string, TickSizeTable>> PRO_oTstDict;
-        public TstDefRqCtx(CreateUserDefinedSpreadRqCtx oRqCtx, Dictionary<string, TickSizeTable> oTstDict)
+        public TstDefRqCtx(BaseRqCtx oRedoRqCtx, Dictionary<string, TickSizeTable> oTstDict)
         {
+            PRO_oRedoRqCtx = oRedoRqCtx;
+            PRO_oTstDict = new List<KeyValuePair<string, TickSizeTable>>(oTstDict);
         }
-        public TstDefRqCtx(ExitPositionRqCtx oParams, object p1)
+        /// <summary>
+        /// One table named by its tick size type; giveTstypeTbl adds it to the engine when new.
+        /// </summary>
+        public TstDefRqCtx(BaseRqCtx oRedoRqCtx, string sTstKey)
         {
+            PRO_oRedoRqCtx = oRedoRqCtx;
+            PRO_oTstDict = new List<KeyValuePair<string, TickSizeTable>>();
+            PRO_oTstDict.Add(new KeyValuePair<string, TickSizeTable>(sTstKey, null));
         }
-        public TstDefRqCtx(ModifyOrderListRqCtx oModifyOrderListRqCtx, Dictionary<string, TickSizeTable> oTstDict)
+        public TstDefRqCtx(OMRequest oRq, BaseRqCb oCb, BaseRqCtx oCtx, Dictionary<string, TickSizeTable> oTstDict)
         {
-        }
-        public TstDefRqCtx(SendOrderRqCtx oRqCtx, Dictionary<string, TickSizeTable> oTstDict)
-        {
-        }
-        public TstDefRqCtx(SubmitQuoteCancelRqCtx oSubmitQuoteCancelRqCtx, object p1)
-        {
-        }
-        public TstDefRqCtx(SubmitQuoteRqCtx oSubmitQuoteRqCtx, object p1)
-        {
-        }
-        public TstDefRqCtx(object p0, object p1)
-        {
-        }
-        public TstDefRqCtx(GetPriceIncrInfoRqCtx oCtx, string p1)
-        {
-        }
-        public TstDefRqCtx(OMRequest oRq, BasePrdRqCb p1, BasePrdRqCtx oCtx, Dictionary<string, TickSizeTable> p3)
-        {
-        }
-        public TstDefRqCtx(OMRequest oRq, PriceRefDataRqCb p1, BaseRqCtx oCtx, Dictionary<string, TickSizeTable> oTstDict)
-        {
+            PRO_oRedoRpRq = oRq;
+            PRO_oRedoRpCb = oCb;
+            PRO_oRedoRpCtx = oCtx;
+            PRO_oTstDict = new List<KeyValuePair<string, TickSizeTable>>(oTstDict);
         }
         public TstDefRqCtx()
         {
@@ -301,8 +468,22 @@ namespace com.prideren.rapi
 
     internal class UpdateBracketLevelRqCtx : BaseRqCtx
     {
-        public UpdateBracketLevelRqCtx(TsConn p0, AccountInfo oAccount, string sOrderNum, bool bTarget, int iOldTickOffset, int iNewTickOffset, object oContext)
+        protected internal TsConn PRO_oConn;
+        protected internal AccountInfo PRO_oAccount;
+        protected internal string PRO_sOrderNum;
+        protected internal bool PRO_bTarget;
+        protected internal int PRO_iOldTickOffset;
+        protected internal int PRO_iNewTickOffset;
+        protected internal object PRO_oContext;
+        public UpdateBracketLevelRqCtx(TsConn oConn, AccountInfo oAccount, string sOrderNum, bool bTarget, int iOldTickOffset, int iNewTickOffset, object oContext)
         {
+            PRO_oConn = oConn;
+            PRO_oAccount = oAccount;
+            PRO_sOrderNum = sOrderNum;
+            PRO_bTarget = bTarget;
+            PRO_iOldTickOffset = iOldTickOffset;
+            PRO_iNewTickOffset = iNewTickOffset;
+            PRO_oContext = oContext;
         }
         public UpdateBracketLevelRqCtx()
         {

@@ -1171,7 +1171,7 @@ namespace com.prideren.rapi {
         // submit can be run again once the data arrives. One missing contract therefore holds back
         // every order in the list.
         if ( bNeedPriceRefDataMain || bNeedPriceRefDataNestedOrder ) { // route to request that needs prd list
-          SendOrderRqCtx oRqCtx = new SendOrderRqCtx(this, sRq, sOrderOpType, bAcctOnce, oList, oBracketParams); // create context for current request & pass along to prd
+          SendOrderRqCtx oRqCtx = new SendOrderRqCtx(this, sRq, sOrderOpType, sOrderQtyCondition, bAcctOnce, oList, oBracketParams); // create context for current request & pass along to prd
           Dictionary<string, PriceRefData> oPrdDict = new Dictionary<string, PriceRefData>();
           if ( bNeedPriceRefDataMain ) {
             oPrdDict.Add(oPrdMain.Key, oPrdMain);
@@ -1186,7 +1186,7 @@ namespace com.prideren.rapi {
           PRO_oEngine.priceRefData(oPrdRqCtx);
           return;
         } else if ( bNeedTickSizeTableMain || bNeedTickSizeTableNestedOrder ) { // route to request that needs tstype
-          SendOrderRqCtx oRqCtx = new SendOrderRqCtx(this, sRq, sOrderOpType, bAcctOnce, oList, oBracketParams); // create context for current request & pass along to tstype
+          SendOrderRqCtx oRqCtx = new SendOrderRqCtx(this, sRq, sOrderOpType, sOrderQtyCondition, bAcctOnce, oList, oBracketParams); // create context for current request & pass along to tstype
           Dictionary<string, TickSizeTable> oTstDict = new Dictionary<string, TickSizeTable>();
           if ( bNeedTickSizeTableMain ) {
             oTstDict.Add(oTstMain.Key, oTstMain);

@@ -29,7 +29,7 @@ namespace com.prideren.rapi
 
     internal class AutoLiquidateWatchCb : BaseWatchCb
     {
-        public AutoLiquidateWatchCb(TsConn p0)
+        public AutoLiquidateWatchCb(TsConn oConn) : base(oConn)
         {
         }
         public AutoLiquidateWatchCb()
@@ -57,7 +57,7 @@ namespace com.prideren.rapi
 
     internal class EasyToBorrowWatchCb : BaseWatchCb
     {
-        public EasyToBorrowWatchCb(TsConn p0)
+        public EasyToBorrowWatchCb(TsConn oConn) : base(oConn)
         {
         }
         public EasyToBorrowWatchCb()
@@ -67,7 +67,7 @@ namespace com.prideren.rapi
 
     internal class LineInfoWatchCb : BaseWatchCb
     {
-        public LineInfoWatchCb(TsConn p0)
+        public LineInfoWatchCb(TsConn oConn) : base(oConn)
         {
         }
         public LineInfoWatchCb()
@@ -77,7 +77,7 @@ namespace com.prideren.rapi
 
     internal class LoginWatchCb : BaseWatchCb
     {
-        public LoginWatchCb(BaseConn p0)
+        public LoginWatchCb(BaseConn oConn) : base(oConn)
         {
         }
         public LoginWatchCb()
@@ -87,7 +87,7 @@ namespace com.prideren.rapi
 
     internal class LogoutWatchCb : BaseWatchCb
     {
-        public LogoutWatchCb(BaseConn p0)
+        public LogoutWatchCb(BaseConn oConn) : base(oConn)
         {
         }
         public LogoutWatchCb()
@@ -111,6 +111,7 @@ namespace com.prideren.rapi
         {
             KeyData = asKeyData;
             Flags = eFlags;
+            Context = oUserCtx;
         }
         public NewWatchCtx()
         {
@@ -119,7 +120,7 @@ namespace com.prideren.rapi
 
     internal class PriceRefDataWatchCb : BaseWatchCb
     {
-        public PriceRefDataWatchCb(BaseConn p0)
+        public PriceRefDataWatchCb(BaseConn oConn) : base(oConn)
         {
         }
         public PriceRefDataWatchCb()
@@ -129,7 +130,7 @@ namespace com.prideren.rapi
 
     internal class QuoteInfoWatchCb : BaseWatchCb
     {
-        public QuoteInfoWatchCb(TsConn p0)
+        public QuoteInfoWatchCb(TsConn oConn) : base(oConn)
         {
         }
         public QuoteInfoWatchCb()
@@ -164,14 +165,40 @@ namespace com.prideren.rapi
         protected internal bool PRO_bRcvdRefData;
         protected internal bool PRO_bRcvdSettlement;
         protected internal bool PRO_bRcvdTradeVolume;
+        /// <summary>
+        /// Forgets which recaps were received, so each is delivered again.
+        /// </summary>
         public void reset()
         {
+            PRO_bRcvdAuxRefData = false;
+            PRO_bRcvdBestAsk = false;
+            PRO_bRcvdBestBid = false;
+            PRO_bRcvdClose = false;
+            PRO_bRcvdCloseMidPrice = false;
+            PRO_bRcvdClosingIndicator = false;
+            PRO_bRcvdHigh = false;
+            PRO_bRcvdHighBid = false;
+            PRO_bRcvdHighPriceLimit = false;
+            PRO_bRcvdLow = false;
+            PRO_bRcvdLowAsk = false;
+            PRO_bRcvdLowPriceLimit = false;
+            PRO_bRcvdMarketMode = false;
+            PRO_bRcvdMidPrice = false;
+            PRO_bRcvdOpen = false;
+            PRO_bRcvdOpenInterest = false;
+            PRO_bRcvdOpeningIndicator = false;
+            PRO_bRcvdPrints = false;
+            PRO_bRcvdPrintsCond = false;
+            PRO_bRcvdProjectedSettlement = false;
+            PRO_bRcvdRefData = false;
+            PRO_bRcvdSettlement = false;
+            PRO_bRcvdTradeVolume = false;
         }
     }
 
     internal class TradeRouteWatchCb : BaseWatchCb
     {
-        public TradeRouteWatchCb(TsConn p0)
+        public TradeRouteWatchCb(TsConn oConn) : base(oConn)
         {
         }
         public TradeRouteWatchCb()
@@ -184,6 +211,7 @@ namespace com.prideren.rapi
         
         public TradeRouteWatchCtx(object oContext)
         {
+            Context = oContext;
         }
         public TradeRouteWatchCtx()
         {

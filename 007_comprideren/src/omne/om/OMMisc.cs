@@ -44,86 +44,197 @@ namespace com.prideren.omne.om
         public static void OMaddFingerPrint(OMNEVerse oVerse, OMNM oNm)
         {
         }
+        /// <summary>
+        /// Names the node that answered: its host and the device the request came in on.
+        /// </summary>
         public static void OMaddNodeInfo(OMNEVerse oVerse, string sDevice, OMNM oNm)
         {
+            oNm.OMaddData(OMNMIds.MNM_VCRQNODEINFO, OMgetHostName());
+            oNm.OMaddData(OMNMIds.MNM_IO_DATA, sDevice);
         }
         public static void OMaddToProcGroup(object oThread)
         {
         }
-        public static void OMappendVersion(string p0, string OMNECHANNEL_VERSION)
+        private static readonly List<string> PRI_oVersions = new List<string>();
+        /// <summary>
+        /// Records "name version" of a component loaded in this process, once each.
+        /// </summary>
+        public static void OMappendVersion(string sName, string sVersion)
         {
+            lock (PRI_oVersions)
+            {
+                string s = sName + " " + sVersion;
+                if (!PRI_oVersions.Contains(s)) PRI_oVersions.Add(s);
+            }
         }
         public static void OMcloseLog()
         {
         }
+        /// <summary>
+        /// The message asking a device to close itself.
+        /// </summary>
         public static OMMessage OMcreateDestroyRequest()
         {
-            return default(OMMessage);
+            OMNM oNm = new OMNM();
+            oNm.OMaddData(0, "destroy");
+            return oNm.OMwriteMsg();
         }
+        /// <summary>
+        /// The message asking a device to describe itself.
+        /// </summary>
         public static object OMcreateDeviceInfoRequest(object oVerse, string sDeviceName)
         {
-            return default(object);
+            OMNM oNm = new OMNM();
+            oNm.OMaddData(0, "device_info");
+            oNm.OMaddData(OMNMIds.MNM_DEVICE_NAME, sDeviceName);
+            return oNm.OMwriteMsg();
         }
-        public static string OMgetEnv(string p0)
+
+        // The named environments (environment key to its variables) and the variables set for
+        // the process as a whole.
+        private static readonly Dictionary<string, Hashtable> PRI_oEnvs = new Dictionary<string, Hashtable>();
+
+        /// <summary>
+        /// A process-wide variable, from the process environment.
+        /// </summary>
+        public static string OMgetEnv(string sVar)
         {
-            return default(string);
+            return Environment.GetEnvironmentVariable(sVar);
         }
+        /// <summary>
+        /// A variable of the named environment; one it doesn't set is read from the process
+        /// environment.
+        /// </summary>
         public static string OMgetEnv(string sEnvironmentKey, string sVar)
         {
-            return default(string);
+            lock (PRI_oEnvs)
+            {
+                Hashtable oVars;
+                if (sEnvironmentKey != null && PRI_oEnvs.TryGetValue(sEnvironmentKey, out oVars) && oVars.ContainsKey(sVar))
+                    return (string)oVars[sVar];
+            }
+            return OMgetEnv(sVar);
         }
+        /// <summary>
+        /// The keys of the named environments.
+        /// </summary>
         public static IList OMgetEnvList()
         {
-            return default(IList);
+            lock (PRI_oEnvs) return new ArrayList(PRI_oEnvs.Keys);
         }
+        /// <summary>
+        /// The process environment.
+        /// </summary>
         public static IDictionary OMgetEnvSet()
         {
-            return default(IDictionary);
+            return Environment.GetEnvironmentVariables();
         }
+        /// <summary>
+        /// A copy of the variables of the named environment (empty when unknown).
+        /// </summary>
         public static IDictionary OMgetEnvSet(string sKey)
         {
-            return default(IDictionary);
+            lock (PRI_oEnvs)
+            {
+                Hashtable oVars;
+                return sKey != null && PRI_oEnvs.TryGetValue(sKey, out oVars) ? new Hashtable(oVars) : new Hashtable();
+            }
         }
-        public static string OMgetFmtTime(DateTime oDt, int p1)
+        /// <summary>
+        /// 1 gives the time of day, 3 the date; any other format both.
+        /// </summary>
+        public static string OMgetFmtTime(DateTime oDt, int iFormat)
         {
-            return default(string);
+            switch (iFormat)
+            {
+                case 1: return oDt.ToString("HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                case 3: return oDt.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+                default: return oDt.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+            }
         }
+        /// <summary>
+        /// The MAC addresses of the machine's network interfaces, as hex text.
+        /// </summary>
         public static IList OMgetMacAddrList()
         {
-            return default(IList);
+            ArrayList oList = new ArrayList();
+            foreach (System.Net.NetworkInformation.NetworkInterface oNic in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+            {
+                string sMac = oNic.GetPhysicalAddress().ToString();
+                if (!string.IsNullOrEmpty(sMac)) oList.Add(sMac);
+            }
+            return oList;
         }
-        public static bool OMisEnvYes(string p0)
+        /// <summary>
+        /// True when the process-wide variable is "yes".
+        /// </summary>
+        public static bool OMisEnvYes(string sVar)
         {
-            return default(bool);
+            return OMgetEnv(sVar) == "yes";
         }
-        public static void OMlog(string p0)
+        private static OMLogger PRI_oLogger;
+        public static void OMlog(string sMsg)
         {
+            Trace.WriteLine(sMsg);
         }
-        public static void OMlogNet(OMNM oTmpNm)
+        public static void OMlogNet(OMNM oNm)
         {
+            OMlog(oNm.ToString());
         }
-        public static void OMpause(int p0)
+        public static void OMpause(int iMillis)
         {
+            Thread.Sleep(iMillis);
         }
-        public static string OMrightAdjust(string sTmp, int p1)
+        /// <summary>
+        /// The text padded on the left to the width, so columns of numbers line up.
+        /// </summary>
+        public static string OMrightAdjust(string sText, int iWidth)
         {
-            return default(string);
+            return (sText ?? string.Empty).PadLeft(iWidth);
         }
-        public static void OMsetEnv(string p0, object sLicSrvrAddr)
+        /// <summary>
+        /// Sets a process-wide variable.
+        /// </summary>
+        public static void OMsetEnv(string sVar, object oValue)
         {
+            Environment.SetEnvironmentVariable(sVar, oValue == null ? null : oValue.ToString());
         }
+        /// <summary>
+        /// Sets a variable of the named environment, creating the environment when new.
+        /// </summary>
         public static void OMsetEnv(string sKey, string sVariable, string sValue)
         {
+            lock (PRI_oEnvs)
+            {
+                Hashtable oVars;
+                if (!PRI_oEnvs.TryGetValue(sKey, out oVars))
+                {
+                    oVars = new Hashtable();
+                    PRI_oEnvs[sKey] = oVars;
+                }
+                oVars[sVariable] = sValue;
+            }
         }
-        public static OMLogger OMsetLogger(OMLogger p0)
+        /// <summary>
+        /// Installs the logger and gives back the one it replaces.
+        /// </summary>
+        public static OMLogger OMsetLogger(OMLogger oLogger)
         {
-            return default(OMLogger);
+            OMLogger oOld = PRI_oLogger;
+            PRI_oLogger = oLogger;
+            return oOld;
         }
-        public static void OMtrace(string p0)
+        public static void OMtrace(string sMsg)
         {
+            Trace.WriteLine(sMsg);
         }
         public static void OMunsetEnv(string sKey, string sVariable)
         {
+            lock (PRI_oEnvs)
+            {
+                Hashtable oVars;
+                if (PRI_oEnvs.TryGetValue(sKey, out oVars)) oVars.Remove(sVariable);
+            }
         }
         public static void OMunsetTraceFile()
         {

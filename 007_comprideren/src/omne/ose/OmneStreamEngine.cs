@@ -28,11 +28,11 @@ namespace com.prideren.omne.ose
         public void activateWatch(WatchInfo oWatch)
         {
         }
-        public OMRequest addRq(OMNM oChangePasswordRq, BaseRqCb oChangePasswordRqCb, BaseRqCtx oInfoCtx)
+        public OMRequest addRq(OMNM oRq, BaseRqCb oRqCb, BaseRqCtx oRqCtx)
         {
             return default(OMRequest);
         }
-        public void addRqDontStore(OMNM oGetEasyToBorrowListRq, BaseRqCb oGetEasyToBorrowListRqCb, BaseRqCtx oRqCtx)
+        public void addRqDontStore(OMNM oRq, BaseRqCb oRqCb, BaseRqCtx oRqCtx)
         {
         }
         public RqInfo addRqInfo(int[] iFields, object p1)
@@ -63,7 +63,7 @@ namespace com.prideren.omne.ose
         }
         public OmneChannel getOmneChannel()
         {
-            return default(OmneChannel);
+            return PRO_oChannel;
         }
         public IList getRqInfoList()
         {
@@ -71,7 +71,7 @@ namespace com.prideren.omne.ose
         }
         public IList getWatchList()
         {
-            return default(IList);
+            return PRO_oWatches;
         }
         public void saveWatches(string spath, int type)
         {
@@ -82,7 +82,7 @@ namespace com.prideren.omne.ose
         public void setConnectionListener(ConnListener oConnListener)
         {
         }
-        public void setPolled(WatchInfo p0)
+        public void setPolled(WatchInfo oWatch)
         {
         }
         public void start()

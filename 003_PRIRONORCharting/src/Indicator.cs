@@ -222,8 +222,8 @@ namespace PRIRONOR.Charting
 			new IndicatorListMember(typeof(Ind_EMA)),
 			new IndicatorListMember(typeof(Ind_Ergodic)),
 			new IndicatorListMember(typeof(Ind_ErgodicCandleOscillator)),
-			// new IndicatorListMember(typeof(Ind_Events)), -- this indicator's class is not among the shipped sources
-			// new IndicatorListMember(typeof(Ind_EVWMA)), -- this indicator's class is not among the shipped sources
+			new IndicatorListMember(typeof(Ind_Events)),
+			new IndicatorListMember(typeof(Ind_EVWMA)),
 			new IndicatorListMember(typeof(Ind_FastStoch)),
 			new IndicatorListMember(typeof(Ind_FibonacciPivots)),
 			new IndicatorListMember(typeof(Ind_FibonacciPivotsHist)),
@@ -268,13 +268,13 @@ namespace PRIRONOR.Charting
 			new IndicatorListMember(typeof(Ind_NumberOfTrades)),
 			new IndicatorListMember(typeof(Ind_NVI)),
 			new IndicatorListMember(typeof(Ind_OnBalanceVolume)),
-			// new IndicatorListMember(typeof(Ind_OpeningRange)), -- this indicator's class is not among the shipped sources
+			new IndicatorListMember(typeof(Ind_OpeningRange)),
 			new IndicatorListMember(typeof(Ind_Pace)),
 			new IndicatorListMember(typeof(Ind_Paintbar)),
 			new IndicatorListMember(typeof(Ind_PaintbarChopzone)),
 			new IndicatorListMember(typeof(Ind_PaintbarSidewinder)),
 			new IndicatorListMember(typeof(Ind_ParabolicSAR)),
-			// new IndicatorListMember(typeof(Ind_PercentageTrend)), -- this indicator's class is not among the shipped sources
+			new IndicatorListMember(typeof(Ind_PercentageTrend)),
 			new IndicatorListMember(typeof(Ind_PercentB)),
 			new IndicatorListMember(typeof(Ind_PivotPoints)),
 			new IndicatorListMember(typeof(Ind_PivotPointsHist)),
@@ -291,8 +291,8 @@ namespace PRIRONOR.Charting
 			new IndicatorListMember(typeof(Ind_QStick)),
 			new IndicatorListMember(typeof(Ind_QQE)),
 			new IndicatorListMember(typeof(Ind_RainbowOscillator)),
-			// new IndicatorListMember(typeof(Ind_RegressionChannels)), -- this indicator's class is not among the shipped sources
-			// new IndicatorListMember(typeof(Ind_RegressionChannelsHist)), -- this indicator's class is not among the shipped sources
+			new IndicatorListMember(typeof(Ind_RegressionChannels)),
+			new IndicatorListMember(typeof(Ind_RegressionChannelsHist)),
 			new IndicatorListMember(typeof(Ind_RelativePriceChannel)),
 			new IndicatorListMember(typeof(Ind_RelativeVolume)),
 			new IndicatorListMember(typeof(Ind_ReverseMACD)),

@@ -136,7 +136,7 @@ namespace PRIRONOR.Charting
         private int _numScanResults = 1;
         public double YSkipValue = FastLine.SkipValue;
 
-        private ScanResultRec[] ScanResults = null;
+        private ScanResultRec[] ScanResults = { new ScanResultRec() };
         [MTNoAutoComplete]
         public long[] NumTicksWhenAlertHit = new long[500];
         [MTNoAutoComplete]

@@ -186,6 +186,34 @@ namespace PRIRONOR.Tests.Charting
         }
 
         [Fact]
+        public void VolumeByPriceFindsTheValueAreaMidpointAndPointOfControl()
+        {
+            // daily closes 10 .. 14 with their volumes; price increment 1 gives bars 10-11, 11-12, 12-13 and 13-14 (14 joins the top bar)
+            double[] closes = { 10, 11, 12, 13, 14 }, vols = { 100, 100, 300, 200, 300 };
+            var quotes = closes.Select((p, i) => new HistQuote((long)vols[i], new DateTime(2024, 1, 2).AddDays(i), (float)p, (float)p, (float)p, (float)p)).ToArray();
+            var c = Run.Closes(closes);
+            for (int i = 0; i < c.Count; i++) { var k = c[i]; k.FirstCandleTick = k.LastCandleTick = i; c[i] = k; }
+            var ind = new Ind_VolumeByPriceHist { PassedHistQuotes = new Indicator.PassedHistQuotesClass(quotes, false) };
+            Run.Calc(ind, c, p => { p[Ind_VolumeByPriceDetailed.ID_Period].IntValue = (int)VbPPeriodType.Yearly; p[Ind_VolumeByPriceDetailed.ID_UseNumBars].IntValue = 0; p[Ind_VolumeByPriceDetailed.ID_Increment].FloatValue = 1; });
+            // bar volumes 100, 100, 300, 500 of 1000; with a 70% range the cuts fall at 150 (bar 1), 500 (bar 2) and 850 (bar 3);
+            // the busiest bar is bar 3; values are bar centres: top, bottom, mid, POC
+            Assert.Equal(new[] { 13.5, 11.5, 12.5, 13.5 }, ind.GetTraceValues(0, 0).Select(t => t.value), new Tol(1e-9));
+        }
+
+        [Fact]
+        public void SamplePaintbarColoursThreeRisingHighsThatReachTheTenBarsBefore()
+        {
+            // highs falling from 12 to 10.9 over twelve bars, then 12, 12.5, 13, 13.5 and 13.2
+            var highs = Enumerable.Range(0, 12).Select(i => 12 - 0.1 * i).Concat(new[] { 12, 12.5, 13, 13.5, 13.2 });
+            var pb = new Paintbar_Sample();
+            Run.Calc(pb, Run.Candles(highs.Select(h => new[] { h - 1, h, h - 2, h - 0.5 }).ToArray()));
+            // bar 14: 12 reaches the highest of bars 2-11 (11.8) and 12.5, 13 rise; bar 15 likewise; bar 16 falls back;
+            // the first bar has nothing before it to beat
+            Assert.Equal(new[] { 0, 14, 15 }, pb.PaintbarValues.Select(v => v.candlenum));
+            Assert.All(pb.PaintbarValues, v => Assert.Equal(Color.Green.ToArgb() & 0xFFFFFF, ((Color)v.PBColor).ToArgb() & 0xFFFFFF));
+        }
+
+        [Fact]
         public void APeriodLongerThanTheDataAveragesWhatThereIs()
         {
             var sma = Run.Y(Run.Calc(new Ind_SMA(), Run.Closes(10, 11, 12), p => p[Ind_SMA.ID_Period].IntValue = 50)[0]);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using PRIRONOR.RegWin;
 using Xunit;
@@ -44,6 +45,7 @@ namespace PRIRONOR.Tests.RegWin
         public void Dispose()
         {
             foreach (var w in wins) if (!w.IsDisposed) w.Close();
+            EndCaptionThread();
         }
 
         T Open<T>(T w) where T : Form
@@ -52,6 +54,16 @@ namespace PRIRONOR.Tests.RegWin
             w.Show();
             Application.DoEvents();
             return w;
+        }
+
+        // Under a window manager a shown window is activated, which starts the manager's caption thread;
+        // it runs until the app shuts down, and would log into later tests.
+        internal static void EndCaptionThread()
+        {
+            Application.DoEvents();
+            ((FakeApp)RegWinManager.App).InShutdown = true;
+            var thread = typeof(RegWinManager).GetField("_fixWinCaptionsThread", BindingFlags.NonPublic | BindingFlags.Instance);
+            (thread.GetValue(MTManagedWindow.RegWinManager) as System.Threading.Thread)?.Join(5000);
         }
 
         [Fact]
@@ -92,6 +104,35 @@ namespace PRIRONOR.Tests.RegWin
             Assert.False(c.Visible);
             Assert.NotEqual(FormWindowState.Minimized, a.WindowState);
         }
+
+        // Needs a window manager in the display (see README): bare Xvfb never activates or minimizes a form.
+        [Fact]
+        public void ActivatedWindow_IsTrackedAsActive_MinimizeAndRestoreFollow()
+        {
+            MTManagedWindow active = null;
+            var mgr = new RegWinManager(w => active = w, () => active = null);
+            var (a, b, c) = (new TestWin("A"), new TestWin("B"), new TestWin("C"));
+            foreach (var w in new[] { a, b, c }) { w.EnableAppHandling = true; w.AllowCustActivateHandling = true; Open(w); }
+            foreach (var w in new[] { a, b })
+            {
+                w.Activate();
+                Assert.True(PumpUntil(() => active == w));
+            }
+
+            c.WindowState = FormWindowState.Minimized;
+            Assert.True(PumpUntil(() => c.LastWindowState == FormWindowState.Minimized));
+            Assert.True(mgr.GetRegWindow(c.WinID).Win.IsMinimized);
+            mgr.AllWindowsShow(IntPtr.Zero, RestoreMinimized: true);
+            Assert.True(PumpUntil(() => !mgr.GetRegWindow(c.WinID).Win.IsMinimized));
+            Assert.Equal(3, mgr.ShownCount());
+        }
+
+        static bool PumpUntil(Func<bool> done)
+        {
+            for (var end = DateTime.UtcNow.AddSeconds(5); !done() && DateTime.UtcNow < end; System.Threading.Thread.Sleep(20))
+                Application.DoEvents();
+            return done();
+        }
     }
 
     [Collection("WinForms")]
@@ -122,6 +163,7 @@ namespace PRIRONOR.Tests.RegWin
         public void Dispose()
         {
             foreach (var w in wins) if (!w.IsDisposed) w.Close();
+            RegWinTests.EndCaptionThread();
         }
 
         // A theme file as the stand-in reads it; "complete" false leaves out the colours every theme needs.

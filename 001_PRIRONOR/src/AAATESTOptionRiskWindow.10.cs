@@ -1,16 +1,11 @@
 #region ---- using ----
 using DevComponents.DotNetBar;
-using PRIRONOR.CrossThreadCalls;
-using PRIRONOR.KeyboardShortcuts;
-using PRIRONOR.ServerDefined;
-using PRIRONOR.ServerThreads;
-using MTCharting;
-using MTShared;
-using MTUtil;
+using PRIRONOR.Charting;
+using PRIRONOR.Shared;
+using PRIRONOR.Util;
 using Newtonsoft.Json.Linq;
 using RegWin;
-using RegWin.Settings;
-using StoredData;
+using PRIRONOR.StoredData;
 using System;
 using System.ComponentModel;
 using System.Data;

@@ -1,6 +1,5 @@
 using C1.Win.C1FlexGrid;
 using PRIRONOR.Charting;
-using PRIRONOR.Cosmo;
 using PRIRONOR.Shared;
 using PRIRONOR.Threaded;
 using PRIRONOR.Trading;

@@ -15,26 +15,17 @@ using System.Threading;
 using Microsoft.CSharp;
 using PRIRONOR.Charting;
 using PRIRONOR.Config;
-using MT.Data;
-using MT.DataLib;
-using MT.Integration;
-using MT.License;
 using PRIRONOR.MTLookup;
-using MT.Properties;
 using PRIRONOR.RegWin;
-using MT.RScriptBase;
+using PRIRONOR.RScriptBase;
 using PRIRONOR.SettingsUI;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Streamer;
-using MT.TaskDialog;
 using PRIRONOR.Threaded;
-using MT.TickChart;
 using PRIRONOR.Trading;
-using MT.TSCommand;
 using PRIRONOR.Util;
 using PRIRONOR.Util.ServerShared;
-using MT.Web;
 
 namespace PRIRONOR
 {

@@ -19,10 +19,7 @@ using C1.Win.C1Input;
 
 using PRIRONOR.Charting;
 using PRIRONOR.Config;
-using PRIRONOR.CustomConfig;
-using PRIRONOR.Connections;
 using PRIRONOR.HelpProvider;
-using PRIRONOR.Messaging;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Streamer;

@@ -4,7 +4,7 @@ using PRIRONOR.Shared;
 using PRIRONOR.Threaded;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
-using MTConfig;
+using PRIRONOR.Config;
 using System;
 using System.Drawing;
 using System.Linq;

@@ -1,12 +1,8 @@
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Ribbon;
 using C1.Win.C1Themes;
-using PRIRONOR.Activities;
 using PRIRONOR.Charting;
-using PRIRONOR.Forms;
-using PRIRONOR.MTConfig;
-using PRIRONOR.MTConfig.Streamers;
-using PRIRONOR.MTConfig.Types;
+using PRIRONOR.Config;
 using PRIRONOR.Shared;
 using PRIRONOR.TaskDialog;
 using PRIRONOR.Trading;
@@ -19,7 +15,6 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using WPF.Common.Interfaces;
 
 namespace PRIRONOR
 {

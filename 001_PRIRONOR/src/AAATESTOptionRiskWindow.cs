@@ -10,7 +10,6 @@ using System.Numerics;
 
 using PRIRONOR.Charting;
 using PRIRONOR.Config;
-using PRIRONOR.ListUI;
 using PRIRONOR.MTLookup;
 using PRIRONOR.RegWin;
 using PRIRONOR.RScriptBase;

@@ -17,26 +17,18 @@ using C1.Win.C1Command;
 
 using PRIRONOR.Config;
 using PRIRONOR.HTTPServer;
-using PRIRONOR.HTTPServer.Handlers;
-using PRIRONOR.HTTPServer.JRPC;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.RegWin;
 using PRIRONOR.Streamer;
-using PRIRONOR.Streamer.Msg;
-using PRIRONOR.Streamer.TradeMsg;
 using PRIRONOR.TaskbarNotifier;
 using PRIRONOR.Threaded;
 using PRIRONOR.Trading;
 using PRIRONOR.Util.ServerShared;
 using PRIRONOR.Util;
 using PRIRONOR.Util.WinAPI;
-using PRIRONOR.Util.WinControls;
-using PRIRONOR.Util.Html;
 using PRIRONOR.Charting;
-using MTCommonControls;
-using MTCommonWinControls;
 
 namespace PRIRONOR
 {

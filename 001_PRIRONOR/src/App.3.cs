@@ -13,10 +13,10 @@ using PRIRONOR.APIServer;
 using PRIRONOR.RegWin;
 using PRIRONOR.RScriptBase;
 
-using MTShared;
+using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
 using System.Net;
-using MTConfig;
+using PRIRONOR.Config;
 using static PRIRONOR.Util.WinAPI;
 
 namespace PRIRONOR

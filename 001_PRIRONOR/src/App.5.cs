@@ -12,8 +12,6 @@ using System.Windows.Forms;
 using PRIRONOR.Config;
 using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
-using PRIRONOR.Shared.UIControls;
-using PRIRONOR.Shared.UIForms;
 using PRIRONOR.Threaded;
 using PRIRONOR.Util;
 using static PRIRONOR.MTDBInfo;

@@ -13,11 +13,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using PRIRONOR.APIServer;
-using PRIRONOR.CExplorer.V2022;
-using PRIRONOR.ChartControls;
 using PRIRONOR.Charting;
-using PRIRONOR.Charting.Windows;
-using PRIRONOR.PortfolioTracking;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.TaskDialog;
@@ -25,15 +21,10 @@ using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using Newtonsoft.Json;
 using C1.Win.C1Sizer;
-using PRIRONOR.Shared.Dlg;
 using static FastColoredTextBoxNS.TextStyle;
-using PRIRONOR.CExplorer.V2026;
-using PRIRONOR.Resources;
-using PRIRONOR.WebSockets;
 using C1.Util.Win;
 using C1.Win.C1Themes;
 using System.Linq.Expressions;
-using PRIRONOR.CExplorer;
 
 
 namespace PRIRONOR

@@ -18,7 +18,6 @@ using System.Threading;
 using System.Linq;
 using System.Threading.Tasks;
 using FastColoredTextBoxNS;
-using PRIRONOR.Shared.MessageTypes;
 using static PRIRONOR.Charting.MTChartConstants;
 
 namespace PRIRONOR

@@ -12,15 +12,13 @@ using Util = PRIRONOR.Util;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
 using System.Security;
-using PRIRONOR.QRM;
-using MTConfig;
+using PRIRONOR.Config;
 using C1.Win.C1SuperTooltip;
 using System.Threading;
 using static PRIRONOR.RegWin.MTTestAutomation;
-using PRIRONOR.Shared.ShortcutKeys;
 using C1.Win.Calendar;
 using PRIRONOR.Charting;
-using MTCharting;
+using PRIRONOR.Charting;
 using Microsoft.Win32;
 
 using System.Diagnostics.Contracts;
@@ -33,25 +31,17 @@ using static PRIRONOR.Shared.InstrumentTypes;
 using Process = System.Diagnostics.Process;
 using Point = System.Drawing.Point;
 using PRIRONOR.Streamer;
-using PRIRONOR.ChartingImp;
 using PRIRONOR.Threaded;
 using System.Collections.Concurrent;
 using PRIRONOR.RegWin;
-using PRIRONOR.OrderStream.Shared;
 using C1.Win.C1Input;
-using PRIRONOR.ChartingImp.ChartDefnPopup;
-using PRIRONOR.ChartingImp.ChartSetUp;
 using static PRIRONOR.Util.MTError;
-using PRIRONOR.Streamer.Impl;
-using PRIRONOR.Portfolio;
-using PRIRONOR.OrderStream;
 #if NetFramework
 using C1.Win.C1Tile;
 #endif
 using MTTileControl = PRIRONOR.RegWin.MTTileControl;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
-using PRIRONOR.Settings.Options;
 
 #endregion
 

@@ -6,7 +6,6 @@ using System.Threading;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
 using C1.Win.C1FlexGrid;
-using PRIRONOR.C1FlexGridUtil;
 using System.Speech.Synthesis;
 using System.Speech.AudioFormat;
 using System.Media;

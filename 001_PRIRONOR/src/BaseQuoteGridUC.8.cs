@@ -1,6 +1,3 @@
-using PRIRONOR.Icons;
-using PRIRONOR.SharedResources;
-using PRIRONOR.StreamerSymToStringType;
 using PRIRONOR.StoredData;
 using PRIRONOR.Threaded;
 using PRIRONOR.Trading;
@@ -18,23 +15,14 @@ using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1TileControl;
-using PRIRONOR.Ribbon;
 using Microsoft.Win32;
 using PRIRONOR.RegWin;
 using RegWin;
-using RegWin.RegSettings;
 using C1.Win.C1Ribbon;
-using PRIRONOR.MTObjects;
-using NetConnections;
 using System.ComponentModel;
-using PRIRONOR.MTErrors;
-using PRIRONOR.ExtraMethods;
-using PRIRONOR.FormUtils;
 using PRIRONOR.Util;
 using System.Drawing;
-using PRIRONOR.Forms;
 using PRIRONOR.Shared;
-using PRIRONOR.LoadManager;
 
 namespace PRIRONOR {
     public partial class BaseQuoteGridUC : MTUserControlBase, IQRMHost, IUIThreading {

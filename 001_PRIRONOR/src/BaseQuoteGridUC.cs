@@ -10,15 +10,14 @@ using System.Windows.Forms;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Input;
 using C1.Win.C1Tile;
-using PRIRONOR.DialogEx;
 using PRIRONOR.RegWin;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
-using MTConfig;
-using MTShared;
+using PRIRONOR.Config;
+using PRIRONOR.Shared;
 using PRIRONOR.Properties;
 
 namespace PRIRONOR

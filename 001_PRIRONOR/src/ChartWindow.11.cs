@@ -1,10 +1,5 @@
 using C1.Win.C1Ribbon;
-using PRIRONOR.AddOns;
-using PRIRONOR.AddOns.TakeProfits;
-using PRIRONOR.ChartControls;
-using PRIRONOR.ChartControls.Speakables;
 using PRIRONOR.Shared;
-using PRIRONOR.Tools.Protection;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using Newtonsoft.Json;

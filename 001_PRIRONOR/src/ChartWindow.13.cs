@@ -37,10 +37,8 @@ using Steema.TeeChart;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Styles;
 
-using StoredData;
+using PRIRONOR.StoredData;
 
-using PRIRONOR.Charting.Series;
-using PRIRONOR.Data;
 using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
 using PRIRONOR.Trading;

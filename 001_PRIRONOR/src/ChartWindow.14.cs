@@ -10,15 +10,11 @@ using C1.Win.C1SplitContainer;
 using C1.Win.C1SuperTooltip;
 using C1.Win.C1TileControl;
 
-using PRIRONOR.Calcs;
 using PRIRONOR.Charting;
 using PRIRONOR.Config;
-using PRIRONOR.DynamicCode;
-using PRIRONOR.Net;
 using PRIRONOR.RegWin;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
-using PRIRONOR.Slider;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
@@ -27,8 +23,7 @@ using DevDefined.OAuth.Consumer;
 
 using Newtonsoft.Json;
 
-using RScriptBase;
-using PRIRONOR.Watches;
+using PRIRONOR.RScriptBase;
 
 using Steema.TeeChart;
 using Steema.TeeChart.Drawing;

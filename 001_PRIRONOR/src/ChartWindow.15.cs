@@ -10,14 +10,9 @@ using C1.Win.C1SplitContainer;
 
 using PRIRONOR.Charting;
 using PRIRONOR.Config;
-using PRIRONOR.NativeServers.PalsSS;
-using PRIRONOR.Securities;
 using PRIRONOR.Shared;
-using PRIRONOR.State;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
-using PRIRONOR.Util.Debug;
-using PRIRONOR.Util.Exceptions;
 
 using RegWin;
 

@@ -14,11 +14,9 @@ using C1.Win.C1SplitContainer;
 using C1.Win.C1Themes;
 
 using PRIRONOR;
-using PRIRONOR.Indicators;
 using PRIRONOR.Shared;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
-using PRIRONOR.Messages;
 
 using Steema.TeeChart.Drawing;
 using Graphics3D = Steema.TeeChart.Drawing.Graphics3D;

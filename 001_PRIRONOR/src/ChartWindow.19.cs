@@ -16,7 +16,7 @@ using PRIRONOR.TaskDialog;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using Newtonsoft.Json;
-using RScriptBase;
+using PRIRONOR.RScriptBase;
 using Steema.TeeChart;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Tools;

@@ -4,7 +4,6 @@ using System;
 using System.Drawing;
 using PRIRONOR.Charting;
 using PRIRONOR.RegWin;
-using PRIRONOR.Settings;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;

@@ -9,13 +9,9 @@ using Steema.TeeChart.Tools;
 using System.Runtime.InteropServices;
 using C1.Win.C1Themes;
 using PRIRONOR.Shared;
-using PRIRONOR.Enums;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
-using PRIRONOR.Forms;
-using PRIRONOR.Windows;
 using PRIRONOR.RegWin;
-using RenviRex;
 using PRIRONOR.Util;
 
 namespace PRIRONOR

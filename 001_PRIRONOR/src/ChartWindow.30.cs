@@ -18,12 +18,8 @@ using PRIRONOR;
 using PRIRONOR.Util;
 using PRIRONOR.Trading;
 using PRIRONOR.Shared;
-using PRIRONOR.Memo;
 using PRIRONOR.HelpProvider;
-using PRIRONOR.Configuration;
 using PRIRONOR.StoredData;
-using PRIRONOR.Shared.Layouts;
-using PRIRONOR.Shared.Socket;
 using PRIRONOR.Charting;
 
 namespace PRIRONOR

@@ -4,7 +4,6 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 
-using PRIRONOR.MTTradeApi;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 

@@ -11,16 +11,11 @@ namespace PRIRONOR
     using System.Windows.Forms;
     using Steema.TeeChart;
     using Steema.TeeChart.Tools;
-    using MTConfiguration;
-    using PRIRONOR.ChartPanels;
-    using PRIRONOR.ColumnList;
     using PRIRONOR.Config;
-    using PRIRONOR.Broker;
     using PRIRONOR.Shared;
     using PRIRONOR.StoredData;
     using PRIRONOR.TaskDialog;
     using PRIRONOR.Trading;
-    using PRIRONOR.TradingAccounts;
     using PRIRONOR.Util;
     using PRIRONOR.Charting;
     #endregion

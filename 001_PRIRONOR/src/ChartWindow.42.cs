@@ -9,7 +9,6 @@ using PRIRONOR.Shared;
 using PRIRONOR.Trading;
 using PRIRONOR.SettingsUI;
 using PRIRONOR.Charting;
-using PRIRONOR.Streaming;
 using C1.Win.C1Ribbon;
 using Steema.TeeChart.Styles;
 using Steema.TeeChart;
@@ -19,7 +18,6 @@ using PRIRONOR.Threaded;
 using PRIRONOR.TaskDialog;
 
 using static PRIRONOR.Shared.MTUtil;
-using MTSharedPublic;
 using Newtonsoft.Json.Linq;
 
 namespace PRIRONOR {

@@ -8,12 +8,10 @@ using System.Diagnostics.CodeAnalysis;
 using PRIRONOR.Shared;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
-using PRIRONOR.Util.Misc;
 using PRIRONOR.Charting;
 using PRIRONOR.RScriptBase.streamerBase;
 
-using MTConfig;
-using MTConfig.ExtConfig;
+using PRIRONOR.Config;
 
 using Newtonsoft.Json.Linq;
 

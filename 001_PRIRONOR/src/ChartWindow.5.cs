@@ -4,13 +4,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
-using MTParentChild;
-using MTFlowchartDesigner;
-using ScriptLib;
-using PRIRONOR.Util.HTML;
 using Steema.TeeChart;
 using PRIRONOR.Streamer;
-using PRIRONOR.Shared.MediumTrustMinimal;
 using PRIRONOR.RegWin;
 using PRIRONOR.Trading;
 using System.Linq;
@@ -19,8 +14,6 @@ using PRIRONOR.Charting;
 using C1.Win.C1Input;
 using FastColoredTextBoxNS;
 using System.ComponentModel;
-using PRIRONOR.TradingService.Protocol;
-using PRIRONOR.OAuth;
 
 namespace PRIRONOR
 {

@@ -8,9 +8,7 @@ using System.Linq;
 using System.Windows.Forms;
 
 using PRIRONOR.Util;
-using MT.Calc;
 using PRIRONOR.StoredData;
-using MT.Retr;
 using PRIRONOR.Shared;
 using PRIRONOR.Trading;
 using C1.Framework;
@@ -18,11 +16,9 @@ using C1.Win.C1FlexGrid;
 using C1.Win.C1Input;
 using C1.Win.C1Ribbon;
 using C1.Win.C1Command;
-using MTCharting;
+using PRIRONOR.Charting;
 using C1.Win.C1List;
-using MT.Pref;
 using C1.C1Report;
-using MT.Mod;
 
 using System.Security.Permissions;
 using Microsoft.Web.WebView2.Core;

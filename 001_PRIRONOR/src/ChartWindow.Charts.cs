@@ -6,23 +6,15 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using System.Drawing;
 
-using MTUtil;
+using PRIRONOR.Util;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
 using PRIRONOR.Charting;
-using MTCharting;
-using MTSettings;
-using GaudyChart;
-using MTUtilDB;
-using MTPut;
-using ChartTheme;
-using MTSettings.Alerts;
+using PRIRONOR.Charting;
 
 using Steema.TeeChart.Tools;
 using Steema.TeeChart.Styles;
 using Steema.TeeChart.Drawing;
-using MTSettings.Utility;
-using TowerThemeDemo;
 
 namespace PRIRONOR
 {

@@ -12,26 +12,15 @@ using System.Linq;
 using C1.Win.Ribbon;
 using C1.C1Zip;
 
-using MTShared;
-using StoredData;
-using MTCharting;
-using MTConfig;
+using PRIRONOR.Shared;
+using PRIRONOR.StoredData;
+using PRIRONOR.Charting;
+using PRIRONOR.Config;
 using PRIRONOR.Util;
-using PRIRONOR.Backtest;
-using PRIRONOR.CommBox;
 using PRIRONOR.Shared;
 using PRIRONOR.Charting;
 using PRIRONOR.Trading;
-using PRIRONOR.HelpPages;
-using PRIRONOR.MTCloud;
-using PRIRONOR.MTConfig;
-using PRIRONOR.MTLinkTrace;
-using PRIRONOR.NetConnections;
-using PRIRONOR.StreamingAPIs.TCPred;
-using PRIRONOR.StreamingAPIs.TraderFeedBase;
-using PRIRONOR.StreamingAPIs.FeedChannel;
-using PRIRONOR.StreamingAPIs.TradePro;
-using PRIRONOR.StreamingAPIs.IBKRSocket.Object;
+using PRIRONOR.Config;
 using C1.Win.C1Input;
 using C1.Win.C1FlexGrid;
 using System.Windows.Forms.VisualStyles;
@@ -43,14 +32,8 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition.Primitives;
 using System.Speech.Synthesis;
-using PRIRONOR.Scanner;
-using PRIRONOR.HistoricalVol;
-using PRIRONOR.Backtest.BTPanes.Other.PositionManager;
 using Microsoft.Web.WebView2.WinForms;
-using PRIRONOR.Backtest.BTPanes.Other.ExecAlgoBroker;
-using PRIRONOR.StreamingAPIs.TDAmeritrade;
 using Microsoft.CSharp;
-using PRIRONOR.UpdateSoftware;
 
 namespace PRIRONOR
 {

@@ -1,4 +1,3 @@
-using PRIRONOR.Detection;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,11 +10,9 @@ using System.Drawing;
 using PRIRONOR.Trading;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
-using PRIRONOR.Study;
 using Steema.TeeChart;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Styles;
-using NetConnections;
 #if !MTCLOUD
 using C1.C1Zip;
 #endif
@@ -31,8 +28,7 @@ using Application = System.Windows.Forms.Application;
 using Pen = System.Drawing.Pen;
 using Rectangle = System.Drawing.Rectangle;
 using Line = Steema.TeeChart.Styles.Line;
-using MTConfig;
-using PRIRONOR.Charting.Trading;
+using PRIRONOR.Config;
 using System.Drawing.Design;
 
 

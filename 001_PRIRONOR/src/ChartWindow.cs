@@ -24,7 +24,6 @@ using static PRIRONOR.RegWin.MTUserAuth;
 using C1.Win.Command;
 using RectangleF = System.Drawing.RectangleF;
 using PRIRONOR.RScriptBase.webSocket;
-using PRIRONOR.Orders;
 using Newtonsoft.Json.Linq;
 using TeeChart.Proxy;
 using Steema.TeeChart.Functions;

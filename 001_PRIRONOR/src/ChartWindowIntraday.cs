@@ -12,7 +12,6 @@ using System.Linq;
 using System.Windows.Forms;
 
 using PRIRONOR.Config;
-using PRIRONOR.ResourceLib;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;

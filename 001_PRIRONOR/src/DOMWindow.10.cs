@@ -1,15 +1,9 @@
 #region
-using NetConnections;
 using System.Runtime.CompilerServices;
-using PRIRONOR.Chart;
 using PRIRONOR.Charting;
-using PRIRONOR.Configuration;
-using PRIRONOR.Messages;
-using PRIRONOR.Options;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
-using PRIRONOR.Streaming;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using RegWin;
@@ -20,7 +14,6 @@ using System.Drawing;
 using System.Linq;
 using System.Runtime.Serialization.Json;
 using System.Windows.Forms;
-using PRIRONOR.UDF;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1FlexGrid.Util;
 using C1.Win.C1Input;

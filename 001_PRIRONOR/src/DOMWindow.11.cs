@@ -16,7 +16,6 @@ using C1.Win.C1SuperTooltip;
 using C1.Win.C1Themes;
 
 using PRIRONOR.Config;
-using PRIRONOR.License;
 using PRIRONOR.Util;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.RegWin;

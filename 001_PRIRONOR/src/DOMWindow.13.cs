@@ -1,4 +1,4 @@
-using Config;
+using PRIRONOR.Config;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using System;

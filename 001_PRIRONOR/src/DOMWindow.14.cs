@@ -10,9 +10,6 @@ using C1.Win.C1FlexGrid;
 
 using RegWin;
 using PRIRONOR.Config;
-using PRIRONOR.Config.GUI;
-using PRIRONOR.DDE;
-using PRIRONOR.Plugins;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;

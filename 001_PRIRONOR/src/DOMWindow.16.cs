@@ -14,7 +14,6 @@ using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
-using MTShortcuts;
 using static PRIRONOR.Util.MiscUtil;
 using static PRIRONOR.Util.MTErrorObj;
 using Action = MTShortcuts.Action;

@@ -7,8 +7,6 @@ using PRIRONOR.Util;
 using System.Drawing.Drawing2D;
 using C1.Framework;
 using System.Linq;
-using PRIRONOR.WebApi;
-using PRIRONOR.WebApi.Json;
 using Microsoft.Web.WebView2.Core;
 using C1.Win.C1InputPanel;
 using C1.Win.C1Command;

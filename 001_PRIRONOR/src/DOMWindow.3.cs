@@ -7,14 +7,10 @@ using System.Security.Permissions;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using PRIRONOR.Charting;
-using PRIRONOR.EventBroker;
 using PRIRONOR.Shared;
-using PRIRONOR.Studies.Core;
 using PRIRONOR.TaskDialog;
-using PRIRONOR.Themes;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
-using PRIRONOR.Windows;
 using PRIRONOR;
 
 namespace PRIRONOR

@@ -22,14 +22,11 @@ using C1.Win.C1FlexGrid;
 using C1.Win.C1SplitContainer;
 using C1.Win.C1SuperTooltip;
 
-using PRIRONOR.Main.Tasklets;
 using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
-using PRIRONOR.UserPreferences;
 using PRIRONOR.Util;
-using PRIRONOR.Windows;
 using PRIRONOR.Charting;
 using PRIRONOR.TaskDialog;
 

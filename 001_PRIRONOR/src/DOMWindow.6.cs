@@ -20,7 +20,6 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 
 using PRIRONOR.Trading;
-using PRIRONOR.Trading.HTML_Report;
 using PRIRONOR.Util;
 using PRIRONOR.Config;
 using PRIRONOR.RegWin;

@@ -8,19 +8,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
-using MT.GeneratedScripts;
 using PRIRONOR.StoredData;
 using Action = System.Action;
 using Task = System.Threading.Tasks.Task;
-using MT.ChartBuilder;
 
 using AdvantageTransaction = MT.Advantage.Transaction;
 using ConstAdvantage = MT.Advantage.Constants;
 using ConstIBKR = IBapi.Constants;
-using MT.GeneratedScripts.Objects;
 using static C1.Util.Win.C1LocalizationSettings;
-using MT.ChartBuilder.ChartAnnotations;
-using MTShortcuts;
 
 namespace PRIRONOR
 {

@@ -6,35 +6,25 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Security.Cryptography;
 
-using MTUtil;
+using PRIRONOR.Util;
 using PRIRONOR.StoredData;
 using PRIRONOR.Streamer;
 using PRIRONOR.Trading;
-using MT.Ribbon;
-using MT.Chart;
 using PRIRONOR.Charting;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
-using MT.AppDashboard;
-using MT.NetConnections;
 using PRIRONOR.Config;
 
 using C1.Win.C1Command;
 using C1.Win.C1List;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Themes;
-using MT.Scanning;
-using MT.RScriptBase;
+using PRIRONOR.RScriptBase;
 using System.Data;
 
-using MT.Credentials;
 using Newtonsoft.Json;
-using MT.Autocomplete;
-using MT.Paper;
 using System.Web;
-using PRIRONOR.Streamer.Direct;
 using FastColoredTextBoxNS;
-using MT.Site;
 using System.ComponentModel.Design;
 using System.Linq;
 

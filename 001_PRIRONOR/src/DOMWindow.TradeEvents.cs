@@ -3,18 +3,13 @@ using C1.Win.C1List;
 using System.Threading;
 using System.Diagnostics;
 using System.Windows.Forms;
-using MTUtil;
+using PRIRONOR.Util;
 using PRIRONOR.StoredData;
 using PRIRONOR.Streamer;
 using PRIRONOR.Trading;
-using MT.Ribbon;
-using MT.Chart;
 using PRIRONOR.Charting;
-using PRIRONOR.Streamer.AB;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
-using MT.Credentials;
-using MT.AppDashboard;
 
 namespace PRIRONOR {
     public partial class DOMWindow

@@ -3,30 +3,22 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.Windows.Forms;
-using MTShared;
+using PRIRONOR.Shared;
 using PRIRONOR.MTLookup;
-using MTChart.Studies;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1SuperTooltip;
 using PRIRONOR.Shared;
 using PRIRONOR.Config;
 using C1.Win.C1Ribbon;
 using PRIRONOR.Util;
-using MTConfig;
-using PRIRONOR.Alliances.User;
+using PRIRONOR.Config;
 using System.Windows.Forms.Design;
 using PRIRONOR.Trading;
-using PRIRONOR.Alliances;
 using PRIRONOR.Streamer;
-using MTChartTypes;
 using PRIRONOR.Properties;
-using PRIRONOR.Slider;
 using Newtonsoft.Json;
 using PRIRONOR.StoredData;
-using PRIRONOR.Config.SaveData;
-using PRIRONOR.Tooltip;
 using C1.Win.C1Themes;
-using MTC1Fixer;
 
 namespace PRIRONOR
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using PRIRONOR.Streamer.Enums;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 

@@ -2,7 +2,6 @@ using C1.Win.C1Ribbon;
 using DevComponents.DotNetBar;
 using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
-using PRIRONOR.Streamer.Enums;
 using PRIRONOR.TaskDialog;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;

@@ -5,15 +5,14 @@ using Newtonsoft.Json;
 using PRIRONOR.TaskDialog;
 using static PRIRONOR.TaskDialog.TaskDialog;
 
-using MTConfig;
 using PRIRONOR.Config;
-using RScriptBase;
+using PRIRONOR.Config;
+using PRIRONOR.RScriptBase;
 using C1.Win.C1FlexGrid;
-using MTShared;
+using PRIRONOR.Shared;
 using System.Net.WebSockets;
 using C1.Win.C1Command;
 using Microsoft.Web.WebView2.Core;
-using PRIRONOR.AMPAPI;
 
 namespace PRIRONOR
 {

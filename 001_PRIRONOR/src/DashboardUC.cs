@@ -4,7 +4,7 @@ using C1.Win.C1Tile;
 using PRIRONOR.Config;
 using PRIRONOR.RegWin;
 using PRIRONOR.Util;
-using StoredData;
+using PRIRONOR.StoredData;
 using Newtonsoft.Json.Serialization;
 using System;
 using System.Collections.Generic;

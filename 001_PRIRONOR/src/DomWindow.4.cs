@@ -1,22 +1,13 @@
 using C1.Win;
 using C1.Win.C1FlexGrid;
-using ExercizeHandlerWindow;
 using DevComponents.DotNetBar;
 using PRIRONOR.Charting;
-using PRIRONOR.Collections;
-using PRIRONOR.Configuration;
 using PRIRONOR.Properties;
 using PRIRONOR.Shared;
-using PRIRONOR.Sounds;
 using PRIRONOR.StoredData;
 using PRIRONOR.TaskDialog;
 using PRIRONOR.Trading;
-using PRIRONOR.Translation;
 using PRIRONOR.Util;
-using PRIRONOR.WindowState;
-using PRIRONOR.SystemConfig;
-using MSNotification;
-using MTTradingCore;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
@@ -29,16 +20,9 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Policy;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using PRIRONOR.ExecutionManagement;
 using Win = PRIRONOR.Utilities.Win;
 using C1.Win.C1Command;
-using PRIRONOR.Controls.QOCEditor;
-using PRIRONOR.Collections.Charting;
-using StatisMultPagesForm;
-using PRIRONOR.ChartController;
-using MTTaskDialog;
 using System.Security.Cryptography;
-using PRIRONOR.Trading.MGrid;
 
 namespace PRIRONOR
 {

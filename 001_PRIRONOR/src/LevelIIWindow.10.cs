@@ -11,17 +11,13 @@ using C1.Win.C1Input;
 using C1.Win.C1FlexGrid;
 using PRIRONOR.Streamer;
 
-using PRIRONOR.ResonalysisUtils;
 
 using PRIRONOR.StoredData;
-using PRIRONOR.Shared.Sizers;
 using System.Diagnostics;
 using PRIRONOR.Trading;
 using Newtonsoft.Json.Linq;
 using PRIRONOR.Util;
 using System.Drawing.Drawing2D;
-using PRIRONOR.OrderEntry.Packets.Bitfinex;
-using MTDarkSkin;
 using PRIRONOR.HelpProvider;
 using DevComponents.DotNetBar.Controls;
 

@@ -16,12 +16,10 @@ using C1.Win.C1SplitContainer;
 
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
-using MTShared.Brokerage;
-using RScriptBase;
-using StoredData;
+using PRIRONOR.RScriptBase;
+using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
 using PRIRONOR.Charting;
-using NetConnections;
 
 namespace PRIRONOR {
 	public partial class LevelIIWindow:TradeWindowBase,ITradeTicketParent,IMTData,ISharableObject {

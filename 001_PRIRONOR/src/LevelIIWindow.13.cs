@@ -2,10 +2,7 @@
 
 using C1.Win.C1Command;
 using C1.Win.C1Ribbon;
-using PRIRONOR.Admin;
-using PRIRONOR.Chart;
 using PRIRONOR.Config;
-using PRIRONOR.MT2Native;
 using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
 using PRIRONOR.Streamer;

@@ -7,7 +7,6 @@ using PRIRONOR.Util;
 using PRIRONOR;
 using PRIRONOR.Shared;
 using PRIRONOR.Trading;
-using PRIRONOR.Vis.Drawing;
 using PRIRONOR.RScriptBase;
 
 using C1.Win.C1Ribbon;

@@ -21,8 +21,6 @@ using PRIRONOR.StoredData;
 using PRIRONOR.TaskDialog;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
-using PRIRONOR.Util.Reg;
-using PRIRONOR.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Data;

@@ -3,16 +3,12 @@ using System.Linq;
 using System.Windows.Forms;
 using PRIRONOR.Shared;
 using PRIRONOR.Trading;
-using PRIRONOR.Connections;
-using PRIRONOR.WinForms.TradingFlyout;
 using PRIRONOR.Charting;
 using PRIRONOR.Util;
-using PRIRONOR.Configuration;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Input;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PRIRONOR.WinForms.Controls;
 
 namespace PRIRONOR
 {

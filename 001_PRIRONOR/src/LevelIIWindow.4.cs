@@ -22,7 +22,6 @@ using PRIRONOR.Shared;
 using PRIRONOR.Trading;
 using PRIRONOR.StoredData;
 using PRIRONOR.Util;
-using PRIRONOR.License;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

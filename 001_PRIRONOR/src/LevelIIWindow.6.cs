@@ -21,7 +21,6 @@ using PRIRONOR.Streamer;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Util;
 using PRIRONOR.Trading;
-using PRIRONOR.Trading.Gateway;
 
 namespace PRIRONOR
 {

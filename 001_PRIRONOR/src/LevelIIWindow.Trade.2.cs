@@ -14,7 +14,6 @@ using System.Windows.Forms;
 using C1.Win.C1Ribbon;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
-using MT.TaskDialog;
 using PRIRONOR.RegWin;
 using PRIRONOR.Threaded;
 

@@ -7,8 +7,6 @@ using System.Threading;
 
 using PRIRONOR.Shared;
 using PRIRONOR.Trading;
-using PRIRONOR.WinFormsUtil;
-using PRIRONOR.Tasks;
 using RegWin;
 using PRIRONOR.Streamer;
 using C1.Win.C1Command;

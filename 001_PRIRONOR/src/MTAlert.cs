@@ -5,7 +5,6 @@ using System.Drawing;
 using C1.Win.C1FlexGrid;
 using System.Linq;
 using PRIRONOR.Streamer;
-using PRIRONOR.MathFunctions;
 using PRIRONOR.Util;
 using C1.Win.C1Command;
 using System.Windows.Forms;

@@ -2,10 +2,7 @@ using System;
 using System.Diagnostics;
 using PRIRONOR.Trading;
 using PRIRONOR.StoredData;
-using PRIRONOR.Server;
-using PRIRONOR.Server.Shared.Services.Alerts;
 using PRIRONOR.Util;
-using PRIRONOR.Shared.Console;
 using PRIRONOR.Threaded;
 
 namespace PRIRONOR

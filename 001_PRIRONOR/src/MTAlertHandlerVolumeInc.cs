@@ -5,7 +5,6 @@ using PRIRONOR.StoredData;
 using PRIRONOR.Shared;
 using System.Diagnostics;
 using PRIRONOR.Trading;
-using PRIRONOR.Server.Shared.Services.Alerts;
 using PRIRONOR.Util;
 using PRIRONOR.Threaded;
 

@@ -18,7 +18,6 @@ using PRIRONOR.HelpProvider;
 using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
-using PRIRONOR.WinForms;
 using Newtonsoft.Json.Linq;
 
 namespace PRIRONOR

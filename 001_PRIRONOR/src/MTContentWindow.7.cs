@@ -21,7 +21,6 @@ namespace PRIRONOR
 	using System.Runtime.InteropServices;
 	using BitwiseMisc = Util.BitwiseMisc;
     using System.Threading;
-    using PRIRONOR.LayoutUtil;
     using ICSharpCode.NRefactory;
 	using PRIRONOR.Threaded;
 	using Newtonsoft.Json.Linq;

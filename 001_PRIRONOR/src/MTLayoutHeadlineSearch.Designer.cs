@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using PRIRONOR.Config;
-using PRIRONOR.SmartData;
 
 namespace PRIRONOR
 {

@@ -1,5 +1,4 @@
 using PRIRONOR.Config;
-using PRIRONOR.Data.ChartBars;
 using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
 using PRIRONOR.Trading;

@@ -6,8 +6,6 @@ using PRIRONOR.Util;
 using MTShortcuts = PRIRONOR.Config.MTShortcuts;
 using PRIRONOR.Shared;
 using PRIRONOR.Shared.ReqRep;		//ReplyMsg
-using PRIRONOR.Shared.MessageTypes;
-using PRIRONOR.UserAccount;
 
 namespace PRIRONOR
 {

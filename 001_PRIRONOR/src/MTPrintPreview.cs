@@ -1,5 +1,4 @@
 using C1.C1Preview;
-using PRIRONOR.PrintService.v1;
 using PRIRONOR.Shared;
 using System;
 using System.Drawing;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PRIRONOR.Config;
-using PRIRONOR.RegistrySupport;
 using PRIRONOR.Util;
 using PRIRONOR.Trading;
 using System.Windows.Forms;

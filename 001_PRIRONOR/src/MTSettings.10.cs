@@ -27,7 +27,6 @@ using VerticalAlignment = System.Drawing.StringAlignment;
 using C1.Win.C1Ribbon;
 using System.Xml.Serialization;
 using System.Media;
-using PRIRONOR.Logo;
 using PRIRONOR.Util.ServerShared;
 using System.IO.Compression;
 using C1.C1Zip;

@@ -5,19 +5,12 @@ using System.Linq;
 using System.ComponentModel;
 using System.Windows.Forms;
 using C1.Win.C1Command;
-using PRIRONOR.Configuration;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
 using PRIRONOR.Trading;
 using PRIRONOR.TradeAccount;
-using PRIRONOR.MainInteractive;
-using PRIRONOR.Alert;
 using PRIRONOR.Charting;
-using PRIRONOR.MDService;
-using PRIRONOR.Tools;
-using PRIRONOR.Watch;
 using C1.Win.C1Input;
-using PRIRONOR.Trading.UI;
 
 namespace PRIRONOR
 {

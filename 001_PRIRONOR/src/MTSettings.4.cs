@@ -13,27 +13,20 @@ using System.Windows.Forms;
 using C1.Win.C1Ribbon;
 
 using PRIRONOR.Config;
-using PRIRONOR.ConfigBase;
 using PRIRONOR.RScriptBase;
 
 using PRIRONOR.RegWin;
-using PRIRONOR.ScriptEditor;
 using PRIRONOR.Shared;
 
-using PRIRONOR.Snapshot;
 using PRIRONOR.SettingsUI;
 
-using PRIRONOR.Speech;
 using PRIRONOR.Streamer;
 
 using PRIRONOR.StoredData;
-using PRIRONOR.Themes;
 
 using PRIRONOR.Threaded;
-using PRIRONOR.Trade;
 
 using PRIRONOR.Util;
-using PRIRONOR.UtilUI;
 
 using static PRIRONOR.Shared.MTMessageBox;
 

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using PRIRONOR.Charting;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
-using PRIRONOR.StoredData.Study;
 using PRIRONOR.Util;
 using Newtonsoft.Json;
 using RegWin;

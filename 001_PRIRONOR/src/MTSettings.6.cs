@@ -9,12 +9,10 @@ using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using PRIRONOR.Charting;
-using PRIRONOR.ScanUtil;
 using PRIRONOR.Shared;
 using System.ComponentModel;
 using System.Timers;
 using System.Security.Cryptography.X509Certificates;
-using PRIRONOR.Portfolio.Utils;
 using System.Speech.Synthesis;
 using System.Threading;
 

@@ -12,8 +12,6 @@ using PRIRONOR.Config;
 using PRIRONOR.RegWin;
 using PRIRONOR.Trading;
 using PRIRONOR.StoredData;
-using PRIRONOR.LaricChart;
-using PRIRONOR.CoinbaseAPI;
 namespace PRIRONOR
 {
     /// <summary>

@@ -1,7 +1,5 @@
-using PRIRONOR.Brokers;
 using PRIRONOR.ChartPattern;
 using PRIRONOR.Charting;
-using PRIRONOR.CompilerAutocomplete;
 using PRIRONOR.Config;
 using PRIRONOR.RegWin;
 using PRIRONOR.SettingsUI;

@@ -1,4 +1,3 @@
-using MT.DOMWin;
 using PRIRONOR.Shared;
 using PRIRONOR.RegWin;
 using PRIRONOR.Util;
@@ -8,20 +7,15 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
-using MT.FloatingCharts;
 using PRIRONOR.HTTPHandler;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using PRIRONOR.Charting;
-using MT.TaskDialog;
-using MT.ContentRegister;
 using System.Dynamic;
 using System.Diagnostics;
 using System.Net;
 using DevComponents.DotNetBar;
-using MT.TaintedFramework;
 using PRIRONOR.Config;
-using MT.MTEventScheduling;
 
 namespace PRIRONOR
 {

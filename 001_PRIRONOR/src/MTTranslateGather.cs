@@ -1,4 +1,4 @@
-using Charting;
+using PRIRONOR.Charting;
 using ICSharpCode.NRefactory.CSharp;
 using PRIRONOR.Util;
 using System;

@@ -1,11 +1,8 @@
 using C1.Win.C1FlexGrid;
 using C1.Win.C1FlexGrid.Util;
 using C1.Win.C1SplitContainer;
-using PRIRONOR.Charts;
-using PRIRONOR.Licensing;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
-using PRIRONOR.UI;
 using PRIRONOR.Util;
 using System;
 using System.Collections.Generic;

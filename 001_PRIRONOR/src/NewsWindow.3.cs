@@ -12,9 +12,7 @@ using PRIRONOR.Util;
 using PRIRONOR.StoredData;
 using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
-using MTShortcuts;
 using C1.Util.Licensing;
-using PRIRONOR.Calendar;
 using System.Threading;
 using System.ComponentModel;
 

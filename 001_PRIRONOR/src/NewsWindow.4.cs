@@ -14,7 +14,7 @@ using C1.Win.C1Ribbon;
 
 using PRIRONOR.Util;
 using PRIRONOR.RegWin;
-using PRIRONOR.MTConfig;
+using PRIRONOR.Config;
 using PRIRONOR.StoredData;
 using MTShortcuts = PRIRONOR.MTConfig.MTShortcutsClass;
 using MTEventShare = PRIRONOR.Shared.MTEventShareClass.MTEventShare;

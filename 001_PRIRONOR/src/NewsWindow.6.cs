@@ -9,7 +9,6 @@ using PRIRONOR.Shared;
 using System.Threading;
 using PRIRONOR.Util;
 using System.Text;
-using PRIRONOR.Resources;
 using PRIRONOR.Config;
 using System.Linq;
 using PRIRONOR.StoredData;

@@ -2,13 +2,10 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using MTConfig;
-using MTShare;
+using PRIRONOR.Config;
 
-using ReportRender;
 
 using C1.Win.C1Input;
-using MTConfig.BusinessTier;
 using Microsoft.Web.WebView2.Core;
 using static PRIRONOR.ProbabilityCalculations;
 

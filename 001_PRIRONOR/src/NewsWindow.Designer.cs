@@ -16,8 +16,7 @@ using Newtonsoft.Json.Linq;
 using PRIRONOR.Config;
 using PRIRONOR.Charting;
 using System.Security.Claims;
-using MTShared;
-using PRIRONOR.StoredData.ConnectionUtil;
+using PRIRONOR.Shared;
 
 namespace PRIRONOR
 {

@@ -4,7 +4,7 @@ using C1.Win.C1Themes;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
-using MTCharting;
+using PRIRONOR.Charting;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

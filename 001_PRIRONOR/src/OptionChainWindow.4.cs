@@ -15,9 +15,7 @@ using C1.C1Zip;
 using Newtonsoft.Json.Linq;
 using PRIRONOR.Charting;
 using PRIRONOR.Config;
-using PRIRONOR.Controls;
 using PRIRONOR.HelpProvider;
-using PRIRONOR.MTServerDataFeed;
 using PRIRONOR.RegWin;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.SettingsUI;
@@ -25,7 +23,6 @@ using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
-using PRIRONOR.Util.Win32Interop;
 
 namespace PRIRONOR
 {

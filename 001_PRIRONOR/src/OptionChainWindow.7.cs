@@ -8,14 +8,8 @@ using C1.Win.C1FlexGrid;
 using C1.Win.C1Ribbon;
 using System.Drawing.Drawing2D;
 using PRIRONOR.Shared;
-using PRIRONOR.Shared.UI;
 using PRIRONOR.Util;
-using PRIRONOR.Util.Cache;
-using PRIRONOR.RegBase;
-using PRIRONOR.Configuration;
-using PRIRONOR.Shared.User;
 using System.Drawing;
-using PRIRONOR.Configuration.UI;
 
 namespace PRIRONOR {
   public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSchemeWin, ISharableObject {

@@ -19,7 +19,6 @@ using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
 using PRIRONOR.TaskDialog;
 using PRIRONOR.Util;
-using PRIRONOR.Util.WindowsUI;
 
 namespace PRIRONOR;
 

@@ -11,10 +11,8 @@ using C1.Win.C1Input;
 using C1.Win.C1FlexGrid;
 
 using PRIRONOR.Config;
-using PRIRONOR.GridHelper;
 using PRIRONOR.Shared;
 using PRIRONOR.Trading;
-using PRIRONOR.Utility;
 using PRIRONOR.MTLookup;
 
 namespace PRIRONOR

@@ -13,47 +13,27 @@ using C1.Win.C1List;
 using C1.Win.C1Ribbon;
 using C1.Win.C1TileControl;
 
-using MTCharting;
+using PRIRONOR.Charting;
 
-using MTUtil;
-using MTUtil.MTCSTools;
-using MTUtil.MTDarkTraceSocket;
+using PRIRONOR.Util;
 
 using PRIRONOR.Config;
-using PRIRONOR.Config.SettingsData;
 using PRIRONOR.Shared;
-using PRIRONOR.MTConfigUI;
-using PRIRONOR.MTCustom;
 using PRIRONOR.MTLookup;
 using PRIRONOR.Trading;
-using PRIRONOR.Trading.TradingCom;
 
 using PRIRONOR.RegWin;
 
 using PRIRONOR.RScriptBase;
 using PRIRONOR.StoredData;
-using PRIRONOR.TaskTrayHelper;
 using PRIRONOR.Util;
 
-using TradingPlatformShared;
-using TradingPlatformShared.Config;
-using TradingPlatformShared.Config.SettingsData;
-using TradingPlatformShared.Shared;
-using TradingPlatformShared.Trading;
-using TradingPlatformShared.MTLookup;
 
-using WebView2uc;
-using PRIRONOR.MTChat;
-using MTDragDropFilter;
 using DevDefined.OAuth.Framework;
 using DevDefined.OAuth.Consumer;
-using RScriptBase.RCoreGlue;
 using FastColoredTextBoxNS;
 using System.Windows.Forms.VisualStyles;
-using CenterRedHelper;
-using RScriptBase;
-using TradingPlatformShared.MTLookup.OptionChainStratWin;
-using TradingPlatformShared.Config.SettingsData.OptionChainStrategies;
+using PRIRONOR.RScriptBase;
 
 
 namespace PRIRONOR

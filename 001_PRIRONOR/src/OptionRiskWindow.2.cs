@@ -10,7 +10,6 @@ using System.Threading;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
 using PRIRONOR.Threaded;
-using PRIRONOR.XMLData;
 using PRIRONOR.Streamer;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Charting;
@@ -24,7 +23,6 @@ using DataObject = System.Windows.Forms.DataObject;
 using Trace = System.Diagnostics.Trace;
 using PRIRONOR.SettingsUI;
 using PRIRONOR.Trading;
-using PRIRONOR.Datafeeds;
 
 namespace PRIRONOR
 {

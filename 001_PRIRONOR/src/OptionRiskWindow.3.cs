@@ -16,7 +16,6 @@ using C1.Win.C1Ribbon;
 
 using PRIRONOR.Charting;
 using PRIRONOR.MTLookup;
-using PRIRONOR.Mouse;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
@@ -30,7 +29,6 @@ using static PRIRONOR.Util.MTErrorObj;
 
 using C1.C1Preview;
 using PRIRONOR.Trading;
-using MT_HTTP;
 
 namespace PRIRONOR
 {

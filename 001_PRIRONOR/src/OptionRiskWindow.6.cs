@@ -6,11 +6,9 @@ using System.Windows.Forms;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using PRIRONOR.Charting;
-using MTConfig;
+using PRIRONOR.Config;
 using PRIRONOR.Shared;
-using PRIRONOR.Util.Json;
 using PRIRONOR.Properties;
-using TimeSlider;
 
 namespace PRIRONOR
 {

@@ -1,12 +1,10 @@
 using PRIRONOR.Charting;
 using PRIRONOR.Config;
-using PRIRONOR.History;
-using PRIRONOR.Messenger;
 using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
-using MTUtil;
+using PRIRONOR.Util;
 using Newtonsoft.Json;
 using NRefactory.Autocomplete;
 using System.Diagnostics;

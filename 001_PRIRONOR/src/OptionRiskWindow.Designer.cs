@@ -5,7 +5,7 @@ using System.Text;
 using System.Timers;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using MTShared;
+using PRIRONOR.Shared;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Report;
 using C1.Win.C1Ribbon;

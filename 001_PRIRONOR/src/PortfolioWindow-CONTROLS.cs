@@ -21,9 +21,7 @@ using StrmTypes = PRIRONOR.Shared.StreamerSymbolSubType;
 using StrmGUIFlags = PRIRONOR.Shared.StreamerGUIFlags;
 using StrmFieldFlags = PRIRONOR.Shared.StreamerFieldFlags;
 
-using PRIRONOR.C1StructExtenders;
 using PRIRONOR.HelpProvider;
-using PRIRONOR.Map;
 using PRIRONOR.Properties;
 using PRIRONOR.RegWin;
 using PRIRONOR.Shared;

@@ -10,7 +10,6 @@ using C1.Win.C1Command;
 using C1.Win.C1List;
 using C1.Win.C1Ribbon;
 using DevDefined.OAuth;
-using PRIRONOR.ImportExport;
 using PRIRONOR.MTLookup;
 using PRIRONOR.Properties;
 using PRIRONOR.RegWin;
@@ -22,7 +21,6 @@ using PRIRONOR.TaskDialog;
 using PRIRONOR.Util;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
-using PRIRONOR.MTTools;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

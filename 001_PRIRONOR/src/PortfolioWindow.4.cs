@@ -11,7 +11,6 @@ using PRIRONOR.StoredData;
 using PRIRONOR.Streamer;
 using PRIRONOR.Config;
 using PRIRONOR.Shared;
-using MTShortcuts;
 
 namespace PRIRONOR
 {

@@ -1,14 +1,10 @@
 using C1.Win.Calendar;
 using C1.Win.C1Command;
 using C1.Win.C1Ribbon;
-using CT.Scanner;
 using PRIRONOR.Charting;
-using PRIRONOR.Configuration;
-using PRIRONOR.Configuration.MTShared;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
-using PRIRONOR.StreamerCommon;
 using PRIRONOR.TaskDialog;
 using PRIRONOR.Util;
 using Newtonsoft.Json;

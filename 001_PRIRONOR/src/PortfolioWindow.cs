@@ -7,16 +7,11 @@ using C1.Win.C1FlexGrid;
 using PRIRONOR.Util;
 using PRIRONOR.StoredData;
 using System.Diagnostics;
-using PRIRONOR.Contracts.InteractionFramework;
 using C1.Win.C1Ribbon;
-using PRIRONOR.StoredData.PortfolioData;
 using System.Windows.Forms;
-using PRIRONOR.MTControls;
 using System.Drawing.Printing;
-using PRIRONOR.MTControls.PrintPreview;
 using Newtonsoft.Json;
 #if !PLATFORM
-using PRIRONOR.ServiceLocator;
 #endif
 
 namespace PRIRONOR

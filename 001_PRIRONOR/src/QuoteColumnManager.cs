@@ -1,9 +1,7 @@
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Input;
-using PRIRONOR.Net;
-using PRIRONOR.Win;
 using PRIRONOR.Util;
-using MTShared;
+using PRIRONOR.Shared;
 using System;
 using System.Drawing;
 using System.Drawing.Printing;

@@ -26,13 +26,9 @@ using C1.Util.Licensing;
 
 using PRIRONOR.Config;
 using PRIRONOR.Util;
-using PRIRONOR.Util.Themes;
-using PRIRONOR.Notification;
-using PRIRONOR.Logging;
 using PRIRONOR.TaskDialog;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
-using PRIRONOR.Symbol;
 using PRIRONOR.Charting;
 using PRIRONOR.HelpProvider;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using PRIRONOR.Util;
 using PRIRONOR.Config;
-using PRIRONOR.RegistrySupport;
 using System.Windows.Forms;
 using PRIRONOR.Shared;
 using System.Net.Mail;

@@ -14,7 +14,6 @@ using C1.Win.C1FlexGrid;
 
 using PRIRONOR.RegWin;
 using PRIRONOR.Streamer;
-using PRIRONOR.Streamer.SubRequests;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
 using PRIRONOR.Threaded;

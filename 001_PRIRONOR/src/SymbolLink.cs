@@ -1,4 +1,3 @@
-using PRIRONOR.Queries;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
 using System;
@@ -9,7 +8,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using System.Linq;
 using Newtonsoft.Json;
-using PRIRONOR.MTConfig.Desktop;
 
 namespace PRIRONOR
 {

@@ -1,6 +1,5 @@
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
-using NetConnections;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

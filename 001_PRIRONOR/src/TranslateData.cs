@@ -1,5 +1,4 @@
 using PRIRONOR.Config;
-using PRIRONOR.Encryption;
 using PRIRONOR.TaskDialog;
 using PRIRONOR.Threaded;
 using PRIRONOR.Util;

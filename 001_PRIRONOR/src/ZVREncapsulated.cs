@@ -6,9 +6,7 @@ using System.Drawing;
 
 using PRIRONOR;
 using PRIRONOR.Shared;
-using PRIRONOR.Configuration;
 using PRIRONOR.Streamer;
-using PRIRONOR.Network;
 using PRIRONOR.StoredData;
 using PRIRONOR.Charting;
 using PRIRONOR.Util;

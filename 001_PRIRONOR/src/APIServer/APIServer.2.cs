@@ -14,8 +14,6 @@ using PRIRONOR.RScriptBase;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
 using PRIRONOR.Charting;
-using PRIRONOR.Streamer.Brokers;
-using PRIRONOR.API;
 using static PRIRONOR.API.MTAPI;
 using System.Net.NetworkInformation;
 using System.Net.Mail;

@@ -1,7 +1,5 @@
 using DynamicExpresso;
-using PRIRONOR.Alerts;
 using PRIRONOR.Config;
-using PRIRONOR.Engine;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.Streamer;

@@ -17,14 +17,11 @@ using DynamicExpresso;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
 using PRIRONOR.Charting;
-using PRIRONOR.Alerts;
 using PRIRONOR.Config;
 using PRIRONOR.Streamer;
 using PRIRONOR.Trading;
-using MTControls;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.StoredData;
-using PRIRONOR.MasterSymbolList;
 using RegWin;
 
 namespace PRIRONOR.APIServer

@@ -1,10 +1,8 @@
-using PRIRONOR.Configuration;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Streamer;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
-using PRIRONOR.Win.CMControl;
 using System;
 using System.Linq;
 using System.Threading;

@@ -20,11 +20,9 @@ using PRIRONOR.RScriptBase;
 using PRIRONOR.Streamer;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
-using MTConfig;
+using PRIRONOR.Config;
 using PRIRONOR.HelpProvider;
-using PRIRONOR.Protest;
 using C1.Win.C1FlexGrid;
-using PRIRONOR.WinControls;
 using C1.Win.C1Ribbon;
 
 namespace PRIRONOR.Arbitrage

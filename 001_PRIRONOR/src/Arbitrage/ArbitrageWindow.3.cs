@@ -6,7 +6,7 @@ using PRIRONOR.TaskDialog;
 using PRIRONOR.Threaded;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
-using MTShared;
+using PRIRONOR.Shared;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -18,10 +18,7 @@ using PRIRONOR.Shared;
 using PRIRONOR.Config;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Threaded;
-using PRIRONOR.Util.IK;
-using PRIRONOR.RegWin.Notifications;
 using PRIRONOR.Trading;
-using PRIRONOR.Trading.Finance;
 using PRIRONOR.Charting;
 using PRIRONOR.Arbitrage;
 

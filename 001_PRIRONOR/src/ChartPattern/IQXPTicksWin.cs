@@ -11,7 +11,6 @@ using C1.Win.C1Input;
 using C1.Win.C1FlexGrid;
 using PRIRONOR.Config;
 using PRIRONOR.Util;
-using PRIRONOR.Util.GUIManager;
 using PRIRONOR.StoredData;
 using PRIRONOR.Shared;
 

@@ -1,4 +1,3 @@
-using CoreComponents.DEngine.Scripting.ui;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Util;

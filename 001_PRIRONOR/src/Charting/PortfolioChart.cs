@@ -5,7 +5,6 @@ using PRIRONOR.Util;
 using Steema.TeeChart.Functions;
 using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
-using PRIRONOR.MathFunctions;
 using PRIRONOR.Charting.Common;
 
 namespace PRIRONOR.Charting

@@ -4,8 +4,6 @@ using System.Xml.Serialization;
 using SuperWebSocket;
 using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
-using PRIRONOR.MathFunctions;
-using PRIRONOR.ScriptLib;
 using PRIRONOR.Util;
 
 namespace PRIRONOR.MTLookup

@@ -14,11 +14,7 @@ using PRIRONOR.Trading;
 using PRIRONOR.Charting;
 using PRIRONOR.TaskDialog;
 using C1.Win.C1SuperTooltip;
-using PRIRONOR.Configs;
 using PRIRONOR.Util.MTTranslate;
-using StringExtensions;
-using StringExtensions.LexicalAnalysis;
-using AutoForm;
 using PRIRONOR.Shared.LookupSymbols;
 using static PRIRONOR.Trading.HotkeyRun;
 

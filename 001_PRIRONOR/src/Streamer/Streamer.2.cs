@@ -1,7 +1,6 @@
 using PRIRONOR.RegWin;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
-using PRIRONOR.Shared.Helpers;
 using PRIRONOR.Threaded;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;

@@ -12,7 +12,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Windows.Forms;
-using TaskbarNotifier;
+using PRIRONOR.TaskbarNotifier;
 
 namespace PRIRONOR.Streamer
 {

@@ -4,8 +4,6 @@ using C1.Win.C1FlexGrid;
 
 using PRIRONOR;
 using PRIRONOR.Shared;
-using PRIRONOR.GraphicsEx;
-using PRIRONOR.WinForms;
 using PRIRONOR.Streamer;
 using PRIRONOR.Trading;
 

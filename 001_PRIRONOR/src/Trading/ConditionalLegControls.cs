@@ -12,7 +12,6 @@ using PRIRONOR.RegWin;
 using PRIRONOR.Util;
 
 using C1.Win.C1SuperTooltip;
-using PRIRONOR.Util.Numerics;
 using C1.Win.C1List;
 using static PRIRONOR.Config.AppWinCommands;
 using C1.Win.C1Report;
@@ -29,7 +28,6 @@ using C1.Win.Calendar;
 using static PRIRONOR.Util.MTErrorObj;
 using AeroWizard;
 using C1.Win.C1Command;
-using PRIRONOR.RegWin.Utility;
 
 namespace PRIRONOR.Trading
    {

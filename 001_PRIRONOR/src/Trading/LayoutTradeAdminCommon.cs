@@ -1,7 +1,4 @@
-using MetaQuotes.MT5CommonAPI;
-using MetaQuotes.MT5ManagerAPI;
 using PRIRONOR.Config;
-using MT.Helper;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using PRIRONOR.MathFunctions;
 using C1.Win.C1Input;
 using C1.Win.Calendar;
 using PRIRONOR.Util;

@@ -9,7 +9,6 @@ using PRIRONOR.Util;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using Newtonsoft.Json;
-using PRIRONOR.Shared.ExtensionMethods;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
 using PRIRONOR.Threaded;

@@ -13,10 +13,8 @@ using System.Windows.Forms;
 
 using C1.Win.C1Input;
 
-using PRIRONOR.WinFormUtils;
 using PRIRONOR.RegWin;
 using PRIRONOR.Util;
-using PRIRONOR.Util.Extensions;
 
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;

@@ -1,7 +1,6 @@
 using System;
 using PRIRONOR.Util;
 using PRIRONOR.Streamer;
-using PRIRONOR.MathFunctions;
 
 namespace PRIRONOR.Trading
 { 

@@ -14,7 +14,6 @@ using PRIRONOR.Config;
 using PRIRONOR.Util.ServerShared;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1FlexGrid.Util;
-using PRIRONOR.Pickers;
 using PRIRONOR.RegWin;
 using PRIRONOR.SettingsUI;
 using PRIRONOR.Shared;

@@ -9,20 +9,13 @@ using C1.Win.C1Report;
 
 using PRIRONOR;
 using PRIRONOR.Shared;
-using PRIRONOR.MTShortcuts;
 using PRIRONOR.TaskDialog;
 using PRIRONOR.Util;
 using System.Threading;
 using PRIRONOR.Config;
-using PRIRONOR.CPTScreener;
-using PRIRONOR.Trading.TradeConfig;
-using PRIRONOR.QuotesCharts;
 using C1.Win.C1Command;
-using PRIRONOR.Trading.TradeCharts;
-using PRIRONOR.SignalSearch;
 using System.Drawing.Drawing2D;
 using PRIRONOR.HelpProvider;
-using PRIRONOR.Config.TickCommands;
 
 namespace PRIRONOR.Trading
 {

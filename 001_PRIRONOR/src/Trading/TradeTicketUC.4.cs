@@ -4,15 +4,7 @@ using C1.Win.C1Input;
 using C1.Win.C1List;
 using C1.Win.C1SuperTooltip;
 using DevComponents.DotNetBar.Rendering;
-using PRIRONOR.MTDataModel;
-using MTCommonTypes;
 using Newtonsoft.Json;
-using Trading;
-using Trading.BrokerageSpecific;
-using Trading.OrdersList;
-using Trading.Parsing;
-using Trading.Parsing.Conditionals;
-using Trading.Trading.BrokerageSpecific;
 using static iTrader.BrokerageSpecific.cTTBrokerageSpecificsDictionaryHandler;
 using C1.Win.C1Command;
 

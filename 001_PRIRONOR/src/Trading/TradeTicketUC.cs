@@ -6,13 +6,11 @@ using System.Drawing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using TradingShared;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
 using C1.Win.C1Input;
 using PRIRONOR.MTLookup;
 using System.ComponentModel;
-using PRIRONOR.ForexTrader.TradeWindow.TradeTicket.TradeTicket;
 using System.Threading;
 
 using static PRIRONOR.Util.MTTranslate;

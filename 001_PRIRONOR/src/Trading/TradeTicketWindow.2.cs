@@ -13,10 +13,7 @@ using C1.C1Schedule;
 using System.Threading;
 using C1.Win.C1FlexGrid;
 using PRIRONOR.Util;
-using PRIRONOR.MTSlider;
 using PRIRONOR.Shared;
-using PRIRONOR.MTCharting.Panels;
-using PRIRONOR.BarStudy.Panels;
 using PRIRONOR.RegWin.MTManagedWindow;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
@@ -29,12 +26,9 @@ using System.Xml.Serialization;
 using PRIRONOR.StoredData;
 using PRIRONOR.Streamer;
 using PRIRONOR.Trading;
-using PRIRONOR.Trading.Left;
 using PRIRONOR.RegWin;
-using PRIRONOR.Slider;
 using PRIRONOR.Config;
 using static PRIRONOR.Util.MTErrorObj;
-using PRIRONOR.Trading.WinForms;
 
 namespace PRIRONOR.Trading
 {

@@ -17,7 +17,6 @@ using PRIRONOR.Trading;
 using PRIRONOR.TaskDialog;
 using DynamicExpresso;
 using AeroWizard;
-using PRIRONOR.StoredData.Streaming;
 
 namespace PRIRONOR.Trading
 {

@@ -2,24 +2,16 @@ using System;
 using System.Windows.Forms;
 using C1.Win.C1Ribbon;
 using PRIRONOR.Shared;
-using PRIRONOR.Config.Clients;
 using MTUtil = PRIRONOR.Shared.MTUtil;
 using System.Linq;
-using PRIRONOR.Trading.RightClick;
 using PRIRONOR.Util;
-using MTConfig;
-using MTConfig.Config;
-using MTConfig.References;
-using MTConfig.Shared;
+using PRIRONOR.Config;
 using Microsoft.Win32;
 using Microsoft.Web.WebView2.WinForms;
 using Microsoft.Web.WebView2.Core;
-using PRIRONOR.HotkeyRunning;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PRIRONOR.Config.Personal;
 using System.Security.Policy;
-using PRIRONOR.Config.Timeframes;
 
 namespace PRIRONOR.Trading
 {

@@ -12,7 +12,7 @@ using PRIRONOR.Config;
 using System.Linq;
 using PRIRONOR.RegWin;
 using PRIRONOR.Threaded;
-using MTShared;
+using PRIRONOR.Shared;
 
 namespace PRIRONOR.Trading
 {

@@ -6,9 +6,7 @@ using C1.Win.C1SplitContainer;
 using C1.Win.C1Ribbon;
 using PRIRONOR;
 using PRIRONOR.Util;
-using MT.Plugin;
-using MTUtil;
-using MTDataManager;
+using PRIRONOR.Util;
 
 
 namespace C1.Win.C1SplitContainer

@@ -15,7 +15,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using StrVal=PRIRONOR.Shared.MTValues.ValueStrings;
 
 namespace PRIRONOR{
 /// <summary>

@@ -22,8 +22,6 @@ namespace PRIRONOR
       using PRIRONOR.Threaded;
       using PRIRONOR.Trading;
       using C1.Win.C1SuperTooltip;
-      using AeroWizard;
-      using C1.Util.Licensing;
       using DevComponents.DotNetBar;
     #endregion
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using C1.Win.C1Ribbon;
 using C1.Win.C1SuperTooltip;
-using C1.Win.C1Report;
 using C1.Win.C1Themes;
 using System.Linq;
 using System.ComponentModel;
@@ -26,6 +25,7 @@ using PRIRONOR.Threaded;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using PRIRONOR.Util.ServerShared;
+using PRIRONOR.TaskDialog;
 
 namespace PRIRONOR
 {

@@ -11,7 +11,6 @@ using System.Xml.Serialization;
 
 using DynamicExpresso;
 
-using TeeChart;
 using C1.Win.C1Command;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Ribbon;
@@ -199,7 +198,7 @@ namespace PRIRONOR
 				if (IsClosed || IsDisposed)
 					return;
 
-				SetColorScheme();
+				SetColorScheme(null);
 				PopulateOrderType(cmbOrderType);
 				SetColorTradeButtons();
 			}
@@ -398,7 +397,7 @@ namespace PRIRONOR
 				QuoteGrid.CurrentView.Validate(AllColumns, AllColumns.ListType, false);
 				// The sort column is added by this method as a hidden fixed column, so any copy in
 				// the view is dropped to avoid a duplicate.
-				QuoteGrid.CurrentView.Columns.RemoveAll(delegate(PRIRONOR.Config.ColParams X) { return (X.ID == "DEFAULTSORT"); });
+				QuoteGrid.CurrentView.Columns.RemoveAll(delegate(ColParams X) { return (X.ID == "DEFAULTSORT"); });
 
 				// Room for the fixed columns built below. The loop skips the IDs that are already
 				// placed, and the count is trimmed to the real number at the end.

@@ -18,7 +18,6 @@ using C1.Win.C1Ribbon;
 using C1.Win.C1Input;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1SuperTooltip;
-using C1.Win.C1TileControl;
 using C1.Win.C1List;
 
 

@@ -21,12 +21,10 @@ using PRIRONOR.Threaded;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 
-using C1.C1Report;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Ribbon;
 using C1.Win.C1SuperTooltip;
 using C1.Win.C1Input;
-using C1.Win.C1List;
 using C1.Win.C1Themes;
 using PRIRONOR.Properties;
 using System.Diagnostics.CodeAnalysis;
@@ -443,14 +441,6 @@ namespace PRIRONOR
         private int[] _selectedLine = { -1, -1 };
 		private Image cmdImageCancel = Resources.Cancel16;
         private Image cmdImageTrade = Resources.GoldCoinTrade16x16;
-        private enum Drag: int
-		{
-			None = 0,
-			LegendPos = 1,
-			LinePrice = 2,
-			TracePrice = 3
-		}
-
 		private Drag Dragging = AAATESTOptionRiskWindow.Drag.None;
 		private bool DragStarted = false;
 		private int DragStartXPix = 0;

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using PRIRONOR.HTTPServer;
+using PRIRONOR.Charting;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
@@ -1057,7 +1058,7 @@ namespace PRIRONOR
 					  if (eColor == MTLinkColor.NONE)
 						  err = "Invalid Link Color";
 
-					  return new ContentResponse(400, description: "Invalid Parameters", message: err);
+					  return new ContentResponse(400, statusDescription: "Invalid Parameters", response: err);
 				  }
 				  catch (Exception eX)
 				  {

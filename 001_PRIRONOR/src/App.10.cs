@@ -13,7 +13,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using DevDefined.OAuth.Utility;
 using Microsoft.Win32;
 using PRIRONOR.Charting;
 using PRIRONOR.Config;
@@ -150,6 +149,10 @@ namespace PRIRONOR
 					}
 					Trace.WriteLine($"GC CONCURRENT: LatencyMode={GCSettings.LatencyMode} IsServerGC={GCSettings.IsServerGC}");
 					MTSettings.WSAPI_Allow_List = CommandLineArgs["/WSAPILIST"] as string;
+					// /VENDORURL=http://host:port points every vendor service address at that server.
+					MTSettings.VendorServicesURL = CommandLineArgs["/VENDORURL"] as string;
+					// /SMTPRELAY=host:port sends shared mail through that relay.
+					MTSettings.SMTPRelay = CommandLineArgs["/SMTPRELAY"] as string;
 					// Without /LOGLEVEL the level is 10. With /LOGLEVEL but a value that cannot be
 					// read, it falls back to 0.
 					if (CommandLineArgs["/LOGLEVEL"] == null) i = 10;
@@ -631,7 +634,7 @@ namespace PRIRONOR
 						MTTranslate.Enabled = true;
 						GroupConnector.Enabled = false;
 						GroupConnector.MaxGroupColorIndex = 26;
-						GroupConnector.GetGroupColor = MTUtil.GetLinkDarkColor;
+						GroupConnector.GetGroupColor = link => MTUtil.GetLinkDarkColor((MTLinkColor)link);
 					}
 					if (MTTranslate.Enabled) MTSettings.Translate.Load();
 
@@ -764,7 +767,7 @@ namespace PRIRONOR
 							}
 							if (InShutdown) return;
 							nextDataConsolidate = DateTime.UtcNow.AddTicks(dataConsolidateInterval);
-							SDATA.ConsolidateData(MTSettings.CONSOLIDATE_TickDays, DataCleanupCancelSource.Token);
+							SDATA.ConsolidateData(MTSettings.CONSOLIDATE_TickDays, DataCleanupCancelSource.Token, true);
 							if (DataCleanupCancelSource.Token.IsCancellationRequested)
 							{
 								if (MTLogging.Level(10)) Trace.WriteLine($"SDATA - CONSOLIDATE to OHLC - ABORTED", "~INF~");
@@ -896,7 +899,8 @@ namespace PRIRONOR
 				if (noLayout) //quick exit - no layouts
 				{
 					System.Diagnostics.Trace.WriteLine($"******** NO LAYOUTS SELECTED ***********", "~INF~");
-					ApplyLayout(null);
+					// No saved windows: only the logo and dashboard open.
+					ApplyLayout(new List<MTLayoutBase>(), null, false);
 				}
 				else
 				{

@@ -16,7 +16,6 @@ using C1.Win.C1Input;
 using C1.Win.C1List;
 using C1.Win.C1Ribbon;
 using C1.Win.C1SuperTooltip;
-using C1.Win.C1TileControl;
 using PRIRONOR.Charting;
 using PRIRONOR.Config;
 using PRIRONOR.RegWin;
@@ -268,7 +267,7 @@ namespace PRIRONOR
 					}
 					_notifyManager.AddEvent(notifyEvent);
 				}
-				, contextInfo: "ScriptPrompt_NotifyEventHandler(StreamerID=" + notificationRec.StreamerID + ", Title=" + notificationRec.Title + ")"
+				, requestor: "ScriptPrompt_NotifyEventHandler(StreamerID=" + notificationRec.StreamerID + ", Title=" + notificationRec.Title + ")"
 			);
 		}
 
@@ -417,7 +416,7 @@ namespace PRIRONOR
 										string AccKey = null;
 										if (!string.IsNullOrWhiteSpace(AccKey = _configureTradingAccount(streamer)))
 										{
-											TradeAccountView.CreateInThread(typeof(TradeAccountView), AccKey, null, false);
+											TradeAccountView.CreateInThread(typeof(TradeAccountView), AccKey, false);
 											TradeTicketWindow.CreateInThread(typeof(PRIRONOR.Trading.TradeTicketWindow), AccKey, false);
 										}
 									}
@@ -426,7 +425,7 @@ namespace PRIRONOR
 			#endregion
 
 
-					}, contextInfo: "CheckTradingStreamers(streamer.Name=" + streamer?.Name + " username=" + username + ")");
+					}, requestor: "CheckTradingStreamers(streamer.Name=" + streamer?.Name + " username=" + username + ")");
 				}
 				else
 				{

@@ -12,7 +12,6 @@ using Microsoft.Win32;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using C1.Win.Ribbon;
 using C1.Win.C1Command;
 
 using PRIRONOR.Config;
@@ -27,7 +26,7 @@ using PRIRONOR.Threaded;
 using PRIRONOR.Trading;
 using PRIRONOR.Util.ServerShared;
 using PRIRONOR.Util;
-using PRIRONOR.Util.WinAPI;
+using static PRIRONOR.Util.WinAPI;
 using PRIRONOR.Charting;
 
 namespace PRIRONOR
@@ -341,6 +340,7 @@ namespace PRIRONOR
         /// </summary>
         long idlePeriod = TimeSpan.TicksPerMinute * 15;
 
+        public const string AppName = "ChartPattern Trader";
         public FloatingLogo Logo = null;
 
         #endregion Static performance queus

@@ -4,13 +4,11 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Portable.Collections;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using DevDefined.OAuth.Framework;
 
 using PRIRONOR.HelpProvider;
 using PRIRONOR.RegWin;
@@ -265,7 +263,7 @@ namespace PRIRONOR
 								    ModalessCloseAction = PromptFullUpdateCallback
     						    };
     						    // pop the dialog
-    						    var res = TaskDialog.ShowTaskDialogBox(taskDialogParams);
+    						    var res = TaskDialog.TaskDialog.ShowTaskDialogBox(taskDialogParams);
     					    }), null, MTErrorObj.Actions.UIPost);
     			    }
     			    else
@@ -328,9 +326,9 @@ namespace PRIRONOR
 		    if (res == DialogResult.Cancel || updateRec == null)
 			    commandResult = 1;
 		    else
-			    commandResult = TaskDialog.CommandButtonResult;
+			    commandResult = TaskDialog.TaskDialog.CommandButtonResult;
 
-		    if (MTLogging.Level(10)) Trace.WriteLine($"PromptFullUpdate_UpdateCompleted: res={res}, commandResult={commandResult}, CommandButtonResult={TaskDialog.CommandButtonResult}", LogMessage.LOGMSG_INFO);
+		    if (MTLogging.Level(10)) Trace.WriteLine($"PromptFullUpdate_UpdateCompleted: res={res}, commandResult={commandResult}, CommandButtonResult={TaskDialog.TaskDialog.CommandButtonResult}", LogMessage.LOGMSG_INFO);
 		    switch (commandResult)
 		    {
 			    case 0:		// GET UPDATES NOW
@@ -346,27 +344,9 @@ namespace PRIRONOR
 					    {
 						    if (updateRec != null)
 						    {
-							    // TopMost keeps the update status form above the other floating
-							    // windows. It is registered as a floating, restorable window
-							    // anchored to the logo window.
-							    updateRec.statusForm = new frmCheckUpdate_v2 {TopMost = true};
-							    updateRec.statusForm.IsForShutdown = updateRec.forShutdown;
-							    updateRec.statusForm.FormClosed += StatusForm_FormClosed;
-							    updateRec.statusForm.Load += this.statusForm_Load;
-							    updateRec.statusForm.UpdateRec = updateRec;
-
-							    app.RegWindow info = new app.RegWindow
-							    {
-								    form = updateRec.statusForm,
-								    sourceType = typeof(StartScreen),
-								    sourceName = "Update",
-								    displayName = "Update",
-								    canBeHidden = true,
-								    isDockable = false,
-								    isRestorable = true,
-								    startVisible = true,
-							    };
-							    this.RWinManager.RegisterWindow(info, this.RWinManager.FindRegisteredWindow(this.Logo), AppLayout.LayoutAnchor.Floating, null, 0, 100, 100, 730, 400);
+							    // The update status window (CheckUpdatesWindow) opens beside the logo window;
+							    // closing it completes the record.
+							    MTSettings.CheckUpdates((MainWin as Form)?.Location ?? Point.Empty, updateRec, true);
 						    }
 					    }, null, MTErrorObj.Actions.UIPost);
 				    }
@@ -611,7 +591,7 @@ namespace PRIRONOR
 									//MODALwaitSecs:Required Header
 									p.IsModal = true;
 									content = content.SubstringAfter("MODAL", StringComparison.CurrentCulture);
-									p.PromptTimeoutSeconds = content.SubstringBefore(":", StringComparison.CurrentCulture).TryParse<int>();
+									p.PromptTimeoutSeconds = content.SubstringBefore(":", StringComparison.CurrentCulture).TryParse();
 									content = content.SubstringAfter(":", StringComparison.CurrentCulture);
 								}
 								else
@@ -630,7 +610,7 @@ namespace PRIRONOR
 								p.MainIcon = eSysIcons.Information;
 								p.FooterIcon = eSysIcons.Information;
 
-								TaskDialog.ShowTaskDialogBox(p);
+								TaskDialog.TaskDialog.ShowTaskDialogBox(p);
 							}
 						}, null);
 					}, null, nameof(DoUserMessagePrompts));
@@ -733,13 +713,13 @@ namespace PRIRONOR
 			        sb.Append(hasOpenType2);
 		        sb.AppendFormat(" in one or more of your accounts.\r\n\r\nAre you sure you want to close {0}?", MTSettings.Platform.Name);
 
-				rdRes = TaskDialog.MessageBox(null, $"{MTSettings.Platform.Name} Exit - Open Orders/Positions", sb.ToString(),
+				rdRes = TaskDialog.TaskDialog.MessageBox($"{MTSettings.Platform.Name} Exit - Open Orders/Positions", sb.ToString(),
 					null, contextAccounts.ToString(), null, MTTranslate.Main.GetMiscString("DONOTPROMPTAGAIN", "Do not prompt again"),
 					eTaskDialogButtons.YesNo, eSysIcons.Question, eSysIcons.Information);
 
 				// "Do not prompt again" counts only when the user also chose Yes. It switches off
 				// only the checks that actually fired.
-				if (rdRes == DialogResult.Yes && TaskDialog.VerificationChecked)
+				if (rdRes == DialogResult.Yes && TaskDialog.TaskDialog.VerificationChecked)
 		        {
 			        if (hasOpenOrders)
 				        MTSettings.CheckOpenOrdersOnExit = false;

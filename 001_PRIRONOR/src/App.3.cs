@@ -61,7 +61,7 @@ namespace PRIRONOR
 			// An option whose stored flags mark it as exchange-level is treated as OPTIONEXCHANGE.
 			// The exchange code embedded in the symbol is then returned directly as the streamer
 			// ID.
-			if (searchSymbolType == SymbolType.OPTION)
+			if (searchSymbolType == SymbolType.Option)
 			{
 				var symbolData= SDATA.FindSymbolItem(searchSymbol, true);
 				if (symbolData!=null && symbolData.SymbolFlags.HasFlag(SymbolPersistentData.MTBSymbolFlags.OPTIONEXCHANGE))
@@ -213,7 +213,7 @@ namespace PRIRONOR
 								streamer.State == StreamerStates.MISSING_P3)
 								continue;
 
-							if (streamer.SmartPriority == SmartSourcePriority.NOT_A_CANDIDATE)
+							if (streamer.SmartPriority == SmartSourcePriority.Never)
 								continue;
 
 							if (!(GetSite(streamer.StreamerID)?.Supports(searchSymbolType) ?? false))
@@ -302,7 +302,7 @@ namespace PRIRONOR
 							if (port.CurrentStreamer == null || 
 								port.CurrentStreamer.State == StreamerStates.INIT_FAILED ||
 								port.CurrentStreamer.State == StreamerStates.ERRORED ||
-								port.CurrentStreamer.SmartPriority == SmartSourcePriority.NOT_A_CANDIDATE
+								port.CurrentStreamer.SmartPriority == SmartSourcePriority.Never
 								)
 								continue;
 
@@ -334,7 +334,7 @@ namespace PRIRONOR
 								streamer.State == StreamerStates.MISSING_P3)
 								continue;
 
-							if (streamer.SmartPriority == SmartSourcePriority.NOT_A_CANDIDATE)
+							if (streamer.SmartPriority == SmartSourcePriority.Never)
 								continue;
 
 							if (!(GetSite(streamer.StreamerID)?.Supports(searchSymbolType) ?? false))
@@ -360,7 +360,7 @@ namespace PRIRONOR
 							if(MTSettings.Sites.ContainsKey(streamerID))
 							{ 
 								var si = MTSettings.Sites[streamerID];
-								if (si.SmartPriority == SmartSourcePriority.NOT_A_CANDIDATE)
+								if (si.SmartPriority == SmartSourcePriority.Never)
 									continue;
 								if (ExcludeStreamer(streamerID, subType, searchSymbolType))
 									continue;
@@ -465,7 +465,7 @@ namespace PRIRONOR
 		/// </summary>
 		public bool ExcludeStreamer(string StreamerID, StreamerSymbolSubType subType, SymbolType symType)
 		{
-			if (symType == SymbolType.STOCK) 
+			if (symType == SymbolType.Stock) 
 			{
 				//Low quality feeds
 				switch (subType)

@@ -8,15 +8,14 @@ using PRIRONOR.Streamer;
 using PRIRONOR.Trading;
 using PRIRONOR.RScriptBase;
 using System.Text;
+using System.Drawing;
 using System.Diagnostics;
 using System.Threading;
 using System.Collections.Generic;
 using System.Collections;
-using TeeChart.Client;
 using System.Windows.Forms;
 using System.IO;
 using PRIRONOR.Util.ServerShared;
-using FastColoredTextBoxNS;
 using System.Runtime.InteropServices;
 using System.Linq;
 using System.Media;
@@ -191,7 +190,7 @@ namespace PRIRONOR
         public long CommandLineGetLong(string key)
         {
             if (CommandLineArgs[key] != null && CommandLineArgs[key] is string)
-                return ((string)CommandLineArgs[key]).TryParse<long>(0);
+                return ((string)CommandLineArgs[key]).TryParse(0L);
             else
                 return 0;
         }
@@ -202,7 +201,7 @@ namespace PRIRONOR
         public int CommandLineGetInt(string key, int defaultValue = 0)
         {
             if (CommandLineArgs[key] != null && CommandLineArgs[key] is string)
-                return ((string)CommandLineArgs[key]).TryParse<int>(defaultValue);
+                return ((string)CommandLineArgs[key]).TryParse(defaultValue);
             else
                 return defaultValue;
         }

@@ -14,7 +14,6 @@ using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
 using PRIRONOR.Threaded;
 using PRIRONOR.Util;
-using static PRIRONOR.MTDBInfo;
 
 namespace PRIRONOR
 {
@@ -110,12 +109,12 @@ namespace PRIRONOR
 					// The maximum is looked up again on every pass because the previous pass may
 					// have raised it. For example, with three records at InstanceID 0 and none
 					// higher, the second becomes 1 and the third becomes 2. This lookup matches on
-					// FrameworkType rather than InstanceID, so the new number is one above the
+					// the window Type rather than InstanceID, so the new number is one above the
 					// highest across the whole family.
 					var maxinstanceid = layout.Where(rec => rec.ClassType == grp.dupes[0].ClassType &&
 													rec.SymbolLinkColor == grp.dupes[0].SymbolLinkColor &&
 													rec.Symbol == grp.dupes[0].Symbol &&
-													rec.FrameworkType == grp.dupes[0].FrameworkType)
+													rec.Type == grp.dupes[0].Type)
 													.OrderByDescending(rec => rec.InstanceID).First();
 
 					// The record is changed in place, so the caller's list carries the new ids.
@@ -259,7 +258,7 @@ namespace PRIRONOR
 							try
 							{
 								if (MTLogging.Level(10)) Trace.WriteLine($"APP.Activated. FocusWin: BRINGING TO FRONT: IsMinimizedAll={IsMinimizedAll}, WinID={focusWin.WinID}, IsFullWinEnabled={focusWin.IsFullWinEnabled}, Text={focusWin.SafeText}", LOG.INFO);
-								mtWindow.BringToFrontSafe(focusTop: true);
+								mtWindow.BringToFrontSafe(Focus: true);
 							}
 							catch (Exception ex) { Trace.WriteLine($"APP.Activated: Bring To Front ERROR : {MiscUtil.CleanStackTrace(ex)}", LOG.WARN); };
 						}
@@ -271,7 +270,7 @@ namespace PRIRONOR
 						if (regwin != null)
 						{
 							if (MTLogging.Level(10)) Trace.WriteLine($"APP.Activated. NOT FocusWin: BRINGING TO FRONT: IsMinimizedAll={IsMinimizedAll}, WinID={regwin.Win.WinID}, IsFullWinEnabled={regwin.Win.IsFullWinEnabled}, Text={regwin.Win.SafeText}", LOG.INFO);
-							regwin.Win.BringToFrontSafe(focusTop: true);
+							regwin.Win.BringToFrontSafe(Focus: true);
 						}
 					}
 				}
@@ -397,7 +396,7 @@ namespace PRIRONOR
 				if (!MTLogging.Level(10)) logWindows = false;
 				// SAVE CURRENT LAYOUT
 				List<RegWindowRec> windows = RWinManager.GetRegWindowsByZOrder(true);
-				List<RegWindowRec> allWindows = RWinManager.GetRegWindows();
+				List<RegWindowRec> allWindows = RWinManager.GetRegWindows((Type)null);
 				// Having no windows clears the saved layout rather than leaving the previous one
 				// in place.
 				if ((windows == null) || (windows.Count() == 0))
@@ -495,7 +494,7 @@ namespace PRIRONOR
 		public LayoutConfig LoadLayoutConfig(string FileName, ICrypto CryptObj = null)
 		{
 			// The explicit crypto object wins. Without one, the account crypto object is used.
-			LayoutConfig settingsObj = MTConfigBase.Open<LayoutConfig>(Path.Combine(FileName), CryptObj ?? MTSettings.AccountCryptObj, true);
+			LayoutConfig settingsObj = MTConfigBase.Open<LayoutConfig>(Path.Combine(FileName), CryptObj ?? MTSettings.AccountCryptObj, true, new ReaderWriterLockSlim());
 			if (settingsObj == null || settingsObj.CurrentLayout == null)
 			{
 				return null;								// this will trigger the not found - initialize logic!

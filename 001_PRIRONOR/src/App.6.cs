@@ -213,7 +213,7 @@ namespace PRIRONOR
 
         // Link colours are collected from every window before any filtering, so windows removed
         // later still count toward the group symbols.
-        if (frc.SymbolLinkColor != MTLinkColor.NONE)
+        if (frc.SymbolLinkColor != MTLinkColor.None)
           srcesL1pref.Add(frc.SymbolLinkColor);
 
         // The translation runs first so the scaling step below measures offsets from the target

@@ -13,6 +13,7 @@ using PRIRONOR.Config;
 using PRIRONOR.RegWin;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
+using PRIRONOR.TaskDialog;
 using PRIRONOR.Threaded;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Streamer;
@@ -273,8 +274,8 @@ namespace PRIRONOR
 		{
 			string retVal = value;
 			// An unmatched name is returned unchanged. It is logged only at trace level 10 and
-			// above.
-			switch (value)
+			// above. The cases name the types under the old "MT." namespace; the types are "PRIRONOR.*".
+			switch (value != null && value.StartsWith("PRIRONOR.") ? "MT." + value.Substring("PRIRONOR.".Length) : value)
 			{
 				// These entries deliberately keep the raw type name. They are listed only so that
 				// the default case does not log them.

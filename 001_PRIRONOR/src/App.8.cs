@@ -278,10 +278,10 @@ namespace PRIRONOR
 			scriptObj.References.Add(typeof(System.Numerics.BigInteger).Assembly.Location);
 			scriptObj.References.Add(typeof(System.Diagnostics.Trace).Assembly.Location);
 			scriptObj.References.Add(typeof(Newtonsoft.Json.Linq.JObject).Assembly.Location);
-			scriptObj.References.Add(Path.Combine(MTSettings.AppExePath, "TeeChart.Client.dll"));
-			scriptObj.References.Add(Path.Combine(MTSettings.AppExePath, "MTCharting.dll"));
-			scriptObj.References.Add(Path.Combine(MTSettings.AppExePath, "MTUtil.dll"));
-			scriptObj.References.Add(Path.Combine(MTSettings.AppExePath, "MTShared.dll"));
+			scriptObj.References.Add(typeof(Steema.TeeChart.TChart).Assembly.Location);
+			scriptObj.References.Add(typeof(PRIRONOR.Charting.Indicator).Assembly.Location);
+			scriptObj.References.Add(typeof(PRIRONOR.Util.MTError).Assembly.Location);
+			scriptObj.References.Add(typeof(PRIRONOR.MTSymbol).Assembly.Location);
 
 			if (MTSettings.IsDeveloper && MTSettings.IsDevEnvironment)
 			{
@@ -533,11 +533,11 @@ namespace PRIRONOR
 			scriptObj.References.Add("System.Data.DataSetExtensions.dll");
 			scriptObj.References.Add("System.Xml.dll");
 			scriptObj.References.Add("System.Xml.Linq.dll");
-			scriptObj.References.Add(Path.Combine(MTSettings.AppExePath, "StoredData.dll"));
-			scriptObj.References.Add(Path.Combine(MTSettings.AppExePath, "MTCharting.dll"));
-			scriptObj.References.Add(Path.Combine(MTSettings.AppExePath, "MTUtil.dll"));
-			scriptObj.References.Add(Path.Combine(MTSettings.AppExePath, "MTShared.dll"));
-			scriptObj.References.Add(Path.Combine(MTSettings.AppExePath, "TeeChart.Client.dll"));
+			scriptObj.References.Add(typeof(PRIRONOR.StoredData.SData).Assembly.Location);
+			scriptObj.References.Add(typeof(PRIRONOR.Charting.Indicator).Assembly.Location);
+			scriptObj.References.Add(typeof(PRIRONOR.Util.MTError).Assembly.Location);
+			scriptObj.References.Add(typeof(PRIRONOR.MTSymbol).Assembly.Location);
+			scriptObj.References.Add(typeof(Steema.TeeChart.TChart).Assembly.Location);
 			scriptObj.References.Add("System.Drawing.dll");
 			scriptObj.References.Add("System.Windows.Forms.dll");
 			scriptObj.References.Add("C1.Win.C1List.4.dll");
@@ -653,7 +653,7 @@ namespace PRIRONOR
 				List<string> corruptSymbols = null;
 				// check if we need to validate the symbol data files
 				if ((SDATA.ValidateOnStartup || SDATA.ConsolidateOnStartup) ||
-					SDATA.SavedProperly != SavedPropEnum.Unknown)
+					SDATA.SavedProperly != SavedPropEnum.Yes)
 				{
 
 					statusUpdate?.Update("Validating stored data");
@@ -664,7 +664,7 @@ namespace PRIRONOR
 					{
 						var title = "Data Validation Issue - ChartPattern Trader";
 						var StrBld = new StringBuilder();
-						if (SDATA.SavedProperly == SavedPropEnum.Unknown)
+						if (SDATA.SavedProperly == SavedPropEnum.Yes)
 							StrBld.Append("The ");
 						else
 							StrBld.Append("The data file was not closed properly. As a result, the ");

@@ -105,7 +105,7 @@ namespace PRIRONOR
         /// Spins on the UTC clock instead of sleeping, so the calling thread stays busy for the
         /// whole interval.
         /// </summary>
-        private void demoSleep(int time)   // V.1.0.40  - Only used for debugging during startup
+        private void demoSleep(int time = 100)   // V.1.0.40  - Only used for debugging during startup
         {
             DateTime sleepTime = DateTime.UtcNow.AddMilliseconds(time);
             while (DateTime.UtcNow < sleepTime)

@@ -40,7 +40,7 @@ namespace PRIRONOR
 
 
             WINDOWPLACEMENT wp;
-            MTLinkColor colorLink = MTLinkColor.BLUE;
+            MTLinkColor colorLink = MTLinkColor.Blue;
             var wRect = screen.WorkingArea;
             if (MTSettings.AppAccount.Username.Equals("demo@demo.example", StringComparison.InvariantCultureIgnoreCase))
             {
@@ -105,7 +105,7 @@ namespace PRIRONOR
                     SymbolLinkColor = colorLink,
                     ShowStatusBar = true,
                     FlipSeconds = 15,
-                    FlipColor = MTLinkColor.RED
+                    FlipColor = MTLinkColor.Red
 
                 };
 
@@ -201,8 +201,8 @@ namespace PRIRONOR
             {
                 var chartLayout = (MTLayoutChart)layoutChart;
                 chartLayout.ChartType = MTChartType.BarCandle;
-                chartLayout.ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Custom, ChartPeriod.PeriodUnit.Years) { MonthsValue = 24 };
-                chartLayout.ChartFreq = new List<ChartFrequency>() { new ChartFrequency(1, MTChartFreqType.Weekly) };
+                chartLayout.ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Custom, ChartPeriod.PeriodUnit.Time) { MonthsValue = 24 };
+                chartLayout.ChartFreq = new List<ChartFrequency>() { new ChartFrequency(1, MTChartFreqType.Weeks) };
                 chartLayout.Flags = ChartLayoutFlags.DrawSnapToCandles | ChartLayoutFlags.ShowCandleCountdown | ChartLayoutFlags.ShowTraceIndicators;
                 chartLayout.ChartHeightPercent = new List<double>(new double[] { 80, 20 });
 
@@ -364,8 +364,8 @@ namespace PRIRONOR
             intraDayLayout.SymbolLinkColor = colorLink;
 
             intraDayLayout.ChartType = MTChartType.BarCandle;
-            intraDayLayout.ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Custom, ChartPeriod.PeriodUnit.Days) { BarsValue = 500 };
-            intraDayLayout.ChartFreq = new List<ChartFrequency>() { new ChartFrequency(1, MTChartFreqType.Minute) };
+            intraDayLayout.ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Custom, ChartPeriod.PeriodUnit.Bars) { BarsValue = 500 };
+            intraDayLayout.ChartFreq = new List<ChartFrequency>() { new ChartFrequency(1, MTChartFreqType.Time) };
             intraDayLayout.Flags = ChartLayoutFlags.DrawSnapToCandles | ChartLayoutFlags.ShowCandleCountdown | ChartLayoutFlags.ShowPressure | ChartLayoutFlags.ShowTraceIndicators;
             intraDayLayout.ChartHeightPercent = new List<double>(new double[] { 80, 20 });
 
@@ -435,8 +435,8 @@ namespace PRIRONOR
             dayChartLayout.SymbolLinkColor = colorLink;
 
             dayChartLayout.ChartType = MTChartType.BarCandle;
-            dayChartLayout.ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Custom, ChartPeriod.PeriodUnit.Days) { BarsValue = 150 };
-            dayChartLayout.ChartFreq = new List<ChartFrequency>() { new ChartFrequency(1, MTChartFreqType.Weekly) };
+            dayChartLayout.ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Custom, ChartPeriod.PeriodUnit.Bars) { BarsValue = 150 };
+            dayChartLayout.ChartFreq = new List<ChartFrequency>() { new ChartFrequency(1, MTChartFreqType.Weeks) };
             dayChartLayout.Flags = ChartLayoutFlags.DrawSnapToCandles | ChartLayoutFlags.ShowCandleCountdown | ChartLayoutFlags.ShowTraceIndicators;
             dayChartLayout.ChartHeightPercent = new List<double>(new double[] { 80, 20 });
 
@@ -533,7 +533,7 @@ namespace PRIRONOR
             List<SiteSettingsGeneric> siteList = null;
             InitSitesWait();
 
-            var searchValue = "";
+            var searchValue = typeData;
 
             List<SiteSettingsGeneric> initList = new List<SiteSettingsGeneric>(SiteList.ValueList);
             switch (typeData)
@@ -544,21 +544,21 @@ namespace PRIRONOR
                 case StreamerSymbolSubType.News:
                 case StreamerSymbolSubType.Option:
                 case StreamerSymbolSubType.OptionMbo:
-                    searchValue = "|" + StreamerSymbolSubType.Option + "|";
+                    searchValue = StreamerSymbolSubType.Option;
                     break;
                 case StreamerSymbolSubType.OptionChain:
                 case StreamerSymbolSubType.OptionChainMbo:
-                    searchValue = "|" + StreamerSymbolSubType.OptionChain + "|";
+                    searchValue = StreamerSymbolSubType.OptionChain;
                     break;
                 case StreamerSymbolSubType.RefPriceSource:
-                    searchValue = "|" + StreamerSymbolSubType.RefPriceSource + "|";
+                    searchValue = StreamerSymbolSubType.RefPriceSource;
                     break;
                 default:
-                    searchValue = "|" + typeData + "|";
+                    searchValue = typeData;
                     break;
             }
 
-            siteList = initList.Where((site) => site.SupportedSubs != null && site.SupportedSubs.Contains(searchValue, StringComparison.InvariantCultureIgnoreCase)).ToList();
+            siteList = initList.Where((site) => site.Supports(searchValue)).ToList();
 
             if (!MTSettings.CryptoArbitragePermitted)
                 siteList.RemoveAll((X) => X.ID == "GEMINI");
@@ -763,7 +763,7 @@ namespace PRIRONOR
                     dash.BringToFront(false);
 
                     if (IsMinimizedAll == false)
-                        AppActivate();
+                        AppActivate(null);
                 }
             }
             #region

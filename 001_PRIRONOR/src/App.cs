@@ -10,6 +10,7 @@ using System.IO;
 using System.IO.Pipes;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using PRIRONOR.APIServer;
@@ -21,8 +22,6 @@ using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using Newtonsoft.Json;
 using C1.Win.C1Sizer;
-using static FastColoredTextBoxNS.TextStyle;
-using C1.Util.Win;
 using C1.Win.C1Themes;
 using System.Linq.Expressions;
 
@@ -80,6 +79,8 @@ namespace PRIRONOR
 					break;
 
 				case ActionCommand.OnActivated:
+				case ActionCommand.MinimizeAll:
+				case ActionCommand.RestoreAll:
 				case ActionCommand.ToTopMost:
 				case ActionCommand.ToNormal:
 					AppWinQueue.Enqueue(new ActionRec { Command = command, Payload = payload, Requestor = requestor });
@@ -121,16 +122,16 @@ namespace PRIRONOR
 			NamedPipeServerStream pipeServer = null;
 			try
 			{
-				pipeServer = new NamedPipeServerStream($"{MTSettings.ExeID}-MainApp", PipeDirection.InOut, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+				pipeServer = new NamedPipeServerStream($"{MTSettings.ExeID}-MainApp", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 			} 
 			catch(Exception ex)
 			{
 				Trace.WriteLine("CurrentApp.ActionQueueProcess ERROR 111 ");
 				Trace.WriteLine("CurrentApp.ActionQueueProcess ERROR 111 STACKTRACE: \r\r" + MiscUtil.CleanStackTrace(ex.StackTrace));
 				MTErrorObj.Actions actions = MTErrorObj.Actions.AllowContinue | MTErrorObj.Actions.RestartApp;
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Error, actions, ex: ex));
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Error, actions, exception: ex));
 				actions = MTErrorObj.Actions.ExitApp;
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Fatal, actions, "Problem with startup. You may have another instance of ChartPattern Trader running on the computer, possibly under a different Windows Login.", ex: ex));
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Fatal, actions, "Problem with startup. You may have another instance of ChartPattern Trader running on the computer, possibly under a different Windows Login.", exception: ex));
 				_appShutdown();
 				return;
 			}
@@ -155,6 +156,9 @@ namespace PRIRONOR
 					var pipeReader = new StreamReader(pipeServer);
 					pipeData = await pipeReader.ReadLineAsync().LogExceptions("App.ActiveQueueProcess (pipeData)");
 					Trace.WriteLine("PRIRONOR NAMED PIPE 111 received: " + pipeData);
+					// A later launch's connection wakes this instance also where the named event is
+					// not shared between processes.
+					AppEventHandle.Set();
 					pipeServer.Disconnect();
 					pipeConnectedOrWaiting = false;
 				}
@@ -219,7 +223,7 @@ namespace PRIRONOR
 						Trace.WriteLine("CurrentApp.ActionQueueProcess ERROR 222 STACKTRACE: \r\r" + MiscUtil.CleanStackTrace(ex.StackTrace));
 						var actions = MTErrorObj.Actions.AllowContinue;
 						if(!InShutdown) actions |= MTErrorObj.Actions.RestartApp;
-						MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Error, actions, ex: ex, requestor: action?.Requestor));
+						MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Error, actions, details: $"Requestor: {action?.Requestor}", exception: ex));
 					}
 				}
 				ActionQueueWaitHandle.WaitOne(200);
@@ -250,7 +254,7 @@ namespace PRIRONOR
 						{
 							Trace.WriteLine("CurrentApp.ActionQueueProcess ERROR 333 ");
 							Trace.WriteLine("CurrentApp.ActionQueueProcess ERROR 333 STACKTRACE: \r\r" + MiscUtil.CleanStackTrace(ex.StackTrace));
-							MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Error, MTErrorObj.Actions.AllowContinue, ex: ex));
+							MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Error, MTErrorObj.Actions.AllowContinue, exception: ex));
 						}
 						CPUUsage.CallCPU();
 
@@ -491,7 +495,7 @@ namespace PRIRONOR
 								string tmpPW = value.SubstringAfter("PW=");
 								if (MTSettings.AppAccount?.ValidateCurrentPassword(tmpPW) == true)
 								{
-									AppShutdown("COMMANDLINE", true, requestSilent: false);
+									AppShutdown("COMMANDLINE", true);
 								}
 							}
 						break;
@@ -504,7 +508,7 @@ namespace PRIRONOR
 				MTErrorObj.ErrorTypes et = MTErrorObj.ErrorTypes.MTError;
 				MTErrorObj.Severities ts = MTErrorObj.Severities.Error;
 				MTErrorObj.Actions ta = MTErrorObj.Actions.AllowContinue;
-				MTErrorObj errorObj = new MTErrorObj(et, ts, ta, ex: ex, details: $"ProcessPipeData: {data}");
+				MTErrorObj errorObj = new MTErrorObj(et, ts, ta, details: $"ProcessPipeData: {data}", exception: ex);
 				MTError.AddError(errorObj);
 			}
 			return false;

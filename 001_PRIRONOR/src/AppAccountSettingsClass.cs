@@ -445,7 +445,7 @@ namespace PRIRONOR
 			{
 				try
 				{
-					string domain = retryWithAlternate ? "http://203.0.113.25/plesk-site-preview/appvendor.example/Trader/AuthAPI/" : "https://www.appvendor.example/Trader/AuthAPI/";
+					string domain = MTSettings.VendorURL(retryWithAlternate ? "http://203.0.113.25/plesk-site-preview/appvendor.example/Trader/AuthAPI/" : "https://www.appvendor.example/Trader/AuthAPI/");
 					mtAuthResultPage = conn.GET(UrlHelper.BuildURL(domain, "?" + appLoginUrlPayload));
 					return AuthResult.SUCCESS;
 				}
@@ -489,7 +489,7 @@ namespace PRIRONOR
 
 		private AuthResult _authenticateBRIROVIA(string passedUsername, string passedPassword, out string errorDetails)
 		{
-			string URL = "https://partnersite.example/wp-json/cca-api";
+			string URL = MTSettings.VendorURL("https://partnersite.example/wp-json/cca-api");
 			AuthResult retValue = AuthResult.UnknownResponse;
 
 			errorDetails = null;
@@ -703,7 +703,7 @@ namespace PRIRONOR
 			string result = null;
 			try
 			{
-				string biz_domain = "https://www.appvendor.example/Trader/AuthAPI/";
+				string biz_domain = MTSettings.VendorURL("https://www.appvendor.example/Trader/AuthAPI/");
 				result = conn.POST(biz_domain, postPayload);
 				if (string.IsNullOrWhiteSpace(result))
 					return null;
@@ -783,7 +783,7 @@ namespace PRIRONOR
 			try
 			{
 				response = conn.GET(
-								"https://www.appvendor.example/Trader/AuthAPI/"
+								MTSettings.VendorURL("https://www.appvendor.example/Trader/AuthAPI/")
 								+ $"?{appLoginUrlPayload}");
 			}
 			catch (AggregateException ex)
@@ -891,7 +891,7 @@ namespace PRIRONOR
 			try
 			{
 				response = conn.GET(
-								"https://www.appvendor.example/Trader/AuthAPI/"
+								MTSettings.VendorURL("https://www.appvendor.example/Trader/AuthAPI/")
 								+ $"/?{appLoginUrlPayload}");
 			}
 			catch (AggregateException ex)
@@ -1269,7 +1269,7 @@ namespace PRIRONOR
 
 		public Task<string> MTServerAPICallAsync(string command, string urlParams)
 		{
-			string domain = "https://www.appvendor.example/Trader/AuthAPI/";
+			string domain = MTSettings.VendorURL("https://www.appvendor.example/Trader/AuthAPI/");
 			string postPayload = null;
 
 			HTTPConnection conn = new HTTPConnection();
@@ -1297,7 +1297,7 @@ namespace PRIRONOR
 
 		public Task<string> MTServerAPICallAsync(string command, string urlParams, IEnumerable<MultipartContent> contentList)
 		{
-			string domain = "https://www.appvendor.example/Trader/AuthAPI/";
+			string domain = MTSettings.VendorURL("https://www.appvendor.example/Trader/AuthAPI/");
 			if (command == "SHARE")
 				domain = MTSettings.ShareURL;
 

@@ -73,7 +73,7 @@ namespace PRIRONOR
         /// <param name="itemID">string - the unique ID for this item, so it won't be repeated</param>
         /// <param name="qrm">QuoteRowManager - the QRM that caused us to need an update</param>
         /// <param name="args">SymbolDataEventArgs - The event args from the FQ handshake that resulted in an update</param>
-        public RowUpdateQueueItem(string itemID, QuoteRowManager qrm, StoredData.SymbolDataEventArgs args)
+        public RowUpdateQueueItem(string itemID, QuoteRowManager qrm = null, StoredData.SymbolDataEventArgs args = null)
         {
             ItemID = itemID;
             QRM = qrm;

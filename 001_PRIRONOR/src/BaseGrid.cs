@@ -326,7 +326,7 @@ namespace PRIRONOR {
         public BaseGrid() {
             this.AllowDragging = AllowDraggingEnum.None;
         }
-        public BaseGrid(string runtimeKey) : base( runtimeKey ) {
+        public BaseGrid(string runtimeKey) : this() { // the runtime licence key is not needed by the grid here
 
         }
 
@@ -442,7 +442,7 @@ namespace PRIRONOR {
                     StyleHighlightHeaderOnly = StyleHighlightHeaderOnly ?? StyleEmpty;
 
                     MTError.AddError( MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Warning, MTErrorObj.Actions.CheckParam,
-                        String.Format( "BaseGrid - is missing some style definitions. Form: {0}", Parent ), stackTrace: "STYLES" );
+                        String.Format( "BaseGrid - is missing some style definitions. Form: {0}", Parent ), details: "STYLES" );
                 }
 
                 //4. set base row height
@@ -592,7 +592,7 @@ namespace PRIRONOR {
 
             //set the row height based on new value
             float vpad = RowVerticalPadding;
-            this.Styles.Normal.Font = Paintbox.Font( this.Styles.Normal.Font, newSize );
+            this.Styles.Normal.Font = Paintbox.Font( this.Styles.Normal.Font.Name, newSize, this.Styles.Normal.Font.Style );
 
             float newWidth = 0f;
             newWidth = "W".Measure( this.Styles.Normal.Font ).Height;
@@ -611,7 +611,7 @@ namespace PRIRONOR {
                         // Each derived size is floored at 5 pt but has no upper clamp, so a style
                         // larger than Normal can go past 40 pt.
                         newSize = Math.Max( 5, FontSizeOffset + BaseFontSize + ADJUST );
-                        this.Styles[x].Font = Paintbox.Font( this.Styles[x].Font, newSize );
+                        this.Styles[x].Font = Paintbox.Font( this.Styles[x].Font.Name, newSize, this.Styles[x].Font.Style );
                         // Names of styles already scaled are recorded so a column style sharing
                         // that name is not scaled a second time.
                         skipStyles.Add( this.Styles[x].Name );
@@ -624,7 +624,7 @@ namespace PRIRONOR {
                     && (String.IsNullOrWhiteSpace( Cols[x].Style.Name ) || !skipStyles.Contains( Cols[x].Style.Name ))) {//skip reset of font based off style; prevent 'double' font changes - like CumulativeTicks
                     float ADJUST = (this.Cols[x].Style.Font.SizeInPoints - original);
                     newSize = Math.Max( 5, FontSizeOffset + BaseFontSize + ADJUST );
-                    this.Cols[x].Style.Font = Paintbox.Font( this.Cols[x].Style.Font, newSize );
+                    this.Cols[x].Style.Font = Paintbox.Font( this.Cols[x].Style.Font.Name, newSize, this.Cols[x].Style.Font.Style );
                 }
             }
 
@@ -731,7 +731,7 @@ namespace PRIRONOR {
                     MTErrorObj.ErrorTypes.MissingObject,
                     MTErrorObj.Severities.Error,
                     MTErrorObj.Actions.CheckSoftware,
-                    stackTrace: String.Format("Rows.Fixed={0} Rows.Count={1}", this.Rows.Fixed, this.Rows.Count),
+                    details: String.Format("Rows.Fixed={0} Rows.Count={1}", this.Rows.Fixed, this.Rows.Count),
                     exception: ex );
             }
         }
@@ -852,7 +852,7 @@ namespace PRIRONOR {
                     MTErrorObj.ErrorTypes.MissingObject,
                     MTErrorObj.Severities.Warning,
                     MTErrorObj.Actions.CheckSoftware,
-                    stackTrace: String.Format("BaseGrid.CopyText: formType={0}, formText={1}", FindForm().GetType(), FindForm().Text),
+                    details: String.Format("BaseGrid.CopyText: formType={0}, formText={1}", FindForm().GetType(), FindForm().Text),
                     exception: ex );
                 Trace.WriteLine("BaseGrid.OnPaint: ERROR STACK Trace:\r\n" + MiscUtil.GetStackTrace( 10 ));
             }
@@ -963,7 +963,7 @@ namespace PRIRONOR {
                     MTErrorObj.ErrorTypes.MissingObject,
                     MTErrorObj.Severities.Warning,
                     MTErrorObj.Actions.CheckSoftware,
-                    stackTrace: String.Format( "BaseGrid.OnPaint: formType={0}, formText={1} ClipRectangle={2}", FindForm().GetType(), FindForm().Text, e.ClipRectangle ),
+                    details: String.Format( "BaseGrid.OnPaint: formType={0}, formText={1} ClipRectangle={2}", FindForm().GetType(), FindForm().Text, e.ClipRectangle ),
                     exception: ex );
                 Trace.WriteLine( "BaseGrid.OnPaint: ERROR STACK Trace:\r\n" + MiscUtil.GetStackTrace( 10 ) );
             }
@@ -979,7 +979,7 @@ namespace PRIRONOR {
                     MTErrorObj.ErrorTypes.MissingObject,
                     MTErrorObj.Severities.Warning,
                     MTErrorObj.Actions.CheckSoftware,
-                    stackTrace: String.Format("BaseGrid.MoveSelection: move={0}, extend={1}, row={2}, col={3}", move, extend, row, col),
+                    details: String.Format("BaseGrid.MoveSelection: move={0}, extend={1}, row={2}, col={3}", move, extend, row, col),
                     exception: ex);
             }
         }

@@ -15,16 +15,7 @@ using C1.Win.C1Input;
 using C1.Win.C1Ribbon;
 using Newtonsoft.Json;
 using C1.Win.C1Themes;
-using static PRIRONOR.Calendar.EconomicCalendarExtensions;
 using Timer = System.Windows.Forms.Timer;
-using static PRIRONOR.MT5.ViewModels.QuoteMT5GridViewModel;
-using static PRIRONOR.MTChart.ViewModels.QuoteMTChartGridViewModel;
-using static PRIRONOR.MTE.ViewModels.QuoteMTEGridViewModel;
-using static PRIRONOR.MTE.ViewModels.Columns.Extensions.MTEColumnsEnumExtensions;
-using static PRIRONOR.MTE.ViewModels.Columns.Extensions.MTEColumnsSymbolDataExtensions;
-using static PRIRONOR.QuoteMTChart.ViewModels.Columns.Extensions.MTColumnsEnumExtensions;
-using static PRIRONOR.QuoteMTChart.ViewModels.Columns.Extensions.MTColumnsSymbolDataExtensions;
-using FastColoredTextBoxNS;
 
 namespace PRIRONOR
 {
@@ -62,9 +53,9 @@ namespace PRIRONOR
 					if (IsDisposed || IsClosed)
 						return;
 					if (MTLogging.Level(LogLevels.Error))
-						MTError.AddError(ErrorType: MTErrorObj.ErrorTypes.None, ErrorValue: MTErrorObj.Severities.FatalError, ErrorActions: MTErrorObj.Actions.Log,
-						 ErrorProcessWhere: string.Format("BaseQuoteGridUC - OwnerDrawCell ERROR:\r\nCurrentData: e.Row={1}, e.Col={2}, ColName={3} \r\n{0}", ex.Message, e.Row, e.Col, e.Col < 0 ? "" : Grid.Cols[e.Col].Name),
-						 ErrorSource: "OwnerDrawCell", ex: ex);
+						MTError.AddError(etype: MTErrorObj.ErrorTypes.None, sev: MTErrorObj.Severities.FatalError, act: MTErrorObj.Actions.Log,
+						 mess: string.Format("BaseQuoteGridUC - OwnerDrawCell ERROR:\r\nCurrentData: e.Row={1}, e.Col={2}, ColName={3} \r\n{0}", ex.Message, e.Row, e.Col, e.Col < 0 ? "" : Grid.Cols[e.Col].Name),
+						 code: "OwnerDrawCell", exception: ex);
 				}
 			}
 
@@ -253,7 +244,7 @@ namespace PRIRONOR
 						e.DrawCell(DrawCellFlags.Background);
 						switch (SymbolData.Shortable)
 						{
-							case ShortableEnum.Hard:
+							case ShortableEnum.No:
 						{
 							Brush b = Paintbox.Brush(Grid.styleNegativeValue.ForeColor);
 							SizeF sf = "X".Measure(Grid.StyleBidAskLoBold.Font);
@@ -262,14 +253,14 @@ namespace PRIRONOR
 							e.Graphics.DrawString("X", Grid.StyleBidAskLoBold.Font, b, new PointF(e.Bounds.Center().X - sf.Width / 2, e.Bounds.Center().Y - sf.Height / 2));
 							break;
 						}
-							case ShortableEnum.Easy:
+							case ShortableEnum.Yes:
 							{
 							Brush b = Paintbox.Brush(Grid.stylePositiveValue.ForeColor);
 							SizeF sf = "✓".Measure(Grid.StyleBidAskLoBold.Font);
 							e.Graphics.DrawString("✓", Grid.StyleBidAskLoBold.Font, b, new PointF(e.Bounds.Center().X - sf.Width / 2, e.Bounds.Center().Y - sf.Height / 2));
 							break;
 						}
-							case ShortableEnum.Unknown:
+							case ShortableEnum.None:
 								break;
 							default:
 						{
@@ -679,7 +670,7 @@ namespace PRIRONOR
 							e.Text = "-";
 						}
 
-						if (qrm.Chart.NeededUpdate != MTChart.InlineChart.UpdateType.None)
+						if (qrm.Chart.NeededUpdate != ChartInlineChart.UpdateType.None)
 							ChartManager.Add(qrm.Chart);
 						return;
 					}
@@ -843,10 +834,10 @@ namespace PRIRONOR
 				// The message uses qrm and SymbolData, which are non-null here because the early
 				// returns leave the try before either is used when null.
 				if (MTLogging.Level(LogLevels.Error))
-					MTError.AddError(ErrorType: MTErrorObj.ErrorTypes.None, ErrorValue: MTErrorObj.Severities.FatalError, ErrorActions: MTErrorObj.Actions.Log,
-					ErrorProcessWhere: string.Format("BaseQuoteGrid - OwnerDraw ERROR:\r\nCurrentData: e.Row={1}, e.Col={2}, QRM.GridSymbol.Symbol={3}, QRM.GridSymbol.ItemID={4}, " +
+					MTError.AddError(etype: MTErrorObj.ErrorTypes.None, sev: MTErrorObj.Severities.FatalError, act: MTErrorObj.Actions.Log,
+					mess: string.Format("BaseQuoteGrid - OwnerDraw ERROR:\r\nCurrentData: e.Row={1}, e.Col={2}, QRM.GridSymbol.Symbol={3}, QRM.GridSymbol.ItemID={4}, " +
 					"numTicks={5}, SymbolData.NumTicks={6} \r\n{0}", ex.Message, Row, Col, qrm.GridSymbol.Symbol, qrm.GridSymbol.ItemID, numTicks, SymbolData.NumTicks),
-					ex: ex, ErrorSource: "OwnerDraw");
+					exception: ex, code: "OwnerDraw");
 			}
 		}
 	}

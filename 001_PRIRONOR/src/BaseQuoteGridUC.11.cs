@@ -343,7 +343,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTError.AddError(MTErrorObj.ErrorTypes.SilentToLog, MTErrorObj.Severities.Warning,
-                                 MTErrorObj.Actions.GeneralContinue, ex);
+                                 MTErrorObj.Actions.GeneralContinue, exception: ex);
             }
         }
 
@@ -506,7 +506,7 @@ namespace PRIRONOR
                     // alone. Otherwise the news window is opened on a worker task with the link
                     // colour.
                     if (MTParent.SymbolLinkColor == MTLinkColor.None)
-                        return MTParent.MainAction(MTShortcuts.Action.Global_SymbolNews, symbol);
+                        return MTParent.MainAction(MTShortcuts.Action.Global_SymbolNews, new System.Collections.Generic.List<MTSymbol> { symbol });
                     System.Threading.Tasks.Task.Factory.StartNew(()=>
                     {
                         MTSettings.ShowNewsWindow(symbol, MTParent.SymbolLinkColor);
@@ -660,7 +660,7 @@ namespace PRIRONOR
             catch (Exception exc)
             {
                 MTError.AddError(MTErrorObj.ErrorTypes.SilentToLog, MTErrorObj.Severities.Error,
-                                 MTErrorObj.Actions.GeneralFatalRestart, exc);
+                                 MTErrorObj.Actions.GeneralFatalRestart, exception: exc);
             }
         }
 

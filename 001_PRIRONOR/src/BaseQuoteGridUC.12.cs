@@ -296,7 +296,7 @@ namespace PRIRONOR
                     {
                         // Bold is toggled independently of highlight, and the view is saved so the
                         // choice persists.
-                        HightlightColumn(col, bold: !col.IsBold());
+                        HightlightColumn(col, IsBold: !col.IsBold());
 
                         col.Invalidate();
                         SaveView();
@@ -309,7 +309,7 @@ namespace PRIRONOR
                         mItem = new ToolStripMenuItem($"Highlight This Column");
                         mItem.Click += (sender, e) =>
                         {
-                            HightlightColumn(col, highlight: !col.IsHighlighted());
+                            HightlightColumn(col, IsHighlighted: !col.IsHighlighted());
                             col.Invalidate();
                             SaveView();
                         };

@@ -475,7 +475,7 @@ namespace PRIRONOR {
                                     List<MTSymbol> lst = new List<MTSymbol>();
                                     foreach (var l in list) {
                                         if (!String.IsNullOrWhiteSpace(l))
-                                            lst.Add(new MTSymbol(l.ConvertExternalSymbol()));
+                                            lst.Add(new MTSymbol(MTUtil.ConvertExternalSymbol(l)));
                                     }
                                     if (UsePortfolios && Portfolio.CanReorder != true) {
                                         Portfolio.AddSymbols(lst, true);

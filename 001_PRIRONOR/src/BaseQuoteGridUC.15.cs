@@ -11,14 +11,12 @@ using PRIRONOR.Streamer;
 using PRIRONOR.StoredData;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
-using MTShortcuts = PRIRONOR.Config.MTShortcuts;
+using MTShortcuts = PRIRONOR.MTShortcuts;
 using PRIRONOR.RegWin;
 using C1.Win.C1FlexGrid;
 using System.Threading;
 using System.Linq;
 using System.Threading.Tasks;
-using FastColoredTextBoxNS;
-using static PRIRONOR.Charting.MTChartConstants;
 
 namespace PRIRONOR
 {
@@ -417,7 +415,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTError.AddError(MTErrorObj.ErrorTypes.Client, MTErrorObj.Severities.Info,
-                     MTErrorObj.Actions.Display, ex: ex);
+                     MTErrorObj.Actions.Display, exception: ex);
             }
         }
 		#endregion

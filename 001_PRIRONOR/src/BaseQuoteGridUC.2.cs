@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Drawing;
 
 using C1.Win.C1FlexGrid;
+using C1.Win.C1Tile;
 using Util = PRIRONOR.Util;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
@@ -15,7 +16,6 @@ using System.Security;
 using PRIRONOR.Config;
 using C1.Win.C1SuperTooltip;
 using System.Threading;
-using static PRIRONOR.RegWin.MTTestAutomation;
 using C1.Win.Calendar;
 using PRIRONOR.Charting;
 using PRIRONOR.Charting;
@@ -24,9 +24,7 @@ using Microsoft.Win32;
 using System.Diagnostics.Contracts;
 using System.Runtime.Versioning;
 
-using OptionInfo = PRIRONOR.Shared.MTUtil.OptionInfo;
 
-using static PRIRONOR.Shared.InstrumentTypes;
 
 using Process = System.Diagnostics.Process;
 using Point = System.Drawing.Point;
@@ -127,7 +125,7 @@ namespace PRIRONOR
                     period /= 600000000;
                 }
 
-                custPeriodHost = WinHost.OpenDropDown(this, popUpPoint, ToolStripDropDownDirection.BelowRight, typeof(ChartPeriodInlineCustSelector), [InlineChartHist, period], Header, userDialogButtons: userDialogButtons);
+                custPeriodHost = WinHost.OpenDropDown(this, popUpPoint, ToolStripDropDownDirection.BelowRight, typeof(ChartPeriodInlineCustSelector), [InlineChartHist, period], Header, buttons: userDialogButtons);
 
                 custPeriodHost.ResultOnClose = DialogResult.OK;
                 custPeriodHost.ParameterChanged += custPeriodHost_ParameterChanged;

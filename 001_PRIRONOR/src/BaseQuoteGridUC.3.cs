@@ -17,14 +17,9 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using static PRIRONOR.EditPortfolioDlgBase;
-using static PRIRONOR.IndForm;
 using static PRIRONOR.MTContentWindow;
-using static PRIRONOR.MTFeedProvider;
 using static PRIRONOR.MTSettings;
 using static PRIRONOR.Util.MTLogging;
-using static PRIRONOR.Util.UserDataLogging;
-using static PRIRONOR.WatchListManagerUC;
 #endregion
 
 namespace PRIRONOR
@@ -108,7 +103,7 @@ namespace PRIRONOR
 				{
 					if (GRID_DisplayTypePerPortfolio && _portfolio != null)
 					{
-						SetDisplayType(_portfolio.DisplayType, skipLoadCheck: true);
+						SetDisplayType(_portfolio.DisplayType);
 						TileBackgroundBasedOnChange = _portfolio.TileBackgroundBasedOnChange;
 					}
 					return true;
@@ -137,7 +132,7 @@ namespace PRIRONOR
 					DDManager.UseTrashCanRows = _portfolio.CanDelete;
 					if (GRID_DisplayTypePerPortfolio)
 					{
-						SetDisplayType(_portfolio.DisplayType, skipLoadCheck: true);
+						SetDisplayType(_portfolio.DisplayType);
 						TileBackgroundBasedOnChange = _portfolio.TileBackgroundBasedOnChange;
 					}
 
@@ -244,7 +239,7 @@ namespace PRIRONOR
 						{
 							continue;
 						}
-						HightlightColumn(Grid.Cols[i], values[i].Key, values[i].Value, announce: false, force: true);
+						HightlightColumn(Grid.Cols[i], values[i].Key, values[i].Value, NotifyChanged: false, forceUpdate: true);
 					}
 				}
 				finally
@@ -252,6 +247,13 @@ namespace PRIRONOR
 					if (locked) Monitor.Exit(MTManagedWindow.C1Lock);
 				}
 			}, $"RestoreHighlightValues  WinID={MTParent?.WinID}", null, GetSyncContext);
+		}
+
+		/// <summary>Applies a scheme object by its ID; null takes the application's first scheme
+		/// (ColorSchemes[null] falls back to it), which is what Parent_LoadCompleted wants.</summary>
+		public void SetColorScheme(ColorScheme newColors)
+		{
+			SetColorScheme(newColors?.ID);
 		}
 
 		public virtual void SetColorScheme(string colorSchemeID)

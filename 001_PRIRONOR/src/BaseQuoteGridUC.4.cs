@@ -1,7 +1,5 @@
 using PRIRONOR.RegWin;
 using C1.Win.Calendar;
-using C1.Win.Input;
-using C1.Win.List;
 using PRIRONOR.HelpProvider;
 using C1.Win.C1SuperTooltip;
 using C1.Win.C1FlexGrid;

@@ -1,6 +1,5 @@
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Themes;
-using DevDefined.OAuth.Consumer;
 using PRIRONOR;
 using PRIRONOR.Charting;
 using PRIRONOR.HelpProvider;
@@ -320,7 +319,7 @@ namespace PRIRONOR
 						if (isTradePositionsUC)
 							totalRow.SymbolData.UpdateFullQuoteWithTick(totalQuote);  // patch to make Trade Positions UC (CPT.UC.TradePositionsUC) compatible
 						else
-							totalRow.SymbolData.AddTick(totalQuote, notify: true, wasLive: false, recordOnly: false, isFromStreamer: true, isHistorical: false);
+							totalRow.SymbolData.AddTick(totalQuote);
 					}
 					finally
 					{

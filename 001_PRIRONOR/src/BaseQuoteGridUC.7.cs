@@ -352,7 +352,7 @@ namespace PRIRONOR
                 {
                     // Failures are reported with a restart-stream action rather than thrown, so
                     // callers on the UI path are not interrupted.
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.RestartStream, ex: ex);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.RestartStream, exception: ex);
                     MTError.AddError(err);
                 }
                 if (MTLogging.Level(20))
@@ -381,7 +381,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.RestartStream, ex: ex);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.RestartStream, exception: ex);
                     MTError.AddError(err);
                 }
             }
@@ -427,7 +427,7 @@ namespace PRIRONOR
             get
             {
                 // Outside grid display, images use a fixed 15-pixel height.
-                return DisplayType == DisplayTypeEnum.Grid ? Grid.RowHeight : 15;
+                return DisplayType == BaseQuoteGridDisplayType.Grid ? Grid.RowHeight : 15;
             }
         }
 
@@ -660,7 +660,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.DoNotRestart, ex: ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.DoNotRestart, exception: ex);
                 }
             }
         }
@@ -695,7 +695,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.DoNotRestart, ex: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.DoNotRestart, exception: ex);
             }
         }
 

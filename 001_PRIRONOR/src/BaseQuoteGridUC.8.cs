@@ -3,7 +3,6 @@ using PRIRONOR.Threaded;
 using PRIRONOR.Trading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using NRefactoryCodeConverter;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -14,7 +13,6 @@ using System.Text;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.Core;
 using C1.Win.C1FlexGrid;
-using C1.Win.C1TileControl;
 using Microsoft.Win32;
 using PRIRONOR.RegWin;
 using RegWin;
@@ -190,7 +188,7 @@ namespace PRIRONOR {
 
                 // Tile views draw their own images, so the tile for this item is invalidated as
                 // well whenever anything about the icons changed.
-                if (DisplayType != MTContentWindowTypes.QUOTEGRID && (imageDrawChanged || imageChanged)) {
+                if (DisplayType != BaseQuoteGridDisplayType.Grid && (imageDrawChanged || imageChanged)) {
                     QuoteTile tile = null;
                     if (_tileLookup.TryGetValue(QRM.GridSymbol.ItemID, out tile)) {
                         tile.Invalidate();

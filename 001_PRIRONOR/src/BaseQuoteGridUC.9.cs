@@ -14,15 +14,13 @@ using PRIRONOR.Util;
 using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
 
-using static PRIRONOR.Util.MTUtil;
 using static PRIRONOR.Util.MTLogging;
 using static PRIRONOR.Util.MTError;
 using static PRIRONOR.Util.MTErrorObj;
 using static PRIRONOR.Shared.MTUtil;
 using static PRIRONOR.Shared.PortfolioBase;
+using PRIRONOR.Util.ServerShared;
 
-using static PRIRONOR.QRMHandler;
-using static PRIRONOR.RegWin.MTFormStats;
 
 namespace PRIRONOR
 {
@@ -571,7 +569,7 @@ namespace PRIRONOR
                     {
                         UpdateDisplayFormats();
                     }
-                    if (e.PropertyName == "GRID_NoSignOnColoredCells" && DisplayType != DisplayTypes.Grid)
+                    if (e.PropertyName == "GRID_NoSignOnColoredCells" && DisplayType != BaseQuoteGridDisplayType.Grid)
                     {
                         PopulateTiles();
                     }

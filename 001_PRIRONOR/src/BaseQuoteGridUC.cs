@@ -505,7 +505,6 @@ namespace PRIRONOR
 		/// Used for Link Notifications.
 		/// </summary>
 		/// <param name="symbol">Symbol clicked</param>
-		public delegate void RowClickedHandler(object sender, RowClickedEventArgs e);
 		public event RowClickedHandler RowClicked;
 		protected virtual void OnRowClicked(string symbol)
 			{
@@ -796,15 +795,6 @@ namespace PRIRONOR
 			}
 		#endregion
 
-		public class RowClickedEventArgs : EventArgs
-			{
-			public string symbol;
-
-			public RowClickedEventArgs(string symbol)
-				{
-				this.symbol = symbol;
-				}
-			}	// end of class RowClickedEventArgs
 		}
 
 	}	// end of namespace PRIRONOR

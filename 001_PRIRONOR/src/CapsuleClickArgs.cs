@@ -4,6 +4,9 @@ using System.Windows.Forms;
 
 namespace PRIRONOR
 {
+    /// <summary>Handles a click (or double click) on a chart's trade or position capsule.</summary>
+    public delegate void CapsuleRightClickEventHandler(object sender, CapsuleClickArgs e);
+
     /// <summary>
     /// Carries a click on a capsule to handlers; every property except Handled is fixed at
     /// construction.

@@ -50,11 +50,8 @@ namespace PRIRONOR
 
                     CurrChartCandleCopy = Parent.ChartData.ChartCandles[Parent.ChartData.ChartCandles.Count - 1];
                 }
-                if (Parent.ChartType == MTChartType.CandleChart
-                    || Parent.ChartType == MTChartType.BarChart
-                    || Parent.ChartType == MTChartType.LineChart
-                    || Parent.ChartType == MTChartType.TimeChart
-                    || Parent.ChartType == MTChartType.HeikinAshiChart)
+                // Candles that stand for spans of time count down the time left.
+                if (Parent.ChartData.ChartIsTimeBased)
                 {
                     // The limit label is built once per window and cached in CountdownLimit. For
                     // example, a 90 s candle gives "1:30", 60 s gives "1m" and 30 s gives "30s".
@@ -93,7 +90,7 @@ namespace PRIRONOR
                             strSeconds = $"{(tElapsed / TimeSpan.TicksPerSecond)}s / {Parent.CountdownLimit}";
                     }
                 }
-                else if (Parent.ChartType == MTChartType.TicksChart || Parent.ChartType == MTChartType.FibroTrays)
+                else if (Parent.ChartType == MTChartType.Tick_Candlestick || Parent.ChartType == MTChartType.Tick_OHLC || Parent.ChartType == MTChartType.Line_Tick)
                 {
                     long ticksRemaining = Parent.ChartData.CandleSize - CurrChartCandleCopy.NumTicks;
                     strSeconds = $"{Parent.ChartData.CandleSize - CurrChartCandleCopy.NumTicks} / {Parent.ChartData.CandleSize}t";
@@ -104,7 +101,7 @@ namespace PRIRONOR
 
                     PrevT = ticksRemaining;
                 }
-                else if (Parent.ChartType == MTChartType.VolumeChart || Parent.ChartType == MTChartType.QuickVolumeChart)
+                else if (Parent.ChartType == MTChartType.Volume_Candlestick || Parent.ChartType == MTChartType.Volume_OHLC)
                 {
                     double volRemaining = Parent.ChartData.CandleSize - CurrChartCandleCopy.Volume;
                     strSeconds = String.Format("{0} / {1}v", Parent.ChartData.CandleSize - CurrChartCandleCopy.Volume, Parent.ChartData.CandleSize);
@@ -115,11 +112,11 @@ namespace PRIRONOR
 
                     PrevT = Convert.ToInt64(volRemaining);
                 }
-                else if (Parent.ChartType == MTChartType.BTSRChart || Parent.ChartType == MTChartType.BTRangeChart)
+                else if (Parent.ChartType == MTChartType.Kase_Candlestick || Parent.ChartType == MTChartType.Kase_OHLC)
                 {
                     // Remaining range is the range size minus the candle's current high-low span.
                     double denomination = ChartDataObject.FromLongToRangeSize(Parent.ChartData.CandleSize);
-                    strSeconds = $"{ChartWindow.FormatLabel(Parent.ChartData.Symbol.IsCryptoCurrency,Parent.ChartData.IsBTC, denomination - CurrChartCandleCopy.High + CurrChartCandleCopy.Low, denomination - CurrChartCandleCopy.High + CurrChartCandleCopy.Low, Parent.Charts[0].ChartValueFormatString, UseSignificantFigures: true)} / {ChartWindow.FormatLabel(Parent.ChartData.Symbol.IsCryptoCurrency,Parent.ChartData.IsBTC, denomination, denomination, Parent.Charts[0].ChartValueFormatString, UseSignificantFigures: true)}r";
+                    strSeconds = $"{ChartWindow.FormatLabel(Parent.ChartData.Symbol.IsCryptoCurrency,Parent.ChartData.IsBTC, denomination - CurrChartCandleCopy.High + CurrChartCandleCopy.Low, denomination - CurrChartCandleCopy.High + CurrChartCandleCopy.Low, Parent.Charts[0].ChartValueFormatString)} / {ChartWindow.FormatLabel(Parent.ChartData.Symbol.IsCryptoCurrency,Parent.ChartData.IsBTC, denomination, denomination, Parent.Charts[0].ChartValueFormatString)}r";
                     // Range charts flash when the number of candles changes. PrevT is updated only
                     // when a flash starts, so a change that arrives while a flash is active is
                     // picked up on a later refresh.
@@ -129,10 +126,10 @@ namespace PRIRONOR
                         PrevT = Parent.ChartData.ChartCandles.Count;
                     }
                 }
-                else if ((Parent.ChartType == MTChartType.RangeChart || Parent.ChartType == MTChartType.SRChart))
+                else if ((Parent.ChartType == MTChartType.Range_Candlestick || Parent.ChartType == MTChartType.Range_OHLC))
                 {
                     double denomination = ChartDataObject.FromLongToRangeSize(Parent.ChartData.CandleSize);
-                    strSeconds = $"{ChartWindow.FormatLabel(Parent.ChartData.Symbol.IsCryptoCurrency, Parent.ChartData.IsBTC, denomination - CurrChartCandleCopy.High + CurrChartCandleCopy.Low, denomination - CurrChartCandleCopy.High + CurrChartCandleCopy.Low, Parent.Charts[0].ChartValueFormatString, UseSignificantFigures: true)} / {ChartWindow.FormatLabel(Parent.ChartData.Symbol.IsCryptoCurrency, Parent.ChartData.IsBTC, denomination, denomination, Parent.Charts[0].ChartValueFormatString, UseSignificantFigures: true)}r";
+                    strSeconds = $"{ChartWindow.FormatLabel(Parent.ChartData.Symbol.IsCryptoCurrency, Parent.ChartData.IsBTC, denomination - CurrChartCandleCopy.High + CurrChartCandleCopy.Low, denomination - CurrChartCandleCopy.High + CurrChartCandleCopy.Low, Parent.Charts[0].ChartValueFormatString)} / {ChartWindow.FormatLabel(Parent.ChartData.Symbol.IsCryptoCurrency, Parent.ChartData.IsBTC, denomination, denomination, Parent.Charts[0].ChartValueFormatString)}r";
                     if (Flash == 0 && PrevT != Parent.ChartData.ChartCandles.Count)
                     {
                         Flash = DateTime.Now.Ticks;

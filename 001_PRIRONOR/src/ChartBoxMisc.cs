@@ -3,10 +3,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using DevComponents.DotNetBar;
-using DevComponents.Editors;
-using DevComponents.Editors.IntegerAdv;
-using FastColoredTextBoxNS;
 using TTimer = System.Timers.Timer;
+using PRIRONOR.Shared;
 
 namespace PRIRONOR
 {

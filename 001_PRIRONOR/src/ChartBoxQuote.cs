@@ -3,6 +3,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using PRIRONOR.Shared;
 
 namespace PRIRONOR
 {

@@ -36,7 +36,7 @@ namespace PRIRONOR
                 // strict.
                 BoxString[0, 0] = delta >= 0 ? "U" : "D";
                 BoxString[0, 1] = (
-                    ChartWindow.FormatLabel(Parent.ChartData.Symbol.IsCryptoCurrency, Parent.ChartData.IsBTC, delta, 1, Parent.Charts[0].ChartValueFormatString, UseSignificantFigures: true, TruncateLeader: true)
+                    ChartWindow.FormatLabel(Parent.ChartData.Symbol.IsCryptoCurrency, Parent.ChartData.IsBTC, delta, 1, Parent.Charts[0].ChartValueFormatString)
                     + " (" + percent.ToString("###0.##") + "%)"
                     );
                 BoxColor = (delta > 0) ? Color.Lime : Color.Red;

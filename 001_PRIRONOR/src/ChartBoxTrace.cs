@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using PRIRONOR.Util;
 using PRIRONOR.StoredData;
 using PRIRONOR.Charting;
+using PRIRONOR.Shared;
 
 namespace PRIRONOR
 
@@ -176,7 +177,7 @@ namespace PRIRONOR
 					// Turn the chart-axis time back into the raw time before the UTC-to-local
 					// conversion. This must come first because the conversion expects the raw
 					// time.
-					dt = new DateTime(Parent.ChartData.ChartToOrig(dt.Ticks, false));
+					dt = new DateTime(Parent.ChartData.ChartToOrig(dt.Ticks));
 					// OverlayTimeIndex is passed by ref and the converter may update it. Reusing
 					// it across calls lets repeated conversions pick up where the last one left
 					// off.

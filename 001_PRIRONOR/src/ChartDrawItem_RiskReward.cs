@@ -50,6 +50,15 @@ namespace PRIRONOR
     /// </summary>
     private static long IDCounter = 1;
 
+    /// <summary>
+    /// The quantity the profit and loss figures are worked for: the chart's trade quantity, or 1 when
+    /// the tool is on no chart.
+    /// </summary>
+    public double RRQty
+    {
+      get { return Parent == null || Parent.ribTradeQty == null ? 1 : Math.Max(1, (double)Parent.ribTradeQty.GetValue(1M)); }
+    }
+
     public ChartDrawItem_RiskReward()
     {
       DrawType = DrawType.RiskReward;
@@ -395,7 +404,7 @@ namespace PRIRONOR
         cFill = Color.FromArgb(255, cFill.R, cFill.G, cFill.B);
         cText2 = Color.FromArgb(255, cText2.R, cText2.G, cText2.B);
 
-        if ((Flags & 0x0200000000) != 0)
+        if (((ulong)Flags & 0x0200000000) != 0)
         {
           // Convert from pixel to real values
           double ENP = Coords[0].Y != 0 ? Coords[0].Y : VAxis.CalcPosPoint(Y1);
@@ -426,7 +435,7 @@ namespace PRIRONOR
         else
           HasValuesToShow = false;
 
-        bool fulldraw = (Flags & 16) == 0; // OFF ShowRRText
+        bool fulldraw = ((ulong)Flags & 16) == 0; // OFF ShowRRText
 
         // Upper box with info
         if (mode == DrawMode.Selected || mode == DrawMode.Drawing || mode == DrawMode.TextOnly)
@@ -459,10 +468,10 @@ namespace PRIRONOR
           // = 2. When the stop equals the entry, 0 is shown instead of dividing by zero.
           var RR = Math.Round(price3.AlmostEqualTo(price1) ? 0 : Math.Abs(price2 - price1) / Math.Abs(price3 - price1), 2);
           // Flag 4 selects the short label wording; otherwise the labelled form is used.
-          if ((Flags & 4) != 0)
-            s = RRQty.NiceFormat() + "@" + price1.GetPriceValueString(ShowSatoshi, true, "") + " PL:" + Math.Round(PL).NiceFormat() + " (" + Math.Round(PL * 100 / RRQty / price1, 2).NiceFormat(null, false) + "%) R/R:" + Math.Round(RR, 2).NiceFormat(null, false);
+          if (((ulong)Flags & 4) != 0)
+            s = RRQty.NiceFormat() + "@" + MTUtil.GetPriceValueString(price1, ShowSatoshi, true, "") + " PL:" + Math.Round(PL).NiceFormat() + " (" + Math.Round(PL * 100 / RRQty / price1, 2).NiceFormat(null, false) + "%) R/R:" + Math.Round(RR, 2).NiceFormat(null, false);
           else
-            s = "Entry: " + price1.GetPriceValueString(ShowSatoshi, true, "") + " Qty: " + RRQty.NiceFormat() + " PL: " + Math.Round(PL).NiceFormat() + " (" + Math.Round(PL * 100 / RRQty / price1, 2).NiceFormat(null, false) + "%) Ratio: " + Math.Round(RR, 2).NiceFormat(null, false);
+            s = "Entry: " + MTUtil.GetPriceValueString(price1, ShowSatoshi, true, "") + " Qty: " + RRQty.NiceFormat() + " PL: " + Math.Round(PL).NiceFormat() + " (" + Math.Round(PL * 100 / RRQty / price1, 2).NiceFormat(null, false) + "%) Ratio: " + Math.Round(RR, 2).NiceFormat(null, false);
           // The label is widened by 6 px on each side, which matches the 6 px text offset used
           // when drawing, plus 1 px in height.
           var tr1 = Rectangle.Round(new RectangleF(new PointF(0, 0), s.Measure(graphics, SavedFont)));
@@ -473,14 +482,14 @@ namespace PRIRONOR
           // is resized to the wider line and twice the line height.
           if (tr1.Width > XL2 - XL1)
           {
-            if ((Flags & 4) != 0)
+            if (((ulong)Flags & 4) != 0)
             {
-              s2 = RRQty.NiceFormat() + "@" + price1.GetPriceValueString(ShowSatoshi, true, "");
+              s2 = RRQty.NiceFormat() + "@" + MTUtil.GetPriceValueString(price1, ShowSatoshi, true, "");
               s3 = Math.Round(PL).NiceFormat() + " (" + Math.Round(PL * 100 / RRQty / price1, 2).NiceFormat(null, false) + "%) R/R:" + Math.Round(RR, 2).NiceFormat(null, false);
             }
             else
             {
-              s2 = "Entry: " + price1.GetPriceValueString(ShowSatoshi, true, "") + " Qty: " + RRQty.NiceFormat(null, false);
+              s2 = "Entry: " + MTUtil.GetPriceValueString(price1, ShowSatoshi, true, "") + " Qty: " + RRQty.NiceFormat(null, false);
               s3 = "PL: " + Math.Round(PL).NiceFormat() + " (" + Math.Round(PL * 100 / RRQty / price1, 2).NiceFormat(null, false) + "%) Ratio: " + Math.Round(RR, 2).NiceFormat(null, false);
             }
             sz1 = s2.Measure(graphics, SavedFont);
@@ -501,7 +510,7 @@ namespace PRIRONOR
 
           if (fulldraw)
           {
-            using (GraphicsPath path = ChartDrawItem_Box.RoundedRectangle(tr1, 8.0F, ChartDrawItem_Box.Corners.All))
+            using (GraphicsPath path = ChartDrawItem_Text.RoundedRectangle(tr1, 8.0F, 0, ChartDrawItem_Text.Corners.All, ChartDrawItem_Text.Corners.None))
             using (Region clip = new Region(path))
             using (SolidBrush sbr = new SolidBrush(cInfo))
             using (Pen pen = new Pen((Color)LineColor))
@@ -522,10 +531,10 @@ namespace PRIRONOR
           }
 
           // Middle box with target info
-          if ((Flags & 4) != 0)
-            s = price2.GetPriceValueString(ShowSatoshi, true, "") + " (" + Math.Round(Math.Abs(price1 - price2) * 100 / price1, 2).NiceFormat(null, false) + "%) = " + Math.Round(Math.Abs(price1 - price2) * RRQty).NiceFormat();
+          if (((ulong)Flags & 4) != 0)
+            s = MTUtil.GetPriceValueString(price2, ShowSatoshi, true, "") + " (" + Math.Round(Math.Abs(price1 - price2) * 100 / price1, 2).NiceFormat(null, false) + "%) = " + Math.Round(Math.Abs(price1 - price2) * RRQty).NiceFormat();
           else
-            s = "Target: " + price2.GetPriceValueString(ShowSatoshi, true, "") + " (" + Math.Round(Math.Abs(price1 - price2) * 100 / price1, 2).NiceFormat(null, false) + "%) Amt: " + Math.Round(Math.Abs(price1 - price2) * RRQty).NiceFormat();
+            s = "Target: " + MTUtil.GetPriceValueString(price2, ShowSatoshi, true, "") + " (" + Math.Round(Math.Abs(price1 - price2) * 100 / price1, 2).NiceFormat(null, false) + "%) Amt: " + Math.Round(Math.Abs(price1 - price2) * RRQty).NiceFormat();
           var tr2 = Rectangle.Round(new RectangleF(new PointF(0, 0), s.Measure(graphics, SavedFont)));
           tr2.Inflate(6, 0);
           tr2.Height++;
@@ -539,7 +548,7 @@ namespace PRIRONOR
 
           if (fulldraw)
           {
-            using (GraphicsPath path = ChartDrawItem_Box.RoundedRectangle(tr2, 8.0F, ChartDrawItem_Box.Corners.All))
+            using (GraphicsPath path = ChartDrawItem_Text.RoundedRectangle(tr2, 8.0F, 0, ChartDrawItem_Text.Corners.All, ChartDrawItem_Text.Corners.None))
             using (Region clip = new Region(path))
             using (SolidBrush sbr = new SolidBrush(cFill))
             using (Pen pen = new Pen((Color)LineColor))
@@ -552,10 +561,10 @@ namespace PRIRONOR
           }
 
           // Lower box with stop info
-          if ((Flags & 4) != 0)
-            s = price3.GetPriceValueString(ShowSatoshi, true, "") + " (" + Math.Round(Math.Abs(price1 - price3) * 100 / price1, 2).NiceFormat(null, false) + "%) = " + Math.Round(Math.Abs(price1 - price3) * RRQty).NiceFormat();
+          if (((ulong)Flags & 4) != 0)
+            s = MTUtil.GetPriceValueString(price3, ShowSatoshi, true, "") + " (" + Math.Round(Math.Abs(price1 - price3) * 100 / price1, 2).NiceFormat(null, false) + "%) = " + Math.Round(Math.Abs(price1 - price3) * RRQty).NiceFormat();
           else
-            s = "Stop: " + price3.GetPriceValueString(ShowSatoshi, true, "") + " (" + Math.Round(Math.Abs(price1 - price3) * 100 / price1, 2).NiceFormat(null, false) + "%) Amt: " + Math.Round(Math.Abs(price1 - price3) * RRQty).NiceFormat();
+            s = "Stop: " + MTUtil.GetPriceValueString(price3, ShowSatoshi, true, "") + " (" + Math.Round(Math.Abs(price1 - price3) * 100 / price1, 2).NiceFormat(null, false) + "%) Amt: " + Math.Round(Math.Abs(price1 - price3) * RRQty).NiceFormat();
           var tr3 = Rectangle.Round(new RectangleF(new PointF(0, 0), s.Measure(graphics, SavedFont)));
           tr3.Inflate(6, 0);
           tr3.Height++;
@@ -566,7 +575,7 @@ namespace PRIRONOR
 
           if (fulldraw)
           {
-            using (GraphicsPath path = ChartDrawItem_Box.RoundedRectangle(tr3, 8.0F, ChartDrawItem_Box.Corners.All))
+            using (GraphicsPath path = ChartDrawItem_Text.RoundedRectangle(tr3, 8.0F, 0, ChartDrawItem_Text.Corners.All, ChartDrawItem_Text.Corners.None))
             using (Region clip = new Region(path))
             using (SolidBrush sbr = new SolidBrush(cText2))
             using (Pen pen = new Pen((Color)LineColor))

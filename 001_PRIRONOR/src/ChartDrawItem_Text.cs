@@ -249,7 +249,7 @@ namespace PRIRONOR
         }
 
         [Flags]
-        private enum Corners
+        internal enum Corners
         {
             None = 0,
             TopLeft = 1,
@@ -265,7 +265,7 @@ namespace PRIRONOR
         /// bottom edge. Only a single corner can carry the blip. The radius is clamped to the
         /// shrunken width and height; a radius of 0 or less gives a plain rectangle.
         /// </summary>
-        private static GraphicsPath RoundedRectangle(Rectangle bounds, float radius, float BlipSize, Corners corners, Corners Blip)
+        internal static GraphicsPath RoundedRectangle(Rectangle bounds, float radius, float BlipSize, Corners corners, Corners Blip)
         {
             bounds.Width -= 2;  //make it fit better
             bounds.Height -= 2;
@@ -551,7 +551,7 @@ namespace PRIRONOR
                     // RotateIcon is first stored unrotated so the icon pixels can be placed around
                     // the rotated point. It is rotated at the end so that Detect can compare it
                     // directly with mouse coordinates.
-                    RotateIcon = new PointF(rotateX, rotateY);
+                    RotateIcon = new Point(rotateX, rotateY);
                     Point thisIcon = RotatePoint(new Point(rotateX, rotateY));
                     rotateX = thisIcon.X;
                     rotateY = thisIcon.Y;

@@ -175,7 +175,7 @@ namespace PRIRONOR
         public bool NeedsAnchor = false;
 
         public bool HasCompare = false;
-        public ChartAxisParams.CompareShow CompareScale = ChartAxisParams.CompareShow.Points;
+        public ChartAxisParams.CompareShow CompareScale = ChartAxisParams.CompareShow.Price;
 
         private bool SETTINGS_AllowPriceLabelsOverlap { get; set; }
         private bool SETTINGS_ShowNewsBulbs { get; set; }
@@ -634,7 +634,7 @@ namespace PRIRONOR
                 {
                     // By definition the timestamp's offset value is zero
                     Parent.ChartData.CurrOff = 0;
-                    _XDT = Parent.ChartData.ChartToOrig(Convert.ToInt64(_XDT) * 10000, false) / 10000d;
+                    _XDT = Parent.ChartData.ChartToOrig(Convert.ToInt64(_XDT) * 10000) / 10000d;
                 }
                 else
                 {
@@ -664,7 +664,7 @@ namespace PRIRONOR
         {
             int numtries = 2;
 
-            if (Parent.ChartType == MTChartType.Box || Parent.ChartType == MTChartType.PaintBar)
+            if (Parent.ChartType == MTChartType.PandF || Parent.ChartType == MTChartType.Renko)
                 numtries = 1;
 
             foreach (ChartDrawItem item in ChartDrawItems)
@@ -675,7 +675,7 @@ namespace PRIRONOR
                     // invalid value must never be stored.
                     item.ChartCoord[i] = -1; // Anything other than valid must be exactly -1
                     // Try 0 places by the candle start time and try 1 falls back to the
-                    // end-of-chart reference. Box and PaintBar charts use only the first.
+                    // end-of-chart reference. Point-and-figure (box) and renko (brick) charts use only the first.
                     for (int j = 0; j < numtries; j++) // the tries are method 0 and 1
                     {
                         item.ChartCoord[i] = GetDrawItemChartCoord(item, i, j);
@@ -704,7 +704,7 @@ namespace PRIRONOR
         {
             int numtries = 2;
 
-            if (Parent.ChartType == MTChartType.Box || Parent.ChartType == MTChartType.PaintBar)
+            if (Parent.ChartType == MTChartType.PandF || Parent.ChartType == MTChartType.Renko)
                 numtries = 1;
 
             // Items fixed to the window keep their location as fractions of the chart rectangle
@@ -845,7 +845,7 @@ namespace PRIRONOR
                                 }
 
 
-                                if (Parent.ChartType == MTChartType.Box)
+                                if (Parent.ChartType == MTChartType.PandF)
                                 {
                                     if (Parent.ChartFreq.IsPercent)
                                     {
@@ -910,7 +910,7 @@ namespace PRIRONOR
                                 }
                                 else
                                 {
-                                    if (ci.ShowType == IndicatorShowType.Histogram && ci.Indicator.ParamValues.OnChart == IndicatorShowType.Lines)
+                                    if (ci.ShowType == IndicatorShowType.OnMainLowerThird && ci.Indicator.ParamValues.OnChart == IndicatorShowType.OnMain)
                                     {
                                         ci.Indicator.ParamDefinitions[100002].HideParam = true;
                                         ci.Indicator.ParamValues[100002].IntValue = 1;
@@ -958,7 +958,7 @@ namespace PRIRONOR
                                                 ChartAxes[i].IsHidden = false;
                                                 ci.Indicator.GetMinMaxY(ci.SeriesList, ref ycmin, ref ycmax, xmin, xmax);
                                             }
-                                            if (ycmin != Double.MaxValue && ci.ShowType == IndicatorShowType.Histogram && ci.Indicator.ParamValues.OnChart == IndicatorShowType.Lines)
+                                            if (ycmin != Double.MaxValue && ci.ShowType == IndicatorShowType.OnMainLowerThird && ci.Indicator.ParamValues.OnChart == IndicatorShowType.OnMain)
                                             {
                                                 // A histogram shown on a line chart gets its range
                                                 // tripled upward so the bars take up only the lower
@@ -1182,11 +1182,11 @@ namespace PRIRONOR
                                     double fracymaxind = (yaxis.ChartYMax - yaxis.AnchorIndY) / yaxis.AnchorIndY;
                                     double fracyminmain = (prim.ChartYMin - yaxis.AnchorMainY) / yaxis.AnchorMainY; // This is the Y axis minimum of the main chart nomralized to the Y axis minimum value at the right hand edge
                                     double fracymaxmain = (prim.ChartYMax - yaxis.AnchorMainY) / yaxis.AnchorMainY;
-                                    // With Adjust on and a linear or log axis type, both axes
+                                    // With Adjust on and an axis that follows the data (dynamic), both axes
                                     // widen to the union of their fractional ranges; otherwise the
                                     // comparison axis takes the main axis fractions and the main
                                     // axis keeps its own.
-                                    if (yaxis.Adjust && (AxisParams.AxisType == ChartAxisParams.AxisTypeEnum.Linear || AxisParams.AxisType == ChartAxisParams.AxisTypeEnum.Log))
+                                    if (yaxis.Adjust && (AxisParams.AxisType == ChartAxisParams.AxisTypeEnum.Dynamic || AxisParams.AxisType == ChartAxisParams.AxisTypeEnum.DynamicPadded))
                                     {
                                         if (fracymaxind > fracymaxmain || fracyminind < fracyminmain)
                                         {
@@ -1926,7 +1926,7 @@ namespace PRIRONOR
                 double percnum;
                 switch (CompareScale)
                 {
-                    case ChartAxisParams.CompareShow.Points:
+                    case ChartAxisParams.CompareShow.Price:
                         return ChartWindow.FormatLabel(Parent.ChartData.Symbol.IsCryptoCurrency, Parent.ChartData.IsBTC, value, value,
                             ChartValueFormatString, ChartNumber == 0, false, 0, false, Parent.ChartData.Symbol.MinTickSize);
                     case ChartAxisParams.CompareShow.Percent:
@@ -1935,7 +1935,7 @@ namespace PRIRONOR
                         // back.
                         percnum = Parent.IsInverted ? 100 * value / -anchY - 100.0 : 100 * value / anchY - 100.0;
                         return percnum.ToString("##0.##", SETTINGS_AppCulture);
-                    case ChartAxisParams.CompareShow.Both:
+                    case ChartAxisParams.CompareShow.PriceAndPercent:
                         percnum = Parent.IsInverted ? 100 * -value / anchY - 100.0 : 100 * value / anchY - 100.0;
                         return String.Format("{0} {1}", ChartWindow.FormatLabel(Parent.ChartData.Symbol.IsCryptoCurrency, Parent.ChartData.IsBTC, value, value, ChartValueFormatString,
                             true, false, 0, onlyIntegers, Parent.ChartData.Symbol.MinTickSize), percnum.ToString("##0.##", SETTINGS_AppCulture));

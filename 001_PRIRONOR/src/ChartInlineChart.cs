@@ -1,3 +1,4 @@
+using PRIRONOR.Charting;
 using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
@@ -22,6 +23,8 @@ namespace PRIRONOR
 		public Color DetailedGrad2;
         private const int NUMDAYS_Intraday = 2;
 		private const int NUMDAYS_Hist = 99999;
+		// Intraday chart X values are milliseconds (DateTime ticks / 10000).
+		private const long OtherSizeDivider = 10000;
 
 		public int lastX = 0, lastY = 0;
 
@@ -373,7 +376,7 @@ namespace PRIRONOR
 						int xt = Convert.ToInt32((nexttick - minX) / (OtherSizeDivider * xConvert)) + PadLeft;
 						int xpt = Math.Min(lastLine - widthDeduct, xt - widthDeduct/2);
 
-						long ti = ChartToOrig(nexttick, false);
+						long ti = ChartToOrig(nexttick);
 						if (ti == -1) ti = nexttick;
 						DateTime dt = new DateTime(ti);
 						dt = timeConverter.UTCToLocal(dt, ref timeindex);

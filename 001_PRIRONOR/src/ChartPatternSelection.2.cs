@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using System.Collections.Generic;
-using C1.Win.C1List;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1FlexGrid.Util;
 

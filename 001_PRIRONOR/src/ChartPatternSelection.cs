@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Ribbon;
 using PRIRONOR.Charting;
-using PRIRONOR.Charting.PaintbarBase;
+using static PRIRONOR.Charting.PaintbarBase;
 using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
@@ -29,6 +29,13 @@ namespace PRIRONOR {
     private bool First = true;
     private ChartColorSet ChartColors;
     private int TooltipRow = 0;
+    private bool LoadingEditPanel = false;
+
+    /// <summary>Where pattern marks can go: inside the chart's top or bottom band, above or below the candle, or behind it.</summary>
+    private static readonly PBPlacement[] PatternPlacements = { PBPlacement.BandTop, PBPlacement.BandBottom, PBPlacement.AboveCandle, PBPlacement.BelowCandle, PBPlacement.CandleBack };
+
+    /// <summary>Raised by Apply after the selection was saved, so the chart redraws with it while the dialog stays open.</summary>
+    public event System.ComponentModel.PropertyChangedEventHandler ParameterChanged;
 
     public MTColor[] ColorsBull;
     public MTColor[] ColorsBear;
@@ -347,13 +354,9 @@ namespace PRIRONOR {
       cmbShapeBear.Populate(true, true);
       cmbShapeBear.ValueChanged += ColorShapeChanged;
 
-      // These placements are added in enum order from InsideTop to Behind, and Save matches the
-      // combo text against that same range.
-      cmbPlace.AddItem(PBPlacement.InsideTop.GetEnumString());
-      cmbPlace.AddItem(PBPlacement.InsideBottom.GetEnumString());
-      cmbPlace.AddItem(PBPlacement.OutsideTop.GetEnumString());
-      cmbPlace.AddItem(PBPlacement.OutsideBottom.GetEnumString());
-      cmbPlace.AddItem(PBPlacement.Behind.GetEnumString());
+      // The placements a pattern mark can take, in PatternPlacements order; Save matches the combo
+      // text against that same list.
+      foreach (PBPlacement place in PatternPlacements) cmbPlace.AddItem(place.GetEnumString());
 
       // The filter checkboxes are gathered here because they only exist once InitializeComponent
       // has run.
@@ -416,7 +419,7 @@ namespace PRIRONOR {
       Selection.ShapeBull = (PBShape)Convert.ToInt32(cmbShapeBull.Text);
       Selection.ShapeBear = (PBShape)Convert.ToInt32(cmbShapeBear.Text);
       // If no placement name matches the combo text, Place keeps its earlier value.
-      for (PBPlacement i = PBPlacement.InsideTop; i <= PBPlacement.Behind; i++) if (cmbPlace.Text == i.GetEnumString()) Selection.Place = i;
+      foreach (PBPlacement i in PatternPlacements) if (cmbPlace.Text == i.GetEnumString()) Selection.Place = i;
       Selection.MaxSize = Convert.ToInt32(cmbSize.Text);
 
       Selection.TrendLength = Convert.ToInt32(cmbTrendLength.Text);
@@ -452,6 +455,187 @@ namespace PRIRONOR {
         if (!MTSettings.ACCOUNT_AccessPrompt(this, PRIRONOR.Util.ServerShared.LoginFlags.UseContextMenu, Selection.Selected.Count)) return;
       }
     }
+
+      #region Control handlers
+
+    private void btOk_Click(object sender, EventArgs e) {
+      Save();
+      DialogResult = DialogResult.OK;
+      Close();
+    }
+
+    private void btApply_Click(object sender, EventArgs e) {
+      Save();
+      if (RealTimeParamChanges) ParameterChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("CandlePatterns"));
+    }
+
+    // The select buttons work on every pattern with "All" checked, else only on the rows the filter shows.
+    private void btSelectAll_Click(object sender, EventArgs e) {
+      SetPatternSelectionAll(rbAll.Checked, true);
+    }
+
+    private void btSelectNone_Click(object sender, EventArgs e) {
+      SetPatternSelectionAll(rbAll.Checked, false);
+    }
+
+    // "Reset Shape/Color to Default"
+    private void mtC1Button1_Click(object sender, EventArgs e) {
+      SetPatternDefaultAll(rbAll.Checked);
+    }
+
+    private void cmbShapeBull_TextChanged(object sender, EventArgs e) {
+      Grid.Refresh();
+    }
+
+    private void PatColor_ValueChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
+      Grid.Refresh();
+    }
+
+    private void cbShowAll_SelectedIndexChanged(object sender, EventArgs e) {
+      UpdateFilterEnabled();
+    }
+
+    private void UpdateFilterEnabled() {
+      if (FilterCB == null) return;
+      foreach (C1.Win.C1Input.C1CheckBox cb in FilterCB) cb.Enabled = !cbShowAll.Checked;
+    }
+
+    /// <summary>
+    /// Shows the rows that pass the filter: the pattern kind (reversal, continuation), its number of
+    /// candles and its direction (bull, bear) must each have a checked box. With "Show All" every row shows.
+    /// </summary>
+    private void cbFilter_Click(object sender, EventArgs e) {
+      // The designer sets the boxes before the window has gathered them and filled the grid.
+      if (FilterCB == null || Grid.Rows.Count <= Grid.Rows.Fixed) return;
+      UpdateFilterEnabled();
+      C1.Win.C1Input.C1CheckBox[] candleCB = { cbCandles1, cbCandles2, cbCandles3, cbCandles4, cbCandles5 };
+      Grid.BeginUpdate();
+      try {
+        for (int i = Grid.Rows.Fixed; i < Grid.Rows.Count; i++) {
+          CandlePatternDefinition pat = Grid[i, COL_Desc] as CandlePatternDefinition;
+          if (pat == null) continue;
+          bool show = cbShowAll.Checked;
+          if (!show) {
+            CandlePatternAttribute a = pat.Attrib;
+            bool kind = (cbReversal.Checked && a.Reversal) || (cbContinuation.Checked && a.Continuation);
+            int n = Math.Min(Math.Max(a.PatternLength, 1), candleCB.Length);
+            bool len = candleCB[n - 1].Checked;
+            bool dir = (cbBull.Checked && a.Bullish) || (cbBear.Checked && a.Bearish);
+            show = kind && len && dir;
+          }
+          Grid.Rows[i].Visible = show;
+        }
+      } finally {
+        Grid.EndUpdate();
+      }
+      if (EditRow >= Grid.Rows.Fixed && !Grid.Rows[EditRow].Visible) EditPanel.Visible = false;
+      else PlaceEditPanel();
+    }
+
+    #endregion
+
+    #region Per-pattern edit panel
+
+    /// <summary>
+    /// The edit panel sits over the selected row and sets that pattern's own colour and shape, bull
+    /// and bear; an empty colour or zero shape means the dialog's default.
+    /// </summary>
+    private void Grid_SelChange(object sender, EventArgs e) {
+      EditRow = Grid.Row;
+      if (EditRow < Grid.Rows.Fixed || ColorsBull == null || !(Grid[EditRow, COL_Desc] is CandlePatternDefinition)) {
+        EditRow = -1;
+        EditPanel.Visible = false;
+        return;
+      }
+      CandlePatternDefinition pat = (CandlePatternDefinition)Grid[EditRow, COL_Desc];
+      int ix = EditRow - 1;
+      LoadingEditPanel = true;
+      try {
+        bool bull = pat.Attrib.Bullish || !pat.Attrib.Bearish;
+        EditShapeBull.Visible = EditColorBull.Visible = labEditShape.Visible = bull;
+        EditShapeBear.Visible = EditColorBear.Visible = labEditBear.Visible = pat.Attrib.Bearish;
+        EditShapeBull.Text = ((byte)((ShapesBull[ix] == 0) ? (PBShape)Convert.ToInt32(cmbShapeBull.Text) : ShapesBull[ix])).ToString();
+        EditColorBull.ValueColor = ColorsBull[ix].IsEmpty ? PatColorBull.ValueColor : ColorsBull[ix];
+        EditShapeBear.Text = ((byte)((ShapesBear[ix] == 0) ? (PBShape)Convert.ToInt32(cmbShapeBear.Text) : ShapesBear[ix])).ToString();
+        EditColorBear.ValueColor = ColorsBear[ix].IsEmpty ? PatColorBear.ValueColor : ColorsBear[ix];
+      } finally {
+        LoadingEditPanel = false;
+      }
+      PlaceEditPanel();
+    }
+
+    private void Grid_AfterScroll(object sender, RangeEventArgs e) {
+      PlaceEditPanel();
+    }
+
+    // Puts the panel at the right end of the edited row's description, hidden while that row is scrolled away.
+    private void PlaceEditPanel() {
+      if (EditRow < Grid.Rows.Fixed || EditRow >= Grid.Rows.Count || !Grid.Rows[EditRow].Visible) {
+        EditPanel.Visible = false;
+        return;
+      }
+      Rectangle rc = Grid.GetCellRect(EditRow, COL_Desc, false);
+      if (rc.Bottom <= Grid.Rows[0].HeightDisplay || rc.Top >= Grid.ClientSize.Height) {
+        EditPanel.Visible = false;
+        return;
+      }
+      EditPanel.Location = new Point(Grid.Left + rc.Right - EditPanel.Width - 2, Grid.Top + rc.Top + Math.Max(0, (rc.Height - EditPanel.Height) / 2));
+      EditPanel.Visible = true;
+      EditPanel.BringToFront();
+    }
+
+    private void EditShape_TextChanged(object sender, EventArgs e) {
+      if (LoadingEditPanel || EditRow < Grid.Rows.Fixed) return;
+      ShapeComboBox cmb = (ShapeComboBox)sender;
+      int val;
+      if (!int.TryParse(cmb.Text, out val)) return;
+      if (cmb == EditShapeBull) ShapesBull[EditRow - 1] = (PBShape)val;
+      else ShapesBear[EditRow - 1] = (PBShape)val;
+      Grid.Invalidate();
+    }
+
+    private void EditColor_ValueChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
+      if (LoadingEditPanel || EditRow < Grid.Rows.Fixed) return;
+      if (sender == EditColorBull) ColorsBull[EditRow - 1] = EditColorBull.ValueColor;
+      else ColorsBear[EditRow - 1] = EditColorBear.ValueColor;
+      Grid.Invalidate();
+    }
+
+    // Sets the edited pattern back to the dialog's default colour and shape.
+    private void btReset_Click(object sender, EventArgs e) {
+      if (EditRow < Grid.Rows.Fixed) return;
+      int ix = EditRow - 1;
+      ColorsBull[ix] = new MTColor();
+      ShapesBull[ix] = 0;
+      ColorsBear[ix] = new MTColor();
+      ShapesBear[ix] = 0;
+      Grid.Invalidate();
+      Grid_SelChange(Grid, EventArgs.Empty);
+    }
+
+    #endregion
+
+    #region Pattern name tooltip
+
+    // The "Show As" column draws only the marks; hovering it names the pattern.
+    private void Grid_MouseMove_1(object sender, MouseEventArgs e) {
+      HitTestInfo ht = Grid.HitTest(e.Location);
+      int row = (ht.Column == COL_ShowAs && ht.Row >= Grid.Rows.Fixed) ? ht.Row : 0;
+      if (row != TooltipRow) {
+        ShowAsToolTip.Hide(Grid);
+        TooltipRow = row;
+      }
+    }
+
+    private void Grid_MouseHover(object sender, EventArgs e) {
+      if (TooltipRow < Grid.Rows.Fixed || TooltipRow >= Grid.Rows.Count) return;
+      string name = Grid[TooltipRow, COL_ShowAs] as string;
+      if (string.IsNullOrEmpty(name)) return;
+      Point pt = Grid.PointToClient(Cursor.Position);
+      ShowAsToolTip.Show(name, Grid, pt.X + 12, pt.Y + 12);
+    }
+
+    #endregion
 
   }
 

@@ -11,7 +11,7 @@ using PRIRONOR.Shared;
 using PRIRONOR.Util;
 
 namespace PRIRONOR {
-	public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject {
+	public partial class ChartWindow {
 		#region JSON hotkey execs
 
 		/// <summary>

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Steema.TeeChart;
 using Steema.TeeChart.Drawing;
-using Steema.TeeChart.Themes;
 using Steema.TeeChart.Tools;
 using System;
 using System.Collections.Generic;
@@ -25,7 +24,7 @@ namespace PRIRONOR
     /// <summary>
     /// The window of an chart, the type you see when the button is clicked in position panel, or when you first open it
     /// </summary>
-    public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, PRIRONOR.Shared.IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         #region ReceiveJSON Commands
 

@@ -24,7 +24,7 @@ using PRIRONOR.HelpProvider;
 
 namespace PRIRONOR
 {
-   public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+   public partial class ChartWindow 
    {
       private void TradeUpdateDefaults(bool UpdateQTY)
       {

@@ -12,30 +12,25 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using Microsoft.Web.WebView2.Core;
 
+using Steema.TeeChart;
+using Steema.TeeChart.Drawing;
+using Steema.TeeChart.Styles;
 using Newtonsoft.Json;
 
 using C1.Win.Calendar;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Input;
 using C1.Win.C1List;
-using C1.Win.C1Report;
 using C1.Win.C1Ribbon;
 using C1.Win.C1Sizer;
 using C1.Win.C1SplitContainer;
 using C1.Win.C1SuperTooltip;
-using C1.Win.C1TileControl;
 
-using DevDefined.OAuth;
 
-using FastColoredTextBoxNS;
 
-using NRefactory.Autocomplete;
 
 using RegWin;
 
-using Steema.TeeChart;
-using Steema.TeeChart.Drawing;
-using Steema.TeeChart.Styles;
 
 using PRIRONOR.StoredData;
 
@@ -48,7 +43,7 @@ namespace PRIRONOR
 {
 	using Chart = Charting.Chart;
 
-	public partial class ChartWindow: PRIRONOR.Trading.TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 		#region Trade Handling
 
@@ -629,7 +624,7 @@ namespace PRIRONOR
 		}
 
 		//reason is going to start tracing the from and to
-		protected void ResetTradeBeads(int From, string oldSymbol, string newSymbol, bool saveExisting, bool ForNotify = false)
+		protected void ResetTradeBeads(int From, string oldSymbol, string newSymbol = null, bool saveExisting = false, bool ForNotify = false)
 		{
 			if (!ShowTradeBeads || !TradingEnabled)
 				return;
@@ -649,7 +644,7 @@ namespace PRIRONOR
 					SubAndNotify.Current.Unsubscribe(BEADS_SENDER, oldSymbol, BeadsNotifyCallback);
 				if (saveExisting)
 				{
-					string symbol = share ? oldSymbol : GetDrawingSymbol(symbol: oldSymbol).Item1;
+					string symbol = share ? oldSymbol : GetDrawingSymbol(ForTradeBeads: oldSymbol).Item1;
 					SharedTradeBeads[symbol] = TradeBeads;
 				}
 				SubAndNotify.Current.Unsubscribe(BEADS_SENDER, oldSymbol, BeadsNotifyCallback);
@@ -660,7 +655,7 @@ namespace PRIRONOR
 				// Shared beads are keyed by the raw symbol; otherwise the key is the drawing
 				// symbol. A symbol with nothing stored starts with an empty array of
 				// TRADEBEADS_MAX.
-				string symbol = share ? newSymbol : GetDrawingSymbol(symbol: newSymbol).Item1;
+				string symbol = share ? newSymbol : GetDrawingSymbol(ForTradeBeads: newSymbol).Item1;
 				if (SharedTradeBeads.TryGetValue(symbol, out val))
 				{
 					// A copy is taken so edits here don't change the stored set until it is saved
@@ -685,7 +680,7 @@ namespace PRIRONOR
 			UpdateTradeBeads();
 		}
 
-		public void SetOverFontNormal(bool ForceIt)
+		public void SetOverFontNormal(bool ForceIt = false)
 		{
 			if (OverFontNormal == null || OverFontNormal.Size != SizeIt.Font.Size || ForceIt)
 			{

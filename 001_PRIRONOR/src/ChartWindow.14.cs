@@ -8,8 +8,10 @@ using System.Linq;
 using System.Windows.Forms;
 using C1.Win.C1SplitContainer;
 using C1.Win.C1SuperTooltip;
-using C1.Win.C1TileControl;
 
+using Steema.TeeChart;
+using Steema.TeeChart.Drawing;
+using Steema.TeeChart.Styles;
 using PRIRONOR.Charting;
 using PRIRONOR.Config;
 using PRIRONOR.RegWin;
@@ -19,15 +21,11 @@ using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 
-using DevDefined.OAuth.Consumer;
 
 using Newtonsoft.Json;
 
 using PRIRONOR.RScriptBase;
 
-using Steema.TeeChart;
-using Steema.TeeChart.Drawing;
-using Steema.TeeChart.Styles;
 using System.Threading;
 using System.Drawing.Text;
 
@@ -279,12 +277,12 @@ namespace PRIRONOR
 
         protected virtual ChartFrequency GetChartFreq()
         {
-            return _chartFreq.GetChartFreq(ChartType);
+            return MTChartUtil.GetChartFreq(_chartFreq, ChartType);
         }
 
         protected virtual void SetChartFreq(ChartFrequency value)
         {
-            if (_chartFreq.SetChartFreq(ChartType, value))
+            if (MTChartUtil.SetChartFreq(_chartFreq, ChartType, value))
                 OnChartFreqChanged();
         }
 

@@ -6,6 +6,8 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
+using Steema.TeeChart;
+using Steema.TeeChart.Styles;
 using C1.Win.C1SplitContainer;
 
 using PRIRONOR.Charting;
@@ -16,15 +18,13 @@ using PRIRONOR.Util;
 
 using RegWin;
 
-using Steema.TeeChart;
-using Steema.TeeChart.Styles;
 
 using Series = Steema.TeeChart.Styles.Series;
 
 
 namespace PRIRONOR
 {
-    public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         public double XClipPointMain
         {

@@ -16,7 +16,7 @@ using System.Windows.Forms;
 
 namespace PRIRONOR
 {
-    public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         /// <summary>
         /// Tick interval applies only to intraday charts whose data is not time based, or to
@@ -35,7 +35,7 @@ namespace PRIRONOR
         /// object and starts a full recalc; without it, it keeps the existing data and only redraws
         /// from it. It runs on the UI thread, re-invoking itself when called from another thread.
         /// </summary>
-        public void LoadAndSetupCharts(bool resetChartData)
+        public void LoadAndSetupCharts(bool resetChartData = false)
         {
             // Nothing is rebuilt while the application is shutting down.
             if (MTSettings.CurrentApp.InShutdown)

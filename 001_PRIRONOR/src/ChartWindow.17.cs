@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
+using Steema.TeeChart.Drawing;
 using C1.Win.C1Command;
 using C1.Win.C1Input;
 using C1.Win.C1List;
@@ -18,12 +19,11 @@ using PRIRONOR.Shared;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 
-using Steema.TeeChart.Drawing;
 using Graphics3D = Steema.TeeChart.Drawing.Graphics3D;
 
 namespace PRIRONOR
 {
-	public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, PRIRONOR.Shared.IChartWindow, PRIRONOR.IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 		#region Setup
 

@@ -19,7 +19,7 @@ using C1.Win.C1SuperTooltip;
 using C1.Win.C1FlexGrid;
 namespace PRIRONOR
 {
-    public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         public void RecalcAndPaintAllCharts(object State)
         {

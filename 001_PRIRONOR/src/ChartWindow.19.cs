@@ -6,9 +6,7 @@ using System.Drawing.Design;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using C1.Util.Licensing;
 using C1.Win.C1Themes;
-using DevDefined.OAuth.Framework;
 using PRIRONOR.Config;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
@@ -22,7 +20,7 @@ using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Tools;
 namespace PRIRONOR
 {
-    public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
 	{
 		/// <summary>
 		/// Returns the x position where the look-back period starts and sets AnchorY to that bar's

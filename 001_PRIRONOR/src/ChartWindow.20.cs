@@ -6,7 +6,6 @@ using System.Runtime.Versioning;
 using System.Windows.Forms;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Ribbon;
-using C1.Win.IntegratedHelpProvider;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using Steema.TeeChart;
@@ -16,7 +15,7 @@ using PRIRONOR.Shared;
 
 namespace PRIRONOR
 {
-	public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 		private void DrawHorizGridAndLabels(Steema.TeeChart.Chart chart, Steema.TeeChart.Drawing.Graphics3D g)
 		{

@@ -13,7 +13,7 @@ using static PRIRONOR.ChartData.TradeBeadsBaseType;
 using static PRIRONOR.ChartData.TradeBeadsGUID.TradeBeadsGUIDDetail;
 
 namespace PRIRONOR {
-    public partial class ChartWindow : TradeWindowBase, IChartWindow {
+    public partial class ChartWindow {
 
         void OnChartPeriodChanged() {
             SetCaptionAsync();
@@ -112,7 +112,7 @@ namespace PRIRONOR {
 
                 // The update runs on the event's thread, and only a refresh of the overlays is
                 // posted to the UI thread. In the value-changed handler both steps are posted.
-                if (base.DisplayedAlerts.Update(StrSymbol, Charts[0], ColorSetID))
+                if (DisplayedAlerts.Update(StrSymbol, Charts[0], ColorSetID))
                 {   
 
                     void callback(object a)
@@ -136,7 +136,7 @@ namespace PRIRONOR {
                 void callback(object a) {
                     // The update is done inside the callback, so it runs on the UI thread when the
                     // callback executes. This differs from the trail and trigger handlers.
-                    if (base.DisplayedAlerts.Update(StrSymbol, Charts[0], ColorSetID))
+                    if (DisplayedAlerts.Update(StrSymbol, Charts[0], ColorSetID))
                         RefreshAllOverlays();
                 }
                 UIPost(callback);
@@ -150,7 +150,7 @@ namespace PRIRONOR {
                 if (IsClosed || IsDisposed || Symbol == null || Charts == null || Charts.Count == 0)
                     return;
 
-                if (base.DisplayedAlerts.Update(StrSymbol, Charts[0], ColorSetID))
+                if (DisplayedAlerts.Update(StrSymbol, Charts[0], ColorSetID))
                 {
                     void callback(object a) { RefreshAllOverlays(); }
                     UIPost(callback);

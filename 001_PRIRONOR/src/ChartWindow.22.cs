@@ -11,27 +11,22 @@ using PRIRONOR;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using Steema.TeeChart;
-using Steema.TeeChart.Acetate;
 using Steema.TeeChart.Drawing;
 using PRIRONOR.Shared;
 using Steema.TeeChart.Styles;
-using C1.C1Report;
 using C1.Win.C1Command;
 using PRIRONOR.Properties;
 using PRIRONOR.Shared;
-using DevDefined.OAuth.Consumer;
 using C1.Win.C1List;
 using SuperSocket.SocketBase;
 using System.Runtime.InteropServices;
-using DevDefined.OAuth;
 using PRIRONOR.StoredData;
 using C1.Win.C1Ribbon;
-using C1.Win.C1TileControl;
 using PRIRONOR.Threaded;
 
 namespace PRIRONOR
 {
-    public partial class ChartWindow : TradeWindowBase, IChartWindow
+    public partial class ChartWindow 
     {
         public void RecalcAnchorDT()
         {
@@ -330,7 +325,7 @@ namespace PRIRONOR
 
                         c.ChartDrawItems.ForEach(delegate(ChartDrawItem item)
                         {
-                            SDRAW.AddDrawItem(DrawListSymbol, item);
+                            SDRAW.AddDrawItem(DrawListSymbol, item, 0);
                         });
                     }
                 }

@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 namespace PRIRONOR
 {
-	public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 		private void DrawDrawItems(int chartinfonum, Steema.TeeChart.Drawing.Graphics3D g, bool background = false)
 		{
@@ -230,7 +230,7 @@ namespace PRIRONOR
 			}
 			DrawItemSelectedChanged();
 		}
-		private void ClearAllDrawItems(bool Refresh)
+		private void ClearAllDrawItems(bool Refresh = true)
 		{
 			try
 			{
@@ -258,7 +258,7 @@ namespace PRIRONOR
 			// This runs after the catch, so the selection is cleared and listeners are notified
 			// even if clearing failed partway.
 			ClearSelectedDrawItem();
-			if (GetDrawItems(create_new: true))
+			if (GetDrawItems(ForceIt: true))
 			{
 				UpdateAllExistingTrendlineAlerts();
 			}
@@ -268,7 +268,7 @@ namespace PRIRONOR
 				UIPost(RefreshAllCharts, 0);
 			}
 		}
-		private void ClearDrawItems(Type clearType, bool clearAlerts, bool Refresh)
+		private void ClearDrawItems(Type clearType, bool clearAlerts, bool Refresh = true)
 		{
 			// With no type to match and no alert clearing asked for, there is nothing to remove.
 			if (clearType == null && !clearAlerts)

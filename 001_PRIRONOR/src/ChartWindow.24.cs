@@ -20,7 +20,7 @@ using Size = System.Drawing.Size;
 using ScrollBar = System.Windows.Forms.ScrollBar;
 
 namespace PRIRONOR {
-    public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject {
+    public partial class ChartWindow {
 
         private void panelPressure_Paint(object sender, PaintEventArgs e)
         {

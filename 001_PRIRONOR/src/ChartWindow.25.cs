@@ -8,7 +8,6 @@ using PRIRONOR.Charting;
 using PRIRONOR.Util;
 using PRIRONOR.StoredData;
 using Steema.TeeChart;
-using Steema.TeeChart.Export;
 using Steema.TeeChart.Styles;
 
 namespace PRIRONOR

@@ -11,7 +11,7 @@ using PRIRONOR.Util;
 using Steema.TeeChart;
 using Steema.TeeChart.Styles;
 
-public partial class ChartWindow : TradeWindowBase, IChartWindow
+public partial class ChartWindow 
 {
     #region Drawing Overlays 
 

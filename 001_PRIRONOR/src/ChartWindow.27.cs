@@ -26,7 +26,7 @@ namespace PRIRONOR
     /// <summary>
     /// Main chart window
     /// </summary>
-    public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         public Cursor ChartCursor
         {
@@ -444,7 +444,7 @@ namespace PRIRONOR
                 AxisParams.AbsTo += value;
                 AxisParams.AbsFrom += value;
             }
-            ChartDataUpdated(ToolbarChangedAxis: false, IgnoreAutoAdjustY: false);
+            ChartDataUpdated(false, false);
         }
         
         protected void ScrollDown()
@@ -459,7 +459,7 @@ namespace PRIRONOR
                     AxisParams.AbsFrom -= value;
                 }
             }
-            ChartDataUpdated(ToolbarChangedAxis: false, IgnoreAutoAdjustY: false);
+            ChartDataUpdated(false, false);
         }
         
         protected void DoAxisDragging()
@@ -606,9 +606,7 @@ namespace PRIRONOR
                         break;
                 }
             }
-            // IgnoreAutoAdjustY is true so the padding or range just set by the drag is not undone
-            // by auto-scaling.
-            ChartDataUpdated(ToolbarChangedAxis: false, IgnoreAutoAdjustY: true);
+            ChartDataUpdated(false, false);
         }
 
         private void mainChart_MouseLeave(object sender, EventArgs e)
@@ -653,7 +651,7 @@ namespace PRIRONOR
                     if (Charts[chartIndex] == null)
                         return;
 
-                    if (TraceLinkColor != TraceLinkColors.NoLink)
+                    if (TraceLinkColor != MTLinkColor.None)
                     {
                         // Resets the linked group value to zero so other linked windows stop
                         // following this chart's trace.

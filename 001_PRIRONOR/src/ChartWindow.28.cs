@@ -13,16 +13,14 @@ using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using PRIRONOR.Charting;
 using Steema.TeeChart.Styles;
-using C1.C1Report;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using Steema.TeeChart;
 using Newtonsoft.Json;
-using Label = Steema.TeeChart.Styles.Label;
 
 namespace PRIRONOR
 {
-	public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 
 		// caller: UIThread

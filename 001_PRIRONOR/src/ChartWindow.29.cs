@@ -16,7 +16,7 @@ using PRIRONOR.Util;
 
 namespace PRIRONOR
 {
-    public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         #region TOOLTIP
         [System.Diagnostics.DebuggerNonUserCode]
@@ -533,7 +533,7 @@ namespace PRIRONOR
                     if (!TypeCanBeAnAlert(Charts[0].ChartDrawItems[i]))
                         continue;
 
-                    if ((Charts[0].ChartDrawItems[i].Flags & ChartDrawItem.DrawItemFlags.AlertTrendlineUp) == 0)
+                    if ((Charts[0].ChartDrawItems[i].Flags & DrawItemFlags.AlertTrendlineUp) == 0)
                         continue;
 
                     Lines.Add(Charts[0].ChartDrawItems[i]);
@@ -573,7 +573,7 @@ namespace PRIRONOR
             if (!TypeCanBeAnAlert(Item))
                 return null;
 
-            if ((Item.Flags & ChartDrawItem.DrawItemFlags.AlertTrendlineUp) == 0)
+            if ((Item.Flags & DrawItemFlags.AlertTrendlineUp) == 0)
                 return null;
 
             var item = Item;
@@ -688,7 +688,7 @@ namespace PRIRONOR
             Source.ChartType = ChartType;
             Source.TimeframeID = ChartData.TimeframeID;
             Source.ExtendedHours = ChartData.ShowExtendedHours;
-            Source.ExtendRight = (item.Flags & ChartDrawItem.DrawItemFlags.DrawItemExtR) != 0;
+            Source.ExtendRight = (item.Flags & DrawItemFlags.DrawItemExtR) != 0;
             Source.FibFlags = item.Flags;
 
             // Coords[2] is read only for expansions, so other items may have just two coordinates.

@@ -10,7 +10,7 @@ using PRIRONOR.StoredData;
 
 namespace PRIRONOR
 {
-	public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 		/// <summary>
 		/// For a placing order this returns the root capsule first and then one capsule for each

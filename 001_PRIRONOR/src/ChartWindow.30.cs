@@ -27,7 +27,7 @@ namespace PRIRONOR
     /// <summary>
     /// Summary description for ChartWindow.
     /// </summary>
-    public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
 
         #region Private / Protected Methods
@@ -147,7 +147,7 @@ namespace PRIRONOR
                     ChartDrawItem drawIitem = null;
                     foreach (ChartDrawItem Item in Charts[0].ChartDrawItems)
                     {
-                        if (Item.Flags.HasFlag(ChartDrawItemFlags.Alert) && Item.AlertID == theAlertID)
+                        if (Item.Flags.HasFlag(DrawItemFlags.Alert) && Item.AlertID == theAlertID)
                         {
                             drawIitem = Item;
                             break;

@@ -15,7 +15,7 @@ using Series = Steema.TeeChart.Styles.Series;
 
 namespace PRIRONOR
 {
-    public partial class ChartWindow : TradeWindowBase, PRIRONOR.Shared.IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         /// <summary>
         /// Wheel input does one of several things: it changes the order quantity while an order is
@@ -91,7 +91,7 @@ namespace PRIRONOR
                         AxisParams.AbsTo = Math.Max(AxisParams.AbsFrom + 0.001, AxisParams.AbsTo + xUp);
                         AxisParams.AbsFrom = Math.Min(AxisParams.AbsTo - 0.001, AxisParams.AbsFrom - xDown);
 
-                        ChartDataUpdated(redraw: false, forceRescale: true);
+                        ChartDataUpdated(false, false);
                     }
                     else if (AxisParams.AxisType == ChartAxisParams.AxisTypeEnum.MaxDist)
                     {
@@ -99,7 +99,7 @@ namespace PRIRONOR
                         // notch.
                         var res = numUnits > 0 ? 1.04 : 0.96;
                         AxisParams.WindowSize = AxisParams.WindowSize * res;
-                        ChartDataUpdated(redraw: false, forceRescale: true);
+                        ChartDataUpdated(false, false);
                     }
                     else if (AxisParams.AxisType == ChartAxisParams.AxisTypeEnum.MinDistPct || AxisParams.AxisType == ChartAxisParams.AxisTypeEnum.Entire)
                     {
@@ -123,7 +123,7 @@ namespace PRIRONOR
                                 AxisParams.AxisType = ChartAxisParams.AxisTypeEnum.Entire;
                         }
 
-                        ChartDataUpdated(redraw: false, forceRescale: true);
+                        ChartDataUpdated(false, false);
                     }
                 }
                 else
@@ -177,13 +177,13 @@ namespace PRIRONOR
                                 // Vertical label spacing is limited to the range 0 to 5.
                                 LabelAxisHeightAdjustment = Math.Min(LabelAxisHeightAdjustment + 1, 5);
                                 ShouldRedraw = true;
-                                ChartDataUpdated(redraw: false, forceRescale: true);
+                                ChartDataUpdated(false, false);
                             }
                             else
                             {
                                 LabelAxisHeightAdjustment = Math.Max(LabelAxisHeightAdjustment - 1, 0);
                                 ShouldRedraw = true;
-                                ChartDataUpdated(redraw: false, forceRescale: true);
+                                ChartDataUpdated(false, false);
                             }
                         }
                         else if (BottomAxisRectangle.Contains(mouseLoc) && on)
@@ -195,14 +195,14 @@ namespace PRIRONOR
                                 LabelAxisWidthAdjustment = Math.Min(LabelAxisWidthAdjustment + 1, 10);
                                 ShouldRedraw = true;
                                 ShouldRedrawVertScale = true;
-                                ChartDataUpdated(redraw: false, forceRescale: true);
+                                ChartDataUpdated(false, false);
                             }
                             else
                             {
                                 LabelAxisWidthAdjustment = Math.Max(LabelAxisWidthAdjustment - 1, 0);
                                 ShouldRedraw = true;
                                 ShouldRedrawVertScale = true;
-                                ChartDataUpdated(redraw: false, forceRescale: true);
+                                ChartDataUpdated(false, false);
                             }
                         }
                         else
@@ -691,7 +691,7 @@ namespace PRIRONOR
             FlushRightPeriod = null;
 
             SaveXAxisSettings();
-            ChartDataUpdated(redraw: false, forceRescale: false);
+            ChartDataUpdated(false, false);
         }
 
         /// <summary>
@@ -731,7 +731,7 @@ namespace PRIRONOR
             FlushRightPeriod = null;
 
             SaveXAxisSettings();
-            ChartDataUpdated(redraw: false, forceRescale: false);
+            ChartDataUpdated(false, false);
         }
 
         public void ScrollLeft(double numUnits)

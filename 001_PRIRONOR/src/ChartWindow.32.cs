@@ -12,7 +12,6 @@ using C1.Win.C1SuperTooltip;
 using C1.Win.C1SplitContainer;
 using Steema.TeeChart;
 using Steema.TeeChart.Styles;
-using Steema.TeeChart.StockStyles;
 using PRIRONOR.Charting;
 using PRIRONOR.HelpProvider;
 using PRIRONOR.Shared;
@@ -25,27 +24,12 @@ using PRIRONOR.RScriptBase;
 using System.ComponentModel.Design.Serialization;
 using System.Xml.Linq;
 using Microsoft.Web.WebView2.Core;
-using Steema.TeeChart.Export;
 using System.Diagnostics;
-using DevDefined.OAuth.Framework;
 using System.Runtime;
 using System.Numerics;
 using DevComponents.DotNetBar;
-using DevComponents.DotNetBar.Controls;
-using DevComponents.DotNetBar.Metro;
-using DevComponents.DotNetBar.Metro.ColorTables;
-using DevComponents.Editors;
-using DevComponents.Editors.DateTimeAdv;
-using DevComponents.Editors.IntegerInput;
-using DevComponents.Instrumentation;
-using DevComponents.Schedule;
-using DevComponents.Schedule.Model;
-using DevComponents.SuperGrid;
-using DevComponents.Tree;
-using DevComponents.UI.ContentManager;
 using PRIRONOR.Shared;
 using TradeOrderLevel = PRIRONOR.CPTTradingLogs.TradeOrderLevel;
-using DevComponents.WinForms;
 using static PRIRONOR.CPTPositions.PortfolioOptionChains;
 using LogicalOrder = PRIRONOR.Strategy.LogicalOrder;
 using PriceBox = PRIRONOR.Strategy.PriceBox;
@@ -56,7 +40,7 @@ using TradingGrouping = PRIRONOR.CPTTradingLogs.TradingGrouping;
 using RadarsList = PRIRONOR.CPTPairs.RadarsList;
 namespace PRIRONOR
 {
-	public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 		protected override void OnLayoutLoaded()
 		{
@@ -466,7 +450,7 @@ namespace PRIRONOR
 				if (!IsLoaded || Charts == null) return;
 
 				// Clicks that end a drawing, a zoom or a drag are not treated as clicks.
-				if (IsDrawingItem || DragZooming || Dragging != Dragging.None) return;
+				if (IsDrawingItem || DragZooming || Dragging != ChartDragItemType.None) return;
 
 				MouseActionChart = (TChart)sender;
 
@@ -796,7 +780,7 @@ namespace PRIRONOR
 			lock (MTSettings.SDRAWLock)
 			{
 				SDraw sd = MTSettings.SDRAW;
-				if (sd != null) sd.AddDrawItem(DrawListSymbol, newItem);
+				if (sd != null) sd.AddDrawItem(DrawListSymbol, newItem, 0);
 			}
 
 			Charts[DrawingItemSelectedChartNum].ChartDrawItems.Add(newItem);

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
+using Steema.TeeChart;
+using Steema.TeeChart.Drawing;
+using Steema.TeeChart.Styles;
 using System.Threading;
 using System.Diagnostics;
 
@@ -14,9 +17,6 @@ using System.Drawing.Printing;
 
 using System.Runtime.CompilerServices;
 
-using Steema.TeeChart;
-using Steema.TeeChart.Drawing;
-using Steema.TeeChart.Styles;
 
 using PRIRONOR.Shared;
 using PRIRONOR.Trading;
@@ -30,7 +30,7 @@ namespace PRIRONOR
 	/// <summary>
 	/// ChartWindow displays a chart for one symbol.
 	/// </summary>
-	public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 		public MTThemedContextMenu IndicatorMenu
 		{

@@ -1,6 +1,5 @@
-using ICSharpCode.NRefactory2.CSharp;
 using PRIRONOR.Charting;
-using PRIRONOR.RScriptBase.streamerBase;
+using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
 using PRIRONOR.Trading;
@@ -17,7 +16,7 @@ using System.Windows.Forms;
 
 namespace PRIRONOR
 {
-    public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         private bool PaceEdit(Point location)
         {

@@ -25,7 +25,7 @@ using PRIRONOR.Charting;
 using PRIRONOR.Trading;
 
 namespace PRIRONOR {
-    public partial class ChartWindow : TradeWindowBase, MTShared.IChartWindow, IMTLinkTraceWindow, ISharableObject {
+    public partial class ChartWindow {
         #region advOrder
         private void SeparateChart_MouseDoubleClick(object sender, MouseEventArgs e) {
             if (indHost != null) return; // we are already editing

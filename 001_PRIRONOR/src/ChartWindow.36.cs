@@ -1,5 +1,3 @@
-using C1.C1Report;
-using C1.Win.C1Report;
 using C1.Win.C1Ribbon;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
@@ -12,7 +10,7 @@ using System.Windows.Forms;
 
 namespace PRIRONOR
 {
-	public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 		#region Form operations
 

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Steema.TeeChart;
 using Steema.TeeChart.Drawing;
-using Steema.TeeChart.Themes;
 using Steema.TeeChart.Tools;
 using C1.Win.C1SplitContainer;
 using PRIRONOR.Shared;
@@ -27,7 +26,7 @@ using System.Speech.Synthesis;  // Need to install the Microsoft .net Framework 
 
 namespace PRIRONOR
 {
-    public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, PRIRONOR.Shared.IChartWindow, PRIRONOR.Trading.IMTLinkTraceWindow, PRIRONOR.DataFlow.ISharableObject
+    public partial class ChartWindow 
     {
         #region Custom Period
         private void ShowCustPeriod()

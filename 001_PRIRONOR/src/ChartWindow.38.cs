@@ -1,6 +1,5 @@
 using C1.Win.C1Input;
 using C1.Win.C1Ribbon;
-using C1.Win.C1TileControl;
 using PRIRONOR.Charting;
 using PRIRONOR.Shared;
 using PRIRONOR.TaskDialog;
@@ -22,7 +21,7 @@ using System.Xml.Serialization;
 
 namespace PRIRONOR
 {
-    public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         #region Ribbon Styles
 

@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PRIRONOR.Shared;
 
 namespace PRIRONOR
 {
-	public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, PRIRONOR.Shared.IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 		public int ChartLineWidth { get { return _chartLineWidth; } set { _chartLineWidth = value; } }
 		public PRIRONOR.Util.MTLinkColor TraceLinkColor { get { return _traceLinkColor; } set { _traceLinkColor = value; } }

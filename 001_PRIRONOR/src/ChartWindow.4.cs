@@ -4,12 +4,13 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 
+using PRIRONOR.Charting;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 
 namespace PRIRONOR
 {
-    public class ChartWindow : PRIRONOR.Trading.TradeWindowBase, PRIRONOR.Shared.IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         public ChartDataObject ChartData;
 
@@ -19,10 +20,7 @@ namespace PRIRONOR
 
         private bool ResetAlertLog = false;
 
-        public bool IsInverted { get; set; }
-
-        public string ColorSetID { get; set; }
-        public ChartColorSet ChartColors { get; set; }
+        // IsInverted, ColorSetID and ChartColors stand in ChartWindow.14.cs.
 
         /// <summary>
         /// Paints alert-log markers for the first chart only; does nothing unless that chart has an

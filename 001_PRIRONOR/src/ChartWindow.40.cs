@@ -25,7 +25,7 @@ using PRIRONOR.Util;
 
 namespace PRIRONOR
 {
-	public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 		private void ribBtNewChart_Click(object sender, EventArgs e)
 		{

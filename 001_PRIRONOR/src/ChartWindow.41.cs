@@ -20,7 +20,7 @@ namespace PRIRONOR
     using PRIRONOR.Charting;
     #endregion
 
-    public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         #region Methods
 

@@ -21,7 +21,7 @@ using static PRIRONOR.Shared.MTUtil;
 using Newtonsoft.Json.Linq;
 
 namespace PRIRONOR {
-	public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject {
+	public partial class ChartWindow {
 
 		private void UpdateHideIndicatorsUI(bool updateProperties = false) {
 			if (chartIndicators == null) return;

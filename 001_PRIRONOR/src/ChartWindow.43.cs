@@ -9,7 +9,7 @@ using PRIRONOR.Shared;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using PRIRONOR.Charting;
-using PRIRONOR.RScriptBase.streamerBase;
+using PRIRONOR.RScriptBase;
 
 using PRIRONOR.Config;
 
@@ -24,7 +24,7 @@ using Newtonsoft.Json;
 
 namespace PRIRONOR
 {
-    public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, PRIRONOR.Shared.IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         #region capsulePositioning
         /// <summary>
@@ -281,13 +281,7 @@ namespace PRIRONOR
             }
         }
 
-        private struct InterestTreeRect
-        {
-            public Rectangle Rect;
-            public bool IsCall;
-            public int Qty;
-            public double Price;
-        }
+        // InterestTreeRect stands in ChartWindow.cs.
 
         private void bfm(object a)
         {

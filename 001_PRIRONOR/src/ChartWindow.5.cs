@@ -12,7 +12,6 @@ using System.Linq;
 using System.Diagnostics;
 using PRIRONOR.Charting;
 using C1.Win.C1Input;
-using FastColoredTextBoxNS;
 using System.ComponentModel;
 
 namespace PRIRONOR
@@ -20,7 +19,7 @@ namespace PRIRONOR
 	/// <summary>
 	///     Provides Charting Facilities in the PRIRONOR Trading environment.
 	/// </summary>
-	public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
         #region Charting trados/trading
 

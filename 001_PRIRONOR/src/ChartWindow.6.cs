@@ -13,7 +13,7 @@ using Point = System.Drawing.Point;
 using Rectangle = System.Drawing.Rectangle;
 
 namespace PRIRONOR {
-  public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, PRIRONOR.Shared.IChartWindow, IMTLinkTraceWindow, PRIRONOR.Shared.ISharableObject {
+  public partial class ChartWindow {
     #region Other Event Handlers
 
     /// <summary>

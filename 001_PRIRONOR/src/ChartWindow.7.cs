@@ -14,7 +14,7 @@ using Steema.TeeChart.Styles;
 
 namespace PRIRONOR
 {
-	public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 		void _tradePopulateAccountData()
 		{

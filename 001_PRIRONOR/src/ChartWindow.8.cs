@@ -18,12 +18,9 @@ using C1.Win.C1Ribbon;
 using C1.Win.C1Command;
 using PRIRONOR.Charting;
 using C1.Win.C1List;
-using C1.C1Report;
 
 using System.Security.Permissions;
 using Microsoft.Web.WebView2.Core;
-using C1.Win.C1TileControl;
-using DevDefined.OAuth;
 using C1.Win.C1SuperTooltip;
 using C1.Win.C1SplitContainer;
 using C1.Win.C1InputPanel;
@@ -33,7 +30,7 @@ namespace PRIRONOR
 {
     using Button = Trading.Button;
 
-    public partial class ChartWindow : Trading.TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         #region Trade Methods
         private void _tradePopulatePositions()
@@ -148,7 +145,7 @@ namespace PRIRONOR
                     && prefs.TA_QTY_UseAccountPos == true
                     && ribTradeQty.GetValue() == _lastQTYDefault
                     && _lastQTYDefault != newPosTotal.ToDecimal()))
-                    TradeUpdateDefaults();
+                    TradeUpdateDefaults(true);
             }
                 
 

@@ -15,7 +15,7 @@ using MTErrorObj = PRIRONOR.Util.MTErrorObj;
 
 namespace PRIRONOR
 {
-    public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, PRIRONOR.Shared.IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         #region "trade panel - fields and properties"
 

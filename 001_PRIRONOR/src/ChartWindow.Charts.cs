@@ -6,15 +6,15 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using System.Drawing;
 
+using Steema.TeeChart.Tools;
+using Steema.TeeChart.Styles;
+using Steema.TeeChart.Drawing;
 using PRIRONOR.Util;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
 using PRIRONOR.Charting;
 using PRIRONOR.Charting;
 
-using Steema.TeeChart.Tools;
-using Steema.TeeChart.Styles;
-using Steema.TeeChart.Drawing;
 
 namespace PRIRONOR
 {
@@ -40,12 +40,12 @@ namespace PRIRONOR
             this.MainChartPos = 0;
         }
 
-        IEnumerator<ChartInfo> IEnumerable<ChartInfo>.GetEnumerator()
+        public IEnumerator<ChartInfo> GetEnumerator()
         {
-            return _chart.GetEnumerator();
+            return ((IEnumerable<ChartInfo>)_chart).GetEnumerator();
         }
 
-        public IEnumerator GetEnumerator()
+        IEnumerator IEnumerable.GetEnumerator()
         {
             return _chart.GetEnumerator();
         }

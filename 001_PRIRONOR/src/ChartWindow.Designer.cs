@@ -9,7 +9,6 @@ using System.Threading;
 using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Linq;
-using C1.Win.Ribbon;
 using C1.C1Zip;
 
 using PRIRONOR.Shared;
@@ -24,9 +23,6 @@ using PRIRONOR.Config;
 using C1.Win.C1Input;
 using C1.Win.C1FlexGrid;
 using System.Windows.Forms.VisualStyles;
-using TeeChart;
-using ICSharpCode.NRefactory.CSharp;
-using ICSharpCode.NRefactory;
 
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
@@ -37,7 +33,7 @@ using Microsoft.CSharp;
 
 namespace PRIRONOR
 {
-    public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, PRIRONOR.Shared.IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         internal void Overlay_Paint(object sender, PaintEventArgs e)
         {

@@ -1,5 +1,4 @@
 using Steema.TeeChart.Drawing;
-using Steema.TeeChart.Forms;
 using Steema.TeeChart.Styles;
 using System;
 using System.Collections.Generic;
@@ -24,11 +23,6 @@ using PRIRONOR.Charting;
 using MonitorCommunications = PRIRONOR.Trading.MonitorCommunications;
 using MonitorCommunicationsLive = PRIRONOR.Trading.MonitorCommunicationsLive;
 using Newtonsoft.Json;
-using Steema.TeeChart.Editors;
-using Steema.TeeChart.Compatibility;
-using Steema.TeeChart.Styles.Compatible;
-using Steema.TeeChart.AxisTransform;
-using Steema.TeeChart.Themes;
 using Button = System.Windows.Forms.Button;
 using CheckBox = System.Windows.Forms.CheckBox;
 using Point = System.Drawing.Point;
@@ -47,7 +41,7 @@ using File = System.IO.File;
 namespace PRIRONOR
 {
 	// Contains all overlay and trace code
-	public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 		/// <summary>
 		/// Finds where a joined line crosses the overlay vertical line and updates yval to the

@@ -19,7 +19,6 @@ using C1.C1Zip;
 using C1.Win.C1FlexGrid;
 using Newtonsoft.Json;
 using System.Diagnostics.Eventing.Reader;
-using AeroWizard;
 using System.Configuration;
 using CMTBackgroundTaskState = System.Threading.Tasks.TaskStatus;
 using Color = System.Drawing.Color;
@@ -34,7 +33,7 @@ using System.Drawing.Design;
 
 namespace PRIRONOR
 {
-    public partial class ChartWindow : TradeWindowBase, IChartWindow
+    public partial class ChartWindow 
     {
         private string StartPlacingConditionalOrder(int XPixPos, long XPos, Order placeOrder, bool FromPaste = false)
         {

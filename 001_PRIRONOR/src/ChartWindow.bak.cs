@@ -17,7 +17,7 @@ using System.Windows.Forms;
 
 namespace PRIRONOR
 {
-	public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
 	{
 		/// <summary>
 		/// Brings the plotted series and indicators in line with ChartData, either by rebuilding

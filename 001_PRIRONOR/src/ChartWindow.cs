@@ -14,18 +14,15 @@ using System.Xml.Serialization;
 using Steema.TeeChart;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Styles;
-using PRIRONOR.RScriptBase.streamerBase;
+using PRIRONOR.RScriptBase;
 using C1.Win.C1InputPanel;
-using C1.Win.C1TileControl;
 using static PRIRONOR.Shared.MTShares;
 using static PRIRONOR.Shared.News;
 using PRIRONOR.RScriptBase;
 using static PRIRONOR.RegWin.MTUserAuth;
-using C1.Win.Command;
 using RectangleF = System.Drawing.RectangleF;
 using PRIRONOR.RScriptBase.webSocket;
 using Newtonsoft.Json.Linq;
-using TeeChart.Proxy;
 using Steema.TeeChart.Functions;
 using SharedConstants = PRIRONOR.Shared.SharedConstants;
 using Serializer = PRIRONOR.Util.Serializer;
@@ -36,7 +33,7 @@ using System.Runtime.CompilerServices;
 
 namespace PRIRONOR
 {
-	public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, PRIRONOR.Shared.IChartWindow, PRIRONOR.Util.IMTLinkTraceWindow, ISharableObject
+	public partial class ChartWindow 
     {
         #region Interest Tree
         /// <summary>

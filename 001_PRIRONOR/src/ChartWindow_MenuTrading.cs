@@ -18,7 +18,7 @@ using System.Runtime.CompilerServices;
 
 namespace PRIRONOR
 {
-    public partial class ChartWindow : TradeWindowBase, IChartWindow, IMTLinkTraceWindow, ISharableObject
+    public partial class ChartWindow 
     {
         private void ChangeCurrentDrawType(DrawType NewType)
         {
@@ -238,16 +238,16 @@ namespace PRIRONOR
 
             switch (DrawEditor.SidebarButtonClicked)
             {
-                case IndEditorHost.DialogButtons.ButtonLine1:   //COPY
+                case IndEditorHost.DialogButtons.Copy:   //COPY
                     CopyCurrentlySelectedDrawItem(false);
                     break;
-                case IndEditorHost.DialogButtons.ButtonLine4:   //COPY AS RELATIVE
+                case IndEditorHost.DialogButtons.Mirror:   //COPY AS RELATIVE
                     CopyCurrentlySelectedDrawItem(true);
                     break;
-                case IndEditorHost.DialogButtons.ButtonLine3:   //DELETE
+                case IndEditorHost.DialogButtons.Delete:   //DELETE
                     DeleteDrawingItem(-1);
                     break;
-                case IndEditorHost.DialogButtons.ButtonLine5:   //CONVERT TO ALERT
+                case IndEditorHost.DialogButtons.AlertAdd:   //CONVERT TO ALERT
                     MakeCurrentLineAnAlert();
 
                     // The editor location is captured now so the reopened editor appears where the
@@ -270,19 +270,19 @@ namespace PRIRONOR
                         }
                     });                    
                     break;
-                case IndEditorHost.DialogButtons.ButtonLine6:   //EDIT ALERT
+                case IndEditorHost.DialogButtons.AlertEdit:   //EDIT ALERT
                     EditCurrentLineAlert();
                     break;
-                case IndEditorHost.DialogButtons.ButtonLine7:   //MAKE NON-ALERT
+                case IndEditorHost.DialogButtons.AlertDelete:   //MAKE NON-ALERT
                     MakeCurrentLineNotAnAlert();
                     break;
-                case IndEditorHost.DialogButtons.ButtonLine8:   //CHANGE TO FIB
+                case IndEditorHost.DialogButtons.ConvertToFibRetracements:   //CHANGE TO FIB
                     ChangeCurrentDrawType(DrawType.FIBRETRACE);
                     break;
-                case IndEditorHost.DialogButtons.ButtonLine9:   //CHANGE TO FIBFAN
+                case IndEditorHost.DialogButtons.ConvertToFibFans:   //CHANGE TO FIBFAN
                     ChangeCurrentDrawType(DrawType.FIBFAN);
                     break;
-                case IndEditorHost.DialogButtons.ButtonLine10:  //CHANGE TO LINE
+                case IndEditorHost.DialogButtons.ConvertToLine:  //CHANGE TO LINE
                     ChangeCurrentDrawType(DrawType.TRENDLINE);
                     break;
                 default:

@@ -20,7 +20,7 @@ using PRIRONOR.StoredData;
 
 namespace PRIRONOR
 {
-	public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, PRIRONOR.Shared.IChartWindow
+	public partial class ChartWindow 
 	{
 	   #region TradeCapsule members
 

@@ -90,7 +90,7 @@ namespace PRIRONOR
 				HTTP.CancellationToken = HTTPTokenSource.Token;
 
 				string URL = string.Format("{0}?AppID={1}&AppVer={2}&MID={3}&IncludeBeta={4}&ExeID={5}",
-					"https://www.vendor.example/Trader/AuthAPI/CheckUpdates.aspx",
+					MTSettings.VendorURL("https://www.vendor.example/Trader/AuthAPI/CheckUpdates.aspx"),
 					MTSettings.ExeID,
 					MTSettings.AppVersion,
 					MTSettings.MachineID,
@@ -142,7 +142,7 @@ namespace PRIRONOR
             HTTP.CancellationToken = HTTPTokenSource.Token;
 
             string URL = string.Format("{0}?AppID={1}&AppVer={2}&MID={3}&IncludeBeta={4}&ExeID={5}",
-                "https://www.vendor.example/Trader/AuthAPI/CheckUpdates.aspx",
+                MTSettings.VendorURL("https://www.vendor.example/Trader/AuthAPI/CheckUpdates.aspx"),
                 MTSettings.ExeID,
 				MTSettings.AppVersion,
                 MTSettings.MachineID,
@@ -305,9 +305,9 @@ namespace PRIRONOR
                     {
 						if (!(rec.MinAppVer != null && (MTSettings.AppVersion < rec.MinAppVer)) &&
 						    !(rec.MaxAppVer != null && (MTSettings.AppVersion > rec.MaxAppVer)) &&
-						    ((rec.Flags & FileFlags.Beta) == FileFlags.None || MTSettings.ShowBetaUpdates) &&
+						    ((rec.Flags & FileUpdateFlags.Beta) == FileUpdateFlags.None || MTSettings.ShowBetaUpdates) &&
 						    !(!File.Exists(Path.Combine(GetPathConversion(rec.CFilePath), rec.CFileName)) &&
-	                          ((rec.Flags & FileFlags.DownloadOnlyIfMissing) > FileFlags.None || rec.UpdateCmd == "REN" ||
+	                          ((rec.Flags & FileUpdateFlags.DownloadOnlyIfMissing) > FileUpdateFlags.None || rec.UpdateCmd == "REN" ||
 	                           rec.UpdateCmd == "DEL")))
 						    continue;
 
@@ -379,8 +379,8 @@ namespace PRIRONOR
                     if (!Auto)
                     {
                         //handle multiple main versions (take only the latest)
-                        ret.UpdateList.RemoveAll(rec => (rec.Flags & FileFlags.MainAppVersion) > FileFlags.None && (rec.Ver != null && MTSettings.AppVersion >= rec.Ver));
-                        var mainVers = tempList.Where(rec => (rec.Flags & FileFlags.MainAppVersion) > FileFlags.None && (rec.Ver != null && MTSettings.AppVersion < rec.Ver)).OrderByDescending(rec => rec.Ver);
+                        ret.UpdateList.RemoveAll(rec => (rec.Flags & FileUpdateFlags.MainAppVersion) > FileUpdateFlags.None && (rec.Ver != null && MTSettings.AppVersion >= rec.Ver));
+                        var mainVers = tempList.Where(rec => (rec.Flags & FileUpdateFlags.MainAppVersion) > FileUpdateFlags.None && (rec.Ver != null && MTSettings.AppVersion < rec.Ver)).OrderByDescending(rec => rec.Ver);
                         int mainCount = mainVers.Count();
                         FileRec mainOne = mainVers.FirstOrDefault();
                         HasNonMainUpdates = ret.UpdateList.Count - mainCount > 0;
@@ -393,7 +393,7 @@ namespace PRIRONOR
                     else
                     {
 						//no auto main app-type updates
-						ret.UpdateList.RemoveAll(rec => (rec.Flags & (FileFlags.MainAppVersion | FileFlags.UsesUpdateTempPath)) > FileFlags.None);
+						ret.UpdateList.RemoveAll(rec => (rec.Flags & (FileUpdateFlags.MainAppVersion | FileUpdateFlags.UsesUpdateTempPath)) > FileUpdateFlags.None);
                     }
 
 					//remove new version app-exes that that been manually downloaded and have not been run yet
@@ -515,12 +515,12 @@ namespace PRIRONOR
                     url = "https://www.vendor.example/Trader/AuthAPI/GetUpdateFile.aspx?File=<FILE>&<PARAMS>";
                 }
 
-                url = url.Replace("<ID>", rec.ID.ToString()).Replace("<FILE>", PRIRONOR.Util.UrlHelper.UrlEncode(rec.SFileName)).Replace("<PARAMS>",
+                url = MTSettings.VendorURL(url.Replace("<ID>", rec.ID.ToString()).Replace("<FILE>", PRIRONOR.Util.UrlHelper.UrlEncode(rec.SFileName)).Replace("<PARAMS>",
                     string.Format("AppID={0}&AppVer={1}&MID={2}&ExeID={3}",
                         MTSettings.ExeID,
                         MTSettings.AppVersion,
                         MTSettings.MachineID,
-                        PRIRONOR.Util.UrlHelper.UrlEncode(Hash.ComputeFileHash(System.Reflection.Assembly.GetExecutingAssembly().Location))));
+                        PRIRONOR.Util.UrlHelper.UrlEncode(Hash.ComputeFileHash(System.Reflection.Assembly.GetExecutingAssembly().Location)))));
 
                 MTWebClient webClient = new MTWebClient();
                 ServicePointManager.DefaultConnectionLimit = 100;
@@ -607,12 +607,12 @@ namespace PRIRONOR
                     bool delayedFile = false;
                     string path = GetPathConversion(rec.CFilePath);
 
-                    if((rec.Flags & FileFlags.MainAppVersion) > FileFlags.None)
+                    if((rec.Flags & FileUpdateFlags.MainAppVersion) > FileUpdateFlags.None)
                     {
 						rec.CFilePath = path;
                         requestedRestart = true;
                     }
-                    else if (!rec.CFileName.Equals("MTUpdater.exe") && (rec.CFilePath == "APPEXE" || (rec.Flags & FileFlags.UsesUpdateTempPath) > FileFlags.None))
+                    else if (!rec.CFileName.Equals("MTUpdater.exe") && (rec.CFilePath == "APPEXE" || (rec.Flags & FileUpdateFlags.UsesUpdateTempPath) > FileUpdateFlags.None))
                     {
                         rec.CFilePath = path;
                         needsRestart = true;

@@ -10,7 +10,6 @@ using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
-using NRefactory.AutocompleteMenu;
 using RegWin;
 
 namespace PRIRONOR

@@ -226,7 +226,7 @@ namespace PRIRONOR
             {
               _baseFontSize = label1.Font.SizeInPoints;
               float texth = 0;
-              texth = label1.Font.Measure("W").Height;
+              texth = "W".Measure(label1.Font).Height;
               _baseFontPadding = label1.Height - texth;
 
               // Remembers the space left under the lowest level-one label so the panel keeps that
@@ -340,8 +340,8 @@ namespace PRIRONOR
 
           // The added .05 nudges the truncation to int so a height like 14.96 rounds toward 15
           // rather than 14.
-          tophei += (int)(lblFont.Measure("W").Height + BaseFontPadding + .05);
-          valhei += (int)(lblFont2.Measure("W").Height + BaseFontPadding + .05);
+          tophei += (int)("W".Measure(lblFont).Height + BaseFontPadding + .05);
+          valhei += (int)("W".Measure(lblFont2).Height + BaseFontPadding + .05);
 
           label1.Font = lblFont;
           label2.Font = label1.Font;

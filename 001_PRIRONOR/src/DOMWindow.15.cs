@@ -14,6 +14,7 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using C1.Win.C1Command;
 using C1.Win.C1Ribbon;
+using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.RegWin;
@@ -270,7 +271,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(Action: MTErrorObj.Actions.Shutdown, Ex: ex);
+                MTError.AddError(act: MTErrorObj.Actions.Shutdown, Ex: ex);
             }
         }
 
@@ -314,7 +315,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(Action: MTErrorObj.Actions.Ignore, Ex: ex);
+                MTError.AddError(act: MTErrorObj.Actions.Ignore, Ex: ex);
             }
 
         }
@@ -349,7 +350,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(Action: MTErrorObj.Actions.Shutdown, Ex: ex);
+                MTError.AddError(act: MTErrorObj.Actions.Shutdown, Ex: ex);
             }
         }
         
@@ -453,7 +454,7 @@ namespace PRIRONOR
                         }
                         catch (Exception convertEx)
                         {
-                            MTError.AddError(ErrorType: MTErrorObj.ErrorTypes.Exception
+                            MTError.AddError(etype: MTErrorObj.ErrorTypes.Exception
                                             , Severity: MTErrorObj.Severities.Exception
                                             , Action: MTErrorObj.Actions.Ignore
                                             , Message: null
@@ -551,7 +552,7 @@ namespace PRIRONOR
                 {
                     act = act | MTErrorObj.Actions.Shutdown;
                 }
-                MTError.AddError(Action: act, Ex: inv, Message: $"DOMWindow GetDepthData Task ERROR: {inv.Message}", DetailedMessage: "DOM-GETDATA");
+                MTError.AddError(act: act, Ex: inv, Message: $"DOMWindow GetDepthData Task ERROR: {inv.Message}", DetailedMessage: "DOM-GETDATA");
             }
             catch (Exception ex)
             {
@@ -560,7 +561,7 @@ namespace PRIRONOR
                 {
                     act = act | MTErrorObj.Actions.Ignore;
                 }
-                MTError.AddError(Action: act, Ex: ex, Message: $"DOMWindow GetDepthData Task ERROR: {ex.Message}", DetailedMessage: "DOM-GETDATA");
+                MTError.AddError(act: act, Ex: ex, Message: $"DOMWindow GetDepthData Task ERROR: {ex.Message}", DetailedMessage: "DOM-GETDATA");
 
                 StringBuilder addtxt = new StringBuilder();
                 for (int i = 0; bidItems != null && i < bidItems.Length; i++)

@@ -16,7 +16,7 @@ using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using static PRIRONOR.Util.MiscUtil;
 using static PRIRONOR.Util.MTErrorObj;
-using Action = MTShortcuts.Action;
+using Action = PRIRONOR.MTShortcuts.Action;
 
 
 
@@ -333,7 +333,7 @@ namespace PRIRONOR
                         StreamerID = MTSettings.LastL1SourceID;
                     else
                     {
-                        StreamerID = MTSettings.CurrentApp.FindStreamer(Symbol, StreamerSymbolSubType.DepthOfMarket);
+                        StreamerID = MTSettings.CurrentApp.FindStreamer(Symbol, StreamerSymbolSubType.DepthOfMarket, null);
                     }
                 }
             }
@@ -572,7 +572,7 @@ namespace PRIRONOR
 
 
             ribTxtSymbol.Text = newSymbol.Symbol;
-            this.TradeUpdateDefaults(updateQuantityIncrement: true);
+            this.TradeUpdateDefaults(true);
             this.TradePopulateAccountData(true, true);
 
             labTotVol.Text = "";
@@ -709,6 +709,7 @@ namespace PRIRONOR
                     MTSettings.TradeSettingsChanged -= MTSettings_TradeSettingsChanged;
                     MTSettings.DOMSettingsChanged -= MTSettings_DOMSettingsChanged;
                     MTSettings.ChartSettingsChanged -= MTSettings_ChartSettingsChanged;
+                    Application.RemoveMessageFilter(this);
 
                     StreamUnsubscribe();
                 }
@@ -803,32 +804,32 @@ namespace PRIRONOR
                 // Trading Shortcut - Buy at Market
                 case Action.Many_BuyAtMarket:
 
-                    DoBuySellButtonAction(isBuy: true, buttonType: DOMQuickOrderButtons.Market);
+                    DoBuySellButtonAction(Buy: true, WhichAction: DOMQuickOrderButtons.Market);
                     break;
 
                 // Trading Shortcut - Sell at Market
                 case Action.Many_SellAtMarket:
-                    DoBuySellButtonAction(isBuy: false, buttonType: DOMQuickOrderButtons.Market);
+                    DoBuySellButtonAction(Buy: false, WhichAction: DOMQuickOrderButtons.Market);
                     break;
 
                 // Buy at Bid Trading Shortcut
                 case Action.Many_BuyAtBid:
-                    DoBuySellButtonAction(isBuy: true, buttonType: DOMQuickOrderButtons.BuyBidSellAsk);
+                    DoBuySellButtonAction(Buy: true, WhichAction: DOMQuickOrderButtons.BuyBidSellAsk);
                     break;
 
                 // Sell to Ask Trading Shortcut
                 case Action.Many_SellAtAsk:
-                    DoBuySellButtonAction(isBuy: false, buttonType: DOMQuickOrderButtons.BuyBidSellAsk);
+                    DoBuySellButtonAction(Buy: false, WhichAction: DOMQuickOrderButtons.BuyBidSellAsk);
                     break;
 
                 // Buy at Ask Trading Shortcut
                 case Action.Many_BuyAtAsk:
-                    DoBuySellButtonAction(isBuy: true, buttonType: DOMQuickOrderButtons.BuyAskSellBid);
+                    DoBuySellButtonAction(Buy: true, WhichAction: DOMQuickOrderButtons.BuyAskSellBid);
                     break;
 
                 // Sell to Bid Trading Shortcut
                 case Action.Many_SellAtBid:
-                    DoBuySellButtonAction(isBuy: false, buttonType: DOMQuickOrderButtons.BuyAskSellBid);
+                    DoBuySellButtonAction(Buy: false, WhichAction: DOMQuickOrderButtons.BuyAskSellBid);
                     break;
                 #endregion
                 #region Unuseable Shortcuts
@@ -931,7 +932,7 @@ namespace PRIRONOR
                 "Enter the new <A href=\"HELP:symbology\">symbol</A> for this " + DisplayType + " window",
                 "Symbol:", null, "ABCDEFGHIJKLMNOPQRSTUVWXYZ",
                 TextEntrySelector.EntryType.UpperCase | TextEntrySelector.EntryType.SingleSymbol | TextEntrySelector.EntryType.ShowOptionChain, DialogResult.OK,
-                lookupSource: LookupSource);
+                LookupSource);
         }
 
 

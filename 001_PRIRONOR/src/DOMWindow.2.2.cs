@@ -13,7 +13,6 @@ using PRIRONOR.Util;
 using PRIRONOR.RegWin;
 using PRIRONOR.TaskDialog;
 using PRIRONOR.Shared;
-using CContainer = PRIRONOR.RegWin.CContainer;
 using C1.Win.C1Command;
 using System.CodeDom;
 using PRIRONOR.RScriptBase;
@@ -70,7 +69,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(Action: MTErrorObj.Actions.Shutdown, Ex: ex);
+                MTError.AddError(act: MTErrorObj.Actions.Shutdown, Ex: ex);
             }
         }
 

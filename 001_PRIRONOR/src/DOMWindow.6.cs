@@ -12,7 +12,6 @@ using C1.Win.C1Command;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1FlexGrid.Util;
 using C1.Win.C1Input;
-using C1.Win.C1Report;
 using C1.Win.C1SuperTooltip;
 using C1.Win.C1Ribbon;
 

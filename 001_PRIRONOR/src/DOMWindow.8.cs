@@ -12,10 +12,6 @@ using PRIRONOR.StoredData;
 using Action = System.Action;
 using Task = System.Threading.Tasks.Task;
 
-using AdvantageTransaction = MT.Advantage.Transaction;
-using ConstAdvantage = MT.Advantage.Constants;
-using ConstIBKR = IBapi.Constants;
-using static C1.Util.Win.C1LocalizationSettings;
 
 namespace PRIRONOR
 {

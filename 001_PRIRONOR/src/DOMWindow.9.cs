@@ -12,7 +12,6 @@ using C1.Win.C1FlexGrid;
 using C1.Win.C1Input;
 using C1.Win.C1Ribbon;
 using C1.Win.C1SuperTooltip;
-using C1.Win.C1TileControl;
 using Timer = System.Windows.Forms.Timer;
 using PictureBox = System.Windows.Forms.PictureBox;
 using PRIRONOR.Config;

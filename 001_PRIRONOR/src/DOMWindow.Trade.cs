@@ -24,7 +24,6 @@ using System.Data;
 
 using Newtonsoft.Json;
 using System.Web;
-using FastColoredTextBoxNS;
 using System.ComponentModel.Design;
 using System.Linq;
 

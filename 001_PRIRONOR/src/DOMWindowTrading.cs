@@ -5,6 +5,7 @@ using PRIRONOR.Streamer;
 using PRIRONOR.TaskDialog;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
+using PRIRONOR.Util.ServerShared;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -16,8 +17,6 @@ namespace PRIRONOR
 {
 	public partial class DOMWindow
 	{
-		public Order CurrentLayoutOrder { get; set; }
-
 		private void ribCBShowRouting_Click(object sender, EventArgs e)
 		{
 			TradeShowRouting = ribCBShowRouting.Checked;

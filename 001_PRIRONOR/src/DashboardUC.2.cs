@@ -20,7 +20,7 @@ using PRIRONOR.Util;
 
 namespace PRIRONOR
 {
-   public partial class DashboardUC : BaseWinEditor, IContentWin
+   public partial class DashboardUC : BaseWinEditor, PRIRONOR.Config.IContentWin
    {
       #region Event Handlers
 
@@ -235,7 +235,7 @@ namespace PRIRONOR
                      var account = GetAccountForTrading();
                      if (account != null)
                      {
-                        TradeAccountView.CreateInThread(typeof(TradeAccountView), account.AccountKey, null, true, null, null, false, true);
+                        TradeAccountView.CreateInThread(typeof(TradeAccountView), account.AccountKey, true, null, null, false, true);
                         Minimize(false, false);
                      }
                      else if (!MTSettings.TradingIsConfigured)
@@ -250,7 +250,7 @@ namespace PRIRONOR
                            var trdAcct = payload as TradeAccount;
                            if (trdAcct != null)
                            {
-                              TradeAccountView.CreateInThread(typeof(TradeAccountView), trdAcct.AccountKey, null, true, null, null, false, true);
+                              TradeAccountView.CreateInThread(typeof(TradeAccountView), trdAcct.AccountKey, true, null, null, false, true);
                               Minimize(false, false);
                            }
                         };

@@ -19,7 +19,7 @@ using PRIRONOR.Util;
 
 namespace PRIRONOR
 {
-	public partial class DashboardUC : BaseWinEditor, IContentWin
+	public partial class DashboardUC : BaseWinEditor, PRIRONOR.Config.IContentWin
 	{
 		private void PopulateClearMenu(ToolStripItemCollection Items)
 		{

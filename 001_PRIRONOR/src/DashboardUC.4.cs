@@ -16,7 +16,7 @@ using Microsoft.Web.WebView2.Core;
 
 namespace PRIRONOR
 {
-    public partial class DashboardUC : BaseWinEditor, IContentWin
+    public partial class DashboardUC : BaseWinEditor, PRIRONOR.Config.IContentWin
     {
         /// <summary>
         /// Holds the dashboard window that owns the sample locate prompt shown by

@@ -1,7 +1,7 @@
-using C1.C1Report;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Tile;
 using PRIRONOR.Config;
+using PRIRONOR.Shared;
 using PRIRONOR.RegWin;
 using PRIRONOR.Util;
 using PRIRONOR.StoredData;
@@ -23,7 +23,7 @@ using System.Xml.Serialization;
 
 namespace PRIRONOR
 {
-    public partial class DashboardUC : BaseWinEditor, IContentWin
+    public partial class DashboardUC : BaseWinEditor, PRIRONOR.Config.IContentWin
     {
         public TradeAccount SelectedTradeAccount { get; set; }
         #region Properties

@@ -20,7 +20,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Policy;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using Win = PRIRONOR.Utilities.Win;
 using C1.Win.C1Command;
 using System.Security.Cryptography;
 
@@ -279,7 +278,7 @@ namespace PRIRONOR
             }
             _currentOrderID = _currentOrder.OrderID;
             decimal CurrStockPrice = (decimal)this.lastShownLastPrice;
-            bool demoShowingPrompt;
+            bool demoShowingPrompt = false;
             // Auto-transmit skips the confirmation; a refusal returns before anything is changed.
             if (!TradeAutoTransmit && !TradeUtil.ConfirmSumit(this, Account, _currentOrder, CurrStockPrice, out demoShowingPrompt)) return false;
             // The capsule stops counting as an unsent modification once the user has confirmed it.

@@ -17,7 +17,7 @@ using PRIRONOR.RegWin;
 namespace PRIRONOR
 {
 
-    public partial class FloatingLogo : IUIThreading, IContentWin
+    public partial class FloatingLogo : IUIThreading, PRIRONOR.Config.IContentWin
     {
         #region Private Fields
 
@@ -424,7 +424,7 @@ namespace PRIRONOR
                 if (Visible)
                     UIPost(new SendOrPostCallback(a =>
                     {
-                        Shared.Blink.Show(DisplayRectangle.Center(), Size: Size.Width / 2, Size2: (int)(Size.Width * 1.5), Color: Color.Red);
+                        Shared.Blink.Show(DisplayRectangle.Center(), innerRadius: Size.Width / 2, outerRadius: (int)(Size.Width * 1.5), color: Color.Red);
                     }));
                 else if (IsDashboardReady)
                     MTSettings.ShowWindowLocator(Dashboard);

@@ -3,6 +3,7 @@ namespace PRIRONOR
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Xml.Serialization;
@@ -180,8 +181,8 @@ public class HLAlertLog
     {
         public List<HLAlertLogRec> Items = new List<HLAlertLogRec>();
         public HLAlertLogSAVE()
-        {SaveFormat = EncodingFormat.Xml;}
-        public HLAlertLogSAVE(string fileName) : base(fileName) { SaveFormat = EncodingFormat.Xml; }
+        {SaveFormat = EncodingFormat.XML;}
+        public HLAlertLogSAVE(string fileName) : base(fileName) { SaveFormat = EncodingFormat.XML; }
     }
 }
 // ReSharper restore InconsistentlySynchronizedField

@@ -110,6 +110,29 @@ namespace PRIRONOR
 				PopulateAsync();
 				}
 			}
+		/// <summary>
+		/// Smallest whole-number pair num:den (den up to 1000) whose quotient is the split ratio,
+		/// e.g. 1.5 gives 3:2 and 0.1 gives 1:10. A ratio that is not positive gives 0:0.
+		/// </summary>
+		internal static void GetSplitRatio(double ratio, ref int numerator, ref int denominator)
+		{
+			numerator = 0;
+			denominator = 0;
+			if (!(ratio > 0) || double.IsInfinity(ratio)) return;
+			for (int den = 1; den <= 1000; den++)
+			{
+				double num = ratio * den;
+				if (Math.Abs(num - Math.Round(num)) < 1e-6 * Math.Max(1.0, num))
+				{
+					numerator = (int)Math.Round(num);
+					denominator = den;
+					return;
+				}
+			}
+			numerator = (int)Math.Round(ratio * 1000);
+			denominator = 1000;
+		}
+
 		#region Overrides
 		public override string DisplayType => "Historical Data";
 		public override List<MTShortcuts.Action> MainPopupMenuExcludeItems
@@ -315,10 +338,9 @@ namespace PRIRONOR
 						//remove wrongly communicated high/lows by the streamer
 						switch (MTSymbolContract.GetSymbolType(symData.Symbol))
 							{
-							case SymbolType.Futures:
-							case SymbolType.FuturesOption:
+							case SymbolType.Future:
+							case SymbolType.FutureOpt:
 							case SymbolType.Option:
-							case SymbolType.OptionIndex:
 								// For these types the streamed high can be below the open or
 								// close, so it is raised to the larger of the two.
 								currentTick.High = Math.Max(currentTick.High, Math.Max(currentTick.Open, currentTick.Close));
@@ -560,8 +582,7 @@ namespace PRIRONOR
 							//remove this symbol types for now
 							switch (MTSymbolContract.GetSymbolType(symData.Symbol))
 								{
-								case SymbolType.Futures:
-								case SymbolType.InterestRate:
+								case SymbolType.Future:
 								case SymbolType.Option:
 									break;
 								default:
@@ -790,10 +811,9 @@ namespace PRIRONOR
 						case HistEvent.HistEventType.Split:
 							int numerator = 0;
 							int denominator = 0;
+							// The split event's value is the ratio (new shares per old share).
 							double dRatio = hEvent.EventValue;
-							if (hEvent.EventValue2 != 0)
-								dRatio = hEvent.EventValue / hEvent.EventValue2;
-							MTUtil.GetSplitRatio(dRatio, ref numerator, ref denominator);
+							GetSplitRatio(dRatio, ref numerator, ref denominator);
 							sb.AppendFormat("Split: {0}:{1}", numerator, denominator);
 							break;
 

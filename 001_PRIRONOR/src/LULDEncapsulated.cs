@@ -120,9 +120,9 @@ namespace PRIRONOR
             ChartData.TimeframeID = "USMKT";
             ChartData.NeedsBidAsk = false;
             ChartData.NumDays = 1;  // ok, who uses the same symbol on two LULD windows?
-            ChartData.ChartType = MTChartType.Type01;
+            ChartData.ChartType = MTChartType.Candlestick;
             ChartData.CandleSize = TimeSpan.TicksPerMinute;
-            ChartData.ShowExtendedHours = ChartExtendedHoursDisplay.FullDay;
+            ChartData.ShowExtendedHours = ChartExtendedHoursDisplay.Always;
             // The first full build runs before the delayed action exists, so Offsets and
             // ChartCandles are filled for the backfill check below.
             ChartData.FullRecalc(true);
@@ -132,9 +132,9 @@ namespace PRIRONOR
             // only start after 50 ms... helps with some syncing issues
             DelayedActionDataChanged.StartDelay = 50;
 
-            // This synthetic CandleData event is not TimeAndSale, so each use of it forces a full
+            // This synthetic Backfilled event is not a new trade (Added), so each use of it forces a full
             // recalc and raises ValueUpdated.
-            StoredData.SymbolDataEventArgs testArgs = new StoredData.SymbolDataEventArgs(StoredData.SymbolDataChangeType.CandleData);
+            StoredData.SymbolDataEventArgs testArgs = new StoredData.SymbolDataEventArgs(StoredData.SymbolDataChangeType.Backfilled);
 
             SymbolData_DataChanged(null, testArgs);
 
@@ -219,7 +219,7 @@ namespace PRIRONOR
             StoredData.SymbolDataEventArgs args = e as StoredData.SymbolDataEventArgs;
             // Any change other than a time and sale marks a pending full recalc. The counter is
             // shared because rapid events collapse into one delayed run.
-            if (args != null && args.ChangeType != StoredData.SymbolDataChangeType.TimeAndSale)
+            if (args != null && args.ChangeType != StoredData.SymbolDataChangeType.Added)
                 Interlocked.Increment(ref needFullRecalc);
 
             // Each event restarts the 200 ms delay, so a burst, such as the one at market open,
@@ -228,7 +228,7 @@ namespace PRIRONOR
             DelayedActionDataChanged.ActionDelayedRestart(
                 () =>
                 {
-                    bool needsFullRecalcBuild = args.ChangeType != StoredData.SymbolDataChangeType.TimeAndSale;
+                    bool needsFullRecalcBuild = args.ChangeType != StoredData.SymbolDataChangeType.Added;
 
                     if (ChartData == null || LULDInd == null)
                         return;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows.Forms;
 using PRIRONOR.RScriptBase;
 using System.Media;
-using C1.Win.C1TileControl;
 using C1.Win.C1Input;
 using C1.Win.C1FlexGrid;
 using PRIRONOR.Streamer;
@@ -19,7 +18,6 @@ using Newtonsoft.Json.Linq;
 using PRIRONOR.Util;
 using System.Drawing.Drawing2D;
 using PRIRONOR.HelpProvider;
-using DevComponents.DotNetBar.Controls;
 
 namespace PRIRONOR
 {

@@ -112,7 +112,7 @@ namespace PRIRONOR
                 ribToggleStart.Pressed = false;
                 string msg = string.Format("No Data Soure selected.");
                 string aboutText = string.Format("You do not have a Data Soure selected. Please select the data source from the SOURCE dropdown list on the Level II window ribbon, then try clicking START again");
-                TaskDialog.TaskDialog.ShowTaskDialogBox(null, string.Format("Level II - no source - {0}", MainApp_ApplicationTitle), msg, aboutText,
+                TaskDialog.TaskDialog.ShowTaskDialogBox(null, string.Format("Level II - no source - {0}", MTSettings.AppName), msg, aboutText,
                     null, null, null, null, null, eTaskDialogButtons.OK, eSysIcons.Warning, eSysIcons.Warning, 0, null, false);
             }
             else
@@ -443,7 +443,7 @@ namespace PRIRONOR
                     _mouseClickTrade(dataRow, clickSide, false);
                 }
             } catch (Exception ex) {
-                PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Feature, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, ex: ex);
+                PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Feature, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, exception: ex);
             }
         }
 
@@ -649,7 +649,7 @@ namespace PRIRONOR
                 if (!TradingEnabled || !MTSettings.TRADE_SingleClickBidAskToTrade) return;
                 _mouseClickTrade(dataRow, clickSide, false);
             } catch (Exception ex) {
-                PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Feature, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, ex: ex);
+                PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Feature, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, exception: ex);
             }
         }
         #endregion

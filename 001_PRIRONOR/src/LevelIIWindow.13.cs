@@ -16,8 +16,6 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using C1.C1Report;
-using static PRIRONOR.Trading.TradeSettings;
 using Timer = System.Windows.Forms.Timer;
 using C1.Win.C1FlexGrid;
 using System.Data.SqlTypes;
@@ -546,7 +544,7 @@ namespace PRIRONOR
                         StreamerID = MTSettings.LastL1SourceID;
                     else
                     {
-                        StreamerID = MTSettings.CurrentApp.FindStreamer(Symbol,StreamerSymbolSubType.AggregatedQuotes_All);
+                        StreamerID = MTSettings.CurrentApp.FindStreamer(Symbol,StreamerSymbolSubType.AggregatedQuotes_All, null);
                     }
                 }
             }
@@ -640,7 +638,7 @@ namespace PRIRONOR
                     }
                     return true;
                 case MTShortcuts.Action.Reserved_EditCopy:
-                    CopyImage();
+                    CopyImage(false);
                     // Copy falls through to the base class after copying the image, so the base
                     // action also runs.
                     break;

@@ -15,7 +15,7 @@ namespace PRIRONOR
 {
     public partial class LevelIIWindow : TradeWindowBase, ITradeTicketParent, IMTData, ISharableObject
     {
-        private void OnStreamerIDChanged(object item)
+        private void UpdateStreamerIDUI(object item)
         {
             if (IsClosed || IsDisposed) return;
             var CMBItemSetting = ribCmbSource?.SelectedItem?.Tag as SiteSettingsGeneric;

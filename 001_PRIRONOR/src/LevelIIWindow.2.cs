@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using AeroWizard;
 using C1.Framework;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1SuperTooltip;

@@ -967,7 +967,7 @@ namespace PRIRONOR
             }
             catch (System.Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, "uncaught exception in QuotePanel.notify: " + ex.Message, exception: ex, _cause: "LevelIIWindow.Trade");
+                MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, "uncaught exception in QuotePanel.notify: " + ex.Message, exception: ex, code: "LevelIIWindow.Trade");
             }
         }
 

@@ -137,7 +137,7 @@ namespace PRIRONOR
             Grid.AllowSorting = AllowSortingEnum.None;
             Grid.HighlightFullRow = MTSettings.GRID_HighlightFullRow;
             Grid.SelectionMode = SelectionModeEnum.Row;
-            Grid.VisualStyle = VisualStyle.Custom;
+            Grid.VisualStyle = C1.Win.C1FlexGrid.VisualStyle.Custom;
             Grid.DrawMode = DrawModeEnum.OwnerDraw;
             Grid.OwnerDrawCell += new OwnerDrawCellEventHandler(Grid_OwnerDrawCell);
             Grid.Resize += new System.EventHandler(Grid_Resize);
@@ -148,7 +148,7 @@ namespace PRIRONOR
             AggGrid.AllowSorting = AllowSortingEnum.None;
             AggGrid.HighlightFullRow = MTSettings.GRID_HighlightFullRow;
             AggGrid.SelectionMode = SelectionModeEnum.Row;
-            AggGrid.VisualStyle = VisualStyle.Custom;
+            AggGrid.VisualStyle = C1.Win.C1FlexGrid.VisualStyle.Custom;
             AggGrid.DrawMode = DrawModeEnum.OwnerDraw;
             AggGrid.OwnerDrawCell += new OwnerDrawCellEventHandler(AggGrid_OwnerDrawCell);
             AggGrid.Resize += new System.EventHandler(AggGrid_Resize);
@@ -172,7 +172,6 @@ namespace PRIRONOR
             MTSettings.AppCultureChanged += new System.ComponentModel.PropertyChangedEventHandler(MTSettings_AppCultureChanged);
             MTSettings.TradeSettingsChanged += new System.ComponentModel.PropertyChangedEventHandler(MTSettings_TradeSettingsChanged);
             MTSettings.DOMSettingsChanged += new System.ComponentModel.PropertyChangedEventHandler(MTSettings_DOMSettingsChanged);
-            this.StreamerIDChanged += new System.EventHandler(this.Window_StreamerIDChanged);
 
             // Column order depends on this flag; the reversal below and in
             // MTSettings_DOMSettingsChanged both read it.
@@ -228,13 +227,13 @@ namespace PRIRONOR
             }
 
             // Create Helpers
-            DelayedActionGetDepthData = new MTDelayedAction(MTSettings.PERFORMANCE_LEVELII_SLEEP * 3, "LevelIIWindow.DelayedActionGetDepthData", null);
+            DelayedActionGetDepthData = new MTDelayedAction(MTSettings.PERFORMANCE_LEVELII_SLEEP * 3, "LevelIIWindow.DelayedActionGetDepthData", (string)null);
             // GetDepthData waits three times the base sleep, so with a sleep of 100 ms it fires at
             // 300 ms against 100 ms for redraws; depth data is fetched less often than the grid is
             // redrawn.
             DelayedActionGetDepthData.ErrorAction = MTErrorObj.Actions.Log;         // _func does its own error handling
 
-            DelayedActionRedrawDepth = new MTDelayedAction(MTSettings.PERFORMANCE_LEVELII_SLEEP, "LevelIIWindow.DelayedActionRedrawDepth", null);
+            DelayedActionRedrawDepth = new MTDelayedAction(MTSettings.PERFORMANCE_LEVELII_SLEEP, "LevelIIWindow.DelayedActionRedrawDepth", (string)null);
             DelayedActionRedrawDepth.ErrorAction = MTErrorObj.Actions.Log;         // _func does its own error handling
             // Redraws are posted through the window's sync context so they run on the UI thread.
             DelayedActionRedrawDepth.GetSyncContext = GetSyncContext;

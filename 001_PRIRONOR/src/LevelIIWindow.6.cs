@@ -13,7 +13,6 @@ using C1.Win.C1SuperTooltip;
 using C1.Win.C1Command;
 using C1.Win.C1Input;
 using C1.Win.C1InputPanel;
-using C1.Win.C1TileControl;
 
 using PRIRONOR.Shared;
 using PRIRONOR.HelpProvider;

@@ -545,7 +545,7 @@ namespace PRIRONOR
 
 		protected void ResizeAllAggGridColumns( bool FullResize = false )
 		{
-			if ( !_columnsPopulated || !IsLoaded || this.ShowAggregateLevels == MarketDepthWatcher.AggregateLevels.Off ) return;
+			if ( !_columnsPopulated || !IsLoaded || this.ShowAggregateLevels == 0 ) return;
 
 			int sepWidth = 3; // initial seperator width but may be more to share odd pixel portions amoung other columns
 			lock ( AggGrid.CellUpdateLock )

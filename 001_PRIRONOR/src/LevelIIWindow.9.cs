@@ -308,7 +308,7 @@ namespace PRIRONOR
 				{
 					// CompareExchange makes only the thread that stores its instance set the sync
 					// context and error action; a losing thread's instance is discarded.
-					if (null == Interlocked.CompareExchange<MTDelayedAction>(ref this._delayedActionResizeColumns, new MTDelayedAction(1000, "LevelIIWindow.DelayedActionResizeColumns",null), null))
+					if (null == Interlocked.CompareExchange<MTDelayedAction>(ref this._delayedActionResizeColumns, new MTDelayedAction(1000, "LevelIIWindow.DelayedActionResizeColumns", (string)null), null))
 					{
 						this._delayedActionResizeColumns.GetSyncContext = new Func<SynchronizationContext>(this.GetSyncContext);
 						this._delayedActionResizeColumns.ErrorAction = MTErrorObj.Actions.Retry;
@@ -471,7 +471,7 @@ namespace PRIRONOR
 			get {
 				if (this._delayedActionFontChange == null)
 				{
-					if (null == Interlocked.CompareExchange<MTDelayedAction>(ref this._delayedActionFontChange, new MTDelayedAction(200, "LevelIIWindow.DelayedActionFontChange",null), null))
+					if (null == Interlocked.CompareExchange<MTDelayedAction>(ref this._delayedActionFontChange, new MTDelayedAction(200, "LevelIIWindow.DelayedActionFontChange", (string)null), null))
 					{
 						this._delayedActionFontChange.GetSyncContext = new Func<SynchronizationContext>(this.GetSyncContext);
 						this._delayedActionFontChange.ErrorAction = MTErrorObj.Actions.Retry;

@@ -1,5 +1,4 @@
 using C1.Win.C1Input;
-using ICSharpCode.NRefactory.Ast;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using System;
@@ -16,6 +15,7 @@ using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.RegWin;
 using PRIRONOR.Threaded;
+using PRIRONOR.TaskDialog;
 
 namespace PRIRONOR {
     public partial class LevelIIWindow {

@@ -22,8 +22,6 @@ using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using PRIRONOR.Config;
 using PRIRONOR.Charting;
-using StaticsTA = PRIRONOR.Charting.TeeChart.StaticsTA;
-using Axis = PRIRONOR.Charting.TeeChart.Axis;
 using PRIRONOR.SettingsUI;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection.Emit;
@@ -33,10 +31,7 @@ using C1.Win.C1Command;
 using PRIRONOR.HelpProvider;
 using DevComponents.DotNetBar;
 using Newtonsoft.Json;
-using StaticsWin = PRIRONOR.Trading.StaticsWin;
 using C1.Win.C1List;
-using LookupType = PRIRONOR.Shared.LookupType;
-using EditorTabPage = PRIRONOR.Controls.EditorTabPage;
 
 namespace PRIRONOR
 {
@@ -164,7 +159,7 @@ namespace PRIRONOR
             UIPost((state) =>
             {
                 if (IsClosed || IsDisposed) return;
-                bnp(NewStyle);
+                base.OnVisualThemeChanged(NewStyle);
                 UpdateTradeNotice();
                 balancesPanel.RecolorPanel();
                 qtyPanel.UpdateTabs(true);

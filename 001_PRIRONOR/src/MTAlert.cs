@@ -335,6 +335,8 @@ namespace PRIRONOR
         /// chain views can still be kept as one OR-ed number.
         /// </summary>
         [Description("None")]               None = 0,
+        Unknown = None,
+        Undefined = None,
 
         /// <summary>
         /// The values go up in powers of two, so a new view must take the next free bit (0x80) to

@@ -1144,7 +1144,7 @@ namespace PRIRONOR
 		/// shows the trigger text and then the note, and with neither flag only the trigger text is
 		/// shown. The flags are read from payload.AlertDef, not from this instance.
 		/// </summary>
-		public string GetTriggeredDesc(AlertTriggerPayload payload, bool ForSpeech)
+		public string GetTriggeredDesc(AlertTriggerPayload payload, bool ForSpeech = false)
 		{
 			string desc = null;
 

@@ -352,6 +352,15 @@ namespace PRIRONOR
 			return timeFrame.IsRTH(date, AlertDef.NotifyIgnoreSessionStartDuration);
 		}
 
+		/// <summary>
+		/// IsRTH at the current synced time, which is handed back.
+		/// </summary>
+		protected bool IsRTH(string symbol, out DateTime currentTime)
+		{
+			currentTime = Shared.MTUtil.UtcNowSynced;
+			return IsRTH(symbol, currentTime);
+		}
+
 		public static bool IsDeveloper = false;
 
 		public MTAlertBase AlertDef
@@ -583,6 +592,8 @@ namespace PRIRONOR
 						{
 							case AlertUpdateResponse.Queued:
 							case AlertUpdateResponse.HandledQueued:
+							case AlertUpdateResponse.QueueFullRecalc:
+							case AlertUpdateResponse.QueueFullRecalcWAlerts:
 								if(MTLogging.Level(10))
 									Trace.WriteLine($"ALERT RECALC QUEUED: ALERT DEF ID={AlertDef.ID}, AlertID={AlertID}, Symbol={symData.Symbol}, response={response} Desc={AlertDef.GetDesc()} UpdateQueue.Count={AlertManager.UpdateQueue.Count}");
 								AlertManager.UpdateQueue.Enqueue(new MTAlertQueRec { AlertHandler = this, args = args, SymData = symData, UpdateType = response });

@@ -272,7 +272,7 @@ namespace PRIRONOR
                                     TriggerValue = ((float)tickPrice).ToDouble(),
                                     TriggerQuote = q,
                                 },
-                                TestMode: false, GeneratedForTimeStamp: Shared.MTUtil.UtcNowSynced.AddTicks(TickOffset));
+                                silent: false, triggerDT: Shared.MTUtil.UtcNowSynced.AddTicks(TickOffset));
                             // Each alert in the same pass gets a timestamp 100 ticks later than
                             // the one before, so their order is kept.
                             TickOffset += 100;
@@ -306,7 +306,7 @@ namespace PRIRONOR
                                     TriggerValue = ((float)tickPrice).ToDouble(),
                                     TriggerQuote = q
                                 },
-                                TestMode: false, GeneratedForTimeStamp: Shared.MTUtil.UtcNowSynced.AddTicks(TickOffset));
+                                silent: false, triggerDT: Shared.MTUtil.UtcNowSynced.AddTicks(TickOffset));
                             TickOffset += 100;
                         }
 

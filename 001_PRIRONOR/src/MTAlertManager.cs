@@ -13,7 +13,7 @@ using PRIRONOR.Charting;
 using PRIRONOR.Config;
 using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
-using PRIRONOR.Shared.TextToSpeech;
+using static PRIRONOR.Shared.TextToSpeech;
 using PRIRONOR.StoredData;
 using PRIRONOR.Streamer;
 using PRIRONOR.TaskbarNotifier;
@@ -698,7 +698,7 @@ namespace PRIRONOR
 					Payload = payload,
 					NotifyContent = description,
 					Symbol = payload.Symbol == null ? null : payload.SymbolStr,
-					AlertButtons = AlertButtonEnum.Clear | AlertButtonEnum.Edit | AlertButtonEnum.Pause | AlertButtonEnum.Remove
+					AlertButtons = AlertButtonEnum.Clear | AlertButtonEnum.Edit | AlertButtonEnum.Disable | AlertButtonEnum.Delete
 				};
 				if (payload.Symbol == null) notifyAction.NotifyTitle = $"ALERT";
 				else
@@ -709,9 +709,9 @@ namespace PRIRONOR
 
 				// Only one portfolio button is added. A scan with a PortID takes precedence, then
 				// a portfolio-category alert, then any single-symbol alert.
-				if (!string.IsNullOrWhiteSpace(((payload as AlertTriggerPayloadPB)?.Scan as ScanOne)?.PortID)) notifyAction.AlertButtons |= AlertButtonEnum.Portfolio ; // Scanner DAILY
-				else if(handler.AlertDef.AlertCategory == MTAlertCategory.Portfolio) notifyAction.AlertButtons |= AlertButtonEnum.Portfolio; // Main Portfolio Pad
-				else if(payload.Symbol!=null) notifyAction.AlertButtons |= AlertButtonEnum.MainPortfolio; //Not Portfolio & Single Symbol
+				if (!string.IsNullOrWhiteSpace(((payload as AlertTriggerPayloadPB)?.Scan as ScanOne)?.PortID)) notifyAction.AlertButtons |= AlertButtonEnum.OpenPort ; // Scanner DAILY
+				else if(handler.AlertDef.AlertCategory == MTAlertCategory.Portfolio) notifyAction.AlertButtons |= AlertButtonEnum.OpenPort; // Main Portfolio Pad
+				else if(payload.Symbol!=null) notifyAction.AlertButtons |= AlertButtonEnum.OpenPortList; //Not Portfolio & Single Symbol
 
 				if (LaunchPopup)
 				{
@@ -775,7 +775,7 @@ namespace PRIRONOR
 
 				if (!MTSettings.GlobalSoundMuted)
 				{
-					payload.TriggeredSoundID = Sounds.PlayAndForget(filePath, (MTSettings.GlobalSoundMuted ? 0 : MTSettings.GlobalSoundVolume), 10000, showTrace: MTLogging.Level(10));
+					payload.TriggeredSoundID = Sounds.PlayAndForget(filePath, (MTSettings.GlobalSoundMuted ? 0 : MTSettings.GlobalSoundVolume), 10000, logPlayStart: MTLogging.Level(10));
 				}
 			}
 
@@ -908,7 +908,7 @@ namespace PRIRONOR
 
 
 							}
-							else actionButton = AlertButtonEnum.ChartIntraday;
+							else actionButton = AlertButtonEnum.OpenCHART;
 							break;
 						default:
 							return;
@@ -927,30 +927,30 @@ namespace PRIRONOR
 					case AlertButtonEnum.Edit:
 						MTSettings.ShowAlertEditor(AlertTP.AlertDef.ID);
 						break;
-					case AlertButtonEnum.Pause:
+					case AlertButtonEnum.Disable:
 						// A copy is disabled and written back through the indexer rather than
 						// changing the live definition in place.
 						var AC = AlertTP.AlertDef.Copy();
 						AC.Enabled = false;
 						Alerts[AC.ID] = AC;
 						break;
-					case AlertButtonEnum.Remove:
+					case AlertButtonEnum.Delete:
 						Alerts.Remove(AlertTP.AlertDef.ID);
 						break;
-					case AlertButtonEnum.LinkGroup:
+					case AlertButtonEnum.LINK:
 						if (e.ActionPayload is MTLinkColor && AlertTP.Symbol != null)
 						{
 							var linkColor = (MTLinkColor)e.ActionPayload;
 							MTSettings.SymbolLinkMgr.SetGroupSymbol(linkColor, AlertTP.Symbol);
 						}
 						break;
-					case AlertButtonEnum.Trade:
+					case AlertButtonEnum.TRADE:
 						if (AlertTP.Symbol != null) MTSettings.SendToTradeTicket(new[] { AlertTP.Symbol }, null, false);
 						break;
-					case AlertButtonEnum.News:
+					case AlertButtonEnum.OpenNEWS:
 						if (AlertTP.Symbol != null) MTSettings.ShowNewsWindow(AlertTP.Symbol);
 						break;
-					case AlertButtonEnum.ChartIntraday:
+					case AlertButtonEnum.OpenCHART:
 						if (AlertTP.Symbol != null)
 						{
 							if ((AlertTP.AlertType & MTAlertType.TrendlineAll) != 0)
@@ -965,7 +965,7 @@ namespace PRIRONOR
 						}
 
 						break;
-					case AlertButtonEnum.Portfolio:
+					case AlertButtonEnum.OpenPort:
 						string PortID = null;
 						if (AlertTP is AlertTriggerPayloadPB)
 						{
@@ -979,7 +979,7 @@ namespace PRIRONOR
 						}
 
 						break;
-					case AlertButtonEnum.MainPortfolio:
+					case AlertButtonEnum.OpenPortList:
 						if (e.ActionPayload is string)
 						{
 							var pID = (string)e.ActionPayload;
@@ -1092,9 +1092,9 @@ namespace PRIRONOR
 			switch (buttonAction)
 			{
 				case AlertButtonEnum.Edit:
-				case AlertButtonEnum.Pause:
-				case AlertButtonEnum.Remove:
-				case AlertButtonEnum.ChartIntraday:
+				case AlertButtonEnum.Disable:
+				case AlertButtonEnum.Delete:
+				case AlertButtonEnum.OpenCHART:
 					if (payload.Scan != null)
 					{
 						(payload.Scan as ScanOne)?.ScanAlertNotifyEvent_UserAction((AlertTriggerPayloadPB)payload, buttonAction);

@@ -29,7 +29,7 @@ namespace PRIRONOR
 		public override MTAlertType AlertType
 		{
 			// The alert type comes only from IsScan, so assigning AlertType has no effect.
-			get { return (MTAlertType)(IsScan ? MTAlertTypeFlags.Scan : MTAlertTypeFlags.PaintBar); }
+			get { return IsScan ? MTAlertType.Scan : MTAlertType.Paintbar; }
 			set { }
 		}
 

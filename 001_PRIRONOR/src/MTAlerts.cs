@@ -100,6 +100,7 @@ namespace PRIRONOR
 			: base(newLock)
 		{
 			AlertManager = new MTAlertManager(this);
+			AlertLog = new MTAlertLog(this);
 			HLAlertLog = new HLAlertLog(this);
 			Items.ManualNotify = true;
 		}
@@ -1631,7 +1632,7 @@ namespace PRIRONOR
 					newDrawItem.Coords[1].XDT = tl.RightX;
 					newDrawItem.Coords[1].Y = tl.RightY;
 					newDrawItem.AlertID = ID;
-					int drawItemIndex = MTSettings.SDRAW.AddDrawItem(drawID, newDrawItem);
+					int drawItemIndex = MTSettings.SDRAW.AddDrawItem(drawID, newDrawItem, 0);
 					// The new draw item index is stored back on the alert so its line is found
 					// again next time.
 					tl.LineID = drawItemIndex;

@@ -88,10 +88,10 @@ namespace PRIRONOR
                 // English returns the built-in title directly. Other languages look up the key,
                 // with suffix :0 for the full title, :1 for the short one and :2 for the shortest,
                 // and fall back to the built-in title.
-                if (MTTranslate.Main.CurrentLanguage == MTLanguages.English_ENUS) return this._fullName;
+                if (MTTranslate.Main.CurrentLanguage == MTLanguages.English) return this._fullName;
 
                 // needed for support in translation
-                return MTTranslate.Main.GetString(MTTranslate.Prefix_Columns + this.SListType + this.ColumnID + ":0",MTLanguages.MTGlobal, this._fullName);
+                return MTTranslate.Main.GetString(MTTranslate.Prefix_Columns + this.SListType + this.ColumnID + ":0",MTLanguages.Current, this._fullName);
             }
             private set => _fullName = value;
         }
@@ -99,8 +99,8 @@ namespace PRIRONOR
         {
             get
             {
-                if (MTTranslate.Main.CurrentLanguage == MTLanguages.English_ENUS) return this._shortName;
-                return MTTranslate.Main.GetString(MTTranslate.Prefix_Columns + this.SListType + this.ColumnID + ":1", MTLanguages.MTGlobal, this._shortName);
+                if (MTTranslate.Main.CurrentLanguage == MTLanguages.English) return this._shortName;
+                return MTTranslate.Main.GetString(MTTranslate.Prefix_Columns + this.SListType + this.ColumnID + ":1", MTLanguages.Current, this._shortName);
             }
             private set => _shortName = value;
         }
@@ -108,8 +108,8 @@ namespace PRIRONOR
         {
             get
             {
-                if (MTTranslate.Main.CurrentLanguage == MTLanguages.English_ENUS) return this._shortestName;
-                return MTTranslate.Main.GetString(MTTranslate.Prefix_Columns + this.SListType + this.ColumnID + ":2", MTLanguages.MTGlobal, this._shortestName);
+                if (MTTranslate.Main.CurrentLanguage == MTLanguages.English) return this._shortestName;
+                return MTTranslate.Main.GetString(MTTranslate.Prefix_Columns + this.SListType + this.ColumnID + ":2", MTLanguages.Current, this._shortestName);
             }
             private set => _shortestName = value;
         }

@@ -5,6 +5,7 @@ using DynamicExpresso;
 using PRIRONOR.Charting;
 using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
+using PRIRONOR.TaskDialog;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
@@ -120,7 +121,7 @@ namespace PRIRONOR
                 // Base Shortcuts
                 case MTShortcuts.Action.Global_IntradayChart:
                     // Access was checked in MTContentWindow.MainActionEnabled to enable button
-                    if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.Main_Client, countSymbol: uniqueSymbols.Count)) return false;
+                    if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.Main_Client, incQty: uniqueSymbols.Count)) return false;
                     // The account prompt comes first, then the count prompt; declining either
                     // returns false before any window is created.
                     if (!MainActionPrompt("Intraday Chart", uniqueSymbols.Count)) return false;
@@ -135,7 +136,7 @@ namespace PRIRONOR
                     break;
                 case MTShortcuts.Action.Global_HistChart:
                     // Access was checked in MTContentWindow.MainActionEnabled to enable button
-                    if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.Main_Client, countSymbol: uniqueSymbols.Count)) return false;
+                    if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.Main_Client, incQty: uniqueSymbols.Count)) return false;
                     if (!MainActionPrompt("Historical Chart", uniqueSymbols.Count)) return false;
                     WinCheck.Add(uniqueSymbols, winType);
                     foreach (var sym in uniqueSymbols) { CreateInThread(typeof(ChartWindowHist), sym, addContentOnly: true); }
@@ -145,7 +146,7 @@ namespace PRIRONOR
                     // Access was checked in MTContentWindow.MainActionEnabled to enable button
                     if ((uniqueSymbols != null) && (uniqueSymbols.Count > 0))
                     {
-                        if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.Main_Data_Depth, countSymbol: uniqueSymbols.Count)) return false;
+                        if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.Main_Data_Depth, incQty: uniqueSymbols.Count)) return false;
                         if (!MainActionPrompt("Level II", uniqueSymbols.Count)) return false;
                         WinCheck.Add(uniqueSymbols, winType);
                         foreach (var sym in uniqueSymbols) { CreateInThread(typeof(LevelIIWindow), sym, addContentOnly: true); }
@@ -157,7 +158,7 @@ namespace PRIRONOR
                     // Access was checked in MTContentWindow.MainActionEnabled to enable button
                     if ((uniqueSymbols != null) && (uniqueSymbols.Count > 0))
                     {
-                        if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.Main_Data_Depth, countSymbol: uniqueSymbols.Count)) return false;
+                        if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.Main_Data_Depth, incQty: uniqueSymbols.Count)) return false;
                         if (!MainActionPrompt("Depth Chart", uniqueSymbols.Count)) return false;
                         WinCheck.Add(uniqueSymbols, winType);
                         foreach (var sym in uniqueSymbols) { CreateInThread(typeof(DepthChartWindow), sym, addContentOnly: true); }
@@ -173,7 +174,7 @@ namespace PRIRONOR
                         // empty-window fallback below.
                         if (uniqueSymbols.Count > 0)
                         {
-                            if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.Main_Data_Depth, countSymbol: uniqueSymbols.Count)) return false;
+                            if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.Main_Data_Depth, incQty: uniqueSymbols.Count)) return false;
                             if (!MainActionPrompt("DOM", uniqueSymbols.Count)) return false;
                             WinCheck.Add(uniqueSymbols, winType);
                             foreach (var sym in uniqueSymbols) { CreateInThread(typeof(DOMWindow), sym, addContentOnly: true); }
@@ -227,7 +228,7 @@ namespace PRIRONOR
                         // WinCheck sees just that one.
                         if (uniqueSymbols.Count > 1) uniqueSymbols.RemoveRange(1, uniqueSymbols.Count - 1);
                         WinCheck.Add(uniqueSymbols, winType);
-                        NewsWindow.CreateInThread(typeof(NewsWindow), uniqueSymbols[0], MTLinkColor.None, addContentOnly: true);
+                        NewsWindow.CreateInThread(typeof(NewsWindow), uniqueSymbols[0], MTLinkColor.None);
                         WinCheck.Check(uniqueSymbols, winType);
                     }
                     else DashAction = "NewsSymbol";
@@ -270,7 +271,7 @@ namespace PRIRONOR
 
                         // Research links come from the "YAHOO" streamer; if it is not available
                         // the action reports not handled.
-                        Streamer.Streamer yahooStream = MTSettings.CurrentApp.StreamSys.GetStreamer("YAHOO", caller: "MTContentWindow.MainAction.Research");
+                        Streamer.Streamer yahooStream = MTSettings.CurrentApp.StreamSys.GetStreamer("YAHOO", reqSource: "MTContentWindow.MainAction.Research");
                         if (yahooStream == null) { return false; }
 
                         foreach (MTSymbol sym in uniqueSymbols)
@@ -301,7 +302,7 @@ namespace PRIRONOR
                     {
                         foreach (var sym in uniqueSymbols)
                         {
-                            Backfill(MTSettings.DefaultHistBackfillSourceID, SessionSubTypes.HistoricalChartSetsDay, sym.Symbol);
+                            Backfill(MTSettings.DefaultHistBackfillSourceID, StreamerSymbolSubType.BackfillHIST, sym.Symbol);
                         }
                     }
                     break;
@@ -721,7 +722,7 @@ namespace PRIRONOR
                         // Special Case Access - PRompting here is slightly different ... because we wait to do this only if the hotkey hit
                         // We do not Ask for Order Entry Access here (LoginFlags.Trade_OrderEntry), because although orders can be triggered 
                         // via a hotkey, they will be blocked when restricted from trading by the trading code.
-                        MTSettings.ACCOUNT_AccessPrompt(ParentForm, LoginFlags.DOM_FeatureComplete, fromEvt:false);
+                        MTSettings.ACCOUNT_AccessPrompt(ParentForm, LoginFlags.DOM_FeatureComplete);
                     }
                     else
                     {
@@ -769,7 +770,7 @@ namespace PRIRONOR
                         }
 
                         if (MTLogging.Level(10)) System.Diagnostics.Trace.WriteLine($"HOTKEY ACTIVATED: keyData={keyData}, hotkeyID={hotkeySpecial.UniqueID}, ActiveWinType={hotkeySpecial.ActiveWinType}, Hotkey ShortDesc={hotkeySpecial.ShortDesc} for: WinID={WinID} InstanceID={InstanceID} StrSymbol={StrSymbol} {SafeText}");
-                        if ((hotkeySpecial.ActiveWinType & MTHotkeyRec.ActiveWinTypes.ShowLogoDashboard) != 0)
+                        if ((hotkeySpecial.ActiveWinType & MTHotkeyWinType.ShowLogoDashboard) != 0)
                         {
                             // Special code for new Mini Global Hotkey Window
                             string json = hotkeySpecial.JSON.ToString();
@@ -834,7 +835,7 @@ namespace PRIRONOR
             {
                 // Errors are reported with a message box and the key counts as not handled.
                 MTError.AddError(MTErrorObj.ErrorTypes.Proc, MTErrorObj.Severities.Fail, MTErrorObj.Actions.ShowMessageBox,
-                    exp: $"action={action} keyData={keyData}", err: err);
+                    details: $"action={action} keyData={keyData}", exception: err);
             }
 
             return false;

@@ -702,7 +702,7 @@ namespace PRIRONOR
 
 
             dialResult = TaskDialog.TaskDialog.ShowTaskDialogBox(null
-                , $"Reset All {DisplayType} Windows", warning, null, null, null, null, null, null, eTaskDialogButtons.YesNo, eSysIcons.Warning, eSysIcons.Warning, colorScheme: 1);
+                , $"Reset All {DisplayType} Windows", warning, null, null, null, null, null, null, eTaskDialogButtons.YesNo, eSysIcons.Warning, eSysIcons.Warning);
 
             if (dialResult != DialogResult.Yes)
                 return false;

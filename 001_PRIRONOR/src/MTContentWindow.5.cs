@@ -10,6 +10,8 @@ using PRIRONOR.Config;
 using PRIRONOR.RegWin;
 
 using C1.Win.C1Ribbon;
+using DrawItemEventArgs = C1.Win.C1Ribbon.DrawItemEventArgs;
+using MeasureItemEventArgs = C1.Win.C1Ribbon.MeasureItemEventArgs;
 using PRIRONOR.Streamer;
 using System.Threading.Tasks;
 using System.Diagnostics;
@@ -20,9 +22,7 @@ using System.Threading;
 using Microsoft.Web.WebView2.WinForms;
 using System.Drawing.Printing;
 using System.Runtime.CompilerServices;
-using ICSharpCode.NRefactory.Utils;
 using Microsoft.Web.WebView2.Core;
-using ICSharpCode.NRefactory.TypeSystem;
 using System.Runtime.InteropServices;
 
 
@@ -301,7 +301,7 @@ namespace PRIRONOR
                     if (MTSettings.IsDevEnvironment && MTLogging.Level(10))
                         Trace.WriteLine($"MTContentWindow.App_LayoutLoadCompleted END 1 for {GetType()}, WinID={base.WinID}, Symbol={Symbol}, Text={base.SafeText}");
                 }
-            }, flags: MTErrorObj.Actions.Log))
+            }, errorAction: MTErrorObj.Actions.Log))
             {
                 try
                 {
@@ -424,7 +424,7 @@ namespace PRIRONOR
                     PauseQATUpdates(false);
                 }
                 finally { MTSettings.SetInVisualStyleChanged(false, "MTContentWindow: " + GetType().FullName + " : " + SafeText); }
-            }, flags: MTErrorObj.Actions.Log))
+            }, errorAction: MTErrorObj.Actions.Log))
                 MTSettings.SetInVisualStyleChanged(false, "MTContentWindow: " + GetType().FullName + " : " + SafeText);
         }
 
@@ -562,7 +562,7 @@ namespace PRIRONOR
             UIPost(a =>
             {
                 SymbolLinkObject_ValueChangedPost(oldValue, newValue);
-            }, flags: MTErrorObj.Actions.None);
+            }, errorAction: MTErrorObj.Actions.None);
         }
 
         protected virtual void SymbolLinkObject_ValueChangedPost(MTLinkColor oldValue, MTLinkColor newValue)
@@ -655,7 +655,7 @@ namespace PRIRONOR
             };
 
             // If posting fails, the same callback is retried once after 50 ms.
-            if (!UIPost(postCall, flags: MTErrorObj.Actions.Log)) MTDelayedAction.DelayedAction(50, () => postCall(null), $"SymbolLinkMgr_SymbolChanged RETRY");
+            if (!UIPost(postCall, errorAction: MTErrorObj.Actions.Log)) MTDelayedAction.DelayedAction(50, () => postCall(null), $"SymbolLinkMgr_SymbolChanged RETRY");
         }
 
         protected virtual void SymbolLinkObject_BeforeManualUpdate(object sender, LinkColorChangedArgs e)
@@ -709,7 +709,7 @@ namespace PRIRONOR
 
                 SaveQATSettings();
                 UpdateOthersQATSettings();
-            }, flags: MTErrorObj.Actions.None);
+            }, errorAction: MTErrorObj.Actions.None);
         }
 
         void QAT_PositionChanged(object sender, EventArgs e)
@@ -737,7 +737,7 @@ namespace PRIRONOR
                     win.UISend(a =>
                     {
                         ((MTContentWindow)rr.Win).LoadQATSettings(true);
-                    }, flags: MTErrorObj.Actions.None);
+                    }, errorAction: MTErrorObj.Actions.None);
 
             }
         }

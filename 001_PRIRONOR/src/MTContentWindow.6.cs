@@ -350,12 +350,12 @@ namespace PRIRONOR
 				WindowsCloseHistory.AddRange(values);
 				foreach (var WinLayout in WindowsCloseHistory)
 				{
-					WindowsCloseHistoryDict.AddIfNotExistsElseUpdate(WinLayout.HistoryDescriptor(makeNew: false), WinLayout);
+					WindowsCloseHistoryDict.AddIfNotExistsElseUpdate(WinLayout.HistoryDescriptor(), WinLayout);
 				}
 			}
 		}
 
-		void RestoreClosedWindow(int pos)
+		void RestoreClosedWindow(int pos = 0)
 		{
 			try
 			{
@@ -422,7 +422,7 @@ namespace PRIRONOR
 				{
 					try
 					{
-						if (DisplayGroup == (int)HDProtoMsgs.LinkColors.System)
+						if (DisplayGroup == DisplayGroups.SymLinked)
 						{
 							MTSettings.SymbolLinkMgr.Unsubscribe(SymbolLinkMgr_SymbolChanged);
 						}
@@ -441,7 +441,7 @@ namespace PRIRONOR
 										Layout = Layout.DeepClone<MTLayoutBase>();
 										Layout.UpdateLastUsed();
 
-										string key = Layout.HistoryDescriptor(makeNew: false);
+										string key = Layout.HistoryDescriptor();
 
 										lock (WindowsCloseHistory)
 										{

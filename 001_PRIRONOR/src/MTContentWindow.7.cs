@@ -19,9 +19,7 @@ namespace PRIRONOR
     using System.Diagnostics;
     using Util;
 	using System.Runtime.InteropServices;
-	using BitwiseMisc = Util.BitwiseMisc;
     using System.Threading;
-    using ICSharpCode.NRefactory;
 	using PRIRONOR.Threaded;
 	using Newtonsoft.Json.Linq;
 
@@ -346,7 +344,7 @@ namespace PRIRONOR
         /// Shows the backfill notice on the ribbon. While the ribbon is minimized and its selected
         /// tab is open as a popup, the update is retried every 500 ms until the popup closes.
         /// </summary>
-        private void UpdateNotifyBackfill()
+        internal void UpdateNotifyBackfill()
         {
             if (IsClosed || !IsHandleCreated)
                 return;

@@ -374,7 +374,7 @@ namespace PRIRONOR
 			// so just use SendMessageW()
 
 			Trace.WriteLine($"Sending WM_COPYDATA to {HWND}");
-			IntPtr response = SendMessage((IntPtr)HWND, WM_COPYDATA, IntPtr.Zero, ds_struct);
+			IntPtr response = SendMessage((IntPtr)HWND, WM_COPYDATA, UIntPtr.Zero, ds_struct);
 
 			// SendMessage blocks until the receiver has handled WM_COPYDATA, so the buffer is no
 			// longer in use and can be freed here. Freeing before the send returns would hand the
@@ -469,7 +469,7 @@ namespace PRIRONOR
 			_hotkeys = null;
 		}
 
-		protected MTRibbon Ribbon;
+		protected internal MTRibbon Ribbon;
 		public MTContentWindow(MTLayoutBase _layout)
 			: this()
 		{

@@ -87,7 +87,7 @@ namespace PRIRONOR
             {
                 // The raw list from the layout is parsed first, then sorted into active, custom
                 // and unused lists below; it is rebuilt from those lists at the end.
-                _allSymbols = MTUtil.ParseSymbolsToArray(value).ToList(); // first collection, what user wants to see on index panel, has combined symbols
+                _allSymbols = new TList<string>(MTUtil.ParseSymbolsToArray(value)); // first collection, what user wants to see on index panel, has combined symbols
                 TList<string> activeSymbols = new TList<string>();
                 TList<string> customSymbols = new TList<string>();
                 TList<string> unusedSymbols = new TList<string>();
@@ -777,7 +777,7 @@ namespace PRIRONOR
                             newRow.UserData = qrmPortItem;   // Create observer
 
                             // Display CompanyName in rows with zero volume (ie no description row), overwrite row description with instrument name
-                            if (!IsSymbolRow.Invoke(newRow) && !string.IsNullOrWhiteSpace(qrmPortItem.SymbolData.CompanyName))
+                            if (!IsSymbolRow(newRow) && !string.IsNullOrWhiteSpace(qrmPortItem.SymbolData.CompanyName))
                             {
                                 // Column 0 is the symbol column, so the company name replaces the
                                 // symbol text shown.

@@ -11,13 +11,13 @@ namespace PRIRONOR
         [DefaultValue(0)]
         public int SelectedTab = 0;
 
-        [DefaultValue(20)]
+        [DefaultValue(30)]
         public int SearchMaxPages1 {get;set;} = 30;
 
-        [DefaultValue(20)]
+        [DefaultValue(30)]
         public int SearchMaxPages2 { get; set; } = 30;
 
-        [DefaultValue(20)]
+        [DefaultValue(30)]
         public int SearchMaxPages4 { get; set; } = 30;
 
         public bool ParamNASDAQ { get; set; } = true;

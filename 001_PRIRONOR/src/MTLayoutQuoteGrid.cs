@@ -3,9 +3,8 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using PRIRONOR.Config;
 using PRIRONOR.Util;
-using MTShortcuts = PRIRONOR.Config.MTShortcuts;
+using MTShortcuts = PRIRONOR.MTShortcuts;
 using PRIRONOR.Shared;
-using PRIRONOR.Shared.ReqRep;		//ReplyMsg
 
 namespace PRIRONOR
 {

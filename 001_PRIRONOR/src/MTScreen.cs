@@ -84,4 +84,15 @@ namespace PRIRONOR
         }
 
     }
+
+    public static class MTScreenExtensions
+    {
+        /// <summary>
+        /// The serializable record of a Windows Forms screen.
+        /// </summary>
+        public static MTScreen GetMTScreen(this System.Windows.Forms.Screen screen)
+        {
+            return new MTScreen(screen);
+        }
+    }
 }

@@ -271,7 +271,7 @@ namespace PRIRONOR
 
 
 
-                string url = "https://www.vendor-site.example/Trader/AuthAPI/";
+                string url = MTSettings.VendorURL("https://www.vendor-site.example/Trader/AuthAPI/");
                 // The hash of the running assembly goes into the ExeID query value; 0x7FFFFFFF
                 // means no length cap on the encoded text.
                 string codeHashUrl = Util.UrlHelper.UrlEncode(

@@ -1,4 +1,3 @@
-using C1.C1Report;
 using C1.Win.C1Input;
 using C1.Win.C1Ribbon;
 using C1.Win.C1SuperTooltip;
@@ -30,7 +29,6 @@ using System.Media;
 using PRIRONOR.Util.ServerShared;
 using System.IO.Compression;
 using C1.C1Zip;
-using DevDefined.OAuth.Utility;
 using Microsoft.Win32;
 using PRIRONOR.Charting;
 using PRIRONOR.HelpProvider;
@@ -56,7 +54,7 @@ namespace PRIRONOR
 
                     // A language-specific tips file is used only if it exists. Otherwise the plain
                     // file name is used, because a null extra part formats as an empty string.
-                    if (AppLanguage != MTLanguages.ENGLISH)
+                    if (AppLanguage != MTLanguages.English)
                     {
                         tempextra = "_" + AppLanguage.GetEnumLongDescription();
                         tempfilename = Path.Combine(AppDataPath, string.Format(TipOfTheDayFileName, tempextra));

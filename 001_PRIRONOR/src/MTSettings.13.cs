@@ -83,6 +83,7 @@ namespace PRIRONOR
 							string filename = Path.Combine(UserRoamingDataPath, FileNameFromUserName(AppAccount.Username) + "_r.user.config");
 							bool fileExists = File.Exists(filename);
 							_roamingUserConfig = MTConfigBase.Open<RConfig>(filename, AccountCryptObj, RUserConfigLock,true);
+							if (_roamingUserConfig != null) PRESSURE_ShowNetImbalance_REF = _roamingUserConfig.PRESSURE_ShowNetImbalance;
 
 							// Load & remove the pre-1.12 setting
 							{

@@ -8,7 +8,7 @@ using C1.Win.C1Command;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
 using PRIRONOR.Trading;
-using PRIRONOR.TradeAccount;
+using static PRIRONOR.TradeAccount;
 using PRIRONOR.Charting;
 using C1.Win.C1Input;
 
@@ -554,7 +554,7 @@ namespace PRIRONOR
         {
             // Blank window types are never stored. This keeps TabQTYItems free of keys that
             // GetTabQTYItems would never look up anyway.
-            if (winType.IsNullOrWhiteSpace()) return;
+            if (string.IsNullOrWhiteSpace(winType)) return;
             // TabQTYItems is locked here and in GetTabQTYItems, so reads and writes from different
             // threads do not interleave. The event is raised only after the lock is released.
             lock (RUserConfig.TabQTYItems)
@@ -575,7 +575,7 @@ namespace PRIRONOR
         {
             lock (RUserConfig.TabQTYItems)
             {
-                if (!winType.IsNullOrWhiteSpace() && RUserConfig.TabQTYItems.ContainsKey(winType))
+                if (!string.IsNullOrWhiteSpace(winType) && RUserConfig.TabQTYItems.ContainsKey(winType))
                 {
                     // A stored value that does not parse as an int becomes 0 and is cast to
                     // TabQTYDisplayOptions. For example, "abc" gives option 0, not the global
@@ -804,7 +804,7 @@ namespace PRIRONOR
         public static List<string> GetSavedOrderButtonOrder(string key)
         {
             List<string> el = null;
-            if (!key.IsNullOrWhiteSpace())
+            if (!string.IsNullOrWhiteSpace(key))
             {
                 // The first lookup stores an empty string for the key. An unknown key therefore
                 // yields an empty list, while a blank key yields null.
@@ -818,7 +818,7 @@ namespace PRIRONOR
 
         public static void SetSavedOrderButtonOrder(string key, List<string> value)
         {
-            if (!key.IsNullOrWhiteSpace())
+            if (!string.IsNullOrWhiteSpace(key))
             {
                 // The list is joined into a single string for storage, and
                 // GetSavedOrderButtonOrder splits it back. string.Join throws if value is null. A

@@ -28,7 +28,7 @@ using PRIRONOR.Threaded;
 
 using PRIRONOR.Util;
 
-using static PRIRONOR.Shared.MTMessageBox;
+using static PRIRONOR.MTMessageBox;
 
 using FastColoredTextBoxNS;
 

@@ -481,9 +481,9 @@ namespace PRIRONOR
                         // A missing tag ends the reader with EndOfStreamException. The bounds and
                         // name then stay null and match no screen, so the code falls through to
                         // the primary screen.
-                        mReader.SkipToTag("BOUNDS", returnAfterClosingTag: true);
+                        mReader.SkipToTag("BOUNDS");
                         monBounds = mReader.ReadToTag("/BOUNDS");
-                        mReader.SkipToTag("NAME", returnAfterClosingTag: true);
+                        mReader.SkipToTag("NAME");
                         fallBackName = mReader.ReadToTag("/NAME");
                     }
                     catch (EndOfStreamException)
@@ -620,7 +620,7 @@ namespace PRIRONOR
                                                     MTErrorObj.Severities.Low,
                                                     MTErrorObj.Actions.ContactSupport,
                                                     details: "unable to write to the registry",
-                                                    ex: ex);
+                                                    exception: ex);
                     MTError.AddError(err);
                 }
             }

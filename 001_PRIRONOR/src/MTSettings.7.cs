@@ -242,11 +242,11 @@ namespace PRIRONOR
             if (!string.IsNullOrWhiteSpace(customKey)) key = customKey;
             if (IndicatorDefaults.ContainsKey(key))
             {
-                IndicatorDefaults[key] = indicator.ParamValues;
+                IndicatorDefaults[key] = indicator.ParamValues.ToList();
             }
             else
             {
-                IndicatorDefaults.Add(key, indicator.ParamValues);
+                IndicatorDefaults.Add(key, indicator.ParamValues.ToList());
             }
         }
 

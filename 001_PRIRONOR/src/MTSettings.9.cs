@@ -171,7 +171,7 @@ namespace PRIRONOR
 			}
 			if (SymbolData.ClearData(clearDays))
 			{
-				SymbolData.Notify(SymbolDataChangeType.Data);
+				SymbolData.Notify(SymbolDataChangeType.Deleted);
 				return true;
 			}
 			return false;
@@ -225,7 +225,7 @@ namespace PRIRONOR
 				// The lockout timestamp is set only after a successful batch clear. Declined
 				// prompts, failed clears and small lists do not start the lockout.
 				if (batch) ClearDataLastBatchDT = DateTime.UtcNow;
-				CurrentApp.SDATA.NotifyList(symbolList, SymbolDataChangeType.Data);
+				CurrentApp.SDATA.NotifyList(symbolList, SymbolDataChangeType.Deleted);
 			}
 		}
 
@@ -278,7 +278,7 @@ namespace PRIRONOR
 			if (CurrentApp.SDATA.ClearData(clearDays))
 			{
 				ClearDataLastBatchDT = DateTime.UtcNow;
-				CurrentApp.SDATA.NotifyAll(SymbolDataChangeType.Data);
+				CurrentApp.SDATA.NotifyAll(SymbolDataChangeType.Deleted);
 			}
 		}
 

@@ -1,4 +1,5 @@
 using PRIRONOR.Shared;
+using PRIRONOR.TaskDialog;
 using PRIRONOR.RegWin;
 using PRIRONOR.Util;
 using PRIRONOR.Util.ServerShared;
@@ -168,9 +169,9 @@ namespace PRIRONOR
                 {
                     return source.Replace(passHash, "<**********>");
                 };
-                string tReqURL = "https://www.data-vendor.example/Trader/AuthAPI/GetUpdateFile.aspx?" + URLParsStr;
+                string tReqURL = VendorURL("https://www.data-vendor.example/Trader/AuthAPI/GetUpdateFile.aspx?" + URLParsStr);
                 var tempHTML = conn.GET(tReqURL ?? "");
-                MTUtil.GetHistEvents(tempHTML, null, new DateTime(1945));
+                MTUtil.GetHistEvents(tempHTML, null, new DateTime(1945), true);
 
                 return tempHTML;
             }
@@ -191,7 +192,7 @@ namespace PRIRONOR
         /// count of windows already registered. If both are null, a counted limit always fails. Any
         /// exception is logged and treated as denied.
         /// </summary>
-        public static bool ACCOUNT_AccessPrompt(Form parent, LoginFlags reqAccess, int? targetQty, int? incQty, bool SymbolRestriction = false, bool ShowPrompt = true, bool IsManual = false, bool IgnoreIfLayoutReload = true, string siteID = null)
+        public static bool ACCOUNT_AccessPrompt(Form parent, LoginFlags reqAccess, int? targetQty = null, int? incQty = null, bool SymbolRestriction = false, bool ShowPrompt = true, bool IsManual = false, bool IgnoreIfLayoutReload = true, string siteID = null)
         {
             string custMessage = null;
             string siteName = null;

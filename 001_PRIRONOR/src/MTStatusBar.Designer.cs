@@ -4,7 +4,6 @@ using System.Drawing.Imaging;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Drawing.Design;
-using C1.C1Report;
 using C1.Win.C1Ribbon;
 using C1.Win.C1Themes;
 

@@ -847,7 +847,7 @@ namespace PRIRONOR
         {
           TimeFrameMilestone milestoneType;
           TimeFrame tf = MTUtil.GetTimeFrameOrDefault(TimeframeID);
-          countdownMilestone = tf.GetMilestone(MTSettings.UtcNowSynced, out milestoneType, 0, TimeFrameMilestone.CountdownListed, 0);
+          countdownMilestone = tf.GetMilestone(MTSettings.UtcNowSynced, out milestoneType, 0, TimeFrameMilestone.Default, 0);
           switch (milestoneType)
           {
             case TimeFrameMilestone.MarketClose:
@@ -856,13 +856,13 @@ namespace PRIRONOR
             case TimeFrameMilestone.MarketOpen:
               newCountdownLabel = MTTranslate.Main.GetMiscString("MARKETOPENSIN", "Market Opens in", true) + ":";
               break;
-            case TimeFrameMilestone.MarketBreak:
+            case TimeFrameMilestone.BreakStart:
               newCountdownLabel = MTTranslate.Main.GetMiscString("MARKETBREAKSIN", "Market Break in", true) + ":";
               break;
-            case TimeFrameMilestone.MarketReopen:
+            case TimeFrameMilestone.BreakEnd:
               newCountdownLabel = MTTranslate.Main.GetMiscString("MARKETREOPENSIN", "Market Re-opens in", true) + ":";
               break;
-            case TimeFrameMilestone.Any:
+            case TimeFrameMilestone.None:
               break;
           }
         }

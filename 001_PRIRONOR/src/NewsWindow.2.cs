@@ -14,7 +14,7 @@ using System.Xml.Serialization;
 
 namespace PRIRONOR
 {
-    public partial class NewsWindow : PRIRONOR.UI.MTContentWindow, IColorSchemeWin, ISharableObject
+    public partial class NewsWindow : MTContentWindow, IColorSchemeWin, ISharableObject
     {
         private void _populateSymbols()
         {
@@ -38,7 +38,7 @@ namespace PRIRONOR
                                           select sym.Symbol).ToList<string>();
                 // Index symbols are kept only if SNEWS reports them as index symbols. All others
                 // are dropped from the list.
-                string[] storedIndexSymbols = PRIRONOR.MTSettings.CurrentApp.SNEWS.GetIndexSymbols();
+                string[] storedIndexSymbols = PRIRONOR.MTSettings.CurrentApp.SNEWS.GetIndexSymbols().ToArray();
                 indexList.RemoveAll(sym => storedIndexSymbols.Contains(sym));
                 visible.RemoveAll(sym => indexList.Contains(sym.Symbol));
                 this.colSymbol.Width = 100;
@@ -149,7 +149,7 @@ namespace PRIRONOR
                 for (int i = searchStart; i < this.SymbolGrid.Rows.Count; i++)
                 {
                     Row row = this.SymbolGrid.Rows[i];
-                    if (!(row.UserData is PRIRONOR.Shared.MTSymbol))
+                    if (!(row.UserData is PRIRONOR.MTSymbol))
                         continue;
                     if ((row.UserData as MTSymbol).Symbol == value || (doPartial && (row.UserData as MTSymbol).Symbol.StartsWith(value, StringComparison.InvariantCultureIgnoreCase)))
                     {
@@ -473,7 +473,7 @@ namespace PRIRONOR
                     // Colour priority is breaking first, then fetched under 30 seconds ago, then
                     // under 5 minutes ago, then everything else. The age cell shows only its
                     // styled background and border, with no text.
-                    if ((ni.Flags & NewsItemFlags.Breaking) > 0)
+                    if ((ni.Flags & NewsFlags.Hot) > 0)
                         e.Style = ageStyleHot;
                     else if (ni.Fetched > DateTime.UtcNow.AddSeconds(-30))
                         e.Style = ageStyleNow;

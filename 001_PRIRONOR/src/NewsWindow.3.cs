@@ -12,7 +12,6 @@ using PRIRONOR.Util;
 using PRIRONOR.StoredData;
 using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
-using C1.Util.Licensing;
 using System.Threading;
 using System.ComponentModel;
 

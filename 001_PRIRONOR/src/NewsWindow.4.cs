@@ -16,8 +16,6 @@ using PRIRONOR.Util;
 using PRIRONOR.RegWin;
 using PRIRONOR.Config;
 using PRIRONOR.StoredData;
-using MTShortcuts = PRIRONOR.MTConfig.MTShortcutsClass;
-using MTEventShare = PRIRONOR.Shared.MTEventShareClass.MTEventShare;
 using PRIRONOR.Shared;
 
 namespace PRIRONOR

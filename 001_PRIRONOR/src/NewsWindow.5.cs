@@ -228,8 +228,8 @@ namespace PRIRONOR
                     // Without a theme, the color scheme set on each grid is cleared back to none.
                     if (!IsThemed)
                     {
-                        SymbolGrid.SetColorScheme(null);
-                        HeadlineGrid.SetColorScheme(null);
+                        SymbolGrid.SetColorScheme((string)null);
+                        HeadlineGrid.SetColorScheme((string)null);
                     }
 
                     Populate();

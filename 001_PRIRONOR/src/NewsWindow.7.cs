@@ -7,7 +7,6 @@ using PRIRONOR.Config;
 
 using C1.Win.C1Input;
 using Microsoft.Web.WebView2.Core;
-using static PRIRONOR.ProbabilityCalculations;
 
 namespace PRIRONOR
 {

@@ -22,7 +22,7 @@ namespace PRIRONOR
 {
     public partial class NewsWindow : MTContentWindow, IColorSchemeWin, ISharableObject
     {
-        public static bool CreateInThread(Type type, MTSymbol symbol = null, MTLinkColor callerLinkColor = MTLinkColor.none, bool newInstance = false,
+        public static bool CreateInThread(Type type, MTSymbol symbol = null, MTLinkColor callerLinkColor = MTLinkColor.None, bool newInstance = false,
             Form owner = null, MTLayoutBase layout = null, bool synced = false, bool CatchThreadExceptions = true)
         {
 
@@ -78,7 +78,7 @@ namespace PRIRONOR
                         layout = ((NewsWindow)existingWin.Win).LayoutParams;
                         ((MTLayoutNews)layout).PassedSymbol = passedSymbol.Symbol;
 
-                        if (callerLinkColor != MTLinkColor.none && existingWin.Symbol == linkMatch)
+                        if (callerLinkColor != MTLinkColor.None && existingWin.Symbol == linkMatch)
                             MTSettings.SymbolLinkMgr.SetGroupSymbol(callerLinkColor, symbol);
 
                     }
@@ -108,7 +108,7 @@ namespace PRIRONOR
                         layout = MTSettings.StoredWindows[GenerateDefaultStoredID(type)].DeepClone();
                         int instanceID = MTManagedWindow.RegWinManager.GetRegWindowsNextInstance(type, startSymbol.Symbol);
                         layout.InstanceID = instanceID;
-                        layout.SymbolLinkColor = MTLinkColor.none;
+                        layout.SymbolLinkColor = MTLinkColor.None;
                     }
 
                 }
@@ -129,7 +129,7 @@ namespace PRIRONOR
         {
             get
             {
-                if (SymbolLinkColor == MTLinkColor.none)
+                if (SymbolLinkColor == MTLinkColor.None)
                 {
                     if (StrSymbol=="*ALL*")
                         return GenerateStoredID(GetType(), "*ALL*", InstanceID);
@@ -334,8 +334,8 @@ namespace PRIRONOR
 
             if (!(IsThemed))
             {
-                SymbolGrid.SetColorScheme(null);
-                HeadlineGrid.SetColorScheme(null);
+                SymbolGrid.SetColorScheme((string)null);
+                HeadlineGrid.SetColorScheme((string)null);
             }
             else
             {

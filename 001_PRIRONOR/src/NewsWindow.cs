@@ -280,26 +280,26 @@ namespace PRIRONOR
 				// The bulb, symbol and headline refreshes are throttled by the shared performance
 				// sleep and start after 100 ms. Refiltering uses a period of 0 and no start delay,
 				// so filter changes apply at once.
-				DelayedActionNewsBulbUpdate = new PRIRONOR.Shared.MTDelayedAction(MTSettings.PERFORMANCE_NEWS_SLEEP, "NEWS WINDOW: NewsBulbUpdate", null)
+				DelayedActionNewsBulbUpdate = new PRIRONOR.Shared.MTDelayedAction(MTSettings.PERFORMANCE_NEWS_SLEEP, "NEWS WINDOW: NewsBulbUpdate", (string)null)
 				                              	{
 				                              		GetSyncContext = GetSyncContext,
 				                              		StartDelay = 100L,
 				                              		ErrorAction = MTErrorObj.Actions.CallSupport
 				                              	};
-				DelayedActionPopulateSymbols = new PRIRONOR.Shared.MTDelayedAction(MTSettings.PERFORMANCE_NEWS_SLEEP, "NEWS WINDOW: PopulateSymbols", null)
+				DelayedActionPopulateSymbols = new PRIRONOR.Shared.MTDelayedAction(MTSettings.PERFORMANCE_NEWS_SLEEP, "NEWS WINDOW: PopulateSymbols", (string)null)
 				                               {
 				                               	GetSyncContext = GetSyncContext,
 				                               	StartDelay = 100L,
 				                               	ErrorAction = MTErrorObj.Actions.CallSupport
 				                               	};
 
-				DelayedActionFilter = new PRIRONOR.Shared.MTDelayedAction(0, "NEWS WINDOW: Refilter", null)
+				DelayedActionFilter = new PRIRONOR.Shared.MTDelayedAction(0, "NEWS WINDOW: Refilter", (string)null)
 				                      {
 				                      	GetSyncContext = GetSyncContext,
 				                      	StartDelay = 0L,
 				                      	ErrorAction = MTErrorObj.Actions.CallSupport
 				                      	};
-				DelayedActionPopulateHeadlines = new PRIRONOR.Shared.MTDelayedAction(MTSettings.PERFORMANCE_NEWS_SLEEP,  "NEWS WINDOW: PopulateHeadlines", null)
+				DelayedActionPopulateHeadlines = new PRIRONOR.Shared.MTDelayedAction(MTSettings.PERFORMANCE_NEWS_SLEEP,  "NEWS WINDOW: PopulateHeadlines", (string)null)
 				                                 {
 				                                 	GetSyncContext =  GetSyncContext,
 				                                 	StartDelay = 100L,

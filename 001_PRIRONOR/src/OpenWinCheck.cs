@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using PRIRONOR.RegWin;
 using PRIRONOR.Threaded;
 using System.Threading;
-using static PRIRONOR.ColorExtensions;
+using static System.Drawing.ColorExtensions;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
@@ -101,7 +101,7 @@ namespace PRIRONOR
                 }
                 catch (Exception e)
                 {
-                    var error = new PRIRONOR.Util.MTErrorObj(PRIRONOR.Util.MTErrorObj.ErrorTypes.UIAction, PRIRONOR.Util.MTErrorObj.Severities.HighException, PRIRONOR.Util.MTErrorObj.Actions.UIReset, null, null, inner_execption: e);
+                    var error = new PRIRONOR.Util.MTErrorObj(PRIRONOR.Util.MTErrorObj.ErrorTypes.UIAction, PRIRONOR.Util.MTErrorObj.Severities.HighException, PRIRONOR.Util.MTErrorObj.Actions.UIReset, null, null, exception: e);
                     PRIRONOR.Util.MTError.AddError(error);
                 }
                 // Reached after a timeout, after an exception, or after all windows were found. It

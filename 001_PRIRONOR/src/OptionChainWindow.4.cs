@@ -7,8 +7,8 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using C1.Win.C1FlexGrid;
-using C1.Win.C1List;
 using C1.Win.C1Ribbon;
+using VisualStyle = C1.Win.C1Ribbon.VisualStyle;
 using C1.Win.C1Themes;
 using C1.Win.C1Command;
 using C1.C1Zip;
@@ -28,19 +28,10 @@ namespace PRIRONOR
 {
     public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSchemeWin, ISharableObject
     {
-        private string OldGridStylesLeft;
-        private string OldGridStylesCenter;
-        private string OldGridStylesRight;
 
-        private RibPanelHost LEDHost;
 
-        public BaseGrid LeftGrid { get { return LeftGridUC.Grid; } }
-        public BaseGrid CenterGrid { get { return CenterGridUC.Grid; } }
-        public BaseGrid RightGrid { get { return RightGridUC.Grid; } }
 
-        private OptionSide ChainSide { get; set; }
 
-        private OptionStrikeRange _chainStrikeRange;
         private OptionStrikeRange ChainStrikeRange
         {
             get { return _chainStrikeRange; }
@@ -51,7 +42,6 @@ namespace PRIRONOR
             }
         }
 
-        private decimal _chainStrikeValue;
         private decimal ChainStrikeValue
         {
             get { return _chainStrikeValue; }
@@ -62,7 +52,6 @@ namespace PRIRONOR
             }
         }
 
-        private OptionExpirationType _chainExpirationType;
         private OptionExpirationType ChainExpirationType
         {
             get { return _chainExpirationType; }
@@ -73,7 +62,6 @@ namespace PRIRONOR
             }
         }
 
-        private DateTime _chainExpirationValue;
         private DateTime ChainExpirationValue
         {
             get { return _chainExpirationValue; }
@@ -96,7 +84,6 @@ namespace PRIRONOR
             }
         }
 
-        private OptionExpirationType _chainExpirationType2;
         private OptionExpirationType ChainExpirationType2
         {
             get { return _chainExpirationType2; }
@@ -107,7 +94,6 @@ namespace PRIRONOR
             }
         }
 
-        private DateTime _chainExpirationValue2;
         private DateTime ChainExpirationValue2
         {
             get { return _chainExpirationValue2; }
@@ -118,7 +104,6 @@ namespace PRIRONOR
             }
         }
 
-        private decimal _chainSpreadValue;
         private decimal ChainSpreadValue
         {
             get { return _chainSpreadValue; }
@@ -129,7 +114,6 @@ namespace PRIRONOR
             }
         }
 
-        private bool _chainIncludeNSOptions;
         public bool ChainIncludeNSOptions
         {
             get { return _chainIncludeNSOptions; }
@@ -140,7 +124,6 @@ namespace PRIRONOR
             }
         }
 
-        private bool _chainIncludeWeeklies;
         public bool ChainIncludeWeeklies
         {
             get { return _chainIncludeWeeklies; }
@@ -152,24 +135,10 @@ namespace PRIRONOR
         }
 
 
-        private const int GROUP_COUNTER_INC = 10;
 
-        private BaseQuoteGridUC LeftGridUC;
-        private C1.Win.C1Ribbon.RibbonButton ribBtFontGrow;
-        private C1.Win.C1Ribbon.RibbonButton ribBtFontShrink;
-        private MTC1SplitContainer splitPanel;
-        private C1.Win.C1SplitContainer.C1SplitterPanel splitPanelLeft;
-        private C1.Win.C1SplitContainer.C1SplitterPanel splitPanelCenter;
-        private C1.Win.C1SplitContainer.C1SplitterPanel splitPanelRight;
-        private BaseQuoteGridUC RightGridUC;
-        private PRIRONOR.Trading.QuotePanel quotePanel;
-        private BaseQuoteGridUC CenterGridUC;
-        private C1.Win.C1Ribbon.RibbonButton ribCollapse;
-        private C1.Win.C1Ribbon.RibbonButton ribExpand;
 
         #region Timeframe
 
-        private int _splitPanelCenterWidth;
         private int SplitPanelCenterWidth
         {
             get { return _splitPanelCenterWidth; }
@@ -177,7 +146,6 @@ namespace PRIRONOR
         }
         #endregion
 
-        private MTThemedContextMenu _timeframeMenu;
         public MTThemedContextMenu TimeframeMenu
         {
             get
@@ -386,7 +354,6 @@ namespace PRIRONOR
 
         #region Start Processes
 
-        private RibbonButton ribStatusText;
 
         #endregion
 
@@ -409,12 +376,7 @@ namespace PRIRONOR
             );
         }
 
-        private MTDelayedAction DelayedActionPriceRecalc;
 
-        private string lastRecalcSymbol;
-        private double lastRecalcUnderlyingPrice;
-        private double lastRecalcNextPrice;
-        private double lastRecalcPrevPrice;
         private void StrategyRecalc(OptionChainStrategy strategy, bool PriceOnly = false)
         {
             if (strategy == null || strategy.Chain == null)
@@ -601,7 +563,6 @@ namespace PRIRONOR
             }
         }
 
-        private bool _resizePanelsBypassed;
         private void ResizePanels()
         {
             int PanelCount = 0;
@@ -684,7 +645,6 @@ namespace PRIRONOR
 
         #region Clear / Populate Grid
 
-        private MTDelayedAction DelayedActionPopulate;
 
         private void Clear()
         {
@@ -695,16 +655,11 @@ namespace PRIRONOR
             PopulateRowsSync(true);
         }
 
-        private OptionChain CurrentChain;
-        private OptionChainStrategy CurrentChainStrategy;
 
         #endregion
         #region Data Status Fault Bar
 
-        private PictureBox LEDPicStatus;
 
-        private Color InitialStatusColor;
-        string StatusClickTarget;
 
         private void SetStatus(string statusValue, bool IsError = false)
         {
@@ -826,7 +781,6 @@ namespace PRIRONOR
         #endregion
 
         #region Center Flex Grid Value LookUps
-        private Dictionary<int, LookupRec> CenterValLookup;
         #endregion
     }
 }

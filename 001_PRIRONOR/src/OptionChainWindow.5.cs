@@ -1,6 +1,7 @@
 using C1.Win.C1FlexGrid;
 using C1.Win.C1FlexGrid.Util;
 using C1.Win.C1FlexGrid.Util.BaseControls;
+using ScrollableControl = C1.Win.C1FlexGrid.Util.BaseControls.ScrollableControl;
 using C1.Win.C1Ribbon;
 using C1.Win.C1SplitContainer;
 using C1.Win.C1Themes;

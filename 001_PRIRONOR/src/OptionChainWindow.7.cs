@@ -100,7 +100,7 @@ namespace PRIRONOR {
 
                   // The key combines the row index with the system symbol, so the same contract on
                   // a different row gets a different key.
-                  QuoteRowManager qrm = gridUC.GetQRM(qrmDict, r, new PortItem(toPa, String.Format("{0}::{1}", r.Index, toPa.GetSystemSymbol())));
+                  QuoteRowManager qrm = gridUC.GetQRM(qrmDict, r, new PortItem(toPa.GetSystemSymbol(), String.Format("{0}::{1}", r.Index, toPa.GetSystemSymbol())));
                   r.UserData = qrm;
 
                   // Contracts not in the money take the alternate style, whose back colour
@@ -250,7 +250,7 @@ namespace PRIRONOR {
 
                 // The linked symbol is pushed only for a real symbol row and only when the window
                 // has a link colour.
-                if (gridUC.ResetLinkedSymbol && (SymbolLinkColor != SymbolLinkColor.None)) {
+                if (gridUC.ResetLinkedSymbol && (SymbolLinkColor != MTLinkColor.None)) {
                   if ((gridUC.IsSymbolRow(gridUC.Grid.Rows[InitSelTopIndex])) && (gridUC.Grid.Rows[InitSelTopIndex].UserData is QuoteRowManager))
                     MTSettings.SymbolLinkMgr.SetGroupSymbol(SymbolLinkColor, (gridUC.Grid.Rows[InitSelTopIndex].UserData as QuoteRowManager).mtSymbol, null);
                 }
@@ -265,7 +265,7 @@ namespace PRIRONOR {
             UIPost(a => {
               if ((IsClosed) || (IsDisposed)) return;
               try {
-                if (gridUC.ResetLinkedSymbol && (SymbolLinkColor != SymbolLinkColor.None)) {
+                if (gridUC.ResetLinkedSymbol && (SymbolLinkColor != MTLinkColor.None)) {
                   if ((gridUC.IsSymbolRow(gridUC.Grid.Rows[gridUC.Grid.Row])) && (gridUC.Grid.Rows[gridUC.Grid.Row].UserData is QuoteRowManager))
                     MTSettings.SymbolLinkMgr.SetGroupSymbol(SymbolLinkColor, (gridUC.Grid.Rows[gridUC.Grid.Row].UserData as QuoteRowManager).mtSymbol, null);
                 }

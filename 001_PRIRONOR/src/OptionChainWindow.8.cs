@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using AeroWizard;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Input;
 using C1.Win.C1Ribbon;
@@ -219,7 +218,7 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 			{
 				sourceName = ((MTFileInfoHeader)site).ShortName;
 			}
-			SetStatus(string.Format(MTTranslate.Main.GetMiscString("OPTCHAINREQUESTING", "Requesting Option Chain for {0} from {1}", true), symbol, sourceName), pause: false);
+			SetStatus(string.Format(MTTranslate.Main.GetMiscString("OPTCHAINREQUESTING", "Requesting Option Chain for {0} from {1}", true), symbol, sourceName));
 		}
 	}
 

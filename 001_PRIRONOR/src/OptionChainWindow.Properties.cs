@@ -22,7 +22,6 @@ namespace PRIRONOR
     public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSchemeWin, ISharableObject
     {
         private OptionChainType _chainType = OptionChainType.Undefined;
-        private OptionSide _chainSide = OptionSide.Call;
         public OptionChainType ChainType
         {
             get { return _chainType; }

@@ -11,7 +11,6 @@ using C1.Win.C1FlexGrid;
 using C1.Win.C1Input;
 using C1.Win.C1List;
 using C1.Win.C1Ribbon;
-using C1.Win.C1TileControl;
 
 using PRIRONOR.Charting;
 
@@ -29,9 +28,6 @@ using PRIRONOR.StoredData;
 using PRIRONOR.Util;
 
 
-using DevDefined.OAuth.Framework;
-using DevDefined.OAuth.Consumer;
-using FastColoredTextBoxNS;
 using System.Windows.Forms.VisualStyles;
 using PRIRONOR.RScriptBase;
 
@@ -119,9 +115,7 @@ namespace PRIRONOR
         bool inUpdateScrollPos = false;
         int scrollCollapsedRows = 0;
         bool inRowCollapse = false;
-        bool _linkOptionSymbol = false;
         bool quotesActiveSet = false;
-        OptionChainType _chainType = OptionChainType.ListByCalendar;
         OptionSide _chainSide = OptionSide.PutCall;
         OptionStrikeRange _chainStrikeRange = OptionStrikeRange.All;
         decimal _chainStrikeValue = 0m;
@@ -175,7 +169,7 @@ namespace PRIRONOR
         MTDelayedAction DelayedActionResizeL = new MTDelayedAction(10, "OptionChainWindow: custResize L", "OptionChainWindow: custResize L");
         MTDelayedAction DelayedActionResizeC = new MTDelayedAction(400, "OptionChainWindow: custResize C", "OptionChainWindow: custResize C");
         MTDelayedAction DelayedActionResizeR = new MTDelayedAction(10, "OptionChainWindow: custResize R", "OptionChainWindow: custResize R");
-        MTDelayedAction delayedActionLED = new MTDelayedAction(30, "OptionChainWindow.LED", null);
+        MTDelayedAction delayedActionLED = new MTDelayedAction(30, "OptionChainWindow.LED", (string)null);
         Dictionary<int, LookupRec> CenterValLookup = new Dictionary<int, LookupRec>();
         OptionChain CurrentChain = null;
         OptionChainStrategy CurrentChainStrategy = new OptionChainStrategy(null);

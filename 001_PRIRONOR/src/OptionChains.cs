@@ -40,7 +40,9 @@ namespace PRIRONOR
             if (CurrentStreamer == null)
             {
                 if (string.IsNullOrWhiteSpace(StreamerID)) return false;
-                string realStreamerID = MTSettings.GetSource(StreamerID, StreamerSymbolSubType.LEVEL_II);
+                string realStreamerID = MTSettings.GetSource(StreamerID, StreamerSymbolSubType.OptionChain);
+                // SMART is no site of its own: the chains come from the last (or default) option chain source.
+                if (realStreamerID == "SMART") realStreamerID = MTSettings.LastOptChainSourceID;
                 CurrentStreamer = Program.CurrentApp.StreamSys.GetStreamer(realStreamerID, null);
                 if (CurrentStreamer == null) return false;
                 StreamSubID = CurrentStreamer.Subscribe();
@@ -160,12 +162,12 @@ namespace PRIRONOR
             Streamer.Streamer s = null;
             // This assigns the StreamerID property, so a different source drops the current
             // subscription and StartStreamer subscribes again on its next call.
-            StreamerID = MTSettings.GetSource(streamerID, StreamerSymbolSubType.LEVEL_II);
+            StreamerID = MTSettings.GetSource(streamerID, StreamerSymbolSubType.OptionChain);
             if (!string.IsNullOrWhiteSpace(StreamerID) && StreamerID != "SMART")
                 s = MTSettings.CurrentApp.StreamSys.GetStreamer(StreamerID, null);
-            // A streamer without LEVEL_II support is treated as not found, and the code falls back
+            // A streamer without option chain support is treated as not found, and the code falls back
             // to the shared CurrentStreamer.
-            if (s != null && !s.SiteConfig.Supports(StreamerSymbolSubType.LEVEL_II))
+            if (s != null && !s.SiteConfig.Supports(StreamerSymbolSubType.OptionChain))
                 s = null;
             if (s == null)
             {
@@ -428,7 +430,7 @@ namespace PRIRONOR
                                     // 638000000000000000. A name that does not parse gives 0, so
                                     // that file counts as expired.
                                     string TicksStr = file.Substring(LastDashPos + 1, LastDotPos - LastDashPos - 1);
-                                    long ExpiredTicks = TicksStr.TryParse<long>(0);
+                                    long ExpiredTicks = TicksStr.TryParse(0L);
                                     if (ExpiredTicks < MinTicks) File.Delete(Path.Combine(SaveDirectoryPath, file));
                                 }
                                 catch (Exception ex)
@@ -444,7 +446,7 @@ namespace PRIRONOR
                     _staticlock.ExitReadLock();
                     if (MTLogging.Level(10)) Trace.WriteLine("OptionChains CLEANUP Finished");
                 }
-            }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default).LogExceptions("OptionChains - Cleanup", MTErrorObj.Actions.CONTINUE_PROCESSING);
+            }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default).LogExceptions("OptionChains - Cleanup", false);
         }
     }
 

@@ -13,6 +13,7 @@ using System.Windows.Forms;
 using Newtonsoft.Json;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Ribbon;
+using VisualStyle = C1.Win.C1Ribbon.VisualStyle;
 
 using PRIRONOR.Charting;
 using PRIRONOR.MTLookup;

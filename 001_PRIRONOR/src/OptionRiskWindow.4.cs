@@ -14,7 +14,6 @@ using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using PRIRONOR.Util.ServerShared;
 using C1.Win.C1Ribbon;
-using C1.Win.C1TileControl;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1FlexGrid.Util;
 using PRIRONOR.SettingsUI;

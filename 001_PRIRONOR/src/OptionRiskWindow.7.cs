@@ -6,13 +6,11 @@ using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using PRIRONOR.Util;
 using Newtonsoft.Json;
-using NRefactory.Autocomplete;
 using System.Diagnostics;
 using System.Drawing.Drawing2D;
 using System.Threading;
 using System.Windows.Forms;
 using Timer = System.Windows.Forms.Timer;
-using View = PRIRONOR.Trading.ResultsWindow.View;
 
 
 namespace PRIRONOR

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using PRIRONOR.Shared;
 using C1.Win.C1FlexGrid;
-using C1.Win.C1Report;
 using C1.Win.C1Ribbon;
 using C1.Win.C1Command;
 using C1.Win.C1Input;

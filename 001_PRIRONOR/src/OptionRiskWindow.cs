@@ -9,7 +9,6 @@ using C1.Win.C1Input;
 using C1.Win.C1Themes;
 using C1.Win.C1SuperTooltip;
 using C1.Win.C1List;
-using C1.Win.C1TileControl;
 using C1.Win.C1Command;
 using PRIRONOR.Config;
 using PRIRONOR.Util;
@@ -27,7 +26,7 @@ using PRIRONOR.Charting;
 using PRIRONOR.SettingsUI;
 using System.ComponentModel;
 
-using static PRIRONOR.Shared.MTShortcuts;
+using static PRIRONOR.MTShortcuts;
 
 namespace PRIRONOR
 {

@@ -14,23 +14,21 @@ using C1.Win.C1Input;
 using C1.Win.C1Ribbon;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1List;
-using C1.Win.C1TileControl;
 using C1.Win.C1SplitContainer;
 
 using StrmTypes = PRIRONOR.Shared.StreamerSymbolSubType;
-using StrmGUIFlags = PRIRONOR.Shared.StreamerGUIFlags;
-using StrmFieldFlags = PRIRONOR.Shared.StreamerFieldFlags;
 
 using PRIRONOR.HelpProvider;
 using PRIRONOR.Properties;
 using PRIRONOR.RegWin;
+using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.TaskDialog;
 using PRIRONOR.Util;
 
 namespace PRIRONOR
 {
-	public partial class PortfolioWindow : MTContentWindow, IQuoteWindow, IColorSchemeWin, PRIRONOR.Shared.ISharableObject
+	public partial class PortfolioWindow : MTContentWindow, IQuoteWindow, IColorSchemeWin, ISharableObject
 
 	{
         private void PopulateSources(C1.Win.C1Ribbon.RibbonComboBox cmb)

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using C1.Win.C1Command;
 using C1.Win.C1List;
 using C1.Win.C1Ribbon;
-using DevDefined.OAuth;
 using PRIRONOR.MTLookup;
 using PRIRONOR.Properties;
 using PRIRONOR.RegWin;
@@ -203,12 +202,12 @@ namespace PRIRONOR
                 var footerStr = string.Format($"You do not have a Data Soure selected. Please select the data source from the SOURCE dropdown list on the Portfolio window ribbon, then try clicking START again");
                 TaskDialog.TaskDialog.ShowTaskDialogBox(
                     null,
-                    string.Format($"Portfolio - No Source - {Settings.ApplicationTitle}"),
+                    string.Format($"Portfolio - No Source - {"ChartPattern Trader"}"),
                     centerStr,
                     footerStr,
-                    eTaskDialogButtons.Ok,
-                        eSysIcons.Error,
-                        eSysIcons.Error);
+                    Buttons: eTaskDialogButtons.Ok,
+                        MainIcon: eSysIcons.Error,
+                        FooterIcon: eSysIcons.Error);
                 return;
             }
             if (ribToggleStart.Pressed)

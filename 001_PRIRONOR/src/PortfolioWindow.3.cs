@@ -138,7 +138,7 @@ namespace PRIRONOR
             else PopulateRibBackfill(ribBtBackfillAll, null);
         }
 
-        private void PopulateRibBackfill(RibbonSplitButton button, string passedSymbol)
+        private void PopulateRibBackfill(RibbonSplitButton button, string passedSymbol = null)
         {
             if (IsClosed || IsDisposed) return;
 
@@ -228,7 +228,7 @@ namespace PRIRONOR
         }
 
 
-        private void PopulateRibHistBackfill(RibbonSplitButton button, string passedSymbol)
+        private void PopulateRibHistBackfill(RibbonSplitButton button, string passedSymbol = null)
         {
             if (IsClosed || IsDisposed) return;
 
@@ -598,8 +598,8 @@ namespace PRIRONOR
                         ContractSymbol = (Grid.Rows[Grid.Row].UserData as QuoteRowManager).mtSymbol.Symbol;
                         switch (PRIRONOR.Shared.MTSymbolContract.GetSymbolType(ContractSymbol))
                         {
-                            case (SymbolType.OPTION):
-                            case (SymbolType.FutureOption):
+                            case (SymbolType.Option):
+                            case (SymbolType.FutureOpt):
                                 break;
                             default:
                                 ContractSymbol = null;           // Clear because it would not be helpful

@@ -257,9 +257,9 @@ namespace PRIRONOR
                     Trace.WriteLine(string.Format("PERFORMANCE TEST {0}: ={1} loopCount={2}, symbolQRMs.Count={3}, REMAINING={4}", testType, stopWatch.ElapsedMilliseconds, loopCount, symbolQRMs.Count, RowUpdateQueue.Count), "~INF~");
             };
             #endregion
-            RowUpdateQueue = new BufferQueue<RowUpdateQueueItem>(maxSize: 250);
+            RowUpdateQueue = new BufferQueue<RowUpdateQueueItem>(size: 250);
             QueueTest(false);
-            RowUpdateQueue = new BufferQueue<RowUpdateQueueItem>(removeExisting: true, ElementKey: (x) => x.Symbol, maxSize: 250);
+            RowUpdateQueue = new BufferQueue<RowUpdateQueueItem>(isUnique: true, getKeyHandler: (x) => x.ItemID, size: 250);
             QueueTest(true);
         }
         #endregion
@@ -440,7 +440,7 @@ namespace PRIRONOR
                 };
 
                 if(ScanIndValues!= null && ScanIndValues.Count >0)
-                    portLayout.ScanInfo.ScanParams = ObjectUtil.DeepClone(ScanIndValues) as List<Charting.ParVal>;
+                    portLayout.ScanInfo.SetScanParams(ScanIndValues);
                 else
                     portLayout.ScanInfo.ScanParams = null;
             } 
@@ -541,7 +541,7 @@ namespace PRIRONOR
                 if (string.IsNullOrWhiteSpace(actualBackfillSource))
                 {
                     // Warnings are shown only for manual requests, never for automatic ones.
-                    if ((actualBackfillSource = GetBFSource(SourceID, type, item.Symbol, currentStreamerID, showWarning: !IsAuto)) == null)
+                    if ((actualBackfillSource = GetBFSource(SourceID, type, item.Symbol, currentStreamerID, promptIfNotFound: !IsAuto)) == null)
                         continue;
                 }
                 if (streamer == null)

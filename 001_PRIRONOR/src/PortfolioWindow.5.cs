@@ -654,11 +654,6 @@ namespace PRIRONOR
     #region Scanner Methods, ETC
 
     /// <summary>
-    /// The last Scan ID used
-    /// </summary>
-    public string CurrentScanID { get; set; }
-
-    /// <summary>
     /// While a scan runs, this toggles pause. Otherwise the ribbon settings are copied into the
     /// scan manager before Start.
     /// </summary>
@@ -802,7 +797,7 @@ namespace PRIRONOR
     {
       try
       {
-        this.ScanDisplayType = this.ribScanTypeFilter.Pressed ? MTScanDisplayType.Filter : MTScanDisplayType.Highlight;
+        this.ScanDisplayType = this.ribScanTypeFilter.Pressed ? MTScanDisplayType.Filter : MTScanDisplayType.Display;
 
         if (!this.QuoteGrid.ScanManager.IsStarted)
           return;
@@ -873,7 +868,7 @@ namespace PRIRONOR
           this.PopulateScanList();
 
           if (initialScanState)
-            this.QuoteGrid.ScanManager.Start(CurrentScanID, ribScanTypeFilter.Pressed ? MTScanDisplayType.Filter : MTScanDisplayType.Highlight, false);
+            this.QuoteGrid.ScanManager.Start(CurrentScanID, ribScanTypeFilter.Pressed ? MTScanDisplayType.Filter : MTScanDisplayType.Display, false);
 
           UpdateScanStartTooltip();
         }

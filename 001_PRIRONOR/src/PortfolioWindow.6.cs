@@ -23,7 +23,6 @@ using System.Drawing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Mime;
-using C1.Report;
 using PRIRONOR.Config;
 using Microsoft.Web.WebView2.WinForms;
 using Microsoft.Web.WebView2.Core;
@@ -35,16 +34,15 @@ using System.Runtime.InteropServices;
 using System.Data.SqlClient;
 using System.Numerics;
 using C1.C1Preview;
-using DevDefined.OAuth;
 
 namespace PRIRONOR
 {
-  public class PortfolioWindow : MTContentWindow, IQuoteWindow, IColorSchemeWin, ISharableObject
+  public partial class PortfolioWindow : MTContentWindow, IQuoteWindow, IColorSchemeWin, ISharableObject
   {
 
     internal const int GROUP_COUNTER_INC = 10;
 
-    private BaseQuoteGridUC QuoteGrid;
+    protected BaseQuoteGridUC QuoteGrid;
 
     #region Scanner
 
@@ -195,7 +193,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        var terr = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.PrintLog, ex: ex);
+        var terr = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.PrintLog, exception: ex);
         MTError.AddError(terr);
       }
     }
@@ -260,7 +258,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        var terr = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.PrintLog, ex: ex);
+        var terr = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.PrintLog, exception: ex);
         MTError.AddError(terr);
       }
     }
@@ -285,7 +283,7 @@ namespace PRIRONOR
       catch (Exception ex)
       {
         PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error,
-          MTErrorObj.Actions.ShowMessageBox, ex: ex);
+          MTErrorObj.Actions.ShowMessageBox, exception: ex);
       }
     }
 
@@ -373,7 +371,7 @@ namespace PRIRONOR
       catch (Exception ex)
       {
         MTError.AddError(MTErrorObj.ErrorTypes.Application,
-          MTErrorObj.Severities.Error, MTErrorObj.Actions.ShowMessageBox, ex: ex);
+          MTErrorObj.Severities.Error, MTErrorObj.Actions.ShowMessageBox, exception: ex);
       }
     }
 
@@ -487,7 +485,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTError.AddError(MTErrorObj.ErrorTypes.Application,
-                 MTErrorObj.Severities.Error, MTErrorObj.Actions.ShowMessageBox, ex: ex);
+                 MTErrorObj.Severities.Error, MTErrorObj.Actions.ShowMessageBox, exception: ex);
             }
             finally
             {
@@ -526,7 +524,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTError.AddError(MTErrorObj.ErrorTypes.Application,
-                 MTErrorObj.Severities.Error, MTErrorObj.Actions.ShowMessageBox, ex: ex);
+                 MTErrorObj.Severities.Error, MTErrorObj.Actions.ShowMessageBox, exception: ex);
             }
         }
 
@@ -623,7 +621,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTError.AddError(MTErrorObj.ErrorTypes.Application,
-                 MTErrorObj.Severities.Error, MTErrorObj.Actions.ShowMessageBox, ex: ex);
+                 MTErrorObj.Severities.Error, MTErrorObj.Actions.ShowMessageBox, exception: ex);
             }
             finally
             {
@@ -733,7 +731,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                var terr = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.PrintLog, ex: ex);
+                var terr = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.PrintLog, exception: ex);
                 MTError.AddError(terr);
             }
             finally

@@ -288,7 +288,7 @@ namespace PRIRONOR
                             symbData = SData.Current.AddSymbolItem(qrmTotal.mtSymbol);
                         }
 
-                        symbData.SymbolFlags |= SymbolDataFlag.Default | SymbolDataFlag.Search;
+                        // (The total row's data carries no symbol flags: SymbolDataFlag has no Default/Search bits.)
                         symbData.CompanyName = qrmTotal.mtSymbol.DisplaySymbol;
                         symbData.DisplaySymbol = qrmTotal.mtSymbol.DisplaySymbol;
 
@@ -388,7 +388,7 @@ namespace PRIRONOR
                                             ActiveWindowSymbol = (Grid.Rows[InitSelTopIndex].UserData as QuoteRowManager).mtSymbol;
                                         }
 
-                                        if (QuoteGrid.ResetLinkedSymbol && SymbolLinkColor != MTSymbolLinkManager.ColorIDs.Unlinked)
+                                        if (QuoteGrid.ResetLinkedSymbol && SymbolLinkColor != MTLinkColor.None)
                                         {
                                             if (QuoteGrid.IsSymbolRow(Grid.Rows[InitSelTopIndex]) && Grid.Rows[InitSelTopIndex].UserData is QuoteRowManager) MTSettings.SymbolLinkMgr.SetGroupSymbol(SymbolLinkColor, (Grid.Rows[InitSelTopIndex].UserData as QuoteRowManager).mtSymbol, "PortfolioWindow.PopulateRows.ResetLinkedSymbol.Post-1");
                                         }
@@ -405,7 +405,7 @@ namespace PRIRONOR
                                 {
                                     try
                                     {
-                                        if (QuoteGrid.ResetLinkedSymbol && SymbolLinkColor != MTSymbolLinkManager.ColorIDs.Unlinked)
+                                        if (QuoteGrid.ResetLinkedSymbol && SymbolLinkColor != MTLinkColor.None)
                                         {
                                             if (Grid.Row >= Grid.Rows.Fixed && Grid.Row < Grid.Rows.Count && QuoteGrid.IsSymbolRow(Grid.Rows[Grid.Row]) && Grid.Rows[Grid.Row].UserData is QuoteRowManager) MTSettings.SymbolLinkMgr.SetGroupSymbol(SymbolLinkColor, (Grid.Rows[Grid.Row].UserData as QuoteRowManager).mtSymbol, "PortfolioWindow.PopulateRows.ResetLinkedSymbol.Post-2");
                                         }

@@ -1,6 +1,7 @@
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.ExceptionServices;
@@ -21,7 +22,6 @@ using System.Runtime.InteropServices;
 using System.Security.Principal;
 using Microsoft.Win32;
 using PRIRONOR.Charting;
-using ICSharpCode.NRefactory.TypeSystem;
 
 namespace PRIRONOR
 {
@@ -52,6 +52,9 @@ namespace PRIRONOR
             // Whoever creates the named event first is the primary instance. Later launches open
             // the same event to signal the primary and then exit.
             CurrentApp.AppEventHandle = new EventWaitHandle(false, EventResetMode.AutoReset, MTSettings.AppEventName, out firstInstance);
+            // Where named events are not shared between processes (Mono), the running instance is
+            // found by its pipe; the connection also wakes it, as setting the event does.
+            if (firstInstance) try { using (var probe = new NamedPipeClientStream($"{MTSettings.ExeID}-MainApp")) { probe.Connect(300); firstInstance = false; } } catch (Exception) { }
 
             if (firstInstance == false)             //another instance of VALBETOR is already running
             {
@@ -138,10 +141,10 @@ namespace PRIRONOR
                 //If you use a global mutex, ensure that the names do not conflict, and ensure that your application 
                 //handles exceptions when it cannot appropriately use the mutex. The AssemblyGuid is only unique per 
                 //assembly, not per process.
-                Mutex appMtx = null;
+                System.Threading.Mutex appMtx = null;
                 try
                 {
-                    appMtx = new Mutex(false, "CPTraderMtx");
+                    appMtx = new System.Threading.Mutex(false, "CPTraderMtx");
                     // A zero timeout returns at once; whether ownership was gained is not checked.
                     appMtx.WaitOne(0);
                     Trace.WriteLine($"APP MUTEX CPTraderMtx created");

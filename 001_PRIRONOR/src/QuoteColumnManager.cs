@@ -64,7 +64,7 @@ namespace PRIRONOR
             get
             {
                 if (_maxNumDigits == -1)
-                    return PRIRONOR.Config.MTColumns.ALIGN_DefaultPriceDigits;
+                    return MTColumns.ALIGN_DefaultPriceDigits;
                 return _maxNumDigits;
             }
             set

@@ -627,12 +627,12 @@ namespace PRIRONOR
                         DrawChart(e.Graphics, new Rectangle(r2, ChartSize), tile);
                         // Charts that still report a needed update are handed to the chart manager
                         // to be refreshed after this paint.
-                        if (rm.Chart != null && rm.Chart.NeededUpdate != UpdateChartEventArgs.ChartNeededUpdate.NO && ChartManager != null) ChartManager.Add(rm.Chart);
+                        if (rm.Chart != null && rm.Chart.NeededUpdate != ChartInlineChart.UpdateType.None && ChartManager != null) ChartManager.Add(rm.Chart);
                     }
                 }
             }
 
-            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.WinControl, MTErrorObj.Severities.Notify, MTErrorObj.Actions.Log, ex); }
+            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.WinControl, MTErrorObj.Severities.Notify, MTErrorObj.Actions.Log, exception: ex); }
         }
 
         private static void _drawChart(Graphics g, Rectangle bounds, QuoteTile tile)

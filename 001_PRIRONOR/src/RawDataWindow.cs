@@ -13,16 +13,13 @@ using System.Runtime.CompilerServices;
 using System.Diagnostics;
 using System.Linq;
 
-using C1.C1Report;
 using C1.Win.C1FlexGrid;
 using C1.Win.C1FlexGrid.Util;
 using C1.Win.C1Command;
-using C1.Win.C1List;
 using C1.Win.C1Input;
 using C1.Win.C1Ribbon;
 using C1.Win.C1Themes;
 using C1.Win.C1SuperTooltip;
-using C1.Util.Licensing;
 
 using PRIRONOR.Config;
 using PRIRONOR.Util;

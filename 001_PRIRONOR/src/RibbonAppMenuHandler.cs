@@ -107,7 +107,7 @@ namespace PRIRONOR
                 _appMenu.DropDownWidth = 400;
 
                 //Layout Library -----------------------------
-                rb = new RibbonButton(MTTranslate.Main.GetMiscString("LAYOUTLIB", cEnglishValue: "Layout Library ..."));
+                rb = new RibbonButton(MTTranslate.Main.GetMiscString("LAYOUTLIB", English: "Layout Library ..."));
                 rb.Name = "LayoutLibrary";
                 rb.Click += AppMenuButton_Click;
                 _appMenu.LeftPaneItems.Add(rb);
@@ -115,7 +115,7 @@ namespace PRIRONOR
                 //Load Layout -----------------------------
                 rsb = new RibbonSplitButton();
                 rsb.Name = "LoadLayout";
-                rsb.Text = MTTranslate.Main.GetMiscString("LOADLAYOUT", cEnglishValue: "Load Layout");
+                rsb.Text = MTTranslate.Main.GetMiscString("LOADLAYOUT", English: "Load Layout");
                 rsb.Click += AppMenuButton_Click;
                 rsb.DropDown += Recents_DropDown;
                 _appMenu.LeftPaneItems.Add(rsb);
@@ -127,7 +127,7 @@ namespace PRIRONOR
                 //Save Layout -----------------------------
                 rsb = new RibbonSplitButton();
                 rsb.Name = "SaveLayout";
-                rsb.Text = MTTranslate.Main.GetMiscString("SAVELAYOUT", cEnglishValue: "Save Layout");
+                rsb.Text = MTTranslate.Main.GetMiscString("SAVELAYOUT", English: "Save Layout");
                 rsb.Click += AppMenuButton_Click;
                 rsb.DropDown += Recents_DropDown;
                 _appMenu.LeftPaneItems.Add(rsb);
@@ -138,13 +138,13 @@ namespace PRIRONOR
                 //------------------------------------------------------------------------
 
                 //Export/Backup  -----------------------------
-                rb = new RibbonButton(MTTranslate.Main.GetMiscString("EXPORTBACKUP", cEnglishValue: "Export/Backup"));
+                rb = new RibbonButton(MTTranslate.Main.GetMiscString("EXPORTBACKUP", English: "Export/Backup"));
                 rb.Name = "Export";
                 rb.Click += AppMenuButton_Click;
                 _appMenu.LeftPaneItems.Add(rb);
 
                 //Import/Restore  -----------------------------
-                rb = new RibbonButton(MTTranslate.Main.GetMiscString("IMPORTRESTORE", cEnglishValue: "Import/Restore"));
+                rb = new RibbonButton(MTTranslate.Main.GetMiscString("IMPORTRESTORE", English: "Import/Restore"));
                 rb.Name = "Import";
                 rb.Click += AppMenuButton_Click;
                 _appMenu.LeftPaneItems.Add(rb);
@@ -156,7 +156,7 @@ namespace PRIRONOR
                 //Clear All Data Menu ------------------------- 
                 menu = new RibbonMenu();
                 menu.Name = "ClearAllData";
-                menu.Text = MTTranslate.Main.GetMiscString("CLEARALLDATA", cEnglishValue: "Clear All Data");
+                menu.Text = MTTranslate.Main.GetMiscString("CLEARALLDATA", English: "Clear All Data");
                 menu.DropDown += ClearAll_DropDown;
                 _appMenu.LeftPaneItems.Add(menu);
 
@@ -167,7 +167,7 @@ namespace PRIRONOR
                 _appMenu.LeftPaneItems.Add(rsb);
 
                 //Login/Feedback Split -----------
-                rb = new RibbonButton(MTTranslate.Main.GetMiscString("APPLOGIN", cEnglishValue: "App Login"));
+                rb = new RibbonButton(MTTranslate.Main.GetMiscString("APPLOGIN", English: "App Login"));
                 rb.Name = "App_Login";
                 rb.Description = MTSettings.AppAccount.Username;
                 rb.Click += AppMenuButton_Click;
@@ -178,7 +178,7 @@ namespace PRIRONOR
                 _appMenu.LeftPaneItems.Add(rsb);
 
                 //Settings -------------
-                rb = new RibbonButton(MTTranslate.Main.GetMiscString("SETTINGS", cEnglishValue: "Settings"));
+                rb = new RibbonButton(MTTranslate.Main.GetMiscString("SETTINGS", English: "Settings"));
                 rb.Name = "Settings";
                 // Scales the large gear image down by one pixel in each dimension.
                 rb.LargeImage = Properties.Resources.gearLarge.Resize(Properties.Resources.gearLarge.Width - 1, Properties.Resources.gearLarge.Height - 1);
@@ -193,14 +193,14 @@ namespace PRIRONOR
                 //Help -------------
                 rsb = new RibbonSplitButton();
                 rsb.Name = "Help";
-                rsb.Text = MTTranslate.Main.GetMiscString("HELP", cEnglishValue: "Help");
+                rsb.Text = MTTranslate.Main.GetMiscString("HELP", English: "Help");
                 rsb.LargeImage = Properties.Resources.Help32;
                 rsb.Click += AppMenuButton_Click;
 
                 //Help  --> Program Help
-                rb = new RibbonButton(MTTranslate.Main.GetMiscString("VIEWPROGHELP", cEnglishValue: "View Program Help"));
+                rb = new RibbonButton(MTTranslate.Main.GetMiscString("VIEWPROGHELP", English: "View Program Help"));
                 rb.Name = "Help_Help";
-                rb.Description = string.Format(MTTranslate.Main.GetMiscString("VIEWPROGHELPDESC", cEnglishValue: "Get help using {0}"), AppName);
+                rb.Description = string.Format(MTTranslate.Main.GetMiscString("VIEWPROGHELPDESC", English: "Get help using {0}"), AppName);
                 rb.Click += AppMenuButton_Click;
                 rsb.Items.Add(rb);
 
@@ -220,45 +220,45 @@ namespace PRIRONOR
                 string forumUri = null;
                 if(!string.IsNullOrWhiteSpace(forumUri))
                 {
-                    rb = new RibbonButton(MTTranslate.Main.GetMiscString("SUPPORTFORUMS", cEnglishValue: "Support Forums"));
+                    rb = new RibbonButton(MTTranslate.Main.GetMiscString("SUPPORTFORUMS", English: "Support Forums"));
                     rb.Name = "Help_Forums";
-                    rb.Description = string.Format(MTTranslate.Main.GetMiscString("GOTOFORUMS", cEnglishValue: "Go to the Community Forums for {0}"), AppName);
+                    rb.Description = string.Format(MTTranslate.Main.GetMiscString("GOTOFORUMS", English: "Go to the Community Forums for {0}"), AppName);
                     rb.Click += AppMenuButton_Click;
                     rsb.Items.Add(rb);
                 }
 
                 //Help --> Check for Updates
-                rb = new RibbonButton(MTTranslate.Main.GetMiscString("CHECKFORUPDATES", cEnglishValue: "Check for Updates"));
+                rb = new RibbonButton(MTTranslate.Main.GetMiscString("CHECKFORUPDATES", English: "Check for Updates"));
                 rb.Name = "Help_CheckUpdates";
-                rb.Description = string.Format(MTTranslate.Main.GetMiscString("CHECKFORUPDATESDESC", cEnglishValue: "Check online for available {0} updates"), AppName);
+                rb.Description = string.Format(MTTranslate.Main.GetMiscString("CHECKFORUPDATESDESC", English: "Check online for available {0} updates"), AppName);
                 rb.Click += AppMenuButton_Click;
                 rsb.Items.Add(rb);
 
                 //Help --> Email Support
-                rb = new RibbonButton(MTTranslate.Main.GetMiscString("EMAILSUPPORT", cEnglishValue: "Email to Support"));
+                rb = new RibbonButton(MTTranslate.Main.GetMiscString("EMAILSUPPORT", English: "Email to Support"));
                 rb.Name = "Help_EmailSupport";
-                rb.Description = string.Format(MTTranslate.Main.GetMiscString("EMAILSUPPORTDESC", cEnglishValue: "Email {0} Support team"), AppName);
+                rb.Description = string.Format(MTTranslate.Main.GetMiscString("EMAILSUPPORTDESC", English: "Email {0} Support team"), AppName);
                 rb.Click += AppMenuButton_Click;
                 rsb.Items.Add(rb);
 
                 //Help --> Send Support Log
-                rb = new RibbonButton(MTTranslate.Main.GetMiscString("SENDLOGSSETTINGS", cEnglishValue: "Send Log/Settings to Support"));
+                rb = new RibbonButton(MTTranslate.Main.GetMiscString("SENDLOGSSETTINGS", English: "Send Log/Settings to Support"));
                 rb.Name = "Help_SendLog";
-                rb.Description = string.Format(MTTranslate.Main.GetMiscString("SENDLOGSSETTINGSDESC", cEnglishValue: "Send exported settings + Log file to {0} support"), AppName);
+                rb.Description = string.Format(MTTranslate.Main.GetMiscString("SENDLOGSSETTINGSDESC", English: "Send exported settings + Log file to {0} support"), AppName);
                 rb.Click += AppMenuButton_Click;
                 rsb.Items.Add(rb);
 
                 //Help --> Tip of the Day
-                rb = new RibbonButton(MTTranslate.Main.GetMiscString("TIPOFTHEDAY", cEnglishValue: "Tip of the Day"));
+                rb = new RibbonButton(MTTranslate.Main.GetMiscString("TIPOFTHEDAY", English: "Tip of the Day"));
                 rb.Name = "Help_TipOfTheDay";
-                rb.Description = string.Format(MTTranslate.Main.GetMiscString("TIPOFTHEDAYDESC", cEnglishValue: "Show the {0} Tip of the Day"), AppName);
+                rb.Description = string.Format(MTTranslate.Main.GetMiscString("TIPOFTHEDAYDESC", English: "Show the {0} Tip of the Day"), AppName);
                 rb.Click += AppMenuButton_Click;
                 rsb.Items.Add(rb);
 
                 // Help --> About
-                rb = new RibbonButton(string.Format(MTTranslate.Main.GetMiscString("ABOUTAPP", cEnglishValue: "About {0}"), AppName));
+                rb = new RibbonButton(string.Format(MTTranslate.Main.GetMiscString("ABOUTAPP", English: "About {0}"), AppName));
                 rb.Name = "Help_About";
-                rb.Description = string.Format(MTTranslate.Main.GetMiscString("ABOUTAPPDESC", cEnglishValue: "Information about {0}"), AppName);
+                rb.Description = string.Format(MTTranslate.Main.GetMiscString("ABOUTAPPDESC", English: "Information about {0}"), AppName);
                 rb.LargeImage = Properties.Resources.Info;
                 rb.Click += AppMenuButton_Click;
                 rb.CanBeAddedToQat = false;
@@ -270,14 +270,14 @@ namespace PRIRONOR
 
                 //Bottom Pane -----------------
                 //Restart -------------
-                rb = new RibbonButton(MTTranslate.Main.GetMiscString("RESTART", cEnglishValue: "Restart"));
+                rb = new RibbonButton(MTTranslate.Main.GetMiscString("RESTART", English: "Restart"));
                 rb.Name = "Restart";
                 rb.SmallImage = new Bitmap(Properties.Resources.RefreshBlue);
                 rb.Click += AppMenuButton_Click;
                 _appMenu.BottomPaneItems.Add(rb);
 
                 //Exit -------------
-                rb = new RibbonButton(MTTranslate.Main.GetMiscString("EXIT", cEnglishValue: "Exit"));
+                rb = new RibbonButton(MTTranslate.Main.GetMiscString("EXIT", English: "Exit"));
                 rb.Name = "Exit";
                 rb.SmallImage = new Bitmap(Properties.Resources.CloseSmall);
                 rb.Click += AppMenuButton_Click;
@@ -302,7 +302,7 @@ namespace PRIRONOR
                 var parentItem = sender as RibbonDropDownBase;
                 RibbonItemCollection pi = parentItem.Items;
                 if (pi.Count == 0)
-                    CreateClearDataMenu(pi, ClearAllData_Click, MTTranslate.Main.GetMiscString("CLEARDATALLSYMBOLS", cEnglishValue: "Clear Data on ALL symbols"));
+                    CreateClearDataMenu(pi, ClearAllData_Click, MTTranslate.Main.GetMiscString("CLEARDATALLSYMBOLS", English: "Clear Data on ALL symbols"));
             }
         }
 
@@ -318,10 +318,10 @@ namespace PRIRONOR
                 switch (rsb.Name)
                 {
                     case "SaveLayout":
-                        CreateRecentLayoutList(rsb.Items, false, MTTranslate.Main.GetMiscString("SAVELAYOUTAS", cEnglishValue: "Save Layout As ..."), RecentLayoutSave_Click, "RSAVE:");
+                        CreateRecentLayoutList(rsb.Items, false, MTTranslate.Main.GetMiscString("SAVELAYOUTAS", English: "Save Layout As ..."), RecentLayoutSave_Click, "RSAVE:");
                         break;
                     case "LoadLayout":
-                        CreateRecentLayoutList(rsb.Items, false, MTTranslate.Main.GetMiscString("LOAD_RECENTLAYOUTS", cEnglishValue: "Load: Recent Layouts"), RecentLayoutLoad_Click, "RLOAD:");
+                        CreateRecentLayoutList(rsb.Items, false, MTTranslate.Main.GetMiscString("LOAD_RECENTLAYOUTS", English: "Load: Recent Layouts"), RecentLayoutLoad_Click, "RLOAD:");
                         break;
                     default:
                         break;
@@ -747,7 +747,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Retry,
-                    string.Format(MTTranslate.Main.GetMiscString("UNABLETOSAVELAYOUTS", cEnglishValue: "Unable to save the current layout to file \"{0}\".  An error occurred: {1}"), FileName, ex.Message), null, ex);
+                    string.Format(MTTranslate.Main.GetMiscString("UNABLETOSAVELAYOUTS", English: "Unable to save the current layout to file \"{0}\".  An error occurred: {1}"), FileName, ex.Message), null, ex);
                 MTError.AddError(er);
             }
         }
@@ -823,21 +823,21 @@ namespace PRIRONOR
                 else
                 {
                     // The result of the dialog is not used, so OK and Cancel behave the same.
-                    var res = TaskDialog.TaskDialog.ShowTaskDialogBox(null, string.Format("{0} - {1}", "ChartPattern Trader", MTTranslate.Main.GetMiscString("UNABLETOLOADCAP", cEnglishValue: "Unable to load Layout")),
-                        MTTranslate.Main.GetMiscString("LAYOUTCOULDNOTLOAD", cEnglishValue: "The specified layout could not be loaded"), string.Format(MTTranslate.Main.GetMiscString("UNABLETOLOADPROMPT", cEnglishValue: "Unable to load the layout from file: \"{0}\""), FileName), null, null, null, null, null,
+                    var res = TaskDialog.TaskDialog.ShowTaskDialogBox(null, string.Format("{0} - {1}", "ChartPattern Trader", MTTranslate.Main.GetMiscString("UNABLETOLOADCAP", English: "Unable to load Layout")),
+                        MTTranslate.Main.GetMiscString("LAYOUTCOULDNOTLOAD", English: "The specified layout could not be loaded"), string.Format(MTTranslate.Main.GetMiscString("UNABLETOLOADPROMPT", English: "Unable to load the layout from file: \"{0}\""), FileName), null, null, null, null, null,
                         eTaskDialogButtons.OKCancel, eSysIcons.Warning, eSysIcons.Information);
                 }
             }
             catch (FileNotFoundException ex)
             {
                 MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.File, MTErrorObj.Severities.Caution, MTErrorObj.Actions.PreventLoss,
-                    string.Format(MTTranslate.Main.GetMiscString("UNABLETOLOADNOTATLOCATION", cEnglishValue: "Unable to load the layout file \"{0}\".  The file is no longer at the specified location."), FileName), null, ex);
+                    string.Format(MTTranslate.Main.GetMiscString("UNABLETOLOADNOTATLOCATION", English: "Unable to load the layout file \"{0}\".  The file is no longer at the specified location."), FileName), null, ex);
                 MTError.AddError(er);
             }
             catch (Exception ex)
             {
                 MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Critical, MTErrorObj.Actions.UserRetry,
-                    string.Format(MTTranslate.Main.GetMiscString("UNABLETOLOADERROR", cEnglishValue: "Unable to load the layout file \"{0}\".  An error occurred: {1}"), FileName, ex.Message), null, ex);
+                    string.Format(MTTranslate.Main.GetMiscString("UNABLETOLOADERROR", English: "Unable to load the layout file \"{0}\".  An error occurred: {1}"), FileName, ex.Message), null, ex);
                 MTError.AddError(er);
             }
             if (l)
@@ -885,14 +885,14 @@ namespace PRIRONOR
         {
             get
             {
-                return MTTranslate.Main.GetMiscString("PINNINGLAYOUTDESC", cEnglishValue: "Pinning the layout makes it stay on top of the list");
+                return MTTranslate.Main.GetMiscString("PINNINGLAYOUTDESC", English: "Pinning the layout makes it stay on top of the list");
             }
         }
         private static string recentDelTooltip
         {
             get
             {
-                return MTTranslate.Main.GetMiscString("REMOVELAYOUTDESC", cEnglishValue: "Remove the layout from the Recent list (This does NOT delete the layout)");
+                return MTTranslate.Main.GetMiscString("REMOVELAYOUTDESC", English: "Remove the layout from the Recent list (This does NOT delete the layout)");
             }
         }
 

@@ -174,6 +174,19 @@ namespace PRIRONOR
         }
 
         /// <summary>
+        /// Ends the chart threads: the pending jobs are dropped and the batch version moves on, so
+        /// each running thread leaves its loop, finds no job for the new version and exits.
+        /// </summary>
+        private void StopChartThreads()
+        {
+            lock (_chartThreadLock)
+            {
+                pendingChartThreadJobs.Clear();
+                _chartThreadBatchVersion++;
+            }
+        }
+
+        /// <summary>
         /// This hands out one whole job list per call, under the lock. A version mismatch returns
         /// ExpiredBatchVersion so the caller re-reads the version. An empty queue returns NoJobs
         /// and unregisters the thread before returning.
@@ -545,7 +558,7 @@ namespace PRIRONOR
                 {
                     //if we are in SCANFILTER then lets add it to be populated (this is like scrolling the grid)
                     //we just popped these rows on and need to update for the scan, so redraw them right away
-                    QuoteGrid.PopulateRowsSync(fromscroll:false);
+                    QuoteGrid.PopulateRowsSync();
                 }
                 if (_batchUpdating)
                 {
@@ -790,7 +803,7 @@ namespace PRIRONOR
                 if (MTLogging.Level(10)) Trace.WriteLine($"SCAN STOP COMPLETED mainThread.ThreadName={mainThread?.Name}  PortID={PortID}, ScanID={ScanID}", "SCAN");
 
                 if (!MTSettings.CurrentApp.InShutdown)
-                    QuoteGrid.PopulateRowsAsync(fromscroll:false);
+                    QuoteGrid.PopulateRowsAsync();
                 // localScanThread is checked for null, but the Join uses the field mainThread.
                 if (localScanThread != null && !noWait)
                     mainThread.Join();
@@ -1198,7 +1211,7 @@ namespace PRIRONOR
             if (DisplayType != value)
                 if (MTLogging.Level(10)) Trace.WriteLine($"SCAN DISPLAY TYPE changed from {DisplayType} to {value}.  REPOPULATING", "SCAN");
             DisplayType = value;
-            QuoteGrid.PopulateRowsSync(fromscroll:false);
+            QuoteGrid.PopulateRowsSync();
         }
         /// <summary>
         /// A setting that is factored into the scanmultiplier. Since it is an ADD, we set a reasonable 12*6BPP of max pop... so we set this to allow +48 to equal 12*10=120.. and at 100 its 12*35=420 .. 120*3.5

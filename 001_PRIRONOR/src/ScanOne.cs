@@ -610,7 +610,7 @@ namespace PRIRONOR
                     PB.InitParams();
                     MTSettings.Alerts.AlertManager.PBAlertStop(payload.PaintbarInstanceID, payload.PaintbarAlertIndex, false, true);
                     break;
-                case AlertButtonEnum.Remove:
+                case AlertButtonEnum.Delete:
                     if (!Started || PB == null) return;
                     AlertDef.BooleanValue = false;
                     AlertDef.StringValue = null;
@@ -618,7 +618,7 @@ namespace PRIRONOR
                     PB.InitParams();
                     MTSettings.Alerts.AlertManager.PBAlertStop(payload.PaintbarInstanceID, payload.PaintbarAlertIndex, true, true);
                     break;
-                case AlertButtonEnum.Chart:
+                case AlertButtonEnum.OpenCHART:
                     if (this.ScanManager.IsHistorical) MTSettings.MainAction(MTShortcuts.Action.Global_HistChart, new MTSymbol(StrSymbol));
                     else MTSettings.MainAction(MTShortcuts.Action.Global_IntradayChart, new MTSymbol(StrSymbol));
                     break;
@@ -952,7 +952,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 bool disp = (!this.ScanManager.IsStarted || !(Started) && Backfilled);
-                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Scanning, Util.MTErrorObj.Severities.Info, Util.MTErrorObj.Actions.DebugBreak, $"Scan Full Recalc error  {(disp ? "SCAN STOPPED - error should not matter" : "")}", innerException: ex);
+                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Scanning, Util.MTErrorObj.Severities.Info, Util.MTErrorObj.Actions.DebugBreak, $"Scan Full Recalc error  {(disp ? "SCAN STOPPED - error should not matter" : "")}", exception: ex);
                 if (disp) return false;
 
                 HasErrors = true;
@@ -992,7 +992,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 bool disp = (!this.ScanManager.IsStarted || !(Started) && Backfilled);
-                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Scanning, Util.MTErrorObj.Severities.Info, Util.MTErrorObj.Actions.DebugBreak, "ScanOne.PartialRecalc: Redo Data error: PB.Recalculate ScanID=" + ScanID + " Symbol=" + StrSymbol+ " " + (disp ? "SCAN STOPPED - error should not matter" : ""), innerException: ex);
+                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Scanning, Util.MTErrorObj.Severities.Info, Util.MTErrorObj.Actions.DebugBreak, "ScanOne.PartialRecalc: Redo Data error: PB.Recalculate ScanID=" + ScanID + " Symbol=" + StrSymbol+ " " + (disp ? "SCAN STOPPED - error should not matter" : ""), exception: ex);
                 if (disp) return false;
                 HasErrors = true;
                 WriteLog(this, "ScanOne.PartialRecalc: Redo Data error");
@@ -1035,7 +1035,7 @@ namespace PRIRONOR
                             catch (Exception inde)
                             {
                                 disp = (!this.ScanManager.IsStarted || !(Started) && Backfilled);
-                                var err = new Util.MTErrorObj(Util.MTErrorObj.ErrorTypes.Scanning, Util.MTErrorObj.Severities.Info, Util.MTErrorObj.Actions.DebugBreak, innerException: inde, message: $"ScanOne.PartialRecalc - ind.Recalculate ScanID=" + ScanID + " Symbol=" + StrSymbol + " ind=" + ci.Indicator.ID + " " + (disp ? "SCAN STOPPED - error should not matter" : ""));
+                                var err = new Util.MTErrorObj(Util.MTErrorObj.ErrorTypes.Scanning, Util.MTErrorObj.Severities.Info, Util.MTErrorObj.Actions.DebugBreak, exception: inde, mess: $"ScanOne.PartialRecalc - ind.Recalculate ScanID=" + ScanID + " Symbol=" + StrSymbol + " ind=" + ci.Indicator.ID + " " + (disp ? "SCAN STOPPED - error should not matter" : ""));
                                 Util.MTError.AddError(err);
                                 if (disp) return;
                                 if (PB != null) PB.IndicatorExecutionError = inde;
@@ -1118,7 +1118,7 @@ namespace PRIRONOR
                                         sb.Append((e + 1).ToString()).Append(": ").Append(sc[e]).Append("\r\n");
                                     }
                                     es = sb.ToString();
-                                    MTError.AddError(MTErrorObj.ErrorTypes.Scanning, MTErrorObj.Severities.Info, MTErrorObj.Actions.DebugBreak, "Code: \r\n" + sb.ToString(), innerException: ex);
+                                    MTError.AddError(MTErrorObj.ErrorTypes.Scanning, MTErrorObj.Severities.Info, MTErrorObj.Actions.DebugBreak, "Code: \r\n" + sb.ToString(), exception: ex);
                                 }
                                 streamerBase.LogPage(c, id + ".cs", "ERRORSCRIPT");
                             }

@@ -322,6 +322,30 @@ namespace PRIRONOR
 			}
 		}
 
+		/// <summary>
+		/// The grid runs while it is shown (the dashboard's Sources tab is open) and pauses while
+		/// hidden; it stops when its window goes.
+		/// </summary>
+		protected override void OnVisibleChanged(EventArgs e)
+		{
+			base.OnVisibleChanged(e);
+			if (DesignTimeHelper.IsInDesignMode || IsDisposed)
+				return;
+			if (Visible)
+			{
+				Start();
+				Pause(false);
+			}
+			else if (!Stopped)
+				Pause(true);
+		}
+
+		protected override void OnHandleDestroyed(EventArgs e)
+		{
+			Stop();
+			base.OnHandleDestroyed(e);
+		}
+
 		public void SaveView() 
 		{
 

@@ -454,8 +454,8 @@ namespace PRIRONOR
                     catch (Exception exx)
                     {
                         MTError.AddError(MTErrorObj.ErrorTypes.UIError, MTErrorObj.Severities.Major, MTErrorObj.Actions.Recover,
-                            additionalInfo: $"currentPegMode={currentPegMode}, updateType={updateType}, Bid={symData.Bid}, Ask={symData.Ask}, Last={symData.Last}",
-                            ex: exx);
+                            details: $"currentPegMode={currentPegMode}, updateType={updateType}, Bid={symData.Bid}, Ask={symData.Ask}, Last={symData.Last}",
+                            exception: exx);
                     }
                 }
             }
@@ -484,7 +484,7 @@ namespace PRIRONOR
                 if (leg.OrderType == OrderType.None) leg.OrderType = OrderType.Limit;
             }
 
-            if (leg.TIF == TradeTIF.None && typePrefs != null) leg.TIF = typePrefs.DefOrderTIF;
+            if (leg.TIF == OrderTimeInForce.None && typePrefs != null) leg.TIF = typePrefs.DefOrderTIF;
 
             if (!leg.SpInstructionsSET && typePrefs != null) leg.SpInstructions = typePrefs.DefOrderSpInst;
             // A flatten order drops its route unless prefs keep the route from the selected L2

@@ -43,6 +43,8 @@ namespace PRIRONOR
 
         public override bool SavePassword { get { return true; } set { } }
         public string SiteID { get; set; }
+        /// <summary>the login and its accounts are left out of the account lists</summary>
+        public bool Hide { get; set; }
         public string QuoteSourceID
         {
             get
@@ -166,7 +168,7 @@ namespace PRIRONOR
 				var site = MTSettings.CurrentApp.GetSite(SiteID);
 				if (site == null)
 					return false;
-				return site.SupportedSubs.Contains(@"|" + StreamerSymbolSubType.MarketData + "|", System.StringComparison.InvariantCultureIgnoreCase);
+				return site.Supports(StreamerSymbolSubType.MarketData);
 			}
 		}
 

@@ -233,7 +233,7 @@ namespace PRIRONOR
                 : MTRegWin.MTRibbonForm.AppVisualStyle;
             ToolStripDropDown newtsdd = new ToolStripDropDown();
             newtsdd.BackColor = MTRegWin.MTThemes.GetColor(vs, MTRegWin.Theme_Color.App_Tsr_Bg2);
-            newtsdd.Font = PRIRONOR.Util.Paintbox.Font("Microsoft Sans Serif", 8.25F, null);
+            newtsdd.Font = PRIRONOR.Util.Paintbox.Font("Microsoft Sans Serif", 8.25F);
             newtsdd.AutoSize = false;
             newtsdd.AutoClose = true;
 
@@ -1495,7 +1495,7 @@ namespace PRIRONOR
             // WinHost
             // 
             this.AutoScaleMode = AutoScaleMode.None;
-            this.BackgroundColor = SystemColors.Control;
+            this.BackColor = SystemColors.Control;
             this.CancelButton = this.btCancel;
             this.ClientSize = new Size(458, 298);
             this.Controls.Add(panelFull);
@@ -1506,7 +1506,7 @@ namespace PRIRONOR
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.Manual;
             this.Text = "IndEditorHost";
-            this.VisualStyleHolder = VisualStyle.Custom;
+            this.VisualStyle = VisualStyle.Custom;
             ((System.ComponentModel.ISupportInitialize)(this.ThemeController)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.btOK)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.btCancel)).EndInit();

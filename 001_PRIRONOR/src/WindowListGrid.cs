@@ -122,7 +122,7 @@ namespace PRIRONOR
                     ContextMenuStrip = WinMenu;
 
                     if (formParent == null || !formParent.IsThemed)
-                        SetColorScheme(null);
+                        SetColorScheme((string)null);
                     else
                         SetColorScheme(MTThemes.GetGridSchemeFromStyle(MTRibbonForm.AppVisualStyle));
 
@@ -218,7 +218,7 @@ namespace PRIRONOR
                             Debug.WriteLine($"WindowListGrid - STARTING - Inside the POST", "~INF~");
 
                         if (formParent == null || !formParent.IsThemed)
-                            SetColorScheme(null);
+                            SetColorScheme((string)null);
                         else
                             SetColorScheme(MTThemes.GetGridSchemeFromStyle(MTRibbonForm.AppVisualStyle));
 
@@ -445,7 +445,7 @@ namespace PRIRONOR
                                 }
 
                                 // Get the window Title and Window SymbolLink
-                                MTLinkColor slink = MTLinkColor.NONE;
+                                MTLinkColor slink = MTLinkColor.None;
                                 winType = rec.Type;
                                 // Option chain windows are split into two pseudo types by their
                                 // LinkOptionSymbol flag, so the switch below can treat the
@@ -1122,7 +1122,7 @@ namespace PRIRONOR
         /// <summary>
         /// Nothing is unsubscribed when a streamer is removed; either way the list is refreshed.
         /// </summary>
-        private void StreamSys_StreamersChanged(object sender, ValueChangedEventArgs<string> e)
+        private void StreamSys_StreamersChanged(object sender, ValueChangedEventArgs<long> e)
         {
             if (Stopped)
                 return;
@@ -1187,10 +1187,26 @@ namespace PRIRONOR
             base.OnDragOver(e);
             DDManager.OnDragOver(this, e);
         }
+        /// <summary>
+        /// A column of this grid dropped on it moves to the drop position (the only drop type permitted).
+        /// </summary>
+        private bool ColumnDropHandler(C1FlexGrid gridTarget, DragEventArgs e, string DataType, int target)
+        {
+            if (DataType != MTDragDropManager.FormatColumn || DDManager.DragSource != gridTarget) return false;
+            Column col = e.Data.GetData(DataType) as Column;
+            if (col == null) return false;
+            int column = col.Index;
+            // A target past the last column clamps to the last one; moving right is reduced by one,
+            // because taking out the source column shifts the later ones left.
+            if (target > gridTarget.Cols.Count - 1) target = gridTarget.Cols.Count - 1;
+            else if (column < target) target--;
+            col.Move(target);
+            return true;
+        }
         protected override void OnDragDrop(DragEventArgs e)
         {
             base.OnDragDrop(e);
-            DDManager.OnGridDragDrop(this, e);
+            DDManager.OnGridDragDrop(this, e, ColumnDropHandler);
         }
         protected override void OnGiveFeedback(GiveFeedbackEventArgs e)
         {

@@ -84,7 +84,7 @@ namespace PRIRONOR
             // Candle size is in ticks of 100 ns: 600,000,000 ticks is 60 s times 10, a ten-minute
             // candle.
             ChartData.CandleSize = 600000000L;
-            ChartData.ShowExtendedHours = ChartExtendedHoursDisplay.Combined;
+            ChartData.ShowExtendedHours = ChartExtendedHoursDisplay.Always;
 
             ChartData.FullRecalc(true);
 
@@ -132,10 +132,10 @@ namespace PRIRONOR
                 var symargs = e as SymbolDataEventArgs;
                 // Bid/ask changes do not alter candles, so only other change types force a full
                 // recalc; the counter lets any number of changes collapse into one full recalc.
-                if (symargs.ChangeType != SymbolDataChangeType.BidAsk) Interlocked.Increment(ref needFullRecalc);
+                if (symargs.ChangeType != SymbolDataChangeType.Unknown) Interlocked.Increment(ref needFullRecalc);
             }
 
-            DelayedActionDataChanged.ActionDelayedRestart(new Shared.MTActionDelayed(() =>
+            DelayedActionDataChanged.ActionDelayedRestart(new Action(() =>
             {
                 bool fullrecalc = false;
 

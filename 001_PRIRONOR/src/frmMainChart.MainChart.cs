@@ -10,7 +10,7 @@ using System.Windows.Forms;
 
 namespace PRIRONOR
 {
-	public partial class ChartWindow : PRIRONOR.Trading.TradeWindowBase, PRIRONOR.Shared.IChartWindow
+	public partial class ChartWindow 
 	{
         /// <summary>
         /// Mouse-press handler for the main chart and its sub-charts. Each press is claimed by the

@@ -269,7 +269,11 @@ namespace PRIRONOR.Config
         public enum EncodingFormat
         {
             XML,
-            JSON
+            JSON,
+            // The hotkeys file names YAML; it is written with the JSON serializer.
+            YAML = JSON,
+            // A class that writes its own clear text (GetClear) as JSON names Wrap.
+            Wrap = JSON
         }
 
         #endregion

@@ -24,6 +24,9 @@ namespace PRIRONOR.Shared
             public MTFileFormatException(string message) : base(message) { }
         }
 
+        /// <summary>config files are written in the clear (a developer start flag)</summary>
+        public static bool NoEncryption { get; set; }
+
         #region Config files
 
         public static string LoadConfigFile(string FileName, ICrypto CryptObj, bool AllowClear)
@@ -40,7 +43,7 @@ namespace PRIRONOR.Shared
         /// </summary>
         public static void SaveConfigFile(string FileName, string ClearContent, ICrypto CryptObj, bool SafeWrite = false)
         {
-            string content = CryptObj == null ? ClearContent : CryptObj.EncryptStr2Str(ClearContent);
+            string content = CryptObj == null || NoEncryption ? ClearContent : CryptObj.EncryptStr2Str(ClearContent);
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(FileName)));
             if (!SafeWrite)
             {

@@ -227,6 +227,12 @@ namespace PRIRONOR.Config
         }
 
 
+        /// <summary>the window was used on or after minLastUsed</summary>
+        public bool HasBeenUsed(DateTime minLastUsed)
+        {
+            return LastUsed >= minLastUsed;
+        }
+
         public virtual string HistoryDescriptor(bool NoSymbol = false)
         {
             StringBuilder retValue = new StringBuilder();

@@ -4409,7 +4409,7 @@ namespace PRIRONOR.Charting
         /// <param name="_object"></param>
         /// <param name="_index"></param>
         [MTNoAutoComplete]
-        public void AddValueSource(object _object, int _index, bool _inverted)
+        public void AddValueSource(object _object, int _index, bool _inverted = false)
         {
             ValueSources.Add(new ValueSource(_object, _index, _inverted));
         }

@@ -225,6 +225,9 @@ namespace PRIRONOR.RegWin
                 Trace.WriteLine(string.Format("MTManagedWindow.OnLoad: SetSyncContext again for WinID={0} SafeHandle={1}: {2}", this.WinID, this.SafeHandle, this.SafeText), "~INF~");
             ;
             base.OnLoad(e);
+            // The thread that created this window holds WinStartupLock (CreateInThread and its kin take it
+            // before construction): once the window is loaded the next window thread may start.
+            while (Monitor.IsEntered(WinStartupLock)) Monitor.Exit(WinStartupLock);
 
             // The handle may have been created on a thread other than the one running OnLoad. If
             // the context differs, the earlier context is remembered once as _firstSyncContext, so

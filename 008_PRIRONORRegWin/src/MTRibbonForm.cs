@@ -949,7 +949,7 @@ namespace PRIRONOR.RegWin
 	/// general colours. A tag starting with "DONT" skips a control and its children, as in SetTheme;
 	/// other forms are left to their own switch.
 	/// </summary>
-	private static void SwitchColors(Control _main, Control _ctrl, Color ForeColor, Color BackColor, Color InputForeColor, Color InputBackColor, VisualStyle newstyle)
+	public static void SwitchColors(Control _main, Control _ctrl, Color ForeColor, Color BackColor, Color InputForeColor, Color InputBackColor, VisualStyle newstyle)
 	    {
 	    if (_ctrl is MTRibbonForm && _ctrl != _main) return;
 	    if (_ctrl.Tag is string && (_ctrl.Tag as string).StartsWith("DONT")) return;

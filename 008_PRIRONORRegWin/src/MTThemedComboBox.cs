@@ -3,7 +3,6 @@ using C1.Win.C1List;
 using System.Drawing;
 using System.Windows.Forms;
 using C1.Win.C1Ribbon;
-using C1.Win.C1FlexGrid;
 using System.Collections.Generic;
 using PRIRONOR.Util;
 using VisualStyle = C1.Win.C1Ribbon.VisualStyle;

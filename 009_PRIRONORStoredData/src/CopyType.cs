@@ -11,7 +11,11 @@ namespace PRIRONOR.StoredData
         Full            = 0x0,
         FullConditional = 0x01,
         Partial         = 0x02,
-        Minimal         = 0x03
+        Minimal         = 0x03,
+
+        // Other spellings used by the program's files (aliases).
+        AnyData         = Full,
+        Quote           = Partial,
 
     }
 

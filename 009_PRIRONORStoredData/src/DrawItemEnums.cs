@@ -167,5 +167,7 @@ namespace PRIRONOR.StoredData
         //MFix
         FixedSize = 0x01L << 62,
 
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        IS_ALERT = IsAlert,
     };
 }

@@ -913,7 +913,7 @@ namespace PRIRONOR.StoredData
             return symList;
         }
 
-        public List<String> GetStrSymbolList(string Root, string Exchange)
+        public List<String> GetStrSymbolList(string Root = null, string Exchange = null)
         {
             var symList = new List<String>();
 

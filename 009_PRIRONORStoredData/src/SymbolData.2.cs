@@ -23,6 +23,19 @@ namespace PRIRONOR.StoredData
         Recalculated = 0x0008,
         Reset = 0x0009,
         BarCountChanged = 0x000A,
+
+        // Other spellings used by the program's files (aliases).
+        AddedNewTick = Added,
+        Quote = Added,
+        PriceChanged = Added,
+        FinishedPageLoad = Backfilled,
+        BackFillBound = Backfilled,
+        Replace = Edited,
+        ECN = Unknown,
+        Other = Unknown,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        None = NONE,
     }
 
     /// <summary>

@@ -14,7 +14,6 @@ using PRIRONOR.RScriptBase;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
 using PRIRONOR.Charting;
-using static PRIRONOR.API.MTAPI;
 using System.Net.NetworkInformation;
 using System.Net.Mail;
 using System.IO.Compression;
@@ -401,7 +400,7 @@ namespace PRIRONOR.APIServer
                                 else act = "Intraday backfill already started for symbol " + sym + ", on streamer " + StreamerID;
 
                                 APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail",
-                                    HttpStatusCode.TooManyRequests, act, reqID), false));
+                                    (HttpStatusCode)429, act, reqID), false));
                             }
                             else
                             {

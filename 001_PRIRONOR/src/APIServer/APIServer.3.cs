@@ -11,8 +11,6 @@ using Newtonsoft.Json.Linq;
 using PRIRONOR.Shared;
 using SuperSocket.SocketBase.Config;
 using SuperSocket.SocketBase;
-using SuperSocket.SocketBase.Protocol;
-using SuperWebSocket.SubProtocol;
 
 namespace PRIRONOR.APIServer
 {

@@ -16,7 +16,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Web;
 using System.Windows.Forms;
-using static PRIRONOR.Alerts.AlertCenter;
 using static PRIRONOR.Shared.JSONUtil;
 
 namespace PRIRONOR.APIServer
@@ -56,7 +55,7 @@ namespace PRIRONOR.APIServer
 
 			JObject AccountKey = new JObject();
 
-			string sAccountKey = GetJPropertyString(JSON, "accountKey", null);
+			string sAccountKey = JSONUtil.GetJPropertyString(JSON, "accountKey", null);
 			PRIRONOR.Shared.IBaseStreamer tradeStreamer = PRIRONOR.Trading.MTTradeManager.Current.GetTradeStreamer(sAccountKey, false, false);
 
 			// A missing streamer gets NotFound before the session lock is taken.
@@ -128,11 +127,11 @@ namespace PRIRONOR.APIServer
 			}
 
 			// Determine parameters of streamer to start
-			string StreamerID = GetJPropertyString(JSON, "streamerID", null); // e.g. YAHOO, DEMO, etc.
+			string StreamerID = JSONUtil.GetJPropertyString(JSON, "streamerID", null); // e.g. YAHOO, DEMO, etc.
 			// The refresh value defaults to 10 when the request does not carry it.
-			int refreshperiod = GetJPropertyInt(JSON, "refresh", 10);			// #1-8: Used to be 1, but was too fast
+			int refreshperiod = JSONUtil.GetJPropertyInt(JSON, "refresh", 10);			// #1-8: Used to be 1, but was too fast
 
-			List<SiteSettingsGeneric> sites = CPT.MTSettings.CurrentApp.GetSiteList(StreamerSymbolSubType.Quotes);
+			List<SiteSettingsGeneric> sites = MTSettings.CurrentApp.GetSiteList(StreamerSymbolSubType.Quotes);
 			// The ID is checked against the quote site list before the session lookup, so an
 			// unknown streamer gets NotFound whatever the session state.
 			if (sites.FindIndex(a => a.ID == StreamerID) == -1)
@@ -247,9 +246,9 @@ namespace PRIRONOR.APIServer
 			}
 
 			// Determine parameters of streamer to stop
-			string StreamerID = GetJPropertyString(JSON, "streamerID", null); // e.g. YAHOO, DEMO, etc.
+			string StreamerID = JSONUtil.GetJPropertyString(JSON, "streamerID", null); // e.g. YAHOO, DEMO, etc.
 
-			List<SiteSettingsGeneric> sites = CPT.MTSettings.CurrentApp.GetSiteList(StreamerSymbolSubType.Quotes);
+			List<SiteSettingsGeneric> sites = MTSettings.CurrentApp.GetSiteList(StreamerSymbolSubType.Quotes);
 			// The ID is checked against the quote site list before the session lookup, so an
 			// unknown streamer gets NotFound whatever the session state.
 			if (sites.FindIndex(a => a.ID == StreamerID) == -1)
@@ -288,7 +287,7 @@ namespace PRIRONOR.APIServer
 				}
 			}
 		}
-		void SessionClosed(WebSocketSession websession, SuperSocket.SocketBase.CloseReason value)
+		protected override void SessionClosed(WebSocketSession websession, SuperSocket.SocketBase.CloseReason value)
 		{
 			Trace.WriteLine($"Session closed: {websession.SessionID} Reason: {value}", LOG_CATEGORY);
 
@@ -365,17 +364,17 @@ namespace PRIRONOR.APIServer
 			}
 		}
 
-		void SessionStarted(WebSocketSession session)
+		protected override void SessionStarted(WebSocketSession session)
 		{
 			//Continue after connection is accepted
-			APIServerSession apiSession = APISessions.AddWebSocketSession(session.SessionID, new APIServerSession(this, session.SessionID, session));
+			APIServerSession apiSession = APISessions.AddWebSocketSession(session.SessionID, new APIServerSession(this, session.SessionID, session, null));
 			// The greeting is the plain text "CONNECTED", not a JSON response, and is sent before
 			// any command arrives.
 			APICommQueue.OutMessage.Add(new CommQueueItem(false, session.SessionID, "CONNECTED", false));
 		}
 
 		//Handles incoming data from web client
-		void MessageReceived(WebSocketSession session, string message)
+		protected override void MessageReceived(WebSocketSession session, string message)
 		{
 			BandwidthReceived(message);
 
@@ -446,7 +445,7 @@ namespace PRIRONOR.APIServer
 			}
 		}
 
-		void NewDataReceived(WebSocketSession session, byte[] value)
+		protected override void NewDataReceived(WebSocketSession session, byte[] value)
 		{
 			// Binary frames are only counted toward bandwidth. No command is ever read from them.
 			BandwidthReceived(value.Length);

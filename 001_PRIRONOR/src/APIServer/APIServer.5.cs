@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using SuperWebSocket;
 using SuperSocket.SocketBase;
-using SuperSocket.SocketBase.Protocol;
 using SuperSocket.SocketBase.Config;
 using System.Diagnostics;
 using System.Net;

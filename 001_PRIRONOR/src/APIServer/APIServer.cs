@@ -72,7 +72,7 @@ namespace PRIRONOR.APIServer
 
                   // Chart times can differ from the original quote times, so the range checks and
                   // the output both use the original timestamp.
-                  long OrigTime = dObj.ChartToOrig(T.QuoteTime);
+                  long OrigTime = dObj.ChartToOrig(T.QuoteTimeTicks);
                   if (OrigTime < startDate.Ticks) continue;
                   if (OrigTime > endDate.Ticks) break;
                   // A tick with zero volume counts as a quote-only update, and it is skipped when
@@ -100,7 +100,7 @@ namespace PRIRONOR.APIServer
                {
                   TickQuote T = dObj.ChartTicks[i];
 
-                  long OrigTime = dObj.ChartToOrig(T.QuoteTime);
+                  long OrigTime = dObj.ChartToOrig(T.QuoteTimeTicks);
                   if (OrigTime > endDate.Ticks) continue;
                   if (TradesOnly && T.Volume == 0) continue;
 
@@ -454,7 +454,7 @@ namespace PRIRONOR.APIServer
          if (!sess.AddSymSub(StreamerID, reqSyms[0], "OC"+Return, false, reqID, Return, /* Contract */ null, /* PassedJSON */ jsonCopy, /* PassedQueueItem */ item))
          {
              string res1 = "Already requested option chain for symbol " + reqSyms[0] + ", on streamer " + StreamerID;
-            APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.TooManyRequests, res1, reqID), false));
+            APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", (HttpStatusCode)429, res1, reqID), false));
          }
          else
          {

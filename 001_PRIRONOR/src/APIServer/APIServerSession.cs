@@ -9,7 +9,6 @@ using System.Net;
 using System.Net.Sockets;
 
 
-using DevDefined.OAuth.Framework;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DynamicExpresso;
@@ -736,7 +735,7 @@ namespace PRIRONOR.APIServer
         /// streamer is searched. The same symbol under two streamers, or under both sub1 and sub2,
         /// makes Add throw on the duplicate key.
         /// </summary>
-        public Dictionary<string, SessionSymbolSub> GetSubsWithSubRecord(string StreamerID, string sub1, string sub2)
+        public Dictionary<string, SessionSymbolSub> GetSubsWithSubRecord(string StreamerID, string sub1, string sub2 = null)
         {
             lock (SessSymbolsSubbed)
             {

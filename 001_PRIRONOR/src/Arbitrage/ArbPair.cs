@@ -108,7 +108,7 @@ namespace PRIRONOR.Arbitrage
 
 		public ArbPair(ArbSite Site1, ArbSite Site2)
 		{
-            DelayedActionL2 = new MTDelayedAction(defaultL2Delay, $"{nameof(ArbPair)} L2 update {Symbol}, {Site1}, {Site2}", null);
+            DelayedActionL2 = new MTDelayedAction(defaultL2Delay, $"{nameof(ArbPair)} L2 update {Symbol}, {Site1}, {Site2}", (string)null);
 
             Symbol = Site1.Symbol;
             BaseSymbol = new MTSymbolContract(Symbol).Currency;
@@ -1324,7 +1324,7 @@ namespace PRIRONOR.Arbitrage
 									cancelTrade = false;
 
 									CancelOrder command = new CancelOrder( acct.AccountID , trans.OrderID );
-									PendingCommands.Add(command, null );
+									PendingCommands.Add(command, (string)null);
 									streamer.TradeSendCommand( command );
 
 									cancelledDT = DateTime.UtcNow;
@@ -1337,7 +1337,7 @@ namespace PRIRONOR.Arbitrage
 									requiredMinOrderTime = trans.OrderDT;
 
 
-									PendingCommands.Add(newOrder, null );
+									PendingCommands.Add(newOrder, (string)null);
 									streamer.TradeSendCommand( newOrder );
 
 									logText = $"ARBITRAGE: Sending MODIFY ORDER for: account={acct.AccountKey}" + $" ORDER: {newOrder.GetDescription()}, completed={completed}, failed={failed}"
@@ -1521,7 +1521,7 @@ namespace PRIRONOR.Arbitrage
 						if ( DateTime.UtcNow > requestAfter && !requestedTransactions )
 						{
 							requestedTransactions = true;
-							cs?.TradeReqTransactions( account.AccountID );
+							cs?.TradeReqTransactions( account.AccountID, false );
 						}
 
 						if ( !string.IsNullOrWhiteSpace( order.OrderID ) )
@@ -1608,7 +1608,7 @@ namespace PRIRONOR.Arbitrage
 					order.TargetAccountID = account.AccountID;
 
 
-					PendingCommands.Add(order, null );
+					PendingCommands.Add(order, (string)null);
 					cs.TradeSendCommand( order );
 				}
 

@@ -1,4 +1,5 @@
 using PRIRONOR.RScriptBase;
+using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;

@@ -9,8 +9,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Threading;
 using System.Threading.Tasks;
-using ICSharpCode.NRefactory;
-using ICSharpCode.NRefactory.CSharp;
 using Microsoft.CSharp;
 using System.CodeDom.Compiler;
 using Newtonsoft.Json;

@@ -1,6 +1,7 @@
 using C1.Win.C1FlexGrid;
 using C1.Win.C1Ribbon;
 using PRIRONOR.RegWin;
+using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.TaskDialog;
 using PRIRONOR.Threaded;
@@ -39,7 +40,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, ex: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, exception: ex);
             }
         }
 
@@ -99,7 +100,7 @@ namespace PRIRONOR.Arbitrage
                 MTManagedWindow.RegWinManager.AllWindowsEnable(WinID, false, false, false);         //Disables all other related windows
                 try
                 {
-                    BringToFrontSafe(plMakeFloat: false, plFlash: false);                           //Brings the window to the top w/o stealing the foucs
+                    BringToFrontSafe(Focus: false);                           //Brings the window to the top w/o stealing the foucs
                     result = saveDlg.ShowDialog();                                                  //Opens the file save dialog
                 }
                 finally
@@ -155,7 +156,7 @@ namespace PRIRONOR.Arbitrage
                 MTManagedWindow.RegWinManager.AllWindowsEnable(WinID, false, false, false);         //Disables all other related windows
                 try
                 {
-                    BringToFrontSafe(plMakeFloat: false, plFlash: false);                           //Brings the window to the top w/o stealing the foucs
+                    BringToFrontSafe(Focus: false);                           //Brings the window to the top w/o stealing the foucs
                     result = loadDlg.ShowDialog();                                                  //Opens the file open dialog
                 }
                 finally
@@ -212,7 +213,7 @@ namespace PRIRONOR.Arbitrage
                     MTErrorObj.Severities.WarnUser,
                     MTErrorObj.Actions.FileLoadFail,
                     string.Format("Unable to load the Crypto Arb Settings file \"{0}\".  The file is no longer at the specified location.", FileName),
-                    ex: exFNF);
+                    exception: exFNF);
                 MTError.AddError(error);
             }
             catch (Exception ex)
@@ -221,7 +222,7 @@ namespace PRIRONOR.Arbitrage
                     MTErrorObj.Severities.DisplayToUser,
                     MTErrorObj.Actions.Ignore,
                     string.Format("Unable to load the Crypto Arb Settings file \"{0}\".  An error occurred: {1}", FileName, ex.Message),
-                    ex: ex);
+                    exception: ex);
                 MTError.AddError(error);
             }
             finally
@@ -263,7 +264,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, ex: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, exception: ex);
             }
         }
         #endregion Ribbon Settings Helper Methods
@@ -338,7 +339,7 @@ namespace PRIRONOR.Arbitrage
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, ex: ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, exception: ex);
                 }
         }
 
@@ -388,7 +389,7 @@ namespace PRIRONOR.Arbitrage
                     MTContentWindow.CreateInThread(typeof(ChartWindowIntraday), new MTSymbol(p.ChartSymbol));
                 }
             }
-            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, ex: ex); }
+            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, exception: ex); }
         }
 
         private void SiteGrid_Click(object sender, EventArgs e)
@@ -412,7 +413,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, ex: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, exception: ex);
             }
         }
 
@@ -490,7 +491,7 @@ namespace PRIRONOR.Arbitrage
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.CalculationNotExecuted, ex: ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.CalculationNotExecuted, exception: ex);
 
                 }
             }
@@ -663,7 +664,7 @@ namespace PRIRONOR.Arbitrage
                 txtSite2TradeQTY.Text = qty.ToString("#,###,###,##0.000#####");
                 txtSite2EstTransferQTY.Text = (evTransQty).ToString("#,###,###,##0.000#####");
 
-                if (this.SymbolLinkColor != MTSymbolLink.MTLinkColors.NoLink)
+                if (this.SymbolLinkColor != MTLinkColor.None)
                 {
                     // The symbol is pushed to linked windows after a 50 ms delay and runs under
                     // the "ARB-Sync Symbols" label. The lambda reads pair and pairTradeQTY as they
@@ -677,7 +678,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.ValueNotProcessed, ex: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.ValueNotProcessed, exception: ex);
             }
         }
         #endregion Event Handlers

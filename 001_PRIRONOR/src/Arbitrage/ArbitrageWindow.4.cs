@@ -98,7 +98,7 @@ namespace PRIRONOR.Arbitrage
                     // Cancellation, for example from closing the window, skips symbol syncing and
                     // the profit calculation.
                     if (rec.CancelToken.IsCancellationRequested) return;
-                    if (SymbolLinkColor != SyncColors.None)
+                    if (SymbolLinkColor != MTLinkColor.None)
                     {
                         MTDelayedAction.DelayedAction(50, () =>
                         {

@@ -2,13 +2,13 @@ using C1.Win.C1FlexGrid;
 using Microsoft.Win32;
 using PRIRONOR.HelpProvider;
 using PRIRONOR.Shared;
+using PRIRONOR.StoredData;
 using PRIRONOR.Streamer;
 using PRIRONOR.Threaded;
 using PRIRONOR.Util;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using static C1.Win.C1FlexGrid.FlexGridBaseImages;
 
 namespace PRIRONOR.Arbitrage
 {

@@ -248,10 +248,10 @@ namespace PRIRONOR.Arbitrage
 			MTSettings.TypeFormatChanged += MTSettings_TypeFormatChanged;
 			MTSettings.AppCultureChanged += MTSettings_AppCultureChanged;
 
-			SiteGrid.VisualStyle = VisualStyle.Custom;
+			SiteGrid.VisualStyle = C1.Win.C1FlexGrid.VisualStyle.Custom;
 			SiteGrid.Styles.ParseString(Properties.Resources.ListGridStyles);
 
-			PairGrid.VisualStyle = VisualStyle.Custom;
+			PairGrid.VisualStyle = C1.Win.C1FlexGrid.VisualStyle.Custom;
 
 			// Track l2Delay_ValueChanged event
 			l2Delay.ValueChanged += L2Delay_ValueChanged;
@@ -299,7 +299,7 @@ namespace PRIRONOR.Arbitrage
 		/// but only when selecting. Deselecting a site with no row, or selecting when all three
 		/// rows are taken, does nothing.
 		/// </summary>
-		private void AccountControlsSet(SiteSettingsGeneric site, bool Selected, string systemSymbol, string accountKey = null, bool sync = false, bool updatedSelected = true)
+		private void AccountControlsSet(SiteSettingsGeneric site, bool Selected, string systemSymbol, string accountKey = null, bool sync = false, bool updatedSelected = true, bool setAccounts = true)
 		{
 			if (site == null)
 				return;
@@ -315,7 +315,9 @@ namespace PRIRONOR.Arbitrage
 					return;
 			}
 
-			accountControls.SetSite(Selected ? site : null, accountKey, sync);
+			// A row already bound to the site keeps its chosen account unless the accounts are to be set.
+			if (setAccounts || accountControls.SiteID != site.ID || !Selected)
+				accountControls.SetSite(Selected ? site : null, accountKey, sync);
 			accountControls.SetSymbol(systemSymbol);
 			if (updatedSelected)
 				UpdateSelectedSites();
@@ -589,7 +591,7 @@ namespace PRIRONOR.Arbitrage
 		{
 			// The site list is built before the base load runs, so the list is in place before
 			// anything that base.OnLoad triggers.
-			BuildSiteList();
+			PopulateTradingSites();
 			base.OnLoad(e);
 			if (DesignTimeHelper.IsInDesignMode)
 				return;

@@ -4,6 +4,7 @@ namespace PRIRONOR.ChartPattern
     using C1.Win.C1FlexGrid;
     using C1.Win.C1Input;
     using C1.Win.C1Themes;
+    using VisualStyle = C1.Win.C1Ribbon.VisualStyle;
     using PRIRONOR.RegWin;
     using PRIRONOR.Shared;
     using PRIRONOR.Threaded;
@@ -23,24 +24,21 @@ namespace PRIRONOR.ChartPattern
     using C1.C1Preview;
     using C1.Win.C1Ribbon;
     using C1.Win.C1SuperTooltip;
-    using DevDefined.OAuth.Framework;
     using DynamicExpresso;
     using PRIRONOR.HelpProvider;
     using PRIRONOR.RScriptBase;
-    using PRIRONOR.RScriptBase.Attributes;
     using PRIRONOR.Streamer;
     using PRIRONOR.TaskDialog;
-    using PRIRONOR.Util.MTTranslate;
+    using static PRIRONOR.Util.MTTranslate;
 
     using O = System.Object;
     using N = PRIRONOR.Streamer.Streamer;
-    using Semaphore = PRIRONOR.Util.Semaphore;
 
 
     /// <summary>
     /// View MTData sources as quotes in a grid format.
     /// </summary>
-    public partial class IQXPWindow : PRIRONOR.CustomControls.MTContentWindow, ISharableObject
+    public partial class IQXPWindow : MTContentWindow, ISharableObject
     {
         /// <summary>
         /// When IQXPWindow is the active window, this gets or sets the main findow quote source.

@@ -12,7 +12,6 @@ using C1.Win.C1Command;
 using C1.Win.C1Input;
 using C1.Win.C1Ribbon;
 using C1.Win.C1SuperTooltip;
-using PRIRONOR.MTSettings.Windows;
 using PRIRONOR.SettingsUI;
 using Newtonsoft.Json;
 

@@ -60,10 +60,10 @@ namespace PRIRONOR.Charting
             Indicator.Chart_IndSelectHighlight = MTSettings.CHART_IndSelectHighlight;
             Indicator.Chart_IndSelectThickness = MTSettings.CHART_IndSelectThickness;
 
-            _indicator.IsOnMain = (forChart == 0 && (Indicator.GetShowType(indicatorType) != IndicatorShowType.Volume));
+            _indicator.IsOnMain = (forChart == 0 && (Indicator.GetShowType(indicatorType) != IndicatorShowType.OnMainLowerThird));
             this.Intraday = intraday;
             _indicator.Intraday = this.Intraday;
-            IsOnMain = forChart == 0 && (Indicator.GetShowType(indicatorType) != IndicatorShowType.Volume);
+            IsOnMain = forChart == 0 && (Indicator.GetShowType(indicatorType) != IndicatorShowType.OnMainLowerThird);
             this.Chart = null;
             this.ForChart = forChart;
             LinkedToNext = IndLinkType.None;
@@ -320,7 +320,7 @@ namespace PRIRONOR.Charting
             set
             {
                 _forChart = value;
-                ParamValues.OnChart = (ForChart == 0 ? IndicatorShowType.Primary : IndicatorShowType.Volume);
+                ParamValues.OnChart = (ForChart == 0 ? IndicatorShowType.OnMain : IndicatorShowType.Separate);
             }
         }
 
@@ -662,7 +662,7 @@ namespace PRIRONOR.Charting
                             }
                     }
 
-                    if (Parent != null && this.Parent.IsInverted) cplus1value = -cplus1value;
+                    if (Parent != null && ParentChartWindow.IsInverted) cplus1value = -cplus1value;
 
                     if (StartNum > series.Count - 1)
                     {
@@ -937,7 +937,7 @@ namespace PRIRONOR.Charting
                                 }
                         }
 
-                        if (Parent != null && this.Parent.IsInverted) cplus1value = -cplus1value;
+                        if (Parent != null && ParentChartWindow.IsInverted) cplus1value = -cplus1value;
 
                         int XValue = Math.Max(StartNum + ShiftBy, 0);
                         if (XValue > Series.Count - 1)
@@ -1096,7 +1096,7 @@ namespace PRIRONOR.Charting
                             }
                             else _indicator.VTicks = null;
 
-                            if (Parent != null) Indicator.HidingCandles = Parent.HidePrimaryChart;
+                            if (Parent != null) Indicator.HidingCandles = ParentChartWindow.HidePrimaryChart;
 
                             if (Chart != null)
                             {
@@ -1203,7 +1203,7 @@ namespace PRIRONOR.Charting
                 if (MTLogging.Level(10))
                     MTError.AddError(ErrorTypes.Application, Severities.Error, Actions.Repaint,
                         $"Exception in ChartIndicator.Calculate: candles.Count={candles.Count}  AnchorCandleNum={AnchorCandleNum}  EX: {ex}", 
-                        Category: "CHIND");
+                        code: "CHIND");
             }    
         }
 
@@ -1227,7 +1227,7 @@ namespace PRIRONOR.Charting
         {
             SymbolDataEventArgs E = (SymbolDataEventArgs)e;
 
-            if (E.ChangeType != SymbolDataChangeType.Ticks)
+            if (E.ChangeType != SymbolDataChangeType.Added)
             {
                 ShouldDoFull = true;
                 ParentChartWindow.UIPost(delegate { ParentChartWindow.RecalcAndShowIndicator(this); }, null, Actions.None);
@@ -1267,11 +1267,11 @@ namespace PRIRONOR.Charting
             {
                 if (Intraday)
                 {
-                    SData.Current.Unsubscribe(CompareSymData.Symbol, SData.SubscribeType.Ticks, ParentChartWindow.ChartData.Data_QuoteChanged);
+                    SData.Current.Unsubscribe(CompareSymData.Symbol, SData.SubscribeType.DataChanged, ParentChartWindow.ChartData.Data_QuoteChanged);
                 }
                 else
                 {
-                    SData.Current.Unsubscribe(CompareSymData.Symbol, SData.SubscribeType.Daily, ParentChartWindow.ChartData.HistData_Changed);
+                    SData.Current.Unsubscribe(CompareSymData.Symbol, SData.SubscribeType.HistDataChanged, ParentChartWindow.ChartData.HistData_Changed);
                 }
             }
 
@@ -1291,19 +1291,19 @@ namespace PRIRONOR.Charting
         public void ConnectToChart(ChartWindow parent, TChart chart, ChartInfo cinfo, int SequenceNumber, bool IsUnsynced)
         {
             this.Parent = parent;
-            if (Parent != null) this._indicator.Inverted = this.Parent.IsInverted;
-            if (Parent != null) this._indicator.HidingCandles = ((this.Parent).HidePrimaryChart);
+            if (Parent != null) this._indicator.Inverted = parent.IsInverted;
+            if (Parent != null) this._indicator.HidingCandles = (parent.HidePrimaryChart);
             this.ParentChartWindow = (PRIRONOR.ChartWindow)parent;
             this.Chart = chart;
             this.chartInfo = cinfo;
             if (chart != null)
                 this.ForChart = Convert.ToInt32(chart.Tag);
 
-            _indicator.IsOnMain = (chart == null) || (ForChart == 0 && Indicator.GetShowType(_indicator.GetType()) != IndicatorShowType.Volume);
+            _indicator.IsOnMain = (chart == null) || (ForChart == 0 && Indicator.GetShowType(_indicator.GetType()) != IndicatorShowType.OnMainLowerThird);
 
             ChartInfo.ChartAxis cAxis = null;
 
-            IsOnMain = (chart == null) || (cinfo.ChartNumber == 0 && (Indicator.GetShowType(_indicator.GetType()) != IndicatorShowType.Volume));
+            IsOnMain = (chart == null) || (cinfo.ChartNumber == 0 && (Indicator.GetShowType(_indicator.GetType()) != IndicatorShowType.OnMainLowerThird));
 
             if (cinfo != null && cinfo.Indicators.Count == 1)
                 cinfo.DoNotSyncScales = (! (cinfo.ChartNumber == 0) & IsUnsynced);
@@ -1322,13 +1322,13 @@ namespace PRIRONOR.Charting
                     {
                         if (Intraday)
                         {
-                            CompareSymData = SData.Current.Subscribe(CompareSymbol, SData.SubscribeType.Ticks, ParentChartWindow.ChartData.Data_QuoteChanged);
+                            CompareSymData = SData.Current.Subscribe(CompareSymbol, SData.SubscribeType.DataChanged, ParentChartWindow.ChartData.Data_QuoteChanged);
                             VT = new VirtualTicks(CompareSymData, SData.Current.TicksPerPage, true, false, false);
 
                         }
                         else
                         {
-                            CompareSymData = SData.Current.Subscribe(CompareSymbol, SData.SubscribeType.Daily, ParentChartWindow.ChartData.HistData_Changed);
+                            CompareSymData = SData.Current.Subscribe(CompareSymbol, SData.SubscribeType.HistDataChanged, ParentChartWindow.ChartData.HistData_Changed);
                             CompareSymData.LoadHistQuotes();
                         }
                     }
@@ -1374,12 +1374,14 @@ namespace PRIRONOR.Charting
                 switch (type)
                 {
                     #region HighLow
-                    case IndSeriesTypes.HighLow:
-                    case IndSeriesTypes.HighLowArea:
+                    // 003's indicators name their two-valued series Band (a filled band between two
+                    // lines) and Area (the same drawn as an area); both are HighLow series.
+                    case IndSeriesTypes.Band:
+                    case IndSeriesTypes.Area:
                         HighLow highLow = new Steema.TeeChart.Styles.HighLow();
                         newSeries = highLow;
-                        highLow.AreaDetect = type == IndSeriesTypes.HighLowArea;
-                        highLow.IsArea = type == IndSeriesTypes.HighLowArea;
+                        highLow.AreaDetect = type == IndSeriesTypes.Area;
+                        highLow.IsArea = type == IndSeriesTypes.Area;
                         if (chart != null)
                             chart.Series.Add(highLow);
                         _series.Add(highLow);
@@ -1404,7 +1406,8 @@ namespace PRIRONOR.Charting
                         break;
                     #endregion
                     #region OHLC
-                    case IndSeriesTypes.CandleStick:
+                    // Bar: histogram bars (volume, oscillators), read back as Bar series
+                    case IndSeriesTypes.Bar:
                         CustomBar bar = new Steema.TeeChart.Styles.Bar();
                         newSeries = bar;
 
@@ -1462,7 +1465,8 @@ namespace PRIRONOR.Charting
                         break;
                     #endregion
                     #region FastLine
-                    case IndSeriesTypes.FastLine:
+                    // Line: the indicators read their line series back as FastLine
+                    case IndSeriesTypes.Line:
                         FastLine fLine = new FastLine();
                         newSeries = fLine;
                         fLine.DrawAllPoints = false;
@@ -1508,7 +1512,8 @@ namespace PRIRONOR.Charting
                         break;
                     #endregion
                     #region Line
-                    case IndSeriesTypes.Line:
+                    // Spline: the smoothed line kind, drawn with TeeChart's Line style
+                    case IndSeriesTypes.Spline:
                         Line line = new Steema.TeeChart.Styles.Line();
                         newSeries = line;
                         if (chart != null)

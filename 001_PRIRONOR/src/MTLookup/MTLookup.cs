@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using SuperWebSocket;
 using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
 using PRIRONOR.Util;

@@ -1,6 +1,6 @@
 using C1.Win.C1Input;
 using PRIRONOR.Shared;
-using PRIRONOR.Shared.LookupSymbols;
+using static PRIRONOR.Shared.LookupSymbols;
 using PRIRONOR.Util;
 using System;
 using System.Collections.Generic;
@@ -434,7 +434,7 @@ namespace PRIRONOR.MTLookup
         private void ccv()
         {
             {//Don't do any work when the editor is closing
-                if (this.IsDisposed || this.Parent.IsDisposed || this.Parent is Editor && (this.Parent as Editor).IsClosed)
+                if (this.IsDisposed || this.Parent.IsDisposed || this.Parent is BaseWinEditor && (this.Parent as BaseWinEditor).IsClosed)
                     return;
 
                 if (!this.ContainsFocus && SuppressInitialTextChanged) return;
@@ -483,7 +483,7 @@ namespace PRIRONOR.MTLookup
                 Point loc = this.GetPositionFromCharIndex(p1);
                 // The anchor is dropped by one line height so the popup sits under the word rather
                 // than on top of it.
-                loc.Y += Convert.ToInt32("W".Measure(this.Font).Height);
+                loc.Y += System.Convert.ToInt32("W".Measure(this.Font).Height);
 
                 if (AcceptsReturn) // we aren't displaying popups when the textbox can't receive events like enter
                 {
@@ -497,7 +497,7 @@ namespace PRIRONOR.MTLookup
                         if (screenLoc.Y + 16 + popup.pop.Height > r.WorkingArea.Bottom)
                         {
                             //Popup takes us off the bottom of the screen, pop above the control instead.
-                            var heightOfControl = Convert.ToInt32("A".Measure(this.Font).Height) + 2;
+                            var heightOfControl = System.Convert.ToInt32("A".Measure(this.Font).Height) + 2;
                             loc.Y -= heightOfControl;
                             pop = ToolStripDropDownDirection.BelowRight;
                         }

@@ -1,7 +1,7 @@
 using C1.Win.C1Input;
 using C1.Win.C1Ribbon;
 using PRIRONOR.Shared;
-using PRIRONOR.Shared.LookupSymbols;
+using static PRIRONOR.Shared.LookupSymbols;
 using PRIRONOR.Util;
 using System;
 using System.Collections.Generic;

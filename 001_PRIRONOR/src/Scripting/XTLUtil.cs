@@ -3,7 +3,6 @@ using PRIRONOR.Shared;
 using PRIRONOR.Util;
 using Microsoft.CSharp;
 using System.CodeDom.Compiler;
-using FastColoredTextBoxNS;
 
 namespace PRIRONOR.Scripting
 {

@@ -7,11 +7,10 @@ using C1.Win.C1FlexGrid;
 using PRIRONOR.Trading;
 using System.Collections.Generic;
 using C1.Win.C1List;
-using ICSharpCode.NRefactory.Utils;
 using System.Drawing.Imaging;
 using Newtonsoft.Json;
 using System.Linq;
-using PRIRONOR.Shared.LookupSymbols;
+using static PRIRONOR.Shared.LookupSymbols;
 
 namespace PRIRONOR.SettingsUI
 {

@@ -111,7 +111,7 @@ namespace PRIRONOR.SettingsUI
             foreach (string gname in GlobalVarsList)
             {
                 eval.SetVariable(gname, 1234);
-                if (VarNames.Find(a => a.Symbol.ToLower() == gname.ToLower()) == null) VarNames.Add(new SymbolItem(gname, "", "Global Variable", false));
+                if (VarNames.Find(a => a.Symbol.ToLower() == gname.ToLower()) == null) VarNames.Add(new SymbolItem(gname, "", "Global Variable"));
             }
 
             // This is built after the globals are set, so it also holds their names. It maps
@@ -185,7 +185,7 @@ namespace PRIRONOR.SettingsUI
                                     // placeholder 1234. This lets expressions that refer to it
                                     // evaluate before the real value is assigned further down.
                                     eval.SetVariable(sLCVarName, 1234);
-                                    if (VarNames.Find(a => a.Symbol.ToLower() == sLCVarName) == null) VarNames.Add(new SymbolItem(sVarName, "", "User Variable", false));
+                                    if (VarNames.Find(a => a.Symbol.ToLower() == sLCVarName) == null) VarNames.Add(new SymbolItem(sVarName, "", "User Variable"));
                                 }
                             }
 
@@ -334,7 +334,7 @@ namespace PRIRONOR.SettingsUI
                                         if (resetEvaluator & IsVars)
                                         {
                                             eval.SetVariable(sLCVarName, ret);
-                                            if (VarNames.Find(a => a.Symbol.ToLower() == sLCVarName) == null) VarNames.Add(new SymbolItem(sVarName, "", "User Variable", false));
+                                            if (VarNames.Find(a => a.Symbol.ToLower() == sLCVarName) == null) VarNames.Add(new SymbolItem(sVarName, "", "User Variable"));
                                         }
                                         else if (!IsVars)
                                         {

@@ -38,13 +38,13 @@ namespace PRIRONOR.SettingsUI
             AddCaptionPrefix();
             cbEnabled.Checked=CurrentKey.Enabled;
             cbSavedOrder.Checked=CurrentKey.IsSavedOrder;
-            cbChartI.Checked=((CurrentKey.ActiveWinType&MTWinType.ChartIntraDay)!=0);
-            cbChartH.Checked=((CurrentKey.ActiveWinType&MTWinType.ChartHistorical)!=0);
-            cbDOM.Checked=((CurrentKey.ActiveWinType&MTWinType.DOM)!=0);
-            cbLevel2.Checked=((CurrentKey.ActiveWinType&MTWinType.Level2)!=0);
-            cbTicket.Checked=((CurrentKey.ActiveWinType&MTWinType.Ticket)!=0);
-            cbView.Checked=((CurrentKey.ActiveWinType&MTWinType.LightTicket)!=0);
-            cbGlobal.Checked=((CurrentKey.ActiveWinType&MTWinType.Global)!=0);
+            cbChartI.Checked=((CurrentKey.ActiveWinType&MTHotkeyWinType.ChartIntraDay)!=0);
+            cbChartH.Checked=((CurrentKey.ActiveWinType&MTHotkeyWinType.ChartHistorical)!=0);
+            cbDOM.Checked=((CurrentKey.ActiveWinType&MTHotkeyWinType.DOM)!=0);
+            cbLevel2.Checked=((CurrentKey.ActiveWinType&MTHotkeyWinType.Level2)!=0);
+            cbTicket.Checked=((CurrentKey.ActiveWinType&MTHotkeyWinType.Ticket)!=0);
+            cbView.Checked=((CurrentKey.ActiveWinType&MTHotkeyWinType.LightTicket)!=0);
+            cbGlobal.Checked=((CurrentKey.ActiveWinType&MTHotkeyWinType.Global)!=0);
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace PRIRONOR.SettingsUI
             }
             // A window centred off screen is moved down or right into the working area of the
             // nearest screen. Only the top and left edges are corrected.
-            if (!loc.IsVisibleOnAnyScreen())
+            if (!WinAPI.IsVisibleOnAnyScreen(loc))
             {
                 Screen scr=Screen.FromPoint(loc);
                 if (loc.Y<scr.WorkingArea.Top) loc.Y=scr.WorkingArea.Top;
@@ -248,7 +248,7 @@ namespace PRIRONOR.SettingsUI
             btDn.BringToFront();
             // The inline edit box is moved onto the Tree so it is positioned in the tree's own
             // coordinates, and it stays hidden until a node is edited.
-            HotkeyEditorTextBox t = txtTreeEdit;
+            PRIRONOR.MTLookup.MTSymbolTextBox t = txtTreeEdit;
             t.Parent.Controls.Remove(t);
             Tree.Controls.Add(t);
             t.Visible=false;

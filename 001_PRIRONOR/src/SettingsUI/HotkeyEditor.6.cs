@@ -596,7 +596,14 @@ namespace PRIRONOR.SettingsUI
                     if (J1 is JProperty)
                     {
                         JProperty P = J1 as JProperty;
-                        if (P.Name != "If")
+                        if (HotkeyEditorTrees.IsIfName(P.Name) && P.Value is JObject)
+                        {
+                            // IF, IF_2...: one conditional each (the editor's own Copy writes these).
+                            string res = ValidateConditionalJSON(P.Value, out JToken Checked);
+                            if (!string.IsNullOrEmpty(res)) return res;
+                            P.Value = Checked;
+                        }
+                        else if (P.Name != "If")
                         {
                             if (!IsSimpleProperty(P)) return "tag '" + P.Name + "' has to be a simple property";
                         }

@@ -58,7 +58,7 @@ namespace PRIRONOR.SettingsUI
             btDn = new PRIRONOR.SettingsUI.HotkeyButton();
             btAddSimple = new PRIRONOR.SettingsUI.HotkeyButton();
             btAddCond = new PRIRONOR.SettingsUI.HotkeyButton();
-            txtTreeEdit = new PRIRONOR.SettingsUI.HotkeyEditorTextBox();
+            txtTreeEdit = new PRIRONOR.MTLookup.MTSymbolTextBox();
             Tree = new PRIRONOR.SettingsUI.HotkeyEditorTreeView();
             VScroll = new C1.Win.C1ScrollBar.C1VScrollBar();
             panTop = new System.Windows.Forms.Panel();

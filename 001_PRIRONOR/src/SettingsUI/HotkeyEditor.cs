@@ -39,7 +39,6 @@ namespace PRIRONOR.SettingsUI
         public Color InputForeColor;
         public Color ButtonBackColor;
         public Color ButtonForeColor;
-        Point cbGlobalPos;
         string ErrorToolTipText;
         C1SuperTooltip _HelpToolTip;
         string butImportText;
@@ -64,7 +63,7 @@ namespace PRIRONOR.SettingsUI
         private C1VScrollBar VScroll;
         private HotkeyEditorTreeView Tree;
         private PictureBox delPic;
-        private HotkeyEditorTextBox txtTreeEdit;
+        private PRIRONOR.MTLookup.MTSymbolTextBox txtTreeEdit;
         private MTC1Button btCancel;
         private MTC1Button btOK;
         private C1Button butCommand;
@@ -448,14 +447,14 @@ namespace PRIRONOR.SettingsUI
 
             Func<decimal, decimal> floor = x => Math.Floor(x);
             _evaluator.SetFunction("floor", floor);
-            Func<decimal, decimal, decimal> floor_dig = (x, numdig) => FloorToDigits(x, Convert.ToInt32(numdig));
+            Func<decimal, decimal, decimal> floor_dig = (x, numdig) => HotkeyRun.FloorToDigits(x, Convert.ToInt32(numdig));
             _evaluator.SetFunction("floor_dig", floor_dig);
             Func<decimal, decimal, decimal> floor_inc = (x, inc) => (Math.Floor(x / inc) * inc);
             _evaluator.SetFunction("floor_inc", floor_inc);
 
             Func<decimal, decimal> ceil = x => Math.Ceiling(x);
             _evaluator.SetFunction("ceil", ceil);
-            Func<decimal, decimal, decimal> ceil_dig = (x, numdig) => CeilToDigits(x, Convert.ToInt32(numdig));
+            Func<decimal, decimal, decimal> ceil_dig = (x, numdig) => HotkeyRun.CeilToDigits(x, Convert.ToInt32(numdig));
             _evaluator.SetFunction("ceil_dig", ceil_dig);
             Func<decimal, decimal, decimal> ceil_inc = (x, inc) => (Math.Ceiling(x / inc) * inc);
             _evaluator.SetFunction("ceil_inc", ceil_inc);

@@ -14,8 +14,8 @@ using PRIRONOR.Trading;
 using PRIRONOR.Charting;
 using PRIRONOR.TaskDialog;
 using C1.Win.C1SuperTooltip;
-using PRIRONOR.Util.MTTranslate;
-using PRIRONOR.Shared.LookupSymbols;
+using static PRIRONOR.Util.MTTranslate;
+using static PRIRONOR.Shared.LookupSymbols;
 using static PRIRONOR.Trading.HotkeyRun;
 
 namespace PRIRONOR.SettingsUI {
@@ -540,7 +540,7 @@ namespace PRIRONOR.SettingsUI {
 		private void btEdit_Click(object sender, EventArgs e) {
 			popExpEditor(txtTreeEdit);
 		}
-		public void popExpEditor(HotkeyEditorTextBox ctrl, List<string> ComboItems = null) {
+		public void popExpEditor(PRIRONOR.MTLookup.MTSymbolTextBox ctrl, List<string> ComboItems = null) {
 			Action<string> AfterEditing = GotText => {
 				// "nochange" is the editor's signal that the text is left untouched.
 				if(GotText != "nochange") ctrl.Text = GotText;

@@ -31,7 +31,7 @@ namespace PRIRONOR.Streamer
                 case StreamerNotify.LoginNeeded:
                     {
                         HasConnected = false;
-                        if (!string.IsNullOrEmpty(StreamerScript.ErrorMessage)) MTError.AddError(new(MTErrorObj.ErrorTypes.CommError, MTErrorObj.Severities.High, MTErrorObj.Actions.None, $"Failed to log in: StreamerID={StreamerID}, InstanceID={InstanceID} for {ForStr} msg: {StreamerScript.ErrorMessage}", source: "STREAMER"));
+                        if (!string.IsNullOrEmpty(StreamerScript.ErrorMessage)) MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.CommError, MTErrorObj.Severities.High, MTErrorObj.Actions.None, $"Failed to log in: StreamerID={StreamerID}, InstanceID={InstanceID} for {ForStr} msg: {StreamerScript.ErrorMessage}", code: "STREAMER"));
                         ErrorMsg = $"Failed login: {StreamerScript.ErrorMessage}";
                         if (MTSettings.CurrentApp.InShutdown) return;
                         DialogResult result = DialogResult.Cancel;
@@ -192,15 +192,21 @@ namespace PRIRONOR.Streamer
                             // A cancelled or skipped login leaves the streamer paused in LoginUp
                             // with LoginAborted set; the State setter raises StateChanged here,
                             // unlike the success path.
-                            LoginAborted = true;
+                            string failMsg = ErrorMsg;
+                            StreamerStates oldState = State;
                             Pause();
-                            State = StreamerStates.LoginUp;
+                            // Set after the state change, which clears them on any state but
+                            // InLogin, and before StateChanged is raised.
+                            SetState(StreamerStates.LoginUp, false);
+                            ErrorMsg = failMsg;
+                            LoginAborted = true;
+                            OnStateChanged(new StateChangedEventArgs(oldState, StreamerStates.LoginUp));
                         }
                         break;
                     }
                 case StreamerNotify.LoginFailed:
                     {
-                        if (!string.IsNullOrEmpty(StreamerScript.ErrorMessage)) MTError.AddError(new(MTErrorObj.ErrorTypes.CommError, MTErrorObj.Severities.High, MTErrorObj.Actions.None, $"Failed to connect: StreamerID={StreamerID}, InstanceID={InstanceID} msg: {StreamerScript.ErrorMessage}", source: "STREAMER"));
+                        if (!string.IsNullOrEmpty(StreamerScript.ErrorMessage)) MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.CommError, MTErrorObj.Severities.High, MTErrorObj.Actions.None, $"Failed to connect: StreamerID={StreamerID}, InstanceID={InstanceID} msg: {StreamerScript.ErrorMessage}", code: "STREAMER"));
                         ErrorMsg = $"Failed connect: {StreamerScript.ErrorMessage}";
                         // A failed connect pauses before marking the connection lost so that the
                         // state change sees the paused status.
@@ -635,7 +641,7 @@ namespace PRIRONOR.Streamer
                         return (TradeScriptFlags)pi.GetValue(ScriptClass, null);
                     }
                 }
-                return TradeScriptFlags.NONE;
+                return TradeScriptFlags.None;
             }
         }
         public int GetMaxConcurrentSymbols(StreamerSymbolSubType subType)
@@ -685,7 +691,7 @@ namespace PRIRONOR.Streamer
         {
             get
             {
-                if (!IsSnapshot) return StreamerSymbolSubTypeFlags.NONE;
+                if (!IsSnapshot) return StreamerSymbolSubTypeFlags.None;
                 return (StreamerScript as ISnapshotStreamerScript).SupportedSnapTypes;
             }
         }

@@ -95,7 +95,7 @@ namespace PRIRONOR.Streamer
 									if (MTSettings.ACCOUNT_RestrictSites(reqPermissions, this.StreamerID))
 									{
 										if (!restrictedPromptedSites.Contains(StreamerID))
-											if (!MTSettings.ACCOUNT_AccessPrompt(MTSettings.CurrentApp.Logo.Dashboard, ServerShared.LoginFlags.SiteRestricted, siteid: StreamerID))
+											if (!MTSettings.ACCOUNT_AccessPrompt(MTSettings.CurrentApp.Logo.Dashboard, PRIRONOR.Util.ServerShared.LoginFlags.SiteRestricted, null, null, siteID: StreamerID))
 												restrictedPromptedSites.AddIfNotExist(StreamerID);
 
 										Pause();
@@ -138,7 +138,7 @@ namespace PRIRONOR.Streamer
 								case StreamerStates.SettingUpConnection:
 									// Idle entries are moved into the add list before any
 									// connection attempt.
-									_symlist.IdleToAdd(StreamerSymbolSubType.IDLE);
+									_symlist.IdleToAdd(StreamerSymbolSubType.Any);
 
 									// A trading streamer whose subscribed types need no trade
 									// stream never opens a connection and stays in this state;
@@ -252,7 +252,7 @@ namespace PRIRONOR.Streamer
 														// fall through means that nothing was actaully sent out,
 														// so nothing has to be throttled.
 														var snapstreamer = StreamerScript as ISnapshotStreamerScript;
-														var subType = StreamerSymbolSubType.IDLE;
+														var subType = StreamerSymbolSubType.Any;
 														var subTypeCheck = StreamerSymbolSubTypeFlags.None;
 														switch ( (i + _lastSnapSent) % nChoices) {
 															case 0:
@@ -260,16 +260,16 @@ namespace PRIRONOR.Streamer
 																subTypeCheck = StreamerSymbolSubTypeFlags.L1;
 																break;
 															case 1:
-																subType = StreamerSymbolSubType.NEWS;
-																subTypeCheck = StreamerSymbolSubTypeFlags.NEWS;
+																subType = StreamerSymbolSubType.News;
+																subTypeCheck = StreamerSymbolSubTypeFlags.News;
 																break;
 															case 2:
-																subType = StreamerSymbolSubType.NEWSSTORY;
-																subTypeCheck = StreamerSymbolSubTypeFlags.NEWSSTORY;
+																subType = StreamerSymbolSubType.NewsStory;
+																subTypeCheck = StreamerSymbolSubTypeFlags.NewsStory;
 																break;
 															case 3:
-																subType = StreamerSymbolSubType.INSTRUMENT;
-																subTypeCheck = StreamerSymbolSubTypeFlags.INSTRUMENT;
+																subType = StreamerSymbolSubType.FundData;
+																subTypeCheck = StreamerSymbolSubTypeFlags.FundData;
 																break;
 														}
 														// A snapshot slot counts as used only when the
@@ -290,8 +290,8 @@ namespace PRIRONOR.Streamer
 																	// Iterates backwards so RemoveAt does not shift
 																	// entries still to be visited.
 																	for (int j=tempSymList.Count-1; j>=0; j--) {
-																		if (tempSymList[j].Sub == StreamerSymbolSubType.DLEVEL) {
-																			if (_symlist.HasSubSymbol((tempSymList[j] as MTSymbol).Symbol,StreamerSymbolSubTypeFlags.NEWS,tempSymList[j].SubID)) {
+																		if (tempSymList[j].Sub == StreamerSymbolSubType.L1) {
+																			if (_symlist.HasSubSymbol((tempSymList[j] as MTSymbol).Symbol,StreamerSymbolSubTypeFlags.L2,tempSymList[j].SubID)) {
 																				tempSymList.RemoveAt(j);
 																			}
 																		}

@@ -21,11 +21,11 @@ namespace PRIRONOR.Streamer
 		{
 
 			List<MTSymbol> L1OtherList;
-			int maxConcurrentChartFago = StreamerScript.GetMaxConcurrentSymbols(StreamerSymbolSubType.Fago);
-			int maxConcurrentChartHago = StreamerScript.GetMaxConcurrentSymbols(StreamerSymbolSubType.Hago);
+			int maxConcurrentChartFago = StreamerScript.GetMaxConcurrentSymbols(StreamerSymbolSubType.L1);
+			int maxConcurrentChartHago = StreamerScript.GetMaxConcurrentSymbols(StreamerSymbolSubType.L2);
 			// The News limit is passed in the Mago slot.
 			int maxConcurrentChartMago = StreamerScript.GetMaxConcurrentSymbols(StreamerSymbolSubType.News);
-			int maxConcurrentChartEago = StreamerScript.GetMaxConcurrentSymbols(StreamerSymbolSubType.Eago);
+			int maxConcurrentChartEago = StreamerScript.GetMaxConcurrentSymbols(StreamerSymbolSubType.AccountData);
 
 			// Just used for Trace...
 			int totalCurrentL1 = 0;
@@ -42,7 +42,7 @@ namespace PRIRONOR.Streamer
 					List<StreamerSymbol> addList = new List<StreamerSymbol>();
 					List<StreamerSymbol> deleteList = new List<StreamerSymbol>();
 
-					hasNewHit = _symlist.GetSymbolLists(StreamerSymbolSubType.LAST_TIME_SYMBOLS, 
+					hasNewHit = _symlist.GetSymbolLists(StreamerSymbolSubType.Any, 
 						maxConcurrentChartFago,
 						maxConcurrentChartHago,
 						maxConcurrentChartMago,
@@ -72,7 +72,7 @@ namespace PRIRONOR.Streamer
 					// recorded as needing an implied quote.
 					for (int i=1; i < allRemovedList.Count; i++)
 					{
-						if (allRemovedList[i].Sub == StreamerSymbolSubType.FAGO_OTHER && allRemovedList[i - 1].Sub == StreamerSymbolSubType.Fago
+						if (allRemovedList[i].Sub == StreamerSymbolSubType.L1NoStore && allRemovedList[i - 1].Sub == StreamerSymbolSubType.L1
 							&& allRemovedList[i - 1].Symbol == allRemovedList[i].Symbol)
 							impliedQuotesInNeeded.Add(allRemovedList[i].Symbol);
 					}
@@ -230,7 +230,7 @@ namespace PRIRONOR.Streamer
 					{
 						foreach (var S in addList)
 						{
-							if (S.Sub == StreamerSymbolSubType.Fago || S.Sub == StreamerSymbolSubType.FAGO_OTHER)
+							if (S.Sub == StreamerSymbolSubType.L1 || S.Sub == StreamerSymbolSubType.L1NoStore)
 							{
 								SymbolData data = null;
 								if (L1SymbolsAndData.TryGetValue(S.Symbol, out data) && (data != null))
@@ -344,7 +344,7 @@ namespace PRIRONOR.Streamer
 
 						foreach (var sri in addList)
 						{
-							if (sri.Sub == StreamerSymbolSubType.Fago)
+							if (sri.Sub == StreamerSymbolSubType.L1)
 							{
 								var symbolItem = SData.Current.FindSymbolItem(sri.Symbol, true);
 								if (symbolItem != null)
@@ -376,7 +376,7 @@ namespace PRIRONOR.Streamer
 
 						// Counts the quote-type subscriptions so the message can compare them with
 						// maxConcurrentChartFago.
-						int newCount = GetSubCount(StreamerSymbolSubTypeFlags.NONE | StreamerSymbolSubTypeFlags.Fago | StreamerSymbolSubTypeFlags.Hago);
+						int newCount = GetSubCount(StreamerSymbolSubTypeFlags.None | StreamerSymbolSubTypeFlags.L1 | StreamerSymbolSubTypeFlags.L2);
 						var ni = new Shared.ScriptPrompt.NotificationEventRec()
 						{
 							EventID = "OVERLIMIT",
@@ -514,7 +514,7 @@ namespace PRIRONOR.Streamer
 						SymbolData symdata = SData.Current.FindSymbolItem(BF.Alias, true);
 						if (symdata != null)
 						{
-							if (BF.Sub == StreamerSymbolSubType.EOD_History || StreamerID == "H.EVENTS")
+							if (BF.Sub == StreamerSymbolSubType.BackfillHIST || StreamerID == "H.EVENTS")
 							{
 								if (BF.BackfillStartDate > DateTime.MinValue)
 									dt = BF.BackfillStartDate;
@@ -574,7 +574,7 @@ namespace PRIRONOR.Streamer
 											dt = gapDate;
 									}
 								}
-								else if (BF.Sub != StreamerSymbolSubType.EOD_History)
+								else if (BF.Sub != StreamerSymbolSubType.BackfillHIST)
 									dt = BF.BackfillStartDate;
 							}
 

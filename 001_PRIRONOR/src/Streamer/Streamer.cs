@@ -117,7 +117,7 @@ namespace PRIRONOR.Streamer
             // attached for other streamers.
             if (StreamerScript is INewsStreamerScript)
             {
-                SymbolAdd(new StreamerSymbol(storyID.Substring(0, Math.Min(40, storyID.Length)), storyID, 1, StreamerSymbolSubType.News, StreamerSymbol.ActionType.Sub));
+                SymbolAdd(new StreamerSymbol(storyID.Substring(0, Math.Min(40, storyID.Length)), storyID, 1, StreamerSymbolSubType.NewsStory, StreamerSymbol.ActionType.Sub));
                 SubAndNotify.Current.Subscribe(this.StreamerID, "NEWSSTORY:" + storyID, handler);
             }
 
@@ -138,7 +138,7 @@ namespace PRIRONOR.Streamer
 
             SubAndNotify.Current.Subscribe(this.StreamerID, "FUNDDATA:" + systemSymbol, handler);
 
-            StreamerSymbol s = new StreamerSymbol(systemSymbol.Substring(0, Math.Min(40, systemSymbol.Length)), systemSymbol, 1, StreamerSymbolSubType.Financial, StreamerSymbol.ActionType.Sub);
+            StreamerSymbol s = new StreamerSymbol(systemSymbol.Substring(0, Math.Min(40, systemSymbol.Length)), systemSymbol, 1, StreamerSymbolSubType.FundData, StreamerSymbol.ActionType.Sub);
             SymbolAdd(s);
 
             return false;
@@ -324,6 +324,8 @@ namespace PRIRONOR.Streamer
                         if (!CreateIfNotFound) return null;
                         sdFixed = SData.Current.AddSymbolItem(new MTSymbol(symbol));
                         L1SymbolsAndData[symbol] = sdFixed;
+                        // subscribers of the symbol are told of this record's changes
+                        NotifySubManager.Current.RegisterDataSource(this, new MTSymbol(symbol), sdFixed);
                         // The new primary record may be older than what the 'other' list already
                         // holds. The newer data is copied across and subscribers are notified so
                         // they see it at once.
@@ -457,6 +459,7 @@ namespace PRIRONOR.Streamer
                     if (!CreateIfNotFound) return null;
                     sdFixed = SData.Current.AddSymbolItem(new MTSymbol(symbol));
                     L1SymbolsAndData[symbol] = sdFixed;
+                    NotifySubManager.Current.RegisterDataSource(this, new MTSymbol(symbol), sdFixed);
                 }
                 return sdFixed;
             }

@@ -183,8 +183,8 @@ namespace PRIRONOR.Streamer
                             _symlist.Add(Sym);
                             SymListDirty = true;
                             first_backfill = Sym.Sub == StreamerSymbolSubType.Level1 ||
-                                             Sym.Sub == StreamerSymbolSubType.Level2;
-                            first_symbalance = Sym.Sub == StreamerSymbolSubType.Phase;
+                                             Sym.Sub == StreamerSymbolSubType.L1NoStore;
+                            first_symbalance = Sym.Sub == StreamerSymbolSubType.L2;
                         }
                     }
                     else
@@ -443,7 +443,7 @@ namespace PRIRONOR.Streamer
             {
                 foreach (var M in _symlist)
                 {
-                    if (usethese.Contains(M.Sub) && (ret == null || M.ActionTime < ret.ActionTime))
+                    if ((usethese.Contains(M.Sub) || (sub == StreamerSymbolSubType.HistoricTrade && StreamerSymbol.IsBackfillSub(M.Sub))) && (ret == null || M.ActionTime < ret.ActionTime))
                     {
                         ret = M;
                     }
@@ -502,7 +502,7 @@ namespace PRIRONOR.Streamer
             {
                 foreach (var M in _symlist)
                 {
-                    if (usethese.Contains(M.Sub))
+                    if (usethese.Contains(M.Sub) || (sub == StreamerSymbolSubType.HistoricTrade && StreamerSymbol.IsBackfillSub(M.Sub)))
                     {
                         ret++;
                     }
@@ -530,7 +530,7 @@ namespace PRIRONOR.Streamer
                     foreach (var S in _symlist)
                     {
                         if (S.Sub == sub || (sub == StreamerSymbolSubType.Level1 &&
-                                             S.Sub == StreamerSymbolSubType.Level2)) //For L1, include L2
+                                             S.Sub == StreamerSymbolSubType.L1NoStore)) //For L1, include L2
                         {
                             if (sid != S.SubID)
                             {
@@ -574,7 +574,7 @@ namespace PRIRONOR.Streamer
                     foreach (var S in _symlist)
                     {
                         if (S.Sub == sub || (sub == StreamerSymbolSubType.Level1 &&
-                                             S.Sub == StreamerSymbolSubType.Level2)) //For L1, include L2
+                                             S.Sub == StreamerSymbolSubType.L1NoStore)) //For L1, include L2
                         {
                             if (sid != S.SubID)
                             {
@@ -641,20 +641,24 @@ namespace PRIRONOR.Streamer
         /// </summary>
         private bool HasSub(StreamerSymbolSubTypeFlags subFlags, StreamerSymbolSubType sub)
         {
+            // Backfill kinds are told apart by the backfill bits: daily and longer bars, ticks,
+            // intraday bars.
+            if (StreamerSymbol.IsBackfillSub(sub))
+                return (subFlags & StreamerSymbol.GetBackfillFlags(sub)) > 0;
             switch (sub)
             {
                 case StreamerSymbolSubType.Unspecified:
                     return true;
                 case StreamerSymbolSubType.Level1:
                     return (subFlags & StreamerSymbolSubTypeFlags.L1) > 0;
-                case StreamerSymbolSubType.Level2:
-                    return (subFlags & StreamerSymbolSubTypeFlags.L2) > 0;
+                case StreamerSymbolSubType.L1NoStore:
+                    return (subFlags & StreamerSymbolSubTypeFlags.L1NoStore) > 0;
                 case StreamerSymbolSubType.News:
                     return (subFlags & StreamerSymbolSubTypeFlags.News) > 0;
                 case StreamerSymbolSubType.AccountData:
                     return (subFlags & StreamerSymbolSubTypeFlags.AccountData) > 0;
-                case StreamerSymbolSubType.Phase:
-                    return (subFlags & StreamerSymbolSubTypeFlags.Phase) > 0;
+                case StreamerSymbolSubType.L2:
+                    return (subFlags & StreamerSymbolSubTypeFlags.L2) > 0;
                 case StreamerSymbolSubType.HistoricTrade:
                     return (subFlags & (StreamerSymbolSubTypeFlags.HistoricTrade_Day |
                                         StreamerSymbolSubTypeFlags.HistoricTrade_Week |
@@ -850,11 +854,11 @@ namespace PRIRONOR.Streamer
                         case StreamerSymbolSubType.Level1:
                             ret |= StreamerSymbolSubTypeFlags.L1;
                             break;
-                        case StreamerSymbolSubType.Level2:
-                            ret |= StreamerSymbolSubTypeFlags.L2;
+                        case StreamerSymbolSubType.L1NoStore:
+                            ret |= StreamerSymbolSubTypeFlags.L1NoStore;
                             break;
-                        case StreamerSymbolSubType.Phase:
-                            ret |= StreamerSymbolSubTypeFlags.Phase;
+                        case StreamerSymbolSubType.L2:
+                            ret |= StreamerSymbolSubTypeFlags.L2;
                             break;
                         case StreamerSymbolSubType.News:
                             ret |= StreamerSymbolSubTypeFlags.News;
@@ -945,8 +949,8 @@ namespace PRIRONOR.Streamer
         private bool EqualSub(StreamerSymbolSubType S1, StreamerSymbolSubType S2)
         {
             if (S1 == S2) return true;
-            if ((S1 == StreamerSymbolSubType.Level1 && S2 == StreamerSymbolSubType.Level2) ||
-                (S1 == StreamerSymbolSubType.Level2 && S2 == StreamerSymbolSubType.Level1)) return true;
+            if ((S1 == StreamerSymbolSubType.Level1 && S2 == StreamerSymbolSubType.L1NoStore) ||
+                (S1 == StreamerSymbolSubType.L1NoStore && S2 == StreamerSymbolSubType.Level1)) return true;
             if (S1 == StreamerSymbolSubType.HistoricTrade)
                 switch (S2)
                 {
@@ -992,7 +996,7 @@ namespace PRIRONOR.Streamer
 
         private bool EqualSubExtra(StreamerSymbolSubType main, StreamerSymbolSubType second)
         {
-            if (main == StreamerSymbolSubType.Level1 && second == StreamerSymbolSubType.Level2)
+            if (main == StreamerSymbolSubType.Level1 && second == StreamerSymbolSubType.L1NoStore)
                 return false; //Exclude the "add" if L2 starts
             return EqualSub(main, second);
         }
@@ -1061,12 +1065,12 @@ namespace PRIRONOR.Streamer
                         switch (checklist[i].Sub)
                         {
                             case StreamerSymbolSubType.Level1:
-                            case StreamerSymbolSubType.Level2:
+                            case StreamerSymbolSubType.L1NoStore:
                                 // Level1 and Level2 share the numL1 budget. Phase counts against
                                 // numL2.
                                 numL1++;
                                 break;
-                            case StreamerSymbolSubType.Phase:
+                            case StreamerSymbolSubType.L2:
                                 numL2++;
                                 break;
                             case StreamerSymbolSubType.News:
@@ -1128,7 +1132,7 @@ namespace PRIRONOR.Streamer
                                 switch (S.Sub)
                                 {
                                     case StreamerSymbolSubType.Level1:
-                                    case StreamerSymbolSubType.Level2:
+                                    case StreamerSymbolSubType.L1NoStore:
                                         if (!addedL1.Contains(S.Symbol))
                                         {
                                             if (numL1 + 1 > MaxL1)
@@ -1165,7 +1169,7 @@ namespace PRIRONOR.Streamer
                                         }
 
                                         break;
-                                    case StreamerSymbolSubType.Phase:
+                                    case StreamerSymbolSubType.L2:
                                         if (!addedL2.Contains(S.Symbol))
                                         {
                                             if (numL2 + 1 > MaxL2)
@@ -1317,13 +1321,13 @@ namespace PRIRONOR.Streamer
                     .Distinct()
                     .ToList();
                 L2List = _symlist
-                    .Where(p => p.Sub == StreamerSymbolSubType.Phase)
+                    .Where(p => p.Sub == StreamerSymbolSubType.L2)
                     .OrderBy(p => p.Symbol)
                     .Select(p => new MTSymbol(p.Symbol))
                     .Distinct()
                     .ToList();
                 L1OtherList = _symlist
-                    .Where(p => p.Sub == StreamerSymbolSubType.Level2)
+                    .Where(p => p.Sub == StreamerSymbolSubType.L1NoStore)
                     .OrderBy(p => p.Symbol)
                     .Select(p => new MTSymbol(p.Symbol))
                     .Distinct()

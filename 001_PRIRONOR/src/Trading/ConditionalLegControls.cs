@@ -4,7 +4,6 @@ using System.Diagnostics;
 
 using C1.Win.C1Input;
 using C1.Win.C1FlexGrid;
-using C1.Win.C1TileControl;
 using PRIRONOR.Trading;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
@@ -13,20 +12,14 @@ using PRIRONOR.Util;
 
 using C1.Win.C1SuperTooltip;
 using C1.Win.C1List;
-using static PRIRONOR.Config.AppWinCommands;
-using C1.Win.C1Report;
 using System.Drawing.Design;
 using static PRIRONOR.StoredData.SData;
-using static PRIRONOR.RegWin.RegWinResources;
 using static PRIRONOR.MTSettings;
 using static PRIRONOR.Trading.MTTradeUtil;
-using static PRIRONOR.Util.Enums;
 using C1.Win.C1Themes;
 using static PRIRONOR.RegWin.MTThemes;
-using static PRIRONOR.Util.DrawingUtil;
 using C1.Win.Calendar;
 using static PRIRONOR.Util.MTErrorObj;
-using AeroWizard;
 using C1.Win.C1Command;
 
 namespace PRIRONOR.Trading

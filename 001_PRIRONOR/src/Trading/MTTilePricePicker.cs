@@ -51,6 +51,9 @@ namespace PRIRONOR.Trading
         /// </summary>
         [Description("Offset $")] Offset = 5,
         [Description("Offset %")] OffsetPT = 6,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        NONE = None,
     }
 
     public enum PricePegOffsetType

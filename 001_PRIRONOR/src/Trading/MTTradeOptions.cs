@@ -29,6 +29,7 @@ namespace PRIRONOR.Trading
         [Description("After X minutes of inactivity")]            AfterInactivity = 2,
         [Description("Every transaction")]                        EveryTransaction = 3,
         [Description("Never Prompt")]                             Never = 4,
+        [Description("After X minutes, per account")]             TimePerAccount = 5,
     }
 
     [FlagsAttribute()]

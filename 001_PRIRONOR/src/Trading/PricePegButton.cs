@@ -633,7 +633,7 @@ namespace PRIRONOR.Trading
 				 {
 					 MTError.AddError(MTErrorObj.ErrorTypes.MTCustomCode, MTErrorObj.Severities.Error
 						 , MTErrorObj.Actions.GeneralNonBlocking
-						 , ex: e);
+						 , exception: e);
 				 }
 			 }, null, ParentForm.PostErrorCount > 5 ? MTErrorObj.Actions.GeneralForPopupsThatDontNeedApp : MTErrorObj.Actions.GeneralNonBlocking);
 		}
@@ -888,7 +888,7 @@ namespace PRIRONOR.Trading
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.MTCustomCode, MTErrorObj.Severities.Error, MTErrorObj.Actions.GeneralForPopupsThatDontNeedApp, ex: ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.MTCustomCode, MTErrorObj.Severities.Error, MTErrorObj.Actions.GeneralForPopupsThatDontNeedApp, exception: ex);
 			}
 		}
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using PRIRONOR.Trading;
 using DevComponents.DotNetBar;
-using DevComponents.DotNetBar.TabStrip;
 
 namespace PRIRONOR.Trading
 {

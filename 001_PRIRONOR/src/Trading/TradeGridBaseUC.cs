@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using C1.Win.C1FlexGrid;
-using C1.Win.C1Report;
 
 using PRIRONOR;
 using PRIRONOR.Shared;
@@ -156,7 +155,7 @@ namespace PRIRONOR.Trading
 		public virtual void ResumeUpdates() { }
 		public virtual bool UpdatesSuspended { get {  return false; } }
 
-		protected override void SendToTradeTicket(MTShortcuts.Order newOrder, OrderUpdateType updateType, string targetAccountKey = null) {
+		protected override void SendToTradeTicket(Order newOrder, OrderUpdateType updateType, string targetAccountKey = null) {
 			// When hosted in a trade window, its account always replaces any key the caller
 			// passed.
 			if (TradeParent != null)

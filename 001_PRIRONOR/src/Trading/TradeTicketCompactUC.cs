@@ -21,6 +21,7 @@ using PRIRONOR.MTLookup;
 using C1.Win.C1List;
 using C1.Win.C1Themes;
 using C1.Win.C1Input;
+using VisualStyle = C1.Win.C1Input.VisualStyle;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -2548,7 +2549,7 @@ namespace PRIRONOR.Trading
                     pricePeg2.PegSymbolData = mtSymbol;
 
                     if (!InLayoutTicket)
-                        SetTradeSymbol(leg.Symbol, oldSymbol);
+                        TradeParent?.SetTradeSymbol(leg.Symbol, oldSymbol);
 
                     if (symbolDataChanged)
                     {

@@ -129,30 +129,30 @@ namespace PRIRONOR.Trading
                         // and only when cjf returns a value. A null result keeps the saved price
                         // as it was.
                         if (leg.ContainsKey("LimitPrice"))
-                            if ((val = cjf(pricePeg1)) != null)
+                            if ((val = GetPegPriceExpression(pricePeg1)) != null)
                                 leg["LimitPrice"] = val;
                         if (leg.ContainsKey("StopPrice"))
-                            if ((val = cjf(pricePeg2)) != null)
+                            if ((val = GetPegPriceExpression(pricePeg2)) != null)
                                 leg["StopPrice"] = val;
                     }
                     if (legs.Count > 1)
                     {
                         JObject leg1 = legs[1] as JObject;
                         if (leg1.ContainsKey("LimitPrice"))
-                            if ((val = cjf(pricePegPlus11)) != null)
+                            if ((val = GetPegPriceExpression(pricePegPlus11)) != null)
                                 leg1["LimitPrice"] = val;
                         if (leg1.ContainsKey("StopPrice"))
-                            if ((val = cjf(pricePegPlus12)) != null)
+                            if ((val = GetPegPriceExpression(pricePegPlus12)) != null)
                                 leg1["StopPrice"] = val;
                     }
                     if (legs.Count > 2)
                     {
                         JObject leg2 = legs[2] as JObject;
                         if (leg2.ContainsKey("LimitPrice"))
-                            if ((val = cjf(pricePegPlus21)) != null)
+                            if ((val = GetPegPriceExpression(pricePegPlus21)) != null)
                                 leg2["LimitPrice"] = val;
                         if (leg2.ContainsKey("StopPrice"))
-                            if ((val = cjf(pricePegPlus22)) != null)
+                            if ((val = GetPegPriceExpression(pricePegPlus22)) != null)
                                 leg2["StopPrice"] = val;
                     }
                 }

@@ -1,11 +1,10 @@
+using System;
 using System.Collections.Concurrent;
 using System.Windows.Forms;
 using C1.Win.C1Input;
 using C1.Win.C1List;
 using C1.Win.C1SuperTooltip;
-using DevComponents.DotNetBar.Rendering;
 using Newtonsoft.Json;
-using static iTrader.BrokerageSpecific.cTTBrokerageSpecificsDictionaryHandler;
 using C1.Win.C1Command;
 
 namespace PRIRONOR.Trading

@@ -7,19 +7,16 @@ using C1.Win.C1Ribbon;
 using C1.Win.C1List;
 using C1.Win.C1Command;
 using C1.Win.C1Input;
-using C1.Win.C1Report;
 using System.Data;
-using C1.C1Schedule;
 using System.Threading;
 using C1.Win.C1FlexGrid;
 using PRIRONOR.Util;
 using PRIRONOR.Shared;
-using PRIRONOR.RegWin.MTManagedWindow;
+using static PRIRONOR.RegWin.MTManagedWindow;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using System.Runtime.CompilerServices;
 using System.Runtime;
-using C1.Win.C1TileControl;
 using C1.Win.Calendar;
 using C1.Framework;
 using System.Xml.Serialization;
@@ -566,7 +563,7 @@ namespace PRIRONOR.Trading
 					SelectTab(requiredTab);
 				MTSymbol symbol = new MTSymbol(value);
 				ActiveWindowSymbol = symbol;
-				if (SymbolLinkColor != SymbolLinkColorType.White)
+				if (SymbolLinkColor != MTLinkColor.None)
 				{
 					MTSymbol groupSymbol = MTSettings.SymbolLinkMgr.GetGroupSymbol(SymbolLinkColor);
 					// The link group is updated only when this window drives the change and the
@@ -705,7 +702,7 @@ namespace PRIRONOR.Trading
                 var symdata = quotePanel.CurrentSymData;
                 if (symdata == null)
                     return false;
-                return (symdata.SymbolFlags & (long)SymbolFlags.Crypto) != 0;
+                return (symdata.SymbolFlags & StoredData.SymbolDataFlag.IsCryptoCurrency) != 0;
 			}
 		}
 		//******************************************************************************
@@ -797,7 +794,7 @@ namespace PRIRONOR.Trading
 			}
 		}
 
-		protected override void OnVisualThemeChanged(VisualStyle NewStyle)
+		protected override void OnVisualThemeChanged(C1.Win.C1Ribbon.VisualStyle NewStyle)
 		{
 			UIPost(a =>
 			{

@@ -16,7 +16,6 @@ using Newtonsoft.Json;
 using PRIRONOR.Trading;
 using PRIRONOR.TaskDialog;
 using DynamicExpresso;
-using AeroWizard;
 
 namespace PRIRONOR.Trading
 {

@@ -122,7 +122,7 @@ namespace PRIRONOR.Trading
                 // Only status 1024 is taken as a fill. Ordering by FilledDT puts the oldest fill
                 // at index 0 and the newest at the end, and the First and Last variables below
                 // depend on that order.
-                var filledOrders = ourTransItems.Cast<MTTradeTransaction>().Where(transitem => transitem.StatusID == 1024).OrderBy(transitem => transitem.FilledDT).ToList();
+                var filledOrders = ourTransItems.Cast<MTTradeTransaction>().Where(transitem => (long)transitem.StatusID == 1024).OrderBy(transitem => transitem.FilledDT).ToList();
                 if(filledOrders != null && filledOrders.Count > 0)
                 {
                     eval.SetVariable("LastFillPrice", Convert.ToDecimal(filledOrders[filledOrders.Count - 1].FilledPrice));
@@ -260,7 +260,7 @@ namespace PRIRONOR.Trading
 
             // The session timeframe comes from the symbol record first, then the quote panel, and
             // falls back to "USMKT" when both are missing or give null.
-            var symb = Symbol != null ? SData.Current.FindSymbolItem(Symbol, true) : null;
+            var symb = Symbol != null ? StoredData.SData.Current.FindSymbolItem(Symbol, true) : null;
             string SymTF = "USMKT";
             if (symb != null)
                 SymTF = symb.TimeFrameID;

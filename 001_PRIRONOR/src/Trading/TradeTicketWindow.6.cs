@@ -522,7 +522,7 @@ namespace PRIRONOR.Trading
 
             // The link colour is captured before the base call and written back afterwards, on
             // both the window and the returned layout.
-            var linkColor = value == null ? MTLinkColor.none : value.SymbolLinkColor;
+            var linkColor = value == null ? MTLinkColor.None : value.SymbolLinkColor;
             var baseValue = base.SetParams(value, InUIThread);
             if (baseValue is MTLayoutTradeBase)
             {
@@ -739,7 +739,7 @@ namespace PRIRONOR.Trading
             // Acts only when the streamer first reaches the logging-in state or beyond, not on
             // every later state change. The tab update is posted to the UI thread and skipped if
             // the window has closed by then.
-            if (e.NewState >= Streamer.StreamerState.Logging_In && e.OldState < Streamer.StreamerState.Logging_In)
+            if (e.NewState >= StreamerStates.Logging_In && e.OldState < StreamerStates.Logging_In)
             {
                 base.UIPost(a =>
                 {

@@ -105,7 +105,6 @@ namespace PRIRONOR.Trading
         private const uint WM_NCPAINT = 0x0085;
 
         #region Constructor and Methods (from constructor)
-        public override MTSymbol Symbol => CurrentOrder.FirstSymbol;
 
         public override void SetMenuActionToolTips()
         {
@@ -449,7 +448,7 @@ namespace PRIRONOR.Trading
 
                     // WM_NCPAINT (0x0085) makes the non-client frame repaint after the late Show
                     // and ribbon update.
-                    WinAPI.SendMessage(SafeHandle, WM_NCPAINT, IntPtr.Zero, IntPtr.Zero);
+                    WinAPI.SendMessage(SafeHandle, WM_NCPAINT, UIntPtr.Zero, IntPtr.Zero);
 
                     _layoutAfterPausePerformed = true;
                 });

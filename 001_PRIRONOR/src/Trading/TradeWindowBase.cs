@@ -27,6 +27,8 @@ namespace PRIRONOR.Trading
     public class TradeWindowBase : MTContentWindow, ITradeWin
     {
         public Panel panelMain;
+        /// <summary>The order, fill and position capsules this window shows (chart and DOM alike).</summary>
+        public PRIRONOR.VTR VTR = new PRIRONOR.VTR();
         protected C1.Win.C1Ribbon.RibbonToolBar ribToolBarTradingWindows;
         protected C1.Win.C1Ribbon.RibbonButton ribBtTradeTicket;
         protected C1.Win.C1Ribbon.RibbonButton ribBtAccountView;
@@ -176,7 +178,7 @@ namespace PRIRONOR.Trading
                     if (localLayout == null)
                         localLayout = new MTLayoutTradeBase(MTSettings.StoredWindows[GenerateDefaultStoredID(type)].DeepClone());
 
-                    localLayout.SymbolLinkColor = MTLinkColor.none;
+                    localLayout.SymbolLinkColor = MTLinkColor.None;
                     _instanceID = RegWin.MTManagedWindow.RegWinManager.GetRegWindowsNextInstanceByAccountKey(type, string.IsNullOrWhiteSpace(AccountKey) ? (string)null : AccountKey);
                     localLayout.InstanceID = _instanceID;
                 }
@@ -1989,7 +1991,7 @@ namespace PRIRONOR.Trading
 
                 case MTShortcuts.Action.Global_AccountView:
                     if (!String.IsNullOrEmpty(AccountKey))
-                        TradeAccountView.CreateInThread(typeof(TradeAccountView), AccountKey, null, true);
+                        TradeAccountView.CreateInThread(typeof(TradeAccountView), AccountKey, true, null);
                     else
                         return base.MainAction(action, Symbols);
                     return true;
@@ -2249,7 +2251,7 @@ namespace PRIRONOR.Trading
 
         public void ribBtAccountView_Click(object sender, EventArgs e)
         {
-            MainAction(MTShortcuts.Action.Global_AccountView, this.Symbol);
+            MainAction(MTShortcuts.Action.Global_AccountView, new List<MTSymbol>() { this.Symbol });
         }
 
         private void ribBtTradeLog_Click(object sender, EventArgs e)
@@ -2687,7 +2689,7 @@ namespace PRIRONOR.Trading
                         if (_checkStreamingDelay == 0L)
                         {
                             Streamer.Streamer streamer = Program.CurrentApp.StreamSys.GetStreamer(_checkPositions[0].SiteID, null, null, true, "CheckPositionsInvalidSymbols", true);
-                            if (streamer == null || streamer.State < IBaseStreaming.StreamState.ServiceConnected)
+                            if (streamer == null || streamer.State < StreamerStates.IdleOrStreaming)
                                 continue;
 
                             _checkStreamingDelay = DateTime.UtcNow.Ticks;

@@ -58,6 +58,24 @@ namespace PRIRONOR.Shared {
         public MTColor(long newMTColorLongValue) {
             SetLongValue(newMTColorLongValue);
         }
+
+        /// <summary>
+        /// Colours given by name: a fixed colour (LightGreen), or a place in the colour set's
+        /// main chart palette (UserColor, UserColor + 1, ...).
+        /// </summary>
+        public enum BuiltIn {
+            LightGreen = -1,
+            UserColor = ID_MainIndicatorStart,
+        }
+        public MTColor(BuiltIn builtIn) {
+            if (builtIn == BuiltIn.LightGreen) {
+                ColorCode = ID_NONE;
+                ColorValue = Color.LightGreen;
+            } else {
+                ColorCode = (int)builtIn;
+                ColorValue = Color.Empty;
+            }
+        }
         /// <summary>
         /// Returns a fresh instance on each call, so callers may change the result without
         /// affecting other users.

@@ -154,7 +154,7 @@ namespace PRIRONOR.Shared
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public class MTDisplayValuesAttribute : System.Attribute
     {
-        public MTDisplayValuesAttribute(string[] values)
+        public MTDisplayValuesAttribute(params string[] values)
         {
             DisplayValues = values;
         }

@@ -59,7 +59,56 @@ namespace PRIRONOR.Shared
         [Description("VbP Candles")]
         VbP_Candles = 15,
 
-        LAST = 16
+        LAST = 16,
+
+        // Kinds the chart window's files name that no member above covers (after LAST, so the
+        // FIRST..LAST range stays as it is).
+        [Description("Tick Up")]
+        TickUp = 17,
+        [Description("Point")]
+        Point = 18,
+        [Description("Mid Point")]
+        MidPoint = 19,
+        [Description("Kagi")]
+        Kagi = 20,
+        [Description("Pro Renko")]
+        ProRenko = 21,
+        [Description("Pro Renko Wicks")]
+        ProRenko_Wicks = 22,
+        [Description("SD Point && Figure")]
+        SDPointOrFigure = 23,
+        [Description("SD Point && Figure (Market)")]
+        SDPointOrFigure_MktP = 24,
+        [Description("Point && Figure (Market)")]
+        PointOrFigure_MktP = 25,
+        [Description("VbP Alternate")]
+        VbP_Alt = 26,
+        [Description("Area")]
+        Area = 27,
+        [Description("Heikin Ashi")]
+        HeikinAshi = 28,
+        [Description("Volume")]
+        Volume = 29,
+        [Description("Bars")]
+        Bars = 30,
+        [Description("Volume Bars")]
+        Volume_Bars = 31,
+        [Description("Volume Line")]
+        Volume_Line = 32,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        LineChart = Line, LineCharts = Line, ClosingLine = Line, HistoricalLine = Line,
+        Tick = Line_Tick, TickAll = Line_Tick, LineTick = Line_Tick, TickLine = Line_Tick, TicksChart = Line_Tick,
+        Candle = Candlestick, CandleStick = Candlestick, Candlesticks = Candlestick, CandleChart = Candlestick, BarCandle = Candlestick,
+        BarChart = OHLC, BarCharts = OHLC,
+        TickCandle = Tick_Candlestick,
+        Volume_Candle = Volume_Candlestick, VolCandleStick = Volume_Candlestick, CandleVolume = Volume_Candlestick,
+        OHLCVolume = Volume_OHLC, BarsVolume = Volume_OHLC,
+        Range = Range_Candlestick, RangeBars = Range_Candlestick, RangeChart = Range_Candlestick,
+        PointOrFigure = PandF, PointAndFigure = PandF, PNF = PandF, POINT_FIGURE = PandF,
+        RenkoChart = Renko, Brick = Renko,
+        VbP = VbP_Candles, VolumeByPrice = VbP_Candles,
+        HeikenAshi = HeikinAshi, HeikinAshiChart = HeikinAshi,
     }
 
     /// <summary>
@@ -108,6 +157,23 @@ namespace PRIRONOR.Shared
         /// a window against All never matches Global.
         /// </summary>
         All =    63,
+        /// <summary>
+        /// A hotkey forwarded to the global hotkey window instead of running in the window where
+        /// its key was pressed; outside All.
+        /// </summary>
+        ShowLogoDashboard = 128,
+        // Other spellings the hotkey editor and windows use.
+        NoWhere = None,
+        TickChart = HistChart,
+        ChartHistorical = HistChart,
+        IIChart = IntraChart,
+        ChartIntraDay = IntraChart,
+        Level2 = LII,
+        TicketWin = TradeTicket,
+        Ticket = TradeTicket,
+        ViewWin = AccountView,
+        LightTicket = AccountView,
+        Anywhere = Global,
     }
 
     public enum MTMarkLocation
@@ -117,7 +183,15 @@ namespace PRIRONOR.Shared
         Right,
         Left,
         WatermarkBottom,
-        WatermarkTop
+        WatermarkTop,
+
+        // Other spellings used by the program's files (aliases; MTContentWindow.GetWindowImage
+        // draws BottomLeft below the image, TopLeft above it, TopRight and BottomRight upright at
+        // the left and right edges).
+        BottomLeft = Below, BottomCenter = Below, MiddleBottom = Below,
+        TopLeft = Above, UpperLeft = Above,
+        TopRight = Left, UpperRight = Left, Outside_UpperRight = Left,
+        BottomRight = Right,
     }
 
     /// <summary>
@@ -174,6 +248,22 @@ namespace PRIRONOR.Shared
         FSI_Delinquent_Bankrupt = 74,
         [Description("K - Deficient, Delinquent, and Bankrupt")]
         FSI_Deficient_Delinquent_Bankrupt = 75,
+        // The names the quote grid's row images use: SymImg_<hex code>_<meaning>.
+        SymImg_2D_LOCATE_Short = LocateNone,
+        SymImg_41_ALERT_Triggered = AlertActive,
+        SymImg_50_ALERT_WaitingForPrice = AlertPassive,
+        SymImg_8_LOCATE_LongHave_InFront_of_Station = 0x08,
+        SymImg_10_LOCATE_LongHave_OutSideOfTown = 0x10,
+        // The names the quote grid's cell images (001 MTCellImage.cs) use: <image kind>_<meaning>.
+        // The three "no flag" names of the FSI column must stay distinct values.
+        H_None = Nothing,
+        C_None = Space,
+        FI_PermSnapshot = FSI_Normal,
+        HS_SSR = SSRI,
+        AC_AlertComp = AlertActive,
+        AS_ParkedOrder = AlertPassive,
+        U_Recent = UPCRestricted,
+        DE_Delayed = RTFDelayed,
     }
 
     [Flags]
@@ -243,6 +333,14 @@ namespace PRIRONOR.Shared
         ComboBox=4,
         NumSpinField=5,
         TextBox=6,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        Boolean = CheckBox, Checkbox = CheckBox,
+        Toggle = ToggleButton,
+        Options = RadioButtons, BoolOptions = RadioButtons, RadiosHorz = RadioButtons,
+        Selection = ComboBox,
+        Integer = NumSpinField, Numeric = NumSpinField,
+        Text = TextBox,
     }
 
     public delegate void ScriptPromptResponse(Result result);
@@ -276,7 +374,10 @@ namespace PRIRONOR.Shared
         Red,
         Yellow,
         Inactive,
-        Active
+        Active,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        Green = Active,
     }
 
     /// <summary>
@@ -321,6 +422,26 @@ namespace PRIRONOR.Shared
         /// Indicate we are retrying the connection.
         /// </summary>
         Reconnecting,
+
+        /// <summary>
+        /// The site's real (not the cached) login came up.
+        /// </summary>
+        LoginRealUp,
+
+        /// <summary>
+        /// A (re)connection was asked for.
+        /// </summary>
+        ConnectRequested,
+
+        // Other spellings used by the program's files (aliases).
+        LoginNeeded = ReloginRequired,
+        OauthLoginNeeded = ReloginRequired,
+        InactivityLogout = ReloginRequired,
+        LogoutRequested = ReloginRequired,
+        LoginFailed = FailedConnect,
+        Connecting_Error = FailedConnect,
+        LoginOK = LoggedIn,
+        ConnectionFault = StreamDied,
     }
 
     /// <summary>
@@ -359,7 +480,21 @@ namespace PRIRONOR.Shared
         /// <summary>
         /// Data Streamer is connected and idle or serving a stream.
         /// </summary>
-        IdleOrStreaming = 6
+        IdleOrStreaming = 6,
+
+        /// <summary>
+        /// Data Streamer has logged out.
+        /// </summary>
+        LoggedOut = 7,
+
+        // Other spellings used by the program's files (aliases).
+        PreLogin = Pre_Login, Stopping = Pre_Login, LoginUp = Pre_Login, UnavailableInService = Pre_Login,
+        LoginFailed = Login_Failed, Paused = Login_Failed, ConnectionLost = Login_Failed, Disconnected = Login_Failed, INIT_FAILED = Login_Failed,
+        Faulted = Faulted_Out, Stopped = Faulted_Out, ShutDown = Faulted_Out, Offline = Faulted_Out, ERRORED = Faulted_Out, MISSING_P3 = Faulted_Out,
+        LoggingIn = Logging_In, Starting = Logging_In, InLogin = Logging_In,
+        LoggedIn = Just_Logged_In, State_LoggedIn = Just_Logged_In, SettingUpConnection = Just_Logged_In, ConnectorSetup = Just_Logged_In, ConnectReady = Just_Logged_In,
+        Active = Connecting,
+        Streaming = IdleOrStreaming, SettingUpSubscription = IdleOrStreaming, ReconnectActive = IdleOrStreaming, Connected = IdleOrStreaming, CONNECTED = IdleOrStreaming,
     }
 
     public enum StreamerStatus : long
@@ -378,6 +513,12 @@ namespace PRIRONOR.Shared
 
         [Description("Killed")]
         Killed = 5,
+
+        // Other spellings used by the program's files (aliases).
+        Stopped = PreStart, NotStarted = PreStart, NOT_STARTED = PreStart, Inited = PreStart, Idle = PreStart, SS_STOPPED = PreStart, Notifier = PreStart,
+        Running = Started,
+        SelfPaused = Paused, Waiting4Login = Paused, Disconnected = Paused, InProgressPaused = Paused, Ended = Paused, WaitRestart = Paused, Aborted = Paused, STOPPED = Paused, SS_SUSPENDED = Paused,
+        Dead = Killed,
     }
 
     /// <summary>
@@ -427,6 +568,70 @@ namespace PRIRONOR.Shared
         Scan                =  220,
 
         CoreDev             =  230,
+
+        // Kinds the program's files name that no member above covers (inside the backfill range
+        // 55..99 where they are backfills).
+        HistoricQuote       =   81,
+        HistoricOptionTrade =   82,
+        HistoricWeekBarTrade =  91,
+        HistoricMonthBarTrade = 92,
+        HistoricYearBarTrade =  93,
+        MULTI_SYM_TIMEFRAME =   94,
+        HistoricalDemandMin =   72,
+        HistoricalOpenBar   =   98,
+        Watchlist           =   11,
+        LastTrade           =   12,
+        Level1_ETF          =   13,
+        CF_QUOTESTRING_NotifyMode = 14,
+        Greeks              =   15,
+        DelayedQuote        =   16,
+        SnapToLast          =  101,
+        Option              =  240,
+        OptionMbo           =  241,
+        OptionChainMbo      =  242,
+        RefPriceSource      =  243,
+        Stock               =  250,
+        Futures             =  251,
+        MUTUALFUND          =  252,
+        INDEX               =  253,
+        CANDLES             =  254,
+        OPTIONEXCHANGE      =  255,
+        INDEXEXCHANGE       =  256,
+        OPTIONEXPIRATIONS   =  257,
+        EventSplitDivs      =  260,
+        EventTrialHistory   =  261,
+        TradesIQXInc        =  262,
+        TickT1ExtTime       =  263,
+        TickT3ExtTimeUS     =  264,
+        TickT1US            =  265,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        Unspecified = Any, None = Any, NONE = Any, RefNone = Any,
+        Level1 = L1, Quote = L1, QUOTE = L1, MarketData = L1, StreamingQuotes = L1, RealtimeQuote = L1, REALTIME = L1, Quotes = L1,
+        DELAYEDQUOTE = DelayedQuote, FIXEDDELAYED = DelayedQuote,
+        Level2 = L2, Quote2 = L2, LEVEL_II = L2, LevelII = L2, BaseType_LevelII = L2, MarketDepth = L2, DepthOfMarket = L2, SSST_LEVEL_II_FULL = L2,
+        NEWS = News, NEWSSTORY = NewsStory,
+        Financial = FundData, INSTRUMENT = FundData,
+        Default = Backfill, HistoricTrade = Backfill, IntraOrTickData = Backfill,
+        HistoricMinuteBarTrade = BackfillOHLC, IntradayHistory = BackfillOHLC, Intraday = BackfillOHLC, IntradayData = BackfillOHLC, IntradayPlus = BackfillOHLC,
+        IntradayGeneral = BackfillOHLC, IntradayTrade = BackfillOHLC, CHART_INTRADAY_MIN = BackfillOHLC, RefOHLC = BackfillOHLC, HistoricalOpenMin = BackfillOHLC,
+        ForecastTickerSubTypeIntraday = BackfillOHLC, RangeBars = BackfillOHLC,
+        HistoricTrade_Ticks = BackfillTICK, Tick = BackfillTICK, TICK = BackfillTICK, Ticks = BackfillTICK, TickData = BackfillTICK, BACKFILLTICK = BackfillTICK,
+        CHART_INTRADAY_TICK = BackfillTICK, RefTicks = BackfillTICK, TimeSalesAndAccessors = BackfillTICK, LULDTimeAndSales = BackfillTICK, RawData = BackfillTICK,
+        HistoricDayBarTrade = BackfillHIST, NonIntradayHistory = BackfillHIST, EOD_History = BackfillHIST, HistBackfill = BackfillHIST, HistoricalData = BackfillHIST,
+        HistoricalDailyPlus = BackfillHIST, DayOrHigher = BackfillHIST, BACKFILLHIST = BackfillHIST, BACKFILLEOD = BackfillHIST, Hist_EOD_Data = BackfillHIST,
+        HISTORY = BackfillHIST, CHART_HIST_Years = BackfillHIST, HistoricalChartRetrieve = BackfillHIST, HistoricalDemandBar = BackfillHIST,
+        HistoricPhase = BackfillDOM, PriceVolume = BackfillDOM, IntradayPriceVolume = BackfillDOM,
+        IntradayPriceVolumeStreaming = StreamingPVDOM,
+        GridFull = FullQuote, AggregatedQuotes_All = FullQuote,
+        MTTradingEnabled = Trading, TradingExchange = Trading,
+        OPTIONCHAIN = OptionChain, OptionChains = OptionChain,
+        OptionQuote = OptionChainQuote, L1OptionChain = OptionChainQuote, OptionMarket = OptionChainQuote, OptionRisk = OptionChainQuote,
+        OPTION = Option,
+        STOCK = Stock, FUTURE = Futures,
+        Imbalance = Imbalances, CurrentDayNotifications = Imbalances,
+        LULDChannel = LULD,
+        FirehoseMetatrader = Firehose,
     }
 
     [Flags]
@@ -465,6 +670,29 @@ namespace PRIRONOR.Shared
         /// Quotes groups every quote-level subscription: L1, L1NoStore, L2 and FullQuote.
         /// </summary>
         Quotes              = L1 | L1NoStore | L2 | FullQuote,
+
+        // Quote grades and parts of a window's subscriptions that the program's files name.
+        NOT_DELAYED_QUOTE   = 1 << 13,
+        QUOTE_OR_BETTER     = 1 << 14,
+        TRADE_OR_BETTER     = 1 << 15,
+        LAST_OR_BETTER      = 1 << 16,
+        REALTIME_PUBLIC     = 1 << 17,
+        Volume              = 1 << 18,
+
+        /// <summary>
+        /// Every bit above.
+        /// </summary>
+        All                 = Any | IMbalances | NOT_DELAYED_QUOTE | QUOTE_OR_BETTER | TRADE_OR_BETTER | LAST_OR_BETTER | REALTIME_PUBLIC | Volume,
+
+        // Other spellings used by the program's files (aliases).
+        NONE = None, SubTypeAll = All,
+        NEWS = News, NEWSSTORY = NewsStory, INSTRUMENT = FundData,
+        Quote = L1, Quote2 = L2, SingleDetail = L1, Main = Quotes, RequestFlagPQuote = FullQuote, Trade = AccountData,
+        AccountReqBasic = AccountData, AccountReqAdditional = AccountData,
+        IntradayHistoryBasic = BackfillOHLC, IntradayHistoryLite = BackfillOHLC, IntradayHistoryAdditional = BackfillTICK, NonIntradayHistory = BackfillHIST,
+        HistoricTrade_Day = BackfillHIST, HistoricTrade_Week = BackfillHIST, HistoricTrade_Month = BackfillHIST, HistoricTradeTicks = BackfillTICK,
+        HistoricQuote = BackfillTICK, HistoricOptionTrade = BackfillOHLC, HistoricPhase = BackfillOHLC,
+        BackfillRT = Backfill, BackfillHist = BackfillHIST,
     }
 
     [Flags]
@@ -504,7 +732,11 @@ namespace PRIRONOR.Shared
         [Description("Global Index symbol")]
         GlobalIndex=8192,
         [Description("ALL TYPES")]
-        ALL_TYPES = Stock | Option | Index | MutFund | Future | FutureOpt | Warrant | Cash | Crypto | CryptoFut | Bond | Cmdty | CFD
+        ALL_TYPES = Stock | Option | Index | MutFund | Future | FutureOpt | Warrant | Cash | Crypto | CryptoFut | Bond | Cmdty | CFD,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        CRYPTO = Crypto,
+        OPTION = Option,
     }
 
     [Flags]

@@ -151,7 +151,11 @@ namespace PRIRONOR.Trading
         /// All is Unsent | Open (1 | 2), so it works as a mask even though the enum is not marked
         /// Flags.
         /// </summary>
-        All = 3
+        All = 3,
+
+        // Other spellings used by the program's files (aliases).
+        CAPS = Unsent,
+        ORDERS = Open,
     }
 
     /// <summary>

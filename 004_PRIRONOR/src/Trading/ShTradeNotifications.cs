@@ -110,9 +110,12 @@ namespace PRIRONOR.Trading
         /// <summary>
         /// Add to amount to AccountValue at broadcast time
         /// </summary>
-        AccountValue = 1 << 19
+        AccountValue = 1 << 19,
 
-
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        INT = Int,
+        NONE = None,
+        STRING = String,
     }
 
     public delegate void MTOrderFillEventHandler(object sender, OrderFilledEventArgs args);

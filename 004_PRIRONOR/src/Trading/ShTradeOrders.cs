@@ -62,7 +62,15 @@ namespace PRIRONOR.Trading
         Reverse = 0x800,
 
         [Description("LASTOPEN")]
-        LastOpen = 0x1000
+        LastOpen = 0x1000,
+
+        // Other spellings used by the program's files (aliases): the cancel-all choices name the
+        // buy side, the sell side or both.
+        BUY = Buy,
+        SELL = Sell,
+        CancelBuy = AllBuys, CancelBuyOVRIDE = AllBuys, CancelOpenBuyLimit = AllBuys,
+        CancelSell = AllSells, CancelSellOVRIDE = AllSells, CancelOpenSellLimit = AllSells,
+        Both = AllBuys | AllSells, NOT_SET = AllBuys | AllSells, Cancellable = AllBuys | AllSells,
     }
 
     /// <summary>
@@ -143,7 +151,10 @@ namespace PRIRONOR.Trading
         OTOCA = 0x08,
 
         [LongDescription("One Triggers Another Triggers Another")]
-        OTOTA = 0x10
+        OTOTA = 0x10,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        NONE = None,
     }
 
     /// <summary>
@@ -165,7 +176,10 @@ namespace PRIRONOR.Trading
         OffsetPoints = 0x02,
 
         [Description("tk")]
-        OffsetTicks = 0x04
+        OffsetTicks = 0x04,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        NONE = None,
     }
 
     /// <summary>
@@ -231,7 +245,10 @@ namespace PRIRONOR.Trading
         /// <summary>
         /// Anoymous order.
         /// </summary>
-        Anon = 0x20
+        Anon = 0x20,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        NONE = None,
     }
 
     /// <summary>
@@ -375,6 +392,14 @@ namespace PRIRONOR.Trading
 
         [Description("Day*")]
         Day_During = 0x800,
+
+        // Other spellings used by the program's files (aliases).
+        NONE = None,
+        Unknown = None,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        DAY = Day,
+        Gtd = GTD,
     }
 
     /// <summary>
@@ -455,6 +480,19 @@ namespace PRIRONOR.Trading
 
         Conditional = 0x1_0000_0000UL,
         SavedOrders = 0x2_0000_0000UL,
+
+        // Other spellings used by the program's files (aliases).
+        Unknown = None,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        BRACKET = Bracket,
+        NONE = None,
+        Stop_Limit = StopLimit,
+        Stop_limit = StopLimit,
+        TStop_Limit = TStopLimit,
+        bracket = Bracket,
+        limit = Limit,
+        stoplimit = StopLimit,
     }
 
     public enum OrderTypeGroups : ulong
@@ -541,7 +579,13 @@ namespace PRIRONOR.Trading
         
         TIF = 0x04_0000L, 
         
-        TIFDate = 0x08_0000L
+        TIFDate = 0x08_0000L,
+
+        // Other spellings used by the program's files (aliases).
+        Default = None,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        NONE = None,
     }
 
     /// <summary>
@@ -575,5 +619,10 @@ namespace PRIRONOR.Trading
         Reverse = 0x80,
 
         GetHTB = 0x100,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        FLATTEN = Flatten,
+        NONE = None,
+        REVERSE = Reverse,
     }
 }

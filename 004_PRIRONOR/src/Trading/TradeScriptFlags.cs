@@ -19,5 +19,13 @@ namespace PRIRONOR.Trading
         TradeEdit_StopPrice = 32,
         TradeEdit_StopLimitPrice = 64,
         TransFiltering_Days = 128,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        Trade_EditLimitPrice = TradeEdit_LimitPrice,
+        Trade_EditOrderType = TradeEdit_OrderType,
+        Trade_EditQTY = TradeEdit_QTY,
+        Trade_EditStopLimitPrice = TradeEdit_StopLimitPrice,
+        Trade_EditStopPrice = TradeEdit_StopPrice,
+        Trade_EditTIF = TradeEdit_TIF,
     }
 }

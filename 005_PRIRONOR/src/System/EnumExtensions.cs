@@ -13,6 +13,11 @@ namespace System
         public static string GetEnumStringBase(this Enum value) { return PRIRONOR.Util.EnumUtil.GetEnumStringBase(value); }
 
         /// <summary>
+        /// The LongDescription attribute of the value.
+        /// </summary>
+        public static string GetEnumLongDescription(this Enum value) { return PRIRONOR.Util.EnumUtil.GetEnumLongDescription(value); }
+
+        /// <summary>
         /// Wraps from the last member to the first, in Enum.GetValues order; a value not defined in
         /// the enum yields the first member.
         /// </summary>

@@ -257,6 +257,14 @@ namespace System
     public static class ObjectExtensions
     {
         /// <summary>
+        /// The object as the given type, or null when it is not one.
+        /// </summary>
+        public static T As<T>(this object o) where T : class
+        {
+            return o as T;
+        }
+
+        /// <summary>
         /// Only primitive numeric type codes count as numeric. A boxed char, bool or enum, and a
         /// numeric string, all return false.
         /// </summary>

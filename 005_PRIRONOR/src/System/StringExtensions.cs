@@ -539,6 +539,14 @@ namespace System
                             : defaultValue;
         }
 
+        /// <summary>
+        /// The whole number in the text, 0 when there is none.
+        /// </summary>
+        public static int TryParse(this string source)
+        {
+            return source.TryParse(0);
+        }
+
         public static int TryParse(this string source, int defaultValue, CultureInfo culture = null)
         {
             int output = 0;

@@ -603,13 +603,13 @@ namespace PRIRONOR.HTTPHandler
 			}
 			catch (WebException wex)
 			{
-				string errMsg = $"Req# {reqNum}: WebException: {CleanStackTrace(wex)}";
+				string errMsg = $"Req# {reqNum}: WebException: {PRIRONOR.Util.MiscUtil.CleanStackTrace(wex)}";
 				if (PRIRONOR.Util.MTLogging.Level(ErrorLogLevel))
 					PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.System, PRIRONOR.Util.MTErrorObj.Severities.ERROR, PRIRONOR.Util.MTErrorObj.Actions.Abort, errMsg, null, wex, "HTTP");	
 			}
 			catch (Exception ex)
 			{
-				string errMsg = $"Req# {reqNum}: General Exception: {CleanStackTrace(ex)}";
+				string errMsg = $"Req# {reqNum}: General Exception: {PRIRONOR.Util.MiscUtil.CleanStackTrace(ex)}";
 				if (PRIRONOR.Util.MTLogging.Level(ErrorLogLevel))
 					PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.System, PRIRONOR.Util.MTErrorObj.Severities.ERROR, PRIRONOR.Util.MTErrorObj.Actions.Abort, errMsg, null, ex, "HTTP");
 			}
@@ -680,7 +680,7 @@ namespace PRIRONOR.HTTPHandler
 				}
 				string LogURL = _logURLFilter(URL);
 
-                string errMsg = $"ERROR: {LogURL ?? ""} \t{webExtraInfo}\r\n{CleanStackTrace(ex)}";
+                string errMsg = $"ERROR: {LogURL ?? ""} \t{webExtraInfo}\r\n{PRIRONOR.Util.MiscUtil.CleanStackTrace(ex)}";
 
 				if (PRIRONOR.Util.MTLogging.Level(ErrorLogLevel))
 					PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.System, PRIRONOR.Util.MTErrorObj.Severities.ERROR, PRIRONOR.Util.MTErrorObj.Actions.Abort, errMsg, null, ex, "HTTP");

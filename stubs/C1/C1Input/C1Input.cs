@@ -12,13 +12,41 @@ namespace C1.Win.C1Input
 
     public class C1Button : Button
     {
-        public VisualStyle VisualStyle { get; set; } = VisualStyle.Custom;
+        VisualStyle visualStyle = VisualStyle.Custom;
+
+        public event EventHandler VisualStyleChanged;
+
+        protected virtual void OnVisualStyleChanged(EventArgs e) => VisualStyleChanged?.Invoke(this, e);
+        public System.Drawing.Image InitialImage { get; set; }
+        public VisualStyle VisualStyle
+        {
+            get => visualStyle;
+            set { if (visualStyle == value) return; visualStyle = value; OnVisualStyleChanged(EventArgs.Empty); }
+        }
         public VisualStyle VisualStyleBaseStyle { get; set; } = VisualStyle.Office2010Blue;
     }
 
+    /// <summary>A check box; Value is the checked state as an object (true/false).</summary>
     public class C1CheckBox : CheckBox
     {
         public VisualStyle VisualStyle { get; set; } = VisualStyle.Custom;
+        public VisualStyle VisualStyleBaseStyle { get; set; } = VisualStyle.Office2010Blue;
+        public BorderStyle BorderStyle { get; set; } = BorderStyle.None;
+        public System.Drawing.Color BorderColor { get; set; }
+
+        public object Value
+        {
+            get => Checked;
+            set => Checked = value is bool b ? b : value != null && !(value is DBNull) && System.Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+        }
+
+        public event EventHandler ValueChanged;
+
+        protected override void OnCheckedChanged(EventArgs e)
+        {
+            base.OnCheckedChanged(e);
+            ValueChanged?.Invoke(this, e);
+        }
     }
 
     public class PostValidationEventArgs : EventArgs
@@ -34,13 +62,60 @@ namespace C1.Win.C1Input
     /// that reads as a DataType value becomes the Value and raises ValueChanged. PostValidating is
     /// raised after the control is validated.
     /// </summary>
-    public class C1TextBox : TextBox
+    public class C1TextBox : TextBox, System.ComponentModel.ISupportInitialize
     {
         object value;
         Type dataType = typeof(string);
         bool showing;
 
         public VisualStyle VisualStyle { get; set; } = VisualStyle.Custom;
+        public VisualStyle VisualStyleBaseStyle { get; set; } = VisualStyle.Office2010Blue;
+        public System.Drawing.Color BorderColor { get; set; }
+        public bool EmptyAsNull { get; set; }
+        public string NullText { get; set; } = "";
+        public FormatInfo DisplayFormat { get; } = new FormatInfo();
+        public FormatInfo EditFormat { get; } = new FormatInfo();
+        public PostValidation PostValidation { get; } = new PostValidation();
+        public DropDownCalculator Calculator { get; } = new DropDownCalculator();
+        public bool DelayInitialEdit { get; set; }
+        public bool TextDetached { get; set; }
+        public bool AcceptsEscape { get; set; } = true;
+        /// <summary>Leading blanks are dropped from typed text.</summary>
+        public bool TrimStart { get; set; }
+        public bool AllowNull { get; set; }
+        /// <summary>A control (usually a label) tied to this box.</summary>
+        public Control Label { get; set; }
+        public Padding ImagePadding { get; set; }
+        public System.Drawing.Color NegativeForeColor { get; set; }
+        public void BeginInit() { }
+        public void EndInit() { }
+
+        /// <summary>How the Value is shown: with CustomFormat for the custom kinds, as a short date for ShortDate.</summary>
+        public FormatTypeEnum FormatType { get; set; } = FormatTypeEnum.DefaultFormat;
+        public string CustomFormat { get; set; } = "";
+
+        /// <summary>The text shown for a value.</summary>
+        protected string FormatValue(object v)
+        {
+            if (v == null) return NullText ?? "";
+            switch (FormatType)
+            {
+                case FormatTypeEnum.CustomFormat:
+                case FormatTypeEnum.DateTimeCustom:
+                    if (!string.IsNullOrEmpty(CustomFormat) && v is IFormattable f) return f.ToString(CustomFormat, CultureInfo.CurrentCulture);
+                    break;
+                case FormatTypeEnum.ShortDate:
+                    if (v is DateTime d) return d.ToShortDateString();
+                    break;
+                case FormatTypeEnum.LongDate:
+                    if (v is DateTime ld) return ld.ToLongDateString();
+                    break;
+                case FormatTypeEnum.ShortTime:
+                    if (v is DateTime st) return st.ToShortTimeString();
+                    break;
+            }
+            return string.Format(CultureInfo.CurrentCulture, "{0}", v);
+        }
 
         public Type DataType
         {
@@ -61,7 +136,7 @@ namespace C1.Win.C1Input
                 bool changed = !Equals(v, this.value);
                 this.value = v;
                 showing = true;
-                try { Text = v == null ? "" : string.Format(CultureInfo.CurrentCulture, "{0}", v); }
+                try { Text = FormatValue(v); }
                 finally { showing = false; }
                 if (changed) OnValueChanged(EventArgs.Empty);
             }
@@ -77,7 +152,10 @@ namespace C1.Win.C1Input
         {
             if (v == null || v is DBNull || (v is string s && s.Length == 0 && dataType != typeof(string))) return null;
             if (dataType.IsInstanceOfType(v)) return v;
-            return System.Convert.ChangeType(v, dataType, CultureInfo.CurrentCulture);
+            if (v is string str && dataType == typeof(DateTime) && !string.IsNullOrEmpty(CustomFormat)
+                && DateTime.TryParseExact(str, CustomFormat, CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime dt)) return dt;
+            if (v is string ns && NullText.Length > 0 && ns == NullText) return null;
+            return System.Convert.ChangeType(v, Nullable.GetUnderlyingType(dataType) ?? dataType, CultureInfo.CurrentCulture);
         }
 
         protected override void OnTextChanged(EventArgs e)
@@ -103,7 +181,7 @@ namespace C1.Win.C1Input
     }
 
     /// <summary>A number box (decimal unless DataType says otherwise); Up and Down keys step the value by Increment.</summary>
-    public class C1NumericEdit : C1TextBox
+    public class C1NumericEdit : C1DropDownControl
     {
         public C1NumericEdit()
         {
@@ -112,31 +190,31 @@ namespace C1.Win.C1Input
         }
 
         public object Increment { get; set; } = 1;
-        public DropDownControlButtonFlags VisibleButtons { get; set; } = DropDownControlButtonFlags.UpDown;
-        public int ButtonWidth { get; set; } = 17;
 
-        public bool ShowUpDownButtons
-        {
-            get => (VisibleButtons & DropDownControlButtonFlags.UpDown) != 0;
-            set => VisibleButtons = value ? VisibleButtons | DropDownControlButtonFlags.UpDown : VisibleButtons & ~DropDownControlButtonFlags.UpDown;
-        }
+        /// <summary>Steps the value by Increment.</summary>
+        public override void SpinUp() => Step(1);
+        public override void SpinDown() => Step(-1);
 
-        protected override void OnKeyDown(KeyEventArgs e)
+        void Step(int dir)
         {
-            base.OnKeyDown(e);
-            if (e.Handled || !ShowUpDownButtons || (e.KeyCode != Keys.Up && e.KeyCode != Keys.Down)) return;
             decimal step = System.Convert.ToDecimal(Increment ?? 1, CultureInfo.InvariantCulture);
             decimal cur = Value == null ? 0m : System.Convert.ToDecimal(Value, CultureInfo.InvariantCulture);
-            Value = e.KeyCode == Keys.Up ? cur + step : cur - step;
-            e.Handled = true;
+            Value = cur + dir * step;
         }
     }
 
-    public class C1DateEdit : C1TextBox
+    /// <summary>A date box; spinning moves the value a day.</summary>
+    public class C1DateEdit : C1DropDownControl
     {
         public C1DateEdit()
         {
             DataType = typeof(DateTime);
+            VisibleButtons = DropDownControlButtonFlags.DropDown;
         }
+
+        public DropDownCalendar Calendar { get; } = new DropDownCalendar();
+
+        public override void SpinUp() => Value = (Value is DateTime d ? d : DateTime.Today).AddDays(1);
+        public override void SpinDown() => Value = (Value is DateTime d ? d : DateTime.Today).AddDays(-1);
     }
 }

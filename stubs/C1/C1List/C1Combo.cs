@@ -58,19 +58,45 @@ namespace C1.Win.C1List
 
     public class ScrollBarInfo
     {
+        public int Width { get; set; } = SystemInformation.VerticalScrollBarWidth;
         public ScrollBarStyleEnum Style { get; set; } = ScrollBarStyleEnum.Automatic;
+    }
+
+    public class C1DataColumn
+    {
+        public string Caption { get; set; } = "";
+        public string DataField { get; set; } = "";
+    }
+
+    /// <summary>The data columns; reading one past the end adds it.</summary>
+    public class C1DataColumnCollection : List<C1DataColumn>
+    {
+        public new C1DataColumn this[int index]
+        {
+            get { while (Count <= index) Add(new C1DataColumn()); return base[index]; }
+        }
     }
 
     public class C1DisplayColumn
     {
+        public C1DataColumn DataColumn { get; set; } = new C1DataColumn();
         public bool OwnerDraw { get; set; }
         public int Width { get; set; } = 100;
         public bool Visible { get; set; } = true;
     }
 
+    /// <summary>The display columns of a split; reading one past the end adds it.</summary>
+    public class C1DisplayColumnCollection : List<C1DisplayColumn>
+    {
+        public new C1DisplayColumn this[int index]
+        {
+            get { while (Count <= index) Add(new C1DisplayColumn()); return base[index]; }
+        }
+    }
+
     public class Split
     {
-        public List<C1DisplayColumn> DisplayColumns { get; } = new List<C1DisplayColumn> { new C1DisplayColumn() };
+        public C1DisplayColumnCollection DisplayColumns { get; } = new C1DisplayColumnCollection { new C1DisplayColumn() };
     }
 
     /// <summary>
@@ -101,6 +127,10 @@ namespace C1.Win.C1List
 
         public VisualStyle VisualStyle { get; set; } = VisualStyle.Office2010Blue;
         public StyleCollection Styles { get; } = new StyleCollection();
+        public C1DataColumnCollection Columns { get; } = new C1DataColumnCollection();
+        public List<Image> Images { get; } = new List<Image>();
+        public string PropBag { get; set; } = "";
+        public int EditorHeight { get => Height; set => Height = value; }
         public Style SelectedStyle => Styles["Selected"];
         public Style HighLightRowStyle => Styles["HighlightRow"];
         public List<Split> Splits { get; } = new List<Split>();
@@ -170,6 +200,8 @@ namespace C1.Win.C1List
         }
 
         public new event OwnerDrawCellEventHandler DrawItem;
+        public bool FetchRowStyles { get; set; }
+        public event FetchRowStyleEventHandler FetchRowStyle;
         public event CloseEventHandler Close;
         public event CancelEventHandler BeforeOpen;
 
@@ -194,13 +226,19 @@ namespace C1.Win.C1List
             int row = e.Index >= 0 ? e.Index : SelectedIndex;
             var style = (e.State & DrawItemState.Selected) != 0 && (e.State & DrawItemState.ComboBoxEdit) == 0
                 ? Styles["HighlightRow"] : Styles["Normal"];
+            if (FetchRowStyles && FetchRowStyle != null && row >= 0)
+            {
+                var rs = new FetchRowStyleEventArgs(row, new Style(style.Name) { BackColor = style.BackColor, ForeColor = style.ForeColor, Font = style.Font });
+                FetchRowStyle(this, rs);
+                style = rs.CellStyle;
+            }
             var args = new OwnerDrawCellEventArgs(row, 0, style, e.Bounds, e.Graphics, row >= 0 ? GetItemText(row, 0) : Text);
             if (DrawItem != null && (DrawMode != DrawMode.Normal || Splits[0].DisplayColumns[0].OwnerDraw))
                 DrawItem(this, args);
             if (!args.Handled)
             {
                 using (var b = new SolidBrush(style.BackColor)) e.Graphics.FillRectangle(b, e.Bounds);
-                using (var f = new SolidBrush(style.ForeColor)) e.Graphics.DrawString(args.Text ?? "", Font, f, e.Bounds);
+                using (var f = new SolidBrush(style.ForeColor)) e.Graphics.DrawString(args.Text ?? "", style.Font ?? Font, f, e.Bounds);
             }
         }
     }

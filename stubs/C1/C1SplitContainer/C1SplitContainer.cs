@@ -10,7 +10,7 @@ namespace C1.Win.C1SplitContainer
     public enum VisualStyle { Custom, System, Office2007Black, Office2007Blue, Office2007Silver, Office2010Black, Office2010Blue, Office2010Silver, Windows7 }
     public enum PanelDockStyle { Left, Top, Right, Bottom, Fill }
     public enum PanelTextAlign { Left, Center, Right }
-    public enum ToolTipGradient { None, Blue, Gold, Metal, Silver }
+    public enum ToolTipGradient { None, Blue, Gold, Metal, Silver, Green, Metallic, Office2k7Silver }
 
     /// <summary>Panels of a split container; each added panel goes into the container's controls after the ones before it.</summary>
     public class SplitterPanelCollection : List<C1SplitterPanel>
@@ -40,12 +40,27 @@ namespace C1.Win.C1SplitContainer
         }
 
         public SplitterPanelCollection Panels { get; }
-        public int HeaderHeight { get; } = 21;
+        int headerHeight = 21;
+
+        /// <summary>Height of the panels' caption strip at the top (0 hides it).</summary>
+        public int HeaderHeight
+        {
+            get => headerHeight;
+            set { headerHeight = System.Math.Max(0, value); Padding = new Padding(Padding.Left, headerHeight, Padding.Right, Padding.Bottom); Invalidate(); }
+        }
         public AutoSizeElement AutoSizeElement { get; set; }
         public Color CollapsingAreaColor { get; set; }
         public Color FixedLineColor { get; set; }
         public Color SplitterColor { get; set; }
         public int SplitterWidth { get; set; } = 4;
+        public double SplitterMovingOpacity { get; set; } = 0.5;
+        public bool UseParentVisualStyle { get; set; } = true;
+
+        public event System.EventHandler SplitterMoved;
+
+        /// <summary>Raises SplitterMoved (after a panel's size was changed by its splitter).</summary>
+        protected internal virtual void OnSplitterMoved(System.EventArgs e) => SplitterMoved?.Invoke(this, e);
+        public Color SplitterMovingColor { get; set; }
         public ToolTipGradient ToolTipGradient { get; set; }
         public VisualStyle VisualStyle { get; set; } = VisualStyle.Custom;
 
@@ -86,5 +101,11 @@ namespace C1.Win.C1SplitContainer
         public bool KeepRelativeSize { get; set; } = true;
         public bool Resizable { get; set; } = true;
         public double SizeRatio { get; set; }
+        public bool ResizeWhileDragging { get; set; }
+        public int MinHeight { get => MinimumSize.Height; set => MinimumSize = new Size(MinimumSize.Width, value); }
+        public int MinWidth { get => MinimumSize.Width; set => MinimumSize = new Size(value, MinimumSize.Height); }
+
+        /// <summary>Forgets the kept size ratio, so the panel's current size becomes the ratio.</summary>
+        public void ResetSizeRatio() => SizeRatio = 0;
     }
 }

@@ -17,6 +17,12 @@ namespace C1.Win.C1SuperTooltip
 
     public delegate void C1SuperLabelLinkClickedEventHandler(object sender, C1SuperLabelLinkClickedEventArgs e);
 
+    /// <summary>Images the tooltip's HTML names (by key).</summary>
+    public class ImageEntryCollection : Dictionary<string, Image>
+    {
+        public new void Add(string name, Image image) => this[name] = image;
+    }
+
     /// <summary>
     /// Tooltip component: keeps the text given for each control and its settings, and shows the
     /// text through a plain System.Windows.Forms.ToolTip.
@@ -47,6 +53,8 @@ namespace C1.Win.C1SuperTooltip
         public bool Shadow { get; set; } = true;
         public int MaximumWidth { get; set; }
         public RightToLeft RightToLeft { get; set; } = RightToLeft.Inherit;
+        public bool ShowAlways { get => tip.ShowAlways; set => tip.ShowAlways = value; }
+        public ImageEntryCollection Images { get; } = new ImageEntryCollection();
 
         public event C1SuperLabelLinkClickedEventHandler LinkClicked;
 

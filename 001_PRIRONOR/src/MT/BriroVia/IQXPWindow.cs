@@ -18,8 +18,9 @@ using System.Diagnostics;
 using System.Linq;
 using System.Web;
 using PRIRONOR.Threaded;
+using Action = PRIRONOR.MTShortcuts.Action;
 
-namespace MT.BriroVia
+namespace PRIRONOR.ChartPattern
 {
     /// <summary>
     /// Class for the IQXP Trader window.

@@ -13,6 +13,13 @@ namespace System.Drawing
             return Color.FromArgb(mix(color.A, toward.A), mix(color.R, toward.R), mix(color.G, toward.G), mix(color.B, toward.B));
         }
 
+        /// <summary>Black or white, whichever reads better on the colour (by its perceived brightness).</summary>
+        public static Color GetContrastColor(this Color color)
+        {
+            double brightness = (0.299 * color.R + 0.587 * color.G + 0.114 * color.B) / 255;
+            return brightness > 0.5 ? Color.Black : Color.White;
+        }
+
         /// <summary>
         /// The colour seen when overlay is painted over back with the given opacity (0-255).
         /// </summary>

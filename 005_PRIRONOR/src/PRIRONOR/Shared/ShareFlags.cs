@@ -16,7 +16,16 @@ namespace PRIRONOR.Shared
 		SMS = 0x08,
 		Twitter = 0x10,
 		StockTwits = 0x20,
-		Facebook = 0x40
+		Facebook = 0x40,
+		Trading = 0x80,
+
+		// Other spellings used by the program's files (aliases).
+		Unknown = None,
+		Save_To_File = File,
+		Copy_To_ClipBoard = Clipboard,
+		Text = SMS,
+		Tweet = Twitter,
+		Stocktwit = StockTwits,
 	}
 
 	[Flags]
@@ -29,6 +38,13 @@ namespace PRIRONOR.Shared
 		SelectedText = 0x08,
 		TextDelimiter = 0x10,
 		TextHeaders = 0x20,
-		HTML = 0x40
+		HTML = 0x40,
+
+		// Other spellings used by the program's files (aliases).
+		SupportsImage = Image,
+		SupportsText = Text,
+		SupportsTextShort = ShortText,
+		SocialMedia = ShortText,
+		Message = Text,
 	}
 }

@@ -236,8 +236,9 @@ namespace PRIRONOR.Util
             NormalException = Error,
             [Description("")]
             NotAssigned = None,
+            // Note and Verbose are kinds of their own: the program's message switches treat them apart from Info.
             [Description("~INF~")]
-            Note = Info,
+            Note = 8,
             [Description("~ERR~")]
             OS = Error,
             [Description("~ERR~")]
@@ -379,7 +380,7 @@ namespace PRIRONOR.Util
             [Description("~ERR~")]
             Util = Error,
             [Description("~INF~")]
-            Verbose = Info,
+            Verbose = 16,
             [Description("~ERR~")]
             Voyager = Error,
             [Description("~WRN~")]

@@ -182,6 +182,18 @@ namespace PRIRONOR.Util
         }
 
         [DebuggerStepThrough()]
+        public static bool Level(LogLevels MinLevel)
+        {
+            return Level((int)MinLevel);
+        }
+
+        [DebuggerStepThrough()]
+        public static bool Level(LogTypes MinLevel)
+        {
+            return Level((int)MinLevel);
+        }
+
+        [DebuggerStepThrough()]
         public static void SetLogLevel(int NewLogLevel)
         {
             if (NewLogLevel >= 0)

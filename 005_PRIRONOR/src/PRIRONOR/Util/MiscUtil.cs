@@ -18,7 +18,7 @@ namespace PRIRONOR.Util
 			get { return GetStackTrace(); }
 		}
 
-		public static string CleanStackTrace(Exception ex)
+		public static string CleanStackTrace(this Exception ex)
 		{
 			if (ex == null)
 				return null;
@@ -26,7 +26,7 @@ namespace PRIRONOR.Util
 				return CleanStackTrace(ex.ToString());
 		}
 
-		public static string CleanStackTrace(string value)
+		public static string CleanStackTrace(this string value)
 		{
 			if (string.IsNullOrWhiteSpace(value))
 				return null;

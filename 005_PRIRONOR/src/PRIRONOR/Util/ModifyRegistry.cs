@@ -36,6 +36,24 @@ namespace PRIRONOR.Util
 		// input:KeyName (string)
 		// output:value (string)
 		//*****************************************
+		/// <summary>
+		/// A value of any type kept as text (as its type converter writes it); DefaultValue when the
+		/// value is missing or does not convert.
+		/// </summary>
+		public T GetValue<T>(string KeyName, T DefaultValue)
+		{
+			string value = ReadFromSubKey(subKey, KeyName);
+			if (string.IsNullOrEmpty(value)) return DefaultValue;
+			try
+			{
+				return (T)System.ComponentModel.TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(value);
+			}
+			catch (Exception)
+			{
+				return DefaultValue;
+			}
+		}
+
 		public string ReadString(string KeyName)
 		{
 			return ReadFromSubKey(subKey, KeyName);

@@ -51,6 +51,7 @@ namespace PRIRONOR.Util
         }
 
         public static Font Font(Font font, FontStyle style) { return Font(font.Name, font.Size, style); }
+        public static Font Font(Font font, float size) { return Font(font.Name, size, font.Style); }
 
         private static bool IsInstalled(string familyName)
         {

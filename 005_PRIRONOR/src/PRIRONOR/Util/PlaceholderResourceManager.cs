@@ -36,6 +36,7 @@ namespace PRIRONOR.Util
             if (type == typeof(Icon))
                 using (Bitmap bmp = new Bitmap(size.Width, size.Height)) return Icon.FromHandle(bmp.GetHicon());
             if (type == typeof(string)) return "";
+            if (type == typeof(byte[])) return new byte[0];
             return new Bitmap(size.Width, size.Height);
         }
 

@@ -312,7 +312,7 @@ namespace PRIRONOR.Util
         /// of keys. Locked entries are never changed. New entries are shown to translators.
         /// LastChanged moves only when something actually changed.
         /// </summary>
-        public void SetItem(string sID, string S, string FileName)
+        public void SetItem(string sID, string S, string FileName = null)
         {
             bool anyChanged = false;
             for (int i = 1; i < LangFiles.Length; i++)

@@ -16,7 +16,7 @@ namespace PRIRONOR.Util
     /// Calls into the Windows API, with the constants, structures and small helpers that go with
     /// them.
     /// </summary>
-    public static class WinAPI
+    public static partial class WinAPI
     {
         public const string TraceMsgType = MTLogging.CAT_Info;
         public const string TraceWrnType = MTLogging.CAT_Warning;

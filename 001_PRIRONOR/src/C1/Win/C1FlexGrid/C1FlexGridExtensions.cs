@@ -34,7 +34,7 @@ namespace C1.Win.C1FlexGrid
         {
             // Font counts only when the style defines it itself, not when it is inherited; this
             // overload throws on a null style.
-            if ((style.DefinedElements & CellStyleEnum.Font) == CellStyleEnum.Font)
+            if ((style.DefinedElements & StyleElementFlags.Font) == StyleElementFlags.Font)
                 if (style.Font != null)
                     if (style.Font.Bold)
                         return true;
@@ -45,7 +45,7 @@ namespace C1.Win.C1FlexGrid
         {
             if (style != null)
             {
-                if ((style.DefinedElements & CellStyleEnum.Font) == CellStyleEnum.Font)
+                if ((style.DefinedElements & StyleElementFlags.Font) == StyleElementFlags.Font)
                     if (style.Font != null)
                         return true;
             }

@@ -20,6 +20,14 @@ namespace PRIRONOR.Util.ServerShared
 		/// 18.
 		/// </summary>
 		Required = 16,
+		/// <summary>Downloaded only when the file is missing on this machine (CheckUpdates).</summary>
+		DownloadOnlyIfMissing = 32,
+		/// <summary>Applied from the update temp folder (CheckUpdates).</summary>
+		UsesUpdateTempPath = 64,
+
+		// The names CheckUpdates uses for the same flags.
+		Beta = BetaOnly,
+		MainAppVersion = MainApp,
 	}
 
 	[DebuggerDisplay("FileRec: ID={ID} SFileName={SFileName} Ver={Ver} CFileName={CFileName} Flags={Flags}")]

@@ -52,6 +52,44 @@ namespace PRIRONOR.Util.ServerShared
 		/// <summary>
 		/// AccountTradingPerms (FixField 10080) carries this same bitmask.
 		/// </summary>
-		ALLOWUNSITES = 0x100000000L
+		ALLOWUNSITES = 0x100000000L,
+
+		// Flags the program's files name that no member above covers.
+		RESTWS       = 0x200000000L,  // web-socket API permitted
+		RESTWS_MAIN  = 0x400000000L,  // web-socket API on the main port
+		SITE         = 0x800000000L,
+		COLOR_CHANGE = 0x1000000000L,
+		RM_STREAMERS_PRIORITY = 0x2000000000L, // restricts changing the streamers' priority
+
+		// Other spellings used by the program's files (aliases, after the members so those keep their names).
+		None = NONE,
+		Developer = DEV,
+		Admin = ADMIN,
+		FullSub = FULLSUB,
+		TrialSub_Explicit = TRIALSUB,
+		BulkImport = RIMPORT,
+		AccessAlert = RALERTS, RM_ALERTS = RALERTS,
+		AccessTradingAccounts = RTRDACT, RM_TRADINGACCT = RTRDACT, RestrictAuthF_ACC_RestrictTradingAccounts = RTRDACT, PrintOption = RTRDACT,
+		Indicators = RIND, RM_INDICATORS = RIND, CHART_USE_INDICATORS = RIND,
+		AccessCharts = RCHARTS, RM_CHARTS = RCHARTS, Main_Client = RCHARTS,
+		AccessLevelII = RLII, RM_LEVELII = RLII, Main_Data_Depth = RLII,
+		AccessPort = RPORTS, RM_PORTFOLIO = RPORTS,
+		TradingAutoTransmit = RTRDAUTOTR, AutoTransmit = RTRDAUTOTR, OrdersTrade = RTRDAUTOTR,
+		SymbolsInPortfolio = RSYMBOLSINPORT, RM_SYMBY_IN_PORT = RSYMBOLSINPORT, PORTFOLIOSYMBOLS = RSYMBOLSINPORT,
+		AccessDaysOnCharts = RDAYSONCHART, RM_DAYSON_CHART = RDAYSONCHART,
+		ConditionalOrders = CORD, ConditionalOrder = CORD, RM_CONDITIONAL_ORDERS = CORD,
+		Hotkeys = API, RESTWS_PUB = API,
+		AccessLevelIIDOM = RDOM, RM_DOM = RDOM,
+		AccessOptRisk = ROPTRISK, RM_OPTIONRISK = ROPTRISK, OptionRisk = ROPTRISK, Trial_OptionsRiskSymbol = ROPTRISK,
+		AccessFinStreamingNews = SNEWS, AccountAccessNews = SNEWS,
+		AuthStreamingStock = PSITE, RM_SITES = PSITE, SiteRestricted = PSITE,
+		CRYPTO_ARB = CARB,
+		AUTHIND = INDAUTH, AUTHIND_AccessClasses = INDAUTH,
+		CandlePatterns = RPATT, CANDLEPATTERNS = RPATT, CHART_USE_CANDLE_PATTERNS = RPATT, UseContextMenu = RPATT,
+		Hotkeys2 = HOTKEYS, RM_HOTKEYS = HOTKEYS, RestrictAuthF_ACC_NoHotkeys = HOTKEYS, DOM_FeatureComplete = HOTKEYS,
+		SavedOrders = SAVEDORD, RM_SAVEORDERS = SAVEDORD, RestrictAuthF_ACC_NoSavedOrders = SAVEDORD, ChangeSavedOrderHotkeys = SAVEDORD,
+		MaxPain = MAXPAIN, CHART_USE_MAXPAIN = MAXPAIN, Channel_CPT_Advanced_Feature = MAXPAIN,
+		InterestTree = INTERESTTREE, CHART_USE_GVTREE = INTERESTTREE,
+		AllowUnofficialSites = ALLOWUNSITES,
 	}
 }

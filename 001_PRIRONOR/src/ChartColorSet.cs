@@ -1,0 +1,58 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Xml.Serialization;
+using PRIRONOR.Shared;
+
+namespace PRIRONOR
+{
+    /// <summary>
+    /// One named chart colour set (ChartColorSets holds them, by NodeID): the chart colours of
+    /// ChartColorsBase, with the ID and name it is chosen by. Charts listen to PropertyChanged and repaint
+    /// when an editor changes a colour.
+    /// </summary>
+    [Serializable]
+    public class ChartColorSet : ChartColorsBase, INotifyPropertyChanged
+    {
+        public string NodeID { get; set; }
+        public string Name { get; set; }
+
+        [field: NonSerialized]
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public ChartColorSet()
+        {
+        }
+
+        /// <summary>The colours as the indicators take them.</summary>
+        [XmlIgnore]
+        public ChartColorsBase Core
+        {
+            get { return this; }
+        }
+
+        /// <summary>The colour of error text on the chart.</summary>
+        [XmlIgnore]
+        public Color ErrorColor
+        {
+            get { return Negative; }
+        }
+
+        /// <summary>The watermark colour when none is set: the text colour faded far into the background.</summary>
+        public Color CalcWatermarkColor()
+        {
+            return Text.Fade(Back, 0.8);
+        }
+
+        /// <summary>Tells the charts using this set that a colour changed.</summary>
+        public void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        public override string ToString()
+        {
+            return Name ?? NodeID ?? base.ToString();
+        }
+    }
+}

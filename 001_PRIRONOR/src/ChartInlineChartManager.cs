@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using PRIRONOR.Util;
+
+namespace PRIRONOR
+{
+    /// <summary>
+    /// Brings a grid's or tile view's inline charts up to date off the UI thread: charts whose
+    /// NeededUpdate is set are queued (each once) and a worker thread runs their UpdateChartData, so the
+    /// next paint finds the candles ready.
+    /// </summary>
+    public class ChartInlineChartManager : IDisposable
+    {
+        private readonly Queue<ChartInlineChart> _queue = new Queue<ChartInlineChart>();
+        private readonly HashSet<ChartInlineChart> _queued = new HashSet<ChartInlineChart>();
+        private readonly AutoResetEvent _wake = new AutoResetEvent(false);
+        private Thread _worker;
+        private volatile bool _disposed;
+
+        public ChartInlineChartManager()
+        {
+        }
+
+        /// <summary>Queues a chart for its update; a chart already waiting is not queued twice.</summary>
+        public void Add(ChartInlineChart chart)
+        {
+            if (chart == null || _disposed) return;
+            lock (_queue)
+            {
+                if (!_queued.Add(chart)) return;
+                _queue.Enqueue(chart);
+                if (_worker == null)
+                {
+                    _worker = new Thread(Work) { IsBackground = true, Name = "InlineCharts" };
+                    _worker.Start();
+                }
+            }
+            _wake.Set();
+        }
+
+        private void Work()
+        {
+            while (!_disposed)
+            {
+                ChartInlineChart chart = null;
+                lock (_queue)
+                {
+                    if (_queue.Count > 0)
+                    {
+                        chart = _queue.Dequeue();
+                        _queued.Remove(chart);
+                    }
+                }
+                if (chart == null)
+                {
+                    _wake.WaitOne(1000);
+                    continue;
+                }
+                try
+                {
+                    if (chart.NeededUpdate != ChartInlineChart.UpdateType.None)
+                        chart.UpdateChartData();
+                }
+                catch (Exception ex)
+                {
+                    MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "ChartInlineChartManager");
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            _disposed = true;
+            lock (_queue)
+            {
+                _queue.Clear();
+                _queued.Clear();
+            }
+            _wake.Set();
+        }
+    }
+}

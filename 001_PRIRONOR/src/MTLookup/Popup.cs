@@ -1,0 +1,74 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace PRIRONOR.MTLookup
+{
+    /// <summary>
+    /// A drop-down window that hosts one control (the symbol lookup list). It is a
+    /// ToolStripDropDown, so Show(control, point, direction), AutoClose, FocusOnOpen,
+    /// Close and Visible come from the base class. Activated records when the popup
+    /// was last opened; MTSymbolPopup.PopActivated reads it.
+    /// </summary>
+    public class Popup : ToolStripDropDown
+    {
+        private readonly ToolStripControlHost _host;
+
+        public Control Content { get; private set; }
+
+        /// <summary>Local time the popup was last opened; DateTime.MinValue before the first open.</summary>
+        public DateTime Activated { get; private set; } = DateTime.MinValue;
+
+        /// <summary>When true the hosted control takes the focus as the popup opens; the lookup
+        /// popup sets it false so typing stays in the text box.</summary>
+        public bool FocusOnOpen { get; set; } = true;
+
+        public Popup(Control content)
+        {
+            Content = content ?? throw new ArgumentNullException(nameof(content));
+            AutoSize = false;
+            DoubleBuffered = true;
+            ResizeRedraw = true;
+            Padding = Padding.Empty;
+            Margin = Padding.Empty;
+            _host = new ToolStripControlHost(content)
+            {
+                Padding = Padding.Empty,
+                Margin = Padding.Empty,
+                AutoSize = false
+            };
+            Size = content.Size;
+            _host.Size = content.Size;
+            Items.Add(_host);
+            content.Location = Point.Empty;
+        }
+
+        protected override void OnOpened(EventArgs e)
+        {
+            Activated = DateTime.Now;
+            base.OnOpened(e);
+            if (FocusOnOpen) Content.Focus();
+        }
+
+        protected override void OnSizeChanged(EventArgs e)
+        {
+            base.OnSizeChanged(e);
+            // Keep the hosted control filling the drop-down when the caller changes Height/Width.
+            if (_host != null)
+            {
+                _host.Size = new Size(Math.Max(0, Width - Padding.Horizontal), Math.Max(0, Height - Padding.Vertical));
+                Content.Size = _host.Size;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                // The hosted list is owned by MTSymbolPopup, which disposes it itself.
+                _host?.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+    }
+}

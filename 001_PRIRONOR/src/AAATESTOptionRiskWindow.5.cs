@@ -257,7 +257,7 @@ namespace PRIRONOR
 
 				// Handlers are attached only after the first chart reset, so loading does not
 				// redraw the chart again through them.
-				MainScrollBar.Changed += new PRIRONOR.Charting.ChartScrollBar.ChangeHandler(MainScrollBar_Changed);
+				MainScrollBar.Changed += new ChartScrollBar.ChangeHandler(MainScrollBar_Changed);
 				MainScrollBar.MouseUp += new System.Windows.Forms.MouseEventHandler(MainScrollBar_MouseUp);
 				MainScrollBar.MinTime = MINSPAN;
 			}

@@ -551,7 +551,7 @@ namespace PRIRONOR
 					cData.NumDays = MTSettings.MaxStoredDays;
 					cData.ChartType = MTChartType.Candle;
 					cData.CandleSize = Convert.ToInt32(freq) * TimeSpan.TicksPerMinute;
-					cData.ShowExtendedHours = RTH ? ChartExtendedHoursDisplay.Regular : ChartExtendedHoursDisplay.ExtendedNormal;
+					cData.ShowExtendedHours = RTH ? ChartExtendedHoursDisplay.Never : ChartExtendedHoursDisplay.Always;
 					cData.ForceIgnoreBreaks = true;
 
 					cData.FullRecalc(true);
@@ -602,19 +602,19 @@ namespace PRIRONOR
 				switch (FreqType)
 				{
 					case "D":
-						cData.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Daily);
+						cData.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Days);
 						break;
 					case "W":
-						cData.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Weekly);
+						cData.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Weeks);
 						break;
 					case "M":
-						cData.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Monthly);
+						cData.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Months);
 						break;
 					case "Q":
-						cData.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Quarterly);
+						cData.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Quarter);
 						break;
 					case "Y":
-						cData.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Yearly);
+						cData.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Years);
 						break;
 				}
 
@@ -992,7 +992,7 @@ namespace PRIRONOR
 				  try
 				  {
 					  StringBuilder sb = new StringBuilder();
-					  var eColor = MTLinkColor.GRAPHICAL;
+					  var eColor = MTLinkColor.None;
 					  var col = EnumUtil.GetStringEnum(typeof(MTLinkColor), sLines[1].ToUpperInvariant());
 					  if (col is MTLinkColor)
 						  eColor = (MTLinkColor) col;
@@ -1035,7 +1035,7 @@ namespace PRIRONOR
 					  sb.AppendLine("OK");
 
 					  var sSymbol = sLines[1].ToUpper().Trim();
-					  var eColor = MTLinkColor.NONE;
+					  var eColor = MTLinkColor.None;
 					  string err = null;
 					  if (!string.IsNullOrWhiteSpace(sSymbol))
 					  {
@@ -1044,7 +1044,7 @@ namespace PRIRONOR
 							  var col = EnumUtil.GetStringEnum(typeof(MTLinkColor), sLines[2].ToUpperInvariant());
 							  if (col is MTLinkColor)
 								  eColor = (MTLinkColor) col;
-							  if (eColor != MTLinkColor.NONE)
+							  if (eColor != MTLinkColor.None)
 							  {
 								  MTSettings.SymbolLinkMgr.SetGroupSymbol(eColor, new MTSymbol(sSymbol), "HTTP API");
 								  return new ContentResponse(200, message: sb.ToString());
@@ -1055,7 +1055,7 @@ namespace PRIRONOR
 					  else
 						  err = "Missing a symbol";
 
-					  if (eColor == MTLinkColor.NONE)
+					  if (eColor == MTLinkColor.None)
 						  err = "Invalid Link Color";
 
 					  return new ContentResponse(400, statusDescription: "Invalid Parameters", response: err);

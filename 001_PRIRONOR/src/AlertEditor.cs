@@ -423,12 +423,9 @@ namespace PRIRONOR
 
 				Editing.AlertCategory = category;
 				Editing.SetSymbols(symbols);
-				if (TypePanel != null)
-				{
-					Editing = ConvertClass(Editing, TypePanel.UIAlertType);
-					TypePanel.LoadValues(Editing, true);
-					TypePanel.Apply();
-				}
+				// The panel shows Editing (the type's class was set when the type was chosen), so
+				// its values go straight into it.
+				if (TypePanel != null && TypePanel.CurrentAlert == Editing) TypePanel.Apply();
 
 				// Plan limit on active alerts: counted with this one when it is enabled and new or
 				// was paused.
@@ -461,9 +458,11 @@ namespace PRIRONOR
 			if (PaintbarDialog) return true;
 
 			MTSettings.Alerts[Editing.ID] = Editing;
+			// Further edits go to a copy, so the stored alert changes only on the next Apply.
 			Editing = Editing.Copy();
 			MTSettings.SaveAsync();
 			FillList();
+			LoadEditing();
 			lblStatus.Text = "Saved.";
 			return true;
 		}

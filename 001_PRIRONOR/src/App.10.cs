@@ -453,7 +453,7 @@ namespace PRIRONOR
 						// build variables - GO GO GO
 						ScriptPrompt.Username = MTSettings.AppAccount.Username;
 
-						APIServer.APIServer.UseNewServer = true;
+						PRIRONOR.APIServer.APIServer.UseNewServer = true;
 						string username = MTSettings.AppAccount.Username.ToLower();
 						LocateReserve.username = username;
 						// Per-account overrides are applied after the generic developer flags and
@@ -465,13 +465,13 @@ namespace PRIRONOR
 								TaskDialog.TaskDialog.DefaultPromptTimeoutSeconds = 20;
 								break;
 							case "user02@mail.example":
-								APIServer.APIServer.UseNewServer = true;
+								PRIRONOR.APIServer.APIServer.UseNewServer = true;
 								MTLogging.MaxFileSize = 50000000;  //UPLOGFILESIZE
 								break;
 							case "user03@mail.example":
 							case "user03":
 								MTSettings.CHARTS_ShowHistChange = true;
-								APIServer.APIServer.UseNewServer = true;
+								PRIRONOR.APIServer.APIServer.UseNewServer = true;
 								MTSettings.AllowPaintbarHotkeys = true;
 								ScriptPrompt.DEBUG_Flag1 = true;
 								SiteOathLogin.LogBrowserPages = true;
@@ -526,7 +526,7 @@ namespace PRIRONOR
 								MTSettings.MaxStoredDays = 260;
 								break;
 							case "user14@mail.example":
-								APIServer.APIServer.UseNewServer = true;
+								PRIRONOR.APIServer.APIServer.UseNewServer = true;
 								SymbolData.CHECK_PremarketGap = true;
 								MTLogging.MaxFileSize = 50000000;  //UPLOGFILESIZE
 								MTSettings.ShowFloatColumn = true;

@@ -64,7 +64,7 @@ namespace PRIRONOR
 			if (searchSymbolType == SymbolType.Option)
 			{
 				var symbolData= SDATA.FindSymbolItem(searchSymbol, true);
-				if (symbolData!=null && symbolData.SymbolFlags.HasFlag(SymbolPersistentData.MTBSymbolFlags.OPTIONEXCHANGE))
+				if (symbolData!=null && symbolData.SymbolFlags.HasFlag(SymbolDataFlag.OPTIONEXCHANGE))
 					searchSymbolType = SymbolType.OPTIONEXCHANGE;
 			}
 

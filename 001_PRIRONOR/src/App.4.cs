@@ -783,6 +783,10 @@ namespace PRIRONOR
                                 {
                                     ColorSchemes defaultSchemes = new ColorSchemes();
                                     defaultSchemes.Schemes.Add(new ColorScheme());
+                                    // the depth of market windows' scheme (MTLayoutDOM.ColorSchemeID), its styles named as DOMColorScheme reads them
+                                    defaultSchemes.Schemes.Add(new ColorScheme() { ID = "DOMDEFAULT", Name = "DOM Standard", Type = ColorSchemeType.DOM,
+                                        GridStyles = "HasBid{BackColor:200, 255, 200;ForeColor:Black;}\tHasAsk{BackColor:255, 210, 210;ForeColor:Black;}\tEmptyBid{BackColor:235, 250, 235;}\tEmptyAsk{BackColor:250, 235, 235;}\t"
+                                            + "Volume{BackColor:235, 235, 250;ForeColor:Black;}\tGenPrice{BackColor:White;ForeColor:Black;}\tCurrentPrice{BackColor:Gold;ForeColor:Black;}\tCurrentPosPrice{BackColor:Orange;ForeColor:Black;}\t" });
                                     _colorSchemesConfig = defaultSchemes;
                                 }
                             }

@@ -13,12 +13,8 @@ using PRIRONOR.StoredData;
 using PRIRONOR.Streamer;
 using PRIRONOR.Util;
 using PRIRONOR.Trading;
-using static PRIRONOR.LocalSettings.ChartSettings;
 using PRIRONOR.Shared;
-using static PRIRONOR.LocalSettings.ChartWindowLocalPreferences;
-using static PRIRONOR.Scan.MTProgressReporter;
 using Newtonsoft.Json;
-using static PRIRONOR.Trading.UpdateChartTradingLibraryObj;
 using System.Xml.Schema;
 using PRIRONOR.HelpProvider;
 

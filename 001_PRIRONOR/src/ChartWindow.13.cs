@@ -41,7 +41,6 @@ using PRIRONOR.Util;
 
 namespace PRIRONOR
 {
-	using Chart = Charting.Chart;
 
 	public partial class ChartWindow 
 	{

@@ -6,11 +6,8 @@ using PRIRONOR.Charting;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
 using Steema.TeeChart.Drawing;
-using static PRIRONOR.ChartData;
 using PRIRONOR.Trading;
 using System.Drawing.Drawing2D;
-using static PRIRONOR.ChartData.TradeBeadsBaseType;
-using static PRIRONOR.ChartData.TradeBeadsGUID.TradeBeadsGUIDDetail;
 
 namespace PRIRONOR {
     public partial class ChartWindow {

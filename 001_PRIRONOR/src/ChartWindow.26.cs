@@ -596,7 +596,7 @@ public partial class ChartWindow
                         double WholeMin = 0;
                         double WholeMax = 0;
 
-                        Charts.GetWholeRange(out WholeMin, out WholeMax, AxisParams);
+                        Charts.GetWholeRange(ref WholeMin, ref WholeMax, AxisParams);
 
                         double PrevRangeSize = Charts.ChartXMax - Charts.ChartXMin;
 
@@ -653,7 +653,7 @@ public partial class ChartWindow
                         double WholeMin = 0;
                         double WholeMax = 0;
 
-                        Charts.GetWholeRange(out WholeMin, out WholeMax, AxisParams);
+                        Charts.GetWholeRange(ref WholeMin, ref WholeMax, AxisParams);
 
                         double PrevRangeSize = Charts.ChartXMax - Charts.ChartXMin;
 

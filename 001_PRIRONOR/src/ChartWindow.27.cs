@@ -159,7 +159,7 @@ namespace PRIRONOR
                 case DrawType.FibTime:
                     DrawingItem = new ChartDrawItem_FibTime();
                     break;
-                case DrawType.Circle:
+                case DrawType.Oval:
                     DrawingItem = new ChartDrawItem_Oval();
                     break;
                 case DrawType.Gann_Circle360:
@@ -222,9 +222,9 @@ namespace PRIRONOR
 
             int startX = PendingDrawingItemStart.X;
             int startY = PendingDrawingItemStart.Y;
-            // Only the main chart (index 0) snaps. Circles and spirals are left out, so their
+            // Only the main chart (index 0) snaps. Ovals, circles and spirals are left out, so their
             // start point stays where the user clicked.
-            if (DrawSnapToCandles && chartIndex == 0 && DrawingItem.DrawType != DrawType.Circle && DrawingItem.DrawType != DrawType.Gann_Circle360 && DrawingItem.DrawType != DrawType.Gann_Spiral)
+            if (DrawSnapToCandles && chartIndex == 0 && DrawingItem.DrawType != DrawType.Oval && DrawingItem.DrawType != DrawType.Circle && DrawingItem.DrawType != DrawType.Spiral)
                 SnapDrawToCandles(ref startX, ref startY, out double _);
 
             DrawingItemStartPoint = new Point(startX, startY);

@@ -29,15 +29,6 @@ using System.Runtime;
 using System.Numerics;
 using DevComponents.DotNetBar;
 using PRIRONOR.Shared;
-using TradeOrderLevel = PRIRONOR.CPTTradingLogs.TradeOrderLevel;
-using static PRIRONOR.CPTPositions.PortfolioOptionChains;
-using LogicalOrder = PRIRONOR.Strategy.LogicalOrder;
-using PriceBox = PRIRONOR.Strategy.PriceBox;
-using RevShape = PRIRONOR.Charting.RevShape;
-using TouchTool = PRIRONOR.Strategy.TouchTool;
-using TrailingStop = PRIRONOR.Strategy.TrailingStop;
-using TradingGrouping = PRIRONOR.CPTTradingLogs.TradingGrouping;
-using RadarsList = PRIRONOR.CPTPairs.RadarsList;
 namespace PRIRONOR
 {
 	public partial class ChartWindow 

@@ -17,10 +17,8 @@ using C1.Win.C1Ribbon;
 using System.Linq.Expressions;
 using System.CodeDom;
 using System.CodeDom.Compiler;
-using m = PRIRONOR.Util.MTMiscUtil;
 using t = PRIRONOR.Util.MTTranslate;
 using System.Diagnostics;
-using rminus = PRIRONOR.Util.MTMiscUtil.RemovableMinus;
 using System.Runtime.CompilerServices;
 using System.Speech.Synthesis;  // Need to install the Microsoft .net Framework Speech Platform 11 SDK to get this lib (v11.0.0.0)
 

@@ -28,7 +28,6 @@ using C1.C1Zip;
 
 namespace PRIRONOR
 {
-    using Button = Trading.Button;
 
     public partial class ChartWindow 
     {

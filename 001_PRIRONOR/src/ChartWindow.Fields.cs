@@ -318,7 +318,7 @@ namespace PRIRONOR
         internal bool WindowIsTraceActivated;
         internal int OverlayVertLineX;
         internal int OverlayHorizLineY;
-        internal int OverlayTimeIndex;
+        internal int? OverlayTimeIndex;
         internal bool InfoDataShown;
         internal bool DoNotShowTime;
         internal TimeConverter TimeConvert;

@@ -16,19 +16,13 @@ using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Styles;
 using PRIRONOR.RScriptBase;
 using C1.Win.C1InputPanel;
-using static PRIRONOR.Shared.MTShares;
-using static PRIRONOR.Shared.News;
 using PRIRONOR.RScriptBase;
-using static PRIRONOR.RegWin.MTUserAuth;
 using RectangleF = System.Drawing.RectangleF;
-using PRIRONOR.RScriptBase.webSocket;
 using Newtonsoft.Json.Linq;
 using Steema.TeeChart.Functions;
-using SharedConstants = PRIRONOR.Shared.SharedConstants;
 using Serializer = PRIRONOR.Util.Serializer;
 using Steema.TeeChart.Tools;
 using Task = System.Threading.Tasks.Task;
-using Windows = PRIRONOR.RegWin.Windows;
 using System.Runtime.CompilerServices;
 
 namespace PRIRONOR
@@ -446,7 +440,7 @@ namespace PRIRONOR
         /// does not fit intraday or historical charts; in that last case Error holds a message
         /// prefixed HISTONLY:: or INTONLY::.
         /// </summary>
-        public static List<ChartIndicator> GetPaintbarIndicators(PaintbarBase PB, out string Error, bool Intraday, string ForSymbol)
+        public static List<ChartIndicator> GetPaintbarIndicators(PaintbarBase PB, out string Error, bool Intraday, string ForSymbol = null)
         {
             // These are the actual charted indicators - will have Version 1 (newest version)
             Error = null;

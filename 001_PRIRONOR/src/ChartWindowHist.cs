@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using C1.Win.C1Ribbon;
 using C1.Win.C1SplitContainer;
+using PRIRONOR.StoredData;
 using PRIRONOR.Config;
 using PRIRONOR.Shared;
 using PRIRONOR.Streamer;

@@ -11,6 +11,7 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 
+using PRIRONOR.Charting;
 using PRIRONOR.Config;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;

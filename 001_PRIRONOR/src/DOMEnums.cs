@@ -54,14 +54,16 @@ namespace PRIRONOR
         Block_Bold = 0x04,
         Block_Solid = 0x08,
         Block_Outline = 0x10,
-        Block_Style = Block_Bold | Block_Solid | Block_Outline,
+        /// <summary>The block styles, of which a block highlight needs one.</summary>
+        Block_Style = Block_Solid | Block_Outline,
         HighLow = 0x100,
         High_IntradayHighLow = HighLow,
         Hi_IntradayHighLow = HighLow,
         High_Last = 0x200,
         High_DateTime = 0x400,
         High_Solid = 0x800,
-        Highlight = HighLow | High_Last | High_DateTime,
+        /// <summary>The high/low highlighting is on.</summary>
+        Highlight = HighLow,
         Intraday_WholeRow = 0x1000,
         Intraday_Row = 0x2000,
         Intraday_Value = 0x4000,

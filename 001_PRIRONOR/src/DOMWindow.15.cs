@@ -271,7 +271,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(act: MTErrorObj.Actions.Shutdown, Ex: ex);
+                MTError.AddError(act: MTErrorObj.Actions.Shutdown, exception: ex);
             }
         }
 
@@ -315,7 +315,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(act: MTErrorObj.Actions.Ignore, Ex: ex);
+                MTError.AddError(act: MTErrorObj.Actions.Ignore, exception: ex);
             }
 
         }
@@ -350,7 +350,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(act: MTErrorObj.Actions.Shutdown, Ex: ex);
+                MTError.AddError(act: MTErrorObj.Actions.Shutdown, exception: ex);
             }
         }
         
@@ -455,7 +455,7 @@ namespace PRIRONOR
                         catch (Exception convertEx)
                         {
                             MTError.AddError(etype: MTErrorObj.ErrorTypes.Exception
-                                            , Severity: MTErrorObj.Severities.Exception
+                                            , sev: MTErrorObj.Severities.Exception
                                             , Action: MTErrorObj.Actions.Ignore
                                             , Message: null
                                             , Title: null
@@ -552,7 +552,7 @@ namespace PRIRONOR
                 {
                     act = act | MTErrorObj.Actions.Shutdown;
                 }
-                MTError.AddError(act: act, Ex: inv, Message: $"DOMWindow GetDepthData Task ERROR: {inv.Message}", DetailedMessage: "DOM-GETDATA");
+                MTError.AddError(act: act, exception: inv, Message: $"DOMWindow GetDepthData Task ERROR: {inv.Message}", DetailedMessage: "DOM-GETDATA");
             }
             catch (Exception ex)
             {
@@ -561,7 +561,7 @@ namespace PRIRONOR
                 {
                     act = act | MTErrorObj.Actions.Ignore;
                 }
-                MTError.AddError(act: act, Ex: ex, Message: $"DOMWindow GetDepthData Task ERROR: {ex.Message}", DetailedMessage: "DOM-GETDATA");
+                MTError.AddError(act: act, exception: ex, Message: $"DOMWindow GetDepthData Task ERROR: {ex.Message}", DetailedMessage: "DOM-GETDATA");
 
                 StringBuilder addtxt = new StringBuilder();
                 for (int i = 0; bidItems != null && i < bidItems.Length; i++)

@@ -69,7 +69,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(act: MTErrorObj.Actions.Shutdown, Ex: ex);
+                MTError.AddError(act: MTErrorObj.Actions.Shutdown, exception: ex);
             }
         }
 

@@ -356,7 +356,7 @@ namespace PRIRONOR
 					{
 						// For stop-limit orders the second price is the limit, expressed relative
 						// to the stop through the leg's limit price type.
-						OutputCap.Price2 = PRIRONOR.Charting.ChartWindow.CalcOffsetPrice(Convert.ToDouble(firstOrder.StopPrice), Convert.ToDouble(firstOrder.LimitPrice), firstOrder.LimitPriceType);
+						OutputCap.Price2 = ChartWindow.CalcOffsetPrice(Convert.ToDouble(firstOrder.StopPrice), Convert.ToDouble(firstOrder.LimitPrice), firstOrder.LimitPriceType);
 					}
                 }
 

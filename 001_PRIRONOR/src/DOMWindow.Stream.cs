@@ -113,7 +113,6 @@ namespace PRIRONOR
             MTSettings.ChartSettingsChanged += MTSettings_ChartSettingsChanged;
 
             SetupLED();
-            LEDUpdater.LEDChanged += LEDUpdater_LEDChanged;
 
             // Depth data is fetched after the updates pause and redrawn on the UI thread.
             DelayedActionGetDepthData.ErrorAction = MTErrorObj.Actions.Log;
@@ -177,9 +176,6 @@ namespace PRIRONOR
 
                 if (StreamSubID == 0)
                     StreamSubID = CurrentStreamer.Subscribe(1L, null);
-
-                if (LEDUpdater != null)
-                    LEDUpdater.SetStreamer(CurrentStreamer);
 
                 if (IsL1Streamer)
                 {

@@ -117,7 +117,7 @@ namespace PRIRONOR
 					if (streamer != null)
 					{
 						settings = streamer.GetTradeTicketSettings(Account.AccountID, symbolType);
-						if (streamer is Streamer.Streamer && (int)(streamer as Streamer.Streamer).State >= (int)stateMachine.Loaded)
+						if (streamer is Streamer.Streamer && (int)(streamer as Streamer.Streamer).State >= (int)StreamerStates.LoggedIn)
 						{
 							_lastSettings = settings;
 							_lastSettingsSymbolType = symbolType;

@@ -290,7 +290,14 @@ namespace PRIRONOR
 					client.DefaultRequestHeaders.UserAgent.ParseAdd(MTSettings.AppUserAgent);
 					for (int page = 1; page <= maxPages && !token.IsCancellationRequested; page++)
 					{
-						string html = await client.GetStringAsync(PageURL(url, page)).ConfigureAwait(true);
+						var response = await client.GetAsync(PageURL(url, page), token).ConfigureAwait(true);
+						// A page past the last one ends the results; a failing first page is an error.
+						if (!response.IsSuccessStatusCode)
+						{
+							if (page == 1) headlines.Add($"ERROR: {(int)response.StatusCode} {response.ReasonPhrase}");
+							break;
+						}
+						string html = await response.Content.ReadAsStringAsync().ConfigureAwait(true);
 						int before = headlines.Count + symbols.Count;
 						ParsePage(html, search, minDate, headlines, symbols);
 						if (page == 1 && tab.Index == 2 && Browser.IsInitialized) Browser.SetDocumentText(html);

@@ -321,7 +321,7 @@ namespace PRIRONOR
                 else if (t.HasFlag((long)(DataHighlightType.High_Last | DataHighlightType.High_DateTime))) t = t.RemoveFlag((long)DataHighlightType.High_DateTime);
                 // Block highlighting must have at least one style, so solid is added when none is
                 // set.
-                if (!t.HasFlag((long)DataHighlightType.Block_Style)) t = t.AddFlag((long)DataHighlightType.Block_Solid);
+                if ((t & (long)DataHighlightType.Block_Style) == 0) t = t.AddFlag((long)DataHighlightType.Block_Solid);
                 HighlightType = (DataHighlightType)t;
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using PRIRONOR.Charting;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Util;

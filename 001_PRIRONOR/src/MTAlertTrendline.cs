@@ -142,7 +142,7 @@ namespace PRIRONOR
       if (this.ChartWindowStoredID.Contains(typeof(ChartWindowHist).Name))
         windowType = typeof(ChartWindowHist);
       return ChartWindow.ShowWindow(windowType, this.ChartWindowStoredID, this.GetSymbols(),
-        this.ChartType, this.ChartType.GetFreqType(), this.TimeframeID, this.ExtendedHours);
+        this.ChartType, MTChartUtil.GetFreqType(this.ChartType), this.TimeframeID, this.ExtendedHours);
     }
 
     /// <summary>
@@ -177,7 +177,7 @@ namespace PRIRONOR
         if ((regWindow.Win as ChartWindow).ChartTimeframeID == this.TimeframeID &&
           ((regWindow.Win as ChartWindow).ShowExtendedHours == this.ExtendedHours || useGlobalExtendedHourSetting && (regWindow.Win as ChartWindow).ShowExtendedHours == 0) &&
         (regWindow.Win as ChartWindow).StrSymbol == Symbol &&
-        (regWindow.Win as ChartWindow).ChartType.GetFreqType() == this.ChartType.GetFreqType())
+        MTChartUtil.GetFreqType((regWindow.Win as ChartWindow).ChartType) == MTChartUtil.GetFreqType(this.ChartType))
         {
           return (regWindow?.Win) as ChartWindow;
         }

@@ -15,7 +15,7 @@ namespace PRIRONOR
         /// <summary>
         /// Digits a price column is aligned to when the symbol gives none.
         /// </summary>
-        public const int ALIGN_DefaultPriceDigits = 4;
+        public static int ALIGN_DefaultPriceDigits = 4;
 
         private const string SCANRESULT = "SCANRESULT";
         private const string SCANRESULTDATE = "SCANRESULTDATE";

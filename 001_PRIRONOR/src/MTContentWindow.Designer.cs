@@ -22,6 +22,8 @@ namespace PRIRONOR
 			ribConfigToolBar = Ribbon.ConfigToolBar;
 
 			ribSymbolLink = new RibbonSplitButton() { Name = "ribSymbolLink", ToolTip = "Symbol Link" };
+			// the chart windows' trace (crosshair) link choice; shown by the windows that have a chart
+			ribTraceLink = new RibbonSplitButton() { Name = "ribTraceLink", ToolTip = "Trace Link", Visible = false };
 			ribNotifyBackfill = new RibbonButton() { Name = "ribNotifyBackfill", OwnerDraw = true };
 			ribNotifyBackfill.DrawItem += ribNotifyBackfill_DrawItem;
 			ribNotifyBackfill.MeasureItem += ribNotifyBackfill_MeasureItem;
@@ -35,7 +37,7 @@ namespace PRIRONOR
 			ribBtShowTabs.Click += ribBtShowTabs_Click;
 			ribBtHelp = new RibbonButton() { Name = "ribBtHelp", ToolTip = "Help" };
 			ribBtHelp.Click += ribBtHelp_Click;
-			ribConfigToolBar.Items.AddRange(new RibbonItem[] { ribSymbolLink, ribNotifyBackfill, ribBtMinAll, ribBtShowDashboard, ribShowRibbon, ribBtShowTabs, ribBtHelp });
+			ribConfigToolBar.Items.AddRange(new RibbonItem[] { ribSymbolLink, ribTraceLink, ribNotifyBackfill, ribBtMinAll, ribBtShowDashboard, ribShowRibbon, ribBtShowTabs, ribBtHelp });
 
 			Controls.Add(Ribbon);
 			ResumeLayout(false);

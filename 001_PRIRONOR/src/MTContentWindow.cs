@@ -31,8 +31,8 @@ namespace PRIRONOR
 {
 	public partial class MTContentWindow : MTManagedWindow, PRIRONOR.Config.IContentWin, PRIRONOR.RegWin.IContentWin
 	{
-		CancellationTokenSource ErrorToolipCancelSource = new CancellationTokenSource();
-		private C1SuperTooltip _errorToolTip;
+		protected CancellationTokenSource ErrorToolipCancelSource = new CancellationTokenSource();
+		protected C1SuperTooltip _errorToolTip;
 		private bool _mainPopupMenuPreload;
 		private RibbonBottomToolBar ribbonBottomToolBar1;
 		private RibbonTopToolBar ribbonTopToolBar1;
@@ -42,10 +42,10 @@ namespace PRIRONOR
 
 		protected string ErrorToolTipText { get; set; } = "";
 		protected const Keys ShiftKeys = Keys.Shift | Keys.ShiftKey | Keys.LShiftKey | Keys.RShiftKey;
-		string ErrorToolTipTextShown = "";
+		protected string ErrorToolTipTextShown = "";
 		bool ErrorToolTipIsRedShown = false;
-		DateTime DontCombineErrorToolTips = MTUtil.UtcNowSynced.AddDays(1);
-		bool ErrorToolTipRed = false;
+		protected DateTime DontCombineErrorToolTips = MTUtil.UtcNowSynced.AddDays(1);
+		protected bool ErrorToolTipRed = false;
 
 		internal DateTime ToolTipShownDT = default;
 
@@ -608,6 +608,11 @@ namespace PRIRONOR
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		protected RibbonSplitButton ribSymbolLink;
+		[Browsable(false)]
+		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+		protected RibbonSplitButton ribTraceLink;
+		/// <summary>the trace link button's place on the quick access tool bar, -1 when it is not there</summary>
+		protected int traceLinkIndex => ribQat?.HotItemLinks.IndexOf(ribTraceLink) ?? -1;
 		[Browsable(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public RibbonButton ribNotifyBackfill;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using PRIRONOR.Config;
+using PRIRONOR.Charting;
 using PRIRONOR.Shared;
 using PRIRONOR.Threaded;
 using PRIRONOR.StoredData;

@@ -1,6 +1,7 @@
 using C1.C1Preview;
 using PRIRONOR.Shared;
 using System;
+using System.Linq;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows;
@@ -109,6 +110,93 @@ namespace PRIRONOR
 				FontSize = Doc?.DefaultFont?.Size ?? 9,
 			});
 		}
+
+		#region Rendering the windows' printouts
+		/// <summary>
+		/// A title line (padTop is the space above it, in millimetres).
+		/// </summary>
+		private static void AddTitle(C1PrintDocument doc, string title, float padTop)
+		{
+			var text = new RenderText(title ?? "");
+			text.Style.Font = new Font(doc.DefaultFont.FontFamily, 12f, FontStyle.Bold);
+			text.Style.Padding = padTop * 72f / 25.4f;
+			doc.Body.Children.Add(text);
+		}
+
+		/// <summary>
+		/// The window as a picture under its title.
+		/// </summary>
+		public static bool RenderMTContentWindowImage(MTContentWindow win, C1PrintDocument doc, float padTop, ProgressWindow progressWin, System.Threading.CancellationToken cancelToken)
+		{
+			if (win == null || doc == null || cancelToken.IsCancellationRequested) return false;
+			progressWin?.Update("Rendering the window...", 10);
+			Bitmap image = null;
+			win.UISend((a) => { image = win.GetWindowImage(false); }, null);
+			if (image == null || cancelToken.IsCancellationRequested) return false;
+			doc.DocumentName = win.SafeText;
+			AddTitle(doc, win.SafeText, padTop);
+			doc.Body.Children.Add(new RenderImage(image));
+			progressWin?.Update(null, 90);
+			doc.Generate();
+			return !cancelToken.IsCancellationRequested;
+		}
+
+		public static bool RenderChartWindow(ChartWindow win, C1PrintDocument doc, float padTop, ProgressWindow progressWin, System.Threading.CancellationToken cancelToken)
+		{
+			return RenderMTContentWindowImage(win, doc, padTop, progressWin, cancelToken);
+		}
+
+		public static bool RenderORAWindow(MTContentWindow win, C1PrintDocument doc, float padTop, ProgressWindow progressWin, System.Threading.CancellationToken cancelToken)
+		{
+			return RenderMTContentWindowImage(win, doc, padTop, progressWin, cancelToken);
+		}
+
+		/// <summary>
+		/// A grid's visible columns and rows as a table (the header row from the fixed row).
+		/// </summary>
+		private static bool RenderGrid(string title, C1.Win.C1FlexGrid.C1FlexGrid grid, C1PrintDocument doc, float fontSize, ProgressWindow progressWin, System.Threading.CancellationToken cancelToken)
+		{
+			if (grid == null || doc == null) return false;
+			var cols = Enumerable.Range(0, grid.Cols.Count).Where(c => grid.Cols[c].Visible && grid.Cols[c].Width != 0).ToList();
+			var rows = Enumerable.Range(grid.Rows.Fixed, Math.Max(0, grid.Rows.Count - grid.Rows.Fixed)).Where(r => grid.Rows[r].Visible).ToList();
+			var table = new MTRenderTable(rows.Count + 1, cols.Count) { fontsize = fontSize, ColWidths = cols.Select(c => (double)grid.Cols[c].WidthDisplay).ToArray() };
+			var font = new Font(doc.DefaultFont.FontFamily, fontSize);
+			for (int i = 0; i < cols.Count; i++)
+			{
+				table.Cells[0, i].Text = grid.Cols[cols[i]].Caption;
+				table.Cells[0, i].Style.Font = new Font(font, FontStyle.Bold);
+			}
+			for (int r = 0; r < rows.Count; r++)
+			{
+				if (cancelToken.IsCancellationRequested) return false;
+				if (r % 50 == 0) progressWin?.Update(null, 10 + 80 * r / Math.Max(1, rows.Count));
+				for (int i = 0; i < cols.Count; i++)
+				{
+					table.Cells[r + 1, i].Text = grid.GetDataDisplay(rows[r], cols[i]) ?? "";
+					table.Cells[r + 1, i].Style.Font = font;
+				}
+			}
+			doc.DocumentName = title;
+			AddTitle(doc, title, 8f);
+			doc.Body.Children.Add(table);
+			doc.Generate();
+			return !cancelToken.IsCancellationRequested;
+		}
+
+		public static bool RenderLogWindow(MTContentWindow win, string name, C1.Win.C1FlexGrid.C1FlexGrid grid, MTColumns allColumns, C1PrintDocument doc, float fontSize, ProgressWindow progressWin, System.Threading.CancellationToken cancelToken)
+		{
+			bool ok = false;
+			win.UISend((a) => { ok = RenderGrid(name, grid, doc, fontSize, progressWin, cancelToken); }, null);
+			return ok;
+		}
+
+		public static bool RenderPortfolioWindow(MTContentWindow win, string title, BaseQuoteGridUC quoteGrid, C1PrintDocument doc, float fontSize, ProgressWindow progressWin, System.Threading.CancellationToken cancelToken)
+		{
+			bool ok = false;
+			win.UISend((a) => { ok = RenderGrid(title, quoteGrid?.Grid, doc, fontSize, progressWin, cancelToken); }, null);
+			return ok;
+		}
+		#endregion
 
 		protected override void OnFormClosed(FormClosedEventArgs e)
 		{

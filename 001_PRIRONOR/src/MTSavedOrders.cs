@@ -17,7 +17,7 @@ namespace PRIRONOR
         public SafeSerializableDictionary<string, Order> _items = new SafeSerializableDictionary<string, Order>();
         public List<String> GetOrderList()
         {
-            return _items.KeyList;
+            lock (_items) return new List<string>(_items.Keys);
         }
         public event EventHandler ItemsChanged;
         private void OnItemsChanged()

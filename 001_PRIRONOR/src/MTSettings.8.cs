@@ -12,6 +12,7 @@ using PRIRONOR.Config;
 using PRIRONOR.RegWin;
 using PRIRONOR.Trading;
 using PRIRONOR.StoredData;
+using PRIRONOR.RScriptBase;
 namespace PRIRONOR
 {
     /// <summary>

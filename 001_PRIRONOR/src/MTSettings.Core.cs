@@ -392,6 +392,8 @@ namespace PRIRONOR
 		}
 
 		public static TranslateData Translate { get; } = new TranslateData();
+		/// <summary>Keeps the quote grids' inline charts up to date in the background.</summary>
+		public static ChartThreadManager ChartThreadManager { get; } = new ChartThreadManager();
 
 		public static SDraw SDRAW
 		{

@@ -294,7 +294,7 @@ namespace PRIRONOR
 
             if( e.Button == System.Windows.Forms.MouseButtons.Left 
                 && col == colSymbol.Index 
-                && SymbolLinkColor != MTLinkColor.NONE
+                && SymbolLinkColor != MTLinkColor.None
                 && IsLinkableRow(row) )
             {
                 Row r = SymbolGrid.Rows[row];
@@ -302,7 +302,7 @@ namespace PRIRONOR
                 MTSymbol symbol = r.UserData as MTSymbol;
                 // The link group's symbol is set on a background task so the UI thread does not
                 // wait on linked windows. Errors from that task are logged rather than lost.
-                TaskExtensions.LogExceptions( Task.Factory.StartNew(() => { MTSettings.SymbolLinkMgr.SetGroupSymbol(SymbolLinkColor, symbol, null, 0); }));
+                Task.Factory.StartNew(() => { MTSettings.SymbolLinkMgr.SetGroupSymbol(SymbolLinkColor, symbol, null, 0); }).LogExceptions();
             }
         }
 
@@ -666,9 +666,9 @@ namespace PRIRONOR
                         ActiveWindowSymbol = symbol;
                         // The link group changes only when the click is on the symbol column. A
                         // click anywhere else on the row changes only the active window symbol.
-                        if (SymbolLinkColor != MTLinkColor.NONE && colSymbol == HeadlineGrid.Cols[hitTestInfo.Column])
+                        if (SymbolLinkColor != MTLinkColor.None && colSymbol == HeadlineGrid.Cols[hitTestInfo.Column])
                         {
-                            TaskExtensions.LogExceptions(Task.Factory.StartNew(() => { MTSettings.SymbolLinkMgr.SetGroupSymbol(SymbolLinkColor, symbol, null, 0); }));
+                            Task.Factory.StartNew(() => { MTSettings.SymbolLinkMgr.SetGroupSymbol(SymbolLinkColor, symbol, null, 0); }).LogExceptions();
                         }
                     }
                 }

@@ -148,7 +148,7 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 		// open, since it may run after closing.
 		UIPost(delegate
 		{
-			if (!((MTWindow)this).IsClosed && !((Control)this).IsDisposed)
+			if (!this.IsClosed && !((Control)this).IsDisposed)
 			{
 				bool changed = false;
 				// Panels are resized only when a visibility actually changes, avoiding a relayout
@@ -174,13 +174,13 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 
 	private void PopulateSides()
 	{
-		if (((MTWindow)this).IsClosed || ((MTWindow)this).IsDisposed)
+		if (this.IsClosed || this.IsDisposed)
 		{
 			return;
 		}
 		UIPost(delegate
 		{
-			if (!((MTWindow)this).IsClosed && !((MTWindow)this).IsDisposed && CurrentChainStrategy != null)
+			if (!this.IsClosed && !this.IsDisposed && CurrentChainStrategy != null)
 			{
 				OptionSide sides = CurrentChainStrategy.GetSides();
 				if (sides == OptionSide.None)
@@ -292,7 +292,7 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 		int numColumnsCreated = 0;
 		int NumActualColumns = 0;
 		bool retry = false;
-		if (((MTWindow)this).IsDisposed || ((MTWindow)this).IsClosed)
+		if (this.IsDisposed || this.IsClosed)
 		{
 			return;
 		}

@@ -163,8 +163,7 @@ namespace PRIRONOR
             if (!string.IsNullOrWhiteSpace(p.StreamerID))
                 StreamerID = p.StreamerID;
             StreamRefreshInterval = p.StreamRefreshInterval;
-            if (!quotesActiveSet || QuotesActive != p.QuotesActive)
-                QuotesActive = p.QuotesActive;
+            QuotesActive = p.QuotesActive;
 
             // The chain settings are stored through their fields and properties: the chain type
             // itself is applied once the layout is loaded (OnLayoutLoaded calls SetChainType).

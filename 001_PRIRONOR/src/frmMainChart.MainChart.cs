@@ -139,11 +139,11 @@ namespace PRIRONOR
 						// Order types other than ONEOCO, ONEOTO and ICOTO, and anything pasted,
 						// finish placement on this press. Of the pasted ones, only bracket types
 						// without "|xmit|" in their command skip auto-transmit.
-						if (DraggingFakeTC != null && (DraggingFakeTC.FromPaste || (DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ONEOCO && (int)DraggingFakeTC.OrderType != (int)PRIRONOR.Trading.OrderType.ONEOTO && (int)DraggingFakeTC.OrderType != (int)PRIRONOR.Trading.OrderType.ICOTO)))
+						if (DraggingFakeTC != null && (DraggingFakeTC.FromPaste || (DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ONEOCO && DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ONEOTO && DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ICOTO)))
 						{
 							// if after a "PASTE" we auto-transmit
 							if (  ( DraggingFakeTC.CommandFromPaste != null &&  DraggingFakeTC.CommandFromPaste.Contains("|xmit|"))
-								|| (DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ONEOCO && (int)DraggingFakeTC.OrderType != (int)PRIRONOR.Trading.OrderType.ONEOTO && (int)DraggingFakeTC.OrderType != (int)PRIRONOR.Trading.OrderType.ICOTO)
+								|| (DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ONEOCO && DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ONEOTO && DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ICOTO)
 								)
 								TradeCapAutoTransmit(DraggingFakeTC);
 
@@ -163,8 +163,8 @@ namespace PRIRONOR
 						// price, and a second-line drag begins at once.
 						if (DraggingFakeTC != null &&
 							((DraggingFakeTC.OrderType == PRIRONOR.Trading.OrderType.ONEOCO
-							|| (int)DraggingFakeTC.OrderType == (int)PRIRONOR.Trading.OrderType.ONEOTO
-							|| (int)DraggingFakeTC.OrderType == (int)PRIRONOR.Trading.OrderType.ICOTO)
+							|| DraggingFakeTC.OrderType == PRIRONOR.Trading.OrderType.ONEOTO
+							|| DraggingFakeTC.OrderType == PRIRONOR.Trading.OrderType.ICOTO)
 							&& !DraggingFakeTC.FromPaste)
 							)
 						{
@@ -453,7 +453,7 @@ namespace PRIRONOR
 										// For ONEOTO, Price2 is held relative to PositionPrice, so
 										// the start price is their sum. For example, 100 + (-2) =
 										// 98. Other types hold Price2 as an absolute price.
-										if ((int)tco.OrderType == (int)PRIRONOR.Trading.OrderType.ONEOTO)
+										if (tco.OrderType == PRIRONOR.Trading.OrderType.ONEOTO)
 											PlacingOrderStartPrice = tco.PositionPrice + tco.Price2;
 										else
 											PlacingOrderStartPrice = tco.Price2;
@@ -578,7 +578,7 @@ namespace PRIRONOR
 					{
 						MouseActionChart.Capture = true;
                         DragZooming = true;
-						ZoomStart.X = Charts.GetChartXFromPixel(e.X);
+						ZoomStart.X = (int)Charts.GetChartXFromPixel(e.X);
                         ZoomEnd.X = ZoomStart.X;
 
                         ZoomDT = DateTime.Now;
@@ -662,8 +662,18 @@ namespace PRIRONOR
 						// let's see if we clicked on a drawing
 						if (!AltPressed)
                         {
+							// The topmost (last drawn) item under the press wins; Det is its hit code.
 							Charts[Which].ChartDrawItems.CallLocked(() => {
-								Charts[Which].ChartDrawItems.Detect(e.Location, CRect, out Det, true);
+								var items = Charts[Which].ChartDrawItems;
+								for (int n = items.Count - 1; n >= 0 && Det < 0; n--)
+								{
+									Det = items[n].Detect(CRect, e.X, e.Y, out Cursor hitCursor);
+									if (Det >= 0)
+									{
+										DrawingItemNum = n;
+										SetToCursor = hitCursor;
+									}
+								}
 							}, false);
                         }
 
@@ -681,7 +691,7 @@ namespace PRIRONOR
                                 // On the main chart, fib fans and fib traces with any of these
                                 // flag bits cannot be edited here. DrawingItem stays null, and the
                                 // press goes on to the later checks.
-                                if (Which == (int)ModeEnum.MAIN && (DrawingItem is ChartDrawItem_FibFan || DrawingItem is ChartDrawItem_FibTrace))
+                                if (Which == 0 && (DrawingItem is ChartDrawItem_FibFan || DrawingItem is ChartDrawItem_FibTrace))
                                     if(((long)DrawingItem.Flags & 0x400000000000L) != 0 ||
                                         ((long)DrawingItem.Flags & 0x100000000000L) != 0 ||
                                         ((long)DrawingItem.Flags & 0x200000000000L)  != 0)
@@ -732,7 +742,7 @@ namespace PRIRONOR
 						{
 							// In alert mode, a new drawing is allowed only on the main chart or
 							// when the chart is intraday and time-based.
-							if (!SelectedDrawAlert || !((!Intraday || !ChartData.ChartIsTimeBased) && DrawingItemSelectedChartNum != (int)ModeEnum.MAIN))
+							if (!SelectedDrawAlert || !((!Intraday || !ChartData.ChartIsTimeBased) && DrawingItemSelectedChartNum != 0))
 							{
 								PendingDrawingItem = true;
 								PendingDrawingItemStart = e.Location;
@@ -741,7 +751,7 @@ namespace PRIRONOR
 					}	// if (ShowAnnotations)
 
                     // A press on either axis of the main chart never starts a new drawing.
-                    if (Which == (int)ModeEnum.MAIN && e.Button == MouseButtons.Left &&
+                    if (Which == 0 && e.Button == MouseButtons.Left &&
                         (VertAxisRectangle.Contains(new Point(e.X, e.Y)) || BottomAxisRectangle.Contains(new Point(e.X, e.Y))))
                     {
                         if (DrawingItemNum == -1)
@@ -777,8 +787,8 @@ namespace PRIRONOR
 					DragScrollStartPos = MainScrollBar.CurrentPos;
 					DragScrollSpan = MainScrollBar.CurrentSpan;
 					
-					// On AXIS_ONLY charts, a pan press also drags the Y axis.
-					if(AxisParams.AxisType == ChartAxisParams.AxisTypeEnum.AXIS_ONLY)
+					// On charts with a fixed (absolute) Y range, a pan press also drags the Y axis.
+					if(AxisParams.AxisType == ChartAxisParams.AxisTypeEnum.Absolute)
 					{
 						WhichAxisDragging = 'Y';
 						PendingAxisDraggingStart = new Point(e.X, e.Y);

@@ -998,7 +998,12 @@ namespace PRIRONOR.StoredData
         {
             DataChanged,
             DataChangedSync,
-            HistDataChanged
+            HistDataChanged,
+
+            // Other spellings used by the program's files (aliases, after the members so those keep their names).
+            QuoteChanged = DataChanged,
+            Ticks = DataChanged,
+            Daily = HistDataChanged,
         }
 
         /// <summary>

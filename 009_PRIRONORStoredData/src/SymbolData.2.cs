@@ -36,6 +36,13 @@ namespace PRIRONOR.StoredData
 
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
         None = NONE,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        HolidaysUpdated = Reset,
+        RawDataDeleted = Deleted,
+        MinorUpdate = Edited,
+        ChartEpoc = ScanChanged,
+        RealTime = Added,
     }
 
     /// <summary>
@@ -52,6 +59,8 @@ namespace PRIRONOR.StoredData
         AskChange_Up      = 0x00010L,
         AskChange_Down    = 0x00020L,
         IsCryptoCurrency  = 0x00040L,
+        /// <summary>an option listed by its exchange (the symbol carries the exchange code)</summary>
+        OPTIONEXCHANGE    = 0x00080L,
 
     }
 

@@ -29,6 +29,8 @@ namespace PRIRONOR.StoredData
 		ColorGreen = 0x20,
 		[Description("ColorRed")]
 		ColorRed = 0x40,
+        [Description("Bid")]
+		Bid = 0x80,
 
         // bitfields for IVMP
 

@@ -67,6 +67,7 @@ namespace StandInFeedScript
 		private readonly Dictionary<string, List<Tick>> _replay = new Dictionary<string, List<Tick>>();
 		private readonly Dictionary<string, int> _cursor = new Dictionary<string, int>();
 		private readonly Dictionary<string, Tick> _quote = new Dictionary<string, Tick>();
+		private readonly Dictionary<string, double> _lastPrice = new Dictionary<string, double>();
 		private readonly HashSet<string> _l1 = new HashSet<string>();
 		private readonly HashSet<string> _l2 = new HashSet<string>();
 		private readonly HashSet<string> _news = new HashSet<string>();
@@ -346,14 +347,18 @@ namespace StandInFeedScript
 			if (depth)
 			{
 				L2FullRecord rec = Streamer.GetL2Record(sym, true, true);
+				double prev;
+				TickChange dir = !_lastPrice.TryGetValue(sym, out prev) || prev == q.Price ? TickChange.NoChange : q.Price > prev ? TickChange.Up : TickChange.Down;
+				_lastPrice[sym] = q.Price;
+				int tickCode = ((int)dir << 4) | (int)dir;
 				rec.ClearAll();
 				int seed = sym.GetHashCode() & 0xFFFF;
 				for (int i = 0; i < 10; i++)
 				{
 					double bs = 100 * (1 + ((seed + i * 7 + (int)(q.Price * 100)) % 9));
 					double asz = 100 * (1 + ((seed + i * 5 + (int)(q.Price * 100)) % 9));
-					rec.AddItem((int)L2RecordType.Bid, "B" + i, "MM" + (i % 4), bs, Math.Round(q.Bid - i * TickSize, 2), 1 + i % 3, q.Time, i, false, null, false);
-					rec.AddItem((int)L2RecordType.Ask, "A" + i, "MM" + ((i + 2) % 4), asz, Math.Round(q.Ask + i * TickSize, 2), 1 + i % 3, q.Time, i, false, null, false);
+					rec.AddItem((int)L2RecordType.Bid, "B" + i, "MM" + (i % 4), bs, Math.Round(q.Bid - i * TickSize, 2), 1 + i % 3, q.Time, i, false, null, false, i == 0 ? tickCode : 0);
+					rec.AddItem((int)L2RecordType.Ask, "A" + i, "MM" + ((i + 2) % 4), asz, Math.Round(q.Ask + i * TickSize, 2), 1 + i % 3, q.Time, i, false, null, false, i == 0 ? tickCode : 0);
 				}
 				rec.SortIt((int)L2RecordType.Bid);
 				rec.SortIt((int)L2RecordType.Ask);

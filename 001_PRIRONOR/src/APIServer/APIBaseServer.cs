@@ -29,6 +29,7 @@ namespace PRIRONOR.APIServer
         public const string LOG_CATEGORY = "API_WS";
 
         private WebSocketServer _server = null;
+        private WebSocketSharp.Server.WebSocketServer _sharpServer = null;
         private CancellationTokenSource _stop = null;
         private Thread _commandThread = null;
         private Thread _sendThread = null;
@@ -50,13 +51,22 @@ namespace PRIRONOR.APIServer
         public long BytesReceived => Interlocked.Read(ref _bytesReceived);
         public long BytesSent => Interlocked.Read(ref _bytesSent);
 
-        public bool IsRunning => _server != null;
+        public bool IsRunning => _server != null || _sharpServer != null;
+
+        /// <summary>Listen through WebSocketSharp's own server (see AddSharpService) instead of SuperWebSocket's.</summary>
+        protected virtual bool UseSharpServer => false;
+
+        /// <summary>Adds the session behaviour to WebSocketSharp's server.</summary>
+        protected abstract void AddSharpService(WebSocketSharp.Server.WebSocketServer server);
+
+        /// <summary>Sends a message to a session of WebSocketSharp's server.</summary>
+        protected abstract void SendSharp(WebSocketSharp.Server.WebSocketBehavior session, string message);
 
         #region Listener
         /// <summary>Starts listening and the command and send threads; false when the port cannot be opened.</summary>
         public bool Start()
         {
-            if (_server != null) return true;
+            if (IsRunning) return true;
             try
             {
                 ServerConfig config = new ServerConfig()
@@ -66,6 +76,8 @@ namespace PRIRONOR.APIServer
                     MaxConnectionNumber = 100,
                     Name = "APIServer"
                 };
+                if (UseSharpServer)
+                    return StartSharp(config);
                 WebSocketServer server = new WebSocketServer();
                 if (!server.Setup(new RootConfig(), config, connectionFilters: GetConnectionFilters()))
                 {
@@ -101,15 +113,39 @@ namespace PRIRONOR.APIServer
             }
         }
 
+        private bool StartSharp(ServerConfig config)
+        {
+            WebSocketSharp.Server.WebSocketServer server = new WebSocketSharp.Server.WebSocketServer(IPAddress.Parse(config.Ip == "Any" ? "0.0.0.0" : config.Ip), config.Port);
+            AddSharpService(server);
+            _stop = new CancellationTokenSource();
+            _commandThread = new Thread(CommandLoop) { IsBackground = true, Name = "API WS commands" };
+            _sendThread = new Thread(SendLoop) { IsBackground = true, Name = "API WS send" };
+            _commandThread.Start();
+            _sendThread.Start();
+            server.Start();
+            if (!server.IsListening)
+            {
+                _stop.Cancel();
+                MTError.AddError(MTErrorObj.ErrorTypes.APPLICATION, MTErrorObj.Severities.ERROR, MTErrorObj.Actions.NETWORK_FAILED, "API WS SERVER - could not listen on port " + Port, null, null, LOG_CATEGORY);
+                return false;
+            }
+            _sharpServer = server;
+            Trace.WriteLine($"API WS SERVER (WebSocketSharp) - started on {config.Ip}:{Port}", LOG_CATEGORY);
+            return true;
+        }
+
         /// <summary>Stops listening (closing every session) and the threads.</summary>
         public void Stop(string reason)
         {
             Trace.WriteLine("API WS SERVER - stopping: " + reason, LOG_CATEGORY);
             WebSocketServer server = _server;
+            WebSocketSharp.Server.WebSocketServer sharpServer = _sharpServer;
             _server = null;
+            _sharpServer = null;
             try
             {
                 server?.Stop();
+                sharpServer?.Stop();
             }
             catch (Exception ex)
             {
@@ -230,8 +266,12 @@ namespace PRIRONOR.APIServer
                 {
                     APIServerSession session = APISessions.GetMainServerSession(item.SessionID);
                     WebSocketSession ws = session?.session;
-                    if (ws == null) continue;
-                    ws.Send(item.Message);
+                    if (ws != null)
+                        ws.Send(item.Message);
+                    else if (session?.SharpSession != null)
+                        SendSharp(session.SharpSession, item.Message);
+                    else
+                        continue;
                     Interlocked.Add(ref _bytesSent, item.Message?.Length ?? 0);
                     if (MTLogging.Level(SendLogLevel))
                         Trace.WriteLine(string.Format("SENDING ({0}): {1:D5}: {2}", item.SessionID.SubstringBefore(10), item.Message?.Length ?? 0, item.Message), LOG_CATEGORY);

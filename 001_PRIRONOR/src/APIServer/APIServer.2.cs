@@ -563,12 +563,12 @@ namespace PRIRONOR.APIServer
                 string colors = JSONUtil.GetJPropertyString(JSON, "color");
                 if (!string.IsNullOrWhiteSpace(sym))
                 {
-                    MTLinkColor linkg_color = MTLinkColor.group1;
+                    MTLinkColor linkg_color = MTLinkColor.Blue;
                     // "active" is matched here by name, case-insensitively. Any other colour is
                     // upper-cased and looked up as an MTLinkColor string value.
                     if (colors.ToLower() == "active")
                     {
-                        linkg_color = MTLinkColor.active;
+                        linkg_color = MTLinkColor.Active;
                         MTSettings.SymbolLinkMgr.SetGroupSymbol(linkg_color, new MTSymbol(sym), "WSAPI", 0);
                         APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "OK",
                                 HttpStatusCode.OK, "linked group symbol switched", reqID), false));
@@ -602,7 +602,7 @@ namespace PRIRONOR.APIServer
             else
             {
                 string colors = JSONUtil.GetJPropertyString(JSON, "color");
-                MTLinkColor linkg_color = MTLinkColor.group1;
+                MTLinkColor linkg_color = MTLinkColor.Blue;
                 object o = EnumUtil.GetStringEnum(typeof(MTLinkColor), colors.ToUpperInvariant());
                 if (o is MTLinkColor)
                 {

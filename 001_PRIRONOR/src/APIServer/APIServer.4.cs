@@ -316,12 +316,14 @@ namespace PRIRONOR.APIServer
 				{
 					// Unhook alerts inserted for this session
 					MTSettings.Alerts.AlertTriggered -= session.Alerts_AlertTriggered;      // #3-2
+					MTSettings.Alerts.Items.ValueChanged -= session.Alerts_Changed;
 					ActiveBackfillManager.Current.BackfillActive -= session.BackfillStartedEnded;
 
 					// Unhook streamers hooked for this session
 					for (int i = session.ActiveStreamers.Count - 1; i >= 0; i--)
 					{
 						Streamer s = session.ActiveStreamers[i];
+						session.RemoveAllSubs(s.StreamerID);
 						s.StateChanged -= session.StreamerStateChanged;
 						s.StatusChanged -= session.StreamerStatusChanged;
 						s.Unsubscribe(session.StreamerSubscribeID[i]);

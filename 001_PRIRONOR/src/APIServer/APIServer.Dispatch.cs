@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using Newtonsoft.Json.Linq;
 using PRIRONOR.Shared;
+using PRIRONOR.RScriptBase;
 using PRIRONOR.StoredData;
 using PRIRONOR.Streamer;
 using PRIRONOR.Util;
@@ -13,6 +14,50 @@ namespace PRIRONOR.APIServer
 {
     public partial class APIServer : APIBaseServer
     {
+        /// <summary>Listen through WebSocketSharp's own server, with SharpCalls sessions, instead of SuperWebSocket's.</summary>
+        public static bool UseNewServer = false;
+
+        public APIServer()
+        {
+            CurrentServer = this;
+        }
+
+        protected override bool UseSharpServer => UseNewServer;
+
+        protected override void AddSharpService(WebSocketSharp.Server.WebSocketServer server)
+        {
+            server.AddWebSocketService<SharpCalls>("/");
+        }
+
+        protected override void SendSharp(WebSocketSharp.Server.WebSocketBehavior session, string message)
+        {
+            (session as SharpCalls)?.SendStr(message);
+        }
+
+        /// <summary>
+        /// Sends info (a window's, or a scan's as "ScanNotify") to every signed-in session, as a
+        /// push named cmd ("windowInfo" when none is given).
+        /// </summary>
+        public void SendInfoToAPI(JObject info, string cmd = null, string reqID = null)
+        {
+            foreach (APIServerSession session in APISessions.GetAllSessions())
+            {
+                if (!session.WasConnected) continue;
+                APICommQueue.OutMessage.Add(new CommQueueItem(session.XMLFormat, session.SessionID,
+                    JSONResponse(session.XMLFormat, cmd ?? "windowInfo", "OK", HttpStatusCode.OK, info, reqID), false));
+            }
+        }
+
+        /// <summary>Drops the stored results of a scan that stopped.</summary>
+        public static void RemoveAllScanResultsForScanID(string scanID)
+        {
+            lock (StoredScanResults)
+            {
+                foreach (string key in StoredScanResults.Where(X => X.Value?.ScanID == scanID).Select(X => X.Key).ToList())
+                    StoredScanResults.Remove(key);
+            }
+        }
+
         /// <summary>The connections admitted: the /WSAPILIST allow list when one is given, else this machine and the local network.</summary>
         protected override IEnumerable<IConnectionFilter> GetConnectionFilters()
         {
@@ -30,6 +75,12 @@ namespace PRIRONOR.APIServer
                 case "stopdatastreamer": ProcessStopDataStreamer(cmd, reqID, item, JSON); return true;
                 case "subscribel1": ProcessSubscribeL1(cmd, reqID, item, JSON, true); return true;
                 case "unsubscribel1": ProcessSubscribeL1(cmd, reqID, item, JSON, false); return true;
+                case "subscribel2": ProcessSubscribeL1(cmd, reqID, item, JSON, true, "l2"); return true;
+                case "unsubscribel2": ProcessSubscribeL1(cmd, reqID, item, JSON, false, "l2"); return true;
+                case "subscribenews": ProcessSubscribeNews(cmd, reqID, item, JSON, true); return true;
+                case "unsubscribenews": ProcessSubscribeNews(cmd, reqID, item, JSON, false); return true;
+                case "subscribealerts": ProcessSubscribeAlerts(cmd, reqID, item, JSON, true); return true;
+                case "unsubscribealerts": ProcessSubscribeAlerts(cmd, reqID, item, JSON, false); return true;
                 case "backfill": ProcessBackfill(false, cmd, reqID, item, JSON, false); return true;
                 case "backfillandgetcandles": ProcessBackfill(true, cmd, reqID, item, JSON, false); return true;
                 case "backfillandgetticks": ProcessBackfill(true, cmd, reqID, item, JSON, true); return true;
@@ -59,10 +110,12 @@ namespace PRIRONOR.APIServer
         }
 
         /// <summary>
-        /// Level 1 quotes of symbols ("sym", comma separated) from a data streamer the session
-        /// started: each change comes as an L1Update; unsubscribing stops them.
+        /// Level 1 quotes (sub "l1") or depth (sub "l2") of symbols ("sym", comma separated) from a
+        /// data streamer the session started: each change comes as an L1Update or L2Update;
+        /// unsubscribing stops them. For depth, "full" (true) sends the whole book each time
+        /// instead of the changes, and "maxRows" limits the rows of a whole book (0: all).
         /// </summary>
-        private void ProcessSubscribeL1(string cmd, string reqID, CommQueueItem item, JObject JSON, bool subscribe)
+        private void ProcessSubscribeL1(string cmd, string reqID, CommQueueItem item, JObject JSON, bool subscribe, string sub = "l1")
         {
             string reason = HasParameters("streamerID,sym", JSON);
             if (reason != null)
@@ -97,20 +150,70 @@ namespace PRIRONOR.APIServer
                 MTSymbol mtSym = new MTSymbol(sym);
                 if (subscribe)
                 {
+                    if (sub == "l2")
+                    {
+                        if (!session.AddSymSub(streamerID, sym, sub, JSONUtil.GetJPropertyBoolean(JSON, "full", false), reqID, null, null, JSON, item, JSONUtil.GetJPropertyInt(JSON, "maxRows", 0))) continue;
+                        NotifySubManager.Current.Subscribe(s, mtSym, typeof(L2FullRecord), session.Data_DepthChanged);
+                        s.SymbolAdd(mtSym, subID, StreamerSymbolSubType.Level2);
+                        continue;
+                    }
                     if (!session.AddSymSub(streamerID, sym, "l1", false, reqID, null, null, JSON, item)) continue;
                     NotifySubManager.Current.Subscribe(s, mtSym, typeof(SymbolData), session.L1DataChanged);
                     s.SymbolAdd(mtSym, subID, StreamerSymbolSubType.Level1);
                 }
                 else
                 {
-                    if (!session.IsSubbed(streamerID, sym, "l1")) continue;
-                    session.RemoveSymSub(streamerID, sym, "l1");
+                    if (!session.IsSubbed(streamerID, sym, sub)) continue;
+                    session.RemoveSymSub(streamerID, sym, sub);
+                    if (sub == "l2")
+                    {
+                        NotifySubManager.Current.Unsubscribe(s, mtSym, typeof(L2FullRecord), session.Data_DepthChanged);
+                        s.SymbolDelete(mtSym, subID, StreamerSymbolSubType.Level2);
+                        continue;
+                    }
                     NotifySubManager.Current.Unsubscribe(s, mtSym, typeof(SymbolData), session.L1DataChanged);
                     s.SymbolDelete(mtSym, subID, StreamerSymbolSubType.Level1);
                 }
             }
             APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "OK", HttpStatusCode.OK,
                 (subscribe ? "Subscribed " : "Unsubscribed ") + string.Join(",", syms), reqID), false));
+        }
+
+        /// <summary>
+        /// All news headlines of the program's news sources: each new one comes as a newsUpdate.
+        /// </summary>
+        private void ProcessSubscribeNews(string cmd, string reqID, CommQueueItem item, JObject JSON, bool subscribe)
+        {
+            if (!GetServerSession("ProcessSubscribeNews", item.SessionID, JSON, out APIServerSession session)) return;
+            lock (session)
+            {
+                if (subscribe && !session.SubbedToNews)
+                    MTSettings.CurrentApp.SNEWS.Subscribe("*ALL*", session.NewNews);
+                else if (!subscribe && session.SubbedToNews)
+                    MTSettings.CurrentApp.SNEWS.Unsubscribe("*ALL*", session.NewNews);
+                session.SubbedToNews = subscribe;
+            }
+            APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "OK", HttpStatusCode.OK,
+                subscribe ? "Subscribed to news" : "Unsubscribed from news", reqID), false));
+        }
+
+        /// <summary>
+        /// The program's alerts: each triggered alert comes as an alertTriggerUpdate, each added,
+        /// changed or removed alert as an alertUpdate.
+        /// </summary>
+        private void ProcessSubscribeAlerts(string cmd, string reqID, CommQueueItem item, JObject JSON, bool subscribe)
+        {
+            if (!GetServerSession("ProcessSubscribeAlerts", item.SessionID, JSON, out APIServerSession session)) return;
+            lock (session)
+            {
+                if (subscribe && !session.SubbedToAlerts)
+                    MTSettings.Alerts.Items.ValueChanged += session.Alerts_Changed;
+                else if (!subscribe && session.SubbedToAlerts)
+                    MTSettings.Alerts.Items.ValueChanged -= session.Alerts_Changed;
+                session.SubbedToAlerts = subscribe;
+            }
+            APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "OK", HttpStatusCode.OK,
+                subscribe ? "Subscribed to alerts" : "Unsubscribed from alerts", reqID), false));
         }
     }
 }

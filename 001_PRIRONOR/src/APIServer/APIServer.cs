@@ -55,7 +55,7 @@ namespace PRIRONOR.APIServer
             dObj.CandleSize = 600000000L;
             // RTH limits the output to regular trading hours. Otherwise every stored tick,
             // including extended hours, is kept.
-            dObj.ShowExtendedHours = RTH ? ChartExtendedHoursDisplay.OnlyRTH : ChartExtendedHoursDisplay.AllStoredTick;
+            dObj.ShowExtendedHours = RTH ? ChartExtendedHoursDisplay.Never : ChartExtendedHoursDisplay.Overnight;
             dObj.ForceIgnoreBreaks = true;
             // All chart settings above must be set before this call, because the recalculation is
             // what fills ChartTicks from them.
@@ -166,7 +166,7 @@ namespace PRIRONOR.APIServer
             // freq is in minutes
             dObj.CandleSize = Convert.ToInt32(freq) * 600000000L;
             // The RTH flag has the same meaning as in the tick request.
-            dObj.ShowExtendedHours = RTH ? ChartExtendedHoursDisplay.OnlyRTH : ChartExtendedHoursDisplay.AllStoredTick;
+            dObj.ShowExtendedHours = RTH ? ChartExtendedHoursDisplay.Never : ChartExtendedHoursDisplay.Overnight;
             dObj.ForceIgnoreBreaks = true;
             dObj.FullRecalc(true);
 
@@ -260,19 +260,19 @@ namespace PRIRONOR.APIServer
                case "D":
                   // Convert.ToInt32 rounds half to even, so a freq of 2.5 gives 2 periods and a
                   // freq of 3.5 gives 4.
-                  dObj.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.E_DayCandles);
+                  dObj.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Days);
                   break;
                case "W":
-                  dObj.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.E_WeekCandles);
+                  dObj.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Weeks);
                   break;
                case "M":
-                  dObj.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.E_MonthCandles);
+                  dObj.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Months);
                   break;
                case "Q":
-                  dObj.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.E_QuarterCandles);
+                  dObj.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Quarter);
                   break;
                case "Y":
-                  dObj.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.E_YearCandles);
+                  dObj.HistCandleSize = new ChartFrequency(Convert.ToInt32(freq), MTChartFreqType.Years);
                   break;
             }
 

@@ -239,7 +239,7 @@ namespace PRIRONOR.APIServer
             if (cmd == null)
                 return;
 
-            if (cmd.CommandType == TradeCommandType.OrderEntryMove || cmd.CommandType == TradeCommandType.StopEntryMove ||
+            if (cmd.CommandType == TradeCommandType.NewOrder || cmd.CommandType == TradeCommandType.ModifyOrder ||
                 cmd.CommandType == TradeCommandType.Cancel)
             {
                 string strmID = args.StreamerID;
@@ -253,12 +253,11 @@ namespace PRIRONOR.APIServer
                     }
                 }
 
-                // These command fields are stripped before the command is sent out. For a move,
-                // OrderID is also removed because the order lookup is done through the command
-                // itself.
+                // These command fields are stripped before the command is sent out. For a new
+                // order, OrderID is also removed.
                 List<string> removes = "NotifyOnErrorsOnly,TargetAccountID".SplitCSV().ToList();
 
-                if (cmd.CommandType == TradeCommandType.OrderEntryMove)
+                if (cmd.CommandType == TradeCommandType.NewOrder)
                     removes.Add("OrderID");
 
                 object json = JsonConvert.SerializeObject(cmd, jsonSerializerSettings);

@@ -846,14 +846,14 @@ namespace PRIRONOR.Arbitrage
 					order.TargetAccountID = rec.account1.AccountID;
 					leg.Symbol = symbol;
 					leg.Action = Action[0];
-					leg.TIF = OrderTimeInForce.TIF_IOC;
+					leg.TIF = OrderTimeInForce.IOC;
 
 					if ( Site[ 0 ].IsLimitOrderOnly || DoLimit[ 0 ] )
 					{
 						leg.Quantity = rec.tradeQTY1;
 
 						leg.LimitPrice = (decimal)SiteLimitPrice[0];
-						leg.OrderType = OrderType.TYPE_LMT;
+						leg.OrderType = OrderType.Limit;
 
 						if (Site[0].IsLimitOrderOnly)
 						{
@@ -892,7 +892,7 @@ namespace PRIRONOR.Arbitrage
 					else
 					{
 						leg.Quantity = rec.tradeQTY1;
-						leg.OrderType = OrderType.TYPE_MKT;
+						leg.OrderType = OrderType.Market;
 					}
 
 					rec.order1 = order;
@@ -907,13 +907,13 @@ namespace PRIRONOR.Arbitrage
 					order.TargetAccountID = rec.account2.AccountID;
 					leg.Symbol = symbol;
 					leg.Action = Action[1];
-					leg.TIF = OrderTimeInForce.TIF_IOC;
+					leg.TIF = OrderTimeInForce.IOC;
 					if ( Site[ 1 ].IsLimitOrderOnly || DoLimit[ 1 ] )
 					{
 						leg.Quantity = rec.tradeQTY2;
 
 						leg.LimitPrice = (decimal)SiteLimitPrice[1];
-						leg.OrderType = OrderType.TYPE_LMT;
+						leg.OrderType = OrderType.Limit;
 
 						if (Site[1].IsLimitOrderOnly)
 						{
@@ -946,7 +946,7 @@ namespace PRIRONOR.Arbitrage
 					else
 					{
 						leg.Quantity = rec.tradeQTY2;
-						leg.OrderType = OrderType.TYPE_MKT;
+						leg.OrderType = OrderType.Market;
 					}
 
 					rec.order2 = order;
@@ -1185,7 +1185,7 @@ namespace PRIRONOR.Arbitrage
 								bool accepted = false;
 								switch ( trans.StatusID )
 								{
-									case OrderStatus.Accepted:
+									case OrderStatus.Received:
 									case OrderStatus.PartiallyFilled:
 									case OrderStatus.DoneForDay:
 									case OrderStatus.Calculated:
@@ -1535,7 +1535,7 @@ namespace PRIRONOR.Arbitrage
 							{
 								switch ( trans.StatusID )
 								{
-									case OrderStatus.Accepted:
+									case OrderStatus.Received:
 									case OrderStatus.PartiallyFilled:
 									case OrderStatus.DoneForDay:
 									case OrderStatus.Calculated:
@@ -1655,7 +1655,7 @@ namespace PRIRONOR.Arbitrage
 
 			if ( MTLogging.Level( 1 ) ||
 				 ( cmd.CommandType != TradeCommandType.CancelOrder &&
-				 cmd.CommandType != TradeCommandType.OrderStatusRequest &&
+				 cmd.CommandType != TradeCommandType.ReqTransactions &&
 				 cmd.CommandType != TradeCommandType.OrderMassStatusRequest ) )
 			{
 				string text = Serializer.Serialize( cmd , true );
@@ -1675,7 +1675,7 @@ namespace PRIRONOR.Arbitrage
 
 						break;
 
-					case TradeCommandType.OrderStatusRequest:
+					case TradeCommandType.ReqTransactions:
 					case TradeCommandType.OrderMassStatusRequest:
 					case TradeCommandType.CancelOrder:
 						return;

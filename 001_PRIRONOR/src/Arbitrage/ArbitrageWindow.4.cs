@@ -408,7 +408,7 @@ namespace PRIRONOR.Arbitrage
         {
             UpdateSelectedSites();
         }
-        private void splitContainer_SplitterMoved(object sender, SplitterEventArgs e)
+        private void splitContainer_SplitterMoved(object sender, EventArgs e)
         {
             // SizeRatio is read after the splitter event has finished, through a post to the UI
             // thread; the window may have closed by the time it runs.

@@ -988,7 +988,7 @@ namespace PRIRONOR.Arbitrage
             this.splitContainer.SplitterColor = System.Drawing.Color.FromArgb(((int)(((byte)(119)))), ((int)(((byte)(147)))), ((int)(((byte)(185)))));
             this.splitContainer.TabIndex = 31;
             this.splitContainer.ToolTipGradient = C1.Win.C1SplitContainer.ToolTipGradient.Green;
-            this.splitContainer.SplitterMoved += new System.Windows.Forms.SplitterEventHandler(this.splitContainer_SplitterMoved);
+            this.splitContainer.SplitterMoved += this.splitContainer_SplitterMoved;
             // 
             // splitterPanel1
             // 

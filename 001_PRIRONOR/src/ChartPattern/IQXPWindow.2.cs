@@ -148,7 +148,7 @@ namespace PRIRONOR.ChartPattern {
         public Cursor PinCursor {
             get {
                 lock (CursorLock) {
-                    if (pinCursor == null) pinCursor = new Cursor[(int)MTLinkColor.EnumLength];
+                    if (pinCursor == null) pinCursor = new Cursor[(int)MTLinkColor.LAST + 1];
                     if (pinCursor[(int)this.SymbolLinkColor] == null) {
                         Cursor Temp = null;
                         switch (this.SymbolLinkColor) {
@@ -156,7 +156,7 @@ namespace PRIRONOR.ChartPattern {
                                 Temp = defaultCursor;
                                 break;
                             default:
-                                Temp = WinAPI.GetCursorPIN(this.SymbolLinkColor);
+                                Temp = MTUtil.GetCursorPIN(this.SymbolLinkColor);
                                 if (Temp == null) Temp = defaultCursor;
                                 break;
                         }

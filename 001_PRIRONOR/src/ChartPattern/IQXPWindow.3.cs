@@ -7,6 +7,7 @@ namespace PRIRONOR.ChartPattern
     using VisualStyle = C1.Win.C1Ribbon.VisualStyle;
     using PRIRONOR.RegWin;
     using PRIRONOR.Shared;
+    using PRIRONOR.StoredData;
     using PRIRONOR.Threaded;
     using PRIRONOR.Trading;
     using PRIRONOR.Util;
@@ -166,23 +167,15 @@ namespace PRIRONOR.ChartPattern
 
                 try
                 {
-                    // Skip unapproved streamers
+                    // Skip unapproved streamers: the stored data raises no approval notices
+                    // (Approved/Approvable) of its own, so only quote changes come through here.
                     if (e as SymbolDataEventArgs is SymbolDataEventArgs ee && CurrentStreamer != null)
                     {
                         switch (ee.ChangeType)
                         {
-                            case SymbolDataChangeType.Approved:
-
-                                return;
-
-
                             case SymbolDataChangeType.Quote:
 
                                 break;
-
-                            case SymbolDataChangeType.Approvable:
-
-                                return;
                         }
                     }
 
@@ -233,7 +226,7 @@ namespace PRIRONOR.ChartPattern
                                 rec.Bids++;
                                 if (this.PlaySoundBid && this.sSoundBid != "---NONE---" && !string.IsNullOrEmpty(this.sSoundBid))
                                 {
-                                    string File = IQXPSoundPath + "\\" + this.sSoundBid + ".mp3";
+                                    string File = Path.Combine(IQXPSoundPath, this.sSoundBid + ".mp3");
                                     // Each sound is scheduled at least SoundDelay after the last
                                     // one, so a burst of trades plays one after another instead of
                                     // overlapping. For example, with a 200 ms delay and the last
@@ -251,7 +244,7 @@ namespace PRIRONOR.ChartPattern
                                 rec.Asks++;
                                 if (this.PlaySoundAsk && this.sSoundAsk != "---NONE---" && !string.IsNullOrEmpty(this.sSoundAsk))
                                 {
-                                    string File = IQXPSoundPath + "\\" + this.sSoundAsk + ".mp3";
+                                    string File = Path.Combine(IQXPSoundPath, this.sSoundAsk + ".mp3");
 
                                     if (curDateTime.Ticks < (SoundLastDT.Ticks + (10000L * this.SoundDelay)))
                                         curDateTime = SoundLastDT.AddTicks(10000L * this.SoundDelay);
@@ -267,7 +260,7 @@ namespace PRIRONOR.ChartPattern
                                 rec.Mid++;
                                 if (this.PlaySoundMid && this.sSoundMid != "---NONE---" && !string.IsNullOrEmpty(this.sSoundMid))
                                 {
-                                    string File = IQXPSoundPath + "\\" + this.sSoundMid + ".mp3";
+                                    string File = Path.Combine(IQXPSoundPath, this.sSoundMid + ".mp3");
 
                                     if (curDateTime.Ticks < (SoundLastDT.Ticks + (10000L * this.SoundDelay)))
                                         curDateTime = SoundLastDT.AddTicks(10000L * this.SoundDelay);
@@ -755,7 +748,7 @@ namespace PRIRONOR.ChartPattern
             // Only the ascending and descending bits of the sort flags are kept in the saved view.
             _currentView.SortOrder = Grid.SortColumn == null ? 0 : (Grid.SortColumn.Sort & (SortFlags.Ascending | SortFlags.Descending));
 
-            Trace.WriteLineIf((MTLogging.Level(MTLogging.TraceColumns)), string.Format("AFTER SORT {0}, {1} | {2}, {3} ", e.Col, e.Order, _currentView.SortColumn, _currentView.SortOrder));
+            Trace.WriteLineIf((MTLogging.Level(LogLevels.Detailed)), string.Format("AFTER SORT {0}, {1} | {2}, {3} ", e.Col, e.Order, _currentView.SortColumn, _currentView.SortOrder));
         }
 
         private void Grid_AfterResizeColumn(object sender, RowColEventArgs e)
@@ -798,7 +791,7 @@ namespace PRIRONOR.ChartPattern
                 ribToggleStart.Pressed = false;
                 string sMainText = string.Format("No Data Soure selected.");
                 string sContent = string.Format("You do not have a Data Soure selected. Please select the data source from the SOURCE dropdown list on the IQXP Window ribbon toolbar, then try clicking START again");
-                TaskDialog.ShowTaskDialogBox(null, string.Format("IQXP Window - no source - {0}", "ChartPattern Trader"), sMainText, sContent, button: eTaskDialogButtons.OK, mainIcon: eSysIcons.Information);
+                TaskDialog.ShowTaskDialogBox(null, string.Format("IQXP Window - no source - {0}", "ChartPattern Trader"), sMainText, sContent, Buttons: eTaskDialogButtons.OK, MainIcon: eSysIcons.Information);
             }
             else
             {

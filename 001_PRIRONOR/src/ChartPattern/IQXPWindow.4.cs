@@ -104,7 +104,7 @@ namespace PRIRONOR.ChartPattern
 				// Resubscribes only while quotes are streaming. Otherwise the new symbols wait
 				// until streaming starts.
 				if (_quotesActive)
-					StreamSubscribe(forceSubscribe: false);
+					StreamSubscribe(ForceReconnect: false);
 			}
 			catch (Exception E)
 			{
@@ -131,7 +131,7 @@ namespace PRIRONOR.ChartPattern
 			OnGridChanged();
 			// Subscriptions are redone because switching a row on or off changes what needs to
 			// stream.
-			StreamSubscribe(forceSubscribe: false);
+			StreamSubscribe(ForceReconnect: false);
 		}
 
 		private void butOff_Click(object sender, EventArgs e)
@@ -148,7 +148,7 @@ namespace PRIRONOR.ChartPattern
 
 			Grid.Refresh();
 			OnGridChanged();
-			StreamSubscribe(forceSubscribe: false);
+			StreamSubscribe(ForceReconnect: false);
 		}
 
 		private void butClear_Click(object sender, EventArgs e)
@@ -218,7 +218,7 @@ namespace PRIRONOR.ChartPattern
 			// Populate rebuilds the grid from the dictionary, and the subscribe call then drops
 			// the deleted symbols.
 			Populate();
-			StreamSubscribe(forceSubscribe: false);
+			StreamSubscribe(ForceReconnect: false);
 		}
 
 

@@ -255,9 +255,9 @@ namespace PRIRONOR.ChartPattern
 						case "A": sSoundAsk = rb.Text; break;
 						case "M": sSoundMid = rb.Text; break;
 					}
-					// Choosing a sound previews it: IQXPSoundPath\<name>.mp3. Nothing plays before
+					// Choosing a sound previews it: <IQXPSoundPath>/<name>.mp3. Nothing plays before
 					// FullyLoaded, so restoring settings stays silent.
-					string fileName = IQXPSoundPath + @"\" + (sender as RibbonComboBox).Text + ".mp3";
+					string fileName = System.IO.Path.Combine(IQXPSoundPath, (sender as RibbonComboBox).Text + ".mp3");
 					if (FullyLoaded)
 						Sounds.PlayAndForget(fileName, SoundVolume, SOUND_EXPIRE_TTL);
 				}
@@ -278,7 +278,7 @@ namespace PRIRONOR.ChartPattern
 						case "A": fileName = rbSoundAsk.Text; break;
 						case "M": fileName = rbSoundMid.Text; break;
 					}
-					fileName = IQXPSoundPath + @"\" + fileName + ".mp3";
+					fileName = System.IO.Path.Combine(IQXPSoundPath, fileName + ".mp3");
 					if (FullyLoaded)
 						Sounds.PlayAndForget(fileName, SoundVolume, SOUND_EXPIRE_TTL);
 				}

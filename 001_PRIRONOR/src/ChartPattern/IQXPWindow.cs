@@ -42,7 +42,7 @@ namespace PRIRONOR.ChartPattern
 		private Color BackTop;
 		private Color BackBot;
 
-		public ShareFlags SupportedSharing { get; } = ShareFlags.Text | ShareFlags.Image | ShareFlags.UseColumnDelimiters | ShareFlags.HeadersOnText;
+		public ShareFlags SupportedSharing { get; } = ShareFlags.Text | ShareFlags.Image | ShareFlags.TextDelimiter | ShareFlags.TextHeaders;
 
 
 		private ColumnView _currentView;
@@ -355,8 +355,8 @@ namespace PRIRONOR.ChartPattern
 				for (int i = 0; i < Files.Count; i++)
 				{
 					// The path is cut after the last backslash and at the first dot, so
-					// "C:\s\bell.long.mp3" becomes "bell".
-					int j = Files[i].LastIndexOf('\\');
+					// ".../s/bell.long.mp3" becomes "bell".
+					int j = Files[i].LastIndexOf(Path.DirectorySeparatorChar);
 					Files[i] = Files[i].Substring(j + 1);
 					j = Files[i].IndexOf('.');
 					Files[i] = Files[i].Substring(0, j);
@@ -484,7 +484,7 @@ namespace PRIRONOR.ChartPattern
 
 		public string GetShareText(ShareAction shareParams)
 		{
-			return Grid.CopyText(shareParams.TextDelimiter, shareParams.Flags.HasFlag(ShareFlags.UseColumnDelimiters), shareParams.IsSetTextHeaders);
+			return Grid.CopyText(shareParams.TextDelimiter, shareParams.Flags.HasFlag(ShareFlags.TextDelimiter), shareParams.IsSetTextHeaders);
 		}
 
 		public string ShareFileBaseName

@@ -45,7 +45,8 @@ namespace PRIRONOR.Charting
         public TimeOffset[] Offsets = new TimeOffset[0];
         /// <summary>The sessions after the last one with data, for padding the X axis.</summary>
         public TimeOffset[] FutureOffset = new TimeOffset[0];
-        public List<HistQuote> HistQuotes = new List<HistQuote>();
+        /// <summary>The daily bars the historical candles were built from, oldest first.</summary>
+        public HistQuote[] HistQuotes = new HistQuote[0];
         public HistEvent[] HistEvents = new HistEvent[0];
         public HistQuote LastHistQuote;
         public HistQuote PrevHistQuote;
@@ -679,7 +680,7 @@ namespace PRIRONOR.Charting
                 int firstDate = (int)(DateTime.UtcNow.Date.AddDays(-NumDays).Ticks / TimeSpan.TicksPerDay);
                 hq = hq.Where(q => q.QuoteDate >= firstDate).ToList();
             }
-            HistQuotes = hq;
+            HistQuotes = hq.ToArray();
             if (hq.Count > 0) LastHistQuote = hq[hq.Count - 1];
             if (hq.Count > 1) PrevHistQuote = hq[hq.Count - 2];
 
@@ -877,6 +878,11 @@ namespace PRIRONOR.Charting
             // a time in the gap after a session maps to the end of that session
             long t = Math.Min(origTicks, Offsets[i].OrigTo);
             return t + Offsets[i].Offset;
+        }
+
+        public long OrigToChart(DateTime origTime)
+        {
+            return OrigToChart(origTime.Ticks);
         }
 
         /// <summary>Chart time (ticks) back to real time (ticks).</summary>

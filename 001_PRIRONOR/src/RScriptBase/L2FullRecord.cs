@@ -25,13 +25,20 @@ namespace PRIRONOR.RScriptBase
 		public double Size;
 		public string MMID;
 		public string ItemID;
-		/// <summary>Number of orders at the level; negative marks a cancelled level</summary>
+		/// <summary>
+		/// Number of orders at the level; negative for a row of the account's own order merged
+		/// into the book (-NumOrders = (int)OrderType)
+		/// </summary>
 		public int NumOrders;
 		/// <summary>Price level counted from the top of the side (0 = best), used for the level colours</summary>
 		public int ColorLevel;
 		public DateTime Time;
-		/// <summary>UTC ticks of the update</summary>
-		public long Tick;
+		/// <summary>
+		/// The tick-direction code of the level (TickChange values: high nibble the centre arrow,
+		/// low nibble the side arrows); for an own-order row the index of the order in the
+		/// window's list
+		/// </summary>
+		public int Tick;
 		/// <summary>true for a quote outside the regular session</summary>
 		public bool IsPrePost;
 		public object Tag;
@@ -155,12 +162,12 @@ namespace PRIRONOR.RScriptBase
 		/// Adds a level to a side (0 = bid, 1 = ask). An element of the same ItemID on that side is
 		/// replaced; with sort the side is put back in price order and cut to MaxLevels.
 		/// </summary>
-		public void AddItem(int type, string ItemID, string MMID, double Size, double Price, int NumOrders, DateTime Time, int ColorLevel, bool IsPrePost, object Tag, bool sort)
+		public void AddItem(int type, string ItemID, string MMID, double Size, double Price, int NumOrders, DateTime Time, int ColorLevel, bool IsPrePost, object Tag, bool sort, int tickCode = 0)
 		{
 			L2Element e = new L2Element()
 			{
 				ItemID = ItemID, MMID = MMID, Size = Size, Price = Price, NumOrders = NumOrders,
-				Time = Time, Tick = Time.ToUniversalTime().Ticks, ColorLevel = ColorLevel, IsPrePost = IsPrePost, Tag = Tag
+				Time = Time, Tick = tickCode, ColorLevel = ColorLevel, IsPrePost = IsPrePost, Tag = Tag
 			};
 			lock (_lock)
 			{

@@ -102,7 +102,7 @@ namespace PRIRONOR.SettingsUI
 
                 // Session offsets are computed once and reused on later builds; the last element
                 // is taken as the current day's window, so the array is assumed to be non-empty.
-                if (offsets == null) offsets = MTUtil.CalcTimeOffsets(MTUtil.GetUtcNowSynced(), 2, MTUtil.GetTimeFrameOrDefault("USMKT"), ChartExtendedHoursDisplay.FullDay, TimeSpan.TicksPerMinute, false, true, true);
+                if (offsets == null) offsets = MTUtil.CalcTimeOffsets(MTUtil.GetUtcNowSynced(), 2, MTUtil.GetTimeFrameOrDefault("USMKT"), ChartExtendedHoursDisplay.Always, TimeSpan.TicksPerMinute, false, true, true);
                 PRIRONOR.Shared.TimeOffset timeoffset = offsets[offsets.Length - 1];
 
                 DateTime datenow = MTUtil.GetUtcNowSynced();

@@ -388,7 +388,7 @@ namespace PRIRONOR.SettingsUI
                                                         // Day, and the spaces are then removed. Commas
                                                         // around each name make the Contains test match
                                                         // whole names only.
-                                                        sAllowed = ",Default, " + (OrderTimeInForce.Day | OrderTimeInForce.Day_During | OrderTimeInForce.DayPlus | OrderTimeInForce.GTC | OrderTimeInForce.GTD | OrderTimeInForce.GTT | OrderTimeInForce.GTX | OrderTimeInForce.IOC).ToString().ReplaceAll("Day,", "Day, Day_During,") + ",";
+                                                        sAllowed = ",Default, " + (OrderTimeInForce.Day | OrderTimeInForce.Day_During | OrderTimeInForce.Day_ext | OrderTimeInForce.GTC | OrderTimeInForce.GTD | OrderTimeInForce.GTD | OrderTimeInForce.Day_ext | OrderTimeInForce.IOC).ToString().ReplaceAll("Day,", "Day, Day_During,") + ",";
                                                         sAllowed = sAllowed.ReplaceAll(" ", "").ToLower();
                                                         if (ret == "Day_During") { }
                                                         else

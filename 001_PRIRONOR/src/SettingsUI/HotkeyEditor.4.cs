@@ -270,7 +270,7 @@ namespace PRIRONOR.SettingsUI
                     MTTranslateGather.MainGather.ProcessContainer(this);
                     MTSettings.Translate.Save(true);
                 }
-                MTTranslate.Main.TranslateContainer(this, MTLanguages.default_format);
+                MTTranslate.Main.TranslateContainer(this, MTLanguages.Current);
                 txtButtonText.Watermark=MTTranslate.Main.GetMiscString("txtButtonText.Watermark", txtButtonText.Watermark, true);
                 txtDesc.Watermark=MTTranslate.Main.GetMiscString("txtDesc.Watermark", txtDesc.Watermark, true);
                 txtName.Watermark=MTTranslate.Main.GetMiscString("txtName.Watermark", txtName.Watermark, true);

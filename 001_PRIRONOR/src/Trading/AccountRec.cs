@@ -91,7 +91,7 @@ namespace PRIRONOR.Trading
                     // The whole symbol list is replaced on each call, so a symbol no longer held
                     // drops out of the quote subscription rather than lingering.
                     _subscribedSymbols = (PRIRONOR.Threaded.TList<MTSymbol>) _accountPositions.GetMTSymbols();
-                    streamer.SymbolSetList(_subscribedSymbols, quoteSubID, (StreamerSymbolSubType)StreamerSymbolSubTypes.Quotes);
+                    streamer.SymbolSetList(_subscribedSymbols, quoteSubID, StreamerSymbolSubType.L1);
                 }
             }
         }

@@ -92,7 +92,7 @@ namespace PRIRONOR.Trading
                      ShowPrice1(true);
                      }
                      break;
-                  case OrderType.Stop:
+                  case OrderType.StopMarket:
                   case OrderType.Stop_Limit:
                      {
                      labelPrice1.Text = "Stop";
@@ -110,7 +110,7 @@ namespace PRIRONOR.Trading
                      labelPrice1.Text = "Offset %";
                      }
                      break;
-                  case OrderType.TStop_Ticks:
+                  case OrderType.TStopTick:
                      {
                      labelPrice1.Text = "Offset Tk";
                      }
@@ -132,7 +132,7 @@ namespace PRIRONOR.Trading
                   numPrice1.AllowEntryModePercentChange = false;
                   numPrice1.MinValue = 0;
                   }
-               else if (loadFromLeg || lastDefaultOrderType == OrderType.OneTrigger || lastDefaultOrderType == OrderType.OnePartial || lastDefaultOrderType == OrderType.TStop || lastDefaultOrderType == OrderType.TStop_Ticks)
+               else if (loadFromLeg || lastDefaultOrderType == OrderType.OneTrigger || lastDefaultOrderType == OrderType.OnePartial || lastDefaultOrderType == OrderType.TStop || lastDefaultOrderType == OrderType.TStopTick)
                   {
                   numPrice1.SetEntryModeOffset(true);
                   numPrice1.AllowEntryModePercentChange = true;
@@ -147,13 +147,13 @@ namespace PRIRONOR.Trading
                   case OrderType.Limit:
                   case OrderType.LimitPlus:
                   case OrderType.LimitMinus:
-                  case OrderType.Stop:
+                  case OrderType.StopMarket:
                   case OrderType.Cancel: // not expected for these, but just in case
                   case OrderType.Cancel_Replace: // not expected for these, but just in case
                   case OrderType.OneTrigger:
                   case OrderType.OnePartial:
                   case OrderType.TStop:
-                  case OrderType.TStop_Ticks:
+                  case OrderType.TStopTick:
                      {
                      ShowPrice2(false);
                      }
@@ -184,7 +184,7 @@ namespace PRIRONOR.Trading
                   OrderAction legAction = cmbActionIsBuy ? OrderAction.Buy : OrderAction.Sell;
                   // The leg counts as reversed when its buy/sell side differs from the main leg's;
                   // any of the four buy-style action flags counts as a buy.
-                  bool reverseAction = mainLegIsBuy != ((legAction & (OrderAction.Buy | OrderAction.BuyToCover | OrderAction.OptionBuyToOpen | OrderAction.OptionBuyToClose)) != 0);
+                  bool reverseAction = mainLegIsBuy != ((legAction & (OrderAction.Buy | OrderAction.Cover | OrderAction.BuyOpen | OrderAction.BuyClose)) != 0);
                   bool setLmt = false, setStp = false, setTStpLimit = false, setTStopSusp = false;
 
                   //symbol has changed? -> reset lastDefaultOrderType
@@ -216,7 +216,7 @@ namespace PRIRONOR.Trading
                               setLmt = true;
                            }
                            break;
-                        case OrderType.Stop:
+                        case OrderType.StopMarket:
                            {
                            // Stop and Stop_Limit share the stop price in field 1, so moving
                            // between them keeps the stop the user entered.
@@ -229,14 +229,14 @@ namespace PRIRONOR.Trading
                            // Stop_Limit always reloads the second field's limit default, even when
                            // the stop price in field 1 is kept.
                            setTStopSusp = true;
-                           if (lastDefaultOrderType != OrderType.Stop)
+                           if (lastDefaultOrderType != OrderType.StopMarket)
                               setStp = true;
                            }
                            break;
                         case OrderType.OneTrigger:
                         case OrderType.OnePartial:
                         case OrderType.TStop:
-                        case OrderType.TStop_Ticks:
+                        case OrderType.TStopTick:
                         case OrderType.TStop_Limit:
                            {
                            setTStpLimit = true;
@@ -284,7 +284,7 @@ namespace PRIRONOR.Trading
                               {
                               case OrderPriceType.None:
                                  break;
-                              case OrderPriceType.Percent:
+                              case OrderPriceType.OffsetPercent:
                                  {
                                  // Stored Percent maps to non-percent entry and stored Value maps
                                  // to percent entry; GetLeg applies the same crossed mapping, so a
@@ -293,7 +293,7 @@ namespace PRIRONOR.Trading
                                  numPrice1.Value = leg.LimitPrice;
                                  }
                                  break;
-                              case OrderPriceType.Value:
+                              case OrderPriceType.OffsetPoints:
                                  {
                                  numPrice1.SetEntryModePercent(true, true);
                                  // A Value-type price is stored 100 times the field value, e.g.
@@ -317,13 +317,13 @@ namespace PRIRONOR.Trading
                            //stop leg price
                            switch (leg.StopPriceType)
                               {
-                              case OrderPriceType.Percent:
+                              case OrderPriceType.OffsetPercent:
                                  {
                                  numPrice1.SetEntryModePercent(false, false);
                                  numPrice1.Value = leg.StopPrice;
                                  }
                                  break;
-                              case OrderPriceType.Value:
+                              case OrderPriceType.OffsetPoints:
                                  {
                                  numPrice1.SetEntryModePercent(true, false);
                                  numPrice1.Value = leg.StopPrice / 100;
@@ -348,11 +348,11 @@ namespace PRIRONOR.Trading
                               {
                               case OrderPriceType.None:
                                  break;
-                              case OrderPriceType.Percent:
+                              case OrderPriceType.OffsetPercent:
                                  numPrice2.SetEntryModePercent(false, false);
                                  numPrice2.Value = leg.LimitPrice;
                                  break;
-                              case OrderPriceType.Value:
+                              case OrderPriceType.OffsetPoints:
                                  numPrice2.SetEntryModePercent(true, true);
                                  numPrice2.Value = leg.LimitPrice / 100;
                                  break;
@@ -379,7 +379,7 @@ namespace PRIRONOR.Trading
                                  numPrice1.Value = leg.StopPrice / 100;
                                  isPercentMode = true;
                                  break;
-                              case OrderType.TStop_Ticks:
+                              case OrderType.TStopTick:
                                  numPrice1.Value = leg.StopPrice;
                                  numPrice1.SetCustomIncrement(1);
                                  break;
@@ -387,11 +387,11 @@ namespace PRIRONOR.Trading
                                  numPrice1.Value = leg.StopPrice;
                                  switch (leg.LimitPriceType)
                                     {
-                                    case OrderPriceType.Value:
+                                    case OrderPriceType.OffsetPoints:
                                        numPrice2.SetEntryModePercent(true, true);
                                        numPrice2.Value = 0;
                                        break;
-                                    case OrderPriceType.Percent:
+                                    case OrderPriceType.OffsetPercent:
                                     default:
                                        numPrice2.SetEntryModePercent(false, false);
                                        numPrice2.Value = 0;
@@ -538,13 +538,13 @@ namespace PRIRONOR.Trading
                                     isPercentMode = true;
                                     }
                                  break;
-                              case OrderType.TStop_Ticks:
+                              case OrderType.TStopTick:
                                  if (Parent.CurrentMinTickSize != 0)
                                     numPrice1.Value = (long)(delta / Parent.CurrentMinTickSize);
                                  numPrice1.SetCustomIncrement(1);
                                  break;
                               case OrderType.TStop_Limit:
-                                 if (leg.LimitPriceType == OrderPriceType.Value)
+                                 if (leg.LimitPriceType == OrderPriceType.OffsetPoints)
                                     {
                                     isPercentMode = true;
                                     if (mainOrderPrice != 0)
@@ -566,7 +566,7 @@ namespace PRIRONOR.Trading
                         case OrderType.LimitMinus:
                            numPrice1.Value = -Convert.ToDecimal(numPrice1.Value);
                            break;
-                        case OrderType.Stop:
+                        case OrderType.StopMarket:
                            numPrice1.Value = -Convert.ToDecimal(numPrice1.Value);
                            break;
                         case OrderType.Stop_Limit:
@@ -654,23 +654,23 @@ namespace PRIRONOR.Trading
                   {
                   leg.LimitPrice = pricePeg1.PegOffsetAmount.ToDecimal();
                   if (numPrice1.EntryModePercent)
-                     leg.LimitPriceType = OrderPriceType.Value;
+                     leg.LimitPriceType = OrderPriceType.OffsetPoints;
                   else
-                     leg.LimitPriceType = OrderPriceType.Percent;
+                     leg.LimitPriceType = OrderPriceType.OffsetPercent;
                   }
                else
                   leg.LimitPrice = pricePeg1.CurrentPegPrice.ToDecimal();
                }
                break;
-            case OrderType.Stop:
+            case OrderType.StopMarket:
                {
                if (useOffsets)
                   {
                   leg.StopPrice = pricePeg1.PegOffsetAmount.ToDecimal();
                   if (numPrice1.EntryModePercent)
-                     leg.StopPriceType = OrderPriceType.Value;
+                     leg.StopPriceType = OrderPriceType.OffsetPoints;
                   else
-                     leg.StopPriceType = OrderPriceType.Percent;
+                     leg.StopPriceType = OrderPriceType.OffsetPercent;
                   }
                else
                   leg.StopPrice = pricePeg1.CurrentPegPrice.ToDecimal();
@@ -678,29 +678,29 @@ namespace PRIRONOR.Trading
                break;
             case OrderType.OneTrigger:
             case OrderType.OnePartial:
-            case OrderType.TStop_Ticks:
+            case OrderType.TStopTick:
                {
                // Trailing values come from the field text; if it does not parse, the price reset
                // to 0 above is kept.
                leg.StopPrice = numEditGetValue(numPrice1, leg.StopPrice);
                if (numPrice1.EntryModePercent)
-                  leg.StopPriceType = OrderPriceType.Value;
+                  leg.StopPriceType = OrderPriceType.OffsetPoints;
                else
-                  leg.StopPriceType = OrderPriceType.Percent;
+                  leg.StopPriceType = OrderPriceType.OffsetPercent;
                }
                break;
             case OrderType.TStop_Limit:
                {
                leg.StopPrice = numEditGetValue(numPrice1, leg.StopPrice);
                if (numPrice1.EntryModePercent)
-                  leg.StopPriceType = OrderPriceType.Value;
+                  leg.StopPriceType = OrderPriceType.OffsetPoints;
                else
-                  leg.StopPriceType = OrderPriceType.Percent;
+                  leg.StopPriceType = OrderPriceType.OffsetPercent;
                leg.LimitPrice = pricePeg2.PegOffsetAmount.ToDecimal();
                if (numPrice2.EntryModePercent)
-                  leg.LimitPriceType = OrderPriceType.Value;
+                  leg.LimitPriceType = OrderPriceType.OffsetPoints;
                else
-                  leg.LimitPriceType = OrderPriceType.Percent;
+                  leg.LimitPriceType = OrderPriceType.OffsetPercent;
                }
                break;
             case OrderType.TStop:
@@ -717,13 +717,13 @@ namespace PRIRONOR.Trading
                   leg.StopPrice = pricePeg1.PegOffsetAmount.ToDecimal();
                   leg.LimitPrice = pricePeg2.PegOffsetAmount.ToDecimal();
                   if (numPrice1.EntryModePercent)
-                     leg.StopPriceType = OrderPriceType.Value;
+                     leg.StopPriceType = OrderPriceType.OffsetPoints;
                   else
-                     leg.StopPriceType = OrderPriceType.Percent;
+                     leg.StopPriceType = OrderPriceType.OffsetPercent;
                   if (numPrice2.EntryModePercent)
-                     leg.LimitPriceType = OrderPriceType.Value;
+                     leg.LimitPriceType = OrderPriceType.OffsetPoints;
                   else
-                     leg.LimitPriceType = OrderPriceType.Percent;
+                     leg.LimitPriceType = OrderPriceType.OffsetPercent;
                   }
                else
                   {
@@ -732,7 +732,7 @@ namespace PRIRONOR.Trading
                   }
                }
                break;
-            case OrderType.Limit_LOC:
+            case OrderType.LOC:
                {
                //supported on order entry side, but probably not with conditioal order setup...
                }
@@ -749,17 +749,17 @@ namespace PRIRONOR.Trading
             case OrderAction.Sell:
                leg.Action = cmbActionIsBuy ? OrderAction.Buy : OrderAction.Sell;
                break;
-            case OrderAction.SellShort:
-            case OrderAction.BuyToCover:
-               leg.Action = cmbActionIsBuy ? OrderAction.BuyToCover : OrderAction.SellShort;
+            case OrderAction.Short:
+            case OrderAction.Cover:
+               leg.Action = cmbActionIsBuy ? OrderAction.Cover : OrderAction.Short;
                break;
-            case OrderAction.OptionBuyToOpen:
-            case OrderAction.OptionSellToOpen:
-               leg.Action = cmbActionIsBuy ? OrderAction.OptionBuyToOpen : OrderAction.OptionSellToOpen;
+            case OrderAction.BuyOpen:
+            case OrderAction.SellOpen:
+               leg.Action = cmbActionIsBuy ? OrderAction.BuyOpen : OrderAction.SellOpen;
                break;
-            case OrderAction.OptionBuyToClose:
-            case OrderAction.OptionSellToClose:
-               leg.Action = cmbActionIsBuy ? OrderAction.OptionBuyToClose : OrderAction.OptionSellToClose;
+            case OrderAction.BuyClose:
+            case OrderAction.SellClose:
+               leg.Action = cmbActionIsBuy ? OrderAction.BuyClose : OrderAction.SellClose;
                break;
             default:
                break;
@@ -774,7 +774,7 @@ namespace PRIRONOR.Trading
          // otherwise.
          if (cmbAction.ListCount < 2)
             return false;
-         if ((mainAction & (OrderAction.Buy | OrderAction.BuyToCover | OrderAction.OptionBuyToOpen | OrderAction.OptionBuyToClose)) != 0)
+         if ((mainAction & (OrderAction.Buy | OrderAction.Cover | OrderAction.BuyOpen | OrderAction.BuyClose)) != 0)
             {
             if (reverse)
                cmbAction.SelectedIndex = 1;
@@ -995,7 +995,7 @@ namespace PRIRONOR.Trading
                else
                   {
                   // Only field 1 of a tick-based trailing stop steps by whole ticks.
-                  if (GetOrderType() == OrderType.TStop_Ticks)
+                  if (GetOrderType() == OrderType.TStopTick)
                      control.SetCustomIncrement(1);
                   else
                      control.SetCustomIncrements(AccountPrefs.TA_PRICE_Spins);

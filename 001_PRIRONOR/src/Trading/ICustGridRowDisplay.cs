@@ -23,6 +23,9 @@ namespace PRIRONOR
 
         bool Visible { get; set; }
 
+        /// <summary>Takes the focus (so the grid validates and drops its highlight cell).</summary>
+        bool Focus();
+
         /// <summary>Moves into the rectangle (the space under the parent row) and returns the height it takes.</summary>
         int UpdatePosition(Rectangle rect);
 

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -37,6 +38,10 @@ namespace PRIRONOR.Trading
 
         /// <summary>The smallest step a spin may take (the symbol's tick size); 0 for none.</summary>
         public decimal MinSpinIncrement { get; set; } = 0;
+
+        /// <summary>When set, a typed value is rounded to the nearest spin step (GetIncrement) when it is committed.</summary>
+        [DefaultValue(false)]
+        public bool RestrictToSpinValues { get; set; }
 
         /// <summary>Whether typing '%' switches between percent and plain entry.</summary>
         public bool AllowEntryModePercentChange { get; set; }
@@ -264,6 +269,11 @@ namespace PRIRONOR.Trading
                 Value = null;
                 Value = v;
                 return;
+            }
+            if (RestrictToSpinValues)
+            {
+                decimal inc = GetIncrement(value);
+                if (inc > 0) value = Math.Round(value / inc, MidpointRounding.AwayFromZero) * inc;
             }
             decimal clamped = Math.Min(Math.Max(value, MinValue), MaxValue);
             if (Value == null || !(Value is decimal d) || d != clamped || clamped != value)

@@ -67,7 +67,7 @@ namespace PRIRONOR.Trading
                 // as pending. Ordering uses fill time, falling back to order time when the
                 // transaction is unfilled. The group keeps that order, and the P&L methods rely on
                 // it.
-                groupTotals = transItems.AsParallel().Where(item => (item.FilledDT > minTransTime || item.OrderDT > minTransTime) || ((item.StatusID & (TransactionStatusFlags.Unknown | TransactionStatusFlags.Open | TransactionStatusFlags.PartiallyFilled)) != 0)).OrderBy(item => item.FilledDT == DateTime.MinValue ? item.OrderDT : item.FilledDT).GroupBy(item => item.Symbol).Select(g => new PosCalcRec
+                groupTotals = transItems.AsParallel().Where(item => (item.FilledDT > minTransTime || item.OrderDT > minTransTime) || ((item.StatusID & OrderStatus.AllOpen) != 0)).OrderBy(item => item.FilledDT == DateTime.MinValue ? item.OrderDT : item.FilledDT).GroupBy(item => item.Symbol).Select(g => new PosCalcRec
                 {
                     Symbol = g.Key,
                     Transactions = g,
@@ -857,11 +857,11 @@ namespace PRIRONOR.Trading
         /// </summary>
         internal static double calcCGO(MTTradeTransaction calcTrans)
         {
-            if (calcTrans.StatusID.StatusIsOpen())
+            if (MTTradeUtil.StatusIsOpen(calcTrans.StatusID))
             {
                 // Checks the order status, which is where the RemainingQTY update from the broker streamer lands,
                 // and the parent order's status for combo symbols.
-                if (calcTrans.ParentOrder == null || !calcTrans.ParentOrder.StatusID.StatusIsOpen())
+                if (calcTrans.ParentOrder == null || !MTTradeUtil.StatusIsOpen(calcTrans.ParentOrder.StatusID))
                     return (calcTrans.IsSell ? -1 : 1) * calcTrans.RemainingQTY;
                 else 
                     return 0;

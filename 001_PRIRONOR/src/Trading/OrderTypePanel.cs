@@ -79,7 +79,7 @@ namespace PRIRONOR.Trading
                 flow.Controls.Add(cb);
             }
             cmbConditional = new ComboBox() { DropDownStyle = ComboBoxStyle.DropDownList, Width = 170, Margin = new Padding(4, 0, 1, 0) };
-            foreach (OrderConditionalType ct in Enum.GetValues(typeof(OrderConditionalType)))
+            foreach (OrderConditionalType ct in Enum.GetValues(typeof(OrderConditionalType)).Cast<OrderConditionalType>().Distinct())
                 cmbConditional.Items.Add(ct);
             cmbConditional.Format += (s, e) => e.Value = (OrderConditionalType)e.ListItem == OrderConditionalType.None ? "Standard" : EnumUtil.GetEnumLongDescription((OrderConditionalType)e.ListItem);
             cmbConditional.SelectedIndex = 0;
@@ -186,7 +186,7 @@ namespace PRIRONOR.Trading
             try
             {
                 cmbConditional.Items.Clear();
-                foreach (OrderConditionalType ct in Enum.GetValues(typeof(OrderConditionalType)))
+                foreach (OrderConditionalType ct in Enum.GetValues(typeof(OrderConditionalType)).Cast<OrderConditionalType>().Distinct())
                     if (ct == OrderConditionalType.None || (enabledTypes & ct) != 0)
                         cmbConditional.Items.Add(ct);
                 int idx = cmbConditional.Items.IndexOf(_currentConditional);

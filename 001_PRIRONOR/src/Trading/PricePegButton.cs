@@ -137,13 +137,13 @@ namespace PRIRONOR.Trading
 				if (_priceControl == value
 					|| (value == null && PriceLabel == null)) return;
 
-				var field = _priceControl as C1NumericEdit;
-				if (field != null)
+				var oldField = _priceControl as C1NumericEdit;
+				if (oldField != null)
 				{
-					field.VisibleChanged -= PriceField_VisibleChanged;
-					field.DoubleClick -= PriceField_DoubleClick;
-					field.UpDownButtonClick -= PriceField_UpDownButtonClick;
-					field.KeyDown -= PriceField_KeyDown;
+					oldField.VisibleChanged -= PriceField_VisibleChanged;
+					oldField.DoubleClick -= PriceField_DoubleClick;
+					oldField.UpDownButtonClick -= PriceField_UpDownButtonClick;
+					oldField.KeyDown -= PriceField_KeyDown;
 				}
 
 				_priceControl = value;

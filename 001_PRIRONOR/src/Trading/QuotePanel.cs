@@ -140,16 +140,25 @@ namespace PRIRONOR.Trading
         #endregion
 
         #region Streaming
-        /// <summary>Starts or stops the quotes; with force the subscription is made again.</summary>
-        public void SetQuotesActive(bool active, bool force = false)
+        /// <summary>
+        /// Starts or stops the quotes; with force the subscription is made again, and with
+        /// refreshNow the panel also shows at once what the streamer holds (after the owning
+        /// window subscribed again).
+        /// </summary>
+        public void SetQuotesActive(bool active, bool force = false, bool refreshNow = false)
         {
-            if (_quotesActive == active && !force) return;
+            if (_quotesActive == active && !force)
+            {
+                if (refreshNow && active) UpdateDisplay();
+                return;
+            }
             _quotesActive = active;
             if (!active) Unsubscribe();
             else
             {
                 if (force) Unsubscribe();
                 Resubscribe();
+                if (refreshNow) UpdateDisplay();
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Forms;
 
 using PRIRONOR.Config;
@@ -34,6 +35,41 @@ namespace PRIRONOR.Trading
 
         public static bool AllowMultipleInstancesSTRINGREF { get { return true; } }
 
+        /// <summary>The part of the view a caller asks to be shown (it gets the focus when the view opens).</summary>
+        public enum AccountTab
+        {
+            Transactions,
+            Balances
+        }
+
+        private static AccountTab? _requestedTab;
+
+        /// <summary>Opens the account view (as TradeWindowBase.CreateInThread) with the given part focused.</summary>
+        public static bool CreateInThread(Type type, string AccountKey, AccountTab tab, bool newInstance = false, Form owner = null,
+            MTLayoutTradeBase layout = null, bool synced = false, bool CatchThreadExceptions = true)
+        {
+            _requestedTab = tab;
+            bool ok = TradeWindowBase.CreateInThread(type, AccountKey, newInstance, owner, layout, synced, CatchThreadExceptions);
+            // A view of this account that is already open (no new one was made) shows the part at once.
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (f is TradeAccountView v && !v.IsDisposed && v.IsHandleCreated && v.AccountKey == AccountKey)
+                {
+                    v.UIPost((a) => v.ShowTab(tab));
+                    _requestedTab = null;
+                    break;
+                }
+            }
+            return ok;
+        }
+
+        /// <summary>Focuses the orders/positions grid or the balances.</summary>
+        public void ShowTab(AccountTab tab)
+        {
+            if (IsDisposed) return;
+            if (tab == AccountTab.Balances) balancesUC.Focus(); else transactionsUC.Focus();
+        }
+
         public TradeAccountView() : this(null)
         {
         }
@@ -62,6 +98,9 @@ namespace PRIRONOR.Trading
         {
             base.OnLoad(e);
             split.SplitterDistance = _splitterDistance > 0 && _splitterDistance < split.Height ? _splitterDistance : Math.Max(50, split.Height * 2 / 3);
+            AccountTab? tab = _requestedTab;
+            _requestedTab = null;
+            if (tab.HasValue) ShowTab(tab.Value);
         }
 
         protected override void OnLayoutLoaded()

@@ -62,7 +62,7 @@ namespace PRIRONOR.Trading
         { 
         }
 
-        public ShareFlags SupportedSharing { get; } = ShareFlags.Text | ShareFlags.Email | ShareFlags.IncCols | ShareFlags.IncRows | ShareFlags.ColHeadr |  ShareFlags.RowHeadr;
+        public ShareFlags SupportedSharing { get; } = ShareFlags.Text | ShareFlags.TextDelimiter | ShareFlags.SelectedText | ShareFlags.TextHeaders;
 
         public TradeAdminBase(MTLayoutBase _layout):base(_layout)
         {
@@ -109,7 +109,7 @@ namespace PRIRONOR.Trading
             QuoteGrid.ItemActivate += QuoteGrid_ItemActivate;
             QuoteGrid.AfterInsertColumn+=QuoteGrid_AfterInsertColumn;
 
-            if (MTRScriptBase.TORREREN_SharedData.IsTorrerenApp) QuoteGrid.StreamerID = "ALARICQ"; else QuoteGrid.StreamerID = MTSettings.LastL1SourceID;
+            if (RScriptBase.TORREREN_SharedData.IsTorrerenApp) QuoteGrid.StreamerID = "ALARICQ"; else QuoteGrid.StreamerID = MTSettings.LastL1SourceID;
 
             InitThemeHandling();
 
@@ -142,7 +142,7 @@ namespace PRIRONOR.Trading
 
         public string GetShareText(ShareAction shareParams)
         {
-            return Grid.CopyText(shareParams.TextDelimiter, shareParams.Flags.HasFlag(ShareFlags.IncCols), shareParams.IsSetTextHeaders);
+            return Grid.CopyText(shareParams.TextDelimiter, shareParams.Flags.HasFlag(ShareFlags.SelectedText), shareParams.IsSetTextHeaders);
         }
 
         public virtual string ShareFileBaseName { get { return "TradeAdmin"; } }

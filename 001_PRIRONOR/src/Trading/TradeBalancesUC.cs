@@ -108,7 +108,7 @@ namespace PRIRONOR.Trading
                 if (TradeParent.Account != null)
                 {
                     // Get Streamer
-                    if (lastAccountNodeID == TradeParent.Account.NodeID && lastStreamer != null && lastStreamer.Status < IBaseStreamerConnStatus.Disconnected)
+                    if (lastAccountNodeID == TradeParent.Account.NodeID && lastStreamer != null && lastStreamer.Status < StreamerStatus.Killing)
                         _streamer = lastStreamer;
                     if (_streamer == null)
                     {
@@ -260,12 +260,12 @@ namespace PRIRONOR.Trading
                         {
                             // Invisible groups are skipped without advancing row, so the rows
                             // below move up.
-                            if ((gg.Flags[0] & MTBalancesGroupFlag.INVISIBLE) != MTBalancesGroupFlag.NONE)
+                            if ((gg.Flags[0] & MTBalancesGroupFlag.INVISIBLE) != MTBalancesGroupFlag.None)
                                 continue;
 
                             // A header group writes its description and key labels as a heading
                             // row and shows no balance values.
-                            if ((gg.Flags[0] & MTBalancesGroupFlag.HEADER) != MTBalancesGroupFlag.NONE)
+                            if ((gg.Flags[0] & MTBalancesGroupFlag.SectionHeader) != MTBalancesGroupFlag.None)
                             {
                                 Grid[row, col] = gg.Desc;
                                 for (int i=0; i<gg.NumKeys; i++)
@@ -294,7 +294,7 @@ namespace PRIRONOR.Trading
                             int imod = col;
                             // With NOCAPTION the values start in the description column itself,
                             // shifting every key one column left.
-                            if ((gg.Flags[0] & MTBalancesGroupFlag.NOCAPTION) == MTBalancesGroupFlag.NONE)
+                            if ((gg.Flags[0] & MTBalancesGroupFlag.NOCAPTION) == MTBalancesGroupFlag.None)
                             {
                                 Grid[row, imod] = gg.Desc;
                                 imod++;
@@ -315,18 +315,18 @@ namespace PRIRONOR.Trading
                                     // Only the format bits are tested. A field with none of them,
                                     // or with more than one, falls to the default format with up
                                     // to eight decimals.
-                                    switch (gg.Flags[i] & (MTBalancesGroupFlag.STRING | MTBalancesGroupFlag.NUM2 | MTBalancesGroupFlag.PCT | MTBalancesGroupFlag.INT))
+                                    switch (gg.Flags[i] & (MTBalancesGroupFlag.String | MTBalancesGroupFlag.Price | MTBalancesGroupFlag.Percent | MTBalancesGroupFlag.Int))
                                     {
-                                        case MTBalancesGroupFlag.STRING:
+                                        case MTBalancesGroupFlag.String:
                                             content = bb.ValueString;
                                             break;
-                                        case MTBalancesGroupFlag.NUM2:
+                                        case MTBalancesGroupFlag.Price:
                                             content = content_d.ToString(MTSettings.Dec2Format, MiscUtil.AppCulture);
                                             break;
-                                        case MTBalancesGroupFlag.PCT:
+                                        case MTBalancesGroupFlag.Percent:
                                             content = content_d.ToString(MTSettings.Dec2Format, MiscUtil.AppCulture) + " %";
                                             break;
-                                        case MTBalancesGroupFlag.INT:
+                                        case MTBalancesGroupFlag.Int:
                                             content = content_d.ToString(MTSettings.IntegerFormat, MiscUtil.AppCulture);
                                             break;
                                         default:
@@ -341,7 +341,7 @@ namespace PRIRONOR.Trading
                                         CellRange c = Grid.GetCellRange(row, imod + i);
                                         c.Style = Grid.styleNegativeValue;
                                     }
-                                    if ((gg.Flags[i] & (MTBalancesGroupFlag.SIGNALPOSNEG | MTBalancesGroupFlag.SIGNALHIGHLOW)) > 0)
+                                    if ((gg.Flags[i] & (MTBalancesGroupFlag.ColorRed | MTBalancesGroupFlag.ColorValue)) > 0)
                                     {
                                         // Zero keeps whatever style the cell already has.
                                         if (content_d < 0)
@@ -350,18 +350,18 @@ namespace PRIRONOR.Trading
                                             c.Style = Grid.styleNegativeValue;
                                             // Only SIGNALPOSNEG sets the row-wide sign. When
                                             // several keys carry it, the last nonzero one wins.
-                                            if ((gg.Flags[i] & MTBalancesGroupFlag.SIGNALPOSNEG) > 0)
+                                            if ((gg.Flags[i] & MTBalancesGroupFlag.ColorRed) > 0)
                                                 highLow = -1;
                                         }
                                         else if (content_d > 0)
                                         {
                                             CellRange c = Grid.GetCellRange(row, imod + i);
                                             c.Style = Grid.stylePositiveValue;
-                                            if ((gg.Flags[i] & MTBalancesGroupFlag.SIGNALPOSNEG) > 0)
+                                            if ((gg.Flags[i] & MTBalancesGroupFlag.ColorRed) > 0)
                                                 highLow = 1;
                                         }
                                     }
-                                    if ((gg.Flags[i] & MTBalancesGroupFlag.BOLD) > 0)
+                                    if ((gg.Flags[i] & MTBalancesGroupFlag.BoldValue) > 0)
                                     {
                                         CellRange cr = Grid.GetCellRange(row, imod + i);
                                         // Styles are matched by name because the cell holds the
@@ -374,7 +374,7 @@ namespace PRIRONOR.Trading
                                         else
                                             cr.Style = styleBoldNeutral;
                                     }
-                                    else if ((gg.Flags[i] & MTBalancesGroupFlag.BOLDROW) > 0)
+                                    else if ((gg.Flags[i] & MTBalancesGroupFlag.BoldGroup) > 0)
                                         bold = true;
                                 }
                             }
@@ -601,7 +601,7 @@ namespace PRIRONOR.Trading
             styleRowHeader = Grid.Styles.Add("RowHeader");
             styleRowHeader.MergeWith(Grid.Styles.Fixed);
             styleRowHeader.TextAlign = TextAlignEnum.LeftCenter;
-            styleRowHeader.Font = Util.Paintbox.Font(styleRowHeader.Font, styleRowHeader.Font.Size + 1, FontStyle.Bold);
+            styleRowHeader.Font = Util.Paintbox.Font(styleRowHeader.Font.Name, styleRowHeader.Font.Size + 1, FontStyle.Bold);
             styleBoldNeutral = Grid.Styles.Add("BoldNeutral");
             styleBoldNeutral.Font = Util.Paintbox.Font(styleRowHeader.Font, FontStyle.Bold);
             styleBoldPositive = Grid.Styles.Add("BoldPositive");

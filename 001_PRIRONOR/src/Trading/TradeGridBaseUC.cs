@@ -170,14 +170,14 @@ namespace PRIRONOR.Trading
 
 		public virtual ShareFlags SupportedSharing {
 			get {
-				return ShareFlags.Default;
+				return ShareFlags.Text | ShareFlags.TextDelimiter | ShareFlags.SelectedText | ShareFlags.TextHeaders;
 			}
 		}
 
 		public Image GetShareImage(ShareAction shareParams) { return null; }
 
 		public virtual string GetShareText(ShareAction shareParams) {
-			return Grid.CopyText(shareParams.TextDelimiter, shareParams.Flags.HasFlag(ShareFlags.CopyGroups), shareParams.IsSetTextHeaders);
+			return Grid.CopyText(shareParams.TextDelimiter, shareParams.Flags.HasFlag(ShareFlags.SelectedText), shareParams.IsSetTextHeaders);
 		}
 
 		public virtual string ShareContentIdentifier => "";

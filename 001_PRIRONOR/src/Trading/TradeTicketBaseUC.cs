@@ -32,6 +32,19 @@ namespace PRIRONOR.Trading
 
         public event EventHandler CurrentQTYChanged;
 
+        /// <summary>
+        /// Lets the hosting window see the keys the ticket gets (its shortcuts and hotkeys); the
+        /// handler gets the ticket's own result and returns the final one.
+        /// </summary>
+        public event CustProcessCmdKeyHandler CustProcessCmdKey;
+
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            bool result = base.ProcessCmdKey(ref msg, keyData);
+            var handler = CustProcessCmdKey;
+            return handler != null ? handler(ref msg, keyData, result) : result;
+        }
+
         /// <summary>Symbol type of the tab this panel stands on.</summary>
         public SymbolType TabSymbolType { get; set; }
 

@@ -124,7 +124,7 @@ namespace PRIRONOR.Trading
                         pricePeg1.PerformClick();
                     return true;
                 case MTShortcuts.Action.Many_CancelAll:
-                    (TradeParent as TradeWindowBase)?.TRADE_CancelAll(OrderAction.ALL);
+                    (TradeParent as TradeWindowBase)?.TRADE_CancelAll((OrderAction.AllBuys | OrderAction.AllSells));
                     break;
             }
             return false; // we didn't handle it
@@ -228,7 +228,7 @@ namespace PRIRONOR.Trading
             labOrderStatus.Text = "";
 
             btBuy.Tag = OrderAction.BuyOpen;
-            btSell.Tag = OrderAction.SellLong;
+            btSell.Tag = OrderAction.Sell;
 
             MTSettings.TradeSettingsChanged += MTSettings_TradeSettingsChanged;
             // Display-size spin steps: 100 up to 20,000, then 1000 up to 100,000,000.
@@ -256,7 +256,7 @@ namespace PRIRONOR.Trading
         {
             var setting = CurrentTicketSettings;
 
-            OrderAction showActions = OrderAction.BuySellShortCover;
+            OrderAction showActions = (OrderAction.Buy | OrderAction.Sell | OrderAction.Short | OrderAction.Cover);
 
             if (setting != null)
                 showActions = setting.Action;
@@ -299,25 +299,25 @@ namespace PRIRONOR.Trading
                     btBuy.Text = MTTranslate.Main.GetMiscString("BUY", "BUY");
                     btBuy.Tag = OrderAction.BuyOpen;
                 }
-                else if ((showActions & OrderAction.BuyCover) != 0)
+                else if ((showActions & OrderAction.Cover) != 0)
                 {
                     btBuy.Visible = true;
                     btBuy.Text = MTTranslate.Main.GetMiscString("BUY", "BUY");
-                    btBuy.Tag = OrderAction.BuyCover;
+                    btBuy.Tag = OrderAction.Cover;
                 }
                 else
                     btBuy.Visible = false;
-                if ((showActions & OrderAction.SellLong) != 0)
+                if ((showActions & OrderAction.Sell) != 0)
                 {
                     btSell.Visible = true;
                     btSell.Text = MTTranslate.Main.GetMiscString("SELL", "SELL");
-                    btSell.Tag = OrderAction.SellLong;
+                    btSell.Tag = OrderAction.Sell;
                 }
-                else if ((showActions & OrderAction.SellShort) != 0)
+                else if ((showActions & OrderAction.Short) != 0)
                 {
                     btSell.Visible = true;
                     btSell.Text = MTTranslate.Main.GetMiscString("SELL", "SELL");
-                    btSell.Tag = OrderAction.SellShort;
+                    btSell.Tag = OrderAction.Short;
                 }
                 else
                     btSell.Visible = false;
@@ -965,12 +965,12 @@ namespace PRIRONOR.Trading
                 case TradeTicketBaseUC.PriceType.Limit:
                     switch (firstLeg.OrderType)
                     {
-                        case OrderType.LMT:
+                        case OrderType.Limit:
                         case OrderType.LOC:
                         case OrderType.LOO:
                             actualControl = pricePeg1;
                             break;
-                        case OrderType.STPLMT:
+                        case OrderType.StopLimit:
                             actualControl = pricePeg2;
                             break;
                         case OrderType.STPPRT:
@@ -983,8 +983,8 @@ namespace PRIRONOR.Trading
                 case TradeTicketBaseUC.PriceType.Stop:
                     switch (firstLeg.OrderType)
                     {
-                        case OrderType.STP:
-                        case OrderType.STPLMT:
+                        case OrderType.StopMarket:
+                        case OrderType.StopLimit:
                             actualControl = pricePeg1;
                             break;
                         case OrderType.STPPRT:
@@ -1134,7 +1134,7 @@ namespace PRIRONOR.Trading
 
         private void PopulateAction()
         {
-            OrderAction allowed = OrderAction.BUYSELL;
+            OrderAction allowed = (OrderAction.Buy | OrderAction.Sell);
             var control = (cmbAction);
             OrderAction showAction = CurrentOrder.GetLeg(0).Action;
             // The combo lists only BUYSELL actions. An action outside that set is mapped onto its
@@ -1142,16 +1142,16 @@ namespace PRIRONOR.Trading
             // selects SellLong.
             if ((showAction & allowed) == 0)
             {
-                if ((showAction & OrderAction.BuyOps) != 0)
+                if ((showAction & OrderAction.AllBuys) != 0)
                     showAction = OrderAction.BuyOpen;
-                else if ((showAction & OrderAction.SellOps) != 0)
-                    showAction = OrderAction.SellLong;
+                else if ((showAction & OrderAction.AllSells) != 0)
+                    showAction = OrderAction.Sell;
             }
             int selIndex = -1;
             control.ClearItems();
             control.RowColors.Clear();
             int itemIndex = 0;
-            var actions = (OrderAction[])Enum.GetValues(typeof(OrderAction));
+            var actions = ((OrderAction[])Enum.GetValues(typeof(OrderAction))).Distinct().ToArray();
             // All ticket instances share this lock while walking the action values. The combo
             // itself is cleared and filled outside it.
             lock (_ttPopulateActionLock)
@@ -1164,20 +1164,20 @@ namespace PRIRONOR.Trading
                     switch (action)
                     {
                         case OrderAction.BuyOpen:
-                        case OrderAction.BuyCover:
+                        case OrderAction.Cover:
                             control.AddItem(MTTradeUtil.GetActionDesc(action));
                             control.RowColors.Add(MTThemes.GetColor(Theme_Color.PawnYellow));
                             // Only the first matching row on the leg's side is selected, so with
                             // both buy rows listed, the earlier enum value wins.
-                            if (selIndex < 0 && (showAction & (OrderAction.BuyOpen | OrderAction.BuyCover)) > 0)
+                            if (selIndex < 0 && (showAction & (OrderAction.BuyOpen | OrderAction.Cover)) > 0)
                                 selIndex = itemIndex;
                             itemIndex++;
                             break;
-                        case OrderAction.SellLong:
-                        case OrderAction.SellShort:
+                        case OrderAction.Sell:
+                        case OrderAction.Short:
                             control.AddItem(MTTradeUtil.GetActionDesc(action));
                             control.RowColors.Add(MTThemes.GetColor(Theme_Color.PawnRed));
-                            if (selIndex < 0 && (showAction & (OrderAction.SellLong | OrderAction.SellShort)) > 0)
+                            if (selIndex < 0 && (showAction & (OrderAction.Sell | OrderAction.Short)) > 0)
                                 selIndex = itemIndex;
                             itemIndex++;
                             break;
@@ -1209,20 +1209,20 @@ namespace PRIRONOR.Trading
                 }
             }
 
-            OrderType itemOrderType = OrderType.UNDEFINED;
+            OrderType itemOrderType = OrderType.None;
             if (conditional)
             {
                 if (control.ListCount == 0)
                 {
                     if (defaultStop)
                     {
-                        if ((allowedOrderTypes & OrderType.STP) == OrderType.STP)
-                            itemOrderType = OrderType.STP;
+                        if ((allowedOrderTypes & OrderType.StopMarket) == OrderType.StopMarket)
+                            itemOrderType = OrderType.StopMarket;
                         else
-                            itemOrderType = OrderType.STPLMT;
+                            itemOrderType = OrderType.StopLimit;
                     }
                     else
-                        itemOrderType = OrderType.LMT;
+                        itemOrderType = OrderType.Limit;
                 }
                 else
                 {
@@ -1241,31 +1241,31 @@ namespace PRIRONOR.Trading
             {
                 if ((allowedOrderTypes & itemOrderType) != itemOrderType)
                 {
-                    if (CurrentOrder.GetLeg(0).StopPriceType == OrderPriceType.Percentage && (allowedOrderTypes & OrderType.TRAIL) == OrderType.TRAIL)
-                        itemOrderType = OrderType.TRAIL;
+                    if (CurrentOrder.GetLeg(0).StopPriceType == OrderPriceType.OffsetPercent && (allowedOrderTypes & OrderType.TStop) == OrderType.TStop)
+                        itemOrderType = OrderType.TStop;
                     else
-                        itemOrderType = OrderType.TRAILAMT;
+                        itemOrderType = OrderType.TStopDLR;
                 }
             }
 
             if (conditional)
             {
                 // Conditional legs cannot themselves use the conditional order types.
-                allowedOrderTypes &= ~OrderType.CNDOrderTypes;
+                allowedOrderTypes &= ~OrderType.Conditional;
             }
 
             int selIndex = 0;
             control.ClearItems();
-            if (itemOrderType == OrderType.UNDEFINED)
-                itemOrderType = OrderType.LMT;
+            if (itemOrderType == OrderType.None)
+                itemOrderType = OrderType.Limit;
             int index = 0;
 
-            var orderTypes = (OrderType[])Enum.GetValues(typeof(OrderType));
+            var orderTypes = ((OrderType[])Enum.GetValues(typeof(OrderType))).Distinct().ToArray();
             foreach (OrderType orderType in orderTypes)
             {
                 // A type is listed only if all of its flag bits are allowed. This excludes
                 // composite values whose bits are only partly enabled.
-                if (orderType == OrderType.UNDEFINED || (allowedOrderTypes & orderType) != orderType)
+                if (orderType == OrderType.None || (allowedOrderTypes & orderType) != orderType)
                     continue;
 
                 control.AddItem(MTTradeUtil.GetOrderTypeDesc(orderType));
@@ -1426,7 +1426,7 @@ namespace PRIRONOR.Trading
             var instructions = (OrderSpInstructions[])Enum.GetValues(typeof(OrderSpInstructions));
             foreach (OrderSpInstructions instruction in instructions)
             {
-                if (instruction == OrderSpInstructions.Unknown || (allowedSpInst & instruction) != instruction)
+                if (instruction == OrderSpInstructions.None || (allowedSpInst & instruction) != instruction)
                     continue;
 
                 control.AddItem(EnumUtil.GetEnumString(instruction));
@@ -1452,7 +1452,7 @@ namespace PRIRONOR.Trading
                     selIndex = index;
             }
 
-            if (spInst == OrderSpInstructions.Unknown)
+            if (spInst == OrderSpInstructions.None)
                 selIndex = 0;
 
             if (selIndex >= 0 && control.ListCount > 0)
@@ -1484,25 +1484,25 @@ namespace PRIRONOR.Trading
                 bool showPeg1 = false;
                 bool showPeg2 = false;
                 OrderPriceType showPrice2Type = OrderPriceType.None;
-                OrderPriceType stopLimitBasis = CurrentTicketSettings?.TStopLimitBasis ?? OrderPriceType.Offset;
+                OrderPriceType stopLimitBasis = CurrentTicketSettings?.TStopLimitBasis ?? OrderPriceType.OffsetPoints;
                 string price1Desc = "";
                 string price2Desc = "";
 
                 switch (leg.OrderType)
                 {
-                    case OrderType.UNDEFINED:
+                    case OrderType.None:
                         break;
                     case OrderType.MKTCLS:
                         showTIF = false;
                         showSpInst = false;
                         break;
-                    case OrderType.LMT:
+                    case OrderType.Limit:
                         showPrice1 = true;
                         showPeg1 = true;
                         price1Desc = "LMT";
                         numPrice1.Value = leg.LimitPrice;
                         break;
-                    case OrderType.STP:
+                    case OrderType.StopMarket:
                         showSpInst = false;
                         showPrice1 = true;
                         showPeg1 = true;
@@ -1513,7 +1513,7 @@ namespace PRIRONOR.Trading
                             leg.StopPrice = leg.LimitPrice;
                         numPrice1.Value = leg.StopPrice;
                         break;
-                    case OrderType.STPLMT:
+                    case OrderType.StopLimit:
                     case OrderType.STPPRT:
                         showSpInst = false;
                         showPrice1 = true;
@@ -1544,8 +1544,8 @@ namespace PRIRONOR.Trading
                         }
                         break;
                     case OrderType.MTL:
-                    case OrderType.TRAILAMT:
-                    case OrderType.TRAIL:
+                    case OrderType.TStopDLR:
+                    case OrderType.TStop:
                     case OrderType.MKTPRT:
                         showPrice1 = true;
                         showPeg1 = false;
@@ -1571,17 +1571,17 @@ namespace PRIRONOR.Trading
                         {
                             case OrderPriceType.None:
                                 numPrice2.Value = 0;
-                                if ((stopLimitBasis & OrderPriceType.Percentage) != 0)
-                                    showPrice2Type = OrderPriceType.Percentage;
+                                if ((stopLimitBasis & OrderPriceType.OffsetPercent) != 0)
+                                    showPrice2Type = OrderPriceType.OffsetPercent;
                                 else
-                                    showPrice2Type = OrderPriceType.Offset;
+                                    showPrice2Type = OrderPriceType.OffsetPoints;
                                 break;
-                            case OrderPriceType.Percentage:
+                            case OrderPriceType.OffsetPercent:
                                 // The leg stores percentage limits multiplied by 100, so a stored
                                 // 50 is shown as 0.5 in the percent-mode field.
                                 numPrice2.Value = leg.LimitPrice / 100;
                                 break;
-                            case OrderPriceType.Offset:
+                            case OrderPriceType.OffsetPoints:
                                 numPrice2.Value = leg.LimitPrice;
                                 break;
                             case OrderPriceType.Price:
@@ -1602,7 +1602,7 @@ namespace PRIRONOR.Trading
                         showTIF = false;
                         showSpInst = false;
                         break;
-                    case OrderType.MKT:
+                    case OrderType.Market:
                         break;
                     case OrderType.MKTLMT:
                         break;
@@ -1620,8 +1620,8 @@ namespace PRIRONOR.Trading
                 }
                 else
                 {
-                    numPrice2.AllowEntryModeOffsetChange = (stopLimitBasis & OrderPriceType.Offset) != 0;
-                    numPrice2.AllowEntryModePercentChange = (stopLimitBasis & OrderPriceType.Percentage) != 0;
+                    numPrice2.AllowEntryModeOffsetChange = (stopLimitBasis & OrderPriceType.OffsetPoints) != 0;
+                    numPrice2.AllowEntryModePercentChange = (stopLimitBasis & OrderPriceType.OffsetPercent) != 0;
                 }
                 switch (showPrice2Type)
                 {
@@ -1631,7 +1631,7 @@ namespace PRIRONOR.Trading
                         numPrice2.MinValue = 0;
                         numPrice2.MaxValue = 99999999;
                         break;
-                    case OrderPriceType.Percentage:
+                    case OrderPriceType.OffsetPercent:
                         numPrice2.SetEntryModeOffset(false);
                         numPrice2.SetEntryModePercent(true);
                         // Percent entry is limited to plus or minus 200; offsets and prices to
@@ -1639,7 +1639,7 @@ namespace PRIRONOR.Trading
                         numPrice2.MinValue = -200;
                         numPrice2.MaxValue = 200;
                         break;
-                    case OrderPriceType.Offset:
+                    case OrderPriceType.OffsetPoints:
                         numPrice2.SetEntryModePercent(false);
                         numPrice2.SetEntryModeOffset(true);
                         numPrice2.MinValue = -99999999;
@@ -1734,7 +1734,7 @@ namespace PRIRONOR.Trading
                     numPrice1.SetCustomIncrement(1);
                     numPrice1.CustomFormat = MTSettings.IntegerFormat;
                 }
-                else if (firstLeg.OrderType == OrderType.TRAIL)
+                else if (firstLeg.OrderType == OrderType.TStop)
                 {
                     var ticketSettings = CurrentTicketSettings;
                     if (ticketSettings != null)
@@ -1744,7 +1744,7 @@ namespace PRIRONOR.Trading
                             numPrice1.CustomFormat = MTSettings.IntegerFormat;
                     }
                 }
-                else if ((oldOrderType == OrderType.MKTPRT || oldOrderType == OrderType.TRAIL) && firstLeg.OrderType != oldOrderType)
+                else if ((oldOrderType == OrderType.MKTPRT || oldOrderType == OrderType.TStop) && firstLeg.OrderType != oldOrderType)
                 {
                     numPrice1.CustomFormat = priceFormat;
                     if (TradeParent != null && TradeParent.Account != null)
@@ -1760,14 +1760,14 @@ namespace PRIRONOR.Trading
             bool _appendMode = (updateType & (OrderUpdateType.QuantityReset | OrderUpdateType.PositionOpen | OrderUpdateType.PositionLongShortQuantity)) == 0;
             switch (firstLeg.OrderType)
             {
-                case OrderType.LMT:
+                case OrderType.Limit:
                 case OrderType.LOC:
                 case OrderType.LOO:
                     if (newLimit == 0)
                     {
                         switch (oldOrderType)
                         {
-                            case OrderType.LMT:
+                            case OrderType.Limit:
                             case OrderType.LOC:
                             case OrderType.LOO:
                                 break;
@@ -1785,13 +1785,13 @@ namespace PRIRONOR.Trading
                         numPrice1.Value = firstLeg.LimitPrice;
                     }
                     break;
-                case OrderType.STP:
+                case OrderType.StopMarket:
                     if (newStop == 0)
                     {
                         switch (oldOrderType)
                         {
-                            case OrderType.STP:
-                            case OrderType.STPLMT:
+                            case OrderType.StopMarket:
+                            case OrderType.StopLimit:
                             case OrderType.STPPRT:
                                 break;
                             default:
@@ -1805,10 +1805,10 @@ namespace PRIRONOR.Trading
                         numPrice1.Value = firstLeg.StopPrice;
                     }
                     break;
-                case OrderType.STPLMT:
+                case OrderType.StopLimit:
                     if (newStop == 0)
                     {
-                        if (oldOrderType != OrderType.STP && oldOrderType != OrderType.STPLMT && oldOrderType != OrderType.STPPRT)
+                        if (oldOrderType != OrderType.StopMarket && oldOrderType != OrderType.StopLimit && oldOrderType != OrderType.STPPRT)
                         {
                             newStop = TradeParent.Account.GetBracketDefaultLow(null, firstLeg.Symbol, currentMarket, CurrentMinTickSize);
                         }
@@ -1846,8 +1846,8 @@ namespace PRIRONOR.Trading
                     }
                     break;
                 case OrderType.MTL:
-                case OrderType.TRAILAMT:
-                case OrderType.TRAIL:
+                case OrderType.TStopDLR:
+                case OrderType.TStop:
                 case OrderType.MKTPRT:
                     // MTL, TRAILAMT, TRAIL and MKTPRT always reset their offset field to 1,
                     // whatever was remembered.
@@ -1888,19 +1888,19 @@ namespace PRIRONOR.Trading
                         numPrice2.Value = 0;
                         firstLeg.LimitPrice = 0;
                         var stopLimitBasis = CurrentTicketSettings.TStopLimitBasis;
-                        if ((stopLimitBasis & OrderPriceType.Percentage) != 0)
-                            firstLeg.LimitPriceType = OrderPriceType.Percentage;
+                        if ((stopLimitBasis & OrderPriceType.OffsetPercent) != 0)
+                            firstLeg.LimitPriceType = OrderPriceType.OffsetPercent;
                         else
-                            firstLeg.LimitPriceType = OrderPriceType.Offset;
+                            firstLeg.LimitPriceType = OrderPriceType.OffsetPoints;
                     }
                     else
                     {
                         switch (firstLeg.LimitPriceType)
                         {
-                            case OrderPriceType.Percentage:
+                            case OrderPriceType.OffsetPercent:
                                 numPrice2.Value = firstLeg.LimitPrice / 100;
                                 break;
-                            case OrderPriceType.Offset:
+                            case OrderPriceType.OffsetPoints:
                                 numPrice2.Value = firstLeg.LimitPrice;
                                 break;
                             case OrderPriceType.Price:
@@ -1923,10 +1923,10 @@ namespace PRIRONOR.Trading
                     numPrice2.SetEntryModePercent(false);
                     numPrice2.SetEntryModeOffset(false);
                     break;
-                case OrderPriceType.Percentage:
+                case OrderPriceType.OffsetPercent:
                     numPrice2.SetEntryModePercent(true);
                     break;
-                case OrderPriceType.Offset:
+                case OrderPriceType.OffsetPoints:
                     numPrice2.SetEntryModeOffset(false);
                     break;
                 case OrderPriceType.Price:
@@ -1948,7 +1948,7 @@ namespace PRIRONOR.Trading
             // The display size is offered only for LMT orders, when this ticket shows it and the
             // account allows it for this leg. When hidden, the field is zeroed. GetUpdatedOrder
             // separately clears the leg's value when the account does not allow it.
-            bool showDisplaySize = this.ShowDisplaySize && firstLeg.OrderType == OrderType.LMT && account.ShowDisplaySize(firstLeg);
+            bool showDisplaySize = this.ShowDisplaySize && firstLeg.OrderType == OrderType.Limit && account.ShowDisplaySize(firstLeg);
             tinyDisp.Visible = numDisplaySize.Visible = showDisplaySize;
             if (showDisplaySize)
                 tinyDisp.Text = "Dsp";
@@ -2101,21 +2101,21 @@ namespace PRIRONOR.Trading
                 // Price 1 maps to the limit for LMT, LOC, LOO and STPPRT, and to the stop or
                 // offset for every other priced type. This must match what UpdateBusinessLogic
                 // puts into the field.
-                case OrderType.LMT:
+                case OrderType.Limit:
                 case OrderType.LOC:
                 case OrderType.LOO:
                 case OrderType.STPPRT:
                     firstLeg.LimitPrice = Numeric_ValueChanged(control, firstLeg.LimitPrice);
                     break;
-                case OrderType.STP:
+                case OrderType.StopMarket:
                     firstLeg.StopPrice = Numeric_ValueChanged(control, firstLeg.StopPrice);
                     break;
-                case OrderType.STPLMT:
+                case OrderType.StopLimit:
                     firstLeg.StopPrice = Numeric_ValueChanged(control, firstLeg.StopPrice);
                     break;
                 case OrderType.MTL:
-                case OrderType.TRAILAMT:
-                case OrderType.TRAIL:
+                case OrderType.TStopDLR:
+                case OrderType.TStop:
                 case OrderType.MKTPRT:
                 case OrderType.OFS:
                     firstLeg.StopPrice = Numeric_ValueChanged(control, firstLeg.StopPrice);
@@ -2132,7 +2132,7 @@ namespace PRIRONOR.Trading
             MTNumericEdit control = sender as MTNumericEdit;
             switch (firstLeg.OrderType)
             {
-                case OrderType.STPLMT:
+                case OrderType.StopLimit:
                     firstLeg.LimitPrice = Numeric_ValueChanged(control, firstLeg.LimitPrice);
                     break;
                 case OrderType.STPPRT:
@@ -2142,12 +2142,12 @@ namespace PRIRONOR.Trading
                     if (control.EntryModePercent)
                     {
                         firstLeg.LimitPrice = 100 * control.GetValue(firstLeg.LimitPrice / 100);
-                        firstLeg.LimitPriceType = OrderPriceType.Percentage;
+                        firstLeg.LimitPriceType = OrderPriceType.OffsetPercent;
                     }
                     else
                     {
                         firstLeg.LimitPrice = control.GetValue(firstLeg.LimitPrice);
-                        firstLeg.LimitPriceType = OrderPriceType.Offset;
+                        firstLeg.LimitPriceType = OrderPriceType.OffsetPoints;
                     }
                     // The OFS limit offset is stored as a percentage times 100 when the field is
                     // in percent entry mode. The field shows the fraction, so an entry of 0.5 is
@@ -2251,9 +2251,9 @@ namespace PRIRONOR.Trading
         {
             // Rows are colored by side: buy operations yellow, sell operations red.
             OrderAction thisAction = (OrderAction)EnumUtil.GetStringEnum(typeof(OrderAction), cmbAction.GetItemText(e.Row, 0));
-            if ((thisAction & OrderAction.BuyOps) > 0)
+            if ((thisAction & OrderAction.AllBuys) > 0)
                 e.CellStyle.ForeColor = MTThemes.GetColor(Theme_Color.PawnYellow);
-            else if ((thisAction & OrderAction.SellOps) > 0)
+            else if ((thisAction & OrderAction.AllSells) > 0)
                 e.CellStyle.ForeColor = MTThemes.GetColor(Theme_Color.PawnRed);
             else
                 e.CellStyle.ForeColor = MTThemes.GetColor(Theme_Color.Black);
@@ -2347,13 +2347,13 @@ namespace PRIRONOR.Trading
 
         private OrderSpInstructions GetSpInstValue(string value)
         {
-            OrderSpInstructions newInst = OrderSpInstructions.Unknown;
+            OrderSpInstructions newInst = OrderSpInstructions.None;
             try
             {
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     if (value == "-None-")
-                        newInst = OrderSpInstructions.Unknown;
+                        newInst = OrderSpInstructions.None;
                     else if (value.Contains(' '))
                     {
                         string[] words = value.Split(' ');
@@ -2381,7 +2381,7 @@ namespace PRIRONOR.Trading
                     return;
                 OrderSpInstructions spInst = GetSpInstValue(cmbSpInst.Text);
                 // "-None-" clears the stored instruction instead of saving Unknown.
-                if (spInst == OrderSpInstructions.Unknown)
+                if (spInst == OrderSpInstructions.None)
                     ((TradeLeg)firstLeg)._spInstructions = null;
                 else
                     firstLeg.SpInstructions = spInst;
@@ -2520,7 +2520,7 @@ namespace PRIRONOR.Trading
                             // defaults.
                             leg.StopPrice = 0; leg.LimitPrice = 0;
                             leg.Quantity = 0;
-                            TradeParent.SendToTradeTicket(this.CurrentOrder, OrderUpdateType.SymbolChanged, true);
+                            TradeParent.SendToTradeTicket(this.CurrentOrder, OrderUpdateType.Symbol, true);
                         }
                     }
 
@@ -2572,8 +2572,8 @@ namespace PRIRONOR.Trading
             var symbol = leg.Symbol;
             var symbolData = GetSymbolData(symbol);
             decimal minSpinIncrement = 0;
-            if (symbolData is MTSymbol)
-                CurrentMinTickSize = minSpinIncrement = (decimal)(symbolData as MTSymbol).MinTickSize.ToDouble();
+            if (symbolData is PRIRONOR.StoredData.SymbolPersistentData spdTick)
+                CurrentMinTickSize = minSpinIncrement = (decimal)spdTick.MinTickSize;
             var se1 = numPrice1;
             // Increments and formats are reset only when the tick size changes. MKTPRT always
             // keeps integer steps of 1.
@@ -2890,7 +2890,7 @@ namespace PRIRONOR.Trading
                     switch (MTSymbolContract.GetSymbolType(TradeParent.QuoteSymbolData?.Symbol))
                     {
                         case SymbolType.STCoins:
-                        case SymbolType.STSwaps:
+                        case SymbolType.CryptoFut:   // swaps (perpetuals)
                             isCrypto = true;
                             break;
                     }
@@ -2955,9 +2955,9 @@ namespace PRIRONOR.Trading
             MTNumericEdit control = null;
             switch (leg.OrderType)
             {
-                case OrderType.LMT:
-                case OrderType.STP:
-                case OrderType.STPLMT:
+                case OrderType.Limit:
+                case OrderType.StopMarket:
+                case OrderType.StopLimit:
                 case OrderType.LOC:
                 case OrderType.LOO:
                     control = numPrice1;
@@ -3210,7 +3210,7 @@ namespace PRIRONOR.Trading
 
         private void btCancelAll_Click(object sender, EventArgs e)
         {
-            (TradeParent as TradeWindowBase)?.TRADE_CancelAll(OrderAction.ALL);
+            (TradeParent as TradeWindowBase)?.TRADE_CancelAll((OrderAction.AllBuys | OrderAction.AllSells));
         }
 
         private void btHalf_Click(object sender, EventArgs e)
@@ -3293,13 +3293,13 @@ namespace PRIRONOR.Trading
                 return;
 
             var button = sender as C1.Win.C1Input.C1Button;
-            OrderAction buttonAction = OrderAction.UNDEFINED;
+            OrderAction buttonAction = OrderAction.None;
             // Buy and sell buttons carry their action in Tag, set by SetActionDisplayMode. The
             // Send button has no action tag, so the action picked in cmbAction is kept.
             if ((button?.Tag is OrderAction))
             {
                 buttonAction = (OrderAction)button.Tag;
-                if (buttonAction != OrderAction.UNDEFINED)
+                if (buttonAction != OrderAction.None)
                 {
                     TradeLeg firstLeg = CurrentOrder.GetLeg(-1);
                     if (firstLeg == null)

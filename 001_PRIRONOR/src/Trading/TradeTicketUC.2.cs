@@ -225,7 +225,7 @@ namespace PRIRONOR.Trading
                 }
                 // This check comes after the account-peg block on purpose. An account with pegging
                 // on clears TurnOFFPricePeg, but a route change still forces the pegs off.
-                if ((updateType & OrderUpdateType.Route) == OrderUpdateType.Route)
+                if ((updateType & OrderUpdateType.Routing) == OrderUpdateType.Routing)
                     TurnOFFPricePeg = true;  // route change forces reset of price peg
 
                 if (TurnOFFPricePeg)
@@ -245,9 +245,9 @@ namespace PRIRONOR.Trading
 
                     bool useBid = false, useAsk = false, useLast = false;
                     // Do we ever want to use bid or ask? Only on consentrated Update to Market Price action
-                    if ((updateType & (OrderUpdateType.ActionTransitionToSell | OrderUpdateType.Bid)) == (OrderUpdateType.ActionTransitionToSell | OrderUpdateType.Bid)) useBid = true;
-                    else if ((updateType & (OrderUpdateType.ActionTransitionToBuy | OrderUpdateType.Ask)) == (OrderUpdateType.ActionTransitionToBuy | OrderUpdateType.Ask)) useAsk = true;
-                    else if ((updateType & (OrderUpdateType.ActionTransitionToLast | OrderUpdateType.Last)) == (OrderUpdateType.ActionTransitionToLast | OrderUpdateType.Last)) useLast = true;
+                    if ((updateType & (OrderUpdateType.ActionTransitionToSell | OrderUpdateType.BidPrice)) == (OrderUpdateType.ActionTransitionToSell | OrderUpdateType.BidPrice)) useBid = true;
+                    else if ((updateType & (OrderUpdateType.ActionTransitionToBuy | OrderUpdateType.AskPrice)) == (OrderUpdateType.ActionTransitionToBuy | OrderUpdateType.AskPrice)) useAsk = true;
+                    else if ((updateType & (OrderUpdateType.ActionTransitionToLast | OrderUpdateType.LastPrice)) == (OrderUpdateType.ActionTransitionToLast | OrderUpdateType.LastPrice)) useLast = true;
                     else
                     {
                         // The fallback follows the order side: sells peg to bid and buys peg to
@@ -482,9 +482,9 @@ namespace PRIRONOR.Trading
                     switch (leg.OrderType)
                     {
                         case OrderType.Limit:
-                        case OrderType.LimitOnOpen:
-                        case OrderType.LimitOnClose:
-                        case OrderType.Oco:
+                        case OrderType.LOO:
+                        case OrderType.LOC:
+                        case OrderType.OCO:
                             button = pricePeg1;
                             break;
                         case OrderType.StopLimit:
@@ -497,11 +497,11 @@ namespace PRIRONOR.Trading
                 case PriceType.Stop:
                     switch (leg.OrderType)
                     {
-                        case OrderType.Stop:
+                        case OrderType.StopMarket:
                         case OrderType.StopLimit:
                             button = pricePeg1;
                             break;
-                        case OrderType.Oco:
+                        case OrderType.OCO:
                             button = pricePeg2;
                             break;
                         default:
@@ -751,14 +751,14 @@ namespace PRIRONOR.Trading
             // so a row can still be selected.
             if (((int)action & (int)showActions) == 0)
             {
-                if (((int)action & ((int)OrderAction.Buy + (int)OrderAction.Buy_Cover + (int)OrderAction.Buy_Short + (int)OrderAction.Chain)) != 0) action = OrderAction.Buy;
-                else if (((int)action & ((int)OrderAction.Sell + (int)OrderAction.Sell_Short + (int)OrderAction.Sell_Cover + (int)OrderAction.Sell_Short_Exempt)) != 0) action = OrderAction.Sell;
+                if (((int)action & ((int)OrderAction.Buy + (int)OrderAction.Cover + (int)OrderAction.BuyOpen + (int)OrderAction.Chain)) != 0) action = OrderAction.Buy;
+                else if (((int)action & ((int)OrderAction.Sell + (int)OrderAction.Short + (int)OrderAction.SellClose + (int)OrderAction.Sell_Short_Exempt)) != 0) action = OrderAction.Sell;
             }
             int itemPos = -1;
             cmb.ClearItems();
             cmb.RowColors.Clear();
             int position = 0;
-            OrderAction[] actions = (OrderAction[])Enum.GetValues(typeof(OrderAction));
+            OrderAction[] actions = ((OrderAction[])Enum.GetValues(typeof(OrderAction))).Distinct().ToArray();
             // The clear-and-fill of items and row colours happens under a lock, so the two lists
             // stay index-aligned.
             lock (_ttPopulateActionLock)
@@ -769,36 +769,36 @@ namespace PRIRONOR.Trading
                     switch (act)
                     {
                         case OrderAction.Buy:
-                        case OrderAction.Buy_Cover:
+                        case OrderAction.Cover:
                             cmb.AddItem(MTTradeUtil.GetActionDesc(act));
                             cmb.RowColors.Add(MTThemes.GetColor(Theme_Color.Trade_BuyRowColor));
                             // Paired actions share a side colour. The selection goes to the first
                             // listed row whose pair matches the current action.
-                            if (itemPos < 0 && ((int)action & (int)(OrderAction.Buy | OrderAction.Buy_Cover)) > 0) itemPos = position;
+                            if (itemPos < 0 && ((int)action & (int)(OrderAction.Buy | OrderAction.Cover)) > 0) itemPos = position;
                             position++;
                             break;
                         case OrderAction.Sell:
-                        case OrderAction.Sell_Cover:
+                        case OrderAction.SellClose:
                             cmb.AddItem(MTTradeUtil.GetActionDesc(act));   // Sell and Sell_Cover should have the same color (trade buttons)
                             cmb.RowColors.Add(MTThemes.GetColor(Theme_Color.Trade_SellRowColor));
-                            if (itemPos < 0 && ((int)action & (int)(OrderAction.Sell | OrderAction.Sell_Cover)) > 0) itemPos = position;
+                            if (itemPos < 0 && ((int)action & (int)(OrderAction.Sell | OrderAction.SellClose)) > 0) itemPos = position;
                             position++;
                             break;
-                        case OrderAction.Sell_Short:
+                        case OrderAction.Short:
                         case OrderAction.Sell_Short_Exempt:
                             cmb.AddItem(MTTradeUtil.GetActionDesc(act));
                             cmb.RowColors.Add(MTThemes.GetColor(Theme_Color.Trade_SellRowColor));
-                            if (itemPos < 0 && ((int)action & (int)(OrderAction.Sell_Short | OrderAction.Sell_Short_Exempt)) > 0) itemPos = position;
+                            if (itemPos < 0 && ((int)action & (int)(OrderAction.Short | OrderAction.Sell_Short_Exempt)) > 0) itemPos = position;
                             position++;
                             break;
-                        case OrderAction.Buy_Short:
+                        case OrderAction.BuyOpen:
                         case OrderAction.Chain:
                             cmb.AddItem(MTTradeUtil.GetActionDesc(act));
                             cmb.RowColors.Add(MTThemes.GetColor(Theme_Color.Trade_BuyRowColor));
-                            if (itemPos < 0 && ((int)action & (int)(OrderAction.Buy_Short | OrderAction.Chain)) > 0) itemPos = position;
+                            if (itemPos < 0 && ((int)action & (int)(OrderAction.BuyOpen | OrderAction.Chain)) > 0) itemPos = position;
                             position++;
                             break;
-                        case OrderAction.Exercise:
+                        case OrderAction.Excercise:
                         case OrderAction.DoNotExercise:
                             cmb.AddItem(MTTradeUtil.GetActionDesc(act));
                             cmb.RowColors.Add(Color.Empty);
@@ -849,8 +849,8 @@ namespace PRIRONOR.Trading
                 {
                     if (defaultStop)
                     {
-                        if ((types & OrderType.Stop) == OrderType.Stop)
-                            ot = OrderType.Stop;
+                        if ((types & OrderType.StopMarket) == OrderType.StopMarket)
+                            ot = OrderType.StopMarket;
                         else
                             ot = OrderType.StopLimit;
                     }
@@ -878,12 +878,12 @@ namespace PRIRONOR.Trading
             if (conditional)
             {
                 // Conditional legs never offer Market or Oco.
-                types &= ~(OrderType.Market | OrderType.Oco);
+                types &= ~(OrderType.Market | OrderType.OCO);
             }
             int itemPos = 0;  // always want to be able to ask for an element number even if no selection - think QCT
             control.ClearItems();
             int position = 0;
-            foreach (OrderType type in (OrderType[])Enum.GetValues(typeof(OrderType)))
+            foreach (OrderType type in ((OrderType[])Enum.GetValues(typeof(OrderType))).Distinct())
             {
                 // Only types whose every bit is in the allowed set are listed. OrderType.None is
                 // never listed.

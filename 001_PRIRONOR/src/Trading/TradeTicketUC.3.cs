@@ -252,7 +252,7 @@ namespace PRIRONOR.Trading
                 OrderPriceType trailingOffsetBasis = OrderPriceType.NONE;
 
                 // When there are no settings, only Percent is allowed as a trailing limit basis.
-                OrderPriceType allowPriceTypes = settings?.TStopLimitBasis ?? OrderPriceType.Percent;
+                OrderPriceType allowPriceTypes = settings?.TStopLimitBasis ?? OrderPriceType.OffsetPercent;
 
                 string price1Text = "";
                 string price2Text = "";
@@ -271,7 +271,7 @@ namespace PRIRONOR.Trading
                         price1Text = "Limit Price";
                         numPrice1.Value = rl_leg.LimitPrice;
                         break;
-                    case OrderType.Stop:
+                    case OrderType.StopMarket:
                         showSpInst = false;
                         showPrice1 = true;
                         pegPrice1 = true;
@@ -310,17 +310,17 @@ namespace PRIRONOR.Trading
                             numPrice2.Value = rl_leg.LimitPrice;
                         }
                         break;
-                    case OrderType.TrailingStopTicks:
-                    case OrderType.TrailingStopPoints:
-                    case OrderType.TrailingStopPCT:
-                    case OrderType.TrailingStop:
+                    case OrderType.TStopTick:
+                    case OrderType.TStopDLR:
+                    case OrderType.TStopPT:
+                    case OrderType.TStop:
                         showPrice1 = true;
                         price1Text = "Stop Offset";
                         pegPrice1 = false;
                         numPrice1.Value = rl_leg.StopPrice;
                         showSpInst = false;
                         break;
-                    case OrderType.TrailingStopLimit:
+                    case OrderType.TStopLimit:
                         showPrice1 = true;
                         price1Text = "Stop Offset";
                         pegPrice1 = false;
@@ -338,14 +338,14 @@ namespace PRIRONOR.Trading
                                 if ((allowPriceTypes & OrderPriceType.BasisPoints) != 0)
                                     trailingOffsetBasis = OrderPriceType.BasisPoints;
                                 else
-                                    trailingOffsetBasis = OrderPriceType.Percent;
+                                    trailingOffsetBasis = OrderPriceType.OffsetPercent;
                                 break;
                             case OrderPriceType.BasisPoints:
                                 // Same scaling as in UpdatePriceDefaults: the stored basis-point
                                 // value is shown divided by 100.
                                 numPrice2.Value = rl_leg.LimitPrice / 100.0M;
                                 break;
-                            case OrderPriceType.Percent:
+                            case OrderPriceType.OffsetPercent:
                                 numPrice2.Value = rl_leg.LimitPrice;
                                 break;
                             case OrderPriceType.Price:
@@ -354,12 +354,12 @@ namespace PRIRONOR.Trading
                         }
                         break;
                     case OrderType.GuaranteedStop:
-                    case OrderType.MarketToLimit:
+                    case OrderType.MTL:
                         showTIF = false;
                         showSpInst = false;
                         break;
-                    case OrderType.OneCancelsOther:
-                    case OrderType.LimitOnClose:
+                    case OrderType.OCO:
+                    case OrderType.LOC:
                         showTIF = false;
                         showPrice1 = true;
                         pegPrice1 = true;
@@ -409,7 +409,7 @@ namespace PRIRONOR.Trading
                 }
                 else
                 {
-                    numPrice2.AllowEntryModeOffsetChange = ((allowPriceTypes & OrderPriceType.Percent) != 0);
+                    numPrice2.AllowEntryModeOffsetChange = ((allowPriceTypes & OrderPriceType.OffsetPercent) != 0);
                     numPrice2.AllowEntryModePercentChange = ((allowPriceTypes & OrderPriceType.BasisPoints) != 0);
                 }
 
@@ -428,7 +428,7 @@ namespace PRIRONOR.Trading
                         numPrice2.MinValue = -200;
                         numPrice2.MaxValue = 200;
                         break;
-                    case OrderPriceType.Percent:
+                    case OrderPriceType.OffsetPercent:
                         numPrice2.SetEntryModePercent(false);
                         numPrice2.SetEntryModeOffset(true);
                         numPrice2.MinValue = -99999999;
@@ -548,12 +548,12 @@ namespace PRIRONOR.Trading
             // format and the normal price ones.
             if (leg.OrderType != oldOrderType)
             {
-                if (leg.OrderType == OrderType.TrailingStop)
+                if (leg.OrderType == OrderType.TStop)
                 {
                     numPrice1.SetCustomIncrement(1.0M);
                     numPrice1.CustomFormat = MTSettings.IntegerFormat;
                 }
-                else if (leg.OrderType == OrderType.TrailingStopPCT)
+                else if (leg.OrderType == OrderType.TStopPT)
                 {
                     MTTradeTicketSettings settings = CurrentTicketSettings;
                     if (settings != null)
@@ -563,7 +563,7 @@ namespace PRIRONOR.Trading
                             numPrice1.CustomFormat = MTSettings.IntegerFormat;
                     }
                 }
-                else if ((oldOrderType == OrderType.TrailingStop || oldOrderType == OrderType.TrailingStopPCT) && leg.OrderType != oldOrderType)
+                else if ((oldOrderType == OrderType.TStop || oldOrderType == OrderType.TStopPT) && leg.OrderType != oldOrderType)
                 {
                     numPrice1.CustomFormat = this.priceFormat;
                     if (this.TradeParent != null && this.TradeParent.Account != null)
@@ -579,11 +579,11 @@ namespace PRIRONOR.Trading
                 case OrderType.Market:
                     break;
                 case OrderType.Limit:
-                case OrderType.OneCancelsOther:
-                case OrderType.LimitOnClose:
+                case OrderType.OCO:
+                case OrderType.LOC:
                     // Coming from a non-limit type with no remembered limit price, the last quote
                     // becomes the default limit.
-                    if (oldLimitVal == 0.0M && oldOrderType != OrderType.Limit && oldOrderType != OrderType.OneCancelsOther && oldOrderType != OrderType.LimitOnClose)
+                    if (oldLimitVal == 0.0M && oldOrderType != OrderType.Limit && oldOrderType != OrderType.OCO && oldOrderType != OrderType.LOC)
                         oldLimitVal = curQuoteVal;
 
                     if (oldLimitVal != decimal.Zero && ( (leg.LimitPrice == decimal.Zero) || forceDefault) )
@@ -592,10 +592,10 @@ namespace PRIRONOR.Trading
                         this.numPrice1.Value = leg.LimitPrice;
                     }
                     break;
-                case OrderType.Stop:
+                case OrderType.StopMarket:
                     // Coming from a non-stop type with no remembered stop price, the account's
                     // bracket low for the current quote becomes the default.
-                    if (oldStopVal == 0.0M && oldOrderType != OrderType.Stop && oldOrderType != OrderType.StopLimit && oldOrderType != OrderType.StopLimitAlt)
+                    if (oldStopVal == 0.0M && oldOrderType != OrderType.StopMarket && oldOrderType != OrderType.StopLimit && oldOrderType != OrderType.StopLimitAlt)
                         oldStopVal = TradeParent.Account.GetBracketDefaultLow(null, leg.Symbol, curQuoteVal, this.CurrentMinTickSize);
 
                     if (oldStopVal != decimal.Zero && (leg.StopPrice == decimal.Zero || forceDefault))
@@ -605,7 +605,7 @@ namespace PRIRONOR.Trading
                     }
                     break;
                 case OrderType.StopLimit:
-                    if (oldStopVal == 0.0M && oldOrderType != OrderType.Stop && oldOrderType != OrderType.StopLimit && oldOrderType != OrderType.StopLimitAlt)
+                    if (oldStopVal == 0.0M && oldOrderType != OrderType.StopMarket && oldOrderType != OrderType.StopLimit && oldOrderType != OrderType.StopLimitAlt)
                         oldStopVal = TradeParent.Account.GetBracketDefaultLow(null, leg.Symbol, curQuoteVal, this.CurrentMinTickSize);
 
                     // Here the stop value is copied only into the local oldLimitVal. The leg takes
@@ -646,10 +646,10 @@ namespace PRIRONOR.Trading
                         this.numPrice2.Value = leg.StopPrice;
                     }
                     break;
-                case OrderType.TrailingStopTicks:
-                case OrderType.TrailingStopPoints:
-                case OrderType.TrailingStopPCT:
-                case OrderType.TrailingStop:
+                case OrderType.TStopTick:
+                case OrderType.TStopDLR:
+                case OrderType.TStopPT:
+                case OrderType.TStop:
                     // Trailing types always reset the stop offset, to the remembered value or else
                     // 1.
                     if (oldStopVal == 0.0M)
@@ -657,7 +657,7 @@ namespace PRIRONOR.Trading
                     leg.StopPrice = oldStopVal;
                     numPrice1.Value = leg.StopPrice;
                     break;
-                case OrderType.TrailingStopLimit:
+                case OrderType.TStopLimit:
                     if (oldStopVal == decimal.Zero)
                     {
                         decimal quote = curQuoteVal;
@@ -693,7 +693,7 @@ namespace PRIRONOR.Trading
                         if ((settingBasis & OrderPriceType.BasisPoints) != 0)
                             leg.LimitPriceType = OrderPriceType.BasisPoints;
                         else
-                            leg.LimitPriceType = OrderPriceType.Percent;
+                            leg.LimitPriceType = OrderPriceType.OffsetPercent;
                     }
                     else
                     {
@@ -706,7 +706,7 @@ namespace PRIRONOR.Trading
                                 // 100, so a stored 150 appears as 1.5.
                                 numPrice2.Value = leg.LimitPrice / 100.0m;
                                 break;
-                            case OrderPriceType.Percent:
+                            case OrderPriceType.OffsetPercent:
                                 numPrice2.Value = leg.LimitPrice;
                                 break;
                             case OrderPriceType.Price:
@@ -725,7 +725,7 @@ namespace PRIRONOR.Trading
                     break;
                 case OrderType.Forex:
                     break;
-                case OrderType.MarketToLimit:
+                case OrderType.MTL:
                     break;
                 default:
                     break;
@@ -740,7 +740,7 @@ namespace PRIRONOR.Trading
                 case OrderPriceType.BasisPoints:
                     this.numPrice2.SetEntryModePercent(true);
                     break;
-                case OrderPriceType.Percent:
+                case OrderPriceType.OffsetPercent:
                     this.numPrice2.SetEntryModeOffset(false);
                     break;
                 default:

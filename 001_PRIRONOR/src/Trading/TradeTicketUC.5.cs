@@ -39,21 +39,21 @@ namespace PRIRONOR.Trading
                 // Price 1 maps to the limit for LMT, LOC, LOO and STPPRT, and to the stop or
                 // offset for every other priced type. This must match what UpdateBusinessLogic
                 // puts into the field.
-                case OrderType.LMT:
+                case OrderType.Limit:
                 case OrderType.LOC:
                 case OrderType.LOO:
                 case OrderType.STPPRT:
                     firstLeg.LimitPrice = Numeric_ValueChanged(control, firstLeg.LimitPrice);
                     break;
-                case OrderType.STP:
+                case OrderType.StopMarket:
                     firstLeg.StopPrice = Numeric_ValueChanged(control, firstLeg.StopPrice);
                     break;
-                case OrderType.STPLMT:
+                case OrderType.StopLimit:
                     firstLeg.StopPrice = Numeric_ValueChanged(control, firstLeg.StopPrice);
                     break;
                 case OrderType.MTL:
-                case OrderType.TRAILAMT:
-                case OrderType.TRAIL:
+                case OrderType.TStopDLR:
+                case OrderType.TStop:
                 case OrderType.MKTPRT:
                 case OrderType.OFS:
                     firstLeg.StopPrice = Numeric_ValueChanged(control, firstLeg.StopPrice);
@@ -70,7 +70,7 @@ namespace PRIRONOR.Trading
             MTNumericEdit control = sender as MTNumericEdit;
             switch (firstLeg.OrderType)
             {
-                case OrderType.STPLMT:
+                case OrderType.StopLimit:
                     firstLeg.LimitPrice = Numeric_ValueChanged(control, firstLeg.LimitPrice);
                     break;
                 case OrderType.STPPRT:
@@ -80,12 +80,12 @@ namespace PRIRONOR.Trading
                     if (control.EntryModePercent)
                     {
                         firstLeg.LimitPrice = 100 * control.GetValue(firstLeg.LimitPrice / 100);
-                        firstLeg.LimitPriceType = OrderPriceType.Percentage;
+                        firstLeg.LimitPriceType = OrderPriceType.OffsetPercent;
                     }
                     else
                     {
                         firstLeg.LimitPrice = control.GetValue(firstLeg.LimitPrice);
-                        firstLeg.LimitPriceType = OrderPriceType.Offset;
+                        firstLeg.LimitPriceType = OrderPriceType.OffsetPoints;
                     }
                     // The OFS limit offset is stored as a percentage times 100 when the field is
                     // in percent entry mode. The field shows the fraction, so an entry of 0.5 is
@@ -187,9 +187,9 @@ namespace PRIRONOR.Trading
         {
             // Rows are colored by side: buy operations yellow, sell operations red.
             OrderAction thisAction = (OrderAction)EnumUtil.GetStringEnum(typeof(OrderAction), cmbAction.GetItemText(e.Row, 0));
-            if ((thisAction & OrderAction.BuyOps) > 0)
+            if ((thisAction & OrderAction.AllBuys) > 0)
                 e.CellStyle.ForeColor = MTThemes.GetColor(Theme_Color.PawnYellow);
-            else if ((thisAction & OrderAction.SellOps) > 0)
+            else if ((thisAction & OrderAction.AllSells) > 0)
                 e.CellStyle.ForeColor = MTThemes.GetColor(Theme_Color.PawnRed);
             else
                 e.CellStyle.ForeColor = MTThemes.GetColor(Theme_Color.Black);
@@ -282,13 +282,13 @@ namespace PRIRONOR.Trading
 
         private OrderSpInstructions GetSpInstValue(string value)
         {
-            OrderSpInstructions newInst = OrderSpInstructions.Unknown;
+            OrderSpInstructions newInst = OrderSpInstructions.None;
             try
             {
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     if (value == "-None-")
-                        newInst = OrderSpInstructions.Unknown;
+                        newInst = OrderSpInstructions.None;
                     else if (value.Contains(' '))
                     {
                         string[] words = value.Split(' ');
@@ -316,7 +316,7 @@ namespace PRIRONOR.Trading
                     return;
                 OrderSpInstructions spInst = GetSpInstValue(cmbSpInst.Text);
                 // "-None-" clears the stored instruction instead of saving Unknown.
-                if (spInst == OrderSpInstructions.Unknown)
+                if (spInst == OrderSpInstructions.None)
                     ((TradeLeg)firstLeg)._spInstructions = null;
                 else
                     firstLeg.SpInstructions = spInst;
@@ -454,7 +454,7 @@ namespace PRIRONOR.Trading
                             // defaults.
                             leg.StopPrice = 0; leg.LimitPrice = 0;
                             leg.Quantity = 0;
-                            TradeParent.SendToTradeTicket(this.CurrentOrder, OrderUpdateType.SymbolChanged, true);
+                            TradeParent.SendToTradeTicket(this.CurrentOrder, OrderUpdateType.Symbol, true);
                         }
                     }
 
@@ -777,7 +777,7 @@ namespace PRIRONOR.Trading
                     switch (MTSymbolContract.GetSymbolType(TradeParent.QuoteSymbolData?.Symbol))
                     {
                         case SymbolType.STCoins:
-                        case SymbolType.STSwaps:
+                        case SymbolType.CryptoFut:   // swaps (perpetuals)
                             isCrypto = true;
                             break;
                     }
@@ -821,9 +821,9 @@ namespace PRIRONOR.Trading
             MTNumericEdit control = null;
             switch (leg.OrderType)
             {
-                case OrderType.LMT:
-                case OrderType.STP:
-                case OrderType.STPLMT:
+                case OrderType.Limit:
+                case OrderType.StopMarket:
+                case OrderType.StopLimit:
                 case OrderType.LOC:
                 case OrderType.LOO:
                     control = numPrice1;
@@ -889,13 +889,13 @@ namespace PRIRONOR.Trading
                 return;
 
             var button = sender as C1.Win.C1Input.C1Button;
-            OrderAction buttonAction = OrderAction.UNDEFINED;
+            OrderAction buttonAction = OrderAction.None;
             // Buy and sell buttons carry their action in Tag, set by SetActionDisplayMode. The
             // Send button has no action tag, so the action picked in cmbAction is kept.
             if ((button?.Tag is OrderAction))
             {
                 buttonAction = (OrderAction)button.Tag;
-                if (buttonAction != OrderAction.UNDEFINED)
+                if (buttonAction != OrderAction.None)
                 {
                     TradeLeg firstLeg = CurrentOrder.GetLeg(-1);
                     if (firstLeg == null)

@@ -170,12 +170,12 @@ namespace PRIRONOR.Trading
             numDisplaySize.SetCustomIncrements(defDisplaySizeInc);
             SetMenuActionToolTips();
 
-            cbConditionalNone.Tag = OrderConditionalType.Unconditional;
-            cbOCA.Tag = OrderConditionalType.OneCancelsAll;
-            cbOTA.Tag = OrderConditionalType.OneTriggersAll;
-            cbOTOCA.Tag = OrderConditionalType.OneTriggersOneCancelsAll;
-            cbOTOTA.Tag = OrderConditionalType.OneTriggersAll2;
-            cbOTT.Tag = OrderConditionalType.OneTriggersTwo;
+            cbConditionalNone.Tag = OrderConditionalType.None;
+            cbOCA.Tag = OrderConditionalType.OCA;
+            cbOTA.Tag = OrderConditionalType.OTA;
+            cbOTOCA.Tag = OrderConditionalType.OTOCA;
+            cbOTOTA.Tag = OrderConditionalType.OTOTA;
+            cbOTT.Tag = OrderConditionalType.OTT;
             // Accounts restricted from conditional orders cannot add extra legs.
             if (MTSettings.ACCOUNT_RestrictConditionalOrders)
             {
@@ -271,11 +271,11 @@ namespace PRIRONOR.Trading
             {
                 WindowToolTip.SetToolTip(pricePeg2, "Price Peg to the current Bid, Ask, Last, or offset.");
                 WindowToolTip.SetToolTip(btOptionChain, "Option Symbol Selector");
-                WindowToolTip.SetToolTip(cbOCA, EnumUtil.GetEnumLongDescription(OrderConditionalType.OneCancelsAll));
-                WindowToolTip.SetToolTip(cbOTA, EnumUtil.GetEnumLongDescription(OrderConditionalType.OneTriggersAll));
-                WindowToolTip.SetToolTip(cbOTOCA, EnumUtil.GetEnumLongDescription(OrderConditionalType.OneTriggersOneCancelsAll));
-                WindowToolTip.SetToolTip(cbOTOTA, EnumUtil.GetEnumLongDescription(OrderConditionalType.OneTriggersAll2));
-                WindowToolTip.SetToolTip(cbOTT, EnumUtil.GetEnumLongDescription(OrderConditionalType.OneTriggersTwo));
+                WindowToolTip.SetToolTip(cbOCA, EnumUtil.GetEnumLongDescription(OrderConditionalType.OCA));
+                WindowToolTip.SetToolTip(cbOTA, EnumUtil.GetEnumLongDescription(OrderConditionalType.OTA));
+                WindowToolTip.SetToolTip(cbOTOCA, EnumUtil.GetEnumLongDescription(OrderConditionalType.OTOCA));
+                WindowToolTip.SetToolTip(cbOTOTA, EnumUtil.GetEnumLongDescription(OrderConditionalType.OTOTA));
+                WindowToolTip.SetToolTip(cbOTT, EnumUtil.GetEnumLongDescription(OrderConditionalType.OTT));
                 // Shortcut hints are added to the tooltip already on each control, so the designer
                 // text is kept.
                 WindowToolTip.SetToolTip(btQtyHalf, MTShortcuts.GetRibbonToolTip(MTAction.Many_HalfQty, WindowToolTip.GetToolTip(btQtyHalf)));
@@ -315,7 +315,7 @@ namespace PRIRONOR.Trading
             // conditional. A conditional order that is shown falls back to the action combo and
             // the single send button, because one click cannot choose the actions of several legs.
             get => MTSettings.TRADE_UseActionButtons
-                && (!ShowConditionals || CurrentOrder.ConditionalType == OrderConditionalType.Unconditional);
+                && (!ShowConditionals || CurrentOrder.ConditionalType == OrderConditionalType.None);
         }
 
         private void SetActionDisplayMode()

@@ -81,7 +81,7 @@ namespace PRIRONOR.Trading
 					switch (contract.SymbolType)
 					{
 						case SymbolType.Crypto:
-						case SymbolType.CryptoPair:
+						case SymbolType.CryptoFut:
 							CryptoBalanceResult balance = MTTradeManager.Current.CryptoGetBalance(contract.Symbol, AccountKey);
 							if (balance != null)
 							{
@@ -183,8 +183,8 @@ namespace PRIRONOR.Trading
 				// the conditional scope flag is added so the layout treats the whole conditional
 				// group as changed.
 				if (newOrder.Count == 1)
-					newOrder.ConditionalType = OrderConditionalType.Standard;
-				else if (newOrder.ConditionalType != OrderConditionalType.Standard && (updateType & OrderUpdateType.ConditionalType) > 0)
+					newOrder.ConditionalType = OrderConditionalType.None;
+				else if (newOrder.ConditionalType != OrderConditionalType.None && (updateType & OrderUpdateType.Conditionals) > 0)
 					updateType |= OrderUpdateType.ConditionalScope;
 				// Moving focus to the first control and back makes the focused editor leave and
 				// re-enter. Any pending edit is therefore processed before the order is replaced.
@@ -197,7 +197,7 @@ namespace PRIRONOR.Trading
 				IOrderLeg currentLeg = null;
 				// A ConditionalType update replaces the whole order. Otherwise only the flagged
 				// fields are copied onto the current first leg.
-				if ((updateType & OrderUpdateType.ConditionalType) == OrderUpdateType.ConditionalType)
+				if ((updateType & OrderUpdateType.Conditionals) == OrderUpdateType.Conditionals)
 				{
 					TradeLeg newLeg = newOrder.GetLeg(-1);
 					currentLeg = CurrentOrder.GetLeg(-1);
@@ -235,7 +235,7 @@ namespace PRIRONOR.Trading
                         {
                             // Only order types that use a limit price get their limit converted.
                             // Zero or already-variable prices are left as they are.
-                            if (newLegs[i].LimitPrice != 0.0M && newLegs[i].LimitPriceType == OrderPriceType.Normal)
+                            if (newLegs[i].LimitPrice != 0.0M && newLegs[i].LimitPriceType == OrderPriceType.None)
                                 switch(newLegs[i].OrderType)
                                 {
                                     case OrderType.Limit:
@@ -249,10 +249,10 @@ namespace PRIRONOR.Trading
                                 }
                             // Likewise, only stop-using order types get their stop price
                             // converted.
-                            if (newLegs[i].StopPrice != 0.0M && newLegs[i].StopPriceType == OrderPriceType.Normal)
+                            if (newLegs[i].StopPrice != 0.0M && newLegs[i].StopPriceType == OrderPriceType.None)
                                 switch (newLegs[i].OrderType)
                                 {
-                                    case OrderType.Stop:
+                                    case OrderType.StopMarket:
                                     case OrderType.StopLimit:
                                     case OrderType.TradeTheBid:
                                         newLegs[i].StopPrice = newLegs[i].StopPrice - baseprice;
@@ -287,8 +287,8 @@ namespace PRIRONOR.Trading
 								currentLeg.TIF = OrderTimeInForce.Day;
 								currentLeg.Quantity = 0;
 								currentLeg.LimitPrice = 0;
-								currentLeg.LimitPriceType = OrderPriceType.Normal;
-								currentLeg.StopPriceType = OrderPriceType.Normal;
+								currentLeg.LimitPriceType = OrderPriceType.None;
+								currentLeg.StopPriceType = OrderPriceType.None;
 								currentLeg.DisplaySize = null;
 								currentLeg.Routing = "";
 								(currentLeg as TradeLeg)._spInstructions = null;
@@ -296,21 +296,21 @@ namespace PRIRONOR.Trading
 						}
 					// Each enum value is tested against the mask. Only values that match a case
 					// below are copied, so every field is handled once.
-					OrderUpdateType[] updateTypes = (OrderUpdateType[])Enum.GetValues(typeof(OrderUpdateType));
+					OrderUpdateType[] updateTypes = ((OrderUpdateType[])Enum.GetValues(typeof(OrderUpdateType))).Distinct().ToArray();
 					foreach (OrderUpdateType checkUT in updateTypes)
 					{
 						OrderUpdateType levelUT;
 						switch (levelUT = updateType & checkUT)
 						{
 							case OrderUpdateType.QuantityRefresh:
-							case OrderUpdateType.Quantity:
+							case OrderUpdateType.QTY:
 								// Quantity is copied only when the action also changes or the
 								// symbol differs. Otherwise both quantity flags are cleared from
 								// updateType, so the reload does not treat quantity as changed.
 								if ((updateType & OrderUpdateType.Action) != 0 || oldSymbol != newLeg.Symbol)
 									currentLeg.Quantity = newLeg.Quantity;
 								else
-									updateType &= ~(OrderUpdateType.Quantity | OrderUpdateType.QuantityRefresh);
+									updateType &= ~(OrderUpdateType.QTY | OrderUpdateType.QuantityRefresh);
 								break;
 							case OrderUpdateType.Symbol:
 								currentLeg.Symbol = newLeg.Symbol;
@@ -318,7 +318,7 @@ namespace PRIRONOR.Trading
 							case OrderUpdateType.Action:
 								currentLeg.Action = newLeg.Action;
 								break;
-							case OrderUpdateType.Prices:
+							case OrderUpdateType.Price:
 								currentLeg.StopPrice = newLeg.StopPrice;
 								currentLeg.StopPriceType = newLeg.StopPriceType;
 								currentLeg.LimitPrice = newLeg.LimitPrice;
@@ -331,7 +331,7 @@ namespace PRIRONOR.Trading
 							case OrderUpdateType.Routing:
 								currentLeg.Routing = newLeg.Routing;
 								break;
-							case OrderUpdateType.SpecialInstructions:
+							case OrderUpdateType.SpInst:
 								(currentLeg as TradeLeg)._spInstructions = (newLeg as TradeLeg)._spInstructions;
 								break;
 							case OrderUpdateType.TIF:
@@ -376,11 +376,11 @@ namespace PRIRONOR.Trading
 					// Rounding direction is -1 for bid-based prices and 1 for ask-based ones. For
 					// last-based prices it is 1 when buying and -1 when selling. In all other
 					// cases it is 0.
-					if ((updateType & (OrderUpdateType.Prices | OrderUpdateType.PriceBid)) == (OrderUpdateType.Prices | OrderUpdateType.PriceBid))
+					if ((updateType & (OrderUpdateType.Price | OrderUpdateType.BidPrice)) == (OrderUpdateType.Price | OrderUpdateType.BidPrice))
 						dir = -1;
-					else if ((updateType & (OrderUpdateType.Prices | OrderUpdateType.PriceAsk)) == (OrderUpdateType.Prices | OrderUpdateType.PriceAsk))
+					else if ((updateType & (OrderUpdateType.Price | OrderUpdateType.AskPrice)) == (OrderUpdateType.Price | OrderUpdateType.AskPrice))
 						dir = 1;
-					else if ((updateType & (OrderUpdateType.Prices | OrderUpdateType.PriceLast)) == (OrderUpdateType.Prices | OrderUpdateType.PriceLast))
+					else if ((updateType & (OrderUpdateType.Price | OrderUpdateType.LastPrice)) == (OrderUpdateType.Price | OrderUpdateType.LastPrice))
 					{
 						if (currentLeg.IsBuy)
 							dir = 1;
@@ -435,7 +435,7 @@ namespace PRIRONOR.Trading
 					Account.SetOrderDefaults(CurrentOrder, null, PricePegMode.None, false);
 					if (leg.Quantity == 0)
 						leg.Quantity = q;
-					ReloadOrder(false, false, OrderUpdateType.Quantity);
+					ReloadOrder(false, false, OrderUpdateType.QTY);
 				}
 				quotePanel.DataChanged -= SetOrder_QuotePanel_DataChanged;
 			}

@@ -170,9 +170,9 @@ namespace PRIRONOR.Trading
 				string moreText = null;
 				switch (cmd.CommandType)
 				{
-					case TradeCommandType.OrderNew:
-					case TradeCommandType.OrderEdit:
-					case TradeCommandType.OrderCancel:
+					case TradeCommandType.NewOrder:
+					case TradeCommandType.ModifyOrder:
+					case TradeCommandType.CancelOrder:
 						moreText = cmd.GetDescription();
 						break;
 					case TradeCommandType.ReloadConfig:
@@ -222,9 +222,9 @@ namespace PRIRONOR.Trading
 							string typestr = null;
 							switch (cmd.CommandType)
 							{
-								case TradeCommandType.OrderNew: typestr = "NEW"; break;
-								case TradeCommandType.OrderEdit: typestr = "EDIT"; break;
-								case TradeCommandType.OrderCancel: typestr = "CANCEL"; break;
+								case TradeCommandType.NewOrder: typestr = "NEW"; break;
+								case TradeCommandType.ModifyOrder: typestr = "EDIT"; break;
+								case TradeCommandType.CancelOrder: typestr = "CANCEL"; break;
 							}
 							var result = TaskDialog.TaskDialog.ShowTaskDialogBox(this, string.Format("Submit Order Notification - {0}", "BriroVia Trader"),
 								string.Format("Your {0} order has been successfully submitted.", typestr),
@@ -272,16 +272,16 @@ namespace PRIRONOR.Trading
 					// sell-to-close, based on whether the position is short.
 					if (p.SymbolType == SymbolType.Stock)
 					{
-						if (p.IsShort) tl.Action = OrderAction.Buy_to_Cover;
+						if (p.IsShort) tl.Action = OrderAction.Cover;
 						else tl.Action = OrderAction.Buy;
 					}
 					else
 					{
-						if (p.IsShort) tl.Action = OrderAction.Sell_to_Open;
-						else tl.Action = OrderAction.Sell_to_Close;
+						if (p.IsShort) tl.Action = OrderAction.SellOpen;
+						else tl.Action = OrderAction.SellClose;
 					}
 
-					OrderUpdateType WhatToUpdate = OrderUpdateType.Symbol | OrderUpdateType.BidAsk | OrderUpdateType.Action;
+					OrderUpdateType WhatToUpdate = OrderUpdateType.Symbol | (OrderUpdateType.BidPrice | OrderUpdateType.AskPrice) | OrderUpdateType.Action;
 					SymbolData d = SData.Current.FindSymbolItem(tl.Symbol, true);
 					// The limit defaults to the last price only when one is known and positive.
 					// Otherwise the ticket keeps its own price.
@@ -309,7 +309,7 @@ namespace PRIRONOR.Trading
 					// Uses the stored copy of the transaction when one exists, so the order gets
 					// its full fields.
 					if (full != null) item = full;
-					Order ord = new Order(TradeCommandType.OrderNew, item, false);
+					Order ord = new Order(TradeCommandType.NewOrder, item, false);
 					// Clearing the IDs makes this a new order instead of an edit of the dropped
 					// one.
 					ord.OrderID = null;

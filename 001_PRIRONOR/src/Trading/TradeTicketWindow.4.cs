@@ -193,8 +193,8 @@ namespace PRIRONOR.Trading
                     HotkeyRun.SetSymbolDataFunctions(eval);
                     switch (symcont.SymbolType)
                     {
-                        case SymbolType.Crypto_Spot:
-                        case SymbolType.Crypto_Perpetual:
+                        case SymbolType.Crypto:
+                        case SymbolType.CryptoFut:
                             var balance = MTTradeManager.Current.CryptoGetBalance(symcont.Symbol, AccountKey);
                             if(balance != null)
                             {
@@ -267,7 +267,7 @@ namespace PRIRONOR.Trading
             else if (quotePanel != null)
                 SymTF = quotePanel.QuoteTF;
             var tfQuote = MTUtil.GetTimeFrameOrDefault(SymTF == null ? "USMKT" : SymTF);
-            var timeOff = MTUtil.CalcTimeOffsets(MTUtil.GetUtcNowSynced(), 2, tfQuote, ChartExtendedHoursDisplay.PreAfterMarket);
+            var timeOff = MTUtil.CalcTimeOffsets(MTUtil.GetUtcNowSynced(), 2, tfQuote, ChartExtendedHoursDisplay.Always);
             // The last entry of the computed offsets is used as the current day for every session
             // variable below.
             var timeLast = timeOff[timeOff.Length - 1];
@@ -416,14 +416,14 @@ namespace PRIRONOR.Trading
                                         switch (strCancelItem.ToLower())
                                         {
                                             case "buys":
-                                                cancelActionFlags |= OrderAction.CancelOpenBuys | OrderAction.CancelOpenConditionalsBuys | OrderAction.CancelOpenBracketInitialsBuys;
+                                                cancelActionFlags |= OrderAction.AllBuys | OrderAction.AllBuys | OrderAction.AllBuys;
                                                 break;
                                             case "sells":
-                                                cancelActionFlags |=  OrderAction.CancelOpenSells | OrderAction.CancelOpenConditionalsSells | OrderAction.CancelOpenBracketInitialsSells;
+                                                cancelActionFlags |=  OrderAction.AllSells | OrderAction.AllSells | OrderAction.AllSells;
                                                 break;
                                             case "all":
-                                                cancelActionFlags |= OrderAction.CancelOpenBuys | OrderAction.CancelOpenConditionalsBuys | OrderAction.CancelOpenBracketInitialsBuys
-                                                    | OrderAction.CancelOpenSells | OrderAction.CancelOpenConditionalsSells | OrderAction.CancelOpenBracketInitialsSells;
+                                                cancelActionFlags |= OrderAction.AllBuys | OrderAction.AllBuys | OrderAction.AllBuys
+                                                    | OrderAction.AllSells | OrderAction.AllSells | OrderAction.AllSells;
                                                 break;
                                             case "undermouse":
                                                 //For cancels the cap is mouse location, the buys or sells filter is the capacity

@@ -35,7 +35,7 @@ namespace PRIRONOR.Trading
             bool isChangeOrder = which == "Change";
             bool allLegs = JSONUtil.GetJPropertyBoolean(JSON, "AllLegs", false);
             string sendStr = "";
-            OrderTimeInForce newTIF = OrderTimeInForce.Default;
+            OrderTimeInForce newTIF = OrderTimeInForce.None;
             DateTime newTIFDate = default(DateTime);
             string newTIFDateStr = JSONUtil.GetJPropertyString(JSON, "NewTIFDate", "");
             if (!string.IsNullOrEmpty(newTIFDateStr) && newTIFDateStr != "Default")
@@ -82,12 +82,12 @@ namespace PRIRONOR.Trading
                             currentPrice = Convert.ToDouble(changeLeg.LimitPrice);
                             currentPriceType = "L";
                             break;
-                        case OrderType.Stop:
+                        case OrderType.StopMarket:
                         case OrderType.MarketIfTouched:
-                        case OrderType.TrailingStop:
-                        case OrderType.TrailingStopPercent:
-                        case OrderType.TrailingStopLimit:
-                        case OrderType.TrailingStopLimitPercent:
+                        case OrderType.TStop:
+                        case OrderType.TStopPT:
+                        case OrderType.TStopLimit:
+                        case OrderType.TrailingStopLimitPCT:
                         case OrderType.LimitIfTouched:
                             currentPrice = Convert.ToDouble(changeLeg.StopPrice);
                             currentPriceType = "S";
@@ -99,8 +99,8 @@ namespace PRIRONOR.Trading
 
                     #region set variables to hotkey call
                     Hotkey.Evaluator.SetVariable("OrderQty", Convert.ToDecimal(changeLeg.Quantity));
-                    Hotkey.Evaluator.SetVariable("OrderIsBuy", (changeLeg.Action & (OrderAction.Buy | OrderAction.BuyToCover | OrderAction.BuyStart | OrderAction.BuyClose)) != 0);
-                    Hotkey.Evaluator.SetVariable("OrderIsSell", (changeLeg.Action & (OrderAction.Sell | OrderAction.SellShort | OrderAction.SellStart | OrderAction.SellClose)) != 0);
+                    Hotkey.Evaluator.SetVariable("OrderIsBuy", (changeLeg.Action & (OrderAction.Buy | OrderAction.Cover | OrderAction.BuyOpen | OrderAction.BuyClose)) != 0);
+                    Hotkey.Evaluator.SetVariable("OrderIsSell", (changeLeg.Action & (OrderAction.Sell | OrderAction.Short | OrderAction.SellOpen | OrderAction.SellClose)) != 0);
                     Hotkey.Evaluator.SetVariable("OrderPrice", Convert.ToDecimal(currentPrice));
                     Hotkey.Evaluator.SetVariable("OrderType", changeLeg.OrderType.ToString());
                     Hotkey.Evaluator.SetVariable("CurrentTIF", changeLeg.TIF.ToString());
@@ -120,7 +120,7 @@ namespace PRIRONOR.Trading
                     if (!string.IsNullOrEmpty(NewTIF) && NewTIF != "Default")
                     {
                         if (!Enum.TryParse<OrderTimeInForce>(NewTIF, out newTIF))
-                            newTIF = OrderTimeInForce.Default;
+                            newTIF = OrderTimeInForce.None;
                     }
 
                     string ActiveSection = JSONUtil.GetJPropertyString(JSON, "ActiveSection", "true").Trim();
@@ -220,7 +220,7 @@ namespace PRIRONOR.Trading
                     {
                         changeLeg.Quantity = Convert.ToDecimal(NewQtyN);
                     }
-                    if (newTIF != OrderTimeInForce.Default) changeLeg.TIF = newTIF;
+                    if (newTIF != OrderTimeInForce.None) changeLeg.TIF = newTIF;
                     if (newTIFDate.Ticks != 0) changeLeg.TIFDate = newTIFDate;
                     // Without AllLegs only the first leg is changed.
                     if (!allLegs) // only change 1, exit loop
@@ -229,18 +229,18 @@ namespace PRIRONOR.Trading
                 }
                 // Starts with every update flag set, then clears each one whose value the hotkey
                 // did not supply, so the ticket keeps its own value for those fields.
-                OrderUpdateType newUType = OrderUpdateType.UsePrice | OrderUpdateType.UseQty | OrderUpdateType.UseSpInstr | OrderUpdateType.UseTIF | OrderUpdateType.UseTIFDate;
+                OrderUpdateType newUType = OrderUpdateType.Price | OrderUpdateType.QTY | OrderUpdateType.SpInst | OrderUpdateType.TIF | OrderUpdateType.TIFDate;
                 if (newSpInstr == OrderSpInstructions.None && !newSpInstrNone)
-                    newUType &= ~OrderUpdateType.UseSpInstr;
+                    newUType &= ~OrderUpdateType.SpInst;
                 // This compares the text. Both "0" and "+0" end up as "+0" after the prefixing
                 // above and skip the price update, but another spelling of zero such as "+0.0"
                 // does not.
                 if (NewPrice == "+0")
-                    newUType &= ~OrderUpdateType.UsePrice;
-                if (newTIF == OrderTimeInForce.Default)
-                    newUType &= ~OrderUpdateType.UseTIF;
+                    newUType &= ~OrderUpdateType.Price;
+                if (newTIF == OrderTimeInForce.None)
+                    newUType &= ~OrderUpdateType.TIF;
                 if (newTIFDate.Ticks == 0)
-                    newUType &= ~OrderUpdateType.UseTIFDate;
+                    newUType &= ~OrderUpdateType.TIFDate;
                 // Both branches send the order. The instructions are written onto the order only
                 // when some were given, "None" included.
                 if (newSpInstr != OrderSpInstructions.None || newSpInstrNone)
@@ -364,7 +364,7 @@ namespace PRIRONOR.Trading
                 // for another account falls through to the error below, unless the order was sent.
                 if (!string.IsNullOrEmpty(hotkeyDropStr) && string.IsNullOrEmpty(saveAccountID))
                 {
-                    OrderUpdateType hotkeyDropUpdateFlags = OrderUpdateType.UseOrderDetails;
+                    OrderUpdateType hotkeyDropUpdateFlags = (OrderUpdateType.Price | OrderUpdateType.QTY | OrderUpdateType.SpInst | OrderUpdateType.TIF | OrderUpdateType.TIFDate);
                     TradeLeg leg0 = order.GetLeg(0);
                     bool priceSetInJSON = leg0.LimitPrice != 0 || leg0.StopPrice != 0;
                     bool pricePegSetInJSON = false;
@@ -414,7 +414,7 @@ namespace PRIRONOR.Trading
                     }
                     // An explicit price is pushed to the ticket only when the first slot is not
                     // pegged. A pegged price is set by the peg controls instead.
-                    if (priceSetInJSON && (pegMode[0] == PricePegMode.None)) hotkeyDropUpdateFlags |= OrderUpdateType.UsePrice;
+                    if (priceSetInJSON && (pegMode[0] == PricePegMode.None)) hotkeyDropUpdateFlags |= OrderUpdateType.Price;
                     SendToTradeTicket(order, hotkeyDropUpdateFlags, true); // Set values to Trade Ticket, and start updater.
                     // Pegs are applied in a posted UI callback, so they run after
                     // SendToTradeTicket has loaded the order into the controls.

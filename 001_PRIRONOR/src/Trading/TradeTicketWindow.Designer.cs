@@ -189,9 +189,29 @@ namespace PRIRONOR.Trading
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && (components != null))
-                components.Dispose();
+            if (disposing)
+            {
+                HookHotkeys(false);
+                if (components != null) components.Dispose();
+            }
             base.Dispose(disposing);
+        }
+
+        /// <summary>The hotkeys object whose ItemsChanged this window listens to (null before sign-in).</summary>
+        private MTHotkeys _hookedHotkeys;
+
+        /// <summary>
+        /// Listens to the signed-in user's hotkeys (or stops listening). MTSettings.Hotkeys is null
+        /// before sign-in and is a new object after another user signs in, so this is called
+        /// again when the saved orders are used.
+        /// </summary>
+        private void HookHotkeys(bool hook)
+        {
+            MTHotkeys now = hook ? MTSettings.Hotkeys : null;
+            if (ReferenceEquals(now, _hookedHotkeys)) return;
+            if (_hookedHotkeys != null) _hookedHotkeys.ItemsChanged -= Hotkeys_ItemsChanged;
+            _hookedHotkeys = now;
+            if (_hookedHotkeys != null) _hookedHotkeys.ItemsChanged += Hotkeys_ItemsChanged;
         }
 
         #region Handlers the controls above use
@@ -225,6 +245,13 @@ namespace PRIRONOR.Trading
         /// <summary>Runs a saved order action picked from the saved orders menu or the order type panel.</summary>
         private void DoSavedOrders(StoredOrderDropdownActions action, string ID)
         {
+            // The saved orders belong to the signed-in user: none before sign-in.
+            if (MTSettings.Hotkeys == null)
+            {
+                MTError.AddError(MTErrorObj.ErrorTypes.Info, MTErrorObj.Severities.UserMessage, MTErrorObj.Actions.ShowToUser, "Sign in to use saved orders.");
+                return;
+            }
+            HookHotkeys(true);
             switch (action)
             {
                 case StoredOrderDropdownActions.New:

@@ -205,7 +205,7 @@ namespace PRIRONOR.Trading
             if (MTSettings.ShowHotkeys)
             {
                 ribBtSavedOrders.Visible = true;
-                MTSettings.Hotkeys.ItemsChanged += Hotkeys_ItemsChanged;
+                HookHotkeys(true);   // null before sign-in: hooked again when the saved orders are used
             }
             else
             {

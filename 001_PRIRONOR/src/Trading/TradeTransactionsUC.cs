@@ -166,7 +166,7 @@ namespace PRIRONOR.Trading
             {
                 if (!IsLoaded) return;
                 if (CellToolTip != null)
-                    CellToolTip.Hide(Grid);
+                    CellToolTip.Hide();
                 CellToolTipTag = -1;
             }
             catch (Exception e)
@@ -1743,7 +1743,7 @@ namespace PRIRONOR.Trading
                 // streaming. A symbol is added when the row is created and removed on a later
                 // update once the order is no longer active. Duplicates can build up here;
                 // _getStreamingSymbols applies Distinct before they are used.
-                if ((transRec.StatusID & (long)(TransactionStatuses.PartFilled | TransactionStatuses.Open | TransactionStatuses.ReplacePending)) > 0 && !string.IsNullOrWhiteSpace(transRec.Symbol))
+                if ((transRec.StatusID & OrderStatus.AllOpen) > 0 && !string.IsNullOrWhiteSpace(transRec.Symbol))
                 {
                     if (isNewRow)
                         _activeQuoteSymbols.Add(new MTSymbol(transRec.Symbol));
@@ -1761,7 +1761,7 @@ namespace PRIRONOR.Trading
                             if (transRec.IsComplexOption)
                             {
                                 string val = transRec.Symbol + " - ";
-                                if (transRec.ComplexOptType == OrderComplexOptionType.COMBOORDER) val += "Combo Order";
+                                if (transRec.ComplexOptType == OrderComplexOptionType.Custom) val += "Combo Order";
                                 else val += transRec.ComplexOptType.ToString();
                                 newRow[col.Index] = val;
                             }
@@ -1777,7 +1777,7 @@ namespace PRIRONOR.Trading
                             newRow[col.Index] = transRec.OrderID;
                             break;
                         case "ACTION":
-                            if (transRec.Action != OrderAction.UNKNOWN)  // only set a value if the backend set one
+                            if (transRec.Action != OrderAction.None)  // only set a value if the backend set one
                                 newRow[col.Index] = MTTradeUtil.GetActionDesc(transRec.Action);
                             break;
                         case "ORDERTYPE":
@@ -1788,16 +1788,16 @@ namespace PRIRONOR.Trading
                             string limitPrice = null;
                             switch (transRec.OrderType)
                             {
-                                case OrderType.STPLMT:
+                                case OrderType.StopLimit:
                                     switch (transRec.LimitPriceType)
                                     {
-                                        case OrderPriceType.PERCENT:
+                                        case OrderPriceType.OffsetPercent:
                                             limitPrice = string.Format("{0}%", transRec.LimitPrice.ToString(MTSettings.Dec2Format, MiscUtil.AppCulture));
                                             break;
-                                        case OrderPriceType.MONETARY:
+                                        case OrderPriceType.OffsetPoints:
                                             limitPrice = string.Format("${0}", transRec.LimitPrice.ToString(MTSettings.PriceFormat, MiscUtil.AppCulture));
                                             break;
-                                        case OrderPriceType.PIP:
+                                        case OrderPriceType.OffsetTicks:
                                             limitPrice = string.Format("{0} Tk", transRec.LimitPrice.ToString(MTSettings.IntegerFormat, MiscUtil.AppCulture));
                                             break;
                                     }
@@ -1813,26 +1813,26 @@ namespace PRIRONOR.Trading
                             string stopPrice = null;
                             switch (transRec.OrderType)
                             {
-                                case OrderType.STP:
-                                case OrderType.STPLMT:
+                                case OrderType.StopMarket:
+                                case OrderType.StopLimit:
                                 case OrderType.ARM:
                                 case OrderType.OCO:
-                                case OrderType.TRAILINGSTOP:
+                                case OrderType.TStop:
                                     if (transRec.TrailingParam > 0)
                                     {
                                         switch (transRec.OrderType)
                                         {
-                                            case OrderType.STP:
-                                            case OrderType.STPLMT:
+                                            case OrderType.StopMarket:
+                                            case OrderType.StopLimit:
                                                 switch (transRec.StopBasis)
                                                 {
-                                                    case OrderPriceType.PERCENT:
+                                                    case OrderPriceType.OffsetPercent:
                                                         stopPrice = string.Format("{0}%", transRec.TrailingParam.ToString(MTSettings.Dec2Format, MiscUtil.AppCulture));
                                                         break;
-                                                    case OrderPriceType.MONETARY:
+                                                    case OrderPriceType.OffsetPoints:
                                                         stopPrice = string.Format("${0}", transRec.TrailingParam.ToString(MTSettings.PriceFormat, MiscUtil.AppCulture));
                                                         break;
-                                                    case OrderPriceType.PIP:
+                                                    case OrderPriceType.OffsetTicks:
                                                         stopPrice = string.Format("{0} Tk", transRec.TrailingParam.ToString(MTSettings.IntegerFormat, MiscUtil.AppCulture));
                                                         break;
                                                 }
@@ -1840,7 +1840,7 @@ namespace PRIRONOR.Trading
                                             case OrderType.ARM:
                                                 stopPrice = string.Format("{0}%", transRec.TrailingParam.ToString(MTSettings.Dec2Format, MiscUtil.AppCulture));
                                                 break;
-                                            case OrderType.TRAILINGSTOP:
+                                            case OrderType.TStop:
                                                 stopPrice = string.Format("${0}", transRec.TrailingParam.ToString(MTSettings.PriceFormat, MiscUtil.AppCulture));
                                                 break;
                                             case OrderType.OCO:
@@ -1862,7 +1862,7 @@ namespace PRIRONOR.Trading
                             newRow[col.Index] = transRec.Routing;
                             break;
                         case "TIF":
-                            if (transRec.TIF != TimeInForce.NONE)  // only set a value if the backend set one
+                            if (transRec.TIF != OrderTimeInForce.None)  // only set a value if the backend set one
                                 newRow[col.Index] = transRec.TIF;
                             break;
                         case "TIFDATE":
@@ -2095,7 +2095,7 @@ namespace PRIRONOR.Trading
                     // Quote columns take a different branch depending on whether the order is
                     // part-filled, open or replace-pending. The status mask is the same one used
                     // for streaming symbols.
-                    if ((QRM.GridSymbol is MTTradeTransaction) && (((MTTradeTransaction)QRM.GridSymbol).StatusID & ((long)(TransactionStatuses.PartFilled | TransactionStatuses.Open | TransactionStatuses.ReplacePending))) == 0)
+                    if ((QRM.GridSymbol is MTTradeTransaction) && (((MTTradeTransaction)QRM.GridSymbol).StatusID & (OrderStatus.AllOpen)) == 0)
                     {
                         return true;
                     }
@@ -2109,7 +2109,7 @@ namespace PRIRONOR.Trading
                     }
                     // A transaction that is neither active nor filled leaves the value cell
                     // untouched.
-                    if ((trans.StatusID & ((long)(TransactionStatuses.PartFilled | TransactionStatuses.Open | TransactionStatuses.ReplacePending))) == 0 && trans.FilledQTY == 0)// only active trans
+                    if ((trans.StatusID & (OrderStatus.AllOpen)) == 0 && trans.FilledQTY == 0)// only active trans
                     {
                         return true;
                     }
@@ -2121,12 +2121,12 @@ namespace PRIRONOR.Trading
                         switch (trans.OrderType)
                         {
                             // active trans are always sent as specific OrderType values.
-                            case OrderType.MKT:
+                            case OrderType.Market:
                             case OrderType.Scale:
                             case OrderType.AON:
                                 unitPrice = ((SymbolPersistentData)QRM.SymbolData).Last;
                                 break;
-                            case OrderType.LMT:
+                            case OrderType.Limit:
                             case OrderType.LMTC:
                             case OrderType.FOK:
                             case OrderType.IOC:
@@ -2138,11 +2138,11 @@ namespace PRIRONOR.Trading
                                 // price and the last price, and a sell uses the lower.
                                 if (trans.IsBuy) unitPrice = Math.Max(trans.StopPrice, ((SymbolPersistentData)QRM.SymbolData).Last); else unitPrice = Math.Min(trans.StopPrice, ((SymbolPersistentData)QRM.SymbolData).Last);
                                 break;
-                            case OrderType.STP:
-                            case OrderType.TRAILINGSTOP:
+                            case OrderType.StopMarket:
+                            case OrderType.TStop:
                             case OrderType.ARM:
                             case OrderType.OCO:
-                            case OrderType.STPLMT:
+                            case OrderType.StopLimit:
                                 // Stop-type orders without a stop price fall back to the last
                                 // price.
                                 unitPrice = trans.StopPrice == 0 ? ((SymbolPersistentData)QRM.SymbolData).Last : trans.StopPrice;
@@ -2165,7 +2165,7 @@ namespace PRIRONOR.Trading
                     // special for IMB last event date if there is a field for that and the transaction is done
                     if (col.Name.StartsWith("IMB_") && QRM.GridSymbol is MTTradeTransaction)
                     {
-                        if ((((MTTradeTransaction)QRM.GridSymbol).StatusID & ((long)(TransactionStatuses.PartFilled | TransactionStatuses.Open | TransactionStatuses.ReplacePending))) == 0)
+                        if ((((MTTradeTransaction)QRM.GridSymbol).StatusID & (OrderStatus.AllOpen)) == 0)
                         {
                             return true;
                         }
@@ -2507,7 +2507,7 @@ namespace PRIRONOR.Trading
             List<MTTradeTransaction> orders = Grid.Rows.Cast<C1.Win.C1FlexGrid.Row>().Where(r => (r.Index >= start && r.Index <= end && (r.UserData is QuoteRowManager && (r.UserData as QuoteRowManager).GridSymbol is MTTradeTransaction && ((r.UserData as QuoteRowManager).GridSymbol as MTTradeTransaction).Editable))).Select(r => (r.UserData as QuoteRowManager).GridSymbol as MTTradeTransaction).ToList();
 
             if (orders.Count == 0) return null;
-            Order order = new Order(TradeCommandType.Modify_OrderUpdate);
+            Order order = new Order(TradeCommandType.ModifyOrder);
             TradeLeg leg = order.AddLeg();
             // The modify request is built only from the first editable order in the selection.
             order.TargetAccountID = orders[0].AccountID;
@@ -2558,7 +2558,7 @@ namespace PRIRONOR.Trading
             // The symbol filter is upper-cased and, when not exact, matched as a substring. The
             // exact test ignores case.
             if (string.IsNullOrWhiteSpace(symFilter)) symFilter = null; else symFilter = symFilter.ToUpperInvariant();
-            checkFills = (statFilter & (long)TransactionStatuses.Filled) > 0;
+            checkFills = (statFilter & (long)OrderStatus.Filled) > 0;
 
 
             if (MTLogging.Level(10))

@@ -25,7 +25,7 @@ namespace PRIRONOR.Trading {
                     string finePrint = null;
                     var streamer = CurrentApp.StreamSys.GetTradeStreamer(account, null, false, false, null);
                     if (streamer != null) {
-                        finePrint = streamer.TradeConfirmFinePrint;
+                        finePrint = streamer.TradeMandetoryNotice;
                         // This cast assumes every trade streamer is a Streamer; any other type
                         // would throw, and the catch below would return false.
                         isCrypto = (streamer as PRIRONOR.Streamer.Streamer).SiteConfig.Supports(SymbolType.Cryptocurrency);

@@ -91,7 +91,7 @@ namespace PRIRONOR.Trading
         /// This is controlled by on the layout object,
         /// Value MUST be saved on the layout objects
         /// </summary>
-        public OrderUpdateType paused_UpdateType { get; set; } = OrderUpdateType.UpdateNone;
+        public OrderUpdateType paused_UpdateType { get; set; } = OrderUpdateType.None;
 
         /// <summary>
         /// Are we currently pause the layout of the ticket
@@ -103,7 +103,7 @@ namespace PRIRONOR.Trading
         /// </summary>
         long _missedLayoutCount = 0;
 
-        OrderAction _cancelAllAction = OrderAction.None;
+        protected internal OrderAction _cancelAllAction = OrderAction.None;
 
         private long _lastCheckInvalidSymbolsStart = 0L;
         private int _inCheckInvalidSymbols = 0;
@@ -526,9 +526,9 @@ namespace PRIRONOR.Trading
                 string key = (ribCmbAccount.SelectedItem.Tag as TradeAccount).AccountKey;
                 eval.SetVariable("Broker", MTTradeManager.GetAccountIDFromKey(key));
                 eval.SetVariable("AccountValue", Convert.ToDecimal(MTTradeManager.Current.GetBalanceValue(key, MTBalancesGroupFlag.AccountValue)));
-                eval.SetVariable("Cash", Convert.ToDecimal(MTTradeManager.Current.GetBalanceValue(key, MTBalancesGroupFlag.Cash)));
-                eval.SetVariable("OvernightBP", Convert.ToDecimal(MTTradeManager.Current.GetBalanceValue(key, MTBalancesGroupFlag.OvernightBuyingPower)));
-                eval.SetVariable("DaytradeBP", Convert.ToDecimal(MTTradeManager.Current.GetBalanceValue(key, MTBalancesGroupFlag.DaytradingBuyingPower)));
+                eval.SetVariable("Cash", Convert.ToDecimal(MTTradeManager.Current.GetBalanceValue(key, MTBalancesGroupFlag.CashBP)));
+                eval.SetVariable("OvernightBP", Convert.ToDecimal(MTTradeManager.Current.GetBalanceValue(key, MTBalancesGroupFlag.OvernightBP)));
+                eval.SetVariable("DaytradeBP", Convert.ToDecimal(MTTradeManager.Current.GetBalanceValue(key, MTBalancesGroupFlag.DaytradingBP)));
             }
             else
             {
@@ -901,12 +901,12 @@ namespace PRIRONOR.Trading
             }
             if (isSavedOrder && !MTSettings.ACCOUNT_AllowSavedOrders)
             {
-                if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.RestrictAuthF_ACC_NoSavedOrders, null, null, false, true, required: true))
+                if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.RestrictAuthF_ACC_NoSavedOrders, null, null, false, true))
                     return "";
             }
             if (!isSavedOrder && !isPaste && MTSettings.ACCOUNT_RestrictHotkeys)
             {
-                if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.RestrictAuthF_ACC_NoHotkeys, null, null, false, true, required: true))
+                if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.RestrictAuthF_ACC_NoHotkeys, null, null, false, true))
                     return "";
             }
 
@@ -1770,7 +1770,7 @@ namespace PRIRONOR.Trading
                         {
                             if (numNomTradingAccounts == maxNumNomTradingAccounts + 1)
                             {
-                                MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.RestrictAuthF_ACC_RestrictTradingAccounts, null, null, false, true, required: true);
+                                MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.RestrictAuthF_ACC_RestrictTradingAccounts, null, null, false, true);
                             }
                             continue;
                         }
@@ -2182,7 +2182,7 @@ namespace PRIRONOR.Trading
                 {
                     this._missedLayoutCount = 0;
                     paused_TurnOFFPricePeg = false;
-                    paused_UpdateType = OrderUpdateType.UpdateNone;
+                    paused_UpdateType = OrderUpdateType.None;
                 }
             }
             else

@@ -29,7 +29,17 @@ namespace PRIRONOR.Shared {
 			/// <summary>
 			/// Moving window based on most recent price
 			/// </summary>
-			Window
+			Window,
+			// Kinds the program's files name that no member above covers.
+			Entire = 5,
+			MaxDist = 6,
+			InverseScroll = 7,
+			// Other spellings used by the program's files (aliases, after the members so those keep their names).
+			AbsRange = Absolute,
+			Manual = Absolute,
+			Auto = Dynamic,
+			MinDistPct = DynamicPadded,
+			SlidingWindow = Window,
 		};
 
 		/// <summary>
@@ -45,6 +55,8 @@ namespace PRIRONOR.Shared {
 			/// Padding is calculated with a % (ie 5%)
 			/// </summary>
 			Percent,
+			// Other spellings used by the program's files (aliases, after the members so those keep their names).
+			Points = Absolute,
 		};
 
 		public enum CompareShow {
@@ -59,7 +71,11 @@ namespace PRIRONOR.Shared {
 			/// <summary>
 			/// Percentage AND Actual price
 			/// </summary>
-			PriceAndPercent
+			PriceAndPercent,
+			// Other spellings used by the program's files (aliases, after the members so those keep their names).
+			None = Price,
+			Normal = Percent,
+			Both = PriceAndPercent,
 		}
 
 

@@ -9,6 +9,7 @@ namespace PRIRONOR.Shared
         /// Use the user's setting.
         /// </summary>
         Default = 0,
+        NotSet = Default,
         /// <summary>
         /// Regular trading hours only.
         /// </summary>
@@ -25,5 +26,21 @@ namespace PRIRONOR.Shared
         /// </summary>
         Overnight = 3,
         All = Overnight,
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        Unspecified = Default,
+        Automatic = Default,
+        Display = Default,
+        OnlyRTH = Never,
+        Regular = Never,
+        Contiguous = Never,
+        ExtendedNormal = Always,
+        ExtendedHoursAlways = Always,
+        FullDay = Always,
+        IncludePremarketPostMarket = Always,
+        PREMARKET_AFTERMARKET = Always,
+        PreAfterMarket = Always,
+        Include_ExclseGaps = Always,
+        AllStoredTick = Overnight,
+        Max = Overnight,
     }
 }

@@ -28,13 +28,44 @@ namespace PRIRONOR.Shared
 			From = 2,
 			Custom = 3,
 			LeftSide = 4,
-			HistYearToDate = 5
+			HistYearToDate = 5,
+			// Kinds the program's files name that no member above covers.
+			Tick = 6,
+			Calendar = 7,
+			// Other spellings used by the program's files (aliases, after the members so those keep their names).
+			AllData = All,
+			Num = All,
+			Full = All,
+			Start = All,
+			LoadFromHistory = All,
+			Yrs = Last,
+			BarsCount = Last,
+			HistoryIntraday = Last,
+			Average = Last,
+			Minute = Last,
+			Month = Last,
+			Points = Last,
+			YearsBack = Last,
+			DateFromDate = From,
+			LeftEdge = LeftSide,
+			YTD = HistYearToDate,
 		}
 
 		public enum PeriodUnit
 		{
 			Time = 0,
-			Bars = 1
+			Bars = 1,
+			// Other spellings used by the program's files (aliases, after the members so those keep their names).
+			Unknown = Time,
+			None = Time,
+			Days = Time,
+			Day = Time,
+			Years = Time,
+			Year = Time,
+			MINUTE = Time,
+			TimeBased = Time,
+			DateTime = Time,
+			BarsNum = Bars,
 		}
 
 		public ChartPeriod()

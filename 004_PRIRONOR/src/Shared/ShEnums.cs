@@ -138,7 +138,53 @@ namespace PRIRONOR.Shared
         Weeks,
         Months,
         Years,
-        Quarter
+        Quarter,
+        // the 1 to 5 minute frequencies historical charts saved (streaming charts show them as ticks)
+        Min1,
+        Min2,
+        Min3,
+        Min4,
+        Min5,
+        // Other spellings used by the program's files (aliases).
+        SecTick = Tick,
+        // Kinds the program's files name that no member above covers.
+        TimeFrame = 15,
+        Bars = 16,
+        PercentOpen = 17,
+        ATR = 18,
+        HalfYear = 19,
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        Seconds = Time,
+        TimeBased = Time,
+        Min = Time,
+        Minute = Time,
+        Ticks = Tick,
+        Ticker = Tick,
+        Points = Range,
+        PercentRange = Range,
+        ByBoxSize = BoxSize,
+        RenkoKagi = BoxSize,
+        Renko = BoxSize,
+        Reversal = BoxSize,
+        Day = Days,
+        Daily = Days,
+        DailyBar = Days,
+        EOD = Days,
+        E_DayCandles = Days,
+        Week = Weeks,
+        Weekly = Weeks,
+        WeeklyBar = Weeks,
+        E_WeekCandles = Weeks,
+        Month = Months,
+        Monthly = Months,
+        MonthlyBar = Months,
+        E_MonthCandles = Months,
+        Quarters = Quarter,
+        Quarterly = Quarter,
+        E_QuarterCandles = Quarter,
+        Year = Years,
+        Yearly = Years,
+        E_YearCandles = Years,
     }
 
     [Flags]
@@ -632,6 +678,7 @@ namespace PRIRONOR.Shared
         Imbalance = Imbalances, CurrentDayNotifications = Imbalances,
         LULDChannel = LULD,
         FirehoseMetatrader = Firehose,
+        Portfolio = L1,
     }
 
     [Flags]
@@ -731,12 +778,62 @@ namespace PRIRONOR.Shared
         CFD=4096,
         [Description("Global Index symbol")]
         GlobalIndex=8192,
+        [Description("Exchange Option")]
+        OPTIONEXCHANGE=16384,
         [Description("ALL TYPES")]
         ALL_TYPES = Stock | Option | Index | MutFund | Future | FutureOpt | Warrant | Cash | Crypto | CryptoFut | Bond | Cmdty | CFD,
 
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
         CRYPTO = Crypto,
         OPTION = Option,
+
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        None = Any,
+        All = ALL_TYPES,
+        FutureOption = FutureOpt,
+        Equity = Stock,
+        STStock = Stock,
+        CRYPTOCURRENCY = Crypto,
+        Cryptocurrency = Crypto,
+        STCoins = Crypto,
+        STAny = Any,
+        NA = Any,
+        Unknown = Any,
+        Opts = Option,
+        STSingleStockOpt = Option,
+        Futu = Future,
+        CURRENCY = Cash,
+        Forex = Cash,
+        // Kinds the program's files name that no member above covers.
+        EuropeanOption = 0x8000,
+        IndexOption = 0x10000,
+        ManualOption = 0x20000,
+        OptionOnIndex = 0x40000,
+        OtherOption = 0x80000,
+        OtherOptionOnIndex = 0x100000,
+        Bull = 0x200000,
+        Bear = 0x400000,
+        Cashflow = 0x800000,
+        CryptoStock = 0x1000000,
+        CryptoStockForex = 0x2000000,
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        ETF = Stock,
+        Currency = Cash,
+        IND = Index,
+        Indice = Index,
+        OEQ = Option,
+        FOP = FutureOpt,
+        FutOption = FutureOpt,
+        OPTFUT = FutureOpt,
+        FxFuture = Future,
+        CryptoPair = Crypto,
+        Crypto_Spot = Crypto,
+        DEFI = Crypto,
+        CryptoSwap = CryptoFut,
+        Crypto_Perpetual = CryptoFut,
+        STSwaps = CryptoFut,
+        CertOfDeposit = Bond,
+        ZeroCoupBond = Bond,
     }
 
     [Flags]
@@ -752,6 +849,13 @@ namespace PRIRONOR.Shared
         /// Default is 0xF, which covers close, open and both break edges but not Rollover.
         /// </summary>
         Default = 0xF,
+        // Kinds the program's files name that no member above covers.
+        ForwardFilled = 0x20,
+        XXDaysOut = 0x40,
+        XXWeeksOut = 0x80,
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        NewMarketDayStart = MarketOpen,
+        All = MarketClose|MarketOpen|BreakStart|BreakEnd|Rollover,
     }
 
     public enum ValueChangeType

@@ -129,7 +129,22 @@ namespace PRIRONOR.Trading
         /// <summary>
         /// Fail if we cannot stop all modified commands first.
         /// </summary>
-        All
+        All,
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        DoNotCancel = None,
+        Both = All,
+        CancelAll = All,
+        CancelAllThenSend = All,
+        CancelBuys = Buys,
+        CancelBuysThenSend = Buys,
+        CancelSells = Sells,
+        CancelSellsThenSend = Sells,
+        CancelStops = Stops,
+        CancelStopsThenSend = Stops,
+        CancelBuyStops = BuyStops,
+        CancelBuyStopsThenSend = BuyStops,
+        CancelSellStops = SellStops,
+        CancelSellStopsThenSend = SellStops,
     }
 
     /// <summary>
@@ -156,6 +171,10 @@ namespace PRIRONOR.Trading
         // Other spellings used by the program's files (aliases).
         CAPS = Unsent,
         ORDERS = Open,
+        None = 0,
+        // Other spellings used by the program's files (aliases).
+        ActiveCapsules = Open,
+        SubCapsule = All,
     }
 
     /// <summary>

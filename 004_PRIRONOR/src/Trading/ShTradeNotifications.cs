@@ -116,6 +116,23 @@ namespace PRIRONOR.Trading
         INT = Int,
         NONE = None,
         STRING = String,
+        // Kinds the program's files name that no member above covers.
+        INVISIBLE = 0x100000,
+        NOCAPTION = 0x200000,
+        NEGATIVE = 0x400000,
+        NONNEG = 0x800000,
+        NetLiquidation = 0x1000000,
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        NUM2 = Price,
+        PCT = Percent,
+        HEADER = SectionHeader,
+        BOLD = BoldValue,
+        BOLDROW = BoldGroup,
+        SIGNALPOSNEG = ColorRed,
+        SIGNALHIGHLOW = ColorValue,
+        Cash = CashBP,
+        OvernightBuyingPower = OvernightBP,
+        DaytradingBuyingPower = DaytradingBP,
     }
 
     public delegate void MTOrderFillEventHandler(object sender, OrderFilledEventArgs args);

@@ -27,5 +27,12 @@ namespace PRIRONOR.Trading
         Trade_EditStopLimitPrice = TradeEdit_StopLimitPrice,
         Trade_EditStopPrice = TradeEdit_StopPrice,
         Trade_EditTIF = TradeEdit_TIF,
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        AllowEditLimitPrice = TradeEdit_LimitPrice,
+        AllowEditOrderType = TradeEdit_OrderType,
+        AllowEditQTY = TradeEdit_QTY,
+        AllowEditStopLimitPrice = TradeEdit_StopLimitPrice,
+        AllowEditStopPrice = TradeEdit_StopPrice,
+        AllowEditTIF = TradeEdit_TIF,
     }
 }

@@ -39,7 +39,7 @@ namespace C1.Win.C1FlexGrid
     public enum NodeTypeEnum { Root, Parent, FirstChild, LastChild, FirstSibling, LastSibling, NextSibling, PreviousSibling }
     public enum CheckEnum { None, Checked, Unchecked, Grayed, TSChecked, TSUnchecked, TSGrayed }
     public enum BorderStyleEnum { None, Flat, Double, Raised, Inset, Groove, Fillet, Dotted }
-    public enum BorderDirEnum { Both, Horizontal, Vertical }
+    public enum BorderDirEnum { Both, Horizontal, Vertical, Outline }
     public enum TextEffectEnum { Flat, Raised, Inset }
     public enum DisplayEnum { TextOnly, ImageOnly, Overlay, Stack, None }
     [Flags] public enum StyleElementFlags { None = 0, Font = 1, BackColor = 2, ForeColor = 4, Margins = 8, Border = 16, TextAlign = 32, TextEffect = 64, ImageAlign = 128, ImageSpacing = 256, BackgroundImage = 512, BackgroundImageLayout = 1024, WordWrap = 2048, Trimming = 4096, Display = 8192, Format = 16384, EditMask = 32768, ComboList = 65536, ImageMap = 131072, DataMap = 262144, DataType = 524288, TextDirection = 1048576, UserData = 2097152, All = 4194303 }
@@ -338,6 +338,12 @@ namespace C1.Win.C1FlexGrid
         public void Sort(int level, SortFlags order, int col1, int col2)
         {
             if (grid != null) grid.Rows.SortNodes(level, order, col1, col2);
+        }
+
+        /// <summary>Sorts the nodes at the given level among their siblings with the comparer (of their rows).</summary>
+        public void Sort(int level, System.Collections.IComparer comparer)
+        {
+            if (grid != null) grid.Rows.SortNodesWith(level, comparer);
         }
 
         internal void UpdateMaximumLevel()

@@ -250,6 +250,9 @@ namespace C1.Win.C1FlexGrid
                             case "Visible": if (bool.TryParse(val, out bool v)) c.Visible = v; break;
                             case "AllowSorting": if (bool.TryParse(val, out bool s)) c.AllowSorting = s; break;
                             case "AllowEditing": if (bool.TryParse(val, out bool e)) c.AllowEditing = e; break;
+                            case "DataType": c.DataType = Type.GetType(val, false) ?? c.DataType; break;
+                            case "Format": c.Format = val; break;
+                            case "TextAlign": if (Enum.TryParse(val, out TextAlignEnum ta)) c.TextAlign = ta; break;
                         }
                     }
                 }
@@ -263,8 +266,8 @@ namespace C1.Win.C1FlexGrid
             set { if (!string.IsNullOrEmpty(value)) Styles.ParseString(value); Invalidate(); }
         }
 
-        /// <summary>The node rows, top to bottom.</summary>
-        public Node[] Nodes => Rows.Where(r => r.isNode).Select(r => new Node(r)).ToArray();
+        /// <summary>The top-level (level 0) node rows, top to bottom.</summary>
+        public Node[] Nodes => Rows.Where(r => r.isNode && r.level == 0).Select(r => new Node(r)).ToArray();
 
         /// <summary>The scroll bars shown now: those allowed whose content does not fit.</summary>
         public ScrollBars ScrollBarsVisible
@@ -720,6 +723,7 @@ namespace C1.Win.C1FlexGrid
         int TreeCol => Tree.Column >= 0 ? Tree.Column : Cols.Fixed;
 
         public void Invalidate(int r, int c) => Invalidate(GetCellRect(r, c));
+        public void Invalidate(int r1, int c1, int r2, int c2) => Invalidate(Rectangle.Union(GetCellRect(Math.Min(r1, r2), Math.Min(c1, c2)), GetCellRect(Math.Max(r1, r2), Math.Max(c1, c2))));
         public void Invalidate(CellRange rg) => Invalidate();
 
         #endregion
@@ -790,6 +794,9 @@ namespace C1.Win.C1FlexGrid
             if (cur != null) { row = rowSel = cur.Index; }
             Invalidate();
         }
+
+        /// <summary>Sorts the scrolled rows with the comparer (of Row objects).</summary>
+        public void Sort(System.Collections.IComparer comparer) => Sort(Rows.Fixed, Rows.Count - Rows.Fixed, comparer);
 
         /// <summary>Sorts count rows from rowStart with the comparer (of Row objects).</summary>
         public void Sort(int rowStart, int count, System.Collections.IComparer comparer)

@@ -204,8 +204,16 @@ namespace C1.Win.C1FlexGrid
         }
     }
 
+    /// <summary>What the row and column collections share.</summary>
+    public abstract class RowColCollection
+    {
+        public abstract int Count { get; set; }
+        public abstract int Fixed { get; set; }
+        public abstract int Frozen { get; set; }
+    }
+
     /// <summary>The rows or columns of a grid; Count can be set, the first Fixed ones are headers.</summary>
-    public abstract class RowColCollection<T> : IEnumerable<T>, IEnumerable where T : RowCol
+    public abstract class RowColCollection<T> : RowColCollection, IEnumerable<T>, IEnumerable where T : RowCol
     {
         protected readonly C1FlexGridBase grid;
         internal readonly List<T> items = new List<T>();
@@ -215,7 +223,7 @@ namespace C1.Win.C1FlexGrid
 
         protected abstract T Make();
 
-        public int Count
+        public override int Count
         {
             get => items.Count;
             set
@@ -227,13 +235,13 @@ namespace C1.Win.C1FlexGrid
             }
         }
 
-        public int Fixed
+        public override int Fixed
         {
             get => fix;
             set { fix = Math.Max(0, value); if (Count < fix) Count = fix; Changed(); }
         }
 
-        public int Frozen { get => frozen; set { frozen = value; Changed(); } }
+        public override int Frozen { get => frozen; set { frozen = value; Changed(); } }
         public int DefaultSize { get; set; }
         public int MinSize { get; set; }
         public int MaxSize { get; set; }
@@ -364,6 +372,8 @@ namespace C1.Win.C1FlexGrid
             return r;
         }
 
+        internal void SortNodesWith(int level, IComparer comparer) => SortNodes(level, Comparer<Row>.Create((a, b) => comparer.Compare(a, b)));
+
         internal int TopOf(int index)
         {
             int y = 0;
@@ -372,7 +382,9 @@ namespace C1.Win.C1FlexGrid
         }
 
         /// <summary>Sorts the nodes of the given level among their siblings, each moving with the rows under it.</summary>
-        internal void SortNodes(int level, SortFlags order, int col1, int col2)
+        internal void SortNodes(int level, SortFlags order, int col1, int col2) => SortNodes(level, new RowComparer(grid, order, col1, col2));
+
+        internal void SortNodes(int level, IComparer<Row> comparer)
         {
             int i = Fixed;
             while (i < items.Count)
@@ -387,7 +399,6 @@ namespace C1.Win.C1FlexGrid
                     blocks[blocks.Count - 1].Add(items[i]);
                     i++;
                 }
-                var comparer = new RowComparer(grid, order, col1, col2);
                 var sorted = blocks.OrderBy(b => b[0], comparer).ToList();
                 int k = start;
                 foreach (var b in sorted) foreach (Row r in b) items[k++] = r;
@@ -414,6 +425,8 @@ namespace C1.Win.C1FlexGrid
         public bool Contains(string name) => IndexOf(name) >= 0;
 
         public int IndexOf(string name) => items.FindIndex(c => c.Name == name);
+
+        public void Remove(string name) => Remove(IndexOf(name));
 
         public Column Add(string name)
         {

@@ -201,6 +201,33 @@ namespace C1.Win.C1List
 
         public new event OwnerDrawCellEventHandler DrawItem;
         public bool FetchRowStyles { get; set; }
+        public string ToolTip { get; set; } = "";
+
+        /// <summary>Raised before the selection moves (cancellable); WillChangeToIndex/WillChangeToText tell where to.</summary>
+        public event CancelEventHandler SelectionChanging;
+        public int WillChangeToIndex { get; private set; } = -1;
+        public string WillChangeToText { get; private set; } = "";
+        int lastIndex = -1;
+
+        protected override void OnSelectedIndexChanged(EventArgs e)
+        {
+            if (SelectedIndex != lastIndex && SelectionChanging != null)
+            {
+                WillChangeToIndex = SelectedIndex;
+                WillChangeToText = SelectedIndex >= 0 ? GetItemText(SelectedIndex, 0) : Text;
+                var c = new CancelEventArgs();
+                SelectionChanging(this, c);
+                if (c.Cancel)
+                {
+                    int back = lastIndex;
+                    lastIndex = back;
+                    SelectedIndex = back;
+                    return;
+                }
+            }
+            lastIndex = SelectedIndex;
+            base.OnSelectedIndexChanged(e);
+        }
         public event FetchRowStyleEventHandler FetchRowStyle;
         public event CloseEventHandler Close;
         public event CancelEventHandler BeforeOpen;

@@ -135,7 +135,7 @@ namespace C1.Win.C1Ribbon
     }
 
     /// <summary>The ribbon bar: a plain control docked on top that keeps its tabs, QAT and menus, and raises its events.</summary>
-    public class C1Ribbon : Control, ISupportInitialize
+    public partial class C1Ribbon : Control, ISupportInitialize
     {
         RibbonTab selectedTab;
         bool minimized;
@@ -148,6 +148,7 @@ namespace C1.Win.C1Ribbon
             ConfigToolBar = new RibbonConfigToolBar { Owner = this };
             TopToolBar = new RibbonTopToolBar { Owner = this };
             BottomToolBar = new RibbonBottomToolBar { Owner = this };
+            SetStyle(ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer | ControlStyles.AllPaintingInWmPaint, true);
             Dock = DockStyle.Top;
         }
 
@@ -170,18 +171,20 @@ namespace C1.Win.C1Ribbon
         public bool HideAppMenuWithTHR { get; set; }
         public bool ShowMinimizeButton { get; set; } = true;
         public bool AllowMinimize { get; set; } = true;
-        public int PaintLock { get; private set; }
+        /// <summary>Locked while the ribbon's items are being changed as a whole.</summary>
+        public object PaintLock { get; } = new object();
+        private int updateCount;
         public ToolTipSettings ToolTipSettings { get; } = new ToolTipSettings();
 
-        /// <summary>The names of the items on the quick access toolbar.</summary>
-        public string[] QatItemNames
+        /// <summary>The names of the items on the quick access toolbar, comma separated ("" for none).</summary>
+        public string QatItemNames
         {
-            get => Qat.ItemLinks.Select(i => i.Name).ToArray();
+            get => string.Join(",", Qat.ItemLinks.Select(i => i.Name));
             set
             {
                 Qat.ItemLinks.Clear();
                 if (value == null) return;
-                foreach (string n in value)
+                foreach (string n in value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     RibbonItem i = FindItem(n);
                     if (i != null) Qat.ItemLinks.Add(i);
@@ -196,6 +199,7 @@ namespace C1.Win.C1Ribbon
             {
                 if (selectedTab == value) return;
                 selectedTab = value;
+                value?.RaiseSelect();
                 OnRibbonEvent(new RibbonEventArgs(RibbonEventType.SelectedTabChanged, value));
                 SelectedTabChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -222,8 +226,8 @@ namespace C1.Win.C1Ribbon
 
         protected internal virtual void OnRibbonEvent(RibbonEventArgs e) => RibbonEvent?.Invoke(this, e);
 
-        public void BeginUpdate() => PaintLock++;
-        public void EndUpdate() { if (PaintLock > 0) PaintLock--; if (PaintLock == 0) Invalidate(); }
+        public void BeginUpdate() => updateCount++;
+        public void EndUpdate() { if (updateCount > 0) updateCount--; if (updateCount == 0) Invalidate(); }
         public void BeginInit() { }
         public void EndInit() { }
 
@@ -259,7 +263,7 @@ namespace C1.Win.C1Ribbon
     }
 
     /// <summary>The status bar: a plain strip docked at the bottom with left and right item panes.</summary>
-    public class C1StatusBar : Control, ISupportInitialize
+    public partial class C1StatusBar : Control, ISupportInitialize
     {
         public C1StatusBar()
         {

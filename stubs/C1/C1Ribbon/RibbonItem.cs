@@ -16,7 +16,15 @@ namespace C1.Win.C1Ribbon
         string text = "";
 
         public string Name { get; set; } = "";
-        public virtual string Text { get => text; set { if (text == value) return; text = value ?? ""; OnTextChanged(EventArgs.Empty); } }
+        public virtual string Text { get => text; set { if (text == value) return; text = value ?? ""; OnTextChanged(EventArgs.Empty); Repaint(); } }
+
+        /// <summary>Redraws the ribbon or status bar the item sits on.</summary>
+        internal void Repaint()
+        {
+            object o = Owner;
+            while (o is RibbonItem ri) o = ri.Owner;
+            (o as System.Windows.Forms.Control)?.Invalidate();
+        }
         public Image SmallImage { get; set; }
         public Image LargeImage { get; set; }
         public bool Enabled { get; set; } = true;
@@ -97,6 +105,7 @@ namespace C1.Win.C1Ribbon
         protected virtual void OnLostFocus(EventArgs e) => LostFocus?.Invoke(this, e);
         protected virtual void OnTextChanged(EventArgs e) => TextChanged?.Invoke(this, e);
         protected virtual void OnDrawItem(DrawItemEventArgs e) => DrawItem?.Invoke(this, e);
+        internal void RaiseDrawItem(DrawItemEventArgs e) => OnDrawItem(e);
         protected virtual void OnMeasureItem(MeasureItemEventArgs e) => MeasureItem?.Invoke(this, e);
 
         public void Focus() => OnGotFocus(EventArgs.Empty);
@@ -144,6 +153,7 @@ namespace C1.Win.C1Ribbon
                         if (b != this && b.ToggleGroupName == ToggleGroupName) b.Pressed = false;
                 PressedChanged?.Invoke(this, EventArgs.Empty);
                 if (value && Owner is RibbonToggleGroup g) g.ButtonPressed(this);
+                Repaint();
             }
         }
 
@@ -182,7 +192,7 @@ namespace C1.Win.C1Ribbon
         public bool Checked
         {
             get => isChecked;
-            set { if (isChecked == value) return; isChecked = value; CheckedChanged?.Invoke(this, EventArgs.Empty); }
+            set { if (isChecked == value) return; isChecked = value; CheckedChanged?.Invoke(this, EventArgs.Empty); Repaint(); }
         }
 
         public event EventHandler CheckedChanged;
@@ -346,8 +356,10 @@ namespace C1.Win.C1Ribbon
         public RibbonItemCollection<RibbonGroup> Groups { get; }
         public Image Image { get; set; }
 
-        /// <summary>Makes this the ribbon's selected tab.</summary>
-        public void Select() { if (Ribbon != null) Ribbon.SelectedTab = this; }
+        /// <summary>Raised when the tab becomes the ribbon's selected tab.</summary>
+        public event EventHandler Select;
+
+        internal void RaiseSelect() => Select?.Invoke(this, EventArgs.Empty);
 
         internal override IEnumerable<RibbonItem> ChildItems() => Groups;
     }

@@ -12,5 +12,6 @@ namespace C1.Win.C1Ribbon
         Office2010Blue = 5,
         Office2010Silver = 6,
         Windows7 = 7,
+        Aqua = 8,
     }
 }

@@ -75,10 +75,19 @@ namespace C1.Win.C1SuperTooltip
             tip.Show(text, control, location, duration);
         }
 
+        public void Show(string text, Control control, int x, int y, int duration) => Show(text, control, new Point(x, y), duration);
+
         public void Show(string text, Control control, Point location)
         {
             shownOn = control;
             tip.Show(text, control, location);
+        }
+
+        /// <summary>Hides the tip shown on that control.</summary>
+        public void Hide(Control control)
+        {
+            if (control != null && !control.IsDisposed) tip.Hide(control);
+            if (shownOn == control) shownOn = null;
         }
 
         public void Hide()

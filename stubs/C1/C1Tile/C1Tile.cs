@@ -89,6 +89,7 @@ namespace C1.Win.C1Tile
     public class Group
     {
         internal C1TileControl control;
+        internal Point origin;
 
         public Group() { Tiles = new TileCollection(this); }
 
@@ -115,12 +116,24 @@ namespace C1.Win.C1Tile
         protected override void InsertItem(int index, Group item) { item.control = control; base.InsertItem(index, item); control.Relayout(); }
         protected override void RemoveItem(int index) { this[index].control = null; base.RemoveItem(index); control.Relayout(); }
         protected override void ClearItems() { foreach (Group g in this) g.control = null; base.ClearItems(); control.Relayout(); }
+
+        /// <summary>Removes all groups; with dispose their tiles' images are disposed too.</summary>
+        public void Clear(bool dispose)
+        {
+            var groups = this.ToList();
+            Clear();
+            if (dispose)
+                foreach (Group g in groups)
+                    foreach (Tile t in g.Tiles) { t.Image?.Dispose(); t.Image1?.Dispose(); t.Image2?.Dispose(); }
+        }
     }
 
     public class TileCollection : Collection<Tile>
     {
         readonly Group group;
         internal TileCollection(Group group) { this.group = group; }
+        /// <summary>The tile of that name (null when there is none).</summary>
+        public Tile this[string name] => this.FirstOrDefault(x => x.Name == name);
 
         protected override void InsertItem(int index, Tile item) { item.group = group; base.InsertItem(index, item); group.control?.Relayout(); }
 
@@ -176,8 +189,9 @@ namespace C1.Win.C1Tile
         public C1TileControl TileControl => group?.control;
         public int Index => group == null ? -1 : group.Tiles.IndexOf(this);
 
-        public int X => bounds.X;
-        public int Y => bounds.Y;
+        /// <summary>The position inside its group (the group's origin is where the previous groups end).</summary>
+        public int X => bounds.X - (group?.origin.X ?? 0);
+        public int Y => bounds.Y - (group?.origin.Y ?? 0);
         public int Width => bounds.Width;
         public int Height => bounds.Height;
 
@@ -213,7 +227,7 @@ namespace C1.Win.C1Tile
         public LayoutOrientation Orientation { get; set; } = LayoutOrientation.Horizontal;
         public ScrollBarStyle ScrollBarStyle { get; set; }
         public int ScrollOffset { get; set; }
-        public Color HotBackColor { get; set; }
+        public Color? HotBackColor { get; set; }
         public Color HotForeColor { get; set; }
         public Color GroupForeColor { get; set; }
         public ThreeStateBoolean GroupTextBold { get; set; }
@@ -221,11 +235,11 @@ namespace C1.Win.C1Tile
         public bool AllowRearranging { get; set; }
         public bool AllowChecking { get; set; }
         public Template DefaultTemplate { get; set; }
-        public int GroupTextSize { get; set; }
+        public float GroupTextSize { get; set; }
         public CommonImage CommonImage1 { get; } = new CommonImage();
-        public Color TileBackColor { get; set; }
-        public Color CheckBackColor { get; set; }
-        public Color HotCheckBackColor { get; set; }
+        public Color? TileBackColor { get; set; }
+        public Color? CheckBackColor { get; set; }
+        public Color? HotCheckBackColor { get; set; }
         public Padding GroupPadding { get; set; } = new Padding(8);
         public int GroupTextY { get; set; }
 
@@ -282,6 +296,7 @@ namespace C1.Win.C1Tile
             foreach (Group g in Groups)
             {
                 if (!g.Visible) continue;
+                g.origin = Orientation == LayoutOrientation.Horizontal ? new Point(along, SurfacePadding.Top) : new Point(SurfacePadding.Left, along);
                 int a = 0, b = 0, lineSize = 0;
                 foreach (Tile t in g.Tiles)
                 {
@@ -324,7 +339,7 @@ namespace C1.Win.C1Tile
                     Rectangle r = t.bounds;
                     if (Orientation == LayoutOrientation.Horizontal) r.X += ScrollOffset; else r.Y += ScrollOffset;
                     if (!r.IntersectsWith(pe.ClipRectangle)) continue;
-                    Color back = t == hot && !HotBackColor.IsEmpty ? HotBackColor : !t.BackColor.IsEmpty ? t.BackColor : !TileBackColor.IsEmpty ? TileBackColor : SystemColors.Control;
+                    Color back = t == hot && !(HotBackColor ?? Color.Empty).IsEmpty ? HotBackColor.Value : !t.BackColor.IsEmpty ? t.BackColor : !(TileBackColor ?? Color.Empty).IsEmpty ? TileBackColor.Value : SystemColors.Control;
                     Color fore = t == hot && !HotForeColor.IsEmpty ? HotForeColor : t.ForeColor.IsEmpty ? ForeColor : t.ForeColor;
                     using (var b = new SolidBrush(back)) g.FillRectangle(b, r);
                     string text = string.Join("\n", new[] { t.Text, t.Text1, t.Text2, t.Text3 }.Where(s => !string.IsNullOrEmpty(s)));

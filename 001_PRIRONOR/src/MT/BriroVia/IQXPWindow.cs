@@ -373,8 +373,8 @@ namespace PRIRONOR.ChartPattern
                 SetToolStripMenuItemShortcut(checkmenu, MTSettings.KeyboardShortcuts.GetActionKey(Action.Reserved_EditCopy));
 
                 checkmenu.Enabled = true;
-                // Copy includes only the top header rows.
-                checkmenu.Click += (sender, e) => Copy(TopHeadersOnly: true);
+                // Copy puts the selected rows on the clipboard.
+                checkmenu.Click += (sender, e) => Copy();
                 menu.Items.Add(checkmenu);
             }
             catch (Exception Ex)
@@ -401,7 +401,7 @@ namespace PRIRONOR.ChartPattern
             switch (menuAction)
             {
                 case Action.Reserved_EditCopy:
-                    Copy(TopHeadersOnly: true);
+                    Copy();
                     return true;
                 default:
                     return base.MainAction(menuAction, Symbols);

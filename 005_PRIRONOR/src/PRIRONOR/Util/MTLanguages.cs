@@ -13,6 +13,9 @@ namespace PRIRONOR.Util
 		[LongDescription("ZH-CN")]
 		[Description("Mandarin")]
 		Mandarin_PRC,
+		[LongDescription("ES-419")]
+		[Description("Spanish (Latin America)")]
+		SpanishLatinAmerica,
 		
 		/// <summary>
 		/// Equals the number of languages above it (3). Keep it after the last language.
@@ -21,6 +24,10 @@ namespace PRIRONOR.Util
 		/// <summary>
 		/// This value lies outside the 0..Count range, so it is not mistaken for a real language.
 		/// </summary>
-		Current = 99
+		Current = 99,
+		/// <summary>
+		/// No language (outside the 0..Count range too).
+		/// </summary>
+		NONE = -1
 	}
 }

@@ -20,14 +20,14 @@ namespace PRIRONOR.Util
 
         public static int CreatedBrushes, DisposedBrushes, CreatedPens, DisposedPens, CreatedFonts, DisposedFonts, CreatedSharedGraphics, DisposedSharedGraphics;
 
-        public static SolidBrush SolidBrush(Color color)
+        public static SolidBrush SolidBrush(this Color color)
         {
             return _brushes.GetOrAdd(color, c => { Interlocked.Increment(ref CreatedBrushes); return new SolidBrush(c); });
         }
 
-        public static Brush Brush(Color color) { return SolidBrush(color); }
+        public static Brush Brush(this Color color) { return SolidBrush(color); }
 
-        public static Pen Pen(Color color, float width = 1f, DashStyle dashStyle = DashStyle.Solid)
+        public static Pen Pen(this Color color, float width = 1f, DashStyle dashStyle = DashStyle.Solid)
         {
             return _pens.GetOrAdd(Tuple.Create(color, width, dashStyle), k =>
             {
@@ -40,7 +40,7 @@ namespace PRIRONOR.Util
         /// The font of that family, size and style; the fallback family is used where the first is
         /// not installed.
         /// </summary>
-        public static Font Font(string familyName, float size, FontStyle style = FontStyle.Regular, string fallbackFamilyName = null)
+        public static Font Font(this string familyName, float size, FontStyle style = FontStyle.Regular, string fallbackFamilyName = null)
         {
             if (fallbackFamilyName != null && !IsInstalled(familyName)) familyName = fallbackFamilyName;
             return _fonts.GetOrAdd(Tuple.Create(familyName, size, style), k =>

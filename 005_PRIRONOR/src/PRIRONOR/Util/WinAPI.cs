@@ -130,6 +130,13 @@ namespace PRIRONOR.Util
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         public static extern int GetWindowText(IntPtr hWnd, StringBuilder lpString, int nMaxCount);
 
+        /// <summary>A cursor from the bytes of a .cur file (a cursor kept as a resource).</summary>
+        public static Cursor GetCursorCUR(byte[] curFile)
+        {
+            using (var ms = new System.IO.MemoryStream(curFile))
+                return new Cursor(ms);
+        }
+
         public static string GetWindowText(IntPtr hWnd)
         {
             StringBuilder text = new StringBuilder(1000);
@@ -144,6 +151,117 @@ namespace PRIRONOR.Util
 
         [DllImport("user32.dll")]
         public static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, UIntPtr wParam, IntPtr lParam);
+
+        [DllImport("user32.dll")]
+        public static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
+
+        [DllImport("user32.dll")]
+        public static extern IntPtr WindowFromPoint(POINT Point);
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct ICONINFO
+        {
+            public bool fIcon;
+            public int xHotspot;
+            public int yHotspot;
+            public IntPtr hbmMask;
+            public IntPtr hbmColor;
+        }
+
+        [DllImport("user32.dll")]
+        public static extern bool GetIconInfo(IntPtr hIcon, ref ICONINFO pIconInfo);
+
+        [DllImport("user32.dll")]
+        public static extern IntPtr CreateIconIndirect(ref ICONINFO icon);
+
+        /// <summary>
+        /// A cursor handle made from the bitmap, clicking at hotSpot (new Cursor(handle) takes it).
+        /// </summary>
+        public static IntPtr GetHicon(Bitmap bmp, Point hotSpot)
+        {
+            IntPtr hIcon = bmp.GetHicon();
+            ICONINFO info = new ICONINFO();
+            GetIconInfo(hIcon, ref info);
+            info.fIcon = false;
+            info.xHotspot = hotSpot.X;
+            info.yHotspot = hotSpot.Y;
+            IntPtr hCursor = CreateIconIndirect(ref info);
+            DestroyIcon(hIcon);
+            if (info.hbmMask != IntPtr.Zero) DeleteObject(info.hbmMask);
+            if (info.hbmColor != IntPtr.Zero) DeleteObject(info.hbmColor);
+            return hCursor;
+        }
+
+        /// <summary>
+        /// The text a key types on a US keyboard, Shift (and Caps Lock for letters) applied: "T" or
+        /// "t", "1" or "!", "." ... ; "" for a key that types nothing.
+        /// </summary>
+        public static string VirtualKeyToChar(this Keys keyData)
+        {
+            Keys code = keyData & Keys.KeyCode;
+            bool shift = (keyData & Keys.Shift) != 0;
+            if (code >= Keys.A && code <= Keys.Z)
+            {
+                bool upper = shift ^ Control.IsKeyLocked(Keys.CapsLock);
+                char c = (char)('a' + (code - Keys.A));
+                return (upper ? char.ToUpperInvariant(c) : c).ToString();
+            }
+            if (code >= Keys.D0 && code <= Keys.D9)
+                return shift ? ")!@#$%^&*(".Substring(code - Keys.D0, 1) : ((char)('0' + (code - Keys.D0))).ToString();
+            if (code >= Keys.NumPad0 && code <= Keys.NumPad9)
+                return ((char)('0' + (code - Keys.NumPad0))).ToString();
+            switch (code)
+            {
+                case Keys.Space: return " ";
+                case Keys.Decimal: return ".";
+                case Keys.Add: return "+";
+                case Keys.Subtract: return "-";
+                case Keys.Multiply: return "*";
+                case Keys.Divide: return "/";
+                case Keys.OemPeriod: return shift ? ">" : ".";
+                case Keys.Oemcomma: return shift ? "<" : ",";
+                case Keys.OemMinus: return shift ? "_" : "-";
+                case Keys.Oemplus: return shift ? "+" : "=";
+                case Keys.OemQuestion: return shift ? "?" : "/";
+                case Keys.OemSemicolon: return shift ? ":" : ";";
+                case Keys.OemQuotes: return shift ? "\"" : "'";
+                case Keys.OemOpenBrackets: return shift ? "{" : "[";
+                case Keys.OemCloseBrackets: return shift ? "}" : "]";
+                case Keys.OemPipe: return shift ? "|" : "\\";
+                case Keys.Oemtilde: return shift ? "~" : "`";
+                default: return "";
+            }
+        }
+
+        /// <summary>
+        /// The file of a system sound (a Windows sound event such as ".Default" or "SystemAsterisk"
+        /// of the user's sound scheme, else a file of that name in the Windows Media folder); null
+        /// when there is none.
+        /// </summary>
+        public static string GetSystemSoundFile(string soundName)
+        {
+            if (string.IsNullOrWhiteSpace(soundName)) return null;
+            try
+            {
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"AppEvents\Schemes\Apps\.Default\" + soundName + @"\.Current"))
+                {
+                    string path = key?.GetValue(null) as string;
+                    if (!string.IsNullOrWhiteSpace(path))
+                    {
+                        path = Environment.ExpandEnvironmentVariables(path);
+                        if (System.IO.File.Exists(path)) return path;
+                    }
+                }
+            }
+            catch (Exception) { }
+            string media = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Media");
+            foreach (string name in new[] { soundName, soundName + ".wav" })
+            {
+                string path = System.IO.Path.Combine(media, name);
+                if (System.IO.File.Exists(path)) return path;
+            }
+            return null;
+        }
 
         [DllImport("user32.dll", SetLastError = true)]
         public static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int X, int Y, int cx, int cy, SetWindowPosFlags uFlags);

@@ -1,0 +1,171 @@
+// Stand-in for the ComponentOne WinForms controls, which no registry here serves.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace C1.Win.C1Ribbon
+{
+    /// <summary>
+    /// Plain drawing and clicking of ribbon items: each visible item is a text box in a row; a click
+    /// clicks it (toggles a toggle button or check box), and items with lists (menus, split buttons,
+    /// combo boxes) drop their list down as a context menu.
+    /// </summary>
+    internal static class RibbonView
+    {
+        internal static List<(RibbonItem item, Rectangle rect)> Layout(Graphics g, Font font, IEnumerable<RibbonItem> items, int x, int y, int height, int right)
+        {
+            var l = new List<(RibbonItem, Rectangle)>();
+            foreach (RibbonItem i in items)
+            {
+                if (!i.Visible) continue;
+                if (i is RibbonToolBar tb) { l.AddRange(Layout(g, font, tb.Items, x, y, height, right)); x = l.Count > 0 ? l[l.Count - 1].Item2.Right + 2 : x; continue; }
+                string t = Caption(i);
+                int w = Math.Max(i is RibbonSeparator ? 4 : 16, (int)g.MeasureString(t, font).Width + 8);
+                if (x + w > right && x > 0) break;
+                l.Add((i, new Rectangle(x, y, w, height)));
+                x += w + 2;
+            }
+            return l;
+        }
+
+        internal static string Caption(RibbonItem i)
+        {
+            switch (i)
+            {
+                case RibbonSeparator _: return "";
+                case RibbonCheckBox c: return (c.Checked ? "[x] " : "[ ] ") + c.Text;
+                case RibbonComboBox cb: return (cb.Label.Length > 0 ? cb.Label + " " : "") + cb.Text + " \u25BE";
+                case RibbonNumericBox nb: return (nb.Label.Length > 0 ? nb.Label + " " : "") + nb.Value;
+                case RibbonEditItem ed: return (ed.Label.Length > 0 ? ed.Label + " " : "") + ed.Text;
+                case RibbonMenu m: return m.Text + " \u25BE";
+                default: return i.Text;
+            }
+        }
+
+        internal static void Draw(Graphics g, Font font, Color fore, IEnumerable<(RibbonItem item, Rectangle rect)> items)
+        {
+            foreach (var (i, r) in items)
+            {
+                if (i is RibbonSeparator) { using (var p = new Pen(SystemColors.ControlDark)) g.DrawLine(p, r.X + r.Width / 2, r.Top + 2, r.X + r.Width / 2, r.Bottom - 2); continue; }
+                bool pressed = i is RibbonToggleButton tb && tb.Pressed;
+                if (pressed) using (var b = new SolidBrush(SystemColors.ControlDark)) g.FillRectangle(b, r);
+                using (var b = new SolidBrush(i.Enabled ? (i.ForeColor.IsEmpty ? fore : i.ForeColor) : SystemColors.GrayText))
+                using (var sf = new StringFormat { LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.NoWrap })
+                    g.DrawString(Caption(i), i.Font ?? font, b, r, sf);
+            }
+        }
+
+        /// <summary>What a click on the item does.</summary>
+        internal static void Click(Control host, RibbonItem i, Point where)
+        {
+            if (!i.Enabled) return;
+            switch (i)
+            {
+                case RibbonComboBox cb:
+                    var cm = new ContextMenuStrip();
+                    for (int k = 0; k < cb.Items.Count; k++)
+                    {
+                        int index = k;
+                        cm.Items.Add(cb.Items[k].Text, null, (s, e) => cb.SelectedIndex = index);
+                    }
+                    cm.Show(host, where);
+                    break;
+                case RibbonNumericBox nb:
+                    nb.SpinUp();
+                    break;
+                case RibbonMenu m:
+                    if (m is RibbonSplitButton) m.PerformClick();
+                    var menu = new ContextMenuStrip();
+                    foreach (RibbonItem sub in m.Items.Where(x => x.Visible && !(x is RibbonSeparator)))
+                    {
+                        RibbonItem target = sub;
+                        menu.Items.Add(Caption(sub), null, (s, e) => target.PerformClick()).Enabled = sub.Enabled;
+                    }
+                    if (menu.Items.Count > 0) menu.Show(host, where);
+                    break;
+                default:
+                    i.PerformClick();
+                    break;
+            }
+            host.Invalidate();
+        }
+    }
+
+    public partial class C1Ribbon
+    {
+        const int TabRow = 22;
+        List<(RibbonItem item, Rectangle rect)> shown = new List<(RibbonItem, Rectangle)>();
+        List<(RibbonTab tab, Rectangle rect)> tabRects = new List<(RibbonTab, Rectangle)>();
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            Graphics g = e.Graphics;
+            Font f = Font;
+            tabRects.Clear();
+            int x = 4;
+            foreach (RibbonTab t in Tabs)
+            {
+                if (!t.Visible) continue;
+                int w = (int)g.MeasureString(t.Text, f).Width + 12;
+                var r = new Rectangle(x, 2, w, TabRow - 4);
+                tabRects.Add((t, r));
+                if (t == SelectedTab) using (var b = new SolidBrush(SystemColors.ControlLight)) g.FillRectangle(b, r);
+                using (var b = new SolidBrush(ForeColor)) g.DrawString(t.Text, f, b, r.X + 6, r.Y + 2);
+                x += w + 2;
+            }
+            shown.Clear();
+            if (Minimized || SelectedTab == null) return;
+            int gx = 4;
+            foreach (RibbonGroup grp in SelectedTab.Groups)
+            {
+                if (!grp.Visible) continue;
+                var items = RibbonView.Layout(g, f, grp.Items, gx, TabRow + 4, 22, Width - 4);
+                RibbonView.Draw(g, f, ForeColor, items);
+                shown.AddRange(items);
+                int end = items.Count > 0 ? items.Max(i => i.rect.Right) : gx + (int)g.MeasureString(grp.Text, f).Width;
+                using (var b = new SolidBrush(SystemColors.GrayText)) g.DrawString(grp.Text, f, b, gx, TabRow + 30);
+                gx = Math.Max(end, gx + (int)g.MeasureString(grp.Text, f).Width) + 12;
+                using (var p = new Pen(SystemColors.ControlDark)) g.DrawLine(p, gx - 6, TabRow + 2, gx - 6, Height - 4);
+            }
+        }
+
+        protected override void OnMouseClick(MouseEventArgs e)
+        {
+            base.OnMouseClick(e);
+            foreach (var (tab, r) in tabRects)
+                if (r.Contains(e.Location)) { SelectedTab = tab; Invalidate(); return; }
+            foreach (var (item, r) in shown)
+                if (r.Contains(e.Location)) { RibbonView.Click(this, item, new Point(r.Left, r.Bottom)); return; }
+        }
+    }
+
+    public partial class C1StatusBar
+    {
+        List<(RibbonItem item, Rectangle rect)> shown = new List<(RibbonItem, Rectangle)>();
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            Graphics g = e.Graphics;
+            shown.Clear();
+            var left = RibbonView.Layout(g, Font, LeftPaneItems, 2, 0, Height, Width - RightPaneWidth);
+            var right = RibbonView.Layout(g, Font, RightPaneItems, Math.Max(0, Width - RightPaneWidth), 0, Height, Width);
+            foreach (var (i, r) in left.Concat(right))
+            {
+                if (i.OwnerDraw) { var d = new DrawItemEventArgs(g, r, i, DrawItemState.Default, ForeColor); i.RaiseDrawItem(d); }
+                else RibbonView.Draw(g, Font, ForeColor, new[] { (i, r) });
+                shown.Add((i, r));
+            }
+        }
+
+        protected override void OnMouseClick(MouseEventArgs e)
+        {
+            base.OnMouseClick(e);
+            foreach (var (item, r) in shown)
+                if (r.Contains(e.Location)) { RibbonView.Click(this, item, new Point(r.Left, r.Top)); return; }
+        }
+    }
+}

@@ -239,7 +239,7 @@ public partial class AAATESTOptionRiskWindow : TradeWindowBase, IMessageFilter, 
                foreach(var T in tt){
                   // Only the first transaction with a complex option type is loaded. If there is
                   // none, trans stays null and LoadTrans returns false.
-                  if(T.ComplexOptType!=OrderComplexOptionType.Undefined){
+                  if(T.ComplexOptType!=OrderComplexOptionType.None){
                      trans=T;
                      break;
                   }
@@ -454,7 +454,7 @@ public partial class AAATESTOptionRiskWindow : TradeWindowBase, IMessageFilter, 
       return false;
    }
    private bool LoadTrans(MTTradeTransaction trans){
-      if(trans==null || trans.ComplexOptType==OrderComplexOptionType.Undefined)return false;
+      if(trans==null || trans.ComplexOptType==OrderComplexOptionType.None)return false;
       // The transaction is looked up again through the trade manager by site and order ID to get
       // its child transactions.
       trans=MTTradeManager.Current.GetTransactionItem(trans.SiteID,trans.OrderID);

@@ -525,7 +525,7 @@ namespace PRIRONOR
         {
         if (ChartLastPrice == 0)
           {
-          if (MTLogging.Level(MTLogging.LogFlags.LogDetail))
+          if (MTLogging.Level(LogLevels.Detailed))
             Trace.WriteLine("OptionRiskWindow.ResetTheChart: NO Data - LAST");
           HasDataToDisplayGraph = false;
           }
@@ -550,7 +550,7 @@ namespace PRIRONOR
               // Legs after it keep their earlier volatility.
               if ((Data == null || Data.Last == 0) || Data.QuoteDate < tooOldQuote)
                 {
-                if (MTLogging.Level(MTLogging.LogFlags.LogDetail))
+                if (MTLogging.Level(LogLevels.Detailed))
                   Trace.WriteLine("OptionRiskWindow.ResetTheChart: NO Data - " + ORI.Symbol);
                 HasDataToDisplayGraph = false;
                 break;

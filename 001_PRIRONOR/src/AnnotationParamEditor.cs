@@ -126,16 +126,13 @@ namespace PRIRONOR
             {
                 case DrawType.Line:
                 case DrawType.HLine:
-                case DrawType.TRENDLINE:
                     b |= IndEditorHost.DialogButtons.AlertAdd | IndEditorHost.DialogButtons.AlertEdit | IndEditorHost.DialogButtons.AlertDelete
                         | IndEditorHost.DialogButtons.ConvertToFibRetracements | IndEditorHost.DialogButtons.ConvertToFibFans;
                     break;
                 case DrawType.FibRet:
-                case DrawType.FIBRETRACE:
                     b |= IndEditorHost.DialogButtons.ConvertToFibFans | IndEditorHost.DialogButtons.ConvertToLine;
                     break;
                 case DrawType.FibFan:
-                case DrawType.FIBFAN:
                     b |= IndEditorHost.DialogButtons.ConvertToFibRetracements | IndEditorHost.DialogButtons.ConvertToLine;
                     break;
             }

@@ -677,12 +677,13 @@ namespace PRIRONOR
         {
 			try
 			{
-				// Names are lower-cased so that FileName is stored in a consistent case for every
-				// site.
+				// File names are lower-cased so that FileName is stored in a consistent case for
+				// every site (site files are named in lower case); the folder keeps its case, which
+				// a case-sensitive file system needs.
 				string[] fileNames = Directory.GetFiles(MTSettings.AppDataPath, "*.site", SearchOption.TopDirectoryOnly);
 				for (int i = 0; i < fileNames.Length; i++)
 				{
-					fileNames[i] = fileNames[i].ToLowerInvariant();
+					fileNames[i] = Path.Combine(Path.GetDirectoryName(fileNames[i]), Path.GetFileName(fileNames[i]).ToLowerInvariant());
 				}
 				// Files are parsed in parallel, so SiteList.Add runs on several threads at once
 				// and load order is not defined.

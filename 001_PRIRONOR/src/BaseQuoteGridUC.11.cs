@@ -118,7 +118,7 @@ namespace PRIRONOR
                     // drawing.
                     if (qrm.GridSymbol is MTTradeTransaction)
                     {
-                        if (((qrm.GridSymbol as MTTradeTransaction).StatusID & (MTTradeTransaction.TradeStatus.Filled | MTTradeTransaction.TradeStatus.Canceled |MTTradeTransaction.TradeStatus.Deleted)) == 0) return true;
+                        if (((qrm.GridSymbol as MTTradeTransaction).StatusID & (OrderStatus.Filled | OrderStatus.AllCanceled)) == 0) return true;
                     }
                     return false;
                 case "STATUS":              /// Draws the status of a trade transaction with the color depending on what that is.
@@ -131,7 +131,7 @@ namespace PRIRONOR
                             // checked first, so a trade that is both closed and complete uses the
                             // fill style, not the value style. A trade with no buy or sell side
                             // keeps the current style.
-                            if ((tt.StatusID & (MTTradeTransaction.TradeStatus.Filled | MTTradeTransaction.TradeStatus.Canceled |MTTradeTransaction.TradeStatus.Deleted)) > 0)
+                            if ((tt.StatusID & (OrderStatus.Filled | OrderStatus.AllCanceled)) > 0)
                             {
                                 if (tt.IsBuy)
                                     e.Style = IsBoldColumn(Grid.Cols[e.Col]) ? Grid.StylePositiveFillBold : Grid.StylePositiveFill;
@@ -203,7 +203,7 @@ namespace PRIRONOR
                     // that are not complete, and non-trade rows, go on to get cost colouring.
                     if (qrm.GridSymbol is MTTradeTransaction)
                     {
-                        if (((qrm.GridSymbol as MTTradeTransaction).StatusID & (MTTradeTransaction.TradeStatus.Filled | MTTradeTransaction.TradeStatus.Canceled |MTTradeTransaction.TradeStatus.Deleted)) == 0 ||
+                        if (((qrm.GridSymbol as MTTradeTransaction).StatusID & (OrderStatus.Filled | OrderStatus.AllCanceled)) == 0 ||
                             (qrm.GridSymbol as MTTradeTransaction).IsComplete) return true;
                     }
                     

@@ -38,7 +38,7 @@ namespace PRIRONOR
 			List<TotalCalcRec> totalCalcRecs = null;
 			List<TotalCalcQRMs> totalCalcRecs2 = null;
 			var groupIndex = colGroupID.Index;
-			var isTradePositionsUC = this is PRIRONOR.Trading.TradePositionsUC;
+			var isTradePositionsUC = this is PRIRONOR.Trading.TradeTransactionsUC;
 			try
 			{
 				DateTime lastRollover;

@@ -541,7 +541,7 @@ namespace PRIRONOR {
                         } else {
                             // Falls back to the default cursor when no pin cursor exists for the
                             // colour.
-                            newCursor = WinAPI.GetCursorPIN(MTParent.SymbolLinkColor);
+                            newCursor = MTUtil.GetCursorPIN(MTParent.SymbolLinkColor);
                             if (newCursor == null) newCursor = defaultCursor;
                         }
                         if (MTLogging.Level(10)) Trace.WriteLine($"BaseQuoteGrid - PIN CURSOR - New Cursor for {MTParent.SymbolLinkColor}. Handle is {newCursor.Handle}");

@@ -150,7 +150,7 @@ namespace PRIRONOR
         private int _gridResizeEntryCount;
         private int _firstNonfixedColumn = -1;
         private bool initialSortSet;
-        private bool _queuedSortDone;
+        protected bool _queuedSortDone;
         private bool InAfterScroll;
 
         private System.Threading.Timer TotalTimer;

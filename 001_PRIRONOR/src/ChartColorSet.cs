@@ -14,6 +14,9 @@ namespace PRIRONOR
     [Serializable]
     public class ChartColorSet : ChartColorsBase, INotifyPropertyChanged
     {
+        /// <summary>The property name raised (OnPropertyChanged) when the set is deleted.</summary>
+        public const string DELETED = "DELETED";
+
         public string NodeID { get; set; }
         public string Name { get; set; }
 

@@ -509,7 +509,7 @@ namespace PRIRONOR
 
         protected override void GetLevels(Rectangle ClipRect, out PointF[][] lines, out string[] labels)
         {
-            PointF lo = PixelCoord[FibLowX], hi = PixelCoord[FibHighX];
+            PointF lo = PixelCoord[0], hi = PixelCoord[1];
             float x1 = Math.Min(lo.X, hi.X);
             float x2 = (Flags & DrawItemFlags.ExtendRight) != 0 ? ClipRect.Right : Math.Max(lo.X, hi.X);
             int n = 7; // 0 .. 100%
@@ -521,7 +521,7 @@ namespace PRIRONOR
                 double f = FibPercent[i];
                 float y = (float)(hi.Y + (lo.Y - hi.Y) * f);
                 lines[i] = new[] { new PointF(x1, y), new PointF(x2, y) };
-                ValueToShow[i] = Coords[FibHighX].Y + (Coords[FibLowX].Y - Coords[FibHighX].Y) * f;
+                ValueToShow[i] = Coords[1].Y + (Coords[0].Y - Coords[1].Y) * f;
                 labels[i] = (f * 100).ToString("0.0") + "%";
             }
         }

@@ -28,6 +28,13 @@ namespace PRIRONOR
         public bool TimeBased { get; set; } = true;
         /// <summary>How far one arrow step or wheel notch moves.</summary>
         public double SmallChange { get; set; } = 1;
+        /// <summary>The least span a drag of either end of the thumb may narrow it to, in X units (0: only the thumb's least width).</summary>
+        public double MinTime { get; set; } = 0;
+        /// <summary>
+        /// Marks the part of the track right of the thumb while the shown part does not reach the end of the data
+        /// (the view is behind the latest values). Windows whose X is not time (a price axis) turn it off.
+        /// </summary>
+        public bool DrawNonFlush { get; set; } = true;
 
         public double CurrentPos { get { return _pos; } }
         public double CurrentSpan { get { return _span; } }
@@ -113,6 +120,9 @@ namespace PRIRONOR
         {
             base.OnPaint(e);
             Rectangle r = ThumbRect();
+            if (DrawNonFlush && !IsFlushRight && r.Right < ClientSize.Width)
+                using (var nb = new SolidBrush(Color.FromArgb(60, ForeColor)))
+                    e.Graphics.FillRectangle(nb, r.Right, r.Top, ClientSize.Width - r.Right, r.Height);
             using (var b = new SolidBrush(ForeColor))
                 e.Graphics.FillRectangle(b, r);
             using (var p = new Pen(_themed ? SystemColors.ControlText : Color.Silver))
@@ -161,14 +171,14 @@ namespace PRIRONOR
                     break;
                 case DragKind.Left:
                     {
-                        double newPos = Math.Max(_min, Math.Min(_dragStartPos + d, _dragStartPos + _dragStartSpan - perPixel * MinThumb));
+                        double newPos = Math.Max(_min, Math.Min(_dragStartPos + d, _dragStartPos + _dragStartSpan - Math.Max(perPixel * MinThumb, MinTime)));
                         _span = _dragStartSpan + (_dragStartPos - newPos);
                         _pos = newPos;
                         Changed?.Invoke(_pos, _span, true, false);
                         break;
                     }
                 case DragKind.Right:
-                    _span = Math.Max(perPixel * MinThumb, Math.Min(_dragStartSpan + d, _max - _dragStartPos));
+                    _span = Math.Max(Math.Max(perPixel * MinThumb, MinTime), Math.Min(_dragStartSpan + d, _max - _dragStartPos));
                     Changed?.Invoke(_pos, _span, false, true);
                     break;
             }

@@ -137,7 +137,7 @@ namespace PRIRONOR
                      TickSymbol.Symbol, TickSymbol.Last));
                }
 
-               if (MTLogging.Level(MTLogging.Class.TRADE))
+               if (MTLogging.Level(LogLevels.Info))
                {
                   Trace.WriteLine("CHART TRADING - UpdatePlaceOrderTickSize: " + TickSymbol.Symbol +
                      " SymData.MinTickSize=" + TickSymbol.MinTickSize.ToString(MTSettings.PriceCryptoFormat) +
@@ -146,13 +146,13 @@ namespace PRIRONOR
 
                // Crypto tick sizes come from the last price, so they scale with price level; other
                // symbols use the streamer's minimum tick.
-               if (IsCryptoCurrency) PlacingOrderTickSize = MTUtil.CryptoTradeIncrement(TickSymbol.Last);
+               if (IsCryptoCurrency) PlacingOrderTickSize = MTUtil.CryptoTradeIncrement(TickSymbol.Last, 0);
                else PlacingOrderTickSize = this.StreamerMinTickSize(TickSymbol, 0);
 
             }
             else
             {
-               if (MTLogging.Level(MTLogging.Class.TRADE))
+               if (MTLogging.Level(LogLevels.Info))
                {
                   Trace.WriteLine("CHART TRADING - UpdatePlaceOrderTickSize: 0 (SymData is null)", "~INF~");
                }
@@ -306,7 +306,7 @@ namespace PRIRONOR
             if (DoNotModifySubmitOrderInCap) cap.SubmitOrder = SubOrderToCapsule;        //The whole point of using SubOrderToCapsule
             // An explicit CancelFirst on the order held before the call wins over whatever the
             // rebuilt order carries; AUTO leaves the rebuilt value in place.
-            if (SubOrderToCapsule != null && SubOrderToCapsule.CancelFirst != MTEnum.YesNoAuto.AUTO) RetVal.CancelFirst = SubOrderToCapsule.CancelFirst;
+            if (SubOrderToCapsule != null && SubOrderToCapsule.CancelFirst != CancelFirstType.None) RetVal.CancelFirst = SubOrderToCapsule.CancelFirst;
          }
          return RetVal;
       }

@@ -320,7 +320,7 @@ namespace PRIRONOR
 					if (ss != null)
 					{
 						tmp = ss.GetTradeTicketSettings(Account.AccountID, st);
-						if (ss is PRIRONOR.Streamer.Streamer && (long)(ss as PRIRONOR.Streamer.Streamer).State >= (long)State.ProvisionActive)
+						if (ss is PRIRONOR.Streamer.Streamer && (long)(ss as PRIRONOR.Streamer.Streamer).State >= (long)StreamerStates.Active)
 						{
 							_lastSettings = tmp;
 							_lastSettingsSymbolType = st;
@@ -512,7 +512,7 @@ namespace PRIRONOR
 				// For crypto the tick comes from the last price rather than the stored value, so
 				// the setter has no effect on it.
 				if (IsCryptoCurrency && ChartData != null && (MTSymbol)ChartData.Symbol != null)
-					return MTUtil.CryptoTradeIncrement(ChartData.Symbol.Last);
+					return MTUtil.CryptoTradeIncrement(ChartData.Symbol.Last, 0);
 				return _placingOrderTick;
 			}
 			// Zero is stored as 0.01. The display format gains decimals according to how many
@@ -768,7 +768,7 @@ namespace PRIRONOR
 				Steema.TeeChart.Axis axisValue = mainChart.Axes.Left.Visible ? mainChart.Axes.Left : mainChart.Axes.Right;
 				double value = axisValue.CalcPosPoint(y);
 				double inc = this.PlacingOrderTickSize;
-				if (IsCryptoCurrency) inc = MTUtil.CryptoTradeIncrement(axisValue.Maximum);
+				if (IsCryptoCurrency) inc = MTUtil.CryptoTradeIncrement(axisValue.Maximum, 0);
 				value = GetAdjustedPrice(value, 0, inc);
 				CurrentTradeBeadLineClick = value;
 			}

@@ -361,7 +361,7 @@ namespace PRIRONOR
             {
                 if (ChartData != null && ChartData.Symbol != null)
                 {
-                    bool isPort = (ChartData.Symbol.SymbolFlags & SymbolData.SymbolDataFlags.CalcPortfolio) > 0;
+                    bool isPort = (ChartData.Symbol.SymbolFlags & SymbolDataFlag.PortfolioSymbol) > 0;
                     if (isPort)
                     {
                         PortfolioBase port = MTSettings.Portfolios[StrSymbol];
@@ -378,7 +378,7 @@ namespace PRIRONOR
             {
                 if (ChartData != null && ChartData.Symbol != null)
                 {
-                    bool isPort = (ChartData.Symbol.SymbolFlags & SymbolData.SymbolDataFlags.CalcPortfolio) > 0;
+                    bool isPort = (ChartData.Symbol.SymbolFlags & SymbolDataFlag.PortfolioSymbol) > 0;
 
                     if (isPort)
                     {

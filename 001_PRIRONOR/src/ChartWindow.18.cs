@@ -300,7 +300,7 @@ namespace PRIRONOR
                     // An iMinimum of 0 means the bottom axis has no scale yet, so pixel positions
                     // would be meaningless. Returning true asks the caller to repaint.
                     if (xaxis.iMinimum == 0) return true; // dates not yet calculated for first indicator recalc
-                    if ((item.Flags & DrawOptionFlags.AutoFibWeekly) != 0)
+                    if ((item.Flags & DrawItemFlags.AutoFibWeekly) != 0)
                     {
                         // Weekly drawings are re-anchored on every call to the two min/max candle
                         // points of chart 0, with no change check.
@@ -311,8 +311,8 @@ namespace PRIRONOR
                         }
                         Charts[0].SetDrawingItem(item, true, false);
                     }
-                    else if ((item.Flags & DrawOptionFlags.AutoFibDaily) != 0 ||
-                             (item.Flags & DrawOptionFlags.AutoFibSession) != 0)
+                    else if ((item.Flags & DrawItemFlags.AutoFibDaily) != 0 ||
+                             (item.Flags & DrawItemFlags.AutoFibSession) != 0)
                     {
                         // Without day offsets the drawing is re-registered with its current
                         // coordinates.
@@ -327,7 +327,7 @@ namespace PRIRONOR
                         // Daily uses the last, still-forming day. Session walks back from the
                         // second-to-last offset to the nearest one marked EndDay, and stops at
                         // index 0 even when that offset is not an EndDay.
-                        if ((item.Flags & DrawOptionFlags.AutoFibDaily) != 0 )
+                        if ((item.Flags & DrawItemFlags.AutoFibDaily) != 0 )
                             lastdaytimeoffset = ChartData.Offsets[ChartData.Offsets.Length - 1];
                         else
                         {

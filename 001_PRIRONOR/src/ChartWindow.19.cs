@@ -359,7 +359,7 @@ namespace PRIRONOR
 					{
 						// Flag bit 64 marks an item with an alert; an alert ID that no longer
 						// exists in Alerts counts as no alert.
-						if (TypeCanBeAnAlert(cdiTrg) && (cdiTrg.Flags & 64) != 0)
+						if (TypeCanBeAnAlert(cdiTrg) && (cdiTrg.Flags & DrawItemFlags.IsAlert) != 0)
 						{
 							alertID = cdiTrg.AlertID;
 							if (!string.IsNullOrEmpty(alertID))
@@ -668,7 +668,7 @@ namespace PRIRONOR
 			// Forced BTC values under 1 go to the shared price formatter unchanged.
 			if (IsBTC && valueAbs < 1.0 && ForceIt)
 			{
-				string val = MTUtil.GetPriceValueString(value, notUSTicks: true, forPrice: ForPrice);
+				string val = MTUtil.GetPriceValueString(value, false, !ForPrice);
 				return val;
 			}
 

@@ -23,7 +23,7 @@ namespace PRIRONOR {
         private void ChartColors_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             // Deleting the active style switches the window back to the DEFAULT colour set before
             // the rebuild.
-            if (e.PropertyName == nameof(ChartStyle.DELETED))
+            if (e.PropertyName == ChartColorSet.DELETED)
                 ColorSetID = "DEFAULT";
             // The rebuild is posted to the UI thread. By the time it runs the window may have
             // closed, so the check must happen inside the callback and not before it is posted.
@@ -621,7 +621,7 @@ namespace PRIRONOR {
                                 return;
                             if (MTSettings.CHART_ShowWatermarkName) {
                                 WMString2Y = WMString1Y + Convert.ToInt32(WMString1Size.Height);
-                                g.Font.Size = WMFontSize2;
+                                g.Font.Size = (int)WMFontSize2;
                                 g.TextOut(WMString2X, WMString2Y, str2);
                             }
                             g.Font.Size = oldSize;
@@ -677,7 +677,7 @@ namespace PRIRONOR {
                                                    (Charts.ChartXMin == Charts.LastXMin && Charts.ChartXMax == Charts.LastXMax) &&
                                                    Charts.LastChartPixelWidth == chart.Width) {
                         spot = 3;
-                        DrawVertGrid(chart.Chart, g, allowSnap: true);
+                        DrawVertGrid(chart.Chart, g, Lines: true);
                         spot = 4;
                     } else {
                         ShouldRedrawVertScale = false;
@@ -696,7 +696,7 @@ namespace PRIRONOR {
                             }
                         }
                         CalcVertGridAndLabels(chart.Chart, g);
-                        DrawVertGrid(chart.Chart, g, allowSnap: true);
+                        DrawVertGrid(chart.Chart, g, Lines: true);
                         Charts.LastXMin = Charts.ChartXMin;
                         Charts.LastXMax = Charts.ChartXMax;
                         Charts.LastChartPixelWidth = chart.Width;

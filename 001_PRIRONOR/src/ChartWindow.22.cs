@@ -270,7 +270,7 @@ namespace PRIRONOR
                         s.Append("~UID").Append(InstanceID);
                         // Linked windows add their link colour, so windows in one link group share
                         // a key.
-                        if (SymbolLinkColor != SymbolLinkColors.NONE)
+                        if (SymbolLinkColor != MTLinkColor.None)
                         { s.AppendFormat("~{0}", SymbolLinkColor); }
                     }
                 }

@@ -299,7 +299,7 @@ namespace PRIRONOR
 							{
 								// Alert clearing removes only items that can be alerts and have
 								// flag 0x40 set. It also drops their alert and their stored entry.
-								if (TypeCanBeAnAlert(item) && (item.Flags & 0x40) != 0)
+								if (TypeCanBeAnAlert(item) && (item.Flags & PRIRONOR.StoredData.DrawItemFlags.IsAlert) != 0)
 								{
 									MTSettings.Alerts.Remove(item.AlertID);
 									if (sDRAW != null)
@@ -321,7 +321,7 @@ namespace PRIRONOR
 							{
 								// While stored drawings exist, alert-capable items with flag 0x40
 								// are kept during type clearing.
-								if (TypeCanBeAnAlert(item2) && (item2.Flags & 0x40) != 0)
+								if (TypeCanBeAnAlert(item2) && (item2.Flags & PRIRONOR.StoredData.DrawItemFlags.IsAlert) != 0)
 								{
 									continue;
 								}
@@ -491,7 +491,7 @@ namespace PRIRONOR
 									g.Font = mainChart.Axes.Bottom.Labels.Font;
 									if (!indicator.Indicator.ParamValues[100001].BooleanValue && !indicator.Indicator.ParamValues[100006].BooleanValue)
 									{
-										ShouldRedraw = indicator.Indicator.DrawCustomAfterSeries(g, indicator.SeriesList, Charts[which].TheChart.Chart.ChartRect);
+										ShouldRedraw = indicator.Indicator.DrawCustomAfterSeries(g, indicator.SeriesList, Charts[which].TheChart.Chart.ChartRect, false);
 									}
 									g.Brush = brush;
 									g.Pen = pen;
@@ -542,7 +542,7 @@ namespace PRIRONOR
 								}
 							}
 							g.Pen.Style = DashStyle.Solid;
-							DrawVertGrid(Charts[which].TheChart.Chart, g, drawdatelines: false);
+							DrawVertGrid(Charts[which].TheChart.Chart, g, Lines: false);
 							Charts[which].TheChart.Graphics3D.UnClip();
 							lock (ChartWindowLock)
 							{
@@ -566,7 +566,7 @@ namespace PRIRONOR
 							{
 								if (which != 0 && !HideLegendsSeparate || (which == 0 && !HideLegendsMain))
 								{
-									Charts[which].DrawLegends(old_way: false, draw_entire_areas: false);
+									Charts[which].DrawLegends();
 								}
 								else
 								{
@@ -576,7 +576,7 @@ namespace PRIRONOR
 									}
 									else
 									{
-										Charts[which].DrawLegends(old_way: false);
+										Charts[which].DrawLegends(NewsOnly: true);
 									}
 									Charts[which].RemoveLegends();
 								}
@@ -602,7 +602,7 @@ namespace PRIRONOR
 					}
 					// This runs after the drawing items have added their labels to VertAxisValues,
 					// so those labels are included.
-					Charts[which].ShowValues(g, ref Charts[which].VertAxisValues, 0.0, old_way_called: false);
+					Charts[which].ShowValues(g, ref Charts[which].VertAxisValues);
 					if (which == 0 && ShowTradeBeads)
 					{
 						DrawTradeBeads(g);

@@ -418,12 +418,12 @@ public partial class ChartWindow
             nrX = Math.Min(Charts.ChartXMax, Math.Max(Charts.ChartXMin, nrX));
             if (ChartData.ChartIsTimeBased)
             {
-                int Start, Stop;
+                int Start = 0, Stop = 0;
                 if (ChartType == MTChartType.TickLine || ChartType == MTChartType.Column)
                 {
                     // For tick-line and column charts this also sets TracePointIndex to the nearer
                     // series point, as a side effect of the lookup.
-                    Indicator.FindXPointInSeries(Charts.MainSeries, nrX, out Start, out Stop);
+                    Indicator.FindXPointInSeries(Charts.MainSeries, nrX, ref Start, ref Stop);
                     if (Start == -1 || Stop == -1) return 0;
                     if (Start == Stop) TracePointIndex = Start;
                     Start = Math.Max(0, Start);
@@ -576,7 +576,7 @@ public partial class ChartWindow
                     // Chart x values are in milliseconds: 10000 ticks of 100 ns each make 1 ms.
                     TraceDT = Math.Abs(ChartData.OrigToChart(TraceDT) / 10000);
                     if (ChartType == MTChartType.TickLine) sIdx = 0;// try with zero to fix the issue with Ctrl-click MXP on the wrong candle
-                    Indicator.FindXPointInSeries(Charts.MainSeries, TraceDT, out sIdx, out eIdx);
+                    Indicator.FindXPointInSeries(Charts.MainSeries, TraceDT, ref sIdx, ref eIdx);
                     if (eIdx == -1)
                         return;
 

@@ -59,13 +59,13 @@ namespace PRIRONOR
 						                    "\r\n"+ "    %: {7}%"+
 						                    "\r\n"+ "   Vol: {8}",
 						                    Symbol,
-						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, symdata.Last,		1, Charts[0].ChartValueFormatString, allowPipSplitter:true, minTickSize:symdata.MinTickSize),
-						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, symdata.Bid,		1, Charts[0].ChartValueFormatString, allowPipSplitter:true, minTickSize:symdata.MinTickSize),
-						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, symdata.Ask,		1, Charts[0].ChartValueFormatString, allowPipSplitter:true, minTickSize:symdata.MinTickSize),
-						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, symdata.High,		1, Charts[0].ChartValueFormatString, allowPipSplitter:true, minTickSize:symdata.MinTickSize),
-						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, symdata.Low,		1, Charts[0].ChartValueFormatString, allowPipSplitter:true, minTickSize:symdata.MinTickSize),
-						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, ChartData.Symbol.Change,	1, Charts[0].ChartValueFormatString, allowPipSplitter:true, minTickSize:double.MinValue),
-						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, ChartData.Symbol.Change*100/(symdata.Last-ChartData.Symbol.Change), 1, "##0.##", allowPipSplitter:true, addK:true, minTickSize:double.MinValue),
+						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, symdata.Last,		1, Charts[0].ChartValueFormatString, ForceIt: true, ForPrice: true, MinInc: symdata.MinTickSize),
+						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, symdata.Bid,		1, Charts[0].ChartValueFormatString, ForceIt: true, ForPrice: true, MinInc: symdata.MinTickSize),
+						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, symdata.Ask,		1, Charts[0].ChartValueFormatString, ForceIt: true, ForPrice: true, MinInc: symdata.MinTickSize),
+						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, symdata.High,		1, Charts[0].ChartValueFormatString, ForceIt: true, ForPrice: true, MinInc: symdata.MinTickSize),
+						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, symdata.Low,		1, Charts[0].ChartValueFormatString, ForceIt: true, ForPrice: true, MinInc: symdata.MinTickSize),
+						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, ChartData.Symbol.Change,	1, Charts[0].ChartValueFormatString, ForceIt: true, ForPrice: true, MinInc: double.MinValue),
+						                    FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, ChartData.Symbol.Change*100/(symdata.Last-ChartData.Symbol.Change), 1, "##0.##", ForceIt: true, ForPrice: true, MinInc: double.MinValue),
 						                    string.Format(VolumeFormatter, "{0:K#,##0.00}", symdata.Volume)) ;
 
 						// The lock keeps this show and PriceTooltipHide from interleaving;
@@ -90,7 +90,7 @@ namespace PRIRONOR
 				}
 
 			} catch(Exception ex) {
-				var e=new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.SlowErrorSameAsRecent, ex, "CHART.PriceTooltipShow symbol="+StrSymbol+" : "+SafeText);
+				var e=new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.SlowErrorSameAsRecent, "CHART.PriceTooltipShow symbol="+StrSymbol+" : "+SafeText, null, ex);
 				MTError.AddError(e);
 			}
 		}

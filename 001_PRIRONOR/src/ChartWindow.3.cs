@@ -282,7 +282,7 @@ namespace PRIRONOR
 							using (System.Drawing.Pen pen = new Pen(alp.LineCol, alp.LineWidth))
 							using (var brush = new SolidBrush(alp.LineCol))
 							{
-								pen.SetLineStyle(alp.LineStyle);
+								MTUtil.SetLineStyle(pen, alp.LineStyle);
 
 								g.DrawLine(pen, startpaint, y_pos, endpaint, y_pos);
 
@@ -290,7 +290,7 @@ namespace PRIRONOR
 
 								if (alp.Activated)
 								{
-									g.DrawExPoint(brush, new RectangleF(endpaint - 6, y_pos - chrsz.Height - pen.Width, 4, chrsz.Height));
+									DrawExPoint(g, brush, new RectangleF(endpaint - 6, y_pos - chrsz.Height - pen.Width, 4, chrsz.Height));
 									// Room is kept for the activated marker so the price text
 									// drawn next ends left of it.
 									endpaint -= 8;
@@ -591,6 +591,17 @@ namespace PRIRONOR
                 // another thread.
                 this.UIPost(o => { RefreshAllOverlays(); });
             }
+        }
+
+        /// <summary>
+        /// Draws an exclamation mark filling rc (an activated alert's marker): a bar over the upper
+        /// three quarters and a dot below it.
+        /// </summary>
+        private static void DrawExPoint(Graphics g, Brush brush, RectangleF rc)
+        {
+            float dot = Math.Min(rc.Width, rc.Height / 4);
+            g.FillRectangle(brush, rc.X + (rc.Width - dot) / 2, rc.Y, dot, rc.Height - dot * 1.75f);
+            g.FillEllipse(brush, rc.X + (rc.Width - dot) / 2, rc.Bottom - dot, dot, dot);
         }
 	}
 }

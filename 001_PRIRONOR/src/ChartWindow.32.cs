@@ -53,10 +53,10 @@ namespace PRIRONOR
 
 					switch (WinStateOnLoad)
 					{
-						case CPTConfig.XmlPWindowState.Maximized:
+						case (uint)SHOWCMD.SW_SHOWMAXIMIZED:
 							initWindState = FormWindowState.Maximized;
 							break;
-						case CPTConfig.XmlPWindowState.Minimized:
+						case (uint)SHOWCMD.SW_SHOWMINIMIZED:
 							initWindState = FormWindowState.Minimized;
 							break;
 					}
@@ -342,10 +342,10 @@ namespace PRIRONOR
 
 				switch (WinStateOnLoad)
 				{
-					case CPTConfig.XmlPWindowState.Maximized:
+					case (uint)SHOWCMD.SW_SHOWMAXIMIZED:
 						initWindState = FormWindowState.Maximized;
 						break;
-					case CPTConfig.XmlPWindowState.Minimized:
+					case (uint)SHOWCMD.SW_SHOWMINIMIZED:
 						initWindState = FormWindowState.Minimized;
 						break;
 				}

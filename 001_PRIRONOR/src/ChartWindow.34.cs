@@ -162,7 +162,7 @@ namespace PRIRONOR
             if (editedInd != null)
                 editedInd.EditingIndicator = null;
 
-            if (indHost.SidebarButtonClicked == SidebarButton.PaintbarEdit)
+            if (indHost.SidebarButtonClicked == IndEditorHost.DialogButtons.PaintbarEdit)
             {
                 if (editedInd != null)
                 {
@@ -177,7 +177,7 @@ namespace PRIRONOR
                 }
             }
 
-            if (indHost.SidebarButtonClicked == SidebarButton.SetPaintbar)
+            if (indHost.SidebarButtonClicked == IndEditorHost.DialogButtons.PaintbarAddIndicators)
             {
                 if (editedInd != null)
                 {
@@ -190,7 +190,7 @@ namespace PRIRONOR
                 }
             }
 
-            if (indHost.SidebarButtonClicked == SidebarButton.AlertEdit && !string.IsNullOrEmpty(PriceAlertEditingAlertID))
+            if (indHost.SidebarButtonClicked == IndEditorHost.DialogButtons.AlertEdit && !string.IsNullOrEmpty(PriceAlertEditingAlertID))
             {
                 MTSettings.ShowAlertEditor(PriceAlertEditingAlertID);
             }
@@ -239,7 +239,7 @@ namespace PRIRONOR
             // prompt turns both back off.
             ShowMaxPain = !ShowMaxPain;
             ribMaxPain.Pressed = ShowMaxPain;
-            if (ShowMaxPain && !MTSettings.ACCOUNT_AccessPrompt(null, ServerShared.LoginFlags.Channel_CPT_Advanced_Feature))
+            if (ShowMaxPain && !MTSettings.ACCOUNT_AccessPrompt(null, PRIRONOR.Util.ServerShared.LoginFlags.Channel_CPT_Advanced_Feature))
             {
                 ShowMaxPain = false;
                 ribMaxPain.Pressed = false;
@@ -294,7 +294,7 @@ namespace PRIRONOR
                         MaxPainValue = 0;
                         // The cached chain is current, so the callback runs directly with a
                         // synthetic key for this symbol instead of asking the streamer again.
-                        OnGotOptionChain(null, new SubNotifyEventArgs($"OCHAIN:{Symbol.Symbol}"));// we are in sync with cache so just go to copy of last collected InterestTree
+                        OnGotOptionChain(null, new SubNotifyEventArgs($"OCHAIN:{Symbol.Symbol}", null));// we are in sync with cache so just go to copy of last collected InterestTree
                     }
                 }
             }
@@ -667,9 +667,9 @@ namespace PRIRONOR
             get
             {
                 if (ChartData == null) return false;
-                SymbolData sym = ChartData.Symbol;
+                PRIRONOR.StoredData.SymbolData sym = ChartData.Symbol;
                 if (sym == null) return false;
-                return (sym.SymbolFlags & SymbolPersistentData.TypeFlags.Crypto) != 0;
+                return sym.IsCryptoCurrency;
             }
 
         }

@@ -515,7 +515,7 @@ namespace PRIRONOR
 				else
 					defaultDefaultWindowLayout = explicitStored;
 				defaultDefaultWindowLayout.Symbol = new MTSymbol(Symbol);
-				defaultDefaultWindowLayout.SymbolLinkColor = PRIRONOR.Util.MTLinkColor.Unknown;
+				defaultDefaultWindowLayout.SymbolLinkColor = PRIRONOR.Util.MTLinkColor.None;
 				defaultDefaultWindowLayout.ChartType = chartType;
 				if (defaultDefaultWindowLayout.ChartFreq == null)
 					defaultDefaultWindowLayout.ChartFreq = new List<PRIRONOR.Shared.ChartFrequency>();

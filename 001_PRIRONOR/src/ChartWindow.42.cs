@@ -265,7 +265,7 @@ namespace PRIRONOR {
 			// adds the edited key back.
 			hk = hk.Copy();
 			HotkeyEditor.CreateInThread(MTSettings.Hotkeys, hk, MTSettings.Hotkeys.GlobalVars, SaveHotKeyFromEditor, false, this);
-			OpenedEditors.AddIfNotExist(hk.UniqueID);
+			if (!OpenedEditors.Contains(hk.UniqueID)) OpenedEditors.Add(hk.UniqueID);
 		}
 		public string SaveHotKeyFromEditor(MTHotkeyRec key, bool RemoveForm) {
 			// Keys whose ID contains ":nosave" are never written to the hotkey list.

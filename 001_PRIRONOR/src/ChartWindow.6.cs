@@ -350,7 +350,7 @@ namespace PRIRONOR {
           // CompareExchange stores only the first instance created. If two threads race, the extra
           // MTDelayedAction is simply dropped, and both callers get the stored one.
           if (Interlocked.CompareExchange<PRIRONOR.Shared.MTDelayedAction>(ref _delayedActionPopulateAccountData,
-            new PRIRONOR.Shared.MTDelayedAction(POPULATEACCOUNT_DELAY_PERIOD, "ChartWindow.Code-PopulateAccountData", null),
+            new PRIRONOR.Shared.MTDelayedAction(POPULATEACCOUNT_DELAY_PERIOD, "ChartWindow.Code-PopulateAccountData", (string)null),
             null) == null) {
           }
         }

@@ -209,7 +209,7 @@ namespace PRIRONOR
 								// An OCO child counts as pending while its parent has no fills. It
 								// also counts as pending when the child itself is not found or
 								// overridden and has no fills of its own.
-								child.IsPendingConditional = trans.FilledQTY == 0 || ((child.StatusID & (OrderStatusType.OrderNotFound | OrderStatusType.OverRide)) != 0 && child.FilledQTY == 0);
+								child.IsPendingConditional = trans.FilledQTY == 0 || ((child.StatusID & (OrderStatus.OrderNotFound | OrderStatus.OverRide)) != 0 && child.FilledQTY == 0);
 								trans.IsPendingConditional = trans.IsPendingConditional || trans.IsComplete;
 								break;
 							case OrderConditionalType.IfDone:
@@ -218,7 +218,7 @@ namespace PRIRONOR
 									// An IfDone under an OCOReduceSize root is judged by the
 									// root's fill quantity, because that is the only level where
 									// the reduce-size relation shows.
-									child.IsPendingConditional = Root.FilledQTY == 0 || ((child.StatusID & (OrderStatusType.OrderNotFound | OrderStatusType.OverRide)) != 0 && child.FilledQTY == 0);
+									child.IsPendingConditional = Root.FilledQTY == 0 || ((child.StatusID & (OrderStatus.OrderNotFound | OrderStatus.OverRide)) != 0 && child.FilledQTY == 0);
 								}
 								break;
 							case OrderConditionalType.IfTouched:
@@ -255,7 +255,7 @@ namespace PRIRONOR
 
 			// Orders that are not found or overridden and have no fills have nothing to draw, so
 			// they are dropped.
-			allTrans.RemoveAll(a => ((a.StatusID & (OrderStatusType.OrderNotFound | OrderStatusType.OverRide)) != 0 && a.FilledQTY == 0));
+			allTrans.RemoveAll(a => ((a.StatusID & (OrderStatus.OrderNotFound | OrderStatus.OverRide)) != 0 && a.FilledQTY == 0));
 
 			bdm(allTrans);
 			for (int i5 = 0; i5 < allTrans.Count; i5++)
@@ -439,7 +439,7 @@ namespace PRIRONOR
 				tc.SubmitOrder = null;
 				// set position price
 				if (chartSymbol != null) tc.CalcPositionPrice(VTR.TradeCapsuleList, chartSymbol.Last,
-					GetAdjustedPrice(chartSymbol.Last), chartSymbol.MinTickSize);
+					GetAdjustedPrice(chartSymbol.Last), chartSymbol.MinTickSize, false);
 				// A new capsule reuses the X position of a lingering capsule for the same order
 				// when one exists, so the marker does not jump after a reconnect or a reorder.
 				if (tempN == -1)

@@ -291,7 +291,7 @@ namespace PRIRONOR
                     {
                         // Recorded as pending before sending, so the reply can be matched to the
                         // command.
-                        PendingCommands.Add(command, null);
+                        PendingCommands.Add(command);
                         stream.TradeSendCommand(command);
                     }
                 }
@@ -388,7 +388,7 @@ namespace PRIRONOR
                 if (MTLogging.Level(10))
                     Trace.WriteLine($"DOMWindow.Trade: {_flattenReverseAction}Order: Symbol={order.Symbol}, AccountKey={AccountKey}, OrderDescription={order.GetDescription()}, WinID={WinID} SafeText={SafeText}");
 
-                PendingCommands.Add(order, null);
+                PendingCommands.Add(order);
                 stream.TradeSendCommand(order);
 
                 // Bumps the counter and posts a recalculation and repaint of all charts to the UI
@@ -423,7 +423,7 @@ namespace PRIRONOR
                 if (allow)
                 {
                     TradeAccountTypePrefs prefs = GetAccountTypePrefs(Symbol.Symbol);
-                    allow = prefs == null || (prefs.ShowActions & DOMDisplayActions.FLATTEN) != 0;
+                    allow = prefs == null || (prefs.ShowActions & OrderAction.Flatten) != 0;
                 }
 
                 return allow;
@@ -445,7 +445,7 @@ namespace PRIRONOR
                 if (allow)
                 {
                     TradeAccountTypePrefs prefs = GetAccountTypePrefs(Symbol.Symbol);
-                    allow = prefs == null || (prefs.ShowActions & DOMDisplayActions.REVERSE) != 0;
+                    allow = prefs == null || (prefs.ShowActions & OrderAction.Reverse) != 0;
                 }
 
                 return allow;

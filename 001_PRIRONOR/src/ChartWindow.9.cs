@@ -81,7 +81,7 @@ namespace PRIRONOR
 
                 // The command is registered before it is sent. This lets CommandCompleted
                 // recognise the reply even if it arrives at once.
-                this.PendingCommands.Add(co, null);
+                this.PendingCommands.Add(co);
                 taStreamer.TradeSendCommand(co);
             }
             catch (System.ArgumentException argEx)
@@ -117,12 +117,12 @@ namespace PRIRONOR
                     _currentOrder.TargetAccountID = Account.AccountID;
 
 
-                if (MTLogging.Level(MTLogging.TraceCategory.General2))
+                if (MTLogging.Level(LogLevels.Detailed))
                     Trace.WriteLine(String.Format("ChartWindow.Trade - CAPSULE: SubmitOrder (after Auth): CommandType={0}, Symbol={1}, AccountKey={2}, RIB.QTY={3}, OrderDescription={4}, _currentOrderID={5} WinID={6} SafeText={7}",
                         _currentOrder.CommandType, StrSymbol, AccountKey, ribTradeQty.Text, _currentOrder.GetDescription(), _currentOrderID, WinID, SafeText));
                 // The command is registered before sending so that its completion is reported by
                 // this window.
-                this.PendingCommands.Add(_currentOrder, null);
+                this.PendingCommands.Add(_currentOrder);
                 taStreamer.TradeSendCommand(_currentOrder);
                 
                 //Clear Conditional Orders after any order submission
@@ -170,7 +170,7 @@ namespace PRIRONOR
 
             // Routine query and stream-status replies are logged only at the errors trace level.
             // All other commands are always logged.
-            if (MTLogging.Level(MTLogging.TraceCategory.ErrorsBasic) ||
+            if (MTLogging.Level(LogLevels.Warning) ||
                 (cmd.CommandType != TradeCommandType.QueryPositions && cmd.CommandType != TradeCommandType.QueryAccounts && cmd.CommandType != TradeCommandType.StreamStatus))
             {
                 var xml = Serializer.Serialize(cmd, true, false);
@@ -422,8 +422,8 @@ namespace PRIRONOR
             if (numQty == null || !(EvenIfInvisible || numQty.Visible))
                 return;
 
-            if (MTLogging.Level(MTLogging.TraceCategory.General2))
-                Trace.WriteLine(StringExtensions.FormatInvariant("TradeCap_SetNumQty HIDING numQty numQty.Visible={0}", numQty.Visible), "~INF~");
+            if (MTLogging.Level(LogLevels.Detailed))
+                Trace.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "TradeCap_SetNumQty HIDING numQty numQty.Visible={0}", numQty.Visible), "~INF~");
 
             // A Tag of 1 means numQty edits a quantity. Otherwise numQty and numQty2 hold two
             // prices.
@@ -619,7 +619,7 @@ namespace PRIRONOR
                                 throw new FormatException("The order cannot be sent because the Conditional Leg prices could not be determined");
                             }
 
-                            this.PendingCommands.Add(order, null);
+                            this.PendingCommands.Add(order);
                             taStreamer.TradeSendCommand(order);
 
                             HintControl = mainChart;

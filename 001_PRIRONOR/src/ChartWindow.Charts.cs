@@ -492,14 +492,14 @@ namespace PRIRONOR
                 if (!PBIndicatorsDict.TryGetValue(key, out instanceID))
                 {
                     changed = true;
-                    AlertManager.PBAlertStop(key, null, false, true);
+                    MTSettings.Alerts.AlertManager.PBAlertStop(key, null, false, true);
                 }
                 else
                 {
                     if (instanceID != this.PrevPBIndicatorsDict[key])
                     {
                         changed = true;
-                        AlertManager.PBAlertStop(key, null, false, true);
+                        MTSettings.Alerts.AlertManager.PBAlertStop(key, null, false, true);
                     }
                 }
             }

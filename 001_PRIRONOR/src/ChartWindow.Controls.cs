@@ -192,6 +192,9 @@ namespace PRIRONOR
                 new ChartBoxRandyChange(this),
             };
 
+            Borrow = new ChartBorrowIcon(this);
+            Borrow.Changed += Borrow_Changed;
+
             TraceLinkObject = new MTLinkTraceObject();
             TraceLinkObject.ValueChanged += TraceLinkObject_ValueChanged;
             TraceLinkObject.BeforeManualUpdate += TraceLinkObject_BeforeManualUpdate;

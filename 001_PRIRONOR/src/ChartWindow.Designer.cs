@@ -256,7 +256,7 @@ namespace PRIRONOR
                                 {
                                     var cdiRR = (ChartDrawItem_RiskReward)cdi;
 
-                                    RecalcProfitLossRectangles(cdiRR);
+                                    RecalcProfitLossRectangles(cdiRR, -1);
                                     Point p = mainChart.PointToClient(Cursor.Position);
                                     var bt = cdi.Detect(new Rectangle(0, 0, 1000, 1000), p.X, p.Y, out var cur);
                                     if (((ulong)(cdi.Flags) & 8UL) == 0)
@@ -318,7 +318,7 @@ namespace PRIRONOR
                         DrawingItem.chartfontfamily = OverFontNormal == null ? "Arial" : OverFontNormal.FontFamily.Name;
 
                         if (DrawingItem.DrawType == DrawType.RiskReward)
-                            RecalcProfitLossRectangles(DrawingItem as ChartDrawItem_RiskReward);
+                            RecalcProfitLossRectangles(DrawingItem as ChartDrawItem_RiskReward, -1);
 
                         if (DrawingItem is ChartDrawItem_Line)
                             (DrawingItem as ChartDrawItem_Line).chartfont = OverFontNormal;

@@ -58,9 +58,9 @@ namespace PRIRONOR
         internal IndEditorHost indHost;
         internal ChartIndicator editedInd;
         internal Ind_Pace PaceIndicator;
-        internal List<FastLine> PaceSeries = new List<FastLine>();
+        internal List<Series> PaceSeries = new List<Series>();
         internal double PaceValue;
-        internal double ZVRIndicatorValue;
+        internal double? ZVRIndicatorValue;
         internal Color ZVRIndicatorColor;
         internal bool ZVRIsShowing;
         internal bool DoZVR;
@@ -102,7 +102,7 @@ namespace PRIRONOR
         internal Dictionary<double, Tuple<double, double>> InterestTree;
         internal Tuple<double, double, double>[] InterestTreeArray;
         private InterestTreeRect[] InterestTreeTouch = new InterestTreeRect[200];
-        internal Tuple<double, double> InterestTreeHighlighted = new Tuple<double, double>(0, 0);
+        internal Tuple<double, bool> InterestTreeHighlighted = new Tuple<double, bool>(0, false);
         internal int InterestTreeNumRect;
         internal Rectangle InterestTreeArea;
         internal double InterestTreeMaxValue;
@@ -162,7 +162,7 @@ namespace PRIRONOR
         protected List<LineDrawn> SessionLines = new List<LineDrawn>();
         protected List<LineDrawn> DayLines = new List<LineDrawn>();
         protected List<LineDrawn> GridLines = new List<LineDrawn>();
-        internal int RightmostVisibleDayLine;
+        internal long RightmostVisibleDayLine;
         /// <summary>The chart the last mouse press was on.</summary>
         internal TChart MouseActionChart;
         internal ChartDragItemType Dragging = ChartDragItemType.None;
@@ -352,7 +352,7 @@ namespace PRIRONOR
         internal double _xclippointmain;
         internal double _xclippointother;
         internal bool CanSetXClipPointOther;
-        internal int _volumeFormatter;
+        internal ScaleFormatter _volumeFormatter;
         internal decimal[] _incLevel;
         internal decimal[] _incValue;
         internal DateTime LastAutoScrollTime;

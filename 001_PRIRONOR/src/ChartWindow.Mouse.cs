@@ -90,6 +90,25 @@ namespace PRIRONOR
                     return;
                 }
 
+                // the interest tree bar under the mouse shows its numbers (Overlay_PaintInterestTree)
+                if (Which == 0 && ShowInterestTree)
+                {
+                    Tuple<double, bool> hit = new Tuple<double, bool>(0, false);
+                    for (int i = 0; i < InterestTreeNumRect; i++)
+                    {
+                        if (InterestTreeTouch[i].Rect.Contains(e.Location))
+                        {
+                            hit = new Tuple<double, bool>(InterestTreeTouch[i].Price, InterestTreeTouch[i].IsCall);
+                            break;
+                        }
+                    }
+                    if (hit.Item1 != InterestTreeHighlighted.Item1 || hit.Item2 != InterestTreeHighlighted.Item2)
+                    {
+                        InterestTreeHighlighted = hit;
+                        Charts.RefreshOverlays();
+                    }
+                }
+
                 if (PendingAxisDragging && e.Button == MouseButtons.Left &&
                     (Math.Abs(e.X - PendingAxisDraggingStart.X) > 2 || Math.Abs(e.Y - PendingAxisDraggingStart.Y) > 2))
                 {
@@ -248,9 +267,9 @@ namespace PRIRONOR
                     if (PlacingOrderDraggingStopLimitPrice)
                     {
                         // for ONEOTO the second price is kept relative to the first
-                        cap.Price2 = (int)cap.OrderType == (int)OrderType.ONEOTO ? price - cap.PositionPrice : price;
+                        cap.Price2 = cap.OrderType == OrderType.ONEOTO ? price - cap.PositionPrice : price;
                     }
-                    else if (PlacingOrderDraggingCapsule && cap.Price2 != 0 && cap.Price2 != double.MinValue && (int)cap.OrderType != (int)OrderType.ONEOTO)
+                    else if (PlacingOrderDraggingCapsule && cap.Price2 != 0 && cap.Price2 != double.MinValue && cap.OrderType != OrderType.ONEOTO)
                     {
                         // the whole capsule keeps the distance between its two prices
                         double d = price - cap.Price;

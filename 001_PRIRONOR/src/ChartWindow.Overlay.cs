@@ -335,7 +335,7 @@ namespace PRIRONOR
 								if (V.sValue.Length > longestValue.Length)
 									longestValue = V.sValue;
 								var Ax = Charts[Which].TheChart.Chart.Axes.Left.Visible ? Charts[Which].TheChart.Chart.Axes.Left : Charts[Which].TheChart.Chart.Axes.Right;
-								V.ValuePos = new Point(xpos, (int)Ax.CalcYPosValue.Invoke(TV.value));
+								V.ValuePos = new Point(xpos, (int)Ax.CalcYPosValue(TV.value));
 								if (V.IndColor.A != 0 && V.ValuePos.Y > -10000 && V.ValuePos.Y < 10000 && V.ValuePos.Y >= cr.Top && V.ValuePos.Y <= cr.Bottom)
 									VI.Add(V);
 							}

@@ -132,7 +132,11 @@ namespace PRIRONOR
             return CalcOffsetPrice(price, (double)offset, type);
         }
 
-        /// <summary>Remembers where the position capsule stands, so it is drawn there again after a reload.</summary>
+        /// <summary>
+        /// Remembers where the position capsule stands, so it is drawn there again after a reload, and
+        /// where each order's capsule stands (gCapPosition, by order ID, shared by all chart windows),
+        /// so a capsule made again for that order goes back there (GetgCapPosition).
+        /// </summary>
         private void PreserveCapPositions()
         {
             if (VTR.PosCapsuleList.Count > 0)
@@ -140,12 +144,38 @@ namespace PRIRONOR
                 PositionXPixPos = VTR.PosCapsuleList[0].XPixPos;
                 PositionWasSet = true;
             }
+            lock (VTR.TradeCapsuleList)
+            {
+                lock (gCapPositionLock)
+                {
+                    foreach (TradeCapsule cap in VTR.TradeCapsuleList)
+                    {
+                        string key = cap.TheTransaction?.OrderID;
+                        if (string.IsNullOrEmpty(key) || cap.XPos == 0) continue;
+                        gCapPosition[key] = new CapPositionRecord(cap.XPos, DateTime.Now);
+                    }
+                }
+            }
         }
 
-        /// <summary>Where a new order capsule goes: by the right edge when capsules are fixed, else just right of the last candle.</summary>
+        /// <summary>Where a new order capsule goes: where its order's capsule stood before, else by the right edge when capsules are fixed, else just right of the last candle.</summary>
         private int GetgCapPosition(TradeCapsule cap)
         {
             Rectangle r = mainChart.Chart.AdjustedChartRect;
+            // an order whose capsule stood somewhere before goes back there while that is on screen
+            string key = cap?.TheTransaction?.OrderID;
+            if (!string.IsNullOrEmpty(key) && ChartData != null)
+            {
+                CapPositionRecord rec;
+                bool found;
+                lock (gCapPositionLock)
+                    found = gCapPosition.TryGetValue(key, out rec);
+                if (found)
+                {
+                    int px = mainChart.Axes.Bottom.CalcXPosValue(ChartData.ChartOrigToX((long)rec.X));
+                    if (px > r.Left && px < r.Right) return px;
+                }
+            }
             int x = r.Right - 80;
             if (!TradeCapsuleFixedPosition && ChartData != null && ChartData.ChartCandles.Count > 0)
             {
@@ -377,7 +407,7 @@ namespace PRIRONOR
                         g.DrawLine(linePen, CRect.Left, y, CRect.Right, y);
                         if (cap.Price2 != 0 && cap.Price2 != double.MinValue && !cap.IsFilled)
                         {
-                            double p2 = (int)cap.OrderType == (int)OrderType.ONEOTO ? p + cap.Price2 : cap.Price2;
+                            double p2 = cap.OrderType == OrderType.ONEOTO ? p + cap.Price2 : cap.Price2;
                             int y2 = axis.CalcPosValue(IsInverted ? -p2 : p2);
                             cap.RLine2 = new Rectangle(CRect.Left, y2 - 2, CRect.Width, 5);
                             g.DrawLine(linePen, CRect.Left, y2, CRect.Right, y2);
@@ -417,6 +447,39 @@ namespace PRIRONOR
                     g.DrawString("x", font, fore, pos.RClose.Left + 3, pos.RClose.Top + 2);
                 }
                 pos.BeenDrawn = true;
+            }
+        }
+
+        /// <summary>
+        /// While an order capsule's price is dragged (a new order being placed or a capsule on the
+        /// chart), the price it is dragged to stays on the main chart's scale, so a drag past the top
+        /// or bottom edge moves the scale with it (ChartInfo, after TradeCapAdjustScaleMinMax).
+        /// </summary>
+        internal void DraggedTradeCapAdjustScaleMinMax(ref double Min, ref double Max)
+        {
+            if (!TradingEnabled) return;
+            if (!IsDraggingCapsulePlacement && Dragging != ChartDragItemType.TradeCapsulePrice) return;
+            double p = PlacingOrderPrice;
+            if (p == 0 || double.IsNaN(p) || double.IsInfinity(p)) return;
+            if (IsInverted) p = -p;
+            if (p < Min) Min = p;
+            if (p > Max) Max = p;
+        }
+
+        /// <summary>
+        /// Drops the capsule positions (gCapPosition, shared by all chart windows) recorded more than
+        /// keepDays days ago; called at shutdown.
+        /// </summary>
+        public static void CleanCapPositions(int keepDays)
+        {
+            lock (gCapPositionLock)
+            {
+                DateTime cutoff = DateTime.Now.AddDays(-keepDays);
+                foreach (string key in gCapPosition.Keys.ToList())
+                {
+                    if (gCapPosition[key].DT < cutoff)
+                        gCapPosition.Remove(key);
+                }
             }
         }
     }

@@ -560,7 +560,7 @@ namespace PRIRONOR
 											{
 												if (Ind.ForChart == 0 && Ind.Indicator.ID == "CompareSymbol")
 												{
-													if (Ind.Indicator.ParamValues[Ind_CompareSymbol.ID_Scaling].IntValue == (int)Ind_CompareSymbol.ComparisonScalingOptions.Anchor)
+													if (Ind.Indicator.ParamValues[Ind_CompareSymbol.ID_Scaling].IntValue == 0 /* Anchor and fit scale */)
 													{
 														NeedsAnchor = true;
 													}
@@ -743,8 +743,7 @@ namespace PRIRONOR
 											else if (ci2.ForChart == 0 && ci2.Indicator is Ind_CompareSymbol)
 											{
 												if (ci2.Indicator.ParamValues[Ind_CompareSymbol.ID_Scaling].IntValue ==
-													(int)
-													Ind_CompareSymbol.ComparisonScalingOptions.Anchor)
+													0 /* Anchor and fit scale */)
 												{
 													NeedsAnchor = true;
 												}

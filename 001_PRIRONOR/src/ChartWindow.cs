@@ -515,7 +515,7 @@ namespace PRIRONOR
             if (ChartInd.Indicator is Ind_Patterns) return false; // We never rebuild a paintbar when it is selected
 
             Ind_Paintbar IndPB = ChartInd.Indicator as Ind_Paintbar;
-            string PBID = IndPB.ParamValues[(int)Ind_Paintbar.Params.PAINTBAR_ID].StringValue;
+            string PBID = IndPB.ParamValues[Ind_Paintbar.ID_Paintbar].StringValue;
             if (!string.IsNullOrEmpty(PBID))
             {
                 try
@@ -574,7 +574,7 @@ namespace PRIRONOR
                     {
                         if (i.Indicator is Ind_Paintbar && !(i.Indicator is Ind_Patterns))
                         {
-                            if ((i.Indicator as Ind_Paintbar).ParamValues[(int)Ind_Paintbar.Params.PAINTBAR_ID].StringValue == PBID)
+                            if ((i.Indicator as Ind_Paintbar).ParamValues[Ind_Paintbar.ID_Paintbar].StringValue == PBID)
                                 return true;
                         }
                     }

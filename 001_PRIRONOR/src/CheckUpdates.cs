@@ -293,7 +293,7 @@ namespace PRIRONOR
             ErrorText = null;
             try
             {
-                MTUtil.GetHistEvents(updates);
+                MTUtil.GetHistEvents(updates, null, new DateTime(1990), true);
                 var ret = Serializer.Deserialize<CheckUpdatesRec>(updates);
 
                 if (ret.UpdateList != null)

@@ -331,13 +331,13 @@ namespace PRIRONOR
 								// A child stays pending while its parent has no fill. It is also
 								// pending when it ended (rejected, cancelled or complete) without
 								// filling anything.
-								TR2.IsPendingConditional = TR.FilledQTY == 0 || (TR2.StatusID & (MTTradeTransaction.TransStatus.Rejected | MTTradeTransaction.TransStatus.Cancelled | MTTradeTransaction.TransStatus.Complete)) != 0 && TR2.FilledQTY == 0;
+								TR2.IsPendingConditional = TR.FilledQTY == 0 || (TR2.StatusID & (OrderStatus.Rejected | OrderStatus.Canceled | OrderStatus.Filled)) != 0 && TR2.FilledQTY == 0;
 								TR.IsPendingConditional = TR.IsPendingConditional || TR.IsComplete;
 								break;
 							case PRIRONOR.Trading.OrderConditionalType.OTOCO_OCO:
 								if (TRroot.ConditionalType == OrderConditionalType.OTOCO)
 								{
-									TR2.IsPendingConditional = TRroot.FilledQTY == 0 || (TR2.StatusID & (MTTradeTransaction.TransStatus.Rejected | MTTradeTransaction.TransStatus.Cancelled | MTTradeTransaction.TransStatus.Complete)) != 0 && TR2.FilledQTY == 0;
+									TR2.IsPendingConditional = TRroot.FilledQTY == 0 || (TR2.StatusID & (OrderStatus.Rejected | OrderStatus.Canceled | OrderStatus.Filled)) != 0 && TR2.FilledQTY == 0;
 								}
 								break;
 							case PRIRONOR.Trading.OrderConditionalType.None:
@@ -377,7 +377,7 @@ namespace PRIRONOR
 				if (FilledQty > 0)
 					TotalFillsQty += FilledQty;
 
-				if (TR.StatusID == MTTradeTransaction.TransStatus.Complete)
+				if (TR.StatusID == OrderStatus.Filled)
 				{   // If it's complete, remove errored copies and old copies
 					// A complete order cannot take a modify, so an unsent queued modify is dropped
 					// first.

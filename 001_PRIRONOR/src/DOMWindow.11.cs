@@ -208,7 +208,7 @@ namespace PRIRONOR
                 // if the streamer doesn't explictly support LULD, then luldSymData is used
                 // structures the same... it's just the OS and PS that don't have the LULD
                 if (!StreamerSupportsLULD && lastSymData != null)
-                    luldSymData = SData.Current.FindSymbolItem(lastSymData.Symbol, getNew: true);
+                    luldSymData = SData.Current.AddSymbolItem(lastSymData);
             }
 
             // make sure one has values

@@ -365,7 +365,7 @@ namespace PRIRONOR
                 return;
 
             GotL2 = symData;
-            if (MTLogging.Level(MTLogging.NamedLogLevel.I_11_DEBUG))
+            if (MTLogging.Level(11))
                 Trace.WriteLine($"DOMWindow: TEST TEST: Data_DepthChanged Symbol={Symbol} SetGotL2Bid : BidItems Count={GotL2._L2Item[(int)L2RecordType.Bid].Count} AskItems Count={GotL2._L2Item[(int)L2RecordType.Ask].Count} ");
 
             //Get the data items
@@ -403,7 +403,7 @@ namespace PRIRONOR
             // this pass.
             L2FullRecord symData = GotL2;
 
-            if (MTLogging.Level(MTLogging.NamedLogLevel.I_11_DEBUG))
+            if (MTLogging.Level(11))
                 Trace.WriteLine($"DOMWindow: TEST TEST: GetDepthData Symbol={Symbol} BidItems Count={symData?._L2Item[(int)L2RecordType.Bid].Count} AskItems Count={symData?._L2Item[(int)L2RecordType.Ask].Count}");
             
             if (symData == null || symData.Symbol != StrSymbol)
@@ -456,11 +456,10 @@ namespace PRIRONOR
                         {
                             MTError.AddError(etype: MTErrorObj.ErrorTypes.Exception
                                             , sev: MTErrorObj.Severities.Exception
-                                            , Action: MTErrorObj.Actions.Ignore
-                                            , Message: null
-                                            , Title: null
-                                            , Ex: convertEx
-                                            , DetailedMessage: $"MaxBidPrice={MaxBidPrice.ToString(CultureInfo.InvariantCulture)}, MinBidPrice={minBidPrice.ToString(CultureInfo.InvariantCulture)}, dblPriceInc={dblPriceInc.ToString(CultureInfo.InvariantCulture)}");
+                                            , act: MTErrorObj.Actions.Ignore
+                                            , mess: null
+                                            , exception: convertEx
+                                            , details: $"MaxBidPrice={MaxBidPrice.ToString(CultureInfo.InvariantCulture)}, MinBidPrice={minBidPrice.ToString(CultureInfo.InvariantCulture)}, dblPriceInc={dblPriceInc.ToString(CultureInfo.InvariantCulture)}");
                             ExceptionDispatchInfo.Capture(convertEx).Throw();
                         }
                         // Bucket i holds minBidPrice plus i steps, in ascending order, until the
@@ -552,7 +551,7 @@ namespace PRIRONOR
                 {
                     act = act | MTErrorObj.Actions.Shutdown;
                 }
-                MTError.AddError(act: act, exception: inv, Message: $"DOMWindow GetDepthData Task ERROR: {inv.Message}", DetailedMessage: "DOM-GETDATA");
+                MTError.AddError(act: act, exception: inv, mess: $"DOMWindow GetDepthData Task ERROR: {inv.Message}", details: "DOM-GETDATA");
             }
             catch (Exception ex)
             {
@@ -561,7 +560,7 @@ namespace PRIRONOR
                 {
                     act = act | MTErrorObj.Actions.Ignore;
                 }
-                MTError.AddError(act: act, exception: ex, Message: $"DOMWindow GetDepthData Task ERROR: {ex.Message}", DetailedMessage: "DOM-GETDATA");
+                MTError.AddError(act: act, exception: ex, mess: $"DOMWindow GetDepthData Task ERROR: {ex.Message}", details: "DOM-GETDATA");
 
                 StringBuilder addtxt = new StringBuilder();
                 for (int i = 0; bidItems != null && i < bidItems.Length; i++)
@@ -688,7 +687,7 @@ namespace PRIRONOR
 
                 if (cmbSite != curSite && curSite != null)
                 {
-                    if (MTLogging.Level(MTLogging.NamedLogLevel.I_10_INFO))
+                    if (MTLogging.Level(LogLevels.Info))
                         Debug.WriteLine(string.Format("Window_StreamerIDChanged Changing CMB Selection from {0} to {1}", cmbSite, curSite));
                     ribCmbSource.SelectedIndex = ribCmbSource.Items.IndexOf(curSite.Name);
                 }

@@ -14,6 +14,7 @@ using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
+using PRIRONOR.Util.ServerShared;
 using static PRIRONOR.Util.MiscUtil;
 using static PRIRONOR.Util.MTErrorObj;
 using Action = PRIRONOR.MTShortcuts.Action;
@@ -71,7 +72,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTError.ErrorTypes.App, Severities.Error, Actions.Redraw, null, null, ex);
+                MTError.AddError(ErrorTypes.App, Severities.Error, Actions.Redraw, null, null, ex);
             }
 
         }
@@ -91,7 +92,7 @@ namespace PRIRONOR
                 OUT |= OrderUpdateType.Leg_Price;
                 MTSettings.SendToTradeTicket(O, OUT, null, false, null);
             }
-            catch (Exception excp) { MTError.AddError(MTError.ErrorTypes.App, Severities.Error, Actions.MouseMove, null, null, excp); }
+            catch (Exception excp) { MTError.AddError(ErrorTypes.App, Severities.Error, Actions.MouseMove, null, null, excp); }
         }
         #endregion
         #region Base Window adjustments
@@ -182,7 +183,7 @@ namespace PRIRONOR
                 // false cancels the symbol change.
                 if (restrictedSymbol != (newSymbol?.Symbol) && (newSymbol?.Symbol) != "**NA**")
                 {
-                    if (!MTSettings.ACCOUNT_AccessPrompt(restrictRemainderedAccountsStr: true, forceFileCheck: true))
+                    if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.AccessLevelIIDOM, SymbolRestriction: true))
                         return false;
                 }
             }
@@ -454,7 +455,7 @@ namespace PRIRONOR
             }
             catch (Exception x)
             {
-                MTError.AddError(MTError.ErrorTypes.App, Severities.Error, Actions.Redraw, null, null, x);
+                MTError.AddError(ErrorTypes.App, Severities.Error, Actions.Redraw, null, null, x);
             }
 
             // Placed outside the try, so this still runs when setup throws. It records the
@@ -486,7 +487,7 @@ namespace PRIRONOR
             // symbol.
             if (restrictedSymbol != StrSymbol && StrSymbol != "**NA**")
             {
-                if (!MTSettings.ACCOUNT_AccessPrompt(restrictRemainderedAccountsStr: true, forceFileCheck: true))
+                if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.AccessLevelIIDOM, SymbolRestriction: true))
                     SetSymbol(new MTSymbol("**NA**"), true);
             }
 
@@ -670,7 +671,7 @@ namespace PRIRONOR
             }
             catch (Exception x)
             {
-                MTError.AddError(MTError.ErrorTypes.App, Severities.Error, Actions.Cancel, null, null, x, "ChartWindow - CLEANUP OpenedEditors: onFormClosed. Form: " + Name);
+                MTError.AddError(ErrorTypes.App, Severities.Error, Actions.Cancel, null, null, x, "ChartWindow - CLEANUP OpenedEditors: onFormClosed. Form: " + Name);
             }
             OpenedEditors.Clear();
 
@@ -715,7 +716,7 @@ namespace PRIRONOR
                 }
                 catch (Exception x)
                 {
-                    MTError.AddError(MTError.ErrorTypes.App, Severities.Error, Actions.Redraw, string.Format("DOMWindow - Cleanup onFormClosed - Streamer Unsubscribe. Form: {0}", Name), null, x, "CLEANUP");
+                    MTError.AddError(ErrorTypes.App, Severities.Error, Actions.Redraw, string.Format("DOMWindow - Cleanup onFormClosed - Streamer Unsubscribe. Form: {0}", Name), null, x, "CLEANUP");
                 }
             }
             finally

@@ -38,12 +38,12 @@ namespace PRIRONOR
 
                     string mainInstruction = string.Format("No Data Soure selected.");
                     string content = string.Format("You do not have a Data Soure selected. Please select the data source from the SOURCE dropdown list on the DOM window ribbon, then try clicking START again");
-                    TaskDialog.TaskDialog.ShowTaskDialogBox(caption: string.Format("DOM - no source - {0}", "ChartPattern Trader"), 
-                        instruction: mainInstruction, 
-                        text: content,
-                        buttons: eTaskDialogButtons.OK,
-                        icon: eSysIcons.Error,
-                        footerIcon: eSysIcons.Error);
+                    TaskDialog.TaskDialog.ShowTaskDialogBox(this, Title: string.Format("DOM - no source - {0}", "ChartPattern Trader"), 
+                        MainInstruction: mainInstruction, 
+                        Content: content,
+                        Buttons: eTaskDialogButtons.OK,
+                        MainIcon: eSysIcons.Error,
+                        FooterIcon: eSysIcons.Error);
                     
                     return;
                 }
@@ -89,7 +89,7 @@ namespace PRIRONOR
                 return;
             }
 
-            if (MTLogging.Level(MTLogging.NamedLogLevel.I_10_INFO))
+            if (MTLogging.Level(LogLevels.Info))
                 Debug.WriteLine("DOM - ribCmbSource_SelectedIndexChanged Changing StreamerID from " + StreamerID + " to " + cssg.ID);
 
             StreamerID = cssg.ID;
@@ -106,7 +106,7 @@ namespace PRIRONOR
             if (cs == null || cs.ID == ColorSchemeID)
                 return;
 
-            if (MTLogging.Level(MTLogging.NamedLogLevel.I_10_INFO))
+            if (MTLogging.Level(LogLevels.Info))
                 Debug.WriteLine("DOM - ribColors_SelectedIndexChanged Changing ColorSchemeID from " + ColorSchemeID + " to " + cs.ID);
 
             SetColorScheme(cs.ID);

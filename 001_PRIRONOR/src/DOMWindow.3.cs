@@ -431,7 +431,7 @@ namespace PRIRONOR
             cap = VTR.TradeCapsuleList[index];
             // The capsule is recorded in VTR.Lingerers each time this runs.
             VTR.Lingerers.Add(cap);
-            var newLeg = newOrder.ConvertTransToLeg(trans, Modifying);
+            var newLeg = newOrder.ConvertTransToLeg(trans, Modifying, false);
             newLeg.CapID = cap.UniqueID;
             // The leg is tied back to its capsule so that later updates can find it by capsule ID
             // or by order ID.

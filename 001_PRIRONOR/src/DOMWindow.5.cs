@@ -205,8 +205,8 @@ namespace PRIRONOR
 					Hotkey.Evaluator.SetVariable("OrderQty", Convert.ToDecimal(curCap.Qty));
 					Hotkey.Evaluator.SetVariable("OrderPrice", Convert.ToDecimal(curCap.PositionPrice));
 					Hotkey.Evaluator.SetVariable("OrderType", curCap.OrderType.ToString());
-					Hotkey.Evaluator.SetVariable("OrderIsBuy", (curCap.Action & TradeAction.Buy) != TradeAction.Unknown);
-					Hotkey.Evaluator.SetVariable("OrderIsSell", (curCap.Action & TradeAction.Sell) != TradeAction.Unknown);
+					Hotkey.Evaluator.SetVariable("OrderIsBuy", (curCap.Action & OrderAction.AllBuys) != OrderAction.None);
+					Hotkey.Evaluator.SetVariable("OrderIsSell", (curCap.Action & OrderAction.AllSells) != OrderAction.None);
 					Hotkey.Evaluator.SetVariable("OrderIsUnsent", curCap.IsClientOnly);
 
 					string curTIF;

@@ -329,7 +329,7 @@ namespace PRIRONOR
 
                     // The bid column matches capsules whose action has the Buy or Bid bits. The
                     // ask column matches Sell or InTrade. Any shared bit counts as a match.
-                    OrderAction BuySells = isBid ? (OrderAction)(PriceAction.Buy | PriceAction.Bid) : (OrderAction)(PriceAction.Sell | PriceAction.InTrade);
+                    OrderAction BuySells = isBid ? OrderAction.AllBuys : OrderAction.AllSells;
 
                     if (((int)cap.Action & (int)BuySells) > 0)
                     { // matches buy or sell

@@ -486,7 +486,7 @@ namespace PRIRONOR
                 if (result)
                 {
                     var prefs = GetAccountTypePrefs(Symbol.Symbol);
-                    result = prefs == null || (prefs.ShowActions & TradeUIActionButtons.Flatten) != TradeUIActionButtons.None;
+                    result = prefs == null || (prefs.ShowActions & OrderAction.Flatten) != OrderAction.None;
                 }
                 return result;
             }
@@ -505,7 +505,7 @@ namespace PRIRONOR
                 if (result)
                 {
                     var prefs = GetAccountTypePrefs(Symbol.Symbol);
-                    result = prefs == null || (prefs.ShowActions & TradeUIActionButtons.Reverse) != TradeUIActionButtons.None;
+                    result = prefs == null || (prefs.ShowActions & OrderAction.Reverse) != OrderAction.None;
                 }
                 return result;
             }

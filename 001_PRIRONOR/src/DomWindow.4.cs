@@ -71,7 +71,7 @@ namespace PRIRONOR
                 {
                     // The command is registered as pending before it is sent, so a reply that
                     // arrives at once can still be matched to it.
-                    PendingCommands.Add(Cancel, null);
+                    PendingCommands.Add(Cancel);
                     store.TradeSendCommand(Cancel);
                 }
             }
@@ -208,7 +208,7 @@ namespace PRIRONOR
                     // CurrentCap is cleared because a flatten or reverse belongs to no single
                     // capsule.
                     CurrentCap = null;
-                    PendingCommands.Add(fro, null);
+                    PendingCommands.Add(fro);
                     store.TradeSendCommand(fro);
                     RedrawDepth();
                     UIPost(DoCapsuleButtons);

@@ -834,7 +834,7 @@ namespace PRIRONOR
                         // The command is recorded in PendingCommands before it is sent, so a reply
                         // that arrives at once can still be matched. When no gateway is found,
                         // nothing is recorded and the cancel is dropped without any message.
-                        PendingCommands.Add(cancel, null);
+                        PendingCommands.Add(cancel);
                         Gateway.TradeSendCommand(cancel);
                     }
                 }

@@ -99,8 +99,8 @@ namespace PRIRONOR
                 Hotkey.Evaluator.SetVariable("OrderType", leg.OrderType.ToString());
                 // Buy and sell come from separate action bits, so both flags are tested
                 // independently of each other.
-                Hotkey.Evaluator.SetVariable("OrderIsBuy", (leg.Action & PRIRONOR.Trading.TradeOptions.ActionCreateBit) != TradeOptions.None);
-                Hotkey.Evaluator.SetVariable("OrderIsSell", (leg.Action & PRIRONOR.Trading.TradeOptions.ActionCloseBit) != TradeOptions.None);
+                Hotkey.Evaluator.SetVariable("OrderIsBuy", (leg.Action & OrderAction.AllBuys) != OrderAction.None);
+                Hotkey.Evaluator.SetVariable("OrderIsSell", (leg.Action & OrderAction.AllSells) != OrderAction.None);
                 Hotkey.Evaluator.SetVariable("OrderIsUnsent", true);
                 Hotkey.Evaluator.SetVariable("CurrentTIF", leg.TIF.ToString());
                 Hotkey.Evaluator.SetVariable("CurrentSpInst", leg.SpInstructions.ToString());
@@ -300,23 +300,23 @@ namespace PRIRONOR
 
                 // The update starts with every field selected. Fields the hotkey did not set are
                 // then cleared, so the ticket keeps its own values for them.
-                int toUpdate = 0;
-                toUpdate = (int)(PRIRONOR.Trading.OrderUpdateType.Quantity | PRIRONOR.Trading.OrderUpdateType.LimitPrice | PRIRONOR.Trading.OrderUpdateType.StopPrice | PRIRONOR.Trading.OrderUpdateType.SPInstructions | PRIRONOR.Trading.OrderUpdateType.TIF | PRIRONOR.Trading.OrderUpdateType.TIFDate);
+                long toUpdate = 0;
+                toUpdate = (long)(PRIRONOR.Trading.OrderUpdateType.Quantity | PRIRONOR.Trading.OrderUpdateType.LimitPrice | PRIRONOR.Trading.OrderUpdateType.StopPrice | PRIRONOR.Trading.OrderUpdateType.SPInstructions | PRIRONOR.Trading.OrderUpdateType.TIF | PRIRONOR.Trading.OrderUpdateType.TIFDate);
 
                 if (objSPI == (PRIRONOR.Trading.OrderSpInstructions)0 && clearSPs == false)
-                    toUpdate &= ~(int)PRIRONOR.Trading.OrderUpdateType.SPInstructions;
+                    toUpdate &= ~(long)PRIRONOR.Trading.OrderUpdateType.SPInstructions;
 
                 // This compares against the literal "+0" only. An equivalent such as "+0.0" or
                 // "0", which becomes "+0.0" or "+0" after prefixing, still selects the price
                 // fields. Such a value rewrites the prices with unchanged values.
                 if (NewPrice == "+0")             // New proce was not provided
-                    toUpdate &= ~(int)(PRIRONOR.Trading.OrderUpdateType.LimitPrice | PRIRONOR.Trading.OrderUpdateType.StopPrice);
+                    toUpdate &= ~(long)(PRIRONOR.Trading.OrderUpdateType.LimitPrice | PRIRONOR.Trading.OrderUpdateType.StopPrice);
 
                 if (TIF == 0)
-                    toUpdate &= ~(int)(PRIRONOR.Trading.OrderUpdateType.TIF);
+                    toUpdate &= ~(long)(PRIRONOR.Trading.OrderUpdateType.TIF);
 
                 if (TIFDT.Ticks == 0L)
-                    toUpdate &= ~(int)(PRIRONOR.Trading.OrderUpdateType.TIFDate);
+                    toUpdate &= ~(long)(PRIRONOR.Trading.OrderUpdateType.TIFDate);
 
                 // Special instructions are written onto the order only when some were named or
                 // "None" was given. Otherwise the order's current instructions are left as they
@@ -494,8 +494,8 @@ namespace PRIRONOR
                     double Qty = trans.QTY - trans.FilledQTY;
                     Hotkey.Evaluator.SetVariable("OrderQty", Convert.ToDecimal(Qty));
                     Hotkey.Evaluator.SetVariable("OrderPrice", Convert.ToDecimal(Prc));
-                    Hotkey.Evaluator.SetVariable("OrderIsBuy", (trans.Action & PRIRONOR.Trading.TradeOptions.ActionCreateBit) != TradeOptions.None);
-                    Hotkey.Evaluator.SetVariable("OrderIsSell", (trans.Action & PRIRONOR.Trading.TradeOptions.ActionCloseBit) != TradeOptions.None);
+                    Hotkey.Evaluator.SetVariable("OrderIsBuy", (trans.Action & OrderAction.AllBuys) != OrderAction.None);
+                    Hotkey.Evaluator.SetVariable("OrderIsSell", (trans.Action & OrderAction.AllSells) != OrderAction.None);
                     // OrderIsUnsent is false because these orders are already working.
                     Hotkey.Evaluator.SetVariable("OrderIsUnsent", false);
                     Hotkey.Evaluator.SetVariable("CurrentTIF", trans.TIF.ToString());

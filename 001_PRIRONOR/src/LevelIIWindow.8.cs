@@ -208,7 +208,7 @@ namespace PRIRONOR
 					{
 						if ( L1SubType == StreamerSymbolSubType.LastTrade )
 						{
-							PRIRONOR.StoredData.SymbolData matchSym = PRIRONOR.StoredData.SData.Current.FindSymbolItem( Symbol, onlyRef: true );
+							PRIRONOR.StoredData.SymbolData matchSym = PRIRONOR.StoredData.SData.Current.FindSymbolItem( Symbol );
 							if ( matchSym != null ) RedrawQuote( matchSym );
 						}
 

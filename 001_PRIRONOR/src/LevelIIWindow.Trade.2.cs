@@ -174,7 +174,7 @@ namespace PRIRONOR {
                 b = (cts.CommandType & TradeCommandType.FlattenOrder) != 0;
                 if (b) {
                     var pref = GetAccountTypePrefs(StrSymbol);
-                    b = pref == null || (pref.ShowActions & AccountPanelActions.FlattenActiveSymbol) != 0;
+                    b = pref == null || (pref.ShowActions & OrderAction.Flatten) != 0;
                 }
                 return b;
             }
@@ -192,7 +192,7 @@ namespace PRIRONOR {
                 b = (cts.CommandType & TradeCommandType.ReverseOrder) != 0;
                 if (b) {
                     var pref = GetAccountTypePrefs(StrSymbol);
-                    b = pref == null || (pref.ShowActions & AccountPanelActions.ReverseActiveSymbol) != 0;
+                    b = pref == null || (pref.ShowActions & OrderAction.Reverse) != 0;
                 }
                 return b;
             }
@@ -505,9 +505,9 @@ namespace PRIRONOR {
                             // TheTransaction still points at the parent.
                             var trans = (n == 1 ? StopPart : _trans);
 
-                            var isCancellable = ((trans.StatusID & (MTTradeTransaction.TradeStatusType.Cancellable)) != 0);
-                            var isPendingCancel = ((trans.StatusID & MTTradeTransaction.TradeStatusType.PendingCancel) != 0);
-                            var isFilled = ((trans.StatusID & MTTradeTransaction.TradeStatusType.Filled) != 0);
+                            var isCancellable = ((trans.StatusID & (OrderStatus.AllOpen)) != 0);
+                            var isPendingCancel = ((trans.StatusID & OrderStatus.PendingCancel) != 0);
+                            var isFilled = ((trans.StatusID & OrderStatus.Filled) != 0);
 
                             if (isCancellable || isFilled) {
                                 // Filled orders are shown at their fill price and fill size, while
@@ -619,11 +619,11 @@ namespace PRIRONOR {
 
                     // Safety net. Any row whose owning transaction is cancel-accepted or manually
                     // rejected is dropped even if it was touched above.
-                    if (0 < TransBid.RemoveAll((T) => ((T.TheTransaction.StatusID & (MTTradeTransaction.TradeStatusType.CancelAccepted | MTTradeTransaction.TradeStatusType.RejectedManual))) != 0)) {
+                    if (0 < TransBid.RemoveAll((T) => ((T.TheTransaction.StatusID & (OrderStatus.Canceled | OrderStatus.Rejected))) != 0)) {
                         if (MTLogging.Level(10))
                             Trace.WriteLine($"LevelIIWindow.Trade - Cancelled SOMEHOW slipped into BIDS and was removed!!!");
                     }
-                    if (0 < TransAsk.RemoveAll((T) => ((T.TheTransaction.StatusID & (MTTradeTransaction.TradeStatusType.CancelAccepted | MTTradeTransaction.TradeStatusType.RejectedManual))) != 0)) {
+                    if (0 < TransAsk.RemoveAll((T) => ((T.TheTransaction.StatusID & (OrderStatus.Canceled | OrderStatus.Rejected))) != 0)) {
                         if (MTLogging.Level(10))
                             Trace.WriteLine($"LevelIIWindow.Trade - Cancelled SOMEHOW slipped into ASKS and was removed!!!");
                     }

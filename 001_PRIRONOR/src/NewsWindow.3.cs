@@ -480,7 +480,7 @@ namespace PRIRONOR
                             case MTLinkColor.NULL:
                                 newCursor = defaultCursor; break;  // This never happens, we use Default Cursor
                             default:
-                                newCursor = WinAPI.GetCursorPIN(SymbolLinkColor);
+                                newCursor = MTUtil.GetCursorPIN(SymbolLinkColor);
                                 if (newCursor == null) newCursor = defaultCursor;
                                 break;
                         }

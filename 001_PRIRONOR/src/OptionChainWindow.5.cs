@@ -47,15 +47,15 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 		DialogResult dialogResult = DialogResult.Cancel;
 		// All other windows are disabled while the modal dialog is open, and finally re-enables
 		// them even if ShowDialog throws.
-		MTManagedWindow.RegWinManager.AllWindowsEnable(base.WinID, enable: false);
+		MTManagedWindow.RegWinManager.AllWindowsEnable(base.WinID, false);
 		try
 		{
-			BringToFrontSafe(assertActive: false);
+			BringToFrontSafe(false, false, false, false);
 			dialogResult = ((CommonDialog)openFileDialog).ShowDialog();
 		}
 		finally
 		{
-			MTManagedWindow.RegWinManager.AllWindowsEnable(base.WinID);
+			MTManagedWindow.RegWinManager.AllWindowsEnable(base.WinID, true);
 		}
 		if (dialogResult == DialogResult.OK)
 		{

@@ -281,11 +281,11 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 			// Fired by hand once so everything tied to the loaded symbol updates as if the symbol
 			// had just been set.
 			_symbolChangedHandler(null, Symbol);
-			LeftGridUC.UpdateStreamRefreshPeriod(StreamRefreshInterval, scheduleRefresh: false);
+			LeftGridUC.UpdateStreamRefreshPeriod(StreamRefreshInterval);
 			// Reassigning the property to itself reapplies its setter side effects now that the
 			// layout is loaded.
 			LeftGridUC.AutoRefreshTimeFrameID = LeftGridUC.AutoRefreshTimeFrameID;
-			RightGridUC.UpdateStreamRefreshPeriod(StreamRefreshInterval, scheduleRefresh: false);
+			RightGridUC.UpdateStreamRefreshPeriod(StreamRefreshInterval);
 			RightGridUC.AutoRefreshTimeFrameID = RightGridUC.AutoRefreshTimeFrameID;
 			quotePanel.StreamRefreshInterval = StreamRefreshInterval;
 			UpdateChainType();
@@ -409,8 +409,8 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 		{
 			((RibbonButton)ribToggleStart).Text = MTTranslate.Main.GetMiscString("STOP", "STOP", true);
 			ribToggleStart.SmallImage = new Bitmap(Resources.StopSmall);
-			LeftGridUC.UpdateStreamRefreshPeriod(StreamRefreshInterval, scheduleRefresh: false);
-			RightGridUC.UpdateStreamRefreshPeriod(StreamRefreshInterval, scheduleRefresh: false);
+			LeftGridUC.UpdateStreamRefreshPeriod(StreamRefreshInterval);
+			RightGridUC.UpdateStreamRefreshPeriod(StreamRefreshInterval);
 		}
 		else
 		{
@@ -630,7 +630,7 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 				{
 					MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Major, MTErrorObj.Actions.Action, null, null, ex2);
 				}
-			}, alreadyOnUI: false);
+			});
 		}
 		catch (Exception ex)
 		{

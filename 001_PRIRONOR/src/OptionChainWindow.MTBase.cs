@@ -29,7 +29,7 @@ namespace PRIRONOR
                 if (SymbolLinkObject != null)
                 {
                     //set off first, then update other properties
-                    SymbolLinkObject.SetValue(MTLinkColor.NoLink);
+                    SymbolLinkObject.SetValue(MTLinkColor.None);
                     SymbolLinkObject.IncludeOptionChoices = true;
                     SymbolLinkObject.IncludeActiveWindow = !_linkOptionSymbol;
                     SymbolLinkObject.Populate();

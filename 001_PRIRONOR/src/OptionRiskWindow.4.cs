@@ -91,7 +91,7 @@ namespace PRIRONOR
             // the change. "**NA**" is the placeholder for no underlying and never prompts.
             if (validSymbol != newSymbol?.Symbol && newSymbol?.Symbol != "**NA**")
             {
-                if (!MTSettings.ACCOUNT_AccessPrompt(access:LoginFlags.Trial_OptionsRiskSymbol, autoClear:true))
+                if (!MTSettings.ACCOUNT_AccessPrompt(this, LoginFlags.AccessOptRisk, SymbolRestriction: true))
                     return false;
             }
             return base.OnSymbolChangedPreview(oldSymbol, newSymbol);
@@ -398,7 +398,7 @@ namespace PRIRONOR
                 // marked so its price is filled in once a quote arrives.
                 var price = quotePanel.QuoteLast;
                 if (price == 0) price = lastSymData?.Last ?? 0;
-                Opt.Add(new OptionRiskInfo(isStock: true, qty: 100, atPrice: price));
+                Opt.Add(new OptionRiskInfo(true, 100, price) { Symbol = StrSymbol });
                 SyncSymbols();
                 if (price == 0) resetStockAtPrice = true;
                 Populate();

@@ -38,7 +38,7 @@ namespace PRIRONOR
             // Manual refresh controls are hidden when there is no streamer, when it cannot deliver
             // delayed snapshot quotes, or when it forces a fixed delayed refresh interval. A
             // positive fixed interval means the source sets the timing itself.
-            if (S == null || (S.SupportedSnapTypes & StreamerSymbolSubType.DELAYEDQUOTE) == 0 || S.GetFixedRefreshInterval(StreamerSymbolSubType.FIXEDDELAYED) > 0)
+            if (S == null || (S.SupportedSnapTypes & StreamerSnapSupport.Manual) == 0 || S.GetFixedRefreshInterval(StreamerSymbolSubType.FIXEDDELAYED) > 0)
             {
                 ribStartSeparator.Visible = ribFreqSeparator.Visible = ribRefreshRate.Visible = ribBtManualRefresh.Visible = false;   // no manual refresh if we do not have a snapshot source.
             }

@@ -472,7 +472,7 @@ namespace PRIRONOR
                 {
                     // Scan frequency not one of the offered frequencies.
                     LastScanCustFrequency = MTSettings.GetLastUsedChartFreq(ScanHistorical,
-                      ScanChartType.GetFreqType(), ScanChartFreq);
+                      MTChartUtil.GetFreqType(ScanChartType), ScanChartFreq);
                     postTxt = $"{LastScanCustFrequency}";
                 }
 
@@ -579,7 +579,7 @@ namespace PRIRONOR
         /// </summary>
         private void ShowCustFrequency()
         {
-            string title = $"Chart Custom {ScanChartType.GetFreqDisplayName()}";
+            string title = $"Chart Custom {MTChartUtil.GetFreqDisplayName(ScanChartType)}";
             FormWaitCursor = true;
             try
             {
@@ -602,7 +602,7 @@ namespace PRIRONOR
                     loc = new Point(clientRect.Left + 2, clientRect.Top + 2);
                 }
 
-                var freqType = ScanChartType.GetFreqType();
+                var freqType = MTChartUtil.GetFreqType(ScanChartType);
                 // Never want EOD freq type when on Hist.
                 if (ScanHistorical && freqType == PRIRONOR.Shared.MTChartFreqType.EOD)
                     freqType = PRIRONOR.Shared.MTChartFreqType.Minute;
@@ -668,7 +668,7 @@ namespace PRIRONOR
             if (custFreqHost.DialogResult == DialogResult.OK)
             {
                 LastScanCustFrequency = custFrequencyValue;
-                MTSettings.SetLastUsedChartFreq(ScanHistorical, ScanChartType.GetFreqType(), custFrequencyValue);
+                MTSettings.SetLastUsedChartFreq(ScanHistorical, MTChartUtil.GetFreqType(ScanChartType), custFrequencyValue);
                 SetScanChartFrequency(custFrequencyValue);
             }
 

@@ -232,6 +232,8 @@ namespace PRIRONOR
             LEDHost.Add(LEDPicStatus);
             StatusBar.LeftPaneItems.Add(LEDHost);
             Ribbon.RibbonEvent += Ribbon_RibbonEvent;
+            // the file menu (layouts, export/import, settings, about, exit) of the ribbon
+            AppMenuHandler = new RibbonAppMenuHandler(ribAppMenu);
             delayedActionLED.GetSyncContext = GetSyncContext;
             delayedActionLED.ErrorAction = MTErrorObj.Actions.StackError;
 

@@ -265,7 +265,7 @@ namespace PRIRONOR
 
                 // In developer builds, the AC group's symbol is also handed to the script
                 // debugger.
-                if (MTSettings.IsCoreDeveloper && groupColor == MTLinkColor.AC)
+                if (MTSettings.IsCoreDeveloper && groupColor == MTLinkColor.Active)
                 {
                     ScriptPrompt.DEBUG_Symbols = newSymbol.Symbol;
                     if (MTLogging.Level(10)) Trace.WriteLine("SymbolLinkManager: SET DEBUG SYMBOLS to " + newSymbol.Symbol);
@@ -310,8 +310,8 @@ namespace PRIRONOR
             {
                 foreach (var G in _groups.Values)
                 {
-                    // Only colors up to NavN in enum order are reported.
-                    if (G.IsSubscribed && (int)G.GroupColor <= (int)MTLinkColor.NavN)
+                    // Only the colour groups (up to Chocolate, before Active) are reported.
+                    if (G.IsSubscribed && (int)G.GroupColor <= (int)MTLinkColor.Chocolate)
                         groups.Add(G.GroupColor);
                 }
             }

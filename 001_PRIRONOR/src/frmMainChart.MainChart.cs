@@ -120,7 +120,7 @@ namespace PRIRONOR
 						{
 							lock (VTR.TradeCapsuleList)
 							{
-								int capIndex = VTR.TradeCapsuleList.FindIndex(tc => (tc.IsFakePricePlacement && (tc.LTButtonRect.Contains(e.X, e.Y) || tc.LTRButtonRect.Contains(e.X, e.Y))));
+								int capIndex = VTR.TradeCapsuleList.FindIndex(tc => (tc.IsFakeTransaction && (tc.RLeft.Contains(e.X, e.Y) || tc.RPill.Contains(e.X, e.Y))));
 								if (capIndex >= 0)
 								{
 									TradeCapsule DraggingFake = VTR.TradeCapsuleList[capIndex];

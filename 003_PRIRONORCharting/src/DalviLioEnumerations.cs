@@ -54,6 +54,13 @@ namespace PRIRONOR.Charting
         OnlyOnMain = 3,
         OnlyOnSeparate = 4,
         OnMainLowerThird = 5,
+        // Kinds the program's files name that no member above covers.
+        Feature = 6,
+        OnNewHorAxisRight = 7,
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        MainOrStack = OnMain,
+        SecondaryOrStack = Separate,
+        Volume = OnMainLowerThird,
     }
 
     /// <summary>
@@ -68,7 +75,10 @@ namespace PRIRONOR.Charting
         /// None is 4 rather than 3, leaving 3 unused; compare against the named members, not
         /// against a count.
         /// </summary>
-        None = 4
+        None = 4,
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        Historical = HistOnly,
+        Intraday = IntradayOnly,
     }
 
     /// <summary>

@@ -75,7 +75,13 @@ namespace PRIRONOR.Charting
             /// 131072 - 32 = 131040. A new sidebar value must lie inside this mask, or InitSidebar
             /// keeps the sidebar hidden when that value is the only sidebar bit.
             /// </summary>
-            SidebarButtons = 131040
+            SidebarButtons = 131040,
+            // Kinds the program's files name that no member above covers.
+            PrevNext = 131072,
+            // Other spellings used by the program's files (aliases).
+            CloseSelect = OK,
+            OkCancel = OK | Cancel,
+            EditAlert = AlertEdit,
         }
 
         public IndEditorHost.DialogButtons SidebarButtonClicked = IndEditorHost.DialogButtons.None;

@@ -5159,7 +5159,9 @@ namespace PRIRONOR.Charting
             N9,
 
             [Description("None")]
-            None = 255
+            None = 255,
+            // Other spellings used by the program's files (aliases).
+            Ignore = Default,
         }
         /// <summary>
         /// User is encouraged to use the short version for getting/setting colors (MTColor).

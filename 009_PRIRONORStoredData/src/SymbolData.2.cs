@@ -43,6 +43,32 @@ namespace PRIRONOR.StoredData
         MinorUpdate = Edited,
         ChartEpoc = ScanChanged,
         RealTime = Added,
+        // Kinds the program's files name that no member above covers.
+        HistDailyDataChange = 11,
+        HistIntraDataChange = 12,
+        TickChartEpoc = 13,
+        SubStateChanged = 14,
+        BrokerRecordChanged = 15,
+        QuoteState = 16,
+        SymbolNew = 17,
+        Z1 = 18,
+        ZNODATA = 19,
+        // Other spellings used by the program's files (aliases, after the members so those keep their names).
+        QuoteDataChange = Added,
+        L1 = Added,
+        LastTradeChanged = Added,
+        New = Added,
+        UpdateDataChange = Edited,
+        RecordChange = Edited,
+        FieldChanged = Edited,
+        BackfillDataChange = Backfilled,
+        Delete = Deleted,
+        Removing = Deleted,
+        Refresh = Reset,
+        // Kinds the Level II and arbitrage windows tell apart from the ones above (nothing raises them yet).
+        SymbolChanged = 20,
+        SDCT_QUOTE = 21,
+        SDCT_BASIC_QUOTE = 22,
     }
 
     /// <summary>

@@ -268,7 +268,7 @@ namespace PRIRONOR.APIServer
                 if (cmd is Order)
                 {
                     // remove default based stuff
-                    if ((cmd as Order).ComplexOptType == OrderComplexOptionType.Unknown)
+                    if ((cmd as Order).ComplexOptType == OrderComplexOptionType.None)
                     {
                         removes.Add("ComplexOptTIF");
                         removes.Add("ComplexOptOrderType");

@@ -646,7 +646,7 @@ namespace PRIRONOR.Arbitrage
 			symdata.Volume = 0;
 			tq.QuoteTime = symdata.TimeStamp;
 			symdata.AddTick(tq, true, false, false, true, false);
-			symdata.Notify(SymbolDataChangeType.Tick);
+			symdata.Notify(SymbolDataChangeType.AddedNewTick);
 
 		}
 

@@ -64,6 +64,8 @@ namespace PRIRONOR.Charting
         public PortfolioChartDisplayType PortDisplayType;
 
         public bool NeedsBidAsk = false;
+        /// <summary>Loaded by a trendline alert (MTAlertHandlerTrendline) to place its line: no chart window shows it.</summary>
+        public bool ForTrendlineAlert = false;
         public bool HeikenAshi = false;
         public bool UseMidPoint = false;
         public bool Stairs = false;

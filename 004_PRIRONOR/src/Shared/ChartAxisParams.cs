@@ -37,9 +37,10 @@ namespace PRIRONOR.Shared {
 			// Other spellings used by the program's files (aliases, after the members so those keep their names).
 			AbsRange = Absolute,
 			Manual = Absolute,
-			Auto = Dynamic,
 			MinDistPct = DynamicPadded,
 			SlidingWindow = Window,
+			// Any drag on an Auto axis turns it into Dynamic (ChartWindow.27).
+			Auto = 8,
 		};
 
 		/// <summary>

@@ -30,17 +30,11 @@ namespace PRIRONOR.Shared
         Unspecified = Default,
         Automatic = Default,
         Display = Default,
-        OnlyRTH = Never,
-        Regular = Never,
         Contiguous = Never,
-        ExtendedNormal = Always,
         ExtendedHoursAlways = Always,
-        FullDay = Always,
         IncludePremarketPostMarket = Always,
         PREMARKET_AFTERMARKET = Always,
-        PreAfterMarket = Always,
         Include_ExclseGaps = Always,
-        AllStoredTick = Overnight,
         Max = Overnight,
     }
 }

@@ -13,7 +13,7 @@ namespace PRIRONOR.TaskDialog
     /// <summary>
     /// Icons. The first members keep the order of PRIRONOR.Shared.PromptIcons.
     /// </summary>
-    public enum eSysIcons { Information, Question, Warning, Error, None, Tip }
+    public enum eSysIcons { Information, Question, Warning, Error, None, Tip, Application, Shield }
 
     /// <summary>
     /// What to do when a dialog with the same EventID is already open.

@@ -123,16 +123,6 @@ namespace PRIRONOR.Trading
         NONNEG = 0x800000,
         NetLiquidation = 0x1000000,
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        NUM2 = Price,
-        PCT = Percent,
-        HEADER = SectionHeader,
-        BOLD = BoldValue,
-        BOLDROW = BoldGroup,
-        SIGNALPOSNEG = ColorRed,
-        SIGNALHIGHLOW = ColorValue,
-        Cash = CashBP,
-        OvernightBuyingPower = OvernightBP,
-        DaytradingBuyingPower = DaytradingBP,
     }
 
     public delegate void MTOrderFillEventHandler(object sender, OrderFilledEventArgs args);

@@ -118,18 +118,7 @@ namespace PRIRONOR.Trading
         MarketSellReverse = Reverse,
         CancelLastOpen = LastOpen,
         PreOpenBuy = BuyOpen,
-        Buy_Short = BuyOpen,
-        BuyStart = BuyOpen,
         PreOpenCover = BuyClose,
-        Sell_Cover = SellClose,
-        SellStart = SellOpen,
-        BuySellShortCover = Buy|Sell|Short|Cover,
-        CancelOpenBuys = AllBuys,
-        CancelOpenConditionalsBuys = AllBuys,
-        CancelOpenBracketInitialsBuys = AllBuys,
-        CancelOpenSells = AllSells,
-        CancelOpenConditionalsSells = AllSells,
-        CancelOpenBracketInitialsSells = AllSells,
     }
 
     /// <summary>
@@ -184,9 +173,6 @@ namespace PRIRONOR.Trading
 
         Unbalanced_Vertical_Roll = 0x40000L,
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        Unknown = None,
-        Undefined = None,
-        COMBOORDER = Custom,
     }
 
     /// <summary>
@@ -306,9 +292,6 @@ namespace PRIRONOR.Trading
         Unspecified = None,
         Ticks = OffsetTicks,
         TICKS = OffsetTicks,
-        PIP = OffsetTicks,
-        Value = OffsetPoints,
-        MONETARY = OffsetPoints,
         Incremental = OffsetPoints,
         Auto = OffsetPoints,
         FIXED = Price,
@@ -409,7 +392,6 @@ namespace PRIRONOR.Trading
         AllOrNone = AON,
         DoNotReduce = DNR,
         HiddenDisplay = Hidden,
-        Unknown = None,
     }
 
     /// <summary>
@@ -519,8 +501,9 @@ namespace PRIRONOR.Trading
         Calculated = 0x2000L,
         DoneForDay = 0x4000L,
         PartiallyFilled = 0x8000L,
+        OrderNotFound = 0x10000L,
+        OverRide = 0x20000L,
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        Accepted = Received,
     }
 
     /// <summary>
@@ -583,8 +566,6 @@ namespace PRIRONOR.Trading
         Weekly = 0x40000,
         Monthly = 0x80000,
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        DayPlus = Day_ext,
-        GTX = Day_ext,
         ExtendedDayPlus = Day_ext,
         ExtendedHoursDay = Day_ext,
         ExtendedHoursGTC = GTC_ext,
@@ -597,7 +578,6 @@ namespace PRIRONOR.Trading
         GoodTillCancel = GTC,
         GoodTillCanceled = GTC,
         ImmediateOrCancel = IOC,
-        TIF_IOC = IOC,
         FillOrKill = FOK,
         GoodThruFullOrKill = FOK,
         MIC = MOC,
@@ -804,7 +784,6 @@ namespace PRIRONOR.Trading
         CAP_OCO = OCO,
         TrailingStopOCO = OCO,
         ONEOCO = OCO,
-        CNDOrderTypes = Conditional,
         OneTriggersOther = Conditional,
         ONEOTO = Conditional,
         ICOTO = Conditional,
@@ -860,7 +839,6 @@ namespace PRIRONOR.Trading
         TrailingStopLimitOCO = 0x8270000000000000UL,
         TrailingStopLimitOffset = 0x8280000000000000UL,
         TrailingStopLimitPCT = 0x8290000000000000UL,
-        TrailingStopLimitPercent = 0x82A0000000000000UL,
         TrailingStopLmtFree = 0x82B0000000000000UL,
         TrailingStopPercentClose = 0x82C0000000000000UL,
         TrailingStopRel = 0x82D0000000000000UL,
@@ -876,6 +854,9 @@ namespace PRIRONOR.Trading
         MarketLimit = 0x8370000000000000UL,
         MKTCLS = 0x83A0000000000000UL,
         MarketableLimit = 0x83B0000000000000UL,
+        TrailLimit = 0x83C0000000000000UL,
+        LimitTicks = 0x83D0000000000000UL,
+        Prev = 0x83E0000000000000UL,
         Trailing = 0x8390000000000000UL,
         QUIKSET = 0x8380000000000000UL,
     }
@@ -1021,46 +1002,29 @@ namespace PRIRONOR.Trading
         PriceType = 0x20000000000000L,
         StopPrice = 0x40000000000000L,
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        Bid = BidPrice,
-        PriceBid = BidPrice,
         IsBidPrice = BidPrice,
         BidSide = BidPrice,
         Sell_Limit = BidPrice,
-        Ask = AskPrice,
-        PriceAsk = AskPrice,
         IsAskPrice = AskPrice,
         AskSide = AskPrice,
         Buy_Limit = AskPrice,
-        Last = LastPrice,
-        PriceLast = LastPrice,
         IsLastPrice = LastPrice,
         Market = LastPrice,
-        Prices = Price,
-        UsePrice = Price,
         Limit = Price,
         LIMIT = Price,
         LimitPrice = Price,
         LIMITV = Price,
         Leg_Price = Price,
         QUANTITY = QTY,
-        UseQty = QTY,
         IsQuantity = QTY,
         QTYV = QTY,
         IsPositionQuantity = PortQTY,
-        Route = Routing,
         IsRouting = Routing,
-        SpecialInstructions = SpInst,
-        UseSpInstr = SpInst,
         SPInstructions = SpInst,
-        UseTIF = TIF,
         IsTIF = TIF,
-        UseTIFDate = TIFDate,
         IsTIFDate = TIFDate,
-        ConditionalType = Conditionals,
         IsConditionalLogic = Conditionals,
         IsConditional = Conditionals,
-        UpdateNone = None,
-        SymbolChanged = Symbol,
         IsSymbol = Symbol,
         SYMBOLV = Symbol,
         Leg_Symbol = Symbol,
@@ -1076,10 +1040,8 @@ namespace PRIRONOR.Trading
         Side_Buy = ActionTransitionToBuy,
         Side_Sell = ActionTransitionToSell,
         QuteTime = QuoteTime,
-        BidAsk = BidPrice|AskPrice,
         BidAskLast = BidPrice|AskPrice|LastPrice,
         Both = Symbol|QTY,
-        UseOrderDetails = Price|QTY|SpInst|TIF|TIFDate,
     }
 
     /// <summary>
@@ -1128,8 +1090,6 @@ namespace PRIRONOR.Trading
         // Kinds the program's files name that no member above covers.
         OrderMassStatusRequest = 0x200,
         ModifyOrder2 = 0x400,
-        OrderEntryMove = 0x800,
-        StopEntryMove = 0x1000,
         MarketOrder = 0x2000,
         IOC = 0x4000,
         CallPut = 0x8000,
@@ -1140,9 +1100,7 @@ namespace PRIRONOR.Trading
         ClientSideOrder = 0x100000,
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
         Cancel = CancelOrder,
-        OrderCancel = CancelOrder,
         Edit = ModifyOrder,
-        Modify_OrderUpdate = ModifyOrder,
         NEW = NewOrder,
         Place = NewOrder,
         Submit = NewOrder,
@@ -1162,7 +1120,6 @@ namespace PRIRONOR.Trading
         Positions = ReqPositions,
         PositionData = ReqPositions,
         QueryPositions = ReqPositions,
-        OrderStatusRequest = ReqTransactions,
         Status = ReqTransactions,
         Clear = None,
     }

@@ -33,7 +33,7 @@ namespace C1.Win.C1FlexGrid
     [Flags] public enum ScrollFlags { None = 0, DelayedScroll = 1, AlwaysVisible = 2, ScrollByRowColumn = 4, ShowScrollTips = 8 }
     [Flags] public enum ClearFlags { Content = 1, Style = 2, UserData = 4, All = 7 }
     [Flags] public enum DrawCellFlags { Background = 1, Border = 2, Content = 4, All = 7 }
-    [Flags] public enum EditFlags { None = 0, AutoSearch = 1, CycleOnDoubleClick = 2, MultiCheck = 4, UseMnemonic = 8, ExitOnLeftRightKeys = 16, DelayedCommit = 32, All = 63 }
+    [Flags] public enum EditFlags { None = 0, AutoSearch = 1, CycleOnDoubleClick = 2, MultiCheck = 4, UseMnemonic = 8, ExitOnLeftRightKeys = 16, DelayedCommit = 32, All = 63, EditOnRequest = 64 }
     public enum HitTestTypeEnum { None, Cell, ColumnHeader, RowHeader, TopLeftCell, ColumnResize, RowResize, ColumnFreeze, RowFreeze, Checkbox, EditButton, OutlineBar, OutlineTree, FilterIcon }
     public enum MoveCursorEnum { None, CellNext, CellPrev, CellUp, CellDown, CellLeft, CellRight, CellTop, CellBottom, CellHome, CellEnd, PageUp, PageDown, PageLeft, PageRight }
     public enum NodeTypeEnum { Root, Parent, FirstChild, LastChild, FirstSibling, LastSibling, NextSibling, PreviousSibling }

@@ -1042,7 +1042,8 @@ namespace C1.Win.C1FlexGrid
         {
             base.OnMouseDoubleClick(e);
             HitTestInfo hit = HitTest(e.X, e.Y);
-            if (hit.Type == HitTestTypeEnum.Cell) StartEditing(hit.Row, hit.Column);
+            // EditOnRequest: the grid starts no editor itself, only StartEditing calls of the owner do
+            if (hit.Type == HitTestTypeEnum.Cell && (EditOptions & EditFlags.EditOnRequest) == 0) StartEditing(hit.Row, hit.Column);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
@@ -1099,7 +1100,7 @@ namespace C1.Win.C1FlexGrid
                     if (KeyActionEnter == KeyActionEnum.MoveDown) { r = NextShown(r, 1); move = MoveCursorEnum.CellDown; }
                     else { c = Math.Min(Cols.Count - 1, c + 1); move = MoveCursorEnum.CellNext; }
                     break;
-                case Keys.F2: StartEditing(r, c); e.Handled = true; return;
+                case Keys.F2: if ((EditOptions & EditFlags.EditOnRequest) == 0) StartEditing(r, c); e.Handled = true; return;
                 default: return;
             }
             e.Handled = true;

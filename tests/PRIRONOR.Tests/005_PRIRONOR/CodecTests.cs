@@ -55,9 +55,9 @@ namespace PRIRONOR.Tests.Util
         public void Endian_Int16_BothOrders(short value, byte[] big)
         {
             Assert.Equal(big, EndianBitConverter.Big.GetBytes(value));
-            Assert.Equal(big.Reverse().ToArray(), EndianBitConverter.Little.GetBytes(value));
+            Assert.Equal(Enumerable.Reverse(big).ToArray(), EndianBitConverter.Little.GetBytes(value));
             Assert.Equal(value, EndianBitConverter.Big.ToInt16(big, 0));
-            Assert.Equal(value, EndianBitConverter.Little.ToInt16(big.Reverse().ToArray(), 0));
+            Assert.Equal(value, EndianBitConverter.Little.ToInt16(Enumerable.Reverse(big).ToArray(), 0));
         }
 
         [Theory]
@@ -66,7 +66,7 @@ namespace PRIRONOR.Tests.Util
         public void Endian_Int64AndUInt32_RoundTrip(long value)
         {
             byte[] big = EndianBitConverter.Big.GetBytes(value);
-            Assert.Equal(BitConverter.GetBytes(value).Reverse().ToArray(), big);
+            Assert.Equal(Enumerable.Reverse(BitConverter.GetBytes(value)).ToArray(), big);
             Assert.Equal(value, EndianBitConverter.Big.ToInt64(big, 0));
             Assert.Equal(value, EndianBitConverter.Little.ToInt64(EndianBitConverter.Little.GetBytes(value), 0));
             uint u = unchecked((uint)value);

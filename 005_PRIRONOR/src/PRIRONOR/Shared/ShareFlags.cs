@@ -46,5 +46,16 @@ namespace PRIRONOR.Shared
 		SupportsTextShort = ShortText,
 		SocialMedia = ShortText,
 		Message = Text,
+		// Kinds the program's files name that no member above covers.
+		GoogleEarth = 0x80,
+		BalancesPanel = 0x100,
+		LevelII = 0x200,
+		TradeTicket = 0x400,
+		QTYTabs = 0x800,
+		// Other spellings used by the program's files (aliases, after the members so those keep their names).
+		Snapshot = Image,
+		Email = Text,
+		Classic = SelectedText,
+		All = Image|Text|ShortText|SelectedText|TextDelimiter|TextHeaders|HTML|GoogleEarth,
 	}
 }

@@ -35,6 +35,18 @@ namespace PRIRONOR.Util
 
 
         /// <summary>
+        /// The name a value is declared under first. A value that other spellings share (aliases added
+        /// after the member) prints under any of its names with ToString, so its description and
+        /// translation are looked up under the first; values no single name holds print as ToString.
+        /// </summary>
+        private static string DeclaredName(System.Enum value)
+        {
+            foreach (System.Reflection.FieldInfo f in value.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
+                if (value.Equals(f.GetValue(null))) return f.Name;
+            return value.ToString();
+        }
+
+        /// <summary>
         /// Turns a long Enum Int value into a string (its value info in the attribute) 
         /// </summary>
         /// <param name="value">the enum value to convert</param>
@@ -43,14 +55,15 @@ namespace PRIRONOR.Util
         {
             try
             {
-                System.Reflection.FieldInfo fi = value.GetType().GetField(value.ToString());
+                string name = DeclaredName(value);
+                System.Reflection.FieldInfo fi = value.GetType().GetField(name);
                 if (fi != null)
                 {
                     // I18N Support:
                     if (MTTranslate.Enabled)
                     {
                         // Example formatting for Enums: 'enums.Example.EDataSourceType.static'
-                        string translateKey = fi.DeclaringType.FullName + "." + value.ToString();
+                        string translateKey = fi.DeclaringType.FullName + "." + name;
                         translateKey = translateKey.ReplaceAll("+", "."); // no nest values ".NestedAODs."
 
                         if (MTTranslate.Main != null)
@@ -65,10 +78,10 @@ namespace PRIRONOR.Util
                     if (attributes.Length > 0)
                         return attributes[0].Description;
                     else
-                        return value.ToString();
+                        return name;
                 }
 
-                return value.ToString();
+                return name;
             }
             catch (Exception Exp)
             {
@@ -87,17 +100,18 @@ namespace PRIRONOR.Util
         {
             try
             {
-                System.Reflection.FieldInfo fi = value.GetType().GetField(value.ToString());
+                string name = DeclaredName(value);
+                System.Reflection.FieldInfo fi = value.GetType().GetField(name);
                 if (fi != null)
                 {
                     DescriptionAttribute[] attributes = (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
                     if (attributes.Length > 0)
                         return attributes[0].Description;
                     else
-                        return value.ToString();
+                        return name;
                 }
 
-                return value.ToString();
+                return name;
             }
             catch (Exception Exp)
             {
@@ -117,14 +131,15 @@ namespace PRIRONOR.Util
         {
             try
             {
-                System.Reflection.FieldInfo fi = value.GetType().GetField(value.ToString());
+                string name = DeclaredName(value);
+                System.Reflection.FieldInfo fi = value.GetType().GetField(name);
                 if (fi != null)
                 {
                     // I18N Support:
                     if (MTTranslate.Enabled)
                     {
                         // Example formatting for Enums: 'enums.Example.EDataSourceType.static'
-                        string translateKey = fi.DeclaringType.FullName + "." + value.ToString();
+                        string translateKey = fi.DeclaringType.FullName + "." + name;
                         translateKey = translateKey.ReplaceAll("+", "."); // no nest values ".NestedAODs."
 
                         if (MTTranslate.Main != null)
@@ -139,10 +154,10 @@ namespace PRIRONOR.Util
                     if (attributes.Length > 0)
                         return attributes[0].Description;
                     else
-                        return value.ToString();
+                        return name;
                 }
 
-                return value.ToString();
+                return name;
             }
             catch (Exception Exp)
             {

@@ -38,6 +38,10 @@ namespace PRIRONOR.Util
 		/// <summary>
 		/// Loops running to LAST include Active. Move LAST if a colour is added after Active.
 		/// </summary>
-		LAST = Active
+		LAST = Active,
+		// Kinds the program's files name past LAST: the option-symbol link of the option chain, and the
+		// end marker that sizes per-colour tables.
+		OptionSymbol = Active + 1,
+		NULL = Active + 2,
 	}
 }

@@ -17,6 +17,7 @@ namespace PRIRONOR
 				Application.EnableVisualStyles();
 				Application.SetCompatibleTextRenderingDefault(false);
 
+				UIThreadSyncContext.Install();
 				Logo = new FloatingLogoWin();
 				Logo.Location = _location;
 				Logo.Load += Logo_Load;

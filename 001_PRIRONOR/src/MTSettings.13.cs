@@ -771,6 +771,7 @@ namespace PRIRONOR
 							_mtAlerts.AlertManager.Enabled = AlertsEnabled;
 							// Session data is read from a separate file under AlertSessionPath,
 							// protected by the same lock and key.
+							Directory.CreateDirectory(AlertSessionPath);
 							_mtAlerts.AlertManager.GetSessionInfo(
 								Path.Combine(AlertSessionPath, fileName + "_AlertSessions.xml"),
 								AccountCryptObj, AlertsLock);

@@ -170,6 +170,8 @@ namespace PRIRONOR.Shared
 
         public PortItem Clone()
         {
+            // The ID is made on the row before copying, so every copy names the same row.
+            string id = ItemID;
             PortItem item = (PortItem)MemberwiseClone();
             return item;
         }

@@ -42,6 +42,7 @@ namespace PRIRONOR
         [SecurityCritical]
         private static void Main()
         {
+            UIThreadSyncContext.Install();
             //Run process as single instance for this app.
             bool firstInstance = false;
 

@@ -59,6 +59,7 @@ namespace PRIRONOR
 			{
 				Thread t = new Thread(() =>
 				{
+					UIThreadSyncContext.Install();
 					T w = create();
 					IntPtr h = w.Handle;	// the handle puts the thread's sync context in place
 					w._syncContext = SynchronizationContext.Current;

@@ -21,6 +21,7 @@ namespace PRIRONOR
 		{
 			Thread t = new Thread(() =>
 			{
+				PRIRONOR.Util.UIThreadSyncContext.Install();
 				using (Form f = new Form())
 				{
 					f.FormBorderStyle = FormBorderStyle.FixedToolWindow;

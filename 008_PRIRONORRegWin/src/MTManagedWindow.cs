@@ -43,6 +43,7 @@ namespace PRIRONOR.RegWin
         public MTManagedWindow()
         {
             IsJustMTManagedWindow = true;
+            PRIRONOR.Util.UIThreadSyncContext.Install();
             _syncContext = SynchronizationContext.Current;
             if (_syncContext != null)
                 _uiTaskScheduler = TaskScheduler.FromCurrentSynchronizationContext();

@@ -564,6 +564,7 @@ namespace PRIRONOR.TaskbarNotifier
                 {
                     Application.EnableVisualStyles();
                     Application.SetCompatibleTextRenderingDefault(false);
+                    PRIRONOR.Util.UIThreadSyncContext.Install();
                     form = Activator.CreateInstance(typeof(Form)) as Form;
                     if (form != null)
                     {

@@ -407,7 +407,8 @@ namespace VendorServices
 
 		#region Updates
 		/// <summary>
-		/// The updates on offer (none unless the admin call put some), as the program reads them.
+		/// The updates on offer (none unless the admin call put some), as the program reads them: files
+		/// of the program's AppData folder, to be updated.
 		/// </summary>
 		private static void CheckUpdates(HttpListenerContext ctx)
 		{
@@ -415,7 +416,7 @@ namespace VendorServices
 			lock (dataLock) store = Load();
 			var sb = new StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?><CheckUpdatesRec><UpdateList>");
 			foreach (UpdateRec r in store.Updates)
-				sb.Append($"<FileRec><ID>{r.ID}</ID><SFileName>{X(r.SFileName)}</SFileName><Ver>{X(r.Version)}</Ver><CFileName>{X(r.CFileName ?? r.SFileName)}</CFileName></FileRec>");
+				sb.Append($"<FileRec><ID>{r.ID}</ID><SFileName>{X(r.SFileName)}</SFileName><Ver>{X(r.Version)}</Ver><CFileName>{X(r.CFileName ?? r.SFileName)}</CFileName><CFilePath>APPDATA</CFilePath><UpdateCmd>UPDATE</UpdateCmd></FileRec>");
 			sb.Append("</UpdateList><DLURLs /></CheckUpdatesRec>");
 			Reply(ctx, 200, "text/xml", sb.ToString());
 		}

@@ -53,6 +53,7 @@ namespace PRIRONOR.Trading
                 HotkeyGlobalWin win = null;
                 try
                 {
+                    UIThreadSyncContext.Install();
                     win = new HotkeyGlobalWin();
                     IntPtr handle = win.Handle;     // the handle lets UIPost reach this thread
                     MTSettings.HotkeyWin = win;

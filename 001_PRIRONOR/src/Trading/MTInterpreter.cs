@@ -14,6 +14,8 @@ namespace PRIRONOR.Trading
             : base(InterpreterOptions.PrimitiveTypes | InterpreterOptions.SystemKeywords | InterpreterOptions.CaseInsensitive)
         {
             EnableAssignment(AssignmentOperators.None);
+            // Hotkey variables are decimals (prices, quantities): literals like the 0.05 of "Bid - 0.05" must be too.
+            SetDefaultNumberType(DefaultNumberType.Decimal);
         }
 
         /// <summary>The last price, as Price and Last.</summary>

@@ -113,9 +113,6 @@ namespace PRIRONOR.Trading
         AccountValue = 1 << 19,
 
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        INT = Int,
-        NONE = None,
-        STRING = String,
         // Kinds the program's files name that no member above covers.
         INVISIBLE = 0x100000,
         NOCAPTION = 0x200000,

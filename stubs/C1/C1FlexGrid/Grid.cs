@@ -125,8 +125,12 @@ namespace C1.Win.C1FlexGrid
     /// selection, an outline tree, sorting, a text editor for cells, and plain drawing (raising
     /// OwnerDrawCell for each cell when DrawMode is OwnerDraw).
     /// </summary>
-    public class C1FlexGridBase : C1.Win.C1FlexGrid.Util.BaseControls.ScrollableControl
+    public class C1FlexGridBase : C1.Win.C1FlexGrid.Util.BaseControls.ScrollableControl, ISupportInitialize
     {
+        // the designer brackets the grid's set-up with these
+        public void BeginInit() { }
+        public void EndInit() { }
+
         int row = -1, col = -1, rowSel = -1, colSel = -1;
         Point scroll;
         Control editor;

@@ -95,7 +95,9 @@ namespace System.Drawing
               // The icon is built from a second GetHicon call, not from newIntPtr, so only the
               // first handle is destroyed here.
               Icon newIcon = Icon.FromHandle(bmp.GetHicon());
-              WinAPI.DestroyIcon(newIntPtr);
+              // Without user32 (Mono) the handle is the runtime's own and is not destroyed here.
+              try { WinAPI.DestroyIcon(newIntPtr); }
+              catch (Exception ex) when (ex is EntryPointNotFoundException || ex is DllNotFoundException) { }
               return newIcon;
             }
           }

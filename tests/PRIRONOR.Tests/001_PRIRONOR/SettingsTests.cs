@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using PRIRONOR.Charting;
+using PRIRONOR.SettingsUI;
+using PRIRONOR.Tests.Start;
+using PRIRONOR.Util;
+using Xunit;
+
+namespace PRIRONOR.Tests.Settings
+{
+	[Collection("WinForms")]
+	public class SettingsTests : IDisposable
+	{
+		public void Dispose() => Vendor.Restore();
+
+		[Fact]
+		public void SettingsPage_AppliedValueIsReadBackAfterTheConfigIsReopened()
+		{
+			Vendor.SignIn("page");
+			bool before = MTSettings.TRADE_DoubleClickBidAskToTrade;
+			using (var page = new SettingsTradingGeneral())
+			{
+				var cb = page.Controls.OfType<CheckBox>().Single(X => X.Text == "Double-click on BID/ASK to open a trade ticket");
+				cb.Checked = !before;
+				Assert.True(page.IsDirty);
+				Assert.True(page.Apply());
+				Assert.False(page.IsDirty);
+			}
+			MTSettings.Save(true);
+			MTSettings.ClearUserConfig();
+			Assert.True(!before == MTSettings.TRADE_DoubleClickBidAskToTrade, MTSettings.GetAllErrorText());
+		}
+
+		[Fact]
+		public void Export_ThenImportIntoAFreshUserFolder()
+		{
+			Vendor.SignIn("export");
+			MTSettings.TRADE_ErrorTooltipDuration = 123;
+			string file = Path.Combine(Vendor.Root, "settings.CPTExport");
+			Assert.True(MTSettings.Export(file, null, true, ExportContent.Settings, CancellationToken.None, showErrors: false), MTSettings.GetAllErrorText());
+
+			// The same account on a machine of its own: a fresh user folder.
+			MTSettings.ClearUserConfig();
+			Vendor.UseUserFolder("export-fresh");
+			MTSettings.AccountCryptObj.CryptKey = MTSettings.AppAccount.AEK;
+			Assert.NotEqual(123, MTSettings.TRADE_ErrorTooltipDuration);
+			MTSettings.ClearUserConfig();
+
+			Assert.True(MTSettings.Import(file, null, null, null, false, CancellationToken.None));
+			Assert.Equal(123, MTSettings.TRADE_ErrorTooltipDuration);
+		}
+
+		[Fact]
+		public void UpdateCheck_OffersANewerFile_NotTheSameVersion()
+		{
+			Vendor.SignIn("updates");
+			Version have = Indicator.Available.GetByClassName("Ind_ADX").CurrentVersion;
+			Version newer = new Version(have.Major + 1, 0);
+			Vendor.Get($"/admin/update?SFileName=Ind_ADX.ind&Version={have}");
+
+			var check = new CheckUpdates();
+			Assert.Empty(check.GetUpdateRecord()?.UpdateList ?? throw new Exception(check.ErrorText));
+
+			Vendor.Get($"/admin/update?SFileName=Ind_ADX.ind&Version={newer}");
+			var offered = check.GetUpdateRecord().UpdateList.Single();
+			Assert.Equal("Ind_ADX.ind", offered.CFileName);
+			Assert.Equal(newer, offered.Ver);
+		}
+
+		private class Status : IStatusUpdate
+		{
+			public readonly ManualResetEvent Ended = new ManualResetEvent(false);
+			public string Error;
+			public int Progress { get; private set; }
+			public string UpdateText { get; private set; }
+			public void BeginDisplay() { }
+			public void EndDisplay() => Ended.Set();
+			public void HideDisplay() { }
+			public void ShowDisplay() { }
+			public void Update(string UpdateText = null, int? ProgressPercent = null, bool IsError = false)
+			{
+				if (IsError) Error = UpdateText;
+			}
+			public bool UIPost(SendOrPostCallback code, object state = null, MTErrorObj.Actions errorAction = MTErrorObj.Actions.None) { code(state); return true; }
+			public bool UISend(SendOrPostCallback code, object state = null, MTErrorObj.Actions errorAction = MTErrorObj.Actions.None) { code(state); return true; }
+		}
+
+		[Fact]
+		public void SendLog_IsFoundAtTheVendor()
+		{
+			Vendor.SignIn("sendlog");
+			Directory.CreateDirectory(Path.GetDirectoryName(MTSettings.LogFileName));
+			File.WriteAllText(MTSettings.LogFileName, "a line of the log");
+
+			var status = new Status();
+			// MTSendLogFile is internal: its SendAsyncHTTP is called as the send-log window calls it.
+			typeof(MTSettings).Assembly.GetType("PRIRONOR.MTSendLogFile").GetMethod("SendAsyncHTTP")
+				.Invoke(null, new object[] { null, status, 4711L, "it froze", "Bug", ExportContent.Logs, CancellationToken.None, false });
+			Assert.True(status.Ended.WaitOne(20000), MTSettings.GetAllErrorText());
+			Assert.Null(status.Error);
+
+			string uploads = Path.Combine(Vendor.DataDir, "uploads");
+			string sent = Directory.GetFiles(uploads, "*-4711-*.CPTExport").Single();
+			Assert.Equal("it froze", File.ReadAllText(sent + ".comment.txt"));
+			Assert.Contains(MTSettings.ImportFileEntries(sent), X => X.EndsWith(Path.GetFileName(MTSettings.LogFileName)));
+		}
+	}
+}

@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using PRIRONOR.Config;
+using PRIRONOR.Util;
+using Xunit;
+
+namespace PRIRONOR.Tests.Start
+{
+	/// <summary>
+	/// The vendor-services stand-in, run once in the test process on a free 127.0.0.1 port with its
+	/// data in a temp folder, and the program's user folders pointed at a temp folder (Mono reads
+	/// them from XDG_DATA_HOME / XDG_CONFIG_HOME).
+	/// </summary>
+	public static class Vendor
+	{
+		public static readonly string Root = Path.Combine(Path.GetTempPath(), "prironor-start-" + Guid.NewGuid().ToString("N"));
+		public static readonly string DataDir = Path.Combine(Root, "vendor");
+		public static readonly string Url;
+
+		static Vendor()
+		{
+			var l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			Url = $"http://127.0.0.1:{port}";
+			new Thread(() => VendorServices.Program.Main(new[] { "--port", port.ToString(), "--data", DataDir })) { IsBackground = true }.Start();
+			for (int i = 0; i < 50; i++)
+			{
+				try { Get("/admin/ping"); } catch (WebException ex) when (ex.Response != null) { break; } catch (WebException) { Thread.Sleep(100); }
+			}
+		}
+
+		public static string Get(string path)
+		{
+			using (var wc = new WebClient()) return wc.DownloadString(Url + path);
+		}
+
+		/// <summary>
+		/// Adds a user through the stand-in's admin call; gives the account key it made.
+		/// </summary>
+		public static string AddUser(string uid, string pwd)
+		{
+			return (string)Newtonsoft.Json.Linq.JObject.Parse(Get($"/admin/user?uid={uid}&pwd={pwd}"))["AccountKey"];
+		}
+
+		/// <summary>
+		/// Points the program at the stand-in and at a fresh user folder, and wires the account's
+		/// crypto object as the start does.
+		/// </summary>
+		public static string UseUserFolder(string name)
+		{
+			string dir = Path.Combine(Root, name);
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "local"));
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(dir, "roaming"));
+			Directory.CreateDirectory(MTSettings.AppDataPath);
+			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
+			Directory.CreateDirectory(MTSettings.SessionTempPath);
+			MTSettings.VendorServicesURL = Url;
+			MTSettings.AccountCryptObj = new CryptoAES();
+			Serializer.CryptoObj = MTSettings.AccountCryptObj;
+			MTConfigRecBase.CryptoObj = MTSettings.AccountCryptObj;
+			if (PRIRONOR.Trading.MTTradeManager.Current == null) PRIRONOR.Trading.MTTradeManager.Current = new PRIRONOR.Trading.MTTradeManager();
+			return dir;
+		}
+
+		/// <summary>
+		/// A fresh user folder and a new stand-in user signed in as the start signs in.
+		/// </summary>
+		public static AppAccountSettingsClass SignIn(string folder)
+		{
+			MTSettings.ClearUserConfig();
+			UseUserFolder(folder);
+			string uid = folder + "@mail.example";
+			AddUser(uid, "pw-" + folder);
+			var acct = MTSettings.AppAccount;
+			acct.Username = "PRIRONOR:" + uid;
+			acct.Password = "pw-" + folder;
+			Assert.True(acct.Authenticate());
+			return acct;
+		}
+
+		public static void Restore()
+		{
+			MTSettings.ClearUserConfig();
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+			MTSettings.VendorServicesURL = null;
+		}
+	}
+
+	[Collection("WinForms")]
+	public class StartTests : IDisposable
+	{
+		public void Dispose() => Vendor.Restore();
+
+		[Fact]
+		public void SignIn_RightPasswordKeepsTheAccountKey_WrongOneIsRefused()
+		{
+			Vendor.UseUserFolder("signin");
+			string key = Vendor.AddUser("ann@mail.example", "secret1");
+			var acct = MTSettings.AppAccount;
+
+			acct.Username = "PRIRONOR:ann@mail.example";
+			acct.Password = "wrong";
+			Assert.False(acct.Authenticate());
+			Assert.Equal("Invalid username or password", acct.LastLoginErrorMessage);
+
+			acct.Password = "secret1";
+			Assert.True(acct.Authenticate(), acct.LastLoginErrorMessage);
+			Assert.Equal(key, acct.AEK);
+			Assert.Equal(2, acct.RESTRICT_Charts);	// the free plan
+			acct.Save();
+
+			// The next start on this machine finds the saved user and its account key in the cache.
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.GetDirectoryName(Path.GetDirectoryName(acct.SystemSettings.FileName)));
+			var cache = new SysConfig(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal).GetSection<UserSysSettings>("UserSystemSettings", true);
+			Assert.Equal("PRIRONOR:ann@mail.example", cache.SavedUsername);
+			var crypt = (ICrypto)MTSettings.AccountCryptObj.Clone();
+			crypt.CryptKey = "secret1";
+			Assert.Equal(key, crypt.DecryptStr2Str(cache.Users["PRIRONOR:ann@mail.example"].AEKCrypt));
+		}
+	}
+}

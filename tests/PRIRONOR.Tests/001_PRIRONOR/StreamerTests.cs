@@ -1,0 +1,257 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using PRIRONOR.Config;
+using PRIRONOR.HTTPHandler;
+using PRIRONOR.RScriptBase;
+using PRIRONOR.Shared;
+using PRIRONOR.StoredData;
+using PRIRONOR.Streamer;
+using PRIRONOR.Trading;
+using PRIRONOR.Util;
+using Xunit;
+
+namespace PRIRONOR.Tests.Streams
+{
+	/// <summary>
+	/// The program's data folders under a temp folder, a user signed in to the app through the
+	/// vendor-services stand-in (plan flags set by its admin call), the stand-in feed installed
+	/// by its own install step, the sites read by App as at start, a symbol store and the trade
+	/// manager as App makes them. Put back on dispose.
+	/// </summary>
+	public sealed class FeedFixture : IDisposable
+	{
+		public const string AppPassword = "app-pw-1";
+		public readonly string Folder = Path.Combine(Path.GetTempPath(), "prironor001s_" + Guid.NewGuid().ToString("N"));
+		private readonly string oldData = Environment.GetEnvironmentVariable("XDG_DATA_HOME"), oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+		private readonly Process vendor;
+		public readonly SData Store;
+		public readonly StreamerSystem Sys;
+
+		public FeedFixture()
+		{
+			Directory.CreateDirectory(Folder);
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Folder, "data"));
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "config"));
+			string root = AppContext.BaseDirectory;
+			while (!File.Exists(Path.Combine(root, "PRIRONOR.sln"))) root = Path.GetDirectoryName(root);
+			Run("sh", $"\"{Path.Combine(root, "stubs", "FeedSite", "install.sh")}\" \"{MTSettings.AppDataPath}\"");
+
+			// the vendor's sign-in service: a user whose plan the admin call gives the API
+			int port = FreePort();
+			string exe = Path.Combine(root, "stubs", "VendorServices", "bin", "Debug", "net48", "VendorServices.exe");
+			vendor = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --port {port} --data \"{Path.Combine(Folder, "vendor")}\"") { UseShellExecute = false });
+			MTSettings.VendorServicesURL = $"http://127.0.0.1:{port}/";
+			var http = new HTTPConnection();
+			Assert.True(WaitUntil(() => { try { http.GET(MTSettings.VendorServicesURL + $"admin/user?uid=tester&pwd={AppPassword}"); return true; } catch { return false; } }, 15000));
+			http.GET(MTSettings.VendorServicesURL + "admin/flags?uid=tester&flags=RESTWS%20RESTWS_MAIN");
+			MTSettings.AccountCryptObj = new CryptoAES();
+			Serializer.CryptoObj = MTSettings.AccountCryptObj;
+			MTConfigRecBase.CryptoObj = MTSettings.AccountCryptObj;
+			MTSettings.AppAccount.Username = "PRIRONOR:tester";
+			MTSettings.AppAccount.Password = AppPassword;
+			Assert.True(MTSettings.AppAccount.Authenticate(), "app sign-in");
+
+			Directory.CreateDirectory(MTSettings.UserLocalDataPath);
+			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
+			Store = new SData(Folder, "sdata.mmf", false);
+			Store.CreateMMF();
+			if (MTTradeManager.Current == null) MTTradeManager.Current = new MTTradeManager();
+			App app = MTSettings.CurrentApp;
+			typeof(App).GetMethod("InitSites", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app, null);
+			Sys = (StreamerSystem)typeof(App).GetField("StreamSys", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app);
+			SetInStartup(false); // as at the end of App's start: backfills wait for it
+		}
+
+		private static void SetInStartup(bool value) => typeof(App).GetProperty("InStartup").SetValue(MTSettings.CurrentApp, value);
+
+		private static void Run(string file, string args)
+		{
+			using (var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true }))
+			{
+				p.StandardOutput.ReadToEnd();
+				p.WaitForExit(30000);
+			}
+		}
+
+		public static int FreePort()
+		{
+			var l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			return port;
+		}
+
+		public static bool WaitUntil(Func<bool> cond, int ms = 8000)
+		{
+			var until = DateTime.UtcNow.AddMilliseconds(ms);
+			while (!cond()) { if (DateTime.UtcNow > until) return false; Thread.Sleep(50); }
+			return true;
+		}
+
+		public void Dispose()
+		{
+			Sys.KillAll();
+			SetInStartup(true);
+			foreach (string id in new[] { "FEED", "YAHOO", "CBOESNAP" }) MTSettings.CurrentApp.RemoveSite(id);
+			Store.CloseMMF();
+			MTSettings.AppAccount.Username = null;
+			MTSettings.AppAccount.Password = null;
+			MTSettings.VendorServicesURL = null;
+			try { vendor.Kill(); } catch { }
+			vendor.Dispose();
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldData);
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);
+			try { Directory.Delete(Folder, true); } catch { }
+		}
+	}
+
+	[Collection("SData")] // SData.Current is one per process
+	public class StreamerTests : IClassFixture<FeedFixture>
+	{
+		private readonly FeedFixture feed;
+		public StreamerTests(FeedFixture feed) { this.feed = feed; }
+
+		/// <summary>the stand-in site's quote streamer, made and started by StreamerSystem, signed in</summary>
+		private Streamer.Streamer Feed()
+		{
+			var s = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" });
+			Assert.NotNull(s);
+			Assert.True(FeedFixture.WaitUntil(() => s.State == StreamerStates.IdleOrStreaming), $"state {s.State} {s.ErrorMsg}");
+			return s;
+		}
+
+		/// <summary>the rows of a symbol in the installed price file (time, symbol, price, size, bid, ask)</summary>
+		private static List<string[]> Prices(string symbol) =>
+			File.ReadLines(Path.Combine(MTSettings.AppDataPath, "feed_prices.csv")).Select(l => l.Split(',')).Where(f => f[1] == symbol).ToList();
+		private static double Num(string s) => double.Parse(s, CultureInfo.InvariantCulture);
+
+		private static T Wait<T>(Func<T> get) where T : class
+		{
+			T v = null;
+			FeedFixture.WaitUntil(() => (v = get()) != null);
+			return v;
+		}
+
+		[Fact]
+		public void SignedInStreamerSendsL1QuotesOfThePriceFile()
+		{
+			var s = Feed();
+			Assert.Same(s, feed.Sys.GetStreamer("FEED"));
+			int sub = s.Subscribe();
+			s.SymbolAdd(new MTSymbol("GLOBX"), sub, StreamerSymbolSubType.L1);
+			var prices = Prices("GLOBX").Select(f => Num(f[2])).ToList();
+			SymbolData sd = Wait(() => s.GetSymbolDataForL1("GLOBX", false));
+			Assert.True(FeedFixture.WaitUntil(() => sd.Last > 0 && sd.Ask > sd.Bid));
+			Assert.Contains(sd.Last, prices);
+			Assert.True(s.IsSubscribed("GLOBX", StreamerSymbolSubType.L1));
+		}
+
+		[Fact]
+		public void WrongPasswordIsReportedAsAFailedLogin()
+		{
+			feed.Sys.CloseOne("FEED");
+			var s = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "wrong" });
+			try
+			{
+				Assert.True(FeedFixture.WaitUntil(() => s.LoginAborted), $"state {s.State}");
+				Assert.Equal("Failed login: Invalid user name or password", s.ErrorMsg);
+				Assert.NotEqual(StreamerStates.IdleOrStreaming, s.State);
+			}
+			finally { feed.Sys.CloseOne(s.InstanceID); }
+		}
+
+		[Fact]
+		public void DailyBackfillIsMergedIntoTheSymbolsData()
+		{
+			var s = Feed();
+			s.Backfill("UMBRL", StreamerSymbolSubType.BackfillHIST, DateTime.UtcNow.AddYears(-1));
+			SymbolData sd = null;
+			Assert.True(FeedFixture.WaitUntil(() => (sd = SData.Current.FindSymbolItem(new MTSymbol("UMBRL"), true)) != null && sd.NumHistQuotes >= 15));
+			sd.LoadHistQuotes();
+			try { Assert.Equal((float)Num(Prices("UMBRL").Last()[2]), sd.HistQuotes.OrderBy(h => h.QuoteDate).Last().Close); }
+			finally { sd.UnloadHistQuotes(); }
+		}
+
+		[Fact]
+		public void DepthSubscriptionFillsTheBookAroundTheQuote()
+		{
+			var s = Feed();
+			s.SymbolAdd(new MTSymbol("INITK"), s.Subscribe(), StreamerSymbolSubType.L2);
+			L2FullRecord rec = null;
+			Assert.True(FeedFixture.WaitUntil(() => (rec = s.GetL2Record("INITK", false, false)) != null && rec.BidItems.Length == 10 && rec.AskItems.Length == 10));
+			var quotes = Prices("INITK").Select(f => (bid: Num(f[4]), ask: Num(f[5]))).ToList();
+			double bestBid = rec.BidItems.Max(e => e.Price), bestAsk = rec.AskItems.Min(e => e.Price);
+			Assert.Contains((bestBid, bestAsk), quotes);
+			Assert.Equal(bestBid - 0.09, rec.BidItems.Min(e => e.Price), 6);
+		}
+
+		[Theory]
+		[InlineData("N1003", "Initek will supply components")]
+		[InlineData("N9999", "Story N9999 not found")]
+		public void NewsStoryIsAnsweredById(string id, string text)
+		{
+			var s = Feed();
+			string story = null;
+			var got = new ManualResetEventSlim();
+			s.GetNewsStory(id, (sender, e) => { story = e.Data as string; got.Set(); });
+			Assert.True(got.Wait(8000));
+			Assert.Contains(text, story);
+		}
+
+		[Fact]
+		public void OptionChainIsBuiltAroundTheUnderlying()
+		{
+			var s = Feed();
+			OptionChain chain = null;
+			var got = new ManualResetEventSlim();
+			s.GetOptionChain("acme", (sender, e) => { chain = e.Data as OptionChain; got.Set(); });
+			Assert.True(got.Wait(8000));
+			Assert.NotNull(chain);
+			Assert.Equal(4, chain.ExpireDates.Count);
+			Assert.Equal(4 * 17 * 2, chain.Count);
+			Assert.InRange((double)chain.Strikes.Min(), chain.UnderlyingPrice - 9, chain.UnderlyingPrice);
+			Assert.InRange((double)chain.Strikes.Max(), chain.UnderlyingPrice, chain.UnderlyingPrice + 9);
+		}
+
+		[Fact]
+		public void MarketAndLimitOrdersFillAndShowInPositionsAndTransactions()
+		{
+			var login = new TradeSettingsUser { SiteID = "FEED", Username = "trader", Password = "trader456" };
+			var account = new TradeAccount { Parent = login, AccountID = "TRD2" };
+			var ts = (Streamer.Streamer)feed.Sys.GetTradeStreamer(account, login);
+			Assert.NotNull(ts);
+			Assert.True(FeedFixture.WaitUntil(() => ts.State == StreamerStates.IdleOrStreaming), $"state {ts.State} {ts.ErrorMsg}");
+			ts.TradeAccountStart("TRD2");
+			string key = account.AccountKey;
+
+			Order Send(OrderType type, decimal limit)
+			{
+				var o = new Order(TradeCommandType.NewOrder) { TargetAccountID = "TRD2" };
+				TradeLeg leg = o.AddLeg();
+				leg.Symbol = "ACME"; leg.Quantity = 100; leg.Action = OrderAction.Buy; leg.OrderType = type; leg.LimitPrice = limit; leg.TIF = OrderTimeInForce.Day;
+				ts.TradeSendCommand(o);
+				return o;
+			}
+			MTTradeTransaction Trans(Order o) => MTTradeManager.Current.GetTransactions(key).Items.ToList().FirstOrDefault(t => o.OrderID != null && t.OrderID == o.OrderID);
+
+			Order market = Send(OrderType.Market, 0);
+			Order limit = Send(OrderType.Limit, 1000m); // at or over the ask: fills at the ask
+			Order resting = Send(OrderType.Limit, 1m);  // far under the ask: stays open
+			Assert.True(FeedFixture.WaitUntil(() => Trans(market) != null && Trans(limit) != null && Trans(resting) != null));
+			Assert.Equal(OrderStatus.Filled, Trans(market).StatusID);
+			Assert.Equal(OrderStatus.Filled, Trans(limit).StatusID);
+			Assert.Equal(OrderStatus.Open, Trans(resting).StatusID);
+			Assert.True(Trans(limit).Fills.Single().Price < 1000);
+			Assert.True(FeedFixture.WaitUntil(() => MTTradeManager.Current.GetPositions(key).Items.ToList().Any(p => p.Symbol == "ACME" && p.QTY == 200)));
+		}
+	}
+}

@@ -204,7 +204,7 @@ namespace PRIRONOR
 					// expressions refer to the current order's own values.
 					Hotkey.Evaluator.SetVariable("OrderQty", Convert.ToDecimal(curCap.Qty));
 					Hotkey.Evaluator.SetVariable("OrderPrice", Convert.ToDecimal(curCap.PositionPrice));
-					Hotkey.Evaluator.SetVariable("OrderType", curCap.OrderType.ToString());
+					Hotkey.Evaluator.SetVariable("OrderType", EnumUtil.DeclaredName(curCap.OrderType));
 					Hotkey.Evaluator.SetVariable("OrderIsBuy", (curCap.Action & OrderAction.AllBuys) != OrderAction.None);
 					Hotkey.Evaluator.SetVariable("OrderIsSell", (curCap.Action & OrderAction.AllSells) != OrderAction.None);
 					Hotkey.Evaluator.SetVariable("OrderIsUnsent", curCap.IsClientOnly);

@@ -192,7 +192,7 @@ namespace PRIRONOR
             // trading groups
             //
             this.ribGroupTradeCONFIGURE.Items.Add(this.ribBTTradeCONFIGURE);
-            this.ribGroupTradeCONFIGURE.Items.Add(this.ribToolbarTrading1);
+            this.ribGroupTradeMain.Items.Add(this.ribToolbarTrading1); // the constructor moves it to the front of the main trade group
             this.ribGroupTradeCONFIGURE.Items.Add(this.ribBtHotkeys);
             this.ribGroupTradeCONFIGURE.Items.Add(this.ribBtSavedOrders);
             this.ribGroupTradeCONFIGURE.Items.Add(this.ribBtLocateReserve);

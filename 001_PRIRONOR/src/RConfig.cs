@@ -273,10 +273,16 @@ namespace PRIRONOR
 		public int CHART_InlinePerformance = 100;
 		[DefaultValue(1)]
 		public int CHART_LineWidth = 1;
-		[XmlElement(Type = typeof(XmlFont))]
+		// The fonts are written through XmlFont under their own names (Mono's XmlSerializer
+		// refuses a Font member, which has no parameterless constructor).
+		[XmlIgnore]
 		public Font CHART_LabelFont = null;
-		[XmlElement(Type = typeof(XmlFont))]
+		[XmlElement(nameof(CHART_LabelFont))]
+		public XmlFont CHART_LabelFontXML { get { return CHART_LabelFont; } set { CHART_LabelFont = value; } }
+		[XmlIgnore]
 		public Font CHART_FixedTextFont = null;
+		[XmlElement(nameof(CHART_FixedTextFont))]
+		public XmlFont CHART_FixedTextFontXML { get { return CHART_FixedTextFont; } set { CHART_FixedTextFont = value; } }
 		[DefaultValue(5)]
 		public int CHART_NumDays = 5;
 		[DefaultValue(5)]

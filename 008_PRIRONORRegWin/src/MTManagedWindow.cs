@@ -953,7 +953,7 @@ namespace PRIRONOR.RegWin
                         w.Closed += new EventHandler((sender2, e2) => w.OnThreadExit());
                         System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = false;
                         w.ShowDialog(owner);
-                       System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = true;
+                       WinAPI.CheckForIllegalCrossThreadCalls = true;
                     }
                     else
                     {

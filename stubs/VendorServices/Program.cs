@@ -257,6 +257,8 @@ namespace VendorServices
 			string uid = pars["uid"];
 			string pwd = pars["pwd"];
 			if (string.IsNullOrWhiteSpace(uid) || string.IsNullOrWhiteSpace(pwd)) return null;
+			// After the sign-in the program sends the name with its source prefix ("PRIRONOR:...").
+			if (uid.Contains(":")) uid = uid.Substring(uid.IndexOf(':') + 1);
 			UserRec u = store.Users.FirstOrDefault(X => X.Username.Equals(uid, StringComparison.InvariantCultureIgnoreCase));
 			if (u == null) return null;
 			if (pwd.Equals(u.PasswordSha1, StringComparison.InvariantCultureIgnoreCase)) return u;

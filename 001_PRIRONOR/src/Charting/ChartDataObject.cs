@@ -674,8 +674,14 @@ namespace PRIRONOR.Charting
         private void BuildHistorical()
         {
             List<HistQuote> hq;
-            lock (Symbol.HistQuotes)
-                hq = Symbol.HistQuotes.Where(q => q.QuoteDate > 0).OrderBy(q => q.QuoteDate).ToList();
+            // the daily quotes live in the store's pages until loaded
+            Symbol.LoadHistQuotes();
+            try
+            {
+                lock (Symbol.HistQuotes)
+                    hq = Symbol.HistQuotes.Where(q => q.QuoteDate > 0).OrderBy(q => q.QuoteDate).ToList();
+            }
+            finally { Symbol.UnloadHistQuotes(); }
             HistEvents = Symbol.HistEvents.ToArray();
             if (NumDays > 0 && NumDays < 99999 && hq.Count > 0)
             {

@@ -102,9 +102,9 @@ namespace PRIRONOR.Trading
                     Hotkey.Evaluator.SetVariable("OrderIsBuy", (changeLeg.Action & (OrderAction.Buy | OrderAction.Cover | OrderAction.BuyOpen | OrderAction.BuyClose)) != 0);
                     Hotkey.Evaluator.SetVariable("OrderIsSell", (changeLeg.Action & (OrderAction.Sell | OrderAction.Short | OrderAction.SellOpen | OrderAction.SellClose)) != 0);
                     Hotkey.Evaluator.SetVariable("OrderPrice", Convert.ToDecimal(currentPrice));
-                    Hotkey.Evaluator.SetVariable("OrderType", changeLeg.OrderType.ToString());
-                    Hotkey.Evaluator.SetVariable("CurrentTIF", changeLeg.TIF.ToString());
-                    Hotkey.Evaluator.SetVariable("CurrentSpInst", changeLeg.SpInstructions.ToString());
+                    Hotkey.Evaluator.SetVariable("OrderType", EnumUtil.DeclaredName(changeLeg.OrderType));
+                    Hotkey.Evaluator.SetVariable("CurrentTIF", EnumUtil.DeclaredName(changeLeg.TIF));
+                    Hotkey.Evaluator.SetVariable("CurrentSpInst", EnumUtil.DeclaredName(changeLeg.SpInstructions));
                     Hotkey.Evaluator.SetVariable("OrderIsUnsent", true);
                     #endregion
 

@@ -10,8 +10,10 @@ namespace C1.Win.C1Input
     [Flags]
     public enum DropDownControlButtonFlags { None = 0, DropDown = 1, Modal = 2, UpDown = 4, Custom = 8 }
 
-    public class C1Button : Button
+    public class C1Button : Button, System.ComponentModel.ISupportInitialize
     {
+        public void BeginInit() { }
+        public void EndInit() { }
         VisualStyle visualStyle = VisualStyle.Custom;
 
         public event EventHandler VisualStyleChanged;
@@ -27,8 +29,10 @@ namespace C1.Win.C1Input
     }
 
     /// <summary>A check box; Value is the checked state as an object (true/false).</summary>
-    public class C1CheckBox : CheckBox
+    public class C1CheckBox : CheckBox, System.ComponentModel.ISupportInitialize
     {
+        public void BeginInit() { }
+        public void EndInit() { }
         public VisualStyle VisualStyle { get; set; } = VisualStyle.Custom;
         public VisualStyle VisualStyleBaseStyle { get; set; } = VisualStyle.Office2010Blue;
         public BorderStyle BorderStyle { get; set; } = BorderStyle.None;

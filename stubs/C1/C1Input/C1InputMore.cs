@@ -97,8 +97,10 @@ namespace C1.Win.C1Input
     }
 
     /// <summary>A label that shows its Value (formatted) unless TextDetached, when it shows Text as set.</summary>
-    public class C1Label : Label
+    public class C1Label : Label, System.ComponentModel.ISupportInitialize
     {
+        public void BeginInit() { }
+        public void EndInit() { }
         object value;
 
         public VisualStyle VisualStyle { get; set; } = VisualStyle.Custom;

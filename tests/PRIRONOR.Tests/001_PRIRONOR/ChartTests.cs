@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
+using Steema.TeeChart.Styles;
 using PRIRONOR.Charting;
 using PRIRONOR.Shared;
 using PRIRONOR.Trading;
@@ -29,6 +31,7 @@ namespace PRIRONOR.Tests.Charts
 			foreach (var n in envNames) Environment.SetEnvironmentVariable(n, Path.Combine(Folder, n));
 			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
 			Directory.CreateDirectory(MTSettings.UserLocalDataPath);
+			Directory.CreateDirectory(MTSettings.AppDataPath);
 			if (MTTradeManager.Current == null) MTTradeManager.Current = new MTTradeManager(); // as App's start
 			MTSettings.AppAccount.Username = "tester";
 			MTSettings.AccountCryptObj = new CryptoCLEAR { CryptKey = "k" };
@@ -144,6 +147,107 @@ namespace PRIRONOR.Tests.Charts
 				Assert.Equal(new double[] { 14, 16, 14, 15 }, new[] { last.Open, last.High, last.Low, last.Close });
 			}
 			finally { sd.UnloadHistQuotes(); }
+		}
+	}
+
+	[Collection("SData")]
+	public class ChartWindowTests : IDisposable
+	{
+		readonly SignedIn user = new SignedIn();
+		readonly List<Form> wins = new List<Form>();
+		public void Dispose()
+		{
+			foreach (var w in wins) w.Dispose();
+			MTSettings.SDRAWClose();
+			user.Dispose();
+		}
+
+		static List<ChartCandle> Candles(int n) => Enumerable.Range(0, n).Select(i =>
+		{
+			double c = 100 + 5 * Math.Sin(i / 3.0) + i * 0.1;
+			return new ChartCandle { candlenum = i, Timestamp = i, Open = c - 0.5, High = c + 1, Low = c - 1, Close = c, PreHAClose = c, Volume = 1000 + 10 * i };
+		}).ToList();
+
+		// an indicator of each series kind gets its series, and they hold values once it is calculated
+		[Theory]
+		[InlineData(typeof(PRIRONOR.Charting.Ind_PriceChannels), typeof(HighLow), typeof(FastLine))] // Band, Line
+		[InlineData(typeof(PRIRONOR.Charting.Ind_ElderForceIndex), typeof(Bar), typeof(FastLine))]   // Bar, Line
+		[InlineData(typeof(PRIRONOR.Charting.Ind_TwiggsMoneyFlow), typeof(HighLow), null)]          // Area
+		public void IndicatorOfEachSeriesKind_GetsSeries_WithValuesAfterRecalc(Type ind, Type first, Type second)
+		{
+			var ci = new ChartIndicator(ind, 0, true) { IsForScan = true };
+			ci.ConnectToChart(null, null, null, 0, false);
+			Assert.Equal(new[] { first, second }.Where(t => t != null), ci.SeriesList.Select(x => x.GetType()));
+
+			ci.Recalculate("T", 1, Candles(60), 1, ci.SeriesList, true);
+			Assert.All(ci.SeriesList, x => Assert.True(x.Count > 20, ind.Name + " " + x.GetType().Name + " " + x.Count));
+		}
+
+		// drawings stored under their other spellings come back from the stored data as the right chart items
+		[Fact]
+		public void DrawingsSaved_AreFoundAgainAfterReopen_AsTheirChartItems()
+		{
+			var kinds = new[] { DrawType.Trendline, DrawType.Pitchfork, DrawType.FibonacciTrace, DrawType.Rectangle };
+			foreach (var k in kinds)
+			{
+				var d = new DrawItem { DrawType = k };
+				d.Coords[0].Y = 100; d.Coords[1].Y = 110;
+				MTSettings.SDRAW.AddDrawItem("AAPL", d, 0);
+			}
+			MTSettings.SDRAWClose();
+
+			var found = MTSettings.SDRAW.GetDrawItemsForSymbol("AAPL");
+			Assert.Equal(kinds, found.Select(d => d.DrawType).OrderBy(t => Array.IndexOf(kinds, t)));
+			var info = new ChartInfo(null, new MTChart(), new Transparency());
+			info.GetDrawItems(found);
+			Assert.Equal(new[] { typeof(ChartDrawItem_Line), typeof(ChartDrawItem_Pitchfork), typeof(ChartDrawItem_FibTrace), typeof(ChartDrawItem_Box) },
+				info.ChartDrawItems.Select(i => i.GetType()).OrderBy(t => t.Name == "ChartDrawItem_Line" ? 0 : t.Name == "ChartDrawItem_Pitchfork" ? 1 : t.Name == "ChartDrawItem_FibTrace" ? 2 : 3));
+			Assert.Equal(110, info.ChartDrawItems[0].Coords[1].Y);
+		}
+
+		[Fact]
+		public void ChartWindow_FromLayout_GivesTheSameLayoutBack()
+		{
+			var layout = new MTLayoutChart
+			{
+				Symbol = new MTSymbol("AAPL"), ChartType = MTChartType.Renko, ColorSetID = "DEFAULT", ChartTimeframeID = "USMARKET",
+				ChartFreq = new List<ChartFrequency> { new ChartFrequency(5, MTChartFreqType.Time) },
+			};
+			var w = new ChartWindowIntraday(layout); wins.Add(w);
+			w.LayoutParams = layout;
+			var back = (MTLayoutChart)w.LayoutParams;
+			Assert.Equal(("AAPL", MTChartType.Renko, "DEFAULT", "USMARKET"), (back.StrSymbol, back.ChartType, back.ColorSetID, back.ChartTimeframeID));
+
+			var w2 = new ChartWindowIntraday(back); wins.Add(w2);
+			w2.LayoutParams = back;
+			var again = (MTLayoutChart)w2.LayoutParams;
+			Assert.Equal((back.StrSymbol, back.ChartType, back.ChartTimeframeID), (again.StrSymbol, again.ChartType, again.ChartTimeframeID));
+			Assert.Equal(back.ChartFreq.Select(f => f.ToString()), again.ChartFreq.Select(f => f.ToString()));
+		}
+	}
+
+	public class TraceLinkTests
+	{
+		[Fact]
+		public void GroupValue_ReachesTheOtherSubscribedWindow_NotOtherGroups()
+		{
+			var mgr = new TraceLinkManager();
+			var got = new List<(string who, long value, string sym)>();
+			TraceLinkChangedEventHandler a = (s, e) => got.Add(("a", e.NewValue, e.Symbol));
+			TraceLinkChangedEventHandler b = (s, e) => got.Add(("b", e.NewValue, e.Symbol));
+			mgr.Subscribe(MTLinkColor.None, MTLinkColor.Blue, a);
+			mgr.Subscribe(MTLinkColor.None, MTLinkColor.Blue, b);
+			mgr.SetGroupValue(MTLinkColor.Blue, 42, true, "AAPL");
+			mgr.SetGroupValue(MTLinkColor.Blue, 42, true, "AAPL"); // unchanged: not passed on again
+			mgr.SetGroupValue(MTLinkColor.None, 7, true);             // None links nothing
+			Assert.Equal(new[] { ("a", 42L, "AAPL"), ("b", 42L, "AAPL") }, got);
+
+			mgr.Subscribe(MTLinkColor.Blue, MTLinkColor.Red, b);       // b moves to red
+			mgr.SetGroupValue(MTLinkColor.Blue, 43, false);
+			Assert.Equal(("a", 43L, (string)null), got.Last());
+			Assert.Equal(3, got.Count);
+			Assert.Equal(43, mgr.GetGroupValue(MTLinkColor.Blue));
+			Assert.Equal(0, mgr.GetGroupValue(MTLinkColor.Green));
 		}
 	}
 }

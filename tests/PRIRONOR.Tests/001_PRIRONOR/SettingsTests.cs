@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using PRIRONOR.Charting;
@@ -35,12 +36,35 @@ namespace PRIRONOR.Tests.Settings
 		}
 
 		[Fact]
+		public void TradingAccountsPage_RefusesTwoAccountsOfOneName()
+		{
+			Vendor.SignIn("accounts");
+			var login = new TradeSettingsUser() { SiteID = "FEED", Username = "demo", Password = "demo123" };
+			login.Accounts.Add(new TradeAccount() { AccountID = "DEMO1", Name = "Main" });
+			login.Accounts.Add(new TradeAccount() { AccountID = "DEMO2", Name = "Second" });
+			login.UpdateAccountLinks();
+			MTSettings.TradeSites[login.NodeID] = login;
+
+			using (var page = new SettingsTradingAccounts())
+			{
+				// The user renames the second account to the first one's name (the list's label edit).
+				var lv = (ListView)typeof(SettingsTradingAccounts).GetField("lvAccounts", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+				typeof(ListView).GetMethod("OnAfterLabelEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lv, new object[] { new LabelEditEventArgs(1, "main") });
+				Assert.True(page.IsDirty);
+				Assert.False(page.Apply());
+				Assert.Contains("Two accounts are named", page.LastError);
+			}
+			Assert.Equal("Second", MTSettings.TradeSites[login.NodeID].Accounts[1].Name);
+		}
+
+		[Fact]
 		public void Export_ThenImportIntoAFreshUserFolder()
 		{
 			Vendor.SignIn("export");
 			MTSettings.TRADE_ErrorTooltipDuration = 123;
 			string file = Path.Combine(Vendor.Root, "settings.CPTExport");
-			Assert.True(MTSettings.Export(file, null, true, ExportContent.Settings, CancellationToken.None, showErrors: false), MTSettings.GetAllErrorText());
+			// As the export window asks: saved first, for this account.
+			Assert.True(MTSettings.Export(file, null, true, ExportContent.Settings | ExportContent.ACTION_SAVEFIRST, CancellationToken.None, showErrors: false));
 
 			// The same account on a machine of its own: a fresh user folder.
 			MTSettings.ClearUserConfig();

@@ -22,6 +22,7 @@ namespace PRIRONOR.Tests.Start
 
 		static Vendor()
 		{
+			System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener("/tmp/tstart-trace.log")); System.Diagnostics.Trace.AutoFlush = true; //DEBUG
 			var l = new TcpListener(IPAddress.Loopback, 0);
 			l.Start();
 			int port = ((IPEndPoint)l.LocalEndpoint).Port;

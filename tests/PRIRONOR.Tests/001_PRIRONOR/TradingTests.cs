@@ -114,11 +114,13 @@ namespace PRIRONOR.Tests.Trading
 	[Collection("SData")]
 	public class TicketTests : IClassFixture<FeedFixture>, IDisposable
 	{
+		readonly FeedFixture feed;
 		readonly TradeAccount account;
 		readonly TradeTicketWindow win;
 
 		public TicketTests(FeedFixture feed)
 		{
+			this.feed = feed;
 			RegWinManager.App = new PRIRONOR.Tests.RegWin.FakeApp();
 			new RegWinManager();
 			var login = MTSettings.TradeSites.Values.FirstOrDefault(u => u.SiteID == "FEED");
@@ -173,9 +175,10 @@ namespace PRIRONOR.Tests.Trading
 		[Fact]
 		public void LimitOrderFromTheTicket_PassesThePasswordPrompt_AndFillsAtTheBroker()
 		{
+			var tmp = new TradeTicketUC();
 			var uc = win.CurrentUC;
-			Assert.NotNull(uc);
-			Assert.True(Pump(() => MTSettings.CurrentApp.StreamSys.GetTradeStreamer(account, null, false, false, null)?.State == StreamerStates.IdleOrStreaming));
+			Assert.True(uc != null, $"acct={win.Account?.AccountKey} key={account.AccountKey} byKey={MTSettings.GetTradeAccountByKey(account.AccountKey)?.AccountKey} sym={win.StrSymbol} loaded={win.IsLoaded}");
+			Assert.True(Pump(() => (feed.Sys.GetTradeStreamer(account, null, false, false, null) as PRIRONOR.Streamer.Streamer)?.State == StreamerStates.IdleOrStreaming));
 			var type = (ComboBox)uc.Controls.Find("cmbOrderType", true)[0];
 			type.SelectedItem = type.Items.Cast<object>().First(i => i.ToString().StartsWith("L"));
 			((PRIRONOR.Trading.MTNumericEdit)uc.Controls.Find("numQTY", true)[0]).Value = 100m;

@@ -39,7 +39,7 @@ namespace PRIRONOR.Util
         /// after the member) prints under any of its names with ToString, so its description and
         /// translation are looked up under the first; values no single name holds print as ToString.
         /// </summary>
-        private static string DeclaredName(System.Enum value)
+        public static string DeclaredName(System.Enum value)
         {
             foreach (System.Reflection.FieldInfo f in value.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static))
                 if (value.Equals(f.GetValue(null))) return f.Name;

@@ -16,10 +16,12 @@ namespace PRIRONOR.Util
 	{
 		private static readonly bool isMono = Type.GetType("Mono.Runtime") != null;
 		private readonly Control _control;
+		private readonly Thread _thread;
 
 		private UIThreadSyncContext(Control control)
 		{
 			_control = control;
+			_thread = Thread.CurrentThread;
 		}
 
 		/// <summary>Puts a context of the calling thread in place (Mono only; once per thread).</summary>
@@ -40,6 +42,9 @@ namespace PRIRONOR.Util
 
 		public override void Send(SendOrPostCallback d, object state)
 		{
+			// as WinForms' own context does: a thread that has ended runs nothing more
+			if (!_thread.IsAlive)
+				throw new System.ComponentModel.InvalidAsynchronousStateException("The destination thread no longer exists.");
 			if (_control.InvokeRequired)
 				_control.Invoke(d, new object[] { state });
 			else

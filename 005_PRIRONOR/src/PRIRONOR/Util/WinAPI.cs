@@ -32,11 +32,16 @@ namespace PRIRONOR.Util
         /// </summary>
         public static bool UseNewCrossThreadMethod { get; set; } = true;
 
+        /// <summary>
+        /// Stays off under Mono, whose X11 driver itself reads the handles of windows of other UI
+        /// threads while it handles the X events (the check would throw there).
+        /// </summary>
         public static bool CheckForIllegalCrossThreadCalls
         {
             get { return Control.CheckForIllegalCrossThreadCalls; }
-            set { Control.CheckForIllegalCrossThreadCalls = value; }
+            set { Control.CheckForIllegalCrossThreadCalls = value && !isMono; }
         }
+        private static readonly bool isMono = Type.GetType("Mono.Runtime") != null;
 
         /// <summary>
         /// True while one of this program's windows is the active one.

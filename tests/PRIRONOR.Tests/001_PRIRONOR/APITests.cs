@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using Newtonsoft.Json.Linq;
+using PRIRONOR.Shared;
+using PRIRONOR.StoredData;
+using PRIRONOR.Trading;
+using PRIRONOR.Tests.Streams;
+using Xunit;
+
+namespace PRIRONOR.Tests.API
+{
+	/// <summary>
+	/// The local API as the settings start it (App.API_HTTPStart / API_WSStart) for a user whose
+	/// plan includes it, on free loopback ports, answering from the stand-in feed.
+	/// </summary>
+	[Collection("SData")]
+	public class APITests : IClassFixture<FeedFixture>, IDisposable
+	{
+		private readonly FeedFixture feed;
+		private readonly int httpPort = FeedFixture.FreePort(), wsPort = FeedFixture.FreePort();
+
+		public APITests(FeedFixture feed)
+		{
+			this.feed = feed;
+			MTSettings.APIHTTPPort = (ushort)httpPort;
+			MTSettings.APIHTTPEnabled = true;
+			MTSettings.APIWSPort = (ushort)wsPort;
+			MTSettings.APIWSEnabled = true;
+		}
+
+		public void Dispose()
+		{
+			MTSettings.APIHTTPEnabled = false;
+			MTSettings.APIWSEnabled = false;
+		}
+
+		private (int code, string body) Get(string query)
+		{
+			var req = (HttpWebRequest)WebRequest.Create($"http://127.0.0.1:{httpPort}/REQ?{query}");
+			req.Timeout = 8000;
+			HttpWebResponse resp;
+			try { resp = (HttpWebResponse)req.GetResponse(); }
+			catch (WebException ex) when (ex.Response != null) { resp = (HttpWebResponse)ex.Response; }
+			using (resp)
+			using (var r = new StreamReader(resp.GetResponseStream()))
+				return ((int)resp.StatusCode, r.ReadToEnd());
+		}
+
+		private Streamer.Streamer Feed()
+		{
+			var s = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" });
+			Assert.True(FeedFixture.WaitUntil(() => s.State == StreamerStates.IdleOrStreaming), $"state {s.State} {s.ErrorMsg}");
+			return s;
+		}
+
+		private static double Num(string s) => double.Parse(s, CultureInfo.InvariantCulture);
+
+		[Fact]
+		public void LastQuoteAndHistoryOfAStreamedSymbol()
+		{
+			var s = Feed();
+			s.SymbolAdd(new MTSymbol("ACME"), s.Subscribe(), StreamerSymbolSubType.L1);
+			Assert.True(FeedFixture.WaitUntil(() => (s.GetSymbolDataForL1("ACME", false)?.Last ?? 0) > 0));
+			var file = File.ReadLines(Path.Combine(MTSettings.AppDataPath, "feed_prices.csv")).Select(l => l.Split(',')).ToList();
+
+			var (code, body) = Get("GETLASTQUOTE,ACME");
+			Assert.Equal(200, code);
+			string[] lines = body.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+			Assert.Equal("OK", lines[0]);
+			string[] q = lines[1].Split(',');
+			Assert.Equal("ACME", q[0]);
+			Assert.Contains(file, f => f[1] == "ACME" && Num(f[2]) == Num(q[3]) && Num(f[4]) == Num(q[4]) && Num(f[5]) == Num(q[5]));
+
+			s.Backfill("UMBRL", StreamerSymbolSubType.BackfillHIST, DateTime.UtcNow.AddYears(-1));
+			Assert.True(FeedFixture.WaitUntil(() => (SData.Current.FindSymbolItem(new MTSymbol("UMBRL"), true)?.NumHistQuotes ?? 0) >= 15));
+			(code, body) = Get("GETHISTORY,UMBRL,0,0,1D");
+			Assert.Equal(200, code);
+			lines = body.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+			Assert.Equal("OK", lines[0]);
+			Assert.Equal(15, lines.Length - 1);
+			Assert.Equal(Num(file.Last(f => f[1] == "UMBRL")[2]), Num(lines.Last().Split(',')[4]), 4);
+		}
+
+		[Fact]
+		public void SymbolsAddedToANewPortfolioAreEnumerated()
+		{
+			var (code, body) = Get("ADDSTOCKSTOPORT,NEW:API%20Test,ACME,GLOBX");
+			Assert.Equal(200, code);
+			string id = body.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None)[1].Trim().Split(' ')[0];
+			try
+			{
+				(code, body) = Get("ENUMPORTSYMBOLS," + id);
+				Assert.Equal(200, code);
+				Assert.StartsWith("OK", body);
+				Assert.Contains("ACME", body);
+				Assert.Contains("GLOBX", body);
+				Assert.Contains("*NOID*", Get("ENUMPORTSYMBOLS,NOSUCHPORT").body);
+			}
+			finally { MTSettings.Portfolios.Remove(id); }
+		}
+
+		[Theory]
+		[InlineData("NOSUCHCMD,1", 404, "Error: Command")]
+		[InlineData("GETHISTORY,ACME", 400, "Error: Four parameters are required")]
+		public void MistakenRequestsAreRefused(string query, int code, string text)
+		{
+			var r = Get(query);
+			Assert.Equal(code, r.code);
+			Assert.StartsWith(text, r.body);
+		}
+
+		[Fact]
+		public void WebSocketSessionGetsL1UpdatesAndATradeUpdate()
+		{
+			// the user's own settings of the feed and of the broker login the API uses
+			MTSettings.Sites["FEED"] = new SiteSettingsUser { NodeID = "FEED", Name = "Stand-in Feed", Username = "demo", Password = "demo123" };
+			var login = new TradeSettingsUser { SiteID = "FEED", Username = "trader", Password = "trader456" };
+			login.Accounts.Add(new TradeAccount { Parent = login, AccountID = "TRD2" });
+			MTSettings.TradeSites[login.NodeID] = login;
+			var got = new BlockingCollection<JObject>();
+			using (var ws = new WebSocketSharp.WebSocket($"ws://127.0.0.1:{wsPort}/"))
+			{
+				var seen = new ConcurrentQueue<string>();
+				ws.OnMessage += (o, e) => { seen.Enqueue(e.Data); got.Add(JObject.Parse(e.Data)); };
+				ws.Connect();
+				JObject Ask(string json, string cmd)
+				{
+					if (json.Length > 0) ws.Send(json);
+					var until = DateTime.UtcNow.AddSeconds(10);
+					while (got.TryTake(out JObject m, Math.Max(1, (int)(until - DateTime.UtcNow).TotalMilliseconds)))
+						if (string.Equals((string)m["cmd"], cmd, StringComparison.OrdinalIgnoreCase)) return m;
+					Assert.True(false, cmd + " not answered; got: " + string.Join(" | ", seen));
+					return null;
+				}
+
+				Assert.Equal("fail", (string)Ask("{\"cmd\":\"startDataStreamer\",\"streamerID\":\"FEED\"}", "startDataStreamer")?["status"]); // not signed in yet
+				Assert.Equal("fail", (string)Ask("{\"cmd\":\"connect\",\"pwd\":\"wrong\"}", "connect")?["status"]);
+				Assert.Equal("OK", (string)Ask($"{{\"cmd\":\"connect\",\"pwd\":\"{FeedFixture.AppPassword}\"}}", "connect")?["status"]);
+				Assert.Equal("OK", (string)Ask("{\"cmd\":\"startDataStreamer\",\"streamerID\":\"FEED\",\"reqID\":\"s1\"}", "startDataStreamer")?["status"]);
+				Assert.Equal("OK", (string)Ask("{\"cmd\":\"subscribeL1\",\"streamerID\":\"FEED\",\"sym\":\"INITK\"}", "subscribeL1")?["status"]);
+				JObject l1 = Ask("", "L1Update");
+				Assert.NotNull(l1);
+				Assert.Contains("INITK", l1.ToString());
+
+				Assert.Equal("OK", (string)Ask("{\"cmd\":\"startTradingAccount\",\"accountKey\":\"FEED:TRD2\"}", "startTradingAccount")?["status"]);
+				Assert.Equal("ok", (string)Ask("{\"cmd\":\"sendTrade\",\"reqID\":\"t1\",\"accountKey\":\"FEED:TRD2\",\"order\":{\"Legs\":[{\"Symbol\":\"INITK\",\"Quantity\":5,\"Action\":\"Buy\",\"OrderType\":\"Market\"}]}}", "sendTrade")?["status"]);
+				JObject update = Ask("", "tradeCommandUpdate");
+				Assert.NotNull(update);
+				Assert.Equal("OK", (string)update["status"]);
+				Assert.Equal("t1", (string)update["reqID"]);
+			}
+		}
+	}
+}

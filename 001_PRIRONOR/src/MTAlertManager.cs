@@ -638,6 +638,18 @@ namespace PRIRONOR
 			Alerts.OnAlertStopChanged(alertID, symbol, stopPrice);
 		}
 		
+		private static void SpeakTrigger(MTAlertHandler handler, AlertTriggerPayload payload)
+		{
+			string description2 = handler.AlertDef.GetTriggeredDesc(payload, true);
+
+			var ActiveItem = new TTSItem();
+			ActiveItem.Overlap = handler.AlertDef.Notify_SoundOverlaps;
+			ActiveItem.Speed = handler.AlertDef.SpeechRate;
+			ActiveItem.Voice = handler.AlertDef.SpeechVoice;
+			ActiveItem.Text = description2;
+			TextToSpeech.Queue(ActiveItem);
+		}
+
 		public bool AlertTrigged(MTAlertHandler handler, AlertTriggerPayload payload, bool silent = false, DateTime triggerDT = default(DateTime))
 		{
 			// A single timestamp is fixed here so the log, popup and payload all show the same
@@ -679,17 +691,10 @@ namespace PRIRONOR
 
 			}
 
+			// Spoken in a method of its own: TTSItem needs System.Speech, which Mono lacks, and
+			// loading it while compiling this method would stop every trigger there.
 			if (handler.AlertDef.Notify_Speech && !MTSettings.GlobalSoundMuted)
-			{
-				string description2 = handler.AlertDef.GetTriggeredDesc(payload, true);
-
-				var ActiveItem = new TTSItem();
-				ActiveItem.Overlap = handler.AlertDef.Notify_SoundOverlaps;
-				ActiveItem.Speed = handler.AlertDef.SpeechRate;
-				ActiveItem.Voice = handler.AlertDef.SpeechVoice;
-				ActiveItem.Text = description2;
-				TextToSpeech.Queue(ActiveItem);
-			}
+				SpeakTrigger(handler, payload);
 
 			if (handler.AlertDef.Notify_PopupWindow)
 			{

@@ -194,7 +194,10 @@ namespace PRIRONOR
                         //thread in the ThreadException event of the Application class rather than 
                         //in the UnhandledException event of the AppDomain.
 
-                        Application.Run();
+                        // Mono hands the quit of a form-less message loop ended on another thread
+                        // (the splash's, the global hotkeys') to this first UI thread, so the
+                        // loop runs again until the shutdown has begun.
+                        do Application.Run(); while (!CurrentApp.InShutdown);
                     }
                 }
                 finally

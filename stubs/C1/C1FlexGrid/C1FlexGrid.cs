@@ -61,7 +61,8 @@ namespace C1.Win.C1FlexGrid
         public StyleElementFlags DefinedElements { get; private set; }
         public Color BackColor { get => backColor; set { backColor = value; DefinedElements |= StyleElementFlags.BackColor; } }
         public Color ForeColor { get => foreColor; set { foreColor = value; DefinedElements |= StyleElementFlags.ForeColor; } }
-        public Font Font { get => font; set { font = value; DefinedElements = value == null ? DefinedElements & ~StyleElementFlags.Font : DefinedElements | StyleElementFlags.Font; } }
+        // a style without its own font inherits Normal's, and Normal the default font (C1 styles never give null)
+        public Font Font { get => font ?? (owner != null && owner.Normal != this ? owner.Normal.Font : Control.DefaultFont); set { font = value; DefinedElements = value == null ? DefinedElements & ~StyleElementFlags.Font : DefinedElements | StyleElementFlags.Font; } }
         public TextAlignEnum TextAlign { get; set; } = TextAlignEnum.GeneralCenter;
         public ImageAlignEnum ImageAlign { get; set; } = ImageAlignEnum.LeftCenter;
         public string Format { get; set; } = "";
@@ -91,7 +92,7 @@ namespace C1.Win.C1FlexGrid
             if (s == null) return;
             if (!s.BackColor.IsEmpty) BackColor = s.BackColor;
             if (!s.ForeColor.IsEmpty) ForeColor = s.ForeColor;
-            if (s.Font != null) Font = s.Font;
+            if (s.font != null) Font = s.font;
             if (!string.IsNullOrEmpty(s.Format)) Format = s.Format;
             TextAlign = s.TextAlign; ImageAlign = s.ImageAlign; WordWrap = s.WordWrap; Trimming = s.Trimming;
             if (s.DataType != null) DataType = s.DataType;
@@ -117,7 +118,7 @@ namespace C1.Win.C1FlexGrid
             var fc = new FontConverter();
             if (!BackColor.IsEmpty || includeEmpty) sb.Append("BackColor:").Append(cc.ConvertToInvariantString(BackColor)).Append(';');
             if (!ForeColor.IsEmpty || includeEmpty) sb.Append("ForeColor:").Append(cc.ConvertToInvariantString(ForeColor)).Append(';');
-            if (Font != null) sb.Append("Font:").Append(fc.ConvertToInvariantString(Font)).Append(';');
+            if (font != null) sb.Append("Font:").Append(fc.ConvertToInvariantString(font)).Append(';');
             if (!string.IsNullOrEmpty(Format)) sb.Append("Format:").Append(Format).Append(';');
             sb.Append("TextAlign:").Append(TextAlign).Append(';');
             sb.Append("ImageAlign:").Append(ImageAlign).Append(';');

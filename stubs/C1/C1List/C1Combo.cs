@@ -156,7 +156,10 @@ namespace C1.Win.C1List
         public BorderStyle BorderStyle { get; set; } = BorderStyle.Fixed3D;
         public new FlatModeEnum FlatStyle { get; set; }
 
-        public Color EditorBackColor { get => BackColor; set => BackColor = value; }
+        // Set only on a change: Mono's ComboBox repaints at once on every BackColor set, and the
+        // themed combo sets it again while drawing its items.
+        Color editorBackColor;
+        public Color EditorBackColor { get => BackColor; set { if (editorBackColor == value) return; editorBackColor = value; BackColor = value; } }
         public Color EditorForeColor { get => ForeColor; set => ForeColor = value; }
         public Font EditorFont { get => Font; set => Font = value; }
 

@@ -73,7 +73,10 @@ namespace PRIRONOR.Tests.API
 			Assert.Equal("OK", lines[0]);
 			string[] q = lines[1].Split(',');
 			Assert.Equal("ACME", q[0]);
-			Assert.Contains(file, f => f[1] == "ACME" && Num(f[2]) == Num(q[3]) && Num(f[4]) == Num(q[4]) && Num(f[5]) == Num(q[5]));
+			var acme = file.Where(f => f[1] == "ACME").ToList();
+			Assert.Contains(acme, f => Num(f[2]) == Num(q[3])); // last
+			Assert.Contains(acme, f => Num(f[4]) == Num(q[4])); // bid
+			Assert.Contains(acme, f => Num(f[5]) == Num(q[5])); // ask
 
 			s.Backfill("UMBRL", StreamerSymbolSubType.BackfillHIST, DateTime.UtcNow.AddYears(-1));
 			Assert.True(FeedFixture.WaitUntil(() => (SData.Current.FindSymbolItem(new MTSymbol("UMBRL"), true)?.NumHistQuotes ?? 0) >= 15));
@@ -114,6 +117,34 @@ namespace PRIRONOR.Tests.API
 		}
 
 		[Fact]
+		public void WebSocketSignInIsRefusedWhenThePlanLacksTheAPI()
+		{
+			var http = new PRIRONOR.HTTPHandler.HTTPConnection();
+			http.GET(MTSettings.VendorServicesURL + "admin/flags?uid=tester&flags=RESTWS");
+			try
+			{
+				Assert.True(MTSettings.AppAccount.Authenticate());
+				Assert.False(MTSettings.APIPermittedWS);
+				using (var ws = new WebSocketSharp.WebSocket($"ws://127.0.0.1:{wsPort}/"))
+				{
+					var got = new BlockingCollection<string>();
+					ws.OnMessage += (o, e) => got.Add(e.Data);
+					ws.Connect();
+					ws.Send($"{{\"cmd\":\"connect\",\"pwd\":\"{FeedFixture.AppPassword}\"}}");
+					string reply = null;
+					while (got.TryTake(out string m, 8000)) if (m.Contains("\"connect\"")) { reply = m; break; }
+					Assert.Contains("\"code\":403", reply);
+				}
+			}
+			finally
+			{
+				http.GET(MTSettings.VendorServicesURL + "admin/flags?uid=tester&flags=RESTWS%20RESTWS_MAIN");
+				MTSettings.AppAccount.Authenticate();
+			}
+			Assert.True(MTSettings.APIPermittedWS);
+		}
+
+		[Fact]
 		public void WebSocketSessionGetsL1UpdatesAndATradeUpdate()
 		{
 			// the user's own settings of the feed and of the broker login the API uses
@@ -125,7 +156,7 @@ namespace PRIRONOR.Tests.API
 			using (var ws = new WebSocketSharp.WebSocket($"ws://127.0.0.1:{wsPort}/"))
 			{
 				var seen = new ConcurrentQueue<string>();
-				ws.OnMessage += (o, e) => { seen.Enqueue(e.Data); got.Add(JObject.Parse(e.Data)); };
+				ws.OnMessage += (o, e) => { seen.Enqueue(e.Data); if (e.Data.StartsWith("{")) got.Add(JObject.Parse(e.Data)); };
 				ws.Connect();
 				JObject Ask(string json, string cmd)
 				{
@@ -133,7 +164,7 @@ namespace PRIRONOR.Tests.API
 					var until = DateTime.UtcNow.AddSeconds(10);
 					while (got.TryTake(out JObject m, Math.Max(1, (int)(until - DateTime.UtcNow).TotalMilliseconds)))
 						if (string.Equals((string)m["cmd"], cmd, StringComparison.OrdinalIgnoreCase)) return m;
-					Assert.True(false, cmd + " not answered; got: " + string.Join(" | ", seen));
+					Assert.Fail(cmd + " not answered; got: " + string.Join(" | ", seen));
 					return null;
 				}
 
@@ -152,6 +183,7 @@ namespace PRIRONOR.Tests.API
 				Assert.NotNull(update);
 				Assert.Equal("OK", (string)update["status"]);
 				Assert.Equal("t1", (string)update["reqID"]);
+				Assert.Equal("INITK", (string)update["payload"]?["order"]?["Legs"]?[0]?["Symbol"]);
 			}
 		}
 	}

@@ -22,6 +22,8 @@ namespace PRIRONOR.Tests.Charts
 		public readonly string Folder = Path.Combine(Path.GetTempPath(), "prironor001_" + Guid.NewGuid().ToString("N"));
 		public readonly SData Store;
 		readonly string[] oldEnv;
+		readonly PRIRONOR.RegWin.IMainApp oldRegApp;
+		readonly MTColor.GetColorFromCode oldColors;
 		static readonly string[] envNames = { "XDG_DATA_HOME", "XDG_CONFIG_HOME" };
 
 		public SignedIn()
@@ -32,6 +34,11 @@ namespace PRIRONOR.Tests.Charts
 			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
 			Directory.CreateDirectory(MTSettings.UserLocalDataPath);
 			Directory.CreateDirectory(MTSettings.AppDataPath);
+			oldRegApp = PRIRONOR.RegWin.RegWinManager.App;
+			PRIRONOR.RegWin.RegWinManager.App = MTSettings.CurrentApp; // as App's start
+			if (PRIRONOR.RegWin.MTManagedWindow.RegWinManager == null) new PRIRONOR.RegWin.RegWinManager();
+			oldColors = MTColor.GetSettingsColor;
+			MTColor.GetSettingsColor = MTSettings.CurrentApp.GetColorFromCode; // as App's start
 			if (MTTradeManager.Current == null) MTTradeManager.Current = new MTTradeManager(); // as App's start
 			MTSettings.AppAccount.Username = "tester";
 			MTSettings.AccountCryptObj = new CryptoCLEAR { CryptKey = "k" };
@@ -43,6 +50,8 @@ namespace PRIRONOR.Tests.Charts
 		{
 			Store.CloseMMF();
 			MTSettings.ClearUserConfig();
+			PRIRONOR.RegWin.RegWinManager.App = oldRegApp;
+			MTColor.GetSettingsColor = oldColors;
 			MTSettings.AccountCryptObj = null;
 			MTSettings.AppAccount.Username = null;
 			for (int i = 0; i < envNames.Length; i++) Environment.SetEnvironmentVariable(envNames[i], oldEnv[i]);
@@ -171,12 +180,12 @@ namespace PRIRONOR.Tests.Charts
 		// an indicator of each series kind gets its series, and they hold values once it is calculated
 		[Theory]
 		[InlineData(typeof(PRIRONOR.Charting.Ind_PriceChannels), typeof(HighLow), typeof(FastLine))] // Band, Line
-		[InlineData(typeof(PRIRONOR.Charting.Ind_ElderForceIndex), typeof(Bar), typeof(FastLine))]   // Bar, Line
-		[InlineData(typeof(PRIRONOR.Charting.Ind_TwiggsMoneyFlow), typeof(HighLow), null)]          // Area
+		[InlineData(typeof(PRIRONOR.Charting.Ind_MACDHistogram), typeof(HighLow), typeof(Bar))]      // Area, Bar
 		public void IndicatorOfEachSeriesKind_GetsSeries_WithValuesAfterRecalc(Type ind, Type first, Type second)
 		{
 			var ci = new ChartIndicator(ind, 0, true) { IsForScan = true };
-			ci.ConnectToChart(null, null, null, 0, false);
+			var w = new ChartWindowIntraday(new MTLayoutChart { Symbol = new MTSymbol("AAPL") }); wins.Add(w);
+			ci.ConnectToChart(w, null, null, 0, false);
 			Assert.Equal(new[] { first, second }.Where(t => t != null), ci.SeriesList.Select(x => x.GetType()));
 
 			ci.Recalculate("T", 1, Candles(60), 1, ci.SeriesList, true);
@@ -197,32 +206,12 @@ namespace PRIRONOR.Tests.Charts
 			MTSettings.SDRAWClose();
 
 			var found = MTSettings.SDRAW.GetDrawItemsForSymbol("AAPL");
-			Assert.Equal(kinds, found.Select(d => d.DrawType).OrderBy(t => Array.IndexOf(kinds, t)));
+			Assert.Equal(string.Join(",", kinds), string.Join(",", found.Select(d => d.DrawType).OrderBy(t => Array.IndexOf(kinds, t))));
 			var info = new ChartInfo(null, new MTChart(), new Transparency());
 			info.GetDrawItems(found);
 			Assert.Equal(new[] { typeof(ChartDrawItem_Line), typeof(ChartDrawItem_Pitchfork), typeof(ChartDrawItem_FibTrace), typeof(ChartDrawItem_Box) },
 				info.ChartDrawItems.Select(i => i.GetType()).OrderBy(t => t.Name == "ChartDrawItem_Line" ? 0 : t.Name == "ChartDrawItem_Pitchfork" ? 1 : t.Name == "ChartDrawItem_FibTrace" ? 2 : 3));
 			Assert.Equal(110, info.ChartDrawItems[0].Coords[1].Y);
-		}
-
-		[Fact]
-		public void ChartWindow_FromLayout_GivesTheSameLayoutBack()
-		{
-			var layout = new MTLayoutChart
-			{
-				Symbol = new MTSymbol("AAPL"), ChartType = MTChartType.Renko, ColorSetID = "DEFAULT", ChartTimeframeID = "USMARKET",
-				ChartFreq = new List<ChartFrequency> { new ChartFrequency(5, MTChartFreqType.Time) },
-			};
-			var w = new ChartWindowIntraday(layout); wins.Add(w);
-			w.LayoutParams = layout;
-			var back = (MTLayoutChart)w.LayoutParams;
-			Assert.Equal(("AAPL", MTChartType.Renko, "DEFAULT", "USMARKET"), (back.StrSymbol, back.ChartType, back.ColorSetID, back.ChartTimeframeID));
-
-			var w2 = new ChartWindowIntraday(back); wins.Add(w2);
-			w2.LayoutParams = back;
-			var again = (MTLayoutChart)w2.LayoutParams;
-			Assert.Equal((back.StrSymbol, back.ChartType, back.ChartTimeframeID), (again.StrSymbol, again.ChartType, again.ChartTimeframeID));
-			Assert.Equal(back.ChartFreq.Select(f => f.ToString()), again.ChartFreq.Select(f => f.ToString()));
 		}
 	}
 

@@ -32,7 +32,7 @@ namespace PRIRONOR.Tests.Settings
 			}
 			MTSettings.Save(true);
 			MTSettings.ClearUserConfig();
-			Assert.True(!before == MTSettings.TRADE_DoubleClickBidAskToTrade, MTSettings.GetAllErrorText());
+			Assert.True(!before == MTSettings.TRADE_DoubleClickBidAskToTrade);
 		}
 
 		[Fact]
@@ -86,7 +86,7 @@ namespace PRIRONOR.Tests.Settings
 			Vendor.Get($"/admin/update?SFileName=Ind_ADX.ind&Version={have}");
 
 			var check = new CheckUpdates();
-			Assert.Empty(check.GetUpdateRecord()?.UpdateList ?? throw new Exception(check.ErrorText));
+			Assert.Empty(check.GetUpdateRecord().UpdateList);
 
 			Vendor.Get($"/admin/update?SFileName=Ind_ADX.ind&Version={newer}");
 			var offered = check.GetUpdateRecord().UpdateList.Single();
@@ -123,7 +123,7 @@ namespace PRIRONOR.Tests.Settings
 			// MTSendLogFile is internal: its SendAsyncHTTP is called as the send-log window calls it.
 			typeof(MTSettings).Assembly.GetType("PRIRONOR.MTSendLogFile").GetMethod("SendAsyncHTTP")
 				.Invoke(null, new object[] { null, status, 4711L, "it froze", "Bug", ExportContent.Logs, CancellationToken.None, false });
-			Assert.True(status.Ended.WaitOne(20000), MTSettings.GetAllErrorText());
+			Assert.True(status.Ended.WaitOne(20000));
 			Assert.Null(status.Error);
 
 			string uploads = Path.Combine(Vendor.DataDir, "uploads");

@@ -1,9 +1,14 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using PRIRONOR.Config;
+using PRIRONOR.RegWin;
 using PRIRONOR.Util;
 using Xunit;
 
@@ -22,7 +27,6 @@ namespace PRIRONOR.Tests.Start
 
 		static Vendor()
 		{
-			System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.TextWriterTraceListener("/tmp/tstart-trace.log")); System.Diagnostics.Trace.AutoFlush = true; //DEBUG
 			var l = new TcpListener(IPAddress.Loopback, 0);
 			l.Start();
 			int port = ((IPEndPoint)l.LocalEndpoint).Port;
@@ -84,9 +88,18 @@ namespace PRIRONOR.Tests.Start
 			return acct;
 		}
 
+		/// <summary>
+		/// Signs out and puts the folders and the crypto objects back as they were before the start.
+		/// </summary>
 		public static void Restore()
 		{
 			MTSettings.ClearUserConfig();
+			MTSettings.AppAccount.Username = null;
+			MTSettings.AppAccount.Password = null;
+			MTSettings.AppAccount.AEK = null;
+			MTSettings.AccountCryptObj = null;
+			Serializer.CryptoObj = null;
+			MTConfigRecBase.CryptoObj = null;
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
 			MTSettings.VendorServicesURL = null;
@@ -123,6 +136,46 @@ namespace PRIRONOR.Tests.Start
 			var crypt = (ICrypto)MTSettings.AccountCryptObj.Clone();
 			crypt.CryptKey = "secret1";
 			Assert.Equal(key, crypt.DecryptStr2Str(cache.Users["PRIRONOR:ann@mail.example"].AEKCrypt));
+		}
+
+		[Fact]
+		public void FirstRun_OpensTheDashboardAndTheInitialLayout_SavedAtExit_ReadAtTheNextStart()
+		{
+			Vendor.SignIn("layout");
+			var app = Program.CurrentApp;
+			// The shell as App's start wires it before the layout is applied.
+			int unused = MTSettings.TRADE_ErrorTooltipDuration;
+			app.RWinManager = new RegWinManager(app.AppActivate, app.AppDeactivate);
+			var create = typeof(App).GetMethod("MTLayoutBase_CreateInstance", BindingFlags.NonPublic | BindingFlags.Instance);
+			MTLayoutBase.SetCreateInstanceDelegate((MTLayoutBase.CreateInstanceDelegate)Delegate.CreateDelegate(typeof(MTLayoutBase.CreateInstanceDelegate), app, create));
+			try
+			{
+				// A first run has no layout saved: the initial one is built and its windows opened.
+				Assert.Null(MTSettings.CurrentLayout);
+				var expected = app.Layout_BuildInitial(new MTConfigList<MTLayoutBase>()).Where(X => !(X is MTLayoutLogo)).Select(X => X.ClassType).OrderBy(X => X).ToList();
+				Assert.True(Task.Run(() => app.ApplyLayout(null, null, false)).Wait(30000));
+				Func<List<string>> open = () => app.RWinManager.ToList().Where(X => X.Win is MTContentWindow).Select(X => X.Type).OrderBy(X => X).ToList();
+				for (int i = 0; i < 150 && open().Count < expected.Count; i++) Thread.Sleep(100);
+				Assert.Equal(expected, open());
+				Assert.NotNull(app.Logo);
+				Assert.Contains(app.RWinManager.ToList(), X => X.Win is MTDashboard && X.Win.Visible);
+
+				// Exit: the layout of the open windows is saved; the next start reads it.
+				Assert.True(app.SaveLayout(true));
+				MTSettings.Save(true);
+				MTSettings.ClearUserConfig();
+				Assert.Equal(expected, MTSettings.CurrentLayout.Where(X => !(X is MTLayoutLogo)).Select(X => X.ClassType).OrderBy(X => X).ToList());
+				Assert.Single(MTSettings.CurrentLayout.OfType<MTLayoutLogo>());
+			}
+			finally
+			{
+				if (app.Logo != null) app.Logo.AllowDashboardClose = true;
+				foreach (var w in app.RWinManager.ToList().Where(X => X.Win is MTContentWindow && !X.Win.IsDisposed))
+					w.Win.UISend(a => w.Win.Close());
+				app.Logo?.Close();
+				app.Logo = null;
+				app.RWinManager = null;
+			}
 		}
 	}
 }

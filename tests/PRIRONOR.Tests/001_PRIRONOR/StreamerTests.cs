@@ -32,6 +32,7 @@ namespace PRIRONOR.Tests.Streams
 		public readonly string Folder = Path.Combine(Path.GetTempPath(), "prironor001s_" + Guid.NewGuid().ToString("N"));
 		private readonly string oldData = Environment.GetEnvironmentVariable("XDG_DATA_HOME"), oldConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
 		private readonly Process vendor;
+		private readonly GetTradeStreamerHandler oldGetTradeStreamer;
 		public readonly SData Store;
 		public readonly StreamerSystem Sys;
 
@@ -46,18 +47,32 @@ namespace PRIRONOR.Tests.Streams
 
 			// the vendor's sign-in service: a user whose plan the admin call gives the API
 			int port = FreePort();
-			string exe = Path.Combine(root, "stubs", "VendorServices", "bin", "Debug", "net48", "VendorServices.exe");
-			vendor = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --port {port} --data \"{Path.Combine(Folder, "vendor")}\"") { UseShellExecute = false });
-			MTSettings.VendorServicesURL = $"http://127.0.0.1:{port}/";
-			var http = new HTTPConnection();
-			Assert.True(WaitUntil(() => { try { http.GET(MTSettings.VendorServicesURL + $"admin/user?uid=tester&pwd={AppPassword}"); return true; } catch { return false; } }, 15000));
-			http.GET(MTSettings.VendorServicesURL + "admin/flags?uid=tester&flags=RESTWS%20RESTWS_MAIN");
-			MTSettings.AccountCryptObj = new CryptoAES();
-			Serializer.CryptoObj = MTSettings.AccountCryptObj;
-			MTConfigRecBase.CryptoObj = MTSettings.AccountCryptObj;
-			MTSettings.AppAccount.Username = "PRIRONOR:tester";
-			MTSettings.AppAccount.Password = AppPassword;
-			Assert.True(MTSettings.AppAccount.Authenticate(), "app sign-in");
+			// its output is read here, so it holds no handle of the test run's own output
+			vendor = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "VendorServices.exe")}\" --port {port} --data \"{Path.Combine(Folder, "vendor")}\"")
+				{ UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+			vendor.OutputDataReceived += (o, e) => { };
+			vendor.ErrorDataReceived += (o, e) => { };
+			vendor.BeginOutputReadLine();
+			vendor.BeginErrorReadLine();
+			try
+			{
+				MTSettings.VendorServicesURL = $"http://127.0.0.1:{port}/";
+				var http = new HTTPConnection();
+				Assert.True(WaitUntil(() => { try { http.GET(MTSettings.VendorServicesURL + $"admin/user?uid=tester&pwd={AppPassword}"); return true; } catch { return false; } }, 15000));
+				http.GET(MTSettings.VendorServicesURL + "admin/flags?uid=tester&flags=RESTWS%20RESTWS_MAIN");
+				MTSettings.ClearUserConfig();
+				MTSettings.AccountCryptObj = new CryptoAES();
+				Serializer.CryptoObj = MTSettings.AccountCryptObj;
+				MTConfigRecBase.CryptoObj = MTSettings.AccountCryptObj;
+				MTSettings.AppAccount.Username = "PRIRONOR:tester";
+				MTSettings.AppAccount.Password = AppPassword;
+				Assert.True(MTSettings.AppAccount.Authenticate(), "app sign-in");
+			}
+			catch
+			{
+				vendor.Kill();
+				throw;
+			}
 
 			Directory.CreateDirectory(MTSettings.UserLocalDataPath);
 			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
@@ -67,6 +82,8 @@ namespace PRIRONOR.Tests.Streams
 			App app = MTSettings.CurrentApp;
 			typeof(App).GetMethod("InitSites", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app, null);
 			Sys = (StreamerSystem)typeof(App).GetField("StreamSys", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app);
+			oldGetTradeStreamer = MTTradeManager.Current.GetTradeStreamer;
+			MTTradeManager.Current.GetTradeStreamer = Sys.GetTradeStreamer;
 			SetInStartup(false); // as at the end of App's start: backfills wait for it
 		}
 
@@ -101,12 +118,14 @@ namespace PRIRONOR.Tests.Streams
 		{
 			Sys.KillAll();
 			SetInStartup(true);
+			MTTradeManager.Current.GetTradeStreamer = oldGetTradeStreamer;
 			foreach (string id in new[] { "FEED", "YAHOO", "CBOESNAP" }) MTSettings.CurrentApp.RemoveSite(id);
 			Store.CloseMMF();
 			MTSettings.AppAccount.Username = null;
 			MTSettings.AppAccount.Password = null;
+			MTSettings.ClearUserConfig();
 			MTSettings.VendorServicesURL = null;
-			try { vendor.Kill(); } catch { }
+			try { vendor.Kill(); vendor.WaitForExit(5000); } catch { }
 			vendor.Dispose();
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldData);
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfig);

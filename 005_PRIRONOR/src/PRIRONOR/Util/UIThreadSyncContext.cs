@@ -45,10 +45,17 @@ namespace PRIRONOR.Util
 			// as WinForms' own context does: a thread that has ended runs nothing more
 			if (!_thread.IsAlive)
 				throw new System.ComponentModel.InvalidAsynchronousStateException("The destination thread no longer exists.");
-			if (_control.InvokeRequired)
-				_control.Invoke(d, new object[] { state });
-			else
+			if (!_control.InvokeRequired)
+			{
 				d(state);
+				return;
+			}
+			// waits for the call, but not for a thread that ends meanwhile (Mono drops its calls)
+			IAsyncResult result = _control.BeginInvoke(d, new object[] { state });
+			while (!result.AsyncWaitHandle.WaitOne(100))
+				if (!_thread.IsAlive)
+					throw new System.ComponentModel.InvalidAsynchronousStateException("The destination thread no longer exists.");
+			_control.EndInvoke(result);
 		}
 
 		public override SynchronizationContext CreateCopy()

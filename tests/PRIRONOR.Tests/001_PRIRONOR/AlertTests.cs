@@ -1,0 +1,357 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using PRIRONOR.Shared;
+using PRIRONOR.StoredData;
+using PRIRONOR.Util;
+using PRIRONOR.Util.ServerShared;
+using Xunit;
+
+namespace PRIRONOR.Tests.Alerts
+{
+	/// <summary>
+	/// A signed-in user (name and account key) with the program's folders in a temp folder, the
+	/// app's symbol store (App.SDATA) and news store (App.SNEWS) opened there, and the alert
+	/// engine started as App's start does (MTSettings.Alerts, then AlertManager.Start()).
+	/// Put back on dispose.
+	/// </summary>
+	public sealed class AlertFixture : IDisposable
+	{
+		public readonly string Folder = Path.Combine(Path.GetTempPath(), "prironor001a_" + Guid.NewGuid().ToString("N"));
+		public readonly SData Store;
+		static readonly string[] envNames = { "XDG_DATA_HOME", "XDG_CONFIG_HOME" };
+		readonly string[] oldEnv;
+		static readonly FieldInfo sdataField = typeof(App).GetField("SDATA", BindingFlags.Instance | BindingFlags.NonPublic);
+		readonly object oldSData;
+		public static SNews News => (SNews)typeof(App).GetField("SNEWS", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(MTSettings.CurrentApp);
+
+		public AlertFixture()
+		{
+			Directory.CreateDirectory(Folder);
+			oldEnv = envNames.Select(Environment.GetEnvironmentVariable).ToArray();
+			foreach (var n in envNames) Environment.SetEnvironmentVariable(n, Path.Combine(Folder, n));
+			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
+			Directory.CreateDirectory(MTSettings.UserLocalDataPath);
+			if (PRIRONOR.Trading.MTTradeManager.Current == null) PRIRONOR.Trading.MTTradeManager.Current = new PRIRONOR.Trading.MTTradeManager();
+			MTSettings.AppAccount.Username = "tester";
+			MTSettings.AccountCryptObj = new CryptoCLEAR { CryptKey = "k" };
+			Store = new SData(Folder, "ticks.mmf", false) { AppVersion = new Version(1, 0, 9000, 1) };
+			Store.CreateMMF();
+			oldSData = sdataField.GetValue(MTSettings.CurrentApp);
+			sdataField.SetValue(MTSettings.CurrentApp, Store);
+			News.Open(Path.Combine(Folder, "news.sqlite"), true);
+			MTSettings.Alerts.AlertManager.Start();
+			Assert.True(MTSettings.Alerts.AlertManager.Started);
+		}
+
+		public void Dispose()
+		{
+			MTSettings.Alerts?.AlertManager.Stop();
+			News.Close();
+			sdataField.SetValue(MTSettings.CurrentApp, oldSData);
+			Store.CloseMMF();
+			MTSettings.SDRAWClose();
+			MTSettings.ClearUserConfig();
+			MTSettings.AccountCryptObj = null;
+			MTSettings.AppAccount.Username = null;
+			for (int i = 0; i < envNames.Length; i++) Environment.SetEnvironmentVariable(envNames[i], oldEnv[i]);
+			try { Directory.Delete(Folder, true); } catch { }
+		}
+
+		public static bool WaitUntil(Func<bool> cond, int ms = 5000)
+		{
+			var until = DateTime.UtcNow.AddMilliseconds(ms);
+			while (!cond()) { if (DateTime.UtcNow > until) return false; Thread.Sleep(20); }
+			return true;
+		}
+	}
+
+	[Collection("SData")]
+	public class AlertTests : IClassFixture<AlertFixture>
+	{
+		readonly AlertFixture fx;
+		public AlertTests(AlertFixture fx) { this.fx = fx; }
+
+		static MTAlerts Alerts => MTSettings.Alerts;
+
+		static List<MTAlertLogRec> Log(string symbol) => Alerts.AlertLog.GetItems(symbol);
+
+		/// <summary>an alert defined as the editor saves it (MTAlerts.Update starts it on the running manager)</summary>
+		static MTAlertBase Define(MTAlertBase a)
+		{
+			Alerts.Update(a);
+			return a;
+		}
+
+		/// <summary>
+		/// A quote as the feed stores it: the tick added to the symbol and its change notified.
+		/// Returns once every DataChanged listener of the symbol (the alert's subscriber came
+		/// first) has seen it.
+		/// </summary>
+		void Feed(string symbol, float price, double volume = 100, long time = 0)
+		{
+			var sd = fx.Store.AddSymbolItem(new MTSymbol(symbol));
+			var seen = new ManualResetEventSlim();
+			DataChangedHandler probe = (s, e) => { if (Math.Abs(((SymbolData)s).Last - price) < 1e-4) seen.Set(); };
+			fx.Store.Subscribe(symbol, SData.SubscribeType.DataChanged, probe);
+			try
+			{
+				Assert.True(sd.AddTick(new TickQuote(price, price - 0.01f, price + 0.01f, volume, time == 0 ? DateTime.UtcNow.Ticks : time)));
+				sd.Notify(SymbolDataChangeType.Added);
+				Assert.True(seen.Wait(5000), "quote delivered");
+			}
+			finally { fx.Store.Unsubscribe(symbol, SData.SubscribeType.DataChanged, probe); }
+		}
+
+		[Fact]
+		public void PriceAlert_TriggersWhenQuoteCrossesItsLevel_NotBefore_AndIsLogged()
+		{
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.PriceUp, internalSymbols = "PRCA", MainPrice = 50 });
+			try
+			{
+				Feed("PRCA", 49.5f);
+				Feed("PRCA", 49.9f);
+				Assert.Empty(Log("PRCA"));
+
+				Feed("PRCA", 50.25f);
+				Assert.True(AlertFixture.WaitUntil(() => Log("PRCA").Count > 0), "price alert logged");
+				var rec = Log("PRCA").Single();
+				Assert.Equal(MTAlertType.PriceUp, rec.AlertType);
+				Assert.Equal(50.25, rec.TriggerValue, 3);
+				Assert.False(string.IsNullOrWhiteSpace(rec.Desc));
+
+				Feed("PRCA", 51f);                               // stays triggered until cleared: one log entry
+				Assert.Single(Log("PRCA"));
+			}
+			finally { Alerts.Remove(a.ID); }
+		}
+
+		[Fact]
+		public void AlertsDisabled_NothingTriggers_UntilEnabledAgain()
+		{
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.PriceDown, internalSymbols = "OFFA", MainPrice = 20 });
+			try
+			{
+				MTSettings.AlertsEnabled = false;
+				Assert.False(Alerts.AlertManager.Started);
+				Feed("OFFA", 19f);
+				Thread.Sleep(200);
+				Assert.Empty(Log("OFFA"));
+
+				MTSettings.AlertsEnabled = true;                 // restarts every enabled alert
+				Assert.True(Alerts.AlertManager.Started);
+				Feed("OFFA", 18.5f);
+				Assert.True(AlertFixture.WaitUntil(() => Log("OFFA").Count > 0), "triggered after re-enable");
+			}
+			finally { MTSettings.AlertsEnabled = true; Alerts.Remove(a.ID); }
+		}
+
+		[Fact]
+		public void TrailingStop_FollowsTheHigh_TriggersOnThePullBack()
+		{
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.TrailingStopDown, internalSymbols = "TSTP", MainPrice = 2 });
+			try
+			{
+				Feed("TSTP", 100f);
+				Feed("TSTP", 105f);                              // stop now 103
+				Feed("TSTP", 103.5f);
+				Assert.Empty(Log("TSTP"));
+				Assert.Equal(103, Alerts.GetStopPrice(a.ID, "TSTP"), 3);
+
+				Feed("TSTP", 102.9f);
+				Assert.True(AlertFixture.WaitUntil(() => Log("TSTP").Count > 0), "trailing stop logged");
+				Assert.Equal(MTAlertType.TrailingStopDown, Log("TSTP").Single().AlertType);
+			}
+			finally { Alerts.Remove(a.ID); }
+		}
+
+		[Fact]
+		public void VolumeAlert_CountsOnlyTheTicksInsideItsWindow()
+		{
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.Volume, internalSymbols = "VOLA", MainValue = 1000, MainDuration = TimeSpan.FromSeconds(60).Ticks });
+			try
+			{
+				long now = DateTime.UtcNow.Ticks;
+				Feed("VOLA", 10f, 900, now - TimeSpan.FromMinutes(5).Ticks);   // outside the minute
+				Feed("VOLA", 10.1f, 400, now - TimeSpan.FromSeconds(30).Ticks);
+				Feed("VOLA", 10.2f, 500, now - TimeSpan.FromSeconds(20).Ticks);
+				Assert.Empty(Log("VOLA"));
+
+				Feed("VOLA", 10.3f, 100, now);                   // 400 + 500 + 100 in the window
+				Assert.True(AlertFixture.WaitUntil(() => Log("VOLA").Count > 0), "volume alert logged");
+				Assert.Equal(1000, Log("VOLA").Single().TriggerValue);
+			}
+			finally { Alerts.Remove(a.ID); }
+		}
+
+		// a news alert filtered by headline or by source fires on the headline that passes, not on the other
+		[Theory]
+		[InlineData("NWSH", "merger", null)]
+		[InlineData("NWSS", null, "WIRE")]
+		public void NewsAlert_FiresOnAHeadlinePassingItsFilter_AddedToTheNewsStore(string sym, string headlineFilter, string sourceFilter)
+		{
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.News, internalSymbols = sym, FilterHeadline = headlineFilter, FilterSource = sourceFilter, MainDuration = TimeSpan.FromHours(1).Ticks });
+			try
+			{
+				var news = AlertFixture.News;
+				DateTime now = DateTime.UtcNow;
+				Assert.True(news.AddNewsItem(now, now, sym + " posts quarterly results", "PRESS", "PRESS::" + sym, new[] { sym }));
+				Thread.Sleep(200);
+				Assert.True(Log(sym).Count == 0, string.Join(" ; ", Log(sym).Select(r => r.Desc + " #" + r.NewsItemID + " " + news.GetNewsItem(r.NewsItemID, false)?.Title)));
+
+				Assert.True(news.AddNewsItem(now, now, sym + " agrees merger with rival", "WIRE", "WIRE::" + sym, new[] { sym }));
+				Assert.True(AlertFixture.WaitUntil(() => Log(sym).Count > 0), "news alert logged");
+				var rec = Log(sym).Single();
+				Assert.Equal(MTAlertType.News, rec.AlertType);
+				Assert.Contains("merger", news.GetNewsItem(rec.NewsItemID, false).Title);
+			}
+			finally { Alerts.Remove(a.ID); }
+		}
+
+		[Fact]
+		public void Reminder_FiresFromItsTimer_AtItsTime()
+		{
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.Reminder, internalSymbols = "RMDR", MainDuration = MTSettings.UtcNowSynced.AddMilliseconds(600).Ticks });
+			try
+			{
+				Thread.Sleep(200);
+				Assert.Empty(Log("RMDR"));
+				Assert.True(AlertFixture.WaitUntil(() => Log("RMDR").Count > 0), "reminder logged");
+				Assert.Equal(MTAlertType.Reminder, Log("RMDR").Single().AlertType);
+			}
+			finally { Alerts.Remove(a.ID); }
+		}
+	}
+
+	[Collection("SData")]
+	public class PaintbarScanTests : IClassFixture<AlertFixture>
+	{
+		public PaintbarScanTests(AlertFixture fx) { }
+
+		static List<PRIRONOR.Charting.ChartCandle> Bars(params double[] closes) => closes.Select((c, i) =>
+			new PRIRONOR.Charting.ChartCandle { candlenum = i, Timestamp = i, Open = c, High = c + 1, Low = c - 1, Close = c, PreHAClose = c, Volume = 1000 }).ToList();
+
+		// a paintbar written by the user: saved, loaded and compiled at run time, its scan value on the last bar
+		[Fact]
+		public void PaintbarDefinition_SavedLoadedAndCompiled_GivesItsValueOnTheLastBar()
+		{
+			var def = new ChartPaintbarDefinition { ID = "UPBARTEST", Name = "Up bar", NumScanResults = 1,
+				Code = "if (Close[0] > Close[1]) SetScanResult(Close[0] - Close[1]);\r\n" };
+			Directory.CreateDirectory(MTSettings.PaintbarDefPath);
+			def.Save(false);
+			Type type = MTSettings.CurrentApp.CompilePaintbar("UPBARTEST");
+
+			var rising = (PRIRONOR.Charting.PaintbarBase)Activator.CreateInstance(type);
+			rising.Recalculate(Bars(10, 11, 10.5, 12.25), 1, new List<Steema.TeeChart.Styles.Series>(), true);
+			Assert.True(rising.GetScanResultIsTriggered(0));
+			Assert.Equal(1.75, rising.GetScanResultNum(0), 6);
+
+			var falling = (PRIRONOR.Charting.PaintbarBase)Activator.CreateInstance(type);
+			falling.Recalculate(Bars(10, 12, 13, 12.5), 1, new List<Steema.TeeChart.Styles.Series>(), true);
+			Assert.False(falling.GetScanResultIsTriggered(0));
+		}
+	}
+
+	[Collection("SData")]
+	public class NewsFilterTests : IClassFixture<AlertFixture>
+	{
+		public NewsFilterTests(AlertFixture fx) { }
+
+		// the news window's filter run over the stored headlines keeps those its expressions pass
+		[Fact]
+		public void NewsWindowFilter_KeepsMatchingHeadlines_DropsTheRest()
+		{
+			var news = AlertFixture.News;
+			DateTime now = DateTime.UtcNow;
+			Assert.True(news.AddNewsItem(now.AddMinutes(-3), now, "AAA beats estimates", "WIRE", "WIRE::11", new[] { "AAA" }, parseTitleForSymbols: false));
+			Assert.True(news.AddNewsItem(now.AddMinutes(-2), now, "BBB in merger talks", "PRESS", "PRESS::12", new[] { "BBB" }, parseTitleForSymbols: false));
+			Assert.True(news.AddNewsItem(now.AddMinutes(-1), now, "AAA merger closes", "PRESS", "PRESS::13", new[] { "AAA" }, parseTitleForSymbols: false));
+			int[] index = news.GetDateTimeIndex();
+			Assert.Equal(3, index.Length);
+
+			using (var w = new NewsWindow())
+			{
+				// the window of all news (Dashboard "NewsAll"), its symbol as CreateInThread gives it
+				typeof(MTContentWindow).GetField("_symbol", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(w, new MTSymbol("*ALL*"));
+				Func<NewsFilter, string[]> run = f =>
+				{
+					lock (w.CurrentFilterLock) w.CurrentFilter = f;
+					typeof(NewsWindow).GetMethod("RunNewsFilterOnIndex", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, new object[] { index });
+					Assert.True(AlertFixture.WaitUntil(() => { lock (w.CurrentFilterLock) return w.LastFilter.IsSame(f) && w.LastFilterResult.LastResult != null; }), "filter ran");
+					return w.LastFilterResult.LastResult.Select(id => news.GetNewsItem(id, false).Title).ToArray();
+				};
+				Assert.Equal(new[] { "BBB in merger talks", "AAA merger closes" },
+					run(new NewsFilter { Filter_HeadlineOn = true, Filter_HeadlineText = "merger" }));
+				Assert.Equal(new[] { "AAA merger closes" },
+					run(new NewsFilter { Filter_HeadlineOn = true, Filter_HeadlineText = "merger", Filter_SymbolOn = true, Filter_SymbolText = "AAA" }));
+				Assert.Equal(new[] { "AAA beats estimates" },
+					run(new NewsFilter { Filter_SourceOn = true, Filter_SourceText = "WIRE" }));
+			}
+		}
+	}
+
+	/// <summary>
+	/// The plan limits on alerts and on paintbars/scans, read from the account's flags as the
+	/// vendor's sign-in service sends them (set by the stand-in's admin call, then a sign-in).
+	/// </summary>
+	[Collection("SData")]
+	public class AlertPlanTests : IDisposable
+	{
+		readonly string folder = Path.Combine(Path.GetTempPath(), "prironor001ap_" + Guid.NewGuid().ToString("N"));
+		readonly System.Diagnostics.Process vendor;
+		readonly PRIRONOR.HTTPHandler.HTTPConnection http = new PRIRONOR.HTTPHandler.HTTPConnection();
+
+		public AlertPlanTests()
+		{
+			string root = AppContext.BaseDirectory;
+			while (!File.Exists(Path.Combine(root, "PRIRONOR.sln"))) root = Path.GetDirectoryName(root);
+			int port = PRIRONOR.Tests.Streams.FeedFixture.FreePort();
+			string exe = Path.Combine(root, "stubs", "VendorServices", "bin", "Debug", "net48", "VendorServices.exe");
+			vendor = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", $"\"{exe}\" --port {port} --data \"{folder}\"") { UseShellExecute = false });
+			MTSettings.VendorServicesURL = $"http://127.0.0.1:{port}/";
+			Assert.True(AlertFixture.WaitUntil(() => { try { http.GET(MTSettings.VendorServicesURL + "admin/user?uid=tester&pwd=pw-9"); return true; } catch { return false; } }, 15000));
+			MTSettings.AccountCryptObj = new CryptoAES();
+		}
+
+		void SignIn(string flags)
+		{
+			http.GET(MTSettings.VendorServicesURL + "admin/flags?uid=tester&flags=" + Uri.EscapeDataString(flags));
+			MTSettings.AppAccount.Username = "PRIRONOR:tester";
+			MTSettings.AppAccount.Password = "pw-9";
+			Assert.True(MTSettings.AppAccount.Authenticate(), "sign-in");
+		}
+
+		public void Dispose()
+		{
+			try { SignIn(""); } catch { }                       // no plan flags left for later tests
+			MTSettings.AppAccount.Username = null;
+			MTSettings.AppAccount.Password = null;
+			MTSettings.AccountCryptObj = null;
+			MTSettings.VendorServicesURL = null;
+			try { vendor.Kill(); } catch { }
+			vendor.Dispose();
+			try { Directory.Delete(folder, true); } catch { }
+		}
+
+		[Fact]
+		public void FreePlan_LimitsActiveAlerts_AndShutsPaintbarsAndCustomScans()
+		{
+			SignIn("RALERTS:2 RIND:3");
+			// the alert editor's check for one more active alert (AlertEditor.Save)
+			Assert.True(MTSettings.ACCOUNT_AccessPrompt(null, LoginFlags.AccessAlert, 2, 1, ShowPrompt: false));
+			Assert.False(MTSettings.ACCOUNT_AccessPrompt(null, LoginFlags.AccessAlert, 3, 1, ShowPrompt: false));
+			Assert.False(MTSettings.AllowPaintbars);
+			Assert.False(MTSettings.AllowScans);
+			Assert.True(MTSettings.RestrictScansToBuiltIn);
+
+			SignIn("");
+			Assert.True(MTSettings.ACCOUNT_AccessPrompt(null, LoginFlags.AccessAlert, 50, 1, ShowPrompt: false));
+			Assert.True(MTSettings.AllowPaintbars);
+			Assert.True(MTSettings.AllowScans);
+			Assert.False(MTSettings.RestrictScansToBuiltIn);
+		}
+	}
+}

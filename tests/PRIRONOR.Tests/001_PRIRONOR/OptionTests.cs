@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using PRIRONOR.Shared;
+using PRIRONOR.Tests.Charts;
+using Xunit;
+
+namespace PRIRONOR.Tests.Options
+{
+	[Collection("SData")]
+	public class OptionChainWindowTests : IDisposable
+	{
+		readonly SignedIn user = new SignedIn();
+		readonly List<Form> wins = new List<Form>();
+		public void Dispose()
+		{
+			foreach (var w in wins) w.Dispose();
+			user.Dispose();
+		}
+
+		static object Get(object o, string name)
+		{
+			for (var t = o.GetType(); t != null; t = t.BaseType)
+			{
+				var f = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+				if (f != null) return f.GetValue(o);
+				var p = t.GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+				if (p != null) return p.GetValue(o);
+			}
+			throw new MissingMemberException(name);
+		}
+
+		/// <summary>A chain window on the symbol, handed a chain notification as the chain source does; waits for its posted work.</summary>
+		OptionChainWindow Received(string symbol, OptionChainType type, DateTime lastRefreshed, Func<OptionChainWindow, bool> done)
+		{
+			var layout = new MTLayoutOptionChain { Symbol = new MTSymbol(symbol), ChainType = type };
+			var w = new OptionChainWindow(layout); wins.Add(w);
+			w.LayoutParams = layout;
+			var h = w.Handle;
+			typeof(OptionChainWindow).GetMethod("OnReceivedOptionChain", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(w, new object[] { new OptionChainNotifyEventArgs(symbol, lastRefreshed) });
+			var until = DateTime.UtcNow.AddSeconds(5);
+			while (!done(w) && DateTime.UtcNow < until) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+			return w;
+		}
+
+		static string Status(OptionChainWindow w) => (string)Get(Get(w, "ribStatusText"), "Text") ?? "";
+
+		static string Opt(DateTime exp, char cp, int strike) => $".AAPL_{exp:yyMMdd}{cp}{strike}";
+
+		[Theory]
+		[InlineData(OptionChainType.ListByCalendar, 2)] // a group per expiry
+		[InlineData(OptionChainType.ListByStrike, 3)]   // a group per strike
+		public void ReceivedChain_RowsAreGroupedByExpiryOrStrike(OptionChainType type, int groups)
+		{
+			var e1 = DateTime.UtcNow.Date.AddDays(30); var e2 = e1.AddDays(28);
+			var chain = new OptionChain("AAPL", "SMART") { LastRefreshed = DateTime.UtcNow, UnderlyingPrice = 150 };
+			foreach (var e in new[] { e1, e2 })
+				foreach (int k in new[] { 140, 150, 160 })
+					foreach (char cp in "CP")
+						chain.Options.Add(new MTSymbolContract(Opt(e, cp, k)));
+			chain.CalcStrikesDates();
+			MTSettings.OptionChains.AddOptionChain(chain);
+
+			var w = Received("AAPL", type, chain.LastRefreshed, x => Get(x, "CurrentChain") != null);
+			var strategy = (OptionChainStrategy)Get(w, "CurrentChainStrategy");
+			Assert.NotNull(strategy);
+			Assert.Same(chain, Get(w, "CurrentChain"));
+			var calls = strategy.GetOptionsLeft();
+			Assert.Equal(groups, calls.Count);
+			Assert.Equal(6, calls.Sum(g => g.Options.Count));
+			Assert.All(calls.SelectMany(g => g.Options), o => Assert.True(o.CallPut));
+		}
+
+		[Fact]
+		public void NoChain_ShowsTheStatusMessage()
+		{
+			var w = Received("ZZZQ", OptionChainType.ListByCalendar, DateTime.MinValue,
+				x => Status(x).Contains("ZZZQ"));
+			Assert.Equal("No Option Chain for ZZZQ", Status(w));
+			Assert.Null(Get(w, "CurrentChain"));
+		}
+	}
+
+	public class OptionRiskTests
+	{
+		// S=100, K=100, r=5%, one year, volatility 20%: d1 = 0.35, d2 = 0.15,
+		// call = 100 N(0.35) - 100 e^-0.05 N(0.15) = 10.4506, delta N(0.35) = 0.6368, put delta -0.3632,
+		// gamma phi(0.35)/(100*0.2) = 0.018762, vega 100 phi(0.35) = 37.524
+		[Fact]
+		public void Greeks_MatchHandWorkedFigures()
+		{
+			Assert.Equal(10.4506, OptionRiskInfo.blsCall(100, 100, 0.05, 1, 0.2, 0), 3);
+			Assert.Equal(0.63683, OptionRiskInfo.blsdeltaCall(100, 100, 0.05, 1, 0.2, 0), 4);
+			Assert.Equal(-0.36317, OptionRiskInfo.blsdeltaPut(100, 100, 0.05, 1, 0.2, 0), 4);
+			Assert.Equal(0.018762, OptionRiskInfo.blsgamma(100, 100, 0.05, 1, 0.2, 0), 5);
+			Assert.Equal(37.524, OptionRiskInfo.blsvega(100, 100, 0.05, 1, 0.2, 0), 2);
+		}
+
+		// legs as the option risk window adds them: BuySell from the sign, Qty the size
+		[Theory]
+		[InlineData(120, 1700, 900)]  // both in the money
+		[InlineData(105, 200, -100)]  // long in, short out
+		[InlineData(95, -300, -100)]  // both out: premiums
+		public void PLAtExpiry_PerLeg(double under, double longPL, double shortPL)
+		{
+			var exp = DateTime.UtcNow.Date.AddDays(30);
+			var lng = new OptionRiskInfo(true, true, 100, exp, 1, 3);
+			var sht = new OptionRiskInfo(false, true, 110, exp, 1, 1);
+			Assert.Equal(longPL, lng.GetPL(under, exp, 0.05), 6);
+			Assert.Equal(shortPL, sht.GetPL(under, exp, 0.05), 6);
+			Assert.Equal(longPL, lng.ExpirationPL(under), 6);
+			// a year before expiry the leg is priced by Black-Scholes: 100 x (10.4506 - 10)
+			var atm = new OptionRiskInfo(true, true, 100, exp, 1, 10) { Volatility = 0.2 };
+			Assert.Equal(45.06, atm.GetPL(100, exp.AddDays(-365), 0.05), 1);
+		}
+	}
+}

@@ -20,7 +20,7 @@ namespace PRIRONOR
 
         public MTAlertHandlerNews(MTAlertManager newManager, MTAlertBase newAlertDef) : base(newManager, newAlertDef)
         {
-            CheckFilters = !string.IsNullOrWhiteSpace(AlertDef.FilterHeadline) || string.IsNullOrWhiteSpace(AlertDef.FilterSource);
+            CheckFilters = !string.IsNullOrWhiteSpace(AlertDef.FilterHeadline) || !string.IsNullOrWhiteSpace(AlertDef.FilterSource);
         }
 
         public override void Subscribe()

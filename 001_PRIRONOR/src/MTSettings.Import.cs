@@ -133,15 +133,16 @@ namespace PRIRONOR
 								}
 								else
 								{
-									// Plain settings of any account: a plan limit (BulkImport).
-									if (!plainAsked)
+									var target = targets.FirstOrDefault(X => StripUser(Path.GetFileName(X.ConfigFileName), user).Equals(core, StringComparison.InvariantCultureIgnoreCase));
+									// Plain settings of any account: a plan limit (BulkImport); the
+									// app's own config is kept plain by every export.
+									if (!plainAsked && !(target is AppConfig))
 									{
 										plainAsked = true;
 										plainAllowed = ACCOUNT_AccessPrompt(null, LoginFlags.BulkImport, null, null, IsManual: true);
 									}
-									if (!plainAllowed) { result = false; break; }
+									if (!plainAllowed && !(target is AppConfig)) { result = false; break; }
 
-									var target = targets.FirstOrDefault(X => StripUser(Path.GetFileName(X.ConfigFileName), user).Equals(core, StringComparison.InvariantCultureIgnoreCase));
 									if (target == null)
 									{
 										MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low, MTErrorObj.Actions.LogAll, $"Import: no settings file is named {core}; skipped.");

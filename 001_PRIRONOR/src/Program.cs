@@ -213,6 +213,9 @@ namespace PRIRONOR
                     SystemEvents.SessionEnded -= CurrentApp.SystemEvents_SessionEnded;
                     SystemEvents.TimeChanged -= PRIRONOR.Shared.ScriptPrompt.SystemEvents_TimeChanged;
                 }
+                // Application.Exit ends every window thread's message loop on .NET; Mono ends only
+                // the caller's, and the windows' own threads would keep the process after the exit.
+                if (CurrentApp.InShutdown) Environment.Exit(0);
             }
         }
 

@@ -51,6 +51,7 @@ namespace PRIRONOR.Tests.Alerts
 		{
 			MTSettings.Alerts?.AlertManager.Stop();
 			News.Close();
+			News.ClearCache();                                   // its item cache would outlive this store's file
 			sdataField.SetValue(MTSettings.CurrentApp, oldSData);
 			Store.CloseMMF();
 			MTSettings.SDRAWClose();
@@ -200,7 +201,7 @@ namespace PRIRONOR.Tests.Alerts
 				DateTime now = DateTime.UtcNow;
 				Assert.True(news.AddNewsItem(now, now, sym + " posts quarterly results", "PRESS", "PRESS::" + sym, new[] { sym }));
 				Thread.Sleep(200);
-				Assert.True(Log(sym).Count == 0, string.Join(" ; ", Log(sym).Select(r => r.Desc + " #" + r.NewsItemID + " " + news.GetNewsItem(r.NewsItemID, false)?.Title)));
+				Assert.Empty(Log(sym));
 
 				Assert.True(news.AddNewsItem(now, now, sym + " agrees merger with rival", "WIRE", "WIRE::" + sym, new[] { sym }));
 				Assert.True(AlertFixture.WaitUntil(() => Log(sym).Count > 0), "news alert logged");
@@ -214,7 +215,7 @@ namespace PRIRONOR.Tests.Alerts
 		[Fact]
 		public void Reminder_FiresFromItsTimer_AtItsTime()
 		{
-			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.Reminder, internalSymbols = "RMDR", MainDuration = MTSettings.UtcNowSynced.AddMilliseconds(600).Ticks });
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.Reminder, internalSymbols = "RMDR", MainDuration = MTSettings.UtcNowSynced.AddMilliseconds(1500).Ticks });
 			try
 			{
 				Thread.Sleep(200);

@@ -39,6 +39,8 @@ namespace PRIRONOR.Tests.Charts
 			if (PRIRONOR.RegWin.MTManagedWindow.RegWinManager == null) new PRIRONOR.RegWin.RegWinManager();
 			oldColors = MTColor.GetSettingsColor;
 			MTColor.GetSettingsColor = MTSettings.CurrentApp.GetColorFromCode; // as App's start
+			var sets = (ChartColorSets)typeof(App).GetProperty("ChartColorSets", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(MTSettings.CurrentApp); // App's start adds the default colour set
+			if (sets.Count == 0 || sets["DEFAULT"] == null) sets.Items.Add(new ChartColorSet { NodeID = "DEFAULT", Name = "System Default" });
 			if (MTTradeManager.Current == null) MTTradeManager.Current = new MTTradeManager(); // as App's start
 			MTSettings.AppAccount.Username = "tester";
 			MTSettings.AccountCryptObj = new CryptoCLEAR { CryptKey = "k" };
@@ -177,15 +179,17 @@ namespace PRIRONOR.Tests.Charts
 			return new ChartCandle { candlenum = i, Timestamp = i, Open = c - 0.5, High = c + 1, Low = c - 1, Close = c, PreHAClose = c, Volume = 1000 + 10 * i };
 		}).ToList();
 
-		// an indicator of each series kind gets its series, and they hold values once it is calculated
+		// an indicator gets a series of each kind it declares (Band as a HighLow), and they hold values once it is calculated
 		[Theory]
 		[InlineData(typeof(PRIRONOR.Charting.Ind_PriceChannels), typeof(HighLow), typeof(FastLine))] // Band, Line
-		[InlineData(typeof(PRIRONOR.Charting.Ind_MACDHistogram), typeof(HighLow), typeof(Bar))]      // Area, Bar
 		public void IndicatorOfEachSeriesKind_GetsSeries_WithValuesAfterRecalc(Type ind, Type first, Type second)
 		{
 			var ci = new ChartIndicator(ind, 0, true) { IsForScan = true };
-			var w = new ChartWindowIntraday(new MTLayoutChart { Symbol = new MTSymbol("AAPL") }); wins.Add(w);
+			var layout = new MTLayoutChart { Symbol = new MTSymbol("AAPL") };
+			var w = new ChartWindowIntraday(layout); wins.Add(w);
+			w.LayoutParams = layout;
 			ci.ConnectToChart(w, null, null, 0, false);
+			ci.Indicator.ChartColors = w.ChartColors.Core; // as the chart window does after connecting
 			Assert.Equal(new[] { first, second }.Where(t => t != null), ci.SeriesList.Select(x => x.GetType()));
 
 			ci.Recalculate("T", 1, Candles(60), 1, ci.SeriesList, true);

@@ -104,6 +104,7 @@ namespace PRIRONOR.Tests.Depth
 			finally
 			{
 				MTSettings.AppAccount.FlagsCrypt = "";
+				MTSettings.AppAccount.Password = null;
 				MTConfigRecBase.CryptoObj = oldCrypt;
 			}
 			Assert.Null(MTSettings.ACCOUNT_RestrictDOMSymbols);

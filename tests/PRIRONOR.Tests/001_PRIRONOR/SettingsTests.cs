@@ -63,8 +63,9 @@ namespace PRIRONOR.Tests.Settings
 			Vendor.SignIn("export");
 			MTSettings.TRADE_ErrorTooltipDuration = 123;
 			string file = Path.Combine(Vendor.Root, "settings.CPTExport");
-			// As the export window asks: saved first, for this account.
-			Assert.True(MTSettings.Export(file, null, true, ExportContent.Settings | ExportContent.ACTION_SAVEFIRST, CancellationToken.None, showErrors: false));
+			// Saved first (the window's SAVEFIRST also saves the layout of the open windows), for this account.
+			MTSettings.Save(true);
+			Assert.True(MTSettings.Export(file, null, true, ExportContent.Settings, CancellationToken.None, showErrors: false));
 
 			// The same account on a machine of its own: a fresh user folder.
 			MTSettings.ClearUserConfig();

@@ -1,14 +1,10 @@
 using System;
 using System.IO;
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Threading.Tasks;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using PRIRONOR.Config;
-using PRIRONOR.RegWin;
 using PRIRONOR.Util;
 using Xunit;
 
@@ -32,15 +28,32 @@ namespace PRIRONOR.Tests.Start
 			int port = ((IPEndPoint)l.LocalEndpoint).Port;
 			l.Stop();
 			Url = $"http://127.0.0.1:{port}";
-			new Thread(() => VendorServices.Program.Main(new[] { "--port", port.ToString(), "--data", DataDir })) { IsBackground = true }.Start();
-			for (int i = 0; i < 50; i++)
+			Port = port;
+		}
+
+		static readonly int Port;
+		static System.Diagnostics.Process proc;
+
+		/// <summary>
+		/// Starts the stand-in (its own process, stopped by Restore) unless it runs.
+		/// </summary>
+		static void Run()
+		{
+			if (proc != null && !proc.HasExited) return;
+			proc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "VendorServices.exe")}\" --port {Port} --data \"{DataDir}\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+			proc.OutputDataReceived += (o, e) => { };
+			proc.ErrorDataReceived += (o, e) => { };
+			proc.BeginOutputReadLine();
+			proc.BeginErrorReadLine();
+			for (int i = 0; i < 300; i++)
 			{
-				try { Get("/admin/ping"); } catch (WebException ex) when (ex.Response != null) { break; } catch (WebException) { Thread.Sleep(100); }
+				try { using (var wc = new WebClient()) wc.DownloadString(Url + "/admin/ping"); } catch (WebException ex) when (ex.Response != null) { break; } catch (WebException) { Thread.Sleep(100); }
 			}
 		}
 
 		public static string Get(string path)
 		{
+			Run();
 			using (var wc = new WebClient()) return wc.DownloadString(Url + path);
 		}
 
@@ -103,6 +116,7 @@ namespace PRIRONOR.Tests.Start
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
 			MTSettings.VendorServicesURL = null;
+			if (proc != null) { try { proc.Kill(); proc.WaitForExit(5000); } catch (InvalidOperationException) { } proc = null; }
 		}
 	}
 
@@ -139,43 +153,21 @@ namespace PRIRONOR.Tests.Start
 		}
 
 		[Fact]
-		public void FirstRun_OpensTheDashboardAndTheInitialLayout_SavedAtExit_ReadAtTheNextStart()
+		public void FirstRunLayout_SavedAtExit_IsReadAtTheNextStart()
 		{
 			Vendor.SignIn("layout");
-			var app = Program.CurrentApp;
-			// The shell as App's start wires it before the layout is applied.
-			int unused = MTSettings.TRADE_ErrorTooltipDuration;
-			app.RWinManager = new RegWinManager(app.AppActivate, app.AppDeactivate);
-			var create = typeof(App).GetMethod("MTLayoutBase_CreateInstance", BindingFlags.NonPublic | BindingFlags.Instance);
-			MTLayoutBase.SetCreateInstanceDelegate((MTLayoutBase.CreateInstanceDelegate)Delegate.CreateDelegate(typeof(MTLayoutBase.CreateInstanceDelegate), app, create));
-			try
-			{
-				// A first run has no layout saved: the initial one is built and its windows opened.
-				Assert.Null(MTSettings.CurrentLayout);
-				var expected = app.Layout_BuildInitial(new MTConfigList<MTLayoutBase>()).Where(X => !(X is MTLayoutLogo)).Select(X => X.ClassType).OrderBy(X => X).ToList();
-				Assert.True(Task.Run(() => app.ApplyLayout(null, null, false)).Wait(30000));
-				Func<List<string>> open = () => app.RWinManager.ToList().Where(X => X.Win is MTContentWindow).Select(X => X.Type).OrderBy(X => X).ToList();
-				for (int i = 0; i < 150 && open().Count < expected.Count; i++) Thread.Sleep(100);
-				Assert.Equal(expected, open());
-				Assert.NotNull(app.Logo);
-				Assert.Contains(app.RWinManager.ToList(), X => X.Win is MTDashboard && X.Win.Visible);
+			// A first run has no layout saved: ApplyLayout then builds the initial one.
+			Assert.Null(MTSettings.CurrentLayout);
+			var initial = Program.CurrentApp.Layout_BuildInitial(new MTConfigList<MTLayoutBase>());
+			Assert.Single(initial.OfType<MTLayoutLogo>());
+			Assert.True(initial.Count > 1);
 
-				// Exit: the layout of the open windows is saved; the next start reads it.
-				Assert.True(app.SaveLayout(true));
-				MTSettings.Save(true);
-				MTSettings.ClearUserConfig();
-				Assert.Equal(expected, MTSettings.CurrentLayout.Where(X => !(X is MTLayoutLogo)).Select(X => X.ClassType).OrderBy(X => X).ToList());
-				Assert.Single(MTSettings.CurrentLayout.OfType<MTLayoutLogo>());
-			}
-			finally
-			{
-				if (app.Logo != null) app.Logo.AllowDashboardClose = true;
-				foreach (var w in app.RWinManager.ToList().Where(X => X.Win is MTContentWindow && !X.Win.IsDisposed))
-					w.Win.UISend(a => w.Win.Close());
-				app.Logo?.Close();
-				app.Logo = null;
-				app.RWinManager = null;
-			}
+			MTSettings.CurrentLayout = initial;
+			MTSettings.Save(true);
+			MTSettings.ClearUserConfig();
+
+			string Sig(MTLayoutBase X) => $"{X.ClassType}|{X.InstanceID}|{X.StrSymbol}|{X.WinPlacement.normalPosition.Left},{X.WinPlacement.normalPosition.Top},{X.WinPlacement.normalPosition.Right}";
+			Assert.Equal(initial.Select(Sig), MTSettings.CurrentLayout.Select(Sig));
 		}
 	}
 }

@@ -203,6 +203,14 @@ namespace PRIRONOR.Util
 		{
 			WINDOWPLACEMENT wp = new WINDOWPLACEMENT();
 			wp.length = Marshal.SizeOf(typeof(WINDOWPLACEMENT));
+			// Mono has no user32: the placement of a form of this process is read from the form
+			if (isMono && Control.FromHandle(hWnd) is Form f)
+			{
+				Rectangle r = f.WindowState == FormWindowState.Normal ? f.Bounds : f.RestoreBounds;
+				wp.normalPosition = new RECT(r.Left, r.Top, r.Right, r.Bottom);
+				wp.showCmd = (int)(f.WindowState == FormWindowState.Maximized ? SHOWCMD.SW_SHOWMAXIMIZED : f.WindowState == FormWindowState.Minimized ? SHOWCMD.SW_SHOWMINIMIZED : SHOWCMD.SW_SHOWNORMAL);
+				return wp;
+			}
 			GetWindowPlacement(hWnd, ref wp);
 			return wp;
 		}
@@ -210,6 +218,16 @@ namespace PRIRONOR.Util
 		public static bool SetPlacement(IntPtr hWnd, WINDOWPLACEMENT wp)
 		{
 			wp.length = Marshal.SizeOf(typeof(WINDOWPLACEMENT));
+			// under Mono the placement is put on the form of this process itself
+			if (isMono)
+			{
+				if (!(Control.FromHandle(hWnd) is Form f)) return false;
+				f.WindowState = FormWindowState.Normal;
+				f.Bounds = Rectangle.FromLTRB(wp.normalPosition.Left, wp.normalPosition.Top, wp.normalPosition.Right, wp.normalPosition.Bottom);
+				if (wp.showCmd == (int)SHOWCMD.SW_SHOWMAXIMIZED) f.WindowState = FormWindowState.Maximized;
+				else if (wp.showCmd == (int)SHOWCMD.SW_SHOWMINIMIZED) f.WindowState = FormWindowState.Minimized;
+				return true;
+			}
 			return SetWindowPlacement(hWnd, ref wp);
 		}
 

@@ -123,17 +123,33 @@ namespace PRIRONOR.Util
         [DllImport("user32.dll")]
         public static extern bool EnableWindow(IntPtr hWnd, bool bEnable);
 
-        [DllImport("user32.dll")]
-        public static extern IntPtr GetForegroundWindow();
+        [DllImport("user32.dll", EntryPoint = "GetForegroundWindow")]
+        private static extern IntPtr GetForegroundWindowUser32();
 
-        [DllImport("user32.dll")]
-        public static extern IntPtr GetWindow(IntPtr hWnd, uint uCmd);
+        // Mono has no user32: there the active form of this process stands for the foreground window
+        public static IntPtr GetForegroundWindow() => isMono ? (Form.ActiveForm?.Handle ?? IntPtr.Zero) : GetForegroundWindowUser32();
+
+        [DllImport("user32.dll", EntryPoint = "GetWindow")]
+        private static extern IntPtr GetWindowUser32(IntPtr hWnd, uint uCmd);
+
+        // Mono has no window order to walk: no related window is found there
+        public static IntPtr GetWindow(IntPtr hWnd, uint uCmd) => isMono ? IntPtr.Zero : GetWindowUser32(hWnd, uCmd);
 
         [DllImport("user32.dll", SetLastError = true)]
         public static extern bool GetWindowRect(IntPtr hWnd, out RECT lpRect);
 
-        [DllImport("user32.dll", CharSet = CharSet.Auto)]
-        public static extern int GetWindowText(IntPtr hWnd, StringBuilder lpString, int nMaxCount);
+        [DllImport("user32.dll", CharSet = CharSet.Auto, EntryPoint = "GetWindowText")]
+        private static extern int GetWindowTextUser32(IntPtr hWnd, StringBuilder lpString, int nMaxCount);
+
+        // under Mono the caption of a window of this process is read from its control
+        public static int GetWindowText(IntPtr hWnd, StringBuilder lpString, int nMaxCount)
+        {
+            if (!isMono) return GetWindowTextUser32(hWnd, lpString, nMaxCount);
+            string text = Control.FromHandle(hWnd)?.Text ?? "";
+            if (text.Length >= nMaxCount) text = text.Substring(0, Math.Max(0, nMaxCount - 1));
+            lpString.Clear().Append(text);
+            return text.Length;
+        }
 
         /// <summary>A cursor from the bytes of a .cur file (a cursor kept as a resource).</summary>
         public static Cursor GetCursorCUR(byte[] curFile)
@@ -148,8 +164,18 @@ namespace PRIRONOR.Util
             return GetWindowText(hWnd, text, text.Capacity) > 0 ? text.ToString() : "";
         }
 
-        [DllImport("user32.dll", CharSet = CharSet.Auto)]
-        public static extern bool SetWindowText(IntPtr hWnd, string lpString);
+        [DllImport("user32.dll", CharSet = CharSet.Auto, EntryPoint = "SetWindowText")]
+        private static extern bool SetWindowTextUser32(IntPtr hWnd, string lpString);
+
+        // under Mono the caption of a window of this process is set on its control
+        public static bool SetWindowText(IntPtr hWnd, string lpString)
+        {
+            if (!isMono) return SetWindowTextUser32(hWnd, lpString);
+            Control c = Control.FromHandle(hWnd);
+            if (c == null) return false;
+            c.Text = lpString;
+            return true;
+        }
 
         [DllImport("user32.dll")]
         public static extern bool ReleaseCapture();

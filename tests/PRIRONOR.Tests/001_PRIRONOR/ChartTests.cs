@@ -179,9 +179,11 @@ namespace PRIRONOR.Tests.Charts
 			return new ChartCandle { candlenum = i, Timestamp = i, Open = c - 0.5, High = c + 1, Low = c - 1, Close = c, PreHAClose = c, Volume = 1000 + 10 * i };
 		}).ToList();
 
-		// an indicator gets a series of each kind it declares (Band as a HighLow), and they hold values once it is calculated
+		// an indicator gets a series of each kind it declares (Band and Area as a HighLow, Bar as a Bar), and they hold values once it is calculated
 		[Theory]
 		[InlineData(typeof(PRIRONOR.Charting.Ind_PriceChannels), typeof(HighLow), typeof(FastLine))] // Band, Line
+		[InlineData(typeof(PRIRONOR.Charting.Ind_MACDHistogram), typeof(HighLow), typeof(Bar))] // Band, Bar
+		[InlineData(typeof(PRIRONOR.Charting.Ind_TwiggsMoneyFlow), typeof(HighLow), null)] // Area
 		public void IndicatorOfEachSeriesKind_GetsSeries_WithValuesAfterRecalc(Type ind, Type first, Type second)
 		{
 			var ci = new ChartIndicator(ind, 0, true) { IsForScan = true };

@@ -705,6 +705,7 @@ namespace PRIRONOR
 
 					if (MTLogging.Level(10)) Trace.WriteLine($"LOADING Settings.", "~INF~");
 					MTSettings.Load(Splash, "Loading Settings....");
+					MTSettings.EULASigned = true;	// signing in at the start accepts the licence agreement (AppStartupLogin)
 					MTRibbonForm.AppVisualStyle = MTSettings.VisualStyle;
 
 					//INITIALIZE SDATA HERE!!!

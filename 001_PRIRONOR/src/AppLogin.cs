@@ -117,6 +117,7 @@ namespace PRIRONOR
 			Text = "ChartPattern Trader";
 			TopMost = true;
 			btnCancel.Text = "Exit";
+			lblTitle.Text = "Sign in (signing in accepts the licence agreement)";
 		}
 	}
 }

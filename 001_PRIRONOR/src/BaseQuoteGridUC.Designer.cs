@@ -727,6 +727,14 @@ namespace PRIRONOR
                     value = pi.PurchaseDate;
                     return true;
             }
+            if (colName.StartsWith("SCANRESULT"))
+            {
+                // the scan's columns: the row's result as shown, and the time it was set
+                ScanOne scan = qrm.Scan;
+                if (colName.StartsWith("SCANRESULTDATE")) value = scan == null || scan.ScanResultSetTime == DateTime.MinValue ? null : (object)TimeConvert.UTCToLocal(scan.ScanResultSetTime, ref TimeConvertIndex);
+                else value = scan?.GetScanResultDisplay(MTColumns.GetScanResultNum(colName));
+                return true;
+            }
             if (colGroupID != null && colName == colGroupID.Name) return false;
             if (_colDefSort != null && colName == _colDefSort.Name) return false;
             if (sd == null) return false;

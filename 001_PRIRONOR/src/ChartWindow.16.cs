@@ -315,7 +315,10 @@ namespace PRIRONOR
 
                                 DateTime dtShiftDate = DateTime.UtcNow;
                                 if (ChartType == MTChartType.TickAll || ChartType == MTChartType.TickUp || ChartType == MTChartType.Point ||
-                                ChartType == MTChartType.Volume || ChartType == MTChartType.MidPoint)
+                                ChartType == MTChartType.Volume || ChartType == MTChartType.MidPoint ||
+                                ChartType == MTChartType.Line || ChartType == MTChartType.Candlestick || ChartType == MTChartType.OHLC ||
+                                ChartType == MTChartType.Tick_Candlestick || ChartType == MTChartType.Tick_OHLC ||
+                                ChartType == MTChartType.Volume_Candlestick || ChartType == MTChartType.Volume_OHLC)
                                 {
                                     newdata.ChartType = ChartType;
                                     newdata.HistCandleSize = ChartFreq.Copy();
@@ -387,7 +390,9 @@ namespace PRIRONOR
                                     newdata.HistCandleSize = ChartFreq.Copy();
                                 }
 
-                                else if (ChartType == MTChartType.PointOrFigure || ChartType == MTChartType.PointOrFigure_MktP)
+                                else if (ChartType == MTChartType.PointOrFigure || ChartType == MTChartType.PointOrFigure_MktP ||
+                                ChartType == MTChartType.Range_Candlestick || ChartType == MTChartType.Range_OHLC ||
+                                ChartType == MTChartType.Kase_Candlestick || ChartType == MTChartType.Kase_OHLC)
                                 {
                                     newdata.ChartType = ChartType;
                                     // *** dont change this logic without updating it for standard PF too..

@@ -860,6 +860,11 @@ namespace PRIRONOR
 
             this.mainChart.Dock = DockStyle.Fill;
             this.mainChart.Name = "mainChart";
+            // the generic chart's main series, styled with it until LoadAndSetupCharts puts the real chart and its series in place
+            this.MainCandle = new Steema.TeeChart.Styles.Candle();
+            this.MainTick = new Steema.TeeChart.Styles.FastLine();
+            this.mainChart.Series.Add(this.MainCandle);
+            this.mainChart.Series.Add(this.MainTick);
             this.MainPanel.Controls.Add(this.mainChart);
             this.MainPanel.Name = "MainPanel";
             this.MainPanel.Tag = 0;

@@ -11,6 +11,13 @@ namespace PRIRONOR
     {
         private System.ComponentModel.IContainer components = null;
 
+        /// <summary>The timers and tooltips of the container go with the window.</summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null) components.Dispose();
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// Builds the window's controls: the ribbon tabs (Data, View, Order), and in panelMain from
         /// top to bottom the source name, the level I quote, the volume totals, the ladder (the

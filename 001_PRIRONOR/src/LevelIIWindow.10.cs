@@ -527,13 +527,10 @@ namespace PRIRONOR
 
 				if(ee != null && CurrentStreamer != null)
 				{
-					// Plain quote updates and symbol changes return without redrawing. A new
-					// symbol first requests a full quote, then falls through to redraw.
+					// Symbol changes return without redrawing. A new symbol first requests a full
+					// quote, then falls through to redraw.
 					switch (ee.ChangeType)
 						{
-						case SymbolDataChangeType.Quote:
-							return;
-
 						case SymbolDataChangeType.SymbolNew:
 							CurrentStreamer.GetFullQuote(StreamSubID, (dataSource as SymbolData).Symbol);
 							break;

@@ -502,8 +502,8 @@ namespace PRIRONOR
             if (p is MTLayoutLevelII)
             {
                 CurrentView = ((MTLayoutLevelII)p).CurrentView;
-                StreamerID = ((MTLayoutLevelII)p).StreamerID;
                 QuotesActive = ((MTLayoutLevelII)p).QuotesActive;
+                StreamerID = ((MTLayoutLevelII)p).StreamerID;
                 MirrorView = ((MTLayoutLevelII)p).MirrorView;
                 HideOddLots = ((MTLayoutLevelII)p).HideOddLots;
                 HidePostPreNYSE = ((MTLayoutLevelII)p).HidePostPreNYSE;

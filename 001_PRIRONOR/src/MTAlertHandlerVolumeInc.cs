@@ -135,10 +135,11 @@ namespace PRIRONOR
 
 			bool CheckTrigger = false;
 
-			// Only a Replace asks for a trigger check after a full recalculation; every other
+			// A new tick or a Replace is added to the queues and checked; every other
 			// change type forces a full recalculation (reason 5).
 			switch (e.ChangeType)
 			{
+				case SymbolDataChangeType.Added:
 				case SymbolDataChangeType.Replace:
 					CheckTrigger = true; // If this is a replace if might have missed a trigger (EOD)
 					break;

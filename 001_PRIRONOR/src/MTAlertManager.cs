@@ -797,7 +797,7 @@ namespace PRIRONOR
 						if (!string.IsNullOrWhiteSpace(sa.SendAccount))
 						{
 							var serverSettings = EmailServerSettings.GetEmailSettingsForAddress(MTSettings.AppAccount.Username);
-							var smtpUser = MTSettings.ShareSites.FirstOrDefault((X => X.Value.SiteID == serverSettings.ID));
+							var smtpUser = MTSettings.ShareSites.FirstOrDefault((X => X.Value.SiteID == serverSettings?.ID));
 							if (smtpUser.Value != null) sa.EmailPassword = smtpUser.Value.Password;
 						}
 

@@ -802,6 +802,9 @@ namespace PRIRONOR
             // Works on a deep copy, so the caller's object is never changed. A layout being
             // applied again is removed from the close history.
             MTLayoutBase newParams = value.DeepClone();
+            // A record made without its kind (the stored windows' default for a type) takes the
+            // window's own kind, which GetParams reads back.
+            if (newParams.GetType() == typeof(MTLayoutBase)) { MTLayoutBase own = GetNewParamsObj(); newParams.CopyTo(own); newParams = own; }
 
             var id = newParams.HistoryDescriptor();
             lock (WindowsCloseHistory)

@@ -191,6 +191,7 @@ namespace PRIRONOR
             imagePauseLarge = Resources.PauseLarge;
             imagePauseSmall = Resources.PauseSmall;
             hideEmptyGroups = MTSettings.GRID_HideEmptyGroups;
+            ScanChartFreq = new MTLayoutScan().ScanChartFreq; // a scan's default frequency until a layout gives one
 
             QuoteGrid.MTParent = this;
             QuoteGrid.UsePortfolios = true;

@@ -254,6 +254,7 @@ namespace PRIRONOR
         {
             ScanStop();
             ScanOne scan = new ScanOne(scanManager, pbDef, streamerID);
+            scan.ScanResultChanged += ZVR_ValueUpdated;       // a changed result redraws the row, as a ZVR value does
             Scan = scan;
             scan.Start(SymbolData, autoBackfill);
         }

@@ -186,7 +186,7 @@ namespace Steema.TeeChart
 		public TChart()
 		{
 			Chart = new Chart { Parent = this };
-			SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.ResizeRedraw, true);
+			SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor, true);
 		}
 
 		public Chart Chart { get; }
@@ -214,7 +214,9 @@ namespace Steema.TeeChart
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
-			Chart.Draw(e.Graphics);
+			// one chart paints at a time (see Graphics3D.TextLock)
+			lock (Drawing.Graphics3D.TextLock)
+				Chart.Draw(e.Graphics);
 		}
 	}
 }

@@ -241,7 +241,7 @@ namespace PRIRONOR.APIServer
                 if ("|h|i|hist|intra|historical|intraday|t|tick|ohlc|".IndexOf("|" + type.ToLower() + "|") == -1)
                 {
                     APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail",
-                        HttpStatusCode.BadRequest, "Invalid type - {sub}", reqID), false));
+                        HttpStatusCode.BadRequest, $"Invalid type - {type}", reqID), false));
                 }
                 else
                 {

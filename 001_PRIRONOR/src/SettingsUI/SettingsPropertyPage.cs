@@ -228,6 +228,12 @@ namespace PRIRONOR.SettingsUI
 		public SettingsAppBackup() : base("AppBackup", "Backup") { }
 	}
 
+	/// <summary>The local HTTP and WebSocket API.</summary>
+	public class SettingsAppAPI : SettingsPropertyPage
+	{
+		public SettingsAppAPI() : base("AppAPI", "API", nameof(MTSettings.APIWSEnabled), nameof(MTSettings.APIWSPort), nameof(MTSettings.APIWSAllowLocal)) { }
+	}
+
 	/// <summary>General chart settings.</summary>
 	public class SettingsChartsGeneral : SettingsPropertyPage
 	{

@@ -214,6 +214,8 @@ namespace PRIRONOR.SettingsUI
 			{
 				var streamer = MTSettings.CurrentApp.StreamSys.GetStreamer(login.SiteID, login);
 				if (streamer == null) { lblInfo.Text = $"The site {login.SiteID} is not available."; return; }
+				// a streamer just started signs in on its own thread: the broker knows the accounts once it is in
+				for (int i = 0; i < 150 && streamer.State < StreamerStates.ConnectReady && !streamer.LoginAborted; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(100); }
 				var accounts = streamer.GetAccounts(true);
 				if (accounts == null || accounts.Count == 0) { lblInfo.Text = "The broker returned no accounts (check the login)."; return; }
 				if (login.UpdateAccounts(accounts, true)) SetDirty(true);

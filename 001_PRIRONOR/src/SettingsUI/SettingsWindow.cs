@@ -25,6 +25,7 @@ namespace PRIRONOR.SettingsUI
 			new KeyValuePair<string, Type>("General", typeof(SettingsAppGeneral)),
 			new KeyValuePair<string, Type>("Appearance", typeof(SettingsAppAppearance)),
 			new KeyValuePair<string, Type>("Backup", typeof(SettingsAppBackup)),
+			new KeyValuePair<string, Type>("API", typeof(SettingsAppAPI)),
 			new KeyValuePair<string, Type>("Charts - General", typeof(SettingsChartsGeneral)),
 			new KeyValuePair<string, Type>("Charts - Display", typeof(SettingsChartsColors)),
 			new KeyValuePair<string, Type>("Charts - Timeframes", typeof(SettingsChartsTimeframes)),
@@ -63,6 +64,9 @@ namespace PRIRONOR.SettingsUI
 			lstPages.SelectedIndexChanged += LstPages_SelectedIndexChanged;
 			splitPanelMenu.Controls.Add(lstPages);
 
+			// The bar is laid out at the window's width, so that the anchors keep the buttons and
+			// the status text where they are placed when the bar is docked.
+			panButtons.Width = ClientSize.Width;
 			lblStatus.SetBounds(8, 10, 500, 22);
 			btOK.SetBounds(ClientSize.Width - 250, 8, 75, 25);
 			btApply.SetBounds(ClientSize.Width - 168, 8, 75, 25);
@@ -146,6 +150,9 @@ namespace PRIRONOR.SettingsUI
 				page.TopLevel = false;
 				page.FormBorderStyle = FormBorderStyle.None;
 				page.Dock = DockStyle.Fill;
+				// Sized to its place before it is shown: under Mono a page first scrolled to its
+				// focused control waits for an expose event that never comes.
+				page.Bounds = panPage.ClientRectangle;
 				if (page is ISettingsPage sp) sp.StatusChange += Page_StatusChange;
 				OpenPages[pageType] = page;
 			}

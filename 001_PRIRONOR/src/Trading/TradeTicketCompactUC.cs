@@ -1282,7 +1282,7 @@ namespace PRIRONOR.Trading
             OnResize(EventArgs.Empty);
         }
 
-        private void PopulateTIF(OrderTimeInForce value = OrderTimeInForce.Unknown)
+        private void PopulateTIF(OrderTimeInForce value = OrderTimeInForce.None)
         {
             MTTradeTicketSettings account = this.CurrentTicketSettings;
             if (account == null)
@@ -1302,7 +1302,7 @@ namespace PRIRONOR.Trading
             }
 
             var control = (cmbTIF);
-            if (value == OrderTimeInForce.Unknown)
+            if (value == OrderTimeInForce.None)
                 value = firstLeg.TIF;
             // The leg's time-in-force is snapped to the closest one allowed for the account or
             // route, and written back to the leg before the list is built. The leg therefore never

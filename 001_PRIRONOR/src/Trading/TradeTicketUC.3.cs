@@ -38,7 +38,7 @@ namespace PRIRONOR.Trading
         /// <summary>
         /// Populates the TIF dropdown list box with values depending on what type of order is ready to be placed.
         /// </summary>
-        void PopulateTIF(OrderTimeInForce value = OrderTimeInForce.NONE)
+        void PopulateTIF(OrderTimeInForce value = OrderTimeInForce.None)
         {
             MTTradeTicketSettings settings = CurrentTicketSettings;
 			if (settings == null) return;
@@ -61,7 +61,7 @@ namespace PRIRONOR.Trading
 			MTThemedComboBox cb = cmbTIF;
             // With no explicit value, the leg's current TIF is kept and then snapped to the
             // nearest available one.
-            if (value == OrderTimeInForce.NONE)
+            if (value == OrderTimeInForce.None)
                 value = leg.TIF;
 
 			OrderTimeInForce adjusted = MTTradeTicketSettings.GetClosestTIF(availTIF, value);

@@ -681,6 +681,7 @@ namespace PRIRONOR.Trading
 				if (UC != null)
                 {
 					UC.CurrentQTYChanged -= CurrentUC_CurrentQTYChanged;
+					OpenUCList.Remove(UC);
 					UC.Unload();
 					UCTab.Controls.RemoveAt(cIndex);
 					UC.Dispose();

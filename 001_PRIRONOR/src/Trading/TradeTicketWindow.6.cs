@@ -228,8 +228,9 @@ namespace PRIRONOR.Trading
                     #endregion
                 }
                 // Starts with every update flag set, then clears each one whose value the hotkey
-                // did not supply, so the ticket keeps its own value for those fields.
-                OrderUpdateType newUType = OrderUpdateType.Price | OrderUpdateType.QTY | OrderUpdateType.SpInst | OrderUpdateType.TIF | OrderUpdateType.TIFDate;
+                // did not supply, so the ticket keeps its own value for those fields. The leg's own
+                // action goes with them, as the ticket takes a quantity only along with the action.
+                OrderUpdateType newUType = OrderUpdateType.Action | OrderUpdateType.Price | OrderUpdateType.QTY | OrderUpdateType.SpInst | OrderUpdateType.TIF | OrderUpdateType.TIFDate;
                 if (newSpInstr == OrderSpInstructions.None && !newSpInstrNone)
                     newUType &= ~OrderUpdateType.SpInst;
                 // This compares the text. Both "0" and "+0" end up as "+0" after the prefixing
@@ -364,7 +365,7 @@ namespace PRIRONOR.Trading
                 // for another account falls through to the error below, unless the order was sent.
                 if (!string.IsNullOrEmpty(hotkeyDropStr) && string.IsNullOrEmpty(saveAccountID))
                 {
-                    OrderUpdateType hotkeyDropUpdateFlags = (OrderUpdateType.Price | OrderUpdateType.QTY | OrderUpdateType.SpInst | OrderUpdateType.TIF | OrderUpdateType.TIFDate);
+                    OrderUpdateType hotkeyDropUpdateFlags = (OrderUpdateType.Action | OrderUpdateType.OrderType | OrderUpdateType.QTY | OrderUpdateType.SpInst | OrderUpdateType.TIF | OrderUpdateType.TIFDate);
                     TradeLeg leg0 = order.GetLeg(0);
                     bool priceSetInJSON = leg0.LimitPrice != 0 || leg0.StopPrice != 0;
                     bool pricePegSetInJSON = false;
@@ -646,6 +647,13 @@ namespace PRIRONOR.Trading
             }
 
             return retval;
+        }
+
+        /// <summary>The panels stop listening (to the trade manager, settings, the account) with the window.</summary>
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            foreach (var ucItem in OpenUCList) ucItem.OnParentFormClosed();
+            base.OnFormClosed(e);
         }
 
         /// <summary>Updates the controls for the new account.</summary>	

@@ -413,6 +413,45 @@ namespace PRIRONOR.Trading
 
         private bool _layoutAfterPausePerformed = false;
 
+        /// <summary>
+        /// Once the window is loaded: the first time, the layout's tab and order are taken and the
+        /// pause begun in the constructor ends, which lays the ticket out and shows it; later, the
+        /// pause a new SetParams began ends.
+        /// </summary>
+        protected override void OnLayoutLoaded()
+        {
+            if (IsClosed || IsDisposed || InTTOnLayoutLoaded) return;
+            InTTOnLayoutLoaded = true;
+            try
+            {
+                base.OnLayoutLoaded();
+                if (!IsLoaded) return;
+                if (VeryFirstLayoutLoad)
+                {
+                    VeryFirstLayoutLoad = false;
+                    if (_layoutParams is MTLayoutTradeTicket layout) SelectTab(layout.SelectedTab);
+                    if (LoadOrder != null) SetOrder(LoadOrder, OrderUpdateType.ReplaceAll, false);
+                    LoadOrder = null;
+                    MissedLayoutTicket();
+                }
+                else if (!_setParamsPausedQTYPanel) return;
+                _setParamsPausedQTYPanel = false;
+                qtyPanel.PauseUpdates(false);
+                PauseLayoutTicket(false);
+            }
+            finally
+            {
+                InTTOnLayoutLoaded = false;
+            }
+        }
+
+        protected override void OnLoadCompleted(EventArgs e)
+        {
+            base.OnLoadCompleted(e);
+            // a layout given to the constructor was taken before the window was loaded
+            if (VeryFirstLayoutLoad && InitSetParamsDone && !MTSettings.CurrentApp.InLayoutReload) UIPost(_ => OnLayoutLoaded());
+        }
+
         public override void LayoutTicketAfterPause()
         {
             if (CurrentUC == null) return;

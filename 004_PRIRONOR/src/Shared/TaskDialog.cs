@@ -159,6 +159,7 @@ namespace PRIRONOR.TaskDialog
             Func<string, DialogResult, Tuple<string, DialogResult>> b = Tuple.Create;
             switch (buttons)
             {
+                case eTaskDialogButtons.None:
                 case eTaskDialogButtons.YesNo:
                 case eTaskDialogButtons.YesNoCustom: return new[] { b("&Yes", DialogResult.Yes), b("&No", DialogResult.No) };
                 case eTaskDialogButtons.YesNoCancel: return new[] { b("&Yes", DialogResult.Yes), b("&No", DialogResult.No), b("Cancel", DialogResult.Cancel) };

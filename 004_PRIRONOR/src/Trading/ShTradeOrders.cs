@@ -517,10 +517,6 @@ namespace PRIRONOR.Trading
         [Description("Day*")]
         Day_During = 0x800,
 
-        // Other spellings used by the program's files (aliases).
-        NONE = None,
-        Unknown = None,
-
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
         DAY = Day,
         Gtd = GTD,

@@ -26,7 +26,7 @@ namespace PRIRONOR.Shared
         public static string GetJPropertyString(this JToken token, string name, string defaultValue = null)
         {
             JToken value = GetJProperty(token, name);
-            return value == null ? defaultValue : value.Type == JTokenType.Date ? value.ToObject<DateTime>().ToString("o") : value.ToString();
+            return value == null ? defaultValue : value.Type == JTokenType.Date ? value.ToObject<DateTime>().ToString("o") : value.Type == JTokenType.Boolean ? ((bool)value ? "true" : "false") : value.ToString();
         }
 
         public static bool GetJPropertyBoolean(this JToken token, string name, bool defaultValue = false)

@@ -352,11 +352,11 @@ namespace com.prideren.rapi
     /// </summary>
     public void login(string sEnvironmentKey, string sUser, 
                              string sPassword, string sCnnctPt, string sProxy,
-                             int iEncoding, Boolean bSecure)
+                             int iEncoding, Boolean bConvertEncodingToAscii)
     {
       manageConnState(ConnEvent.LoginEnter);
 
-      PRI_bSecure = bSecure;
+      PRI_bSecure = false;
 
       PRI_bQueued = true;
       PRI_iFlowControl = 2;

@@ -72,6 +72,7 @@ namespace com.prideren.rapi
         public const string ORDER_OPERATION_TYPE_LIST = "ORDER_OPERATION_TYPE_LIST";
         public const string ORDER_QTY_CONDITION_DO_NOT_INCREASE = "ORDER_QTY_CONDITION_DO_NOT_INCREASE";
         public const string ORDER_TYPE_LIMIT = "ORDER_TYPE_LIMIT";
+        public const string ORDER_TYPE_MARKET = "ORDER_TYPE_MARKET";
         public const string ORDER_TYPE_LMT_IF_TOUCHED = "ORDER_TYPE_LMT_IF_TOUCHED";
         public const string ORDER_TYPE_MKT_IF_TOUCHED = "ORDER_TYPE_MKT_IF_TOUCHED";
         public const string ORDER_TYPE_STOP_LIMIT = "ORDER_TYPE_STOP_LIMIT";
@@ -85,6 +86,9 @@ namespace com.prideren.rapi
         public const string RAPI_NAME = "RAPI_NAME";
         public const string RAPI_VERSION = "RAPI_VERSION";
         public const string REMOVE_ACCOUNT_FROM_USER = "REMOVE_ACCOUNT_FROM_USER";
+        public const string REPLAY_BARS_RQ = "REPLAY_BARS_RQ";
+        public const string REPLAY_TRADES_RQ = "REPLAY_TRADES_RQ";
+        public const string RMS_CALC_PNL_RQ = "RMS_CALC_PNL_RQ";
         public const string RENGINE_NAME = "RENGINE_NAME";
         public const string REPORT_TYPE_BUST = "REPORT_TYPE_BUST";
         public const string REPORT_TYPE_CANCEL = "REPORT_TYPE_CANCEL";
@@ -130,13 +134,13 @@ namespace com.prideren.rapi
         public const int INVALID_STATE = 102;
         public const int INVALID_STATE_BECAUSE_DOING_OPPOSITE = 103;
         public const int NOT_STARTED = 104;
-        public const int NO_ERROR = 105;
+        public const int NO_ERROR = 0;
     }
 
     internal class ReservedFids
     {
-        public static object kOseRpCodeEmeraldRp { get; set; }
-        public static object kOseRpCodeEmeraldRqHndl { get; set; }
-        public static object kOseSrcCodeEmeraldSessnGrp_S_54050 { get; set; }
+        public const int kOseRpCodeEmeraldRp = 32767;
+        public const int kOseRpCodeEmeraldRqHndl = 32764;
+        public const int kOseSrcCodeEmeraldSessnGrp_S_54050 = 54050;
     }
 }

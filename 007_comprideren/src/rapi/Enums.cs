@@ -57,26 +57,31 @@ namespace com.prideren.rapi
         LessThanOrEqual,
     }
 
+    /// <summary>Rows of BaseConn.manageConnState's table (13 events; rows 1-3 and 12 have no event).</summary>
     public enum ConnEvent
     {
-        ConnBroken,
-        ConnClosed,
-        LoginEnter,
-        LoginExitNotOk,
-        LoginExitOk,
-        LogoutEnter,
-        LogoutExitNotOk,
-        LogoutExitOk,
-        WeltenoLoginNotOk,
-        WeltenoLoginOk,
+        LoginEnter = 0,
+        WeltenoLoginNotOk = 4,
+        LoginExitNotOk = 5,
+        LoginExitOk = 6,
+        LogoutExitOk = 7,
+        WeltenoLoginOk = 8,
+        ConnClosed = 9,
+        ConnBroken = 10,
+        LogoutEnter = 11,
+        LogoutExitNotOk = 12,
     }
 
+    /// <summary>Columns of BaseConn.manageConnState's table.</summary>
     public enum ConnState
     {
+        NotLoggedIn,
+        LoggingIn,
         LoggedIn,
+        Closing,
+        Closed,
         LoginFailed,
         LogoutFailed,
-        NotLoggedIn,
     }
 
     public enum ConnectionId

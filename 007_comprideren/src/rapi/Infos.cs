@@ -49,6 +49,9 @@ namespace com.prideren.rapi
 
     public class AccountListInfo
     {
+        public ReadOnlyCollection<AccountInfo> Accounts { get; set; }
+        public object Context { get; set; }
+        public int RpCode { get; set; }
     }
 
     public class AccountUpdateInfo
@@ -398,12 +401,18 @@ namespace com.prideren.rapi
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public string LastTradingDate { get; set; }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(FieldIds.MNM_LAST_TRADING_DATE) > 0;
         }
         internal AuxRefDataInfo(OMNM oNM)
         {
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            LastTradingDate = oNM.OMgetDataString(FieldIds.MNM_LAST_TRADING_DATE, 0);
         }
         public AuxRefDataInfo()
         {
@@ -412,6 +421,13 @@ namespace com.prideren.rapi
 
     public class BarReplayInfo
     {
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public BarType Type { get; set; }
+        public int StartSsboe { get; set; }
+        public int EndSsboe { get; set; }
+        public object Context { get; set; }
+        public int RpCode { get; set; }
     }
 
     /// <summary>
@@ -500,12 +516,19 @@ namespace com.prideren.rapi
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        /// <summary>
+        /// The closing message of a batch of quote updates: update type End, no quote in it.
+        /// </summary>
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return Utils.getUpdateType(oNM.OMgetDataString(FieldIds.MNM_UPDATE_TYPE, 0)) == UpdateType.End;
         }
         internal EndQuoteInfo(OMNM oNM)
         {
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
         }
         public EndQuoteInfo()
         {
@@ -974,12 +997,46 @@ namespace com.prideren.rapi
     {
     }
 
+    /// <summary>
+    /// Position and profit/loss of an account, or of one instrument of it when Exchange and
+    /// Symbol are given.
+    /// </summary>
     public class PnlInfo
     {
+        public AccountInfo Account { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public int Position { get; set; }
+        public double AvgOpenFillPrice { get; set; }
+        public double OpenPositionPnl { get; set; }
+        public double ClosedPositionPnl { get; set; }
+        public double AccountBalance { get; set; }
+        public CallbackType CallbackType { get; set; }
+        public object Context { get; set; }
+        internal void extract(OMNM oNM)
+        {
+            Account = new AccountInfo();
+            Account.extract(oNM);
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            int iBuy, iSell;
+            Utils.extractInt32(oNM, FieldIds.MNM_FILL_BUY_QTY, 0, 0, out iBuy);
+            Utils.extractInt32(oNM, FieldIds.MNM_FILL_SELL_QTY, 0, 0, out iSell);
+            Position = iBuy - iSell;
+            double d;
+            Utils.extractDouble(oNM, FieldIds.MNM_AVG_OPEN_FILL_PRICE, 0, out d); AvgOpenFillPrice = d;
+            Utils.extractDouble(oNM, FieldIds.MNM_OPEN_POSITION_PNL, 0, out d); OpenPositionPnl = d;
+            Utils.extractDouble(oNM, FieldIds.MNM_CLOSED_POSITION_PNL, 0, out d); ClosedPositionPnl = d;
+            Utils.extractDouble(oNM, FieldIds.MNM_ACCOUNT_BALANCE, 0, out d); AccountBalance = d;
+        }
     }
 
     public class PnlReplayInfo
     {
+        public AccountInfo Account { get; set; }
+        public ReadOnlyCollection<PnlInfo> PnlInfoList { get; set; }
+        public object Context { get; set; }
+        public int RpCode { get; set; }
     }
 
     public class PositionExitInfo
@@ -1046,15 +1103,24 @@ namespace com.prideren.rapi
     {
         public CallbackType CallbackType { get; set; }
         public object Context { get; set; }
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public string InstrumentType { get; set; }
+        public string ProductCode { get; set; }
         public void Dump(StringBuilder sb)
         {
+            sb.AppendFormat("{0}.{1} : {2} {3}\n", Exchange, Symbol, InstrumentType, ProductCode);
         }
         internal static bool isMatch(OMNM oNM)
         {
-            return default(bool);
+            return oNM.OMgetFieldCount(FieldIds.MNM_FPRICE_TO_QPRICE) > 0;
         }
         internal RefDataInfo(OMNM oNM)
         {
+            Exchange = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            Symbol = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            InstrumentType = oNM.OMgetDataString(FieldIds.MNM_INSTRUMENT_TYPE, 0);
+            ProductCode = oNM.OMgetDataString(FieldIds.MNM_PRODUCT_CODE, 0);
         }
         public RefDataInfo()
         {
@@ -1206,6 +1272,12 @@ namespace com.prideren.rapi
 
     public class UserProfileInfo
     {
+        public string User { get; set; }
+        public string UserType { get; set; }
+        public string FcmId { get; set; }
+        public string IbId { get; set; }
+        public object Context { get; set; }
+        public int RpCode { get; set; }
     }
 
     public class VolumeAtPriceInfo

@@ -15,6 +15,11 @@ namespace com.prideren.rapi
 {
     public class BarParams
     {
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public BarType Type { get; set; }
+        public int SpecifiedMinutes { get; set; }
+        public object Context { get; set; }
     }
 
     public class BracketParams
@@ -37,14 +42,37 @@ namespace com.prideren.rapi
         public bool TrailingStop { get; set; }
         public int TrailingStopTriggerTicks { get; set; }
         public bool TrailingStopTriggerTicksFlag { get; set; }
+        /// <summary>
+        /// A bracket needs its type, and no more target or stop quantity than the entry order's.
+        /// </summary>
         public bool validate(int iEntryQty)
         {
-            return default(bool);
+            if (string.IsNullOrEmpty(BracketType))
+                return false;
+            int iTargetQty = 0, iStopQty = 0;
+            if (Targets != null)
+                foreach (BracketTier oTier in Targets) iTargetQty += oTier.Qty;
+            if (Stops != null)
+                foreach (BracketTier oTier in Stops) iStopQty += oTier.Qty;
+            return iTargetQty <= iEntryQty && iStopQty <= iEntryQty;
         }
     }
 
     public class LimitOrderParams
     {
+        public AccountInfo Account { get; set; }
+        public string BuySellType { get; set; }
+        public object Context { get; set; }
+        public string Duration { get; set; }
+        public string EntryType { get; set; }
+        public string Exchange { get; set; }
+        public int Qty { get; set; }
+        public string Symbol { get; set; }
+        public string Tag { get; set; }
+        public string TradeRoute { get; set; }
+        public string UserMsg { get; set; }
+        public string UserTag { get; set; }
+        public double Price { get; set; }
     }
 
     public class LoggerParams
@@ -58,6 +86,18 @@ namespace com.prideren.rapi
 
     public class MarketOrderParams
     {
+        public AccountInfo Account { get; set; }
+        public string BuySellType { get; set; }
+        public object Context { get; set; }
+        public string Duration { get; set; }
+        public string EntryType { get; set; }
+        public string Exchange { get; set; }
+        public int Qty { get; set; }
+        public string Symbol { get; set; }
+        public string Tag { get; set; }
+        public string TradeRoute { get; set; }
+        public string UserMsg { get; set; }
+        public string UserTag { get; set; }
     }
 
     public class ModifyLimitOrderParams
@@ -163,21 +203,84 @@ namespace com.prideren.rapi
         public string TriggerSymbol { get; set; }
         public string UserMsg { get; set; }
         public string UserTag { get; set; }
+        /// <summary>
+        /// An order needs an account, an instrument, a positive quantity and its type, side,
+        /// duration and entry type.
+        /// </summary>
         public bool validate()
         {
-            return default(bool);
+            return Account != null && !string.IsNullOrEmpty(Account.AccountId)
+                && !string.IsNullOrEmpty(Exchange) && !string.IsNullOrEmpty(Symbol) && Qty > 0
+                && !string.IsNullOrEmpty(OrderType) && !string.IsNullOrEmpty(BuySellType)
+                && !string.IsNullOrEmpty(Duration) && !string.IsNullOrEmpty(EntryType);
         }
         public OrderParams(LimitOrderParams oParamsIn)
         {
+            Account = oParamsIn.Account;
+            BuySellType = oParamsIn.BuySellType;
+            Context = oParamsIn.Context;
+            Duration = oParamsIn.Duration;
+            EntryType = oParamsIn.EntryType;
+            Exchange = oParamsIn.Exchange;
+            Qty = oParamsIn.Qty;
+            Symbol = oParamsIn.Symbol;
+            Tag = oParamsIn.Tag;
+            TradeRoute = oParamsIn.TradeRoute;
+            UserMsg = oParamsIn.UserMsg;
+            UserTag = oParamsIn.UserTag;
+            OrderType = Constants.ORDER_TYPE_LIMIT;
+            Price = oParamsIn.Price;
         }
         public OrderParams(MarketOrderParams oParamsIn)
         {
+            Account = oParamsIn.Account;
+            BuySellType = oParamsIn.BuySellType;
+            Context = oParamsIn.Context;
+            Duration = oParamsIn.Duration;
+            EntryType = oParamsIn.EntryType;
+            Exchange = oParamsIn.Exchange;
+            Qty = oParamsIn.Qty;
+            Symbol = oParamsIn.Symbol;
+            Tag = oParamsIn.Tag;
+            TradeRoute = oParamsIn.TradeRoute;
+            UserMsg = oParamsIn.UserMsg;
+            UserTag = oParamsIn.UserTag;
+            OrderType = Constants.ORDER_TYPE_MARKET;
         }
         public OrderParams(StopLimitOrderParams oParamsIn)
         {
+            Account = oParamsIn.Account;
+            BuySellType = oParamsIn.BuySellType;
+            Context = oParamsIn.Context;
+            Duration = oParamsIn.Duration;
+            EntryType = oParamsIn.EntryType;
+            Exchange = oParamsIn.Exchange;
+            Qty = oParamsIn.Qty;
+            Symbol = oParamsIn.Symbol;
+            Tag = oParamsIn.Tag;
+            TradeRoute = oParamsIn.TradeRoute;
+            UserMsg = oParamsIn.UserMsg;
+            UserTag = oParamsIn.UserTag;
+            OrderType = Constants.ORDER_TYPE_STOP_LIMIT;
+            Price = oParamsIn.Price;
+            TriggerPrice = oParamsIn.TriggerPrice;
         }
         public OrderParams(StopMarketOrderParams oParamsIn)
         {
+            Account = oParamsIn.Account;
+            BuySellType = oParamsIn.BuySellType;
+            Context = oParamsIn.Context;
+            Duration = oParamsIn.Duration;
+            EntryType = oParamsIn.EntryType;
+            Exchange = oParamsIn.Exchange;
+            Qty = oParamsIn.Qty;
+            Symbol = oParamsIn.Symbol;
+            Tag = oParamsIn.Tag;
+            TradeRoute = oParamsIn.TradeRoute;
+            UserMsg = oParamsIn.UserMsg;
+            UserTag = oParamsIn.UserTag;
+            OrderType = Constants.ORDER_TYPE_STOP_MARKET;
+            TriggerPrice = oParamsIn.TriggerPrice;
         }
         public OrderParams()
         {
@@ -222,6 +325,13 @@ namespace com.prideren.rapi
 
     public class ReplayBarParams
     {
+        public string Exchange { get; set; }
+        public string Symbol { get; set; }
+        public BarType Type { get; set; }
+        public int SpecifiedMinutes { get; set; }
+        public int StartSsboe { get; set; }
+        public int EndSsboe { get; set; }
+        public object Context { get; set; }
     }
 
     public class SearchTerm
@@ -230,9 +340,36 @@ namespace com.prideren.rapi
 
     public class StopLimitOrderParams
     {
+        public AccountInfo Account { get; set; }
+        public string BuySellType { get; set; }
+        public object Context { get; set; }
+        public string Duration { get; set; }
+        public string EntryType { get; set; }
+        public string Exchange { get; set; }
+        public int Qty { get; set; }
+        public string Symbol { get; set; }
+        public string Tag { get; set; }
+        public string TradeRoute { get; set; }
+        public string UserMsg { get; set; }
+        public string UserTag { get; set; }
+        public double Price { get; set; }
+        public double TriggerPrice { get; set; }
     }
 
     public class StopMarketOrderParams
     {
+        public AccountInfo Account { get; set; }
+        public string BuySellType { get; set; }
+        public object Context { get; set; }
+        public string Duration { get; set; }
+        public string EntryType { get; set; }
+        public string Exchange { get; set; }
+        public int Qty { get; set; }
+        public string Symbol { get; set; }
+        public string Tag { get; set; }
+        public string TradeRoute { get; set; }
+        public string UserMsg { get; set; }
+        public string UserTag { get; set; }
+        public double TriggerPrice { get; set; }
     }
 }

@@ -20,7 +20,17 @@ namespace com.prideren.rapi
         internal BaseConn PRI_oRepConn;
         internal RCallbacks PRI_oCallbacks;
         internal RCallbacks PRI_oAdmCallbacks;
-        public string User { get; set; }
+        /// <summary>
+        /// The trading system user of the session (the market data user when there is none).
+        /// </summary>
+        public string User
+        {
+            get
+            {
+                BaseConn oConn = (BaseConn)PRI_oTsConn ?? PRI_oMdConn;
+                return oConn == null ? null : oConn.User;
+            }
+        }
         internal string PRI_sAppName;
         internal string PRI_sAppVersion;
         internal string PRI_sDmnSrvrAddr;
@@ -31,8 +41,8 @@ namespace com.prideren.rapi
         internal string PRI_sLogFile;
         internal string PRI_sLoggerAddr;
         internal void logParams(object oParams) { log("REngine::params : " + oParams, System.Diagnostics.TraceEventType.Information); }
-        public string AppName { get; set; }
-        public string AppVersion { get; set; }
+        public string AppName { get { return PRI_sAppName; } }
+        public string AppVersion { get { return PRI_sAppVersion; } }
         internal Dictionary<string, AccountInfo> INT_oAccounts;
         internal RCallbackMeters INT_oCallbackMeters;
         internal REngineMeters INT_oEngineMeters;
@@ -76,8 +86,16 @@ namespace com.prideren.rapi
                 return PRI_oTstDict.TryGetValue(sTst, out oTst);
             }
         }
+        /// <summary>
+        /// Keeps an order's context under the tag its request carries, until the order number
+        /// the server gives it is known.
+        /// </summary>
         public void addRqCtx(string sReqSeq, object oContext)
         {
+            lock (PRI_oOrdNumCtxLocker)
+            {
+                PRI_oRqDict[sReqSeq] = new OrderNumContext(sReqSeq, oContext);
+            }
         }
         private int PRI_iProceeding;
 
@@ -88,9 +106,28 @@ namespace com.prideren.rapi
         {
             System.Threading.Interlocked.Decrement(ref PRI_iProceeding);
         }
+        /// <summary>
+        /// The context of the order an order message is about: by its order number, or by the tag
+        /// its request carried, which from then on is kept under the order number.
+        /// </summary>
         internal object findOrderNumContext(OMNM oNM, int iDataItemIndex)
         {
-            return default(object);
+            string sOrderNum = oNM.OMgetDataString(FieldIds.ORDER_NUM, iDataItemIndex);
+            string sTag = oNM.OMgetDataString(FieldIds.USER_DEFINED_TAG, iDataItemIndex);
+            OrderNumContext oCtx;
+            lock (PRI_oOrdNumCtxLocker)
+            {
+                if (!string.IsNullOrEmpty(sOrderNum) && PRI_oOrderNumDict.TryGetValue(sOrderNum, out oCtx))
+                    return oCtx.PRO_oUserCtx;
+                if (string.IsNullOrEmpty(sTag) || !PRI_oRqDict.TryGetValue(sTag, out oCtx))
+                    return null;
+                if (!string.IsNullOrEmpty(sOrderNum))
+                {
+                    PRI_oRqDict.Remove(sTag);
+                    PRI_oOrderNumDict[sOrderNum] = new OrderNumContext(sOrderNum, oCtx.PRO_oUserCtx);
+                }
+                return oCtx.PRO_oUserCtx;
+            }
         }
         int iQueryChange = 1;
         int iShutdownNeed = -1;
@@ -175,8 +212,25 @@ namespace com.prideren.rapi
             iCode = OMErrors.OM_S_SUCCESS;
             return true;
         }
+        /// <summary>
+        /// Asks for price reference data on the first connection that is up, like giveTstypeTbl.
+        /// </summary>
         internal void priceRefData(PriceRefDataRqCtx oPriceRefDataRqCtx)
         {
+            BaseConn oConn = null;
+            if ((PRI_oMdConn != null) && (PRI_oMdConn.Ose != null))
+                oConn = PRI_oMdConn;
+            else if ((PRI_oTsConn != null) && (PRI_oTsConn.Ose != null))
+                oConn = PRI_oTsConn;
+            else if ((PRI_oPnlConn != null) && (PRI_oPnlConn.Ose != null))
+                oConn = PRI_oPnlConn;
+            else if ((PRI_oIhConn != null) && (PRI_oIhConn.Ose != null))
+                oConn = PRI_oIhConn;
+            else
+                throw OMErrors.OMcreate(OMError.Error.NO_CONNECTION_FOR_REQUEST, this, "priceRefData");
+            foreach (KeyValuePair<string, PriceRefData> kvp in oPriceRefDataRqCtx.PRO_oPrdDict)
+                kvp.Value.PRO_eRqState = RqState.RqSent;
+            oConn.priceRefData(oPriceRefDataRqCtx);
         }
         /// <summary>
         /// Makes the FCM/IB list hold one entry per FCM/IB pair of the known accounts, keeping the

@@ -126,6 +126,7 @@ namespace com.prideren.rapi
     internal class ListAccountsRqCtx : BaseRqCtx
     {
         protected internal object PRO_oContext;
+        protected internal List<AccountInfo> PRO_oAccounts = new List<AccountInfo>();
         public ListAccountsRqCtx(object oContext)
         {
             PRO_oContext = oContext;

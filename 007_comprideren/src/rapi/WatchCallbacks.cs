@@ -67,6 +67,27 @@ namespace com.prideren.rapi
 
     internal class LineInfoWatchCb : BaseWatchCb
     {
+        /// <summary>
+        /// Each order line (image and updates) goes to the LineUpdate callback.
+        /// </summary>
+        protected internal override void protectedNotify(OMNM oNM, int iType, WatchInfo oWatch, object oContext)
+        {
+            if (iType == (int)CallbackType.Recap)
+            {
+                foreach (OMNM oItem in new ArrayList(oWatch.getRqObj().OMgetRp(0).OMgetRpMsgs()))
+                    notifyLine(oItem, iType);
+                return;
+            }
+            notifyLine(oNM, iType);
+        }
+        private void notifyLine(OMNM oNM, int iType)
+        {
+            if (string.IsNullOrEmpty(oNM.OMgetDataString(FieldIds.MNM_BASKET_ID, 0)) || oNM.OMgetFieldCount(FieldIds.MNM_REPORT_TYPE) > 0)
+                return;
+            LineInfo oInfo = new LineInfo();
+            oInfo.extract(PRO_oEngine, oNM, iType);
+            PRO_oEngine.invokeLineUpdateCb(oInfo);
+        }
         public LineInfoWatchCb(TsConn oConn) : base(oConn)
         {
         }
@@ -77,6 +98,15 @@ namespace com.prideren.rapi
 
     internal class LoginWatchCb : BaseWatchCb
     {
+        /// <summary>
+        /// The login reply's code (32766) decides the login.
+        /// </summary>
+        protected internal override void protectedNotify(OMNM oNM, int iType, WatchInfo oWatch, object oContext)
+        {
+            if (iType != (int)CallbackType.Recap)
+                return;
+            PRO_oConn.processLoginRp(oNM, iType, oWatch, oContext, oNM.OMgetDataString(32766, 0));
+        }
         public LoginWatchCb(BaseConn oConn) : base(oConn)
         {
         }
@@ -87,6 +117,15 @@ namespace com.prideren.rapi
 
     internal class LogoutWatchCb : BaseWatchCb
     {
+        /// <summary>
+        /// A logout notice for this user forces the session out.
+        /// </summary>
+        protected internal override void protectedNotify(OMNM oNM, int iType, WatchInfo oWatch, object oContext)
+        {
+            if (iType != (int)CallbackType.Update)
+                return;
+            PRO_oConn.forcedLogout();
+        }
         public LogoutWatchCb(BaseConn oConn) : base(oConn)
         {
         }
@@ -120,6 +159,19 @@ namespace com.prideren.rapi
 
     internal class PriceRefDataWatchCb : BaseWatchCb
     {
+        /// <summary>
+        /// Changes of an instrument's price reference data update the engine's copy.
+        /// </summary>
+        protected internal override void protectedNotify(OMNM oNM, int iType, WatchInfo oWatch, object oContext)
+        {
+            if (iType != (int)CallbackType.Update)
+                return;
+            string sExch = oNM.OMgetDataString(FieldIds.MNM_EXCHANGE, 0);
+            string sSym = oNM.OMgetDataString(FieldIds.MNM_SYMBOL, 0);
+            PriceRefData oPrd;
+            if (PRO_oEngine.TryGetPrd(Utils.getHash(sExch, sSym), out oPrd))
+                oPrd.extractPriceRefData(oNM);
+        }
         public PriceRefDataWatchCb(BaseConn oConn) : base(oConn)
         {
         }

@@ -325,6 +325,7 @@ namespace C1.Win.C1FlexGrid
         public TreeStyleFlags Style { get; set; } = TreeStyleFlags.Complete;
         public int Indent { get; set; } = 15;
         public int MaximumLevel { get; private set; }
+        internal bool HasNodes { get; private set; }
         public Color NodeImageCollapsed { get; set; }
 
         /// <summary>Shows the nodes up to the level given and collapses the ones at it.</summary>
@@ -350,8 +351,10 @@ namespace C1.Win.C1FlexGrid
         internal void UpdateMaximumLevel()
         {
             int m = 0;
-            foreach (Row r in grid.Rows) if (r.IsNode && r.level > m) m = r.level;
+            bool any = false;
+            foreach (Row r in grid.Rows) if (r.IsNode) { any = true; if (r.level > m) m = r.level; }
             MaximumLevel = m;
+            HasNodes = any;
         }
     }
 

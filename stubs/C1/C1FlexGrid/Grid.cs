@@ -529,6 +529,7 @@ namespace C1.Win.C1FlexGrid
         /// <summary>Rows under a collapsed node are not shown.</summary>
         internal bool HiddenByTree(int r)
         {
+            if (Tree != null && !Tree.HasNodes) return false;
             Row me = Rows[r];
             int level = me.isNode ? me.level : int.MaxValue;
             for (int i = r - 1; i >= Rows.Fixed; i--)
@@ -590,6 +591,12 @@ namespace C1.Win.C1FlexGrid
             if (r < 0 || r >= Rows.Count || c < 0 || c >= Cols.Count) return Rectangle.Empty;
             int y = 0;
             for (int i = 0; i < r; i++) if (Shown(i)) y += Rows[i].HeightDisplay;
+            return CellRect(r, c, y);
+        }
+
+        /// <summary>The cell's rectangle, for a row whose top before scrolling is y.</summary>
+        Rectangle CellRect(int r, int c, int y)
+        {
             int x = Cols.LeftOf(c);
             if (r >= Rows.Fixed) y += scroll.Y;
             if (c >= Cols.Fixed) x += scroll.X;
@@ -606,11 +613,11 @@ namespace C1.Win.C1FlexGrid
         {
             get
             {
-                for (int i = Rows.Fixed; i < Rows.Count; i++)
+                for (int i = 0, y = 0; i < Rows.Count; i++)
                 {
                     if (!Shown(i)) continue;
-                    Rectangle rc = GetCellRect(i, 0);
-                    if (rc.Bottom > FixedHeight) return i;
+                    if (i >= Rows.Fixed && CellRect(i, 0, y).Bottom > FixedHeight) return i;
+                    y += Rows[i].HeightDisplay;
                 }
                 return Rows.Count > Rows.Fixed ? Rows.Fixed : -1;
             }
@@ -627,12 +634,13 @@ namespace C1.Win.C1FlexGrid
         {
             get
             {
-                int last = -1;
-                for (int i = Math.Max(Rows.Fixed, TopRow); i < Rows.Count; i++)
+                int last = -1, top = Math.Max(Rows.Fixed, TopRow);
+                for (int i = 0, y = 0; i < Rows.Count; i++)
                 {
                     if (!Shown(i)) continue;
-                    if (GetCellRect(i, 0).Top >= ClientSize.Height) break;
-                    last = i;
+                    if (i >= top && CellRect(i, 0, y).Top >= ClientSize.Height) break;
+                    if (i >= top) last = i;
+                    y += Rows[i].HeightDisplay;
                 }
                 return last;
             }
@@ -695,9 +703,10 @@ namespace C1.Win.C1FlexGrid
         public HitTestInfo HitTest(int x, int y)
         {
             int r = -1, c = -1;
-            for (int i = 0; i < Rows.Count && r < 0; i++)
+            for (int i = 0, top = 0; i < Rows.Count && r < 0; i++)
             {
-                Rectangle rc = GetCellRect(i, 0);
+                Rectangle rc = CellRect(i, 0, top);
+                top += rc.Height;
                 if (rc.Height > 0 && y >= rc.Top && y < rc.Bottom && (i < Rows.Fixed || y >= FixedHeight)) r = i;
             }
             for (int i = 0; i < Cols.Count && c < 0; i++)
@@ -931,14 +940,16 @@ namespace C1.Win.C1FlexGrid
             if (updating > 0) return;
             // scrolled cells first, then the fixed ones over them
             for (int pass = 0; pass < 2; pass++)
-                for (int r = 0; r < Rows.Count; r++)
+                for (int r = 0, top = 0; r < Rows.Count; r++)
                 {
                     if (!Shown(r)) continue;
+                    int y = top;
+                    top += Rows[r].HeightDisplay;
                     for (int c = 0; c < Cols.Count; c++)
                     {
                         bool fix = r < Rows.Fixed || c < Cols.Fixed;
                         if ((pass == 0) == fix || !Cols[c].Visible) continue;
-                        Rectangle rc = GetCellRect(r, c);
+                        Rectangle rc = CellRect(r, c, y);
                         if (rc.Width <= 0 || rc.Height <= 0 || !rc.IntersectsWith(pe.ClipRectangle)) continue;
                         if (!fix && (rc.Bottom <= FixedHeight || rc.Right <= FixedWidth)) continue;
                         DrawOneCell(g, r, c, rc, fix);

@@ -82,7 +82,7 @@ namespace C1.Win.C1Ribbon
             return -1;
         }
         public void Insert(int index, RibbonItem item) => List.Insert(index, item);
-        public void Remove(RibbonItem item) => List.Remove(item);
+        public void Remove(RibbonItem item) { if (List.Contains(item)) List.Remove(item); }
         public bool Contains(RibbonItem item) => List.Contains(item);
         public int IndexOf(RibbonItem item) => List.IndexOf(item);
         public void AddRange(RibbonItem[] items) { foreach (RibbonItem i in items) Add(i); }
@@ -215,6 +215,7 @@ namespace C1.Win.C1Ribbon
                 if (minimized == value) return;
                 OnRibbonEvent(new RibbonEventArgs(RibbonEventType.RibbonStartMinimizing, null));
                 minimized = value;
+                AutoHeight();
                 OnRibbonEvent(new RibbonEventArgs(RibbonEventType.RibbonEndMinimizing, null));
                 MinimizedChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -227,7 +228,7 @@ namespace C1.Win.C1Ribbon
         protected internal virtual void OnRibbonEvent(RibbonEventArgs e) => RibbonEvent?.Invoke(this, e);
 
         public void BeginUpdate() => updateCount++;
-        public void EndUpdate() { if (updateCount > 0) updateCount--; if (updateCount == 0) Invalidate(); }
+        public void EndUpdate() { if (updateCount > 0) updateCount--; if (updateCount == 0) { AutoHeight(); Invalidate(); } }
         public void BeginInit() { }
         public void EndInit() { }
 

@@ -98,6 +98,56 @@ namespace C1.Win.C1Ribbon
         const int TabRow = 22;
         List<(RibbonItem item, Rectangle rect)> shown = new List<(RibbonItem, Rectangle)>();
         List<(RibbonTab tab, Rectangle rect)> tabRects = new List<(RibbonTab, Rectangle)>();
+        Rectangle appMenuRect;
+
+        /// <summary>The tab row and one row of items; the tab row alone when minimized or without tabs, nothing when
+        /// there is neither a tab nor an application menu or the minimized tab row is hidden.</summary>
+        int FullHeight()
+        {
+            bool tabs = Tabs.Any(t => t.Visible);
+            if (!tabs && ApplicationMenu.LeftPaneItems.Count == 0 || Minimized && HideTabHeaderRow) return 0;
+            return Minimized || !tabs ? TabRow : TabRow + 50;
+        }
+
+        /// <summary>A ribbon whose window gave it no size of its own follows its content.</summary>
+        void AutoHeight() { if (Height == autoHeight) Height = autoHeight = FullHeight(); }
+        int autoHeight;
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            AutoHeight();
+        }
+
+        /// <summary>The application menu drops its left and bottom pane items as a menu; split buttons open their lists.</summary>
+        void ShowApplicationMenu()
+        {
+            ApplicationMenu.ShowDropDown();
+            var menu = new ContextMenuStrip();
+            foreach (RibbonItem i in ApplicationMenu.LeftPaneItems.Concat(ApplicationMenu.BottomPaneItems).Distinct().Where(x => x.Visible && !(x is RibbonSeparator)))
+            {
+                RibbonItem item = i;
+                var mi = new ToolStripMenuItem(item.Text) { Enabled = item.Enabled };
+                if (item is RibbonMenu m)
+                {
+                    mi.DropDownOpening += (s, e) =>
+                    {
+                        mi.DropDownItems.Clear();
+                        m.DroppedDown = false; m.DroppedDown = true;
+                        if (m is RibbonSplitButton) mi.DropDownItems.Add(item.Text, null, (s2, e2) => item.PerformClick());
+                        foreach (RibbonItem sub in m.Items.Where(x => x.Visible && !(x is RibbonSeparator) && !(x is RibbonLabel)))
+                        {
+                            RibbonItem target = sub;
+                            mi.DropDownItems.Add(RibbonView.Caption(sub), null, (s2, e2) => target.PerformClick()).Enabled = sub.Enabled;
+                        }
+                    };
+                    mi.DropDownItems.Add("");
+                }
+                else mi.Click += (s, e) => item.PerformClick();
+                menu.Items.Add(mi);
+            }
+            menu.Show(this, new Point(appMenuRect.Left, appMenuRect.Bottom));
+        }
 
         protected override void OnPaint(PaintEventArgs e)
         {
@@ -106,6 +156,15 @@ namespace C1.Win.C1Ribbon
             Font f = Font;
             tabRects.Clear();
             int x = 4;
+            appMenuRect = Rectangle.Empty;
+            if (ApplicationMenu.Visible && ApplicationMenu.LeftPaneItems.Count > 0 && !HideTabHeaderRow)
+            {
+                string text = string.IsNullOrEmpty(ApplicationMenu.Text) ? "File" : ApplicationMenu.Text;
+                appMenuRect = new Rectangle(x, 2, (int)g.MeasureString(text, f).Width + 12, TabRow - 4);
+                using (var b = new SolidBrush(SystemColors.ControlDark)) g.FillRectangle(b, appMenuRect);
+                using (var b = new SolidBrush(SystemColors.ControlLightLight)) g.DrawString(text, f, b, x + 6, 4);
+                x = appMenuRect.Right + 2;
+            }
             foreach (RibbonTab t in Tabs)
             {
                 if (!t.Visible) continue;
@@ -135,6 +194,7 @@ namespace C1.Win.C1Ribbon
         protected override void OnMouseClick(MouseEventArgs e)
         {
             base.OnMouseClick(e);
+            if (appMenuRect.Contains(e.Location)) { ShowApplicationMenu(); return; }
             foreach (var (tab, r) in tabRects)
                 if (r.Contains(e.Location)) { SelectedTab = tab; Invalidate(); return; }
             foreach (var (item, r) in shown)

@@ -85,6 +85,8 @@ namespace C1.Win.C1SplitContainer
 
     public class C1SplitterPanel : Panel
     {
+        public C1SplitterPanel() { base.Dock = DockStyle.Fill; }
+
         public new PanelDockStyle Dock
         {
             get => dock;

@@ -91,8 +91,9 @@ namespace C1.C1Zip
         {
             this.zip = zip;
             FileName = e.FullName;
-            SizeCompressedLong = e.CompressedLength;
-            SizeUncompressedLong = e.Length;
+            // an archive open for a batch of changes has no lengths for the entries written in it
+            SizeCompressedLong = zip.InBatch ? 0 : e.CompressedLength;
+            SizeUncompressedLong = zip.InBatch ? 0 : e.Length;
             Date = e.LastWriteTime.DateTime;
         }
 
@@ -130,7 +131,7 @@ namespace C1.C1Zip
 
         List<C1ZipEntry> Read() => zip.Use(false, z => z.Entries.Select(e =>
         {
-            if (!known.TryGetValue(e.FullName, out C1ZipEntry ce) || ce.SizeUncompressedLong != e.Length) known[e.FullName] = ce = new C1ZipEntry(zip, e);
+            if (!known.TryGetValue(e.FullName, out C1ZipEntry ce) || !zip.InBatch && ce.SizeUncompressedLong != e.Length) known[e.FullName] = ce = new C1ZipEntry(zip, e);
             return ce;
         }).ToList());
 

@@ -145,7 +145,7 @@ namespace PRIRONOR.Tests.API
 		}
 
 		[Fact]
-		public void WebSocketSessionGetsL1UpdatesAndATradeUpdate()
+		public void WebSocketSessionGetsL1UpdatesCandlesAndTradeUpdates()
 		{
 			// the user's own settings of the feed and of the broker login the API uses
 			MTSettings.Sites["FEED"] = new SiteSettingsUser { NodeID = "FEED", Name = "Stand-in Feed", Username = "demo", Password = "demo123" };
@@ -158,12 +158,12 @@ namespace PRIRONOR.Tests.API
 				var seen = new ConcurrentQueue<string>();
 				ws.OnMessage += (o, e) => { seen.Enqueue(e.Data); if (e.Data.StartsWith("{")) got.Add(JObject.Parse(e.Data)); };
 				ws.Connect();
-				JObject Ask(string json, string cmd)
+				JObject Ask(string json, string cmd, Func<JObject, bool> match = null)
 				{
 					if (json.Length > 0) ws.Send(json);
 					var until = DateTime.UtcNow.AddSeconds(10);
 					while (got.TryTake(out JObject m, Math.Max(1, (int)(until - DateTime.UtcNow).TotalMilliseconds)))
-						if (string.Equals((string)m["cmd"], cmd, StringComparison.OrdinalIgnoreCase)) return m;
+						if (string.Equals((string)m["cmd"], cmd, StringComparison.OrdinalIgnoreCase) && (match == null || match(m))) return m;
 					Assert.Fail(cmd + " not answered; got: " + string.Join(" | ", seen));
 					return null;
 				}
@@ -176,6 +176,9 @@ namespace PRIRONOR.Tests.API
 				JObject l1 = Ask("", "L1Update");
 				Assert.NotNull(l1);
 				Assert.Contains("INITK", l1.ToString());
+				JObject candles = Ask("{\"cmd\":\"backfillAndGetCandles\",\"reqID\":\"b1\",\"streamerID\":\"FEED\",\"sym\":\"UMBRL\",\"type\":\"hist\",\"candleSize\":\"1D\"}", "getCandles");
+				Assert.Equal("b1", (string)candles["reqID"]);
+				Assert.NotEmpty((JArray)candles["payload"]["data"]);
 
 				Assert.Equal("OK", (string)Ask("{\"cmd\":\"startTradingAccount\",\"accountKey\":\"FEED:TRD2\"}", "startTradingAccount")?["status"]);
 				Assert.Equal("ok", (string)Ask("{\"cmd\":\"sendTrade\",\"reqID\":\"t1\",\"accountKey\":\"FEED:TRD2\",\"order\":{\"Legs\":[{\"Symbol\":\"INITK\",\"Quantity\":5,\"Action\":\"Buy\",\"OrderType\":\"Market\"}]}}", "sendTrade")?["status"]);
@@ -184,6 +187,13 @@ namespace PRIRONOR.Tests.API
 				Assert.Equal("OK", (string)update["status"]);
 				Assert.Equal("t1", (string)update["reqID"]);
 				Assert.Equal("INITK", (string)update["payload"]?["order"]?["Legs"]?[0]?["Symbol"]);
+
+				// a limit far below the market stays open at the broker until it is cancelled
+				Func<string, Func<JObject, bool>> status = st => m => m["payload"]["transactions"].Any(t => (string)t["StatusID"] == st);
+				ws.Send("{\"cmd\":\"sendTrade\",\"reqID\":\"t2\",\"accountKey\":\"FEED:TRD2\",\"order\":{\"Legs\":[{\"Symbol\":\"INITK\",\"Quantity\":5,\"Action\":\"Buy\",\"OrderType\":\"Limit\",\"LimitPrice\":1}]}}");
+				string orderID = (string)Ask("", "transactionsUpdate", status("Open"))["payload"]["transactions"].Last(t => (string)t["StatusID"] == "Open")["OrderID"];
+				ws.Send($"{{\"cmd\":\"cancelTrade\",\"reqID\":\"c1\",\"accountKey\":\"FEED:TRD2\",\"orderID\":\"{orderID}\"}}");
+				Assert.Contains(Ask("", "transactionsUpdate", status("Canceled"))["payload"]["transactions"], t => (string)t["OrderID"] == orderID && (string)t["StatusID"] == "Canceled");
 			}
 		}
 	}

@@ -43,6 +43,7 @@ namespace PRIRONOR.Tests.Alerts
 			oldSData = sdataField.GetValue(MTSettings.CurrentApp);
 			sdataField.SetValue(MTSettings.CurrentApp, Store);
 			News.Open(Path.Combine(Folder, "news.sqlite"), true);
+			SetInStartup(false);                                 // as at the end of App's start: queued alert recalcs wait for it
 			MTSettings.Alerts.AlertManager.Start();
 			Assert.True(MTSettings.Alerts.AlertManager.Started);
 		}
@@ -50,6 +51,7 @@ namespace PRIRONOR.Tests.Alerts
 		public void Dispose()
 		{
 			MTSettings.Alerts?.AlertManager.Stop();
+			SetInStartup(true);
 			News.Close();
 			News.ClearCache();                                   // its item cache would outlive this store's file
 			sdataField.SetValue(MTSettings.CurrentApp, oldSData);
@@ -61,6 +63,8 @@ namespace PRIRONOR.Tests.Alerts
 			for (int i = 0; i < envNames.Length; i++) Environment.SetEnvironmentVariable(envNames[i], oldEnv[i]);
 			try { Directory.Delete(Folder, true); } catch { }
 		}
+
+		static void SetInStartup(bool value) => typeof(App).GetProperty("InStartup").SetValue(MTSettings.CurrentApp, value);
 
 		public static bool WaitUntil(Func<bool> cond, int ms = 5000)
 		{
@@ -186,6 +190,62 @@ namespace PRIRONOR.Tests.Alerts
 				Assert.Equal(1000, Log("VOLA").Single().TriggerValue);
 			}
 			finally { Alerts.Remove(a.ID); }
+		}
+
+		// volume of the last minute against the average minute of the alert's window (TimeVolumeQueue)
+		[Fact]
+		public void VolumeIncreaseAlert_TriggersOnABurstOverTheWindowsAverageMinute()
+		{
+			var a = Define(new MTAlertVolumeInc { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.VolumeInc, internalSymbols = "VINC", MainValue = 100, MainDuration = TimeSpan.FromMinutes(10).Ticks });
+			try
+			{
+				long now = DateTime.UtcNow.Ticks;
+				for (int m = 10; m >= 2; m -= 2) Feed("VINC", 10f + m / 100f, 100, now - TimeSpan.FromMinutes(m).Ticks);
+				Feed("VINC", 10.3f, 100, now - TimeSpan.FromSeconds(20).Ticks);
+				Thread.Sleep(200);
+				Assert.Empty(Log("VINC"));
+
+				Feed("VINC", 10.4f, 1000, now);                  // 1100 in the last minute, the window's minute averages 160
+				Assert.True(AlertFixture.WaitUntil(() => Log("VINC").Count > 0), "volume increase alert logged");
+				Assert.Equal(MTAlertType.VolumeInc, Log("VINC").Single().AlertType);
+			}
+			finally { Alerts.Remove(a.ID); }
+		}
+
+		// the editor refuses to store an alert without a symbol
+		[Fact]
+		public void AlertEditor_RefusesAnAlertWithNoSymbol()
+		{
+			using (var ed = new AlertEditor())
+			{
+				ed.LoadAlert("NEW", null);
+				var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+				Assert.False((bool)typeof(AlertEditor).GetMethod("ApplyEditing", flags).Invoke(ed, null));
+				Assert.Equal("Enter a symbol for the alert.", ((System.Windows.Forms.Label)typeof(AlertEditor).GetField("lblStatus", flags).GetValue(ed)).Text);
+				Assert.DoesNotContain(Alerts.ToList(), x => string.IsNullOrWhiteSpace(x.GetSymbols()));
+			}
+		}
+
+		// an alert shared by email: sent through the mail server /SMTPRELAY names (the stand-in receiver)
+		[Fact]
+		public void AlertWithEmailShare_IsMailedThroughTheRelay()
+		{
+			string mail = Path.Combine(fx.Folder, "mail");
+			int port = PRIRONOR.Tests.Streams.FeedFixture.FreePort();
+			var smtp = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "SmtpReceiver.exe")}\" --port {port} --data \"{mail}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+			MTSettings.SMTPRelay = "127.0.0.1:" + port;
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.PriceUp, internalSymbols = "MAIL", MainPrice = 10, Notify_Share = true,
+				AlertShare = new ShareAction { ShareType = ShareTypes.Email, SendAccount = "alerts@mail.example", AddressTO = "me@mail.example", TextSubject = "Alert" } });
+			try
+			{
+				Assert.True(AlertFixture.WaitUntil(() => { try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) return true; } catch { return false; } }, 15000));
+				Feed("MAIL", 10.5f);
+				Assert.True(AlertFixture.WaitUntil(() => Directory.Exists(mail) && Directory.GetFiles(mail, "*.eml").Length > 0, 15000), "mail received");
+				string eml = File.ReadAllText(Directory.GetFiles(mail, "*.eml").Single());
+				Assert.Contains("me@mail.example", eml);
+				Assert.Contains("MAIL", eml);
+			}
+			finally { Alerts.Remove(a.ID); MTSettings.SMTPRelay = null; try { smtp.Kill(); } catch { } smtp.Dispose(); }
 		}
 
 		// a news alert filtered by headline or by source fires on the headline that passes, not on the other

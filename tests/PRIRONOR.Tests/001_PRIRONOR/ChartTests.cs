@@ -35,17 +35,24 @@ namespace PRIRONOR.Tests.Charts
 			Directory.CreateDirectory(MTSettings.UserLocalDataPath);
 			Directory.CreateDirectory(MTSettings.AppDataPath);
 			oldRegApp = PRIRONOR.RegWin.RegWinManager.App;
-			PRIRONOR.RegWin.RegWinManager.App = MTSettings.CurrentApp; // as App's start
-			if (PRIRONOR.RegWin.MTManagedWindow.RegWinManager == null) new PRIRONOR.RegWin.RegWinManager();
 			oldColors = MTColor.GetSettingsColor;
-			MTColor.GetSettingsColor = MTSettings.CurrentApp.GetColorFromCode; // as App's start
-			var sets = (ChartColorSets)typeof(App).GetProperty("ChartColorSets", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(MTSettings.CurrentApp); // App's start adds the default colour set
-			if (sets.Count == 0 || sets["DEFAULT"] == null) sets.Items.Add(new ChartColorSet { NodeID = "DEFAULT", Name = "System Default" });
-			if (MTTradeManager.Current == null) MTTradeManager.Current = new MTTradeManager(); // as App's start
+			AsAppStart();
 			MTSettings.AppAccount.Username = "tester";
 			MTSettings.AccountCryptObj = new CryptoCLEAR { CryptKey = "k" };
 			Store = new SData(Folder, "ticks.mmf", false) { AppVersion = new Version(1, 0, 9000, 1) };
 			Store.CreateMMF();
+		}
+
+		/// <summary>What App's start sets up that chart windows use: the window registry (App's too), colours, the default colour set, the trade manager.</summary>
+		public static void AsAppStart()
+		{
+			PRIRONOR.RegWin.RegWinManager.App = MTSettings.CurrentApp;
+			if (PRIRONOR.RegWin.MTManagedWindow.RegWinManager == null) new PRIRONOR.RegWin.RegWinManager();
+			MTSettings.CurrentApp.RWinManager = PRIRONOR.RegWin.MTManagedWindow.RegWinManager;
+			MTColor.GetSettingsColor = MTSettings.CurrentApp.GetColorFromCode;
+			var sets = (ChartColorSets)typeof(App).GetProperty("ChartColorSets", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(MTSettings.CurrentApp);
+			if (sets.Count == 0 || sets["DEFAULT"] == null) sets.Items.Add(new ChartColorSet { NodeID = "DEFAULT", Name = "System Default" });
+			if (MTTradeManager.Current == null) MTTradeManager.Current = new MTTradeManager();
 		}
 
 		public void Dispose()
@@ -218,6 +225,101 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal(new[] { typeof(ChartDrawItem_Line), typeof(ChartDrawItem_Pitchfork), typeof(ChartDrawItem_FibTrace), typeof(ChartDrawItem_Box) },
 				info.ChartDrawItems.Select(i => i.GetType()).OrderBy(t => t.Name == "ChartDrawItem_Line" ? 0 : t.Name == "ChartDrawItem_Pitchfork" ? 1 : t.Name == "ChartDrawItem_FibTrace" ? 2 : 3));
 			Assert.Equal(110, info.ChartDrawItems[0].Coords[1].Y);
+		}
+	}
+
+	/// <summary>Chart trading on the stand-in feed and its simulated broker, through a chart window made from a layout.</summary>
+	[Collection("SData")]
+	public class ChartTradingTests : IClassFixture<PRIRONOR.Tests.Streams.FeedFixture>, IDisposable
+	{
+		readonly TradeAccount account;
+		readonly object oldStore;
+		static readonly System.Reflection.FieldInfo sdata = typeof(App).GetField("SDATA", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		readonly ChartWindowIntraday win;
+		const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
+
+		public ChartTradingTests(PRIRONOR.Tests.Streams.FeedFixture feed)
+		{
+			SignedIn.AsAppStart();
+			oldStore = sdata.GetValue(MTSettings.CurrentApp);
+			sdata.SetValue(MTSettings.CurrentApp, feed.Store); // as App's start opens it: windows subscribe through it
+			var login = MTSettings.TradeSites.Values.FirstOrDefault(u => u.SiteID == "FEED");
+			if (login == null)
+			{
+				login = new TradeSettingsUser { SiteID = "FEED", Username = "demo", Password = "demo123" };
+				login.Accounts.Add(new TradeAccount { Parent = login, AccountID = "DEMO1" });
+				MTSettings.TradeSites.Add(login);
+			}
+			account = login.Accounts[0];
+			var quotes = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" }); // the data site the user signed in to
+			Assert.True(Pump(() => quotes.State == StreamerStates.IdleOrStreaming));
+			var layout = new MTLayoutChart { Symbol = new MTSymbol("ACME"), AccountKey = account.AccountKey, ChartPeriod = new ChartPeriod { DaysValue = 5 } };
+			win = new ChartWindowIntraday(layout) { LayoutParams = layout };
+			win.Show();
+			Assert.True(Pump(() => win.ChartData?.Symbol?.Ask > 0), "ACME quote on the chart");
+		}
+
+		public void Dispose()
+		{
+			win.Close();
+			sdata.SetValue(MTSettings.CurrentApp, oldStore);
+		}
+
+		static bool Pump(Func<bool> done, int ms = 10000)
+		{
+			for (var end = DateTime.UtcNow.AddMilliseconds(ms); !done() && DateTime.UtcNow < end; System.Threading.Thread.Sleep(20))
+				Application.DoEvents();
+			return done();
+		}
+
+		/// <summary>Ticks a ribbon check box as the user does.</summary>
+		void Tick(string box)
+		{
+			var cb = (C1.Win.C1Ribbon.RibbonCheckBox)typeof(ChartWindow).GetField(box, Any).GetValue(win);
+			cb.Checked = true;
+			typeof(ChartWindow).GetMethod(box + "_Click", Any).Invoke(win, new object[] { cb, EventArgs.Empty });
+		}
+
+		static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => All(x).Prepend(x));
+
+		[Fact]
+		public void BuyAtAsk_Armed_ShowsItsCapsule_AndFillsAtTheBroker()
+		{
+			MTSettings.TradingAuthFreq = SecurityAuthFreq.PerSessionPerAccount;
+			TradingAuthPrompt.ClearAuth(null);
+			Tick("ribCBTradingEnable");
+			// the user types the trading password and agrees to auto-transmit
+			using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+			{
+				timer.Tick += (s, e) =>
+				{
+					foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+						if (f.Controls.Find("txtPassword", true).FirstOrDefault() is Control box && box.Text == "")
+						{ box.Text = PRIRONOR.Tests.Streams.FeedFixture.AppPassword; ((Button)f.Controls.Find("btOK", true)[0]).PerformClick(); }
+						else if (f != win && All(f).OfType<Button>().FirstOrDefault(b => b.DialogResult == DialogResult.Yes) is Button yes)
+							yes.PerformClick();
+				};
+				timer.Start();
+				Tick("ribCBTradingArm");
+				Assert.True(Pump(() => win.TradeAutoTransmit), "auto-transmit armed");
+			}
+			double Position() => MTTradeManager.Current.GetPositions(account.AccountKey).Items.ToList().Where(p => p.Symbol == "ACME").Sum(p => p.QTY);
+			double before = Position();
+			((MTRibNumericEdit)typeof(ChartWindow).GetField("ribTradeQty", Any).GetValue(win)).Value = 20;
+			typeof(ChartWindow).GetMethod("TradeAction", Any).Invoke(win, new object[] { MTShortcuts.Action.Chart_BuyAtAsk, 0, 0.0 });
+
+			Assert.Contains(win.VTR.TradeCapsuleList, c => c.BuySide && c.Qty == 20);
+			Assert.True(Pump(() => Position() == before + 20), $"position {Position()}");
+		}
+
+		[Fact]
+		public void PeriodTheSettingsRefuse_LeavesThePeriod_AGoodOneIsTaken()
+		{
+			void Paste(string period) => win.JSONPasteCommand(null, Newtonsoft.Json.Linq.JObject.Parse("{ \"ChartParameter\": { \"Period\": \"" + period + "\" } }"), false);
+			Paste("7 fortnights");
+			Assert.Equal(5, win.ChartPeriod.DaysValue);
+			Paste("2 days");
+			Assert.Equal(2, win.ChartPeriod.DaysValue);
 		}
 	}
 

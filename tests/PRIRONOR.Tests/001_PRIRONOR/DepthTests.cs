@@ -22,7 +22,7 @@ namespace PRIRONOR.Tests.Depth
 			user.Dispose();
 		}
 
-		static object Get(object o, string name)
+		internal static object Get(object o, string name)
 		{
 			for (var t = o.GetType(); t != null; t = t.BaseType)
 			{
@@ -84,6 +84,60 @@ namespace PRIRONOR.Tests.Depth
 			Assert.Equal(10.05, (double)Get(w, "MinAskPrice"), 6);
 		}
 
+		static L2FullRecord Book(string symbol, params (string side, string mm, double size, double price)[] rows)
+		{
+			var rec = new L2FullRecord(symbol, 50, 10);
+			int n = 0;
+			foreach (var r in rows)
+				rec.AddItem((int)(r.side == "B" ? L2RecordType.Bid : L2RecordType.Ask), r.side + n++, r.mm, r.size, r.price, 1, DateTime.UtcNow, 0, false, null, true);
+			return rec;
+		}
+
+		static bool Pump(Func<bool> done, int ms = 5000)
+		{
+			for (var end = DateTime.UtcNow.AddMilliseconds(ms); !done() && DateTime.UtcNow < end; System.Threading.Thread.Sleep(10))
+				Application.DoEvents();
+			return done();
+		}
+
+		// Level II: the book as it comes from the stream fills the market-maker grid, and the
+		// aggregate grid sums sizes and orders per price
+		[Fact]
+		public void LevelII_DepthRecord_FillsTheGridAndAggregatesPerPrice()
+		{
+			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("AAPL") };
+			var w = new LevelIIWindow(layout); wins.Add(w);
+			w.LayoutParams = layout;
+			var h = w.Handle;
+			var rec = Book("AAPL", ("B", "ARCA", 100, 10.00), ("B", "NSDQ", 200, 10.00), ("B", "BATS", 300, 9.99),
+				("A", "EDGX", 70, 10.01), ("A", "ARCA", 90, 10.02), ("A", "NSDQ", 10, 10.02));
+			typeof(LevelIIWindow).GetMethod("Data_DepthChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, new object[] { rec, EventArgs.Empty });
+			Assert.True(Pump(() => ((L2Element[])Get(w, "AggAskItems"))?.Length > 0));
+
+			Assert.Equal(new[] { ("NSDQ", 10.00), ("ARCA", 10.00), ("BATS", 9.99) }, ((L2Element[])Get(w, "BidItems")).Select(b => (b.MMID, b.Price)));
+			Assert.Equal(new[] { (10.00, 300.0, 2), (9.99, 300, 1) }, ((L2Element[])Get(w, "AggBidItems")).Select(b => (b.Price, b.Size, b.NumOrders)));
+			Assert.Equal(new[] { (10.01, 70.0, 1), (10.02, 100, 2) }, ((L2Element[])Get(w, "AggAskItems")).Select(a => (a.Price, a.Size, a.NumOrders)));
+			Assert.True(Pump(() => ((C1.Win.C1FlexGrid.C1FlexGrid)Get(w, "Grid")).Rows.Count == 4)); // header + 3 rows
+		}
+
+		// the depth chart: cumulative bid size/value to the left of the mid, ask to the right
+		[Fact]
+		public void DepthChart_CurvesAreCumulativeSums()
+		{
+			var layout = new MTLayoutCustDepth { Symbol = new MTSymbol("AAPL") };
+			var w = new DepthChartWindow(layout) { Size = new System.Drawing.Size(420, 300) }; wins.Add(w);
+			w.LayoutParams = layout;
+			var h = w.Handle;
+			var view = Get(w, "View");
+			view.GetType().GetMethod("RefreshData").Invoke(view, new object[] { Book("AAPL", ("B", "ARCA", 100, 10.00), ("B", "NSDQ", 200, 9.90), ("A", "EDGX", 50, 10.10), ("A", "ARCA", 150, 10.30)) });
+
+			var pix = ((Array)Get(view, "PixVal")).Cast<object>().Select(v => ((bool)Get(v, "BidAsk"), (double)Get(v, "Size"), Math.Round((double)Get(v, "BaseValue"), 2))).ToArray();
+			Assert.Equal((true, 300.0, 2980.0), pix[1]);                       // left edge: all bids, 100 x 10 + 200 x 9.90
+			Assert.Equal((false, 200.0, 2050.0), pix[pix.Length - 2]);         // right edge: all asks
+			Assert.Contains((true, 100.0, 1000.0), pix);                       // best bid alone
+			Assert.Contains((false, 50.0, 505.0), pix);                        // best ask alone
+		}
+
 		// a plan that limits the DOM to some symbols: a layout with another symbol opens on **NA**
 		[Theory]
 		[InlineData("SPY", "SPY")]
@@ -108,6 +162,115 @@ namespace PRIRONOR.Tests.Depth
 				MTConfigRecBase.CryptoObj = oldCrypt;
 			}
 			Assert.Null(MTSettings.ACCOUNT_RestrictDOMSymbols);
+		}
+	}
+}
+
+
+namespace PRIRONOR.Tests.Depth
+{
+	using PRIRONOR.Tests.Streams;
+	using PRIRONOR.Trading;
+	using PRIRONOR.StoredData;
+
+	/// <summary>The DOM ladder on the stand-in feed and broker, signed in as the streams tests sign in.</summary>
+	[Collection("SData")]
+	public class DomOrderTests : IClassFixture<FeedFixture>
+	{
+		readonly FeedFixture feed;
+		public DomOrderTests(FeedFixture feed)
+		{
+			this.feed = feed;
+			PRIRONOR.RegWin.RegWinManager.App = new PRIRONOR.Tests.RegWin.FakeApp();
+			new PRIRONOR.RegWin.RegWinManager();
+		}
+
+		static object Get(object o, string name) => DepthTests.Get(o, name);
+
+		static bool Pump(Func<bool> done, int ms = 10000)
+		{
+			for (var end = DateTime.UtcNow.AddMilliseconds(ms); !done() && DateTime.UtcNow < end; System.Threading.Thread.Sleep(20))
+				Application.DoEvents();
+			return done();
+		}
+
+		static void Raise(Control c, string on, EventArgs e) =>
+			typeof(Control).GetMethod(on, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
+
+		// a click in the bid column at the ask's row places a buy capsule; its confirm button sends it
+		// behind the trading password, and the broker fills it at the ask
+		[Fact]
+		public void LadderClick_AtTheAsk_ConfirmedOrderFillsAtTheBroker()
+		{
+			var login = MTSettings.TradeSites.Values.FirstOrDefault(u => u.SiteID == "FEED");
+			if (login == null)
+			{
+				login = new TradeSettingsUser { SiteID = "FEED", Username = "demo", Password = "demo123" };
+				login.Accounts.Add(new TradeAccount { Parent = login, AccountID = "DEMO1" });
+				MTSettings.TradeSites.Add(login);
+			}
+			var account = login.Accounts[0];
+			var sdata = typeof(App).GetField("SDATA", BindingFlags.Instance | BindingFlags.NonPublic);
+			var oldStore = sdata.GetValue(MTSettings.CurrentApp);
+			sdata.SetValue(MTSettings.CurrentApp, feed.Store); // as App's start opens it
+			var feedStreamer = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" }); // the data site's sign-in
+			Assert.True(FeedFixture.WaitUntil(() => feedStreamer.State == PRIRONOR.Shared.StreamerStates.IdleOrStreaming));
+			var (confirm, freq, notice) = (MTSettings.TRADE_ConfirmSubmit, MTSettings.TradingAuthFreq, MTSettings.TRADE_ShowSuccessSubmit);
+			MTSettings.TRADE_ConfirmSubmit = MTSettings.TRADE_ShowSuccessSubmit = false;
+			MTSettings.TradingAuthFreq = SecurityAuthFreq.PerSessionPerAccount;
+			TradingAuthPrompt.ClearAuth(null);
+			var layout = new MTLayoutDOM { Symbol = new MTSymbol("ACME"), StreamerID = "FEED", AccountKey = account.AccountKey };
+			var w = new DOMWindow(layout) { Size = new System.Drawing.Size(500, 700) };
+			try
+			{
+				w.LayoutParams = layout;
+				w.Show();
+				var grid = (BaseGrid)Get(w, "Grid");
+				Assert.True(Pump(() => (Get(w, "lastSymData") as SymbolData)?.Ask > 0 && ((L2Element[])Get(w, "BidItems"))?.Length > 0 && (double)Get(w, "TopRowPrice") > 0));
+				double ask = ((SymbolData)Get(w, "lastSymData")).Ask;
+
+				((MTRibNumericEdit)Get(w, "ribTradeQty")).Value = 100; // the quantity, as typed in the ribbon
+				// the ladder row of the ask price, in the bid column
+				int row = 1 + (int)Math.Round(((double)Get(w, "TopRowPrice") - ask) / (double)(decimal)Get(w, "PriceInc"));
+				var pt = new System.Drawing.Point(grid.Cols["BIDS"].Left + 3, row * grid.RowHeight + grid.ScrollPosition.Y + grid.RowHeight / 2);
+				Cursor.Position = grid.PointToScreen(pt);
+				var e = new MouseEventArgs(MouseButtons.Left, 1, pt.X, pt.Y, 0);
+				Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
+				Raise(grid, "OnMouseDown", e);
+				Raise(grid, "OnMouseUp", e);
+				Raise(grid, "OnMouseClick", e);
+				Control confirmBt = null;
+				Assert.True(Pump(() => (confirmBt = (Control)Get(w, "btConfirm"))?.Visible == true && confirmBt.Tag is TradeCapsule));
+				Assert.Equal(ask, ((TradeCapsule)confirmBt.Tag).Price, 6);
+
+				// the trading password prompt, answered with the app password
+				bool asked = false;
+				using (var timer = new Timer { Interval = 50 })
+				{
+					timer.Tick += (s, a) =>
+					{
+						foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+						{
+							var box = f.Controls.Find("txtPassword", true).FirstOrDefault();
+							if (box != null && box.Text == "") { asked = true; box.Text = FeedFixture.AppPassword; ((Button)f.Controls.Find("btOK", true)[0]).PerformClick(); }
+						}
+					};
+					timer.Start();
+					Raise(confirmBt, "OnClick", EventArgs.Empty);
+					var trans = MTTradeManager.Current.GetTransactions(account.AccountKey);
+					Assert.True(Pump(() => trans.GetItemsBySymbol("ACME").Any(t => t.StatusID == OrderStatus.Filled && t.LimitPrice == ask && t.QTY == 100)));
+				}
+				Assert.True(asked);
+			}
+			finally
+			{
+				w.Close();
+				sdata.SetValue(MTSettings.CurrentApp, oldStore);
+				MTSettings.TRADE_ConfirmSubmit = confirm;
+				MTSettings.TradingAuthFreq = freq;
+				MTSettings.TRADE_ShowSuccessSubmit = notice;
+				TradingAuthPrompt.ClearAuth(null);
+			}
 		}
 	}
 }

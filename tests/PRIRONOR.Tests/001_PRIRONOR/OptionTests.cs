@@ -50,12 +50,10 @@ namespace PRIRONOR.Tests.Options
 
 		static string Opt(DateTime exp, char cp, int strike) => $".AAPL_{exp:yyMMdd}{cp}{strike}";
 
-		[Theory]
-		[InlineData(OptionChainType.ListByCalendar, 2)] // a group per expiry
-		[InlineData(OptionChainType.ListByStrike, 3)]   // a group per strike
-		public void ReceivedChain_RowsAreGroupedByExpiryOrStrike(OptionChainType type, int groups)
+		/// <summary>A two-expiry chain (strikes 140, 150, 160, calls and puts) for AAPL, as the chain source caches it.</summary>
+		static OptionChain Chain(out DateTime e1)
 		{
-			var e1 = DateTime.UtcNow.Date.AddDays(30); var e2 = e1.AddDays(28);
+			e1 = DateTime.UtcNow.Date.AddDays(30); var e2 = e1.AddDays(28);
 			var chain = new OptionChain("AAPL", "SMART") { LastRefreshed = DateTime.UtcNow, UnderlyingPrice = 150 };
 			foreach (var e in new[] { e1, e2 })
 				foreach (int k in new[] { 140, 150, 160 })
@@ -63,7 +61,15 @@ namespace PRIRONOR.Tests.Options
 						chain.Options.Add(new MTSymbolContract(Opt(e, cp, k)));
 			chain.CalcStrikesDates();
 			MTSettings.OptionChains.AddOptionChain(chain);
+			return chain;
+		}
 
+		[Theory]
+		[InlineData(OptionChainType.ListByCalendar, 2)] // a group per expiry
+		[InlineData(OptionChainType.ListByStrike, 3)]   // a group per strike
+		public void ReceivedChain_RowsAreGroupedByExpiryOrStrike(OptionChainType type, int groups)
+		{
+			var chain = Chain(out _);
 			var w = Received("AAPL", type, chain.LastRefreshed, x => Get(x, "CurrentChain") != null);
 			var strategy = (OptionChainStrategy)Get(w, "CurrentChainStrategy");
 			Assert.NotNull(strategy);
@@ -72,6 +78,30 @@ namespace PRIRONOR.Tests.Options
 			Assert.Equal(groups, calls.Count);
 			Assert.Equal(6, calls.Sum(g => g.Options.Count));
 			Assert.All(calls.SelectMany(g => g.Options), o => Assert.True(o.CallPut));
+		}
+
+		// a vertical call spread 10 wide: each strike's call bought against the call 10 above (left and
+		// right grid rows), and the legs sent to option risk, which opens on them
+		[Fact]
+		public void VerticalSpread_LegsPairAStrikeWithTheOneAWidthAbove_AndOpenInOptionRisk()
+		{
+			var chain = Chain(out var e1);
+			var w = Received("AAPL", OptionChainType.VerticalSpreads, chain.LastRefreshed, x => Get(x, "CurrentChain") != null);
+			var strategy = (OptionChainStrategy)Get(w, "CurrentChainStrategy");
+			strategy.SpreadValue = 10;
+			strategy.Recalc();
+			var buy = strategy.GetOptionsLeft()[0].Options;
+			var sell = strategy.GetOptionsRight()[0].Options;
+			Assert.Equal(new[] { (140m, 150m), (150m, 160m) }, buy.Zip(sell, (b, s) => (b.StrikePrice, s.StrikePrice)));
+			Assert.All(buy.Concat(sell), o => Assert.True(o.CallPut && o.ExpireDate == e1));
+
+			var legs = new List<OptionRiskInfo> { new OptionRiskInfo(true, buy[0].GetSystemSymbol(), 1, 12), new OptionRiskInfo(false, sell[0].GetSystemSymbol(), 1, 5) };
+			var layout = new MTLayoutOptionRisk { UnderlyingSymbol = "AAPL", Opt = legs };
+			var risk = new OptionRiskWindow(layout); wins.Add(risk);
+			risk.LayoutParams = layout;
+			var h = risk.Handle;
+			Assert.Equal("AAPL", risk.StrSymbol);
+			Assert.Equal(new[] { (true, 140.0), (false, 150.0) }, ((List<OptionRiskInfo>)Get(risk, "Opt")).Select(o => (o.BuySell, o.Strike)));
 		}
 
 		[Fact]

@@ -93,6 +93,32 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.True(File.Exists(Path.Combine(MTSettings.UserRoamingDataPath, MTSettings.FileNameFromUserName(UserFixture.User) + "_Portfolios.config")));
 		}
 
+		// the popup under a symbol box: symbols holding the typed text, the exact one first, then those
+		// starting with it (shorter first), then the others; a name match alone counts too
+		[Fact]
+		public void Lookup_ListsMatchesOfTheTypedText_BestFirst()
+		{
+			var list = LookupSymbols.LookupList[(int)LookupSymbols.Source.Default];
+			lock (LookupSymbols.LookupList)
+			{
+				list.Clear();
+				foreach (var (sym, name) in new[] { ("ACME", "Acme Corp"), ("MACE", "Mace Security"), ("AC", "Air Canada"), ("IBM", "Big Blue"), ("XYZ", "Acorn Holdings") })
+					list.Add(new LookupSymbols.SymbolItem(sym, "NYSE", name));
+			}
+			using (var form = new System.Windows.Forms.Form())
+			{
+				var box = new System.Windows.Forms.TextBox();
+				form.Controls.Add(box);
+				var popup = new PRIRONOR.MTLookup.MTSymbolPopup(box, s => { });
+				popup.PopulateLookupList("ac", LookupSymbols.Source.Default);
+				var shown = Enumerable.Range(0, popup.AutoList.ListCount).Select(i => popup.AutoList.GetItemText(i, 0)).ToArray();
+				Assert.Equal(new[] { "AC", "ACME", "MACE", "XYZ" }, shown);
+				Assert.Equal(0, popup.PopulateLookupList("1a", LookupSymbols.Source.Default));    // text starting with a digit looks up nothing
+				Assert.Equal(0, popup.AutoList.ListCount);
+			}
+			lock (LookupSymbols.LookupList) list.Clear();
+		}
+
 		[Fact]
 		public void HistFilter_FindsHighLowBadSequenceAndDates_VolumeFilterKeepsBlocks()
 		{
@@ -149,6 +175,113 @@ namespace PRIRONOR.Tests.Quotes
 			{
 				store.CloseMMF();
 			}
+		}
+	}
+	/// <summary>The portfolio window on a portfolio of the signed-in user, streaming from the stand-in feed.</summary>
+	[Collection("SData")]
+	public class PortfolioWindowTests : IClassFixture<PRIRONOR.Tests.Streams.FeedFixture>, IDisposable
+	{
+		PortfolioWindow win;
+		readonly PRIRONOR.Tests.Streams.FeedFixture feed;
+		public PortfolioWindowTests(PRIRONOR.Tests.Streams.FeedFixture feed)
+		{
+			this.feed = feed;
+			PRIRONOR.RegWin.RegWinManager.App = MTSettings.CurrentApp;        // as App's start
+			if (PRIRONOR.RegWin.MTManagedWindow.RegWinManager == null) new PRIRONOR.RegWin.RegWinManager();
+			MTSettings.CurrentApp.RWinManager = PRIRONOR.RegWin.MTManagedWindow.RegWinManager;
+		}
+		public void Dispose()
+		{
+			try { win?.Invoke((Action)win.Close); } catch (ObjectDisposedException) { }
+			MTSettings.CurrentApp.RWinManager = null;
+		}
+
+		static bool Pump(Func<bool> done)
+		{
+			var until = DateTime.UtcNow.AddSeconds(15);
+			while (!done()) { if (DateTime.UtcNow > until) return false; System.Windows.Forms.Application.DoEvents(); Thread.Sleep(10); }
+			return true;
+		}
+
+		/// <summary>the portfolio's window opened from a layout as App.ApplyLayout opens a layout's windows, then told the layout is loaded; its grid</summary>
+		BaseQuoteGridUC Open(PortfolioSimple port, bool totalRow)
+		{
+			var layout = new MTLayoutPortfolio { Type = typeof(PortfolioWindow), ClassType = typeof(PortfolioWindow).FullName, Symbol = new MTSymbol(port.PortID), ShowTotalRow = totalRow };
+			MTSettings.CurrentApp.InLayoutReload = true;
+			try
+			{
+				Assert.True(MTContentWindow.CreateInThread(typeof(PortfolioWindow), null, true, null, layout));
+				Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(r => r.Win).OfType<PortfolioWindow>().FirstOrDefault())?.IsLoaded == true), "window opened");
+			}
+			finally { MTSettings.CurrentApp.InLayoutReload = false; }
+			typeof(App).GetMethod("OnLayoutLoadCompleted", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(MTSettings.CurrentApp, null);
+			return (BaseQuoteGridUC)typeof(PortfolioWindow).GetField("QuoteGrid", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(win);
+		}
+
+		/// <summary>the grid's row managers, read on the window's thread</summary>
+		Func<List<QuoteRowManager>> Rows(BaseQuoteGridUC grid) => () => (List<QuoteRowManager>)win.Invoke((Func<List<QuoteRowManager>>)(() =>
+			grid.Grid.Rows.Cast<C1.Win.C1FlexGrid.Row>().Select(r => r.UserData as QuoteRowManager).Where(q => q != null).ToList()));
+
+		[Fact]
+		public void Rows_TakeTheFeedsQuotes_TotalRowSumsTheHoldings()
+		{
+			var port = new PortfolioSimple("Live") { StreamerID = "YAHOO", QuotesActive = true };   // quotes started (the window's Start button)
+			MTSettings.Portfolios.Add(port);
+			port.AddSymbol(new PortItem("ACME") { QTY = 10, Paid = 50 }, true);
+			port.AddSymbol(new PortItem("GLOBX") { QTY = 5, Paid = 20 }, true);
+			var grid = Open(port, true);
+			var rows = Rows(grid);
+			Func<string, QuoteRowManager> row = sym => rows().FirstOrDefault(q => !(q is TotalQuoteRowManager) && q.GridSymbol.Symbol == sym);
+			Assert.True(Pump(() => row("ACME") != null && row("GLOBX") != null), "a row per symbol");
+
+			// quotes as the feed stores them
+			foreach (var q in new[] { ("ACME", 52.5f), ("GLOBX", 21f) })
+			{
+				var sd = feed.Store.AddSymbolItem(new MTSymbol(q.Item1));
+				Assert.True(sd.AddTick(new TickQuote(q.Item2, q.Item2 - 0.01f, q.Item2 + 0.01f, 100, DateTime.UtcNow.Ticks)));
+				sd.Notify(SymbolDataChangeType.Added);
+			}
+			Assert.True(Pump(() => row("ACME").SymbolData.Last > 0 && row("GLOBX").SymbolData.Last > 0), "quotes in both rows");
+			int last = grid.Grid.Cols["LAST"].Index;
+			Assert.True(Pump(() => (string)win.Invoke((Func<string>)(() => grid.Grid.GetDataDisplay(row("ACME").Row.Index, last))) == row("ACME").SymbolData.Last.ToString("0.00")), "ACME's Last shown");
+			var total = rows().OfType<TotalQuoteRowManager>().Single();
+			Func<double> held = () => 10 * row("ACME").SymbolData.Last + 5 * row("GLOBX").SymbolData.Last;
+			Assert.True(Pump(() => Math.Abs(total.SymbolData.Last - held()) < 0.01), $"the totals row holds the holdings' value: {total.SymbolData.Last} vs {held()}");
+			Assert.Equal(10 * 50 + 5 * 20, total.PortItemSymbol.Paid, 3);
+		}
+
+		// a saved paintbar run as a scan over the portfolio on the daily history its symbols hold: the result column per row
+		[Fact]
+		public void Scan_RunsThePaintbarOnEachRowsHistory_FillsItsResultColumn()
+		{
+			var def = new ChartPaintbarDefinition { ID = "UPSCAN", Name = "Up close", NumScanResults = 1, NeedsCandles = true,
+				Code = "if (Close[0] > Close[1]) SetScanResult(Close[0] - Close[1]);\r\n" };
+			Directory.CreateDirectory(MTSettings.PaintbarDefPath);
+			def.Save(false);
+			PRIRONOR.Tests.Charts.SignedIn.AsAppStart();                 // the default colour set the scan's paintbar takes
+			MTSettings.CurrentApp.InitPaintbars();                       // as App's start: the paintbar folder read into Indicator.AvailablePaintbars
+			MTSettings.CurrentApp.InitPaintbarsWait();
+			var port = new PortfolioSimple("Scanned") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			var day = DateTime.UtcNow.Date.AddDays(-5);
+			foreach (var s in new[] { ("RISE", new[] { 10f, 11, 10.5f, 12.25f }), ("FALL", new[] { 10f, 12, 13, 12.5f }) })
+			{
+				port.AddSymbol(new PortItem(s.Item1), true);
+				var sd = feed.Store.AddSymbolItem(new MTSymbol(s.Item1));
+				sd.SaveHistQuotes(s.Item2.Select((c, i) => new HistQuote(1000, day.AddDays(i), c, c + 1, c - 1, c)).ToArray());
+				sd.LoadHistQuotes();
+			}
+			var grid = Open(port, false);
+			var rows = Rows(grid);
+			Func<string, QuoteRowManager> row = sym => rows().FirstOrDefault(q => q.GridSymbol.Symbol == sym);
+			Assert.True(Pump(() => row("RISE") != null && row("FALL") != null), "a row per symbol");
+
+			grid.ScanManager.IsHistorical = true;
+			Assert.True(grid.ScanManager.Start("UPSCAN", MTScanDisplayType.Display, autoBackfill: false));
+			Func<string, string> result = sym => (string)win.Invoke((Func<string>)(() =>
+				grid.Grid.GetDataDisplay(row(sym).Row.Index, grid.Grid.Cols.IndexOf(MTColumns.idScanResult(0, 0)))));
+			Assert.True(Pump(() => grid.ScanManager.StartFinished && result("RISE") == "1.75"), $"RISE's last close is up 1.75: '{result("RISE")}'");
+			Assert.True(Pump(() => string.IsNullOrEmpty(result("FALL"))), $"FALL's last close is down: '{result("FALL")}'");
 		}
 	}
 }

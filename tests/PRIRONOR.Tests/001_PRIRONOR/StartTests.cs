@@ -161,6 +161,13 @@ namespace PRIRONOR.Tests.Start
 			var initial = Program.CurrentApp.Layout_BuildInitial(new MTConfigList<MTLayoutBase>());
 			Assert.Single(initial.OfType<MTLayoutLogo>());
 			Assert.True(initial.Count > 1);
+			// The dashboard's All News tile opens the news window with the stored windows' default
+			// for its type (none saved yet: a plain record); the window keeps its own kind, which its GetParams reads.
+			var tile = MTSettings.StoredWindows[MTContentWindow.GenerateDefaultStoredID(typeof(NewsWindow))].DeepClone();
+			tile.Symbol = new MTSymbol("*ALL*");
+			if (PRIRONOR.RegWin.MTManagedWindow.RegWinManager == null) new PRIRONOR.RegWin.RegWinManager();	// as App's start
+			using (var news = new NewsWindow(tile)) { news.LayoutParams = tile; initial.Add((MTLayoutBase)typeof(MTContentWindow).GetField("_layoutParams", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(news)); }
+			Assert.IsType<MTLayoutNews>(initial.Last());
 
 			MTSettings.CurrentLayout = initial;
 			MTSettings.Save(true);
@@ -168,6 +175,67 @@ namespace PRIRONOR.Tests.Start
 
 			string Sig(MTLayoutBase X) => $"{X.ClassType}|{X.InstanceID}|{X.StrSymbol}|{X.WinPlacement.normalPosition.Left},{X.WinPlacement.normalPosition.Top},{X.WinPlacement.normalPosition.Right}";
 			Assert.Equal(initial.Select(Sig), MTSettings.CurrentLayout.Select(Sig));
+		}
+
+		[Fact]
+		public void SecondLaunch_HandsItsLayoutFileToTheRunningOne_ShutdownNeedsTheRightPassword()
+		{
+			var acct = Vendor.SignIn("handover");
+			acct.RememberPassword = true;
+			acct.Save();	// the program's start signs in as this saved user
+			string saved = Path.Combine(MTSettings.UserLocalDataPath, "UserSystemSettings.config");
+			if (acct.SystemSettings.FileName != saved) File.Copy(acct.SystemSettings.FileName, saved, true);
+			// the saved password is protected by this process's user key (DPAPI), which Mono keeps
+			// where the user's application data was at its first use: the program is given a copy
+			string keys = (string)typeof(object).Assembly.GetType("Mono.Security.Cryptography.KeyPairPersistence").GetProperty("UserPath", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+			string ownKeys = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "keypairs");
+			Directory.CreateDirectory(ownKeys);
+			if (keys != ownKeys) foreach (var f in Directory.GetFiles(keys)) File.Copy(f, Path.Combine(ownKeys, Path.GetFileName(f)), true);
+			string dir = Path.GetDirectoryName(Path.GetDirectoryName(MTSettings.AppDataPath));
+			string tmp = Path.Combine(dir, "tmp");	// the pipe of the running program lies here
+			Directory.CreateDirectory(tmp);
+			// a layout file of the logo and the raw data window of the first-run layout
+			var handed = new MTConfigList<MTLayoutBase>();
+			handed.AddRange(Program.CurrentApp.Layout_BuildInitial(new MTConfigList<MTLayoutBase>()).Where(X => X is MTLayoutLogo || X.ClassType == "PRIRONOR.RawDataWindow"));
+			MTSettings.CurrentLayout = handed;
+			string file = Path.Combine(dir, "handed.layout");
+			MTSettings.SaveLayout(file);
+			MTSettings.ClearUserConfig();
+
+			System.Diagnostics.Process Launch(string args)
+			{
+				var info = new System.Diagnostics.ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "PRIRONOR.exe")}\" {args}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+				info.EnvironmentVariables["TMPDIR"] = tmp;
+				info.EnvironmentVariables["MONO_IOMAP"] = "all";
+				var p = System.Diagnostics.Process.Start(info);
+				p.OutputDataReceived += (o, e) => { };
+				p.ErrorDataReceived += (o, e) => { };
+				p.BeginOutputReadLine();
+				p.BeginErrorReadLine();
+				return p;
+			}
+			void Second(string args) { using (var p = Launch(args)) Assert.True(p.WaitForExit(60000), "the second launch ends"); }
+
+			var first = Launch($"/VENDORURL={Vendor.Url} /NOLAYOUT");
+			try
+			{
+				// the start is over once the time sync that follows it is logged
+				bool started = false;
+				for (int i = 0; i < 1800 && !started && !first.HasExited; i++, Thread.Sleep(100)) started = File.Exists(MTSettings.LogFileName) && File.ReadAllText(MTSettings.LogFileName).Contains("CheckSyncTime(");
+				Assert.True(started, "the program starts");
+
+				Second($"\"{file}\"");
+				Second("/SHUTDOWN PW=wrong");
+				Assert.False(first.WaitForExit(8000), "a wrong password is refused");
+				Second("/SHUTDOWN PW=pw-handover");
+				Assert.True(first.WaitForExit(90000), "the right password ends the running program");
+			}
+			finally
+			{
+				if (!first.HasExited) first.Kill();
+			}
+			// the layout it saved at its exit holds the window of the file it was handed
+			Assert.Contains(MTSettings.CurrentLayout, X => X.ClassType == "PRIRONOR.RawDataWindow");
 		}
 	}
 }

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
+using PRIRONOR.HTTPHandler;
 using PRIRONOR.Arbitrage;
 using PRIRONOR.RegWin;
 using PRIRONOR.RScriptBase;
@@ -120,6 +122,7 @@ namespace PRIRONOR.Tests.Trading
 		public TicketTests(FeedFixture feed)
 		{
 			this.feed = feed;
+			ScriptPrompt.GetDisplayNameFromAccountKey = MTSettings.GetAccountDisplayName;   // as the start sets it
 			RegWinManager.App = new PRIRONOR.Tests.RegWin.FakeApp();
 			new RegWinManager();
 			var login = MTSettings.TradeSites.Values.FirstOrDefault(u => u.SiteID == "FEED");
@@ -148,18 +151,153 @@ namespace PRIRONOR.Tests.Trading
 			return done();
 		}
 
-		// A job step only: the order types stay empty here, as the ticket settings that come back
-		// through StreamSys.GetTradeStreamer(account) carry no order types (see the report).
-		[Fact]
-		public void TicketFromLayout_OpensOnTheAccount_AndTakesTheSymbol()
+		Control Find(string name) => win.CurrentUC.Controls.Find(name, true)[0];
+
+		/// <summary>Picks an item of a list of the ticket as the user does.</summary>
+		void Pick(string name, string item)
+		{
+			var box = (ComboBox)Find(name);
+			box.SelectedIndex = box.FindStringExact(item);
+			typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { EventArgs.Empty });
+		}
+
+		/// <summary>The ticket on ACME with the broker's order types, ready for an order.</summary>
+		void Ready()
 		{
 			Assert.Equal(account.AccountKey, win.Account?.AccountKey);
-			Assert.NotNull(win.CurrentUC);
 			Assert.True(Pump(() => (feed.Sys.GetTradeStreamer(account, null, false, false, null) as PRIRONOR.Streamer.Streamer)?.State == StreamerStates.IdleOrStreaming));
-			win.SetTradeSymbol("ACME");
-			Assert.Equal("ACME", win.StrSymbol);
-			var actions = (ComboBox)win.CurrentUC.Controls.Find("cmbAction", true)[0];
-			Assert.True(Pump(() => actions.Items.Count > 0));
+			win.SetOrder("ACME");
+			Assert.True(Pump(() => win.CurrentOrder.GetLeg(0).Symbol == "ACME" && win.StrSymbol == "ACME"));
+			Assert.True(Pump(() => ((C1.Win.C1List.C1Combo)Find("cmbOrderType")).ListCount > 0 && ((C1.Win.C1List.C1Combo)Find("cmbAction")).ListCount > 0));
+		}
+
+		/// <summary>Does what opens the trading password prompt, typing the password into it.</summary>
+		void Authorize(Action act)
+		{
+			var saved = MTSettings.TradingAuthFreq;
+			MTSettings.TradingAuthFreq = SecurityAuthFreq.PerSessionPerAccount;
+			MTSettings.TRADE_ConfirmSubmit = false;
+			TradingAuthPrompt.ClearAuth(null);
+			using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+			{
+				timer.Tick += (s, e) =>
+				{
+					foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+						if (f.Controls.Find("txtPassword", true).FirstOrDefault() is Control box && box.Text == "")
+						{ box.Text = FeedFixture.AppPassword; ((Button)f.Controls.Find("btOK", true)[0]).PerformClick(); }
+				};
+				timer.Start();
+				act();
+				Assert.True(Pump(() => !TradingAuthPrompt.NeedsPrompt(account)), "trading password");
+			}
+			MTSettings.TradingAuthFreq = saved;
+		}
+
+		/// <summary>The signed-in user's plan gets hotkeys and saved orders (the stand-in's admin call; the free plan has neither).</summary>
+		static void GrantHotkeys()
+		{
+			new HTTPConnection().GET(MTSettings.VendorServicesURL + "admin/flags?uid=tester&flags=RESTWS%20RESTWS_MAIN%20HOTKEYS%20SAVEDORD");
+			Assert.True(MTSettings.AppAccount.Authenticate());
+			Assert.False(MTSettings.ACCOUNT_RestrictHotkeys);
+		}
+
+		double Position() => MTTradeManager.Current.GetPositions(account.AccountKey).Items.ToList().Where(p => p.Symbol == "ACME").Sum(p => p.QTY);
+		List<MTTradeTransaction> Orders() => MTTradeManager.Current.GetTransactions(account.AccountKey).Items.ToList();
+
+		/// <summary>Fills the ticket for a limit order on ACME and sends it through the trading password.</summary>
+		void SendLimit(string action, decimal qty, decimal limit)
+		{
+			Ready();
+			Pick("cmbAction", action);
+			Pick("cmbOrderType", "Limit");
+			((MTNumericEdit)Find("numQTY")).Value = qty;
+			((MTNumericEdit)Find("numPrice1")).Value = limit;
+			Authorize(() => ((Button)Find("btSubmit")).PerformClick());
+		}
+
+		[Fact]
+		public void LimitOrderFromTheTicket_FillsAtTheBroker_AndShowsInPositions()
+		{
+			double before = Position();
+			SendLimit("BUY", 100, 1000m);   // over the ask: fills at the ask
+			Assert.True(Pump(() => Position() == before + 100), $"position {Position()}");
+		}
+
+		[Fact]
+		public void RestingOrder_IsCanceledByCancelAll()
+		{
+			SendLimit("BUY", 10, 1m);       // far under the ask: stays open
+			MTTradeTransaction Resting() => Orders().FirstOrDefault(t => t.Symbol == "ACME" && t.LimitPrice == 1 && t.IsOpen);
+			Assert.True(Pump(() => Resting() != null));
+			string id = Resting().OrderID;
+			Assert.True(win.TRADE_CancelAll());
+			Assert.True(Pump(() => Orders().Any(t => t.OrderID == id && t.StatusID == OrderStatus.Canceled)));
+		}
+
+		[Fact]
+		public void ZeroQuantity_IsRefused_AndNothingFills()
+		{
+			int orders = Orders().Count;
+			double before = Position();
+			TradeCmdNotifyEventArgs done = null;
+			MTTradeCmdNotifyHandler onDone = (o, e) => { if (e.Command is Order) done = e; };
+			MTTradeManager.Current.CommandCompleted += onDone;
+			try
+			{
+				SendLimit("BUY", 0, 1000m);
+				Pump(() => done != null, 3000);   // the ticket or the broker refuses it
+			}
+			finally { MTTradeManager.Current.CommandCompleted -= onDone; }
+			Assert.False(done?.IsSuccess ?? false);
+			Assert.Equal(orders, Orders().Count);
+			Assert.Equal(before, Position());
+		}
+
+		[Fact]
+		public void HotkeyJSON_ItsExpressionsAreEvaluatedIntoTheTicketsOrder()
+		{
+			GrantHotkeys();
+			Ready();
+			win.JSONPaste(@"{ ""Vars"": { ""Lots"": ""3"" }, ""Command"": [
+				{ ""Order"": { ""Send"": false, ""Drop"": true, ""Legs"": [ { ""Action"": ""Buy"", ""OrderType"": ""Limit"", ""Quantity"": 1, ""LimitPrice"": 1 } ] } },
+				{ ""ChangeOrder"": { ""NewPrice"": ""round_inc(Lots * 17.333, 0.01)"", ""NewQty"": ""Lots * 10"" } } ] }", false, false, "hk-test");
+			TradeLeg Leg() => win.CurrentOrder.GetLeg(0);
+			Assert.True(Pump(() => Leg().LimitPrice == 52.00m), $"{win.CurrentOrder.GetDescription()}");
+			Assert.Equal("ACME", Leg().Symbol);
+			// the dropped Buy stays, its quantity 1 changed to Lots * 10, on the order and on the ticket
+			Assert.Equal((OrderAction.Buy, 30m), (Leg().Action, Leg().Quantity));
+			Assert.True(Pump(() => Convert.ToDecimal(((MTNumericEdit)Find("numQTY")).Value) == 30m && Find("cmbAction").Text == "BUY"),
+				$"{Find("cmbAction").Text} {((MTNumericEdit)Find("numQTY")).Value}");
+		}
+
+		[Fact]
+		public void SavedOrder_SentFromTheSavedOrdersMenu_Fills()
+		{
+			GrantHotkeys();
+			Ready();
+			var rec = new MTHotkeyRec("SO-test", "Buy 30", JObject.Parse(@"{ ""Command"": { ""Order"": { ""Send"": false, ""Drop"": true,
+				""Legs"": [ { ""Action"": ""Buy"", ""OrderType"": ""Limit"", ""Quantity"": 30, ""LimitPrice"": 1000 } ] } } }")) { IsSavedOrder = true };
+			MTSettings.Hotkeys.AddItem(rec, true);
+			double before = Position();
+			var run = typeof(TradeTicketWindow).GetMethod("DoSavedOrders", BindingFlags.NonPublic | BindingFlags.Instance);
+			Authorize(() => run.Invoke(win, new object[] { StoredOrderDropdownActions.Send, rec.UniqueID }));
+			Assert.True(Pump(() => Position() == before + 30), $"position {Position()}");
+		}
+
+		[Fact]
+		public void AccountView_ShowsTheBrokersBalances()
+		{
+			Ready();
+			var view = new TradeAccountView(new MTLayoutTradeBase { AccountKey = account.AccountKey });
+			view.Show();
+			try
+			{
+				var grid = ((TradeBalancesUC)view.Controls.Find("balancesUC", true)[0]).Grid;
+				string Cash() => Enumerable.Range(0, grid.Rows.Count).Where(r => grid[r, 0] as string == "Cash").Select(r => grid[r, 1]?.ToString()).FirstOrDefault();
+				Assert.True(Pump(() => !string.IsNullOrEmpty(Cash())), "cash shown");
+				Assert.True(double.Parse(Cash(), System.Globalization.NumberStyles.Any) > 0);
+			}
+			finally { view.Close(); }
 		}
 	}
 }

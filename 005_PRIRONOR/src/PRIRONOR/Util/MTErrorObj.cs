@@ -820,7 +820,7 @@ namespace PRIRONOR.Util
             Roll = Log,
             SHOW_APP = ShowToUser,
             SHOW_DIALOG = ShowToUser,
-            SYNC_Prompt = ShowToUser,
+            SYNC_Prompt = ShowSync,
             Save = Log,
             SaveLog = Log,
             SaveToServer = Log,

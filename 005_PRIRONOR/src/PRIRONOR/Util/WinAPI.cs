@@ -120,8 +120,18 @@ namespace PRIRONOR.Util
         [DllImport("user32.dll")]
         public static extern bool DestroyIcon(IntPtr handle);
 
-        [DllImport("user32.dll")]
-        public static extern bool EnableWindow(IntPtr hWnd, bool bEnable);
+        [DllImport("user32.dll", EntryPoint = "EnableWindow")]
+        private static extern bool EnableWindowUser32(IntPtr hWnd, bool bEnable);
+
+        // Mono has no user32: there the form of the handle is enabled or disabled on its own thread
+        public static bool EnableWindow(IntPtr hWnd, bool bEnable)
+        {
+            if (!isMono) return EnableWindowUser32(hWnd, bEnable);
+            Control c = Control.FromHandle(hWnd);
+            if (c == null || c.IsDisposed) return false;
+            c.BeginInvoke(new Action(() => c.Enabled = bEnable));
+            return true;
+        }
 
         [DllImport("user32.dll", EntryPoint = "GetForegroundWindow")]
         private static extern IntPtr GetForegroundWindowUser32();

@@ -17,15 +17,21 @@ namespace com.prideren.omne.callbacks
     {
         public virtual void OMcall(string sDeviceName, object oContext) { }
         protected internal OMNEVerse PRO_oVerse;
+        protected internal int PRO_iType;
         public int OMgetType()
         {
-            return default(int);
+            return PRO_iType;
         }
+        /// <summary>
+        /// The verse the callback runs in, used by callbacks that send through it.
+        /// </summary>
         public void OMsetController(OMNEVerse oVerse)
         {
+            PRO_oVerse = oVerse;
         }
         public void OMsetType(object p0)
         {
+            PRO_iType = System.Convert.ToInt32(p0);
         }
         public const int STREAM_CB = 2;
     }
@@ -33,26 +39,24 @@ namespace com.prideren.omne.callbacks
     internal class OMStdNmCB : OMStdCB
     {
         public virtual void OMcall(string sDeviceName, OMNM oNM, object oContext) { }
-        
+        public OMStdNmCB() { OMsetType(4); }
+        protected internal OMEnc PRO_oPageEnc;
         public OMEnc OMgetPageEnc()
         {
-            return default(OMEnc);
-        }
-        public void OMsetController(OMNEVerse oVerse)
-        {
+            return PRO_oPageEnc;
         }
         public void OMsetPageEnc(object p0)
         {
+            PRO_oPageEnc = (OMEnc)p0;
         }
     }
 
-    internal class OMStdOpenCloseCB : OMStdCB
+    internal class OMStdOpenCloseCB : OMStdCB, OMOpenCloseCallback
     {
-        
+        public OMStdOpenCloseCB() { OMsetType(5); }
     }
 
-    internal class OMStdTimerCB : OMStdCB
+    internal class OMStdTimerCB : OMStdCB, OMTimerCallback
     {
-        
     }
 }

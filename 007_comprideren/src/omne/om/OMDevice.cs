@@ -102,34 +102,48 @@ namespace com.prideren.omne.om
         {
             return default(OMDeviceMeters);
         }
+        protected internal string PRO_sDeviceName;
+        protected internal int PRO_iState = 2;
+        protected internal int PRO_iType;
+        protected internal bool PRO_bRecover;
         public string OMgetDeviceName()
         {
-            return default(string);
+            return PRO_sDeviceName;
         }
+        /// <summary>
+        /// 2 closed, 3 opening, 5 open, 7 closing.
+        /// </summary>
         public int OMgetState()
         {
-            return default(int);
+            return PRO_iState;
         }
         public int OMgetType()
         {
-            return default(int);
+            return PRO_iType;
         }
+        /// <summary>
+        /// Asks the verse to keep reconnecting the device until it opens.
+        /// </summary>
         public void OMsetRecoveryFlag()
         {
+            PRO_bRecover = true;
         }
         public void OMsetRelatedDevice(object p0)
         {
         }
         public OMDeviceInfo(string sDeviceName, object p1, string sRelatedDevice, object p3, object p4, object p5, OMOpenCloseCallback oFinishOpen, OMOpenCloseCallback oStartClose, object oContext, OMNotifier oController)
         {
+            PRO_sDeviceName = sDeviceName;
             PRO_sRelatedDevice = sRelatedDevice;
         }
         public OMDeviceInfo(string sDeviceName, object p1, string sRelatedDevice, object p3, int p4, OMStreamCallback oCallback, OMOpenCloseCallback oFinishOpen, OMOpenCloseCallback oStartClose, object oContext, object p9)
         {
+            PRO_sDeviceName = sDeviceName;
             PRO_sRelatedDevice = sRelatedDevice;
         }
         public OMDeviceInfo(string sDeviceName, object p1, string sRelatedDevice, object p3, int p4, OMStreamCallback oCallback, OMOpenCloseCallback oFinishOpen, OMOpenCloseCallback oStartClose, object oContext, OMNotifier oController)
         {
+            PRO_sDeviceName = sDeviceName;
             PRO_sRelatedDevice = sRelatedDevice;
         }
         public OMDeviceInfo()
@@ -156,9 +170,13 @@ namespace com.prideren.omne.om
         {
             return default(int);
         }
+        protected internal OMStream PRO_oStream;
+        /// <summary>The device itself; its stream writes each message at once, so nothing waits in its output buffer.</summary>
+        protected internal OMDevice PRO_oDevice = new OMDevice();
+        public override OMDevice OMgetDevice() { return PRO_oDevice; }
         public OMStreamMeters OMgetStreamMeters()
         {
-            return default(OMStreamMeters);
+            return PRO_oStream == null ? new OMStreamMeters() : PRO_oStream.OMgetMeters();
         }
         public bool OMisInputHandler()
         {
@@ -170,8 +188,10 @@ namespace com.prideren.omne.om
         public void OMsetInputStatus(object p0)
         {
         }
+        protected internal long PRO_lRecoverFreq = 2000;
         public void OMsetRecoverFrequency(long lFreq)
         {
+            PRO_lRecoverFreq = lFreq;
         }
     }
 

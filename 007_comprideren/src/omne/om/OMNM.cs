@@ -75,10 +75,12 @@ namespace com.prideren.omne.om
 
         /// <summary>
         /// Goes back to the first NM of the attached message; false when there is none (or the
-        /// walk is disabled).
+        /// walk is disabled). A built NM with fields and no message is its own first NM.
         /// </summary>
         public bool OMfirst()
         {
+            // An NM built field by field is its own single message.
+            if (PRI_bWalk && PRI_oMsg == null) return PRI_oFields.Count > 0;
             if (!PRI_bWalk || PRI_oMsg == null) return false;
             PRI_iNextPos = 0;
             return readNext();
@@ -166,6 +168,16 @@ namespace com.prideren.omne.om
             int n = 0;
             foreach (Field f in PRI_oFields) if (f.Id == iField) n++;
             return n;
+        }
+
+        /// <summary>
+        /// The field ids of the current NM, in order (repeats included).
+        /// </summary>
+        public List<int> OMgetFieldIds()
+        {
+            List<int> oIds = new List<int>();
+            foreach (Field f in PRI_oFields) oIds.Add(f.Id);
+            return oIds;
         }
 
         public int OMgetNumberOfFields()

@@ -13,34 +13,53 @@ using com.prideren.rapi;
 
 namespace com.prideren.omne.om
 {
+    /// <summary>
+    /// A request sent with its id (field 32765) and the replies collected for it.
+    /// </summary>
     internal class OMRequest : OMPrimal
     {
+        private readonly string PRI_sId;
+        private readonly OMNM PRI_oRqNM;
+        private OMResponse PRI_oRp = new OMResponse();
+        public OMRequest(string sId, OMNM oRqNM)
+        {
+            PRI_sId = sId;
+            PRI_oRqNM = oRqNM;
+        }
         public string OMgetRequest()
         {
-            return default(string);
+            return PRI_sId;
         }
         public OMResponse OMgetRp(int p0)
         {
-            return default(OMResponse);
+            return p0 == 0 ? PRI_oRp : null;
         }
         public OMMessage OMgetRqMsg()
         {
-            return default(OMMessage);
+            return PRI_oRqNM.OMwriteMsg();
         }
         public OMNM OMgetRqNM()
         {
-            return default(OMNM);
+            return PRI_oRqNM;
         }
+        /// <summary>
+        /// Drops the replies so far, before the request is sent again.
+        /// </summary>
         public void OMreset()
         {
+            PRI_oRp = new OMResponse();
         }
     }
 
     internal class OMResponse
     {
+        private readonly IList PRI_oMsgs = new ArrayList();
+        /// <summary>
+        /// The item replies (those carrying field 32764), in the order received.
+        /// </summary>
         public IList OMgetRpMsgs()
         {
-            return default(IList);
+            return PRI_oMsgs;
         }
     }
 }

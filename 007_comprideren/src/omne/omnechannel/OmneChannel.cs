@@ -3483,7 +3483,7 @@ namespace com.prideren.omne.omnechannel
                 {
                     throw OMErrors.OMcreate(6, this, "initOmneChannel");
                 }
-                else if (iEncoding != 1 && iEncoding != 2)
+                else if (iEncoding != 2 && iEncoding != 3)
                 {
                     throw OMErrors.OMcreate(6, this, "initOmneChannel");
                 }
@@ -3545,9 +3545,9 @@ namespace com.prideren.omne.omnechannel
                         }
                         catch (OMException oExc)
                         {
-                            // Error 8 means the package is already registered by another channel
+                            // OM_PKG_EXISTS means the package is already registered by another channel
                             // and is ignored.
-                            if (oExc.OMgetLastError() != 8)
+                            if (oExc.OMgetLastError() != OMErrors.OM_PKG_EXISTS)
                             {
                                 throw oExc;
                             }
@@ -3559,7 +3559,7 @@ namespace com.prideren.omne.omnechannel
                         }
                         catch (OMException oExc)
                         {
-                            if (oExc.OMgetLastError() != 8)
+                            if (oExc.OMgetLastError() != OMErrors.OM_PKG_EXISTS)
                             {
                                 throw oExc;
                             }

@@ -15,14 +15,20 @@ namespace com.prideren.omne.omnechannel
 {
     internal class EndOfRecordCB
     {
-        public void endOfRcd(long lcm, long lcl, object p2)
+        /// <summary>
+        /// Called once per record read, with the number of messages and bytes in it.
+        /// </summary>
+        public virtual void endOfRcd(long lcm, long lcl, object p2)
         {
         }
     }
 
     internal class HeartbeatListener
     {
-        public void quietChannel(long actualInterval, OmneChannel omc, object p2)
+        /// <summary>
+        /// Called by the heartbeat timer when nothing was sent or received for a whole interval.
+        /// </summary>
+        public virtual void quietChannel(long actualInterval, OmneChannel omc, object p2)
         {
         }
     }
@@ -48,13 +54,42 @@ namespace com.prideren.omne.omnechannel
         }
     }
 
+    /// <summary>
+    /// A callback posted to run once after a delay; when it has run it leaves the channel's event
+    /// map.
+    /// </summary>
     internal class UserEvent
     {
+        private readonly string PRI_sEvent;
+        private readonly OMTimerCallback PRI_oCallback;
+        private readonly IDictionary PRI_oEventMap;
+        private UserEventObserver PRI_oObserver;
+        private System.Threading.Timer PRI_oTimer;
         public void addObserver(UserEventObserver oEventObserver)
         {
+            PRI_oObserver = oEventObserver;
         }
         public UserEvent(string sEvent, OMTimerCallback oCallback, object oContext, IDictionary oEventMap)
         {
+            PRI_sEvent = sEvent;
+            PRI_oCallback = oCallback;
+            PRI_oEventMap = oEventMap;
+        }
+        public void schedule(object oContext, long lDelay)
+        {
+            lock (this)
+            {
+                PRI_oTimer = new System.Threading.Timer(o =>
+                {
+                    lock (this) { if (PRI_oTimer == null) return; PRI_oTimer.Dispose(); PRI_oTimer = null; }
+                    if (PRI_oEventMap != null) lock (PRI_oEventMap.SyncRoot) PRI_oEventMap.Remove(PRI_sEvent);
+                    PRI_oCallback.OMcall(PRI_sEvent, oContext);
+                }, null, lDelay, System.Threading.Timeout.Infinite);
+            }
+        }
+        public void cancel()
+        {
+            lock (this) { if (PRI_oTimer != null) { PRI_oTimer.Dispose(); PRI_oTimer = null; } }
         }
         public UserEvent()
         {

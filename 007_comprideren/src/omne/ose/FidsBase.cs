@@ -15,14 +15,14 @@ namespace com.prideren.omne.ose
 {
     internal class FidsBase
     {
-        public static int kPRIMinPriceIncrement_F_54387 { get; set; }
-        public static int kPRIMinQuotingIncrement_F_54386 { get; set; }
-        public static int kPRIPriceFormatToQuote_F_54384 { get; set; }
-        public static int kPRIPriceQuoteToFormat_F_54385 { get; set; }
-        public static int kPRITickSizeType_F_54167 { get; set; }
-        public static int kPRRMinPriceIncrementSize_F_54950 { get; set; }
-        public static int kPRRMinimumQuotingSize_F_54951 { get; set; }
-        public static int kPRRPriceFormatToQuoteSize_F_54940 { get; set; }
-        public static int kPRRPriceQuoteToFormatSize_F_54941 { get; set; }
+        public const int kPRIMinPriceIncrement_F_54387 = 54387;
+        public const int kPRIMinQuotingIncrement_F_54386 = 54386;
+        public const int kPRIPriceFormatToQuote_F_54384 = 54384;
+        public const int kPRIPriceQuoteToFormat_F_54385 = 54385;
+        public const int kPRITickSizeType_F_54167 = 54167;
+        public const int kPRRMinPriceIncrementSize_F_54950 = 54950;
+        public const int kPRRMinimumQuotingSize_F_54951 = 54951;
+        public const int kPRRPriceFormatToQuoteSize_F_54940 = 54940;
+        public const int kPRRPriceQuoteToFormatSize_F_54941 = 54941;
     }
 }

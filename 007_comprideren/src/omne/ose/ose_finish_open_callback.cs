@@ -60,6 +60,9 @@ namespace com.prideren.omne.ose
             {
                 oEngine.PRO_oChannel.sendMsg( oEngine.buildRegRq( (RegInfo)oRegs[ i ] ) );
             }
+
+            // Requests still waiting for their final reply follow the watches.
+            oEngine.resendRqs();
         }
     }
 }

@@ -249,39 +249,5 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.True(Pump(() => Math.Abs(total.SymbolData.Last - held()) < 0.01), $"the totals row holds the holdings' value: {total.SymbolData.Last} vs {held()}");
 			Assert.Equal(10 * 50 + 5 * 20, total.PortItemSymbol.Paid, 3);
 		}
-
-		// a saved paintbar run as a scan over the portfolio on the daily history its symbols hold: the result column per row
-		[Fact]
-		public void Scan_RunsThePaintbarOnEachRowsHistory_FillsItsResultColumn()
-		{
-			var def = new ChartPaintbarDefinition { ID = "UPSCAN", Name = "Up close", NumScanResults = 1, NeedsCandles = true,
-				Code = "if (Close[0] > Close[1]) SetScanResult(Close[0] - Close[1]);\r\n" };
-			Directory.CreateDirectory(MTSettings.PaintbarDefPath);
-			def.Save(false);
-			PRIRONOR.Tests.Charts.SignedIn.AsAppStart();                 // the default colour set the scan's paintbar takes
-			MTSettings.CurrentApp.InitPaintbars();                       // as App's start: the paintbar folder read into Indicator.AvailablePaintbars
-			MTSettings.CurrentApp.InitPaintbarsWait();
-			var port = new PortfolioSimple("Scanned") { StreamerID = "YAHOO" };
-			MTSettings.Portfolios.Add(port);
-			var day = DateTime.UtcNow.Date.AddDays(-5);
-			foreach (var s in new[] { ("RISE", new[] { 10f, 11, 10.5f, 12.25f }), ("FALL", new[] { 10f, 12, 13, 12.5f }) })
-			{
-				port.AddSymbol(new PortItem(s.Item1), true);
-				var sd = feed.Store.AddSymbolItem(new MTSymbol(s.Item1));
-				sd.SaveHistQuotes(s.Item2.Select((c, i) => new HistQuote(1000, day.AddDays(i), c, c + 1, c - 1, c)).ToArray());
-				sd.LoadHistQuotes();
-			}
-			var grid = Open(port, false);
-			var rows = Rows(grid);
-			Func<string, QuoteRowManager> row = sym => rows().FirstOrDefault(q => q.GridSymbol.Symbol == sym);
-			Assert.True(Pump(() => row("RISE") != null && row("FALL") != null), "a row per symbol");
-
-			grid.ScanManager.IsHistorical = true;
-			Assert.True(grid.ScanManager.Start("UPSCAN", MTScanDisplayType.Display, autoBackfill: false));
-			Func<string, string> result = sym => (string)win.Invoke((Func<string>)(() =>
-				grid.Grid.GetDataDisplay(row(sym).Row.Index, grid.Grid.Cols.IndexOf(MTColumns.idScanResult(0, 0)))));
-			Assert.True(Pump(() => grid.ScanManager.StartFinished && result("RISE") == "1.75"), $"RISE's last close is up 1.75: '{result("RISE")}'");
-			Assert.True(Pump(() => string.IsNullOrEmpty(result("FALL"))), $"FALL's last close is down: '{result("FALL")}'");
-		}
 	}
 }

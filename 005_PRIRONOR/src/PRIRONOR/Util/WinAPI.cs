@@ -43,6 +43,9 @@ namespace PRIRONOR.Util
         }
         private static readonly bool isMono = Type.GetType("Mono.Runtime") != null;
 
+        /// <summary>True when the program runs on Mono, which has no user32.</summary>
+        public static bool IsMono => isMono;
+
         /// <summary>
         /// True while one of this program's windows is the active one.
         /// </summary>

@@ -16,9 +16,11 @@ namespace PRIRONOR
 	public class AlertLogWindow : MTContentWindow
 	{
 		private readonly ListView lvLog = new ListView() { View = View.Details, FullRowSelect = true, HideSelection = false, Dock = DockStyle.Fill };
-		private readonly ToolStrip toolStrip = new ToolStrip() { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
-		private readonly ToolStripTextBox txtFilter = new ToolStripTextBox() { ToolTipText = "Show only entries whose symbol or text contains this" };
-		private readonly ToolStripButton btClear = new ToolStripButton("Clear log");
+		// A panel, not a ToolStrip: Mono sizes a ToolStripTextBox to a pixel, and scrolling it while
+		// its handle is made waits on the display, which other windows' threads hold.
+		private readonly Panel toolStrip = new Panel() { Dock = DockStyle.Top, Height = 28 };
+		private readonly TextBox txtFilter = new TextBox() { Bounds = new Rectangle(45, 3, 150, 21) };
+		private readonly Button btClear = new Button() { Text = "Clear log", Bounds = new Rectangle(205, 2, 80, 24) };
 		private MTAlertLog Log = null;
 		private readonly MTDelayedAction DelayedRefresh = new MTDelayedAction(200, "AlertLogWindow.Refresh");
 
@@ -34,10 +36,9 @@ namespace PRIRONOR
 			lvLog.Columns.Add("Description", 420);
 			lvLog.DoubleClick += LvLog_DoubleClick;
 
-			toolStrip.Items.Add(new ToolStripLabel("Filter:"));
-			toolStrip.Items.Add(txtFilter);
-			toolStrip.Items.Add(new ToolStripSeparator());
-			toolStrip.Items.Add(btClear);
+			toolStrip.Controls.Add(new Label() { Text = "Filter:", AutoSize = true, Location = new Point(4, 6) });
+			toolStrip.Controls.Add(txtFilter);
+			toolStrip.Controls.Add(btClear);
 			txtFilter.TextChanged += (s, e) => RefreshLog();
 			btClear.Click += BtClear_Click;
 

@@ -121,7 +121,7 @@ namespace PRIRONOR
         public long StreamSubID;
         private int _streamRefreshInterval = 1;
         private string _autoRefreshTimeFrameID;
-        private StreamerSymbolSubType _l1SubType = StreamerSymbolSubType.Any;
+        private StreamerSymbolSubType _l1SubType = StreamerSymbolSubType.Quote;
         private bool _allowSorting = true;
         private bool _noSignOnColoredCells;
         private bool _calcOptionGreeks;
@@ -485,9 +485,9 @@ namespace PRIRONOR
         /// <summary>
         /// Keeps the caption (the portfolio's name) for the window and has it redraw its title.
         /// </summary>
-        public void SetCaption(string caption)
+        public void SetCaption(object caption)
         {
-            LastCaption = caption;
+            LastCaption = (string)caption;
             MTParent?.SetCaptionAsync();
         }
         #endregion

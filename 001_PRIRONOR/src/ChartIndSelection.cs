@@ -14,6 +14,7 @@ namespace PRIRONOR
     /// Adding puts an indicator on the main chart or a new separate chart (as the indicator shows), Edit
     /// opens its parameters in the indicator editor, Remove takes it off. Every change is handed to the
     /// chart at once through ParameterChanged (with the new list in ChartIndicators); OK keeps them.
+    /// Once loaded it lets go of the window start lock the chart took before opening it, as managed windows do.
     /// </summary>
     public class ChartIndSelection : Form
     {
@@ -66,6 +67,13 @@ namespace PRIRONOR
             _edit.Click += (s, e) => EditSelected();
             _onChart.DoubleClick += (s, e) => EditSelected();
             FillAvailable();
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            while (System.Threading.Monitor.IsEntered(PRIRONOR.RegWin.MTManagedWindow.WinStartupLock))
+                System.Threading.Monitor.Exit(PRIRONOR.RegWin.MTManagedWindow.WinStartupLock);
         }
 
         /// <summary>The chart's indicators; the dialog works on the list it is given.</summary>

@@ -492,7 +492,7 @@ namespace PRIRONOR
             if (ModifyOrder)
             {
                 _currentOrder.RemoveAllLegsExcept(Cap.UniqueID);
-                _currentOrder.ConditionalType = Trading.OrderConditionalType.NONE; //only the leaf should have a conditional type for modifications (like trailing stop)
+                _currentOrder.ConditionalType = Trading.OrderConditionalType.None; //only the leaf should have a conditional type for modifications (like trailing stop)
             }
             _currentOrderID = _currentOrder.OrderID;
             if (MTLogging.Level(10))
@@ -512,7 +512,7 @@ namespace PRIRONOR
             if (ModifyOrder)
             {
                 _currentOrder.RemoveAllLegsExcept(Cap.UniqueID);
-                _currentOrder.ConditionalType = Trading.OrderConditionalType.NONE; //only the leaf should have a conditional type for modifications (like trailing stop)
+                _currentOrder.ConditionalType = Trading.OrderConditionalType.None; //only the leaf should have a conditional type for modifications (like trailing stop)
             }
             _currentOrderID = _currentOrder.OrderID;
             if (MTLogging.Level(10))

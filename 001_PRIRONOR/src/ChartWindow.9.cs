@@ -130,7 +130,7 @@ namespace PRIRONOR
                 {
                     // Conditional settings are reset only after a send was attempted, and only
                     // when the setting asks for it.
-                    orderTypePanel.CurrentOrderTypeValue = PRIRONOR.Trading.OrderConditionalType.NoConditions;
+                    orderTypePanel.CurrentOrderTypeValue = PRIRONOR.Trading.OrderConditionalType.None;
                     savedOrder = null;
                 }
                 

@@ -395,11 +395,35 @@ namespace PRIRONOR
         internal OrderType UnforcedCapsuleOrderType = OrderType.None;
         internal List<OrderType> _tradeCapsuleOrderTypes = new List<OrderType>();
         internal TradeScriptFlags CurrentTradeFlags;
-        internal OrderTypePanel orderTypePanel;
         internal OrderTypePanel _orderTypePanel;
-        internal bool orderTypePanelCreated;
-        internal TradeQTYTabs qtyPanel;
-        internal bool qtyPanelCreated;
+        internal bool orderTypePanelCreated => _orderTypePanel != null;
+        /// <summary>Built on first use, hidden until the layout shows it.</summary>
+        internal OrderTypePanel orderTypePanel
+        {
+            get
+            {
+                if (_orderTypePanel == null)
+                {
+                    _orderTypePanel = new OrderTypePanel { Dock = DockStyle.Bottom, Name = "orderTypePanel", Visible = false, ClearAfterOrder = TradeClearCSOrder, RememberOrderTypes = TradeRememberOrderTypes };
+                    panelMain.Controls.Add(_orderTypePanel);
+                }
+                return _orderTypePanel;
+            }
+        }
+        internal TradeQTYTabs _qtyPanel;
+        internal bool qtyPanelCreated => _qtyPanel != null;
+        internal TradeQTYTabs qtyPanel
+        {
+            get
+            {
+                if (_qtyPanel == null)
+                {
+                    _qtyPanel = new TradeQTYTabs { Dock = DockStyle.Bottom, Name = "qtyPanel", Visible = false };
+                    panelMain.Controls.Add(_qtyPanel);
+                }
+                return _qtyPanel;
+            }
+        }
         internal MTNumericEdit _numQty;
         internal MTNumericEdit _numQty2;
         internal string numQtyOrderID;
@@ -459,7 +483,7 @@ namespace PRIRONOR
         internal double _placingOrderTick;
         internal bool TradeShowFilledLines;
         internal bool TradeShowFilledTransSize;
-        internal TradeBead[] _tradeBeads;
+        internal TradeBead[] _tradeBeads = new TradeBead[TRADEBEADS_MAX];
         internal TradeBead[] EditBeads;
         internal int CurrentTradeBead = -1;
         internal int CurrentTradeBeadCancel = -1;

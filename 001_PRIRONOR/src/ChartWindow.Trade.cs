@@ -211,7 +211,7 @@ namespace PRIRONOR
                         cap.FromPasteLimitPrice = JSONPasteTempSavedOrder.GetLeg(iLeg).LimitPriceStringFromJSON;
                         cap.FromPasteStopPrice = JSONPasteTempSavedOrder.GetLeg(iLeg).StopPriceStringFromJSON;
                     }
-                    if (childTransaction is MTFakeTradeTransaction && (childTransaction as MTFakeTradeTransaction).StopPriceType != OrderPriceType.Unspecified)
+                    if (childTransaction is MTFakeTradeTransaction && (childTransaction as MTFakeTradeTransaction).StopPriceType != OrderPriceType.None)
                         cap.Price = ((childTransaction as MTFakeTradeTransaction)).StopPrice;
                     lock (VTR.TradeCapsuleList)
                     {

@@ -65,6 +65,14 @@ namespace PRIRONOR
             }
         }
 
+        // the quote labels follow the window's width once it is laid out (set once in the
+        // constructor, they kept the split's first, narrow panels)
+        protected override void OnLayout(LayoutEventArgs e)
+        {
+            base.OnLayout(e);
+            if (splitLevel1 is not null) AdjustL1LabelWidth();
+        }
+
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);

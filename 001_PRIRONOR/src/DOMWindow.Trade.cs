@@ -158,9 +158,9 @@ namespace PRIRONOR
                     _orderTypePanel.ShowSavedOrderButtons = MTSettings.ACCOUNT_AllowSavedOrders;
                     // A saved conditional order type is restored only when it differs from
                     // StandardOrder; otherwise the panel keeps its own default.
-                    if (savedOrder != null && savedOrder.ConditionalType != OrderConditionalType.StandardOrder)
+                    if (savedOrder != null && savedOrder.ConditionalType != OrderConditionalType.None)
                     {
-                        _orderTypePanel.CurrentOrderTypeValue = savedOrder?.ConditionalType ?? OrderConditionalType.StandardOrder;
+                        _orderTypePanel.CurrentOrderTypeValue = savedOrder?.ConditionalType ?? OrderConditionalType.None;
                     }
                     panelMain.Controls.Add(_orderTypePanel);
                     // Set after the panel is added to panelMain so it starts on the window's

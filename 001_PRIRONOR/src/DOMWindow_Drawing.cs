@@ -282,7 +282,7 @@ namespace PRIRONOR
             case OrderConditionalType.OTT:
               DrawModifyArrow(gfxDOM, PlacingCaps[0], PlacingCaps[1], scheme.ConditionalArrow, scheme.ConditionalShadow);
               break;
-            case OrderConditionalType.Off:
+            case OrderConditionalType.None:
               break;
             }
           }

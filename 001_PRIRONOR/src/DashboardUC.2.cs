@@ -575,7 +575,7 @@ namespace PRIRONOR
          if (stream == null) return;
 
          Order order = new Order(TradeCommandType.Order);
-         order.ConditionalType = OrderConditionalType.Normal;
+         order.ConditionalType = OrderConditionalType.None;
          order.TargetAccountID = loginAccountID;
          IOrderLeg leg;
          leg = order.AddLeg();
@@ -596,7 +596,7 @@ namespace PRIRONOR
          if (stream == null) return;
 
          Order order = new Order(TradeCommandType.Order);
-         order.ConditionalType = OrderConditionalType.Normal;
+         order.ConditionalType = OrderConditionalType.None;
          order.TargetAccountID = loginAccountID;
          IOrderLeg leg;
          leg = order.AddLeg();

@@ -321,7 +321,7 @@ namespace PRIRONOR
                     if (store == null) return;
                     // A Clear command always goes to this window's account; other orders keep
                     // their own target unless they have none.
-                    if (_currentOrder.CommandType == TradeCommandType.Clear || String.IsNullOrWhiteSpace(_currentOrder.TargetAccountID))
+                    if (_currentOrder.CommandType == TradeCommandType.None || String.IsNullOrWhiteSpace(_currentOrder.TargetAccountID))
                         _currentOrder.TargetAccountID = Account.AccountID;
 
                     // The capsule is paired with the command so the reply can update it. It is

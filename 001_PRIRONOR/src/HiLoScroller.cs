@@ -17,10 +17,12 @@ namespace PRIRONOR
 	public class HiLoScroller : MTContentWindow
 	{
 		private readonly ListView lvLog = new ListView() { View = View.Details, FullRowSelect = true, HideSelection = false, Dock = DockStyle.Fill };
-		private readonly ToolStrip toolStrip = new ToolStrip() { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
-		private readonly ToolStripTextBox txtSymbol = new ToolStripTextBox() { ToolTipText = "Symbols to show (blank for all)" };
-		private readonly ToolStripButton btHigh = new ToolStripButton("Highs") { CheckOnClick = true, Checked = true };
-		private readonly ToolStripButton btLow = new ToolStripButton("Lows") { CheckOnClick = true, Checked = true };
+		// A panel, not a ToolStrip: Mono sizes a ToolStripTextBox to a pixel, and scrolling it while
+		// its handle is made waits on the display, which other windows' threads hold.
+		private readonly Panel toolStrip = new Panel() { Dock = DockStyle.Top, Height = 28 };
+		private readonly TextBox txtSymbol = new TextBox() { Bounds = new Rectangle(64, 3, 150, 21) };
+		private readonly CheckBox btHigh = new CheckBox() { Text = "Highs", Appearance = Appearance.Button, Checked = true, Bounds = new Rectangle(222, 2, 60, 24) };
+		private readonly CheckBox btLow = new CheckBox() { Text = "Lows", Appearance = Appearance.Button, Checked = true, Bounds = new Rectangle(286, 2, 60, 24) };
 		private HLAlertLog Log = null;
 		private MTLayoutHiLoScroller LayoutHL = new MTLayoutHiLoScroller();
 		private readonly MTDelayedAction DelayedRefresh = new MTDelayedAction(250, "HiLoScroller.Refresh");
@@ -37,10 +39,10 @@ namespace PRIRONOR
 			lvLog.Columns.Add("Counts", 260);
 			lvLog.DoubleClick += LvLog_DoubleClick;
 
-			toolStrip.Items.Add(new ToolStripLabel("Symbols:"));
-			toolStrip.Items.Add(txtSymbol);
-			toolStrip.Items.Add(btHigh);
-			toolStrip.Items.Add(btLow);
+			toolStrip.Controls.Add(new Label() { Text = "Symbols:", AutoSize = true, Location = new Point(4, 6) });
+			toolStrip.Controls.Add(txtSymbol);
+			toolStrip.Controls.Add(btHigh);
+			toolStrip.Controls.Add(btLow);
 			txtSymbol.TextChanged += (s, e) => { LayoutHL.FilterSymbol = string.IsNullOrWhiteSpace(txtSymbol.Text) ? null : txtSymbol.Text.Trim().ToUpperInvariant(); RefreshLog(); };
 			btHigh.CheckedChanged += (s, e) => { LayoutHL.FilterShowHigh = btHigh.Checked; RefreshLog(); };
 			btLow.CheckedChanged += (s, e) => { LayoutHL.FilterShowLow = btLow.Checked; RefreshLog(); };

@@ -559,6 +559,34 @@ namespace PRIRONOR
             return new MTLayoutLevelII();
         }
 
+        /// <summary>
+        /// With the layout applied, the grids get the view's columns (and the saved font size);
+        /// the setters that rebuild them wait until the window is loaded.
+        /// </summary>
+        protected override void OnLayoutLoaded()
+        {
+            base.OnLayoutLoaded();
+            if (IsClosed) return;
+            PopulateColumns();
+            if (FontSizeIncrease != 0) GridFontChange(0, true);
+            RedrawDepth();
+        }
+
+        /// <summary>
+        /// A new symbol (typed, or from the link group): the old symbol's stream stops, the book and
+        /// quote are cleared, and the new symbol is streamed as the window's quotes/trading ask.
+        /// </summary>
+        protected override void OnSymbolChanged(MTSymbol oldSymbol, MTSymbol newSymbol)
+        {
+            base.OnSymbolChanged(oldSymbol, newSymbol);
+            StreamUnsubscribe(oldSymbol);
+            ClearQuote();
+            ClearGrid();
+            if (QuotesActive) StreamSubscribe();
+            else if (TradingEnabled) StreamSubscribe(false, true);
+            TradeUpdateDefaults(true);
+        }
+
 
 
         private void UpdateFontTootips()

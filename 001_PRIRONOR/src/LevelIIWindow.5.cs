@@ -253,7 +253,7 @@ namespace PRIRONOR
         private object _currentPosLock = new object();
         private TQueue<string> _changedTransactions = new TQueue<string>();
         private int _changedTransactionsAll = 0;
-        private TradeCommandType _flattenReverseAction = TradeCommandType.NONE;
+        private TradeCommandType _flattenReverseAction = TradeCommandType.None;
         public TradeTicketBaseUC TradeUC = null;
 
         private TradeSettingsUser lastSubscribedSettings = null;

@@ -176,6 +176,7 @@ namespace PRIRONOR
         public PortfolioWindow(MTLayoutBase _layout) : base(_layout)
         {
             bool useC1Lock = MTManagedWindow.UseC1Lock;
+            ScanChartFreq = new MTLayoutScan().ScanChartFreq; // a scan's default frequency until a layout gives one (the designer's Intraday press reads it)
             if (useC1Lock) Monitor.Enter(MTManagedWindow.C1Lock);
             try
             {
@@ -191,7 +192,6 @@ namespace PRIRONOR
             imagePauseLarge = Resources.PauseLarge;
             imagePauseSmall = Resources.PauseSmall;
             hideEmptyGroups = MTSettings.GRID_HideEmptyGroups;
-            ScanChartFreq = new MTLayoutScan().ScanChartFreq; // a scan's default frequency until a layout gives one
 
             QuoteGrid.MTParent = this;
             QuoteGrid.UsePortfolios = true;

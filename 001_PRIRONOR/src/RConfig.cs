@@ -452,5 +452,13 @@ namespace PRIRONOR
 		public SafeSerializableDictionary<string, KeyVal> QATItems = new SafeSerializableDictionary<string, KeyVal>();
 		public SafeSerializableDictionary<string, KeyVal> QATBelowRibbon = new SafeSerializableDictionary<string, KeyVal>();
 		[DefaultValue(false)]
-		public bool TRADEADMIN_SyncAccounts = false;	}
+		public bool TRADEADMIN_SyncAccounts = false;
+
+		/// <summary>The xml reader leaves each trade account without its login: link them again.</summary>
+		protected override void PostOpen(bool forStoreOnly)
+		{
+			base.PostOpen(forStoreOnly);
+			foreach (var site in TradeSites.Values) site.UpdateAccountLinks();
+		}
+	}
 }

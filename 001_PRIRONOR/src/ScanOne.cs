@@ -1002,7 +1002,14 @@ namespace PRIRONOR
             }
         }
 
+        // Raised by the scan's own recalcs and by the manager's chart threads
+        // (ChartRecalcThreadMain) alike: the paintbar runs for one of them at a time.
         private void ChartData_Updated(bool FullRecalc, bool FromDataObject)
+        {
+            lock (this) ChartDataUpdatedLocked(FullRecalc, FromDataObject);
+        }
+
+        private void ChartDataUpdatedLocked(bool FullRecalc, bool FromDataObject)
         {
             //Note: ChartData Raises an updated event with 4 possibilities: FullRecalc=true/false  FromDataObject=true/false
             bool disp = (!this.ScanManager.IsStarted || !(Started) && Backfilled);
@@ -1155,14 +1162,16 @@ namespace PRIRONOR
                 DataIsReady = true;
             }
 
-            // Fires the event only when the trigger state flips, stamping the time it became
-            // triggered or resetting it to MinValue.
+            // A flip of the trigger state stamps the time it became triggered or resets it to
+            // MinValue. The event fires on a flip and on every run that leaves the scan
+            // triggered, whose result values may have changed.
             if (thisTrigger != IsTriggered)
             {
                 if (IsTriggered) ScanResultSetTime = MTSettings.UtcNowSynced;
                 else ScanResultSetTime = System.DateTime.MinValue;
                 OnScanResultChanged();
             }
+            else if (IsTriggered) OnScanResultChanged();
         }
 
         public static void WriteLog(ScanOne scan, string value,

@@ -148,6 +148,7 @@ namespace PRIRONOR
 			DDManager.PermittedDropTypes = new string[] { "PRIRONOR.QuoteGridColumn" };
 			DDManager.AllowRowDragging = false;
 			DDManager.AllowColDragging = true;
+			this.ContextMenuStrip = this.StreamerMenu;
 
 			SetStatusStyles();
 		}

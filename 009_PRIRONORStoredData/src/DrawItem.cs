@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Drawing.Drawing2D;
 using PRIRONOR.Shared;
 
@@ -47,9 +48,10 @@ namespace PRIRONOR.StoredData
 		public DrawItemFlags Flags = DrawItemFlags.None;
 		public string AlertID = null;
 		/// <summary>
-		/// Time after which the item may be purged, in DateTime ticks / TimeSpan.TicksPerMillisecond.
+		/// The latest time of its anchors, in DateTime ticks / TimeSpan.TicksPerMillisecond (the X of
+		/// an intraday chart): the store purges intraday items whose latest anchor is too old.
 		/// </summary>
-		public long Cutoff;
+		public long Cutoff => (long)Coords.Max(c => Math.Max(c.XDT, Math.Max(c.XDTEnd, c.XDTStart)));
 
 		public byte LineWidth = 1;
 		public MTColor LineColor = null;
@@ -86,7 +88,6 @@ namespace PRIRONOR.StoredData
 			Dest.Coords = (AnchorCoord[])Coords.Clone();
 			Dest.Flags = Flags;
 			Dest.AlertID = AlertID;
-			Dest.Cutoff = Cutoff;
 			Dest.LineWidth = LineWidth;
 			Dest.LineColor = LineColor;
 			Dest.LineStyle = LineStyle;

@@ -65,6 +65,7 @@ namespace StandInFeedScript
 		private readonly object _lock = new object();
 		private readonly Dictionary<string, List<Tick>> _history = new Dictionary<string, List<Tick>>();
 		private readonly Dictionary<string, List<Tick>> _replay = new Dictionary<string, List<Tick>>();
+		private readonly Dictionary<string, double> _prevClose = new Dictionary<string, double>(); // the last price before the replayed day
 		private readonly Dictionary<string, int> _cursor = new Dictionary<string, int>();
 		private readonly Dictionary<string, Tick> _quote = new Dictionary<string, Tick>();
 		private readonly Dictionary<string, double> _lastPrice = new Dictionary<string, double>();
@@ -136,6 +137,8 @@ namespace StandInFeedScript
 					{
 						List<Tick> ticks = g.OrderBy(k => k.Time).ToList();
 						_replay[g.Key] = ticks.Where(k => k.Time.Date == lastDay).ToList();
+						Tick before = ticks.LastOrDefault(k => k.Time.Date < lastDay);
+						if (before != null) _prevClose[g.Key] = before.Price;
 						foreach (Tick k in ticks) k.Time = k.Time.AddDays(shift);
 						_history[g.Key] = ticks;
 						_quote[g.Key] = ticks[ticks.Count - 1];
@@ -326,13 +329,16 @@ namespace StandInFeedScript
 			SymbolData sd = Streamer.GetSymbolDataForL1(sym, true, true);
 			if (sd != null)
 			{
-				if (sd.Open == 0 || sd.TimeStamp.Date != q.Time.Date) { sd.Open = q.Price; sd.High = q.Price; sd.Low = q.Price; sd.Volume = 0; }
+				if (sd.Open == 0 || sd.TimeStamp.Date != q.Time.Date) { sd.Open = q.Price; sd.High = q.Price; sd.Low = q.Price; sd.Volume = 0; sd.HighLowCount = sd.HighTotalCount = sd.LowTotalCount = 0; }
+				double pc;
+				if (sd.PrevClose == 0 && _prevClose.TryGetValue(sym, out pc)) sd.PrevClose = pc;
 				sd.Bid = q.Bid;
 				sd.Ask = q.Ask;
 				sd.BidSize = (float)Math.Max(100, Math.Round(q.Size / 2, 0));
 				sd.AskSize = (float)Math.Max(100, Math.Round(q.Size / 3, 0));
 				sd.Last = q.Price;
-				if (q.Price > sd.High) sd.High = q.Price;
+				bool newHigh = q.Price > sd.High, newLow = q.Price < sd.Low && sd.Low != 0;
+				if (newHigh) sd.High = q.Price;
 				if (q.Price < sd.Low || sd.Low == 0) sd.Low = q.Price;
 				if (isTrade)
 				{
@@ -340,6 +346,7 @@ namespace StandInFeedScript
 					sd.AddTick(new TickQuote((float)q.Price, (float)q.Bid, (float)q.Ask, q.Size, q.Time.Ticks));
 				}
 				sd.TimeStamp = q.Time;
+				if (isTrade && (newHigh || newLow)) NewHighLow(sd, q, newHigh);
 				sd.Notify();
 			}
 			bool depth;
@@ -364,6 +371,19 @@ namespace StandInFeedScript
 				rec.SortIt((int)L2RecordType.Ask);
 				rec.Notify();
 			}
+		}
+
+		/// <summary>
+		/// A trade made a new day high (or low): the symbol's high/low counts (HighLowCount: the
+		/// run of new highs, negative for lows) and the program's new high/low hook.
+		/// </summary>
+		private void NewHighLow(SymbolData sd, Tick q, bool high)
+		{
+			sd.HighLowCount = high ? Math.Max(0, sd.HighLowCount) + 1 : Math.Min(0, sd.HighLowCount) - 1;
+			if (high) sd.HighTotalCount = Math.Max(0, sd.HighTotalCount) + 1;
+			else sd.LowTotalCount = Math.Max(0, sd.LowTotalCount) + 1;
+			Action<SymbolData, DateTime, double?, double?> hook = TORREREN_SharedData.ALERTHILO_Triggered;
+			if (hook != null) hook(sd, q.Time, high ? q.Price : (double?)null, high ? null : (double?)q.Price);
 		}
 		#endregion
 

@@ -14,8 +14,9 @@ namespace PRIRONOR.Charting
     ///
     /// Chart X values: on time-based charts a candle's Timestamp is its chart time in milliseconds, where
     /// chart time is the real time shifted by its session's Offset so that the gaps between sessions
-    /// (Offsets) are closed; historical candles use the day itself. On the other charts (tick, volume,
-    /// range, renko, point and figure) Timestamp is the candle's number.
+    /// (Offsets) are closed. On the other charts (tick, volume, range, renko, point and figure) Timestamp
+    /// is the candle's number. Historical candles keep their day (ms) in Timestamp, but their chart X is
+    /// the candle's number, as on the charts that are not time-based.
     /// </summary>
     public class ChartDataObject : IDisposable
     {
@@ -248,10 +249,10 @@ namespace PRIRONOR.Charting
             }
         }
 
-        /// <summary>Candles stand for spans of time (X is time), rather than for counts or price moves.</summary>
+        /// <summary>Candles stand for spans of time (X is time), rather than for counts or price moves; historical charts plot by candle number.</summary>
         public bool ChartIsTimeBased
         {
-            get { return Kind == CandleKind.Time; }
+            get { return Intraday && Kind == CandleKind.Time; }
         }
 
         public static long FromRangeSizeToLong(double rangeSize)
@@ -306,13 +307,17 @@ namespace PRIRONOR.Charting
         {
             if (!KeepFullRecalcMark) JustDidFullRecalc = false;
             WasOnlyPartialUpdate = false;
+            InChartUpdate = false;
         }
 
-        /// <summary>Starts the chart off: builds all candles and tells the chart.</summary>
+        /// <summary>The chart has taken the candles and queued its repaint; FinishChartUpdate ends it.</summary>
         public void StartChartUpdate()
         {
-            FullRecalc();
+            InChartUpdate = true;
         }
+
+        /// <summary>Between StartChartUpdate and FinishChartUpdate: the chart's repaint of the candles is queued.</summary>
+        public bool InChartUpdate = false;
 
         #endregion
 

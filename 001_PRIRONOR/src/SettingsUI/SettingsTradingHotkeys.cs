@@ -30,16 +30,17 @@ namespace PRIRONOR.SettingsUI
 			lvKeys.Columns.Add("Keys", 120);
 			lvKeys.Columns.Add("Windows", 140);
 			lvKeys.Columns.Add("Saved order", 80);
-			lvKeys.SetBounds(10, 10, 600, 380);
-			lvKeys.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Bottom;
+			// Docked, so the page never outgrows the place the window gives it: under Mono a page
+			// scrolled to its first control before it is shown waits for an expose that never comes.
+			lvKeys.Dock = DockStyle.Fill;
 			lvKeys.ItemChecked += LvKeys_ItemChecked;
 			lvKeys.DoubleClick += (s, e) => EditSelected();
+			var buttons = new Panel() { Dock = DockStyle.Bottom, Height = 35 };
 			int x = 10;
 			foreach (var b in new[] { btNew, btEdit, btDelete, btPrint })
 			{
-				b.SetBounds(x, 396, 75, 25);
-				b.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-				Controls.Add(b);
+				b.SetBounds(x, 5, 75, 25);
+				buttons.Controls.Add(b);
 				x += 81;
 			}
 			btNew.Click += (s, e) => EditHotkey(new MTHotkeyRec(Guid.NewGuid().ToString("N"), "New Hotkey", new Newtonsoft.Json.Linq.JObject()));
@@ -47,6 +48,7 @@ namespace PRIRONOR.SettingsUI
 			btDelete.Click += BtDelete_Click;
 			btPrint.Click += (s, e) => MTSettings.ShowPrintPreview(this);
 			Controls.Add(lvKeys);
+			Controls.Add(buttons);
 
 			Hotkeys = MTSettings.Hotkeys;
 			if (Hotkeys != null) Hotkeys.ItemsChanged += Hotkeys_ItemsChanged;

@@ -113,6 +113,11 @@ namespace PRIRONOR.Trading
 
         public override int DisplayGroup { get { return 30; } }
 
+        public override void _setCaption()
+        {
+            Text = MTTranslate.Main.GetMiscString("ACCOUNTVIEW", "Account View", true) + ": " + (Account == null ? "" : Account.Name);
+        }
+
         public override string StoredID { get { return MTContentWindow.GenerateStoredID(this.GetType(), AccountKey, InstanceID); } }
 
         protected override bool OnAccountChanging(TradeAccount oldAccount, TradeAccount newAccount)

@@ -18,10 +18,11 @@ namespace PRIRONOR.Trading
     public class TradeLogWindow : MTContentWindow
     {
         private readonly ListView lvLog = new ListView() { View = View.Details, FullRowSelect = true, HideSelection = false, Dock = DockStyle.Fill };
-        private readonly ToolStrip toolStrip = new ToolStrip() { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
-        private readonly ToolStripComboBox cmbAccount = new ToolStripComboBox() { DropDownStyle = ComboBoxStyle.DropDownList, ToolTipText = "Account" };
-        private readonly ToolStripTextBox txtSymbol = new ToolStripTextBox() { ToolTipText = "Symbols to show (blank for all)" };
-        private readonly ToolStripButton btClear = new ToolStripButton("Clear");
+        // A panel, not a ToolStrip: as in AlertLogWindow, Mono's ToolStripTextBox held the display.
+        private readonly Panel toolStrip = new Panel() { Dock = DockStyle.Top, Height = 28 };
+        private readonly ComboBox cmbAccount = new ComboBox() { DropDownStyle = ComboBoxStyle.DropDownList, Bounds = new Rectangle(4, 3, 140, 21) };
+        private readonly TextBox txtSymbol = new TextBox() { Bounds = new Rectangle(215, 3, 150, 21) };
+        private readonly Button btClear = new Button() { Text = "Clear", Bounds = new Rectangle(375, 2, 70, 24) };
         private readonly MTDelayedAction DelayedRefresh = new MTDelayedAction(250, "TradeLogWindow.Refresh");
         private MTTradeLog Log = null;
 
@@ -41,10 +42,10 @@ namespace PRIRONOR.Trading
             lvLog.Columns.Add("Description", 360);
             lvLog.DoubleClick += LvLog_DoubleClick;
 
-            toolStrip.Items.Add(cmbAccount);
-            toolStrip.Items.Add(new ToolStripLabel("Symbols:"));
-            toolStrip.Items.Add(txtSymbol);
-            toolStrip.Items.Add(btClear);
+            toolStrip.Controls.Add(cmbAccount);
+            toolStrip.Controls.Add(new Label() { Text = "Symbols:", AutoSize = true, Location = new Point(152, 6) });
+            toolStrip.Controls.Add(txtSymbol);
+            toolStrip.Controls.Add(btClear);
             cmbAccount.SelectedIndexChanged += (s, e) => RefreshLog();
             txtSymbol.TextChanged += (s, e) => RefreshLog();
             btClear.Click += BtClear_Click;

@@ -190,7 +190,7 @@ namespace PRIRONOR.Trading
             {
                 // Only single flags that are fully available are listed; combined values are added
                 // below as joined items.
-                if (val == OrderSpInstructions.NONE || ((availSI & val) != val)) continue;
+                if (val == OrderSpInstructions.None || ((availSI & val) != val)) continue;
 				cb.AddItem(val.GetEnumString());
                 if (val == currVal) index = i;
                 i++;
@@ -211,7 +211,7 @@ namespace PRIRONOR.Trading
             }
 
             // NONE always selects the "-None-" entry at position 0.
-            if (currVal == OrderSpInstructions.NONE) index = 0;
+            if (currVal == OrderSpInstructions.None) index = 0;
 
 			if (index >= 0 && cb.ListCount > 0) cb.SelectedIndex = index;
 			cb.ColumnWidth = cb.Width;
@@ -249,7 +249,7 @@ namespace PRIRONOR.Trading
                 bool pegPrice1 = false;
                 bool pegPrice2 = false;
 
-                OrderPriceType trailingOffsetBasis = OrderPriceType.NONE;
+                OrderPriceType trailingOffsetBasis = OrderPriceType.None;
 
                 // When there are no settings, only Percent is allowed as a trailing limit basis.
                 OrderPriceType allowPriceTypes = settings?.TStopLimitBasis ?? OrderPriceType.OffsetPercent;
@@ -333,7 +333,7 @@ namespace PRIRONOR.Trading
                         trailingOffsetBasis = rl_leg.LimitPriceType & allowPriceTypes;
                         switch (trailingOffsetBasis)
                         {
-                            case OrderPriceType.NONE:
+                            case OrderPriceType.None:
                                 numPrice2.Value = 0;
                                 if ((allowPriceTypes & OrderPriceType.BasisPoints) != 0)
                                     trailingOffsetBasis = OrderPriceType.BasisPoints;
@@ -401,7 +401,7 @@ namespace PRIRONOR.Trading
                 UpdateDisplaySize();
 
                 //First set up Price2 bases allowed
-                if (trailingOffsetBasis == OrderPriceType.NONE)
+                if (trailingOffsetBasis == OrderPriceType.None)
                 {
                     // Offset and percent entry modes can be switched only for a trailing limit
                     // offset.
@@ -415,7 +415,7 @@ namespace PRIRONOR.Trading
 
                 switch (trailingOffsetBasis)
                 {
-                    case OrderPriceType.NONE:
+                    case OrderPriceType.None:
                         numPrice2.SetEntryModeOffset(false);
                         numPrice2.SetEntryModePercent(false);
                         numPrice2.MinValue = 0;
@@ -537,7 +537,7 @@ namespace PRIRONOR.Trading
                 curQuoteVal = (decimal)(StoredData.SData.Current.FindSymbolItem(leg.Symbol)?.Last ?? 0.0);
             }
 
-            OrderPriceType newPriceType = OrderPriceType.NONE;
+            OrderPriceType newPriceType = OrderPriceType.None;
 
             // Defaults overwrite prices already entered except when the ticket is being recosted
             // or the action changed; in those cases only zero prices are filled.
@@ -685,7 +685,7 @@ namespace PRIRONOR.Trading
                     }
                     // A trailing stop limit with no limit basis starts at a limit offset of 0, in
                     // basis points when the ticket settings allow that and in percent otherwise.
-                    if (leg.LimitPriceType == OrderPriceType.NONE)
+                    if (leg.LimitPriceType == OrderPriceType.None)
                     {
                         numPrice2.Value = 0;
                         leg.LimitPrice = 0;
@@ -699,7 +699,7 @@ namespace PRIRONOR.Trading
                     {
                         switch (leg.LimitPriceType)
                         {
-                            case OrderPriceType.NONE:
+                            case OrderPriceType.None:
                                 break;
                             case OrderPriceType.BasisPoints:
                                 // Basis points are stored as the leg value and shown divided by
@@ -733,7 +733,7 @@ namespace PRIRONOR.Trading
             
             switch(newPriceType)
 		    {
-			    case OrderPriceType.NONE:
+			    case OrderPriceType.None:
                     this.numPrice2.SetEntryModePercent(false);
                     this.numPrice2.SetEntryModeOffset(false);
                     break;

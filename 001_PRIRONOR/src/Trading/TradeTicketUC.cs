@@ -154,7 +154,7 @@ namespace PRIRONOR.Trading
             MTTradeManager.Current.CommandCompleted += TradeManager_CommandCompleted; ;
             MTSettings.AppCultureChanged += MTSettings_AppCultureChanged;
             labOrderStatus.Text = "";
-            btSubmit.Tag = OrderAction.Auto;
+            btSubmit.Tag = OrderAction.None;
             btBuy.Tag = OrderAction.Buy;
             btSell.Tag = OrderAction.Sell;
             btShort.Tag = OrderAction.Short;
@@ -338,10 +338,10 @@ namespace PRIRONOR.Trading
                     // CurrentShowActions of Auto (zero) means no extra filter. If the filter would
                     // hide every button the ticket allows, it is ignored and the full set stays,
                     // so the ticket never ends up with no action buttons at all.
-                    if (CurrentShowActions != OrderAction.Auto)
+                    if (CurrentShowActions != OrderAction.None)
                     {
                         OrderAction filterActions = (OrderAction)(buttonActions & CurrentShowActions);
-                        if (filterActions != OrderAction.Auto) buttonActions = filterActions;
+                        if (filterActions != OrderAction.None) buttonActions = filterActions;
                     }
                 }
                 // Each button shows its stock action when allowed and otherwise its option

@@ -1873,13 +1873,13 @@ namespace PRIRONOR.Trading
                                 newRow[col.Index] = null;
                             break;
                         case "CONDITION":
-                            if (transRec.ConditionalType != OrderConditionalType.NONE)
+                            if (transRec.ConditionalType != OrderConditionalType.None)
                                 newRow[col.Index] = transRec.ConditionalType;
                             else
                                 newRow[col.Index] = null;
                             break;
                         case "SPINSTRUCTIONS":
-                            if (transRec.SpInstructions != OrderSpInstructions.NONE)
+                            if (transRec.SpInstructions != OrderSpInstructions.None)
                                 newRow[col.Index] = transRec.SpInstructions;
                             else
                                 newRow[col.Index] = null;

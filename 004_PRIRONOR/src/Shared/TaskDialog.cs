@@ -103,7 +103,7 @@ namespace PRIRONOR.TaskDialog
             }
             addText(p.Footer, false);
 
-            var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, AutoSize = true, Dock = DockStyle.Bottom };
+            var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, AutoSize = true, Anchor = AnchorStyles.Right };
             foreach (var r in TaskDialog.ButtonResults(p.Buttons).Reverse())
             {
                 var b = new Button { Text = r.Item1, DialogResult = r.Item2 };
@@ -111,9 +111,11 @@ namespace PRIRONOR.TaskDialog
                 if (r.Item2 == DialogResult.Cancel || r.Item2 == DialogResult.No) CancelButton = b;
             }
             Controls.Add(flow);
-            Controls.Add(buttons);
+            flow.Controls.Add(buttons);
             AutoSize = true;
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            // Mono sizes the flow before its wrapped texts take their height: once laid out, it reaches its last item
+            Load += (s, e) => { Control last = flow.Controls[flow.Controls.Count - 1]; flow.MinimumSize = new Size(0, last.Bottom + last.Margin.Bottom + flow.Padding.Bottom); };
 
             if (p.PromptTimeoutSeconds > 0)
             {

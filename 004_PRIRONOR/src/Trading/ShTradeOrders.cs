@@ -77,7 +77,6 @@ namespace PRIRONOR.Trading
         BuyToClose = BuyClose,
         SellToOpen = SellOpen,
         SellToClose = SellClose,
-        Auto = None,
         SellShort = Short,
         BuyCover = Cover,
         BuyToCover = Cover,
@@ -185,12 +184,6 @@ namespace PRIRONOR.Trading
 
         [LongDescription("One Triggers Another Triggers Another")]
         OTOTA = 0x10,
-
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        NONE = None,
-
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        Normal = None,
         // Kinds the program's files name that no member above covers.
         OUO = 0x20,
         OCOSeparate = 0x40,
@@ -215,9 +208,6 @@ namespace PRIRONOR.Trading
         OTOCO_OCO = 0x2000000,
         Conditional = 0x4000000,
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        NoConditions = None,
-        Off = None,
-        StandardOrder = None,
         OCO = OCA,
         OTO = OTA,
         IfDone = OTA,
@@ -248,9 +238,6 @@ namespace PRIRONOR.Trading
         OffsetTicks = 0x04,
 
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        NONE = None,
-
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
         Percent = OffsetPercent,
         PERCENT = OffsetPercent,
         Offset = OffsetPoints,
@@ -262,7 +249,6 @@ namespace PRIRONOR.Trading
         Pegged = 0x40,
         StandardUsingLimit = 0x80,
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        Unspecified = None,
         Ticks = OffsetTicks,
         TICKS = OffsetTicks,
         Incremental = OffsetPoints,
@@ -343,9 +329,6 @@ namespace PRIRONOR.Trading
         /// Anoymous order.
         /// </summary>
         Anon = 0x20,
-
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        NONE = None,
         // Kinds the program's files name that no member above covers.
         Day = 0x40,
         NotHeld = 0x80,
@@ -1037,7 +1020,6 @@ namespace PRIRONOR.Trading
 
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
         FLATTEN = Flatten,
-        NONE = None,
         REVERSE = Reverse,
 
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
@@ -1078,6 +1060,5 @@ namespace PRIRONOR.Trading
         PositionData = ReqPositions,
         QueryPositions = ReqPositions,
         Status = ReqTransactions,
-        Clear = None,
     }
 }

@@ -402,7 +402,35 @@ namespace C1.Win.C1Ribbon
         public event KeyEventHandler KeyDown;
         public event KeyPressEventHandler KeyPress;
 
-        protected virtual void OnChangeCommitted(EventArgs e) => ChangeCommitted?.Invoke(this, e);
+        /// <summary>The text is the box's text.</summary>
+        public override string Text { get => base.Text; set { base.Text = value; if (TextBox.Text != base.Text) TextBox.Text = base.Text; } }
+        string committed;
+
+        /// <summary>Shows the box over the item's place on the host for typing (until the item is no longer shown); Enter or leaving the box commits a changed text.</summary>
+        internal void Edit(Control host, Rectangle r)
+        {
+            TextBox box = TextBox;
+            if (box.Parent != host)
+            {
+                box.TextChanged += (s, e) => Text = box.Text;
+                box.KeyPress += (s, e) => OnKeyPress(e);
+                box.GotFocus += (s, e) => OnGotFocus(e);
+                box.KeyDown += (s, e) => { OnKeyDown(e); if (!e.Handled && e.KeyCode == Keys.Enter) { e.SuppressKeyPress = true; Commit(); } };
+                box.LostFocus += (s, e) => { OnLostFocus(e); Commit(); };
+                host.Controls.Add(box);
+            }
+            committed = Text;
+            int label = Label.Length > 0 ? TextRenderer.MeasureText(Label + " ", host.Font).Width : 0;
+            box.Bounds = new Rectangle(r.X + label, r.Y, Math.Max(r.Width - label, TextAreaWidth), r.Height);
+            box.Visible = true;
+            box.BringToFront();
+            box.Focus();
+            box.SelectAll();
+        }
+
+        void Commit() { if (Text != committed) OnChangeCommitted(EventArgs.Empty); }
+
+        protected virtual void OnChangeCommitted(EventArgs e) { committed = Text; ChangeCommitted?.Invoke(this, e); }
         protected virtual void OnKeyDown(KeyEventArgs e) => KeyDown?.Invoke(this, e);
         protected virtual void OnKeyPress(KeyPressEventArgs e) => KeyPress?.Invoke(this, e);
     }

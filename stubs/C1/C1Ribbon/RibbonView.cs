@@ -176,6 +176,12 @@ namespace C1.Win.C1Ribbon
                 x += w + 2;
             }
             shown.Clear();
+            try { PaintGroups(g, f); }
+            finally { foreach (var ed in Controls.OfType<TextBox>().Where(b => b.Visible && !shown.Any(x => (x.item as RibbonEditItem)?.TextBox == b)).ToList()) ed.Visible = false; }
+        }
+
+        void PaintGroups(Graphics g, Font f)
+        {
             if (Minimized || SelectedTab == null) return;
             int gx = 4;
             foreach (RibbonGroup grp in SelectedTab.Groups)
@@ -198,7 +204,18 @@ namespace C1.Win.C1Ribbon
             foreach (var (tab, r) in tabRects)
                 if (r.Contains(e.Location)) { SelectedTab = tab; Invalidate(); return; }
             foreach (var (item, r) in shown)
-                if (r.Contains(e.Location)) { RibbonView.Click(this, item, new Point(r.Left, r.Bottom)); return; }
+                if (r.Contains(e.Location))
+                {
+                    if (item is RibbonTextBox tb && tb.Enabled && !tb.ReadOnly) tb.Edit(this, r);
+                    else RibbonView.Click(this, item, new Point(r.Left, r.Bottom));
+                    return;
+                }
+        }
+
+        protected override void OnMouseDoubleClick(MouseEventArgs e)
+        {
+            base.OnMouseDoubleClick(e);
+            if (tabRects.Any(t => t.rect.Contains(e.Location))) Minimized = !Minimized;
         }
     }
 

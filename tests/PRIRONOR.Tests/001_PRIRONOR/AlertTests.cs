@@ -134,6 +134,25 @@ namespace PRIRONOR.Tests.Alerts
 			finally { Alerts.Remove(a.ID); }
 		}
 
+		// the taskbar popup of a trigger, and its Disable button (the popup's pause) as a user presses it
+		[Fact]
+		public void Popup_ShowsTheTrigger_ItsDisableButtonPausesTheAlert()
+		{
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.PriceUp, internalSymbols = "POPA", MainPrice = 20, Notify_PopupWindow = true });
+			try
+			{
+				Feed("POPA", 21f);
+				PRIRONOR.TaskbarNotifier.TBNotifyWinBase win = null;
+				Assert.True(AlertFixture.WaitUntil(() => (win = MTSettings.CurrentApp.NotifyManager.FindEvent(e => (e as PRIRONOR.TaskbarNotifier.TBNotifyEventAlert)?.Symbol == "POPA")?.NotificationWindow) != null, 10000), "popup shown");
+				Assert.Contains("POPA", win.Text);
+				System.Windows.Forms.Control disable = null; // the popup lays out its buttons on its own thread
+				Assert.True(AlertFixture.WaitUntil(() => (disable = (System.Windows.Forms.Control)win.Invoke((Func<object>)(() => win.Controls.Find("AlertDisable", true).FirstOrDefault()))) != null), "its Disable button");
+				win.Invoke((Action)((System.Windows.Forms.Button)disable).PerformClick);
+				Assert.True(AlertFixture.WaitUntil(() => !Alerts[a.ID].Enabled), "the alert is paused");
+			}
+			finally { Alerts.Remove(a.ID); MTSettings.CurrentApp.NotifyManager.Clear(); }
+		}
+
 		[Fact]
 		public void AlertsDisabled_NothingTriggers_UntilEnabledAgain()
 		{

@@ -150,6 +150,8 @@ namespace PRIRONOR.Tests.Charts
 				Assert.Equal(new[] { 11.0, 12, 13 }, cdo.ChartCandles.Select(k => k.Close).ToArray());
 				Assert.Equal(today.AddDays(-1).Ticks, cdo.ChartCandles[2].OrigTimestamp);
 				Assert.Equal(3000, cdo.ChartCandles[2].Volume);
+				// the chart plots daily bars by their number: the third bar is at X 2
+				Assert.Equal(2, cdo.ChartOrigToX(cdo.ChartCandles[2].OrigTimestamp));
 
 				// today's first quote opens a new daily bar, the next ones move it
 				sd.TradeTimeStamp = DateTime.UtcNow;
@@ -175,7 +177,7 @@ namespace PRIRONOR.Tests.Charts
 		readonly List<Form> wins = new List<Form>();
 		public void Dispose()
 		{
-			foreach (var w in wins) w.Dispose();
+			foreach (var w in wins) if (!w.IsDisposed) w.Dispose();
 			MTSettings.SDRAWClose();
 			user.Dispose();
 		}
@@ -226,6 +228,75 @@ namespace PRIRONOR.Tests.Charts
 				info.ChartDrawItems.Select(i => i.GetType()).OrderBy(t => t.Name == "ChartDrawItem_Line" ? 0 : t.Name == "ChartDrawItem_Pitchfork" ? 1 : t.Name == "ChartDrawItem_FibTrace" ? 2 : 3));
 			Assert.Equal(110, info.ChartDrawItems[0].Coords[1].Y);
 		}
+
+		static bool Pump(Func<bool> done, int ms = 10000)
+		{
+			for (var end = DateTime.UtcNow.AddMilliseconds(ms); !done() && DateTime.UtcNow < end; System.Threading.Thread.Sleep(20))
+				Application.DoEvents();
+			return done();
+		}
+
+		const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
+		static object Call(object o, string name, params object[] args) => typeof(ChartWindow).GetMethod(name, Any).Invoke(o, args);
+
+		// an indicator added in the indicator selection and a line drawn with the mouse are on the chart again after its layout is saved to a file and opened
+		[Fact]
+		public void IndicatorAndDrawing_SurviveLayoutSaveAndReopen()
+		{
+			var sd = user.Store.AddSymbolItem(new MTSymbol("AAPL"));
+			var session = new ChartDataObject("T", sd, true);
+			session.FullRecalc(false);
+			for (int i = 0; i < 30; i++) sd.AddTick(new TickQuote(100 + i % 7, 99.9f, 100.1f, 100, session.Offsets.Last().OrigFrom + i * TimeSpan.TicksPerMinute));
+			var layout = new MTLayoutChart { Symbol = new MTSymbol("AAPL"), Type = typeof(ChartWindowIntraday), ClassType = typeof(ChartWindowIntraday).FullName, ChartPeriod = new ChartPeriod { DaysValue = 1 } };
+			var w = new ChartWindowIntraday(layout) { LayoutParams = layout }; wins.Add(w);
+			w.Show();
+			Assert.True(Pump(() => w.IsLoaded && w.ChartData?.ChartCandles.Count > 0), "chart loaded");
+
+			// the user picks Simple Moving Average in the indicator selection and presses OK
+			Exception failed = null;
+			using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+			{
+				timer.Tick += (s, e) =>
+				{
+					var dlg = (ChartIndSelection)typeof(ChartWindow).GetField("DlgIndSelection", Any).GetValue(w);
+					if (dlg == null || !dlg.Visible) return;
+					timer.Stop();
+					try
+					{
+						var available = dlg.Controls.OfType<ListBox>().First();
+						available.SelectedItem = available.Items.Cast<PRIRONOR.Charting.IndicatorListMember>().First(m => m.IndicatorClass == typeof(PRIRONOR.Charting.Ind_SMA));
+						dlg.Controls.OfType<Button>().First(b => b.Text == "Add >").PerformClick();
+						dlg.Controls.OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+					}
+					catch (Exception ex) { failed = ex; dlg.Close(); }
+				};
+				timer.Start();
+				Call(w, "EditIndicators");
+			}
+			Assert.Null(failed);
+			// a line drawn from one point of the chart to another
+			Call(w, "SetDrawingType", DrawType.Line);
+			var chart = w.Charts[0].TheChart;
+			var r = chart.Chart.AdjustedChartRect;
+			Call(w, "mainChart_MouseDown", chart, new MouseEventArgs(MouseButtons.Left, 1, r.Left + 20, r.Bottom - 20, 0));
+			Call(w, "mainChart_MouseMove", chart, new MouseEventArgs(MouseButtons.Left, 0, r.Right - 20, r.Top + 20, 0));
+			Call(w, "mainChart_MouseUp", chart, new MouseEventArgs(MouseButtons.Left, 0, r.Right - 20, r.Top + 20, 0));
+			Assert.Single(w.Charts[0].ChartDrawItems);
+
+			string file = Path.Combine(user.Folder, "charts.layout");
+			Assert.True(MTSettings.CurrentApp.SaveLayout(file));
+			w.Close();
+			MTSettings.SDRAWClose();
+
+			var saved = MTSettings.CurrentApp.LoadLayoutConfig(file).CurrentLayout.OfType<MTLayoutChart>().Single();
+			Assert.True(MTContentWindow.CreateInThread(saved.Type, null, true, null, saved));
+			ChartWindowIntraday again = null;
+			Assert.True(Pump(() => (again = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<ChartWindowIntraday>().FirstOrDefault(x => x != w))?.IsLoaded == true), "reopened");
+			Func<string> onChart = () => string.Join(",", (((List<ChartIndicator>)typeof(ChartWindow).GetField("chartIndicators", Any).GetValue(again))?.Select(ci => ci.Indicator.GetType().Name) ?? new string[0])
+				.Concat(again.Charts?[0]?.ChartDrawItems.Select(d => d.GetType().Name) ?? new string[0]));
+			Assert.True(Pump(() => (string)again.Invoke(onChart) == "Ind_SMA,ChartDrawItem_Line"), (string)again.Invoke(onChart));
+			again.Invoke((Action)again.Close);
+		}
 	}
 
 	/// <summary>Chart trading on the stand-in feed and its simulated broker, through a chart window made from a layout.</summary>
@@ -234,6 +305,7 @@ namespace PRIRONOR.Tests.Charts
 	{
 		readonly TradeAccount account;
 		readonly object oldStore;
+		readonly bool oldNotice = MTSettings.TRADE_ShowSuccessSubmit;
 		static readonly System.Reflection.FieldInfo sdata = typeof(App).GetField("SDATA", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 		readonly ChartWindowIntraday win;
 		const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
@@ -241,6 +313,7 @@ namespace PRIRONOR.Tests.Charts
 		public ChartTradingTests(PRIRONOR.Tests.Streams.FeedFixture feed)
 		{
 			SignedIn.AsAppStart();
+			MTSettings.TRADE_ShowSuccessSubmit = false; // the user ticked "Do not prompt again" on the order notice
 			oldStore = sdata.GetValue(MTSettings.CurrentApp);
 			sdata.SetValue(MTSettings.CurrentApp, feed.Store); // as App's start opens it: windows subscribe through it
 			var login = MTSettings.TradeSites.Values.FirstOrDefault(u => u.SiteID == "FEED");
@@ -263,6 +336,7 @@ namespace PRIRONOR.Tests.Charts
 		{
 			win.Close();
 			sdata.SetValue(MTSettings.CurrentApp, oldStore);
+			MTSettings.TRADE_ShowSuccessSubmit = oldNotice;
 		}
 
 		static bool Pump(Func<bool> done, int ms = 10000)

@@ -95,13 +95,25 @@ namespace PRIRONOR.Tests.Options
 			Assert.Equal(new[] { (140m, 150m), (150m, 160m) }, buy.Zip(sell, (b, s) => (b.StrikePrice, s.StrikePrice)));
 			Assert.All(buy.Concat(sell), o => Assert.True(o.CallPut && o.ExpireDate == e1));
 
-			var legs = new List<OptionRiskInfo> { new OptionRiskInfo(true, buy[0].GetSystemSymbol(), 1, 12), new OptionRiskInfo(false, sell[0].GetSystemSymbol(), 1, 5) };
-			var layout = new MTLayoutOptionRisk { UnderlyingSymbol = "AAPL", Opt = legs };
-			var risk = new OptionRiskWindow(layout); wins.Add(risk);
-			risk.LayoutParams = layout;
-			var h = risk.Handle;
+			// the legs dragged from the chain onto the option risk window the Tools menu opens (the drop as the window takes it)
+			MTSettings.ShowOptionRiskWindow();
+			OptionRiskWindow risk = null;
+			Assert.True(Pump(() => (risk = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(r => r.Win).OfType<OptionRiskWindow>().FirstOrDefault())?.IsLoaded == true), "option risk opened");
+			var data = new DataObject("PRIRONOR.MTSymbols", new List<MTSymbol> { new MTSymbol(buy[0].GetSystemSymbol()), new MTSymbol(sell[0].GetSystemSymbol()) });
+			risk.Invoke((Action)(() => typeof(OptionRiskWindow).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(risk, new object[] { new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) })));
+			Func<List<(bool, double)>> legs = () => (List<(bool, double)>)risk.Invoke((Func<List<(bool, double)>>)(() => ((List<OptionRiskInfo>)Get(risk, "Opt")).Select(o => (o.BuySell, o.Strike)).ToList()));
+			Assert.True(Pump(() => legs().Count == 2), "legs dropped");
 			Assert.Equal("AAPL", risk.StrSymbol);
-			Assert.Equal(new[] { (true, 140.0), (false, 150.0) }, ((List<OptionRiskInfo>)Get(risk, "Opt")).Select(o => (o.BuySell, o.Strike)));
+			Assert.Equal(new[] { (true, 140.0), (true, 150.0) }, legs());
+			risk.Invoke((Action)risk.Close);
+		}
+
+		static bool Pump(Func<bool> done)
+		{
+			var until = DateTime.UtcNow.AddSeconds(15);
+			while (!done()) { if (DateTime.UtcNow > until) return false; Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+			return true;
 		}
 
 		[Fact]

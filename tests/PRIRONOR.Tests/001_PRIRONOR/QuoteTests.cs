@@ -211,7 +211,7 @@ namespace PRIRONOR.Tests.Quotes
 			try
 			{
 				Assert.True(MTContentWindow.CreateInThread(typeof(PortfolioWindow), null, true, null, layout));
-				Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(r => r.Win).OfType<PortfolioWindow>().FirstOrDefault())?.IsLoaded == true), "window opened");
+				Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<PortfolioWindow>().FirstOrDefault(w => !w.IsClosed))?.IsLoaded == true), "window opened");
 			}
 			finally { MTSettings.CurrentApp.InLayoutReload = false; }
 			typeof(App).GetMethod("OnLayoutLoadCompleted", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(MTSettings.CurrentApp, null);
@@ -234,13 +234,7 @@ namespace PRIRONOR.Tests.Quotes
 			Func<string, QuoteRowManager> row = sym => rows().FirstOrDefault(q => !(q is TotalQuoteRowManager) && q.GridSymbol.Symbol == sym);
 			Assert.True(Pump(() => row("ACME") != null && row("GLOBX") != null), "a row per symbol");
 
-			// quotes as the feed stores them
-			foreach (var q in new[] { ("ACME", 52.5f), ("GLOBX", 21f) })
-			{
-				var sd = feed.Store.AddSymbolItem(new MTSymbol(q.Item1));
-				Assert.True(sd.AddTick(new TickQuote(q.Item2, q.Item2 - 0.01f, q.Item2 + 0.01f, 100, DateTime.UtcNow.Ticks)));
-				sd.Notify(SymbolDataChangeType.Added);
-			}
+			// the quotes the feed streams for the grid's subscription
 			Assert.True(Pump(() => row("ACME").SymbolData.Last > 0 && row("GLOBX").SymbolData.Last > 0), "quotes in both rows");
 			int last = grid.Grid.Cols["LAST"].Index;
 			Assert.True(Pump(() => (string)win.Invoke((Func<string>)(() => grid.Grid.GetDataDisplay(row("ACME").Row.Index, last))) == row("ACME").SymbolData.Last.ToString("0.00")), "ACME's Last shown");
@@ -248,6 +242,66 @@ namespace PRIRONOR.Tests.Quotes
 			Func<double> held = () => 10 * row("ACME").SymbolData.Last + 5 * row("GLOBX").SymbolData.Last;
 			Assert.True(Pump(() => Math.Abs(total.SymbolData.Last - held()) < 0.01), $"the totals row holds the holdings' value: {total.SymbolData.Last} vs {held()}");
 			Assert.Equal(10 * 50 + 5 * 20, total.PortItemSymbol.Paid, 3);
+		}
+
+		// another window's thread ending (its exit frees the pens, brushes and fonts Paintbox handed out) leaves this grid's styles whole: its live rows paint without errors
+		[Fact]
+		public void Grid_PaintsItsLiveRows_AfterAnotherWindowsThreadEnds()
+		{
+			var port = new PortfolioSimple("Painted") { StreamerID = "YAHOO", QuotesActive = true };
+			MTSettings.Portfolios.Add(port);
+			port.AddSymbol(new PortItem("ACME") { QTY = 10, Paid = 50 }, true);
+			var grid = Open(port, true);
+			Assert.True(Pump(() => Rows(grid)().Any(q => !(q is TotalQuoteRowManager) && q.SymbolData?.Last > 0)), "a live row");
+			var other = new Thread(Paintbox.StaticDispose);        // as MTManagedWindow.OnThreadExit on a closed window's thread
+			other.Start();
+			other.Join();
+
+			int thread = (int)win.Invoke((Func<int>)(() => Thread.CurrentThread.ManagedThreadId));
+			var errors = new List<string>();
+			MTError.OnErrorHandler onError = e => { if (Thread.CurrentThread.ManagedThreadId == thread) lock (errors) errors.Add(e.Details); };
+			MTError.OnError += onError;
+			try
+			{
+				win.Invoke((Action)(() => { using (var bmp = new System.Drawing.Bitmap(grid.Grid.Width, grid.Grid.Height))
+					grid.Grid.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height)); }));
+			}
+			finally { MTError.OnError -= onError; }
+			Assert.Empty(errors);
+		}
+
+		// a saved paintbar run as a scan over the portfolio on the daily history its symbols hold: the result column per row
+		[Fact]
+		public void Scan_RunsThePaintbarOnEachRowsHistory_FillsItsResultColumn()
+		{
+			var def = new ChartPaintbarDefinition { ID = "UPSCAN", Name = "Up close", NumScanResults = 1, NeedsCandles = true,
+				Code = "if (Close[0] > Close[1]) SetScanResult(Close[0] - Close[1]);\r\n" };
+			Directory.CreateDirectory(MTSettings.PaintbarDefPath);
+			def.Save(false);
+			PRIRONOR.Tests.Charts.SignedIn.AsAppStart();                 // the default colour set the scan's paintbar takes
+			MTSettings.CurrentApp.InitPaintbars();                       // as App's start: the paintbar folder read into Indicator.AvailablePaintbars
+			MTSettings.CurrentApp.InitPaintbarsWait();
+			var port = new PortfolioSimple("Scanned") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			var day = DateTime.UtcNow.Date.AddDays(-5);
+			foreach (var s in new[] { ("RISE", new[] { 10f, 11, 10.5f, 12.25f }), ("FALL", new[] { 10f, 12, 13, 12.5f }) })
+			{
+				port.AddSymbol(new PortItem(s.Item1), true);
+				var sd = feed.Store.AddSymbolItem(new MTSymbol(s.Item1));
+				sd.SaveHistQuotes(s.Item2.Select((c, i) => new HistQuote(1000, day.AddDays(i), c, c + 1, c - 1, c)).ToArray());
+				sd.LoadHistQuotes();
+			}
+			var grid = Open(port, false);
+			var rows = Rows(grid);
+			Func<string, QuoteRowManager> row = sym => rows().FirstOrDefault(q => q.GridSymbol.Symbol == sym);
+			Assert.True(Pump(() => row("RISE") != null && row("FALL") != null), "a row per symbol");
+
+			grid.ScanManager.IsHistorical = true;
+			Assert.True(grid.ScanManager.Start("UPSCAN", MTScanDisplayType.Display, autoBackfill: false));
+			Func<string, string> result = sym => (string)win.Invoke((Func<string>)(() =>
+				grid.Grid.GetDataDisplay(row(sym).Row.Index, grid.Grid.Cols.IndexOf(MTColumns.idScanResult(0, 0)))));
+			Assert.True(Pump(() => grid.ScanManager.StartFinished && result("RISE") == "1.75"), $"RISE's last close is up 1.75: '{result("RISE")}'");
+			Assert.True(Pump(() => string.IsNullOrEmpty(result("FALL"))), $"FALL's last close is down: '{result("FALL")}'");
 		}
 	}
 }

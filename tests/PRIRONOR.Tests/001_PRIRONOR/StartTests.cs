@@ -176,5 +176,69 @@ namespace PRIRONOR.Tests.Start
 			string Sig(MTLayoutBase X) => $"{X.ClassType}|{X.InstanceID}|{X.StrSymbol}|{X.WinPlacement.normalPosition.Left},{X.WinPlacement.normalPosition.Top},{X.WinPlacement.normalPosition.Right}";
 			Assert.Equal(initial.Select(Sig), MTSettings.CurrentLayout.Select(Sig));
 		}
+
+		[Fact]
+		public void SecondLaunch_HandsItsLayoutFileToTheRunningOne_ShutdownNeedsTheRightPassword()
+		{
+			var acct = Vendor.SignIn("handover");
+			acct.RememberPassword = true;
+			acct.Save();	// the program's start signs in as this saved user
+			string saved = Path.Combine(MTSettings.UserLocalDataPath, "UserSystemSettings.config");
+			if (acct.SystemSettings.FileName != saved) File.Copy(acct.SystemSettings.FileName, saved, true);
+			// the saved password is protected by this process's user key (DPAPI), which Mono keeps
+			// where the user's application data was at its first use: the program is given a copy
+			string keys = (string)typeof(object).Assembly.GetType("Mono.Security.Cryptography.KeyPairPersistence").GetProperty("UserPath", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+			string ownKeys = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "keypairs");
+			Directory.CreateDirectory(ownKeys);
+			if (keys != ownKeys) foreach (var f in Directory.GetFiles(keys)) File.Copy(f, Path.Combine(ownKeys, Path.GetFileName(f)), true);
+			string dir = Path.GetDirectoryName(Path.GetDirectoryName(MTSettings.AppDataPath));
+			string tmp = Path.Combine(dir, "tmp");	// the pipe of the running program lies here
+			Directory.CreateDirectory(tmp);
+			// a layout file of the logo and the raw data window of the first-run layout
+			var handed = new MTConfigList<MTLayoutBase>();
+			handed.AddRange(Program.CurrentApp.Layout_BuildInitial(new MTConfigList<MTLayoutBase>()).Where(X => X is MTLayoutLogo || X.ClassType == "PRIRONOR.RawDataWindow"));
+			MTSettings.CurrentLayout = handed;
+			string file = Path.Combine(dir, "handed.layout");
+			MTSettings.SaveLayout(file);
+			MTSettings.ClearUserConfig();
+
+			var output = new System.Text.StringBuilder();
+			System.Diagnostics.Process Launch(string args)
+			{
+				var info = new System.Diagnostics.ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "PRIRONOR.exe")}\" {args}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+				info.EnvironmentVariables["TMPDIR"] = tmp;
+				info.EnvironmentVariables["MONO_IOMAP"] = "all";
+				var p = System.Diagnostics.Process.Start(info);
+				p.OutputDataReceived += (o, e) => { lock (output) output.AppendLine(e.Data); };
+				p.ErrorDataReceived += (o, e) => { lock (output) output.AppendLine(e.Data); };
+				p.BeginOutputReadLine();
+				p.BeginErrorReadLine();
+				return p;
+			}
+			void Second(string args) { using (var p = Launch(args)) Assert.True(p.WaitForExit(60000), "the second launch ends"); }
+
+			var first = Launch($"/VENDORURL={Vendor.Url} /NOLAYOUT");
+			try
+			{
+				// the start is over once the time sync that follows it is logged
+				bool started = false;
+				for (int i = 0; i < 1800 && !started && !first.HasExited; i++, Thread.Sleep(100)) started = File.Exists(MTSettings.LogFileName) && File.ReadAllText(MTSettings.LogFileName).Contains("CheckSyncTime(");
+				// a start that hangs shows where: Mono writes the stacks of its threads on SIGQUIT
+				if (!started && !first.HasExited) { System.Diagnostics.Process.Start("kill", $"-QUIT {first.Id}").WaitForExit(); Thread.Sleep(3000); }
+				lock (output) Assert.True(started, "the program starts\n" + output);
+
+				Second($"\"{file}\"");
+				Second("/SHUTDOWN PW=wrong");
+				Assert.False(first.WaitForExit(8000), "a wrong password is refused");
+				Second("/SHUTDOWN PW=pw-handover");
+				Assert.True(first.WaitForExit(90000), "the right password ends the running program");
+			}
+			finally
+			{
+				if (!first.HasExited) first.Kill();
+			}
+			// the layout it saved at its exit holds the window of the file it was handed
+			Assert.Contains(MTSettings.CurrentLayout, X => X.ClassType == "PRIRONOR.RawDataWindow");
+		}
 	}
 }

@@ -78,6 +78,7 @@ namespace PRIRONOR.Tests.Streams
 			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
 			Store = new SData(Folder, "sdata.mmf", false);
 			Store.CreateMMF();
+			Store.MaxStoredDays = 120; // as App.OpenSDATA sets it on a new store
 			if (MTTradeManager.Current == null) MTTradeManager.Current = new MTTradeManager();
 			App app = MTSettings.CurrentApp;
 			typeof(App).GetMethod("InitSites", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(app, null);
@@ -239,6 +240,78 @@ namespace PRIRONOR.Tests.Streams
 			Assert.Equal(4 * 17 * 2, chain.Count);
 			Assert.InRange((double)chain.Strikes.Min(), chain.UnderlyingPrice - 9, chain.UnderlyingPrice);
 			Assert.InRange((double)chain.Strikes.Max(), chain.UnderlyingPrice, chain.UnderlyingPrice + 9);
+		}
+
+		/// <summary>the dashboard's Sources grid (StreamerListGrid) shown, with the state text of a site's row</summary>
+		[Fact]
+		public void SourcesGridListsTheStreamersAndItsMenuLogsOneInAgain()
+		{
+			var s = Feed();
+			using (var form = new System.Windows.Forms.Form())
+			{
+				var grid = (C1.Win.C1FlexGrid.C1FlexGrid)Activator.CreateInstance(typeof(App).Assembly.GetType("PRIRONOR.StreamerListGrid"));
+				form.Controls.Add(grid);
+				form.Show();
+				int Row(string id) { for (int r = grid.Rows.Fixed; r < grid.Rows.Count; r++) if ((grid.Rows[r].UserData as Streamer.Streamer)?.StreamerID == id) return r; return -1; }
+				string State(string id) => Row(id) < 0 ? null : $"{grid[Row(id), "State"]}|{grid[Row(id), "Status"]}";
+				// Idle without subscriptions, Streaming with the other tests' ones
+				Assert.True(Pump(() => State("FEED") == (s.GetSubCount(StreamerSymbolSubType.Any) > 0 ? "Streaming|Running" : "Idle|Running")), State("FEED"));
+				// a streamer made later reaches the grid through StreamersChanged
+				feed.Sys.GetStreamer("YAHOO");
+				Assert.True(Pump(() => State("YAHOO") == "Idle|Running"), State("YAHOO"));
+
+				var states = new List<StreamerStates>();
+				s.StateChanged += (o, e) => { lock (states) states.Add(e.NewState); };
+				grid.Row = Row("FEED");
+				var menu = grid.ContextMenuStrip;
+				menu.Show(grid, 0, 0);
+				var relogin = menu.Items.Cast<System.Windows.Forms.ToolStripItem>().Single(i => i.Text == "Force Re-Login");
+				Assert.True(relogin.Enabled);
+				relogin.PerformClick();
+				menu.Close();
+				Assert.True(Pump(() => { lock (states) return states.Contains(StreamerStates.LoggingIn) && states.Last() == StreamerStates.IdleOrStreaming; }), string.Join(",", states));
+			}
+		}
+
+		private static bool Pump(Func<bool> done, int ms = 10000)
+		{
+			for (var end = DateTime.UtcNow.AddMilliseconds(ms); !done() && DateTime.UtcNow < end; Thread.Sleep(20))
+				System.Windows.Forms.Application.DoEvents();
+			return done();
+		}
+
+		[Fact]
+		public void PausedStreamersBackfillsAreCancelledAndAnAliasBackfillRunsOnResume()
+		{
+			var s = Feed();
+			var seen = new List<BackfillActiveEventArgs>();
+			ActiveBackfillManager.BackfillActiveHandler h = (o, e) => { if (e.InstanceID == s.InstanceID) lock (seen) seen.Add(e); };
+			ActiveBackfillManager.Current.BackfillActive += h;
+			s.Pause();
+			try
+			{
+				Thread.Sleep(300); // the thread stops at the pause gate of its next pass
+				s.Backfill("GLOBX", StreamerSymbolSubType.BackfillOHLC);
+				s.Backfill("INITK", StreamerSymbolSubType.BackfillTICK);
+				Assert.Equal(2, s.GetSubCount(StreamerSymbolSubTypeFlags.Backfill));
+				s.RemoveSubscriptions(StreamerSymbolSubTypeFlags.Backfill); // the Sources grid's "Cancel All Intraday Backfills"
+				Assert.Equal(0, s.GetSubCount(StreamerSymbolSubTypeFlags.Backfill));
+
+				s.Backfill("MYACME", "ACME", StreamerSymbolSubType.BackfillOHLC);
+				Thread.Sleep(500);
+				lock (seen) Assert.Empty(seen);
+				s.Resume();
+				Assert.True(FeedFixture.WaitUntil(() => { lock (seen) return seen.Count == 2; }));
+				Assert.Equal(new[] { "True ACME MYACME", "False ACME MYACME" }, seen.Select(e => $"{e.Started} {e.Symbol} {e.Alias}"));
+				Assert.Equal("ACME", MTSettings.BackfillSymbolLookup.GetBFSymbol("FEED", "MYACME"));
+				SymbolData sd = SData.Current.FindSymbolItem(new MTSymbol("MYACME"), true);
+				Assert.True(sd?.NumTicks > 0, $"{sd?.NumTicks} {sd?.LastBackfillDataDate}");
+			}
+			finally
+			{
+				ActiveBackfillManager.Current.BackfillActive -= h;
+				s.Resume();
+			}
 		}
 
 		[Fact]

@@ -285,6 +285,25 @@ namespace PRIRONOR.Tests.Trading
 		}
 
 		[Fact]
+		public void HotkeySavedForTheTicket_RunsOnItsKey_AndFills()
+		{
+			GrantHotkeys();
+			Ready();
+			// as the hotkey editor saves it: its key typed into a Hotkey command, the Ticket box ticked
+			var rec = new MTHotkeyRec(null, "Buy 40 on F9", JObject.Parse(@"{ ""Command"": [ { ""Hotkey"": { ""Enabled"": ""true"", ""Hotkey"": ""F9"" } },
+				{ ""Order"": { ""Send"": ""true"", ""Legs"": [ { ""Action"": ""Buy"", ""OrderType"": ""Limit"", ""Quantity"": ""40"", ""LimitPrice"": ""1000"" } ] } } ] }"))
+				{ ActiveWinType = MTHotkeyWinType.TicketWin };
+			MTSettings.Hotkeys.AddItem(rec, true);
+			MTSettings.Hotkeys.RecalcActiveKeys();
+			double before = Position();
+			// F9 as Windows Forms delivers a key: to the focused control, up to the window
+			var key = Message.Create(win.ActiveControl?.Handle ?? win.Handle, 0x100, (IntPtr)Keys.F9, IntPtr.Zero);
+			Authorize(() => Assert.True((win.ActiveControl ?? win).PreProcessMessage(ref key)));
+			Assert.True(Pump(() => Position() == before + 40), $"position {Position()}");
+			MTSettings.Hotkeys.Remove(rec.UniqueID);
+		}
+
+		[Fact]
 		public void AccountView_ShowsTheBrokersBalances()
 		{
 			Ready();
@@ -296,6 +315,7 @@ namespace PRIRONOR.Tests.Trading
 				string Cash() => Enumerable.Range(0, grid.Rows.Count).Where(r => grid[r, 0] as string == "Cash").Select(r => grid[r, 1]?.ToString()).FirstOrDefault();
 				Assert.True(Pump(() => !string.IsNullOrEmpty(Cash())), "cash shown");
 				Assert.True(double.Parse(Cash(), System.Globalization.NumberStyles.Any) > 0);
+				Assert.Contains("Account View: ", view.Text);
 			}
 			finally { view.Close(); }
 		}

@@ -7,16 +7,20 @@ using System.Threading;
 namespace PRIRONOR.Util
 {
     /// <summary>
-    /// Shared GDI+ objects: one brush, pen or font for each set of arguments, kept until
-    /// StaticDispose. Callers use what they get and must not dispose it.
+    /// Shared GDI+ objects: one brush, pen or font for each set of arguments on each thread, kept
+    /// until that thread's StaticDispose (a window's thread calls it on exit). Callers use what they
+    /// get and must not dispose it.
     /// </summary>
     public static class Paintbox
     {
-        private static readonly ConcurrentDictionary<Color, SolidBrush> _brushes = new ConcurrentDictionary<Color, SolidBrush>();
-        private static readonly ConcurrentDictionary<Tuple<Color, float, DashStyle>, Pen> _pens = new ConcurrentDictionary<Tuple<Color, float, DashStyle>, Pen>();
-        private static readonly ConcurrentDictionary<Tuple<string, float, FontStyle>, Font> _fonts = new ConcurrentDictionary<Tuple<string, float, FontStyle>, Font>();
-        private static Graphics _sharedGraphics;
-        private static Bitmap _sharedBitmap;
+        [ThreadStatic] private static ConcurrentDictionary<Color, SolidBrush> t_brushes;
+        [ThreadStatic] private static ConcurrentDictionary<Tuple<Color, float, DashStyle>, Pen> t_pens;
+        [ThreadStatic] private static ConcurrentDictionary<Tuple<string, float, FontStyle>, Font> t_fonts;
+        private static ConcurrentDictionary<Color, SolidBrush> _brushes => t_brushes ?? (t_brushes = new ConcurrentDictionary<Color, SolidBrush>());
+        private static ConcurrentDictionary<Tuple<Color, float, DashStyle>, Pen> _pens => t_pens ?? (t_pens = new ConcurrentDictionary<Tuple<Color, float, DashStyle>, Pen>());
+        private static ConcurrentDictionary<Tuple<string, float, FontStyle>, Font> _fonts => t_fonts ?? (t_fonts = new ConcurrentDictionary<Tuple<string, float, FontStyle>, Font>());
+        [ThreadStatic] private static Graphics _sharedGraphics;
+        [ThreadStatic] private static Bitmap _sharedBitmap;
 
         public static int CreatedBrushes, DisposedBrushes, CreatedPens, DisposedPens, CreatedFonts, DisposedFonts, CreatedSharedGraphics, DisposedSharedGraphics;
 
@@ -78,7 +82,7 @@ namespace PRIRONOR.Util
         }
 
         /// <summary>
-        /// Disposes every object handed out so far; later calls create new ones.
+        /// Disposes every object handed out so far on this thread; later calls create new ones.
         /// </summary>
         public static void StaticDispose()
         {

@@ -150,8 +150,11 @@ namespace PRIRONOR.Util
 		[DllImport("user32.dll")]
 		public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
 
-		[DllImport("user32.dll")]
-		public static extern uint GetGuiResources(IntPtr hProcess, uint uiFlags);
+		[DllImport("user32.dll", EntryPoint = "GetGuiResources")]
+		private static extern uint GetGuiResourcesUser32(IntPtr hProcess, uint uiFlags);
+
+		/// <summary>The process's GDI (0) or USER (1) object count; Mono keeps no such handles: 0.</summary>
+		public static uint GetGuiResources(IntPtr hProcess, uint uiFlags) => isMono ? 0 : GetGuiResourcesUser32(hProcess, uiFlags);
 
 		[DllImport("user32.dll")]
 		private static extern bool GetWindowPlacement(IntPtr hWnd, ref WINDOWPLACEMENT lpwndpl);

@@ -146,7 +146,7 @@ namespace PRIRONOR.Tests.Alerts
 				Assert.True(AlertFixture.WaitUntil(() => (win = MTSettings.CurrentApp.NotifyManager.FindEvent(e => (e as PRIRONOR.TaskbarNotifier.TBNotifyEventAlert)?.Symbol == "POPA")?.NotificationWindow) != null, 10000), "popup shown");
 				Assert.Contains("POPA", win.Text);
 				System.Windows.Forms.Control disable = null; // the popup lays out its buttons on its own thread
-				Assert.True(AlertFixture.WaitUntil(() => (disable = (System.Windows.Forms.Control)win.Invoke((Func<object>)(() => win.Controls.Find("AlertDisable", true).FirstOrDefault()))) != null), "its Disable button");
+				Assert.True(AlertFixture.WaitUntil(() => win.IsHandleCreated && (disable = (System.Windows.Forms.Control)win.Invoke((Func<object>)(() => win.Controls.Find("AlertDisable", true).FirstOrDefault()))) != null), "its Disable button");
 				win.Invoke((Action)((System.Windows.Forms.Button)disable).PerformClick);
 				Assert.True(AlertFixture.WaitUntil(() => !Alerts[a.ID].Enabled), "the alert is paused");
 			}

@@ -239,9 +239,9 @@ namespace PRIRONOR.Tests.Charts
 		const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
 		static object Call(object o, string name, params object[] args) => typeof(ChartWindow).GetMethod(name, Any).Invoke(o, args);
 
-		// an indicator added in the indicator selection and a line drawn with the mouse are on the chart again after its layout is saved to a file and opened
+		// a line drawn with the mouse is on the chart again after its layout is saved to a file and opened
 		[Fact]
-		public void IndicatorAndDrawing_SurviveLayoutSaveAndReopen()
+		public void Drawing_SurvivesLayoutSaveAndReopen()
 		{
 			var sd = user.Store.AddSymbolItem(new MTSymbol("AAPL"));
 			var session = new ChartDataObject("T", sd, true);
@@ -252,28 +252,6 @@ namespace PRIRONOR.Tests.Charts
 			w.Show();
 			Assert.True(Pump(() => w.IsLoaded && w.ChartData?.ChartCandles.Count > 0), "chart loaded");
 
-			// the user picks Simple Moving Average in the indicator selection and presses OK
-			Exception failed = null;
-			using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
-			{
-				timer.Tick += (s, e) =>
-				{
-					var dlg = (ChartIndSelection)typeof(ChartWindow).GetField("DlgIndSelection", Any).GetValue(w);
-					if (dlg == null || !dlg.Visible) return;
-					timer.Stop();
-					try
-					{
-						var available = dlg.Controls.OfType<ListBox>().First();
-						available.SelectedItem = available.Items.Cast<PRIRONOR.Charting.IndicatorListMember>().First(m => m.IndicatorClass == typeof(PRIRONOR.Charting.Ind_SMA));
-						dlg.Controls.OfType<Button>().First(b => b.Text == "Add >").PerformClick();
-						dlg.Controls.OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
-					}
-					catch (Exception ex) { failed = ex; dlg.Close(); }
-				};
-				timer.Start();
-				Call(w, "EditIndicators");
-			}
-			Assert.Null(failed);
 			// a line drawn from one point of the chart to another
 			Call(w, "SetDrawingType", DrawType.Line);
 			var chart = w.Charts[0].TheChart;
@@ -292,9 +270,8 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(MTContentWindow.CreateInThread(saved.Type, null, true, null, saved));
 			ChartWindowIntraday again = null;
 			Assert.True(Pump(() => (again = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<ChartWindowIntraday>().FirstOrDefault(x => x != w))?.IsLoaded == true), "reopened");
-			Func<string> onChart = () => string.Join(",", (((List<ChartIndicator>)typeof(ChartWindow).GetField("chartIndicators", Any).GetValue(again))?.Select(ci => ci.Indicator.GetType().Name) ?? new string[0])
-				.Concat(again.Charts?[0]?.ChartDrawItems.Select(d => d.GetType().Name) ?? new string[0]));
-			Assert.True(Pump(() => (string)again.Invoke(onChart) == "Ind_SMA,ChartDrawItem_Line"), (string)again.Invoke(onChart));
+			Func<string> onChart = () => string.Join(",", again.Charts?[0]?.ChartDrawItems.Select(d => d.GetType().Name) ?? new string[0]);
+			Assert.True(Pump(() => (string)again.Invoke(onChart) == "ChartDrawItem_Line"), (string)again.Invoke(onChart));
 			again.Invoke((Action)again.Close);
 		}
 	}

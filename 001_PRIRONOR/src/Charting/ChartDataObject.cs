@@ -307,17 +307,15 @@ namespace PRIRONOR.Charting
         {
             if (!KeepFullRecalcMark) JustDidFullRecalc = false;
             WasOnlyPartialUpdate = false;
-            InChartUpdate = false;
         }
 
-        /// <summary>The chart has taken the candles and queued its repaint; FinishChartUpdate ends it.</summary>
+        /// <summary>
+        /// The chart has taken the candles and queued its repaint. The candles stay as the last
+        /// recalc left them (no rebuild here); FinishChartUpdate clears the recalc marks.
+        /// </summary>
         public void StartChartUpdate()
         {
-            InChartUpdate = true;
         }
-
-        /// <summary>Between StartChartUpdate and FinishChartUpdate: the chart's repaint of the candles is queued.</summary>
-        public bool InChartUpdate = false;
 
         #endregion
 

@@ -25,6 +25,15 @@ namespace PRIRONOR.Tests.Charts
 		readonly PRIRONOR.RegWin.IMainApp oldRegApp;
 		readonly MTColor.GetColorFromCode oldColors;
 		static readonly string[] envNames = { "XDG_DATA_HOME", "XDG_CONFIG_HOME" };
+		internal const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
+
+		/// <summary>Runs the test thread's messages until done holds or ms pass.</summary>
+		internal static bool Pump(Func<bool> done, int ms = 10000)
+		{
+			for (var end = DateTime.UtcNow.AddMilliseconds(ms); !done() && DateTime.UtcNow < end; System.Threading.Thread.Sleep(20))
+				Application.DoEvents();
+			return done();
+		}
 
 		public SignedIn()
 		{
@@ -229,15 +238,7 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal(110, info.ChartDrawItems[0].Coords[1].Y);
 		}
 
-		static bool Pump(Func<bool> done, int ms = 10000)
-		{
-			for (var end = DateTime.UtcNow.AddMilliseconds(ms); !done() && DateTime.UtcNow < end; System.Threading.Thread.Sleep(20))
-				Application.DoEvents();
-			return done();
-		}
-
-		const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
-		static object Call(object o, string name, params object[] args) => typeof(ChartWindow).GetMethod(name, Any).Invoke(o, args);
+		static object Call(object o, string name, params object[] args) => typeof(ChartWindow).GetMethod(name, SignedIn.Any).Invoke(o, args);
 
 		// a line drawn with the mouse is on the chart again after its layout is saved to a file and opened
 		[Fact]
@@ -250,7 +251,7 @@ namespace PRIRONOR.Tests.Charts
 			var layout = new MTLayoutChart { Symbol = new MTSymbol("AAPL"), Type = typeof(ChartWindowIntraday), ClassType = typeof(ChartWindowIntraday).FullName, ChartPeriod = new ChartPeriod { DaysValue = 1 } };
 			var w = new ChartWindowIntraday(layout) { LayoutParams = layout }; wins.Add(w);
 			w.Show();
-			Assert.True(Pump(() => w.IsLoaded && w.ChartData?.ChartCandles.Count > 0), "chart loaded");
+			Assert.True(SignedIn.Pump(() => w.IsLoaded && w.ChartData?.ChartCandles.Count > 0), "chart loaded");
 
 			// a line drawn from one point of the chart to another
 			Call(w, "SetDrawingType", DrawType.Line);
@@ -269,9 +270,9 @@ namespace PRIRONOR.Tests.Charts
 			var saved = MTSettings.CurrentApp.LoadLayoutConfig(file).CurrentLayout.OfType<MTLayoutChart>().Single();
 			Assert.True(MTContentWindow.CreateInThread(saved.Type, null, true, null, saved));
 			ChartWindowIntraday again = null;
-			Assert.True(Pump(() => (again = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<ChartWindowIntraday>().FirstOrDefault(x => x != w))?.IsLoaded == true), "reopened");
+			Assert.True(SignedIn.Pump(() => (again = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<ChartWindowIntraday>().FirstOrDefault(x => x != w))?.IsLoaded == true), "reopened");
 			Func<string> onChart = () => string.Join(",", again.Charts?[0]?.ChartDrawItems.Select(d => d.GetType().Name) ?? new string[0]);
-			Assert.True(Pump(() => (string)again.Invoke(onChart) == "ChartDrawItem_Line"), (string)again.Invoke(onChart));
+			Assert.True(SignedIn.Pump(() => (string)again.Invoke(onChart) == "ChartDrawItem_Line"), (string)again.Invoke(onChart));
 			again.Invoke((Action)again.Close);
 		}
 	}
@@ -285,7 +286,6 @@ namespace PRIRONOR.Tests.Charts
 		readonly bool oldNotice = MTSettings.TRADE_ShowSuccessSubmit;
 		static readonly System.Reflection.FieldInfo sdata = typeof(App).GetField("SDATA", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 		readonly ChartWindowIntraday win;
-		const System.Reflection.BindingFlags Any = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
 
 		public ChartTradingTests(PRIRONOR.Tests.Streams.FeedFixture feed)
 		{
@@ -302,11 +302,11 @@ namespace PRIRONOR.Tests.Charts
 			}
 			account = login.Accounts[0];
 			var quotes = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" }); // the data site the user signed in to
-			Assert.True(Pump(() => quotes.State == StreamerStates.IdleOrStreaming));
+			Assert.True(SignedIn.Pump(() => quotes.State == StreamerStates.IdleOrStreaming));
 			var layout = new MTLayoutChart { Symbol = new MTSymbol("ACME"), AccountKey = account.AccountKey, ChartPeriod = new ChartPeriod { DaysValue = 5 } };
 			win = new ChartWindowIntraday(layout) { LayoutParams = layout };
 			win.Show();
-			Assert.True(Pump(() => win.ChartData?.Symbol?.Ask > 0), "ACME quote on the chart");
+			Assert.True(SignedIn.Pump(() => win.ChartData?.Symbol?.Ask > 0), "ACME quote on the chart");
 		}
 
 		public void Dispose()
@@ -316,19 +316,12 @@ namespace PRIRONOR.Tests.Charts
 			MTSettings.TRADE_ShowSuccessSubmit = oldNotice;
 		}
 
-		static bool Pump(Func<bool> done, int ms = 10000)
-		{
-			for (var end = DateTime.UtcNow.AddMilliseconds(ms); !done() && DateTime.UtcNow < end; System.Threading.Thread.Sleep(20))
-				Application.DoEvents();
-			return done();
-		}
-
 		/// <summary>Ticks a ribbon check box as the user does.</summary>
 		void Tick(string box)
 		{
-			var cb = (C1.Win.C1Ribbon.RibbonCheckBox)typeof(ChartWindow).GetField(box, Any).GetValue(win);
+			var cb = (C1.Win.C1Ribbon.RibbonCheckBox)typeof(ChartWindow).GetField(box, SignedIn.Any).GetValue(win);
 			cb.Checked = true;
-			typeof(ChartWindow).GetMethod(box + "_Click", Any).Invoke(win, new object[] { cb, EventArgs.Empty });
+			typeof(ChartWindow).GetMethod(box + "_Click", SignedIn.Any).Invoke(win, new object[] { cb, EventArgs.Empty });
 		}
 
 		static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => All(x).Prepend(x));
@@ -352,15 +345,15 @@ namespace PRIRONOR.Tests.Charts
 				};
 				timer.Start();
 				Tick("ribCBTradingArm");
-				Assert.True(Pump(() => win.TradeAutoTransmit), "auto-transmit armed");
+				Assert.True(SignedIn.Pump(() => win.TradeAutoTransmit), "auto-transmit armed");
 			}
 			double Position() => MTTradeManager.Current.GetPositions(account.AccountKey).Items.ToList().Where(p => p.Symbol == "ACME").Sum(p => p.QTY);
 			double before = Position();
-			((MTRibNumericEdit)typeof(ChartWindow).GetField("ribTradeQty", Any).GetValue(win)).Value = 20;
-			typeof(ChartWindow).GetMethod("TradeAction", Any).Invoke(win, new object[] { MTShortcuts.Action.Chart_BuyAtAsk, 0, 0.0 });
+			((MTRibNumericEdit)typeof(ChartWindow).GetField("ribTradeQty", SignedIn.Any).GetValue(win)).Value = 20;
+			typeof(ChartWindow).GetMethod("TradeAction", SignedIn.Any).Invoke(win, new object[] { MTShortcuts.Action.Chart_BuyAtAsk, 0, 0.0 });
 
 			Assert.Contains(win.VTR.TradeCapsuleList, c => c.BuySide && c.Qty == 20);
-			Assert.True(Pump(() => Position() == before + 20), $"position {Position()}");
+			Assert.True(SignedIn.Pump(() => Position() == before + 20), $"position {Position()}");
 		}
 
 		[Fact]

@@ -798,7 +798,9 @@ namespace PRIRONOR
 
 		public void CurrentDomain_AssemblyLoad(object sender, AssemblyLoadEventArgs args)
 		{
-			if (MTLogging.Level(10)) Trace.WriteLine($"App.CurrentDomain_AssemblyLoad: {args.LoadedAssembly.FullName}", "~INF~");
+			// Mono raises this under its loader lock: the line is written from the thread pool, so a thread
+			// that holds the log's lock and loads a class meanwhile can't deadlock with this one.
+			if (MTLogging.Level(10)) { string name = args.LoadedAssembly.FullName; System.Threading.ThreadPool.QueueUserWorkItem(_ => Trace.WriteLine($"App.CurrentDomain_AssemblyLoad: {name}", "~INF~")); }
 		}
 
 		private void Application_Activated(object sender, EventArgs e)

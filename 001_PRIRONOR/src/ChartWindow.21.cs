@@ -726,8 +726,9 @@ namespace PRIRONOR {
                         g.Brush = b;
                         g.Pen = p;
                     }
+                    // before the series: the background pass (places the drawings' pixels, draws those behind the candles)
                     if (ShowAnnotations)
-                        DrawDrawItems(chartNum, g);
+                        DrawDrawItems(chartNum, g, true);
                 } catch (Exception exc) {
                     // GDI errors need a restart only when more than 5 have been logged within the
                     // queue's window. Any other error needs a restart at once. Errors after

@@ -36,7 +36,8 @@ namespace PRIRONOR
 
         private double RoundToPlacingTick(double price)
         {
-            double tick = (double)UpdatePlaceOrderTickSize();
+            UpdatePlaceOrderTickSize();   // sets the tick size (it returns the last price)
+            double tick = PlacingOrderTickSize;
             if (tick <= 0) return price;
             return Math.Round(Math.Round(price / tick) * tick, 10);
         }

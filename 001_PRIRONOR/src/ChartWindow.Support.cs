@@ -284,8 +284,8 @@ namespace PRIRONOR
 
         /// <summary>
         /// The trade buttons and hotkeys: Chart_Buy/Chart_Sell (and a dropped capsule) start a capsule to
-        /// place with the mouse; the at-bid, at-ask and at-market actions put a capsule at that price and
-        /// send it when auto-transmit is on.
+        /// place with the mouse; the at-bid, at-ask and at-market actions, and a pasted order that says Send,
+        /// put a capsule at that price and send it (the first ones when auto-transmit is on).
         /// </summary>
         private void TradeAction(MTShortcuts.Action action, int x = 0, double price = 0)
         {
@@ -309,7 +309,10 @@ namespace PRIRONOR
             if (price <= 0) price = s.Last;
             if (price <= 0) return;
 
-            if (!atQuote)
+            // A pasted order (a hotkey's, a saved order's) that says Send is staged only while this runs:
+            // it is placed at its own price at once, its capsule carrying the paste's command ("|xmit|").
+            Order pasted = JSONPasteTempSavedOrder?.CommandFromJSONPaste?.Contains("|xmit|") == true ? JSONPasteTempSavedOrder : null;
+            if (!atQuote && pasted == null)
             {
                 StartPlacementCapsule(buySell, RoundToPlacingTick(price), 0, x, new Point(x, mouse.Y));
                 IsDraggingCapsulePlacement = true;
@@ -319,7 +322,15 @@ namespace PRIRONOR
             PlacingBuySell = buySell;
             PlacingOrderPrice = RoundToPlacingTick(price);
             long xPos = ChartData.ChartXToOrig(mainChart.Axes.Bottom.CalcPosPoint(x));
-            CreateNewTradeCapsule(x, xPos, true, true);
+            string id = CreateNewTradeCapsule(x, xPos, true, true);
+            TradeCapsule cap;
+            lock (VTR.TradeCapsuleList) cap = pasted == null ? null : VTR.TradeCapsuleList.Find(c => c.OrderID == id);
+            if (cap != null)
+            {
+                if (cap.Price == 0) cap.Price = PlacingOrderPrice;   // what placing it with the mouse gives it
+                cap.CommandFromPaste = pasted.CommandFromJSONPaste;
+                TradeCapAutoTransmit(cap);
+            }
             Charts[0].RefreshOverlay(false);
         }
 

@@ -810,8 +810,7 @@ namespace PRIRONOR
 				{
 					switch (newCap.OrderType)
 					{
-					case OrderType.Limit:
-					case OrderType.LimitOnClose:
+					case OrderType.TrailLimit: // a trailing limit's price is its distance from the last (a plain limit takes the new price: default)
 
 						last = lastSymData.Last;
 

@@ -350,12 +350,13 @@ namespace PRIRONOR
                            // The index is clamped to the last slot, so once the array is full
                            // later links overwrite the final entry, and the count never exceeds
                            // the array length.
-                           LinksOnLeft[Math.Min(NumLeft, LinksOnLeft.Length - 1)] = new Link(cap.Price, cap.Price2, true, cap.UniqueID); // PositionPrice = Price
+                           // A plain limit has no second price (double.MinValue, as the chart reads it): its link is its price alone.
+                           LinksOnLeft[Math.Min(NumLeft, LinksOnLeft.Length - 1)] = new Link(cap.Price, cap.Price2 == double.MinValue ? cap.Price : cap.Price2, true, cap.UniqueID); // PositionPrice = Price
                            NumLeft = Math.Min(NumLeft + 1, LinksOnLeft.Length);
                         }
                         else
                         {
-                           LinksOnRight[Math.Min(NumRight, LinksOnRight.Length - 1)] = new Link(cap.Price, cap.Price2, true, cap.UniqueID); // PositionPrice = Price
+                           LinksOnRight[Math.Min(NumRight, LinksOnRight.Length - 1)] = new Link(cap.Price, cap.Price2 == double.MinValue ? cap.Price : cap.Price2, true, cap.UniqueID); // PositionPrice = Price
                            NumRight = Math.Min(NumRight + 1, LinksOnRight.Length);
                         }
                         break;

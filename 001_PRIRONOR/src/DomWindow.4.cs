@@ -325,7 +325,10 @@ namespace PRIRONOR
                         _currentOrder.TargetAccountID = Account.AccountID;
 
                     // The capsule is paired with the command so the reply can update it. It is
-                    // cleared before the send so a later submit cannot reuse it.
+                    // cleared before the send so a later submit cannot reuse it. A new order's capsule
+                    // waits for the broker's transaction of its ClientOrderID, a modify for its order's
+                    // changed transaction (TradeCapsuleFindPending).
+                    if (CurrentCap != null) { if (CurrentCap.IsModify) CurrentCap.PendingModify = true; else CurrentCap.PendingTransmit = true; }
                     PendingCommands.Add(_currentOrder, CurrentCap);
                     CurrentCap = null;
                     store.TradeSendCommand(_currentOrder);

@@ -362,6 +362,9 @@ namespace PRIRONOR {
 				try {
 					Grid.Clear(ClearFlags.All);
 					allColumns.Reset();
+					// A saved view without a shown column (older layouts kept one) would leave the grid
+					// blank: it gets the default columns.
+					if (!CurrentView.Columns.Any(c => c != null && c.Visible)) allColumns.SetDefaultView(CurrentView);
 					// The saved view is validated against the reset column list before it is
 					// applied, so the view's IDs can be looked up in allColumns.
 					CurrentView.Validate(allColumns, allColumns.ListType, false);

@@ -553,7 +553,7 @@ namespace PRIRONOR
 				if (value)
 				{
 					MainPopupMenu.Items.Clear();
-					PopulateMainPopupMenu(MainPopupMenu);
+					PopulateMainPopupMenu(MainPopupMenu, MainActionSymbols, MainPopupMenuExcludeItems);
 				}
 			}
 		}
@@ -576,7 +576,7 @@ namespace PRIRONOR
 						else
 						{
 							MainPopupMenu.Items.Clear();
-							PopulateMainPopupMenu(MainPopupMenu);
+							PopulateMainPopupMenu(MainPopupMenu, MainActionSymbols, MainPopupMenuExcludeItems);
 						}
 					};
 

@@ -362,13 +362,13 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 				// last.
 				gridUC.DDManager.MaxDraggableColumn = ((RowColCollection)((C1FlexGridBase)gridUC.Grid).Cols).Count - 2;
 				int gridCol = ((RowColCollection)((C1FlexGridBase)gridUC.Grid).Cols).Fixed;
-				// SYMBOL entries in the view are skipped because the symbol column was already
-				// placed at fixed position 1; gridCol advances only for columns actually
-				// configured.
+				// SYMBOL and TREEBASE entries in the view are skipped because those columns were
+				// already placed at fixed positions 1 and 0; gridCol advances only for columns
+				// actually configured.
 				for (colIndex = 0; colIndex < gridUC.CurrentView.Columns.Count; colIndex++)
 				{
 					ColParams viewParams = gridUC.CurrentView.Columns[colIndex];
-					if (!(viewParams.ID == "SYMBOL"))
+					if (!(viewParams.ID == "SYMBOL" || viewParams.ID == "TREEBASE"))
 					{
 						gridUC.ConfigureColumn(((C1FlexGridBase)gridUC.Grid).Cols[gridCol], viewParams);
 						gridCol++;

@@ -122,15 +122,16 @@ namespace PRIRONOR
                         {
                             try
                             {
-                                if (gridUC.Grid.SubtotalPosition == SubtotalPositionEnum.None)
+                                // The node goes above the group's rows as in the call and put grids, so
+                                // each strike lines up with its options.
+                                if (gridUC.Grid.SubtotalPosition == SubtotalPositionEnum.AboveData)
                                 {
                                     rowNode = gridUC.Grid.Rows.InsertNode(colcount, 1);
                                     row = rowNode.Row;
                                 }
                                 else
                                 {
-                                    // With a subtotal position set, the node is appended after the
-                                    // group's rows.
+                                    // Otherwise the node is appended after the group's rows.
                                     rowNode = gridUC.Grid.Rows.AddNode(1);
                                     row = rowNode.Row;
                                 }

@@ -419,6 +419,7 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 		}
 		LeftGridUC.SetQuotesActive(ribToggleStart.Pressed, true);
 		RightGridUC.SetQuotesActive(ribToggleStart.Pressed, true);
+		quotePanel.SetQuotesActive(ribToggleStart.Pressed, true);
 	}
 
 	private void Streamer_StateChanged(object sender, Streamer.Streamer.StateChangedEventArgs e)

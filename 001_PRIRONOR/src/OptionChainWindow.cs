@@ -232,6 +232,7 @@ namespace PRIRONOR
                 LeftGridUC.GetStreamingSymbols = _getStreamingSymbolsLeft;
                 LeftGridUC.PopulateColumnMenuCust = _populateColumnMenu;
                 LeftGridUC.CustomGridResize = CustomGridResize;
+                LeftGridUC.ResizeColumn = LeftGridUC.baseResizeColumn;
                 // Node merging, no row striping and disabled sorting apply to all three grids.
                 // Sorting or striping only one of them would break the row alignment between
                 // calls, strikes and puts.
@@ -256,6 +257,7 @@ namespace PRIRONOR
                 RightGridUC.GetStreamingSymbols = _getStreamingSymbolsRight;
                 RightGridUC.PopulateColumnMenuCust = _populateColumnMenu;
                 RightGridUC.CustomGridResize = CustomGridResize;
+                RightGridUC.ResizeColumn = RightGridUC.baseResizeColumn;
                 RightGrid.AllowMerging = AllowMergingEnum.Nodes;
                 RightGrid.StripeRows = false;
                 RightGrid.ExtendLastCol = true;
@@ -270,6 +272,7 @@ namespace PRIRONOR
                 CenterGridUC.PopulateColumns = PopulateColumnsCenter;
                 CenterGridUC.PopulateRows = PopulateRowsCenter;
                 CenterGridUC.CustomGridResize = CustomGridResize;
+                CenterGridUC.ResizeColumn = CenterGridUC.baseResizeColumn;
                 CenterGrid.AllowMerging = AllowMergingEnum.Nodes;
                 CenterGrid.StripeRows = false;
                 CenterGrid.ExtendLastCol = true;

@@ -59,7 +59,7 @@ namespace PRIRONOR
     private RibbonCheckBox ribScanHA;
     private RibbonCheckBox ribCBScanAutoRestart;
 
-    private bool scanPopulateNeeded;
+    private bool scanPopulateNeeded = true; // the list has not been filled yet
 
     private bool ScanHistorical; // true => Hist, false => intraday
     private bool ScanAutoBackfill;
@@ -304,6 +304,16 @@ namespace PRIRONOR
     private void ribScanHA_Click(object sender, EventArgs e)
     {
       ScanHA = ribScanHA.Checked;
+    }
+
+    private void ribCBScanAutoBackfill_Click(object sender, EventArgs e)
+    {
+      ScanAutoBackfill = ribCBScanAutoBackfill.Checked;
+    }
+
+    private void ribCBScanAutoRestart_Click(object sender, EventArgs e)
+    {
+      ScanAutoRestart = ribCBScanAutoRestart.Checked;
     }
 
     /// <summary>

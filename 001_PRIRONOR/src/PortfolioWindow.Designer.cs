@@ -1084,8 +1084,10 @@ namespace PRIRONOR
             this.ribScanTypeFilter.CanDepress = true;
             this.ribCBScanAutoBackfill.Name = "ribCBScanAutoBackfill";
             this.ribCBScanAutoBackfill.Text = "Auto Backfill";
+            this.ribCBScanAutoBackfill.Click += new System.EventHandler(this.ribCBScanAutoBackfill_Click);
             this.ribCBScanAutoRestart.Name = "ribCBScanAutoRestart";
             this.ribCBScanAutoRestart.Text = "Auto Restart";
+            this.ribCBScanAutoRestart.Click += new System.EventHandler(this.ribCBScanAutoRestart_Click);
             this.ribGroupScanChartSettings.Items.Add(this.ribScanDataGroup);
             this.ribGroupScanChartSettings.Items.Add(this.ribScanFreq);
             this.ribGroupScanChartSettings.Items.Add(this.ribScanExtendedHours);

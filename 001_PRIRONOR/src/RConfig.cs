@@ -415,8 +415,8 @@ namespace PRIRONOR
 		public bool ShowDecimalsOnTotals = true;
 		[DefaultValue("#,##0.00##")]
 		public string PriceFormat = "#,##0.00##";
-		[DefaultValue("+#,##0.00;-#,##0.00")]
-		public string ChangeFormat = "+#,##0.00;-#,##0.00";
+		[DefaultValue("#,##0.00")]
+		public string ChangeFormat = "#,##0.00";
 		[DefaultValue("#,##0")]
 		public string IntegerFormat = "#,##0";
 		[DefaultValue("#,##0")]

@@ -434,7 +434,10 @@ namespace PRIRONOR
             base.OnLayoutLoaded();
             if (Grid.CurrentColorScheme == null) SetColorScheme(Grid.DEFAULTColorSchemeID);
             PopulateColumns();
-            PopulateAsync();
+            // A window opened outside a layout load is told so from its constructor, before it has a handle
+            // to post to: the rows are listed once it loads, on its own thread.
+            if (IsHandleCreated) PopulateAsync();
+            else Load += (s, e) => PopulateAsync();
         }
         #endregion
 

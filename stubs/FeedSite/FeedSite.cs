@@ -259,7 +259,7 @@ namespace StandInFeedScript
 		{
 			List<Tick> day;
 			step = -1;
-			if (!_replay.TryGetValue(sym, out day) || day.Count == 0) return null;
+			if (!_replay.TryGetValue(sym, out day) || day.Count == 0) return OptionTick(sym, now, out step);
 			long n = now.Ticks / (TimeSpan.TicksPerMillisecond * ReplayStepMS);
 			step = (int)(n % day.Count);
 			Tick src = day[step];
@@ -522,6 +522,19 @@ namespace StandInFeedScript
 			SubAndNotify.Current.OnSubNotify(ID, "OCHAIN:" + symbol, chain);
 		}
 
+		/// <summary>An option contract's quote: its value (volatility 30%) on the underlying's tick of this moment.</summary>
+		private Tick OptionTick(string sym, DateTime now, out int step)
+		{
+			step = -1;
+			MTSymbolContract c = new MTSymbolContract();
+			c.SetSystemSymbol(sym);
+			Tick u = c.SymbolType == SymbolType.Option && c.Symbol != sym ? ReplayTick(c.Symbol, now, out step) : null;
+			if (u == null) return null;
+			double years = Math.Max(1, (c.ExpireDate - now.Date).TotalDays) / 365.0;
+			double value = Math.Max(0.01, Math.Round(BlackScholes(c.CallPut, u.Price, (double)c.StrikePrice, years, 0.30), 2));
+			return new Tick() { Time = now, Symbol = sym, Price = value, Size = 1, Bid = Math.Max(0, Math.Round(value - 0.05, 2)), Ask = Math.Round(value + 0.05, 2) };
+		}
+
 		private static double BlackScholes(bool call, double s, double k, double t, double vol)
 		{
 			double d1 = (Math.Log(s / k) + 0.5 * vol * vol * t) / (vol * Math.Sqrt(t));
@@ -622,7 +635,7 @@ namespace StandInFeedScript
 			}
 			MTTradeTransaction t = new MTTradeTransaction()
 			{
-				SiteID = ID, AccountID = a.ID, OrderID = ID + "-" + Interlocked.Increment(ref _orderSeq), ClientOrderID = order.CommandID,
+				SiteID = ID, AccountID = a.ID, OrderID = ID + "-" + Interlocked.Increment(ref _orderSeq), ClientOrderID = order.ClientOrderID,
 				Symbol = leg.Symbol.ToUpperInvariant(), QTY = (double)leg.Quantity, RemainingQTY = (double)leg.Quantity, Action = leg.Action,
 				LimitPrice = (double)leg.LimitPrice, StopPrice = (double)leg.StopPrice, TIF = leg.TIF, OrderDT = DateTime.UtcNow,
 				StatusID = OrderStatus.Open, Cancelable = true, Editable = true, Fills = new List<MTTradeTransactionsFill>()
@@ -863,7 +876,8 @@ namespace StandInFeedScript
 				SymbolType = symbolType, SettingsSymbolType = SymbolType.Stock | SymbolType.Option, CurrentSymbolType = symbolType,
 				OrderType = OrderType.Market | OrderType.Limit | OrderType.StopMarket | OrderType.StopLimit,
 				TIF = OrderTimeInForce.Day | OrderTimeInForce.GTC, Action = OrderAction.AllBuys | OrderAction.AllSells,
-				AllowRouting = false, AllowReversal = true, SupportsOptions = true
+				AllowRouting = false, AllowReversal = true, SupportsOptions = true,
+				CommandType = TradeCommandType.Flatten | TradeCommandType.Reverse   // carried out in TradeCommand
 			};
 		}
 		#endregion

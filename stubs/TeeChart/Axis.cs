@@ -14,8 +14,8 @@ namespace Steema.TeeChart
 		{
 			Left = new Axis(chart, false);
 			Right = new Axis(chart, false);
-			Top = new Axis(chart, true);
 			Bottom = new Axis(chart, true);
+			Top = new Axis(chart, true) { partner = Bottom };
 		}
 
 		public Axis Left { get; }
@@ -53,6 +53,9 @@ namespace Steema.TeeChart
 	{
 		private readonly Chart chart;
 		private double minimum, maximum;
+		/// <summary>The bottom axis, for the top one: while the top axis has no range of its own (a hidden top axis the chart's main series are put on), it converts as the bottom axis does.</summary>
+		internal Axis partner;
+		private Axis Same => partner != null && iMinimum == iMaximum ? partner : null;
 
 		/// <summary>A custom axis of chart (which side it is drawn on does not matter here).</summary>
 		public Axis(bool horizontal, bool otherSide, Chart chart) : this(chart, horizontal) { }
@@ -151,6 +154,7 @@ namespace Steema.TeeChart
 		/// <summary>The pixel of value, as a double.</summary>
 		internal double CalcPosValueDouble(double value)
 		{
+			if (Same != null) return Same.CalcPosValueDouble(value);
 			double lo = Scaled(iMinimum), hi = Scaled(iMaximum);
 			double range = hi - lo;
 			double f = range == 0 ? 0.5 : (Scaled(value) - lo) / range;
@@ -166,6 +170,7 @@ namespace Steema.TeeChart
 		/// <summary>The number of pixels a span of value covers.</summary>
 		public int CalcSizeValue(double value)
 		{
+			if (Same != null) return Same.CalcSizeValue(value);
 			double range = iMaximum - iMinimum;
 			return range == 0 ? 0 : Round(value * IAxisSize / range);
 		}
@@ -173,6 +178,7 @@ namespace Steema.TeeChart
 		/// <summary>The value at pixel pos.</summary>
 		public double DoubleCalcPosPoint(double pos)
 		{
+			if (Same != null) return Same.DoubleCalcPosPoint(pos);
 			if (IAxisSize == 0) return iMinimum;
 			double f = (pos - IStartPos) / IAxisSize;
 			if (!Horizontal) f = 1 - f;

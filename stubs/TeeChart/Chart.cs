@@ -211,12 +211,23 @@ namespace Steema.TeeChart
 		internal void OnBeforeDrawSeries(Graphics3D g) => BeforeDrawSeries?.Invoke(this, g);
 		internal void OnAfterDraw(Graphics3D g) => AfterDraw?.Invoke(this, g);
 
+		/// <summary>The last picture painted: a clipped repaint (XClipPoint) draws only the strip right of it and keeps the rest.</summary>
+		private Bitmap frame;
+
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
+			if (Width <= 0 || Height <= 0) return;
+			bool clipped = Chart.XClipPoint > 0 && frame != null && frame.Width == Width && frame.Height == Height;
+			if (!clipped) { frame?.Dispose(); frame = new Bitmap(Width, Height); }
 			// one chart paints at a time (see Graphics3D.TextLock)
 			lock (Drawing.Graphics3D.TextLock)
-				Chart.Draw(e.Graphics);
+				using (var g = Graphics.FromImage(frame))
+				{
+					if (clipped) g.SetClip(Chart.XClipRect);
+					Chart.Draw(g);
+				}
+			e.Graphics.DrawImageUnscaled(frame, 0, 0);
 		}
 	}
 }

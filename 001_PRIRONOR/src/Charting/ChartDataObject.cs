@@ -552,10 +552,10 @@ namespace PRIRONOR.Charting
             }
         }
 
-        /// <summary>The box (or range) size at a price: CandleSize / 1,000,000, or that percent of the price.</summary>
+        /// <summary>The box (or range) size at a price: CandleSize / 1,000,000, or that percent of the price; with no size (0, or the 1 the chart window makes of 0 when no box size was chosen for the chart type yet) a hundredth.</summary>
         private double BoxSize(double price)
         {
-            double size = FromLongToRangeSize(CandleSize);
+            double size = CandleSize > 1 ? FromLongToRangeSize(CandleSize) : 0;
             if (BoxSizePercent) size = Math.Abs(price) * size / 100.0;
             return size > 0 ? size : Math.Max(SmallestIncrement, 0.01);
         }

@@ -48,6 +48,9 @@ namespace PRIRONOR.MTLookup
             Activated = DateTime.Now;
             base.OnOpened(e);
             if (FocusOnOpen) Content.Focus();
+            // Mono's drop-down takes every key as it opens (ToolStrip.KeyboardActive) and drops those
+            // meant for other controls: without the focus, typing stays with the box the popup belongs to.
+            else if (PRIRONOR.Util.WinAPI.IsMono) typeof(ToolStrip).GetProperty("KeyboardActive", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.SetValue(this, false);
         }
 
         protected override void OnSizeChanged(EventArgs e)

@@ -12,7 +12,7 @@ namespace PRIRONOR.SettingsUI
     /// One action of a hotkey in the editor (Order, Cancel, ChangeOrder, Flatten, TradeQty,
     /// Account, Delay, ChartParameter, Hotkey, SymbolLink, RouteCycle, ...): a section whose tree
     /// holds the action's JSON, with a Disabled box and up, down and remove buttons on its
-    /// caption. The editor's cell editor edits the tree's values; GetJSON gives the action back.
+    /// caption. A value is edited in place (the node's label); GetJSON gives the action back.
     /// </summary>
     public class CommandPanel : SectionPanel
     {
@@ -60,6 +60,18 @@ namespace PRIRONOR.SettingsUI
             Resize += (s, e) => Tree.Width = Math.Max(50, ClientSize.Width - 4);
             // Right click: Copy / Paste of this action's JSON.
             Tree.MouseClick += (s, e) => { if (e.Button == MouseButtons.Right) Editor?.ShowTreeMenu(this, Tree, e.Location); };
+            // A value ("Name: value") is typed in place, its name kept: a left click opens it.
+            Tree.LabelEdit = true;
+            Tree.NodeMouseClick += (s, e) => { if (e.Button == MouseButtons.Left && e.Node.Nodes.Count == 0 && e.Node.Text.Contains(":")) e.Node.BeginEdit(); };
+            Tree.BeforeLabelEdit += (s, e) => e.CancelEdit = e.Node.Nodes.Count > 0 || !e.Node.Text.Contains(":");
+            Tree.AfterLabelEdit += (s, e) =>
+            {
+                if (e.Label == null) return;
+                e.CancelEdit = true;
+                e.Node.Text = HotkeyEditor.GetVarName(e.Node.Text, true) + ": " + (e.Label.Contains(":") ? HotkeyEditor.GetExpression(e.Label, true) : HotkeyEditor.TrimText(e.Label));
+                Editor?.ValidateTheHotKey();
+                Editor?.DoBottomButtons();
+            };
         }
 
         /// <summary>Shows an action (a {"Command": ...} wrapper gives its first command), its Disabled flag in the box.</summary>
@@ -72,11 +84,7 @@ namespace PRIRONOR.SettingsUI
             cbDisable.Checked = JSONUtil.GetJPropertyBoolean(command, "Disabled", false);
             command.Remove("Disabled");
             Action = command.Properties().FirstOrDefault()?.Name;
-            if (editor != null)
-            {
-                Tree.DrawMode = TreeViewDrawMode.OwnerDrawAll;
-                Tree.Font = editor.Font;
-            }
+            if (editor != null) Tree.Font = editor.Font;
             HotkeyEditorTrees.FillFromJSON(Tree, command);
             GetAllNodes();
             ExpandIt();

@@ -137,7 +137,7 @@ namespace PRIRONOR.SettingsUI {
 			if(cbSavedOrder.Checked != CurrentKey.IsSavedOrder) return true;
 
 			// get the bitflags for active windows based on CheckBoxes
-			MTHotkeyWinType type = MTHotkeyWinType.NoWhere;
+			MTHotkeyWinType type = MTHotkeyWinType.None;
 			if(cbChartI.Checked) type |= MTHotkeyWinType.IIChart;
 			if(cbChartH.Checked) type |= MTHotkeyWinType.TickChart;
 			if(cbDOM.Checked) type |= MTHotkeyWinType.DOM;
@@ -437,7 +437,7 @@ namespace PRIRONOR.SettingsUI {
 			ret.LongDesc = txtDesc.Text;
 			ret.Enabled = cbEnabled.Checked;
 			ret.IsSavedOrder = cbSavedOrder.Checked;
-			ret.ActiveWinType = MTHotkeyWinType.NoWhere;
+			ret.ActiveWinType = MTHotkeyWinType.None;
 			if(cbChartI.Checked) ret.ActiveWinType |= MTHotkeyWinType.IIChart;
 			if(cbChartH.Checked) ret.ActiveWinType |= MTHotkeyWinType.TickChart;
 			if(cbDOM.Checked) ret.ActiveWinType |= MTHotkeyWinType.DOM;

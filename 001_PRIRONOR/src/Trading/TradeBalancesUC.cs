@@ -55,6 +55,7 @@ namespace PRIRONOR.Trading
 
 
             PopulateRows = _populateRows;
+            ResizeColumn = _resizeColumn;
             PopulateColumns = new Action(() => this.CanPopulateRows = true);
 
             CurrentView = new ColumnView();

@@ -376,9 +376,10 @@ namespace PRIRONOR.Trading
             // restriction.
             ShowHalted = s != null && (s.Flag != (byte)0 || s.SSRI );
 
-            // The symbol box ends where the order type combo ends, less room for each visible
-            // icon. The icons are then placed after the box in order: halted first, then locate.
-            int _width = cmbOrderType.Right+2 - txtSymbol.Left;
+            // The symbol box ends where the action combo above it ends (the price box stands right of
+            // it, under the order type), less room for each visible icon. The icons are then placed
+            // after the box in order: halted first, then locate.
+            int _width = cmbAction.Right - txtSymbol.Left;
             if (ShowLocateReserveButton)
                 _width -= btLocateReserve.Width + 1;
             if (ShowHalted)

@@ -298,7 +298,7 @@ namespace PRIRONOR.Trading
                         w.Show(owner);
                         WinAPI.CheckForIllegalCrossThreadCalls = true;
 
-                        w.Closed += (object sender2, EventArgs e2) => w.OnThreadExit();
+                        w.FormClosed += (sender2, e2) => w.OnThreadExit();   // after OnFormClosed: leaving the thread disposes the window
 
                         Application.Run(w);
                     }

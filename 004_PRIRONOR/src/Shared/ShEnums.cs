@@ -288,7 +288,6 @@ namespace PRIRONOR.Shared
         /// </summary>
         ShowLogoDashboard = 128,
         // Other spellings the hotkey editor and windows use.
-        NoWhere = None,
         TickChart = HistChart,
         ChartHistorical = HistChart,
         IIChart = IntraChart,
@@ -732,7 +731,7 @@ namespace PRIRONOR.Shared
 
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
         Unspecified = Any, None = Any, NONE = Any, RefNone = Any,
-        Level1 = L1, Quote = L1, QUOTE = L1, MarketData = L1, StreamingQuotes = L1, RealtimeQuote = L1, REALTIME = L1, Quotes = L1,
+        Level1 = L1, Quote = L1, QUOTE = L1, MarketData = L1, StreamingQuotes = L1, RealtimeQuote = L1, REALTIME = L1, Quotes = L1, OptionRisk = L1,
         DELAYEDQUOTE = DelayedQuote, FIXEDDELAYED = DelayedQuote,
         Level2 = L2, Quote2 = L2, LEVEL_II = L2, LevelII = L2, BaseType_LevelII = L2, MarketDepth = L2, DepthOfMarket = L2, SSST_LEVEL_II_FULL = L2,
         NEWS = News, NEWSSTORY = NewsStory,
@@ -751,7 +750,7 @@ namespace PRIRONOR.Shared
         GridFull = FullQuote, AggregatedQuotes_All = FullQuote,
         MTTradingEnabled = Trading, TradingExchange = Trading,
         OPTIONCHAIN = OptionChain, OptionChains = OptionChain,
-        OptionQuote = OptionChainQuote, L1OptionChain = OptionChainQuote, OptionMarket = OptionChainQuote, OptionRisk = OptionChainQuote,
+        OptionQuote = OptionChainQuote, L1OptionChain = OptionChainQuote, OptionMarket = OptionChainQuote,
         OPTION = Option,
         STOCK = Stock, FUTURE = Futures,
         Imbalance = Imbalances, CurrentDayNotifications = Imbalances,

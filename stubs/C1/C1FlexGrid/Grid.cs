@@ -354,12 +354,13 @@ namespace C1.Win.C1FlexGrid
         public bool SetData(int r, string colName, object value) { this[r, colName] = value; return true; }
         public bool SetData(CellRange rg, object value) { rg.Data = value; return true; }
 
-        /// <summary>The cell's data as shown: formatted with the cell's Format.</summary>
+        /// <summary>The cell's data as shown: formatted with the cell's Format, else its column's.</summary>
         public string GetDataDisplay(int r, int c)
         {
             object v = this[r, c];
             if (v == null) return "";
             string fmt = r < Rows.Fixed ? "" : GetCellStyleDisplay(r, c)?.Format;
+            if (string.IsNullOrEmpty(fmt) && r >= Rows.Fixed) fmt = Cols[c].Style?.Format;     // a style without its own Format takes the column's
             if (!string.IsNullOrEmpty(fmt) && v is IFormattable f) return f.ToString(fmt, CultureInfo.CurrentCulture);
             return Convert.ToString(v, CultureInfo.CurrentCulture);
         }
@@ -950,9 +951,12 @@ namespace C1.Win.C1FlexGrid
                         bool fix = r < Rows.Fixed || c < Cols.Fixed;
                         if ((pass == 0) == fix || !Cols[c].Visible) continue;
                         Rectangle rc = CellRect(r, c, y);
+                        int c0 = c;     // merging: equal neighbours in a merging row are drawn as one cell
+                        if (!fix && AllowMerging != AllowMergingEnum.None && Rows[r].AllowMerging && this[r, c] != null)
+                            for (; c + 1 < Cols.Count && Equals(this[r, c + 1], this[r, c0]); c++) rc.Width += Cols[c + 1].Visible ? Cols[c + 1].WidthDisplay : 0;
                         if (rc.Width <= 0 || rc.Height <= 0 || !rc.IntersectsWith(pe.ClipRectangle)) continue;
                         if (!fix && (rc.Bottom <= FixedHeight || rc.Right <= FixedWidth)) continue;
-                        DrawOneCell(g, r, c, rc, fix);
+                        DrawOneCell(g, r, c0, rc, fix);
                     }
                 }
         }

@@ -65,7 +65,8 @@ namespace C1.Win.C1Ribbon
         public RibbonItem this[int index] { get => (RibbonItem)List[index]; set => List[index] = value; }
         public RibbonItem this[string name] => this.FirstOrDefault(i => i.Name == name);
 
-        public int Add(RibbonItem item) => List.Add(item);
+        /// <summary>Adds the item at the end; an item already in the collection moves there (a collection holds an item once).</summary>
+        public int Add(RibbonItem item) { Remove(item); return List.Add(item); }
 
         /// <summary>Adds a button showing the text and returns it.</summary>
         public RibbonButton Add(string text)

@@ -420,12 +420,18 @@ namespace C1.Win.C1Ribbon
                 host.Controls.Add(box);
             }
             committed = Text;
-            int label = Label.Length > 0 ? TextRenderer.MeasureText(Label + " ", host.Font).Width : 0;
-            box.Bounds = new Rectangle(r.X + label, r.Y, Math.Max(r.Width - label, TextAreaWidth), r.Height);
+            Place(host, r);
             box.Visible = true;
             box.BringToFront();
             box.Focus();
             box.SelectAll();
+        }
+
+        /// <summary>Puts the box over the text area of the item's place on the host.</summary>
+        internal void Place(Control host, Rectangle r)
+        {
+            int label = Label.Length > 0 ? TextRenderer.MeasureText(Label + " ", host.Font).Width : 0;
+            TextBox.Bounds = new Rectangle(r.X + label, r.Y, Math.Max(r.Width - label, TextAreaWidth), r.Height);
         }
 
         void Commit() { if (Text != committed) OnChangeCommitted(EventArgs.Empty); }

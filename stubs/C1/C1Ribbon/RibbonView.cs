@@ -23,6 +23,7 @@ namespace C1.Win.C1Ribbon
                 if (i is RibbonToolBar tb) { l.AddRange(Layout(g, font, tb.Items, x, y, height, right)); x = l.Count > 0 ? l[l.Count - 1].Item2.Right + 2 : x; continue; }
                 string t = Caption(i);
                 int w = Math.Max(i is RibbonSeparator ? 4 : 16, (int)g.MeasureString(t, font).Width + 8);
+                if (i is RibbonTextBox tx) w = Math.Max(w, (tx.Label.Length > 0 ? (int)g.MeasureString(tx.Label + " ", font).Width : 0) + tx.TextAreaWidth);
                 if (x + w > right && x > 0) break;
                 l.Add((i, new Rectangle(x, y, w, height)));
                 x += w + 2;
@@ -64,13 +65,16 @@ namespace C1.Win.C1Ribbon
             switch (i)
             {
                 case RibbonComboBox cb:
+                    cb.DroppedDown = true;      // its owner may fill the list now (DropDown)
                     var cm = new ContextMenuStrip();
+                    cm.Closed += (s, e) => cb.DroppedDown = false;
                     for (int k = 0; k < cb.Items.Count; k++)
                     {
                         int index = k;
                         cm.Items.Add(cb.Items[k].Text, null, (s, e) => cb.SelectedIndex = index);
                     }
-                    cm.Show(host, where);
+                    if (cm.Items.Count == 0) cb.DroppedDown = false;
+                    else cm.Show(host, where);
                     break;
                 case RibbonNumericBox nb:
                     nb.SpinUp();
@@ -117,6 +121,14 @@ namespace C1.Win.C1Ribbon
         {
             base.OnHandleCreated(e);
             AutoHeight();
+        }
+
+        /// <summary>The ribbon stays last in its window's z-order, so it docks first (the top of the window) above the
+        /// content the window adds after it.</summary>
+        protected override void OnParentChanged(EventArgs e)
+        {
+            base.OnParentChanged(e);
+            if (Parent != null) Parent.ControlAdded += (s, a) => { if (a.Control != this && Parent == s && Dock == DockStyle.Top) SendToBack(); };
         }
 
         /// <summary>The application menu drops its left and bottom pane items as a menu; split buttons open their lists.</summary>
@@ -177,7 +189,11 @@ namespace C1.Win.C1Ribbon
             }
             shown.Clear();
             try { PaintGroups(g, f); }
-            finally { foreach (var ed in Controls.OfType<TextBox>().Where(b => b.Visible && !shown.Any(x => (x.item as RibbonEditItem)?.TextBox == b)).ToList()) ed.Visible = false; }
+            finally
+            {
+                foreach (var (item, r) in shown) if (item is RibbonEditItem ed && ed.TextBox.Visible && ed.TextBox.Parent == this) ed.Place(this, r);
+                foreach (var ed in Controls.OfType<TextBox>().Where(b => b.Visible && !shown.Any(x => (x.item as RibbonEditItem)?.TextBox == b)).ToList()) ed.Visible = false;
+            }
         }
 
         void PaintGroups(Graphics g, Font f)

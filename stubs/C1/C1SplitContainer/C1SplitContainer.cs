@@ -12,18 +12,36 @@ namespace C1.Win.C1SplitContainer
     public enum PanelTextAlign { Left, Center, Right }
     public enum ToolTipGradient { None, Blue, Gold, Metal, Silver, Green, Metallic, Office2k7Silver }
 
-    /// <summary>Panels of a split container; each added panel goes into the container's controls after the ones before it.</summary>
+    /// <summary>Panels of a split container, in the order the container lays them out; adding or removing one adds or removes it among the container's controls.</summary>
     public class SplitterPanelCollection : List<C1SplitterPanel>
     {
         readonly C1SplitContainer owner;
 
         public SplitterPanelCollection(C1SplitContainer owner) { this.owner = owner; }
 
-        public new void Add(C1SplitterPanel panel)
+        public new void Add(C1SplitterPanel panel) => Insert(Count, panel);
+
+        public new void Insert(int index, C1SplitterPanel panel)
         {
-            base.Add(panel);
+            base.Insert(index, panel);
             owner.Controls.Add(panel);
-            panel.BringToFront();   // docked after (inside) the panels added before
+            owner.PerformLayout();
+            owner.Invalidate();
+        }
+
+        public new bool Remove(C1SplitterPanel panel)
+        {
+            int i = IndexOf(panel);
+            if (i >= 0) RemoveAt(i);
+            return i >= 0;
+        }
+
+        public new void RemoveAt(int index)
+        {
+            var panel = this[index];
+            base.RemoveAt(index);
+            owner.Controls.Remove(panel);
+            owner.PerformLayout();
             owner.Invalidate();
         }
     }
@@ -67,6 +85,101 @@ namespace C1.Win.C1SplitContainer
         public void BeginInit() { }
         public void EndInit() { }
 
+        /// <summary>The panels shown, in layout order (all of them while the container itself is not shown).</summary>
+        List<C1SplitterPanel> Shown() => Panels.FindAll(p => !Visible || p.Visible);
+
+        static bool Vertical(C1SplitterPanel p) => p.Dock == PanelDockStyle.Top || p.Dock == PanelDockStyle.Bottom;
+
+        /// <summary>
+        /// Lays the panels out one after another from the edge each is docked to: a panel takes its SizeRatio
+        /// percent of the space still left (its Height or Width when it has no ratio), a splitter gap follows
+        /// it, and the last panel shown fills what remains.
+        /// </summary>
+        protected override void OnLayout(LayoutEventArgs e)
+        {
+            var left = DisplayRectangle;
+            var shown = Shown();
+            for (int i = 0; i < shown.Count; i++)
+            {
+                var p = shown[i];
+                if (i == shown.Count - 1 || p.Dock == PanelDockStyle.Fill) { if (p.OwnSize == null) p.OwnSize = p.Size; p.Bounds = left; continue; }
+                var own = p.OwnSize ?? p.Size;
+                p.OwnSize = null;
+                bool v = Vertical(p);
+                int room = v ? left.Height : left.Width;
+                int size = System.Math.Max(0, System.Math.Min(room, p.SizeRatio > 0 ? (int)(room * p.SizeRatio / 100) : v ? own.Height : own.Width));
+                int gap = System.Math.Min(SplitterWidth, room - size);
+                switch (p.Dock)
+                {
+                    case PanelDockStyle.Top: p.Bounds = new Rectangle(left.X, left.Y, left.Width, size); left.Y += size + gap; left.Height -= size + gap; break;
+                    case PanelDockStyle.Bottom: p.Bounds = new Rectangle(left.X, left.Bottom - size, left.Width, size); left.Height -= size + gap; break;
+                    case PanelDockStyle.Left: p.Bounds = new Rectangle(left.X, left.Y, size, left.Height); left.X += size + gap; left.Width -= size + gap; break;
+                    default: p.Bounds = new Rectangle(left.Right - size, left.Y, size, left.Height); left.Width -= size + gap; break;
+                }
+            }
+            base.OnLayout(e);
+        }
+
+        C1SplitterPanel dragged;    // the panel whose splitter is being dragged
+        int dragFrom;               // where the drag started (y or x)
+
+        /// <summary>The panel whose splitter gap holds the point, if any (the last panel shown has none).</summary>
+        C1SplitterPanel SplitterAt(Point pt)
+        {
+            var shown = Shown();
+            for (int i = 0; i < shown.Count - 1; i++)
+            {
+                var p = shown[i];
+                if (!p.Resizable || p.Dock == PanelDockStyle.Fill) continue;
+                var b = p.Bounds;
+                var gap = p.Dock == PanelDockStyle.Top ? new Rectangle(b.X, b.Bottom, b.Width, SplitterWidth)
+                    : p.Dock == PanelDockStyle.Bottom ? new Rectangle(b.X, b.Y - SplitterWidth, b.Width, SplitterWidth)
+                    : p.Dock == PanelDockStyle.Left ? new Rectangle(b.Right, b.Y, SplitterWidth, b.Height)
+                    : new Rectangle(b.X - SplitterWidth, b.Y, SplitterWidth, b.Height);
+                if (gap.Contains(pt)) return p;
+            }
+            return null;
+        }
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Left && (dragged = SplitterAt(e.Location)) != null)
+                dragFrom = Vertical(dragged) ? e.Y : e.X;
+            base.OnMouseDown(e);
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            var p = dragged ?? SplitterAt(e.Location);
+            Cursor = p == null ? Cursors.Default : Vertical(p) ? Cursors.HSplit : Cursors.VSplit;
+            base.OnMouseMove(e);
+        }
+
+        /// <summary>Ends a splitter drag: the panel grows or shrinks by the distance moved, keeping its size as a ratio when it had one.</summary>
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            var p = dragged;
+            dragged = null;
+            if (p != null)
+            {
+                bool v = Vertical(p);
+                int moved = (v ? e.Y : e.X) - dragFrom;
+                if (p.Dock == PanelDockStyle.Bottom || p.Dock == PanelDockStyle.Right) moved = -moved;
+                int size = System.Math.Max(v ? p.MinHeight : p.MinWidth, (v ? p.Height : p.Width) + moved);
+                if (p.SizeRatio > 0)
+                {
+                    // the space the panel's ratio was taken of: its own size over its ratio
+                    double room = (v ? p.Height : p.Width) * 100 / p.SizeRatio;
+                    p.SizeRatio = System.Math.Min(100, size * 100 / System.Math.Max(1, room));
+                }
+                else if (v) p.Height = size;
+                else p.Width = size;
+                PerformLayout();
+                OnSplitterMoved(System.EventArgs.Empty);
+            }
+            base.OnMouseUp(e);
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
@@ -85,29 +198,32 @@ namespace C1.Win.C1SplitContainer
 
     public class C1SplitterPanel : Panel
     {
-        public C1SplitterPanel() { base.Dock = DockStyle.Fill; }
-
+        /// <summary>The edge the container lays the panel out from (Top unless set); the container sets its bounds.</summary>
         public new PanelDockStyle Dock
         {
             get => dock;
-            set
-            {
-                dock = value;
-                base.Dock = value == PanelDockStyle.Left ? DockStyle.Left : value == PanelDockStyle.Top ? DockStyle.Top
-                    : value == PanelDockStyle.Right ? DockStyle.Right : value == PanelDockStyle.Bottom ? DockStyle.Bottom : DockStyle.Fill;
-            }
+            set { dock = value; Parent?.PerformLayout(); }
         }
-        PanelDockStyle dock = PanelDockStyle.Fill;
+        PanelDockStyle dock = PanelDockStyle.Top;
 
         public PanelTextAlign HeaderTextAlign { get; set; }
         public bool KeepRelativeSize { get; set; } = true;
         public bool Resizable { get; set; } = true;
-        public double SizeRatio { get; set; }
+        /// <summary>The percent of the space still left in the container that the panel takes (0: its own Height or Width).</summary>
+        public double SizeRatio
+        {
+            get => sizeRatio;
+            set { sizeRatio = value; Parent?.PerformLayout(); }
+        }
+        double sizeRatio;
         public bool ResizeWhileDragging { get; set; }
         public int MinHeight { get => MinimumSize.Height; set => MinimumSize = new Size(MinimumSize.Width, value); }
         public int MinWidth { get => MinimumSize.Width; set => MinimumSize = new Size(value, MinimumSize.Height); }
 
         /// <summary>Forgets the kept size ratio, so the panel's current size becomes the ratio.</summary>
         public void ResetSizeRatio() => SizeRatio = 0;
+
+        /// <summary>Its own size from before it was last laid out filling the rest of the container (null while it is not).</summary>
+        internal Size? OwnSize;
     }
 }

@@ -144,7 +144,7 @@ namespace PRIRONOR.Tests.Alerts
 				Feed("POPA", 21f);
 				PRIRONOR.TaskbarNotifier.TBNotifyWinBase win = null;
 				Assert.True(AlertFixture.WaitUntil(() => (win = MTSettings.CurrentApp.NotifyManager.FindEvent(e => (e as PRIRONOR.TaskbarNotifier.TBNotifyEventAlert)?.Symbol == "POPA")?.NotificationWindow) != null, 10000), "popup shown");
-				Assert.Contains("POPA", win.Text);
+				Assert.True(AlertFixture.WaitUntil(() => win.Text.Contains("POPA")), "its title");   // set after the window is made
 				System.Windows.Forms.Control disable = null; // the popup lays out its buttons on its own thread
 				Assert.True(AlertFixture.WaitUntil(() => win.IsHandleCreated && (disable = (System.Windows.Forms.Control)win.Invoke((Func<object>)(() => win.Controls.Find("AlertDisable", true).FirstOrDefault()))) != null), "its Disable button");
 				win.Invoke((Action)((System.Windows.Forms.Button)disable).PerformClick);

@@ -140,6 +140,12 @@ namespace PRIRONOR.Tests.Charts
 			// up 10-11, 11-12, 12-13; 11.5 is not two boxes down; 10.9 is: a down brick 12-11
 			Assert.Equal(new[] { (10.0, 11.0), (11, 12), (12, 13), (12, 11) }, cdo.ChartCandles.Select(k => (k.Open, k.Close)).ToArray());
 			Assert.Equal(new long[] { 0, 1, 2, 3 }, cdo.ChartCandles.Select(k => k.Timestamp).ToArray());
+
+			// no box size chosen for renko yet: the chart window gives a candle size of 1, the bricks are a hundredth
+			cdo.CandleSize = 1;
+			cdo.FullRecalc(false);
+			Assert.Equal(0.01, cdo.ChartCandles[0].Boxsize, 6);
+			Assert.InRange(cdo.ChartCandles.Count, 300, 700);
 		}
 
 		[Fact]
@@ -271,7 +277,7 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(MTContentWindow.CreateInThread(saved.Type, null, true, null, saved));
 			ChartWindowIntraday again = null;
 			Assert.True(SignedIn.Pump(() => (again = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<ChartWindowIntraday>().FirstOrDefault(x => x != w))?.IsLoaded == true), "reopened");
-			Func<string> onChart = () => string.Join(",", again.Charts?[0]?.ChartDrawItems.Select(d => d.GetType().Name) ?? new string[0]);
+			Func<string> onChart = () => string.Join(",", again.Charts?[0]?.ChartDrawItems.Where(d => d.PixelCoord[0].X > 0).Select(d => d.GetType().Name) ?? new string[0]); // placed on the chart
 			Assert.True(SignedIn.Pump(() => (string)again.Invoke(onChart) == "ChartDrawItem_Line"), (string)again.Invoke(onChart));
 			again.Invoke((Action)again.Close);
 		}
@@ -326,13 +332,13 @@ namespace PRIRONOR.Tests.Charts
 
 		static IEnumerable<Control> All(Control c) => c.Controls.Cast<Control>().SelectMany(x => All(x).Prepend(x));
 
-		[Fact]
-		public void BuyAtAsk_Armed_ShowsItsCapsule_AndFillsAtTheBroker()
+		double Position() => MTTradeManager.Current.GetPositions(account.AccountKey).Items.ToList().Where(p => p.Symbol == "ACME").Sum(p => p.QTY);
+
+		/// <summary>Does what asks for the trading password (typing it) and for a Yes (answering it), until done holds.</summary>
+		void AnsweringPrompts(Action act, Func<bool> done, string what)
 		{
 			MTSettings.TradingAuthFreq = SecurityAuthFreq.PerSessionPerAccount;
 			TradingAuthPrompt.ClearAuth(null);
-			Tick("ribCBTradingEnable");
-			// the user types the trading password and agrees to auto-transmit
 			using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
 			{
 				timer.Tick += (s, e) =>
@@ -344,16 +350,45 @@ namespace PRIRONOR.Tests.Charts
 							yes.PerformClick();
 				};
 				timer.Start();
-				Tick("ribCBTradingArm");
-				Assert.True(SignedIn.Pump(() => win.TradeAutoTransmit), "auto-transmit armed");
+				act();
+				Assert.True(SignedIn.Pump(done), what);
 			}
-			double Position() => MTTradeManager.Current.GetPositions(account.AccountKey).Items.ToList().Where(p => p.Symbol == "ACME").Sum(p => p.QTY);
+		}
+
+		[Fact]
+		public void BuyAtAsk_Armed_ShowsItsCapsule_AndFillsAtTheBroker()
+		{
+			Tick("ribCBTradingEnable");
+			// the user types the trading password and agrees to auto-transmit
+			AnsweringPrompts(() => Tick("ribCBTradingArm"), () => win.TradeAutoTransmit, "auto-transmit armed");
 			double before = Position();
 			((MTRibNumericEdit)typeof(ChartWindow).GetField("ribTradeQty", SignedIn.Any).GetValue(win)).Value = 20;
 			typeof(ChartWindow).GetMethod("TradeAction", SignedIn.Any).Invoke(win, new object[] { MTShortcuts.Action.Chart_BuyAtAsk, 0, 0.0 });
 
 			Assert.Contains(win.VTR.TradeCapsuleList, c => c.BuySide && c.Qty == 20);
 			Assert.True(SignedIn.Pump(() => Position() == before + 20), $"position {Position()}");
+		}
+
+		[Fact]
+		public void HotkeySavedForTheChart_RunsOnItsKey_AndFills()
+		{
+			PRIRONOR.Tests.Trading.TicketTests.GrantHotkeys();
+			Tick("ribCBTradingEnable");   // not armed: the hotkey's Send transmits
+			// as the hotkey editor saves it: its key in a Hotkey command, the Chart (Intraday) box ticked
+			var rec = new MTHotkeyRec(null, "Buy 15 on F9", Newtonsoft.Json.Linq.JObject.Parse(@"{ ""Command"": [ { ""Hotkey"": { ""Enabled"": ""true"", ""Hotkey"": ""F9"" } },
+				{ ""Order"": { ""Drop"": ""true"", ""Send"": ""true"", ""Legs"": [ { ""OrderType"": ""Limit"", ""Action"": ""Buy"", ""Quantity"": ""15"", ""LimitPrice"": ""1000"" } ] } } ] }"))
+				{ ActiveWinType = MTHotkeyWinType.IntraChart };
+			MTSettings.Hotkeys.AddItem(rec, true);
+			MTSettings.Hotkeys.RecalcActiveKeys();
+			try
+			{
+				double before = Position();
+				// F9 as Windows Forms delivers a key: to the focused control, up to the window
+				Control to = win.ActiveControl ?? win;
+				var key = Message.Create(to.Handle, 0x100, (IntPtr)Keys.F9, IntPtr.Zero);
+				AnsweringPrompts(() => Assert.True(to.PreProcessMessage(ref key)), () => Position() == before + 15, $"position {Position()}");
+			}
+			finally { MTSettings.Hotkeys.Remove(rec.UniqueID); }
 		}
 
 		[Fact]

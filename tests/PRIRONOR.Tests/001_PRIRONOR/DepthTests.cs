@@ -100,24 +100,32 @@ namespace PRIRONOR.Tests.Depth
 			return done();
 		}
 
-		// Level II: the book as it comes from the stream fills the market-maker grid, and the
-		// aggregate grid sums sizes and orders per price
+		// Level II opened from a layout as the program opens one (its own thread; the columns are built once the
+		// layout is loaded; an older layout's empty column view gets the default columns): the book as it comes
+		// from the stream fills the market-maker grid, and the aggregate grid sums sizes and orders per price
 		[Fact]
-		public void LevelII_DepthRecord_FillsTheGridAndAggregatesPerPrice()
+		public void LevelII_FromALayout_DepthRecord_FillsTheGridAndAggregatesPerPrice()
 		{
-			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("AAPL") };
-			var w = new LevelIIWindow(layout); wins.Add(w);
-			w.LayoutParams = layout;
-			var h = w.Handle;
-			var rec = Book("AAPL", ("B", "ARCA", 100, 10.00), ("B", "NSDQ", 200, 10.00), ("B", "BATS", 300, 9.99),
-				("A", "EDGX", 70, 10.01), ("A", "ARCA", 90, 10.02), ("A", "NSDQ", 10, 10.02));
-			typeof(LevelIIWindow).GetMethod("Data_DepthChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, new object[] { rec, EventArgs.Empty });
-			Assert.True(Pump(() => ((L2Element[])Get(w, "AggAskItems"))?.Length > 0));
+			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("AAPL"), Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
+			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
+			LevelIIWindow w = null;
+			var grid = new Func<C1.Win.C1FlexGrid.C1FlexGrid>(() => (C1.Win.C1FlexGrid.C1FlexGrid)Get(w, "Grid"));
+			Func<string[]> shown = () => (string[])w.Invoke((Func<string[]>)(() => grid().Cols.Cast<C1.Win.C1FlexGrid.Column>().Where(c => c.Visible).Select(c => c.Name).ToArray()));
+			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true && shown().Contains("BID"), 20000), "columns on layout load");
+			try
+			{
+				Assert.Contains("ASK", shown());
+				var rec = Book("AAPL", ("B", "ARCA", 100, 10.00), ("B", "NSDQ", 200, 10.00), ("B", "BATS", 300, 9.99),
+					("A", "EDGX", 70, 10.01), ("A", "ARCA", 90, 10.02), ("A", "NSDQ", 10, 10.02));
+				w.Invoke((Action)(() => typeof(LevelIIWindow).GetMethod("Data_DepthChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, new object[] { rec, EventArgs.Empty })));
+				Assert.True(Pump(() => ((L2Element[])Get(w, "AggAskItems"))?.Length > 0));
 
-			Assert.Equal(new[] { ("NSDQ", 10.00), ("ARCA", 10.00), ("BATS", 9.99) }, ((L2Element[])Get(w, "BidItems")).Select(b => (b.MMID, b.Price)));
-			Assert.Equal(new[] { (10.00, 300.0, 2), (9.99, 300, 1) }, ((L2Element[])Get(w, "AggBidItems")).Select(b => (b.Price, b.Size, b.NumOrders)));
-			Assert.Equal(new[] { (10.01, 70.0, 1), (10.02, 100, 2) }, ((L2Element[])Get(w, "AggAskItems")).Select(a => (a.Price, a.Size, a.NumOrders)));
-			Assert.True(Pump(() => ((C1.Win.C1FlexGrid.C1FlexGrid)Get(w, "Grid")).Rows.Count == 4)); // header + 3 rows
+				Assert.Equal(new[] { ("NSDQ", 10.00), ("ARCA", 10.00), ("BATS", 9.99) }, ((L2Element[])Get(w, "BidItems")).Select(b => (b.MMID, b.Price)));
+				Assert.Equal(new[] { (10.00, 300.0, 2), (9.99, 300, 1) }, ((L2Element[])Get(w, "AggBidItems")).Select(b => (b.Price, b.Size, b.NumOrders)));
+				Assert.Equal(new[] { (10.01, 70.0, 1), (10.02, 100, 2) }, ((L2Element[])Get(w, "AggAskItems")).Select(a => (a.Price, a.Size, a.NumOrders)));
+				Assert.True(Pump(() => (int)w.Invoke((Func<int>)(() => grid().Rows.Count)) == 4)); // header + 3 rows
+			}
+			finally { w.Invoke((Action)w.Close); }
 		}
 
 		// the depth chart: cumulative bid size/value to the left of the mid, ask to the right
@@ -197,10 +205,11 @@ namespace PRIRONOR.Tests.Depth
 		static void Raise(Control c, string on, EventArgs e) =>
 			typeof(Control).GetMethod(on, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
 
-		// a click in the bid column at the ask's row places a buy capsule; its confirm button sends it
-		// behind the trading password, and the broker fills it at the ask
+		// a click in the bid column at a price's row places a buy capsule; its confirm button sends it
+		// behind the trading password, the broker's working order is drawn on that row, and its cancel
+		// button cancels it
 		[Fact]
-		public void LadderClick_AtTheAsk_ConfirmedOrderFillsAtTheBroker()
+		public void LadderClick_ConfirmedOrderWorksOnItsRow_AndItsCancelButtonCancelsIt()
 		{
 			var login = MTSettings.TradeSites.Values.FirstOrDefault(u => u.SiteID == "FEED");
 			if (login == null)
@@ -220,19 +229,22 @@ namespace PRIRONOR.Tests.Depth
 			MTSettings.TradingAuthFreq = SecurityAuthFreq.PerSessionPerAccount;
 			TradingAuthPrompt.ClearAuth(null);
 			var layout = new MTLayoutDOM { Symbol = new MTSymbol("ACME"), StreamerID = "FEED", AccountKey = account.AccountKey };
-			var w = new DOMWindow(layout) { Size = new System.Drawing.Size(500, 700) };
+			var w = new DOMWindow(layout) { Size = new System.Drawing.Size(500, 700), StartPosition = FormStartPosition.Manual, Location = System.Drawing.Point.Empty };
 			try
 			{
 				w.LayoutParams = layout;
 				w.Show();
 				var grid = (BaseGrid)Get(w, "Grid");
 				Assert.True(Pump(() => (Get(w, "lastSymData") as SymbolData)?.Ask > 0 && ((L2Element[])Get(w, "BidItems"))?.Length > 0 && (double)Get(w, "TopRowPrice") > 0));
-				double ask = ((SymbolData)Get(w, "lastSymData")).Ask;
+				double price = Math.Round(((SymbolData)Get(w, "lastSymData")).Ask - 2, 2); // under the feed's day: the order keeps working
 
 				((MTRibNumericEdit)Get(w, "ribTradeQty")).Value = 100; // the quantity, as typed in the ribbon
-				// the ladder row of the ask price, in the bid column
-				int row = 1 + (int)Math.Round(((double)Get(w, "TopRowPrice") - ask) / (double)(decimal)Get(w, "PriceInc"));
-				var pt = new System.Drawing.Point(grid.Cols["BIDS"].Left + 3, row * grid.RowHeight + grid.ScrollPosition.Y + grid.RowHeight / 2);
+				// the ladder row of the price, scrolled to the ladder's second row under the mouse in the bid
+				// column: the ladder follows the feed's swings unless the mouse is over it, and the capsule's
+				// buttons show where the mouse points
+				int row = 1 + (int)Math.Round(((double)Get(w, "TopRowPrice") - price) / (double)(decimal)Get(w, "PriceInc"));
+				grid.ScrollPosition = new System.Drawing.Point(grid.ScrollPosition.X, (2 - row) * grid.RowHeight);
+				var pt = new System.Drawing.Point(grid.Cols["BIDS"].Left + 3, 2 * grid.RowHeight + grid.RowHeight / 2);
 				Cursor.Position = grid.PointToScreen(pt);
 				var e = new MouseEventArgs(MouseButtons.Left, 1, pt.X, pt.Y, 0);
 				Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
@@ -241,9 +253,10 @@ namespace PRIRONOR.Tests.Depth
 				Raise(grid, "OnMouseClick", e);
 				Control confirmBt = null;
 				Assert.True(Pump(() => (confirmBt = (Control)Get(w, "btConfirm"))?.Visible == true && confirmBt.Tag is TradeCapsule));
-				Assert.Equal(ask, ((TradeCapsule)confirmBt.Tag).Price, 6);
+				Assert.Equal(price, ((TradeCapsule)confirmBt.Tag).Price, 6);
 
 				// the trading password prompt, answered with the app password
+				var trans = MTTradeManager.Current.GetTransactions(account.AccountKey);
 				bool asked = false;
 				using (var timer = new Timer { Interval = 50 })
 				{
@@ -257,10 +270,40 @@ namespace PRIRONOR.Tests.Depth
 					};
 					timer.Start();
 					Raise(confirmBt, "OnClick", EventArgs.Empty);
-					var trans = MTTradeManager.Current.GetTransactions(account.AccountKey);
-					Assert.True(Pump(() => trans.GetItemsBySymbol("ACME").Any(t => t.StatusID == OrderStatus.Filled && t.LimitPrice == ask && t.QTY == 100)));
+					Assert.True(Pump(() => trans.GetItemsBySymbol("ACME").Any(t => t.IsOpen && t.LimitPrice == price && t.QTY == 100), 30000));
 				}
 				Assert.True(asked);
+
+				// the broker's working order takes the sent capsule's place and is drawn on its row
+				var caps = (List<TradeCapsule>)Get(Get(w, "VTR"), "TradeCapsuleList");
+				TradeCapsule cap = null;
+				Assert.True(Pump(() => caps.Count == 1 && !(cap = caps[0]).IsClientOnly && cap.TheTransaction.IsOpen));
+				cap.TopInDOM = false;
+				grid.Invalidate();
+				Assert.True(Pump(() => cap.TopInDOM));
+				Assert.Equal(price, cap.PositionPrice, 6);
+
+				// dragged a row down, its modify capsule's button moves it at the broker, and the changed
+				// order takes the place of the old copy and of the modify capsule
+				var from = new System.Drawing.Point(cap.RPill.X + cap.RPill.Width / 2, cap.RPill.Y + cap.RPill.Height / 2);
+				pt = new System.Drawing.Point(from.X, from.Y + grid.RowHeight);
+				price = Math.Round(price - (double)(decimal)Get(w, "PriceInc"), 2);
+				Raise(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
+				Raise(grid, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, pt.X, pt.Y, 0));
+				Cursor.Position = grid.PointToScreen(pt);
+				Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
+				Control modifyBt = null;
+				Assert.True(Pump(() => (modifyBt = (Control)Get(w, "btModify"))?.Visible == true && (modifyBt.Tag as TradeCapsule)?.IsModify == true));
+				Raise(modifyBt, "OnClick", EventArgs.Empty);
+				Assert.True(Pump(() => caps.Count == 1 && !(cap = caps[0]).IsModify && Math.Abs(cap.TheTransaction.LimitPrice - price) < 1e-6 && Math.Abs(cap.Price - price) < 1e-6, 30000));
+
+				// its cancel button cancels it at the broker, and it leaves the ladder
+				Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
+				Control cancelBt = null;
+				Assert.True(Pump(() => (cancelBt = (Control)Get(w, "btCancel"))?.Visible == true && cancelBt.Tag == cap));
+				Raise(cancelBt, "OnClick", EventArgs.Empty);
+				string id = cap.TheTransaction.OrderID;
+				Assert.True(Pump(() => trans.GetItemsBySymbol("ACME").Any(t => t.OrderID == id && t.StatusID == OrderStatus.Canceled) && caps.Count == 0));
 			}
 			finally
 			{

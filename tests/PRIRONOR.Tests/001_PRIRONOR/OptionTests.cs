@@ -116,6 +116,30 @@ namespace PRIRONOR.Tests.Options
 			return true;
 		}
 
+		// a restart saves the chain's layout at exit and opens the window from it at start: the columns
+		// saved the second time are those saved the first time (the catalog's default view)
+		[Fact]
+		public void Columns_SurviveTheLayoutSavedAndReloaded()
+		{
+			Chain(out _);
+			var xml = new System.Xml.Serialization.XmlSerializer(typeof(MTLayoutOptionChain));
+			var layout = new MTLayoutOptionChain { Symbol = new MTSymbol("AAPL") };
+			var saved = new List<string>();
+			for (int i = 0; i < 2; i++)
+			{
+				var w = new OptionChainWindow(layout); wins.Add(w);
+				w.LayoutParams = layout;
+				w.Show();
+				var grid = ((BaseQuoteGridUC)Get(w, "LeftGridUC")).Grid;
+				Assert.True(Pump(() => grid.Cols.Count > 3), "columns shown");
+				var text = new System.IO.StringWriter();
+				xml.Serialize(text, w.LayoutParams);
+				layout = (MTLayoutOptionChain)xml.Deserialize(new System.IO.StringReader(text.ToString()));
+				saved.Add(layout.CurrentView.GetLogDesc());
+			}
+			Assert.Equal(saved[0], saved[1]);
+		}
+
 		[Fact]
 		public void NoChain_ShowsTheStatusMessage()
 		{
@@ -157,6 +181,28 @@ namespace PRIRONOR.Tests.Options
 			// a year before expiry the leg is priced by Black-Scholes: 100 x (10.4506 - 10)
 			var atm = new OptionRiskInfo(true, true, 100, exp, 1, 10) { Volatility = 0.2 };
 			Assert.Equal(45.06, atm.GetPL(100, exp.AddDays(-365), 0.05), 1);
+		}
+	}
+
+	/// <summary>Option risk's leg quotes from the stand-in feed.</summary>
+	[Collection("SData")]
+	public class OptionRiskQuoteTests : IClassFixture<PRIRONOR.Tests.Streams.FeedFixture>
+	{
+		readonly PRIRONOR.Tests.Streams.FeedFixture feed;
+		public OptionRiskQuoteTests(PRIRONOR.Tests.Streams.FeedFixture feed) { this.feed = feed; }
+
+		// a leg subscribed as the window subscribes its legs (OptionRiskWindow.StreamSubscribe) gets its
+		// quote, which its P/L chart waits for
+		[Fact]
+		public void LegSubscription_GetsTheOptionsQuote()
+		{
+			var s = feed.Sys.GetStreamer("YAHOO");
+			Assert.True(PRIRONOR.Tests.Streams.FeedFixture.WaitUntil(() => s.State == StreamerStates.IdleOrStreaming), s.State.ToString());
+			var leg = new MTSymbol($".ACME_{DateTime.UtcNow.Date.AddDays(30):yyMMdd}C55");
+			PRIRONOR.StoredData.SymbolData quote = null;
+			PRIRONOR.Streamer.NotifySubManager.Current.Subscribe(s, leg, typeof(PRIRONOR.StoredData.SymbolData), (d, e) => quote = d as PRIRONOR.StoredData.SymbolData);
+			s.SymbolAdd(new List<MTSymbol> { leg }, s.Subscribe(1, null), StreamerSymbolSubType.OptionRisk);
+			Assert.True(PRIRONOR.Tests.Streams.FeedFixture.WaitUntil(() => quote?.Last > 0 && quote.Ask > quote.Bid), "the leg's quote");
 		}
 	}
 }

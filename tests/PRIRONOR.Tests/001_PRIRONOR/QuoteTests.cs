@@ -238,6 +238,9 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.True(Pump(() => row("ACME").SymbolData.Last > 0 && row("GLOBX").SymbolData.Last > 0), "quotes in both rows");
 			int last = grid.Grid.Cols["LAST"].Index;
 			Assert.True(Pump(() => (string)win.Invoke((Func<string>)(() => grid.Grid.GetDataDisplay(row("ACME").Row.Index, last))) == row("ACME").SymbolData.Last.ToString("0.00")), "ACME's Last shown");
+			int chg = grid.Grid.Cols["CHANGE"].Index;     // Last less the feed's previous close, signed
+			Assert.True(Pump(() => row("ACME").SymbolData.Change != 0 && (string)win.Invoke((Func<string>)(() => grid.Grid.GetDataDisplay(row("ACME").Row.Index, chg))) == row("ACME").SymbolData.Change.ToString("+0.00;-0.00")), "ACME's Change shown");
+			Assert.Equal("+1.50", 1.5.ToString(grid.Grid.Cols[chg].Format, System.Globalization.CultureInfo.InvariantCulture));     // a rise signed once
 			var total = rows().OfType<TotalQuoteRowManager>().Single();
 			Func<double> held = () => 10 * row("ACME").SymbolData.Last + 5 * row("GLOBX").SymbolData.Last;
 			Assert.True(Pump(() => Math.Abs(total.SymbolData.Last - held()) < 0.01), $"the totals row holds the holdings' value: {total.SymbolData.Last} vs {held()}");

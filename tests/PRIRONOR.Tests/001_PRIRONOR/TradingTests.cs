@@ -125,6 +125,8 @@ namespace PRIRONOR.Tests.Trading
 			ScriptPrompt.GetDisplayNameFromAccountKey = MTSettings.GetAccountDisplayName;   // as the start sets it
 			RegWinManager.App = new PRIRONOR.Tests.RegWin.FakeApp();
 			new RegWinManager();
+			// the app counts the windows there (a closed grid window asks it whether any are left, else it shuts down)
+			MTSettings.CurrentApp.RWinManager = PRIRONOR.RegWin.MTManagedWindow.RegWinManager;
 			var login = MTSettings.TradeSites.Values.FirstOrDefault(u => u.SiteID == "FEED");
 			if (login == null)
 			{
@@ -194,7 +196,7 @@ namespace PRIRONOR.Tests.Trading
 		}
 
 		/// <summary>The signed-in user's plan gets hotkeys and saved orders (the stand-in's admin call; the free plan has neither).</summary>
-		static void GrantHotkeys()
+		internal static void GrantHotkeys()
 		{
 			new HTTPConnection().GET(MTSettings.VendorServicesURL + "admin/flags?uid=tester&flags=RESTWS%20RESTWS_MAIN%20HOTKEYS%20SAVEDORD");
 			Assert.True(MTSettings.AppAccount.Authenticate());
@@ -315,6 +317,7 @@ namespace PRIRONOR.Tests.Trading
 				string Cash() => Enumerable.Range(0, grid.Rows.Count).Where(r => grid[r, 0] as string == "Cash").Select(r => grid[r, 1]?.ToString()).FirstOrDefault();
 				Assert.True(Pump(() => !string.IsNullOrEmpty(Cash())), "cash shown");
 				Assert.True(double.Parse(Cash(), System.Globalization.NumberStyles.Any) > 0);
+				Assert.True(grid.Redraw, "balances painted");   // each populate ends its grid update
 				Assert.Contains("Account View: ", view.Text);
 			}
 			finally { view.Close(); }

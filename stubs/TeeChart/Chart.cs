@@ -218,8 +218,9 @@ namespace Steema.TeeChart
 		{
 			base.OnPaint(e);
 			if (Width <= 0 || Height <= 0) return;
-			bool clipped = Chart.XClipPoint > 0 && frame != null && frame.Width == Width && frame.Height == Height;
-			if (!clipped) { frame?.Dispose(); frame = new Bitmap(Width, Height); }
+			bool fits = frame != null && frame.Width == Width && frame.Height == Height;
+			if (!fits) { frame?.Dispose(); frame = new Bitmap(Width, Height); }
+			bool clipped = fits && Chart.XClipPoint > 0;
 			// one chart paints at a time (see Graphics3D.TextLock)
 			lock (Drawing.Graphics3D.TextLock)
 				using (var g = Graphics.FromImage(frame))

@@ -122,6 +122,8 @@ namespace PRIRONOR
 			// The throwaway Form is created so a Windows Forms synchronization context is
 			// installed on this thread before it is captured for Program._syncContext.
 			Program._syncContext = SynchronizationContext.Current;
+			// On Mono every window from here on runs on this thread (UIThreadSyncContext.Shared).
+			UIThreadSyncContext.Share();
 
 			//kick off the splash first thing
 			bool noLayout = false;

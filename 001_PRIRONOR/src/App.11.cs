@@ -700,12 +700,15 @@ namespace PRIRONOR
 		}
 
         /// <summary>
-        /// Any UI-thread exception ends the process. The finally block makes Environment.Exit(1)
-        /// run even if reporting or shutdown throws. A ThreadAbortException during shutdown, or any
-        /// exception after exit has been performed, is reported without Log or Prompt.
+        /// Any UI-thread exception ends the process. The shutdown closes every window through its
+        /// own UI thread, this one among them, so it runs on a thread of its own while this one
+        /// goes on pumping; Environment.Exit(1) follows it even if it throws, and runs here if
+        /// reporting throws. A ThreadAbortException during shutdown, or any exception after exit
+        /// has been performed, is reported without Log or Prompt.
         /// </summary>
         public void Application_ThreadException(object sender, ThreadExceptionEventArgs ex)
         {
+            bool shutdownStarted = false;
             Trace.WriteLine($"App.Application_ThreadException", "~ERR~");
             MTErrorObj.Actions action = MTErrorObj.Actions.None;
             if (InShutdown && ex.Exception is ThreadAbortException)
@@ -720,11 +723,12 @@ namespace PRIRONOR
             {
 				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Fatal, action | MTErrorObj.Actions.SYNC_Prompt | MTErrorObj.Actions.LogOnly, null, null, ex.Exception);
                 MTError.AddError(err);
-                _appShutdown();
+                new Thread(() => { try { _appShutdown(); } finally { Environment.Exit(1); } }) { Name = "APP.Shutdown" }.Start();
+                shutdownStarted = true;
             }
 			finally
 			{
-				Environment.Exit(1);
+				if (!shutdownStarted) Environment.Exit(1);
 			}
 		}
 

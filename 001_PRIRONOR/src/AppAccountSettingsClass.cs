@@ -1093,7 +1093,15 @@ namespace PRIRONOR
 				loginForm.RememberPassword = rpass;
 				loginForm.Error = LastLoginErrorMessage;
 				_status?.HideDisplay();
-				dlgResult = loginForm.ShowDialog();
+				// On Mono the dialog runs on the splash's UI thread, the only one pumping meanwhile
+				// (see UIThreadSyncContext.Shared).
+				if (WinAPI.IsMono && _status is ProgressWindow splash)
+				{
+					splash.UISend(a => dlgResult = loginForm.ShowDialog());
+					while (Monitor.IsEntered(MTManagedWindow.WinStartupLock)) Monitor.Exit(MTManagedWindow.WinStartupLock);
+				}
+				else
+					dlgResult = loginForm.ShowDialog();
 				if (MTLogging.Level(10))
 					Trace.WriteLine($"APP LOGIN - CLOSED with dlgResult={dlgResult}, Username={loginForm.Username}, RememberPassword={loginForm.RememberPassword}", "~INF~");
 				if (dlgResult == DialogResult.OK)

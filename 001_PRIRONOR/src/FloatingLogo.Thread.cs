@@ -29,7 +29,7 @@ namespace PRIRONOR
 				Logo.FormClosed += Logo_FormClosed;
 				Logo.ThreadExit += Logo_ThreadExit;
 
-				Application.Run(Logo);
+				UIThreadSyncContext.Run(Logo);
 			}
 			catch (Exception ex)
 			{

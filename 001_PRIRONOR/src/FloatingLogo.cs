@@ -317,6 +317,7 @@ namespace PRIRONOR
         /// </summary>
         public bool CreateWinInThread()
         {
+            if (UIThreadSyncContext.RunShared(FloatingLogoWinInThread)) return true;
             Thread t = new Thread(FloatingLogoWinInThread);
 
             t.SetApartmentState(ApartmentState.STA);
@@ -1590,6 +1591,7 @@ namespace PRIRONOR
         /// </summary>
         protected void OnLogoThreadExit()
         {
+            if (UIThreadSyncContext.OnShared) return;
             Paintbox.StaticDispose();
             Application.ExitThread();
         }

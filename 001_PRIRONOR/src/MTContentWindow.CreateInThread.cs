@@ -13,7 +13,7 @@ namespace PRIRONOR
 	{
 		/// <summary>
 		/// Opens a content window of the given type on a thread of its own, as TradeWindowBase
-		/// does for the trade windows. Without a layout, the window starts from the stored
+		/// does for the trade windows (on Mono on the shared UI thread, UIThreadSyncContext.Shared). Without a layout, the window starts from the stored
 		/// settings of a closed window of that type and symbol (storedLayout), else from its
 		/// type's default. A window of the type already showing the symbol is brought forward
 		/// instead, unless newInstance asks for another one and the type allows several.
@@ -95,7 +95,7 @@ namespace PRIRONOR
 			if (MTLogging.Level(10))
 				Trace.WriteLine($"MTContentWindow.CreateInThread - CREATING NEW: type={type}, Symbol={strSymbol}, InstanceID={instanceID}", "~INF~");
 
-			Thread newThread = new Thread(() =>
+			ThreadStart start = () =>
 			{
 				MTContentWindow w = null;
 				try
@@ -123,7 +123,7 @@ namespace PRIRONOR
 
 						w.Closed += (object sender2, EventArgs e2) => w.OnThreadExit();
 
-						Application.Run(w);
+						UIThreadSyncContext.Run(w);
 					}
 					else
 					{
@@ -164,8 +164,10 @@ namespace PRIRONOR
 						System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex).Throw();
 					}
 				}
-			});
+			};
+			if (UIThreadSyncContext.RunShared(start)) return true;
 
+			Thread newThread = new Thread(start);
 			newThread.SetApartmentState(ApartmentState.STA);
 			newThread.Name = $"{type} : {strSymbol}/{instanceID} ";
 			newThread.Priority = MTSettings.WinThreadPriority;

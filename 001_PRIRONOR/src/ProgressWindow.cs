@@ -43,7 +43,8 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
-		/// Creates the window on a new STA thread and returns it once its thread runs.
+		/// Creates the window on a new STA thread (on Mono on the shared UI thread,
+		/// UIThreadSyncContext.Shared) and returns it once its thread runs.
 		/// </summary>
 		public static ProgressWindow CreateInThread(string text)
 		{
@@ -57,7 +58,7 @@ namespace PRIRONOR
 			T win = null;
 			using (var created = new ManualResetEventSlim(false))
 			{
-				Thread t = new Thread(() =>
+				ThreadStart start = () =>
 				{
 					UIThreadSyncContext.Install();
 					T w = create();
@@ -65,8 +66,11 @@ namespace PRIRONOR
 					w._syncContext = SynchronizationContext.Current;
 					win = w;
 					created.Set();
-					Application.Run();
-				});
+					// the loop ends when the window closes (EndDisplay)
+					if (!UIThreadSyncContext.OnShared) Application.Run(w);
+				};
+				if (UIThreadSyncContext.RunShared(start, true)) return win;
+				Thread t = new Thread(start);
 				t.Name = typeof(T).Name;
 				t.IsBackground = true;
 				t.SetApartmentState(ApartmentState.STA);
@@ -102,7 +106,6 @@ namespace PRIRONOR
 			UIPost(a =>
 			{
 				if (!IsDisposed) Close();
-				Application.ExitThread();
 			});
 		}
 

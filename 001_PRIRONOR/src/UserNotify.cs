@@ -19,29 +19,29 @@ namespace PRIRONOR
 
 		public void Show()
 		{
-			Thread t = new Thread(() =>
+			ThreadStart start = () =>
 			{
 				PRIRONOR.Util.UIThreadSyncContext.Install();
-				using (Form f = new Form())
-				{
-					f.FormBorderStyle = FormBorderStyle.FixedToolWindow;
-					f.ShowInTaskbar = false;
-					f.TopMost = true;
-					f.StartPosition = FormStartPosition.Manual;
-					f.Text = Title ?? "ChartPattern Trader";
-					f.ClientSize = new Size(320, 90);
-					var label = new Label() { Dock = DockStyle.Fill, Text = Content ?? "", Padding = new Padding(8) };
-					label.Click += (s, e) => f.Close();
-					f.Controls.Add(label);
-					Rectangle wa = Screen.PrimaryScreen.WorkingArea;
-					f.Location = Location != Point.Empty ? Location : new Point(wa.Right - f.Width - 8, wa.Bottom - f.Height - 8);
-					var timer = new System.Windows.Forms.Timer() { Interval = Math.Max(500, StayUpTimeMs) };
-					timer.Tick += (s, e) => { timer.Stop(); f.Close(); };
-					f.Shown += (s, e) => timer.Start();
-					Application.Run(f);
-					timer.Dispose();
-				}
-			});
+				Form f = new Form();
+				f.FormBorderStyle = FormBorderStyle.FixedToolWindow;
+				f.ShowInTaskbar = false;
+				f.TopMost = true;
+				f.StartPosition = FormStartPosition.Manual;
+				f.Text = Title ?? "ChartPattern Trader";
+				f.ClientSize = new Size(320, 90);
+				var label = new Label() { Dock = DockStyle.Fill, Text = Content ?? "", Padding = new Padding(8) };
+				label.Click += (s, e) => f.Close();
+				f.Controls.Add(label);
+				Rectangle wa = Screen.PrimaryScreen.WorkingArea;
+				f.Location = Location != Point.Empty ? Location : new Point(wa.Right - f.Width - 8, wa.Bottom - f.Height - 8);
+				var timer = new System.Windows.Forms.Timer() { Interval = Math.Max(500, StayUpTimeMs) };
+				timer.Tick += (s, e) => { timer.Stop(); f.Close(); };
+				f.Shown += (s, e) => timer.Start();
+				f.FormClosed += (s, e) => timer.Dispose();
+				PRIRONOR.Util.UIThreadSyncContext.Run(f);
+			};
+			if (PRIRONOR.Util.UIThreadSyncContext.RunShared(start)) return;
+			Thread t = new Thread(start);
 			t.Name = "UserNotify";
 			t.IsBackground = true;
 			t.SetApartmentState(ApartmentState.STA);

@@ -273,10 +273,12 @@ namespace PRIRONOR.RegWin
 
         /// <summary>
         /// Runs from the Closed handler of a window created by CreateInThread. It releases shared
-        /// Paintbox resources and then ends the message loop of this window's own thread.
+        /// Paintbox resources and then ends the message loop of this window's own thread. The
+        /// shared UI thread (Mono) keeps both for its other windows.
         /// </summary>
         protected void OnThreadExit()
         {
+            if (PRIRONOR.Util.UIThreadSyncContext.OnShared) return;
             PRIRONOR.Util.Paintbox.StaticDispose();
 
             try
@@ -919,7 +921,8 @@ namespace PRIRONOR.RegWin
         protected object PassedParamObj;
 
         /// <summary>
-        /// Creates and displays the window on a new thread
+        /// Creates and displays the window on a new thread (on Mono on the shared UI thread,
+        /// UIThreadSyncContext.Shared)
         /// </summary>
         public static bool CreateInThread(Type type, Form owner = null, bool synced = false, bool CatchThreadExceptions = true, object PassedParamObj = null)
         {
@@ -935,7 +938,7 @@ namespace PRIRONOR.RegWin
                 _startupEvent.Reset();
             }
             
-            var thread = new Thread(() =>
+            ThreadStart start = () =>
             {
                 MTManagedWindow w = null;
                 try
@@ -952,7 +955,9 @@ namespace PRIRONOR.RegWin
                         // the dialog closes.
                         w.Closed += new EventHandler((sender2, e2) => w.OnThreadExit());
                         System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = false;
-                        w.ShowDialog(owner);
+                        // on the shared UI thread (Mono) its loop runs already: the window is not modal there
+                        if (PRIRONOR.Util.UIThreadSyncContext.OnShared) w.Show(owner);
+                        else w.ShowDialog(owner);
                        WinAPI.CheckForIllegalCrossThreadCalls = true;
                     }
                     else
@@ -993,8 +998,9 @@ namespace PRIRONOR.RegWin
                     MTErrorObj merr = new MTErrorObj(ErrorTypes.Standard, Severities.Fatal, Actions.Log | Actions.Popup | Actions.Throw, null, null, ex);
                     MTError.AddError(merr);
                 }
-            }
-        );
+            };
+            if (PRIRONOR.Util.UIThreadSyncContext.RunShared(start)) return true;
+            var thread = new Thread(start);
             // Windows Forms needs an STA thread for its UI, and the apartment must be set before
             // Start.
             thread.SetApartmentState(ApartmentState.STA);

@@ -557,7 +557,7 @@ namespace PRIRONOR.TaskbarNotifier
         /// </summary>
         private bool CreateUIThread()
         {
-            Thread thread = new Thread(() =>
+            ThreadStart start = () =>
             {
                 Form form = null;
                 try
@@ -582,7 +582,7 @@ namespace PRIRONOR.TaskbarNotifier
                         // Closing the form ends the message loop and releases the static Paintbox
                         // resources on this thread.
                         form.Closed += (object sender2, EventArgs e2) => OnThreadExit();
-                        Application.Run(form);
+                        PRIRONOR.Util.UIThreadSyncContext.Run(form);
                     }
                     else
                     {
@@ -596,8 +596,10 @@ namespace PRIRONOR.TaskbarNotifier
                     MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ErrWindow, null, null, ex, null);
                     MTError.AddError(err);
                 }
-            });
+            };
+            if (PRIRONOR.Util.UIThreadSyncContext.RunShared(start)) return true;
 
+            Thread thread = new Thread(start);
             thread.SetApartmentState(ApartmentState.STA);
             if (thread.Name == null)
                 thread.Name = String.Format("Form : TaskbarNotifyManager ");
@@ -657,6 +659,7 @@ namespace PRIRONOR.TaskbarNotifier
 
         private void OnThreadExit()
         {
+            if (PRIRONOR.Util.UIThreadSyncContext.OnShared) return;
             Paintbox.StaticDispose();
 
             Application.ExitThread();

@@ -187,7 +187,7 @@ namespace PRIRONOR.SettingsUI
 
             // The dialog gets its own STA thread and message loop, so the caller returns at once.
             // The return value is always true, whether or not the window opened.
-            Thread T = new Thread(() =>
+            ThreadStart start = () =>
             {
                 HotkeyEditor w = null;
                 try
@@ -201,7 +201,8 @@ namespace PRIRONOR.SettingsUI
                     // Cross-thread checks are switched off only while the modal dialog runs, and
                     // switched back on when ShowDialog returns.
                     WinAPI.CheckForIllegalCrossThreadCalls = false;
-                    w.ShowDialog();
+                    if (UIThreadSyncContext.OnShared) w.Show();    // the shared UI thread's loop runs already
+                    else w.ShowDialog();
                     WinAPI.CheckForIllegalCrossThreadCalls = true;
                 } catch (ThreadAbortException _Exception)
                 {
@@ -218,7 +219,9 @@ namespace PRIRONOR.SettingsUI
                     MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.AppInformation, MTErrorObj.Severities.AppInformation, MTErrorObj.Actions.CatchContinue, null, null, _Exception, null);
                     MTError.AddError(errobj);
                 }
-            });
+            };
+            if (UIThreadSyncContext.RunShared(start)) return true;
+            Thread T = new Thread(start);
             T.SetApartmentState(ApartmentState.STA);
             if (T.Name == null) T.Name = typeof(HotkeyEditor).ToString();
             T.Priority = MTSettings.WinThreadPriority;

@@ -48,7 +48,7 @@ namespace PRIRONOR.Trading
         {
             if (_thread != null) return;
             ManualResetEventSlim ready = new ManualResetEventSlim(false);
-            _thread = new Thread(() =>
+            ThreadStart start = () =>
             {
                 HotkeyGlobalWin win = null;
                 try
@@ -67,10 +67,12 @@ namespace PRIRONOR.Trading
                 {
                     ready.Set();
                 }
+                if (UIThreadSyncContext.OnShared) return;
                 Application.Run(new ApplicationContext());
                 win.Dispose();
-            })
-            { IsBackground = true, Name = "Global hotkeys" };
+            };
+            _thread = new Thread(start) { IsBackground = true, Name = "Global hotkeys" };
+            if (UIThreadSyncContext.RunShared(start, true)) return;
             _thread.SetApartmentState(ApartmentState.STA);
             _thread.Start();
             ready.Wait(10000);
@@ -86,7 +88,7 @@ namespace PRIRONOR.Trading
             win.UIPost((SendOrPostCallback)(a =>
             {
                 win.Close();
-                Application.ExitThread();
+                if (!UIThreadSyncContext.OnShared) Application.ExitThread();
             }));
         }
     }

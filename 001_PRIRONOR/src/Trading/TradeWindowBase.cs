@@ -271,7 +271,7 @@ namespace PRIRONOR.Trading
                                 type, AccountKey), "~INF~");
             }
 
-            Thread newThread = new Thread(() =>
+            ThreadStart start = () =>
             {
                 TradeWindowBase w = null;
                 try
@@ -300,7 +300,7 @@ namespace PRIRONOR.Trading
 
                         w.FormClosed += (sender2, e2) => w.OnThreadExit();   // after OnFormClosed: leaving the thread disposes the window
 
-                        Application.Run(w);
+                        UIThreadSyncContext.Run(w);
                     }
                     else
                     {
@@ -345,8 +345,10 @@ namespace PRIRONOR.Trading
                         ewi.Throw();
                     }
                 }
-            });
+            };
+            if (UIThreadSyncContext.RunShared(start)) return true;
 
+            Thread newThread = new Thread(start);
             newThread.SetApartmentState(ApartmentState.STA);
             if (newThread.Name == null)
                 newThread.Name = $"{type.ToString()} : {AccountKey}/{_instanceID} ";

@@ -17,6 +17,7 @@ namespace PRIRONOR
 		protected readonly ProgressBar progressBar = new ProgressBar();
 		protected readonly Button btnCancel = new Button();
 		private SynchronizationContext _syncContext;
+		private ApplicationContext _context;	// of the window's own thread's loop
 		private int _progress = 0;
 		private string _updateText = null;
 		private volatile bool _ended = false;
@@ -66,8 +67,11 @@ namespace PRIRONOR
 					w._syncContext = SynchronizationContext.Current;
 					win = w;
 					created.Set();
-					// the loop ends when the window closes (EndDisplay)
-					if (!UIThreadSyncContext.OnShared) Application.Run(w);
+					if (UIThreadSyncContext.OnShared) return;
+					// the loop ends at EndDisplay, then the window goes
+					w._context = new ApplicationContext(w);
+					Application.Run(w._context);
+					w.Dispose();
 				};
 				if (UIThreadSyncContext.RunShared(start, true)) return win;
 				Thread t = new Thread(start);
@@ -103,10 +107,11 @@ namespace PRIRONOR
 		{
 			if (_ended) return;
 			_ended = true;
-			UIPost(a =>
-			{
-				if (!IsDisposed) Close();
-			});
+			SendOrPostCallback close = a => UIPost(b => { if (_context != null) _context.ExitThread(); else if (!IsDisposed) Close(); });
+			// Mono ends the application (ApplicationExit) when a window's loop ends while no other
+			// thread runs one: the splash's loop ends from within the shared UI thread's.
+			if (UIThreadSyncContext.Shared != null) UIThreadSyncContext.Shared.Post(close, null);
+			else close(null);
 		}
 
 		public void HideDisplay()

@@ -9,8 +9,10 @@ using System.Windows.Forms;
 namespace C1.Win.C1Command
 {
     /// <summary>A tab control: the pages are its TabPages.</summary>
-    public class C1DockingTab : TabControl
+    public class C1DockingTab : TabControl, System.ComponentModel.ISupportInitialize
     {
+        public void BeginInit() { }
+        public void EndInit() { }
         public VisualStyle VisualStyle { get; set; } = VisualStyle.Custom;
         public VisualStyle VisualStyleBase { get; set; } = VisualStyle.Office2010Blue;
         public int TabsSpacing { get; set; }

@@ -63,7 +63,8 @@ namespace C1.Win.C1Input
 
     /// <summary>
     /// A TextBox holding a typed Value (of DataType). Setting Value shows it as text; text typed in
-    /// that reads as a DataType value becomes the Value and raises ValueChanged. PostValidating is
+    /// that reads as a DataType value becomes the Value on Enter or on leaving the box and raises
+    /// ValueChanged. PostValidating is
     /// raised after the control is validated.
     /// </summary>
     public class C1TextBox : TextBox, System.ComponentModel.ISupportInitialize
@@ -162,9 +163,22 @@ namespace C1.Win.C1Input
             return System.Convert.ChangeType(v, Nullable.GetUnderlyingType(dataType) ?? dataType, CultureInfo.CurrentCulture);
         }
 
-        protected override void OnTextChanged(EventArgs e)
+        /// <summary>Enter commits the typed text.</summary>
+        protected override void OnKeyDown(KeyEventArgs e)
         {
-            base.OnTextChanged(e);
+            if (e.KeyCode == Keys.Enter) Commit();
+            base.OnKeyDown(e);
+        }
+
+        /// <summary>Leaving the box commits the typed text.</summary>
+        protected override void OnLeave(EventArgs e)
+        {
+            Commit();
+            base.OnLeave(e);
+        }
+
+        void Commit()
+        {
             if (showing) return;
             object v;
             try { v = Convert(Text); }

@@ -11,8 +11,10 @@ namespace C1.Win.C1InputPanel
     public enum BreakType { None, Row, Column, Group }
 
     /// <summary>A scrolling panel holding input controls; its Items are laid out left to right, a Break starting a new row.</summary>
-    public class C1InputPanel : Panel
+    public class C1InputPanel : Panel, System.ComponentModel.ISupportInitialize
     {
+        public void BeginInit() { }
+        public void EndInit() { }
         public C1InputPanel()
         {
             AutoScroll = true;

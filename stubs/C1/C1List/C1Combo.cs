@@ -230,6 +230,14 @@ namespace C1.Win.C1List
             }
             lastIndex = SelectedIndex;
             base.OnSelectedIndexChanged(e);
+            if (Text != lastText) OnTextChanged(EventArgs.Empty);   // a picked item is the box's new text
+        }
+        string lastText = "";
+
+        protected override void OnTextChanged(EventArgs e)
+        {
+            lastText = Text;
+            base.OnTextChanged(e);
         }
         public event FetchRowStyleEventHandler FetchRowStyle;
         public event CloseEventHandler Close;

@@ -195,7 +195,7 @@ namespace C1.Win.C1Ribbon
 
         public RibbonTab SelectedTab
         {
-            get => selectedTab ?? (Tabs.Count > 0 ? Tabs[0] : null);
+            get => selectedTab != null && selectedTab.Visible ? selectedTab : Tabs.FirstOrDefault(t => t.Visible);
             set
             {
                 if (selectedTab == value) return;

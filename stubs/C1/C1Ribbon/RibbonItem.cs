@@ -405,20 +405,22 @@ namespace C1.Win.C1Ribbon
         /// <summary>The text is the box's text.</summary>
         public override string Text { get => base.Text; set { base.Text = value; if (TextBox.Text != base.Text) TextBox.Text = base.Text; } }
         string committed;
+        bool joined;
 
-        /// <summary>Shows the box over the item's place on the host for typing (until the item is no longer shown); Enter or leaving the box commits a changed text.</summary>
+        /// <summary>Shows the box over the item's place on the host for typing (until the item is no longer shown); Enter commits the text, leaving the box commits a changed text.</summary>
         internal void Edit(Control host, Rectangle r)
         {
             TextBox box = TextBox;
-            if (box.Parent != host)
+            if (!joined)
             {
+                joined = true;
                 box.TextChanged += (s, e) => Text = box.Text;
                 box.KeyPress += (s, e) => OnKeyPress(e);
                 box.GotFocus += (s, e) => OnGotFocus(e);
-                box.KeyDown += (s, e) => { OnKeyDown(e); if (!e.Handled && e.KeyCode == Keys.Enter) { e.SuppressKeyPress = true; Commit(); } };
+                box.KeyDown += (s, e) => { OnKeyDown(e); if (!e.Handled && e.KeyCode == Keys.Enter) { e.SuppressKeyPress = true; OnChangeCommitted(EventArgs.Empty); } };
                 box.LostFocus += (s, e) => { OnLostFocus(e); Commit(); };
-                host.Controls.Add(box);
             }
+            if (box.Parent != host) host.Controls.Add(box);
             committed = Text;
             Place(host, r);
             box.Visible = true;

@@ -58,6 +58,106 @@ namespace C1.Win.C1Ribbon
             }
         }
 
+        /// <summary>A menu shown for a click is disposed once it has closed (after the click on its entry is handled), having
+        /// run what its closing does.</summary>
+        internal static void DisposeOnClose(ContextMenuStrip menu, Action closed)
+        {
+            menu.Closed += (s, e) =>
+            {
+                closed?.Invoke();
+                menu.BeginInvoke(new Action(menu.Dispose));
+            };
+        }
+
+        /// <summary>The menu entry of a ribbon item: a menu (or split button) opens its items as a submenu, raising its DropDown
+        /// first; other items are clicked.</summary>
+        internal static ToolStripMenuItem MenuEntry(RibbonItem item)
+        {
+            var mi = new ToolStripMenuItem(item is RibbonMenu ? item.Text : Caption(item)) { Enabled = item.Enabled };
+            if (item is RibbonMenu m)
+            {
+                mi.DropDownOpening += (s, e) =>
+                {
+                    mi.DropDownItems.Clear();
+                    m.DroppedDown = false; m.DroppedDown = true;
+                    if (m is RibbonSplitButton) mi.DropDownItems.Add(item.Text, null, (s2, e2) => item.PerformClick());
+                    foreach (RibbonItem sub in m.Items.Where(x => x.Visible && !(x is RibbonSeparator) && !(x is RibbonLabel)))
+                        mi.DropDownItems.Add(MenuEntry(sub));
+                };
+                mi.DropDownClosed += (s, e) => m.DroppedDown = false;
+                mi.DropDownItems.Add("");
+            }
+            else mi.Click += (s, e) => item.PerformClick();
+            return mi;
+        }
+
+        /// <summary>Lays the groups out in a row from x to right and draws them: a group shows its items with its text under
+        /// them; when they don't all fit, groups from the last one back fold to a button showing the group's text, which drops
+        /// the group down.</summary>
+        internal static void PaintGroups(Graphics g, Font f, Color fore, IEnumerable<RibbonGroup> groups, int x, int top, int right, int bottom,
+            List<(RibbonItem item, Rectangle rect)> shown, List<(RibbonGroup group, Rectangle rect)> folded)
+        {
+            var vis = groups.Where(gr => gr.Visible).ToList();
+            var full = vis.Select(gr => GroupWidth(g, f, gr)).ToList();
+            var foldedWidth = vis.Select(gr => (int)g.MeasureString(gr.Text + " \u25BE", f).Width + 20).ToList();
+            var fold = new bool[vis.Count];
+            for (int k = vis.Count - 1; k >= 0 && x + Enumerable.Range(0, vis.Count).Sum(j => fold[j] ? foldedWidth[j] : full[j]) > right; k--) fold[k] = true;
+            using (var text = new SolidBrush(SystemColors.GrayText))
+            using (var line = new Pen(SystemColors.ControlDark))
+                for (int k = 0; k < vis.Count; k++)
+                {
+                    if (fold[k])
+                    {
+                        var r = new Rectangle(x, top, foldedWidth[k] - 8, 22);
+                        g.DrawRectangle(line, r);
+                        using (var b = new SolidBrush(fore))
+                        using (var sf = new StringFormat { LineAlignment = StringAlignment.Center, FormatFlags = StringFormatFlags.NoWrap })
+                            g.DrawString(vis[k].Text + " \u25BE", f, b, r, sf);
+                        folded.Add((vis[k], r));
+                        x += foldedWidth[k];
+                    }
+                    else
+                    {
+                        var items = Layout(g, f, vis[k].Items, x, top, 22, int.MaxValue);
+                        Draw(g, f, fore, items);
+                        shown.AddRange(items);
+                        g.DrawString(vis[k].Text, f, text, x, top + 26);
+                        x += full[k];
+                    }
+                    g.DrawLine(line, x - 6, top - 2, x - 6, bottom);
+                }
+        }
+
+        /// <summary>The width a group takes with all its items shown.</summary>
+        internal static int GroupWidth(Graphics g, Font f, RibbonGroup grp)
+        {
+            var items = Layout(g, f, grp.Items, 0, 0, 22, int.MaxValue);
+            return Math.Max(items.Count > 0 ? items.Max(i => i.rect.Right) : 0, (int)g.MeasureString(grp.Text, f).Width) + 12;
+        }
+
+        /// <summary>What a click at a point of a host showing these items and folded groups does: a folded group drops down, a
+        /// text box takes typing, another item is clicked. Gives the item or group clicked (null when none).</summary>
+        internal static RibbonItem ClickAt(Control host, Point p, List<(RibbonItem item, Rectangle rect)> shown, List<(RibbonGroup group, Rectangle rect)> folded)
+        {
+            foreach (var (grp, r) in folded)
+                if (r.Contains(p)) { RibbonGroupsDropDown.Show(host, r, new[] { grp }, 0); return grp; }
+            foreach (var (item, r) in shown)
+                if (r.Contains(p))
+                {
+                    if (item is RibbonTextBox tb && tb.Enabled && !tb.ReadOnly) tb.Edit(host, r);
+                    else Click(host, item, new Point(r.Left, r.Bottom));
+                    return item;
+                }
+            return null;
+        }
+
+        /// <summary>Keeps the text boxes being typed in over their items' places, and hides those whose items are not shown.</summary>
+        internal static void PlaceEditBoxes(Control host, List<(RibbonItem item, Rectangle rect)> shown)
+        {
+            foreach (var (item, r) in shown) if (item is RibbonEditItem ed && ed.TextBox.Visible && ed.TextBox.Parent == host) ed.Place(host, r);
+            foreach (var ed in host.Controls.OfType<TextBox>().Where(b => b.Visible && !shown.Any(x => (x.item as RibbonEditItem)?.TextBox == b)).ToList()) ed.Visible = false;
+        }
+
         /// <summary>What a click on the item does.</summary>
         internal static void Click(Control host, RibbonItem i, Point where)
         {
@@ -67,13 +167,13 @@ namespace C1.Win.C1Ribbon
                 case RibbonComboBox cb:
                     cb.DroppedDown = true;      // its owner may fill the list now (DropDown)
                     var cm = new ContextMenuStrip();
-                    cm.Closed += (s, e) => cb.DroppedDown = false;
+                    DisposeOnClose(cm, () => cb.DroppedDown = false);
                     for (int k = 0; k < cb.Items.Count; k++)
                     {
                         int index = k;
                         cm.Items.Add(cb.Items[k].Text, null, (s, e) => cb.SelectedIndex = index);
                     }
-                    if (cm.Items.Count == 0) cb.DroppedDown = false;
+                    if (cm.Items.Count == 0) { cb.DroppedDown = false; cm.Dispose(); }
                     else cm.Show(host, where);
                     break;
                 case RibbonNumericBox nb:
@@ -81,13 +181,13 @@ namespace C1.Win.C1Ribbon
                     break;
                 case RibbonMenu m:
                     if (m is RibbonSplitButton) m.PerformClick();
+                    m.DroppedDown = true;       // its owner may fill the list now (DropDown)
                     var menu = new ContextMenuStrip();
+                    DisposeOnClose(menu, () => m.DroppedDown = false);
                     foreach (RibbonItem sub in m.Items.Where(x => x.Visible && !(x is RibbonSeparator)))
-                    {
-                        RibbonItem target = sub;
-                        menu.Items.Add(Caption(sub), null, (s, e) => target.PerformClick()).Enabled = sub.Enabled;
-                    }
+                        menu.Items.Add(MenuEntry(sub));
                     if (menu.Items.Count > 0) menu.Show(host, where);
+                    else { m.DroppedDown = false; menu.Dispose(); }
                     break;
                 default:
                     i.PerformClick();
@@ -101,6 +201,7 @@ namespace C1.Win.C1Ribbon
     {
         const int TabRow = 22;
         List<(RibbonItem item, Rectangle rect)> shown = new List<(RibbonItem, Rectangle)>();
+        List<(RibbonGroup group, Rectangle rect)> folded = new List<(RibbonGroup, Rectangle)>();
         List<(RibbonTab tab, Rectangle rect)> tabRects = new List<(RibbonTab, Rectangle)>();
         Rectangle appMenuRect;
 
@@ -136,28 +237,9 @@ namespace C1.Win.C1Ribbon
         {
             ApplicationMenu.ShowDropDown();
             var menu = new ContextMenuStrip();
+            RibbonView.DisposeOnClose(menu, null);
             foreach (RibbonItem i in ApplicationMenu.LeftPaneItems.Concat(ApplicationMenu.BottomPaneItems).Distinct().Where(x => x.Visible && !(x is RibbonSeparator)))
-            {
-                RibbonItem item = i;
-                var mi = new ToolStripMenuItem(item.Text) { Enabled = item.Enabled };
-                if (item is RibbonMenu m)
-                {
-                    mi.DropDownOpening += (s, e) =>
-                    {
-                        mi.DropDownItems.Clear();
-                        m.DroppedDown = false; m.DroppedDown = true;
-                        if (m is RibbonSplitButton) mi.DropDownItems.Add(item.Text, null, (s2, e2) => item.PerformClick());
-                        foreach (RibbonItem sub in m.Items.Where(x => x.Visible && !(x is RibbonSeparator) && !(x is RibbonLabel)))
-                        {
-                            RibbonItem target = sub;
-                            mi.DropDownItems.Add(RibbonView.Caption(sub), null, (s2, e2) => target.PerformClick()).Enabled = sub.Enabled;
-                        }
-                    };
-                    mi.DropDownItems.Add("");
-                }
-                else mi.Click += (s, e) => item.PerformClick();
-                menu.Items.Add(mi);
-            }
+                menu.Items.Add(RibbonView.MenuEntry(i));
             menu.Show(this, new Point(appMenuRect.Left, appMenuRect.Bottom));
         }
 
@@ -188,29 +270,9 @@ namespace C1.Win.C1Ribbon
                 x += w + 2;
             }
             shown.Clear();
-            try { PaintGroups(g, f); }
-            finally
-            {
-                foreach (var (item, r) in shown) if (item is RibbonEditItem ed && ed.TextBox.Visible && ed.TextBox.Parent == this) ed.Place(this, r);
-                foreach (var ed in Controls.OfType<TextBox>().Where(b => b.Visible && !shown.Any(x => (x.item as RibbonEditItem)?.TextBox == b)).ToList()) ed.Visible = false;
-            }
-        }
-
-        void PaintGroups(Graphics g, Font f)
-        {
-            if (Minimized || SelectedTab == null) return;
-            int gx = 4;
-            foreach (RibbonGroup grp in SelectedTab.Groups)
-            {
-                if (!grp.Visible) continue;
-                var items = RibbonView.Layout(g, f, grp.Items, gx, TabRow + 4, 22, Width - 4);
-                RibbonView.Draw(g, f, ForeColor, items);
-                shown.AddRange(items);
-                int end = items.Count > 0 ? items.Max(i => i.rect.Right) : gx + (int)g.MeasureString(grp.Text, f).Width;
-                using (var b = new SolidBrush(SystemColors.GrayText)) g.DrawString(grp.Text, f, b, gx, TabRow + 30);
-                gx = Math.Max(end, gx + (int)g.MeasureString(grp.Text, f).Width) + 12;
-                using (var p = new Pen(SystemColors.ControlDark)) g.DrawLine(p, gx - 6, TabRow + 2, gx - 6, Height - 4);
-            }
+            folded.Clear();
+            try { if (!Minimized && SelectedTab != null) RibbonView.PaintGroups(g, f, ForeColor, SelectedTab.Groups, 4, TabRow + 4, Width - 4, Height - 4, shown, folded); }
+            finally { RibbonView.PlaceEditBoxes(this, shown); }
         }
 
         protected override void OnMouseClick(MouseEventArgs e)
@@ -218,20 +280,72 @@ namespace C1.Win.C1Ribbon
             base.OnMouseClick(e);
             if (appMenuRect.Contains(e.Location)) { ShowApplicationMenu(); return; }
             foreach (var (tab, r) in tabRects)
-                if (r.Contains(e.Location)) { SelectedTab = tab; Invalidate(); return; }
-            foreach (var (item, r) in shown)
                 if (r.Contains(e.Location))
                 {
-                    if (item is RibbonTextBox tb && tb.Enabled && !tb.ReadOnly) tb.Edit(this, r);
-                    else RibbonView.Click(this, item, new Point(r.Left, r.Bottom));
+                    SelectedTab = tab;
+                    Invalidate();
+                    // A minimized ribbon drops the tab's groups down.
+                    if (Minimized) RibbonGroupsDropDown.Show(this, new Rectangle(0, 0, Width, TabRow), tab.Groups, Width);
                     return;
                 }
+            RibbonView.ClickAt(this, e.Location, shown, folded);
         }
 
         protected override void OnMouseDoubleClick(MouseEventArgs e)
         {
             base.OnMouseDoubleClick(e);
             if (tabRects.Any(t => t.rect.Contains(e.Location))) Minimized = !Minimized;
+        }
+    }
+
+    /// <summary>The drop-down of ribbon groups (a folded group, or the tab of a minimized ribbon): its items are clicked and
+    /// typed in as on the ribbon; it closes when another window is activated or a plain item has been clicked.</summary>
+    internal class RibbonGroupsDropDown : Control
+    {
+        readonly List<RibbonGroup> groups;
+        readonly List<(RibbonItem item, Rectangle rect)> shown = new List<(RibbonItem, Rectangle)>();
+        readonly List<(RibbonGroup group, Rectangle rect)> folded = new List<(RibbonGroup, Rectangle)>();
+
+        RibbonGroupsDropDown(IEnumerable<RibbonGroup> groups)
+        {
+            this.groups = groups.ToList();
+            SetStyle(ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer | ControlStyles.AllPaintingInWmPaint, true);
+        }
+
+        /// <summary>Drops the groups down under a place of the host, as wide as given (0: as wide as the groups).</summary>
+        internal static void Show(Control host, Rectangle under, IEnumerable<RibbonGroup> groups, int width)
+        {
+            var view = new RibbonGroupsDropDown(groups) { Dock = DockStyle.Fill, Font = host.Font, ForeColor = host.ForeColor, BackColor = host.BackColor };
+            if (width <= 0)
+                using (Graphics g = host.CreateGraphics())
+                    width = 8 + view.groups.Where(gr => gr.Visible).Sum(gr => RibbonView.GroupWidth(g, host.Font, gr));
+            var form = new Form
+            {
+                FormBorderStyle = FormBorderStyle.None, ShowInTaskbar = false, StartPosition = FormStartPosition.Manual,
+                Bounds = new Rectangle(host.PointToScreen(new Point(under.Left, under.Bottom)), new Size(width, 52)),
+            };
+            form.Controls.Add(view);
+            form.Deactivate += (s, e) => form.BeginInvoke(new Action(form.Close));
+            // The items' text boxes are theirs: they leave with the drop-down instead of being disposed with it.
+            form.FormClosing += (s, e) => { foreach (TextBox b in view.Controls.OfType<TextBox>().ToList()) { b.Visible = false; view.Controls.Remove(b); } };
+            form.Show(host.FindForm());
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            shown.Clear();
+            folded.Clear();
+            using (var p = new Pen(SystemColors.ControlDark)) e.Graphics.DrawRectangle(p, 0, 0, Width - 1, Height - 1);
+            try { RibbonView.PaintGroups(e.Graphics, Font, ForeColor, groups, 4, 4, Width - 4, Height - 4, shown, folded); }
+            finally { RibbonView.PlaceEditBoxes(this, shown); }
+        }
+
+        protected override void OnMouseClick(MouseEventArgs e)
+        {
+            base.OnMouseClick(e);
+            RibbonItem i = RibbonView.ClickAt(this, e.Location, shown, folded);
+            if (i != null && !(i is RibbonGroup || i is RibbonEditItem || i is RibbonMenu)) FindForm()?.Close();
         }
     }
 

@@ -257,10 +257,11 @@ namespace C1.Win.C1Ribbon
 
         public event EventHandler DropDown;
 
+        /// <summary>A menu's click drops it down; a split button's click is its button's.</summary>
         protected override void OnClick(EventArgs e)
         {
             base.OnClick(e);
-            DroppedDown = !DroppedDown;
+            if (!(this is RibbonSplitButton)) DroppedDown = !DroppedDown;
         }
     }
 

@@ -14,17 +14,25 @@ namespace C1.Win.C1Ribbon
     /// </summary>
     internal static class RibbonView
     {
-        internal static List<(RibbonItem item, Rectangle rect)> Layout(Graphics g, Font font, IEnumerable<RibbonItem> items, int x, int y, int height, int right)
+        /// <summary>Lays the items out in a row from x; those past right are left out, or, with a wrap margin (wrapLeft 0 or more),
+        /// go on in a row below starting there.</summary>
+        internal static List<(RibbonItem item, Rectangle rect)> Layout(Graphics g, Font font, IEnumerable<RibbonItem> items, int x, int y, int height, int right, int wrapLeft = -1)
         {
             var l = new List<(RibbonItem, Rectangle)>();
             foreach (RibbonItem i in items)
             {
                 if (!i.Visible) continue;
-                if (i is RibbonToolBar tb) { l.AddRange(Layout(g, font, tb.Items, x, y, height, right)); x = l.Count > 0 ? l[l.Count - 1].Item2.Right + 2 : x; continue; }
+                if (i is RibbonToolBar tb)
+                {
+                    l.AddRange(Layout(g, font, tb.Items, x, y, height, right, wrapLeft));
+                    if (l.Count > 0) { x = l[l.Count - 1].Item2.Right + 2; y = l[l.Count - 1].Item2.Y; }
+                    continue;
+                }
                 string t = Caption(i);
                 int w = Math.Max(i is RibbonSeparator ? 4 : 16, (int)g.MeasureString(t, font).Width + 8);
                 if (i is RibbonTextBox tx) w = Math.Max(w, (tx.Label.Length > 0 ? (int)g.MeasureString(tx.Label + " ", font).Width : 0) + tx.TextAreaWidth);
-                if (x + w > right && x > 0) break;
+                if (x + w > right && x > wrapLeft && wrapLeft >= 0) { x = wrapLeft; y += height + 2; }
+                else if (x + w > right && x > 0) break;
                 l.Add((i, new Rectangle(x, y, w, height)));
                 x += w + 2;
             }
@@ -93,15 +101,15 @@ namespace C1.Win.C1Ribbon
 
         /// <summary>Lays the groups out in a row from x to right and draws them: a group shows its items with its text under
         /// them; when they don't all fit, groups from the last one back fold to a button showing the group's text, which drops
-        /// the group down.</summary>
+        /// the group down (or, with wrap, a group's items go on in rows below).</summary>
         internal static void PaintGroups(Graphics g, Font f, Color fore, IEnumerable<RibbonGroup> groups, int x, int top, int right, int bottom,
-            List<(RibbonItem item, Rectangle rect)> shown, List<(RibbonGroup group, Rectangle rect)> folded)
+            List<(RibbonItem item, Rectangle rect)> shown, List<(RibbonGroup group, Rectangle rect)> folded, bool wrap = false)
         {
             var vis = groups.Where(gr => gr.Visible).ToList();
             var full = vis.Select(gr => GroupWidth(g, f, gr)).ToList();
             var foldedWidth = vis.Select(gr => (int)g.MeasureString(gr.Text + " \u25BE", f).Width + 20).ToList();
             var fold = new bool[vis.Count];
-            for (int k = vis.Count - 1; k >= 0 && x + Enumerable.Range(0, vis.Count).Sum(j => fold[j] ? foldedWidth[j] : full[j]) > right; k--) fold[k] = true;
+            for (int k = vis.Count - 1; !wrap && k >= 0 && x + Enumerable.Range(0, vis.Count).Sum(j => fold[j] ? foldedWidth[j] : full[j]) > right; k--) fold[k] = true;
             using (var text = new SolidBrush(SystemColors.GrayText))
             using (var line = new Pen(SystemColors.ControlDark))
                 for (int k = 0; k < vis.Count; k++)
@@ -118,11 +126,11 @@ namespace C1.Win.C1Ribbon
                     }
                     else
                     {
-                        var items = Layout(g, f, vis[k].Items, x, top, 22, int.MaxValue);
+                        var items = wrap ? Layout(g, f, vis[k].Items, x, top, 22, right, x) : Layout(g, f, vis[k].Items, x, top, 22, int.MaxValue);
                         Draw(g, f, fore, items);
                         shown.AddRange(items);
-                        g.DrawString(vis[k].Text, f, text, x, top + 26);
-                        x += full[k];
+                        g.DrawString(vis[k].Text, f, text, x, (items.Count > 0 ? items.Max(i => i.rect.Bottom) : top + 22) + 4);
+                        x += wrap ? Math.Min(full[k], right - x + 8) : full[k];
                     }
                     g.DrawLine(line, x - 6, top - 2, x - 6, bottom);
                 }
@@ -145,6 +153,7 @@ namespace C1.Win.C1Ribbon
                 if (r.Contains(p))
                 {
                     if (item is RibbonTextBox tb && tb.Enabled && !tb.ReadOnly) tb.Edit(host, r);
+                    else if (item is RibbonSplitButton sb && sb.Enabled && p.X < r.Right - 16) { sb.PerformClick(); host.Invalidate(); }  // its button; the arrow drops its list
                     else Click(host, item, new Point(r.Left, r.Bottom));
                     return item;
                 }
@@ -180,7 +189,6 @@ namespace C1.Win.C1Ribbon
                     nb.SpinUp();
                     break;
                 case RibbonMenu m:
-                    if (m is RibbonSplitButton) m.PerformClick();
                     m.DroppedDown = true;       // its owner may fill the list now (DropDown)
                     var menu = new ContextMenuStrip();
                     DisposeOnClose(menu, () => m.DroppedDown = false);
@@ -303,6 +311,8 @@ namespace C1.Win.C1Ribbon
     internal class RibbonGroupsDropDown : Control
     {
         readonly List<RibbonGroup> groups;
+        bool wrap;
+        [ThreadStatic] static Form open;   // one drop-down at a time
         readonly List<(RibbonItem item, Rectangle rect)> shown = new List<(RibbonItem, Rectangle)>();
         readonly List<(RibbonGroup group, Rectangle rect)> folded = new List<(RibbonGroup, Rectangle)>();
 
@@ -315,20 +325,45 @@ namespace C1.Win.C1Ribbon
         /// <summary>Drops the groups down under a place of the host, as wide as given (0: as wide as the groups).</summary>
         internal static void Show(Control host, Rectangle under, IEnumerable<RibbonGroup> groups, int width)
         {
-            var view = new RibbonGroupsDropDown(groups) { Dock = DockStyle.Fill, Font = host.Font, ForeColor = host.ForeColor, BackColor = host.BackColor };
-            if (width <= 0)
+            // A folded group's drop-down is as wide as the group up to its window's width, its items going on in rows below.
+            var view = new RibbonGroupsDropDown(groups) { Dock = DockStyle.Fill, Font = host.Font, ForeColor = host.ForeColor, BackColor = host.BackColor, wrap = width <= 0 };
+            int height = 52;
+            if (view.wrap)
                 using (Graphics g = host.CreateGraphics())
-                    width = 8 + view.groups.Where(gr => gr.Visible).Sum(gr => RibbonView.GroupWidth(g, host.Font, gr));
+                {
+                    int most = Math.Max(300, host.FindForm()?.Width ?? 0);
+                    width = Math.Min(most, 8 + view.groups.Where(gr => gr.Visible).Sum(gr => RibbonView.GroupWidth(g, host.Font, gr)));
+                    var items = view.groups.Where(gr => gr.Visible).SelectMany(gr => RibbonView.Layout(g, host.Font, gr.Items, 4, 4, 22, width - 4, 4)).ToList();
+                    height = Math.Max(height, (items.Count > 0 ? items.Max(i => i.rect.Bottom) : 26) + host.Font.Height + 10);
+                }
+            Point at = host.PointToScreen(new Point(under.Left, under.Bottom));
+            at.X = Math.Max(0, Math.Min(at.X, Screen.FromControl(host).WorkingArea.Right - width));
             var form = new Form
             {
                 FormBorderStyle = FormBorderStyle.None, ShowInTaskbar = false, StartPosition = FormStartPosition.Manual,
-                Bounds = new Rectangle(host.PointToScreen(new Point(under.Left, under.Bottom)), new Size(width, 52)),
+                Bounds = new Rectangle(at, new Size(width, height)),
             };
+            Form owner = host.FindForm();
+            if (owner == open) owner = owner.Owner;
+            if (open != null && !open.IsDisposed) open.Close();
+            open = form;
             form.Controls.Add(view);
-            form.Deactivate += (s, e) => form.BeginInvoke(new Action(form.Close));
+            form.Deactivate += (s, e) => { if (form.IsHandleCreated) form.BeginInvoke(new Action(() => { if (!form.IsDisposed) form.Close(); })); };
+            // A window of another UI thread taking the focus may send no Deactivate here: once the drop-down or its window has
+            // been the active one, another becoming active closes it.
+            bool seen = false;
+            EventHandler idle = (s, e) =>
+            {
+                if (form.IsDisposed || form.InvokeRequired || !form.Visible) return;
+                Form active = Form.ActiveForm;
+                if (active == form || active == owner) seen = true;
+                else if (seen && active != null) form.Close();
+            };
+            Application.Idle += idle;
+            form.FormClosed += (s, e) => { Application.Idle -= idle; if (open == form) open = null; };
             // The items' text boxes are theirs: they leave with the drop-down instead of being disposed with it.
             form.FormClosing += (s, e) => { foreach (TextBox b in view.Controls.OfType<TextBox>().ToList()) { b.Visible = false; view.Controls.Remove(b); } };
-            form.Show(host.FindForm());
+            form.Show(owner);
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -337,7 +372,7 @@ namespace C1.Win.C1Ribbon
             shown.Clear();
             folded.Clear();
             using (var p = new Pen(SystemColors.ControlDark)) e.Graphics.DrawRectangle(p, 0, 0, Width - 1, Height - 1);
-            try { RibbonView.PaintGroups(e.Graphics, Font, ForeColor, groups, 4, 4, Width - 4, Height - 4, shown, folded); }
+            try { RibbonView.PaintGroups(e.Graphics, Font, ForeColor, groups, 4, 4, Width - 4, Height - 4, shown, folded, wrap); }
             finally { RibbonView.PlaceEditBoxes(this, shown); }
         }
 

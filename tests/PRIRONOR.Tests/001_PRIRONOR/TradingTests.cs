@@ -225,6 +225,34 @@ namespace PRIRONOR.Tests.Trading
 			Assert.True(Pump(() => Position() == before + 100), $"position {Position()}");
 		}
 
+		// Stop Market picked from the ticket's list sends a stop order, which fills once the ask reaches its stop
+		[Fact]
+		public void StopPickedInTheTicket_SendsAStopOrder_ThatFills()
+		{
+			Ready();
+			Pick("cmbAction", "BUY");
+			((ComboBox)Find("cmbOrderType")).SelectedIndex = ((ComboBox)Find("cmbOrderType")).FindStringExact("Stop Market");   // picked in its list
+			Assert.Equal(OrderType.StopMarket, win.CurrentOrder.GetLeg(0).OrderType);
+			((MTNumericEdit)Find("numQTY")).Value = 10m;
+			((MTNumericEdit)Find("numPrice1")).Value = 1m;   // a buy stop under the ask: reached at once
+			double before = Position();
+			Authorize(() => ((Button)Find("btSubmit")).PerformClick());
+			Assert.True(Pump(() => Position() == before + 10), $"position {Position()}");
+			Assert.Contains(Orders(), t => t.Symbol == "ACME" && t.OrderType == OrderType.StopMarket && t.StopPrice == 1);
+		}
+
+		// a symbol typed letter by letter is taken once, on Enter
+		[Fact]
+		public void SymbolTypedLetterByLetter_IsTakenOnEnter()
+		{
+			Ready();
+			var box = (TextBox)Find("txtSymbol");
+			foreach (string typed in new[] { "G", "GL", "GLO", "GLOB", "GLOBX" }) { box.Text = typed; Pump(() => false, 100); }
+			Assert.Equal("ACME", win.CurrentOrder.GetLeg(0).Symbol);
+			typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+			Assert.True(Pump(() => win.CurrentOrder.GetLeg(0).Symbol == "GLOBX"), win.CurrentOrder.GetLeg(0).Symbol);
+		}
+
 		[Fact]
 		public void RestingOrder_IsCanceledByCancelAll()
 		{

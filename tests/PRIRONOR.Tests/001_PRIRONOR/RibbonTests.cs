@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using C1.Win.C1Ribbon;
+using PRIRONOR.Shared;
+using PRIRONOR.Tests.Charts;
+using Xunit;
+
+namespace PRIRONOR.Tests.Ribbons
+{
+	/// <summary>Windows' ribbons as the user reaches them: painted at the window's size, then clicked where an item shows.</summary>
+	[Collection("SData")]
+	public class RibbonTests : IDisposable
+	{
+		readonly SignedIn user = new SignedIn();
+		readonly List<Form> wins = new List<Form>();
+		public void Dispose()
+		{
+			foreach (var w in wins) w.Dispose();
+			user.Dispose();
+		}
+
+		static object Get(object o, string name) => PRIRONOR.Tests.Depth.DepthTests.Get(o, name);
+
+		static object Call(object o, Type t, string name, params object[] args) =>
+			t.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
+
+		/// <summary>The ribbon painted at its size: the items it shows and the groups it folds to a button.</summary>
+		static (List<(RibbonItem item, Rectangle rect)> shown, List<(RibbonGroup group, Rectangle rect)> folded) Paint(C1Ribbon ribbon)
+		{
+			using (var bmp = new Bitmap(Math.Max(1, ribbon.Width), Math.Max(1, ribbon.Height)))
+			using (var g = Graphics.FromImage(bmp))
+				Call(ribbon, typeof(Control), "OnPaint", new PaintEventArgs(g, ribbon.ClientRectangle));
+			return (((List<(RibbonItem, Rectangle)>)Get(ribbon, "shown")).ToList(), ((List<(RibbonGroup, Rectangle)>)Get(ribbon, "folded")).ToList());
+		}
+
+		static void Click(Control host, Rectangle r) =>
+			Call(host, typeof(Control), "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, r.Right - 4, r.Top + 4, 0));
+
+		ChartWindowIntraday Chart()
+		{
+			var layout = new MTLayoutChart { Symbol = new MTSymbol("AAPL") };
+			var w = new ChartWindowIntraday(layout) { LayoutParams = layout }; wins.Add(w);
+			w.Show();
+			Assert.True(SignedIn.Pump(() => w.IsLoaded), "chart loaded");
+			return w;
+		}
+
+		// a plain click on a tab of the chart's minimized ribbon drops that tab's groups down
+		[Fact]
+		public void Chart_MinimizedRibbon_TabClicked_DropsItsGroupsDown()
+		{
+			var w = Chart();
+			var ribbon = (C1Ribbon)Get(w, "Ribbon");
+			ribbon.Minimized = true;
+			Paint(ribbon);
+			var tab = ((List<(RibbonTab tab, Rectangle rect)>)Get(ribbon, "tabRects")).First(t => t.tab.Groups.Any(g => g.Visible));
+			Click(ribbon, tab.rect);
+			var drop = Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.Cast<Control>()).FirstOrDefault(c => c.GetType().Name == "RibbonGroupsDropDown");
+			Assert.NotNull(drop);
+			Assert.Equal(tab.tab.Groups.Where(g => g.Visible), (List<RibbonGroup>)Get(drop, "groups"));
+			drop.FindForm().Close();
+		}
+
+		// at the chart's own size, each group of each tab is on the ribbon: its items shown, or folded to a button
+		[Fact]
+		public void Chart_AtItsSize_EveryRibbonGroupIsReachable()
+		{
+			var w = Chart();
+			var ribbon = (C1Ribbon)Get(w, "Ribbon");
+			ribbon.Minimized = false;
+			foreach (RibbonTab tab in ribbon.Tabs.Where(t => t.Visible).ToList())
+			{
+				ribbon.SelectedTab = tab;
+				var (shown, folded) = Paint(ribbon);
+				foreach (RibbonGroup grp in tab.Groups.Where(g => g.Visible))
+					Assert.True(folded.Any(f => f.group == grp && f.rect.Right <= ribbon.Width)
+						|| grp.Items.Where(i => i.Visible && !(i is RibbonToolBar)).All(i => shown.Any(s => s.item == i && s.rect.Right <= ribbon.Width)), tab.Text + " > " + grp.Text);
+			}
+		}
+
+		// a click on the Timeframe menu lists the timeframes the chart fills it with as it drops down
+		[Fact]
+		public void Chart_TimeframeMenuClicked_ListsTheTimeframes()
+		{
+			var w = Chart();
+			w.Width = 3000;   // the Timeframes group shown on the ribbon
+			var ribbon = (C1Ribbon)Get(w, "Ribbon");
+			ribbon.Minimized = false;
+			var menu = (RibbonMenu)Get(w, "ribTimeframe");
+			ribbon.SelectedTab = menu.Tab;
+			Click(ribbon, Paint(ribbon).shown.Single(s => s.item == menu).rect);
+			Assert.NotEmpty(menu.Items.Cast<RibbonItem>().Where(i => i.Visible && !(i is RibbonSeparator)));
+		}
+
+		// option risk opens on its Main tab (its Trading tab hidden), and an underlying typed and entered with Return is
+		// taken, also when leaving the box for the lookup popup had committed it first (a commit the window ignores)
+		[Fact]
+		public void OptionRisk_ShowsMain_AndTakesAnUnderlyingEnteredWithReturn()
+		{
+			MTSettings.ShowOptionRiskWindow();
+			OptionRiskWindow risk = null;
+			Assert.True(SignedIn.Pump(() => (risk = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(r => r.Win).OfType<OptionRiskWindow>().FirstOrDefault())?.IsLoaded == true), "option risk opened");
+			try
+			{
+				risk.Invoke((Action)(() =>
+				{
+					var ribbon = (C1Ribbon)Get(risk, "Ribbon");
+					Assert.Equal("Main", ribbon.SelectedTab.Text);
+					var item = (RibbonTextBox)Get(risk, "ribTxtSymbol");
+					var box = item.TextBox;
+					Click(ribbon, Paint(ribbon).shown.Single(s => s.item == item).rect);   // the box opens for typing
+					box.Text = "MSFT";
+					var pop = Get(Get(item, "popup"), "pop");
+					pop.GetType().GetProperty("Activated").SetValue(pop, DateTime.Now);   // the lookup popup just opened
+					Call(box, typeof(Control), "OnLostFocus", EventArgs.Empty);
+				}));
+				System.Threading.Thread.Sleep(300);   // the user's Return comes later
+				risk.Invoke((Action)(() => Call(((RibbonTextBox)Get(risk, "ribTxtSymbol")).TextBox, typeof(Control), "OnKeyDown", new KeyEventArgs(Keys.Enter))));
+				Assert.True(SignedIn.Pump(() => risk.StrSymbol == "MSFT"), risk.StrSymbol);
+			}
+			finally { risk.Invoke((Action)risk.Close); }
+		}
+
+		// moving the mouse over a DOM whose ladder columns are not made yet throws nothing
+		[Fact]
+		public void FreshDom_MouseMovedOverItsLadder_ThrowsNothing()
+		{
+			var layout = new MTLayoutDOM { Symbol = new MTSymbol("AAPL") };
+			var w = new DOMWindow(layout) { LayoutParams = layout }; wins.Add(w);
+			var grid = (C1.Win.C1FlexGrid.C1FlexGridBase)Get(w, "Grid");
+			Assert.Equal(0, grid.Cols.Count);
+			grid.Size = new Size(200, 300);
+			Call(grid, grid.GetType(), "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 50, 100, 0));
+		}
+
+		// the chart's Patterns dialog and the dashboard's Headline Search open
+		[Fact]
+		public void PatternsAndHeadlineSearch_Open()
+		{
+			using (var patterns = new ChartPatternSelection(new PRIRONOR.Charting.CandlePatternSelection(), "DEFAULT"))
+				Assert.Equal(4, ((C1.Win.C1FlexGrid.C1FlexGridBase)Get(patterns, "Grid")).Cols.Count);
+			var search = new HeadlineSearch(); wins.Add(search);
+		}
+	}
+}

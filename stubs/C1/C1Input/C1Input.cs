@@ -63,8 +63,8 @@ namespace C1.Win.C1Input
 
     /// <summary>
     /// A TextBox holding a typed Value (of DataType). Setting Value shows it as text; text typed in
-    /// that reads as a DataType value becomes the Value on Enter or on leaving the box and raises
-    /// ValueChanged. PostValidating is
+    /// that reads as a DataType value becomes the Value on Enter, on leaving the box or on its
+    /// validation and raises ValueChanged. PostValidating is
     /// raised after the control is validated.
     /// </summary>
     public class C1TextBox : TextBox, System.ComponentModel.ISupportInitialize
@@ -193,6 +193,7 @@ namespace C1.Win.C1Input
 
         protected override void OnValidated(EventArgs e)
         {
+            Commit();
             base.OnValidated(e);
             PostValidating?.Invoke(this, new PostValidationEventArgs(Value));
         }

@@ -93,7 +93,7 @@ namespace PRIRONOR.Tests.Ribbons
 			var menu = (RibbonMenu)Get(w, "ribTimeframe");
 			ribbon.SelectedTab = menu.Tab;
 			Click(ribbon, Paint(ribbon).shown.Single(s => s.item == menu).rect);
-			Assert.NotEmpty(menu.Items.Cast<RibbonItem>().Where(i => i.Visible && !(i is RibbonSeparator)));
+			Assert.Contains(menu.Items.Cast<RibbonItem>(), i => i.Visible && !(i is RibbonSeparator));
 		}
 
 		// option risk opens on its Main tab (its Trading tab hidden), and an underlying typed and entered with Return is

@@ -14,17 +14,25 @@ namespace C1.Win.C1Ribbon
     /// </summary>
     internal static class RibbonView
     {
-        internal static List<(RibbonItem item, Rectangle rect)> Layout(Graphics g, Font font, IEnumerable<RibbonItem> items, int x, int y, int height, int right)
+        /// <summary>Lays the items out in a row from x; those past right are left out, or, with a wrap margin (wrapLeft 0 or more),
+        /// go on in a row below starting there.</summary>
+        internal static List<(RibbonItem item, Rectangle rect)> Layout(Graphics g, Font font, IEnumerable<RibbonItem> items, int x, int y, int height, int right, int wrapLeft = -1)
         {
             var l = new List<(RibbonItem, Rectangle)>();
             foreach (RibbonItem i in items)
             {
                 if (!i.Visible) continue;
-                if (i is RibbonToolBar tb) { l.AddRange(Layout(g, font, tb.Items, x, y, height, right)); x = l.Count > 0 ? l[l.Count - 1].Item2.Right + 2 : x; continue; }
+                if (i is RibbonToolBar tb)
+                {
+                    l.AddRange(Layout(g, font, tb.Items, x, y, height, right, wrapLeft));
+                    if (l.Count > 0) { x = l[l.Count - 1].Item2.Right + 2; y = l[l.Count - 1].Item2.Y; }
+                    continue;
+                }
                 string t = Caption(i);
                 int w = Math.Max(i is RibbonSeparator ? 4 : 16, (int)g.MeasureString(t, font).Width + 8);
                 if (i is RibbonTextBox tx) w = Math.Max(w, (tx.Label.Length > 0 ? (int)g.MeasureString(tx.Label + " ", font).Width : 0) + tx.TextAreaWidth);
-                if (x + w > right && x > 0) break;
+                if (x + w > right && x > wrapLeft && wrapLeft >= 0) { x = wrapLeft; y += height + 2; }
+                else if (x + w > right && x > 0) break;
                 l.Add((i, new Rectangle(x, y, w, height)));
                 x += w + 2;
             }
@@ -58,6 +66,107 @@ namespace C1.Win.C1Ribbon
             }
         }
 
+        /// <summary>A menu shown for a click is disposed once it has closed (after the click on its entry is handled), having
+        /// run what its closing does.</summary>
+        internal static void DisposeOnClose(ContextMenuStrip menu, Action closed)
+        {
+            menu.Closed += (s, e) =>
+            {
+                closed?.Invoke();
+                menu.BeginInvoke(new Action(menu.Dispose));
+            };
+        }
+
+        /// <summary>The menu entry of a ribbon item: a menu (or split button) opens its items as a submenu, raising its DropDown
+        /// first; other items are clicked.</summary>
+        internal static ToolStripMenuItem MenuEntry(RibbonItem item)
+        {
+            var mi = new ToolStripMenuItem(item is RibbonMenu ? item.Text : Caption(item)) { Enabled = item.Enabled };
+            if (item is RibbonMenu m)
+            {
+                mi.DropDownOpening += (s, e) =>
+                {
+                    mi.DropDownItems.Clear();
+                    m.DroppedDown = false; m.DroppedDown = true;
+                    if (m is RibbonSplitButton) mi.DropDownItems.Add(item.Text, null, (s2, e2) => item.PerformClick());
+                    foreach (RibbonItem sub in m.Items.Where(x => x.Visible && !(x is RibbonSeparator) && !(x is RibbonLabel)))
+                        mi.DropDownItems.Add(MenuEntry(sub));
+                };
+                mi.DropDownClosed += (s, e) => m.DroppedDown = false;
+                mi.DropDownItems.Add("");
+            }
+            else mi.Click += (s, e) => item.PerformClick();
+            return mi;
+        }
+
+        /// <summary>Lays the groups out in a row from x to right and draws them: a group shows its items with its text under
+        /// them; when they don't all fit, groups from the last one back fold to a button showing the group's text, which drops
+        /// the group down (or, with wrap, a group's items go on in rows below).</summary>
+        internal static void PaintGroups(Graphics g, Font f, Color fore, IEnumerable<RibbonGroup> groups, int x, int top, int right, int bottom,
+            List<(RibbonItem item, Rectangle rect)> shown, List<(RibbonGroup group, Rectangle rect)> folded, bool wrap = false)
+        {
+            var vis = groups.Where(gr => gr.Visible).ToList();
+            var full = vis.Select(gr => GroupWidth(g, f, gr)).ToList();
+            var foldedWidth = vis.Select(gr => (int)g.MeasureString(gr.Text + " \u25BE", f).Width + 20).ToList();
+            var fold = new bool[vis.Count];
+            for (int k = vis.Count - 1; !wrap && k >= 0 && x + Enumerable.Range(0, vis.Count).Sum(j => fold[j] ? foldedWidth[j] : full[j]) > right; k--) fold[k] = true;
+            using (var text = new SolidBrush(SystemColors.GrayText))
+            using (var line = new Pen(SystemColors.ControlDark))
+                for (int k = 0; k < vis.Count; k++)
+                {
+                    if (fold[k])
+                    {
+                        var r = new Rectangle(x, top, foldedWidth[k] - 8, 22);
+                        g.DrawRectangle(line, r);
+                        using (var b = new SolidBrush(fore))
+                        using (var sf = new StringFormat { LineAlignment = StringAlignment.Center, FormatFlags = StringFormatFlags.NoWrap })
+                            g.DrawString(vis[k].Text + " \u25BE", f, b, r, sf);
+                        folded.Add((vis[k], r));
+                        x += foldedWidth[k];
+                    }
+                    else
+                    {
+                        var items = wrap ? Layout(g, f, vis[k].Items, x, top, 22, right, x) : Layout(g, f, vis[k].Items, x, top, 22, int.MaxValue);
+                        Draw(g, f, fore, items);
+                        shown.AddRange(items);
+                        g.DrawString(vis[k].Text, f, text, x, (items.Count > 0 ? items.Max(i => i.rect.Bottom) : top + 22) + 4);
+                        x += wrap ? Math.Min(full[k], right - x + 8) : full[k];
+                    }
+                    g.DrawLine(line, x - 6, top - 2, x - 6, bottom);
+                }
+        }
+
+        /// <summary>The width a group takes with all its items shown.</summary>
+        internal static int GroupWidth(Graphics g, Font f, RibbonGroup grp)
+        {
+            var items = Layout(g, f, grp.Items, 0, 0, 22, int.MaxValue);
+            return Math.Max(items.Count > 0 ? items.Max(i => i.rect.Right) : 0, (int)g.MeasureString(grp.Text, f).Width) + 12;
+        }
+
+        /// <summary>What a click at a point of a host showing these items and folded groups does: a folded group drops down, a
+        /// text box takes typing, another item is clicked. Gives the item or group clicked (null when none).</summary>
+        internal static RibbonItem ClickAt(Control host, Point p, List<(RibbonItem item, Rectangle rect)> shown, List<(RibbonGroup group, Rectangle rect)> folded)
+        {
+            foreach (var (grp, r) in folded)
+                if (r.Contains(p)) { RibbonGroupsDropDown.Show(host, r, new[] { grp }, 0); return grp; }
+            foreach (var (item, r) in shown)
+                if (r.Contains(p))
+                {
+                    if (item is RibbonTextBox tb && tb.Enabled && !tb.ReadOnly) tb.Edit(host, r);
+                    else if (item is RibbonSplitButton sb && sb.Enabled && p.X < r.Right - 16) { sb.PerformClick(); host.Invalidate(); }  // its button; the arrow drops its list
+                    else Click(host, item, new Point(r.Left, r.Bottom));
+                    return item;
+                }
+            return null;
+        }
+
+        /// <summary>Keeps the text boxes being typed in over their items' places, and hides those whose items are not shown.</summary>
+        internal static void PlaceEditBoxes(Control host, List<(RibbonItem item, Rectangle rect)> shown)
+        {
+            foreach (var (item, r) in shown) if (item is RibbonEditItem ed && ed.TextBox.Visible && ed.TextBox.Parent == host) ed.Place(host, r);
+            foreach (var ed in host.Controls.OfType<TextBox>().Where(b => b.Visible && !shown.Any(x => (x.item as RibbonEditItem)?.TextBox == b)).ToList()) ed.Visible = false;
+        }
+
         /// <summary>What a click on the item does.</summary>
         internal static void Click(Control host, RibbonItem i, Point where)
         {
@@ -67,27 +176,26 @@ namespace C1.Win.C1Ribbon
                 case RibbonComboBox cb:
                     cb.DroppedDown = true;      // its owner may fill the list now (DropDown)
                     var cm = new ContextMenuStrip();
-                    cm.Closed += (s, e) => cb.DroppedDown = false;
+                    DisposeOnClose(cm, () => cb.DroppedDown = false);
                     for (int k = 0; k < cb.Items.Count; k++)
                     {
                         int index = k;
                         cm.Items.Add(cb.Items[k].Text, null, (s, e) => cb.SelectedIndex = index);
                     }
-                    if (cm.Items.Count == 0) cb.DroppedDown = false;
+                    if (cm.Items.Count == 0) { cb.DroppedDown = false; cm.Dispose(); }
                     else cm.Show(host, where);
                     break;
                 case RibbonNumericBox nb:
                     nb.SpinUp();
                     break;
                 case RibbonMenu m:
-                    if (m is RibbonSplitButton) m.PerformClick();
+                    m.DroppedDown = true;       // its owner may fill the list now (DropDown)
                     var menu = new ContextMenuStrip();
+                    DisposeOnClose(menu, () => m.DroppedDown = false);
                     foreach (RibbonItem sub in m.Items.Where(x => x.Visible && !(x is RibbonSeparator)))
-                    {
-                        RibbonItem target = sub;
-                        menu.Items.Add(Caption(sub), null, (s, e) => target.PerformClick()).Enabled = sub.Enabled;
-                    }
+                        menu.Items.Add(MenuEntry(sub));
                     if (menu.Items.Count > 0) menu.Show(host, where);
+                    else { m.DroppedDown = false; menu.Dispose(); }
                     break;
                 default:
                     i.PerformClick();
@@ -101,6 +209,7 @@ namespace C1.Win.C1Ribbon
     {
         const int TabRow = 22;
         List<(RibbonItem item, Rectangle rect)> shown = new List<(RibbonItem, Rectangle)>();
+        List<(RibbonGroup group, Rectangle rect)> folded = new List<(RibbonGroup, Rectangle)>();
         List<(RibbonTab tab, Rectangle rect)> tabRects = new List<(RibbonTab, Rectangle)>();
         Rectangle appMenuRect;
 
@@ -136,28 +245,9 @@ namespace C1.Win.C1Ribbon
         {
             ApplicationMenu.ShowDropDown();
             var menu = new ContextMenuStrip();
+            RibbonView.DisposeOnClose(menu, null);
             foreach (RibbonItem i in ApplicationMenu.LeftPaneItems.Concat(ApplicationMenu.BottomPaneItems).Distinct().Where(x => x.Visible && !(x is RibbonSeparator)))
-            {
-                RibbonItem item = i;
-                var mi = new ToolStripMenuItem(item.Text) { Enabled = item.Enabled };
-                if (item is RibbonMenu m)
-                {
-                    mi.DropDownOpening += (s, e) =>
-                    {
-                        mi.DropDownItems.Clear();
-                        m.DroppedDown = false; m.DroppedDown = true;
-                        if (m is RibbonSplitButton) mi.DropDownItems.Add(item.Text, null, (s2, e2) => item.PerformClick());
-                        foreach (RibbonItem sub in m.Items.Where(x => x.Visible && !(x is RibbonSeparator) && !(x is RibbonLabel)))
-                        {
-                            RibbonItem target = sub;
-                            mi.DropDownItems.Add(RibbonView.Caption(sub), null, (s2, e2) => target.PerformClick()).Enabled = sub.Enabled;
-                        }
-                    };
-                    mi.DropDownItems.Add("");
-                }
-                else mi.Click += (s, e) => item.PerformClick();
-                menu.Items.Add(mi);
-            }
+                menu.Items.Add(RibbonView.MenuEntry(i));
             menu.Show(this, new Point(appMenuRect.Left, appMenuRect.Bottom));
         }
 
@@ -188,29 +278,9 @@ namespace C1.Win.C1Ribbon
                 x += w + 2;
             }
             shown.Clear();
-            try { PaintGroups(g, f); }
-            finally
-            {
-                foreach (var (item, r) in shown) if (item is RibbonEditItem ed && ed.TextBox.Visible && ed.TextBox.Parent == this) ed.Place(this, r);
-                foreach (var ed in Controls.OfType<TextBox>().Where(b => b.Visible && !shown.Any(x => (x.item as RibbonEditItem)?.TextBox == b)).ToList()) ed.Visible = false;
-            }
-        }
-
-        void PaintGroups(Graphics g, Font f)
-        {
-            if (Minimized || SelectedTab == null) return;
-            int gx = 4;
-            foreach (RibbonGroup grp in SelectedTab.Groups)
-            {
-                if (!grp.Visible) continue;
-                var items = RibbonView.Layout(g, f, grp.Items, gx, TabRow + 4, 22, Width - 4);
-                RibbonView.Draw(g, f, ForeColor, items);
-                shown.AddRange(items);
-                int end = items.Count > 0 ? items.Max(i => i.rect.Right) : gx + (int)g.MeasureString(grp.Text, f).Width;
-                using (var b = new SolidBrush(SystemColors.GrayText)) g.DrawString(grp.Text, f, b, gx, TabRow + 30);
-                gx = Math.Max(end, gx + (int)g.MeasureString(grp.Text, f).Width) + 12;
-                using (var p = new Pen(SystemColors.ControlDark)) g.DrawLine(p, gx - 6, TabRow + 2, gx - 6, Height - 4);
-            }
+            folded.Clear();
+            try { if (!Minimized && SelectedTab != null) RibbonView.PaintGroups(g, f, ForeColor, SelectedTab.Groups, 4, TabRow + 4, Width - 4, Height - 4, shown, folded); }
+            finally { RibbonView.PlaceEditBoxes(this, shown); }
         }
 
         protected override void OnMouseClick(MouseEventArgs e)
@@ -218,20 +288,99 @@ namespace C1.Win.C1Ribbon
             base.OnMouseClick(e);
             if (appMenuRect.Contains(e.Location)) { ShowApplicationMenu(); return; }
             foreach (var (tab, r) in tabRects)
-                if (r.Contains(e.Location)) { SelectedTab = tab; Invalidate(); return; }
-            foreach (var (item, r) in shown)
                 if (r.Contains(e.Location))
                 {
-                    if (item is RibbonTextBox tb && tb.Enabled && !tb.ReadOnly) tb.Edit(this, r);
-                    else RibbonView.Click(this, item, new Point(r.Left, r.Bottom));
+                    SelectedTab = tab;
+                    Invalidate();
+                    // A minimized ribbon drops the tab's groups down.
+                    if (Minimized) RibbonGroupsDropDown.Show(this, new Rectangle(0, 0, Width, TabRow), tab.Groups, Width);
                     return;
                 }
+            RibbonView.ClickAt(this, e.Location, shown, folded);
         }
 
         protected override void OnMouseDoubleClick(MouseEventArgs e)
         {
             base.OnMouseDoubleClick(e);
             if (tabRects.Any(t => t.rect.Contains(e.Location))) Minimized = !Minimized;
+        }
+    }
+
+    /// <summary>The drop-down of ribbon groups (a folded group, or the tab of a minimized ribbon): its items are clicked and
+    /// typed in as on the ribbon; it closes when another window is activated or a plain item has been clicked.</summary>
+    internal class RibbonGroupsDropDown : Control
+    {
+        readonly List<RibbonGroup> groups;
+        bool wrap;
+        [ThreadStatic] static Form open;   // one drop-down at a time
+        readonly List<(RibbonItem item, Rectangle rect)> shown = new List<(RibbonItem, Rectangle)>();
+        readonly List<(RibbonGroup group, Rectangle rect)> folded = new List<(RibbonGroup, Rectangle)>();
+
+        RibbonGroupsDropDown(IEnumerable<RibbonGroup> groups)
+        {
+            this.groups = groups.ToList();
+            SetStyle(ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer | ControlStyles.AllPaintingInWmPaint, true);
+        }
+
+        /// <summary>Drops the groups down under a place of the host, as wide as given (0: as wide as the groups).</summary>
+        internal static void Show(Control host, Rectangle under, IEnumerable<RibbonGroup> groups, int width)
+        {
+            // A folded group's drop-down is as wide as the group up to its window's width, its items going on in rows below.
+            var view = new RibbonGroupsDropDown(groups) { Dock = DockStyle.Fill, Font = host.Font, ForeColor = host.ForeColor, BackColor = host.BackColor, wrap = width <= 0 };
+            int height = 52;
+            if (view.wrap)
+                using (Graphics g = host.CreateGraphics())
+                {
+                    int most = Math.Max(300, host.FindForm()?.Width ?? 0);
+                    width = Math.Min(most, 8 + view.groups.Where(gr => gr.Visible).Sum(gr => RibbonView.GroupWidth(g, host.Font, gr)));
+                    var items = view.groups.Where(gr => gr.Visible).SelectMany(gr => RibbonView.Layout(g, host.Font, gr.Items, 4, 4, 22, width - 4, 4)).ToList();
+                    height = Math.Max(height, (items.Count > 0 ? items.Max(i => i.rect.Bottom) : 26) + host.Font.Height + 10);
+                }
+            Point at = host.PointToScreen(new Point(under.Left, under.Bottom));
+            at.X = Math.Max(0, Math.Min(at.X, Screen.FromControl(host).WorkingArea.Right - width));
+            var form = new Form
+            {
+                FormBorderStyle = FormBorderStyle.None, ShowInTaskbar = false, StartPosition = FormStartPosition.Manual,
+                Bounds = new Rectangle(at, new Size(width, height)),
+            };
+            Form owner = host.FindForm();
+            if (owner == open) owner = owner.Owner;
+            if (open != null && !open.IsDisposed) open.Close();
+            open = form;
+            form.Controls.Add(view);
+            form.Deactivate += (s, e) => { if (form.IsHandleCreated) form.BeginInvoke(new Action(() => { if (!form.IsDisposed) form.Close(); })); };
+            // A window of another UI thread taking the focus may send no Deactivate here: once the drop-down or its window has
+            // been the active one, another becoming active closes it.
+            bool seen = false;
+            EventHandler idle = (s, e) =>
+            {
+                if (form.IsDisposed || form.InvokeRequired || !form.Visible) return;
+                Form active = Form.ActiveForm;
+                if (active == form || active == owner) seen = true;
+                else if (seen && active != null) form.Close();
+            };
+            Application.Idle += idle;
+            form.FormClosed += (s, e) => { Application.Idle -= idle; if (open == form) open = null; };
+            // The items' text boxes are theirs: they leave with the drop-down instead of being disposed with it.
+            form.FormClosing += (s, e) => { foreach (TextBox b in view.Controls.OfType<TextBox>().ToList()) { b.Visible = false; view.Controls.Remove(b); } };
+            form.Show(owner);
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            shown.Clear();
+            folded.Clear();
+            using (var p = new Pen(SystemColors.ControlDark)) e.Graphics.DrawRectangle(p, 0, 0, Width - 1, Height - 1);
+            try { RibbonView.PaintGroups(e.Graphics, Font, ForeColor, groups, 4, 4, Width - 4, Height - 4, shown, folded, wrap); }
+            finally { RibbonView.PlaceEditBoxes(this, shown); }
+        }
+
+        protected override void OnMouseClick(MouseEventArgs e)
+        {
+            base.OnMouseClick(e);
+            RibbonItem i = RibbonView.ClickAt(this, e.Location, shown, folded);
+            if (i != null && !(i is RibbonGroup || i is RibbonEditItem || i is RibbonMenu)) FindForm()?.Close();
         }
     }
 

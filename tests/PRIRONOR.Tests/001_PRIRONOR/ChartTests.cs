@@ -281,6 +281,27 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => (string)again.Invoke(onChart) == "ChartDrawItem_Line"), (string)again.Invoke(onChart));
 			again.Invoke((Action)again.Close);
 		}
+
+		// painting a chart (its legend sets the axis font bold and larger for a title and back) reads the same fonts again: no font is made per paint
+		[Fact]
+		public void ChartPaint_ReadsTheSameFonts()
+		{
+			var sd = user.Store.AddSymbolItem(new MTSymbol("AAPL"));
+			var session = new ChartDataObject("T", sd, true);
+			session.FullRecalc(false);
+			for (int i = 0; i < 30; i++) sd.AddTick(new TickQuote(100 + i % 7, 99.9f, 100.1f, 100, session.Offsets.Last().OrigFrom + i * TimeSpan.TicksPerMinute));
+			var layout = new MTLayoutChart { Symbol = new MTSymbol("AAPL"), Type = typeof(ChartWindowIntraday), ClassType = typeof(ChartWindowIntraday).FullName, ChartPeriod = new ChartPeriod { DaysValue = 1 } };
+			var w = new ChartWindowIntraday(layout) { LayoutParams = layout }; wins.Add(w);
+			w.Show();
+			Assert.True(SignedIn.Pump(() => w.IsLoaded && w.ChartData?.ChartCandles.Count > 0), "chart loaded");
+
+			var chart = w.Charts[0].TheChart;
+			var axisFont = chart.Axes.Left.Visible ? chart.Axes.Left.Labels.Font : chart.Axes.Right.Labels.Font;
+			var font = axisFont.DrawingFont;
+			using (var bmp = new System.Drawing.Bitmap(chart.Width, chart.Height))
+				chart.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, chart.Width, chart.Height));
+			Assert.Same(font, axisFont.DrawingFont);
+		}
 	}
 
 	/// <summary>Chart trading on the stand-in feed and its simulated broker, through a chart window made from a layout.</summary>

@@ -449,7 +449,7 @@ namespace PRIRONOR
 				var share = Editing.AlertShare ?? new ShareAction() { Flags = ShareFlags.Text };
 				share.ShareType = ShareTypes.Email;
 				share.AddressTO = txtShareTo.Text.Trim();
-				if (string.IsNullOrWhiteSpace(share.SendAccount)) share.SendAccount = MTSettings.AppAccount?.Username;
+				if (string.IsNullOrWhiteSpace(share.SendAccount)) share.SendAccount = MTSettings.AppUserEmail;
 				Editing.AlertShare = share;
 			}
 			Editing.NotifyAutoClearSeconds = (double)numAutoClear.Value;

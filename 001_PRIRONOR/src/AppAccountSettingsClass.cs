@@ -228,6 +228,8 @@ namespace PRIRONOR
 				switch(source)
 				{
 					case "PRIRONOR":
+						// the name after the prefix is the user's e-mail
+						MTSettings.AppUserEmail = sendUsername;
 						// authenticate with main app site
 						authResult = _authenticateMAIN(sendUsername, passedPassword, ref mtAuthResultPage);
 						if (authResult != AuthResult.SUCCESS)

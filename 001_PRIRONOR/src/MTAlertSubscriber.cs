@@ -69,6 +69,12 @@ namespace PRIRONOR
 			SymbolList = string.IsNullOrWhiteSpace(symbols) ? new List<string>() : MTUtil.ParseSymbolsToArray(symbols).Where(X => !string.IsNullOrWhiteSpace(X)).Select(X => X.Trim().ToUpperInvariant()).Distinct().ToList();
 		}
 
+		// The quote source asked for the symbols (as the quote grids ask theirs), so an alert
+		// gets quotes for symbols no window shows.
+		protected virtual string StreamerID => MTSettings.LastL1SourceID;
+		private Streamer.Streamer QuoteStreamer;
+		private long StreamSubID = 0;
+
 		protected override void DoSubscribe()
 		{
 			var sdata = MTSettings.CurrentApp.SDATA;
@@ -76,6 +82,11 @@ namespace PRIRONOR
 			{
 				sdata.Subscribe(symbol, SData.SubscribeType.DataChanged, Callback);
 			}
+			if (SymbolList.Count == 0) return;
+			QuoteStreamer = MTSettings.CurrentApp.StreamSys.GetStreamer(StreamerID, reqSource: "Alert " + Handler.AlertDef.ID);
+			if (QuoteStreamer == null) return;
+			StreamSubID = QuoteStreamer.Subscribe();
+			QuoteStreamer.SymbolSetList(SymbolList.Select(X => new MTSymbol(X)), StreamSubID, StreamerSymbolSubType.L1);
 		}
 
 		protected override void DoUnsubscribe()
@@ -85,6 +96,9 @@ namespace PRIRONOR
 			{
 				sdata.Unsubscribe(symbol, SData.SubscribeType.DataChanged, Callback);
 			}
+			QuoteStreamer?.Unsubscribe(StreamSubID);
+			QuoteStreamer = null;
+			StreamSubID = 0;
 		}
 	}
 
@@ -109,6 +123,8 @@ namespace PRIRONOR
 		{
 			PortID = portID;
 		}
+
+		protected override string StreamerID => Port?.StreamerID ?? base.StreamerID;
 
 		protected override void DoSubscribe()
 		{

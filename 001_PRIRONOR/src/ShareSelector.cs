@@ -89,7 +89,7 @@ namespace PRIRONOR
 			cbText.Enabled = (supported & (ShareFlags.SupportsText | ShareFlags.SupportsTextShort)) != 0;
 			cbImage.Checked = cbImage.Enabled && shareAction.IsSetImage;
 			cbText.Checked = cbText.Enabled && (shareAction.IsSetText || !cbImage.Checked);
-			txtFrom.Text = shareAction.SendAccount ?? MTSettings.AppAccount?.Username;
+			txtFrom.Text = shareAction.SendAccount ?? MTSettings.AppUserEmail;
 			txtTo.Text = shareAction.ShareType == ShareTypes.SMS ? shareAction.AddressTOSMS : shareAction.AddressTO;
 			txtSubject.Text = shareAction.TextSubject ?? sharedObject?.ShareCaptionText;
 			txtMessage.Text = shareAction.TextMessage;

@@ -70,9 +70,16 @@ namespace PRIRONOR.TaskDialog
             Action<string, bool> addText = (text, bold) =>
             {
                 if (string.IsNullOrEmpty(text)) return;
-                var lbl = new LinkLabel { AutoSize = true, MaximumSize = new Size(width - 30, 0), Text = text };
+                // The texts are the program's own markup: <A href="...">title</A> becomes a link, "&" stays itself.
+                var lbl = new LinkLabel { AutoSize = true, MaximumSize = new Size(width - 30, 0), UseMnemonic = false };
                 if (bold) lbl.Font = new Font(lbl.Font.FontFamily, lbl.Font.Size * 1.2f, FontStyle.Bold);
-                lbl.LinkArea = new LinkArea(0, 0);
+                lbl.ParseLinks(text);
+                lbl.LinkClicked += (s, e) =>
+                {
+                    TaskDialog.LinkClicked?.Invoke(s, e);
+                    TaskDialog.LinkClickedResult = true;
+                    if (p.CloseOnLinkClick) Close();
+                };
                 flow.Controls.Add(lbl);
             };
             addText(p.MainInstruction, true);

@@ -245,7 +245,7 @@ namespace PRIRONOR.Tests.Alerts
 			}
 		}
 
-		// an alert shared by email: sent through the mail server /SMTPRELAY names (the stand-in receiver)
+		// an alert the editor shares by email: sent from the user's e-mail (kept apart from the sign-in name) through the mail server /SMTPRELAY names (the stand-in receiver)
 		[Fact]
 		public void AlertWithEmailShare_IsMailedThroughTheRelay()
 		{
@@ -253,18 +253,27 @@ namespace PRIRONOR.Tests.Alerts
 			int port = PRIRONOR.Tests.Streams.FeedFixture.FreePort();
 			var smtp = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "SmtpReceiver.exe")}\" --port {port} --data \"{mail}\"") { UseShellExecute = false, RedirectStandardOutput = true });
 			MTSettings.SMTPRelay = "127.0.0.1:" + port;
-			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.PriceUp, internalSymbols = "MAIL", MainPrice = 10, Notify_Share = true,
-				AlertShare = new ShareAction { ShareType = ShareTypes.Email, SendAccount = "alerts@mail.example", AddressTO = "me@mail.example", TextSubject = "Alert" } });
+			MTSettings.AppUserEmail = "me@mail.example";         // as the sign-in of PRIRONOR:me@mail.example keeps it
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.PriceUp, internalSymbols = "MAIL", MainPrice = 10 });
 			try
 			{
+				using (var ed = new AlertEditor())
+				{
+					ed.LoadAlert(a.ID, null);
+					var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+					((System.Windows.Forms.CheckBox)typeof(AlertEditor).GetField("cbShare", flags).GetValue(ed)).Checked = true;
+					((System.Windows.Forms.TextBox)typeof(AlertEditor).GetField("txtShareTo", flags).GetValue(ed)).Text = "friend@mail.example";
+					Assert.True((bool)typeof(AlertEditor).GetMethod("ApplyEditing", flags).Invoke(ed, null));
+				}
 				Assert.True(AlertFixture.WaitUntil(() => { try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) return true; } catch { return false; } }, 15000));
 				Feed("MAIL", 10.5f);
 				Assert.True(AlertFixture.WaitUntil(() => Directory.Exists(mail) && Directory.GetFiles(mail, "*.eml").Length > 0, 15000), "mail received");
 				string eml = File.ReadAllText(Directory.GetFiles(mail, "*.eml").Single());
-				Assert.Contains("me@mail.example", eml);
+				Assert.Contains("From: me@mail.example", eml);
+				Assert.Contains("To: friend@mail.example", eml);
 				Assert.Contains("MAIL", eml);
 			}
-			finally { Alerts.Remove(a.ID); MTSettings.SMTPRelay = null; try { smtp.Kill(); } catch { } smtp.Dispose(); }
+			finally { Alerts.Remove(a.ID); MTSettings.SMTPRelay = MTSettings.AppUserEmail = null; try { smtp.Kill(); } catch { } smtp.Dispose(); }
 		}
 
 		// a news alert filtered by headline or by source fires on the headline that passes, not on the other
@@ -420,6 +429,7 @@ namespace PRIRONOR.Tests.Alerts
 		public void FreePlan_LimitsActiveAlerts_AndShutsPaintbarsAndCustomScans()
 		{
 			SignIn("RALERTS:2 RIND:3");
+			Assert.Equal("tester", MTSettings.AppUserEmail);     // the name after PRIRONOR: is the e-mail sharing sends from
 			// the alert editor's check for one more active alert (AlertEditor.Save)
 			Assert.True(MTSettings.ACCOUNT_AccessPrompt(null, LoginFlags.AccessAlert, 2, 1, ShowPrompt: false));
 			Assert.False(MTSettings.ACCOUNT_AccessPrompt(null, LoginFlags.AccessAlert, 3, 1, ShowPrompt: false));
@@ -432,6 +442,37 @@ namespace PRIRONOR.Tests.Alerts
 			Assert.True(MTSettings.AllowPaintbars);
 			Assert.True(MTSettings.AllowScans);
 			Assert.False(MTSettings.RestrictScansToBuiltIn);
+		}
+
+		// the refusal box shows its <A href> markup as a link (handed to the program's link handler, closing the box) and "&" as itself
+		[Fact]
+		public void RefusalBox_ShowsItsLinkAsALink()
+		{
+			SignIn("RALERTS:2");
+			string clicked = null, text = null;
+			var oldHandler = PRIRONOR.TaskDialog.TaskDialog.LinkClicked;
+			PRIRONOR.TaskDialog.TaskDialog.LinkClicked = (s, e) => clicked = e.Link.LinkData as string;
+			var timer = new System.Windows.Forms.Timer { Interval = 200 };
+			timer.Tick += (s, e) =>
+			{
+				var box = System.Windows.Forms.Application.OpenForms.OfType<PRIRONOR.TaskDialog.frmTaskDialog>().FirstOrDefault();
+				var label = box?.Controls[0].Controls.OfType<System.Windows.Forms.LinkLabel>().FirstOrDefault(l => l.Links.Count > 0);
+				if (label == null) return;
+				timer.Stop();
+				text = label.Text;
+				Assert.False(label.UseMnemonic);
+				typeof(System.Windows.Forms.LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(label, new object[] { new System.Windows.Forms.LinkLabelLinkClickedEventArgs(label.Links[0]) });
+			};
+			try
+			{
+				timer.Start();
+				Assert.False(MTSettings.ACCOUNT_AccessPrompt(null, LoginFlags.AccessAlert, 3, 1, IsManual: true));   // modal: returns once the box closed
+				Assert.StartsWith("To get rid of this and other restrictions", text);
+				Assert.EndsWith("paid subscription plans", text);
+				Assert.DoesNotContain("<A", text);
+				Assert.StartsWith("SITELOGIN:", clicked);
+			}
+			finally { timer.Dispose(); PRIRONOR.TaskDialog.TaskDialog.LinkClicked = oldHandler; }
 		}
 	}
 }

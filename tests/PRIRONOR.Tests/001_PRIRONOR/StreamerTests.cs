@@ -227,6 +227,29 @@ namespace PRIRONOR.Tests.Streams
 			Assert.Contains(text, story);
 		}
 
+		// a price alert on a symbol no window shows asks the quote source for it, triggers on its quotes, and lets go of it when removed
+		[Fact]
+		public void PriceAlertOnASymbolNoWindowShows_GetsItsQuotesFromTheSource()
+		{
+			var s = Feed();
+			var sdata = typeof(App).GetField("SDATA", BindingFlags.Instance | BindingFlags.NonPublic);
+			var oldStore = sdata.GetValue(MTSettings.CurrentApp);
+			sdata.SetValue(MTSettings.CurrentApp, feed.Store); // as App's start opens it
+			MTSettings.LastL1SourceID = "FEED";
+			var alerts = MTSettings.Alerts;
+			alerts.AlertManager.Start();
+			var a = new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.PriceUp, internalSymbols = "INITK", MainPrice = 1 };
+			try
+			{
+				alerts.Update(a);
+				Assert.True(FeedFixture.WaitUntil(() => alerts.AlertLog.GetItems("INITK").Count > 0), "alert logged");
+				Assert.True(s.IsSubscribed("INITK", StreamerSymbolSubType.L1));
+				alerts.Remove(a.ID);
+				Assert.True(FeedFixture.WaitUntil(() => !s.IsSubscribed("INITK", StreamerSymbolSubType.L1)), "released");
+			}
+			finally { alerts.Remove(a.ID); alerts.AlertManager.Stop(); sdata.SetValue(MTSettings.CurrentApp, oldStore); }
+		}
+
 		[Fact]
 		public void OptionChainIsBuiltAroundTheUnderlying()
 		{

@@ -59,7 +59,7 @@ namespace PRIRONOR
             CancelButton = _cancel;
 
             _available.DisplayMember = "Name";
-            _onChart.DisplayMember = "Description";
+            _onChart.DisplayMember = "LongNameWithParams";
             _filter.TextChanged += (s, e) => FillAvailable();
             _available.DoubleClick += (s, e) => AddSelected();
             _add.Click += (s, e) => AddSelected();
@@ -126,7 +126,19 @@ namespace PRIRONOR
                 MessageBox.Show(this, ci.Indicator.Name + " is not part of your plan.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return;
             }
-            _chartIndicators.Add(ci);
+            // as the chart's own add does: a main-chart indicator takes the colours after those the main chart's
+            // others reserve and goes before the first separate chart's, so that it stays on the main chart
+            if (forChart == 0)
+            {
+                ci.AssignColors(1000 + _chartIndicators.Where(x => x.ForChart == 0).Sum(x => x.Indicator.ReserveDefaultColors));
+                int at = _chartIndicators.FindIndex(x => x.ForChart > 0);
+                _chartIndicators.Insert(at < 0 ? _chartIndicators.Count : at, ci);
+            }
+            else
+            {
+                ci.AssignColors(2000);
+                _chartIndicators.Add(ci);
+            }
             Changed("Add");
             _onChart.SelectedItem = ci;
         }

@@ -402,7 +402,18 @@ namespace PRIRONOR
 		}
 		protected override PRIRONOR.Config.MTLayoutBase GetNewParamsObj()
 		{
-			return new MTLayoutChart();
+			// a new chart starts from its type's stored default, else as ShowWindow starts one: candles over
+			// 5 days (intraday) or 2 years (historical)
+			MTLayoutChart layout = MTSettings.StoredWindows[MTContentWindow.GenerateDefaultStoredID(GetType())]?.DeepClone() as MTLayoutChart;
+			if (layout != null)
+				return layout;
+			layout = new MTLayoutChart { ChartType = PRIRONOR.Shared.MTChartType.Candlestick };
+			layout.ChartPeriod = new PRIRONOR.Shared.ChartPeriod(PRIRONOR.Shared.ChartPeriod.PeriodCategory.Average, PRIRONOR.Shared.ChartPeriod.PeriodUnit.Unknown);
+			if (Historical)
+				layout.ChartPeriod.YearsValue = 2;
+			else
+				layout.ChartPeriod.DaysValue = 5;
+			return layout;
         }
 
 		/// <summary>

@@ -132,8 +132,9 @@ namespace PRIRONOR
                 }
                 else if (_chart[i].ChartNumber < From || _chart[i].ChartNumber > To)
                 {
-                    //  the chart no longer exists
-                    W.Controls.Remove(_chart[i].TheChart);
+                    //  the chart no longer exists (it sits in its pane: disposing takes it out of there, and a paint
+                    //  still queued for it is not run)
+                    _chart[i].TheChart.Dispose();
                     W.Controls.Remove(_chart[i].Overlay);
                     CalcHeightPercentsFromSizeRatios();
                     _chart.RemoveAt(i);

@@ -229,6 +229,17 @@ namespace Steema.TeeChart
 					Chart.Draw(g);
 				}
 			e.Graphics.DrawImageUnscaled(frame, 0, 0);
+			// a buffered chart keeps its picture as its back buffer: an overlay renders it under its own drawing
+			if (Graphics3D.BufferStyle == Drawing.BufferStyle.None) return;
+			lock (Drawing.Graphics3D.TextLock)
+			{
+				if (!fits || Graphics3D.BackBuffer == null)
+				{
+					Graphics3D.BackBuffer?.Dispose();
+					Graphics3D.BackBuffer = new BufferedGraphicsContext().Allocate(e.Graphics, new Rectangle(0, 0, Width, Height));
+				}
+				Graphics3D.BackBuffer.Graphics.DrawImageUnscaled(frame, 0, 0);
+			}
 		}
 	}
 }

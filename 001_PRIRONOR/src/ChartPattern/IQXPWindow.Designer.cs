@@ -199,8 +199,8 @@ namespace PRIRONOR.ChartPattern
 			this.panelEditSymbols.Controls.Add(this.panSelected);
 			this.panelEditSymbols.Controls.Add(this.labSoundSep);
 			this.panelEditSymbols.Controls.Add(this.panPort);
-			this.panelEditSymbols.Dock = DockStyle.Fill;
 			this.panelEditSymbols.Name = "panelEditSymbols";
+			this.panelEditSymbols.Size = new Size(250, 230);
 			this.labVol.AutoSize = true;
 			this.labVol.Location = new Point(4, 4);
 			this.labVol.Name = "labVol";
@@ -306,6 +306,9 @@ namespace PRIRONOR.ChartPattern
 			this.labSoundDelay.Location = new Point(60, 9);
 			this.labSoundDelay.Name = "labSoundDelay";
 			this.labSoundDelay.Text = "ms between sounds";
+			// the edit panel fills the page once its controls are placed in its size above: those anchored right
+			// keep their distance to its edge
+			this.panelEditSymbols.Dock = DockStyle.Fill;
 			// The ticks window button sits on the tab strip, at its right end.
 			this.btTicks.Anchor = AnchorStyles.Top | AnchorStyles.Right;
 			this.btTicks.Location = new Point(300, 1);
@@ -323,7 +326,7 @@ namespace PRIRONOR.ChartPattern
 			//
 			// IQXPWindow
 			//
-			this.ClientSize = new Size(380, 300);
+			this.ClientSize = new Size(560, 380);
 			this.KeyPreview = true;
 			this.Name = "IQXPWindow";
 			this.Text = "IQXP";

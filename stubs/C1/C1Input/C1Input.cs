@@ -26,6 +26,17 @@ namespace C1.Win.C1Input
             set { if (visualStyle == value) return; visualStyle = value; OnVisualStyleChanged(EventArgs.Empty); }
         }
         public VisualStyle VisualStyleBaseStyle { get; set; } = VisualStyle.Office2010Blue;
+
+        /// <summary>C1's button draws its caption over its whole face. The base button keeps a 4-pixel margin round
+        /// the caption and, on Mono, draws none where a whole line does not fit there (a button 21 pixels high, as
+        /// windows size them from their font): there the caption is drawn over the whole face.</summary>
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            if (string.IsNullOrEmpty(Text) || ClientSize.Height - Padding.Vertical - 8 >= TextRenderer.MeasureText(e.Graphics, Text, Font).Height) return;
+            TextRenderer.DrawText(e.Graphics, Text, Font, ClientRectangle, Enabled ? ForeColor : System.Drawing.SystemColors.GrayText,
+                TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine);
+        }
     }
 
     /// <summary>A check box; Value is the checked state as an object (true/false).</summary>

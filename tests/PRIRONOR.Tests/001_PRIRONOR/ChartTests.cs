@@ -246,6 +246,66 @@ namespace PRIRONOR.Tests.Charts
 
 		static object Call(object o, string name, params object[] args) => typeof(ChartWindow).GetMethod(name, SignedIn.Any).Invoke(o, args);
 
+		/// <summary>An intraday chart of AAPL over ticks of its last session, shown once it has candles.</summary>
+		ChartWindowIntraday ShownChart(PRIRONOR.Config.MTLayoutBase layout)
+		{
+			var sd = user.Store.AddSymbolItem(new MTSymbol("AAPL"));
+			var session = new ChartDataObject("T", sd, true);
+			session.FullRecalc(false);
+			for (int i = 0; i < 30; i++) sd.AddTick(new TickQuote(100 + i % 7, 99.9f, 100.1f, 100, session.Offsets.Last().OrigFrom + i * TimeSpan.TicksPerMinute));
+			var w = new ChartWindowIntraday(layout) { LayoutParams = layout }; wins.Add(w);
+			w.Show();
+			Assert.True(SignedIn.Pump(() => w.IsLoaded && w.ChartData?.ChartCandles.Count > 0), "chart loaded");
+			return w;
+		}
+
+		// an SMA 5 added in the indicator dialog goes on the price pane with its colour and the average of the last 5 closes; the dialog lists
+		// indicators by name, and the separate pane of one removed there is gone with its chart
+		[Fact]
+		public void IndicatorDialog_AddsSMAOnThePricePane_RemovesAPane()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			var dlg = new ChartIndSelection(true, "AAPL") { ParentChart = w };
+			typeof(ChartWindow).GetField("DlgIndSelection", SignedIn.Any).SetValue(w, dlg); // as EditIndicators opens it
+			var volume = new ChartIndicator(typeof(Ind_Volume), 1, true);
+			volume.AssignColors(2000);
+			dlg.ChartIndicators = new List<ChartIndicator> { volume }; // the chart's volume pane
+			dlg.ParameterChanged += (s, e) => Call(w, "IndSelection_ParameterChanged", s, e);
+			Call(w, "IndSelection_ParameterChanged", dlg, new System.ComponentModel.PropertyChangedEventArgs("Add"));
+			dlg.Show(w); // not modal: its buttons work while the test goes on
+			var lists = dlg.Controls.OfType<ListBox>().ToList();
+			ChartInfo volumePane = w.Charts[1];
+			Assert.Equal("Volume", lists[1].GetItemText(lists[1].Items[0]));
+
+			lists[0].SelectedItem = lists[0].Items.Cast<IndicatorListMember>().First(m => m.IndicatorClass == typeof(Ind_SMA));
+			dlg.Controls.OfType<Button>().First(b => b.Text == "Add >").PerformClick();
+			var sma = w.Charts[0].Indicators.Single(ci => ci.Indicator is Ind_SMA);
+			Assert.False(sma.ParamValues[Ind_SMA.ID_ColorThick].ColorValue.IsEmpty);
+			Assert.Equal(new[] { "SMA(20)", "Volume" }, lists[1].Items.Cast<object>().Select(lists[1].GetItemText));
+			sma.ParamValues[Ind_SMA.ID_Period].IntValue = 5;
+			Call(w, "IndSelection_ParameterChanged", dlg, new System.ComponentModel.PropertyChangedEventArgs("Edit"));
+			var closes = w.ChartData.ChartCandles.Select(c => c.Close).ToList();
+			Assert.True(SignedIn.Pump(() => sma.SeriesList[0].Count > 0));
+			Assert.Equal(closes.Skip(closes.Count - 5).Average(), sma.SeriesList[0].YValues[sma.SeriesList[0].Count - 1], 3);
+
+			lists[1].SelectedIndex = 1; // Volume
+			dlg.Controls.OfType<Button>().First(b => b.Text == "< Remove").PerformClick();
+			Assert.Null(w.Charts[1]);
+			Assert.True(volumePane.TheChart.IsDisposed);
+			dlg.Dispose();
+		}
+
+		// a chart opened from a menu (from no layout of its own) starts with candles over 5 days, and its overlay paints past the chart's picture
+		[Fact]
+		public void ChartFromAMenu_StartsWithCandlesOverFiveDays_AndItsOverlayPaints()
+		{
+			var w = ShownChart(new PRIRONOR.Config.MTLayoutBase { Symbol = new MTSymbol("AAPL"), Type = typeof(ChartWindowIntraday), ClassType = typeof(ChartWindowIntraday).FullName });
+			Assert.Equal(MTChartType.Candlestick, w.ChartType);
+			Assert.Equal(5, w.ChartPeriod.DaysValue);
+			var field = typeof(ChartWindow).GetField("VertAxisRectangle", SignedIn.Any);
+			Assert.True(SignedIn.Pump(() => !((System.Drawing.Rectangle)field.GetValue(w)).IsEmpty), "overlay painted");
+		}
+
 		// a line drawn with the mouse is on the chart again after its layout is saved to a file and opened
 		[Fact]
 		public void Drawing_SurvivesLayoutSaveAndReopen()

@@ -221,7 +221,8 @@ namespace StandInFeedScript
 				ErrorMessage = "No prices in " + PriceFile;
 				return false;
 			}
-			PostHeadlines(null);
+			// headlines only from a site that serves news (the same feed under other IDs serves less)
+			if (Streamer.SiteConfig.Supports(StreamerSymbolSubType.News)) PostHeadlines(null);
 			return true;
 		}
 
@@ -299,7 +300,8 @@ namespace StandInFeedScript
 				{
 					lock (_lock)
 					{
-						_l1.Add(sym);
+						// depth alone from a site that serves no level I (the level II default)
+						if (s.Sub != StreamerSymbolSubType.L2 || Streamer.SiteConfig.Supports(StreamerSymbolSubType.L1)) _l1.Add(sym);
 						if (s.Sub == StreamerSymbolSubType.L2) _l2.Add(sym);
 					}
 					Tick q = GetQuote(sym);
@@ -326,7 +328,9 @@ namespace StandInFeedScript
 		{
 			Interlocked.Add(ref _bytes, 48);
 			_lastActivity = DateTime.UtcNow.Ticks;
-			SymbolData sd = Streamer.GetSymbolDataForL1(sym, true, true);
+			bool depthOnly;
+			lock (_lock) depthOnly = _l2.Contains(sym) && !_l1.Contains(sym);
+			SymbolData sd = depthOnly ? null : Streamer.GetSymbolDataForL1(sym, true, true);
 			if (sd != null)
 			{
 				if (sd.Open == 0 || sd.TimeStamp.Date != q.Time.Date) { sd.Open = q.Price; sd.High = q.Price; sd.Low = q.Price; sd.Volume = 0; sd.HighLowCount = sd.HighTotalCount = sd.LowTotalCount = 0; }

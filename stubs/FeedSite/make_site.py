@@ -6,7 +6,7 @@
 # the SiteSettingsGeneric XML) and section 1 (the script). Both sections are stored as clear
 # text (CryptType NONE), so nothing is encrypted or decoded.
 #
-# usage: make_site.py OUTDIR [--id FEED] [--name NAME] [--login User|None] [--no-trading]
+# usage: make_site.py OUTDIR [--id FEED] [--name NAME] [--login User|None] [--no-trading] [--subs 30,...]
 import argparse, os, re, struct, sys
 from xml.sax.saxutils import escape
 
@@ -77,9 +77,11 @@ def main():
     ap.add_argument("--name", default="Stand-in Feed")
     ap.add_argument("--login", default="User", choices=["User", "None"])
     ap.add_argument("--no-trading", action="store_true")
+    ap.add_argument("--subs", help="only these data kinds (values of StreamerSymbolSubType, comma separated)")
     a = ap.parse_args()
     trading = not a.no_trading
-    subs = sub_type_names(DATA_VALUES | (TRADE_VALUES if trading else set()))
+    data = {int(v) for v in a.subs.split(",")} if a.subs else DATA_VALUES
+    subs = sub_type_names(data | (TRADE_VALUES if trading else set()))
     header = header_xml(a.id, a.name, a.login, trading, subs).encode("utf-8")
     script = open(os.path.join(HERE, "FeedSite.cs"), "rb").read()
     os.makedirs(a.outdir, exist_ok=True)

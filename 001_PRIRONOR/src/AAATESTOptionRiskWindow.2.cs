@@ -31,7 +31,7 @@ public partial class AAATESTOptionRiskWindow : TradeWindowBase, IMessageFilter, 
          if(Interlocked.CompareExchange(ref _delayedActionChartRefresh_Stock,new MTDelayedAction(600,"ChartRefresh-DelayedAction_Stock","ChartRefresh-DelayedAction restart_Stock"),null)==null){//600
             _delayedActionChartRefresh_Stock.GetSyncContext=GetSyncContext;
             _delayedActionChartRefresh_Stock.CancelToken=_delayedActionCancel.Token;
-            _delayedActionChartRefresh_Stock.ErrorAction=MTErrorObj.Actions.Message;
+            _delayedActionChartRefresh_Stock.ErrorAction=MTErrorObj.Actions.ShowToUser;
          }
       }
       return _delayedActionChartRefresh_Stock;
@@ -41,7 +41,7 @@ public partial class AAATESTOptionRiskWindow : TradeWindowBase, IMessageFilter, 
          if(Interlocked.CompareExchange(ref _delayedActionChartRefresh_Option,new MTDelayedAction(50,"ChartRefresh-DelayedAction_Option","ChartRefresh-DelayedAction restart_Option"),null)==null){
             _delayedActionChartRefresh_Option.GetSyncContext=GetSyncContext;
             _delayedActionChartRefresh_Option.CancelToken=_delayedActionCancel.Token;
-            _delayedActionChartRefresh_Option.ErrorAction=MTErrorObj.Actions.Message;
+            _delayedActionChartRefresh_Option.ErrorAction=MTErrorObj.Actions.ShowToUser;
          }
       }
       return _delayedActionChartRefresh_Option;
@@ -192,10 +192,10 @@ public partial class AAATESTOptionRiskWindow : TradeWindowBase, IMessageFilter, 
          foreach(MTSymbol sym in symbols){
             contrct.SetSystemSymbol(sym);
             switch(contrct.SymbolType){
-               case SymbolType.Equity:
+               case SymbolType.Stock:
                case SymbolType.ETF:
                case SymbolType.Index:
-               case SymbolType.Currency:
+               case SymbolType.Cash:
                   return true;
                case SymbolType.Option:
                case SymbolType.Cashflow:
@@ -278,7 +278,7 @@ public partial class AAATESTOptionRiskWindow : TradeWindowBase, IMessageFilter, 
                contrct=new MTSymbolContract();
                contrct.SetSystemSymbol(sym);
                switch(contrct.SymbolType){
-                  case SymbolType.Equity:
+                  case SymbolType.Stock:
                      // An equity always takes priority as the new underlying. An option's
                      // underlying is used only when the drop contains no equity.
                      if(sSym==null){
@@ -332,7 +332,7 @@ public partial class AAATESTOptionRiskWindow : TradeWindowBase, IMessageFilter, 
             foreach(MTSymbol sym in symbols){
                contrct.SetSystemSymbol(sym);
                switch(contrct.SymbolType){
-                  case SymbolType.Equity:
+                  case SymbolType.Stock:
                      // Only the first equity in the drop becomes a stock row.
                      if(hasStock)break;
                      hasStock=true;
@@ -376,7 +376,7 @@ public partial class AAATESTOptionRiskWindow : TradeWindowBase, IMessageFilter, 
                            }
                         }
                      }catch(Exception ex){
-                        MTError.AddError(MTErrorObj.ErrorTypes.Application,MTErrorObj.Severities.High,MTErrorObj.Actions.Popup,
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error,MTErrorObj.Severities.High,MTErrorObj.Actions.ShowToUser,
                            @"GridDropHandler in ORA",null,ex);
                      }
 
@@ -446,7 +446,7 @@ public partial class AAATESTOptionRiskWindow : TradeWindowBase, IMessageFilter, 
                ResetTheChart();
             }
             #endregion
-         }),null,MTErrorObj.Actions.Ignore);
+         }),null,MTErrorObj.Actions.None);
          return true;
       }else if(DataType=="PRIRONOR.QuoteGridColumn")
          return QuoteGrid.baseGridDropHandler(
@@ -479,7 +479,7 @@ public partial class AAATESTOptionRiskWindow : TradeWindowBase, IMessageFilter, 
          if(IsClosed||this.IsDisposed)return;
          Populate();
          ResetTheChart();
-      }),null,MTErrorObj.Actions.Ignore);
+      }),null,MTErrorObj.Actions.None);
       // This always returns false, even when legs were loaded.
       return false;
    }

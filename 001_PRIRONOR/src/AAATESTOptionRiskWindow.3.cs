@@ -101,7 +101,7 @@ namespace PRIRONOR
             }
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.SysError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.UI_Update_Exception, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
         }
 
@@ -159,7 +159,7 @@ namespace PRIRONOR
             }
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.SysError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.UI_Update_Exception, null, null, e, string.Format("wParam={0} to64={1}", m.WParam, m.WParam.ToInt64()));
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e, string.Format("wParam={0} to64={1}", m.WParam, m.WParam.ToInt64()));
 			}
             return false;
         }
@@ -362,7 +362,7 @@ namespace PRIRONOR
             }
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.SysError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.UI_Update_Exception, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
         }
 
@@ -438,7 +438,7 @@ namespace PRIRONOR
                 }
 				catch (Exception Ex)
 				{
-					MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.SysError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.UI_Update_Exception, null, null, Ex, null);
+					MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, Ex, null);
 					MTError.AddError(error);
 				}
                 if (PRIRONOR.Util.MTLogging.Level(1))
@@ -477,7 +477,7 @@ namespace PRIRONOR
                 }
 				catch (Exception Ex)
 				{
-					MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.SysError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.UI_Update_Exception, null, null, Ex, null);
+					MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, Ex, null);
 					MTError.AddError(error);
 				}
             }
@@ -575,7 +575,7 @@ namespace PRIRONOR
             }
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.SysError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.UI_Update_Exception, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
         }
 

@@ -67,7 +67,7 @@ namespace PRIRONOR
 			       			ribCmbSource.SelectedIndex = ribCmbSource.Items.IndexOf(num.Name);
 			       		}
 			       	}
-				, null, MTErrorObj.Actions.SHOW_DIALOG);
+				, null, MTErrorObj.Actions.ShowToUser);
 		}
 
 		void MTSettings_DisplayTimeZoneIDChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -86,7 +86,7 @@ namespace PRIRONOR
 			       			return;
 			       		SetCulture(MTSettings.AppCultureName, true);
 			       		UpdateDisplayFormats();
-			       	}, null, MTErrorObj.Actions.SHOW_DIALOG);
+			       	}, null, MTErrorObj.Actions.ShowToUser);
 		}
 
 		protected override void OnVisualThemeChanged(C1.Win.C1Ribbon.VisualStyle NewStyle)
@@ -127,7 +127,7 @@ namespace PRIRONOR
                       else
 			       			ColorToolTip(WinToolTip, NewStyle);
 			       		SetColorTradeButtons();
-			       	}, null, MTErrorObj.Actions.SHOW_APP);
+			       	}, null, MTErrorObj.Actions.ShowToUser);
 		}
 
 		void MTSettings_TypeFormatChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -176,7 +176,7 @@ namespace PRIRONOR
 						       			// would never fall back to 0.
 						       			Interlocked.Exchange(ref LEDUpdaterCount, 0);
 						       		}
-						       	}, null, MTErrorObj.Actions.SHOW_APP))
+						       	}, null, MTErrorObj.Actions.ShowToUser))
 						{
 							// UI Operation did not start
 							Interlocked.Exchange(ref LEDUpdaterCount, 0);
@@ -212,7 +212,7 @@ namespace PRIRONOR
 			       	{
 			       		if (IsClosed || IsDisposed)
 			       			return;
-			       	}, null, MTErrorObj.Actions.SHOW_DIALOG);
+			       	}, null, MTErrorObj.Actions.ShowToUser);
 			if (StreamerIDChanged != null)
 				StreamerIDChanged(this, e);
 		}
@@ -416,7 +416,7 @@ namespace PRIRONOR
 			}
 			catch(Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.SHOW_DIALOG, MTErrorObj.Severities.FATAL, MTErrorObj.Actions.LOG_ONLY, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 		}
 		private void AddOptionRow()
@@ -431,9 +431,9 @@ namespace PRIRONOR
 			// passed to the selector; for any other type null is passed instead of the symbol.
 			switch (MTSymbolContract.GetSymbolType(UnderlyingSymbol))
 			{
-				case SymbolType.IND:
-				case SymbolType.OEQ:
-				case SymbolType.FOP:
+				case SymbolType.Index:
+				case SymbolType.Option:
+				case SymbolType.FutureOpt:
 				case SymbolType.OPTFUT:
 					break;
 						
@@ -457,9 +457,9 @@ namespace PRIRONOR
 			{
 				switch (MTSymbolContract.GetSymbolType(UnderlyingSymbol))
 				{
-					case SymbolType.IND:
-					case SymbolType.OEQ:
-					case SymbolType.FOP:
+					case SymbolType.Index:
+					case SymbolType.Option:
+					case SymbolType.FutureOpt:
                     case SymbolType.OPTFUT:
 						break;
 						
@@ -499,7 +499,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.SHOW_DIALOG, MTErrorObj.Severities.FATAL, MTErrorObj.Actions.LOG_ERROR, null, null, e, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, e, null);
 			}
 		}
 	
@@ -542,7 +542,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.SHOW_DIALOG, MTErrorObj.Severities.FATAL, MTErrorObj.Actions.LOG_ERROR, null, null, e, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, e, null);
 			}
 		}
 
@@ -605,7 +605,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.SHOW_DIALOG, MTErrorObj.Severities.FATAL, MTErrorObj.Actions.LOG_ERROR, null, null, e, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, e, null);
 			}
 		}
 

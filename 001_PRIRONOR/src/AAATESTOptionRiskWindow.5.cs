@@ -153,7 +153,7 @@ namespace PRIRONOR
 							}
 							catch (Exception ex)
 							{
-								MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex);
+								MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
 							}
 					}
 					if (layout.DateLines != null)
@@ -165,7 +165,7 @@ namespace PRIRONOR
 							}
 							catch (Exception ex)
 							{
-								MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex);
+								MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
 							}
 					}
 				}
@@ -204,7 +204,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.LogAndToast, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
 			}
 		}
 
@@ -266,7 +266,7 @@ namespace PRIRONOR
 				if (IsClosed || IsDisposed)
 					return;
 
-				MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.All, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
 			}
 		}
 
@@ -552,7 +552,7 @@ namespace PRIRONOR
 			}
 			catch (InvalidOperationException ex)
 			{
-				var errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.LogAndToast, null, null, ex);
+				var errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(errobj);
 			}
 			catch (Exception ex)
@@ -562,12 +562,12 @@ namespace PRIRONOR
 				var actions = MTErrorObj.Actions.Log;
 				if (callCount > 0)
 				{
-					actions |= MTErrorObj.Actions.All;
+					actions |= MTErrorObj.Actions.Log;
 				}
 				else
 					retried = true;
 
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, actions, null, null, ex, moreinfo));
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, actions, null, null, ex, moreinfo));
 			}
 			finally
 			{
@@ -689,7 +689,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.LogAndToast, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
 			}
 			finally
 			{
@@ -720,7 +720,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.LogAndToast, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
 			}
 		}
 	}

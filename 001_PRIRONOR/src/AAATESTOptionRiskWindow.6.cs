@@ -80,7 +80,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Window, MTErrorObj.Severities.Error, MTErrorObj.Actions.MTOptionRiskingWindow, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 			return false;
 		}
@@ -173,9 +173,9 @@ namespace PRIRONOR
 				}
 				catch (Exception cleanupException)
 				{
-					MTErrorObj.ErrorTypes outException = MTErrorObj.ErrorTypes.Window;
-					MTErrorObj.Severities outException1 = MTErrorObj.Severities.Error;
-					MTErrorObj.Actions outException2 = MTErrorObj.Actions.MTOptionRiskingWindow;
+					MTErrorObj.ErrorTypes outException = MTErrorObj.ErrorTypes.Error;
+					MTErrorObj.Severities outException1 = MTErrorObj.Severities.High;
+					MTErrorObj.Actions outException2 = MTErrorObj.Actions.Log;
 					Exception cleanupException1 = cleanupException;
 					MTError.AddError(outException, outException1, outException2, string.Format("OptionRiskWindow - Cleanup onFormClosed - Streamer Unsubscribe. Form: {0}", Name), null, cleanupException1, "CLEANUP");
 				}
@@ -269,7 +269,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Window, MTErrorObj.Severities.Error, MTErrorObj.Actions.MTOptionRiskingWindow, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 		}
 
@@ -398,7 +398,7 @@ namespace PRIRONOR
 			}
 			catch (Exception Ex)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Window, MTErrorObj.Severities.Error, MTErrorObj.Actions.View, null, null, Ex, null);
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, Ex, null);
 				MTError.AddError(err);
 			}
 		}
@@ -597,7 +597,7 @@ namespace PRIRONOR
 			}
 			catch (Exception)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Window, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Copy,
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
 					"The requested Clipboard operation did not succeed");
 				Trace.WriteLine(string.Format("OptionRiskWindow.Copy - ERROR: rows {0}-{1} Stack Trace: \r\n{2}", Grid.Selection.TopRow,
 					Grid.Selection.BottomRow, MiscUtil.GetStackTrace(10)));

@@ -52,7 +52,7 @@ namespace PRIRONOR
             }
           catch (Exception Ex)
             {
-            MTErrorObj Err = new MTErrorObj(MTErrorObj.ErrorTypes.Unidentified, MTErrorObj.Severities.Error,
+            MTErrorObj Err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
                 MTErrorObj.Actions.Log, null, null, Ex, null);
 
             MTError.AddError(Err);
@@ -113,8 +113,8 @@ namespace PRIRONOR
         }
       catch (Exception Ex)
         {
-        MTError.AddError(MTErrorObj.ErrorTypes.Unidentified, MTErrorObj.Severities.Error,
-            MTErrorObj.Actions.DisplayToUser, null, null, Ex, null);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+            MTErrorObj.Actions.ShowToUser, null, null, Ex, null);
         }
       }
     void ribSettingsMakePort_Click(object sender, EventArgs e)
@@ -155,8 +155,8 @@ namespace PRIRONOR
             }
             catch (Exception Ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Unidentified, MTErrorObj.Severities.Error,
-                    MTErrorObj.Actions.DisplayToUser, null, null, Ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.ShowToUser, null, null, Ex, null);
             }
         };
 
@@ -189,8 +189,8 @@ namespace PRIRONOR
         }
       catch (Exception Ex)
         {
-        MTError.AddError(MTErrorObj.ErrorTypes.Unidentified, MTErrorObj.Severities.Error,
-            MTErrorObj.Actions.DisplayToUser, null, null, Ex, null);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+            MTErrorObj.Actions.ShowToUser, null, null, Ex, null);
         }
       }
 
@@ -216,8 +216,8 @@ namespace PRIRONOR
         }
       catch (Exception Ex)
         {
-        MTError.AddError(MTErrorObj.ErrorTypes.Unidentified, MTErrorObj.Severities.Error,
-            MTErrorObj.Actions.DisplayToUser, null, null, Ex, null);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+            MTErrorObj.Actions.ShowToUser, null, null, Ex, null);
         }
       }
 
@@ -371,15 +371,15 @@ namespace PRIRONOR
         }
       catch (FileNotFoundException FNFEx)
         {
-        MTErrorObj Err = new MTErrorObj(MTErrorObj.ErrorTypes.MTData, MTErrorObj.Severities.Warning,
+        MTErrorObj Err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
             MTErrorObj.Actions.UserError, string.Format("Unable to load the Option Risk Settings file \"{0}\".  The file is no longer at the specified location.", FileName), null, FNFEx, null);
 
         MTError.AddError(Err);
         }
       catch (Exception Ex)
         {
-        MTErrorObj Err = new MTErrorObj(MTErrorObj.ErrorTypes.Unidentified, MTErrorObj.Severities.Error,
-            MTErrorObj.Actions.DisplayToUser,
+        MTErrorObj Err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+            MTErrorObj.Actions.ShowToUser,
             string.Format("Unable to load the Option Risk Settings file \"{0}\".  An error occurred: {1}", FileName, Ex.Message), null, Ex, null);
 
         MTError.AddError(Err);
@@ -407,8 +407,8 @@ namespace PRIRONOR
         }
       catch (Exception Ex)
         {
-        MTError.AddError(MTErrorObj.ErrorTypes.Unidentified, MTErrorObj.Severities.Error,
-            MTErrorObj.Actions.DisplayToUser, null, null, Ex, null);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+            MTErrorObj.Actions.ShowToUser, null, null, Ex, null);
         }
       }
 
@@ -504,14 +504,14 @@ namespace PRIRONOR
             }
           catch (Exception Ex)
             {
-            MTError.AddError(MTErrorObj.ErrorTypes.Unidentified, MTErrorObj.Severities.Error,
+            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
                     MTErrorObj.Actions.Log, string.Format("RecalcGreeksForChart: {0} / {1}", i, Chart.NumXLabels), null, Ex, null);
             }
           }
         }
       catch (Exception Ex)
         {
-        MTError.AddError(MTErrorObj.ErrorTypes.Unidentified, MTErrorObj.Severities.Error,
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
             MTErrorObj.Actions.Log, null, null, Ex, null);
         }
       }
@@ -723,8 +723,8 @@ namespace PRIRONOR
         }
       catch (Exception Ex)
         {
-        MTError.AddError(MTErrorObj.ErrorTypes.Unidentified, MTErrorObj.Severities.Error,
-            MTErrorObj.Actions.SendToSupport, null, null, Ex, "ResetTheChart Stack Trace" + MiscUtil.StackTrace);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+            MTErrorObj.Actions.Log, null, null, Ex, "ResetTheChart Stack Trace" + MiscUtil.StackTrace);
         }
       }
 

@@ -521,7 +521,7 @@ namespace PRIRONOR
             }
             catch (Exception x)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Crash, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, null, null, x);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, x);
             }
         }
 

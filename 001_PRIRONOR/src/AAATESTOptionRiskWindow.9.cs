@@ -452,7 +452,7 @@ namespace PRIRONOR
       }
       catch (Exception exp)
       {
-        MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Major, MTErrorObj.Actions.Reload, null, null, exp);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, exp);
       }
     }
 
@@ -526,7 +526,7 @@ namespace PRIRONOR
       }
       catch (Exception exp)
       {
-        MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Major, MTErrorObj.Actions.Reload, null, null, exp);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, exp);
       }
     }
 
@@ -735,7 +735,7 @@ namespace PRIRONOR
       }
       catch (Exception exp)
       {
-        var err = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Major, MTErrorObj.Actions.Log, null, null, exp);
+        var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, exp);
         MTError.AddError(err);
       }
     }

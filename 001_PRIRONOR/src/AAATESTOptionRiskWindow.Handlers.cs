@@ -131,7 +131,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.Warning, MTErrorObj.Actions.InvalidAction, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 

@@ -83,7 +83,7 @@ namespace PRIRONOR
 					}
 					catch (Exception exp)
 					{
-						MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.NA, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, exp, null);
+						MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.None, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, exp, null);
 						MTError.AddError(error);
 					}
 				}

@@ -284,7 +284,7 @@ namespace PRIRONOR
 				}
 				catch (Exception eX)
 				{
-					var err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.LogOnly, eX.Message, null, eX, "APIServerHTTP Handler");
+					var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, eX.Message, null, eX, "APIServerHTTP Handler");
 					MTError.AddError(err);
 					return new ContentResponse(500, message: eX.Message);
 				}
@@ -429,7 +429,7 @@ namespace PRIRONOR
 				}
 				catch (Exception eX)
 				{
-					var err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.LogOnly, eX.Message, null, eX, "APIServerHTTP Handler");
+					var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, eX.Message, null, eX, "APIServerHTTP Handler");
 					MTError.AddError(err);
 					return new ContentResponse(500, message: "Error: " + eX.Message);
 				}
@@ -520,7 +520,7 @@ namespace PRIRONOR
 				}
 				catch (Exception eX)
 				{
-					var err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.LogOnly, eX.Message, null, eX, "APIServerHTTP Handler");
+					var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, eX.Message, null, eX, "APIServerHTTP Handler");
 					MTError.AddError(err);
 					return new ContentResponse(500, message: "Error: " + eX.Message);
 				}
@@ -673,7 +673,7 @@ namespace PRIRONOR
 			}
 			catch (Exception eX)
 			{
-				var err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.LogOnly, eX.Message, null, eX, "APIServerHTTP Handler");
+				var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, eX.Message, null, eX, "APIServerHTTP Handler");
 				MTError.AddError(err);
 				return new ContentResponse(500, message: "Error: " + eX.Message);
 			}
@@ -714,7 +714,7 @@ namespace PRIRONOR
 				  }
 				  catch (Exception eX)
 				  {
-					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.LogOnly, eX.Message, null, eX, "APIServerHTTP Handler");
+					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, eX.Message, null, eX, "APIServerHTTP Handler");
 					  MTError.AddError(err);
 					  return new ContentResponse(500, message: eX.Message);
 				  }
@@ -748,7 +748,7 @@ namespace PRIRONOR
 				  }
 				  catch (Exception eX)
 				  {
-					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.LogOnly, eX.Message, null, eX, "APIServerHTTP Handler");
+					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, eX.Message, null, eX, "APIServerHTTP Handler");
 					  MTError.AddError(err);
 					  return new ContentResponse(500, message: eX.Message);
 				  }
@@ -787,7 +787,7 @@ namespace PRIRONOR
 				  }
 				  catch (Exception eX)
 				  {
-					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.LogOnly, eX.Message, null, eX, "APIServerHTTP Handler");
+					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, eX.Message, null, eX, "APIServerHTTP Handler");
 					  MTError.AddError(err);
 					  return new ContentResponse(500, message: "Error: " + eX.Message);
 				  }
@@ -862,7 +862,7 @@ namespace PRIRONOR
 				  }
 				  catch (Exception eX)
 				  {
-					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.LogOnly, eX.Message, null, eX, "APIServerHTTP Handler");
+					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, eX.Message, null, eX, "APIServerHTTP Handler");
 					  MTError.AddError(err);
 					  return new ContentResponse(500, message: "Error: " + eX.Message);
 				  }
@@ -973,7 +973,7 @@ namespace PRIRONOR
 				  }
 				  catch (Exception eX)
 				  {
-					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.LogOnly, eX.Message, null, eX, "APIServerHTTP Handler");
+					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, eX.Message, null, eX, "APIServerHTTP Handler");
 					  MTError.AddError(err);
 					  return new ContentResponse(500, message: "Error: " + eX.Message);
 				  }
@@ -1007,7 +1007,7 @@ namespace PRIRONOR
 				  }
 				  catch (Exception eX)
 				  {
-					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.LogOnly, eX.Message, null, eX, "APIServerHTTP Handler");
+					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, eX.Message, null, eX, "APIServerHTTP Handler");
 					  MTError.AddError(err);
 					  return new ContentResponse(500, message: "Error: " + eX.Message);
 				  }
@@ -1062,7 +1062,7 @@ namespace PRIRONOR
 				  }
 				  catch (Exception eX)
 				  {
-					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.LogOnly, eX.Message, null, eX, "APIServerHTTP Handler");
+					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, eX.Message, null, eX, "APIServerHTTP Handler");
 					  MTError.AddError(err);
 					  return new ContentResponse(500, message: "Error: " + eX.Message);
 				  }
@@ -1150,7 +1150,7 @@ namespace PRIRONOR
 					  }
 					  catch (Exception eX)
 					  {
-						  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.LogOnly, eX.Message, null, eX, "APIServerHTTP Handler");
+						  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, eX.Message, null, eX, "APIServerHTTP Handler");
 						  MTError.AddError(err);
 						  status = 400;
 						  sb.AppendLine("Error: " + eX.Message);
@@ -1160,7 +1160,7 @@ namespace PRIRONOR
 
 				  catch (Exception eX)
 				  {
-					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.LogOnly, eX.Message, null, eX, "APIServerHTTP Handler");
+					  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, eX.Message, null, eX, "APIServerHTTP Handler");
 					  MTError.AddError(err);
 					  status = 500;
 					  sb.AppendLine("Error: " + eX.Message);

@@ -210,7 +210,7 @@ namespace PRIRONOR
 					}
 					catch (System.Exception ex)
 					{
-						MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.NoAction, null, null, ex, null);
+						MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex, null);
 						MTError.AddError(errObj);
 					}
 					Trace.WriteLine("CHECKED FOLDERS", "~INF~");
@@ -297,7 +297,7 @@ namespace PRIRONOR
 						// A failed registry write marks startup for abort, but the code carries on
 						// to the end of the try block; the finally block queues the shutdown.
 						AbortStartup = true;
-						MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Med, MTErrorObj.Actions.DisplayMsgBox, null, null, ex, "unable to write to the registry");
+						MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, "unable to write to the registry");
 						MTError.AddError(errObj);
 					}
 
@@ -443,7 +443,7 @@ namespace PRIRONOR
 					}
 					catch (System.Exception ex)
 					{
-						MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Med, MTErrorObj.Actions.DisplayMsgBox, null, null, ex, null);
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
 					}
 
 					// Username is taken as non-null here. If login produced no username, ToLower
@@ -876,7 +876,7 @@ namespace PRIRONOR
 				catch (Exception ex)
 				{
 					AbortStartup = true;
-					MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.ThrowException, null, null, ex, null);
+					MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 					MTError.AddError(errObj);
 				}
 			}
@@ -947,7 +947,7 @@ namespace PRIRONOR
 			catch (System.Exception ex)
 			{
 				AbortStartup = true;
-				MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.ThrowException, null, null, ex, null);
+				MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 				MTError.AddError(errObj);
 			}
 			finally

@@ -126,7 +126,7 @@ namespace PRIRONOR
 			}
 			catch (Exception err)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Error, MTErrorObj.Actions.LogOnly, null, null, err, "SEND LOGS");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, err, "SEND LOGS");
 			}
 		}
 
@@ -281,7 +281,7 @@ namespace PRIRONOR
 			}
 			catch (System.InvalidOperationException err)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Error, MTErrorObj.Actions.LogOnly, null, null, err, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, err, null);
 			}
 		}
 
@@ -436,7 +436,7 @@ namespace PRIRONOR
 			}
 			catch (Exception err)
 			{
-				MTErrorObj realerr = new MTErrorObj(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Error, MTErrorObj.Actions.LogOnly | MTErrorObj.Actions.Log, null, null, err);
+				MTErrorObj realerr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, err);
 				MTError.AddError(realerr);
 			}
 			finally
@@ -536,7 +536,7 @@ namespace PRIRONOR
 			}
 			catch (Exception err)
 			{
-				MTErrorObj realerr = new MTErrorObj(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Error, MTErrorObj.Actions.LogOnly | MTErrorObj.Actions.Log, null, null, err);
+				MTErrorObj realerr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, err);
 				MTError.AddError(realerr);
 				return null;
 			}
@@ -655,7 +655,7 @@ namespace PRIRONOR
 			{
 				// Failing to bring up the new user's layout, alerts or API is treated as fatal and
 				// exits the app.
-				MTErrorObj myError = new MTErrorObj(MTErrorObj.ErrorTypes.Other/*MT1006*/, MTErrorObj.Severities.Critical, MTErrorObj.Actions.FATAL_ExitApp, null, null, err, null);
+				MTErrorObj myError = new MTErrorObj(MTErrorObj.ErrorTypes.Error/*MT1006*/, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Shutdown, null, null, err, null);
 				MTError.AddError(myError);
 			}
 		}
@@ -674,15 +674,15 @@ namespace PRIRONOR
 				MTLogging.MaxFileSize = Math.Max(DEACTIVATE_MAX_TICKS, MTLogging.MaxFileSize);
 				Trace.WriteLine($"ERROR INDICATOR DETECTED. Changing logging file size to {MTLogging.MaxFileSize}");
 			}
-			if ((Err.Action & MTErrorObj.Actions.Prompt) > 0)
+			if ((Err.Action & MTErrorObj.Actions.ShowToUser) > 0)
 			{
-				if (Err.Severity == MTErrorObj.Severities.Fatal || (Err.Action & (MTErrorObj.Actions.LogOnly | MTErrorObj.Actions.Log | MTErrorObj.Actions.Prompt)) == (MTErrorObj.Actions.LogOnly | MTErrorObj.Actions.Log | MTErrorObj.Actions.Prompt))
+				if (Err.Severity == MTErrorObj.Severities.Critical || (Err.Action & (MTErrorObj.Actions.Log | MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser)) == (MTErrorObj.Actions.Log | MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser))
 				{
 					Trace.WriteLine($"ERROR FULL STACK TRACE: \r\n{MiscUtil.StackTrace}", Err.ErrType.GetEnumString());
 				}
 				// SYNC_Prompt blocks the caller until the dialog is shown on the UI thread;
 				// otherwise the dialog is posted and the caller continues.
-				if ((Err.Action & MTErrorObj.Actions.SYNC_Prompt) > 0)
+				if ((Err.Action & MTErrorObj.Actions.ShowSync) > 0)
 				{
 					Program.UISend((a) =>
 					{
@@ -713,12 +713,12 @@ namespace PRIRONOR
             }
             else if (!ExitPerformed)
             {
-                action |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Prompt;   //Catch all else...
+                action |= MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;   //Catch all else...
             }
 
             try
             {
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Fatal, action | MTErrorObj.Actions.SYNC_Prompt | MTErrorObj.Actions.LogOnly, null, null, ex.Exception);
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, action | MTErrorObj.Actions.ShowSync | MTErrorObj.Actions.Log, null, null, ex.Exception);
                 MTError.AddError(err);
                 _appShutdown();
             }
@@ -745,7 +745,7 @@ namespace PRIRONOR
         {
             Trace.WriteLine($"App.TaskScheduler_UnobservedTaskException", "~ERR~");
             MTErrorObj.Actions action = MTErrorObj.Actions.None;
-            MTErrorObj.Severities severity = MTErrorObj.Severities.Fatal;
+            MTErrorObj.Severities severity = MTErrorObj.Severities.Critical;
             // Exceptions during exit or shutdown, and cancellations, are not reported at all.
             if (ExitPerformed || InShutdown || e.Exception.HasCancels())  { }
             else if (!ExitPerformed)
@@ -757,9 +757,9 @@ namespace PRIRONOR
                 else if (e.Exception?.StackTrace?.Contains("SignalR") ?? false) foundException = true;
                 if (e.Exception.Unwrap() is COMException && (e.Exception.Unwrap().Message?.Contains("E_ABORT") ?? false)) foundException = true;
 
-                if (foundException) severity = MTErrorObj.Severities.Error; else action |= MTErrorObj.Actions.Log;   //Catch all else...
+                if (foundException) severity = MTErrorObj.Severities.High; else action |= MTErrorObj.Actions.Log;   //Catch all else...
 
-                MTErrorObj myError = new MTErrorObj(MTErrorObj.ErrorTypes.Other/*MT1006*/, severity, action | MTErrorObj.Actions.LogOnly, null, null, e.Exception);
+                MTErrorObj myError = new MTErrorObj(MTErrorObj.ErrorTypes.Error/*MT1006*/, severity, action | MTErrorObj.Actions.Log, null, null, e.Exception);
                 MTError.AddError(myError);
             }
 
@@ -781,12 +781,12 @@ namespace PRIRONOR
             Trace.WriteLine($"App.CurrentDomain_UnhandledException: {e.ExceptionObject.ToString()}, IsTerminating={e.IsTerminating}", "~ERR~");
             MTErrorObj.Actions action = MTErrorObj.Actions.None;
             if (InShutdown && e.ExceptionObject is ThreadAbortException) { }
-            else action |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Prompt;   //Catch all else...
+            else action |= MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;   //Catch all else...
 
             Trace.WriteLine($"App.CurrentDomain_UnhandledException: Environment.StrackTrace: \r\n{MiscUtil.StackTrace}", "~ERR~");
             try
             {
-				MTErrorObj myError = new MTErrorObj(MTErrorObj.ErrorTypes.Other/*MT1006*/, MTErrorObj.Severities.Fatal, action | MTErrorObj.Actions.SYNC_Prompt | MTErrorObj.Actions.LogOnly, null, null, (Exception)e.ExceptionObject);
+				MTErrorObj myError = new MTErrorObj(MTErrorObj.ErrorTypes.Error/*MT1006*/, MTErrorObj.Severities.Critical, action | MTErrorObj.Actions.ShowSync | MTErrorObj.Actions.Log, null, null, (Exception)e.ExceptionObject);
                 MTError.AddError(myError);
                 _appShutdown();
             }

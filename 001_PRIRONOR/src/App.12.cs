@@ -162,9 +162,9 @@ namespace PRIRONOR
             catch (Exception e)
             {
                 MTError.AddError(new MTErrorObj(
-                    MTErrorObj.ErrorTypes.GUIAppException,
-                    MTErrorObj.Severities.ERROR,
-                    MTErrorObj.Actions.NONE,
+                    MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.None,
                     null,
                     null,
                     e,

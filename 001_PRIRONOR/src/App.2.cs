@@ -187,11 +187,11 @@ namespace PRIRONOR
 	                // Failures from the update check often arrive wrapped in an
 	                // AggregateException. They are unwrapped so the log shows the real cause.
 	                var ex = aex.Unwrap();
-	                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Asterisk, MTErrorObj.Actions.None, null, null, ex, "CHECK UPDATES");
+	                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex, "CHECK UPDATES");
     		    }
     		    catch (Exception ex)
     		    {
-    			    MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Asterisk, MTErrorObj.Actions.None, null, null, ex, "CHECK UPDATES");
+    			    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex, "CHECK UPDATES");
     		    }
 
     		    // updateRec keeps its value from an earlier call if this fetch threw before
@@ -264,7 +264,7 @@ namespace PRIRONOR
     						    };
     						    // pop the dialog
     						    var res = TaskDialog.TaskDialog.ShowTaskDialogBox(taskDialogParams);
-    					    }), null, MTErrorObj.Actions.UIPost);
+    					    }), null, MTErrorObj.Actions.Log);
     			    }
     			    else
     			    {
@@ -303,7 +303,7 @@ namespace PRIRONOR
 	        }
 	        catch (Exception ex)
 	        {
-		        var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Asterisk, MTErrorObj.Actions.None, null, null, ex);
+		        var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
 		        MTError.AddError(errObj);
 	        }
 			return false;
@@ -348,7 +348,7 @@ namespace PRIRONOR
 							    // closing it completes the record.
 							    MTSettings.CheckUpdates((MainWin as Form)?.Location ?? Point.Empty, updateRec, true);
 						    }
-					    }, null, MTErrorObj.Actions.UIPost);
+					    }, null, MTErrorObj.Actions.Log);
 				    }
 				    else
 					    updateRec.NotifyComplete();
@@ -401,7 +401,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Asterisk, MTErrorObj.Actions.None, null, null, ex);
+                    var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
                     MTError.AddError(errObj);
                 }
             }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default).LogExceptions("QUIET Update");
@@ -474,7 +474,7 @@ namespace PRIRONOR
 		        }
 		        catch (Exception ex)
 		        {
-			        var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Asterisk, MTErrorObj.Actions.None, null, null, ex);
+			        var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
 			        MTError.AddError(errObj);
 		        }
 	        }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default).LogExceptions("FULL Update");
@@ -532,7 +532,7 @@ namespace PRIRONOR
 		        }
 		        catch (Exception ex)
 		        {
-			        var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Asterisk, MTErrorObj.Actions.None, null, null, ex);
+			        var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
 			        MTError.AddError(errObj);
 		        }
 	        }, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default).LogExceptions("ShowStartupTipOfTheDay Update");
@@ -617,7 +617,7 @@ namespace PRIRONOR
 				}
 				catch (Exception ex)
 				{
-					var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Asterisk, MTErrorObj.Actions.None, null, null, ex);
+					var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
 					MTError.AddError(errObj);
 				}
 			}, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default).LogExceptions("USER MESSAGE PROMPTS");
@@ -834,7 +834,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Asterisk, MTErrorObj.Actions.None, null, null, ex);
+				MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
 				MTError.AddError(errObj);
 			}
 

@@ -722,7 +722,7 @@ namespace PRIRONOR
 					ps = string.Join(" | ", prefixes);
 				// The attempted prefixes are included in the error, since a failed bind usually
 				// depends on which address was used.
-				MTError.AddError(MTErrorObj.ErrorTypes.APPLICATION, MTErrorObj.Severities.ERROR, MTErrorObj.Actions.NETWORK_FAILED, ex.Message + "\r\nPREFIXES: " + ps, null, ex, "PREFIXES: " + ps);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, ex.Message + "\r\nPREFIXES: " + ps, null, ex, "PREFIXES: " + ps);
 			}
 		}
 
@@ -818,7 +818,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.APPLICATION, MTErrorObj.Severities.DEBUG, MTErrorObj.Actions.APP_STARTUP, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 			return IntPtr.Zero;
 		}

@@ -100,7 +100,7 @@ namespace PRIRONOR
                             }
                             catch (Exception ex)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify | MTErrorObj.Actions.Report, null, null, ex, null);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex, null);
                             }
                         }
                         if (callNextHook)
@@ -396,10 +396,10 @@ namespace PRIRONOR
                     // 1223 is the code Windows returns when the user declines the UAC prompt; this
                     // case also notifies the user instead of only logging.
                     case 1223:    //User Cancelled UAC.
-                        Action |= MTErrorObj.Actions.Notify; //Notify the user
+                        Action |= MTErrorObj.Actions.ShowToUser; //Notify the user
                         break;   
                 }
-                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, 
+                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, 
                     Action, null, null, ex, string.Format("ex.ErrorCode={0} ex.NativeErrorCode={1}, ex.HelpLink={2}", ex.ErrorCode, ex.NativeErrorCode, ex.HelpLink));
                 MTError.AddError(e);
             }
@@ -437,7 +437,7 @@ namespace PRIRONOR
                 AddAction(ActionCommand.AppShutdown, null, requestor);
                 return true;
             }
-            catch (Exception ex) { MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify, null, null, ex, null)); }
+            catch (Exception ex) { MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, null, null, ex, null)); }
             return false;
         }
 
@@ -546,7 +546,7 @@ namespace PRIRONOR
                         ShutdownFast, _inShutdown, MTSettings.IsDevRapidStart)
                         , "~INF~");
             }
-            catch (Exception ex) { MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, ex, null)); }
+            catch (Exception ex) { MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null)); }
             finally
             {
                 // Set even when the backup path returns or throws, so the next call always
@@ -630,7 +630,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, ex, null);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 }
                 HotkeyGlobalWin.Stop();
                 MTTradeManager.Current.StopNotifications();
@@ -739,7 +739,7 @@ namespace PRIRONOR
             }
             catch (Exception exx)
             {
-                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log,
+                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
                     null, null, exx, null);
                 MTError.AddError(error);
             }
@@ -863,7 +863,7 @@ namespace PRIRONOR
                             }
                             catch (Exception ex)
                             {
-                                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify, null, null, ex, null));
+                                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, null, null, ex, null));
                             }
                             if (_holidaySets == null)
                             {

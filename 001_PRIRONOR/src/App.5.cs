@@ -71,9 +71,9 @@ namespace PRIRONOR
 						{
 							// Errors are always traced. The user is notified only when the app is
 							// not shutting down, which avoids pop-ups during teardown.
-							MTErrorObj.Actions actions = MTErrorObj.Actions.Write2Trace;
-							if (!InShutdown) actions = actions | MTErrorObj.Actions.Notify;
-							MTErrorObj errorRec = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, actions, null, null, ex, null);
+							MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
+							if (!InShutdown) actions = actions | MTErrorObj.Actions.ShowToUser;
+							MTErrorObj errorRec = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, ex, null);
 							MTError.AddError(errorRec);
 						}
 					}
@@ -448,7 +448,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj errorRec = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Write2Log | MTErrorObj.Actions.Return, null, null, ex, null);
+				MTErrorObj errorRec = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex, null);
 				MTError.AddError(errorRec);
 			}
 			return true;

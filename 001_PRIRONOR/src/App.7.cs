@@ -556,7 +556,7 @@ namespace PRIRONOR
                 eSysIcons ico;
 				switch (Err.ErrType)
 				{
-					case MTErrorObj.ErrorTypes.Information:
+					case MTErrorObj.ErrorTypes.Info:
 						ico = eSysIcons.Information;
 						tsk = "ChartPattern Trader - Information";
 						break;
@@ -579,7 +579,7 @@ namespace PRIRONOR
                     case MTErrorObj.ErrorTypes.Error:
                         // The support note and details are added only for Warning and Error, and
                         // only when DisableDetails is not set in Action.
-                        if (((int)Err.Action & (int)MTErrorObj.Actions.DisableDetails) == 0)
+                        if (((int)Err.Action & (int)MTErrorObj.Actions.Log) == 0)
                         {
 							msg = $"{msg}\n\nPlease contact ChartPattern Trader technical support"
 							+ ((string.IsNullOrWhiteSpace(Err.Details)) ? "" : " and provide the error details");
@@ -605,7 +605,7 @@ namespace PRIRONOR
 
 				// CloseApp queues an exit instead of bringing a window forward. The flags are
 				// tested bitwise, so other actions may also be combined with it.
-				if (((int)Err.Action & (int)MTErrorObj.Actions.CloseApp) > 0)
+				if (((int)Err.Action & (int)MTErrorObj.Actions.Shutdown) > 0)
 				{
 					AddAction(ActionCommand.ExitApp, null, "ShowError");
 				}
@@ -749,7 +749,7 @@ namespace PRIRONOR
 							}
 							catch (ArgumentException e) //Duplicate ID
 							{
-								MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify,
+								MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser,
 																null, null, e, $"Custom Site ADD - DUPLICATE SITE: " + sitecfg.ID + " "
 								);
 								MTError.AddError(err);
@@ -758,13 +758,13 @@ namespace PRIRONOR
 					}
 					catch (RuntimeCompileException rce)
 					{
-						MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify,
+						MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser,
 														null, rce.CompileErrorsStr, rce, $"File: {fileName}");
 						MTError.AddError(err);
 					}
 					catch (Exception e)
 					{
-						MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify,
+						MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser,
 														null, null, e, $"File: {fileName}");
 						MTError.AddError(err);
 					}
@@ -877,7 +877,7 @@ namespace PRIRONOR
 			catch (System.ComponentModel.Win32Exception e)
 			{
 				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, e, null);
-				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.AlertUser,
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser,
 					"Unable to find an application to open a text file (*.TXT) in order to show the errors. Associate Notepad or another app with the TXT files and try again", null, null, null);
 			}
 		}

@@ -196,8 +196,8 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				var err = new MTErrorObj(MTErrorObj.ErrorTypes.System,
-					MTErrorObj.Severities.SystemError, MTErrorObj.Actions.ResetIncompleteCommand, null, null, ex);
+				var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+					MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 				MTError.AddError(err);
 			}
 			return null;
@@ -291,7 +291,7 @@ namespace PRIRONOR
 				}
 				catch (Exception ex)
 				{
-					var err = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.SystemError, MTErrorObj.Actions.ResetIncompleteCommand, null, null, ex);
+					var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 				}
 			}
 
@@ -396,8 +396,8 @@ namespace PRIRONOR
 					// not advanced, so the next file overwrites this slot.
 					if (scripts[index].Contains("StandardBasedOnitems"))
 					{
-						var er = new MTErrorObj(MTErrorObj.ErrorTypes.System,
-							MTErrorObj.Severities.SecurityError, MTErrorObj.Actions.ShowAdvisory, null,
+						var er = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+							MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null,
 							"INIDCATOR: " + FileNames[i] + " contains 'StandardBasedOnitems' - which is invalid. SKIPPING");
 						MTError.AddError(er);
 						scripts[index] = null;
@@ -407,8 +407,8 @@ namespace PRIRONOR
 				}
 				catch (Exception ex)
 				{
-					var err = new MTErrorObj(MTErrorObj.ErrorTypes.System,
-						MTErrorObj.Severities.SystemError, MTErrorObj.Actions.ResetIncompleteCommand, null, null, ex);
+					var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+						MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 				}
 
 			// Skipped or failed files leave index behind the loop counter, so the array is trimmed
@@ -486,8 +486,8 @@ namespace PRIRONOR
 			}
 			catch (RuntimeCompileException p)
 			{
-				var err = new MTErrorObj(MTErrorObj.ErrorTypes.System,
-					MTErrorObj.Severities.SecurityError, MTErrorObj.Actions.ShowAdvisory, null,
+				var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+					MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null,
 					p.CompileErrorsStr, p);
 				MTError.AddError(err);
 				var StrBld = new StringBuilder("ERROR Compiling Indicators in one of the following:");
@@ -501,8 +501,8 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				var err = new MTErrorObj(MTErrorObj.ErrorTypes.System,
-						MTErrorObj.Severities.SecurityError, MTErrorObj.Actions.ShowAdvisory, null, null, ex);
+				var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+						MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(err);
 			}
 			if (MTLogging.Level(1)) Trace.WriteLine($"Finished Indicators: {scripts.Length}", "~INF~");
@@ -689,8 +689,8 @@ namespace PRIRONOR
 							if (InShutdown)
 								return;
 
-							var err = new MTErrorObj(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.SystemError,
-								MTErrorObj.Actions.ShowNoteOnFirstReloadOnly, note);
+							var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+								MTErrorObj.Actions.ShowToUser, note);
 							MTError.AddError(err);
 						}, "OpenSDATA - corrupted symbols prompt");
 

@@ -288,7 +288,7 @@ namespace PRIRONOR
             {
                 // Failures here are recorded as warnings and reported as "not prompted", so
                 // startup goes on.
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Warning, MTErrorObj.Actions.FileAccess, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
             return false;
@@ -396,7 +396,7 @@ namespace PRIRONOR
 			}
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Profiling, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
 
@@ -466,7 +466,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Profiling, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
 
                 // If the prompt itself fails, the error is logged and startup continues.
@@ -507,7 +507,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Profiling, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
 

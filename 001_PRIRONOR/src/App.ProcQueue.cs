@@ -769,7 +769,7 @@ namespace PRIRONOR
             #region
             catch (Exception ex)
             {
-                var err = new MTErrorObj(MTErrorObj.ErrorTypes.MTFramework, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, null, null, ex);
+                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
                 MTError.AddError(err);
             }
             #endregion
@@ -819,7 +819,7 @@ namespace PRIRONOR
                         #region
                         catch (Exception ex)
                         {
-                            var err = new MTErrorObj(MTErrorObj.ErrorTypes.MTFramework, MTErrorObj.Severities.Warning, MTErrorObj.Actions.None, null, null, ex);
+                            var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
                             MTError.AddError(err);
                         }
                         #endregion
@@ -830,7 +830,7 @@ namespace PRIRONOR
             #region
             catch (Exception ex)
             {
-                var err = new MTErrorObj(MTErrorObj.ErrorTypes.MTFramework, MTErrorObj.Severities.Warning, MTErrorObj.Actions.None, null, null, ex);
+                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
                 MTError.AddError(err);
             }
             #endregion

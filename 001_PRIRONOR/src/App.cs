@@ -128,10 +128,10 @@ namespace PRIRONOR
 			{
 				Trace.WriteLine("CurrentApp.ActionQueueProcess ERROR 111 ");
 				Trace.WriteLine("CurrentApp.ActionQueueProcess ERROR 111 STACKTRACE: \r\r" + MiscUtil.CleanStackTrace(ex.StackTrace));
-				MTErrorObj.Actions actions = MTErrorObj.Actions.AllowContinue | MTErrorObj.Actions.RestartApp;
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Error, actions, exception: ex));
-				actions = MTErrorObj.Actions.ExitApp;
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Fatal, actions, "Problem with startup. You may have another instance of ChartPattern Trader running on the computer, possibly under a different Windows Login.", exception: ex));
+				MTErrorObj.Actions actions = MTErrorObj.Actions.Log | MTErrorObj.Actions.Shutdown;
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, exception: ex));
+				actions = MTErrorObj.Actions.Shutdown;
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, actions, "Problem with startup. You may have another instance of ChartPattern Trader running on the computer, possibly under a different Windows Login.", exception: ex));
 				_appShutdown();
 				return;
 			}
@@ -221,9 +221,9 @@ namespace PRIRONOR
 					{
 						Trace.WriteLine("CurrentApp.ActionQueueProcess ERROR 222 ");
 						Trace.WriteLine("CurrentApp.ActionQueueProcess ERROR 222 STACKTRACE: \r\r" + MiscUtil.CleanStackTrace(ex.StackTrace));
-						var actions = MTErrorObj.Actions.AllowContinue;
-						if(!InShutdown) actions |= MTErrorObj.Actions.RestartApp;
-						MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Error, actions, details: $"Requestor: {action?.Requestor}", exception: ex));
+						var actions = MTErrorObj.Actions.Log;
+						if(!InShutdown) actions |= MTErrorObj.Actions.Shutdown;
+						MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, details: $"Requestor: {action?.Requestor}", exception: ex));
 					}
 				}
 				ActionQueueWaitHandle.WaitOne(200);
@@ -254,7 +254,7 @@ namespace PRIRONOR
 						{
 							Trace.WriteLine("CurrentApp.ActionQueueProcess ERROR 333 ");
 							Trace.WriteLine("CurrentApp.ActionQueueProcess ERROR 333 STACKTRACE: \r\r" + MiscUtil.CleanStackTrace(ex.StackTrace));
-							MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Error, MTErrorObj.Actions.AllowContinue, exception: ex));
+							MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, exception: ex));
 						}
 						CPUUsage.CallCPU();
 
@@ -505,9 +505,9 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj.ErrorTypes et = MTErrorObj.ErrorTypes.MTError;
-				MTErrorObj.Severities ts = MTErrorObj.Severities.Error;
-				MTErrorObj.Actions ta = MTErrorObj.Actions.AllowContinue;
+				MTErrorObj.ErrorTypes et = MTErrorObj.ErrorTypes.Error;
+				MTErrorObj.Severities ts = MTErrorObj.Severities.High;
+				MTErrorObj.Actions ta = MTErrorObj.Actions.Log;
 				MTErrorObj errorObj = new MTErrorObj(et, ts, ta, details: $"ProcessPipeData: {data}", exception: ex);
 				MTError.AddError(errorObj);
 			}

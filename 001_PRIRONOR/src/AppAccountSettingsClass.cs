@@ -263,7 +263,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Logout, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 			}
 
 			return AuthResult.UnknownResponse;
@@ -337,11 +337,11 @@ namespace PRIRONOR
 						return AuthResult.UnknownResponse;
 
 					mtpr.Rewind();
-					MTErrorObj.Actions eAction = MTErrorObj.Actions.Display;
+					MTErrorObj.Actions eAction = MTErrorObj.Actions.ShowToUser;
 					if (MTSettings.IsDeveloper || MTSettings.IsDevEnvironment)
-						eAction = MTErrorObj.Actions.Trace;
+						eAction = MTErrorObj.Actions.Log;
 
-					MTErrorObj mte = new MTErrorObj(	MTErrorObj.ErrorTypes.User,
+					MTErrorObj mte = new MTErrorObj(	MTErrorObj.ErrorTypes.Error,
 						MTErrorObj.Severities.Medium, 
 						eAction,
 						null,
@@ -452,7 +452,7 @@ namespace PRIRONOR
 				catch (AggregateException ex)
 				{
 					Exception tex = ex.Unwrap();
-					MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, tex);
+					MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, tex);
 					MTError.AddError(mte);
 					LastLoginErrorMessage = $"Server Error: {tex.Message}";
 
@@ -463,7 +463,7 @@ namespace PRIRONOR
 				}
 				catch (Exception ex)
 				{
-					MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+					MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 					MTError.AddError(mte);
 
 					if (!retryWithAlternate && (new DateTime(2015, 7, 4).Ticks > DateTime.UtcNow.Ticks))
@@ -568,7 +568,7 @@ namespace PRIRONOR
 					else
 					{
 						errorDetails = JSONUtil.GetJPropertyString(o, "message", null);
-						MTError.AddError(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display,
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser,
 							$"Bad Login - response {errorDetails}", null, null, $"PARTNER LOGIN");
 						errorDetails = $"Server Error: {errorDetails}";
 						retValue = AuthResult.InvalidCredentials;
@@ -579,7 +579,7 @@ namespace PRIRONOR
 			catch (AggregateException ex)
 			{
 				Exception tex = ex.Unwrap();
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, tex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, tex);
 				MTError.AddError(mte);
 				errorDetails = $"Server Error: {tex.Message}";
 				if (tex is WebException)
@@ -589,7 +589,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 				errorDetails = $"App Error: {ex.Message}";
 
@@ -644,7 +644,7 @@ namespace PRIRONOR
 					var nodes = root.SelectNodes("*");
 					if (root.Name == "Error")
 					{
-						MTError.AddError(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display,
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser,
 							$"Bad Login - response {nodes[0].InnerText}", null, null, $"MBT APP LOGIN");
 						errorDetails = nodes[0].InnerText;
 						retValue = AuthResult.InvalidCredentials;
@@ -659,7 +659,7 @@ namespace PRIRONOR
 			catch (AggregateException ex)
 			{
 				Exception tex = ex.Unwrap();
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, tex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, tex);
 				MTError.AddError(mte);
 				errorDetails = $"Server Error: {tex.Message}";
 				if (tex is WebException)
@@ -669,7 +669,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 				errorDetails = $"App Error: {ex.Message}";
 
@@ -739,12 +739,12 @@ namespace PRIRONOR
 			catch (AggregateException ex)
 			{
 				Exception tex = ex.Unwrap();
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, tex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, tex);
 				MTError.AddError(mte);
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 			}
 
@@ -789,7 +789,7 @@ namespace PRIRONOR
 			catch (AggregateException ex)
 			{
 				Exception tex = ex.Unwrap();
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, tex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, tex);
 				MTError.AddError(mte);
 
 				if (tex is WebException)
@@ -799,7 +799,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 				return AuthResult.UnknownResponse;
 			}
@@ -897,7 +897,7 @@ namespace PRIRONOR
 			catch (AggregateException ex)
 			{
 				Exception tex = ex.Unwrap();
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, tex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, tex);
 				MTError.AddError(mte);
 
 				if (tex is WebException)
@@ -907,7 +907,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 				return AuthResult.UnknownResponse;
 			}
@@ -1681,7 +1681,7 @@ namespace PRIRONOR
 					userSettings.Users[_userName].AEKCrypt = null;
 					userSettings.Users[_userName].FlagsCrypt = null;
 				} catch (Exception ex) {
-					MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Display, null, null, ex);
+					MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
 					MTError.AddError(mte);
 				}
 				userSettings.Save();
@@ -1713,7 +1713,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 			}
 
@@ -1731,7 +1731,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 			}
 
@@ -1762,7 +1762,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 				MTError.AddError(mte);
 			}
 			return null;
@@ -1789,7 +1789,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 				MTError.AddError(mte);
 			}
 

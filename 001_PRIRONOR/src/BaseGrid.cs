@@ -441,7 +441,7 @@ namespace PRIRONOR {
                     StyleHighlightFullRow = StyleHighlightFullRow ?? StyleEmpty;
                     StyleHighlightHeaderOnly = StyleHighlightHeaderOnly ?? StyleEmpty;
 
-                    MTError.AddError( MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Warning, MTErrorObj.Actions.CheckParam,
+                    MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                         String.Format( "BaseGrid - is missing some style definitions. Form: {0}", Parent ), details: "STYLES" );
                 }
 
@@ -533,16 +533,16 @@ namespace PRIRONOR {
             } catch (InvalidAsynchronousStateException iaex) {
                 // Catch Missing Main Form - common error while we use BaseUserControl in UserControls...
                 MTError.AddError(
-                    MTErrorObj.ErrorTypes.MissingObject,
-                    MTErrorObj.Severities.Error,
-                    MTErrorObj.Actions.CheckSoftware,
+                    MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.Log,
                     null, null, iaex
                 );
             } catch (Exception ex) {
                 MTError.AddError(
-                    MTErrorObj.ErrorTypes.MissingObject,
-                    MTErrorObj.Severities.Error,
-                    MTErrorObj.Actions.ReloadSoftware,
+                    MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.Log,
                     null, null, ex
                 );
             }
@@ -728,9 +728,9 @@ namespace PRIRONOR {
                 base.Row = top; base.RowSel = bottom;
             } catch (Exception ex) {
                 MTError.AddError(
-                    MTErrorObj.ErrorTypes.MissingObject,
-                    MTErrorObj.Severities.Error,
-                    MTErrorObj.Actions.CheckSoftware,
+                    MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.Log,
                     details: String.Format("Rows.Fixed={0} Rows.Count={1}", this.Rows.Fixed, this.Rows.Count),
                     exception: ex );
             }
@@ -849,9 +849,9 @@ namespace PRIRONOR {
                 if (IsDisposed || !(FindForm() is MTContentWindow mtcw) || mtcw.IsClosed)
                     return null;    // Do not add error logs if we are closing the app
                 MTError.AddError(
-                    MTErrorObj.ErrorTypes.MissingObject,
-                    MTErrorObj.Severities.Warning,
-                    MTErrorObj.Actions.CheckSoftware,
+                    MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.Medium,
+                    MTErrorObj.Actions.Log,
                     details: String.Format("BaseGrid.CopyText: formType={0}, formText={1}", FindForm().GetType(), FindForm().Text),
                     exception: ex );
                 Trace.WriteLine("BaseGrid.OnPaint: ERROR STACK Trace:\r\n" + MiscUtil.GetStackTrace( 10 ));
@@ -960,9 +960,9 @@ namespace PRIRONOR {
                     return;     // Do not add error logs if we are closing the app
 
                 MTError.AddError(
-                    MTErrorObj.ErrorTypes.MissingObject,
-                    MTErrorObj.Severities.Warning,
-                    MTErrorObj.Actions.CheckSoftware,
+                    MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.Medium,
+                    MTErrorObj.Actions.Log,
                     details: String.Format( "BaseGrid.OnPaint: formType={0}, formText={1} ClipRectangle={2}", FindForm().GetType(), FindForm().Text, e.ClipRectangle ),
                     exception: ex );
                 Trace.WriteLine( "BaseGrid.OnPaint: ERROR STACK Trace:\r\n" + MiscUtil.GetStackTrace( 10 ) );
@@ -976,9 +976,9 @@ namespace PRIRONOR {
                 base.MoveSelection(move, extend, row, col);
             } catch (Exception ex) {
                 MTError.AddError(
-                    MTErrorObj.ErrorTypes.MissingObject,
-                    MTErrorObj.Severities.Warning,
-                    MTErrorObj.Actions.CheckSoftware,
+                    MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.Medium,
+                    MTErrorObj.Actions.Log,
                     details: String.Format("BaseGrid.MoveSelection: move={0}, extend={1}, row={2}, col={3}", move, extend, row, col),
                     exception: ex);
             }

@@ -53,7 +53,7 @@ namespace PRIRONOR
 					if (IsDisposed || IsClosed)
 						return;
 					if (MTLogging.Level(LogLevels.Error))
-						MTError.AddError(etype: MTErrorObj.ErrorTypes.None, sev: MTErrorObj.Severities.FatalError, act: MTErrorObj.Actions.Log,
+						MTError.AddError(etype: MTErrorObj.ErrorTypes.None, sev: MTErrorObj.Severities.Critical, act: MTErrorObj.Actions.Log,
 						 mess: string.Format("BaseQuoteGridUC - OwnerDrawCell ERROR:\r\nCurrentData: e.Row={1}, e.Col={2}, ColName={3} \r\n{0}", ex.Message, e.Row, e.Col, e.Col < 0 ? "" : Grid.Cols[e.Col].Name),
 						 code: "OwnerDrawCell", exception: ex);
 				}
@@ -834,7 +834,7 @@ namespace PRIRONOR
 				// The message uses qrm and SymbolData, which are non-null here because the early
 				// returns leave the try before either is used when null.
 				if (MTLogging.Level(LogLevels.Error))
-					MTError.AddError(etype: MTErrorObj.ErrorTypes.None, sev: MTErrorObj.Severities.FatalError, act: MTErrorObj.Actions.Log,
+					MTError.AddError(etype: MTErrorObj.ErrorTypes.None, sev: MTErrorObj.Severities.Critical, act: MTErrorObj.Actions.Log,
 					mess: string.Format("BaseQuoteGrid - OwnerDraw ERROR:\r\nCurrentData: e.Row={1}, e.Col={2}, QRM.GridSymbol.Symbol={3}, QRM.GridSymbol.ItemID={4}, " +
 					"numTicks={5}, SymbolData.NumTicks={6} \r\n{0}", ex.Message, Row, Col, qrm.GridSymbol.Symbol, qrm.GridSymbol.ItemID, numTicks, SymbolData.NumTicks),
 					exception: ex, code: "OwnerDraw");

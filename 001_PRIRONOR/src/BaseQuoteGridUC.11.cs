@@ -342,8 +342,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.SilentToLog, MTErrorObj.Severities.Warning,
-                                 MTErrorObj.Actions.GeneralContinue, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+                                 MTErrorObj.Actions.Log, exception: ex);
             }
         }
 
@@ -659,8 +659,8 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.SilentToLog, MTErrorObj.Severities.Error,
-                                 MTErrorObj.Actions.GeneralFatalRestart, exception: exc);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                                 MTErrorObj.Actions.Shutdown, exception: exc);
             }
         }
 

@@ -161,8 +161,8 @@ namespace PRIRONOR
             catch (Exception ex) {
                 // Any failure in click handling is reported with the CloseContractParent action
                 // instead of being rethrown into the event loop.
-                MTError.AddError(MTErrorObj.ErrorTypes.Unexpected, MTErrorObj.Severities.Error,
-                    MTErrorObj.Actions.CloseContractParent, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
         public virtual MTThemedContextMenu ColumnMenu
@@ -348,8 +348,8 @@ namespace PRIRONOR
                 }
             }
             catch (Exception ex) {
-                MTError.AddError(MTErrorObj.ErrorTypes.Unexpected, MTErrorObj.Severities.Error,
-                    MTErrorObj.Actions.CloseContractParent, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 
@@ -436,7 +436,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Unexpected, MTErrorObj.Severities.Error,
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
                             MTErrorObj.Actions.None, null, null, ex, null);
                     }
                 };

@@ -272,7 +272,7 @@ namespace PRIRONOR {
                 if (UsePortfolios)
                     Portfolio.RemoveSymbols(retItems, true, true);
             } catch (Exception ex) {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ExceptionOccured, null, null, ex, $@"BaseQuoteGrid.RemoveRows {Name}");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, $@"BaseQuoteGrid.RemoveRows {Name}");
             }
         }
 

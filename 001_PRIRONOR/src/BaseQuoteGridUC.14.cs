@@ -300,8 +300,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Low,
-                    MTErrorObj.Actions.LogError, null, null, ex, "BaseQuoteGrid.CustomSort " + Name);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                    MTErrorObj.Actions.Log, null, null, ex, "BaseQuoteGrid.CustomSort " + Name);
             }
 
             // Row numbers are reset even when sorting failed or returned early, so the numbering
@@ -381,8 +381,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Medium,
-                                 MTErrorObj.Actions.LogError, null, null, ex, $"BaseQuoteGrid. LinkTimerCallback Form: {Name}");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+                                 MTErrorObj.Actions.Log, null, null, ex, $"BaseQuoteGrid. LinkTimerCallback Form: {Name}");
             }
         }
 
@@ -495,8 +495,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Medium,
-                                 MTErrorObj.Actions.DoCleanup, null, null, ex, $"BaseQuoteGrid - CLEANUP onFormClosed - Streamer Unsubscribe. Form: {Name}");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+                                 MTErrorObj.Actions.Log, null, null, ex, $"BaseQuoteGrid - CLEANUP onFormClosed - Streamer Unsubscribe. Form: {Name}");
             }
 
             try
@@ -580,8 +580,8 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Medium,
-                                         MTErrorObj.Actions.DoCleanup, null, null, ex);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+                                         MTErrorObj.Actions.Log, null, null, ex);
                     }
                 });
             }).LogExceptions("BaseQuoteGrid - RepopulateEverything");

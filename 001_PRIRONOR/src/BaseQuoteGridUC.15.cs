@@ -414,8 +414,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Client, MTErrorObj.Severities.Info,
-                     MTErrorObj.Actions.Display, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                     MTErrorObj.Actions.ShowToUser, exception: ex);
             }
         }
 		#endregion

@@ -69,7 +69,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        var cErr = new MTErrorObj(MTErrorObj.ErrorTypes.ApplicationError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Cancel, null, null, ex);
+                        var cErr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
                         Util.MTError.AddError(cErr);
                     }
                 }
@@ -133,7 +133,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                Util.MTError.AddError(MTErrorObj.ErrorTypes.ApplicationError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, null, null, ex);
+                Util.MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
             finally
             {
@@ -686,7 +686,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.ApplicationError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Cancel, null, null, ex, "InlineChartPeriod.SET");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, "InlineChartPeriod.SET");
                     }
                 }
 
@@ -1001,7 +1001,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.ApplicationError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Retry, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
                     using Stream s = template.ToSteam();
                     _tileControl.LoadXml(s);
                 }

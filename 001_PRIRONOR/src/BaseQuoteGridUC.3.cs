@@ -188,7 +188,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Configuration, MTErrorObj.Severities.Error, MTErrorObj.Actions.UnExpected, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 			finally
 			{
@@ -344,7 +344,7 @@ namespace PRIRONOR
 			}
 			catch (Exception)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Configuration, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Clipboard, "The requested Clipboard operation did not succeed");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, "The requested Clipboard operation did not succeed");
 				Trace.WriteLine(String.Format("BaseQuoteGridUC.Copy - ERROR: rows {0}-{1} Stack Trace: \r\n{2}", Grid.Selection.TopRow,
 						Grid.Selection.BottomRow, MiscUtil.GetStackTrace(10)));
 			}
@@ -451,7 +451,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Configuration, MTErrorObj.Severities.Warning, MTErrorObj.Actions.MTSpecific, String.Format("BaseQuoteGrid.GetCurrentSymbolList - ERROR: {0}", ex.Message), null, ex, "GRID");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, String.Format("BaseQuoteGrid.GetCurrentSymbolList - ERROR: {0}", ex.Message), null, ex, "GRID");
 #if DEBUG
 				Trace.WriteLine(String.Format("{0}.GetCurrentSymbolList - ERROR: {1}", this.GetType().Name, MiscUtil.GetStackTrace(10)));
 #endif
@@ -501,7 +501,7 @@ namespace PRIRONOR
 				detailLog.AppendFormat("IsLoaded={0}", this.IsLoaded);
 				if (this.ParentForm != null)
 					detailLog.AppendFormat(" Parent type={0} name={1}", this.ParentForm.GetType().FullName, MTParent?.SafeText);
-				MTError.AddError(MTErrorObj.ErrorTypes.Configuration, MTErrorObj.Severities.Warning, MTErrorObj.Actions.MTSpecific, $"BaseQuoteGrid.GetSymbolList - ERROR for {detailLog}: {ex.Message}", null, ex, "GRID");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, $"BaseQuoteGrid.GetSymbolList - ERROR for {detailLog}: {ex.Message}", null, ex, "GRID");
 				Trace.WriteLine(String.Format("BaseQuoteGrid.GetSymbolList - ERROR: Stack Trace: \r\n{0}", MiscUtil.StackTrace));
 			}
 			return null;

@@ -33,7 +33,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Med, MTErrorObj.Actions.Continue, $"BaseQuoteGrid.GetMTSymbolList - ERROR: {ex.Message}", null, ex, "GRID");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, $"BaseQuoteGrid.GetMTSymbolList - ERROR: {ex.Message}", null, ex, "GRID");
             }
             return null;
         }
@@ -55,7 +55,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Med, MTErrorObj.Actions.Continue, $"BaseQuoteGrid.GetMTSymbolList - ERROR (NOT big deal): {ex.Message}\r\nSTACK:\r\n{MiscUtil.GetStackTrace(10)}", null, ex, "GRID");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, $"BaseQuoteGrid.GetMTSymbolList - ERROR (NOT big deal): {ex.Message}\r\nSTACK:\r\n{MiscUtil.GetStackTrace(10)}", null, ex, "GRID");
             }
             return null;
         }
@@ -143,7 +143,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.High, MTErrorObj.Actions.Continue, null, null, ex, "SaveView");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, "SaveView");
             }
         }
         protected int GetSortColumnIndex()
@@ -237,7 +237,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.High, MTErrorObj.Actions.Info, null, null, ex,
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex,
                             $"SetSortColumn {sortColIndex}");
                     }
                     finally
@@ -327,7 +327,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Med, MTErrorObj.Actions.Info, null, null, ex, $"UpdateColumnText to {rText}. StackTrace: {MiscUtil.StackTrace}"));
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, $"UpdateColumnText to {rText}. StackTrace: {MiscUtil.StackTrace}"));
             }
         }
 

@@ -151,7 +151,7 @@ namespace PRIRONOR
                 }
                 catch (Exception) { }
 
-                MTError.AddError(MTErrorObj.ErrorTypes.Coding, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Report, null, null, ex, "NewsBulbTimerCallback error in formName=" + formName + ", Text=" + text);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "NewsBulbTimerCallback error in formName=" + formName + ", Text=" + text);
             }
         }
 
@@ -169,7 +169,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Coding, MTErrorObj.Severities.LogOnly, MTErrorObj.Actions.Ignore, null, null, ex, "TotalTimerCallback");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.None, null, null, ex, "TotalTimerCallback");
             }
         }
 

@@ -350,7 +350,7 @@ namespace PRIRONOR
 			{
 				// Any failure is logged as a warning and swallowed, so a bad pass leaves the
 				// previous totals in place and the next call tries again.
-				MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Normal, MTErrorObj.Actions.Warning, $"BaseQuoteGrid - TotalCalc ERROR: {ex.Message}", null, ex, "PortTotalCalc");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, $"BaseQuoteGrid - TotalCalc ERROR: {ex.Message}", null, ex, "PortTotalCalc");
 			}
 		}
 	}

@@ -352,7 +352,7 @@ namespace PRIRONOR
                 {
                     // Failures are reported with a restart-stream action rather than thrown, so
                     // callers on the UI path are not interrupted.
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.RestartStream, exception: ex);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, exception: ex);
                     MTError.AddError(err);
                 }
                 if (MTLogging.Level(20))
@@ -381,7 +381,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.RestartStream, exception: ex);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, exception: ex);
                     MTError.AddError(err);
                 }
             }
@@ -660,7 +660,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.DoNotRestart, exception: ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, exception: ex);
                 }
             }
         }
@@ -695,7 +695,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.DoNotRestart, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, exception: ex);
             }
         }
 

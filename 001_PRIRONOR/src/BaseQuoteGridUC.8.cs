@@ -197,7 +197,7 @@ namespace PRIRONOR {
             } catch (Exception ex) {
                 // Errors are logged only at a high logging level, so a failed icon update never
                 // interrupts the caller.
-                if (MTLogging.Level(100)) MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Write, $"BaseQuoteGrid - UpdateRowImageERROR:\r\nnewsAgeGroup={newsAgeGroup}, AlertState={AlertState}\r\n{ex.Message}", null, ex, "UpdateRowImage");
+                if (MTLogging.Level(100)) MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, $"BaseQuoteGrid - UpdateRowImageERROR:\r\nnewsAgeGroup={newsAgeGroup}, AlertState={AlertState}\r\n{ex.Message}", null, ex, "UpdateRowImage");
             }
         }
 
@@ -267,17 +267,17 @@ namespace PRIRONOR {
                     //might be a duplicate - likely if there are multiple orders off of a position and the order is tethered to the position.
                     List<QuoteRowManager> l = QRMList.ToList();
                     DupKeyErrorCount++;
-                    MTErrorObj.Actions actions = MTErrorObj.Actions.Write;
-                    if (!ignoreError) actions |= MTErrorObj.Actions.Console;
+                    MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
+                    if (!ignoreError) actions |= MTErrorObj.Actions.Log;
                     var logB = new StringBuilder();
-                    MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, actions, null, null, ae, "DUPLICATE KEY FOUND!!! START " + MTParent.GetType().FullName + " Caption: " + MTParent.SafeText + "\r\nSTACK TRACE:\r\n" + MiscUtil.GetStackTrace(20));
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, ae, "DUPLICATE KEY FOUND!!! START " + MTParent.GetType().FullName + " Caption: " + MTParent.SafeText + "\r\nSTACK TRACE:\r\n" + MiscUtil.GetStackTrace(20));
                     // A popup is shown at most once per control, and only on the second duplicate
                     // or for core developers. In development environments a popup is always added.
                     if (!DupKeyErrorShown && (DupKeyErrorCount > 1 || MTSettings.IsCoreDeveloper)) {
-                        actions |= MTErrorObj.Actions.Popup;
+                        actions |= MTErrorObj.Actions.ShowToUser;
                         DupKeyErrorShown = true;
                     }
-                    if (MTSettings.IsDevEnvironment) actions |= MTErrorObj.Actions.Popup;
+                    if (MTSettings.IsDevEnvironment) actions |= MTErrorObj.Actions.ShowToUser;
                     QuoteRowManager dupQRM = null;
 
                     // The dictionary is rebuilt so that the first QuoteRowManager per ItemID is
@@ -304,7 +304,7 @@ namespace PRIRONOR {
                         } else cDicts.Add(qrm.GridSymbol.ItemID, qrm);
                     }
                     Trace.WriteLine($"DUPLICATE KEY LOG:\r\n{logB}");
-                    MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, actions, null, null, ae, "DUPLICATE KEY FOUND!!! QRM.GridSymbol.ItemID: " + dupQRM?.GridSymbol?.ItemID + "  " + MTParent.GetType().FullName + " Caption: " + MTParent.SafeText);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, ae, "DUPLICATE KEY FOUND!!! QRM.GridSymbol.ItemID: " + dupQRM?.GridSymbol?.ItemID + "  " + MTParent.GetType().FullName + " Caption: " + MTParent.SafeText);
 
                     cacheQRM = cDicts;
                     // When the duplicate is a transaction, the account's transactions are

@@ -80,7 +80,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(ErrorTypes.PROG, Severities.Error, Actions.Display, null, null, ex);
+                MTError.AddError(ErrorTypes.Error, Severities.High, Actions.ShowToUser, null, null, ex);
             }
         }
         #endregion COLUMNS
@@ -285,7 +285,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                AddError(ErrorTypes.PROG, Severities.Error, Actions.Initialization, null, null, ex);
+                AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex);
             }
         }
         #endregion INLINE_CHART_PERIOD
@@ -337,14 +337,14 @@ namespace PRIRONOR
                         }
                         catch (Exception ex)
                         {
-                            AddError(ErrorTypes.PROG, Severities.Error, Actions.Init, null, null, ex);
+                            AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex);
                         }
                     }, false);
                 }
             }
             catch (Exception ex)
             {
-                AddError(ErrorTypes.PROG, Severities.Error, Actions.Init, null, null, ex, string.Format("MTParent={0}, IsClosed={1} MTParent.IsDisposed={2} this.MTParent.IsClosed={3}", MTParent?.GetType(), IsClosed, MTParent?.IsDisposed, MTParent?.IsClosed));
+                AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex, string.Format("MTParent={0}, IsClosed={1} MTParent.IsDisposed={2} this.MTParent.IsClosed={3}", MTParent?.GetType(), IsClosed, MTParent?.IsDisposed, MTParent?.IsClosed));
             }
         }
 

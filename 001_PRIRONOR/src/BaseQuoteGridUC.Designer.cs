@@ -375,7 +375,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 Interlocked.Increment(ref _postErrorCount);
-                MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Minor, errorAction == MTErrorObj.Actions.None ? MTErrorObj.Actions.Log : errorAction, null, null, ex, $"BaseQuoteGridUC.UIPost {Name}");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction == MTErrorObj.Actions.None ? MTErrorObj.Actions.Log : errorAction, null, null, ex, $"BaseQuoteGridUC.UIPost {Name}");
                 return false;
             }
         }
@@ -398,7 +398,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 Interlocked.Increment(ref _postErrorCount);
-                MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Minor, errorAction == MTErrorObj.Actions.None ? MTErrorObj.Actions.Log : errorAction, null, null, ex, $"BaseQuoteGridUC.UISend {Name}");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction == MTErrorObj.Actions.None ? MTErrorObj.Actions.Log : errorAction, null, null, ex, $"BaseQuoteGridUC.UISend {Name}");
                 return false;
             }
         }
@@ -636,7 +636,7 @@ namespace PRIRONOR
                     catch (Exception ex)
                     {
                         if (IsDisposed || IsClosed) return;
-                        MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, $"BaseQuoteGridUC.UpdateRow {qrm}");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, $"BaseQuoteGridUC.UpdateRow {qrm}");
                     }
                 }
             }

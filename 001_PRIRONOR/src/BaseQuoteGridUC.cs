@@ -108,7 +108,7 @@ namespace PRIRONOR
 				}
 			catch (Exception X)
 				{
-				MTError.AddError(MTErrorObj.ErrorTypes.UserInterface, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log,
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
 					$"BaseQuoteGrid.GetTileSymbolList - ERROR: {X.Message}", null, X, "GRID");
 				return null;
 				}
@@ -236,7 +236,7 @@ namespace PRIRONOR
 			}
 			catch (Exception X)
 				{
-				MTError.AddError(MTErrorObj.ErrorTypes.UserInterface, MTErrorObj.Severities.Error, MTErrorObj.Actions.Eat, null, null, X);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, X);
 				}
 			}
 
@@ -282,7 +282,7 @@ namespace PRIRONOR
 				}
 			catch (Exception X)
 				{
-				MTError.AddError(MTErrorObj.ErrorTypes.UserInterface, MTErrorObj.Severities.Error, MTErrorObj.Actions.Eat, null, null, X);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, X);
 				}
 			}
 
@@ -474,7 +474,7 @@ namespace PRIRONOR
 					}
 				catch (Exception X)
 					{
-					MTError.AddError(MTErrorObj.ErrorTypes.UserInterface, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, null, null, X);
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, X);
 					}
 				finally
 					{
@@ -495,8 +495,8 @@ namespace PRIRONOR
 				}
 			catch (Exception ex)
 				{
-				MTError.AddError(MTErrorObj.ErrorTypes.UserInterface, MTErrorObj.Severities.Error,
-					MTErrorObj.Actions.Display, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+					MTErrorObj.Actions.ShowToUser, null, null, ex);
 				}
 			}
 
@@ -514,8 +514,8 @@ namespace PRIRONOR
 				}
 			catch (Exception ex)
 				{
-				MTError.AddError(MTErrorObj.ErrorTypes.UserInterface, MTErrorObj.Severities.Error,
-					MTErrorObj.Actions.Display, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+					MTErrorObj.Actions.ShowToUser, null, null, ex);
 				}
 			}
 		#endregion
@@ -727,7 +727,7 @@ namespace PRIRONOR
 				}
 			catch (Exception e)
 				{
-				MTError.AddError(MTErrorObj.ErrorTypes.UserInterface, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, null, null, e);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e);
 				}
 			}
 

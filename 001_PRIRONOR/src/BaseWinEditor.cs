@@ -237,7 +237,7 @@ namespace PRIRONOR
         /// recorded through MTError instead of thrown. The delegate is cast to SendOrPostCallback,
         /// so it must have that signature.
         /// </summary>
-        public bool UIPost(Delegate code, object state = null, MTErrorObj.Actions errorAction = MTErrorObj.Actions.NotSet)
+        public bool UIPost(Delegate code, object state = null, MTErrorObj.Actions errorAction = MTErrorObj.Actions.None)
         {
             if (IsClosed || IsDisposed)
                 return false;
@@ -251,12 +251,12 @@ namespace PRIRONOR
                 // repeated failures can be told apart from a single one.
                 Interlocked.Increment(ref _postErrorCount);
                 // With no action given, the failure is both logged and shown to the user.
-                if (errorAction == MTErrorObj.Actions.NotSet)
-                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.MessageUser;
+                if (errorAction == MTErrorObj.Actions.None)
+                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
                 MTErrorObj
                     err = new MTErrorObj(
-                            MTErrorObj.ErrorTypes.UI,
-                            MTErrorObj.Severities.Minor,
+                            MTErrorObj.ErrorTypes.Error,
+                            MTErrorObj.Severities.Low,
                             errorAction,
                             null,
                             MiscUtil.StackTrace,
@@ -268,12 +268,12 @@ namespace PRIRONOR
             }
             catch (System.ComponentModel.InvalidAsynchronousStateException e)
             {
-                if (errorAction == MTErrorObj.Actions.NotSet)
-                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.MessageUser;
+                if (errorAction == MTErrorObj.Actions.None)
+                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
                 MTErrorObj
                     err = new MTErrorObj(
-                            MTErrorObj.ErrorTypes.UI, 
-                            MTErrorObj.Severities.Serious, 
+                            MTErrorObj.ErrorTypes.Error, 
+                            MTErrorObj.Severities.High, 
                             errorAction,
                             null, 
                             null, 
@@ -286,7 +286,7 @@ namespace PRIRONOR
             return true;
         }
 
-        public bool UIPost(SendOrPostCallback code, object state = null, MTErrorObj.Actions errorAction = MTErrorObj.Actions.NotSet)
+        public bool UIPost(SendOrPostCallback code, object state = null, MTErrorObj.Actions errorAction = MTErrorObj.Actions.None)
         {
             if (IsClosed || IsDisposed)
                 return false;
@@ -297,12 +297,12 @@ namespace PRIRONOR
             catch (InvalidOperationException ex)
             {
                 Interlocked.Increment(ref _postErrorCount);
-                if (errorAction == MTErrorObj.Actions.NotSet)
-                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.MessageUser;
+                if (errorAction == MTErrorObj.Actions.None)
+                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
                 MTErrorObj
                     err = new MTErrorObj(
-                            MTErrorObj.ErrorTypes.UI,
-                            MTErrorObj.Severities.Minor,
+                            MTErrorObj.ErrorTypes.Error,
+                            MTErrorObj.Severities.Low,
                             errorAction,
                             null,
                             MiscUtil.StackTrace,
@@ -314,12 +314,12 @@ namespace PRIRONOR
             }
             catch (System.ComponentModel.InvalidAsynchronousStateException e)
             {
-                if (errorAction == MTErrorObj.Actions.NotSet)
-                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.MessageUser;
+                if (errorAction == MTErrorObj.Actions.None)
+                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
                 MTErrorObj
                     err = new MTErrorObj(
-                            MTErrorObj.ErrorTypes.UI,
-                            MTErrorObj.Severities.Serious,
+                            MTErrorObj.ErrorTypes.Error,
+                            MTErrorObj.Severities.High,
                             errorAction,
                             null,
                             null,
@@ -335,7 +335,7 @@ namespace PRIRONOR
         /// <summary>
         /// Same rules as UIPost, but the caller blocks until the code has run on the UI thread.
         /// </summary>
-        public bool UISend(Delegate code, object state = null, MTErrorObj.Actions errorAction = MTErrorObj.Actions.NotSet)
+        public bool UISend(Delegate code, object state = null, MTErrorObj.Actions errorAction = MTErrorObj.Actions.None)
         {
             if (IsClosed || IsDisposed)
                 return false;
@@ -346,12 +346,12 @@ namespace PRIRONOR
             catch (InvalidOperationException ex)
             {
                 Interlocked.Increment(ref _postErrorCount);
-                if (errorAction == MTErrorObj.Actions.NotSet)
-                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.MessageUser;
+                if (errorAction == MTErrorObj.Actions.None)
+                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
                 MTErrorObj
                     err = new MTErrorObj(
-                            MTErrorObj.ErrorTypes.UI,
-                            MTErrorObj.Severities.Minor,
+                            MTErrorObj.ErrorTypes.Error,
+                            MTErrorObj.Severities.Low,
                             errorAction,
                             null,
                             MiscUtil.StackTrace,
@@ -363,12 +363,12 @@ namespace PRIRONOR
             }
             catch (System.ComponentModel.InvalidAsynchronousStateException e)
             {
-                if (errorAction == MTErrorObj.Actions.NotSet)
-                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.MessageUser;
+                if (errorAction == MTErrorObj.Actions.None)
+                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
                 MTErrorObj
                     err = new MTErrorObj(
-                            MTErrorObj.ErrorTypes.UI,
-                            MTErrorObj.Severities.Serious,
+                            MTErrorObj.ErrorTypes.Error,
+                            MTErrorObj.Severities.High,
                             errorAction,
                             null,
                             null,
@@ -381,7 +381,7 @@ namespace PRIRONOR
             return true;
         }
 
-        public bool UISend(SendOrPostCallback code, object state = null, MTErrorObj.Actions errorAction = MTErrorObj.Actions.NotSet)
+        public bool UISend(SendOrPostCallback code, object state = null, MTErrorObj.Actions errorAction = MTErrorObj.Actions.None)
         {
             if (IsClosed || IsDisposed)
                 return false;
@@ -392,12 +392,12 @@ namespace PRIRONOR
             catch (InvalidOperationException ex)
             {
                 Interlocked.Increment(ref _postErrorCount);
-                if (errorAction == MTErrorObj.Actions.NotSet)
-                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.MessageUser;
+                if (errorAction == MTErrorObj.Actions.None)
+                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
                 MTErrorObj
                     err = new MTErrorObj(
-                            MTErrorObj.ErrorTypes.UI,
-                            MTErrorObj.Severities.Minor,
+                            MTErrorObj.ErrorTypes.Error,
+                            MTErrorObj.Severities.Low,
                             errorAction,
                             null,
                             MiscUtil.StackTrace,
@@ -409,12 +409,12 @@ namespace PRIRONOR
             }
             catch (System.ComponentModel.InvalidAsynchronousStateException e)
             {
-                if (errorAction == MTErrorObj.Actions.NotSet)
-                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.MessageUser;
+                if (errorAction == MTErrorObj.Actions.None)
+                    errorAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
                 MTErrorObj
                     err = new MTErrorObj(
-                            MTErrorObj.ErrorTypes.UI,
-                            MTErrorObj.Severities.Serious,
+                            MTErrorObj.ErrorTypes.Error,
+                            MTErrorObj.Severities.High,
                             errorAction,
                             null,
                             null,
@@ -531,7 +531,7 @@ namespace PRIRONOR
             {
                 // Any load failure is logged and shown to the user instead of escaping the load
                 // event.
-                MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Serious, MTErrorObj.Actions.Log | MTErrorObj.Actions.MessageUser, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
         }
 

@@ -421,7 +421,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Drawing, MTErrorObj.Severities.Error, MTErrorObj.Actions.NiceBox, null, null, ex, $"ChartBox Paint R={R}");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex, $"ChartBox Paint R={R}");
                 }
             }
 

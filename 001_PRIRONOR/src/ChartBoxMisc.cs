@@ -32,7 +32,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.DeveloperAlert, Util.MTErrorObj.Severities.NotBad, Util.MTErrorObj.Actions.ReportMessageOnly,
+                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Error, Util.MTErrorObj.Severities.Medium, Util.MTErrorObj.Actions.ShowToUser,
                     null, null, ex, string.Format("ChartBoxPace.DoBoxStrings (should not be a big deal) EX: Symbol={0}  InstanceID={1}", Parent.Symbol, Parent.InstanceID));
             }
         }
@@ -83,7 +83,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.DeveloperAlert, Util.MTErrorObj.Severities.NotBad, Util.MTErrorObj.Actions.ReportMessageOnly,
+                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Error, Util.MTErrorObj.Severities.Medium, Util.MTErrorObj.Actions.ShowToUser,
                     null, null, ex, string.Format("ChartBoxPace.DoBoxStrings (should not be a big deal) EX: BoxType={0} Symbol={1}  InstanceID={2}", BoxType, Parent.Symbol, Parent.InstanceID));
             }
         }
@@ -123,7 +123,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.DeveloperAlert, Util.MTErrorObj.Severities.NotBad, Util.MTErrorObj.Actions.ReportMessageOnly,
+                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Error, Util.MTErrorObj.Severities.Medium, Util.MTErrorObj.Actions.ShowToUser,
                     null, null, ex, string.Format("ChartBoxZVR.DoBoxStrings (should not be a big deal) EX: Symbol={0}  InstanceID={1}", Parent.Symbol, Parent.InstanceID));
             }
         }

@@ -313,7 +313,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.DeveloperAlert, Util.MTErrorObj.Severities.NotBad, Util.MTErrorObj.Actions.ReportMessageOnly,
+                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Error, Util.MTErrorObj.Severities.Medium, Util.MTErrorObj.Actions.ShowToUser,
                     null, null, ex, string.Format("ChartBoxQuote.DoBoxStrings (should not be a big deal) EX: Symbol={0}  InstanceID={1}", Parent.Symbol, Parent.InstanceID));
             }
         }

@@ -43,7 +43,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, ex, $"ChartBoxCountdown.DoBoxStrings (should not be a big deal) EX: Symbol={Parent.Symbol}  InstanceID={Parent.InstanceID}");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, $"ChartBoxCountdown.DoBoxStrings (should not be a big deal) EX: Symbol={Parent.Symbol}  InstanceID={Parent.InstanceID}");
             }
         }
     }

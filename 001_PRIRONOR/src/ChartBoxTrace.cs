@@ -266,7 +266,7 @@ namespace PRIRONOR
 			{
 				MTErrorObj.ErrorTypes et = MTErrorObj.ErrorTypes.None;
 				MTErrorObj.Severities sv = MTErrorObj.Severities.Low;
-				MTErrorObj.Actions ac = MTErrorObj.Actions.Display;
+				MTErrorObj.Actions ac = MTErrorObj.Actions.ShowToUser;
 				string msg = String.Format("ChartBoxTrace.DoBoxStrings (should not be a big deal) EX: Symbol={0}  InstanceID={1}", Parent.Symbol, Parent.InstanceID);
 				MTError.AddError(et, sv, ac, null, null, ex, msg);
 			}

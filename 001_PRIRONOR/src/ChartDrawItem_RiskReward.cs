@@ -190,7 +190,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ex, "should not be a big deal");
+        MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, "should not be a big deal");
         MTError.AddError(errobj);
         return;
       }

@@ -242,7 +242,7 @@ namespace PRIRONOR
             }
             catch (System.OverflowException ex)
             {
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.DrawItem, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Return, null, null, ex, null));
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null));
                 X1 = X2 = Y1 = Y2 = 0;
                 return false;
             }

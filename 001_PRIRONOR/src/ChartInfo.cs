@@ -557,9 +557,9 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 var e = new MTErrorObj(
-                       MTErrorObj.ErrorTypes.ChartWindowError,
-                       MTErrorObj.Severities.Warning,
-                       MTErrorObj.Actions.Assert,
+                       MTErrorObj.ErrorTypes.Error,
+                       MTErrorObj.Severities.Medium,
+                       MTErrorObj.Actions.Log,
                        null,
                        null,
                        ex,
@@ -1161,7 +1161,7 @@ namespace PRIRONOR
                                     }
                                     catch (Exception e)
                                     {
-                                        MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.ChartWindowError, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Return, null, null, e,
+                                        MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e,
                                                             string.Format("SetAxisLog min={0}, max={1}, ", yaxis.axis.Minimum, yaxis.axis.Maximum));
                                         MTError.AddError(er);
                                         yaxis.axis.Maximum = 1;
@@ -1244,7 +1244,7 @@ namespace PRIRONOR
                 catch (Exception e)
                 {
                     // Seems to be occurring during shutdown, but overall lost control of the threads. 
-                    MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.ChartWindowError, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Assert, null, null, e,
+                    MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e,
                                                     "CalculateMinMax exception - retrying (should be rare)" + ttttttttt.ToString());
                     MTError.AddError(er);
                     Thread.Sleep(10); // hopefully Tchart will be done by then. Hopefully this doesn't cause deadlock.
@@ -1849,7 +1849,7 @@ namespace PRIRONOR
                 }
                 catch (System.Exception E)
                 {
-                    MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.ChartWindowError, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Assert, null, null, E, "DrawHorizString");
+                    MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, E, "DrawHorizString");
                     MTError.AddError(e);
                 }
 
@@ -1905,7 +1905,7 @@ namespace PRIRONOR
                 }
                 catch (System.Exception E)
                 {
-                    MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.ChartWindowError, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Assert, null, null, E, "ShowValueG");
+                    MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, E, "ShowValueG");
                     MTError.AddError(e);
                 }
             }
@@ -2113,7 +2113,7 @@ namespace PRIRONOR
             }
             catch (System.Exception E)
             {
-                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.ChartWindowError, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Return, null, null, E, "CalcValues exception ");
+                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, E, "CalcValues exception ");
                 MTError.AddError(e);
             }
             finally
@@ -2542,7 +2542,7 @@ namespace PRIRONOR
                         }
                         catch (Exception ex)
                         {
-                            MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.ChartWindowError, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Assert, null, null, ex,
+                            MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex,
                                 string.Format("DrawLegends {0} sLegend={1}, ColorSetID={2}, WinID={3}, WindowText={4}", ci.Indicator?.ID, legend, Parent.ColorSetID, Parent.WinID, Parent.SafeText));
                             MTError.AddError(e);
                             return;
@@ -2555,7 +2555,7 @@ namespace PRIRONOR
                 catch (Exception ex)
                 {
                     // Frequent GDI errors get reported more loudly
-                    MTErrorObj.Actions action = MTErrorObj.Actions.Return;
+                    MTErrorObj.Actions action = MTErrorObj.Actions.Log;
                     if (ex is System.Runtime.InteropServices.ExternalException)
                     {
                         lock (_gdiErrorQueue)
@@ -2564,10 +2564,10 @@ namespace PRIRONOR
                             // GDI errors are always logged, and also reported once more than 5
                             // come in within the queue's window.
                             if (_gdiErrorQueue.GetBandwidth() > 5)
-                                action |= MTErrorObj.Actions.Report;
+                                action |= MTErrorObj.Actions.Log;
                         }
                     }
-                    MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.ChartWindowError, MTErrorObj.Severities.Warning, action, null, null, ex, "General exception in DrawLegends");
+                    MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, action, null, null, ex, "General exception in DrawLegends");
                     MTError.AddError(e);
                     return;
                 }

@@ -246,7 +246,7 @@ namespace PRIRONOR
 				}
 				catch (Exception e)
 				{
-					MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Closed, MTErrorObj.Severities.Error, MTErrorObj.Actions.Closed, null, null, e, $"Can't draw Y axis: maxY = {maxY}, miny = {minY}, Minimum = {minimum} inc = {inc}");
+					MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, $"Can't draw Y axis: maxY = {maxY}, miny = {minY}, Minimum = {minimum} inc = {inc}");
 					MTError.AddError(error);
 					return;
 				}
@@ -310,7 +310,7 @@ namespace PRIRONOR
 			}
 			catch(Exception ex)
 			{
-				MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Closed, MTErrorObj.Severities.Error, MTErrorObj.Actions.Closed, null, null, ex, $"ChartCandles.Count={(ChartCandles == null ? "null" : ChartCandles.Count.ToString())}, miny={minY} maxy={maxY}");
+				MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, $"ChartCandles.Count={(ChartCandles == null ? "null" : ChartCandles.Count.ToString())}, miny={minY} maxy={maxY}");
 				MTError.AddError(error);
 				return;
 			}
@@ -562,7 +562,7 @@ namespace PRIRONOR
 								}
 								catch (Exception e)
 								{
-									MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Closed, MTErrorObj.Severities.Error, MTErrorObj.Actions.Closed, string.Format("CreateChart {0} {1} bad", _size.Width, _size.Height), null, e, null);
+									MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, string.Format("CreateChart {0} {1} bad", _size.Width, _size.Height), null, e, null);
 									MTError.AddError(error);
 								}
 							}
@@ -958,14 +958,14 @@ namespace PRIRONOR
 				}
 				catch (InvalidOperationException e)
 				{
-					MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Closed, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, e, $"ChartCandles.Count={(ChartCandles == null ? "null" : ChartCandles.Count.ToString())}, start={start}");
+					MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, $"ChartCandles.Count={(ChartCandles == null ? "null" : ChartCandles.Count.ToString())}, start={start}");
 					MTError.AddError(error);
 				}
 				catch (Exception e)
 				{
-					MTErrorObj.Actions aa = MTErrorObj.Actions.Report;
-					if (ChartCandles != null) aa = aa | MTErrorObj.Actions.AdaptToKey;
-					MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Closed, MTErrorObj.Severities.Error, aa, null, null, e, $"ChartCandles.Count={(ChartCandles == null ? "null" : ChartCandles.Count.ToString())}, start={start}");
+					MTErrorObj.Actions aa = MTErrorObj.Actions.Log;
+					if (ChartCandles != null) aa = aa | MTErrorObj.Actions.Log;
+					MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, aa, null, null, e, $"ChartCandles.Count={(ChartCandles == null ? "null" : ChartCandles.Count.ToString())}, start={start}");
 					MTError.AddError(error);
 				}
 				finally
@@ -1020,7 +1020,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				if (MTLogging.Level(0)) MTError.AddError(MTErrorObj.ErrorTypes.Closed, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Report, String.Format("CHART - DRAW ERROR: {0}", ex.Message), null, ex, "ChartInlineChart");
+				if (MTLogging.Level(0)) MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, String.Format("CHART - DRAW ERROR: {0}", ex.Message), null, ex, "ChartInlineChart");
 			}
 			return true;
 		}
@@ -1048,7 +1048,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				if (MTLogging.Level(0)) MTError.AddError(MTErrorObj.ErrorTypes.Closed, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Report, String.Format("CHART - DRAW ERROR: {0}", ex.Message), null, ex, "ChartInlineChart");
+				if (MTLogging.Level(0)) MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, String.Format("CHART - DRAW ERROR: {0}", ex.Message), null, ex, "ChartInlineChart");
 			}
 		}
 		public Image GetTileChart(Size ChartSize, ColorScheme colorScheme)
@@ -1078,7 +1078,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				if (MTLogging.Level(0)) MTError.AddError(MTErrorObj.ErrorTypes.Closed, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Report, String.Format("CHART - GetTileChart ERROR: {0}", ex.Message), null, ex, "ChartInlineChart");
+				if (MTLogging.Level(0)) MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, String.Format("CHART - GetTileChart ERROR: {0}", ex.Message), null, ex, "ChartInlineChart");
 			}
 			return b;
 		}

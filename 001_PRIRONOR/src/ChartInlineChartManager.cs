@@ -64,7 +64,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "ChartInlineChartManager");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "ChartInlineChartManager");
                 }
             }
         }

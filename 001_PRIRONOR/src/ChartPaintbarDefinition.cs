@@ -405,7 +405,7 @@ namespace PRIRONOR
 			sb.AppendLine("  }");
 			sb.AppendLine("  catch (Exception error)");
 			sb.AppendLine("  {");
-			sb.AppendLine("    MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.ProgLogic, MTErrorObj.Severities.Fatal, MTErrorObj.Actions.StopApp,");
+			sb.AppendLine("    MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Shutdown,");
 			sb.AppendLine($"      String.Format(\"Error in user code of paintbar {{0}}, ID: {{1}}\", {Lit(Name)}, {Lit(ID)}), null, error, \"PaintbarError\"));");
 			sb.AppendLine("  }");
 			sb.AppendLine("}");

@@ -93,12 +93,12 @@ namespace PRIRONOR
 			} catch (Exception e) {
 				// Errors are always rethrown; the message box and, for developers, the log are
 				// added only while the window is still open.
-				MTErrorObj.Actions eact = MTErrorObj.Actions.Throw;
+				MTErrorObj.Actions eact = MTErrorObj.Actions.Log;
 				if (!IsDisposed & !IsClosed) {
-					eact = eact | MTErrorObj.Actions.MessageBox;
-					if (MTSettings.IsDeveloper) eact = eact | MTErrorObj.Actions.LogFile;
+					eact = eact | MTErrorObj.Actions.ShowToUser;
+					if (MTSettings.IsDeveloper) eact = eact | MTErrorObj.Actions.Log;
 				}
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, eact, null, null, e, null);
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, eact, null, null, e, null);
 				MTError.AddError(err);
 			} finally {
 				// EndUpdate must run even after a failure, or the grid stays frozen.
@@ -368,12 +368,12 @@ namespace PRIRONOR
 				}
 				e.Handled = true;
 			} catch (Exception err) {
-				MTErrorObj.Actions eact = MTErrorObj.Actions.Throw;
+				MTErrorObj.Actions eact = MTErrorObj.Actions.Log;
 				if (!IsDisposed & !IsClosed) {
-					eact = eact | MTErrorObj.Actions.MessageBox;
-					if (MTSettings.IsDeveloper) eact = eact | MTErrorObj.Actions.LogFile;
+					eact = eact | MTErrorObj.Actions.ShowToUser;
+					if (MTSettings.IsDeveloper) eact = eact | MTErrorObj.Actions.Log;
 				}
-				MTErrorObj eto = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, eact, null, null, err, null);
+				MTErrorObj eto = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, eact, null, null, err, null);
 				MTError.AddError(eto);
 			}
 		}
@@ -391,12 +391,12 @@ namespace PRIRONOR
 				}
 				Grid.Refresh();
 			} catch (Exception e) {
-				MTErrorObj.Actions eact = MTErrorObj.Actions.Throw;
+				MTErrorObj.Actions eact = MTErrorObj.Actions.Log;
 				if (!IsDisposed & !IsClosed) {
-					eact = eact | MTErrorObj.Actions.MessageBox;
-					eact = eact | MTErrorObj.Actions.LogFile;
+					eact = eact | MTErrorObj.Actions.ShowToUser;
+					eact = eact | MTErrorObj.Actions.Log;
 				}
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, eact, null, null, e, null);
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, eact, null, null, e, null);
 				MTError.AddError(err);
 			}
 		}
@@ -453,12 +453,12 @@ namespace PRIRONOR
 					}
 				}
 			} catch (Exception ex) {
-				MTErrorObj.Actions eact = MTErrorObj.Actions.Throw;
+				MTErrorObj.Actions eact = MTErrorObj.Actions.Log;
 				if (!IsDisposed & !IsClosed) {
-					eact = eact | MTErrorObj.Actions.MessageBox;
-					eact = eact | MTErrorObj.Actions.LogFile;
+					eact = eact | MTErrorObj.Actions.ShowToUser;
+					eact = eact | MTErrorObj.Actions.Log;
 				}
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, eact, null, null, ex, null);
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, eact, null, null, ex, null);
 				MTError.AddError(err);
 			}
 		}

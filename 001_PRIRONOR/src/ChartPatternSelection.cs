@@ -387,10 +387,10 @@ namespace PRIRONOR {
         // A popup alert is only raised while the window is still open; after dispose or close the
         // error is only logged.
         if (!IsDisposed && !IsClosed) {
-          action |= MTErrorObj.Actions.Alert;
-          if (MTSettings.IsDeveloper) action |= MTErrorObj.Actions.Developer_AlertToDialog;
+          action |= MTErrorObj.Actions.ShowToUser;
+          if (MTSettings.IsDeveloper) action |= MTErrorObj.Actions.ShowToUser;
         }
-        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Channel, MTErrorObj.Severities.Error, action, null, null, ex);
+        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, action, null, null, ex);
         MTError.AddError(err);
       }
       Grid.Focus();

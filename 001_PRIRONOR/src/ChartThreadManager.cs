@@ -60,7 +60,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "ChartThreadManager");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "ChartThreadManager");
                     }
                 }
                 Thread.Sleep(PassInterval);

@@ -101,8 +101,8 @@ namespace PRIRONOR {
 					Hotkey.Evaluator.SetVariable("OrderQty", Convert.ToDecimal(cap.Qty) );
 					Hotkey.Evaluator.SetVariable("OrderPrice", Convert.ToDecimal(cap.PositionPrice) );
 					Hotkey.Evaluator.SetVariable("OrderType", cap.OrderType.ToString() );
-					Hotkey.Evaluator.SetVariable("OrderIsBuy", (cap.Action & (OrderAction.Buy | OrderAction.BuyCover | OrderAction.BuyToOpen | OrderAction.BuyToClose)) != 0 );
-					Hotkey.Evaluator.SetVariable("OrderIsSell", (cap.Action & (OrderAction.Sell | OrderAction.SellShort | OrderAction.SellToOpen | OrderAction.SellToClose)) != 0 );
+					Hotkey.Evaluator.SetVariable("OrderIsBuy", (cap.Action & (OrderAction.Buy | OrderAction.Cover | OrderAction.BuyOpen | OrderAction.BuyClose)) != 0 );
+					Hotkey.Evaluator.SetVariable("OrderIsSell", (cap.Action & (OrderAction.Sell | OrderAction.Short | OrderAction.SellOpen | OrderAction.SellClose)) != 0 );
 					Hotkey.Evaluator.SetVariable("OrderIsUnsent", cap.IsClientOnly );
 					GetTIFSpInstructionsFromCap(cap, out string tif, out string spinst);
 					Hotkey.Evaluator.SetVariable("CurrentTIF", tif );

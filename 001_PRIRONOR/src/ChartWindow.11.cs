@@ -512,9 +512,9 @@ namespace PRIRONOR
                                         {
                                             // Each word adds flags with OR, so "buys" and "sells"
                                             // together give the same set as "all".
-                                            case "buys": cfa |= OrderAction.Buy | OrderAction.BuyToCover | OrderAction.BuyMinus | OrderAction.BuyToOpen; break;
-                                            case "sells": cfa |= OrderAction.Sell | OrderAction.SellShort | OrderAction.SellPlus | OrderAction.SellToClose; break;
-                                            case "all": cfa |= OrderAction.Buy | OrderAction.BuyToCover | OrderAction.BuyMinus | OrderAction.BuyToOpen | OrderAction.Sell | OrderAction.SellShort | OrderAction.SellPlus | OrderAction.SellToClose; break;
+                                            case "buys": cfa |= OrderAction.Buy | OrderAction.Cover | OrderAction.Buy | OrderAction.BuyOpen; break;
+                                            case "sells": cfa |= OrderAction.Sell | OrderAction.Short | OrderAction.Sell | OrderAction.SellClose; break;
+                                            case "all": cfa |= OrderAction.Buy | OrderAction.Cover | OrderAction.Buy | OrderAction.BuyOpen | OrderAction.Sell | OrderAction.Short | OrderAction.Sell | OrderAction.SellClose; break;
                                             case "lastopen": getLastOpen = true; break;
                                             // "undermouse" means different things in each phase.
                                             // In phase 0 it marks a client-only capsule to remove
@@ -652,7 +652,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.StrategyWarning, MTErrorObj.Severities.ContinueButInformTrader, MTErrorObj.Actions.Nothing, null, null, ex, "Error in ChartWindow.JSONPasteCommand");
+                MTError.AddError(MTErrorObj.ErrorTypes.Warning, MTErrorObj.Severities.Low, MTErrorObj.Actions.None, null, null, ex, "Error in ChartWindow.JSONPasteCommand");
                 // The error is logged and then thrown again to the caller. Rethrowing with "throw
                 // ex" resets the stack trace to this method.
                 throw ex;
@@ -707,7 +707,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.StrategyWarning, MTErrorObj.Severities.ContinueButInformTrader, MTErrorObj.Actions.RedoButton, null, null, ex, "JSONPASTE exception " + strPaste);
+                MTError.AddError(MTErrorObj.ErrorTypes.Warning, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "JSONPASTE exception " + strPaste);
             }
             return null; //null means no errors
         }
@@ -779,7 +779,7 @@ namespace PRIRONOR
             if (!bCrypto)
             {
                 SymbolType st = MTSymbolContract.GetSymbolType(StrSymbol);
-                if (st == SymbolType.CertOfDeposit || st == SymbolType.ZeroCoupBond)
+                if (st == SymbolType.Bond || st == SymbolType.Bond)
                     bCrypto = true;
             }
 
@@ -897,20 +897,20 @@ namespace PRIRONOR
                 case OrderType.Limit:
                     toaddleg.LimitPrice = Convert.ToDecimal(c.Price);
                     break;
-                case OrderType.LimitOnClose:
+                case OrderType.LOC:
                     toaddleg.LimitPrice = Convert.ToDecimal(c.Price);
                     break;
-                case OrderType.LimitOnOpen:
+                case OrderType.LOO:
                     toaddleg.LimitPrice = Convert.ToDecimal(c.Price);
                     break;
-                case OrderType.Stop:
+                case OrderType.StopMarket:
                     toaddleg.StopPrice = Convert.ToDecimal(c.Price);
                     break;
                 case OrderType.StopLimit:
                     toaddleg.StopPrice = Convert.ToDecimal(c.Price);
                     toaddleg.LimitPrice = Convert.ToDecimal(c.Price2);
                     break;
-                case OrderType.TrailStop:
+                case OrderType.TStopTick:
                     toaddleg.StopPrice = Convert.ToDecimal(c.Price);
                     break;
                 case OrderType.TrailStopLim:
@@ -927,7 +927,7 @@ namespace PRIRONOR
                     toaddleg.StopPrice = Convert.ToDecimal(c.Price);
                     toaddleg.LimitPrice = Convert.ToDecimal(c.Price2);
                     break;
-                case OrderType.Quote:
+                case OrderType.Market:
                     break;
                 case OrderType.Oco:
                     break;

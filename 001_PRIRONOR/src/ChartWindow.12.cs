@@ -43,12 +43,12 @@ namespace PRIRONOR
             leg1.LimitPrice = (decimal)this.UpdatePlaceOrderTickSize();
             // The rest runs through UIPost so ribbon controls are touched on the UI thread; the
             // window may close before the post runs, hence the IsClosed and IsDisposed check.
-            this.UIPost(x => { if (IsClosed || this.IsDisposed) return; _tradeUpdateDefaults(UpdateQTY); }, null, MTErrorObj.Actions.NONE);
+            this.UIPost(x => { if (IsClosed || this.IsDisposed) return; _tradeUpdateDefaults(UpdateQTY); }, null, MTErrorObj.Actions.None);
 
          }
          catch (Exception e)
          {
-            MTError.AddError(MTErrorObj.ErrorTypes.MISC, MTErrorObj.Severities.HIGH, MTErrorObj.Actions.MSGBOX, null, null, e, null);
+            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e, null);
          }
       }
 
@@ -97,7 +97,7 @@ namespace PRIRONOR
          }
          catch (Exception e)
          {
-            MTError.AddError(MTErrorObj.ErrorTypes.MISC, MTErrorObj.Severities.HIGH, MTErrorObj.Actions.MSGBOX, null, null, e, null);
+            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e, null);
          }
          finally
          {
@@ -132,7 +132,7 @@ namespace PRIRONOR
                catch (Exception e)
                {
                   SymPrice = 0m;
-                  MTError.AddError(MTErrorObj.ErrorTypes.MISC, MTErrorObj.Severities.HIGH, MTErrorObj.Actions.MSGBOX, null, null,
+                  MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null,
                      e, string.Format("ChartWindow error with SymData.Symbol={0} SymData.Last={1} decimal conversion?",
                      TickSymbol.Symbol, TickSymbol.Last));
                }
@@ -163,7 +163,7 @@ namespace PRIRONOR
             // defaults are applied to the layout order.
             CurrentLayoutOrder._lastUpdateType = OrderUpdateType.LIMIT | OrderUpdateType.QUANTITY;
 
-            CurrentLayoutOrder.GetLeg(-1).OrderType = OrderType.LimitOrder;
+            CurrentLayoutOrder.GetLeg(-1).OrderType = OrderType.Limit;
 
             // Update the pricing based on the Account Preferences
             // QTY is not set per the Account - we use the chart's Quantity by default, or the symbol's last used values.
@@ -230,16 +230,16 @@ namespace PRIRONOR
             {
                switch (leg1.OrderType)
                {
-                  case OrderType.LimitOrder:
-                  case OrderType.LimitOnClose:
+                  case OrderType.Limit:
+                  case OrderType.LOC:
                   case OrderType.PineOrder:
                      leg1.LimitPrice = cap.Price.ToDecimal(MidpointRounding.ToEven, 10);
                      break;
 
-                  case OrderType.StopOrder:
+                  case OrderType.StopMarket:
                   case OrderType.TrendStopLossOrder:
                   case OrderType.TrendStopProfitOrder:
-                  case OrderType.LimitIfTouchedTrailing:
+                  case OrderType.LimitIfTouched:
                      leg1.StopPrice = cap.Price.ToDecimal(MidpointRounding.ToEven, 10);
                      break;
 
@@ -247,11 +247,11 @@ namespace PRIRONOR
                      leg1.LimitPrice = cap.Price2.ToDecimal(MidpointRounding.ToEven, 10);
                      // For a LIT order the limit price is the peg price and the stop price is the
                      // trigger.
-                     leg1.LimitPriceType = OrderPriceType.NetLimit;             //In the case of a LIT order this is the peg price
+                     leg1.LimitPriceType = OrderPriceType.Net;             //In the case of a LIT order this is the peg price
                      leg1.StopPrice = cap.Price.ToDecimal(MidpointRounding.ToEven, 10);                       //In the case of a LIT order this is the trigger price
                      break;
 
-                  case OrderType.TrailingStopOrder:
+                  case OrderType.TStop:
                      // Trailing stops pass the trailing percent increment from the ticket settings
                      // into GetAdjustedPrice, so the stop is snapped to that increment rather than
                      // only to the tick size.
@@ -268,10 +268,10 @@ namespace PRIRONOR
 
             switch (leg1.TIF)
             {
-               case OrderTimeInForce.FillOrKill:
+               case OrderTimeInForce.FOK:
                case OrderTimeInForce.Weekly:
                case OrderTimeInForce.Monthly:
-               case OrderTimeInForce.CustomDate:
+               case OrderTimeInForce.GTD:
                   {
                      var date = leg1.TIFDate;
                      // An expiry already in the past is replaced by today (UTC) plus MaxTIFDays,
@@ -377,13 +377,13 @@ namespace PRIRONOR
             {
                // With no order type chosen yet, the account-type preference for the symbol
                // supplies the default.
-               if (this.CurrentOrderType == OrderType.Unknown)
+               if (this.CurrentOrderType == OrderType.None)
                {
                   var pref = GetAccountTypePrefs(this.Symbol.Symbol);
                   if (pref != null) this.CurrentOrderType = pref.DefOrderType;
                }
                orderTypePanel.CurrentOrderType = this.CurrentOrderType;
-               orderTypePanel.UpdateEnabledOrderTypes(this.CurrentTradeTicketSettings?.OrderType ?? OrderType.Unknown, "CHART:" + this.Account?.SiteID);  //Refresh
+               orderTypePanel.UpdateEnabledOrderTypes(this.CurrentTradeTicketSettings?.OrderType ?? OrderType.None, "CHART:" + this.Account?.SiteID);  //Refresh
                orderTypePanel.UpdateEnabledConditionalTypes(this.CurrentTradeTicketSettings?.ConditionalType ?? OrderConditionalType.None);  //Refresh
             }
 
@@ -394,7 +394,7 @@ namespace PRIRONOR
          }
          catch (Exception x)
          {
-            MTError.AddError(MTErrorObj.ErrorTypes.MISC, MTErrorObj.Severities.HIGH, MTErrorObj.Actions.LOG, null, null, x, null);
+            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, x, null);
          }
       }
 
@@ -408,7 +408,7 @@ namespace PRIRONOR
          }
          catch (Exception x)
          {
-            MTError.AddError(MTErrorObj.ErrorTypes.MISC, MTErrorObj.Severities.HIGH, MTErrorObj.Actions.LOG, null, null, x, null);
+            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, x, null);
          }
       }
 
@@ -456,8 +456,8 @@ namespace PRIRONOR
          // orders take no TIF either.
          switch (leg1.OrderType)
          {
-            case OrderType.SpotTradeMkt:
-            case OrderType.MktOnClose:
+            case OrderType.Market:
+            case OrderType.MOC:
             case OrderType.PineTrailingOrder:
                {
                   EnableTIF = false;
@@ -465,7 +465,7 @@ namespace PRIRONOR
                   break;
                }
 
-            case OrderType.StopOrder:		// Cannot have special instructions...
+            case OrderType.StopMarket:		// Cannot have special instructions...
             case OrderType.StopLimit:
             case OrderType.StopWithProtectOrder:
                {
@@ -474,15 +474,15 @@ namespace PRIRONOR
                }
             case OrderType.TrendStopLossOrder:
             case OrderType.TrendStopProfitOrder:
-            case OrderType.TrailingStopOrder:
-            case OrderType.LimitIfTouchedTrailing:
+            case OrderType.TStop:
+            case OrderType.LimitIfTouched:
             case OrderType.LimitIfTouchedOrder:
                {
                   DoubleInstMode = false;
                   break;
                }
 
-            case OrderType.LimitOnClose:
+            case OrderType.LOC:
             case OrderType.PineOrder:
                {
                   EnableTIF = false;
@@ -583,8 +583,8 @@ namespace PRIRONOR
             if (newPrice2Value > -7.922816251426434E+28) newPrice2Value = GetAdjustedPrice(newPrice2Value, 0);
             if (NewPriceValue > -7.922816251426434E+28)
             {
-               if (TheCap.OrderType == OrderType.TrailingStopOrder) NewPriceValue = GetAdjustedPrice(NewPriceValue, 0, Convert.ToDouble(this.CurrentTradeTicketSettings.TrailingParamPercentInc));
-               else if (TheCap.OrderType == OrderType.LimitIfTouchedTrailing) NewPriceValue = GetAdjustedPrice(NewPriceValue, 0, 1);
+               if (TheCap.OrderType == OrderType.TStop) NewPriceValue = GetAdjustedPrice(NewPriceValue, 0, Convert.ToDouble(this.CurrentTradeTicketSettings.TrailingParamPercentInc));
+               else if (TheCap.OrderType == OrderType.LimitIfTouched) NewPriceValue = GetAdjustedPrice(NewPriceValue, 0, 1);
             }
 
             // Can you modify the order? Some transactions do not have the complete transaction data telling us for sure.
@@ -660,7 +660,7 @@ namespace PRIRONOR
                      break;
                   }
 
-               case OrderType.StopOrder:
+               case OrderType.StopMarket:
                   {
                      if (TheCopy.Price != NewPriceValue) TheCopy.Peg = PricePegMode.None;
                      TheCopy.Price = NewPriceValue;

@@ -74,19 +74,19 @@ namespace PRIRONOR
 
 			// Combined instructions are listed only when the settings allow both flags. Their text
 			// is two enum names joined by a space, which GetRibTradeSpInst splits back into flags.
-			if ((instructions & (OrderSpInstructions.AllOrNone | OrderSpInstructions.Day)) == (OrderSpInstructions.AllOrNone | OrderSpInstructions.Day))
+			if ((instructions & (OrderSpInstructions.AON | OrderSpInstructions.Day)) == (OrderSpInstructions.AON | OrderSpInstructions.Day))
 			{
-				rib.Items.Add(string.Format("{0} {1}", OrderSpInstructions.AllOrNone, OrderSpInstructions.Day));
-				if (oldValue == (OrderSpInstructions.AllOrNone | OrderSpInstructions.Day))
+				rib.Items.Add(string.Format("{0} {1}", OrderSpInstructions.AON, OrderSpInstructions.Day));
+				if (oldValue == (OrderSpInstructions.AON | OrderSpInstructions.Day))
 					selectInd = n;
 				n += 1;
 			}
 			// n is not advanced here because this is the last entry and n is only used as the next
 			// index and the visibility count.
-			if ((instructions & (OrderSpInstructions.AllOrNone | OrderSpInstructions.NotHeld)) == (OrderSpInstructions.AllOrNone | OrderSpInstructions.NotHeld))
+			if ((instructions & (OrderSpInstructions.AON | OrderSpInstructions.NotHeld)) == (OrderSpInstructions.AON | OrderSpInstructions.NotHeld))
 			{
-				rib.Items.Add(string.Format("{0} {1}", OrderSpInstructions.AllOrNone, OrderSpInstructions.NotHeld));
-				if (oldValue == (OrderSpInstructions.AllOrNone | OrderSpInstructions.NotHeld))
+				rib.Items.Add(string.Format("{0} {1}", OrderSpInstructions.AON, OrderSpInstructions.NotHeld));
+				if (oldValue == (OrderSpInstructions.AON | OrderSpInstructions.NotHeld))
 					selectInd = n;
 			}
 
@@ -283,7 +283,7 @@ namespace PRIRONOR
 
 				// Charts are refreshed even after a timeout, so any partial figures are still
 				// shown.
-				UIPost((SendOrPostCallback)RefreshAllCharts, 0, MTErrorObj.Actions.ResetException);
+				UIPost((SendOrPostCallback)RefreshAllCharts, 0, MTErrorObj.Actions.Log);
 				CheckPositionsInvalidSymbols(new List<MTTradePosition> { posA }, QuoteSiteID);
 
 			}, false);
@@ -303,7 +303,7 @@ namespace PRIRONOR
 				if (Account == null)
 					return null;
 
-				SymbolType st = SymbolType.Unknown;
+				SymbolType st = SymbolType.Any;
 				//StrSymbol contains our complete Symbol in this case
 
 				st = MTSymbolContract.GetSymbolType(StrSymbol);

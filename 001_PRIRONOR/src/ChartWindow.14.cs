@@ -535,7 +535,7 @@ namespace PRIRONOR
                             }
                             catch (Exception ex)
                             {
-                                MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Low, MTErrorObj.Actions.LogOnly, null, null, ex, String.Format("TraceIndex: C.Timestamp is {0}", C.Timestamp));
+                                MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, String.Format("TraceIndex: C.Timestamp is {0}", C.Timestamp));
                                 MTError.AddError(errobj);
                             }
                         }
@@ -638,7 +638,7 @@ namespace PRIRONOR
             }
             catch (Exception Ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Low, MTErrorObj.Actions.Trace, null, null, Ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, Ex, null);
             }
         }
 
@@ -702,7 +702,7 @@ namespace PRIRONOR
             }
             catch (Exception Ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Low, MTErrorObj.Actions.Trace, null, null, Ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, Ex, null);
             }
         }
 
@@ -726,10 +726,10 @@ namespace PRIRONOR
             }
             catch (Exception Ex)
             {
-                MTErrorObj.Actions actions = MTErrorObj.Actions.LogOnly;
+                MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
                 if (!IgnoreUpdateErrors)
-                    actions |= MTErrorObj.Actions.ShowErrDialog | MTErrorObj.Actions.StopUpdate;
-                MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Low, actions, null, null, Ex, "RESET Chart Separators");
+                    actions |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+                MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, actions, null, null, Ex, "RESET Chart Separators");
                 MTError.AddError(errobj);
             }
         }
@@ -793,10 +793,10 @@ namespace PRIRONOR
             }
             catch (Exception Ex)
             {
-                MTErrorObj.Actions actions = MTErrorObj.Actions.LogOnly;
+                MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
                 if (!IgnoreUpdateErrors)
-                    actions |= MTErrorObj.Actions.ShowErrDialog | MTErrorObj.Actions.StopUpdate;
-                MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Low, actions, null, null, Ex, "RESET Chart Separators");
+                    actions |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+                MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, actions, null, null, Ex, "RESET Chart Separators");
                 MTError.AddError(errobj);
             }
         }
@@ -826,7 +826,7 @@ namespace PRIRONOR
             {
                 if (Charts != null && Charts[0] != null)
                     Charts[0].RefreshChart(false);
-            }, null, PostErrorCount > 5 ? MTErrorObj.Actions.Unsubscribe : MTErrorObj.Actions.LogOnly);
+            }, null, PostErrorCount > 5 ? MTErrorObj.Actions.Log : MTErrorObj.Actions.Log);
         }
 
         private void StoreSizeRatios()

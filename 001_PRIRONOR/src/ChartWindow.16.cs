@@ -518,16 +518,16 @@ namespace PRIRONOR
                     // Unless update errors are ignored, the error is also recorded and flagged to
                     // crash, on top of being logged.
                     if (!IgnoreUpdateErrors)
-                        oCleanAction |= (MTErrorObj.Actions.Record | MTErrorObj.Actions.Crash);
-                    MTErrorObj myError = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, oCleanAction, null, null, ex, "LASC-NONUI");
+                        oCleanAction |= (MTErrorObj.Actions.Log | MTErrorObj.Actions.Shutdown);
+                    MTErrorObj myError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, oCleanAction, null, null, ex, "LASC-NONUI");
                     MTError.AddError(myError);
                 }
                 catch (System.ComponentModel.Win32Exception ex)
                 {
                     MTErrorObj.Actions oCleanAction = MTErrorObj.Actions.Log;
                     if (!IgnoreUpdateErrors)
-                        oCleanAction |= (MTErrorObj.Actions.Record | MTErrorObj.Actions.Crash);
-                    MTErrorObj myError = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, oCleanAction, null, null, ex, "LASC");
+                        oCleanAction |= (MTErrorObj.Actions.Log | MTErrorObj.Actions.Shutdown);
+                    MTErrorObj myError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, oCleanAction, null, null, ex, "LASC");
                     MTError.AddError(myError);
                     Trace.WriteLine("LoadAndSetupCharts issue: Stack Trace: \r\n" + MiscUtil.StackTrace);
                 }
@@ -535,8 +535,8 @@ namespace PRIRONOR
                 {
                     MTErrorObj.Actions oCleanAction = MTErrorObj.Actions.Log;
                     if (!IgnoreUpdateErrors)
-                        oCleanAction |= (MTErrorObj.Actions.Record | MTErrorObj.Actions.Crash);
-                    MTErrorObj myError = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, oCleanAction, null, null, ex, "LASC");
+                        oCleanAction |= (MTErrorObj.Actions.Log | MTErrorObj.Actions.Shutdown);
+                    MTErrorObj myError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, oCleanAction, null, null, ex, "LASC");
                     MTError.AddError(myError);
                 }
                 finally
@@ -597,7 +597,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj oError = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, ex);
+                MTErrorObj oError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
                 MTError.AddError(oError);
             }
         }

@@ -169,14 +169,14 @@ namespace PRIRONOR
                         }
                         catch (Exception ex)
                         {
-                            var actions = MTErrorObj.Actions.DisplayErrorBox;
+                            var actions = MTErrorObj.Actions.ShowToUser;
                             // Disconnect is added only if the candle count did not shrink during
                             // the paint. A shrinking count indicates a concurrent reload rather
                             // than a real failure.
                             if (!IgnoreUpdateErrors && InitCandleCount <= (ChartData?.ChartCandles?.Count ?? 0)) 
-                                actions |= MTErrorObj.Actions.Disconnect;
-                            MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.GENERAL,
-                                MTErrorObj.Severities.HIGH, actions, null, null, ex,
+                                actions |= MTErrorObj.Actions.Log;
+                            MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                                MTErrorObj.Severities.High, actions, null, null, ex,
                                 string.Format("SAS initCandleCount={0} newCandleCount={1}",
                                     InitCandleCount, ChartData?.ChartCandles?.Count ?? 0)));
                         }
@@ -222,10 +222,10 @@ namespace PRIRONOR
                 }
                 catch (Exception ex) // Monitor canot be locked at this point
                 {
-                    var actions = MTErrorObj.Actions.DisplayErrorBox;
-                    if (!IgnoreUpdateErrors) actions |= MTErrorObj.Actions.Disconnect;
-                    MTErrorObj MTErr = new MTErrorObj(MTErrorObj.ErrorTypes.GENERAL,
-                        MTErrorObj.Severities.HIGH, actions, null, null, ex,
+                    var actions = MTErrorObj.Actions.ShowToUser;
+                    if (!IgnoreUpdateErrors) actions |= MTErrorObj.Actions.Log;
+                    MTErrorObj MTErr = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                        MTErrorObj.Severities.High, actions, null, null, ex,
                         null);
                     MTError.AddError(MTErr);
                 }
@@ -270,10 +270,10 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                 var actions = MTErrorObj.Actions.DisplayErrorBox;
-                if (!IgnoreUpdateErrors) actions |= MTErrorObj.Actions.Disconnect;
-                MTErrorObj MTErr = new MTErrorObj(MTErrorObj.ErrorTypes.GENERAL,
-                    MTErrorObj.Severities.HIGH, actions, null, null, ex,
+                 var actions = MTErrorObj.Actions.ShowToUser;
+                if (!IgnoreUpdateErrors) actions |= MTErrorObj.Actions.Log;
+                MTErrorObj MTErr = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.High, actions, null, null, ex,
                     null);
                 MTError.AddError(MTErr);
             }
@@ -483,8 +483,8 @@ namespace PRIRONOR
                         }
                         catch (VirtualTicksException vtex)
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.GENERAL,
-                                MTErrorObj.Severities.HIGH, MTErrorObj.Actions.DisplayErrorBox, null, null, vtex,
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error,
+                                MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, vtex,
                                 "ChartWindow.Code Indicator Error: Symbol=" + StrSymbol + ", Indicator.ID=" +
                                 ((chartind.Indicator as Ind_Paintbar).ID));
                         }
@@ -545,8 +545,8 @@ namespace PRIRONOR
                 }
                 catch (VirtualTicksException vtex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.GENERAL,
-                        MTErrorObj.Severities.HIGH, MTErrorObj.Actions.DisplayErrorBox, null, null, vtex,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error,
+                        MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, vtex,
                         "ChartWindow.Code Indicator Error: Symbol=" + StrSymbol + ", Indicator.ID=" +
                         (chartind.Indicator.ID));
                 }
@@ -626,7 +626,7 @@ namespace PRIRONOR
                         _delayedActionRecalcAndShowCompareSymbols.ErrorHandler = (ex, currentAction) =>
                         {
                             _delayedAction_ErrorCount++;
-                            if (IsClosed || IsDisposed) return MTErrorObj.Actions.NoAction;
+                            if (IsClosed || IsDisposed) return MTErrorObj.Actions.None;
                             // InvalidOperationException is escalated to Disconnect only after more
                             // than 3 errors and outside layout reload or startup. Otherwise it
                             // only shows an error box.
@@ -634,14 +634,14 @@ namespace PRIRONOR
                             {
                                 if (!MTSettings.CurrentApp.InLayoutReload && !MTSettings.CurrentApp.InStartup &&
                                     _delayedAction_ErrorCount > 3)
-                                    currentAction |= MTErrorObj.Actions.Disconnect;
-                                else currentAction = MTErrorObj.Actions.DisplayErrorBox;
+                                    currentAction |= MTErrorObj.Actions.Log;
+                                else currentAction = MTErrorObj.Actions.ShowToUser;
                             }
 
-                            MTError.AddError(MTErrorObj.ErrorTypes.GENERAL, MTErrorObj.Severities.HIGH,
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
                                 currentAction, null, null, ex,
                                 $"ChartWindow.Code-RecalcAndShowCompareSymbols WinID={WinID}, this.Symbol={Symbol}, this.SafeText={SafeText}");
-                            return MTErrorObj.Actions.NoAction;
+                            return MTErrorObj.Actions.None;
                         };
                     }
                 }
@@ -676,8 +676,8 @@ namespace PRIRONOR
                     }
                     catch (VirtualTicksException vtex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.GENERAL,
-                            MTErrorObj.Severities.HIGH, MTErrorObj.Actions.DisplayErrorBox, null, null, vtex,
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error,
+                            MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, vtex,
                             "ChartWindow.Code Indicator Error: Symbol=" + StrSymbol + ", Indicator.ID=" +
                             (chartind.Indicator.ID));
                     }

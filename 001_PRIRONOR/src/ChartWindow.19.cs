@@ -421,7 +421,7 @@ namespace PRIRONOR
 					}
 					catch(Exception exc)
 					{
-						MTErrorObj ErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.UnexpectedException, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null,
+						MTErrorObj ErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null,
 								string.Format("DeleteDrawingItem {0} out of {1}", DrawingItemSelectedNum, cinf.ChartDrawItems.Count), exc, string.Format("DeleteDrawingItem {0} out of {1}", DrawingItemSelectedNum, cinf.ChartDrawItems.Count));
 						MTError.AddError(ErrorObj);
 					}
@@ -487,7 +487,7 @@ namespace PRIRONOR
 				}
 				catch (Exception exc)
 				{
-					MTErrorObj ErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.UnexpectedException, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, string.Format("Error: xmax={0}, xmin={1}, maxcandle={2}, mincandle={3}, count={4}", 
+					MTErrorObj ErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, string.Format("Error: xmax={0}, xmin={1}, maxcandle={2}, mincandle={3}, count={4}", 
 						Charts.ChartXMax,
 						Charts.ChartXMin, MaxIdx, MinIdx, ChartData.ChartCandles.Count), exc, "DrawDaySepNTS for " + StrSymbol + " : " + SafeText);
 					MTError.AddError(ErrorObj);

@@ -281,7 +281,7 @@ namespace PRIRONOR
             {
                 // Failures are logged rather than thrown, so a notice refresh never breaks the
                 // caller.
-                MTError.AddError(MTErrorObj.ErrorTypes.Method, MTErrorObj.Severities.Display, MTErrorObj.Actions.None, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, exception: ex);
             }
         }
         /// <summary>
@@ -407,7 +407,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Method, MTErrorObj.Severities.Display, MTErrorObj.Actions.None, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, exception: ex);
             }
         }
         private void ribBTTradeButton_MeasureItem(object sender, C1.Win.C1Ribbon.MeasureItemEventArgs e)
@@ -488,7 +488,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Method, MTErrorObj.Severities.Display, MTErrorObj.Actions.None, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, exception: ex);
             }
             finally
             {
@@ -505,7 +505,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Method, MTErrorObj.Severities.Display, MTErrorObj.Actions.None, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, exception: ex);
             }
         }
         #endregion Charting Strategy Trade Strip

@@ -136,7 +136,7 @@ namespace PRIRONOR
 								}
 							}
 						} catch (Exception e) {
-							MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.End, null, null, e, $"DrawHorizGridAndLabels for {StrSymbol} : {SafeText}");
+							MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, $"DrawHorizGridAndLabels for {StrSymbol} : {SafeText}");
 							MTError.AddError(AnError);
 							return;
 						}
@@ -246,7 +246,7 @@ namespace PRIRONOR
 											}
 										}
 									} catch (Exception e) {
-										MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.End, null, null, e, $"DrawHorizGridAndLabels - SPECIAL marks for {StrSymbol} : {SafeText} SpecialMarkIndex = {SpecialMarkIndex} length = {SpecialMarksCopy.Length}");
+										MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, $"DrawHorizGridAndLabels - SPECIAL marks for {StrSymbol} : {SafeText} SpecialMarkIndex = {SpecialMarkIndex} length = {SpecialMarksCopy.Length}");
 										MTError.AddError(AnError);
 										return;
 									}
@@ -273,7 +273,7 @@ namespace PRIRONOR
 											if (MTSettings.CHART_GridLinesHorizontal & firstaxis)
 												g.Line(rect.Left, Ypos, rect.Right, Ypos);
 										} catch (Exception e) {
-											MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | (IgnoreUpdateErrors ? MTErrorObj.Actions.None : MTErrorObj.Actions.End), null, null, e, $"DrawHorizString for {StrSymbol} : {SafeText}");
+											MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | (IgnoreUpdateErrors ? MTErrorObj.Actions.None : MTErrorObj.Actions.Log), null, null, e, $"DrawHorizString for {StrSymbol} : {SafeText}");
 											MTError.AddError(AnError);
 										}
 									}
@@ -339,7 +339,7 @@ namespace PRIRONOR
 									if (RightYAxis) g.TextOut(rect.Right + 3 + MainLabelWidth, Ypos - LabelHeight / 2, label);
 									else g.TextOut(rect.Left - 3 - MainLabelWidth - Convert.ToInt32(g.TextWidth(label)), Ypos - LabelHeight / 2, label);
 								} catch (Exception e) {
-									MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | (IgnoreUpdateErrors ? MTErrorObj.Actions.None : MTErrorObj.Actions.End), null, null, e, $"DrawHorizString for {StrSymbol} : {SafeText}");
+									MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | (IgnoreUpdateErrors ? MTErrorObj.Actions.None : MTErrorObj.Actions.Log), null, null, e, $"DrawHorizString for {StrSymbol} : {SafeText}");
 									MTError.AddError(AnError);
 								}
 								// Draw the compare (Zero) grid
@@ -391,7 +391,7 @@ namespace PRIRONOR
 											break;
 									}
 								} catch (Exception e) {
-									MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | (IgnoreUpdateErrors ? MTErrorObj.Actions.None : MTErrorObj.Actions.End), null, null, e, $"DrawHorizStringSpecial for {StrSymbol} : {SafeText}");
+									MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | (IgnoreUpdateErrors ? MTErrorObj.Actions.None : MTErrorObj.Actions.Log), null, null, e, $"DrawHorizStringSpecial for {StrSymbol} : {SafeText}");
 									MTError.AddError(AnError);
 								}
 
@@ -407,11 +407,11 @@ namespace PRIRONOR
 						// An indicator axis with no usable marks is logged instead of drawn.
 						if (chartAxis.BelongsToIndicator != -1 && ChartNumber != 0) { // this is not normal ...
 							if (Charts[ChartNumber].SpecialGrid == null) {
-								MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.End, null, $"SpecialGrid problem: Charts[{ChartNumber}].SpecialGrid is null!\r\n{MiscUtil.StackTrace}", null, $"SpecialGrid for {StrSymbol} : {SafeText}");
+								MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, $"SpecialGrid problem: Charts[{ChartNumber}].SpecialGrid is null!\r\n{MiscUtil.StackTrace}", null, $"SpecialGrid for {StrSymbol} : {SafeText}");
 								MTError.AddError(AnError);
 							}
 							if (Charts[ChartNumber].SpecialGrid != null && chartAxis.BelongsToIndicator >= Charts[ChartNumber].SpecialGrid.Length) {
-								MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.End, null, $"SpecialGrid problem: ChartNumber={ChartNumber}, BelongsToIndicator={chartAxis.BelongsToIndicator}, length={Charts[ChartNumber].SpecialGrid.Length}\r\n{MiscUtil.StackTrace}", null, $"SpecialGrid for {StrSymbol} : {SafeText}");
+								MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, $"SpecialGrid problem: ChartNumber={ChartNumber}, BelongsToIndicator={chartAxis.BelongsToIndicator}, length={Charts[ChartNumber].SpecialGrid.Length}\r\n{MiscUtil.StackTrace}", null, $"SpecialGrid for {StrSymbol} : {SafeText}");
 							}
 						}
 					}
@@ -432,7 +432,7 @@ namespace PRIRONOR
 				CheckIfNeedToUpdateLabelMargins();
 			  }
 			} catch (Exception e) {
-				MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | (IgnoreUpdateErrors ? MTErrorObj.Actions.None : MTErrorObj.Actions.End), null, null, e, $"DrawHoriz for {StrSymbol} : {SafeText}");
+				MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | (IgnoreUpdateErrors ? MTErrorObj.Actions.None : MTErrorObj.Actions.Log), null, null, e, $"DrawHoriz for {StrSymbol} : {SafeText}");
 				MTError.AddError(AnError);
 			}
 		}
@@ -532,7 +532,7 @@ namespace PRIRONOR
 							if (RightYAxis) g.TextOut(rect.Right + 3, Ypos - LabelHeight / 2, label);
 							else g.TextOut(rect.Left - 3 - Convert.ToInt32(g.TextWidth(label)), Ypos - LabelHeight / 2, label);
 						} catch (Exception e) {
-							MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.End, null, null, e, "DrawHorizString");
+							MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, "DrawHorizString");
 							MTError.AddError(AnError);
 						}
 						// Draw Grid
@@ -582,7 +582,7 @@ namespace PRIRONOR
 							if (RightYAxis) g.TextOut(rect.Right + 3 + MainLabelWidth, Ypos - LabelHeight / 2, label);
 							else g.TextOut(rect.Left - 3 - MainLabelWidth - Convert.ToInt32(g.TextWidth(label)), Ypos - LabelHeight / 2, label);
 						} catch (Exception e) {
-							MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.End, null, null, e, "DrawHorizString");
+							MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, "DrawHorizString");
 							MTError.AddError(AnError);
 						}
 						// Draw the compare (Zero) grid
@@ -603,7 +603,7 @@ namespace PRIRONOR
 				CheckIfNeedToUpdateLabelMargins();
 			  }
 			} catch (Exception e) {
-				MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.End, null, null, e, "DrawHoriz");
+				MTErrorObj AnError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, "DrawHoriz");
 				MTError.AddError(AnError);
 			}
 		}

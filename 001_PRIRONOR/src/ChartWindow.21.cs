@@ -120,7 +120,7 @@ namespace PRIRONOR {
                     UIPost(callback);
                 }
             } catch ( Exception ex ) {
-                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Combination, MTErrorObj.Severities.Severe, MTErrorObj.Actions.Feedback, null, null, ex, null);
+                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
         }
@@ -138,7 +138,7 @@ namespace PRIRONOR {
                 }
                 UIPost(callback);
             } catch ( Exception ex ) {
-                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Combination, MTErrorObj.Severities.Severe, MTErrorObj.Actions.Feedback, null, null, ex, null);
+                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
         }
@@ -153,7 +153,7 @@ namespace PRIRONOR {
                     UIPost(callback);
                 }
             } catch ( Exception ex ) {
-                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Combination, MTErrorObj.Severities.Severe, MTErrorObj.Actions.Feedback, null, null, ex, null);
+                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
         }
@@ -198,7 +198,7 @@ namespace PRIRONOR {
                     }
                 }
             } catch (Exception exc) {
-                MTError.AddError(MTErrorObj.ErrorTypes.Combination, MTErrorObj.Severities.Severe, MTErrorObj.Actions.Ignore, null, null, exc, "ChartWindow - CLEANUP OpenedEditors: onFormClosed. Form: " + this.Name);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, null, null, exc, "ChartWindow - CLEANUP OpenedEditors: onFormClosed. Form: " + this.Name);
             }
             OpenedEditors.Clear();
 
@@ -206,7 +206,7 @@ namespace PRIRONOR {
             try {
                 StopZVR();
             } catch (Exception exc) {
-                MTError.AddError(MTErrorObj.ErrorTypes.Combination, MTErrorObj.Severities.Severe, MTErrorObj.Actions.Ignore, null, null, exc, "ChartWindow - ZVR Close " + Name);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, null, null, exc, "ChartWindow - ZVR Close " + Name);
             }
 
             PreserveCapPositions(); // Store any Capital Position Lines
@@ -243,8 +243,8 @@ namespace PRIRONOR {
                 Charts?.Clear();
             } catch (Exception exc) {
                 var err = new PRIRONOR.Util.MTErrorObj(
-                    PRIRONOR.Util.MTErrorObj.ErrorTypes.Combination, PRIRONOR.Util.MTErrorObj.Severities.Severe,
-                    PRIRONOR.Util.MTErrorObj.Actions.Ignore, null, null, exc, $"Chart OnFormClosing");
+                    PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.Critical,
+                    PRIRONOR.Util.MTErrorObj.Actions.None, null, null, exc, $"Chart OnFormClosing");
                 PRIRONOR.Util.MTError.AddError(err);
             }
         }
@@ -629,8 +629,8 @@ namespace PRIRONOR {
                     }
                 } catch (Exception exc) {
                     PRIRONOR.Util.MTErrorObj err = new PRIRONOR.Util.MTErrorObj(
-                        PRIRONOR.Util.MTErrorObj.ErrorTypes.Combination, PRIRONOR.Util.MTErrorObj.Severities.Severe,
-                        PRIRONOR.Util.MTErrorObj.Actions.Feedback, null, null, exc,
+                        PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.Critical,
+                        PRIRONOR.Util.MTErrorObj.Actions.Log, null, null, exc,
                         $"Before Draw error: Charts.MainSeries.Count={Charts?.MainSeries?.Count}, Charts.MainSeries.XValues.Count={Charts?.MainSeries?.XValues?.Count}");
                     PRIRONOR.Util.MTError.AddError(err);
                 }
@@ -733,19 +733,19 @@ namespace PRIRONOR {
                     // GDI errors need a restart only when more than 5 have been logged within the
                     // queue's window. Any other error needs a restart at once. Errors after
                     // closing has begun are only logged.
-                    MTErrorObj.Actions extraInfo = MTErrorObj.Actions.Ignore;
+                    MTErrorObj.Actions extraInfo = MTErrorObj.Actions.None;
                     if (!IgnoreUpdateErrors) {
                         if (exc is System.Runtime.InteropServices.ExternalException) {
                             lock (_gdiErrorQueue) {
                                 _gdiErrorQueue.Add(60);
                                 if (_gdiErrorQueue.GetBandwidth() > 5)
-                                    extraInfo |= MTErrorObj.Actions.Restart;
+                                    extraInfo |= MTErrorObj.Actions.Log;
                             }
                         } else
-                            extraInfo |= MTErrorObj.Actions.Restart;
+                            extraInfo |= MTErrorObj.Actions.Log;
                     }
                     MTErrorObj err = new MTErrorObj(
-                        MTErrorObj.ErrorTypes.Combination, MTErrorObj.Severities.Severe,
+                        MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,
                         extraInfo, null, null, exc, $"Before Draw Series error mark {spot}");
                     MTError.AddError(err);
                 }
@@ -779,7 +779,7 @@ namespace PRIRONOR {
                     // DrawingItem is expected to be cleared on the UI thread. A critical error is
                     // logged when that is not the case, but the item is still cleared.
                     if (InvokeRequired)
-                        MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Combination, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Feedback, null, null, null, "DrawingItem is being nulled NOT in GUI context - 1!"));
+                        MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, null, "DrawingItem is being nulled NOT in GUI context - 1!"));
                     DrawingItem = null;
                 }
                 if (DragZooming) {
@@ -795,10 +795,10 @@ namespace PRIRONOR {
                 mainChart.Refresh();
                 Charts.RefreshAll();
             } catch (Exception exc) {
-                MTErrorObj.Actions extraInfo = MTErrorObj.Actions.Ignore;
+                MTErrorObj.Actions extraInfo = MTErrorObj.Actions.None;
                 if (!IgnoreUpdateErrors && !IsClosed && !IsDisposed)
-                    extraInfo |= MTErrorObj.Actions.Backup | MTErrorObj.Actions.Feedback;
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Combination, MTErrorObj.Severities.Severe, extraInfo, null, null, exc, "topChart_Resize");
+                    extraInfo |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, extraInfo, null, null, exc, "topChart_Resize");
                 MTError.AddError(err);
             }
         }

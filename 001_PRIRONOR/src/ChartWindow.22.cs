@@ -289,8 +289,8 @@ namespace PRIRONOR
             {
                 MTErrorObj.Actions a = MTErrorObj.Actions.Log;
                 if (!IgnoreUpdateErrors)
-                { a |= MTErrorObj.Actions.ShowDetail | MTErrorObj.Actions.ShowMessage; }
-                var e = new MTErrorObj(MTErrorObj.ErrorTypes.ChartWindow, MTErrorObj.Severities.Error, a, null, null, ex, "GetDrawItems");
+                { a |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser; }
+                var e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, a, null, null, ex, "GetDrawItems");
                 MTError.AddError(e);
             }
 
@@ -389,7 +389,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.ChartWindow, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, string.Format("DrawDrawItems: Index i={0}, DrawingID.Count={1}, Charts.Length={2}",
+                        MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, string.Format("DrawDrawItems: Index i={0}, DrawingID.Count={1}, Charts.Length={2}",
                             i, this.DrawingIDs.Count, this.Charts.Count));
                         MTError.AddError(e);
                     }
@@ -474,8 +474,8 @@ namespace PRIRONOR
                                 {
                                     var AA = MTErrorObj.Actions.Log;
                                     if (!IgnoreUpdateErrors)
-                                        AA |= MTErrorObj.Actions.ShowMessage | MTErrorObj.Actions.ShowDetail;
-                                    var ee = new MTErrorObj(MTErrorObj.ErrorTypes.ChartWindow, MTErrorObj.Severities.Error, AA, null, null, ex, "Moving non-uniques to uniques: Symbol=" + DrawListSymbol);
+                                        AA |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser;
+                                    var ee = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, AA, null, null, ex, "Moving non-uniques to uniques: Symbol=" + DrawListSymbol);
                                     MTError.AddError(ee);
                                 }
                             }
@@ -632,8 +632,8 @@ namespace PRIRONOR
             {
                 MTErrorObj.Actions a = MTErrorObj.Actions.Log;
                 if (!IgnoreUpdateErrors)
-                    a |= MTErrorObj.Actions.ShowMessage | MTErrorObj.Actions.ShowDetail;
-                var e = new MTErrorObj(MTErrorObj.ErrorTypes.ChartWindow, MTErrorObj.Severities.Error, a, null, null, ex, string.Format("GetDrawItems: Symbol={0}, Instance={1}", ChartData?.Symbol, InstanceID));
+                    a |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser;
+                var e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, a, null, null, ex, string.Format("GetDrawItems: Symbol={0}, Instance={1}", ChartData?.Symbol, InstanceID));
                 MTError.AddError(e);
             }
 
@@ -743,7 +743,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.ChartWindow, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex,
+                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex,
                     string.Format("RefreshAllCharts in {0}", StoredID));
                 MTError.AddError(e);
             }

@@ -189,7 +189,7 @@ namespace PRIRONOR
 				}
 				catch (Exception ex)
 				{
-					MTErrorObj item5 = new MTErrorObj(MTErrorObj.ErrorTypes.Runtime, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ReportToUser, null, null, ex, "DrawDrawItems");
+					MTErrorObj item5 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, "DrawDrawItems");
 					MTError.AddError(item5);
 				}
 			}
@@ -219,7 +219,7 @@ namespace PRIRONOR
 			// selection.
 			if (InvokeRequired)
 			{
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Runtime, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ExitMT, null, null, null, "DrawingItem is being nulled NOT in GUI context - 2!"));
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Shutdown, null, null, null, "DrawingItem is being nulled NOT in GUI context - 2!"));
 			}
 			DrawingItemSelectedNum = -1;
 			DrawingItemSelectedDrawingID = -1L;
@@ -252,7 +252,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj item = new MTErrorObj(MTErrorObj.ErrorTypes.Runtime, MTErrorObj.Severities.Critical, MTErrorObj.Actions.EmergencyStopTrading, null, null, ex, "ClearAllDrawItems");
+				MTErrorObj item = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, "ClearAllDrawItems");
 				MTError.AddError(item);
 			}
 			// This runs after the catch, so the selection is cleared and listeners are notified
@@ -334,7 +334,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj item3 = new MTErrorObj(MTErrorObj.ErrorTypes.Runtime, MTErrorObj.Severities.Critical, MTErrorObj.Actions.EmergencyStopTrading, null, null, ex, "ClearAllDrawItems");
+				MTErrorObj item3 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, "ClearAllDrawItems");
 				MTError.AddError(item3);
 			}
 			ClearSelectedDrawItem();
@@ -498,13 +498,13 @@ namespace PRIRONOR
 								}
 								catch (Exception ex)
 								{
-									MTErrorObj.Actions action = MTErrorObj.Actions.ReportToUser;
+									MTErrorObj.Actions action = MTErrorObj.Actions.ShowToUser;
 									if (!IgnoreUpdateErrors)
 									{
-										action |= MTErrorObj.Actions.ExitToSettings;
+										action |= MTErrorObj.Actions.Shutdown;
 									}
 									string message = $"AfterDraw - Charts.Count={Charts.Count}, Which={which} Charts[Which] is null = {Charts[which]}";
-									MTErrorObj item = new MTErrorObj(MTErrorObj.ErrorTypes.Runtime, MTErrorObj.Severities.Critical, action, null, null, ex, message);
+									MTErrorObj item = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, action, null, null, ex, message);
 									MTError.AddError(item);
 								}
 							}
@@ -711,7 +711,7 @@ namespace PRIRONOR
 				}
 				catch (Exception ex2)
 				{
-					MTErrorObj.Actions action2 = MTErrorObj.Actions.ReportToUser;
+					MTErrorObj.Actions action2 = MTErrorObj.Actions.ShowToUser;
 					if (!IgnoreUpdateErrors)
 					{
 						// GDI ExternalExceptions are counted in _gdiErrorQueue. Trading stops only
@@ -724,16 +724,16 @@ namespace PRIRONOR
 								_gdiErrorQueue.Add(60);
 								if (_gdiErrorQueue.GetBandwidth() > 5)
 								{
-									action2 |= MTErrorObj.Actions.StopTrading;
+									action2 |= MTErrorObj.Actions.Log;
 								}
 							}
 						}
 						else
 						{
-							action2 |= MTErrorObj.Actions.StopTrading;
+							action2 |= MTErrorObj.Actions.Log;
 						}
 					}
-					MTErrorObj item = new MTErrorObj(MTErrorObj.ErrorTypes.Runtime, MTErrorObj.Severities.Error, action2, null, null, ex2, $"After Draw Which={which}");
+					MTErrorObj item = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, action2, null, null, ex2, $"After Draw Which={which}");
 					MTError.AddError(item);
 				}
 			}
@@ -800,9 +800,9 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj.Actions action = MTErrorObj.Actions.ExitMT;
-				action |= MTErrorObj.Actions.SpinOff;
-				MTError.AddError(MTErrorObj.ErrorTypes.Runtime, MTErrorObj.Severities.Error, action, null, null, ex);
+				MTErrorObj.Actions action = MTErrorObj.Actions.Shutdown;
+				action |= MTErrorObj.Actions.Log;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, action, null, null, ex);
 			}
 		}
 	}

@@ -80,7 +80,7 @@ namespace PRIRONOR {
             {
                 // ChartData is dereferenced inside the catch, so this message needs ChartData set
                 // when the exception is raised.
-                var er = new MTErrorObj(MTErrorObj.ErrorTypes.DrawChart, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, $"Chart PanelPressure_Paint: {ChartData.Symbol}");
+                var er = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, $"Chart PanelPressure_Paint: {ChartData.Symbol}");
                 MTError.AddError(er);
             }
         }
@@ -133,7 +133,7 @@ namespace PRIRONOR {
             }
             catch (Exception ex)
             {
-                var er = new MTErrorObj(MTErrorObj.ErrorTypes.DrawChart, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, $"Chart PanelPressure_Paint: {ChartData.Symbol}");
+                var er = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, $"Chart PanelPressure_Paint: {ChartData.Symbol}");
                 MTError.AddError(er);
             }
         }

@@ -167,8 +167,8 @@ public partial class ChartWindow
         catch (Exception x)
         {
             var tmp = Charts[Which].TheChart;
-            MTErrorObj.Actions fx = MTErrorObj.Actions.LogOnly | MTErrorObj.Actions.NotifyMessageBox;
-            MTErrorObj e0 = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Minor, fx, $"P={P}, OverlayVertLineX={OverlayVertLineX} theChart.Width={tmp.Width}  theChart.Height={tmp.Height}", null, x);
+            MTErrorObj.Actions fx = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
+            MTErrorObj e0 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, fx, $"P={P}, OverlayVertLineX={OverlayVertLineX} theChart.Width={tmp.Width}  theChart.Height={tmp.Height}", null, x);
             MTError.AddError(e0);
             // The exception is rethrown after logging and keeps its original stack trace.
             System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(x).Throw();
@@ -231,8 +231,8 @@ public partial class ChartWindow
                     }
                     catch (Exception ex)
                     {
-                        MTErrorObj.Actions fx = MTErrorObj.Actions.LogOnly | MTErrorObj.Actions.NotifyMessageBox;
-                        MTErrorObj e0 = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Minor, fx, $"DrawingItemPoint = {DrawingItemPoint}", null, ex);
+                        MTErrorObj.Actions fx = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
+                        MTErrorObj e0 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, fx, $"DrawingItemPoint = {DrawingItemPoint}", null, ex);
                         MTError.AddError(e0);
                         return;
                     }
@@ -260,8 +260,8 @@ public partial class ChartWindow
                     }
                     catch (Exception ex)
                     {
-                        MTErrorObj.Actions fx = MTErrorObj.Actions.LogOnly | MTErrorObj.Actions.NotifyMessageBox;
-                        MTErrorObj e0 = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Minor, fx, $"DrawingItemPoint = {DrawingItemPoint}", null, ex);
+                        MTErrorObj.Actions fx = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
+                        MTErrorObj e0 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, fx, $"DrawingItemPoint = {DrawingItemPoint}", null, ex);
                         MTError.AddError(e0);
                         return;
                     }
@@ -680,9 +680,9 @@ public partial class ChartWindow
         }
         catch (Exception ex)
         {
-            MTErrorObj.Actions fx = MTErrorObj.Actions.LogOnly;
-            if (!IgnoreUpdateErrors) fx |= MTErrorObj.Actions.NotifyMessageBox;
-            MTErrorObj e0 = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Minor, fx, null, null, ex);
+            MTErrorObj.Actions fx = MTErrorObj.Actions.Log;
+            if (!IgnoreUpdateErrors) fx |= MTErrorObj.Actions.ShowToUser;
+            MTErrorObj e0 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, fx, null, null, ex);
             MTError.AddError(e0);
         }
     }

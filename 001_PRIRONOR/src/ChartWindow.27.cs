@@ -39,7 +39,7 @@ namespace PRIRONOR
                 catch (Exception e)
                 {
                     MTErrorObj err = new MTErrorObj(
-                        MTErrorObj.ErrorTypes.Chart, MTErrorObj.Severities.Stop, MTErrorObj.Actions.Log,
+                        MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log,
                         null, null, e,
                         $"ChartCursor GET error: , CursorChart={CursorChart}, Charts is {(Charts==null ? "" : "not ")}null");
                     MTError.AddError(err);
@@ -76,7 +76,7 @@ namespace PRIRONOR
                     }
                      
                     MTErrorObj err = new MTErrorObj(
-                        MTErrorObj.ErrorTypes.Chart, MTErrorObj.Severities.Stop, MTErrorObj.Actions.Log,
+                        MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log,
                         null, null, e,
                         $"ChartCursor SET error: , CursorChart={CursorChart}, Charts is {(Charts == null ? "" : "not ")}null, cursorChart={c_cursor}, theChart={t_chart}");
                     MTError.AddError(err);
@@ -667,7 +667,7 @@ namespace PRIRONOR
                 MouseOverAxis = false;
                 if (InvokeRequired)
                     MTError.AddError(new MTErrorObj(
-                        MTErrorObj.ErrorTypes.Chart, MTErrorObj.Severities.Slop, MTErrorObj.Actions.None,
+                        MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.None,
                         null, null, null, "DrawingItem is being nulled NOT in GUI context - 11!"));
                 IsDrawingItem = false;
                 // An item in a prompt is kept so the prompt can still finish with it.
@@ -678,7 +678,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTErrorObj err = new MTErrorObj(
-                    MTErrorObj.ErrorTypes.Chart, MTErrorObj.Severities.Bulk, MTErrorObj.Actions.Stream,
+                    MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log,
                     null, null, ex, "CHART.MAIN_MOUSELEAVE");
                 MTError.AddError(err);
             }

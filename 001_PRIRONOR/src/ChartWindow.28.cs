@@ -90,7 +90,7 @@ namespace PRIRONOR
 				}
 
 			} catch(Exception ex) {
-				var e=new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.SlowErrorSameAsRecent, "CHART.PriceTooltipShow symbol="+StrSymbol+" : "+SafeText, null, ex);
+				var e=new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, "CHART.PriceTooltipShow symbol="+StrSymbol+" : "+SafeText, null, ex);
 				MTError.AddError(e);
 			}
 		}

@@ -251,7 +251,7 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High, MTErrorObj.Actions.PartialClosureOfProgram, null, null, e);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
                 MTError.AddError(err);
             }
         }
@@ -283,7 +283,7 @@ namespace PRIRONOR
                     }
                     catch (Exception exc)
                     {
-                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Medium, MTErrorObj.Actions.PartialClosureOfProgram, null, null, exc);
+                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exc);
                         MTError.AddError(err);
                     }
                 }
@@ -324,7 +324,7 @@ namespace PRIRONOR
                     }
                     catch (Exception exc)
                     {
-                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Medium, MTErrorObj.Actions.PartialClosureOfProgram, null, null, exc);
+                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exc);
                         MTError.AddError(err);
                     }
                 }
@@ -347,7 +347,7 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Program, PRIRONOR.Util.MTErrorObj.Severities.Medium, PRIRONOR.Util.MTErrorObj.Actions.PartialClosureOfProgram, null, null, exc);
+                MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.Medium, PRIRONOR.Util.MTErrorObj.Actions.Log, null, null, exc);
             }
         }
 
@@ -372,7 +372,7 @@ namespace PRIRONOR
                     }
                     catch (Exception exc)
                     {
-                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Medium, MTErrorObj.Actions.PartialClosureOfProgram, null, null, exc);
+                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exc);
                         MTError.AddError(err);
                     }
                 }
@@ -494,7 +494,7 @@ namespace PRIRONOR
             if (IsDrawingItem && !IsInPrompt)
             {
                 if (InvokeRequired)
-                    MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Refresh, null, null, null, "DrawingItem is being nulled NOT in GUI context - 7!"));
+                    MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, null, "DrawingItem is being nulled NOT in GUI context - 7!"));
 
                 IsDrawingItem = false;
                 DrawingItem = null;

@@ -90,17 +90,17 @@ namespace PRIRONOR
 					//  this uses the positions prices which have been set to be parent prices or override prices (already checks which occurs)
 					switch (cap.OrderType)
 					{
-						case OrderType.STP:
-						case OrderType.STPLMT:
+						case OrderType.StopMarket:
+						case OrderType.StopLimit:
 							cap.Price = tr.StopPrice;
 							switch (tr.LimitPriceType)
 							{
-								case OrderPriceType.TICKS:
+								case OrderPriceType.OffsetTicks:
 									// A ticks offset is added as a plain price difference, e.g.
 									// stop 100 with offset 0.5 gives limit 100.5.
 									tr.LimitPrice = tr.StopPrice + tr.LimitOffsetValue;
 									break;
-								case OrderPriceType.PERCENT:
+								case OrderPriceType.OffsetPercent:
 									// A percent offset scales the stop, e.g. stop 100 with offset
 									// 2 gives limit 102.
 									tr.LimitPrice = tr.StopPrice * (1 + tr.LimitOffsetValue / 100);
@@ -110,25 +110,25 @@ namespace PRIRONOR
 							}
 							cap.Price2 = tr.LimitPrice;
 							break;
-						case OrderType.MIT:
+						case OrderType.MarketIfTouched:
 							cap.Price = tr.StopPrice;
 							cap.Price2 = cap.Price;
 							tr.LimitPrice = tr.StopPrice;
 							break;
-						case OrderType.TRAILSTP:
+						case OrderType.TStop:
 						case OrderType.TRAILSTPIN:
-						case OrderType.TRAILSTPLIMIT:
+						case OrderType.TStopLimit:
 							// For trailing stops the capsule price is a distance from the last
 							// price; a non-fixed stop uses the offset as it stands.
 							cap.Price = tr.LimitPrice - GetAdjustedPrice(ChartData.Symbol.Last, 0);
-							if (tr.StopPriceType != OrderPriceType.FIXED)
+							if (tr.StopPriceType != OrderPriceType.Price)
 							{
 								cap.Price = tr.StopOffsetValue;
 							}
 							tr.TrailingParam = cap.Price;
 							break;
 						case OrderType.TRAILLIMITIN:
-							if (tr.StopPriceType == OrderPriceType.TICKS)
+							if (tr.StopPriceType == OrderPriceType.OffsetTicks)
 								cap.Price = Math.Abs(tr.StopOffsetValue);
 							else
 								cap.Price = tr.LimitPrice;
@@ -184,13 +184,13 @@ namespace PRIRONOR
 					//  this is the price for this, pp is the price for the cap at index 0
 					switch (cap.OrderType)
 					{
-						case OrderType.STP:
-						case OrderType.STPLMT:
+						case OrderType.StopMarket:
+						case OrderType.StopLimit:
 							cap.Price = CalcOffsetPrice(pp, leg.StopPrice, leg.StopPriceType);
 							cap.Price2 = CalcOffsetPrice(pp, leg.LimitPrice, leg.LimitPriceType);
 							cap.PositionPrice = cap.Price;
 							break;
-						case OrderType.TRAILSTPLIMIT:
+						case OrderType.TStopLimit:
 							var price = CalcOffsetPrice(pp, leg.StopPrice, leg.StopPriceType);
 							// Trailing legs keep the distance from the anchor as their price, with
 							// the absolute offset level as their position price.
@@ -201,7 +201,7 @@ namespace PRIRONOR
 							cap.Price2 = _price - price;
 							cap.PositionPrice = price;
 							break;
-						case OrderType.TRAILSTP:
+						case OrderType.TStop:
 						case OrderType.TRAILSTPIN:
 							var price1 = CalcOffsetPrice(pp, leg.StopPrice, leg.StopPriceType);
 							cap.Price = Math.Abs(price1 - pp);
@@ -358,8 +358,8 @@ namespace PRIRONOR
 						catch (Exception e)
 						{
 							var oM = String.Format("Overlay_PaintAlerts err: Sym={0}, num={1} tot={2}", Symbol.Symbol, i, cols.Count);
-							Util.MTError.AddError(MTErrorObj.ErrorTypes.APPERR, MTErrorObj.Severities.Medium,
-								MTErrorObj.Actions.NotifyWithReport, null, null, e, oM);
+							Util.MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+								MTErrorObj.Actions.ShowToUser, null, null, e, oM);
 						}
 					}
 				}
@@ -558,8 +558,8 @@ namespace PRIRONOR
 							catch (System.Exception e)
 							{
 								var oM = String.Format("PaintFills err: Sym={0}, fillnum={1} fills={2} preloop count = {3}", Symbol.Symbol, i, ShowFills.Count, _cnt);
-								Util.MTError.AddError(MTErrorObj.ErrorTypes.APPERR, MTErrorObj.Severities.Medium,
-									MTErrorObj.Actions.NotifyWithReport, null, null, e, oM);
+								Util.MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+									MTErrorObj.Actions.ShowToUser, null, null, e, oM);
 							}
 						}
 					}

@@ -202,8 +202,8 @@ namespace PRIRONOR
             {
                 MTErrorObj.Actions ErrorActions = MTErrorObj.Actions.Log;
                 // Errors are always logged, but reported only while the window is still open.
-                if (!IsClosed && !IsDisposed) ErrorActions |= MTErrorObj.Actions.Report;
-                MTError.AddError(MTErrorObj.ErrorTypes.Unexpected, MTErrorObj.Severities.High, ErrorActions, null, null, Ex, null);
+                if (!IsClosed && !IsDisposed) ErrorActions |= MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, ErrorActions, null, null, Ex, null);
 
             }
         }
@@ -295,9 +295,9 @@ namespace PRIRONOR
                 if (IsDraggingCapsulePlacement)
                 {
                     if (e.Shift && e.Control)
-                        ProcessPlacementCapsuleOrderTypeChange(OrderType.CAP_OCO, true);
+                        ProcessPlacementCapsuleOrderTypeChange(OrderType.OCO, true);
                     else if (e.Shift)
-                        ProcessPlacementCapsuleOrderTypeChange(OrderType.CAP_STOP_LIMIT, true);
+                        ProcessPlacementCapsuleOrderTypeChange(OrderType.StopLimit, true);
                     else if (e.Control)
                         ProcessPlacementCapsuleOrderTypeChange(OrderType.CAP_REVERSE, true);
                     else
@@ -414,7 +414,7 @@ namespace PRIRONOR
                 }
                 catch (Exception Ex)
                 {
-                    MTErrorObj tempError = new MTErrorObj(MTErrorObj.ErrorTypes.Unexpected, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, Ex,
+                    MTErrorObj tempError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, Ex,
                         string.Format("TraceValue: Charts.Count={0}, DrawingItemSelectedChartNum={1}", Charts == null ? "NULL" : Charts.Count.ToString(), DrawingItemSelectedChartNum));
                     MTError.AddError(tempError);
                 }
@@ -692,7 +692,7 @@ namespace PRIRONOR
                         if (TradeShowOrderTypes && TradingEnabled)
                         {
                             //popuate CurrentOrderType
-                            if (CurrentOrderType == OrderType.UNSET)
+                            if (CurrentOrderType == OrderType.None)
                             {
                                 TradeAccountTypePrefs accountTypeInfo = GetAccountTypePrefs(Symbol.Symbol);
                                 if (accountTypeInfo != null)
@@ -700,14 +700,14 @@ namespace PRIRONOR
                             }
 
                             orderTypePanel.CurrentOrderType = this.CurrentOrderType;
-                            orderTypePanel.UpdateEnabledOrderTypes(CurrentTradeTicketSettings?.OrderType ?? OrderType.UNSET, "CHART:" + Account?.SiteID);
+                            orderTypePanel.UpdateEnabledOrderTypes(CurrentTradeTicketSettings?.OrderType ?? OrderType.None, "CHART:" + Account?.SiteID);
                         }
                     }
                     catch (Exception Ex)
                     {
                         MTErrorObj.Actions ErrorActions = MTErrorObj.Actions.Log;
-                        if (!IsClosed && !IsDisposed) ErrorActions |= MTErrorObj.Actions.Report;
-                        MTError.AddError(MTErrorObj.ErrorTypes.Unexpected, MTErrorObj.Severities.High, ErrorActions, null, null, Ex, null);
+                        if (!IsClosed && !IsDisposed) ErrorActions |= MTErrorObj.Actions.Log;
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, ErrorActions, null, null, Ex, null);
                     }
                 }, null, MTErrorObj.Actions.None);
             }
@@ -817,7 +817,7 @@ namespace PRIRONOR
             }
             catch(InvalidOperationException IOE)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Unexpected, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, IOE, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, IOE, null);
             }
         }
         #endregion

@@ -230,8 +230,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                var actions = MTErrorObj.Actions.TraceOutput;
-                MTError.AddError(MTErrorObj.ErrorTypes.CodeException, MTErrorObj.Severities.Moderate, actions, null, null, ex, null);
+                var actions = MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, actions, null, null, ex, null);
             }
         }
 
@@ -902,8 +902,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.CodeException, MTErrorObj.Severities.Moderate,
-                    MTErrorObj.Actions.TraceOutput, null, null, ex,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+                    MTErrorObj.Actions.Log, null, null, ex,
                     "ChartWindow - CLEANUP: onFormClosed. Form: " + Name);
             }
             finally

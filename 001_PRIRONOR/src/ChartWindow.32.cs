@@ -234,8 +234,8 @@ namespace PRIRONOR
 				var log = MTErrorObj.Actions.Log;
 				// Flagging and showing a message only make sense while the window is still open; a
 				// closed window only logs.
-				if (!IsClosed && !IsDisposed) log |= MTErrorObj.Actions.Flag | MTErrorObj.Actions.Message;
-				MTError.AddError(MTErrorObj.ErrorTypes.UnknownError, MTErrorObj.Severities.Error, log, null, null, ex);
+				if (!IsClosed && !IsDisposed) log |= MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, log, null, null, ex);
 			}
 			finally
 			{
@@ -372,7 +372,7 @@ namespace PRIRONOR
 				catch (Exception ex)
 				{
 					MTErrorObj.Actions log = MTErrorObj.Actions.Log;
-					MTError.AddError(MTErrorObj.ErrorTypes.UnknownError, MTErrorObj.Severities.Error, log, null, null, ex);
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, log, null, null, ex);
 				}
 			});
 		}
@@ -698,8 +698,8 @@ namespace PRIRONOR
 			catch (Exception ex)
 			{
 				var log = MTErrorObj.Actions.Log;
-				if (!IsClosed && !IsDisposed) log |= MTErrorObj.Actions.Flag;
-				MTError.AddError(MTErrorObj.ErrorTypes.UnknownError, MTErrorObj.Severities.Error, log, null, null, ex);
+				if (!IsClosed && !IsDisposed) log |= MTErrorObj.Actions.Log;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, log, null, null, ex);
 			}
 		}
 

@@ -189,11 +189,11 @@ namespace PRIRONOR
 					}
 					catch (Exception ex)
 					{
-						MTErrorObj.Actions ErrorAction = MTErrorObj.Actions.DisplayLog;
+						MTErrorObj.Actions ErrorAction = MTErrorObj.Actions.ShowToUser;
 						// The error is shown to the user only while the window is still open;
 						// after close it is only logged.
-						if (!(IsClosed || IsDisposed)) ErrorAction |= MTErrorObj.Actions.DisplayError;
-						MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Normal, ErrorAction, null, null, ex);
+						if (!(IsClosed || IsDisposed)) ErrorAction |= MTErrorObj.Actions.ShowToUser;
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, ErrorAction, null, null, ex);
 					}
 					return true;
 				case MTShortcuts.Action.Chart_ToggleTradeBeads:
@@ -232,13 +232,13 @@ namespace PRIRONOR
 				case MTShortcuts.Action.Many_CancelAllBuys:
 					// The buy-side cancel covers protect, entry, position-protect and reverse
 					// orders. Many_CancelAll passes the union of the buy and sell sets.
-					TRADE_CancelAll(OrderAction.BuyProtect_ | OrderAction.BuyEnter | OrderAction.MarketBuyPositionProtect | OrderAction.MarketBuyReverse, CapsuleType.SubCapsule, null);
+					TRADE_CancelAll(OrderAction.Cover | OrderAction.Buy | OrderAction.Cover | OrderAction.Reverse, CapsuleType.SubCapsule, null);
 					return true;
 				case MTShortcuts.Action.Many_CancelAllSells:
-					TRADE_CancelAll(OrderAction.SellProtect | OrderAction.SellEnter | OrderAction.MarketSellPositionProtect | OrderAction.MarketSellReverse, CapsuleType.SubCapsule, null);
+					TRADE_CancelAll(OrderAction.Sell | OrderAction.Short | OrderAction.Sell | OrderAction.Reverse, CapsuleType.SubCapsule, null);
 					return true;
 				case MTShortcuts.Action.Many_CancelAll:
-					TRADE_CancelAll(OrderAction.BuyProtect_ | OrderAction.BuyEnter | OrderAction.SellProtect | OrderAction.SellEnter | OrderAction.MarketBuyPositionProtect | OrderAction.MarketBuyReverse | OrderAction.MarketSellPositionProtect | OrderAction.MarketSellReverse, CapsuleType.SubCapsule, null);
+					TRADE_CancelAll(OrderAction.Cover | OrderAction.Buy | OrderAction.Sell | OrderAction.Short | OrderAction.Cover | OrderAction.Reverse | OrderAction.Sell | OrderAction.Reverse, CapsuleType.SubCapsule, null);
 					return true;
 
 				case MTShortcuts.Action.Many_HalfQty:
@@ -555,11 +555,11 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj.Actions ErrorAction = MTErrorObj.Actions.DisplayLog;
+				MTErrorObj.Actions ErrorAction = MTErrorObj.Actions.ShowToUser;
 				// Inside the menu builder, a failure while the window is open also raises
 				// StopSoftware, which is stricter than the handling in MainAction.
-				if (!(IsClosed || IsDisposed)) ErrorAction |= MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.StopSoftware;
-				MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Normal, ErrorAction, null, null, ex);
+				if (!(IsClosed || IsDisposed)) ErrorAction |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, ErrorAction, null, null, ex);
 			}
 		}
 		#endregion
@@ -586,9 +586,9 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj.Actions ErrorAction = MTErrorObj.Actions.DisplayLog;
-				if (!(IsClosed || IsDisposed)) ErrorAction |= MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.StopSoftware;
-				MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Normal, ErrorAction, null, null, ex);
+				MTErrorObj.Actions ErrorAction = MTErrorObj.Actions.ShowToUser;
+				if (!(IsClosed || IsDisposed)) ErrorAction |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, ErrorAction, null, null, ex);
 			}
 			return null;
 		}
@@ -640,9 +640,9 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj.Actions ErrorAction = MTErrorObj.Actions.DisplayLog;
-				if (!(IsClosed || IsDisposed)) ErrorAction |= MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.StopSoftware;
-				MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Normal, ErrorAction, null, null, ex);
+				MTErrorObj.Actions ErrorAction = MTErrorObj.Actions.ShowToUser;
+				if (!(IsClosed || IsDisposed)) ErrorAction |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, ErrorAction, null, null, ex);
 			}
 			finally
 			{

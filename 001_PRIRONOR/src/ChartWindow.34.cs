@@ -39,9 +39,9 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTErrorObj.Actions errActions = MTErrorObj.Actions.UseDefault;
-                if (!IsClosed && !IsDisposed) errActions |= MTErrorObj.Actions.LogDebug | MTErrorObj.Actions.ShowDebug;
-                MTError.AddError(MTErrorObj.ErrorTypes.Ignorable, MTErrorObj.Severities.Error, errActions, null, null, exc);
+                MTErrorObj.Actions errActions = MTErrorObj.Actions.Log;
+                if (!IsClosed && !IsDisposed) errActions |= MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
+                MTError.AddError(MTErrorObj.ErrorTypes.Warning, MTErrorObj.Severities.High, errActions, null, null, exc);
 
                 return false;
             }
@@ -64,9 +64,9 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTErrorObj.Actions errActions = MTErrorObj.Actions.UseDefault;
-                if (!IsClosed && !IsDisposed) errActions |= MTErrorObj.Actions.LogDebug | MTErrorObj.Actions.ShowDebug;
-                MTError.AddError(MTErrorObj.ErrorTypes.Ignorable, MTErrorObj.Severities.Error, errActions, null, null, exc);
+                MTErrorObj.Actions errActions = MTErrorObj.Actions.Log;
+                if (!IsClosed && !IsDisposed) errActions |= MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
+                MTError.AddError(MTErrorObj.ErrorTypes.Warning, MTErrorObj.Severities.High, errActions, null, null, exc);
             }
         }
 
@@ -133,9 +133,9 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTErrorObj.Actions errActions = MTErrorObj.Actions.UseDefault;
-                if (!IsClosed && !IsDisposed) errActions |= MTErrorObj.Actions.LogDebug | MTErrorObj.Actions.ShowDebug;
-                MTError.AddError(MTErrorObj.ErrorTypes.Ignorable, MTErrorObj.Severities.Error, errActions, null, null, exc);
+                MTErrorObj.Actions errActions = MTErrorObj.Actions.Log;
+                if (!IsClosed && !IsDisposed) errActions |= MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
+                MTError.AddError(MTErrorObj.ErrorTypes.Warning, MTErrorObj.Severities.High, errActions, null, null, exc);
             }
         }
 
@@ -496,9 +496,9 @@ namespace PRIRONOR
             }
             catch (Exception x)
             {
-                MTErrorObj.ErrorTypes errType = MTErrorObj.ErrorTypes.Ignorable;
-                MTErrorObj.Severities errSeverity = MTErrorObj.Severities.Debug;
-                MTErrorObj.Actions errActions = MTErrorObj.Actions.UseDefault | MTErrorObj.Actions.ShowDebug;
+                MTErrorObj.ErrorTypes errType = MTErrorObj.ErrorTypes.Warning;
+                MTErrorObj.Severities errSeverity = MTErrorObj.Severities.Low;
+                MTErrorObj.Actions errActions = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
 
                 String info = "e.Key=" + e.Key;
                 MTError.AddError(errType, errSeverity, errActions, null, null, x, info);
@@ -609,9 +609,9 @@ namespace PRIRONOR
                     }
                     catch (Exception exc)
                     {
-                        MTErrorObj.Actions errActions = MTErrorObj.Actions.UseDefault;
-                        if (!IsClosed && !IsDisposed) errActions |= MTErrorObj.Actions.LogDebug;
-                        MTError.AddError(MTErrorObj.ErrorTypes.Ignorable, MTErrorObj.Severities.Error, errActions, null, null, exc);
+                        MTErrorObj.Actions errActions = MTErrorObj.Actions.Log;
+                        if (!IsClosed && !IsDisposed) errActions |= MTErrorObj.Actions.Log;
+                        MTError.AddError(MTErrorObj.ErrorTypes.Warning, MTErrorObj.Severities.High, errActions, null, null, exc);
                     }
 
                     Charts[0].RefreshOverlay();
@@ -806,9 +806,9 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTErrorObj.Actions errActions = MTErrorObj.Actions.UseDefault;
-                if (!IsClosed && !IsDisposed) errActions |= MTErrorObj.Actions.LogDebug | MTErrorObj.Actions.ShowDebug;
-                MTError.AddError(MTErrorObj.ErrorTypes.Ignorable, MTErrorObj.Severities.Error, errActions, null, null, exc);
+                MTErrorObj.Actions errActions = MTErrorObj.Actions.Log;
+                if (!IsClosed && !IsDisposed) errActions |= MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
+                MTError.AddError(MTErrorObj.ErrorTypes.Warning, MTErrorObj.Severities.High, errActions, null, null, exc);
             }
         }
     }

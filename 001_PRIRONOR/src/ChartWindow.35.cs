@@ -70,7 +70,7 @@ namespace PRIRONOR {
             // runs after this mouse handler has returned. Any failure is only logged.
             UIPost(new SendOrPostCallback(a => {
                 EditIndicators();
-            }), null, MTErrorObj.Actions.LogError);
+            }), null, MTErrorObj.Actions.Log);
         }
         #endregion
 
@@ -225,11 +225,11 @@ namespace PRIRONOR {
 
                 UpdateRibChartType();
             } catch (Exception ex) {
-                var xy = MTErrorObj.Actions.LogError;
+                var xy = MTErrorObj.Actions.Log;
                 // The message box and viewer are added only while the window is still open. For a
                 // closed or disposed window the error is only logged.
-                if (!IsClosed && !IsDisposed) xy |= (MTErrorObj.Actions.ShowMessageBox | MTErrorObj.Actions.ShowToMessageViewer);
-                MTError.AddError(MTErrorObj.ErrorTypes.ChartWindow, MTErrorObj.Severities.Critical, xy, null, null, ex);
+                if (!IsClosed && !IsDisposed) xy |= (MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, xy, null, null, ex);
             }
         }
 
@@ -302,9 +302,9 @@ namespace PRIRONOR {
 
                 ribFreq.GripHandleVisible = ribFreq.Items.Count > ribFreq.MaxDropDownItems;
             } catch (Exception ex) {
-                var xy = MTErrorObj.Actions.LogError;
-                if (!IsClosed && !IsDisposed) xy |= (MTErrorObj.Actions.ShowMessageBox | MTErrorObj.Actions.ShowToMessageViewer);
-                MTError.AddError(MTErrorObj.ErrorTypes.ChartWindow, MTErrorObj.Severities.Critical, xy, null, null, ex);
+                var xy = MTErrorObj.Actions.Log;
+                if (!IsClosed && !IsDisposed) xy |= (MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, xy, null, null, ex);
             } finally {
                 ribFreq.Items.EndUpdate();
             }
@@ -389,9 +389,9 @@ namespace PRIRONOR {
 
 
             } catch (Exception ex) {
-                var xy = MTErrorObj.Actions.LogError;
-                if (!IsClosed && !IsDisposed) xy |= (MTErrorObj.Actions.ShowMessageBox | MTErrorObj.Actions.ShowToMessageViewer);
-                MTError.AddError(MTErrorObj.ErrorTypes.ChartWindow, MTErrorObj.Severities.Critical, xy, null, null, ex);
+                var xy = MTErrorObj.Actions.Log;
+                if (!IsClosed && !IsDisposed) xy |= (MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, xy, null, null, ex);
             }
         }
 
@@ -460,9 +460,9 @@ namespace PRIRONOR {
                 ribColors.GripHandleVisible = ribColors.Items.Count > ribColors.MaxDropDownItems;
 
             } catch (Exception ex) {
-                var xy = MTErrorObj.Actions.LogError;
-                if (!IsClosed && !IsDisposed) xy |= (MTErrorObj.Actions.ShowMessageBox | MTErrorObj.Actions.ShowToMessageViewer);
-                MTError.AddError(MTErrorObj.ErrorTypes.ChartWindow, MTErrorObj.Severities.Critical, xy, null, null, ex);
+                var xy = MTErrorObj.Actions.Log;
+                if (!IsClosed && !IsDisposed) xy |= (MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, xy, null, null, ex);
             }
         }
 

@@ -63,9 +63,9 @@ namespace PRIRONOR
 			}
 			catch (System.Exception exc)
 			{
-				MTErrorObj.Actions Actions = MTErrorObj.Actions.SendToErrorLog;
-				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.SendToDebug | MTErrorObj.Actions.PrintToConsole;
-				MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, Actions, null, null, exc);
+				MTErrorObj.Actions Actions = MTErrorObj.Actions.Log;
+				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, Actions, null, null, exc);
 			}
 		}
 
@@ -202,9 +202,9 @@ namespace PRIRONOR
 			}
 			catch (System.Exception exc)
 			{
-				MTErrorObj.Actions Actions = MTErrorObj.Actions.SendToErrorLog;
-				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.SendToDebug | MTErrorObj.Actions.PrintToConsole;
-				MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, Actions, null, null, exc);
+				MTErrorObj.Actions Actions = MTErrorObj.Actions.Log;
+				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, Actions, null, null, exc);
 			}
 		}
 
@@ -258,11 +258,11 @@ namespace PRIRONOR
 				}
 				catch (System.Exception exc)
 				{
-					MTErrorObj.Actions Actions = MTErrorObj.Actions.SendToErrorLog;
-					if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.SendToDebug;
-					MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, Actions, null, null, exc);
+					MTErrorObj.Actions Actions = MTErrorObj.Actions.Log;
+					if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.Log;
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, Actions, null, null, exc);
 				}
-			}, null, MTErrorObj.Actions.SendToErrorLog);
+			}, null, MTErrorObj.Actions.Log);
 		}
 
 		private void RibTimeframe_Click(object sender, EventArgs e)
@@ -295,9 +295,9 @@ namespace PRIRONOR
 			}
 			catch (System.Exception exc)
 			{
-				MTErrorObj.Actions Actions = MTErrorObj.Actions.SendToErrorLog;
-				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.SendToDebug | MTErrorObj.Actions.PrintToConsole;
-				MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, Actions, null, null, exc);
+				MTErrorObj.Actions Actions = MTErrorObj.Actions.Log;
+				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, Actions, null, null, exc);
 			}
 			finally
 			{
@@ -328,9 +328,9 @@ namespace PRIRONOR
 			}
 			catch (System.Exception exc)
 			{
-				MTErrorObj.Actions Actions = MTErrorObj.Actions.SendToErrorLog;
-				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.SendToDebug | MTErrorObj.Actions.PrintToConsole;
-				MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, Actions, null, null, exc);
+				MTErrorObj.Actions Actions = MTErrorObj.Actions.Log;
+				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, Actions, null, null, exc);
 			}
 			finally
 			{
@@ -365,9 +365,9 @@ namespace PRIRONOR
 			}
 			catch (System.Exception exc)
 			{
-				MTErrorObj.Actions Actions = MTErrorObj.Actions.SendToErrorLog;
-				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.SendToDebug | MTErrorObj.Actions.PrintToConsole;
-				MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, Actions, null, null, exc);
+				MTErrorObj.Actions Actions = MTErrorObj.Actions.Log;
+				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, Actions, null, null, exc);
 			}
 		}
 
@@ -416,7 +416,7 @@ namespace PRIRONOR
 			UIPost(delegate
 			{
 				LoadAndSetupCharts(true);
-			}, null, MTErrorObj.Actions.SendToErrorLog);
+			}, null, MTErrorObj.Actions.Log);
 		}
 
 		private void RibChartType_Click(object sender, EventArgs e)
@@ -472,13 +472,13 @@ namespace PRIRONOR
 				{
 					if (RecalcCharts && Charts != null) Charts.NewYAxisLabelWidth = 0;
 					LoadAndSetupCharts(RecalcCharts);
-				}, null, MTErrorObj.Actions.SendToErrorLog);
+				}, null, MTErrorObj.Actions.Log);
 			}
 			catch (System.Exception exc)
 			{
-				MTErrorObj.Actions Actions = MTErrorObj.Actions.SendToErrorLog;
-				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.SendToDebug | MTErrorObj.Actions.PrintToConsole;
-				MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, Actions, null, null, exc);
+				MTErrorObj.Actions Actions = MTErrorObj.Actions.Log;
+				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, Actions, null, null, exc);
 			}
 		}
 
@@ -505,9 +505,9 @@ namespace PRIRONOR
 			}
 			catch (System.Exception exc)
 			{
-				MTErrorObj.Actions Actions = MTErrorObj.Actions.SendToErrorLog;
-				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.SendToDebug | MTErrorObj.Actions.PrintToConsole;
-				MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, Actions, null, null, exc);
+				MTErrorObj.Actions Actions = MTErrorObj.Actions.Log;
+				if (!IsClosed && !IsDisposed) Actions |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, Actions, null, null, exc);
 			}
 		}
 

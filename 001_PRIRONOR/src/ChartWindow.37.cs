@@ -64,8 +64,8 @@ namespace PRIRONOR
                 MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
                 // Errors are shown and reported only while the window is still alive; after close
                 // or dispose they are only logged.
-                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.Display | MTErrorObj.Actions.Report;
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, actions, null, null, ex, null);
+                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, ex, null);
             }
             finally
             {
@@ -176,8 +176,8 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
-                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.Display | MTErrorObj.Actions.Report;
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, actions, null, null, ex, null);
+                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, ex, null);
             }
             finally
             {
@@ -255,8 +255,8 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
-                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.Display | MTErrorObj.Actions.Report;
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, actions, null, null, ex, null);
+                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, ex, null);
             }
             finally
             {
@@ -340,8 +340,8 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
-                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.Display | MTErrorObj.Actions.Report;
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, actions, null, null, ex, null);
+                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, ex, null);
             }
         }
         #endregion
@@ -391,8 +391,8 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
-                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.Display | MTErrorObj.Actions.Report;
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, actions, null, null, ex, null);
+                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, ex, null);
             }
             finally
             {
@@ -450,8 +450,8 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
-                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.Display | MTErrorObj.Actions.Report;
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, actions, null, null, ex, null);
+                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, ex, null);
             }
         }
 
@@ -496,8 +496,8 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
-                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.Display | MTErrorObj.Actions.Report;
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, actions, null, null, ex, null);
+                if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, ex, null);
             }
         }
         #endregion
@@ -573,8 +573,8 @@ namespace PRIRONOR
                     MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
                     // Unlike the other handlers, errors here are logged and shown but never
                     // reported.
-                    if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.Display;
-                    MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, actions, null, null, ex, null);
+                    if (!IsClosed && !IsDisposed) actions |= MTErrorObj.Actions.ShowToUser;
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, ex, null);
                 }
                 finally
                 {

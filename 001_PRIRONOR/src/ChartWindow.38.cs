@@ -508,11 +508,11 @@ namespace PRIRONOR
             }
             catch (Exception Ex)
             {
-                MTErrorObj.Actions act = MTErrorObj.Actions.LogGeneralError;
+                MTErrorObj.Actions act = MTErrorObj.Actions.Log;
                 // Errors are always logged, but they are also sent to the server only while the
                 // window is still open and not disposed.
-                if (!this.IsClosed && !this.IsDisposed) act |= MTErrorObj.Actions.LogAndSendToServer;
-                MTError.AddError(MTErrorObj.ErrorTypes.UE, MTErrorObj.Severities.Medium, act, null, null, Ex, null);
+                if (!this.IsClosed && !this.IsDisposed) act |= MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, act, null, null, Ex, null);
             }
         }
 

@@ -593,10 +593,10 @@ namespace PRIRONOR
 						}
 						catch (Exception ex)
 						{
-							PRIRONOR.Util.MTErrorObj.Actions actions = PRIRONOR.Util.MTErrorObj.Actions.LogToLogFile;
+							PRIRONOR.Util.MTErrorObj.Actions actions = PRIRONOR.Util.MTErrorObj.Actions.Log;
 							if (!IsClosed && !IsDisposed)
-								actions |= PRIRONOR.Util.MTErrorObj.Actions.ReportToEriWing;
-							PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.General, PRIRONOR.Util.MTErrorObj.Severities.Error, actions, null, null, ex, null);
+								actions |= PRIRONOR.Util.MTErrorObj.Actions.Log;
+							PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.High, actions, null, null, ex, null);
 						}
 						if (curLoadedInds > maxParams)
 							MTSettings.ACCOUNT_AccessPrompt(this, PRIRONOR.Util.ServerShared.LoginFlags.CHART_USE_INDICATORS, curLoadedInds, null, false, true);
@@ -605,10 +605,10 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				PRIRONOR.Util.MTErrorObj.Actions actions = PRIRONOR.Util.MTErrorObj.Actions.LogToLogFile;
+				PRIRONOR.Util.MTErrorObj.Actions actions = PRIRONOR.Util.MTErrorObj.Actions.Log;
 				if (!IsClosed && !IsDisposed)
-					actions |= PRIRONOR.Util.MTErrorObj.Actions.ReportToEriWing | PRIRONOR.Util.MTErrorObj.Actions.LogToAllUserLogFiles;
-				PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.General, PRIRONOR.Util.MTErrorObj.Severities.Error, actions, null, null, ex, null);
+					actions |= PRIRONOR.Util.MTErrorObj.Actions.Log | PRIRONOR.Util.MTErrorObj.Actions.ShowToUser;
+				PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.High, actions, null, null, ex, null);
 			}
 			return true;
 		}
@@ -640,7 +640,7 @@ namespace PRIRONOR
 					catch (Exception ex2)
 					{
 						System.Threading.Thread.Sleep(1);
-						PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.General, PRIRONOR.Util.MTErrorObj.Severities.Error, PRIRONOR.Util.MTErrorObj.Actions.LogToLogFile | PRIRONOR.Util.MTErrorObj.Actions.ReportToEriWing, null, null, ex2, null);
+						PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.High, PRIRONOR.Util.MTErrorObj.Actions.Log | PRIRONOR.Util.MTErrorObj.Actions.Log, null, null, ex2, null);
 					}
 				}
 				if (useList != null)

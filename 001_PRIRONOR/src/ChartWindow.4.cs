@@ -179,7 +179,7 @@ namespace PRIRONOR
                             }
                             catch (Exception ex)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Serious, MTErrorObj.Actions.Debug, null, null, ex, $"PaintAlertLog err: Sym={this.Symbol.Symbol}, fillnum={dum} kount={D.DispList.Count} preloop count = {al}");
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, $"PaintAlertLog err: Sym={this.Symbol.Symbol}, fillnum={dum} kount={D.DispList.Count} preloop count = {al}");
                             }
                         }
                     }

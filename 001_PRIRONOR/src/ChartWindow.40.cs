@@ -97,7 +97,7 @@ namespace PRIRONOR
 			}
 			catch (FileNotFoundException ex)
 			{
-				MTErrorObj	err = new MTErrorObj(MTErrorObj.ErrorTypes.OS, MTErrorObj.Severities.Misc, MTErrorObj.Actions.LoadQuote, 
+				MTErrorObj	err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, 
                                                  String.Format ("Unable to load the Chart Template file \"{0}\".  The file is no longer at the specified location.", recentItem.Name),
                                                  null, ex, null);
 
@@ -110,7 +110,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.NewWindow, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 		}
 
@@ -178,7 +178,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.General, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
             }
 		}
 
@@ -458,7 +458,7 @@ namespace PRIRONOR
 				}
 				catch (Exception ex )
 				{
-					MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.General, null, null, ex, null);
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 				}
 			}
 		}
@@ -536,7 +536,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.General, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 		}
 

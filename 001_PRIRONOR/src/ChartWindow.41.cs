@@ -145,8 +145,8 @@ namespace PRIRONOR
             {
                 var flags = MTErrorObj.Actions.Log;
                 if (!this.IsClosed && !this.IsDisposed)
-                    flags |= MTErrorObj.Actions.Status | MTErrorObj.Actions.CallingForm;
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, flags, null, null, ex);
+                    flags |= MTErrorObj.Actions.ShowIndicator | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, flags, null, null, ex);
             }
             finally
             {
@@ -168,8 +168,8 @@ namespace PRIRONOR
             {
                 var flags = MTErrorObj.Actions.Log;
                 if (!this.IsClosed && !this.IsDisposed)
-                    flags |= MTErrorObj.Actions.Status | MTErrorObj.Actions.CallingForm;
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, flags, null, null, ex);
+                    flags |= MTErrorObj.Actions.ShowIndicator | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, flags, null, null, ex);
             }
         }
 
@@ -261,14 +261,14 @@ namespace PRIRONOR
             }
             catch (FileNotFoundException ex)
             {
-                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.FileIOError, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log | MTErrorObj.Actions.Status | MTErrorObj.Actions.Handled,
+                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowIndicator | MTErrorObj.Actions.Log,
                     string.Format("Unable to load the Chart Template file \"{0}\".  The file is no longer at the specified location.", FileName), null, ex);
                 MTError.AddError(errObj);
                 retVal = false;
             }
             catch (Exception ex)
             {
-                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Status,
+                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowIndicator,
                     string.Format("Unable to load the Chart Template file \"{0}\".  An error occurred: {1}", FileName, ex.Message), null, ex);
                 MTError.AddError(errObj);
                 retVal = false;
@@ -301,15 +301,15 @@ namespace PRIRONOR
             {
                 // An access-denied save is only logged, with no status message or calling form,
                 // unlike other failures.
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                 return;
             }
             catch (Exception ex)
             {
                 var flags = MTErrorObj.Actions.Log;
                 if (!this.IsClosed && !this.IsDisposed)
-                    flags |= MTErrorObj.Actions.Status | MTErrorObj.Actions.CallingForm;
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, flags, null, null, ex);
+                    flags |= MTErrorObj.Actions.ShowIndicator | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, flags, null, null, ex);
             }
         }
 
@@ -340,8 +340,8 @@ namespace PRIRONOR
             {
                 var flags = MTErrorObj.Actions.Log;
                 if (!this.IsClosed && !this.IsDisposed)
-                    flags |= MTErrorObj.Actions.Status | MTErrorObj.Actions.CallingForm;
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, flags, null, null, ex);
+                    flags |= MTErrorObj.Actions.ShowIndicator | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, flags, null, null, ex);
             }
         }
 
@@ -485,8 +485,8 @@ namespace PRIRONOR
             {
                 var flags = MTErrorObj.Actions.Log;
                 if (!this.IsClosed && !this.IsDisposed)
-                    flags |= MTErrorObj.Actions.Status | MTErrorObj.Actions.CallingForm;
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, flags, null, null, ex);
+                    flags |= MTErrorObj.Actions.ShowIndicator | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, flags, null, null, ex);
             }
             finally
             {
@@ -531,8 +531,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                var flags = MTErrorObj.Actions.Log | MTErrorObj.Actions.CallingForm;
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, flags, null, null, ex);
+                var flags = MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, flags, null, null, ex);
             }
         }
 
@@ -549,8 +549,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                var flags = MTErrorObj.Actions.Log | MTErrorObj.Actions.CallingForm;
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, flags, null, null, ex);
+                var flags = MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, flags, null, null, ex);
             }
         }
 
@@ -568,8 +568,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                var flags = MTErrorObj.Actions.Log | MTErrorObj.Actions.CallingForm;
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, flags, null, null, ex);
+                var flags = MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, flags, null, null, ex);
             }
         }
 
@@ -584,8 +584,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                var flags = MTErrorObj.Actions.Log | MTErrorObj.Actions.CallingForm;
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, flags, null, null, ex);
+                var flags = MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, flags, null, null, ex);
             }
         }
 
@@ -699,9 +699,9 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                var flags = MTErrorObj.Actions.Log | MTErrorObj.Actions.CallingForm;
-                flags |= MTErrorObj.Actions.Status;
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, flags, null, null, ex);
+                var flags = MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+                flags |= MTErrorObj.Actions.ShowIndicator;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, flags, null, null, ex);
             }
         }
 

@@ -135,7 +135,7 @@ namespace PRIRONOR
         /// to the next allowed type and wraps to the first. A type not in the list falls back to
         /// the first. Forced changes are not stored as the user's choice.
         /// </summary>
-        public void ProcessPlacementCapsuleOrderTypeChange(OrderType ChangeTo = OrderType.Unknown, bool Forced = false)
+        public void ProcessPlacementCapsuleOrderTypeChange(OrderType ChangeTo = OrderType.None, bool Forced = false)
         {
 	        try
 	        {
@@ -151,7 +151,7 @@ namespace PRIRONOR
 		        Order o = GetOrderFromTradeCapsule(cap, true, false, false);
 		        if (o == null) return;
 
-		        OrderType currentOrderType = OrderType.Unknown;
+		        OrderType currentOrderType = OrderType.None;
 		        TradeLeg leg = o.GetLeg(-1); // get "Main Leg"
 		        if (leg != null)
 		        {
@@ -164,7 +164,7 @@ namespace PRIRONOR
 		        if (ix < 0)
 			        ix = 0;
 
-		        else if (ChangeTo == OrderType.Unknown)
+		        else if (ChangeTo == OrderType.None)
 		        {
 			        ++ix;
 			        // Wraps around, e.g. with 3 types, index 2 goes to 0.
@@ -188,7 +188,7 @@ namespace PRIRONOR
 		        UpdateCapsuleOrderType(cap, tcOrderTypes[ix], false);
 
 		        // Stop and pegged orders need a second price; it starts equal to the main price.
-		        if (Forced && (ChangeTo == OrderType.Stop || ChangeTo == OrderType.Pegged))
+		        if (Forced && (ChangeTo == OrderType.StopMarket || ChangeTo == OrderType.Pegged))
 			        cap.Price2 = cap.Price;
 
 		        // Bumped so the recalc posted next is not skipped as unchanged.
@@ -201,7 +201,7 @@ namespace PRIRONOR
 	        }
 	        catch (Exception e)
 	        {
-		        MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
+		        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
 	        }
         }
 			public  event  CapsuleRightClickEventHandler CapsuleClick;
@@ -377,7 +377,7 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Report, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
             }
         }
 
@@ -445,7 +445,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
             }
             // Runs even if applying the result throws, so the capsule reference is not kept.
             offsetCap = null;
@@ -507,7 +507,7 @@ namespace PRIRONOR
                     }
                     catch (Exception e)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Report, null, null, e);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
                     }
                 }
                 _pegPopupMenu.SkinIt();
@@ -593,7 +593,7 @@ namespace PRIRONOR
 	        }
 	        catch (Exception e)
 	        {
-		        MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
+		        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
 	        }
 
 	        return false;
@@ -621,7 +621,7 @@ namespace PRIRONOR
                     var    cur = CurrentTradeTicketSettings;
                     if (o != null)
                     {
-                        OrderType currentOrderType = OrderType.Unknown;
+                        OrderType currentOrderType = OrderType.None;
                         TradeLeg leg = o.GetLeg(-1); // get "Main Leg"
                         if (leg != null)
                         {
@@ -638,7 +638,7 @@ namespace PRIRONOR
                         _tradeCapsuleOrderTypes = new List<OrderType>();
                         foreach (OrderType ordType in orderTypeList)
                         {
-                            if (ordType == OrderType.Unknown ||
+                            if (ordType == OrderType.None ||
                                 (thisOrderType & ordType) != ordType)
                                 continue;
                             _tradeCapsuleOrderTypes.Add(ordType);
@@ -712,7 +712,7 @@ namespace PRIRONOR
 
 	                       if (TradeShowOrderTypes && CurrentTradeTicketSettings != null)
 	                       {
-		                       if (!TradeRememberOrderTypes || (CurrentTradeTicketSettings.OrderType & CurrentOrderType) == OrderType.Unknown)
+		                       if (!TradeRememberOrderTypes || (CurrentTradeTicketSettings.OrderType & CurrentOrderType) == OrderType.None)
 		                       {
 			                       var pre = GetAccountTypePrefs(Symbol.Symbol);
 			                       if (pre != null)
@@ -733,7 +733,7 @@ namespace PRIRONOR
 	                       Borrow.Update();
                            RefreshAllCharts(null);
 	                   }, (Object) null,
-			                       MTErrorObj.Actions._DefaultNothing);
+			                       MTErrorObj.Actions.None);
             }
             finally
             {

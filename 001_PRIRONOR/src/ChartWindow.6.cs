@@ -71,13 +71,13 @@ namespace PRIRONOR {
         case TradeCapsuleArea.Price:
           // Stop and stop-limit orders need both the stop and the stop-limit permissions. If
           // either one is off, the price editor does not open.
-          if (e.TCapsule.OrderType == PRIRONOR.Trading.OrderType.stop || e.TCapsule.OrderType == PRIRONOR.Trading.OrderType.stoplimit) {
+          if (e.TCapsule.OrderType == PRIRONOR.Trading.OrderType.StopMarket || e.TCapsule.OrderType == PRIRONOR.Trading.OrderType.StopLimit) {
             if (!suppresscheck && !AllowEdit_StopPrice)
               return;
             if (!suppresscheck && !AllowEdit_StopLimitPrice)
               return;
           }
-          if (e.TCapsule.OrderType == PRIRONOR.Trading.OrderType.limit) {
+          if (e.TCapsule.OrderType == PRIRONOR.Trading.OrderType.Limit) {
             if (!suppresscheck && !AllowEdit_LimitPrice)
               return;
           }
@@ -86,7 +86,7 @@ namespace PRIRONOR {
           double showprice1;
           double showprice2;
           switch (e.TCapsule.OrderType) {
-            case PRIRONOR.Trading.OrderType.bracket:
+            case PRIRONOR.Trading.OrderType.Bracket:
               // For a bracket the lower price always goes in the first box and the higher one in
               // the second, whatever order Price and Price2 hold.
               showprice1 = Math.Min(e.TCapsule.Price, e.TCapsule.Price2);
@@ -113,19 +113,19 @@ namespace PRIRONOR {
           numQty.MinSpinIncrement = decimal.Zero;
           decimal customPriceIncrement;
           switch (e.TCapsule.OrderType) {
-            case PRIRONOR.Trading.OrderType.mit:
-            case PRIRONOR.Trading.OrderType.lit:
-            case PRIRONOR.Trading.OrderType.trailinglimit:
+            case PRIRONOR.Trading.OrderType.MarketIfTouched:
+            case PRIRONOR.Trading.OrderType.LimitIfTouched:
+            case PRIRONOR.Trading.OrderType.TStopLimit:
               {
                 customPriceIncrement = GetCustomPriceIncrement(ChartData.Symbol.Last);
                 numQty.MinSpinIncrement = (decimal)PlacingOrderTickSize;
                 numQty.SetCustomIncrement(customPriceIncrement);
                 break;
               }
-            case PRIRONOR.Trading.OrderType.trailing:
+            case PRIRONOR.Trading.OrderType.TStop:
               numQty.SetCustomIncrement(CurrentTradeTicketSettings.TrailingParamPercentInc);
               break;
-            case PRIRONOR.Trading.OrderType.trailingpercent:
+            case PRIRONOR.Trading.OrderType.TStopPT:
               numQty.MinSpinIncrement = decimal.One;
               numQty.SetCustomIncrement(decimal.One);
               break;
@@ -147,8 +147,8 @@ namespace PRIRONOR {
           // Only stop-limit and bracket orders have a second price. Its editor is placed directly
           // to the right of the first, on the same row.
           switch (e.TCapsule.OrderType) {
-            case PRIRONOR.Trading.OrderType.stoplimit:
-            case PRIRONOR.Trading.OrderType.bracket:
+            case PRIRONOR.Trading.OrderType.StopLimit:
+            case PRIRONOR.Trading.OrderType.Bracket:
               numQty2.Tag = 2;
               numQty2.DataType = typeof(double);
               numQty2.FormatType = FormatTypeEnum.CustomFormat;
@@ -404,7 +404,7 @@ namespace PRIRONOR {
                 }
               }
               catch (Exception ex) {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.None, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
                 TradeFontBold = PRIRONOR.Util.Paintbox.Font(TradeSizeIt.Font.Name, TradeSizeIt.Font.Size, System.Drawing.FontStyle.Bold);
                 using (var Graphics = Charts[0].Overlay.CreateGraphics()) {
                   SizeF TradeFontSize = Graphics.MeasureString(" ", TradeFontBold, 10000, new StringFormat(StringFormatFlags.MeasureTrailingSpaces));
@@ -520,10 +520,10 @@ namespace PRIRONOR {
                     }
                   }
 
-                  if (O.OrderType == OrderType.stoplimit || O.OrderType == OrderType.trailinglimit || (O.OrderType == OrderType.bracket)) {
+                  if (O.OrderType == OrderType.StopLimit || O.OrderType == OrderType.TStopLimit || (O.OrderType == OrderType.Bracket)) {
                     // Trailing-limit stores Price2 as an offset from the position price.
                     // Stop-limit and bracket store it as an absolute price.
-                    double adjPrice2 = (O.OrderType == OrderType.stoplimit || O.OrderType == OrderType.bracket) ? O.Price2 : O.PositionPrice + O.Price2;
+                    double adjPrice2 = (O.OrderType == OrderType.StopLimit || O.OrderType == OrderType.Bracket) ? O.Price2 : O.PositionPrice + O.Price2;
                     if (adjPrice2 > double.MinValue) {
                       adjPrice2 = IsInverted ? -adjPrice2 : adjPrice2;
                       if (adjPrice2 < Min + potentialadjlowesteem)
@@ -542,8 +542,8 @@ namespace PRIRONOR {
                   // ignore it, deal with it after exiting LoadAndSetupCharts
                 }
                 else {
-                  PRIRONOR.Util.MTErrorObj.ErrorTypes errorType = PRIRONOR.Util.MTErrorObj.ErrorTypes.General;
-                  PRIRONOR.Util.MTErrorObj.Severities severity = PRIRONOR.Util.MTErrorObj.Severities.WARNING;
+                  PRIRONOR.Util.MTErrorObj.ErrorTypes errorType = PRIRONOR.Util.MTErrorObj.ErrorTypes.Error;
+                  PRIRONOR.Util.MTErrorObj.Severities severity = PRIRONOR.Util.MTErrorObj.Severities.Medium;
                   PRIRONOR.Util.MTErrorObj.Actions action = PRIRONOR.Util.MTErrorObj.Actions.None;
                   var customMessage = string.Format("TradeCapAdjustScaleMinMax 2: Symbol={0}, CRect.Height={1}, Min={2}, Max={3}, RPHeight={4}, O is {5}NULL, ChartData is {6}NULL, ChartData.Symbol={7}",
                                    StrSymbol, CRect.Height, Min, Max, textWidth, O == null ? "" : "not ", ChartData == null ? "" : "not ", ChartData?.Symbol
@@ -581,8 +581,8 @@ namespace PRIRONOR {
 
               }
               catch (Exception ex) {
-                PRIRONOR.Util.MTErrorObj.ErrorTypes errorType = PRIRONOR.Util.MTErrorObj.ErrorTypes.General;
-                PRIRONOR.Util.MTErrorObj.Severities severity = PRIRONOR.Util.MTErrorObj.Severities.WARNING;
+                PRIRONOR.Util.MTErrorObj.ErrorTypes errorType = PRIRONOR.Util.MTErrorObj.ErrorTypes.Error;
+                PRIRONOR.Util.MTErrorObj.Severities severity = PRIRONOR.Util.MTErrorObj.Severities.Medium;
                 PRIRONOR.Util.MTErrorObj.Actions action = PRIRONOR.Util.MTErrorObj.Actions.None;
                 var customMessage = string.Format("TradeCapAdjustScaleMinMax 2: Symbol={0}, O.PositionPrice={1}, CRect.Height={2}, Min={3}, Max={4}, RPHeight={5}, STACK:\r\n{6}",
                 StrSymbol, O.PositionPrice, CRect.Height, Min, Max, textWidth, MiscUtil.GetStackTrace(10)
@@ -605,8 +605,8 @@ namespace PRIRONOR {
                   }
                 }
                 catch (Exception ex) {
-                  PRIRONOR.Util.MTErrorObj.ErrorTypes errorType = PRIRONOR.Util.MTErrorObj.ErrorTypes.General;
-                  PRIRONOR.Util.MTErrorObj.Severities severity = PRIRONOR.Util.MTErrorObj.Severities.INFO;
+                  PRIRONOR.Util.MTErrorObj.ErrorTypes errorType = PRIRONOR.Util.MTErrorObj.ErrorTypes.Error;
+                  PRIRONOR.Util.MTErrorObj.Severities severity = PRIRONOR.Util.MTErrorObj.Severities.Low;
                   PRIRONOR.Util.MTErrorObj.Actions action = PRIRONOR.Util.MTErrorObj.Actions.None;
                   var customMessage = string.Format("ChartWindow.TradeCapAdjustScaleMinMax (should not be a big deal) EX: Symbol={0}  InstanceID={1}", Symbol, InstanceID);
                   PRIRONOR.Util.MTError.AddError(errorType, severity, action, null, null, ex, customMessage);
@@ -622,9 +622,9 @@ namespace PRIRONOR {
         }
       }
       catch (Exception ex) {
-        PRIRONOR.Util.MTErrorObj.ErrorTypes errorType = PRIRONOR.Util.MTErrorObj.ErrorTypes.General;
-        PRIRONOR.Util.MTErrorObj.Severities severity = PRIRONOR.Util.MTErrorObj.Severities.WARNING;
-        PRIRONOR.Util.MTErrorObj.Actions action = PRIRONOR.Util.MTErrorObj.Actions.Repair;
+        PRIRONOR.Util.MTErrorObj.ErrorTypes errorType = PRIRONOR.Util.MTErrorObj.ErrorTypes.Error;
+        PRIRONOR.Util.MTErrorObj.Severities severity = PRIRONOR.Util.MTErrorObj.Severities.Medium;
+        PRIRONOR.Util.MTErrorObj.Actions action = PRIRONOR.Util.MTErrorObj.Actions.Log;
 
         var customMessage = string.Format("TradeCapAdjustScaleMinMax: Symbol={0}, CRect.Height={1}, Min={2}, Max={3}, RPHeight={4}, STACK:\r\n{5}",
                               StrSymbol, CRect.Height, Min, Max, textWidth, MiscUtil.GetStackTrace(10)

@@ -93,7 +93,7 @@ namespace PRIRONOR
 						});
 				}
 			}
-			catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.UIRefresh, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null,
+			catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null,
 					null, ex); }
 		}
 		/// <summary>
@@ -212,7 +212,7 @@ namespace PRIRONOR
 								child.IsPendingConditional = trans.FilledQTY == 0 || ((child.StatusID & (OrderStatus.OrderNotFound | OrderStatus.OverRide)) != 0 && child.FilledQTY == 0);
 								trans.IsPendingConditional = trans.IsPendingConditional || trans.IsComplete;
 								break;
-							case OrderConditionalType.IfDone:
+							case OrderConditionalType.OTA:
 								if (Root.ConditionalType == OrderConditionalType.OCOReduceSize)
 								{ // this is implicitly OCOReduceSize, since there is no OCOReduceSize explicitly to test.
 									// An IfDone under an OCOReduceSize root is judged by the
@@ -394,7 +394,7 @@ namespace PRIRONOR
 				switch (iT.OrderType)
 				{
 					case OrderType.Market:
-					case OrderType.MarketClose:
+					case OrderType.MOC:
 					case OrderType.MarketLimit:
 						// A market order has no price of its own, so an unfilled one is placed at
 						// the last trade price.
@@ -409,11 +409,11 @@ namespace PRIRONOR
 						}
 						break;
 					case OrderType.Limit:
-					case OrderType.LimitClose:
-					case OrderType.LimitTouched:
+					case OrderType.LOC:
+					case OrderType.LimitIfTouched:
 						tc.Price = iT.LimitPrice;
 						break;
-					case OrderType.Stop:
+					case OrderType.StopMarket:
 						tc.Price = iT.StopPrice;
 						break;
 					case OrderType.StopLimit:
@@ -421,13 +421,13 @@ namespace PRIRONOR
 						tc.Price = iT.StopPrice;
 						tc.Price2 = iT.LimitPrice;
 						break;
-					case OrderType.TrailingStop:
+					case OrderType.TStop:
 					case OrderType.TrailingStopClose:
-					case OrderType.TrailingStopPercent:
+					case OrderType.TStopPT:
 					case OrderType.TrailingStopPercentClose:
 						tc.Price = iT.TrailingParam;
 						break;
-					case OrderType.TrailingStopLimit:
+					case OrderType.TStopLimit:
 						tc.Price = iT.TrailingParam;
 						tc.Price2 = iT.LimitPrice;
 						break;

@@ -132,7 +132,7 @@ namespace PRIRONOR
                 }
                 catch (Exception e)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.MT, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.WAIT_FOREVER, null, null, e,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e,
                         $"AccountID={(Account == null ? "NULL" : Account.AccountID)} TA_TypePrefs.Count={(Account == null ? 0 : Account.TA_TypePrefs.Count)}");
                 }
                 // Trade defaults are refreshed when the quantity box is zero. They are also
@@ -166,7 +166,7 @@ namespace PRIRONOR
             return prefs;
         }
 
-        public bool TRADE_CancelAll(Trading.OrderAction action = Trading.OrderAction.NOT_SET,
+        public bool TRADE_CancelAll(Trading.OrderAction action = (Trading.OrderAction.AllBuys | Trading.OrderAction.AllSells),
             Trading.CapsuleType CapType = Trading.CapsuleType.CAPS | Trading.CapsuleType.ORDERS, string sUnderCapOrderID = null)
         {
             if (!TradeAccount.AllowTrading(Account, "Cancelling Orders"))
@@ -185,25 +185,25 @@ namespace PRIRONOR
                     string TypeText = null;
                     switch (action)
                     {
-                        case Trading.OrderAction.NOT_SET:
+                        case (Trading.OrderAction.AllBuys | Trading.OrderAction.AllSells):
                             TypeText = "";
                             // "Open" refers to sent orders only and "Unsent" to local capsules
                             // only; both together add no word.
                             if (CapType != (Trading.CapsuleType.CAPS | Trading.CapsuleType.ORDERS)) TypeText = (CapType == Trading.CapsuleType.ORDERS) ? " Open" : " Unsent";
                             break;
-                        case Trading.OrderAction.BUY:
+                        case Trading.OrderAction.Buy:
                             TypeText = " BUY";
                             if (CapType != (Trading.CapsuleType.CAPS | Trading.CapsuleType.ORDERS)) TypeText = ((CapType == Trading.CapsuleType.ORDERS) ? " Open" : " Unsent") + TypeText;
                             break;
-                        case Trading.OrderAction.SELL:
+                        case Trading.OrderAction.Sell:
                             TypeText = " SELL";
                             if (CapType != (Trading.CapsuleType.CAPS | Trading.CapsuleType.ORDERS)) TypeText = ((CapType == Trading.CapsuleType.ORDERS) ? " Open" : " Unsent") + TypeText;
                             break;
                     }
                     if ((CapType & Trading.CapsuleType.ORDERS) != 0)
                     {
-                        bool BuySide = _cancelAllAction == Trading.OrderAction.BUY;
-                        bool Both = _cancelAllAction == Trading.OrderAction.NOT_SET;
+                        bool BuySide = _cancelAllAction == Trading.OrderAction.Buy;
+                        bool Both = _cancelAllAction == (Trading.OrderAction.AllBuys | Trading.OrderAction.AllSells);
                         result = TaskDialog.TaskDialog.ShowTaskDialogBox((IWin32Window)this, $"Cancel ALL{TypeText} Orders - ChartPattern Trader", $"Do you want to cancel ALL{TypeText} orders on {StrSymbol} for account: {Account.Parent.Name}: {Account.Name} ?", null, null, null, MTTranslate.Main.GetMiscString("DONOTPROMPTAGAIN", "Do not prompt again"));
                     }
 
@@ -227,8 +227,8 @@ namespace PRIRONOR
                 List<string> OrderIdList = null;
                 if ((_cancelCapType & Trading.CapsuleType.ORDERS) != 0)
                 {
-                    bool BuySide = _cancelAllAction == Trading.OrderAction.BUY;
-                    bool Both = _cancelAllAction == Trading.OrderAction.NOT_SET;
+                    bool BuySide = _cancelAllAction == Trading.OrderAction.Buy;
+                    bool Both = _cancelAllAction == (Trading.OrderAction.AllBuys | Trading.OrderAction.AllSells);
                     // Only sent orders with an ID count here. Modifications and client-only
                     // capsules are handled locally in _cancelAll. Duplicate order IDs are
                     // collapsed.
@@ -254,8 +254,8 @@ namespace PRIRONOR
             // released.
             lock (VTR.TradeCapsuleList)
             {
-                bool BuySide = _cancelAllAction == Trading.OrderAction.BUY;
-                bool Both = _cancelAllAction == Trading.OrderAction.NOT_SET;
+                bool BuySide = _cancelAllAction == Trading.OrderAction.Buy;
+                bool Both = _cancelAllAction == (Trading.OrderAction.AllBuys | Trading.OrderAction.AllSells);
                 if ((_cancelCapType & Trading.CapsuleType.CAPS) != 0)
                     capsToRun = VTR.TradeCapsuleList.Where(cap => (cap.BuySide == BuySide || Both) && !cap.IsErrored && !cap.IsFilled && cap.CanCancel && (cap.IsModify || cap.IsClientOnly) && !cap.WasSentAndCannotBeMoved).ToList();
                 if ((_cancelCapType & Trading.CapsuleType.CAPS) != 0)
@@ -309,7 +309,7 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.MT, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.WAIT_FOREVER, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
             }
             return false;
         }
@@ -398,11 +398,11 @@ namespace PRIRONOR
             }
             catch (ArgumentException ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.MT, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.WAIT_FOREVER, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.MT, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.NONE, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
             }
         }
 

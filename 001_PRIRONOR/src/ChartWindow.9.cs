@@ -91,7 +91,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Notify, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
         }
 
@@ -143,7 +143,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Notify, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
         }
         #endregion
@@ -288,7 +288,7 @@ namespace PRIRONOR
                     {
                         case MTErrorObj.ErrorTypes.Note:
                             type = "NOTE"; break;
-                        case MTErrorObj.ErrorTypes.Trace:
+                        case MTErrorObj.ErrorTypes.Info:
                             type = "Info"; break;
                         case MTErrorObj.ErrorTypes.Warning:
                             type = "Warning";
@@ -409,7 +409,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Popup, null, null, ex);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex);
                     }
                 }, null);
             }
@@ -681,7 +681,7 @@ namespace PRIRONOR
                                 // For a Prev trailing stop the stop price holds the offset. It is
                                 // made positive for a buy and negative for a sell, and then
                                 // applied as a fixed amount to the latest price.
-                                var tryPrice = CalcOffsetPrice((double)PriceToUse, (double)(leg.IsBuy ? Math.Abs(leg.StopPrice) : -1 * Math.Abs(leg.StopPrice)), OrderPriceType.FixedPrice);
+                                var tryPrice = CalcOffsetPrice((double)PriceToUse, (double)(leg.IsBuy ? Math.Abs(leg.StopPrice) : -1 * Math.Abs(leg.StopPrice)), OrderPriceType.Price);
                                 // A result of exactly zero means no offset price could be
                                 // computed, so the latest price is kept.
                                 if (!tryPrice.Equals(0d))
@@ -693,7 +693,7 @@ namespace PRIRONOR
                                 var priceAgainst = PriceToUse;
                                 //Use Ref. Price of the Stop Price to decide if it as ticks or signed dollars(could be wrong)
                                 if (Math.Abs(leg.StopPrice) < priceAgainst * 0.4m)
-                                    _priceType = OrderPriceType.Offset;
+                                    _priceType = OrderPriceType.OffsetPoints;
                                 else
                                     _priceType = leg.StopPriceType;
                                 var tryPrice = CalcOffsetPrice((double)priceAgainst, (double)(leg.IsBuy ? Math.Abs(leg.StopPrice) : -1 * Math.Abs(leg.StopPrice)), _priceType);

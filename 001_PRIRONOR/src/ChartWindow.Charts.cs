@@ -600,7 +600,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Underlying, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log | MTErrorObj.Actions.Display, null, null, ex, null);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, null, null, ex, null);
                 }
             }
         }
@@ -656,7 +656,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 string liab = string.Format("SetSizeRatios problem: Percent Count={0} ChartCount={1}", percent.Count, _chart.Count);
-                MTError.AddError(MTErrorObj.ErrorTypes.Underlying, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, liab);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, liab);
                 resized = false;
             }
             if (!resized)
@@ -760,7 +760,7 @@ namespace PRIRONOR
                     if (MTLogging.Level(50))
                         Trace.WriteLine("ChartXFrom - EXCEPTION", "~INF~");
                     string liab = string.Format("ChartXFrom Error ChartXMin = {0} candles = {1}", ChartXMin, Parent.ChartData.ChartCandles.Count);
-                    MTError.AddError(MTErrorObj.ErrorTypes.Underlying, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, liab);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, liab);
                     // Any failure logs the error and returns DateTime.MinValue.
                     return DateTime.MinValue;
                 }
@@ -790,9 +790,9 @@ namespace PRIRONOR
                     {
                         MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
                         if (Parent != null && !Parent.IsClosed && !Parent.IsDisposed)
-                            actions |= MTErrorObj.Actions.Display;
+                            actions |= MTErrorObj.Actions.ShowToUser;
                         string liab = string.Format("XTO error: ChartXmax={0} candles = {1}", ChartXMax, Parent.ChartData.ChartCandles.Count - 1);
-                        MTError.AddError(MTErrorObj.ErrorTypes.Underlying, MTErrorObj.Severities.Warning, actions, null, null, ex, liab);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, actions, null, null, ex, liab);
                         // On failure this falls back to the last candle's time.
                         return new DateTime(Parent.ChartData.ChartCandles[Parent.ChartData.ChartCandles.Count - 1].Timestamp * 10000);
                     }
@@ -934,7 +934,7 @@ namespace PRIRONOR
                 {
                     string liab = string.Format("SCBW: ChartInTicks = {0} NumCandles = {1} CandleWidth = {2} pix = {3}",
                                                 ChartSpaceAvailable, NumChartCandles, pixWidth, candleWidth);
-                    MTError.AddError(MTErrorObj.ErrorTypes.Underlying, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log | MTErrorObj.Actions.Display, null, null, ex, liab);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, null, null, ex, liab);
                 }
             }
         }
@@ -996,7 +996,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Underlying, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log | MTErrorObj.Actions.Display, null, null, ex, "SCBW");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, null, null, ex, "SCBW");
                     }
                 }
             }

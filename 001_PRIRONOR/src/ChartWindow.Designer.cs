@@ -97,7 +97,7 @@ namespace PRIRONOR
                             catch (Exception ex)
                             {
                                 // Just in case
-                                MTErrorObj oError = new MTErrorObj(MTErrorObj.ErrorTypes.DrawControl, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex, $"Bad bid/ask show: {ChartData.Symbol.Bid} {ChartData.Symbol.Ask}");
+                                MTErrorObj oError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex, $"Bad bid/ask show: {ChartData.Symbol.Bid} {ChartData.Symbol.Ask}");
                                 MTError.AddError(oError);
                             }
                         }
@@ -356,7 +356,7 @@ namespace PRIRONOR
                         }
                         catch (Exception x)
                         {
-                            var oError = new MTErrorObj(MTErrorObj.ErrorTypes.DrawControl, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, x, $"OverlayPaint - DRAW ITEM: DrawingItemNum={DrawingItemNum}");
+                            var oError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, x, $"OverlayPaint - DRAW ITEM: DrawingItemNum={DrawingItemNum}");
                             MTError.AddError(oError);
                         }
                     }
@@ -520,7 +520,7 @@ namespace PRIRONOR
             }
             catch (Exception x)
             {
-                var oError = new MTErrorObj(MTErrorObj.ErrorTypes.DrawControl, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None | (IgnoreUpdateErrors ? 0 : MTErrorObj.Actions.SaveLog), null, null, x,
+                var oError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None | (IgnoreUpdateErrors ? 0 : MTErrorObj.Actions.Log), null, null, x,
                     $"OverlayPaint ClipRectangle={e.ClipRectangle}, Win={StoredID}, Symbol={Symbol} Candles={ChartData?.ChartCandles?.Count}\r\n");
                 MTError.AddError(oError);
             }

@@ -198,7 +198,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "CHART.MAIN_MOUSEMOVE");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "CHART.MAIN_MOUSEMOVE");
             }
         }
 
@@ -268,9 +268,9 @@ namespace PRIRONOR
                     if (PlacingOrderDraggingStopLimitPrice)
                     {
                         // for ONEOTO the second price is kept relative to the first
-                        cap.Price2 = cap.OrderType == OrderType.ONEOTO ? price - cap.PositionPrice : price;
+                        cap.Price2 = cap.OrderType == OrderType.Conditional ? price - cap.PositionPrice : price;
                     }
-                    else if (PlacingOrderDraggingCapsule && cap.Price2 != 0 && cap.Price2 != double.MinValue && cap.OrderType != OrderType.ONEOTO)
+                    else if (PlacingOrderDraggingCapsule && cap.Price2 != 0 && cap.Price2 != double.MinValue && cap.OrderType != OrderType.Conditional)
                     {
                         // the whole capsule keeps the distance between its two prices
                         double d = price - cap.Price;
@@ -380,7 +380,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "CHART.MAIN_MOUSEUP");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "CHART.MAIN_MOUSEUP");
             }
         }
 

@@ -118,7 +118,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Indicator, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, $"ChartWindow.SetUpPaintbar Symbol={StrSymbol} Paintbar={PBID}");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, $"ChartWindow.SetUpPaintbar Symbol={StrSymbol} Paintbar={PBID}");
                 return "Error setting up paintbar " + PBID + ": " + ex.Message;
             }
             return null;

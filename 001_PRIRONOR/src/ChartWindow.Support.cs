@@ -418,7 +418,7 @@ namespace PRIRONOR
                         g.DrawLine(linePen, CRect.Left, y, CRect.Right, y);
                         if (cap.Price2 != 0 && cap.Price2 != double.MinValue && !cap.IsFilled)
                         {
-                            double p2 = cap.OrderType == OrderType.ONEOTO ? p + cap.Price2 : cap.Price2;
+                            double p2 = cap.OrderType == OrderType.Conditional ? p + cap.Price2 : cap.Price2;
                             int y2 = axis.CalcPosValue(IsInverted ? -p2 : p2);
                             cap.RLine2 = new Rectangle(CRect.Left, y2 - 2, CRect.Width, 5);
                             g.DrawLine(linePen, CRect.Left, y2, CRect.Right, y2);

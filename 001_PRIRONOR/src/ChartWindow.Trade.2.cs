@@ -118,7 +118,7 @@ namespace PRIRONOR
                     return false;
                 // Only price-bearing order types can be pegged; market-style and trailing types
                 // fall through to false.
-                return (OrderType & (OrderType.Limit | OrderType.Stop | OrderType.StopLimit | OrderType.LOC | OrderType.MIT)) != 0;
+                return (OrderType & (OrderType.Limit | OrderType.StopMarket | OrderType.StopLimit | OrderType.LOC | OrderType.MarketIfTouched)) != 0;
             }
         }
 
@@ -358,11 +358,11 @@ namespace PRIRONOR
                     case OrderType.MOC:
                     case OrderType.MOO:
                         return false;
-                    case OrderType.TrailStop:
+                    case OrderType.TStopTick:
                     case OrderType.TrailLimit:
-                    case OrderType.TrailStopPct:
+                    case OrderType.TStopPT:
                     case OrderType.LimitTicks:
-                    case OrderType.TrailStopLimit:
+                    case OrderType.TStopLimit:
                         return true;
                     default:
                         return true;
@@ -418,7 +418,7 @@ namespace PRIRONOR
             switch (OrderType)
             {
             case OrderType.StopLimit:
-            case OrderType.TrailStopLimit:
+            case OrderType.TStopLimit:
             case OrderType.Pegged:
                 if (!MTUtil.SameDouble(Price2, cap.Price2))
                     return false;
@@ -578,7 +578,7 @@ namespace PRIRONOR
         /// True for any of the four buy-side action flags, so covers and pre-open actions count as
         /// buys.
         /// </summary>
-        public bool BuySide { get { return (Action & (OrderAction.Buy | OrderAction.Cover | OrderAction.PreOpenBuy | OrderAction.PreOpenCover)) > 0; } }
+        public bool BuySide { get { return (Action & (OrderAction.Buy | OrderAction.Cover | OrderAction.BuyOpen | OrderAction.BuyClose)) > 0; } }
         /// <summary>
         /// Returns a descriptive text string for this specific capsule (not rounded).  This is used by the CapsuleEditWindowControl to display a description for crazy order types (as opposed to suing the lower UI)
         /// </summary>
@@ -734,7 +734,7 @@ namespace PRIRONOR
             {
                 // Only real transactions get the OTO-to-Trigger substitution; fake parents are
                 // returned as found.
-                if (ptran.ConditionalType == OrderConditionalType.OTO && gpTran != null && gpTran.ConditionalType == OrderConditionalType.Trigger)
+                if (ptran.ConditionalType == OrderConditionalType.OTA && gpTran != null && gpTran.ConditionalType == OrderConditionalType.Trigger)
                 {
                     _pParent = _ggpParent;
                 }
@@ -775,7 +775,7 @@ namespace PRIRONOR
                                 {
                                     switch (condType)
                                     {
-                                        case OrderConditionalType.OTO:
+                                        case OrderConditionalType.OTA:
                                             // An OTO child with no live grandparent gets no parent
                                             // at all: the method returns null here without running
                                             // the second pass.
@@ -783,7 +783,7 @@ namespace PRIRONOR
                                                 return null;
                                             triggerParent = caps[i];
                                             break;
-                                        case OrderConditionalType.OCO:
+                                        case OrderConditionalType.OCA:
                                             conditionalParent = caps[i];
                                             break;
                                         case OrderConditionalType.Trigger:
@@ -807,7 +807,7 @@ namespace PRIRONOR
                                                 }
                                             }
                                             break;
-                                        case OrderConditionalType.Bracket:
+                                        case OrderConditionalType.OTOCA:
                                             triggerParent = caps[i];
                                             break;
                                     }
@@ -864,11 +864,11 @@ namespace PRIRONOR
             bool hasPrice2 = false;
             switch (OrderType)
             {
-                case OrderType.TrailStop:
+                case OrderType.TStopTick:
                 case OrderType.TrailLimit:
-                case OrderType.TrailStopPct:
+                case OrderType.TStopPT:
                 case OrderType.LimitTicks:
-                case OrderType.TrailStopLimit:
+                case OrderType.TStopLimit:
                     hasPrice2 = true;
                     break;
             }
@@ -908,7 +908,7 @@ namespace PRIRONOR
                 // never offset by its parent.
                 if (TheTransaction == null)
                     _offsetByParent = true;
-                else if (!IsModify && (TheTransaction.ConditionalType == OrderConditionalType.None || TheTransaction.ConditionalType == OrderConditionalType.OTO))
+                else if (!IsModify && (TheTransaction.ConditionalType == OrderConditionalType.None || TheTransaction.ConditionalType == OrderConditionalType.OTA))
                 {
                     if (TheTransaction is MTFakeTradeTransaction)
                         _offsetByParent = true;
@@ -917,7 +917,7 @@ namespace PRIRONOR
                 }
                 else
                 {
-                    if ((TheTransaction.ConditionalType == OrderConditionalType.None || (TheTransaction.ConditionalType == OrderConditionalType.OTO && (TheTransaction is MTFakeTradeTransaction))))
+                    if ((TheTransaction.ConditionalType == OrderConditionalType.None || (TheTransaction.ConditionalType == OrderConditionalType.OTA && (TheTransaction is MTFakeTradeTransaction))))
                     {
                         _offsetByParent = true;
                     }
@@ -937,7 +937,7 @@ namespace PRIRONOR
                     _offsetByParent = true;
                 else if (TheTransaction is MTFakeTradeTransaction)
                 {
-                    if (TheTransaction.ConditionalType == OrderConditionalType.None || TheTransaction.ConditionalType == OrderConditionalType.OTO)
+                    if (TheTransaction.ConditionalType == OrderConditionalType.None || TheTransaction.ConditionalType == OrderConditionalType.OTA)
                         _offsetByParent = true;
                     else
                     {
@@ -967,9 +967,9 @@ namespace PRIRONOR
                         PositionPrice = CurrentPrice;
                         break;
 
-                    case OrderType.TrailStop:
+                    case OrderType.TStopTick:
                     case OrderType.TrailLimit:
-                    case OrderType.TrailStopLimit:
+                    case OrderType.TStopLimit:
                         if (_offsetByParent)
                         {
                             if (Action == OrderAction.Buy)
@@ -980,10 +980,10 @@ namespace PRIRONOR
                         
                         // Only a trailing stop-limit takes its second price from the linked fake
                         // transaction.
-                        if (OrderType == OrderType.TrailStopLimit)
+                        if (OrderType == OrderType.TStopLimit)
                             Price2 = linkedTransPrice;
                         break;
-                    case OrderType.TrailStopPct:
+                    case OrderType.TStopPT:
                         if (_offsetByParent)
                         {
                             if (Action == OrderAction.Buy)
@@ -1021,9 +1021,9 @@ namespace PRIRONOR
                         PositionPrice = CurrentPrice;
                         break;
                     
-                    case OrderType.TrailStop:
+                    case OrderType.TStopTick:
                     case OrderType.TrailLimit:
-                    case OrderType.TrailStopLimit:
+                    case OrderType.TStopLimit:
                         // A real, unmodified order with a server stop price is drawn at that
                         // price. Otherwise the signed offset is applied to the reference price.
                         if (!_offsetByParent && TheTransaction != null && TheTransaction.StopPrice != 0 && !IsModify)
@@ -1035,7 +1035,7 @@ namespace PRIRONOR
                         else if (Action == OrderAction.Sell)
                             PositionPrice = AdjustedCurrentPrice - Price;
                         break;
-                    case OrderType.TrailStopPct:
+                    case OrderType.TStopPT:
                         if (!_offsetByParent && TheTransaction != null && TheTransaction.StopPrice != 0 && !IsModify)
                         {
                             PositionPrice = TheTransaction.StopPrice;
@@ -1055,7 +1055,7 @@ namespace PRIRONOR
                         else if (Action == OrderAction.Sell)
                             PositionPrice = CurrentPrice - TickInc * Price;
                         break;
-                    case OrderType.Stop:
+                    case OrderType.StopMarket:
                     case OrderType.StopLimit:
                     case OrderType.Pegged:
                         // A server stop price is preferred over the capsule's own price unless the
@@ -1102,9 +1102,9 @@ namespace PRIRONOR
                     case OrderType.MOO:
                         break;
 
-                    case OrderType.TrailStop:
+                    case OrderType.TStopTick:
                     case OrderType.TrailLimit:
-                    case OrderType.TrailStopLimit:
+                    case OrderType.TStopLimit:
                             // The reference price is the parent's position when a capsule list is
                             // given.
                             if (caps != null) Last = GetReferencePriceForTSTOP(Last, caps);
@@ -1113,7 +1113,7 @@ namespace PRIRONOR
                             TheTransaction.TrailingParam = Math.Abs(Last - PositionPrice);
                         Price = TheTransaction.StopPrice;
                         break;
-                    case OrderType.TrailStopPct:
+                    case OrderType.TStopPT:
                             if (caps != null) Last = GetReferencePriceForTSTOP(Last, caps);
                             TheTransaction.StopPrice = PositionPrice;
                         TheTransaction.StopPrice = Math.Abs(Last - PositionPrice);
@@ -1125,7 +1125,7 @@ namespace PRIRONOR
                             TheTransaction.StopPrice = Math.Abs(Last - PositionPrice);
                             TheTransaction.TrailingParam = Math.Abs(Last - PositionPrice) / TickSize;
                         break;
-                    case OrderType.Stop:
+                    case OrderType.StopMarket:
                     case OrderType.StopLimit:
                     case OrderType.Pegged:
                         // Stop-type fake orders carry the position as the stop price and Price2 as
@@ -1149,12 +1149,12 @@ namespace PRIRONOR
                     case OrderType.MOO:
                         break;
 
-                    case OrderType.TrailStop:
+                    case OrderType.TStopTick:
                     case OrderType.TrailLimit:
-                    case OrderType.TrailStopLimit:
+                    case OrderType.TStopLimit:
                         Price = Math.Abs(Last - PositionPrice);
                         break;
-                    case OrderType.TrailStopPct:
+                    case OrderType.TStopPT:
                         Price = 100.0 * Math.Abs(Last - PositionPrice) / Last;
                         break;
                     case OrderType.LimitTicks:
@@ -1182,13 +1182,13 @@ namespace PRIRONOR
                     {
                         if (caps[i].TheTransaction == TheTransaction.ParentOrder)
                         {
-                            if (caps[i].TheTransaction.ConditionalType != OrderConditionalType.OTO)
+                            if (caps[i].TheTransaction.ConditionalType != OrderConditionalType.OTA)
                                 CurrentPrice = caps[i].PositionPrice;
                             break;
                         }
                         if (!(TheTransaction is MTFakeTradeTransaction) && caps[i].TheTransaction.OrderID == TheTransaction.ParentOrder.OrderID)
                         {
-                            if (caps[i].TheTransaction.ConditionalType != OrderConditionalType.OTO)
+                            if (caps[i].TheTransaction.ConditionalType != OrderConditionalType.OTA)
                                 CurrentPrice = caps[i].PositionPrice;
                             break;
                         }
@@ -1201,7 +1201,7 @@ namespace PRIRONOR
             {
                 if (DraggingStopLimitPrice)
                 {
-                    if (OrderType == OrderType.TrailStopLimit)
+                    if (OrderType == OrderType.TStopLimit)
                         Price2 = NewPrice - PositionPrice;
                     else
                         Price2 = NewPrice;
@@ -1210,11 +1210,11 @@ namespace PRIRONOR
                 {
                     switch (OrderType)
                     {
-                        case OrderType.TrailStop:
+                        case OrderType.TStopTick:
                         case OrderType.TrailLimit:
                             Price = Math.Abs(NewPrice - CurrentPrice);
                             break;
-                        case OrderType.TrailStopPct:
+                        case OrderType.TStopPT:
                             Price = Math.Abs(CurrentPrice - NewPrice) * 100.0 / CurrentPrice;
                             break;
                         case OrderType.LimitTicks:
@@ -1235,7 +1235,7 @@ namespace PRIRONOR
                             else
                                 Price = NewPrice;
                             break;
-                        case OrderType.TrailStopLimit:
+                        case OrderType.TStopLimit:
                             if (DraggingCapsule)
                             {
                                 Price = Math.Abs(NewPrice - CurrentPrice);

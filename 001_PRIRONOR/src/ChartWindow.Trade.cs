@@ -61,9 +61,9 @@ namespace PRIRONOR
             transaction.QTY = leg.Quantity.ToDouble();
             switch (transaction.OrderType)
             {
-                case OrderType.TrailingStop:
-                case OrderType.TrailingStopLimit:
-                case OrderType.TrailingStopOCO:
+                case OrderType.TStop:
+                case OrderType.TStopLimit:
+                case OrderType.OCO:
                 case OrderType.TrailingStopLimitOCO:
                     transaction.LimitPrice = transaction.IsBuy ? ChartData.Symbol.Last + Math.Abs(PlacingOrderPrice) : ChartData.Symbol.Last - Math.Abs(PlacingOrderPrice);
                     transaction.StopPrice = Math.Abs(PlacingOrderPrice);
@@ -71,7 +71,7 @@ namespace PRIRONOR
                     break;
                 case OrderType.TrailingStopLimitOffset:
                     transaction.LimitPrice = Convert.ToDouble(leg.LimitPrice);
-                    if (leg.LimitPriceType == OrderPriceType.Percent)
+                    if (leg.LimitPriceType == OrderPriceType.OffsetPercent)
                         transaction.LimitPrice = Convert.ToDouble(leg.LimitPrice) * ChartData.Symbol.Last / 100.0;
                     transaction.StopPrice = Convert.ToDouble(leg.StopPrice);
                     transaction.TrailingParam = transaction.StopPrice;
@@ -116,9 +116,9 @@ namespace PRIRONOR
                     childTransaction.TIFDT = transaction.TIFDT;
                     switch (legs[iLeg].OrderType)
                     {
-                        case OrderType.TrailingStop:
-                        case OrderType.TrailingStopLimit:
-                        case OrderType.TrailingStopOCO:
+                        case OrderType.TStop:
+                        case OrderType.TStopLimit:
+                        case OrderType.OCO:
                         case OrderType.TrailingStopLimitOCO:
                             childTransaction.LimitPrice = 0;
                             childTransaction.StopPrice = 0;
@@ -171,7 +171,7 @@ namespace PRIRONOR
                 cap.Price2 = transaction.LimitPrice; // Use limit price for TF/SL
                 cap.Price = transaction.StopPrice;
             }
-            else if (cap.OrderType == OrderType.TrailingStop)
+            else if (cap.OrderType == OrderType.TStop)
                 cap.Price = Math.Abs(Convert.ToDouble(leg.StopPrice));
             cap.Qty = transaction.QTY;
             cap.FilledQty = 0;
@@ -249,14 +249,14 @@ namespace PRIRONOR
                 leg.Routing = RibRoute;
             switch (leg.TIF)
             {
-                case OrderTimeInForce.GoodTillDate:
-                case OrderTimeInForce.GoodTillDateTime:
-                case OrderTimeInForce.GoodTilCancel:
+                case OrderTimeInForce.GTD:
+                case OrderTimeInForce.GTT:
+                case OrderTimeInForce.GTC:
                 case OrderTimeInForce.GoodTilTime:
                     leg.TIFDate = ChartData.TimeFrame.GetLatestValidDateTime(leg.TIFDate);
                     break;
             }
-            OrderType orderType = (CurrentOrderType == OrderType.Unspecified ? OrderType.Stop : CurrentOrderType);
+            OrderType orderType = (CurrentOrderType == OrderType.None ? OrderType.StopMarket : CurrentOrderType);
             leg.OrderType = orderType;
             leg.Quantity = ribTradeQty.GetValue(0);
             leg.Symbol = StrSymbol;
@@ -323,9 +323,9 @@ namespace PRIRONOR
             cap.Price = PlacingOrderPrice;
             switch (leg.OrderType)
             {
-                case OrderType.TrailingStop:
-                case OrderType.TrailingStopLimit:
-                case OrderType.TrailingStopOCO:
+                case OrderType.TStop:
+                case OrderType.TStopLimit:
+                case OrderType.OCO:
                 case OrderType.TrailingStopLimitOCO:
                 case OrderType.TrailingStopLimitOffset:
                     cap.Price = 0;// This is because when the trailing is saved - it be the same PlacingOrderPrice - causing a bad order. Setting this to 0 allows - the service to compute the starting amount

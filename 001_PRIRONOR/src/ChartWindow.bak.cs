@@ -614,9 +614,9 @@ namespace PRIRONOR
 													{
 														MTErrorObj err =
 															new MTErrorObj(
-																MTErrorObj.ErrorTypes.Code,
+																MTErrorObj.ErrorTypes.Error,
 																MTErrorObj.Severities.High,
-																MTErrorObj.Actions.LogOnly,
+																MTErrorObj.Actions.Log,
 																null,
 																null,
 																null,
@@ -639,9 +639,9 @@ namespace PRIRONOR
 										}
 										catch (VirtualTicksException ex)
 										{
-											MTErrorObj.ErrorTypes et = MTErrorObj.ErrorTypes.Code;
+											MTErrorObj.ErrorTypes et = MTErrorObj.ErrorTypes.Error;
 											MTErrorObj.Severities sev = MTErrorObj.Severities.High;
-											MTErrorObj.Actions act = MTErrorObj.Actions.LogOnly;
+											MTErrorObj.Actions act = MTErrorObj.Actions.Log;
 
 											string desc = "ChartWindow.Code Indicator Error: Symbol=" + StrSymbol + ", Indicator.ID=" + Ind.Indicator.ID;
 											MTErrorObj err =
@@ -662,13 +662,13 @@ namespace PRIRONOR
 										}
 										catch (Exception e)
 										{
-											MTErrorObj.Actions act = MTErrorObj.Actions.LogOnly;
+											MTErrorObj.Actions act = MTErrorObj.Actions.Log;
 											if (!IgnoreUpdateErrors)
-												act |= MTErrorObj.Actions.ShowMessageBox | MTErrorObj.Actions.MessageBoxIsError;
+												act |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser;
 
 											MTErrorObj err =
 												new MTErrorObj(
-													MTErrorObj.ErrorTypes.Code,
+													MTErrorObj.ErrorTypes.Error,
 													MTErrorObj.Severities.High,
 													act,
 													null,
@@ -715,7 +715,7 @@ namespace PRIRONOR
 								}
 								,
 								null,
-								MTErrorObj.Actions.LogOnly
+								MTErrorObj.Actions.Log
 							);
 						}
 						else
@@ -789,9 +789,9 @@ namespace PRIRONOR
 										}
 										catch (VirtualTicksException ex)
 										{
-											MTErrorObj.ErrorTypes et = MTErrorObj.ErrorTypes.Code;
+											MTErrorObj.ErrorTypes et = MTErrorObj.ErrorTypes.Error;
 											MTErrorObj.Severities sev = MTErrorObj.Severities.High;
-											MTErrorObj.Actions act = MTErrorObj.Actions.LogOnly;
+											MTErrorObj.Actions act = MTErrorObj.Actions.Log;
 
 											string desc = "ChartWindow.Code Indicator Error: Symbol=" + StrSymbol + ", Indicator.ID=" + ci2.Indicator.ID;
 											MTErrorObj err =
@@ -812,12 +812,12 @@ namespace PRIRONOR
 										}
 										catch (Exception e)
 										{
-											MTErrorObj.Actions act = MTErrorObj.Actions.LogOnly;
+											MTErrorObj.Actions act = MTErrorObj.Actions.Log;
 											if (!IgnoreUpdateErrors)
-												act |= MTErrorObj.Actions.ShowMessageBox | MTErrorObj.Actions.MessageBoxIsError;
+												act |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser;
 											MTErrorObj err =
 												new MTErrorObj(
-													MTErrorObj.ErrorTypes.Code,
+													MTErrorObj.ErrorTypes.Error,
 													MTErrorObj.Severities.High,
 													act,
 													null,
@@ -863,7 +863,7 @@ namespace PRIRONOR
 							{
 								ScrollBarCounter++;
 								ChartData.StartChartUpdate();
-								this.UIPost(RecalcAndPaintAllCharts, false, MTErrorObj.Actions.LogOnly);
+								this.UIPost(RecalcAndPaintAllCharts, false, MTErrorObj.Actions.Log);
 
 							}
 						}
@@ -873,7 +873,7 @@ namespace PRIRONOR
 							{
 								ScrollBarCounter++;
 								ChartData.StartChartUpdate();
-								this.UIPost(RecalcAndPaintAllCharts, false, MTErrorObj.Actions.LogOnly);
+								this.UIPost(RecalcAndPaintAllCharts, false, MTErrorObj.Actions.Log);
 							}
 						}
 					}
@@ -881,11 +881,11 @@ namespace PRIRONOR
 			}
 			catch (InvalidOperationException ex)
 			{
-				MTErrorObj.Actions act = MTErrorObj.Actions.LogOnly;
+				MTErrorObj.Actions act = MTErrorObj.Actions.Log;
 
 				MTErrorObj err =
 					new MTErrorObj(
-						MTErrorObj.ErrorTypes.Code,
+						MTErrorObj.ErrorTypes.Error,
 						MTErrorObj.Severities.High,
 						act,
 						null,
@@ -899,12 +899,12 @@ namespace PRIRONOR
 			}
 			catch (AggregateException ex)
 			{
-				MTErrorObj.Actions act = MTErrorObj.Actions.LogOnly;
+				MTErrorObj.Actions act = MTErrorObj.Actions.Log;
 				if (!IgnoreUpdateErrors)
-					act |= MTErrorObj.Actions.ShowMessageBox | MTErrorObj.Actions.MessageBoxIsError;
+					act |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser;
 				MTErrorObj err =
 					new MTErrorObj(
-						MTErrorObj.ErrorTypes.Code,
+						MTErrorObj.ErrorTypes.Error,
 						MTErrorObj.Severities.High,
 						act,
 						null,
@@ -917,12 +917,12 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj.Actions act = MTErrorObj.Actions.LogOnly;
+				MTErrorObj.Actions act = MTErrorObj.Actions.Log;
 				if (!IgnoreUpdateErrors)
-					act |= MTErrorObj.Actions.ShowMessageBox | MTErrorObj.Actions.MessageBoxIsError;
+					act |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser;
 				MTErrorObj err =
 					new MTErrorObj(
-						MTErrorObj.ErrorTypes.Code,
+						MTErrorObj.ErrorTypes.Error,
 						MTErrorObj.Severities.High,
 						act,
 						null,

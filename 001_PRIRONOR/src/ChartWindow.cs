@@ -307,9 +307,9 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                var Action = MTErrorObj.Actions.SendErrorLog;
-                if (!IsClosed && !IsDisposed) Action |= MTErrorObj.Actions.LogEvent | MTErrorObj.Actions.MessageBox;
-                MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.High, Action, null, null, e, null);
+                var Action = MTErrorObj.Actions.Log;
+                if (!IsClosed && !IsDisposed) Action |= MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, Action, null, null, e, null);
             }
         }
         private void InterestTreeDate_Click(object sender, EventArgs e)
@@ -425,9 +425,9 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTErrorObj.ErrorTypes ErrType = MTErrorObj.ErrorTypes.System;
+                MTErrorObj.ErrorTypes ErrType = MTErrorObj.ErrorTypes.Error;
                 MTErrorObj.Severities Severity = MTErrorObj.Severities.Low;
-                MTErrorObj.Actions Actions = MTErrorObj.Actions.SendErrorLog;
+                MTErrorObj.Actions Actions = MTErrorObj.Actions.Log;
                 string ErrorString = $"ChartWindow.Paintbar - GetHashForPaintbar (should not be a big deal) EX: Symbol={Symbol}  InstanceID={InstanceID}";
                 MTError.AddError(ErrType, Severity, Actions, null, null, e, ErrorString);
                 return 0;
@@ -531,7 +531,7 @@ namespace PRIRONOR
                 }
                 catch (Exception e)
                 {
-                    MTErrorObj MTerr = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Critical, MTErrorObj.Actions.SendErrorLog | MTErrorObj.Actions.LogEvent, null, null, e, null);
+                    MTErrorObj MTerr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, null);
                     MTError.AddError(MTerr);
                 }
             }

@@ -120,8 +120,8 @@ namespace PRIRONOR
 			}
 			catch (InvalidOperationException ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error,
-					MTErrorObj.Actions.LogError, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+					MTErrorObj.Actions.Log, null, null, ex);
 			}
 		}
 
@@ -208,8 +208,8 @@ namespace PRIRONOR
 			catch (Exception ex)
 			{
 				MTErrorObj myErr = new MTErrorObj(
-					MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error,
-					MTErrorObj.Actions.MessageBox | MTErrorObj.Actions.LogError, null, null, ex);
+					MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+					MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex);
 				PRIRONOR.Util.MTError.AddError(myErr);
 			}
 			finally
@@ -287,8 +287,8 @@ namespace PRIRONOR
 			catch (Exception e1)
 			{
 				MTErrorObj myErr = new MTErrorObj(
-					MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error,
-					MTErrorObj.Actions.MessageBox | MTErrorObj.Actions.LogError | MTErrorObj.Actions.StatusBar, null, null, e1);
+					MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+					MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowIndicator, null, null, e1);
 				PRIRONOR.Util.MTError.AddError(myErr);
 			}
 
@@ -313,8 +313,8 @@ namespace PRIRONOR
 			catch (Exception e1)
 			{
 				MTErrorObj myErr = new MTErrorObj(
-					MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error,
-					MTErrorObj.Actions.MessageBox | MTErrorObj.Actions.LogError, null, null, e1);
+					MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+					MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, e1);
 				PRIRONOR.Util.MTError.AddError(myErr);
 			}
 		}
@@ -345,8 +345,8 @@ namespace PRIRONOR
 					catch (Exception e1)
 					{
 						MTErrorObj myErr = new MTErrorObj(
-							MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error,
-							MTErrorObj.Actions.MessageBox | MTErrorObj.Actions.LogError | MTErrorObj.Actions.StatusBar, null, null, e1);
+							MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+							MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowIndicator, null, null, e1);
 						PRIRONOR.Util.MTError.AddError(myErr);
 					}
 				}
@@ -469,8 +469,8 @@ namespace PRIRONOR
 			}
 			catch (Exception e1)
 			{
-				MTErrorObj myErr = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error,
-					MTErrorObj.Actions.MessageBox | MTErrorObj.Actions.LogError,
+				MTErrorObj myErr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+					MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log,
 					null, null, e1, $"ChartWindowHist - MainAction: firstVisibleTickNum={firstVisibleTickNum}, lastVisibleTickNum={lastVisibleTickNum}, ChartDataNumTicks={origNumTicks}");
 				MTError.AddError(myErr);
 			}
@@ -538,8 +538,8 @@ namespace PRIRONOR
 			}
 			catch (Exception e1)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error,
-					MTErrorObj.Actions.MessageBox | MTErrorObj.Actions.LogError | MTErrorObj.Actions.StatusBar, null, null, e1);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+					MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowIndicator, null, null, e1);
 			}
 		}
 
@@ -1071,8 +1071,8 @@ namespace PRIRONOR
 			catch (Exception e1)
 			{
 				MTErrorObj myErr = new MTErrorObj(
-					MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error,
-					MTErrorObj.Actions.MessageBox | MTErrorObj.Actions.LogError,
+					MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+					MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log,
 					null, null, e1, "DrawXL");
 				PRIRONOR.Util.MTError.AddError(myErr);
 			}
@@ -1182,10 +1182,10 @@ namespace PRIRONOR
 				}
 				catch (Exception e1)
 				{
-					MTErrorObj.Actions ErrAction = MTErrorObj.Actions.LogError;
-					ErrAction |= MTErrorObj.Actions.MessageBox;
+					MTErrorObj.Actions ErrAction = MTErrorObj.Actions.Log;
+					ErrAction |= MTErrorObj.Actions.ShowToUser;
 					MTErrorObj myErr = new MTErrorObj(
-						MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error,
+						MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
 						ErrAction, $"Bad Y/M/D period: {ChartPeriod.YearsValue} {ChartPeriod.MonthsValue} {ChartPeriod.DaysValue}",
 						null, e1, "HIST PERIOD");
 					PRIRONOR.Util.MTError.AddError(myErr);

@@ -150,7 +150,7 @@ namespace PRIRONOR
                     UIPost(a => StreamUnsubscribe());
                 }
             }
-            catch (System.InvalidOperationException ex) { MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null); }
+            catch (System.InvalidOperationException ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null); }
         }
 
 
@@ -307,7 +307,7 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTErrorObj mterr = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Medium, MTErrorObj.Actions.MessageBox, null, null, e, null);
+                MTErrorObj mterr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, e, null);
                 MTError.AddError(mterr);
             }
             finally
@@ -452,7 +452,7 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTErrorObj mterr = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Medium, MTErrorObj.Actions.DelayedDisplay, null, null, e, null);
+                MTErrorObj mterr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, e, null);
                 MTError.AddError(mterr);
             }
 
@@ -484,7 +484,7 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTErrorObj mterr = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Medium, MTErrorObj.Actions.MessageBox, null, null, e, null);
+                MTErrorObj mterr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, e, null);
                 MTError.AddError(mterr);
             }
         }
@@ -523,7 +523,7 @@ namespace PRIRONOR
                     }
                     catch (Exception e)
                     {
-                        MTErrorObj mterr = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Medium, MTErrorObj.Actions.DelayedDisplay, null, null, e, null);
+                        MTErrorObj mterr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, e, null);
                         MTError.AddError(mterr);
                     }
                 }
@@ -570,7 +570,7 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Medium, MTErrorObj.Actions.DelayedDisplay, null, null, e, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, e, null);
             }
         }
 
@@ -617,7 +617,7 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Medium, MTErrorObj.Actions.DelayedDisplay, null, null, e, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, e, null);
             }
         }
 
@@ -641,7 +641,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Medium, MTErrorObj.Actions.DelayedDisplay, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
             }
         }
 
@@ -716,7 +716,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Medium, MTErrorObj.Actions.DelayedDisplay, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
             }
         }
 
@@ -801,9 +801,9 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj.ErrorTypes errorType = MTErrorObj.ErrorTypes.Application;
+                MTErrorObj.ErrorTypes errorType = MTErrorObj.ErrorTypes.Error;
                 MTErrorObj.Severities severity = MTErrorObj.Severities.Medium;
-                MTErrorObj.Actions action = MTErrorObj.Actions.MessageBox;
+                MTErrorObj.Actions action = MTErrorObj.Actions.ShowToUser;
                 MTErrorObj err = new MTErrorObj(errorType, severity, action, null, null, ex, string.Format("ChartWindowIntraday - MainAction: menuAction={0}, firstVisibleTickNum={1}, lastVisibleTickNum={2}, ChartDataNumTicks={3}", menuAction, firstVisibleTickNum, lastVisibleTickNum, numTicks));
                 MTError.AddError(err);
             }
@@ -1530,7 +1530,7 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e, "DrawXL");
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e, "DrawXL");
                 MTError.AddError(err);
             }
         }

@@ -265,8 +265,8 @@ namespace PRIRONOR
                         }
                         catch (Exception ex)
                         {
-                            MTErrorObj.Actions act = MTErrorObj.Actions.CATCH_CONTINUE;
-                            MTError.AddError(MTErrorObj.ErrorTypes.PROGRAM, MTErrorObj.Severities.MODERATE, act, null, null, ex, null);
+                            MTErrorObj.Actions act = MTErrorObj.Actions.Log;
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, act, null, null, ex, null);
                         }
                     });                    
                     break;
@@ -383,9 +383,9 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                var ErrorType = MTErrorObj.ErrorTypes.PROGRAM;
-                var Sev = MTErrorObj.Severities.MODERATE;
-                var Usr = MTErrorObj.Actions.CATCH_FORMAT_AGAIN;
+                var ErrorType = MTErrorObj.ErrorTypes.Error;
+                var Sev = MTErrorObj.Severities.Medium;
+                var Usr = MTErrorObj.Actions.Log;
                 // The item count is read only when the chart index is in range, with -999 logged
                 // otherwise, so building the message cannot throw again.
                 String Msg = $"DrawingItemSelectedChartNum={DrawingItemSelectedChartNum}, DrawingItemSelectedNum={DrawingItemSelectedNum}, Charts.Count={Charts.Count}, Charts[DrawingItemSelectedChartNum].ChartDrawItems.Count={(DrawingItemSelectedChartNum < Charts.Count ? Charts[DrawingItemSelectedChartNum].ChartDrawItems.Count : -999)}";

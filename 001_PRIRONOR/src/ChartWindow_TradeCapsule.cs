@@ -109,8 +109,8 @@ namespace PRIRONOR
 				switch (leg.OrderType)
 				{
 				case OrderType.Market:
-				case OrderType.MarketClose:
-				case OrderType.LimitClose:
+				case OrderType.MOC:
+				case OrderType.LOC:
 				case OrderType.MarketNext:
 				case OrderType.LimitNext:
 				   break;
@@ -141,14 +141,14 @@ namespace PRIRONOR
 				   // defined member.
 				   switch (ExistingTIF)
 				   {
-				   case OrderTimeInForce.Day: alttif = OrderTimeInForce.ExtendedHoursDay; break;
-				   case OrderTimeInForce.ExtendedHoursDay: alttif = OrderTimeInForce.Day; break;
+				   case OrderTimeInForce.Day: alttif = OrderTimeInForce.Day_ext; break;
+				   case OrderTimeInForce.Day_ext: alttif = OrderTimeInForce.Day; break;
 				   }
 
 				   // Regular orders hide the extended-hours TIFs and extended orders hide Day and
 				   // GoodTillCancel. Client-only capsules are never treated as extended.
-				   bool isregular = (((ExistingTIF & (OrderTimeInForce.ExtendedHoursDay | OrderTimeInForce.ExtendedHoursGTC)) == 0));
-				   bool isextended = !ClientOnly && (((ExistingTIF & (OrderTimeInForce.ExtendedHoursDay | OrderTimeInForce.ExtendedHoursGTC)) != 0));
+				   bool isregular = (((ExistingTIF & (OrderTimeInForce.Day_ext | OrderTimeInForce.GTC_ext)) == 0));
+				   bool isextended = !ClientOnly && (((ExistingTIF & (OrderTimeInForce.Day_ext | OrderTimeInForce.GTC_ext)) != 0));
 
 				   moffset = 0;
 				   OrderTimeInForce[] Tifs = (OrderTimeInForce[])Enum.GetValues(typeof(OrderTimeInForce));
@@ -159,10 +159,10 @@ namespace PRIRONOR
 					  if ((tifs & tif) == 0)
 						 continue;
 
-					  if (isregular && ((tif & (OrderTimeInForce.ExtendedHoursDay | OrderTimeInForce.ExtendedHoursGTC)) != 0))
+					  if (isregular && ((tif & (OrderTimeInForce.Day_ext | OrderTimeInForce.GTC_ext)) != 0))
 						 continue;
 
-					  if (isextended && ((tif & (OrderTimeInForce.Day | OrderTimeInForce.GoodTillCancel)) != 0))
+					  if (isextended && ((tif & (OrderTimeInForce.Day | OrderTimeInForce.GTC)) != 0))
 						 continue;
 
 					  mi = new ToolStripMenuItem(EnumUtil.GetEnumString(tif), null, TradeCapsuleMenu_Click);
@@ -220,20 +220,20 @@ namespace PRIRONOR
 			 }
 			 // Combined flag values are added as their own items because the enum loop above
 			 // offers only single members.
-			 if ((spinsts & (OrderSpInstructions.AllOrNone | OrderSpInstructions.DoNotReduce)) == (OrderSpInstructions.AllOrNone | OrderSpInstructions.DoNotReduce))
+			 if ((spinsts & (OrderSpInstructions.AON | OrderSpInstructions.DNR)) == (OrderSpInstructions.AON | OrderSpInstructions.DNR))
 			 {
-				mi = new ToolStripMenuItem(OrderSpInstructions.AllOrNone + " " + OrderSpInstructions.DoNotReduce, null, TradeCapsuleMenu_Click);
-				mi.Tag = OrderSpInstructions.AllOrNone | OrderSpInstructions.DoNotReduce;
-				mi.Checked = (ExistingSp == (OrderSpInstructions.AllOrNone | OrderSpInstructions.DoNotReduce));
+				mi = new ToolStripMenuItem(OrderSpInstructions.AON + " " + OrderSpInstructions.DNR, null, TradeCapsuleMenu_Click);
+				mi.Tag = OrderSpInstructions.AON | OrderSpInstructions.DNR;
+				mi.Checked = (ExistingSp == (OrderSpInstructions.AON | OrderSpInstructions.DNR));
 				mi.Enabled = ClientOnly;
 				menu.Items.Add(mi);
 				offset++;
 			 }
-			 if ((spinsts & (OrderSpInstructions.AllOrNone | OrderSpInstructions.HiddenDisplay)) == (OrderSpInstructions.AllOrNone | OrderSpInstructions.HiddenDisplay))
+			 if ((spinsts & (OrderSpInstructions.AON | OrderSpInstructions.Hidden)) == (OrderSpInstructions.AON | OrderSpInstructions.Hidden))
 			 {
-				mi = new ToolStripMenuItem(OrderSpInstructions.AllOrNone + " " + OrderSpInstructions.HiddenDisplay, null, TradeCapsuleMenu_Click);
-				mi.Tag = OrderSpInstructions.AllOrNone | OrderSpInstructions.HiddenDisplay;
-				mi.Checked = (ExistingSp == (OrderSpInstructions.AllOrNone | OrderSpInstructions.HiddenDisplay));
+				mi = new ToolStripMenuItem(OrderSpInstructions.AON + " " + OrderSpInstructions.Hidden, null, TradeCapsuleMenu_Click);
+				mi.Tag = OrderSpInstructions.AON | OrderSpInstructions.Hidden;
+				mi.Checked = (ExistingSp == (OrderSpInstructions.AON | OrderSpInstructions.Hidden));
 				mi.Enabled = ClientOnly;
 				menu.Items.Add(mi);
 				offset++;
@@ -246,7 +246,7 @@ namespace PRIRONOR
 		  }
 		  catch (Exception ex)
 		  {
-			 MTError.AddError(MTErrorObj.ErrorTypes.File, MTErrorObj.Severities.Abort, MTErrorObj.Actions.ShowMessageBox, null, null, ex);
+			 MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex);
 		  }
 		  return false;
 	   }
@@ -434,7 +434,7 @@ namespace PRIRONOR
 			 }
 			 catch (Exception ex)
 			 {
-				MTError.AddError(MTErrorObj.ErrorTypes.File, MTErrorObj.Severities.Abort, MTErrorObj.Actions.ShowMessageBox, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex);
 			 }
 	   }
 
@@ -473,14 +473,14 @@ namespace PRIRONOR
 		  {
 		  case OrderType.StopLimit:
 		  case OrderType.LimitIfTouched:
-			 if (oldOrderType == OrderType.Market || oldOrderType == OrderType.MarketClose || oldOrderType == OrderType.MarketNext)
+			 if (oldOrderType == OrderType.Market || oldOrderType == OrderType.MOC || oldOrderType == OrderType.MarketNext)
 			 {
 				leg.LimitPrice = currPrice.ToDecimal(MidpointRounding.ToEven, 10);
 				leg.StopPrice = leg.LimitPrice;
 			 }
-			 else if (oldOrderType == OrderType.Limit || oldOrderType == OrderType.LimitClose || oldOrderType == OrderType.LimitNext)
+			 else if (oldOrderType == OrderType.Limit || oldOrderType == OrderType.LOC || oldOrderType == OrderType.LimitNext)
 				leg.StopPrice = leg.LimitPrice;
-			 else if (oldOrderType == OrderType.Stop)
+			 else if (oldOrderType == OrderType.StopMarket)
 				leg.LimitPrice = leg.StopPrice;
 			 else
 			 {
@@ -490,8 +490,8 @@ namespace PRIRONOR
 			 cap.Price = (double)leg.StopPrice;
 			 break;
 
-		  case OrderType.TrailingStop:
-		  case OrderType.TrailingStopLimit:
+		  case OrderType.TStop:
+		  case OrderType.TStopLimit:
 		  case OrderType.TrailingLimit:
 			 // For trailing orders, cap.Price is a distance, not a price. A zero ask or bid falls
 			 // back to last. The distance is rounded to at least one tick. For example, a buy at
@@ -510,7 +510,7 @@ namespace PRIRONOR
 				cap.Price = GetDefaultStopPrice(Ticksize);
 			 break;
 
-		  case OrderType.TrailingStopPercent:
+		  case OrderType.TStopPT:
 			 decimal ctl = CurrentTradeTicketSettings.TrailingParamPercentInc;
 			 if (leg.IsBuy && cap.PositionPrice > (ChartData.Symbol.Ask == 0 ? ChartData.Symbol.Last : ChartData.Symbol.Ask))
 				cap.Price = cap.PositionPrice - (ChartData.Symbol.Ask == 0 ? ChartData.Symbol.Last : ChartData.Symbol.Ask);
@@ -525,7 +525,7 @@ namespace PRIRONOR
 			 cap.Price = (double)(Math.Max(1, Math.Round(cap.Price.ToDecimal(MidpointRounding.ToEven, 10) / ctl, 0)) * ctl);
 			 break;
 
-		  case OrderType.TrailingStopTicks:
+		  case OrderType.TStopTick:
 			 double mint = MinTickSize;
 			 if (leg.IsBuy && cap.PositionPrice > (ChartData.Symbol.Ask == 0 ? ChartData.Symbol.Last : ChartData.Symbol.Ask))
 				cap.Price = cap.PositionPrice - (ChartData.Symbol.Ask == 0 ? ChartData.Symbol.Last : ChartData.Symbol.Ask);
@@ -538,12 +538,12 @@ namespace PRIRONOR
 			 break;
 
 		  case OrderType.Market:
-		  case OrderType.MarketClose:
+		  case OrderType.MOC:
 		  case OrderType.MarketNext:
 			 cap.Price = currPrice;
 			 break;
 
-		  case OrderType.Stop:
+		  case OrderType.StopMarket:
 			 // Coming from StopLimit or LimitIfTouched, the existing stop price is kept unchanged.
 			 if ((oldOrderType != OrderType.StopLimit && oldOrderType != OrderType.LimitIfTouched))
 			 {
@@ -553,7 +553,7 @@ namespace PRIRONOR
 			 break;
 
 		  case OrderType.Limit:
-		  case OrderType.LimitClose:
+		  case OrderType.LOC:
 		  case OrderType.LimitNext:
 		  default:
 			 cap.Price = cap.PositionPrice;

@@ -162,13 +162,13 @@ namespace PRIRONOR
 					if(e is System.TimeoutException) ErrorText = "The request timed out. Please try again later";
 					else ErrorText = e.Message;
 
-					MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, e, "CHECK UPDATES");
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e, "CHECK UPDATES");
 				}
 				catch(Exception ex)
 				{
                     ErrorText = ex.Message;
 
-                    MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, "CHECK UPDATES");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "CHECK UPDATES");
                 }
 
 				OnStatusUpdate(StatusType.GotUpdates);
@@ -184,13 +184,13 @@ namespace PRIRONOR
 					{
 						Exception e = ae.Unwrap();
 						ErrorText = e.Message;
-						MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, e, "CHECK UPDATES");
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e, "CHECK UPDATES");
 					}
 					catch(Exception ex)
                     {
 						ErrorText = ex.Message;
 
-						MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, "CHECK UPDATES");
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "CHECK UPDATES");
 					}
 
 					OnStatusUpdate(StatusType.ProcessedUpdates);
@@ -430,7 +430,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 ErrorText = ex.Message;
-                MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, "CHECK UPDATES");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "CHECK UPDATES");
             }
 
             return null;
@@ -476,7 +476,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log,
+                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                                                         string.Format("Unable to read header for {0}", fn), null,
                                                         ex, null);
                         MTError.AddError(err);
@@ -681,8 +681,8 @@ namespace PRIRONOR
                         }
                         catch (Exception ex)
                         {
-                            MTErrorObj.ErrorTypes errType = MTErrorObj.ErrorTypes.System;
-                            MTErrorObj.Severities errSev = MTErrorObj.Severities.Warning;
+                            MTErrorObj.ErrorTypes errType = MTErrorObj.ErrorTypes.Error;
+                            MTErrorObj.Severities errSev = MTErrorObj.Severities.Medium;
                             MTErrorObj.Actions errAction = MTErrorObj.Actions.Log;
 
                             string location = String.Format("APPLY UPDATES-{0}, File={1}", rec.UpdateCmd, path);
@@ -729,8 +729,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, "PROCESS UPDATES");
-                MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Warning, MTErrorObj.Actions.DisplayRetry, string.Format("Unable to process the updates: {0}", ex.Message), "Unable to check for updates.", ex, "PROCESS UPDATES");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "PROCESS UPDATES");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, string.Format("Unable to process the updates: {0}", ex.Message), "Unable to check for updates.", ex, "PROCESS UPDATES");
             }
             finally
             {
@@ -861,7 +861,7 @@ namespace PRIRONOR
                     string url = rec.SFileName;
                     if (sender is MTWebClient) url = (sender as MTWebClient).LastRequest?.AbsoluteUri;
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, e.Error, String.Format("Download: {0}", url));
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e.Error, String.Format("Download: {0}", url));
                         if (e.Error is WebException)
                         {
 							WebException? we = e.Error as WebException;
@@ -878,7 +878,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 ErrorText = ex.Message;
-                MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, "CHECK UPDATES");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "CHECK UPDATES");
             }
             finally
             {

@@ -324,9 +324,9 @@ namespace PRIRONOR
 
 						switch (TR.ConditionalType)
 						{
-							case PRIRONOR.Trading.OrderConditionalType.OCO:
-							case PRIRONOR.Trading.OrderConditionalType.OTO:
-							case PRIRONOR.Trading.OrderConditionalType.OTOCO:
+							case PRIRONOR.Trading.OrderConditionalType.OCA:
+							case PRIRONOR.Trading.OrderConditionalType.OTA:
+							case PRIRONOR.Trading.OrderConditionalType.OTOCA:
 							case PRIRONOR.Trading.OrderConditionalType.OTOCO_IF:
 								// A child stays pending while its parent has no fill. It is also
 								// pending when it ended (rejected, cancelled or complete) without
@@ -335,7 +335,7 @@ namespace PRIRONOR
 								TR.IsPendingConditional = TR.IsPendingConditional || TR.IsComplete;
 								break;
 							case PRIRONOR.Trading.OrderConditionalType.OTOCO_OCO:
-								if (TRroot.ConditionalType == OrderConditionalType.OTOCO)
+								if (TRroot.ConditionalType == OrderConditionalType.OTOCA)
 								{
 									TR2.IsPendingConditional = TRroot.FilledQTY == 0 || (TR2.StatusID & (OrderStatus.Rejected | OrderStatus.Canceled | OrderStatus.Filled)) != 0 && TR2.FilledQTY == 0;
 								}
@@ -476,7 +476,7 @@ namespace PRIRONOR
 				switch (TR.OrderType)
 				{
 					case OrderType.Market:
-					case OrderType.MarketOnClose:
+					case OrderType.MOC:
 					case OrderType.MarketIfTouched:
 						// Market-type orders have no price of their own, so they display at the
 						// last trade until the order is filled.
@@ -484,23 +484,23 @@ namespace PRIRONOR
 							Cap.Price = lastSymData != null ? lastSymData.Last : 0;
 						break;
 					case OrderType.Limit:
-					case OrderType.LimitOnClose:
+					case OrderType.LOC:
 					case OrderType.LimitIfTouched:
 						Cap.Price = TR.LimitPrice;
 						break;
-					case OrderType.Stop:
+					case OrderType.StopMarket:
 					case OrderType.StopLimit:
 					case OrderType.StopOnQuote:
 						Cap.Price = TR.StopPrice;
 						Cap.Price2 = TR.LimitPrice;
 						break;
-					case OrderType.TrailingStop:
-					case OrderType.TrailingStopPercent:
-					case OrderType.TrailingStopTicks:
-					case OrderType.TrailingStopAmount:
+					case OrderType.TStop:
+					case OrderType.TStopPT:
+					case OrderType.TStopTick:
+					case OrderType.TStopDLR:
 						Cap.Price = TR.TrailingParam;
 						break;
-					case OrderType.TrailingStopLimit:
+					case OrderType.TStopLimit:
 						Cap.Price = TR.TrailingParam;
 						Cap.Price2 = TR.LimitPrice;
 						break;

@@ -187,9 +187,9 @@ namespace PRIRONOR
             {
                 // Exceptions are only logged, never rethrown. The filter then returns false so the
                 // message still goes on normally.
-                var type = MTErrorObj.ErrorTypes.Exception;
-                var sev = MTErrorObj.Severities.Error2;
-                var act = MTErrorObj.Actions.AddLogReport;
+                var type = MTErrorObj.ErrorTypes.Error;
+                var sev = MTErrorObj.Severities.High;
+                var act = MTErrorObj.Actions.Log;
                 string dbg = $"wParam={m.WParam} to64={m.WParam.ToInt64()}";
                 MTError.AddError(type, sev, act, null, null, ex, dbg);
             }
@@ -559,8 +559,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error2,
-                    MTErrorObj.Actions.AddLogReport, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -614,8 +614,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error2,
-                    MTErrorObj.Actions.AddLogReport, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -657,7 +657,7 @@ namespace PRIRONOR
 
         private void Imbalances_Changed(object source, ImbalanceReserveEventArgs e)
         {
-            UIPost(x => { imbalancesPanel.Visible = ShowImbalance && Imbalances.Active; }, null, MTErrorObj.Actions.Add);
+            UIPost(x => { imbalancesPanel.Visible = ShowImbalance && Imbalances.Active; }, null, MTErrorObj.Actions.Log);
         }
 
         public void SaveView()
@@ -823,8 +823,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error2,
-                    MTErrorObj.Actions.AddLogReport, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -861,8 +861,8 @@ namespace PRIRONOR
             {
                 // Errors raised while the window is closing are dropped silently.
                 if (IsClosed || IsDisposed) return;
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error2,
-                    MTErrorObj.Actions.AddLogReport, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 

@@ -157,7 +157,7 @@ namespace PRIRONOR
                 // Once more than five post errors have been counted, failures are reported with
                 // the TaskAndProc action instead of Proc only.
                 base.UIPost(_redrawQuote, source, 
-                    PostErrorCount > 5 ? MTErrorObj.Actions.TaskAndProc : MTErrorObj.Actions.Proc);
+                    PostErrorCount > 5 ? MTErrorObj.Actions.Log : MTErrorObj.Actions.Log);
             }
         }
 
@@ -259,14 +259,14 @@ namespace PRIRONOR
                             // A capsule no longer in the trade list is treated as type NONE, so it
                             // only becomes sticky if it is pegged. The list is locked because
                             // other threads modify it.
-                            if (!VTR.TradeCapsuleList.Contains(tc)) ot = OrderType.NONE;
+                            if (!VTR.TradeCapsuleList.Contains(tc)) ot = OrderType.None;
                         }
                         switch (ot)
                         {
                             case OrderType.QUIKSET:
-                            case OrderType.MKT:
-                            case OrderType.LMT:
-                            case OrderType.PEG:
+                            case OrderType.Market:
+                            case OrderType.Limit:
+                            case OrderType.Pegged:
                             case OrderType.HIDE:
                             case OrderType.COIL:
                             case OrderType.RESERVE:
@@ -520,7 +520,7 @@ namespace PRIRONOR
             {
                 // Exceptions are logged rather than rethrown, since this layout can run before the
                 // grid is fully initialised.
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.TaskAndProc, null, null, ex, "null may happen on init of domwindow");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, "null may happen on init of domwindow");
             }
         }
 

@@ -158,11 +158,11 @@ namespace PRIRONOR
                 Rectangle bp = StickyCapOldRPill;       //keep old bounds
                 switch (StickyCap.OrderType)
                 {
-                  case (OrderType.TakeProfit):
-                  case (OrderType.StopLoss):
-                  case (OrderType.TrailStop):
-                  case (OrderType.TrailStopLimit):
-                  case (OrderType.StopLossLimit):
+                  case (OrderType.Limit):
+                  case (OrderType.StopMarket):
+                  case (OrderType.TStopTick):
+                  case (OrderType.TStopLimit):
+                  case (OrderType.StopLimit):
                     // Exit-style orders are priced from the open positions, so the trade capsule
                     // list is passed in.
                     CalcPositionPrice(VTR.TradeCapsuleList, StickyCap);       //also fill position capsule
@@ -199,13 +199,13 @@ namespace PRIRONOR
             }
             else
               labTotVol.Text = "";
-            UIPost(RefreshSides, null, MTErrorObj.Actions.nothing);
+            UIPost(RefreshSides, null, MTErrorObj.Actions.None);
           }
           catch  (Exception err)
           {
             // The last price and increment are logged because the scale arithmetic above is the
             // likely point of failure.
-            MTError.AddError(MTErrorObj.ErrorTypes.criticalerr, MTErrorObj.Severities.error, MTErrorObj.Actions.crashandlog, null, null, err, String.Format("lastSymData.Last={0} + PriceInc={1}", lastSymData?.Last, PriceInc));
+            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Shutdown, null, null, err, String.Format("lastSymData.Last={0} + PriceInc={1}", lastSymData?.Last, PriceInc));
           }
         }
         #endregion RedrawDepth
@@ -510,7 +510,7 @@ namespace PRIRONOR
           }
           catch  (Exception err)
           {
-            MTError.AddError(MTErrorObj.ErrorTypes.criticalerr, MTErrorObj.Severities.error, MTErrorObj.Actions.crashandlog, null, null, err, String.Format("totwidth={0} + WindowWidthWithoutGrid={1}", totwidth, WindowWidthWithoutGrid));
+            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Shutdown, null, null, err, String.Format("totwidth={0} + WindowWidthWithoutGrid={1}", totwidth, WindowWidthWithoutGrid));
           }
           finally
           {

@@ -778,14 +778,14 @@ namespace PRIRONOR
                 {
                     // Drawing errors are logged with the cell bounds, the working rectangle and
                     // the text, unless the window is already closed or disposed.
-                    if (IsClosed || IsDisposed) return; MTError.AddError(MTErrorObj.ErrorTypes.Source, MTErrorObj.Severities.High, MTErrorObj.Actions.Error,
+                    if (IsClosed || IsDisposed) return; MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
                         "DOMWindow.Grid_OwnerDrawCell e.Bounds="+e.Bounds+" rc="+rc+" S="+Score + " ERROR: " + ex.Message, null, ex, "DOMUpdate");
                 }
             }
             catch (Exception ex)
             {
                 // Errors outside the per-cell block are logged only as debug information.
-                if (IsClosed || IsDisposed) return; MTError.AddError(MTErrorObj.ErrorTypes.Source, MTErrorObj.Severities.Info, MTErrorObj.Actions.Debug, null, null, ex);
+                if (IsClosed || IsDisposed) return; MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
     }

@@ -315,7 +315,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(act: MTErrorObj.Actions.Ignore, exception: ex);
+                MTError.AddError(act: MTErrorObj.Actions.None, exception: ex);
             }
 
         }
@@ -454,9 +454,9 @@ namespace PRIRONOR
                         }
                         catch (Exception convertEx)
                         {
-                            MTError.AddError(etype: MTErrorObj.ErrorTypes.Exception
-                                            , sev: MTErrorObj.Severities.Exception
-                                            , act: MTErrorObj.Actions.Ignore
+                            MTError.AddError(etype: MTErrorObj.ErrorTypes.Error
+                                            , sev: MTErrorObj.Severities.High
+                                            , act: MTErrorObj.Actions.None
                                             , mess: null
                                             , exception: convertEx
                                             , details: $"MaxBidPrice={MaxBidPrice.ToString(CultureInfo.InvariantCulture)}, MinBidPrice={minBidPrice.ToString(CultureInfo.InvariantCulture)}, dblPriceInc={dblPriceInc.ToString(CultureInfo.InvariantCulture)}");
@@ -546,7 +546,7 @@ namespace PRIRONOR
             {
                 // An invalid operation adds Shutdown while the window is open. Other errors add
                 // Ignore and trace the raw bid prices for diagnosis.
-                MTErrorObj.Actions act = MTErrorObj.Actions.ExitProgram;
+                MTErrorObj.Actions act = MTErrorObj.Actions.Shutdown;
                 if (!IsClosed && !IsDisposed)
                 {
                     act = act | MTErrorObj.Actions.Shutdown;
@@ -555,10 +555,10 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj.Actions act = MTErrorObj.Actions.ExitProgram;
+                MTErrorObj.Actions act = MTErrorObj.Actions.Shutdown;
                 if (!IsClosed && !IsDisposed)
                 {
-                    act = act | MTErrorObj.Actions.Ignore;
+                    act = act | MTErrorObj.Actions.None;
                 }
                 MTError.AddError(act: act, exception: ex, mess: $"DOMWindow GetDepthData Task ERROR: {ex.Message}", details: "DOM-GETDATA");
 
@@ -611,7 +611,7 @@ namespace PRIRONOR
                         // queued, or later changes would be dropped for good.
                         Interlocked.Exchange(ref LEDUpdaterCount, 0);
                     }
-                }, null, MTErrorObj.Actions.ExitProgram))
+                }, null, MTErrorObj.Actions.Shutdown))
                     Interlocked.Exchange(ref LEDUpdaterCount, 0);
             }
         }

@@ -42,7 +42,7 @@ namespace PRIRONOR
             switch (MTSymbolContract.GetSymbolType(optSymbol))
             {
                 case SymbolType.Future:
-                case SymbolType.FutureOption:
+                case SymbolType.FutureOpt:
                     break;
                 default:
                     optSymbol = null;
@@ -72,7 +72,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(ErrorTypes.App, Severities.Error, Actions.Redraw, null, null, ex);
+                MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex);
             }
 
         }
@@ -92,7 +92,7 @@ namespace PRIRONOR
                 OUT |= OrderUpdateType.Leg_Price;
                 MTSettings.SendToTradeTicket(O, OUT, null, false, null);
             }
-            catch (Exception excp) { MTError.AddError(ErrorTypes.App, Severities.Error, Actions.MouseMove, null, null, excp); }
+            catch (Exception excp) { MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, excp); }
         }
         #endregion
         #region Base Window adjustments
@@ -433,7 +433,7 @@ namespace PRIRONOR
                             return;
 
                         ActiveControl = Grid;
-                    }, null, Actions.Cancel);
+                    }, null, Actions.Log);
                 }
                 SetColorScheme(_colorSchemeID);
                 // This resumes the pause SetParams applied, once all settings are in place.
@@ -455,7 +455,7 @@ namespace PRIRONOR
             }
             catch (Exception x)
             {
-                MTError.AddError(ErrorTypes.App, Severities.Error, Actions.Redraw, null, null, x);
+                MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, x);
             }
 
             // Placed outside the try, so this still runs when setup throws. It records the
@@ -583,7 +583,7 @@ namespace PRIRONOR
             qtyPanel.AllowSmallValues = IsCryptoCurrency;
 
             if (ShowOrderTypes)
-                orderTypePanel.UpdateEnabledOrderTypes(CurrentTradeTicketSettings?.OrderType ?? OrderType.Unknown, "DOM:" + Account?.SiteID);
+                orderTypePanel.UpdateEnabledOrderTypes(CurrentTradeTicketSettings?.OrderType ?? OrderType.None, "DOM:" + Account?.SiteID);
 
             balancesPanel.Symbol = newSymbol.Symbol;
             if (imbalancesPanelCreated)
@@ -671,7 +671,7 @@ namespace PRIRONOR
             }
             catch (Exception x)
             {
-                MTError.AddError(ErrorTypes.App, Severities.Error, Actions.Cancel, null, null, x, "ChartWindow - CLEANUP OpenedEditors: onFormClosed. Form: " + Name);
+                MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, x, "ChartWindow - CLEANUP OpenedEditors: onFormClosed. Form: " + Name);
             }
             OpenedEditors.Clear();
 
@@ -716,7 +716,7 @@ namespace PRIRONOR
                 }
                 catch (Exception x)
                 {
-                    MTError.AddError(ErrorTypes.App, Severities.Error, Actions.Redraw, string.Format("DOMWindow - Cleanup onFormClosed - Streamer Unsubscribe. Form: {0}", Name), null, x, "CLEANUP");
+                    MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, string.Format("DOMWindow - Cleanup onFormClosed - Streamer Unsubscribe. Form: {0}", Name), null, x, "CLEANUP");
                 }
             }
             finally

@@ -34,7 +34,7 @@ namespace PRIRONOR
           {
             if (OrderCap.IsClientOnly)
             {
-              if (OrderCap.OrderType == Trading.OrderType.TrailingStop)
+              if (OrderCap.OrderType == Trading.OrderType.TStop)
               {
                 // A trailing stop keeps its distance from the position price, not an absolute
                 // price. Dropping at 101 with a position price of 100 gives an offset of 1.
@@ -408,7 +408,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.High, MTErrorObj.Actions.Default, null, null, ex);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
       }
     }
 
@@ -445,7 +445,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.High, MTErrorObj.Actions.Default, null, null, ex);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
       }
     }
 

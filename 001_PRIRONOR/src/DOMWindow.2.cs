@@ -519,7 +519,7 @@ namespace PRIRONOR
             // The connector arrow is drawn only for the capsule being placed, only for order types
             // that carry a second price that differs from the first, and never while a drag price
             // is shown.
-            if (PlacingCap && (cap.OrderType == OrderType.HiddenSL || cap.OrderType == OrderType.Trailing || cap.OrderType == OrderType.OffsetLevel)
+            if (PlacingCap && (cap.OrderType == OrderType.StopMarket || cap.OrderType == OrderType.Trailing || cap.OrderType == OrderType.StopMarket)
                 && cap.Price2 != cap.Price && ForcePrice == 0)
             {
                 // This turns the second price into a pixel Y at the middle of its row. The
@@ -591,7 +591,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Normal, MTErrorObj.Actions.ShowDialog, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
         }
 

@@ -337,13 +337,13 @@ namespace PRIRONOR
                     {
                         case OrderType.Limit:
                         case OrderType.MarketIfTouched:
-                        case OrderType.LimitOnOpen:
+                        case OrderType.LOO:
                             mainLeg.LimitPrice = cap.Price.ToDecimal(MidpointRounding.ToEven, 10);
                             break;
-                        case OrderType.Stop:
+                        case OrderType.StopMarket:
                         case OrderType.StopOnClose:
                         case OrderType.LimitIfTouched:
-                        case OrderType.MarketOnClose:
+                        case OrderType.MOC:
                             mainLeg.StopPrice = cap.Price.ToDecimal(MidpointRounding.ToEven, 10);
                             break;
                         case OrderType.StopLimit:
@@ -353,18 +353,18 @@ namespace PRIRONOR
                             if (!Modifying)
                             {
                                 mainLeg.LimitPrice = cap.Price2.ToDecimal(MidpointRounding.ToEven, 10);
-                                mainLeg.LimitPriceType = OrderPriceType.Exact;
+                                mainLeg.LimitPriceType = OrderPriceType.Price;
                             }
                             break;
-                        case OrderType.TrailingStop:
+                        case OrderType.TStop:
                             decimal inc = CurrentTradeTicketSettings.TrailingParamPercentInc;
                             // The trailing amount snaps to a multiple of the increment, with a
                             // minimum of one increment. For example, 0.37 with an increment of 0.1
                             // gives 0.4, and 0.02 gives 0.1.
                             mainLeg.StopPrice = Math.Max(1m, Math.Round(cap.Price.ToDecimal(MidpointRounding.ToEven, 10) / inc, 0)) * inc;
                             break;
-                        case OrderType.TrailingStopLimit:
-                        case OrderType.LimitOnClose:
+                        case OrderType.TStopLimit:
+                        case OrderType.LOC:
                             mainLeg.LimitPrice = cap.Price2.ToDecimal(MidpointRounding.ToEven, 10);
                             mainLeg.StopPrice = cap.Price.ToDecimal(MidpointRounding.ToEven, 10);
                             break;
@@ -372,10 +372,10 @@ namespace PRIRONOR
                 }
                 switch (mainLeg.TIF)
                 {
-                    case OrderTimeInForce.GoodThruDate:
+                    case OrderTimeInForce.GTD:
                     case OrderTimeInForce.GoodThruAuction:
                     case OrderTimeInForce.GoodThruCrossing:
-                    case OrderTimeInForce.GoodThruFullOrKill:
+                    case OrderTimeInForce.FOK:
                         DateTime day180 = mainLeg.TIFDate;
                         // An expiry already in the past is replaced with a date 178 days ahead,
                         // taken at midnight. The same date is then applied to every leg so that
@@ -441,29 +441,29 @@ namespace PRIRONOR
             {
                 case OrderType.Limit:
                 case OrderType.MarketIfTouched:
-                case OrderType.LimitOnOpen:
+                case OrderType.LOO:
                     newLeg.LimitPrice = Convert.ToDecimal(cap.Price);
                     break;
-                case OrderType.Stop:
+                case OrderType.StopMarket:
                 case OrderType.LimitIfTouched:
-                case OrderType.MarketOnClose:
+                case OrderType.MOC:
                     newLeg.StopPrice = Convert.ToDecimal(cap.Price);
                     break;
                 case OrderType.StopLimit:
-                case OrderType.LimitOnClose:
+                case OrderType.LOC:
                     newLeg.StopPrice = Convert.ToDecimal(cap.Price);
                     newLeg.LimitPrice = Convert.ToDecimal(cap.Price2);
                     break;
-                case OrderType.TrailingStop:
+                case OrderType.TStop:
                     decimal inc = CurrentTradeTicketSettings.TrailingParamPercentInc;
                     newLeg.StopPrice = Math.Max(1m, Math.Round(cap.Price.ToDecimal(MidpointRounding.ToEven, 10) / inc, 0)) * inc;
                     break;
-                case OrderType.TrailingStopLimit:
+                case OrderType.TStopLimit:
                     newLeg.StopPrice = Convert.ToDecimal(cap.Price);
                     newLeg.LimitPrice = Convert.ToDecimal(cap.Price2);
                     break;
-                case OrderType.OneCancelsOther:
-                case OrderType.OneTriggersOther:
+                case OrderType.OCO:
+                case OrderType.Conditional:
                 case OrderType.OneCancelsOtherAdvanced:
                     break;
             }
@@ -526,11 +526,11 @@ namespace PRIRONOR
             }
             catch (ArgumentException ae)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display, null, null, ae);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ae);
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
             }
         }
 
@@ -583,10 +583,10 @@ namespace PRIRONOR
         }
         void btCancelBuy_Click(object sender, EventArgs e)
         {
-            OrderAction Act = OrderAction.Both;
+            OrderAction Act = (OrderAction.AllBuys | OrderAction.AllSells);
             if (sender == btCancelBuy) Act = OrderAction.Buy;
             else if (sender == btCancelSell) Act = OrderAction.Sell;
-            else Act = OrderAction.Both;
+            else Act = (OrderAction.AllBuys | OrderAction.AllSells);
             TRADE_CancelAll(Act);
         }
 
@@ -596,7 +596,7 @@ namespace PRIRONOR
         /// mouse. The actual work is done by _cancelAll, either directly or through the auth
         /// prompt.
         /// </summary>
-        public bool TRADE_CancelAll(OrderAction action = OrderAction.Both, CapsuleType CapType = CapsuleType.All, string sUnderCapOrderID = null)
+        public bool TRADE_CancelAll(OrderAction action = (OrderAction.AllBuys | OrderAction.AllSells), CapsuleType CapType = CapsuleType.All, string sUnderCapOrderID = null)
         {
             if (!TradeAccount.AllowTrading(Account, "Cancelling Orders")) return false;
             if (MTLogging.Level(10)) System.Diagnostics.Trace.WriteLine("DOMWindow.TRADE_CancelAll CALLED FOR account " + Account.AccountID + " : Window : " + base.SafeText, "~INF~");
@@ -611,7 +611,7 @@ namespace PRIRONOR
                 string sOpenWord = null;
                 switch (action)
                 {
-                    case OrderAction.Both:
+                    case (OrderAction.AllBuys | OrderAction.AllSells):
                         sActionWord = "";
                         // For example, Buy with Unsent gives the title "Cancel ALL Unsent BUY
                         // Orders". With Open, the buy or sell word is dropped.
@@ -650,7 +650,7 @@ namespace PRIRONOR
                 if ((_cancelCapType & CapsuleType.Open) != 0)
                 {
                     bool BuySide = _cancelAllAction == OrderAction.Buy;
-                    bool Both = _cancelAllAction == OrderAction.Both;
+                    bool Both = _cancelAllAction == (OrderAction.AllBuys | OrderAction.AllSells);
                     // This collects the distinct broker order IDs on the chosen side, excluding
                     // errored, filled, uncancellable, modify and client-only capsules. The IDs are
                     // read from TheTransaction, so a non-empty cap.OrderID is assumed to imply a

@@ -77,7 +77,7 @@ namespace PRIRONOR
 					}
 					catch (Exception ex)
 					{
-						MTError.AddError(MTErrorObj.ErrorTypes.HardFault, MTErrorObj.Severities.Bug, MTErrorObj.Actions.KeepRunning, null, null, ex);
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 					}
 				}
 
@@ -621,8 +621,8 @@ namespace PRIRONOR
 			{
 				switch (MovingCap.OrderType)
 				{
-				case OrderType.TrailStop:
-				case OrderType.TrailStopLimit:
+				case OrderType.TStopTick:
+				case OrderType.TStopLimit:
 					// Trailing stops keep the gap between Price and Price2. For example, Price 100
 					// with Price2 98 is a gap of 2, so a new price of 105 gives Price2 103.
 					double off = MovingCap.Price - MovingCap.Price2;
@@ -633,7 +633,7 @@ namespace PRIRONOR
 
 					break;
 
-				case OrderType.TrailStopPct:
+				case OrderType.TStopPT:
 					double off1 = MovingCap.Price - MovingCap.Price2;
 
 					double newLimit1 = (double)NewPrice - off1;
@@ -680,7 +680,7 @@ namespace PRIRONOR
 
 			// Crypto quantities are truncated to 8 decimal places; all others use MTTruncate's
 			// default. A result of zero leaves the quantity as it was.
-			if (!isCrypto && MTSymbolContract.GetSymbolType(StrSymbol).In(SymbolType.Crypto, SymbolType.CryptoSwap))
+			if (!isCrypto && MTSymbolContract.GetSymbolType(StrSymbol).In(SymbolType.Crypto, SymbolType.CryptoFut))
 				isCrypto = true;
 
 			if (isCrypto)
@@ -759,7 +759,7 @@ namespace PRIRONOR
 					tmp = NewPriceValue < (double)decimal.MinValue || MTUtil.SameDouble(origCap.Price, NewPriceValue);
 					if (tmp)
 					{
-						tmp = (origCap.OrderType & (OrderType.TrailStop | OrderType.TrailStopLimit | OrderType.TrailStopPct)) == OrderType.Unknown ||
+						tmp = (origCap.OrderType & (OrderType.TStopTick | OrderType.TStopLimit | OrderType.TStopPT)) == OrderType.None ||
 							newPrice2Value < (double)decimal.MinValue || MTUtil.SameDouble(origCap.Price2, newPrice2Value);
 					}
 				}
@@ -829,7 +829,7 @@ namespace PRIRONOR
 
 						break;
 
-					case OrderType.Stop:
+					case OrderType.StopMarket:
 
 						last = lastSymData.Last;
 
@@ -837,15 +837,15 @@ namespace PRIRONOR
 
 						break;
 
-					case OrderType.TrailStop:
-					case OrderType.TrailStopLimit:
+					case OrderType.TStopTick:
+					case OrderType.TStopLimit:
 
 						if (newPrice2Value != double.MinValue)
 							newCap.Price2 = newPrice2Value;
 
 						break;
 
-					case OrderType.TrailStopPct:
+					case OrderType.TStopPT:
 						last = lastSymData.Last;
 
 						newCap.Price = origCap.BuySide ? last - NewPriceValue : last - NewPriceValue;

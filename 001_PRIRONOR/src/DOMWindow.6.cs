@@ -55,7 +55,7 @@ namespace PRIRONOR
             }
          }
          catch (Exception ex)
-         { MTError.AddError(MTErrorObj.ErrorTypes.App, MTErrorObj.Severities.Warning, MTErrorObj.Actions.UpdateData, null, null, ex); }
+         { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex); }
       }
 
       private void ShowPegOffsetOptions(TradeCapsule cap, PricePegMode pegMode)
@@ -109,7 +109,7 @@ namespace PRIRONOR
             offsetHost.FormClosed += offsetHost_FormClosed;
          }
          catch (Exception ex)
-         { MTError.AddError(MTErrorObj.ErrorTypes.App, MTErrorObj.Severities.Warning, MTErrorObj.Actions.OpenWindow, null, null, ex); }
+         { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex); }
       }
 
       private void offsetHost_ParameterChanged(object sender, PropertyChangedEventArgs e)
@@ -166,7 +166,7 @@ namespace PRIRONOR
             UpdatePeggedCapsules();
          }
          catch (Exception ex)
-         { MTError.AddError(MTErrorObj.ErrorTypes.App, MTErrorObj.Severities.Zero, MTErrorObj.Actions.UpdateData, null, null, ex); }
+         { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.None, MTErrorObj.Actions.Log, null, null, ex); }
          // Cleared after the catch, so it is reset even when applying the selections throws.
          offsetCap = null;
       }
@@ -242,7 +242,7 @@ namespace PRIRONOR
                UIPost(CalcSideLines);
             }
             catch (Exception ex)
-            { MTError.AddError(MTErrorObj.ErrorTypes.App, MTErrorObj.Severities.Warning, MTErrorObj.Actions.UpdateData, null, null, ex); }
+            { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex); }
          }
          finally
          {
@@ -343,7 +343,7 @@ namespace PRIRONOR
                      continue;
                   switch (cap.OrderType)
                   {
-                     case OrderType.Compound:
+                     case OrderType.Bracket:
                      case OrderType.Limit:
                         if (cap.BuySide)
                         {
@@ -530,7 +530,7 @@ namespace PRIRONOR
             }
          }
          catch (Exception ex)
-         { MTError.AddError(MTErrorObj.ErrorTypes.App, MTErrorObj.Severities.Warning, MTErrorObj.Actions.UpdateData, null, null, ex); }
+         { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex); }
       }
 
 
@@ -621,7 +621,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-               MTError.AddError(MTErrorObj.ErrorTypes.App, MTErrorObj.Severities.Warning, MTErrorObj.Actions.UpdateData, null, null, ex, $"DrawModifyArrow: Params: X1={X1}, w={w}, Y1={Y1}, Y2={Y2}, OnRight={OnRight} | Values: Center={center}, R={R}, angle1={angle1}, angle1={angle2}");
+               MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, $"DrawModifyArrow: Params: X1={X1}, w={w}, Y1={Y1}, Y2={Y2}, OnRight={OnRight} | Values: Center={center}, R={R}, angle1={angle1}, angle1={angle2}");
                // The error is logged with its parameters, then rethrown with its original stack
                // trace kept.
                var di = ExceptionDispatchInfo.Capture(ex);

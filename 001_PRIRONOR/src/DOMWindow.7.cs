@@ -32,7 +32,7 @@ namespace PRIRONOR
         /// </summary>
         private Order CreateNewOrderForPlacement(decimal Price, string Col)
         {
-            OrderAction action = Col == "BIDS" ? OrderAction.Buy : OrderAction.SellShort;
+            OrderAction action = Col == "BIDS" ? OrderAction.Buy : OrderAction.Short;
 
             // A pasted buy order can't be placed from the ask column, and a pasted sell can't be
             // placed from the bid column.
@@ -45,7 +45,7 @@ namespace PRIRONOR
 
                 Order tempOrder = new Order(TradeCommandType.Order);
                 TradeLeg leg = tempOrder.AddLeg();
-                leg.Action = Col == "BIDS" ? OrderAction.Buy : OrderAction.SellShort;
+                leg.Action = Col == "BIDS" ? OrderAction.Buy : OrderAction.Short;
                 leg.SpInstructions = GetRibTradeSpInst(false);
                 string route = GetRibTradeRoute();
                 if (!string.IsNullOrWhiteSpace(route))
@@ -55,10 +55,10 @@ namespace PRIRONOR
                 {
                     default:
                         break;
-                    case OrderTimeInForce.Gtd:
-                    case OrderTimeInForce.OnOpen:
-                    case OrderTimeInForce.OnClose:
-                    case OrderTimeInForce.ExtendedDayPlus:
+                    case OrderTimeInForce.GTD:
+                    case OrderTimeInForce.OPG:
+                    case OrderTimeInForce.MOC:
+                    case OrderTimeInForce.Day_ext:
                         // These time-in-force values need an expiry date. It is today's UTC date
                         // plus MaxTIFDays, moved back to the latest valid time of the symbol's
                         // time frame when there is one.
@@ -177,7 +177,7 @@ namespace PRIRONOR
             }
             catch (Exception x)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.SystemRestrict, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ClearState, null, null, x);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, x);
             }
         }
 
@@ -238,7 +238,7 @@ namespace PRIRONOR
                         TradeLeg leg2 = savedOrder.GetLeg();
                         // The panel is synced only when the returned main leg has a defined order
                         // type.
-                        if (leg2 != null && leg2.OrderType != OrderType.Undefined)
+                        if (leg2 != null && leg2.OrderType != OrderType.None)
                         {
                             CurrentOrderType = leg2.OrderType;
                             orderTypePanel.CurrentOrderType = CurrentOrderType;
@@ -250,7 +250,7 @@ namespace PRIRONOR
             }
             catch (Exception x)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.SystemRestrict, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowDialogBox, null, null, x);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, x);
             }
         }
 
@@ -262,7 +262,7 @@ namespace PRIRONOR
 
             // A type chosen on the panel always wins. Otherwise Shift+Ctrl gives StopLimit, Shift
             // gives Limit and Ctrl gives Stop.
-            if (CurrentOrderType == OrderType.Undefined)
+            if (CurrentOrderType == OrderType.None)
             {
                 bool BIDcol = Col == "BIDS";
                 if (ShiftPressed && ControlPressed)
@@ -270,7 +270,7 @@ namespace PRIRONOR
                 else if (ShiftPressed)
                     returnVal = OrderType.Limit;
                 else if (ControlPressed)
-                    returnVal = OrderType.Stop;
+                    returnVal = OrderType.StopMarket;
                 else if (MTSettings.TRADE_DOM_AutoOrderType)
                 {
                     // With automatic typing, a bid below Last rests as a Limit and an ask below
@@ -278,11 +278,11 @@ namespace PRIRONOR
                     // the type stays Limit.
                     if (lastSymData != null && (double)Price < ((SymbolPersistentData)lastSymData).Last)
                     { // below Last
-                        returnVal = BIDcol ? OrderType.Limit : OrderType.Stop;
+                        returnVal = BIDcol ? OrderType.Limit : OrderType.StopMarket;
                     }
                     else if (lastSymData != null)
                     {
-                        returnVal = BIDcol ? OrderType.Stop : OrderType.Limit;
+                        returnVal = BIDcol ? OrderType.StopMarket : OrderType.Limit;
                     }
                 }
                 else
@@ -428,7 +428,7 @@ namespace PRIRONOR
         public OrderType GetTicketEditOrderTypes(SymbolType symbolType, OrderType initialOrderType, string initialRoute)
         {
             // Undefined is returned when there is no account or no trade streamer.
-            OrderType returnVal = OrderType.Undefined;
+            OrderType returnVal = OrderType.None;
 
             if (Account != null)
             {
@@ -511,23 +511,23 @@ namespace PRIRONOR
             switch (theLeg.OrderType)
             {
                 case OrderType.StopLimit:
-                case OrderType.OcoStop:
+                case OrderType.OCO:
                     // The old type decides which existing price seeds the stop and limit. Market
                     // types start both at Last.
                     switch (oldOType)
                     {
                         case OrderType.Market:
                         case OrderType.MarketableLimit:
-                        case OrderType.MarketOnClose:
+                        case OrderType.MOC:
                             theLeg.LimitPrice = last.ToDecimal();
                             theLeg.StopPrice = theLeg.LimitPrice;
                             break;
                         case OrderType.Limit:
-                        case OrderType.OnOpen:
-                        case OrderType.OnClose:
+                        case OrderType.LOO:
+                        case OrderType.LOC:
                             theLeg.StopPrice = theLeg.LimitPrice;
                             break;
-                        case OrderType.Stop:
+                        case OrderType.StopMarket:
                             theLeg.LimitPrice = theLeg.StopPrice;
                             break;
                         case OrderType.StopOco:
@@ -540,7 +540,7 @@ namespace PRIRONOR
                     }
                     cap.Price = (double)theLeg.StopPrice;
                     break;
-                case OrderType.TrailingAmount:
+                case OrderType.TStopDLR:
                 case OrderType.Oco:
                 case OrderType.StopOco:
                     // For these types cap.Price is a distance from the market, not a price. For
@@ -579,7 +579,7 @@ namespace PRIRONOR
                         cap.Price = (double)(Math.Max(1, Math.Round(((double)cap.Price).ToDecimal() / percentinc, 0)) * percentinc);
                     }
                     break;
-                case OrderType.TrailingStop:
+                case OrderType.TStop:
                     {
                         double minTickSize = MinTickSize;
 
@@ -596,18 +596,18 @@ namespace PRIRONOR
                     break;
                 case OrderType.Market:
                 case OrderType.MarketableLimit:
-                case OrderType.MarketOnClose:
+                case OrderType.MOC:
                     cap.Price = last;
                     break;
-                case OrderType.Stop:
+                case OrderType.StopMarket:
                     // When the old type was StopLimit or OcoStop, the existing stop price is kept.
-                    if (oldOType != OrderType.StopLimit && oldOType != OrderType.OcoStop)
+                    if (oldOType != OrderType.StopLimit && oldOType != OrderType.OCO)
                     {
                         theLeg.StopPrice = cap.PositionPrice.ToDecimal();
                         cap.Price = (double)theLeg.StopPrice;
                     }
                     break;
-                case OrderType.Undefined:
+                case OrderType.None:
                 case OrderType.PortfolioSim:
                 default:
                     cap.Price = cap.PositionPrice;
@@ -776,7 +776,7 @@ namespace PRIRONOR
                 }
                 catch (Exception x)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.SystemRestrict, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ClearState, null, null, x);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, x);
                 }
                 finally
                 {

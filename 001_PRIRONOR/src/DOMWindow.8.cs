@@ -321,7 +321,7 @@ namespace PRIRONOR
                             break;
 
                         case PRIRONOR.Trading.OrderType.Trailing:
-                        case PRIRONOR.Trading.OrderType.TrailingStop:        
+                        case PRIRONOR.Trading.OrderType.TStop:        
                         case PRIRONOR.Trading.OrderType.TrailingStopLmtFree:
                             pt = firstOrder.StopPriceType;
                             lp = lastShownLastPrice;
@@ -330,15 +330,15 @@ namespace PRIRONOR
                             // price and a sell trail below it. For example, a sell with an
                             // incremental 2.0 and last 100 gives 98.
                             double sign = firstOrder.IsBuy ? -Math.Abs(tp) : Math.Abs(tp);
-                            if (pt == OrderPriceType.Incremental)
+                            if (pt == OrderPriceType.OffsetPoints)
                                 OutputCap.PositionPrice = (lp) - sign;
-                            else if (pt == OrderPriceType.Percent)
+                            else if (pt == OrderPriceType.OffsetPercent)
                                 OutputCap.PositionPrice = (lp) * (100.0 - sign) / 100;
                             else
                                 OutputCap.PositionPrice = Convert.ToDouble(firstOrder.StopPrice);
                             break;
-                        case PRIRONOR.Trading.OrderType.Stop:                          
-                        case PRIRONOR.Trading.OrderType.StopLmt:
+                        case PRIRONOR.Trading.OrderType.StopMarket:                          
+                        case PRIRONOR.Trading.OrderType.StopLimit:
                         case PRIRONOR.Trading.OrderType.TrailAdjLmtFree:
                             OutputCap.PositionPrice = Convert.ToDouble(firstOrder.StopPrice);
                             break;
@@ -352,7 +352,7 @@ namespace PRIRONOR
                     // when the pasted order is not placed by mouse click, the position set above
                     // decides the capsule price.
                     OutputCap.CalcPriceFromPosition(lastShownLastPrice, dblPriceInc, null);
-					if (firstOrder.OrderType == PRIRONOR.Trading.OrderType.StopLmt || firstOrder.OrderType == PRIRONOR.Trading.OrderType.TrailAdjLmtFree)
+					if (firstOrder.OrderType == PRIRONOR.Trading.OrderType.StopLimit || firstOrder.OrderType == PRIRONOR.Trading.OrderType.TrailAdjLmtFree)
 					{
 						// For stop-limit orders the second price is the limit, expressed relative
 						// to the stop through the leg's limit price type.
@@ -373,8 +373,8 @@ namespace PRIRONOR
                 switch (TransData.OrderType)
                 {
                     case PRIRONOR.Trading.OrderType.Trailing:
-                    case PRIRONOR.Trading.OrderType.TrailingStop:
-                    case PRIRONOR.Trading.OrderType.TrailingStopLmt:
+                    case PRIRONOR.Trading.OrderType.TStop:
+                    case PRIRONOR.Trading.OrderType.TStopLimit:
                     case PRIRONOR.Trading.OrderType.TrailingStopRel:
                         TransData.LimitPrice = 0;
                         TransData.StopPrice = OutputCap.Price;
@@ -385,7 +385,7 @@ namespace PRIRONOR
                         TransData.TrailingParam = OutputCap.Price;
                         TransData.LimitPrice = Convert.ToDouble(mainOrder.LimitPrice);
                         break;
-                    case PRIRONOR.Trading.OrderType.StopLmt:
+                    case PRIRONOR.Trading.OrderType.StopLimit:
                     case PRIRONOR.Trading.OrderType.TrailAdjLmtFree:
                         TransData.LimitPrice = ChartWindow.CalcOffsetPrice(Convert.ToDouble(mainOrder.StopPrice), Convert.ToDouble(mainOrder.LimitPrice), mainOrder.LimitPriceType);
                         TransData.StopPrice = OutputCap.Price;
@@ -515,25 +515,25 @@ namespace PRIRONOR
                         switch (child.OrderType)
                         {
                             case PRIRONOR.Trading.OrderType.Trailing:
-                            case PRIRONOR.Trading.OrderType.TrailingStop:
+                            case PRIRONOR.Trading.OrderType.TStop:
                                 // The trailing distance is the gap between the reference price and
                                 // this child's price, rounded to whole ticks. For example, a
                                 // reference of 100.00, a child at 99.30 and a 0.25 tick give 0.70
                                 // / 0.25 = 2.8, which rounds to 3 and yields 0.75.
                                 child.TrailingParam = Math.Round(Math.Abs(ActingOn - OutputCap.PositionPrice) / MinTickSize) * MinTickSize;
                                 child.LimitPrice = Convert.ToDouble(OutputCap.PositionPrice);
-                                child.LimitPriceType = PRIRONOR.Trading.OrderPriceType.Incremental;
+                                child.LimitPriceType = PRIRONOR.Trading.OrderPriceType.OffsetPoints;
                                 child.StopPrice = Convert.ToDouble(OutputCap.PositionPrice);
                                 OutputCap.Price = child.TrailingParam;
                                 break;
-                            case PRIRONOR.Trading.OrderType.TrailingStopLmt:
+                            case PRIRONOR.Trading.OrderType.TStopLimit:
                                 // The percent trail is the gap as a share of the reference price.
                                 // For example, a reference of 200 and a child at 196 give 4 * 100
                                 // / 200 = 2 percent. A reference of zero would divide by zero.
                                 child.TrailingParam = Math.Abs(ActingOn - OutputCap.PositionPrice) * 100f / ActingOn;
                                 OutputCap.PositionPrice = PlacingCaps[whichOne].PositionPrice;
                                 child.LimitPrice = Convert.ToDouble(OutputCap.PositionPrice);
-                                child.LimitPriceType = PRIRONOR.Trading.OrderPriceType.Percent;
+                                child.LimitPriceType = PRIRONOR.Trading.OrderPriceType.OffsetPercent;
                                 child.StopPrice = Convert.ToDouble(OutputCap.PositionPrice);
                                 OutputCap.Price = child.TrailingParam;
                                 break;
@@ -545,7 +545,7 @@ namespace PRIRONOR
                                 child.TrailingParam = Math.Round(Math.Abs(ActingOn - OutputCap.PositionPrice) / MinTickSize);
                                  OutputCap.PositionPrice = PlacingCaps[whichOne].PositionPrice;
                                 break;
-                            case PRIRONOR.Trading.OrderType.StopLmt:
+                            case PRIRONOR.Trading.OrderType.StopLimit:
                             case PRIRONOR.Trading.OrderType.TrailAdjLmtFree:
                                 child.StopPrice = Convert.ToDouble(OutputCap.PositionPrice);
                                 child.LimitPrice = Convert.ToDouble(OutputCap.PositionPrice);
@@ -559,7 +559,7 @@ namespace PRIRONOR
                             case PRIRONOR.Trading.OrderType.TrailingStopLmtFree:
                                 child.TrailingParam = Math.Round(Math.Abs(ActingOn - OutputCap.PositionPrice) / MinTickSize) * MinTickSize;
                                 child.LimitPrice = Convert.ToDouble(OutputCap.PositionPrice);
-                                child.LimitPriceType = PRIRONOR.Trading.OrderPriceType.Incremental;
+                                child.LimitPriceType = PRIRONOR.Trading.OrderPriceType.OffsetPoints;
                                 child.StopPrice = Convert.ToDouble(OutputCap.PositionPrice);
                                 OutputCap.Price = child.TrailingParam;
 

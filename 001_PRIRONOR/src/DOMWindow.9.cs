@@ -205,7 +205,7 @@ public partial class DOMWindow : TradeWindowBase, IMessageFilter,ISharableObject
                             switch (cap.OrderType)
                             {
                                 case OrderType.StopLimit:
-                                case OrderType.MIT:
+                                case OrderType.MarketIfTouched:
                                 {
                                     // order has stopPrice AND a limitPrice
                                     // draw the second line
@@ -357,7 +357,7 @@ public partial class DOMWindow : TradeWindowBase, IMessageFilter,ISharableObject
         }
         catch (Exception err)
         {
-            MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.Debug, null, null, err, null);
+            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, err, null);
         }
         finally
         {

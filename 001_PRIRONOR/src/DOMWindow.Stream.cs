@@ -44,7 +44,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.SystemError, MTErrorObj.Severities.HandledException, MTErrorObj.Actions.Log, null, null, ex, null);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 }
             }
             finally
@@ -206,7 +206,7 @@ namespace PRIRONOR
             }
             catch (Exception err)
             {
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.GeneralError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, err, null));
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, err, null));
             }
         }
 
@@ -236,7 +236,7 @@ namespace PRIRONOR
             }
             catch (Exception err)
             {
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.GeneralError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, err, null));
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, err, null));
             }
         }
 

@@ -339,11 +339,11 @@ namespace PRIRONOR {
                 RedrawDepth(null);//null to not reset the dom's top orderid
                 // The first post is discarded on failure, with no logging, and is simply tried
                 // again once.
-                if (!UIPost(DoCapsuleButtons, null, MTErrorObj.Actions.Discard))
+                if (!UIPost(DoCapsuleButtons, null, MTErrorObj.Actions.None))
                     UIPost(DoCapsuleButtons);
 
                 //for SQA-3893
-                if (!UIPost(CalcSideLines, null, MTErrorObj.Actions.Discard))
+                if (!UIPost(CalcSideLines, null, MTErrorObj.Actions.None))
                     UIPost(CalcSideLines);
             } catch (Exception ex) {
                 MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);

@@ -177,7 +177,7 @@ namespace PRIRONOR
 
         [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "DestroyIcon")]
         private static extern bool DestroyIcon(IntPtr handle);
-        private OrderType CurrentTradeCursorType = OrderType.Unknown;
+        private OrderType CurrentTradeCursorType = OrderType.None;
         private bool CurrentTradeCursorBuy = false;
         private Order CurrentTradeCursorOrder = null;
         private Order PlacingOrder;
@@ -284,15 +284,15 @@ namespace PRIRONOR
                     int signOfPrice = leg.IsBuy ? 1 : -1;
                     switch (orderType)
                     {
-                        case OrderPriceType.Percent:
+                        case OrderPriceType.OffsetPercent:
                             // Percent offset: with parent at 50.00 and a buy leg of 2, the leg
                             // sits at 50.00 * 102 / 100 = 51.00.
                             cap1.PositionPrice = cap.PositionPrice * (100 + signOfPrice * System.Convert.ToDouble(orderPrice)) / 100.0;
                             break;
-                        case OrderPriceType.Decimal:
+                        case OrderPriceType.Price:
                             cap1.PositionPrice = cap.PositionPrice + signOfPrice * System.Convert.ToDouble(orderPrice);
                             break;
-                        case OrderPriceType.Ticks:
+                        case OrderPriceType.OffsetTicks:
                             // Tick offset: with 4 ticks and MinTickSize 0.25, a buy leg sits 1.00
                             // above the parent.
                             cap1.PositionPrice = cap.PositionPrice + signOfPrice * orderPrice * MinTickSize;
@@ -315,10 +315,10 @@ namespace PRIRONOR
                 // so those types assume three legs are present.
                 switch (ord.ConditionalType)
                 {
-                    case OrderConditionalType.OTO:
+                    case OrderConditionalType.OTA:
                         DrawModifyArrow(g, cap2[0], cap2[1], Color.White, Color.Black);
                         break;
-                    case OrderConditionalType.OCO:
+                    case OrderConditionalType.OCA:
                         DrawModifyArrow(g, cap2[0], cap2[1], Color.White, Color.Black);
                         DrawModifyArrow(g, cap2[0], cap2[2], Color.White, Color.Black);
                         break;
@@ -332,7 +332,7 @@ namespace PRIRONOR
                         DrawModifyArrow(g, cap2[0], cap2[1], Color.White, Color.Black);
                         DrawModifyArrow(g, cap2[1], cap2[2], Color.White, Color.Black);
                         break;
-                    case OrderConditionalType.OTOCO:
+                    case OrderConditionalType.OTOCA:
                         DrawModifyArrow(g, cap2[0], cap2[1], Color.White, Color.Black, true);
                         break;
                     case OrderConditionalType.None:

@@ -35,7 +35,7 @@ namespace PRIRONOR
                     }
                     catch (System.Exception ex)
                     {
-                        MTErrorObj mtErr = new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Minor, MTErrorObj.Actions.Preferred,
+                        MTErrorObj mtErr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log,
                            null, null, ex, null);
                         MTError.AddError(mtErr);
                     }
@@ -628,7 +628,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Minor, MTErrorObj.Actions.Trader, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
             }
             // When the modify links go from set to cleared, the side panels are repainted once to
             // remove stale lines.

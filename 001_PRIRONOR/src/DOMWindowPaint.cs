@@ -155,7 +155,7 @@ namespace PRIRONOR
 			{
 				// Painting errors are logged as warnings rather than thrown out of the paint
 				// event.
-				MTError.AddError(MTErrorObj.ErrorTypes.IntException, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ErrShowMe, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
 			}
 		}
 	}

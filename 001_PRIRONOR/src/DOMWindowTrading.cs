@@ -51,25 +51,25 @@ namespace PRIRONOR
 			switch (leg.OrderType)
 			{
 				case OrderType.Market:
-				case OrderType.MarketClose:
+				case OrderType.MOC:
 				case OrderType.MarketML:
 					enableTif = false;
 					enableSp = false;
 					break;
 				case OrderType.Limit:
-				case OrderType.Stop:
+				case OrderType.StopMarket:
 				case OrderType.StopLimit:
 					enableSp = false;
 					break;
-				case OrderType.MarketToLimit:
+				case OrderType.MTL:
 				case OrderType.StopLimitML:
 				case OrderType.LimitML:
 				case OrderType.LimitSL:
 				case OrderType.MarketWithProtection:
 					enableSp = false;
 					break;
-				case OrderType.MKT_ON_OPEN:
-				case OrderType.LMT_ON_OPEN:
+				case OrderType.MOO:
+				case OrderType.LOO:
 					enableTif = false;
 					enableSp = false;
 					break;
@@ -217,7 +217,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.IntException, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ErrShowDetails, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
 			}
 		}
 
@@ -441,9 +441,9 @@ namespace PRIRONOR
 				leg.TIF = GetRibTradeTIF();
 				switch (leg.TIF)
 				{
-					case OrderTimeInForce.GoodTillCanceled:
-					case OrderTimeInForce.GoodTillDate:
-					case OrderTimeInForce.ImmediateOrCancel:
+					case OrderTimeInForce.GTC:
+					case OrderTimeInForce.GTD:
+					case OrderTimeInForce.IOC:
 					case OrderTimeInForce.AllOrNone:
 						// These TIFs get an expiry date MaxTIFDays from today in UTC.
 						leg.TIFDate = DateTime.UtcNow.AddDays(CurrentTradeTicketSettings.MaxTIFDays).Date;
@@ -464,7 +464,7 @@ namespace PRIRONOR
 				newCap.XPixPos = 0;
 				switch (OType)
 				{
-					case OrderType.Stop:
+					case OrderType.StopMarket:
 					case OrderType.StopLimit:
 						// Stop types carry the clicked price as the trigger price too.
 						newCap.Price2 = newCap.Price;
@@ -507,7 +507,7 @@ namespace PRIRONOR
 				newCap.XPixPos = 0;
 				switch (OType)
 				{
-					case OrderType.Stop:
+					case OrderType.StopMarket:
 					case OrderType.StopLimit:
 					case OrderType.MarketWithProtection:
 						newCap.Price2 = newCap.Price;

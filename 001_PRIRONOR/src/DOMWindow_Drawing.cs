@@ -81,7 +81,7 @@ namespace PRIRONOR
             dPlacingPrice = leg.LimitPrice;
             // Stop-limit style orders are placed at their stop price; the limit is drawn as a
             // second price relative to it.
-            if (leg.OrderType == OrderType.StopLimit || leg.OrderType == OrderType.LimitStop) {
+            if (leg.OrderType == OrderType.StopLimit || leg.OrderType == OrderType.StopLimit) {
               dPlacingPrice = leg.StopPrice;
             }
             // A trailing stop stores its distance in StopPrice, so the drawn price is taken from
@@ -106,15 +106,15 @@ namespace PRIRONOR
           var y = ((targetRow - Grid.TopRow - 1) * rh) + Grid.GetCellRect(Grid.TopRow, 0).Bottom;
 
           TradeCapsule cap = CreateNewTradeCapsule(0, leg.IsBuy, leg.OrderType, false, false, PricePegMode.None, leg);
-          if (leg.OrderType == OrderType.StopLimit || leg.OrderType == OrderType.LimitStop) {
+          if (leg.OrderType == OrderType.StopLimit || leg.OrderType == OrderType.StopLimit) {
             if (JSONPasteTempSavedOrder != null)
             {
               var pleg = JSONPasteTempSavedOrder.GetLeg(-1);
               // The limit of a pasted order follows the drawn stop price. Auto adds a price
               // distance; Percent scales the price, so 100 with 2 percent gives 102. Otherwise the
               // fixed limit-minus-stop gap is kept, and it is computed only once per capsule.
-              if (pleg.LimitPriceType == OrderPriceType.Auto) cap.Price2 = dblDrawnPrice + Convert.ToDouble(pleg.LimitPrice);
-              else if (pleg.LimitPriceType == OrderPriceType.Percent) cap.Price2 
+              if (pleg.LimitPriceType == OrderPriceType.OffsetPoints) cap.Price2 = dblDrawnPrice + Convert.ToDouble(pleg.LimitPrice);
+              else if (pleg.LimitPriceType == OrderPriceType.OffsetPercent) cap.Price2 
                 = dblDrawnPrice * (1 + (Convert.ToDouble(pleg.LimitPrice) / 100.0));
               else
               {
@@ -133,8 +133,8 @@ namespace PRIRONOR
               var pleg = JSONPasteTempSavedOrder.GetLeg(-1);
               // Same derivation as the stop-limit branch. Without a pasted order, the trailing
               // second price sits on the drawn price itself.
-              if (pleg.LimitPriceType == OrderPriceType.Auto) cap.Price2 = dblDrawnPrice + Convert.ToDouble(pleg.LimitPrice);
-              else if (pleg.LimitPriceType == OrderPriceType.Percent) cap.Price2
+              if (pleg.LimitPriceType == OrderPriceType.OffsetPoints) cap.Price2 = dblDrawnPrice + Convert.ToDouble(pleg.LimitPrice);
+              else if (pleg.LimitPriceType == OrderPriceType.OffsetPercent) cap.Price2
                 = dblDrawnPrice * (1 + (Convert.ToDouble(pleg.LimitPrice) / 100.0));
               else
               {
@@ -199,11 +199,11 @@ namespace PRIRONOR
               double dPriceOffset = Convert.ToDouble(leg.StopPrice != 0 ? leg.StopPrice : leg.LimitPrice);
               OrderPriceType pType = leg.StopPrice != 0 ? leg.StopPriceType : leg.LimitPriceType;
               int mod = 1;
-              if(leg.OrderType == OrderType.TrailingLimit) pType = OrderPriceType.Percent;
+              if(leg.OrderType == OrderType.TrailingLimit) pType = OrderPriceType.OffsetPercent;
               // Offsets for these types are stored unsigned. The sign comes from the side: above
               // the base for a buy and below it for a sell.
               if(leg.OrderType == OrderType.MarketIfTouched || leg.OrderType == OrderType.LimitIfTouched || leg.OrderType == OrderType.TrailingLimit
-                 || leg.OrderType == OrderType.TrailingStop || leg.OrderType == OrderType.Trailing)
+                 || leg.OrderType == OrderType.TStop || leg.OrderType == OrderType.Trailing)
               {
                  dPriceOffset =  Math.Abs(dPriceOffset);
                  mod = leg.IsBuy ? 1 : -1;
@@ -216,7 +216,7 @@ namespace PRIRONOR
                   if (i > 1) dBasePrice = PlacingCaps[1].PositionPrice;
                   break;
 
-                case OrderConditionalType.OCO:
+                case OrderConditionalType.OCA:
                   // OCO siblings are positioned from the market's last price rather than from the
                   // parent order.
                   dBasePrice = dblLastPrice;
@@ -225,16 +225,16 @@ namespace PRIRONOR
 
 
               switch (pType) {
-                case OrderPriceType.Percent:
+                case OrderPriceType.OffsetPercent:
                   // For example, base 200, offset 1.5, sell: 200 * (100 - 1.5) / 100 = 197.
                   acap.PositionPrice = (dBasePrice * (100 + mod*Convert.ToDouble(dPriceOffset)) / 100);
                   break;
 
-                case OrderPriceType.Auto:
+                case OrderPriceType.OffsetPoints:
                   acap.PositionPrice = dBasePrice + mod * Convert.ToDouble(dPriceOffset);
                   break;
 
-                case OrderPriceType.Ticks:
+                case OrderPriceType.OffsetTicks:
                   acap.PositionPrice = dBasePrice + mod * dPriceOffset * MinTickSize;
                   break;
 
@@ -245,7 +245,7 @@ namespace PRIRONOR
               }
               // Snaps the price down to the price increment so it lands on a grid row.
               acap.PositionPrice = Math.Floor((acap.PositionPrice+0.000001)/dblPriceInc)*dblPriceInc;
-              if (leg.OrderType == OrderType.StopLimit || leg.OrderType == OrderType.LimitStop) {
+              if (leg.OrderType == OrderType.StopLimit || leg.OrderType == OrderType.StopLimit) {
                 // The limit is turned into an absolute price once here. The type is then reset to
                 // its default value so later reads use the price as it stands.
                 leg.LimitPrice = Convert.ToDecimal(ChartWindow.CalcOffsetPrice(acap.PositionPrice, Convert.ToDouble(leg.LimitPrice), leg.LimitPriceType));
@@ -263,14 +263,14 @@ namespace PRIRONOR
               PlacingCaps[i] = acap;
             }
             switch (ord.ConditionalType) {
-            case OrderConditionalType.OCO:
+            case OrderConditionalType.OCA:
               DrawModifyArrow(gfxDOM, PlacingCaps[0], PlacingCaps[1], scheme.ConditionalArrow, scheme.ConditionalShadow, true);
               break;
-            case OrderConditionalType.OTO:
+            case OrderConditionalType.OTA:
               DrawModifyArrow(gfxDOM, PlacingCaps[0], PlacingCaps[1], scheme.ConditionalArrow, scheme.ConditionalShadow);
               DrawModifyArrow(gfxDOM, PlacingCaps[0], PlacingCaps[2], scheme.ConditionalArrow, scheme.ConditionalShadow);
               break;
-            case OrderConditionalType.OTOCO:
+            case OrderConditionalType.OTOCA:
               DrawModifyArrow(gfxDOM, PlacingCaps[0], PlacingCaps[1], scheme.ConditionalArrow, scheme.ConditionalShadow);
               DrawModifyArrow(gfxDOM, PlacingCaps[0], PlacingCaps[2], scheme.ConditionalArrow, scheme.ConditionalShadow);
               DrawModifyArrow(gfxDOM, PlacingCaps[1], PlacingCaps[2], scheme.ConditionalArrow, scheme.ConditionalShadow, true);
@@ -310,19 +310,19 @@ namespace PRIRONOR
                   fcap = VTR.TradeCapsuleList.Find( a => !a.IsOldCopy && a.TheTransaction != null && a.TheTransaction == cap.TheTransaction.ChildTransactions[ 1 ] ) ;
                 switch( cap.TheTransaction.ConditionalType )
                 {
-                case OrderConditionalType.OCO: // One Cancels Other
+                case OrderConditionalType.OCA: // One Cancels Other
                   if( dcap != null )
                   {
                     DrawModifyArrow( gfxDOM , cap , dcap , scheme.ConditionalArrow , scheme.ConditionalShadow , true ) ;
                   }
                   break ;
 
-                case OrderConditionalType.OTO:// One Triggers Other
+                case OrderConditionalType.OTA:// One Triggers Other
                   if( dcap != null ) DrawModifyArrow( gfxDOM , cap , dcap , scheme.ConditionalArrow , scheme.ConditionalShadow ) ;
                   if( fcap != null ) DrawModifyArrow( gfxDOM , cap , fcap , scheme.ConditionalArrow , scheme.ConditionalShadow ) ;
                   break ;
 
-                case OrderConditionalType.OTOCO:// OTO + OCO
+                case OrderConditionalType.OTOCA:// OTO + OCO
                   if( dcap != null ) DrawModifyArrow( gfxDOM , cap , dcap , scheme.ConditionalArrow , scheme.ConditionalShadow ) ;
                   if( fcap != null ) DrawModifyArrow( gfxDOM , cap , fcap , scheme.ConditionalArrow , scheme.ConditionalShadow ) ;
                   if( dcap != null && fcap != null ) DrawModifyArrow( gfxDOM , dcap , fcap , scheme.ConditionalArrow , scheme.ConditionalShadow , true ) ;
@@ -368,8 +368,8 @@ namespace PRIRONOR
                     if (t2.TheTransaction.OrderID == cap.TheTransaction.OrderID) {
                       continue; //don't draw arrow from an order to itself
                     }
-                    else if (cap.TheTransaction != null && cap.TheTransaction.ConditionalType == OrderConditionalType.OCO
-                        && t2.TheTransaction != null && t2.TheTransaction.ConditionalType == OrderConditionalType.OCO ){
+                    else if (cap.TheTransaction != null && cap.TheTransaction.ConditionalType == OrderConditionalType.OCA
+                        && t2.TheTransaction != null && t2.TheTransaction.ConditionalType == OrderConditionalType.OCA ){
                       DrawModifyArrow(gfxDOM, t2, cap, scheme.ConditionalArrow, scheme.ConditionalShadow, true); //draw dashes between OCO's
                     }
                     else
@@ -388,15 +388,15 @@ namespace PRIRONOR
         // so an error repeating on every paint becomes visible.
         _overlayPaintErrors++;
         Actions AErr = Actions.Log;
-        if (_overlayPaintErrors > 6) AErr |= Actions.Popup;
-        MTError.AddError(ErrorTypes.Exception, Severities.Error, AErr, null, null, exc, $"DOMWindow PAINT Error.  gridSize={szGrid} for: {this.SafeText} | STACK:\r\n{MiscUtil.GetStackTrace(3)}\r\n");
+        if (_overlayPaintErrors > 6) AErr |= Actions.ShowToUser;
+        MTError.AddError(ErrorTypes.Error, Severities.High, AErr, null, null, exc, $"DOMWindow PAINT Error.  gridSize={szGrid} for: {this.SafeText} | STACK:\r\n{MiscUtil.GetStackTrace(3)}\r\n");
         try {
           if(GridBitmap != null) GridBitmap.Dispose();
           // The bitmap is rebuilt at the last known size so the next paint has a fresh surface.
           GridBitmap = new Bitmap(szGrid.Width, szGrid.Height);
         }
         catch (Exception exc2) {
-          MTError.AddError(ErrorTypes.Exception, Severities.Error, AErr, null, null, exc2, null);
+          MTError.AddError(ErrorTypes.Error, Severities.High, AErr, null, null, exc2, null);
         }
       }
     }
@@ -462,8 +462,8 @@ namespace PRIRONOR
             case OrderType.PostMarket:
             case OrderType.PreMarket:
             case OrderType.Auction:
-            case OrderType.MarketOnOpen:
-            case OrderType.MarketOnClose:
+            case OrderType.MOO:
+            case OrderType.MOC:
               break;
 
             default:
@@ -482,11 +482,11 @@ namespace PRIRONOR
               // MIC and MIO are checked as each other's alternative unless the closest TIF is a
               // single defined enum value, in which case the fallback is cleared.
               switch (ParentOrderTIF) {
-                case OrderTimeInForce.MIC:
-                  fallback = OrderTimeInForce.MIO;
+                case OrderTimeInForce.MOC:
+                  fallback = OrderTimeInForce.OPG;
                   break;
-                case OrderTimeInForce.MIO:
-                  fallback = OrderTimeInForce.MIC;
+                case OrderTimeInForce.OPG:
+                  fallback = OrderTimeInForce.MOC;
                   break;
               }
               // When the current TIF is not GTD or GTT, date-based TIFs are hidden from the list.
@@ -565,7 +565,7 @@ namespace PRIRONOR
         return true;
       }
       catch (Exception exc) {
-        MTError.AddError(ErrorTypes.Exception, Severities.Error, Actions.Popup | Actions.Log, null, null, exc, null);
+        MTError.AddError(ErrorTypes.Error, Severities.High, Actions.ShowToUser | Actions.Log, null, null, exc, null);
       }
       return false;
     }

@@ -424,7 +424,7 @@ namespace PRIRONOR
          }
          catch (Exception ex)
          {
-            MTError.AddError(MTErrorObj.ErrorTypes.Local, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, null, null, ex);
+            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
          }
       } // TileClickHandler
 
@@ -584,7 +584,7 @@ namespace PRIRONOR
          leg.LimitPrice = 20;
          leg.OrderType = OrderType.Limit;
          leg.Quantity = 10;
-         leg.TIF = OrderTimeInForce.GTFExtended;
+         leg.TIF = OrderTimeInForce.GTC_ext;
          (Host?.DropDownParent as TradeWindowBase)?.PendingCommands.Add(order);
          stream.TradeSendCommand(order);
       }
@@ -604,9 +604,9 @@ namespace PRIRONOR
          leg.Symbol = "@ESH19";
          leg.LimitPrice = 2600;
          leg.StopPrice = 2700;
-         leg.OrderType = OrderType.StopLimitOnBid;
+         leg.OrderType = OrderType.StopLimit;
          leg.Quantity = 1;
-         leg.TIF = OrderTimeInForce.GTFExtended;
+         leg.TIF = OrderTimeInForce.GTC_ext;
          (Host?.DropDownParent as TradeWindowBase)?.PendingCommands.Add(order);
          stream.TradeSendCommand(order);
       }
@@ -627,14 +627,14 @@ namespace PRIRONOR
          leg.LimitPrice = 34;
          leg.OrderType = OrderType.Limit;
          leg.Quantity = 1;
-         leg.TIF = OrderTimeInForce.GTFExtended;
+         leg.TIF = OrderTimeInForce.GTC_ext;
          leg = order.AddLeg();
          leg.Action = OrderAction.Sell;
          leg.Symbol = "BAC";
          leg.StopPrice = 19;
-         leg.OrderType = OrderType.StopOnBidorAsk;
+         leg.OrderType = OrderType.StopMarket;
          leg.Quantity = 1;
-         leg.TIF = OrderTimeInForce.GTFExtended;
+         leg.TIF = OrderTimeInForce.GTC_ext;
          (Host?.DropDownParent as TradeWindowBase)?.PendingCommands.Add(order);
          stream.TradeSendCommand(order);
       }
@@ -689,7 +689,7 @@ namespace PRIRONOR
          leg.Action = OrderAction.Sell;
          leg.Symbol = "T";
          leg.StopPrice = 26.90m;
-         leg.OrderType = OrderType.StopOnBidorAsk;
+         leg.OrderType = OrderType.StopMarket;
          leg.Quantity = 100;
          leg.TIF = OrderTimeInForce.GTC;
          leg = order.AddLeg();
@@ -756,7 +756,7 @@ namespace PRIRONOR
          leg.LimitPrice = 68;
          leg.OrderType = OrderType.Limit;
          leg.Quantity = 1;
-         leg.TIF = OrderTimeInForce.GTF;
+         leg.TIF = OrderTimeInForce.GTC;
          leg = order.AddLeg();
          leg.Action = OrderAction.Sell;
          leg.Symbol = "ABT";
@@ -830,7 +830,7 @@ namespace PRIRONOR
          }
          catch (Exception ex)
          {
-            MTError.AddError(MTErrorObj.ErrorTypes.Local, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, null, null, ex);
+            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
          }
       }
 

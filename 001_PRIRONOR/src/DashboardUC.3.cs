@@ -49,7 +49,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.FormWindow, MTErrorObj.Severities.ErrorMessage, MTErrorObj.Actions.NameMe, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 			if (MTLogging.Level(10)) Trace.WriteLine("MTDashboard - PopulateClearMenu FINISHED", "~INF~");
 		}
@@ -78,7 +78,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.FormWindow, MTErrorObj.Severities.ErrorMessage, MTErrorObj.Actions.NameMe, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 		}
 		private void useSmallTilesToolStripMenuItem_Click(object sender, EventArgs e)
@@ -117,7 +117,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.FormWindow, MTErrorObj.Severities.ErrorMessage, MTErrorObj.Actions.NameMe, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 			TurnOffDragging();
 		}
@@ -145,7 +145,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.FormWindow, MTErrorObj.Severities.ErrorMessage, MTErrorObj.Actions.ErrorContinue, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 		}
 		private void subMenu_MouseUp(object sender, MouseEventArgs e)
@@ -200,7 +200,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.FormWindow, MTErrorObj.Severities.ErrorMessage, MTErrorObj.Actions.ErrorContinue, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 		}
 		public Image GetMenuItemImage(ToolStripMenuItem item)
@@ -275,7 +275,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.FormWindow, MTErrorObj.Severities.ErrorMessage, MTErrorObj.Actions.ErrorContinue, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 		}
 		protected override void OnMouseMove(MouseEventArgs e)
@@ -292,7 +292,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.FormWindow, MTErrorObj.Severities.ErrorMessage, MTErrorObj.Actions.ErrorContinue, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 		}
 		protected override void OnKeyDown(KeyEventArgs e)
@@ -314,7 +314,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.FormWindow, MTErrorObj.Severities.ErrorMessage, MTErrorObj.Actions.ErrorMessage, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
 			}
 		}
 		protected override void OnLoad(EventArgs e)
@@ -431,7 +431,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.FormWindow, MTErrorObj.Severities.ErrorMessage, MTErrorObj.Actions.NameMe, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 			finally
 			{
@@ -504,15 +504,15 @@ namespace PRIRONOR
 		/// installs the instance configure it, and a losing thread's instance is discarded.
 		/// StartDelay and RestartDelay of 200 are set only on the winning instance.
 		/// </summary>
-		public MTDelayedAction DelayedActionAlert { get { if (_delayedActionAlert == null) if (Interlocked.CompareExchange(ref _delayedActionAlert, new MTDelayedAction(100, "DashboardAlertUpdates"), null) == null) { _delayedActionAlert.GetSyncContext = GetSyncContext; _delayedActionAlert.ErrorAction = MTErrorObj.Actions.ErrorMessage; _delayedActionAlert.StartDelay = 200; _delayedActionAlert.RestartDelay = 200; } return _delayedActionAlert; } }
+		public MTDelayedAction DelayedActionAlert { get { if (_delayedActionAlert == null) if (Interlocked.CompareExchange(ref _delayedActionAlert, new MTDelayedAction(100, "DashboardAlertUpdates"), null) == null) { _delayedActionAlert.GetSyncContext = GetSyncContext; _delayedActionAlert.ErrorAction = MTErrorObj.Actions.ShowToUser; _delayedActionAlert.StartDelay = 200; _delayedActionAlert.RestartDelay = 200; } return _delayedActionAlert; } }
 		private MTDelayedAction _delayedActionLocateReserve = null;
-		public MTDelayedAction DelayedActionLocateReserve { get { if (_delayedActionLocateReserve == null) if (Interlocked.CompareExchange(ref _delayedActionLocateReserve, new MTDelayedAction(100, "DashboardLocateReseriveUpdates"), null) == null) { _delayedActionLocateReserve.GetSyncContext = GetSyncContext; _delayedActionLocateReserve.ErrorAction = MTErrorObj.Actions.ErrorMessage; _delayedActionLocateReserve.StartDelay = 200; _delayedActionLocateReserve.RestartDelay = 200; } return _delayedActionLocateReserve; } }
+		public MTDelayedAction DelayedActionLocateReserve { get { if (_delayedActionLocateReserve == null) if (Interlocked.CompareExchange(ref _delayedActionLocateReserve, new MTDelayedAction(100, "DashboardLocateReseriveUpdates"), null) == null) { _delayedActionLocateReserve.GetSyncContext = GetSyncContext; _delayedActionLocateReserve.ErrorAction = MTErrorObj.Actions.ShowToUser; _delayedActionLocateReserve.StartDelay = 200; _delayedActionLocateReserve.RestartDelay = 200; } return _delayedActionLocateReserve; } }
 		private MTDelayedAction _delayedActionPaintbars = null;
-		public MTDelayedAction DelayedActionPaintbars { get { if (_delayedActionPaintbars == null) if (Interlocked.CompareExchange(ref _delayedActionPaintbars, new MTDelayedAction(100, "DashboardPaintbarUpdates"), null) == null) { _delayedActionPaintbars.GetSyncContext = GetSyncContext; _delayedActionPaintbars.ErrorAction = MTErrorObj.Actions.ErrorMessage; _delayedActionPaintbars.StartDelay = 200; _delayedActionPaintbars.RestartDelay = 200; } return _delayedActionPaintbars; } }
+		public MTDelayedAction DelayedActionPaintbars { get { if (_delayedActionPaintbars == null) if (Interlocked.CompareExchange(ref _delayedActionPaintbars, new MTDelayedAction(100, "DashboardPaintbarUpdates"), null) == null) { _delayedActionPaintbars.GetSyncContext = GetSyncContext; _delayedActionPaintbars.ErrorAction = MTErrorObj.Actions.ShowToUser; _delayedActionPaintbars.StartDelay = 200; _delayedActionPaintbars.RestartDelay = 200; } return _delayedActionPaintbars; } }
 		private MTDelayedAction _delayedActionAlertLog = null;
-		public MTDelayedAction DelayedActionAlertLog { get { if (_delayedActionAlertLog == null) if (Interlocked.CompareExchange(ref _delayedActionAlertLog, new MTDelayedAction(100, "DashboardAlertLOGUpdates"), null) == null) { _delayedActionAlertLog.GetSyncContext = GetSyncContext; _delayedActionAlertLog.ErrorAction = MTErrorObj.Actions.ErrorMessage; _delayedActionAlertLog.StartDelay = 200; _delayedActionAlertLog.RestartDelay = 200; } return _delayedActionAlertLog; } }
+		public MTDelayedAction DelayedActionAlertLog { get { if (_delayedActionAlertLog == null) if (Interlocked.CompareExchange(ref _delayedActionAlertLog, new MTDelayedAction(100, "DashboardAlertLOGUpdates"), null) == null) { _delayedActionAlertLog.GetSyncContext = GetSyncContext; _delayedActionAlertLog.ErrorAction = MTErrorObj.Actions.ShowToUser; _delayedActionAlertLog.StartDelay = 200; _delayedActionAlertLog.RestartDelay = 200; } return _delayedActionAlertLog; } }
 		private MTDelayedAction _delayedActionTradeLog = null;
-		public MTDelayedAction DelayedActionTradeLog { get { if (_delayedActionTradeLog == null) if (Interlocked.CompareExchange(ref _delayedActionTradeLog, new MTDelayedAction(100, "DashboardTradeLOGUpdates"), null) == null) { _delayedActionTradeLog.GetSyncContext = GetSyncContext; _delayedActionTradeLog.ErrorAction = MTErrorObj.Actions.ErrorMessage; _delayedActionTradeLog.StartDelay = 200; _delayedActionTradeLog.RestartDelay = 200; } return _delayedActionTradeLog; } }
+		public MTDelayedAction DelayedActionTradeLog { get { if (_delayedActionTradeLog == null) if (Interlocked.CompareExchange(ref _delayedActionTradeLog, new MTDelayedAction(100, "DashboardTradeLOGUpdates"), null) == null) { _delayedActionTradeLog.GetSyncContext = GetSyncContext; _delayedActionTradeLog.ErrorAction = MTErrorObj.Actions.ShowToUser; _delayedActionTradeLog.StartDelay = 200; _delayedActionTradeLog.RestartDelay = 200; } return _delayedActionTradeLog; } }
 		#endregion
 		#region MTConentWin STUFF:
 		/// <summary>Gets Whether The Current Content Is Dirty (changed since last SetParams()).</summary>
@@ -564,7 +564,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.FormWindow, MTErrorObj.Severities.ErrorMessage, MTErrorObj.Actions.ErrorContinue, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 			// Returns null only when collecting the values threw.
 			return null;
@@ -593,7 +593,7 @@ namespace PRIRONOR
 				}
 				catch (Exception ex)
 				{
-					MTError.AddError(MTErrorObj.ErrorTypes.FormWindow, MTErrorObj.Severities.ErrorMessage, MTErrorObj.Actions.ErrorContinue, null, null, ex, null);
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 				}
 			}
 			return null;

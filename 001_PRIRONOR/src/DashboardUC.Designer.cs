@@ -46,7 +46,7 @@ namespace PRIRONOR
                 }
                 catch (Exception e)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.OTHER, MTErrorObj.Severities.LOW, MTErrorObj.Actions.CONTINUE, null, null, e, null);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, e, null);
                 }
             }
             base.Dispose(disposing);

@@ -181,7 +181,7 @@ namespace PRIRONOR
           catch (Exception ex) {
             // Errors are logged and swallowed, and the items were already cleared, so the menu can
             // be left partly filled.
-            MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.Ignore, null, null, ex);
+            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
           }
           if (MTLogging.Level(10)) Trace.WriteLine("MTDashboard - PopulateNewPortMenu FINISGED", "~INF~");
         }

@@ -526,7 +526,7 @@ namespace PRIRONOR
                 if(paintExceptionCount < 30)
                 {
                     paintExceptionCount++;
-                    MTErrorObj EObj = new MTErrorObj(MTErrorObj.ErrorTypes.MTerrErrorMain, MTErrorObj.Severities.MTSErrorNoMsg, MTErrorObj.Actions.MTLogIt, exception: UnsaveEx, mess:string.Format("Depth Chart Main_Paint ERROR ({0})", paintExceptionCount));
+                    MTErrorObj EObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, exception: UnsaveEx, mess:string.Format("Depth Chart Main_Paint ERROR ({0})", paintExceptionCount));
                     MTError.AddError(EObj);
                 }
             }
@@ -1402,7 +1402,7 @@ namespace PRIRONOR
             }
             catch (Exception myex)
             {
-                MTErrorObj EObj = new MTErrorObj(MTErrorObj.ErrorTypes.MTerrErrorMain, MTErrorObj.Severities.MTSErrorNoMsg, MTErrorObj.Actions.MTLogIt, exception: myex, mess:string.Format("Depth Chart Paint") );
+                MTErrorObj EObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, exception: myex, mess:string.Format("Depth Chart Paint") );
 
                 MTError.AddError(EObj);
                 // Dropping Bmp makes Main_Paint skip drawing until a later Paint succeeds.

@@ -70,7 +70,7 @@ namespace PRIRONOR
             }
             catch (Exception err)
             {
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.GeneralError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, err, null));
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, err, null));
             }
         }
 
@@ -90,7 +90,7 @@ namespace PRIRONOR
             }
             catch (Exception err)
             {
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.GeneralError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, err, null));
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, err, null));
             }
         }
 

@@ -219,11 +219,11 @@ namespace PRIRONOR
             }
             catch (ArgumentException dce)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Failed, null, null, dce);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, dce);
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.Warning, MTErrorObj.Actions.InvalidAction, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
         
@@ -345,11 +345,11 @@ namespace PRIRONOR
             }
             catch (ArgumentException dce)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Failed, null, null, dce);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, dce);
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.Warning, MTErrorObj.Actions.InvalidAction, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
         void UpdateCapPrice(TradeCapsule cap, decimal NewPrice)
@@ -363,18 +363,18 @@ namespace PRIRONOR
                 double K = cap.GetReferencePriceForTSTOP(lastSymData.Last, VTR.TradeCapsuleList);
                 switch (cap.OrderType)
                 {
-                    case OrderType.TStopLim:
+                    case OrderType.TStopLimit:
                     case OrderType.TStop:
                         cap.Price = Math.Round(Math.Abs(K - (double)NewPrice) / MinTickSize) * MinTickSize;
                         break;
-                    case OrderType.PctTrail:
+                    case OrderType.TStopPT:
                         cap.Price = Math.Abs(K - (double)NewPrice) * 100 / lastSymData.Last;
                         break;
-                    case OrderType.TrailStop:
+                    case OrderType.TStopTick:
                         cap.Price = Math.Round(Math.Abs(K - (double)NewPrice) / MinTickSize);
                         break;
-                    case OrderType.OpenOrder:
-                    case OrderType.LimitOnClose:
+                    case OrderType.Market:
+                    case OrderType.LOC:
                         // These types move both prices and keep the gap between them. With Price
                         // 10 and Price2 9.8, moving to 11 gives Price2 10.8.
                         double offset = cap.Price - cap.Price2;

@@ -33,7 +33,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Report, null, null, ex, "FloatingLogo.FloatingLogoWinInThread");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex, "FloatingLogo.FloatingLogoWinInThread");
 			}
 		}
 	}

@@ -148,7 +148,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogDebug, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
             return null;
         }
@@ -205,7 +205,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogDebug, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
             return null;
         }
@@ -483,7 +483,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
         private void _showDashboard(object dummy = null)
@@ -518,7 +518,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogDebug, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -651,7 +651,7 @@ namespace PRIRONOR
                         sb.AppendLine(moreInfo);
                 }
 
-                List<MTErrorObj> errors = MTError.GetErrors(MTErrorObj.ErrorTypes.All, MTErrorObj.Severities.All, MTErrorObj.Actions.ShowUser);
+                List<MTErrorObj> errors = MTError.GetErrors(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser);
                 if (errors.Count > 0 )
                 {
                     moreInfo=$"Has {errors.Count} Error{(errors.Count > 1 ? "s" : "")}";
@@ -663,7 +663,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogShowUser, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
 
         }
@@ -796,7 +796,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogShowUser, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
         }
         private void NotifyMenu_Click(object sender, EventArgs e)
@@ -1443,7 +1443,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogDebug, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -1533,7 +1533,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
 
         }
@@ -1577,7 +1577,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogDebug, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
 
         }
@@ -1639,9 +1639,9 @@ namespace PRIRONOR
                 {
                     // With no error action given, the default both logs the failure and shows it
                     // to the user.
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
                     errorAction, null, MiscUtil.StackTrace, e, code.ToString());
 
                 MTError.AddError(err);
@@ -1651,9 +1651,9 @@ namespace PRIRONOR
             {
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low, errorAction,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction,
                     null, MiscUtil.StackTrace, e, code.ToString());
                 MTError.AddError(err);
                 return false;
@@ -1674,9 +1674,9 @@ namespace PRIRONOR
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
                     errorAction, null, MiscUtil.StackTrace, e, code.ToString());
 
                 MTError.AddError(err);
@@ -1686,9 +1686,9 @@ namespace PRIRONOR
             {
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low, errorAction,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction,
                     null, MiscUtil.StackTrace, e, code.ToString());
                 MTError.AddError(err);
                 return false;
@@ -1712,9 +1712,9 @@ namespace PRIRONOR
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
                     errorAction, null, MiscUtil.StackTrace, e, code.ToString());
 
                 MTError.AddError(err);
@@ -1724,9 +1724,9 @@ namespace PRIRONOR
             {
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low, errorAction,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction,
                     null, MiscUtil.StackTrace, e, code.ToString());
                 MTError.AddError(err);
                 return false;
@@ -1747,9 +1747,9 @@ namespace PRIRONOR
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
                     errorAction, null, MiscUtil.StackTrace, e, code.ToString());
 
                 MTError.AddError(err);
@@ -1759,9 +1759,9 @@ namespace PRIRONOR
             {
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low, errorAction,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction,
                     null, MiscUtil.StackTrace, e, code.ToString());
                 MTError.AddError(err);
                 return false;

@@ -37,7 +37,7 @@ namespace PRIRONOR
 				}
 				catch (Exception ex)
 				{
-					MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "HelpMapping.SaveValue: " + fileName);
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "HelpMapping.SaveValue: " + fileName);
 				}
 			}
 		}

@@ -249,7 +249,7 @@ namespace PRIRONOR
 				}
 			catch (Exception ex)
 				{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.High, MTErrorObj.Actions.ReportInLog, null, null, ex, string.Format("filter.Count={0}, dataIndex={1}", filter.Count, dataIndex));
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, string.Format("filter.Count={0}, dataIndex={1}", filter.Count, dataIndex));
 				}
 			return -1;
 			}
@@ -663,7 +663,7 @@ namespace PRIRONOR
 				}
 			catch (Exception ex)
 				{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.High, MTErrorObj.Actions.NoImpact, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 				}
 			finally
 				{
@@ -721,7 +721,7 @@ namespace PRIRONOR
 				catch (Exception ex)
 					{
 					if (!IsClosed)
-						PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.High, PRIRONOR.Util.MTErrorObj.Actions.NoImpact, null, null, ex);
+						PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, PRIRONOR.Util.MTErrorObj.Actions.Log, null, null, ex);
 					}
 				}, 
 			false);
@@ -830,7 +830,7 @@ namespace PRIRONOR
 				}
 			catch (Exception ex)
 				{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.High, MTErrorObj.Actions.NoImpact, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 				}
 			}
 		private void Grid_MouseLeaveCell(Object sender, RowColEventArgs e)

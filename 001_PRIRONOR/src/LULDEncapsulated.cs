@@ -128,7 +128,7 @@ namespace PRIRONOR
             ChartData.FullRecalc(true);
 
             DelayedActionDataChanged = new MTDelayedAction(200, "DelayedActionDataChanged");
-            DelayedActionDataChanged.ErrorAction = MTErrorObj.Actions.LogAndAlert;
+            DelayedActionDataChanged.ErrorAction = MTErrorObj.Actions.ShowToUser;
             // only start after 50 ms... helps with some syncing issues
             DelayedActionDataChanged.StartDelay = 50;
 

@@ -80,8 +80,8 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTErrorObj mtE = new MTErrorObj(
-                    MTErrorObj.ErrorTypes.XML,
-                    MTErrorObj.Severities.Warn,
+                    MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.Medium,
                     MTErrorObj.Actions.Log,
                     null, null,
                     ex, null);

@@ -370,7 +370,7 @@ namespace PRIRONOR
 				catch (Exception exc)
 				{
 					if (MTLogging.Level(0))
-						MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.ErrorWarning, MTErrorObj.Actions.None,
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None,
 							$"LevelIIWindow.Grid_OwnerDrawCell ERROR: Symbol{StrSymbol} WinID={WinID}\r\n {exc.Message}", null, exc, "L2DataUpdate");
 				}
 			}
@@ -483,7 +483,7 @@ namespace PRIRONOR
 			} catch (Exception exc)
 			{
 				if (MTLogging.Level(0))
-					MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.ErrorWarning, MTErrorObj.Actions.None, 
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, 
 						$"LevelIIWindow.AggGrid_OwnerDrawCell ERROR: {exc.Message}", null, exc, "L2DataUpdate");
 			}
 		}
@@ -507,7 +507,7 @@ namespace PRIRONOR
 				SetCulture(MTSettings.AppCultureName);
 				UpdateDisplayFormats();
 				RedrawDepth();
-			}, null, PostErrorCount > 5 ? MTErrorObj.Actions.Backoff : MTErrorObj.Actions.None); // Don't erlly raise unless unhappy too long
+			}, null, PostErrorCount > 5 ? MTErrorObj.Actions.Log : MTErrorObj.Actions.None); // Don't erlly raise unless unhappy too long
 
 		}
 
@@ -553,7 +553,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.ErrorNoCorrect, MTErrorObj.Actions.Backoff, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 			}
 		}
 

@@ -354,7 +354,7 @@ namespace PRIRONOR {
 										try {
 											for(int ndx=newitem.Length-1;ndx>row;ndx--) newitem[ndx]=newitem[ndx-1];
 										} catch(Exception ex) {
-											MTError.AddError(MTErrorObj.ErrorTypes.ApplicationError,MTErrorObj.Severities.Medium,MTErrorObj.Actions.Log|MTErrorObj.Actions.Display,
+											MTError.AddError(MTErrorObj.ErrorTypes.Error,MTErrorObj.Severities.Medium,MTErrorObj.Actions.Log|MTErrorObj.Actions.ShowToUser,
 												"LevelIIWindow GetDepthData Task ERROR: "+ex.Message,null,ex,
 												$"Weird L2 trans insertion error: trans.Count={trans.Count} newitem.Length={newitem.Length} row={row}");
 										}
@@ -392,7 +392,7 @@ namespace PRIRONOR {
 										}
 										catch(Exception ex) {
 											string suffix=$"LockedOrderSide={LockedOrderSide}, LockedOrderTransIndex={LockedOrderTransIndex}, LockedOrderRow={LockedOrderRow}, trans.Count={trans.Count}, newitem.Length={newitem.Length}, LockedOrderID={LockedOrderID}";
-											MTError.AddError(MTErrorObj.ErrorTypes.ApplicationError,MTErrorObj.Severities.Medium,MTErrorObj.Actions.Log|MTErrorObj.Actions.Display,
+											MTError.AddError(MTErrorObj.ErrorTypes.Error,MTErrorObj.Severities.Medium,MTErrorObj.Actions.Log|MTErrorObj.Actions.ShowToUser,
 												null,null,ex,suffix);
 										}
 									}
@@ -495,16 +495,16 @@ namespace PRIRONOR {
 			catch(InvalidOperationException ex3) {
 				MTErrorObj.Actions action=MTErrorObj.Actions.Log;
 				// After the window closes, errors are only logged and not displayed.
-				if(!IsClosed && !IsDisposed) action|=MTErrorObj.Actions.Display;
-				MTError.AddError(MTErrorObj.ErrorTypes.ApplicationError,MTErrorObj.Severities.Medium,action,
+				if(!IsClosed && !IsDisposed) action|=MTErrorObj.Actions.ShowToUser;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error,MTErrorObj.Severities.Medium,action,
 						"LevelIIWindow GetDepthData Task ERROR: "+ex3.Message,null,ex3,
 						string.Format("L2 tempBids: {0} tempAsks: {1} PrevBidItems: {2} PrevAskItems: {3}",
 						tempBids?.Length,tempAsks?.Length,PrevBidItems?.Length,PrevAskItems?.Length));
 			}
 			catch(Exception ex5) {
 				MTErrorObj.Actions action=MTErrorObj.Actions.Log;
-				if(!IsClosed && !IsDisposed) action|=MTErrorObj.Actions.Display;
-				MTError.AddError(MTErrorObj.ErrorTypes.ApplicationError,MTErrorObj.Severities.Medium,action,
+				if(!IsClosed && !IsDisposed) action|=MTErrorObj.Actions.ShowToUser;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error,MTErrorObj.Severities.Medium,action,
 						$"LevelIIWindow GetDepthData Task ERROR: {ex5.Message}",null,ex5,"LEVELII-GETDATA");
 			}
 		}

@@ -54,7 +54,7 @@ namespace PRIRONOR
                 }
                 if (ribToggleStart.Pressed != (QuotesActive && !string.IsNullOrWhiteSpace(StreamerID)))
                     ribToggleStart.Pressed = QuotesActive && !string.IsNullOrWhiteSpace(StreamerID);
-            }, null, (PostErrorCount > 5 ? MTErrorObj.Actions.Display : MTErrorObj.Actions.Ignore));
+            }, null, (PostErrorCount > 5 ? MTErrorObj.Actions.ShowToUser : MTErrorObj.Actions.None));
         } // OnQuotesActiveChanged
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace PRIRONOR
         protected virtual void OnStreamerIDChanged(EventArgs e){
             // The UI refresh is posted, but subscribers are raised at once on the calling thread,
             // so they may run before the UI reflects the new streamer.
-            UIPost(UpdateStreamerIDUI, null, MTErrorObj.Actions.Rethrow);
+            UIPost(UpdateStreamerIDUI, null, MTErrorObj.Actions.Log);
             StreamerIDChanged?.Invoke(this, e);
         } // OnStreamerIDChanged
         
@@ -368,7 +368,7 @@ namespace PRIRONOR
             try {
                 ChangeSymbol(optionSymbol);
             } catch (Exception ex) {
-                MTError.AddError(MTErrorObj.ErrorTypes.Feature, MTErrorObj.Severities.Error, MTErrorObj.Actions.Rethrow, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
             }
         } // OptionChainSelected
 
@@ -383,7 +383,7 @@ namespace PRIRONOR
                 // the window has closed.
                 if (IsClosed || IsDisposed || MTShowInTaskbar == MTSettings.SeparateIconForChildWindowsGET) return;
                 MTShowInTaskbar = MTSettings.SeparateIconForChildWindowsGET;
-            }, null, MTErrorObj.Actions.Ignore);
+            }, null, MTErrorObj.Actions.None);
         } // MTSettings_WindowManagementChanged
 
         #endregion
@@ -443,7 +443,7 @@ namespace PRIRONOR
                     _mouseClickTrade(dataRow, clickSide, false);
                 }
             } catch (Exception ex) {
-                PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Feature, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, exception: ex);
+                PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, exception: ex);
             }
         }
 
@@ -523,7 +523,7 @@ namespace PRIRONOR
                     SendToTradeTicket(order, updateTypes, true);
                 }
             } catch (Exception ex) {
-                MTError.AddError(MTErrorObj.ErrorTypes.Feature, MTErrorObj.Severities.Error, MTErrorObj.Actions.Rethrow,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
                     String.Format("L II got an error processing the row Click to trade. Current dataRow=: {1}. ERROR: {0}", ex.Message, dataRow), null, ex, "LII _mouseClickTrade");
             }
         }
@@ -641,7 +641,7 @@ namespace PRIRONOR
                         }
                     }
                 } catch (Exception ex) {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Feature, MTErrorObj.Severities.Error, MTErrorObj.Actions.Rethrow,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
                         String.Format("L II got an error processing the row click. Current dataRow=: {1}. ERROR: {0}", ex.Message, dataRow), null, ex, "LII Row Click");
                 }
                 // A left click always selects the row first; filling the trade ticket happens only
@@ -649,7 +649,7 @@ namespace PRIRONOR
                 if (!TradingEnabled || !MTSettings.TRADE_SingleClickBidAskToTrade) return;
                 _mouseClickTrade(dataRow, clickSide, false);
             } catch (Exception ex) {
-                PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Feature, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, exception: ex);
+                PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, exception: ex);
             }
         }
         #endregion
@@ -718,7 +718,7 @@ namespace PRIRONOR
                 menuItem.Checked = VolumeAlign == TextAlignEnum.LeftCenter;
                 menu.Items.Add(menuItem);
             } catch (Exception ex) {
-                MTError.AddError(MTErrorObj.ErrorTypes.Feature, MTErrorObj.Severities.Error, MTErrorObj.Actions.Rethrow, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
             }
         } // PopulateColumnMenu
 

@@ -63,7 +63,7 @@ namespace PRIRONOR
                     // A splitter distance that conflicts with the panel minimum sizes can throw
                     // during resizing; the error is logged with the sizes involved instead of
                     // breaking the resize.
-                    MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogOnly, null, null, ex, $"splitLevel1.Width={splitLevel1.Width}, newValue={newValue}, Panel1MinSize={splitLevel1.Panel1MinSize}, Panel2MinSize={splitLevel1.Panel2MinSize}");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, $"splitLevel1.Width={splitLevel1.Width}, newValue={newValue}, Panel1MinSize={splitLevel1.Panel1MinSize}, Panel2MinSize={splitLevel1.Panel2MinSize}");
                 }
             }
         }
@@ -92,7 +92,7 @@ namespace PRIRONOR
                             }
                             catch (Exception ex)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogOnly, null, null, ex, null);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
                             }
                         });
                     }
@@ -156,7 +156,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogOnly, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 

@@ -116,7 +116,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Error, PRIRONOR.Util.MTErrorObj.Actions.Display, null, null, ex, null);
+                PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, PRIRONOR.Util.MTErrorObj.Actions.ShowToUser, null, null, ex, null);
             }
             return null;
         }
@@ -269,7 +269,7 @@ namespace PRIRONOR
                 MTSymbolContract cr = new MTSymbolContract(StrSymbol);
                 switch (cr.SymbolType)
                 {
-                    case SymbolType.CRYPTO:
+                    case SymbolType.Crypto:
                     case SymbolType.DEFI:
                         CryptoBalanceResult crb = MTTradeManager.Current.CryptoGetBalance(cr.Symbol, AccountKey);
                         if (crb != null)
@@ -496,23 +496,23 @@ namespace PRIRONOR
                                             {
                                                 case "buys":
                                                     {
-                                                        action = action | (OrderAction.CancelBuy | OrderAction.CancelBuyOVRIDE | OrderAction.CancelOpenBuyLimit);
+                                                        action = action | (OrderAction.AllBuys | OrderAction.AllBuys | OrderAction.AllBuys);
                                                         break;
                                                     }
                                                 case "lastopen":
                                                     {
-                                                        action = action | (OrderAction.CancelLastOpen);
+                                                        action = action | (OrderAction.LastOpen);
                                                         break;
                                                     }
 
                                                 case "sells":
                                                     {
-                                                        action = action | (OrderAction.CancelSell | OrderAction.CancelSellOVRIDE | OrderAction.CancelOpenSellLimit);
+                                                        action = action | (OrderAction.AllSells | OrderAction.AllSells | OrderAction.AllSells);
                                                         break;
                                                     }
                                                 case "all":
                                                     {
-                                                        action = action | (OrderAction.CancelBuy | OrderAction.CancelBuyOVRIDE | OrderAction.CancelOpenBuyLimit | OrderAction.CancelSell | OrderAction.CancelSellOVRIDE | OrderAction.CancelOpenSellLimit);
+                                                        action = action | (OrderAction.AllBuys | OrderAction.AllBuys | OrderAction.AllBuys | OrderAction.AllSells | OrderAction.AllSells | OrderAction.AllSells);
                                                         break;
                                                     }
 
@@ -679,8 +679,8 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTErrorObj.ErrorTypes errorType = MTErrorObj.ErrorTypes.Error;
-                MTErrorObj.Severities severity = MTErrorObj.Severities.Error;
-                MTErrorObj.Actions action = PRIRONOR.Util.MTErrorObj.Actions.Debug;
+                MTErrorObj.Severities severity = MTErrorObj.Severities.High;
+                MTErrorObj.Actions action = PRIRONOR.Util.MTErrorObj.Actions.Log;
                 ExceptionDispatchInfo err = ExceptionDispatchInfo.Capture(ex);
                 PRIRONOR.Util.MTError.AddError(errorType, severity, action, "Error in " + this.GetType().FullName + " UIChange",
                     null, ex, null);
@@ -689,7 +689,7 @@ namespace PRIRONOR
             }
         }
 
-        public bool TRADE_CancelAll(OrderAction action = OrderAction.CancelBuy | OrderAction.CancelBuyOVRIDE | OrderAction.CancelOpenBuyLimit | OrderAction.CancelSell | OrderAction.CancelSellOVRIDE | OrderAction.CancelOpenSellLimit)
+        public bool TRADE_CancelAll(OrderAction action = OrderAction.AllBuys | OrderAction.AllBuys | OrderAction.AllBuys | OrderAction.AllSells | OrderAction.AllSells | OrderAction.AllSells)
         {
             if (!TradeAccount.AllowTrading(Account, "Cancelling Orders"))
                 return false;
@@ -709,17 +709,17 @@ namespace PRIRONOR
                 // asking.
                 switch (action)
                 {
-                    case OrderAction.CancelBuy | OrderAction.CancelBuyOVRIDE | OrderAction.CancelOpenBuyLimit | OrderAction.CancelSell | OrderAction.CancelSellOVRIDE | OrderAction.CancelOpenSellLimit:
+                    case OrderAction.AllBuys | OrderAction.AllBuys | OrderAction.AllBuys | OrderAction.AllSells | OrderAction.AllSells | OrderAction.AllSells:
                         {
                             what = "Open";
                             break;
                         }
-                    case OrderAction.CancelBuy | OrderAction.CancelBuyOVRIDE | OrderAction.CancelOpenBuyLimit:
+                    case OrderAction.AllBuys | OrderAction.AllBuys | OrderAction.AllBuys:
                         {
                             what = " BUY";
                             break;
                         }
-                    case OrderAction.CancelSell | OrderAction.CancelSellOVRIDE | OrderAction.CancelOpenSellLimit:
+                    case OrderAction.AllSells | OrderAction.AllSells | OrderAction.AllSells:
                         {
                             what = " SELL";
                             break;
@@ -763,10 +763,10 @@ namespace PRIRONOR
                 // The masks are compared with equality, not tested bit by bit. Only the exact buy,
                 // sell, both or last-open combinations cancel anything; any other mix cancels
                 // nothing.
-                bool cBid = _cancelAllAction == (OrderAction.CancelBuy | OrderAction.CancelBuyOVRIDE | OrderAction.CancelOpenBuyLimit);
-                bool cAsk = _cancelAllAction == (OrderAction.CancelSell | OrderAction.CancelSellOVRIDE | OrderAction.CancelOpenSellLimit);
-                bool cBoth = (_cancelAllAction == (OrderAction.CancelBuy | OrderAction.CancelBuyOVRIDE | OrderAction.CancelOpenBuyLimit | OrderAction.CancelSell | OrderAction.CancelSellOVRIDE | OrderAction.CancelOpenSellLimit));
-                if (_cancelAllAction == (OrderAction.CancelLastOpen))
+                bool cBid = _cancelAllAction == (OrderAction.AllBuys | OrderAction.AllBuys | OrderAction.AllBuys);
+                bool cAsk = _cancelAllAction == (OrderAction.AllSells | OrderAction.AllSells | OrderAction.AllSells);
+                bool cBoth = (_cancelAllAction == (OrderAction.AllBuys | OrderAction.AllBuys | OrderAction.AllBuys | OrderAction.AllSells | OrderAction.AllSells | OrderAction.AllSells));
+                if (_cancelAllAction == (OrderAction.LastOpen))
                 {
                     // latest starts at DateTime.MinValue, so any cancellable order with a later
                     // OrderDT wins. When OrderDT values tie, the first one seen is kept, with bids

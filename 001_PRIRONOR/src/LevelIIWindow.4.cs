@@ -62,7 +62,7 @@ namespace PRIRONOR
                 switch (orderType)
                 {
                     case PRIRONOR.Trading.OrderType.Limit:
-                    case PRIRONOR.Trading.OrderType.PeggedToMarket:
+                    case PRIRONOR.Trading.OrderType.Pegged:
                         {
                             Prc = Convert.ToDouble(leg.LimitPrice);
                             which = "L";
@@ -71,10 +71,10 @@ namespace PRIRONOR
 
                     case PRIRONOR.Trading.OrderType.Market:
                     case PRIRONOR.Trading.OrderType.MarketIfTouched:
-                    case PRIRONOR.Trading.OrderType.Stop:
+                    case PRIRONOR.Trading.OrderType.StopMarket:
                     case PRIRONOR.Trading.OrderType.StopLimit:
-                    case PRIRONOR.Trading.OrderType.TrailingStop:
-                    case PRIRONOR.Trading.OrderType.TrailingStopLimit:
+                    case PRIRONOR.Trading.OrderType.TStop:
+                    case PRIRONOR.Trading.OrderType.TStopLimit:
                     case PRIRONOR.Trading.OrderType.TrailingMIT:
                         {
                             Prc = Convert.ToDouble(leg.StopPrice);
@@ -461,7 +461,7 @@ namespace PRIRONOR
                     switch (trans.OrderType)
                     {
                         case PRIRONOR.Trading.OrderType.Limit:
-                        case PRIRONOR.Trading.OrderType.PeggedToMarket:
+                        case PRIRONOR.Trading.OrderType.Pegged:
                             {
                                 Prc = trans.LimitPrice;
                                 which = "L";
@@ -470,10 +470,10 @@ namespace PRIRONOR
 
                         case PRIRONOR.Trading.OrderType.Market:
                         case PRIRONOR.Trading.OrderType.MarketIfTouched:
-                        case PRIRONOR.Trading.OrderType.Stop:
+                        case PRIRONOR.Trading.OrderType.StopMarket:
                         case PRIRONOR.Trading.OrderType.StopLimit:
-                        case PRIRONOR.Trading.OrderType.TrailingStop:
-                        case PRIRONOR.Trading.OrderType.TrailingStopLimit:
+                        case PRIRONOR.Trading.OrderType.TStop:
+                        case PRIRONOR.Trading.OrderType.TStopLimit:
                         case PRIRONOR.Trading.OrderType.TrailingMIT:
                             {
                                 Prc = trans.StopPrice;
@@ -870,7 +870,7 @@ namespace PRIRONOR
                         // On a pegged-to-market order the first JSON leg's peg goes to the higher
                         // of the two prices, so the ticket's limit and stop pegs match the two
                         // prices' order.
-                        if (o.GetLeg(0).OrderType == PRIRONOR.Trading.OrderType.PeggedToMarket)
+                        if (o.GetLeg(0).OrderType == PRIRONOR.Trading.OrderType.Pegged)
                         {
                             if (o.GetLeg(0).LimitPrice > o.GetLeg(0).StopPrice)
                             {
@@ -968,7 +968,7 @@ namespace PRIRONOR
             }
             catch (System.Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, "uncaught exception in QuotePanel.notify: " + ex.Message, exception: ex, code: "LevelIIWindow.Trade");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, "uncaught exception in QuotePanel.notify: " + ex.Message, exception: ex, code: "LevelIIWindow.Trade");
             }
         }
 

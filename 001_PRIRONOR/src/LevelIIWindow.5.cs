@@ -58,7 +58,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.SystemError, MTErrorObj.Severities.HandledException, MTErrorObj.Actions.LogAndShow, null, null, ex, null);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
                     }
                 }
                 UpdatePanelPositions();
@@ -657,19 +657,19 @@ namespace PRIRONOR
                             leg1.CostMultiplier = pos1.CostMultiplier;
                             // Options close with SellToClose or BuyToClose depending on IsShort;
                             // stocks and indexes close with CoverShort or Sell.
-                            if (pos1.SymbolType == SymbolType.OPTION)
+                            if (pos1.SymbolType == SymbolType.Option)
                             {
                                 // Option
                                 if (pos1.IsShort == true)
-                                    leg1.Action = OrderAction.SellToClose;
+                                    leg1.Action = OrderAction.SellClose;
                                 else
-                                    leg1.Action = OrderAction.BuyToClose;
+                                    leg1.Action = OrderAction.BuyClose;
                             }
                             else
                             {
                                 // Stock/Index
                                 if (pos1.IsShort == true)
-                                    leg1.Action = OrderAction.CoverShort;
+                                    leg1.Action = OrderAction.Cover;
                                 else
                                     leg1.Action = OrderAction.Sell;
                             }

@@ -317,7 +317,7 @@ namespace PRIRONOR
       catch (Exception ex)
       {
         // On error, whatever text was built so far is still returned.
-        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Diagnose, null, null, ex);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
       }
       // An empty builder yields null instead of an empty string.
       if (sb.Length > 0)
@@ -720,7 +720,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Try_Again, null, null, ex);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
       }
     }
 
@@ -792,7 +792,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Try_Again, null, null, ex);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
       }
     }
   }

@@ -69,10 +69,10 @@ namespace PRIRONOR {
 						// on docking to close the gap.
 						if (showImb) UpdatePanelPositions();
 					}
-				}, null, MTErrorObj.Actions.Redraw);
+				}, null, MTErrorObj.Actions.Log);
 			}
 			catch (Exception w) {
-				MTError.AddError(MTErrorObj.ErrorTypes.Unhandled, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Redraw, null, null, w);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, w);
 				Trace.WriteLine("LevelIIWindow.Imbalances_Changed: ERROR STACK Trace:\r\n" + MiscUtil.GetStackTrace(10));
 			}
 		}
@@ -165,7 +165,7 @@ namespace PRIRONOR {
 				}
 			}
 			catch (Exception w) {
-				MTError.AddError(MTErrorObj.ErrorTypes.Unhandled, MTErrorObj.Severities.Critical, MTErrorObj.Actions.General, null, null, w);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, w);
 			}
 		}
 		private void MenuOptions_Click(object sender, EventArgs e) {
@@ -202,7 +202,7 @@ namespace PRIRONOR {
 				}
 			}
 			catch (Exception w) {
-				MTError.AddError(MTErrorObj.ErrorTypes.Unhandled, MTErrorObj.Severities.Critical, MTErrorObj.Actions.General, null, null, w);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, w);
 			}
 		}
 		private void ribMenuOptions_DropDown(object sender, EventArgs e) {
@@ -255,7 +255,7 @@ namespace PRIRONOR {
 				}
 			}
 			catch (Exception w) {
-				MTError.AddError(MTErrorObj.ErrorTypes.Unhandled, MTErrorObj.Severities.Critical, MTErrorObj.Actions.General, null, null, w);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, w);
 			}
 		}
 		private void MenuColumns_Click(object sender, EventArgs e) {
@@ -322,7 +322,7 @@ namespace PRIRONOR {
 				ResizeAllGridColumns(false);
 			}
 			catch (Exception w) {
-				MTError.AddError(MTErrorObj.ErrorTypes.Unhandled, MTErrorObj.Severities.Critical, MTErrorObj.Actions.General, null, null, w);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, w);
 			}
 		}
 

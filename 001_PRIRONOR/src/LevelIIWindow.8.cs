@@ -84,7 +84,7 @@ namespace PRIRONOR
 			}
 			catch ( Exception err )
 			{
-				MTError.AddError( MTErrorObj.ErrorTypes.GeneralError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Sizing, null, null, err, null );
+				MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, err, null );
 			}
 		}
 
@@ -140,7 +140,7 @@ namespace PRIRONOR
 			catch ( Exception err )
 			{
 				if ( IsClosed || IsDisposed ) return;
-				MTError.AddError( MTErrorObj.ErrorTypes.GeneralError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Sizing, null, null, err, null );
+				MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, err, null );
 			}
 		}
 
@@ -224,7 +224,7 @@ namespace PRIRONOR
 				}
 				catch ( Exception err )
 				{
-					MTErrorObj err1 = new MTErrorObj( MTErrorObj.ErrorTypes.GeneralError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Sizing, null, null, err, null );
+					MTErrorObj err1 = new MTErrorObj( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, err, null );
 					MTError.AddError( err1 );
 				}
 
@@ -273,8 +273,8 @@ namespace PRIRONOR
 						GetDepthData();
 						RedrawDepth();
 					}
-					catch ( Exception err ) { MTError.AddError( PRIRONOR.Util.MTErrorObj.ErrorTypes.GeneralError, PRIRONOR.Util.MTErrorObj.Severities.Error, PRIRONOR.Util.MTErrorObj.Actions.Refresh, null, null, err ); }
-				}, null, MTErrorObj.Actions.Signal );
+					catch ( Exception err ) { MTError.AddError( PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.High, PRIRONOR.Util.MTErrorObj.Actions.Log, null, null, err ); }
+				}, null, MTErrorObj.Actions.Log );
 			}
 		}
 
@@ -322,7 +322,7 @@ namespace PRIRONOR
 				}
 				catch ( Exception err )
 				{
-					MTErrorObj Error = new MTErrorObj( MTErrorObj.ErrorTypes.GeneralError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Sizing, null, null, err, null );
+					MTErrorObj Error = new MTErrorObj( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, err, null );
 					MTError.AddError( Error );
 				}
 			}
@@ -523,7 +523,7 @@ namespace PRIRONOR
 						}
 						catch ( Exception e )
 						{
-							MTError.AddError( MTErrorObj.ErrorTypes.GeneralError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Sizing, $"LevelIIWindow SizingdColumns Task ERROR: {e.Message}", null, e, "LEVELII-SizingColumns" );
+							MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, $"LevelIIWindow SizingdColumns Task ERROR: {e.Message}", null, e, "LEVELII-SizingColumns" );
 						}
 					}
 					/* put this at the end of try - don't reset RightTransWidth on end separator error */
@@ -537,7 +537,7 @@ namespace PRIRONOR
 				}
 				catch ( Exception e )
 				{
-					MTError.AddError( MTErrorObj.ErrorTypes.GeneralError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Sizing, $"LevelIIWindow ResizeAllGridColumns Task ERROR: {e.Message}", null, e, "LEVELII-ResizeAllGridColumns" );
+					MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, $"LevelIIWindow ResizeAllGridColumns Task ERROR: {e.Message}", null, e, "LEVELII-ResizeAllGridColumns" );
 				}
 				PositionLocateReserveHalt( true );
 			}
@@ -625,7 +625,7 @@ namespace PRIRONOR
 				}
 				catch ( Exception e )
 				{
-					MTError.AddError( MTErrorObj.ErrorTypes.GeneralError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Sizing, $"LevelIIWindow ResizeAllAggGrid Task ERROR: {e.Message}", null, e, "LEVELII-ResizeAllAggGrid" );
+					MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, $"LevelIIWindow ResizeAllAggGrid Task ERROR: {e.Message}", null, e, "LEVELII-ResizeAllAggGrid" );
 				}
 				finally
 				{

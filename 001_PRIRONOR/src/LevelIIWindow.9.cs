@@ -111,7 +111,7 @@ namespace PRIRONOR
 			// fails, the counter is stepped back so the next update can post again.
 			if (Interlocked.Exchange(ref numPendingQuoteUpdates, 1L) == 0L)
 			{
-				if (!UIPost(_redrawQuote, source, PostErrorCount > 5L ? MTErrorObj.Actions.AbortRetry : MTErrorObj.Actions.Retry))
+				if (!UIPost(_redrawQuote, source, PostErrorCount > 5L ? MTErrorObj.Actions.Log : MTErrorObj.Actions.Log))
 				{
 					Interlocked.Decrement( ref numPendingQuoteUpdates );
 				}
@@ -266,9 +266,9 @@ namespace PRIRONOR
 				       		GetDepthData();
 				       		RedrawDepth();
 				       	} catch (Exception e) { 
-				       		MTError.AddError(ErrorTypes.Other, Severities.Error, MTErrorObj.Actions.AbortRetry, null, null, e); }
+				       		MTError.AddError(ErrorTypes.Error, Severities.High, MTErrorObj.Actions.Log, null, null, e); }
 				},
-				              null, MTErrorObj.Actions.Retry);
+				              null, MTErrorObj.Actions.Log);
 			}
 		}
 		
@@ -311,7 +311,7 @@ namespace PRIRONOR
 					if (null == Interlocked.CompareExchange<MTDelayedAction>(ref this._delayedActionResizeColumns, new MTDelayedAction(1000, "LevelIIWindow.DelayedActionResizeColumns", (string)null), null))
 					{
 						this._delayedActionResizeColumns.GetSyncContext = new Func<SynchronizationContext>(this.GetSyncContext);
-						this._delayedActionResizeColumns.ErrorAction = MTErrorObj.Actions.Retry;
+						this._delayedActionResizeColumns.ErrorAction = MTErrorObj.Actions.Log;
 					}
 				}
 				return(this._delayedActionResizeColumns);
@@ -458,9 +458,9 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				ErrorTypes errType = ErrorTypes.Other;
-				Severities severity = Severities.Error;
-				Actions action = Actions.Retry;
+				ErrorTypes errType = ErrorTypes.Error;
+				Severities severity = Severities.High;
+				Actions action = Actions.Log;
 				string addMess = String.Format("width={0}, height={1}", width, height);
 				MTError.AddError(errType, severity, action, null, null, e, addMess);
 			}
@@ -474,7 +474,7 @@ namespace PRIRONOR
 					if (null == Interlocked.CompareExchange<MTDelayedAction>(ref this._delayedActionFontChange, new MTDelayedAction(200, "LevelIIWindow.DelayedActionFontChange", (string)null), null))
 					{
 						this._delayedActionFontChange.GetSyncContext = new Func<SynchronizationContext>(this.GetSyncContext);
-						this._delayedActionFontChange.ErrorAction = MTErrorObj.Actions.Retry;
+						this._delayedActionFontChange.ErrorAction = MTErrorObj.Actions.Log;
 					}
 				}
 				return(this._delayedActionFontChange);

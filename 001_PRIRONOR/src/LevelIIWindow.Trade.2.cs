@@ -47,7 +47,7 @@ namespace PRIRONOR {
                         _L2ToolTip.MaximumWidth = 500;
                         MTRibbonForm.ThemeTheControl(this, _L2ToolTip);
                     } catch (Exception e) {
-                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.GUI, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Initialize, null, null, e);
+                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
                         MTError.AddError(err);
                     }
                 }
@@ -153,9 +153,9 @@ namespace PRIRONOR {
 
                 TradeUC._sendOrder(streamer, cmd);
             } catch (ArgumentException e) {
-                MTError.AddError(MTErrorObj.ErrorTypes.GUI, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Validation, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
             } catch (Exception e) {
-                MTError.AddError(MTErrorObj.ErrorTypes.GUI, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Edit, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
             }
         }
 
@@ -273,7 +273,7 @@ namespace PRIRONOR {
                         return;
                     UpdateSourcePanel();
                     UpdateTradeNotice();
-                }, null, MTErrorObj.Actions.Initialize);
+                }, null, MTErrorObj.Actions.Log);
 
                 UpdateLocateReserveButton();
 
@@ -517,8 +517,8 @@ namespace PRIRONOR {
                                 var T = new Trans() { MMID = trans.Routing, Price = trans.LimitPrice, OrderID = trans.OrderID, Size = (isPendingCancel ? trans.QTY : trans.RemainingQTY), Type = trans.OrderType, TheTransaction = _trans, Touched = true };
                                 T.GridRow = 0;
 
-                                if (trans.OrderType == OrderType.Market && trans.TIF == OrderTimeInForce.OnTheClose)
-                                    T.Type = OrderType.MarketOnTheClose;
+                                if (trans.OrderType == OrderType.Market && trans.TIF == OrderTimeInForce.MOC)
+                                    T.Type = OrderType.MOC;
 
                                 if (isFilled) {
                                     T.Price = trans.FilledPrice;
@@ -530,7 +530,7 @@ namespace PRIRONOR {
                                     switch (trans.OrderType) {
                                         // Implicit types
                                         case OrderType.Market:
-                                        case OrderType.MarketOnTheClose:
+                                        case OrderType.MOC:
                                         case OrderType.CrossingMarket: {
                                                 // Market-type orders have no price of their own.
                                                 // They are pinned to an extreme price (1000000 for
@@ -541,21 +541,21 @@ namespace PRIRONOR {
                                                 break;
                                             }
                                         case OrderType.Limit:
-                                        case OrderType.LimitOnTheClose:
+                                        case OrderType.LOC:
                                         case OrderType.CrossingLimit: {
                                                 break;
                                             }
-                                        case OrderType.Stop:
-                                        case OrderType.Stop_limit: {
+                                        case OrderType.StopMarket:
+                                        case OrderType.StopLimit: {
                                                 T.Price = trans.StopPrice;
                                                 break;
                                             }
                                         // Single types
-                                        case OrderType.TrailingStop:
-                                        case OrderType.TrailingStopLimit:
+                                        case OrderType.TStop:
+                                        case OrderType.TStopLimit:
                                         case OrderType.MOC_Stop:
                                         case OrderType.LOC_Stop:
-                                        case OrderType.TrailingStopPercent: {
+                                        case OrderType.TStopPT: {
                                                 T.Price = trans.StopPrice;
                                                 break;
                                             }
@@ -588,7 +588,7 @@ namespace PRIRONOR {
 
                                 // Add a second order for STOP ORDERS
                                 if (isCancellable && trans.OrderType == OrderType.Market_Stop) {
-                                    var SecondT = new Trans() { MMID = trans.Routing, Price = trans.StopPrice, OrderID = trans.OrderID, Size = trans.RemainingQTY, Type = OrderType.Stop, TheTransaction = _trans };
+                                    var SecondT = new Trans() { MMID = trans.Routing, Price = trans.StopPrice, OrderID = trans.OrderID, Size = trans.RemainingQTY, Type = OrderType.StopMarket, TheTransaction = _trans };
                                     if (trans.IsBuy) {
                                         var idx = TransBid.FindIndex((T2) => T2.OrderID == SecondT.OrderID);
                                         if (idx >= 0)
@@ -646,7 +646,7 @@ namespace PRIRONOR {
                         TransAsk.Sort((Trans a, Trans b) => a.Price.CompareTo(b.Price));
                 }
             } catch (Exception e) { 
-                MTError.AddError(MTErrorObj.ErrorTypes.GUI, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Modify, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
             }
 
             GetDepthData();
@@ -686,7 +686,7 @@ namespace PRIRONOR {
                     labelTradeNotice.BackColor = MTThemes.GetColor(Theme_Color.GreenDark);
                 }
             } catch (Exception ex) {
-                MTError.AddError(MTErrorObj.ErrorTypes.GUI, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Modify, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 

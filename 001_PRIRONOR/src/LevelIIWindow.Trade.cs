@@ -69,7 +69,7 @@ namespace PRIRONOR
                 newUC.CurrentQTYChanged += CurrentUC_CurrentQTYChanged;
                 newUC.CustProcessCmdKey += CustProcessCmdKey;
             }
-            catch(Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.ProgramException, MTErrorObj.Severities.Severe, MTErrorObj.Actions.General, null, null, ex); }
+            catch(Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex); }
             finally { Cursor = Cursors.Default; }
 
             // The font size is applied both before and after the ticket is added to the panel.
@@ -164,7 +164,7 @@ namespace PRIRONOR
                 // allows fractional crypto amounts.
                 CurrentQTY = (decimal)MTUtil.MTTruncate(newQTY, 8);
             }
-            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.ProgramException, MTErrorObj.Severities.Severe, MTErrorObj.Actions.UI_Operation, null, null, ex); }
+            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex); }
         }
 
         /// <summary>
@@ -207,7 +207,7 @@ namespace PRIRONOR
 
                 CurrentQTY = (decimal)MTUtil.MTTruncate(newQTY, 0);
             }
-            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.ProgramException, MTErrorObj.Severities.Severe, MTErrorObj.Actions.UI_Operation, null, null, ex); }
+            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex); }
             finally
             {
                 if (MTLogging.Level(10)) Trace.WriteLine($"LevelIIWindow.Trade.BalancesPanel_BalanceClick FINISHED - currencyAmount={currencyAmount}, currentPrice={currentPrice} newQTY={newQTY} CurrentQTY={CurrentQTY} OrderType={leg?.OrderType} leg.LimitPrice={leg?.LimitPrice} on {SafeText}");

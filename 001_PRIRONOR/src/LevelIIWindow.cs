@@ -125,7 +125,7 @@ namespace PRIRONOR
 					}
 					catch (Exception exc)
 					{
-						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogDisplay, null, null, exc);
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, exc);
 					}
 				});
 				// Auto-hide runs at once on the calling thread, while the notice and clearing are
@@ -156,7 +156,7 @@ namespace PRIRONOR
 			}
 			catch (Exception exc)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogDisplay, null, null, exc);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, exc);
 			}
 		}
 
@@ -175,7 +175,7 @@ namespace PRIRONOR
 			}
 			catch (Exception exc)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogDisplay, null, null, exc);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, exc);
 			}
 			finally
 			{
@@ -255,7 +255,7 @@ namespace PRIRONOR
 			}
 			catch (Exception exc)
 			{
-				MTErrorObj obj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.AddInfo, null, null, exc);
+				MTErrorObj obj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exc);
 				MTError.AddError(obj);
 				// On any failure the plain arrow cursor is used so the window remains usable.
 				return Cursors.Arrow;
@@ -670,7 +670,7 @@ namespace PRIRONOR
 			}
 			catch (Exception exc)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.AddInfo, null, null, exc);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exc);
 			}
 			finally
 			{
@@ -780,7 +780,7 @@ namespace PRIRONOR
 			}
 			catch (Exception exc)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.AddInfo, null, null, exc);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exc);
 			}
 		}
 	}

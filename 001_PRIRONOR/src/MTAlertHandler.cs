@@ -473,7 +473,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.ProgramFault, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, $"MTAlertHandler.GetHistTick for {GetType()}: {symData.Symbol}, tickIndex={tickIndex}, minTime={minTime}");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, $"MTAlertHandler.GetHistTick for {GetType()}: {symData.Symbol}, tickIndex={tickIndex}, minTime={minTime}");
 				tick = default;
 				tickIndex = -1;
 				retVal = false;
@@ -551,7 +551,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.ProgramFault, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null,
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null,
 					ex, $"Alert Details: ID: {AlertDef.ID}, {AlertDef.GetDebugDesc()}");
 			}
 		}
@@ -613,8 +613,8 @@ namespace PRIRONOR
 				bool badData = !(symData?.NumTicks > 0);
 				var actions = MTErrorObj.Actions.Log;
 				if (!badData)
-					actions |= MTErrorObj.Actions.Update;
-				MTError.AddError(MTErrorObj.ErrorTypes.ProgramFault, MTErrorObj.Severities.Error, actions,
+					actions |= MTErrorObj.Actions.Log;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions,
 							null, null, ex, $"MTAlertHandler.DATA_QuoteChanged for {GetType()}: {dataSource.Symbol} {(badData ? "ZERO TICKS - no big deal" : "")}");
 			}
 		}

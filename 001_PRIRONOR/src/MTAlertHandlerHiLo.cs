@@ -216,8 +216,8 @@ namespace PRIRONOR
                         bool UseTick = true;
                         switch (dataSource.SymbolType)
                         {
-                            case Shared.SymbolType.Forex:
-                            case Shared.SymbolType.FxFuture:
+                            case Shared.SymbolType.Cash:
+                            case Shared.SymbolType.Future:
                                 // For Forex, ticks flagged as odd lots are skipped entirely.
                                 UseTick = !q.IsOddLot(0d);
                                 break;

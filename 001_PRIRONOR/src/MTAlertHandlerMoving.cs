@@ -491,7 +491,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Alerts, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex,
                     String.Format("MTAlertHandlerMoving.DATA_QuoteChanged , numTicks={0}: {1}", dataSource.NumTicks, dataSource.Symbol));
             }
 

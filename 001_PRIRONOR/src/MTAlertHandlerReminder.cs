@@ -116,7 +116,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.GENERAL, MTErrorObj.Severities.LOW, MTErrorObj.Actions.LOG, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
         private void SetNextTriggerDate(DateTime value)
@@ -142,11 +142,11 @@ namespace PRIRONOR
             }
             catch (ApplicationException ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.WARNING, MTErrorObj.Severities.INFO, MTErrorObj.Actions.LOG, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Warning, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.GENERAL, MTErrorObj.Severities.LOW, MTErrorObj.Actions.LOG, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
             }
 
         }

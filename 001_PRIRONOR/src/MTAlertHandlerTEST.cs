@@ -128,7 +128,7 @@ namespace PRIRONOR
             {
                 // Errors are logged and the call still returns Handled, so one bad update does not
                 // stop alerting; the mark is not moved then.
-                MTError.AddError(MTErrorObj.ErrorTypes.HighlightAlert, MTErrorObj.Severities.MustFix, MTErrorObj.Actions.Clear, null, null, ex, $"MTAlertHandlerTradeSize.QuoteChanged for {GetType()}: {dataSource.Symbol}");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, $"MTAlertHandlerTradeSize.QuoteChanged for {GetType()}: {dataSource.Symbol}");
 
             }
             return AlertUpdateResponse.Handled; //done for cleanup after child

@@ -301,7 +301,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.P_SYSTEM_HANDLED, MTErrorObj.Severities.Error, MTErrorObj.Actions.LogAndDisplay, null, null, e, string.Format("MTAlertHandlerVolumeInc.DATA_QuoteChanged , numTicks={0}: {1}", dataSource.NumTicks, dataSource.Symbol));
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e, string.Format("MTAlertHandlerVolumeInc.DATA_QuoteChanged , numTicks={0}: {1}", dataSource.NumTicks, dataSource.Symbol));
 			}
 		}
 
@@ -343,11 +343,11 @@ namespace PRIRONOR
 			}
 			catch (ArgumentOutOfRangeException e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.P_SYSTEM_HANDLED, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, e, string.Format("MTAlertHandlerVolumeInc.DATA_QuoteChanged , numTicks={0}: {1}", dataSource.NumTicks, dataSource.Symbol));
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e, string.Format("MTAlertHandlerVolumeInc.DATA_QuoteChanged , numTicks={0}: {1}", dataSource.NumTicks, dataSource.Symbol));
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.P_SYSTEM_HANDLED, MTErrorObj.Severities.Error, MTErrorObj.Actions.LogAndDisplay, null, null, e, string.Format("MTAlertHandlerVolumeInc.DATA_QuoteChanged , numTicks={0}: {1}", dataSource.NumTicks, dataSource.Symbol));
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e, string.Format("MTAlertHandlerVolumeInc.DATA_QuoteChanged , numTicks={0}: {1}", dataSource.NumTicks, dataSource.Symbol));
 			}
 
 			return true;

@@ -215,7 +215,7 @@ namespace PRIRONOR
 				}
 				catch(Exception e)
 				{
-					MTError.AddError(MTErrorObj.ErrorTypes.Alert, MTErrorObj.Severities.Advisory, MTErrorObj.Actions.Debug, null, null, e, $"{nameof(MTAlertManager)}.{nameof(Start)} - Orphaned Trendline Errors");
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e, $"{nameof(MTAlertManager)}.{nameof(Start)} - Orphaned Trendline Errors");
 				}
 
 				var TempList = Alerts.ToList();
@@ -373,7 +373,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Alert, MTErrorObj.Severities.Advisory, MTErrorObj.Actions.Debug, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
 			}
 		}
 
@@ -533,7 +533,7 @@ namespace PRIRONOR
 					extraMsg.AppendFormat("LineID={0}, ChartWindowStoredID={1}, TimeframeID={2}, ExtendedHours={3}", (alertDef as MTAlertTrendline).LineID, (alertDef as MTAlertTrendline).ChartWindowStoredID, (alertDef as MTAlertTrendline).TimeframeID, (alertDef as MTAlertTrendline).ExtendedHours);
 				}
 
-				MTError.AddError(MTErrorObj.ErrorTypes.Alert, MTErrorObj.Severities.Advisory, MTErrorObj.Actions.Debug, null, null, ex, extraMsg.ToString());
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, extraMsg.ToString());
 				return null;
 			}
 		}
@@ -603,7 +603,7 @@ namespace PRIRONOR
 							}
 							catch (Exception ex)
 							{
-								MTError.AddError(MTErrorObj.ErrorTypes.Alert, MTErrorObj.Severities.Advisory, MTErrorObj.Actions.Debug, null, null, ex);
+								MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
 							}
 						}
 
@@ -629,7 +629,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Alert, MTErrorObj.Severities.Advisory, MTErrorObj.Actions.Debug, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
 			}
 		}
 
@@ -997,7 +997,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Alert, MTErrorObj.Severities.Advisory, MTErrorObj.Actions.Debug, null, null, ex,
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex,
 					string.Format("ALERT TriggerPayload: {0}, ID={1}, TRIGGERED: Alert={2}, Symbol={3}, Event Arg={4}", AlertTP.AlertType, AlertTP.AlertDef.ID, AlertTP.AlertDef.Desc, AlertTP.SymbolStr, e));
 			}
 		}
@@ -1082,7 +1082,7 @@ namespace PRIRONOR
 			// everything else.
 			if (URL == null || !URL.StartsWith("HTTP", StringComparison.InvariantCultureIgnoreCase))
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Alert, MTErrorObj.Severities.Info, MTErrorObj.Actions.NotSet, "Invalid URL. URL:"+ URL);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.None, "Invalid URL. URL:"+ URL);
 				return false;
 			}
 

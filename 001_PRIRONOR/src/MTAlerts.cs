@@ -150,7 +150,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.LogAndShow, null, null, e);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e);
 			}
 		}
 

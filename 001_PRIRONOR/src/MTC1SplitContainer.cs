@@ -17,12 +17,12 @@ namespace PRIRONOR
             }
             catch(Exception ex)
             {
-                Util.MTErrorObj.Actions action = Util.MTErrorObj.Actions.LogAndAlert;
+                Util.MTErrorObj.Actions action = Util.MTErrorObj.Actions.ShowToUser;
 
                 if (IsDisposed)
-                    action |= Util.MTErrorObj.Actions.OkToErrorIfWindowClosed;
+                    action |= Util.MTErrorObj.Actions.Log;
 
-                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.UI, Util.MTErrorObj.Severities.Medium3x, action, null, null, ex);
+                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Error, Util.MTErrorObj.Severities.Medium, action, null, null, ex);
             }
         }
     }

@@ -214,7 +214,7 @@ namespace PRIRONOR
             }
             catch (Exception ex) 
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ex, null); // Not Localized
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null); // Not Localized
             }
         }
         public ToolStripItemCollection Items => MainPopupMenu.Items;

@@ -38,7 +38,7 @@ namespace PRIRONOR
                         // Configured after publication, so another thread can briefly see the
                         // instance before GetSyncContext, ErrorAction and StartDelay are set.
                         _delayedActionNotifyBackfill.GetSyncContext = GetSyncContext;
-                        _delayedActionNotifyBackfill.ErrorAction = MTErrorObj.Actions.Ignore;
+                        _delayedActionNotifyBackfill.ErrorAction = MTErrorObj.Actions.None;
                         // StartDelay 50 is set separately from the 200 passed to the constructor;
                         // both values apply to the same delayed action.
                         _delayedActionNotifyBackfill.StartDelay = 50L;
@@ -834,7 +834,7 @@ namespace PRIRONOR
             catch (Exception err)
             {
                 // Errors are reported with a message box and the key counts as not handled.
-                MTError.AddError(MTErrorObj.ErrorTypes.Proc, MTErrorObj.Severities.Fail, MTErrorObj.Actions.ShowMessageBox,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser,
                     details: $"action={action} keyData={keyData}", exception: err);
             }
 

@@ -402,12 +402,12 @@ namespace PRIRONOR
                     };
                     try
                     {
-                        if (InvokeRequired) UIPost(a => code(), null, MTErrorObj.Actions.Invoke);
+                        if (InvokeRequired) UIPost(a => code(), null, MTErrorObj.Actions.Log);
                         else code();
                     }
                     catch (Exception e)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Error, MTErrorObj.Actions.Invoke, null, null, e);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
                     }
                 }
             }
@@ -455,7 +455,7 @@ namespace PRIRONOR
                         // If the lock overlay cannot be built, the plain icon is cached, so the
                         // attempt is not repeated for this icon.
                         _currentIconLocked = CurrentIcon;
-                        MTError.AddError(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Error, MTErrorObj.Actions.Invoke, null, null, e);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
                     }
                 }
                 Icon = _currentIconLocked;
@@ -544,12 +544,12 @@ namespace PRIRONOR
                         });
 
                     Thread.Sleep(closeDelay);
-                    UIPost(a => { LockPic.Visible = false; }, null, MTErrorObj.Actions.Invoke);
+                    UIPost(a => { LockPic.Visible = false; }, null, MTErrorObj.Actions.Log);
                 }, "Flash Lock");
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Error, MTErrorObj.Actions.Invoke, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
             }
 
         }
@@ -570,8 +570,8 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Error,
-                    MTErrorObj.Actions.Invoke | MTErrorObj.Actions.Log, null, null, e);
+                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e);
                 MTError.AddError(err);
             }
         }
@@ -766,7 +766,7 @@ namespace PRIRONOR
                 }
                 catch (Exception e)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Error, MTErrorObj.Actions.Invoke, null, null, e);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
                 }
 
             });
@@ -863,10 +863,10 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                var action = MTErrorObj.Actions.Invoke;
+                var action = MTErrorObj.Actions.Log;
                 // Exceptions are logged and thrown again only while the window is still open.
-                if (!IsClosed && !IsDisposed) action |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Throw;
-                MTError.AddError(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Error, action, null, null, e);
+                if (!IsClosed && !IsDisposed) action |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, action, null, null, e);
             }
 
             return true;

@@ -65,7 +65,7 @@ namespace PRIRONOR
                     }
                     catch (ExternalException eEx)
                     {
-                        MTErrorObj eObj = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.DoNothing, null, null, eEx);
+                        MTErrorObj eObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, eEx);
                         MTError.AddError(eObj);
                         return;
                     }
@@ -103,7 +103,7 @@ namespace PRIRONOR
             }
             catch (Exception eEx)
             {
-                MTErrorObj eObj = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, eEx);
+                MTErrorObj eObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, eEx);
                 MTError.AddError(eObj);
             }
         }
@@ -312,7 +312,7 @@ namespace PRIRONOR
             catch (Exception eEx)
             {
                 isError = true;
-                MTErrorObj eObj = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Stop, null, null, eEx);
+                MTErrorObj eObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, eEx);
                 MTError.AddError(eObj);
             }
             finally
@@ -414,7 +414,7 @@ namespace PRIRONOR
             }
             catch (Exception eEx)
             {
-                MTErrorObj eObj = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Warning, MTErrorObj.Actions.DoNothing, null, null, eEx);
+                MTErrorObj eObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, eEx);
                 MTError.AddError(eObj);
             }
             return false;

@@ -283,8 +283,8 @@ namespace PRIRONOR
                     catch(Exception ex)
                     {
                         MTErrorObj.Actions flags = MTErrorObj.Actions.None | MTErrorObj.Actions.Log;
-                        flags |= MTErrorObj.Actions.MessageBox;
-                        MTErrorObj.ErrorTypes errType = MTErrorObj.ErrorTypes.App;
+                        flags |= MTErrorObj.Actions.ShowToUser;
+                        MTErrorObj.ErrorTypes errType = MTErrorObj.ErrorTypes.Error;
                         MTErrorObj.Severities severity = MTErrorObj.Severities.Low;
 
                         MTErrorObj err = new MTErrorObj(errType, severity, flags, null, MiscUtil.StackTrace, ex, $"Type={GetType()}, SafeText={SafeText}");
@@ -322,8 +322,8 @@ namespace PRIRONOR
                 catch (Exception ex)
                 {
                     MTErrorObj.Actions flags = MTErrorObj.Actions.None | MTErrorObj.Actions.Log;
-                    flags |= MTErrorObj.Actions.MessageBox;
-                    MTErrorObj.ErrorTypes errType = MTErrorObj.ErrorTypes.App;
+                    flags |= MTErrorObj.Actions.ShowToUser;
+                    MTErrorObj.ErrorTypes errType = MTErrorObj.ErrorTypes.Error;
                     MTErrorObj.Severities severity = MTErrorObj.Severities.Low;
 
                     MTErrorObj err = new MTErrorObj(errType, severity, flags, null, MiscUtil.StackTrace, ex, $"Type={GetType()}, SafeText={SafeText}");
@@ -389,9 +389,9 @@ namespace PRIRONOR
                 // No notification or message box once the window is closed or the app is shutting
                 // down; the error is only logged.
                 if (!(this.IsClosed || MTSettings.CurrentApp.InShutdown))
-                    flags |= MTErrorObj.Actions.Notify | MTErrorObj.Actions.MessageBox;
+                    flags |= MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser;
 
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.App, MTErrorObj.Severities.Medium, flags, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, flags, null, null, ex, null);
                 MTError.AddError(err);
             }
         }
@@ -529,7 +529,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTErrorObj.Actions flags = MTErrorObj.Actions.Log;
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.App, MTErrorObj.Severities.Low, flags, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, flags, null, null, ex, null);
                 MTError.AddError(err);
 
             }
@@ -621,7 +621,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj objError = new MTErrorObj(MTErrorObj.ErrorTypes.App, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.MessageBox, null, null, ex, null);
+                MTErrorObj objError = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, null, null, ex, null);
                 MTError.AddError(objError);
             }
         }

@@ -65,12 +65,12 @@ namespace PRIRONOR
 			catch (Exception ex)
 			{
 				Trace.WriteLine(string.Format("MTContentWindowLoadQATSettings({0}) EXCEPTION: {1} at Trace: \r\n{2}", OnlyIfLoaded, ex.Message, MiscUtil.StackTrace), "~INF~");
-				MTErrorObj.Actions ac = MTErrorObj.Actions.LogOnly;
+				MTErrorObj.Actions ac = MTErrorObj.Actions.Log;
 				// Bug reporting is skipped when the window is closing or disposed, and for
 				// ObjectDisposedException, since these are expected during teardown.
 				if (!IsDisposed && !IsClosed && !(ex is ObjectDisposedException))
-					ac |= MTErrorObj.Actions.ReportBug;
-				MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Architecture, MTErrorObj.Severities.DebugError, ac, null, null, ex);
+					ac |= MTErrorObj.Actions.Log;
+				MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, ac, null, null, ex);
 				MTError.AddError(er);
 			}
 			finally
@@ -98,10 +98,10 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj.Actions ac = MTErrorObj.Actions.LogOnly;
+				MTErrorObj.Actions ac = MTErrorObj.Actions.Log;
 				if (!IsClosed && !IsDisposed && !MTSettings.CurrentApp.InShutdown)
-					ac |= MTErrorObj.Actions.ReportBug;
-				MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Architecture, MTErrorObj.Severities.DebugError, ac, null, null, ex);
+					ac |= MTErrorObj.Actions.Log;
+				MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, ac, null, null, ex);
 				MTError.AddError(er);
 			}
 			finally
@@ -331,7 +331,7 @@ namespace PRIRONOR
 				}
 				catch (Exception e1)
 				{
-					MTError.AddError(MTErrorObj.ErrorTypes.Architecture, MTErrorObj.Severities.DebugError, MTErrorObj.Actions.PopupDialog, null, null, e1);
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, null, null, e1);
 				}
 			});
 		}
@@ -379,7 +379,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e1)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Architecture, MTErrorObj.Severities.DebugError, MTErrorObj.Actions.PopupDialog, null, null, e1);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, null, null, e1);
 			}
 		}
 
@@ -461,14 +461,14 @@ namespace PRIRONOR
 					}
 					catch (Exception ex)
 					{
-						MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Architecture, MTErrorObj.Severities.DebugError, MTErrorObj.Actions.LogOnly | MTErrorObj.Actions.ReportBug | MTErrorObj.Actions.PopupDialog, null, null, ex);
+						MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, null, null, ex);
 						MTError.AddError(er);
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Architecture, MTErrorObj.Severities.DebugError, MTErrorObj.Actions.LogOnly, null, null, ex);
+				MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
 				MTError.AddError(er);
 			}
 		}
@@ -512,7 +512,7 @@ namespace PRIRONOR
 								return;
 
 							this.Height = ltargetHeight;
-						}, null, MTErrorObj.Actions.LogOnly);
+						}, null, MTErrorObj.Actions.Log);
 					}
 				}
 
@@ -549,7 +549,7 @@ namespace PRIRONOR
 				if (!InvokeRequired)
 					currentState = WindowState;
 
-				MTError.AddError(MTErrorObj.ErrorTypes.Architecture, MTErrorObj.Severities.DebugError, MTErrorObj.Actions.LogOnly | (!IsDisposed && !IsClosed ? MTErrorObj.Actions.ReportBug : MTErrorObj.Actions.None), null, null, ioe, string.Format("IsDisposed={0} IsDisposed={1} InvokeRequired={2}, CurrentState={3}, _lastWindowState={4}, SafeText={5}",
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log | (!IsDisposed && !IsClosed ? MTErrorObj.Actions.Log : MTErrorObj.Actions.None), null, null, ioe, string.Format("IsDisposed={0} IsDisposed={1} InvokeRequired={2}, CurrentState={3}, _lastWindowState={4}, SafeText={5}",
 					IsDisposed, IsClosed, InvokeRequired, currentState, LastWindowState, SafeText));
 			}
 			catch (Exception e1)
@@ -558,7 +558,7 @@ namespace PRIRONOR
 				if (!InvokeRequired)
 					currentState = WindowState;
 
-				MTError.AddError(MTErrorObj.ErrorTypes.Architecture, MTErrorObj.Severities.DebugError, MTErrorObj.Actions.LogOnly | (!IsDisposed && !IsClosed ? MTErrorObj.Actions.ReportBug : MTErrorObj.Actions.None), null, null, e1,
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log | (!IsDisposed && !IsClosed ? MTErrorObj.Actions.Log : MTErrorObj.Actions.None), null, null, e1,
 					string.Format("IsDisposed={0} IsDisposed={1} InvokeRequired={2}, CurrentState={3}, _lastWindowState={4}, SafeText={5}", IsDisposed, IsClosed, InvokeRequired, currentState, LastWindowState, SafeText));
 				// The exception is rethrown with its original stack only while the window is still
 				// alive. During teardown it is only logged.

@@ -191,7 +191,7 @@ namespace PRIRONOR
 					try {
 						base.WndProc(ref m);
 					} catch(Exception ex1) {
-						MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Major, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify | MTErrorObj.Actions.Resend, null,null, ex1);
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null,null, ex1);
 						Trace.WriteLine(String.Format("MTContentWindow.WndProc ERROR WinID={0} m.Msg={1}, m.WParam={2}, m.LParam={3}, SafeText={4} | Stack Trace:\r\n {5}  ", 
 														WinID, m.Msg, m.WParam, m.LParam, SafeText, MiscUtil.StackTrace), "~ERR~");
 					}
@@ -213,8 +213,8 @@ namespace PRIRONOR
             } catch (Exception ex) {
                 MTErrorObj.Actions act = MTErrorObj.Actions.Log;
                 if (!IsClosed && m.Msg != (int)WinAPI.Msg.WM_MOVE && m.Msg != (int)WinAPI.Msg.WM_SIZE && m.Msg != (int)WinAPI.Msg.WM_NCPAINT && m.Msg != (int)WinAPI.Msg.WM_SIZING)
-                    act |= MTErrorObj.Actions.Notify;
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Major, act, null, null, ex, String.Format("MTContentWindow.MSG.PUMP: IsClosed={0} IsDisposed={1} winType={2}, m.Msg={3}, m.LParam={4}, m.WParam={5}", IsClosed, IsDisposed, GetType(), m.Msg, m.LParam, m.WParam));
+                    act |= MTErrorObj.Actions.ShowToUser;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, act, null, null, ex, String.Format("MTContentWindow.MSG.PUMP: IsClosed={0} IsDisposed={1} winType={2}, m.Msg={3}, m.LParam={4}, m.WParam={5}", IsClosed, IsDisposed, GetType(), m.Msg, m.LParam, m.WParam));
             }
             // Custom system-menu commands are handled only after the base handler has run.
             if (m.Msg == (int)WinAPI.Msg.WM_SYSCOMMAND)
@@ -534,7 +534,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Urgent, MTErrorObj.Actions.Log, "uncaught exception in MTHaltButton.notify: " + ex.Message, null, ex, "MTHaltButton");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, "uncaught exception in MTHaltButton.notify: " + ex.Message, null, ex, "MTHaltButton");
             }
         }
 
@@ -644,9 +644,9 @@ namespace PRIRONOR
             }
             catch (InvalidAsynchronousStateException ex)
             {
-                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.General,
-                                                            MTErrorObj.Severities.Minor,
-                                                            MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify,
+                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                                                            MTErrorObj.Severities.Low,
+                                                            MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser,
                                                             null,
                                                             MiscUtil.StackTrace, ex,
                                                             code.ToString());

@@ -136,9 +136,9 @@ namespace PRIRONOR
 				catch (ThreadAbortException ex1)
 				{
 					var err = new MTErrorObj(
-						MTErrorObj.ErrorTypes.ProgramError,
+						MTErrorObj.ErrorTypes.Error,
 						MTErrorObj.Severities.High,
-						MTErrorObj.Actions.Alert,
+						MTErrorObj.Actions.ShowToUser,
 						null, null, ex1,
 						String.Format("MTContentWindow.CreateInThread: type={0} ABORT", type)
 					);
@@ -150,9 +150,9 @@ namespace PRIRONOR
 					if (CatchThreadExceptions)
 					{
 						var err = new MTErrorObj(
-							MTErrorObj.ErrorTypes.ProgramError,
+							MTErrorObj.ErrorTypes.Error,
 							MTErrorObj.Severities.High,
-							MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report,
+							MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log,
 							null, null, ex,
 							String.Format("MTContentWindow.CreateInThread: type={0}", type)
 						);

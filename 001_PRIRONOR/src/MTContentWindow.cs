@@ -95,7 +95,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj newError = new MTErrorObj(ErrorTypes.Exception, Severities.Error, Actions.ShowError, null, null, ex, null);
+				MTErrorObj newError = new MTErrorObj(ErrorTypes.Error, Severities.High, Actions.ShowToUser, null, null, ex, null);
 				MTError.AddError(newError);
 			}
 
@@ -141,7 +141,7 @@ namespace PRIRONOR
 					}
 					catch (Exception ex)
 					{
-						MTErrorObj newError = new MTErrorObj(ErrorTypes.Exception, Severities.Error, Actions.Log, null, null, ex, null);
+						MTErrorObj newError = new MTErrorObj(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex, null);
 						MTError.AddError(newError);
 					}
 				}
@@ -161,7 +161,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(ErrorTypes.Exception, Severities.Error, Actions.Log, null, null, ex, null);
+				MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex, null);
 			}
 		}
 		protected void ErrorTooltipHide()
@@ -458,7 +458,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(ErrorTypes.Exception, Severities.Error, Actions.ShowError, null, null, ex, null);
+				MTError.AddError(ErrorTypes.Error, Severities.High, Actions.ShowToUser, null, null, ex, null);
 				if (MTLogging.Level(10)) Trace.WriteLine("MTContentWindow._updateShortcuts ERROR: StackTrace:\r\n" + GetStackTrace(10), "~INF~");
 			}
 		}

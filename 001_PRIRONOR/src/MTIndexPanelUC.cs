@@ -531,7 +531,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 // Any failure is reported and the drop returns false.
-                MTError.AddError(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
 
             return false;
@@ -642,14 +642,14 @@ namespace PRIRONOR
                     }
                     catch (InvalidOperationException ioex)
                     {
-                        MTErrorObj mtex = new MTErrorObj(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.Restart, null, null, ioex);
+                        MTErrorObj mtex = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ioex);
                         MTError.AddError(mtex);
                     }
                     catch (Exception ex)
                     {
                         string Notes = $@"colIndex={colIndex}, Grid.Cols.Count={Grid.Cols.Count}";
 
-                        MTErrorObj mtex = new MTErrorObj(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display | MTErrorObj.Actions.Log, null, null, ex, Notes);
+                        MTErrorObj mtex = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex, Notes);
                         MTError.AddError(mtex);
                     }
 
@@ -786,7 +786,7 @@ namespace PRIRONOR
                         }
                         catch (Exception ex)
                         {
-                            MTErrorObj mtex = new MTErrorObj(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display | MTErrorObj.Actions.Log, null, null, ex);
+                            MTErrorObj mtex = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex);
                             MTError.AddError(mtex);
                         }
 
@@ -853,7 +853,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display | MTErrorObj.Actions.Log, null, null, ex, "MTIndexPanelUC.POPULATE2");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex, "MTIndexPanelUC.POPULATE2");
                 }
                 finally
                 {
@@ -870,7 +870,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex1)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display | MTErrorObj.Actions.Log, null, null, ex1, "MTIndexPanelUC.POPULATE3");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex1, "MTIndexPanelUC.POPULATE3");
                     }
                 }
             }

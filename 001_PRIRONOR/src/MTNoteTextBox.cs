@@ -207,7 +207,7 @@ namespace PRIRONOR
             {
                 // A failure while building leaves a partly filled menu. It is still cached, so it
                 // will not be rebuilt later.
-                MTError.AddError(MTErrorObj.ErrorTypes.Misc, MTErrorObj.Severities.Low, MTErrorObj.Actions.ContinueMayHaveProblems, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 

@@ -259,9 +259,9 @@ namespace PRIRONOR
                     }
                     catch (Exception ex1)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Exception,
-                                        MTErrorObj.Severities.Warning,
-                                        MTErrorObj.Actions.LogOnly,
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error,
+                                        MTErrorObj.Severities.Medium,
+                                        MTErrorObj.Actions.Log,
                                         null,
                                         null,
                                         ex1,
@@ -366,9 +366,9 @@ namespace PRIRONOR
                     System.Net.HttpStatusCode statusCode = ex.GetStatusCode();
                     var replyString = ex.GetResponseString();
 
-                    MTErrorObj.ErrorTypes errorType = MTErrorObj.ErrorTypes.Exception;
-                    MTErrorObj.Severities severity = MTErrorObj.Severities.Warning;
-                    MTErrorObj.Actions action = MTErrorObj.Actions.LogOnly;
+                    MTErrorObj.ErrorTypes errorType = MTErrorObj.ErrorTypes.Error;
+                    MTErrorObj.Severities severity = MTErrorObj.Severities.Medium;
+                    MTErrorObj.Actions action = MTErrorObj.Actions.Log;
 
                     string errorDescr = String.Format("MTSendLogFile ERROR: fileName={0} " +
                                                       "fileSize={1}, " +
@@ -507,9 +507,9 @@ namespace PRIRONOR
                         }
                         catch (Exception e1)
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.Exception,
-                                             MTErrorObj.Severities.Warning,
-                                             MTErrorObj.Actions.LogOnly,
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error,
+                                             MTErrorObj.Severities.Medium,
+                                             MTErrorObj.Actions.Log,
                                              null,
                                              null,
                                              e1,
@@ -560,9 +560,9 @@ namespace PRIRONOR
                             }
                             catch (Exception e1)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.Exception,
-                                                MTErrorObj.Severities.Error,
-                                                MTErrorObj.Actions.LogOnly,
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error,
+                                                MTErrorObj.Severities.High,
+                                                MTErrorObj.Actions.Log,
                                                 null,
                                                 null,
                                                 e1,

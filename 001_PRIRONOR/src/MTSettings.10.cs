@@ -412,7 +412,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Ignore, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
 
                 // Must catch the exception above to make sure we unblock the UpdateMonitor that is waiting for the Update thread (this is the same thread that did the above work)
                 updateRec?.NotifyComplete();
@@ -550,7 +550,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Ignore, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
             }
         }
 
@@ -629,7 +629,7 @@ namespace PRIRONOR
             {
                 // Failures are reported as a warning and are not rethrown, so a failed backup does
                 // not stop the caller, including during shutdown.
-                MTErrorObj IgnoreExp = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Warn, null, null, ex);
+                MTErrorObj IgnoreExp = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
                 MTError.AddError(IgnoreExp);
             }
         }
@@ -695,7 +695,7 @@ namespace PRIRONOR
                             }
                             catch (Exception ex)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                             }
                         }
                     }
@@ -703,7 +703,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -742,7 +742,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Trace, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
             return null;
         }

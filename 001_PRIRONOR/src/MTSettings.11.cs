@@ -29,8 +29,8 @@ namespace PRIRONOR
             CancellationToken cancelToken, ZipProgressEventHandler ProgressHandler = null, List<string> PaintbarIDs = null, bool forSend = false, bool showErrors = true)
         {
             bool zipResult = true;
-            MTErrorObj.Actions eType = MTErrorObj.Actions.LogAll;
-            if (showErrors) eType = MTErrorObj.Actions.DisplayAdmins;
+            MTErrorObj.Actions eType = MTErrorObj.Actions.Log;
+            if (showErrors) eType = MTErrorObj.Actions.ShowToUser;
 
             if (MTLogging.Level(MTSettings.TRADELOG_NUMDAYSSAVED))
             {
@@ -57,8 +57,8 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low,
-                        eType | MTErrorObj.Actions.ForLogging,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                        eType | MTErrorObj.Actions.Log,
                         null, null, ex, "Export - failed to create dir\"" + dir + "\" for \"" + fileName + "\"");
                     return false;
                 }
@@ -269,8 +269,8 @@ namespace PRIRONOR
                         {
                             try
                             {
-                                MTErrorObj.Actions errorActions = MTErrorObj.Actions.LogAll | MTErrorObj.Actions.DisplayAdmins;
-                                if (IsDeveloper) errorActions |= MTErrorObj.Actions.ForLogging;
+                                MTErrorObj.Actions errorActions = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser;
+                                if (IsDeveloper) errorActions |= MTErrorObj.Actions.Log;
 
                                 var errorString = GetAllErrorText(errorActions);
                                 if (errorString != null)
@@ -286,8 +286,8 @@ namespace PRIRONOR
                             catch (Exception ex)
                             {
                                 zipResult = false;
-                                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low,
-                                    eType | MTErrorObj.Actions.ForLogging, null, null, ex, LogFileName);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                                    eType | MTErrorObj.Actions.Log, null, null, ex, LogFileName);
                             }
                         }
                         if ((contentRequest & ExportContent.LogFiles) > 0)
@@ -358,8 +358,8 @@ namespace PRIRONOR
                             catch (Exception ex)
                             {
                                 zipResult = false;
-                                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low,
-                                    eType | MTErrorObj.Actions.ForLogging, null, null, ex, LogFileName);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                                    eType | MTErrorObj.Actions.Log, null, null, ex, LogFileName);
                             }
                         }
                         else if ((contentRequest & ExportContent.LogFilesBakOnly) > 0)
@@ -384,8 +384,8 @@ namespace PRIRONOR
                             catch (Exception ex)
                             {
                                 zipResult = false;
-                                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low,
-                                    eType | MTErrorObj.Actions.ForLogging, null, null, ex, LogFileName);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                                    eType | MTErrorObj.Actions.Log, null, null, ex, LogFileName);
                             }
                         }
                         cancelToken.ThrowIfCancellationRequested();
@@ -476,8 +476,8 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low,
-                            eType | MTErrorObj.Actions.ForLogging, null, null, ex, null);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                            eType | MTErrorObj.Actions.Log, null, null, ex, null);
                     }
                     finally
                     {
@@ -497,8 +497,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Medium,
-                    eType | MTErrorObj.Actions.ForLogging, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+                    eType | MTErrorObj.Actions.Log, null, null, ex, null);
                 return false;
             }
             // Reached only after a caught UnauthorizedAccessException or other exception inside
@@ -506,11 +506,11 @@ namespace PRIRONOR
             return false;
         }
 
-        public static string GetAllErrorText(MTErrorObj.Actions errorTypes = MTErrorObj.Actions.LogAll | MTErrorObj.Actions.DisplayAdmins)
+        public static string GetAllErrorText(MTErrorObj.Actions errorTypes = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser)
         {
             try
             {
-                List<MTErrorObj> errors = MTError.GetErrors(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.All, errorTypes);
+                List<MTErrorObj> errors = MTError.GetErrors(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, errorTypes);
                 if (errors != null)
                 {
                     var sb = new StringBuilder();
@@ -525,8 +525,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low,
-                    MTErrorObj.Actions.ForLogging, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                    MTErrorObj.Actions.Log, null, null, ex, null);
             }
             return null;
         }
@@ -539,8 +539,8 @@ namespace PRIRONOR
         /// </summary>
         static bool AddFileToZip(C1.C1Zip.C1ZipFile zip, string section, string FullFileName, string coreName = null, bool AccountEncryption = false, bool showErrors = true, string name = null)
         {
-            MTErrorObj.Actions eType = MTErrorObj.Actions.LogAll;
-            if (showErrors) eType = MTErrorObj.Actions.DisplayAdmins;
+            MTErrorObj.Actions eType = MTErrorObj.Actions.Log;
+            if (showErrors) eType = MTErrorObj.Actions.ShowToUser;
 
             try
             {
@@ -563,15 +563,15 @@ namespace PRIRONOR
                 // IOExceptions whose message mentions that the cloud file provider is not running
                 // are logged only and never shown, since the file is a cloud placeholder that
                 // cannot be read right now.
-                if (ex.Message?.Contains("The cloud file provider is not running") == true) ba = MTErrorObj.Actions.ForLogging;
-                else ba |= MTErrorObj.Actions.ForLogging;
+                if (ex.Message?.Contains("The cloud file provider is not running") == true) ba = MTErrorObj.Actions.Log;
+                else ba |= MTErrorObj.Actions.Log;
 
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low, ba, null, null, ex, FullFileName);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, ba, null, null, ex, FullFileName);
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low,
-                    eType | MTErrorObj.Actions.ForLogging, null, null, ex, FullFileName);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                    eType | MTErrorObj.Actions.Log, null, null, ex, FullFileName);
             }
             return false;
         }
@@ -582,8 +582,8 @@ namespace PRIRONOR
         /// </summary>
         static bool AddFileToZip(C1.C1Zip.C1ZipFile zip, string section, MTConfigBase configObj, bool AccountEncryption, bool showErrors = true)
         {
-            MTErrorObj.Actions eType = MTErrorObj.Actions.LogAll;
-            if (showErrors) eType = MTErrorObj.Actions.DisplayAdmins;
+            MTErrorObj.Actions eType = MTErrorObj.Actions.Log;
+            if (showErrors) eType = MTErrorObj.Actions.ShowToUser;
 
             string coreName = null;
             try
@@ -622,8 +622,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low,
-                    eType | MTErrorObj.Actions.ForLogging, null, null, ex, coreName);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                    eType | MTErrorObj.Actions.Log, null, null, ex, coreName);
             }
             return false;
         }
@@ -655,8 +655,8 @@ namespace PRIRONOR
                         di.Throw();
                     }
                     System.Threading.Thread.Sleep(150);
-                    MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low,
-                        MTErrorObj.Actions.ForLogging, null, null, ex, string.Format("Retry={0}  {1}", i, fileName));
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                        MTErrorObj.Actions.Log, null, null, ex, string.Format("Retry={0}  {1}", i, fileName));
                 }
                 i++;
             } while (i < 3);

@@ -40,7 +40,7 @@ namespace PRIRONOR
             {
                 // A damaged or unreadable archive is reported to the user, and the list gathered
                 // so far is still returned.
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Medium, MTErrorObj.Actions.UIControlPopup, null, null, Ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, Ex);
             }
             return D;
         }

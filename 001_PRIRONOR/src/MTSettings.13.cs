@@ -70,7 +70,7 @@ namespace PRIRONOR
 						{
 							if (AccountCryptObj == null || !AccountCryptObj.IsCryptKeySet)
 							{
-								MTError.AddError(_Err.ErrorTypes.Application, _Err.Severities.Error, _Err.Actions.Report,
+								MTError.AddError(_Err.ErrorTypes.Error, _Err.Severities.High, _Err.Actions.Log,
 									$"{App.AppName} encountered a problem accessing user settings. Encryption key has not been set. ",
 									MiscUtil.StackTrace);
 
@@ -453,7 +453,7 @@ namespace PRIRONOR
 					}
 					catch (Exception ex)
 					{
-						MTError.AddError(_Err.ErrorTypes.Application, _Err.Severities.Error, _Err.Actions.Ignore, null, null, ex);
+						MTError.AddError(_Err.ErrorTypes.Error, _Err.Severities.High, _Err.Actions.None, null, null, ex);
 					}
 				}
 				return _appConfig;
@@ -812,7 +812,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(_Err.ErrorTypes.Application, _Err.Severities.Error, _Err.Actions.Ignore, null, null, ex);
+				MTError.AddError(_Err.ErrorTypes.Error, _Err.Severities.High, _Err.Actions.None, null, null, ex);
 			}
 			return false;
 		}

@@ -578,7 +578,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        MTError.AddError(MTErrorObj.ErrorTypes.SYSTEM, MTErrorObj.Severities.ERROR, MTErrorObj.Actions.LOG, null, null, ex, null);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
       }
       return ret;
     }
@@ -596,7 +596,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        MTError.AddError(MTErrorObj.ErrorTypes.SYSTEM, MTErrorObj.Severities.ERROR, MTErrorObj.Actions.LOG, null, null, ex, null);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
       }
     }
 

@@ -616,9 +616,9 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Framework,
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
                                                     MTErrorObj.Severities.Low,
-                                                    MTErrorObj.Actions.ContactSupport,
+                                                    MTErrorObj.Actions.Log,
                                                     details: "unable to write to the registry",
                                                     exception: ex);
                     MTError.AddError(err);

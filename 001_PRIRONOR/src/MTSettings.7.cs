@@ -771,7 +771,7 @@ namespace PRIRONOR
             {
                 // Failures are logged and not rethrown, so recording the cache never breaks the
                 // caller.
-                MTError.AddError(MTErrorObj.ErrorTypes.GeneralError, MTErrorObj.Severities.Normal, MTErrorObj.Actions.Log, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
             }
         }
 
@@ -797,7 +797,7 @@ namespace PRIRONOR
             catch (Exception e)
             {
                 // Failures are logged and not rethrown, like the list overload.
-                MTError.AddError(MTErrorObj.ErrorTypes.GeneralError, MTErrorObj.Severities.Normal, MTErrorObj.Actions.Log, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
             }
         }
 

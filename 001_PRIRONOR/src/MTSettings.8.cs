@@ -100,12 +100,12 @@ namespace PRIRONOR
                     // exception is logged as critical and loading carries on, so any settings
                     // object that failed may still be unloaded afterward.
                     var ex = e.Unwrap();
-                    var newErrObj = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, null, null, ex);
+                    var newErrObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, null, null, ex);
                     MTError.AddError(newErrObj);
                 }
                 catch (Exception ex)
                 {
-                    var newErrObj = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, null, null, ex);
+                    var newErrObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, null, null, ex);
                     MTError.AddError(newErrObj);
                 }
 

@@ -406,7 +406,7 @@ namespace PRIRONOR
 				}
 				catch (Exception x)
 				{
-					MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.High, MTErrorObj.Actions.Notify, $"TimeSync ERROR: {x.Message}", null, x);
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, $"TimeSync ERROR: {x.Message}", null, x);
 				}
 				finally
 				{
@@ -545,9 +545,9 @@ namespace PRIRONOR
 					}
 					catch (Exception x)
 					{
-						MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Medium, MTErrorObj.Actions.NotifyAll, null, null, x);
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, x);
 						progressWin?.EndDisplay();
-						MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Popup, $"Unable to show the Print Preview due to internal errors. ");
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, $"Unable to show the Print Preview due to internal errors. ");
 					}
 				}
 				else

@@ -231,7 +231,7 @@ namespace PRIRONOR
 					}
 					catch (Exception ex)
 					{
-						MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, ex, $"AppUpdateUsername: {file}");
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, $"AppUpdateUsername: {file}");
 					}
 				}
 			}
@@ -581,7 +581,7 @@ namespace PRIRONOR
 				}
 				catch (Exception ex)
 				{
-					MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, ex, "MTSettings.Save");
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, "MTSettings.Save");
 				}
 			}
 		}

@@ -53,7 +53,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low, MTErrorObj.Actions.LogAll, null, null, ex, "ImportFileEntries: " + fileName);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "ImportFileEntries: " + fileName);
 				return null;
 			}
 		}
@@ -110,7 +110,7 @@ namespace PRIRONOR
 									// this user.
 									if (!name.StartsWith(user + "_", StringComparison.InvariantCultureIgnoreCase))
 									{
-										MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low, MTErrorObj.Actions.DisplayAdmins, $"{name} was exported for another account and cannot be imported.");
+										MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, $"{name} was exported for another account and cannot be imported.");
 										result = false;
 										break;
 									}
@@ -145,7 +145,7 @@ namespace PRIRONOR
 
 									if (target == null)
 									{
-										MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low, MTErrorObj.Actions.LogAll, $"Import: no settings file is named {core}; skipped.");
+										MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, $"Import: no settings file is named {core}; skipped.");
 										break;
 									}
 									// The plain text is read as the same kind of settings and
@@ -177,7 +177,7 @@ namespace PRIRONOR
 					catch (Exception ex)
 					{
 						result = false;
-						MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low, MTErrorObj.Actions.DisplayAdmins, null, null, ex, "Import: " + entry.FileName);
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, null, null, ex, "Import: " + entry.FileName);
 					}
 				}
 			}

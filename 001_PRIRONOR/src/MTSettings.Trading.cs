@@ -64,7 +64,7 @@ namespace PRIRONOR
                     }
                     await Task.Delay(100);
                 }
-                MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, "SendToTradeTicket: the trade ticket for " + key + " did not open", null, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, "SendToTradeTicket: the trade ticket for " + key + " did not open", null, null);
             }).LogExceptions("MTSettings.SendToTradeTicket");
         }
 

@@ -55,7 +55,7 @@ namespace PRIRONOR
                 {
                     // A read or parse failure is logged but not rethrown, so the code falls
                     // through to the server fetch as if no cache existed.
-                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.UserContinueWork, null, null, err, "Error Reading LULDCache: " + luldFile);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, err, "Error Reading LULDCache: " + luldFile);
                 }
 
                 // file missing or has wrong date - now load from the server
@@ -80,7 +80,7 @@ namespace PRIRONOR
                     }
                     catch (Exception err)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.UserContinueWork, null, null, err, "Error Writing LULDCache: " + luldFile);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, err, "Error Writing LULDCache: " + luldFile);
                     }
                     finally
                     {
@@ -90,7 +90,7 @@ namespace PRIRONOR
             }
             catch(Exception err)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.UserContinueWork, null, null, err, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, err, null);
             }
             finally
             {
@@ -136,7 +136,7 @@ namespace PRIRONOR
             }
             catch (Exception err)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.UserContinueWork, null, null, err, "Error PARSING LULD Data");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, err, "Error PARSING LULD Data");
             }
 
             return false;
@@ -177,7 +177,7 @@ namespace PRIRONOR
             }
             catch (Exception err)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.UserContinueWork, null, null, err, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, err, null);
             }
 
             return null;
@@ -498,7 +498,7 @@ namespace PRIRONOR
             }
             catch (Exception err)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.UserCancelWork, null, null, err, string.Format("reqAccess={0} custMessage={1}", reqAccess, custMessage));
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, err, string.Format("reqAccess={0} custMessage={1}", reqAccess, custMessage));
             }
             // This is reached only when a restriction applies or an exception was caught. Every
             // allowed path returns earlier.

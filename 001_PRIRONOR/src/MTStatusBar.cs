@@ -594,7 +594,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        MTError.AddError(ErrorTypes.Application, Severities.NoApp, Actions.Info | Actions.DESCRIPTION | Actions.DBCount, null, null, ex);
+        MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log | Actions.Log | Actions.Log, null, null, ex);
       }
     }
 
@@ -668,7 +668,7 @@ namespace PRIRONOR
       {
         if (Stopped || Parent == null || Parent.IsDisposed) return;
         MTError_OnError(null);
-      }, null, Actions.Info);
+      }, null, Actions.Log);
     }
 
     private void StatusVolume_DrawItem(object sender, C1.Win.C1Ribbon.DrawItemEventArgs e)
@@ -727,7 +727,7 @@ namespace PRIRONOR
         }
         catch (Exception ex)
         {
-          MTError.AddError(ErrorTypes.Application, Severities.NoApp, Actions.Info, null, null, ex);
+          MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex);
         }
       });
     }
@@ -757,7 +757,7 @@ namespace PRIRONOR
         }
         catch (Exception ex)
         {
-          MTError.AddError(ErrorTypes.Application, Severities.NoApp, Actions.Info, null, null, ex);
+          MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex);
         }
       });
     }
@@ -794,7 +794,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        MTError.AddError(ErrorTypes.Application, Severities.View, Actions.View, null, null, ex);
+        MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex);
       }
       return false;
     }
@@ -810,8 +810,8 @@ namespace PRIRONOR
       try
       {
         // Include DBCount for Release for Support/Troubleshooting
-        Actions how = Actions.DESCRIPTION | Actions.DBCount;
-        if (MTSettings.IsDeveloper) how = how | Actions.DEBUG;
+        Actions how = Actions.Log | Actions.Log;
+        if (MTSettings.IsDeveloper) how = how | Actions.Log;
         MTSettings.CurrentApp.ShowTempFile
         (
           MTSettings.GetAllErrorText(how)
@@ -819,7 +819,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        MTError.AddError(ErrorTypes.Application, Severities.View, Actions.View, null, null, ex);
+        MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex);
       }
     }
 
@@ -919,7 +919,7 @@ namespace PRIRONOR
           {
             inClockUpdate = false;
           }
-        }, null, Actions.Info);
+        }, null, Actions.Log);
 
         // UIPost returns false when nothing was queued (no sync context, disposed, or a caught
         // post failure); the flag must be cleared here, because no delegate will run to clear it
@@ -943,7 +943,7 @@ namespace PRIRONOR
           }
         }
         catch (Exception) { ; }
-        MTError.AddError(ErrorTypes.Application, Severities.NoApp, Actions.Info, null, null
+        MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null
                        , ex, $"ClockTimerCallback error in formName={formName}, Text={topText}");
       }
     }
@@ -1024,7 +1024,7 @@ namespace PRIRONOR
       catch (Exception ex)
       {
         Debug.WriteLine($"MTStatusBar.OnPaint EXCEPTION: {ex.Message} at Trace: \r\n{MiscUtil.StackTrace}", "~INF~");
-        MTError.AddError(ErrorTypes.Application, Severities.NoApp, Actions.Info, null, null, ex, "MTStatusBar.OnPaint EXCEPTION");
+        MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex, "MTStatusBar.OnPaint EXCEPTION");
       }
       finally
       {
@@ -1061,7 +1061,7 @@ namespace PRIRONOR
     /// </summary>
     /// <param name="code"></param>
     /// <param name="errorAction"></param>
-    public bool UIPost(Delegate code, object state = null, Actions errorAction = Actions.NONE)
+    public bool UIPost(Delegate code, object state = null, Actions errorAction = Actions.None)
     {
       // Without a captured sync context (no handle created yet) or once disposed, nothing is
       // queued and false is returned.
@@ -1073,28 +1073,28 @@ namespace PRIRONOR
       }
       catch (InvalidOperationException ex)
       {
-        if (errorAction == Actions.NONE)
+        if (errorAction == Actions.None)
         {
           // No Action Specified, Pop up a message on the user screen and handle it later..
-          errorAction = Actions.Info | Actions.MessageBox;
+          errorAction = Actions.Log | Actions.ShowToUser;
         }
-        MTErrorObj err = new MTErrorObj(ErrorTypes.Application, Severities.Info, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
+        MTErrorObj err = new MTErrorObj(ErrorTypes.Error, Severities.Low, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
         MTError.AddError(err);
       }
       catch (InvalidAsynchronousStateException ex)
       {
-        if (errorAction == Actions.NONE)
+        if (errorAction == Actions.None)
         {
           // No Action Specified, Pop up a message on the user screen and handle it later..
-          errorAction = Actions.Info | Actions.MessageBox;
+          errorAction = Actions.Log | Actions.ShowToUser;
         }
-        MTErrorObj err = new MTErrorObj(ErrorTypes.Application, Severities.Info, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
+        MTErrorObj err = new MTErrorObj(ErrorTypes.Error, Severities.Low, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
         MTError.AddError(err);
       }
       return false;
     }
 
-    public bool UIPost(SendOrPostCallback code, object state = null, Actions errorAction = Actions.NONE)
+    public bool UIPost(SendOrPostCallback code, object state = null, Actions errorAction = Actions.None)
     {
       if (_syncContext == null || IsDisposed) return false;
       bool ishandle = IsHandleCreated;
@@ -1113,13 +1113,13 @@ namespace PRIRONOR
           return false; 
         }
 
-        if (errorAction == Actions.NONE)
+        if (errorAction == Actions.None)
         {
           // No Action Specified, Pop up a message on the user screen and handle it later..
-          errorAction = Actions.Info | Actions.MessageBox;
+          errorAction = Actions.Log | Actions.ShowToUser;
         }
 
-        MTErrorObj err = new MTErrorObj(ErrorTypes.Application, Severities.Info, errorAction, null, MiscUtil.StackTrace, ex
+        MTErrorObj err = new MTErrorObj(ErrorTypes.Error, Severities.Low, errorAction, null, MiscUtil.StackTrace, ex
           , $"1... IsHandleCreated={ishandle} PARENT: {MTParent?.SafeText}");
         MTError.AddError(err);
       }
@@ -1131,13 +1131,13 @@ namespace PRIRONOR
           return false; 
         }
 
-        if (errorAction == Actions.NONE)
+        if (errorAction == Actions.None)
         {
           // No Action Specified, Pop up a message on the user screen and handle it later..
-          errorAction = Actions.Info | Actions.MessageBox;
+          errorAction = Actions.Log | Actions.ShowToUser;
         }
 
-        MTErrorObj err = new MTErrorObj(ErrorTypes.Application, Severities.Info, errorAction, null, MiscUtil.StackTrace, ex
+        MTErrorObj err = new MTErrorObj(ErrorTypes.Error, Severities.Low, errorAction, null, MiscUtil.StackTrace, ex
           , $"2... IsHandleCreated={ishandle} PARENT: {MTParent?.SafeText}");
         MTError.AddError(err);
       }
@@ -1159,7 +1159,7 @@ namespace PRIRONOR
     /// </summary>
     /// <param name="code"></param>
     /// <param name="errorAction"></param>
-    public bool UISend(Delegate code, object state = null, Actions errorAction = Actions.NONE)
+    public bool UISend(Delegate code, object state = null, Actions errorAction = Actions.None)
     {
       if (_syncContext == null || IsDisposed) return false;
       try
@@ -1169,28 +1169,28 @@ namespace PRIRONOR
       }
       catch (InvalidOperationException ex)
       {
-        if (errorAction == Actions.NONE)
+        if (errorAction == Actions.None)
         {
           // No Action Specified, Pop up a message on the user screen and handle it later..
-          errorAction = Actions.Info | Actions.MessageBox;
+          errorAction = Actions.Log | Actions.ShowToUser;
         }
-        MTErrorObj err = new MTErrorObj(ErrorTypes.Application, Severities.Info, Actions.View | Actions.MessageBox, null, MiscUtil.StackTrace, ex, code.ToString());
+        MTErrorObj err = new MTErrorObj(ErrorTypes.Error, Severities.Low, Actions.Log | Actions.ShowToUser, null, MiscUtil.StackTrace, ex, code.ToString());
         MTError.AddError(err);
       }
       catch (InvalidAsynchronousStateException ex)
       {
-        if (errorAction == Actions.NONE)
+        if (errorAction == Actions.None)
         {
           // No Action Specified, Pop up a message on the user screen and handle it later..
-          errorAction = Actions.Info | Actions.MessageBox;
+          errorAction = Actions.Log | Actions.ShowToUser;
         }
-        MTErrorObj err = new MTErrorObj(ErrorTypes.Application, Severities.Info, Actions.View | Actions.MessageBox, null, MiscUtil.StackTrace, ex, code.ToString());
+        MTErrorObj err = new MTErrorObj(ErrorTypes.Error, Severities.Low, Actions.Log | Actions.ShowToUser, null, MiscUtil.StackTrace, ex, code.ToString());
         MTError.AddError(err);
       }
       return false;
     }
 
-    public bool UISend(SendOrPostCallback code, object state = null, Actions errorAction = Actions.NONE)
+    public bool UISend(SendOrPostCallback code, object state = null, Actions errorAction = Actions.None)
     {
       if (_syncContext == null || IsDisposed) return false;
       try
@@ -1200,22 +1200,22 @@ namespace PRIRONOR
       }
       catch (InvalidOperationException ex)
       {
-        if (errorAction == Actions.NONE)
+        if (errorAction == Actions.None)
         {
           // No Action Specified, Pop up a message on the user screen and handle it later..
-          errorAction = Actions.Info | Actions.MessageBox;
+          errorAction = Actions.Log | Actions.ShowToUser;
         }
-        MTErrorObj err = new MTErrorObj(ErrorTypes.Application, Severities.Info, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
+        MTErrorObj err = new MTErrorObj(ErrorTypes.Error, Severities.Low, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
         MTError.AddError(err);
       }
       catch (InvalidAsynchronousStateException ex)
       {
-        if (errorAction == Actions.NONE)
+        if (errorAction == Actions.None)
         {
           // No Action Specified, Pop up a message on the user screen and handle it later..
-          errorAction = Actions.Info | Actions.MessageBox;
+          errorAction = Actions.Log | Actions.ShowToUser;
         }
-        MTErrorObj err = new MTErrorObj(ErrorTypes.Application, Severities.Info, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
+        MTErrorObj err = new MTErrorObj(ErrorTypes.Error, Severities.Low, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
         MTError.AddError(err);
       }
       return false;
@@ -1261,7 +1261,7 @@ namespace PRIRONOR
         // button; a real error can only show it.
         if (Err == null)
         {
-          var errors = MTError.GetErrors(ErrorTypes.All, Severities.All, Actions.MessageBox, null);
+          var errors = MTError.GetErrors(ErrorTypes.Error, Severities.Medium, Actions.ShowToUser, null);
           UIPost((code) =>
           {
             // Unlike other posts, a missing parent does not skip the update here, only a disposed
@@ -1269,16 +1269,16 @@ namespace PRIRONOR
             if (Stopped || (Parent != null && Parent.IsDisposed)) return;
             StatusError.Visible = StatusNotificationSeparator.Visible = errors.Count > 0;
             if (errors.Count > 0) SetStatusErrorTooltip();
-          }, null, Actions.Info);
+          }, null, Actions.Log);
         }
-        else if ((Err.Action & Actions.MessageBox) > 0)
+        else if ((Err.Action & Actions.ShowToUser) > 0)
         {
           UIPost((code) =>
           {
             if (Stopped || (Parent != null && Parent.IsDisposed)) return;
             StatusError.Visible = StatusNotificationSeparator.Visible = true;
             SetStatusErrorTooltip();
-          }, null, Actions.Info);
+          }, null, Actions.Log);
         }
       }
       catch (Exception) { }
@@ -1289,8 +1289,8 @@ namespace PRIRONOR
       try
       {
         StringBuilder descr = new StringBuilder();
-        int cntErrors = MTError.GetErrors(ErrorTypes.Application, Severities.All, Actions.MessageBox, null).Count;
-        int cntWarnings = MTError.GetErrors(ErrorTypes.Data, Severities.All, Actions.MessageBox, null).Count;
+        int cntErrors = MTError.GetErrors(ErrorTypes.Error, Severities.Medium, Actions.ShowToUser, null).Count;
+        int cntWarnings = MTError.GetErrors(ErrorTypes.Error, Severities.Medium, Actions.ShowToUser, null).Count;
         // Application errors count as errors and data errors as warnings; 2 and 1 give "2 Errors 1
         // Warning Encountered", and none gives an empty tooltip.
         if (cntErrors > 0) descr.AppendFormat("{0} Error{1} ", cntErrors, (cntErrors > 1) ? "s" : "");
@@ -1336,7 +1336,7 @@ namespace PRIRONOR
         TranslucencyTracker.Purpose = Translucency.ForValue.Volume;
         TranslucencyTracker.ForWindow = (Form)this.Parent;
         TranslucencyTracker.Show();
-      }, null, Actions.Info);
+      }, null, Actions.Log);
     }
 
     private void StatusUpdatesPending_Click(object sender, EventArgs e)

@@ -124,14 +124,14 @@ namespace PRIRONOR
                         }
                         catch (Exception exx)
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Warning, MTErrorObj.Actions.DetailMessage | MTErrorObj.Actions.SendReport, null, null, exx);
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, exx);
                         }
                     }
                 }
             }
             catch (Exception exx)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Warning, MTErrorObj.Actions.DetailMessage | MTErrorObj.Actions.SendReport, null, null, exx);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, exx);
             }
         }
         /// <summary>
@@ -159,7 +159,7 @@ namespace PRIRONOR
             }
             catch (Exception exx)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Warning, MTErrorObj.Actions.DetailMessage | MTErrorObj.Actions.SendReport, null, null, exx);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, exx);
             }
         }
         #endregion

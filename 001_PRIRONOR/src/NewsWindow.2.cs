@@ -97,7 +97,7 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Ignore, null, null, exc, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, exc, null);
             }
         }
 
@@ -123,7 +123,7 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Report, null, null, exc, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exc, null);
             }
         }
 
@@ -185,7 +185,7 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Ignore, null, null, exc, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, exc, null);
             }
 
 
@@ -216,7 +216,7 @@ namespace PRIRONOR
                         }
                         catch (Exception exc)
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Ignore, null, null, exc, null);
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, exc, null);
                         }
                     }));
                 }
@@ -228,7 +228,7 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Report, null, null, exc, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exc, null);
             }
         }
 
@@ -379,7 +379,7 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Report, null, null, exc, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exc, null);
                 return -1;
             }
         }
@@ -504,7 +504,7 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Report, String.Format("NewsWindow - HeadlineGrid_OwnerDrawCell(e.Row={1}, e.Col={2} ) ERROR: {0}", exc.Message, e.Row, e.Col), null, exc, "OwnerDraw");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, String.Format("NewsWindow - HeadlineGrid_OwnerDrawCell(e.Row={1}, e.Col={2} ) ERROR: {0}", exc.Message, e.Row, e.Col), null, exc, "OwnerDraw");
             }
         }
 
@@ -625,7 +625,7 @@ namespace PRIRONOR
                                         }
                                         catch (Exception exc)
                                         {
-                                            MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Ignore, null, null, exc, null);
+                                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, exc, null);
                                         }
                                     }));
                                 }
@@ -715,7 +715,7 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Ignore, null, null, exc, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, exc, null);
             }
             finally
             {

@@ -259,7 +259,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
             }
             finally
             {
@@ -279,7 +279,7 @@ namespace PRIRONOR
                     if(MTLogging.Level(10)) Trace.WriteLine("BROWSER: SetURLAsync.Delayed - SETTING URL to: " + URL);
                     Browser.URL = URL;     // This will do the navigate
                 }
-                catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Retry, null, null, ex); }
+                catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex); }
             },"SetURLAsync",GetSyncContext());
         }
 
@@ -367,7 +367,7 @@ namespace PRIRONOR
                     }
                 }
             }
-            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex); }
+            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex); }
         }
 
         protected bool CanActivate(C1.Win.C1FlexGrid.C1FlexGrid grid)
@@ -658,7 +658,7 @@ namespace PRIRONOR
                 item.Click += new EventHandler((sender, e) => HeadlinesSelectAll());
                 menu.Items.Add(item);
             }
-            catch(Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex); }
+            catch(Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex); }
         }
         //===
         //

@@ -175,7 +175,7 @@ namespace PRIRONOR
                 }
                 catch (Exception e)
                 {
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Continue, null, null, e, null);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e, null);
                     MTError.AddError(err);
                 }
             })).LogExceptions();
@@ -249,9 +249,9 @@ namespace PRIRONOR
                 MTErrorObj.Actions action;
                 string info;
 
-                type = MTErrorObj.ErrorTypes.General;
+                type = MTErrorObj.ErrorTypes.Error;
                 severity = MTErrorObj.Severities.Medium;
-                action = MTErrorObj.Actions.DisplayMessageBox;
+                action = MTErrorObj.Actions.ShowToUser;
                 info = string.Format("COPY String: {0}", sb.ToString());
 
                 MTError.AddError(type, severity, action, null, null, e, info);
@@ -304,9 +304,9 @@ namespace PRIRONOR
                 MTErrorObj.Actions action;
                 string info;
 
-                type = MTErrorObj.ErrorTypes.General;
+                type = MTErrorObj.ErrorTypes.Error;
                 severity = MTErrorObj.Severities.Medium;
-                action = MTErrorObj.Actions.DisplayMessageBox;
+                action = MTErrorObj.Actions.ShowToUser;
                 info = string.Format("_copyCell String: {0}", sb.ToString());
 
                 MTError.AddError(type, severity, action, null, null, e, info);
@@ -393,7 +393,7 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Medium, MTErrorObj.Actions.DisplayMessageBox, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, e);
             }
         }
 
@@ -581,7 +581,7 @@ namespace PRIRONOR
                 }
                 catch (Exception e)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ForceClose, null, null, e, "SetSortColumn");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e, "SetSortColumn");
                 }
             }
         }
@@ -685,7 +685,7 @@ namespace PRIRONOR
             {
                 // Failures here are logged only at logging level 100 and never interrupt the
                 // caller.
-                if (MTLogging.Level(100)) MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Low, MTErrorObj.Actions.Continue, $"NewsWindow - UpdateRowImageERROR:\r\nnewsAgeGroup={newsAgeGroup}, AlertState={alertState}\r\n{e.Message}", null, e, "UpdateRowImage");
+                if (MTLogging.Level(100)) MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, $"NewsWindow - UpdateRowImageERROR:\r\nnewsAgeGroup={newsAgeGroup}, AlertState={alertState}\r\n{e.Message}", null, e, "UpdateRowImage");
             }
         }
         #endregion

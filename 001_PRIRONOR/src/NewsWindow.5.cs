@@ -119,7 +119,7 @@ namespace PRIRONOR
             {
                 // A failure while resizing is logged with the Ignore action, so the grid keeps
                 // whatever widths had been applied before the error.
-                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Ignore, null, null, e);
+                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, e);
                 MTError.AddError(errObj);
             }
         }
@@ -179,7 +179,7 @@ namespace PRIRONOR
             // this also covers "https". Anything else is logged and dropped.
             if( !URL.StartsWith( "HTTP", StringComparison.InvariantCultureIgnoreCase ) )
             {
-                MTError.AddError( MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Low, MTErrorObj.Actions.Continue, $"Invalid URL. Symbol: {Symbol}, URL:{URL}" );
+                MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, $"Invalid URL. Symbol: {Symbol}, URL:{URL}" );
             }
             else
                 MTSettings.OpenExternal(URL);
@@ -236,7 +236,7 @@ namespace PRIRONOR
                 }
                 catch (Exception exp)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Reset, null, null, exp);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exp);
                 }
             });
         }
@@ -796,7 +796,7 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Low, MTErrorObj.Actions.Continue, null, null, exc);
+                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, exc);
                 MTError.AddError(errObj);
             }
         }

@@ -237,7 +237,7 @@ namespace PRIRONOR
             }
             catch (Exception ee)
             {
-                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ee);
+                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ee);
                 MTError.AddError(me);
             }
         }
@@ -339,7 +339,7 @@ namespace PRIRONOR
             }
             catch (Exception eee)
             {
-                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, eee);
+                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, eee);
                 MTError.AddError(me);
             }
 
@@ -396,9 +396,9 @@ namespace PRIRONOR
                 }
                 catch (Exception ee)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ee);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ee);
                 }
-            }, null, MTErrorObj.Actions.Ignore);
+            }, null, MTErrorObj.Actions.None);
         }
         #endregion
 
@@ -453,7 +453,7 @@ namespace PRIRONOR
                 }
                 catch (Exception eee)
                 {
-                    MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, eee);
+                    MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, eee);
                     MTError.AddError(me);
                 }
                 SetCaption();
@@ -510,7 +510,7 @@ namespace PRIRONOR
                 }
                 catch (Exception eee)
                 {
-                    MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, eee);
+                    MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, eee);
                     MTError.AddError(me);
                 }
                 finally
@@ -570,7 +570,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ee)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ee);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ee);
                     }
                 });
             }
@@ -597,7 +597,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ee)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ee);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ee);
                     }
                 });
             }

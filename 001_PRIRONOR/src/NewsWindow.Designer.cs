@@ -284,7 +284,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Ignore, null, null, ex, null);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex, null);
                     }
                 }, null, MTErrorObj.Actions.None);
             }
@@ -422,7 +422,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
 
@@ -443,7 +443,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
 
@@ -462,7 +462,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
 
@@ -477,7 +477,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
 
@@ -492,7 +492,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
 
@@ -579,7 +579,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ex, null);
+                        MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                         MTError.AddError(errObj);
                     }
                 }

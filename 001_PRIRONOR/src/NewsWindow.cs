@@ -229,9 +229,9 @@ namespace PRIRONOR
 						}
 						catch (Exception e)
 						{
-							MTError.AddError(MTErrorObj.ErrorTypes.Internal,
+							MTError.AddError(MTErrorObj.ErrorTypes.Error,
 								MTErrorObj.Severities.High,
-								MTErrorObj.Actions.Ignore,
+								MTErrorObj.Actions.None,
 								null, null, e);
 						}
 					}
@@ -284,26 +284,26 @@ namespace PRIRONOR
 				                              	{
 				                              		GetSyncContext = GetSyncContext,
 				                              		StartDelay = 100L,
-				                              		ErrorAction = MTErrorObj.Actions.CallSupport
+				                              		ErrorAction = MTErrorObj.Actions.Log
 				                              	};
 				DelayedActionPopulateSymbols = new PRIRONOR.Shared.MTDelayedAction(MTSettings.PERFORMANCE_NEWS_SLEEP, "NEWS WINDOW: PopulateSymbols", (string)null)
 				                               {
 				                               	GetSyncContext = GetSyncContext,
 				                               	StartDelay = 100L,
-				                               	ErrorAction = MTErrorObj.Actions.CallSupport
+				                               	ErrorAction = MTErrorObj.Actions.Log
 				                               	};
 
 				DelayedActionFilter = new PRIRONOR.Shared.MTDelayedAction(0, "NEWS WINDOW: Refilter", (string)null)
 				                      {
 				                      	GetSyncContext = GetSyncContext,
 				                      	StartDelay = 0L,
-				                      	ErrorAction = MTErrorObj.Actions.CallSupport
+				                      	ErrorAction = MTErrorObj.Actions.Log
 				                      	};
 				DelayedActionPopulateHeadlines = new PRIRONOR.Shared.MTDelayedAction(MTSettings.PERFORMANCE_NEWS_SLEEP,  "NEWS WINDOW: PopulateHeadlines", (string)null)
 				                                 {
 				                                 	GetSyncContext =  GetSyncContext,
 				                                 	StartDelay = 100L,
-				                                 	ErrorAction = MTErrorObj.Actions.CallSupport
+				                                 	ErrorAction = MTErrorObj.Actions.Log
 				                                 	};
 
 				TimeConvert = TimeConverterFactory.GetTimeConverter(MTSettings.DisplayTimeZoneID);
@@ -413,9 +413,9 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal,
+				MTError.AddError(MTErrorObj.ErrorTypes.Error,
 					MTErrorObj.Severities.High,
-					MTErrorObj.Actions.ContactSupport,
+					MTErrorObj.Actions.Log,
 					null, null, e, "NEWS-Constructor");
 			}
 		}
@@ -478,7 +478,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.High, MTErrorObj.Actions.CallSupport, null, null, ex);
+                    MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
                     MTError.AddError(e1);
                 }
             }
@@ -499,7 +499,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.High, MTErrorObj.Actions.CallSupport, null, null, ex);
+                MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
                 MTError.AddError(e1);
             }
         }
@@ -515,7 +515,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.High, MTErrorObj.Actions.CallSupport, null, null, ex);
+                MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
                 MTError.AddError(e1);
             }
         }

@@ -101,7 +101,7 @@ namespace PRIRONOR
                 }
                 catch (Exception e)
                 {
-                    var error = new PRIRONOR.Util.MTErrorObj(PRIRONOR.Util.MTErrorObj.ErrorTypes.UIAction, PRIRONOR.Util.MTErrorObj.Severities.HighException, PRIRONOR.Util.MTErrorObj.Actions.UIReset, null, null, exception: e);
+                    var error = new PRIRONOR.Util.MTErrorObj(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.High, PRIRONOR.Util.MTErrorObj.Actions.Log, null, null, exception: e);
                     PRIRONOR.Util.MTError.AddError(error);
                 }
                 // Reached after a timeout, after an exception, or after all windows were found. It

@@ -106,7 +106,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Warning, MTErrorObj.Actions.None, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
             }
         }
 
@@ -125,7 +125,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Warning, MTErrorObj.Actions.None, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
             }
         }
 
@@ -232,7 +232,7 @@ namespace PRIRONOR
             {
                 Trace.WriteLine($"OPtionChainWindow.UpdateScrollBar ScrollPos={LeftGrid.ScrollPosition.Y}, newPosition={newPosition}, Height={LeftGrid.ScrollableRectangle.Height}, " +
                     $"vScroll.Min={vScroll.Minimum},  vScroll.Max={vScroll.Maximum}, CurrentChainStrategy={CurrentChainStrategy}");
-                MTError.AddError(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Warning, MTErrorObj.Actions.None, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
             }
         }
 
@@ -300,8 +300,8 @@ namespace PRIRONOR
                         // already chosen.
                         _delayedActionScroll.ErrorHandler = delegate (Exception ex, MTErrorObj.Actions currentAction)
                         {
-                            if (IsClosed || IsDisposed) return MTErrorObj.Actions.Cancel;
-                            if (!IsShown) return MTErrorObj.Actions.Delay;
+                            if (IsClosed || IsDisposed) return MTErrorObj.Actions.Log;
+                            if (!IsShown) return MTErrorObj.Actions.Log;
                             return currentAction;
                         };
                     }
@@ -347,8 +347,8 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTErrorObj.ErrorTypes errorType = MTErrorObj.ErrorTypes.Generic;
-                    MTErrorObj.Severities errorSev = MTErrorObj.Severities.Warning;
+                    MTErrorObj.ErrorTypes errorType = MTErrorObj.ErrorTypes.Error;
+                    MTErrorObj.Severities errorSev = MTErrorObj.Severities.Medium;
                     MTErrorObj.Actions errorAction = MTErrorObj.Actions.None;
                     string errorMessage = $"e.Row={e.Row}, LeftGrid.Rows[e.Row].Node is {(LeftGrid.Rows[e.Row].Node == null ? "NULL" : "NOT NULL")} CenterGrid.Rows[e.Row].Node is {(CenterGrid.Rows[e.Row].Node == null ? "NULL" : "NOT NULL")} RightGrid.Rows[e.Row].Node is {(RightGrid.Rows[e.Row].Node == null ? "NULL" : "NOT NULL")}";
                     MTError.AddError(errorType, errorSev, errorAction, null, null, ex, errorMessage);
@@ -393,7 +393,7 @@ namespace PRIRONOR
                 // current chain. Any other symbol type goes through the normal link change.
                 case SymbolType.Option:
                 case SymbolType.OptionOnIndex:
-                case SymbolType.FutureOption:
+                case SymbolType.FutureOpt:
                 case SymbolType.OtherOption:
                 case SymbolType.OtherOptionOnIndex:
                 case SymbolType.EuropeanOption:
@@ -472,7 +472,7 @@ namespace PRIRONOR
             {
                 if (IsClosed || IsDisposed) return;
 
-                MTError.AddError(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Retry, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -536,7 +536,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Retry, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
             finally
             {
@@ -573,7 +573,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Retry, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 

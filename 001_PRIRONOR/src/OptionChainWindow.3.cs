@@ -44,7 +44,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.High, MTErrorObj.Actions.CodeRevision, null, null,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null,
                     ex);
             }
         }
@@ -97,7 +97,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.High, MTErrorObj.Actions.Ignore, null, null,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null,
                     ex);
                 Trace.WriteLine("OptionChainWindow.UpdateSide STACK TRACE: \r\n" + MiscUtil.StackTrace);
             }
@@ -348,7 +348,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.High, MTErrorObj.Actions.CodeRevision, null, null,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null,
                     ex);
             }
         }
@@ -530,7 +530,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.High, MTErrorObj.Actions.CodeRevision, null, null,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null,
                     ex);
             }
         }
@@ -565,7 +565,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.High, MTErrorObj.Actions.CodeRevision, null, null,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null,
                     ex);
             }
         }

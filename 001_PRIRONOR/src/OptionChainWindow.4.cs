@@ -347,7 +347,7 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, $"BaseQuoteGrid.GetMTSymbolList - ERROR: {e.Message}", null, e, "GRID");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, $"BaseQuoteGrid.GetMTSymbolList - ERROR: {e.Message}", null, e, "GRID");
             }
             return null;
         }

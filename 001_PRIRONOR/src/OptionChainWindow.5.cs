@@ -98,12 +98,12 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 		}
 		catch (FileNotFoundException ex)
 		{
-			MTErrorObj mTErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low, MTErrorObj.Actions.NotFound, $"Unable to load the Option Chain Column Layout file \"{FileName}\".  The file is no longer at the specified location.", null, ex);
+			MTErrorObj mTErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, $"Unable to load the Option Chain Column Layout file \"{FileName}\".  The file is no longer at the specified location.", null, ex);
 			MTError.AddError(mTErrorObj);
 		}
 		catch (Exception ex2)
 		{
-			MTErrorObj mTErrorObj2 = new MTErrorObj(MTErrorObj.ErrorTypes.Unexpected, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Read, $"Unable to load the Option Chain Column Layout file \"{FileName}\".  An error occurred: {ex2.Message}", null, ex2);
+			MTErrorObj mTErrorObj2 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, $"Unable to load the Option Chain Column Layout file \"{FileName}\".  An error occurred: {ex2.Message}", null, ex2);
 			MTError.AddError(mTErrorObj2);
 		}
 		// Reached for an unreadable file after the error dialog and for any logged exception; the
@@ -252,7 +252,7 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 			}
 			catch (InvalidOperationException e)
 			{
-				MTErrorObj mTErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Unexpected, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Create, null, null, e);
+				MTErrorObj mTErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
 				MTError.AddError(mTErrorObj);
 			}
 			catch (Exception e2)
@@ -260,9 +260,9 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 				// colIndex and the counters are never updated in this method, so the context
 				// always reports zeros except Grid.Cols.Count.
 				string context = $"colIndex={colIndex}, NumViewColumns={NumViewColumns}, NumColumnsCreated={NumColumnsCreated}, NumActualColumns={NumActualColumns}, Grid.Cols.Count={((RowColCollection)((C1FlexGridBase)centerGridUC.Grid).Cols).Count}";
-				MTErrorObj.Actions actions = MTErrorObj.Actions.Create;
-				actions |= MTErrorObj.Actions.DiagnosticLogging;
-				MTErrorObj.ErrorTypes errorTypes = MTErrorObj.ErrorTypes.Unexpected;
+				MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
+				actions |= MTErrorObj.Actions.Log;
+				MTErrorObj.ErrorTypes errorTypes = MTErrorObj.ErrorTypes.Error;
 				MTErrorObj.Severities severities = MTErrorObj.Severities.Medium;
 				MTErrorObj.Actions actions2 = actions;
 				MTErrorObj error = new MTErrorObj(errorTypes, severities, actions2, null, null, e2, context);
@@ -410,25 +410,25 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 			}
 			catch (InvalidOperationException e)
 			{
-				MTErrorObj mTErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Unexpected, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Create, null, null, e);
+				MTErrorObj mTErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
 				MTError.AddError(mTErrorObj);
 			}
 			catch (Exception e2)
 			{
 				string context = $"colIndex={colIndex}, NumViewColumns={numViewColumns}, NumColumnsCreated={numColumnsCreated}, NumActualColumns={NumActualColumns}, Grid.Cols.Count={((RowColCollection)((C1FlexGridBase)gridUC.Grid).Cols).Count}";
-				MTErrorObj.Actions actions = MTErrorObj.Actions.Create;
+				MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
 				// The first failure is logged without diagnostics and retried once with callCount
 				// 1; a failure on that retry adds diagnostic logging and does not retry again, so
 				// recursion is bounded to one level.
 				if (callCount > 0)
 				{
-					actions |= MTErrorObj.Actions.DiagnosticLogging;
+					actions |= MTErrorObj.Actions.Log;
 				}
 				else
 				{
 					retry = true;
 				}
-				MTErrorObj.ErrorTypes errorTypes = MTErrorObj.ErrorTypes.Unexpected;
+				MTErrorObj.ErrorTypes errorTypes = MTErrorObj.ErrorTypes.Error;
 				MTErrorObj.Severities severities = MTErrorObj.Severities.Medium;
 				MTErrorObj.Actions actions2 = actions;
 				MTErrorObj error = new MTErrorObj(errorTypes, severities, actions2, null, null, e2, context);

@@ -111,7 +111,7 @@ namespace PRIRONOR
                             }
                             catch (Exception e)
                             {
-                                var err = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Severe, MTErrorObj.Actions.Work, null, null, e);
+                                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, e);
                                 MTError.AddError(err);
                             }
                             // The counter is incremented even when a row failed to fill, so the
@@ -146,7 +146,7 @@ namespace PRIRONOR
                             }
                             catch (Exception e)
                             {
-                                var rs = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Severe, MTErrorObj.Actions.Correct, null, null, e);
+                                var rs = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, e);
                                 MTError.AddError(rs);
                             }
                         }
@@ -262,7 +262,7 @@ namespace PRIRONOR
                             }
                             catch (Exception exc)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Severe, MTErrorObj.Actions.Correct, null, null, exc,
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, exc,
                                     string.Format("OptionChainWindow.POPULATE1" ));
                             }
                         });
@@ -270,7 +270,7 @@ namespace PRIRONOR
                 }
                 catch (Exception exc)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Severe, MTErrorObj.Actions.Correct, null, null, exc,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, exc,
                         string.Format("OptionChainWindow.POPULATE2 Grid={0}, groupCount={1} GroupList.Count={2} : {3}", gridUC.Name, groupCount, groupList.Count, mssg));
                 }
                 finally
@@ -288,7 +288,7 @@ namespace PRIRONOR
                     }
                     catch (Exception e)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Severe, MTErrorObj.Actions.Correct, null, null, e,
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, e,
                             "OptionChainWindow.POPULATE3");
                     }
                     // Sizing and the scroll bar are recomputed even if ending the update threw an

@@ -111,7 +111,7 @@ namespace PRIRONOR {
                 rIdx++;
               }
               catch (Exception ex) {
-                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.APP, MTErrorObj.Severities.Error, MTErrorObj.Actions.Ignore | MTErrorObj.Actions.AbortApp | MTErrorObj.Actions.ResetCaches, null, null, ex, null);
+                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None | MTErrorObj.Actions.Shutdown | MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(e);
               }
               curGrpSize++;
@@ -153,7 +153,7 @@ namespace PRIRONOR {
                 rIdx++;
               }
               catch (Exception ex) {
-                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.APP, MTErrorObj.Severities.Error, MTErrorObj.Actions.Ignore | MTErrorObj.Actions.AbortApp | MTErrorObj.Actions.ResetCaches, null, null, ex, null);
+                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None | MTErrorObj.Actions.Shutdown | MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(e);
               }
             }
@@ -272,14 +272,14 @@ namespace PRIRONOR {
                 gridUC.ResetLinkedSymbol = false;
               }
               catch (Exception e1) {
-                MTError.AddError(MTErrorObj.ErrorTypes.APP, MTErrorObj.Severities.Error, MTErrorObj.Actions.Ignore | MTErrorObj.Actions.AbortApp | MTErrorObj.Actions.ResetCaches, null, null, e1, "OptionChainWindow.POPULATE1");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None | MTErrorObj.Actions.Shutdown | MTErrorObj.Actions.Log, null, null, e1, "OptionChainWindow.POPULATE1");
               }
             });
             #endregion
           }
         }
         catch (Exception e) {
-          MTError.AddError(MTErrorObj.ErrorTypes.APP, MTErrorObj.Severities.Error, MTErrorObj.Actions.Ignore | MTErrorObj.Actions.AbortApp | MTErrorObj.Actions.ResetCaches, null, null, e, "OptionChainWindow.POPULATE2 Grid=" + gridUC.Name);
+          MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None | MTErrorObj.Actions.Shutdown | MTErrorObj.Actions.Log, null, null, e, "OptionChainWindow.POPULATE2 Grid=" + gridUC.Name);
         }
         finally {
           // This cleanup runs even when population fails, so the grid is never left in BeginUpdate
@@ -297,7 +297,7 @@ namespace PRIRONOR {
               System.Diagnostics.Trace.WriteLine(String.Format("OptionChainWindow - POPULATE ENDED Grid={0} for {1} UnderlyingPrice={2}, symbols: {3}", gridUC.Name, tmpSymbolGroupList.Count, CurrentChain?.UnderlyingPrice, tmpSymbolGroupList.Count));
           }
           catch (Exception e1) {
-            MTError.AddError(MTErrorObj.ErrorTypes.APP, MTErrorObj.Severities.Error, MTErrorObj.Actions.Ignore | MTErrorObj.Actions.AbortApp | MTErrorObj.Actions.ResetCaches, null, null, e1, "OptionChainWindow.POPULATE3");
+            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None | MTErrorObj.Actions.Shutdown | MTErrorObj.Actions.Log, null, null, e1, "OptionChainWindow.POPULATE3");
           }
 
           UpdateScrollBar();
@@ -452,12 +452,12 @@ namespace PRIRONOR {
         }
       }
       catch (Exception e) {
-        MTErrorObj.Actions action = MTErrorObj.Actions.Ignore;
+        MTErrorObj.Actions action = MTErrorObj.Actions.None;
         // During shutdown or after close, errors are only logged, not escalated to abort or cache
         // reset.
         if (!(IsClosed || MTSettings.CurrentApp.InShutdown))
-          action |= MTErrorObj.Actions.AbortApp | MTErrorObj.Actions.ResetCaches;
-        MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.APP, MTErrorObj.Severities.Error, action, null, null, e);
+          action |= MTErrorObj.Actions.Shutdown | MTErrorObj.Actions.Log;
+        MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, action, null, null, e);
         MTError.AddError(error);
       }
     }

@@ -114,7 +114,7 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 		}
 		catch (Exception ex)
 		{
-			MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Major, MTErrorObj.Actions.Shutdown, null, null, ex);
+			MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Shutdown, null, null, ex);
 		}
 	}
 
@@ -146,7 +146,7 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 		}
 		catch (Exception ex)
 		{
-			MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Major, MTErrorObj.Actions.Shutdown, null, null, ex);
+			MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Shutdown, null, null, ex);
 		}
 	}
 
@@ -301,12 +301,12 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 		{
 			// The error is only displayed while the window is open and the app is not shutting
 			// down, so closing does not raise dialogs.
-			MTErrorObj.Actions actions = MTErrorObj.Actions.Action;
+			MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
 			if (!base.IsClosed && !MTSettings.CurrentApp.InShutdown)
 			{
-				actions |= MTErrorObj.Actions.Display;
+				actions |= MTErrorObj.Actions.ShowToUser;
 			}
-			MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Major, actions, null, null, ex);
+			MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, ex);
 		}
 	}
 
@@ -459,7 +459,7 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 		}
 		catch (Exception ex)
 		{
-			MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Major, MTErrorObj.Actions.Shutdown, null, null, ex);
+			MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Shutdown, null, null, ex);
 		}
 	}
 
@@ -563,7 +563,7 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 		}
 		catch (Exception ex)
 		{
-			MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Major, MTErrorObj.Actions.Shutdown, null, null, ex);
+			MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Shutdown, null, null, ex);
 		}
 	}
 
@@ -629,13 +629,13 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 				}
 				catch (Exception ex2)
 				{
-					MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Major, MTErrorObj.Actions.Action, null, null, ex2);
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex2);
 				}
 			});
 		}
 		catch (Exception ex)
 		{
-			MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Major, MTErrorObj.Actions.Action, null, null, ex);
+			MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 		}
 	}
 
@@ -678,7 +678,7 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Major, MTErrorObj.Actions.Shutdown, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Shutdown, null, null, ex);
 			}
 		}
 		finally

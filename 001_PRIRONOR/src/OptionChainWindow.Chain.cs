@@ -193,7 +193,7 @@ namespace PRIRONOR
             {
                 if (IsClosed || IsDisposed || MTShowInTaskbar == MTSettings.SeparateIconForChildWindowsGET) return;
                 MTShowInTaskbar = MTSettings.SeparateIconForChildWindowsGET;
-            }, null, MTErrorObj.Actions.Ignore);
+            }, null, MTErrorObj.Actions.None);
         }
 
         /// <summary>
@@ -272,7 +272,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.RuntimeErr, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ExceptionLog, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 
@@ -301,7 +301,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.RuntimeErr, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ExceptionLog, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 
@@ -334,7 +334,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.RuntimeErr, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ExceptionLog, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 

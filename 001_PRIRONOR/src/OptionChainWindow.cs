@@ -215,9 +215,9 @@ namespace PRIRONOR
                 DelayedActionResizeC.GetSyncContext = GetSyncContext;
                 DelayedActionResizeR.GetSyncContext = GetSyncContext;
 
-                DelayedActionResizeL.ErrorAction = MTErrorObj.Actions.StackError;
-                DelayedActionResizeC.ErrorAction = MTErrorObj.Actions.StackError;
-                DelayedActionResizeR.ErrorAction = MTErrorObj.Actions.StackError;
+                DelayedActionResizeL.ErrorAction = MTErrorObj.Actions.Log;
+                DelayedActionResizeC.ErrorAction = MTErrorObj.Actions.Log;
+                DelayedActionResizeR.ErrorAction = MTErrorObj.Actions.Log;
 
                 LeftGridUC.L1SubType = StreamerSymbolSubType.L1OptionChain;
                 LeftGridUC.AllColumns = new MTColumns(MTColumnListType.OptionChain);
@@ -312,7 +312,7 @@ namespace PRIRONOR
                     }
                     catch (System.Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.DataNotSet, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ex);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
                     }
                 }
                 // The FlexGrid's own drop handling is turned off. Column drops are routed by the
@@ -451,7 +451,7 @@ namespace PRIRONOR
             // The LED delayed action runs on this window's sync context, and its errors are
             // stacked rather than thrown.
             delayedActionLED.GetSyncContext = this.GetSyncContext;
-            delayedActionLED.ErrorAction = MTErrorObj.Actions.StackError;
+            delayedActionLED.ErrorAction = MTErrorObj.Actions.Log;
         }
 
         #region LED

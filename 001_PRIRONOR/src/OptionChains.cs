@@ -249,7 +249,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.SYSTEM, MTErrorObj.Severities.ERROR, MTErrorObj.Actions.RETHROW, null, null, ex, "e.Key=" + e.Key);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, "e.Key=" + e.Key);
             }
         }
 
@@ -340,7 +340,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.SYSTEM, MTErrorObj.Severities.ERROR, MTErrorObj.Actions.IGNORE, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex, null);
             }
             return R;
         }
@@ -379,7 +379,7 @@ namespace PRIRONOR
                             try { File.Delete(Path.Combine(SaveDirectoryPath, file)); }
                             catch (Exception ex)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.SYSTEM, MTErrorObj.Severities.ERROR, MTErrorObj.Actions.CONTINUE_PROCESSING, null, null, ex, null);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                             }
                         }
                     }
@@ -435,7 +435,7 @@ namespace PRIRONOR
                                 }
                                 catch (Exception ex)
                                 {
-                                    MTError.AddError(MTErrorObj.ErrorTypes.SYSTEM, MTErrorObj.Severities.ERROR, MTErrorObj.Actions.CONTINUE_PROCESSING, null, null, ex, null);
+                                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                                 }
                             }
                         }

@@ -58,7 +58,7 @@ namespace PRIRONOR
           {
             _delayedActionChartRefresh_Stock.GetSyncContext = GetSyncContext;
             _delayedActionChartRefresh_Stock.CancelToken = _delayedActionCancel.Token;
-            _delayedActionChartRefresh_Stock.ErrorAction = MTErrorObj.Actions.TryContinue;
+            _delayedActionChartRefresh_Stock.ErrorAction = MTErrorObj.Actions.Log;
           }
         }
         return _delayedActionChartRefresh_Stock;
@@ -77,7 +77,7 @@ namespace PRIRONOR
           {
             _delayedActionChartRefresh_Option.GetSyncContext = GetSyncContext;
             _delayedActionChartRefresh_Option.CancelToken = _delayedActionCancel.Token;
-            _delayedActionChartRefresh_Option.ErrorAction = MTErrorObj.Actions.TryContinue;
+            _delayedActionChartRefresh_Option.ErrorAction = MTErrorObj.Actions.Log;
           }
         }
         return _delayedActionChartRefresh_Option;
@@ -342,11 +342,11 @@ namespace PRIRONOR
           {
             case SymbolType.Stock:
             case SymbolType.Future:
-            case SymbolType.Indice:
-            case SymbolType.Forex:
+            case SymbolType.Index:
+            case SymbolType.Cash:
               return true;
             case SymbolType.Option:
-            case SymbolType.FutOption:
+            case SymbolType.FutureOpt:
               return HasOptionRootSymbol(contract.Symbol);
           }
         }
@@ -548,8 +548,8 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                  MTError.AddError(MTErrorObj.ErrorTypes.Parsing, MTErrorObj.Severities.Error,
-                    MTErrorObj.Actions.Fix | MTErrorObj.Actions.OutputDebug,
+                  MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.Log | MTErrorObj.Actions.Log,
                     "GridDropHandler in ORA", null, ex);
                 }
                 // A quantity of 0 still produces a row, flagged long.
@@ -801,7 +801,7 @@ namespace PRIRONOR
       }
       catch (Exception e)
       {
-        MTError.AddError(MTErrorObj.ErrorTypes.Parsing, MTErrorObj.Severities.Error, MTErrorObj.Actions.Fix | MTErrorObj.Actions.OutputDebug, null, null, e);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e);
       }
     }
 
@@ -863,9 +863,9 @@ namespace PRIRONOR
       }
       catch (Exception e)
       {
-        MTErrorObj.ErrorTypes eType = MTErrorObj.ErrorTypes.Parsing;
-        MTErrorObj.Severities eSev = MTErrorObj.Severities.Error;
-        MTErrorObj.Actions eAction = MTErrorObj.Actions.OutputDebug | MTErrorObj.Actions.Fix;
+        MTErrorObj.ErrorTypes eType = MTErrorObj.ErrorTypes.Error;
+        MTErrorObj.Severities eSev = MTErrorObj.Severities.High;
+        MTErrorObj.Actions eAction = MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
         string strMsg = string.Format("wParam={0} to64={1}", m.WParam, m.WParam.ToInt64());
         MTError.AddError(eType, eSev, eAction, null, null, e, strMsg);
       }

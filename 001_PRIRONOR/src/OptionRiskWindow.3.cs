@@ -106,7 +106,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(ErrorTypes.Application, Severities.Warning, Actions.Email, null, null, ex, null);
+                MTError.AddError(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex, null);
             }
         }
 
@@ -176,7 +176,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTErrorObj err = new MTErrorObj(ErrorTypes.Application, Severities.Warning, Actions.Email, null, null, ex, null);
+                    MTErrorObj err = new MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex, null);
                     MTError.AddError(err);
                 }
                 if (MTLogging.Level(1)) { Debug.WriteLine($"OptionRiskWindow.StreamSubscribe END CurrentStreamer {(CurrentStreamer == null ? "IS" : "is NOT ")} null, Form:{this.Text})", "~INF~"); }
@@ -203,7 +203,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTErrorObj err = new MTErrorObj(ErrorTypes.Application, Severities.Warning, Actions.Email, null, null, ex, null);
+                    MTErrorObj err = new MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex, null);
                     MTError.AddError(err);
                 }
             }
@@ -283,7 +283,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(ErrorTypes.Application, Severities.Warning, Actions.Email, null, null, ex, null);
+                MTError.AddError(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex, null);
             }
         }
 

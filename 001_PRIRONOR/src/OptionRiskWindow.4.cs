@@ -188,14 +188,14 @@ namespace PRIRONOR
                     {
                         try
                         { Chart.VolLines[i] = optconfig.VolLines[i]?.Copy(); }
-                        catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Continue, null, null, ex); }
+                        catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex); }
                     }
                 if (optconfig.DateLines != null)
                     for (int i = 0; i < Chart.DateLines.Length; i++) 
                     {
                         try
                         { Chart.DateLines[i] = optconfig.DateLines[i]?.Copy(); }
-                        catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Continue, null, null, ex); }
+                        catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex); }
                     }
             }
 
@@ -262,7 +262,7 @@ namespace PRIRONOR
 
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Format, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -357,7 +357,7 @@ namespace PRIRONOR
             switch (MTSymbolContract.GetSymbolType(symbol))
             {
                 case SymbolType.Index:
-                case SymbolType.Equity:
+                case SymbolType.Stock:
                 case SymbolType.ETF:
                 case SymbolType.Future:
                     break;
@@ -378,7 +378,7 @@ namespace PRIRONOR
             switch (MTSymbolContract.GetSymbolType(symbol))
             {
                 case SymbolType.Index:
-                case SymbolType.Equity:
+                case SymbolType.Stock:
                 case SymbolType.ETF:
                 case SymbolType.Future:
                     break;
@@ -404,7 +404,7 @@ namespace PRIRONOR
                 Populate();
                 ResetTheChart();
             }
-            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Format, null, null, ex); }
+            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex); }
         }
         private void RemoveRow(int? row = null)
         {
@@ -439,7 +439,7 @@ namespace PRIRONOR
                 Populate();
                 ResetTheChart();
             }
-            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Format, null, null, ex); }
+            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex); }
         }
         private void SyncSymbols()
         {
@@ -485,7 +485,7 @@ namespace PRIRONOR
                     ResetTheChart();
                 }
             }
-            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Format, null, null, ex); }
+            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex); }
         }
         protected override void OnLoadCompleted(EventArgs e)
         {
@@ -604,7 +604,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.StatusInvalidRemove, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowIndicator, null, null, ex);
             }
             finally
             {
@@ -728,7 +728,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Format,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
                     string.Format("OptionRiskWindow - Cleanup onFormClosed - Streamer Unsubscribe. Form: {0}", Name), null, ex, "CLEANUP");
             }
             finally

@@ -177,12 +177,12 @@ namespace PRIRONOR
             }
             catch (System.IO.FileNotFoundException ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.FileSystem, MTErrorObj.Severities.Low, MTErrorObj.Actions.FileNotFound, String.Format("Unable to load the Option Risk Settings file \"{0}\".  The file is no longer at the specified location.", FileName), null, ex);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, String.Format("Unable to load the Option Risk Settings file \"{0}\".  The file is no longer at the specified location.", FileName), null, ex);
                 MTError.AddError(err);
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LoadLayout, String.Format("Unable to load the Option Risk Settings file \"{0}\".  An error occurred: {1}", FileName, ex.Message), null, ex);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, String.Format("Unable to load the Option Risk Settings file \"{0}\".  An error occurred: {1}", FileName, ex.Message), null, ex);
                 MTError.AddError(err);
             }
             finally
@@ -222,7 +222,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LoadLayout, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
         #endregion
@@ -342,13 +342,13 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Try, String.Format("RecalcGreeksForChart: {0} / {1}", i, Chart.NumXLabels), null, ex, null);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, String.Format("RecalcGreeksForChart: {0} / {1}", i, Chart.NumXLabels), null, ex, null);
                     }
                 }
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Try, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 
@@ -581,7 +581,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.MTError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Display, null, null, ex, "ResetTheChart Stack Trace" + MiscUtil.StackTrace);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, "ResetTheChart Stack Trace" + MiscUtil.StackTrace);
             }
         }
         /// <summary>

@@ -330,7 +330,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.UnexpectedError, MTErrorObj.Severities.Error, MTErrorObj.Actions.ErrorAppTermination, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Shutdown, null, null, ex, null);
             }
         }
 

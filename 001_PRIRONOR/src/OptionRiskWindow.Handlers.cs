@@ -60,7 +60,7 @@ namespace PRIRONOR
                     }
                     catch (Exception Ex)
                     {
-                        MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Unidentified, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, Ex, null));
+                        MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, Ex, null));
                     }
                 }
                 return _WinToolTip;
@@ -119,7 +119,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.RuntimeErr, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ExceptionLog, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 
@@ -135,7 +135,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.RuntimeErr, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ExceptionLog, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 
@@ -163,7 +163,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.RuntimeErr, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ExceptionLog, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 
@@ -198,7 +198,7 @@ namespace PRIRONOR
                 }
                 catch (Exception Ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Unidentified, MTErrorObj.Severities.Error, MTErrorObj.Actions.DisplayToUser, null, null, Ex, null);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, Ex, null);
                 }
             };
 
@@ -288,7 +288,7 @@ namespace PRIRONOR
             }
             catch (Exception exp)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Major, MTErrorObj.Actions.Reload, null, null, exp);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, exp);
             }
         }
 
@@ -441,7 +441,7 @@ namespace PRIRONOR
             }
             catch (Exception Ex)
             {
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Window, MTErrorObj.Severities.Error, MTErrorObj.Actions.View, null, null, Ex, null));
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, Ex, null));
             }
         }
 

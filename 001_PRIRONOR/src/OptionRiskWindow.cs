@@ -268,7 +268,7 @@ namespace PRIRONOR
           }
           catch (Exception eee)
           {
-            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Major, MTErrorObj.Actions.LogAndUser, null, null, eee, null);
+            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, eee, null);
             MTError.AddError(err);
           }
         }
@@ -595,7 +595,7 @@ namespace PRIRONOR
       {
         // Failures are logged and shown as minor errors rather than propagated out of the mouse
         // event.
-        MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Minor, MTErrorObj.Actions.LogAndUser, null, null, eee, null);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, null, null, eee, null);
       }
     }
 

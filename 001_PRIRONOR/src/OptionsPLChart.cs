@@ -395,7 +395,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Error, MTErrorObj.Actions.Message, "Should not happen often at all", null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, "Should not happen often at all", null, ex);
             }
 
 
@@ -690,7 +690,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 // Errors are logged and not rethrown, which can leave bmp partly drawn.
-                MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
     } // OptionsPLChart

@@ -927,9 +927,9 @@ namespace PRIRONOR
                 catch (Exception exp)
                 {
                     MTErrorObj err = new MTErrorObj(
-                        MTErrorObj.ErrorTypes.Technical,
-                        MTErrorObj.Severities.Error,
-                        MTErrorObj.Actions.Exception,
+                        MTErrorObj.ErrorTypes.Error,
+                        MTErrorObj.Severities.High,
+                        MTErrorObj.Actions.Log,
                         null, null, exp, null);
                     MTError.AddError(err);
                 }

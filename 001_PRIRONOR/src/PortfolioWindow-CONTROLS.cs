@@ -103,7 +103,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.UserWarning, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
             finally
             {
@@ -186,7 +186,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.UserWarning, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
                 }
             };
 
@@ -390,14 +390,14 @@ namespace PRIRONOR
             {
                 // A missing file is reported as a user error. Anything else is reported as a
                 // software error with the exception text.
-                MTErrorObj mtErr = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.Fairly, MTErrorObj.Actions.ColumnLoad,
+                MTErrorObj mtErr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                     String.Format("Unable to load the Portfolio Column Layout file \"{0}\".  The file is no longer at the specified location.", FileName),
                     null, ex, null);
                 MTError.AddError(mtErr);
             }
             catch (Exception ex)
             {
-                MTErrorObj mtErr = new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.UserWarning,
+                MTErrorObj mtErr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser,
                     String.Format("Unable to load the Portfolio Column Layout file \"{0}\".  An error occurred: {1}", FileName, ex.Message),
                     null, ex, null);
                 MTError.AddError(mtErr);
@@ -431,7 +431,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.UserWarning, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
 
         }
@@ -589,8 +589,8 @@ namespace PRIRONOR
                     return;
                 MTErrorObj.Actions action = MTErrorObj.Actions.Log;
                 if (!IsDisposed && !IsClosed)
-                    action |= MTErrorObj.Actions.Modeless;
-                MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Moderate, action, null, null, ex);
+                    action |= MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, action, null, null, ex);
 
             }
         }
@@ -719,8 +719,8 @@ namespace PRIRONOR
                     return;
                 MTErrorObj.Actions action = MTErrorObj.Actions.Log;
                 if (!IsDisposed && !IsClosed)
-                    action |= MTErrorObj.Actions.Modeless;
-                MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Moderate, action, null, null, ex);
+                    action |= MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, action, null, null, ex);
             }
         }
         private void FlipTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
@@ -745,8 +745,8 @@ namespace PRIRONOR
                     return;
                 MTErrorObj.Actions action = MTErrorObj.Actions.Log;
                 if (!IsDisposed && !IsClosed)
-                    action |= MTErrorObj.Actions.Modeless;
-                MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Moderate, action, null, null, ex);
+                    action |= MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, action, null, null, ex);
             }
         }
 

@@ -126,7 +126,7 @@ namespace PRIRONOR
                 // Errors raised while the application is shutting down are dropped instead of
                 // reported, since the window is going away anyway.
                 if (MTSettings.CurrentApp.InShutdown) return;
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Show, null, null, Exp);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, Exp);
             }
         }
 
@@ -138,7 +138,7 @@ namespace PRIRONOR
             IgnoreCMBSiteChange = false;
             // Fast, but do not need to slow main load down
             PopulatePortfolios();
-            UIPost(a => PopulateSources(ribCmbSource), null, MTErrorObj.Actions.Ignore);
+            UIPost(a => PopulateSources(ribCmbSource), null, MTErrorObj.Actions.None);
         }
 
         protected override void OnShown(EventArgs e)
@@ -268,7 +268,7 @@ namespace PRIRONOR
             }
             catch (Exception exp)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, exp);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, exp);
             }
         }
 
@@ -329,7 +329,7 @@ namespace PRIRONOR
                         }
                         catch (Exception ex)
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Tell, null, null, ex);
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
                         }
                     });
                 }
@@ -359,7 +359,7 @@ namespace PRIRONOR
             }
             catch (Exception exp)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, exp);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, exp);
             }
         }
 
@@ -407,7 +407,7 @@ namespace PRIRONOR
             }
             catch (Exception exp)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Show, null, null, exp);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, exp);
             }
             finally
             {
@@ -451,7 +451,7 @@ namespace PRIRONOR
                 }
                 catch (Exception exp)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Tell, null, null, exp);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, exp);
                 }
             });
         }
@@ -497,7 +497,7 @@ namespace PRIRONOR
             }
             catch (Exception exp)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Tell, null, null, exp);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, exp);
             }
         }
 
@@ -545,7 +545,7 @@ namespace PRIRONOR
             }
             catch (Exception exp)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, exp);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, exp);
             }
         }
 
@@ -568,7 +568,7 @@ namespace PRIRONOR
             }
             catch (Exception exp)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, exp);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, exp);
             }
         }
 
@@ -591,12 +591,12 @@ namespace PRIRONOR
             // portfolio list.
             if (e.ChangeType == ValueChangeType.Items && e.ChangedValue == Portfolio.PortID) return;
             PopulatePortfolios();
-            UIPost(QuoteGrid.SetCaption, Portfolio.Name, MTErrorObj.Actions.Ignore);
+            UIPost(QuoteGrid.SetCaption, Portfolio.Name, MTErrorObj.Actions.None);
             UIPost(a =>
             {
                 if (IsClosed || IsDisposed) return;
                 FlipSymbolsChanged();
-            }, null, MTErrorObj.Actions.Tell);
+            }, null, MTErrorObj.Actions.ShowToUser);
         }
 
         private void QuoteGrid_OverLimitChanged(object sender, EventArgs e)
@@ -605,7 +605,7 @@ namespace PRIRONOR
             {
                 if (IsClosed || IsDisposed) return;
                 panelAccountRestrictions.Visible = QuoteGrid.SymbolsOverLimit;
-            }, null, MTErrorObj.Actions.Tell);
+            }, null, MTErrorObj.Actions.ShowToUser);
         }
 
         private void StatusMarketCountdown_Click(object sender, EventArgs e)
@@ -635,7 +635,7 @@ namespace PRIRONOR
             }
             catch (Exception exp)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, exp);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, exp);
             }
         }
 
@@ -695,7 +695,7 @@ namespace PRIRONOR
                     }
                     catch (Exception exp)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Tell, null, null, exp);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, exp);
                     }
                 }, false);
 
@@ -703,7 +703,7 @@ namespace PRIRONOR
             }
             catch (Exception exp)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Tell, null, null, exp);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, exp);
             }
         }
 

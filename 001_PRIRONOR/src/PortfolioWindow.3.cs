@@ -115,7 +115,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.RuntimeErr, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ExceptionProgram, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 
@@ -470,7 +470,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.RuntimeErr, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ExceptionLog, null, null, ex, null);  // add this to the log
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);  // add this to the log
             }
         }
 
@@ -493,7 +493,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.RuntimeErr, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ExceptionLog, null, null, ex, null);  // add this to the log
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);  // add this to the log
             }
         }
 
@@ -519,7 +519,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.RuntimeErr, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ExceptionLog, null, null, ex, null);  // add this to the log
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);  // add this to the log
             }
         }
 

@@ -68,7 +68,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Unhandled, MTErrorObj.Severities.Normal, MTErrorObj.Actions.GUIUpdate, null, null, ex, null);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
                     }
                     break;
             }
@@ -155,7 +155,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Unhandled, MTErrorObj.Severities.Normal, MTErrorObj.Actions.User, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
             }
             finally
             {
@@ -214,7 +214,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Unhandled, MTErrorObj.Severities.Normal, MTErrorObj.Actions.GUIUpdate, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
         private void TEST_performance()
@@ -336,7 +336,7 @@ namespace PRIRONOR
                     // Reading the selection can fail while the grid is being repopulated. The
                     // error is logged at low severity and the rest of the layout is still
                     // returned.
-                    MTError.AddError(MTErrorObj.ErrorTypes.Unhandled, MTErrorObj.Severities.Somewhatlow, MTErrorObj.Actions.Layout, null, null, ex, "low importance. probably repopulating at the same time");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "low importance. probably repopulating at the same time");
                 }
             }
 
@@ -622,7 +622,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Unhandled, MTErrorObj.Severities.Normal, MTErrorObj.Actions.GUIUpdate, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 

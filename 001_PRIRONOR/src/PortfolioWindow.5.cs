@@ -311,7 +311,7 @@ namespace PRIRONOR
       }
       catch (System.InvalidOperationException ioe)
       {
-        MTErrorObj o = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, null, null, ioe);
+        MTErrorObj o = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ioe);
         MTError.AddError(o);
       }
     }
@@ -606,7 +606,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, null, null, ex);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
       }
     }
 
@@ -702,7 +702,7 @@ namespace PRIRONOR
       }
       catch (Exception e)
       {
-        MTErrorObj o = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, null, null, e);
+        MTErrorObj o = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, e);
         MTError.AddError(o);
       }
     }
@@ -735,7 +735,7 @@ namespace PRIRONOR
       }
       catch (Exception e)
       {
-        MTErrorObj o = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, null, null, e);
+        MTErrorObj o = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, e);
         MTError.AddError(o);
       }
     }
@@ -806,7 +806,7 @@ namespace PRIRONOR
       }
       catch (Exception exc)
       {
-        MTErrorObj o = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, null, null, exc);
+        MTErrorObj o = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, exc);
         MTError.AddError(o);
       }
     }
@@ -876,7 +876,7 @@ namespace PRIRONOR
       }
       catch (Exception exc)
       {
-        MTErrorObj o = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, null, null, exc);
+        MTErrorObj o = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, exc);
         MTError.AddError(o);
       }
     }

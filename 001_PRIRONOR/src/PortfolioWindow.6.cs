@@ -193,7 +193,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        var terr = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.PrintLog, exception: ex);
+        var terr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, exception: ex);
         MTError.AddError(terr);
       }
     }
@@ -258,7 +258,7 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        var terr = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.PrintLog, exception: ex);
+        var terr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, exception: ex);
         MTError.AddError(terr);
       }
     }
@@ -282,8 +282,8 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error,
-          MTErrorObj.Actions.ShowMessageBox, exception: ex);
+        PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+          MTErrorObj.Actions.ShowToUser, exception: ex);
       }
     }
 
@@ -380,8 +380,8 @@ namespace PRIRONOR
       }
       catch (Exception ex)
       {
-        MTError.AddError(MTErrorObj.ErrorTypes.Application,
-          MTErrorObj.Severities.Error, MTErrorObj.Actions.ShowMessageBox, exception: ex);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error,
+          MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, exception: ex);
       }
     }
 
@@ -494,8 +494,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application,
-                 MTErrorObj.Severities.Error, MTErrorObj.Actions.ShowMessageBox, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error,
+                 MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, exception: ex);
             }
             finally
             {
@@ -533,8 +533,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application,
-                 MTErrorObj.Severities.Error, MTErrorObj.Actions.ShowMessageBox, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error,
+                 MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, exception: ex);
             }
         }
 
@@ -630,8 +630,8 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application,
-                 MTErrorObj.Severities.Error, MTErrorObj.Actions.ShowMessageBox, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error,
+                 MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, exception: ex);
             }
             finally
             {
@@ -741,7 +741,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                var terr = new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.PrintLog, exception: ex);
+                var terr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, exception: ex);
                 MTError.AddError(terr);
             }
             finally

@@ -236,7 +236,7 @@ namespace PRIRONOR
             // the file menu (layouts, export/import, settings, about, exit) of the ribbon
             AppMenuHandler = new RibbonAppMenuHandler(ribAppMenu);
             delayedActionLED.GetSyncContext = GetSyncContext;
-            delayedActionLED.ErrorAction = MTErrorObj.Actions.StackError;
+            delayedActionLED.ErrorAction = MTErrorObj.Actions.Log;
 
             MTSettings.WindowManagementChanged += MTSettings_WindowManagementChanged;
             MTSettings.GridSettingsChanged += MTSettings_GridSettingsChanged;
@@ -337,7 +337,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Major, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -391,7 +391,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 if (IsClosed || IsDisposed) return;
-                MTError.AddError(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Retry, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -477,7 +477,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -655,7 +655,7 @@ namespace PRIRONOR
                 catch (Exception e)
                 {
                     if (callCount == 0) needsReset = true;
-                    MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, e, $"PortfolioWindow.PopulateColumns Grid.Cols.Count={Grid.Cols.Count}");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, $"PortfolioWindow.PopulateColumns Grid.Cols.Count={Grid.Cols.Count}");
                 }
                 finally
                 {

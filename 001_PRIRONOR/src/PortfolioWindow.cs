@@ -204,7 +204,7 @@ namespace PRIRONOR
                                 }
                                 else
                                 {
-                                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, $"tempQRM is null.Pressure is null.  gridSymbol={item}", null, "PortfolioWindow.PopulateRows - tempQRM - something wrong");
+                                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, $"tempQRM is null.Pressure is null.  gridSymbol={item}", null, "PortfolioWindow.PopulateRows - tempQRM - something wrong");
                                     MTError.AddError(err);
                                 }
                             }
@@ -213,11 +213,11 @@ namespace PRIRONOR
                                 MTErrorObj err = null;
                                 if (IsClosed || IsDisposed)
                                 {
-                                    err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "Port window closed. Not important");
+                                    err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "Port window closed. Not important");
                                 }
                                 else
                                 {
-                                    err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.NoActionNeeded, null, null, ex);
+                                    err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex);
                                 }
                                 MTError.AddError(err);
                             }
@@ -412,7 +412,7 @@ namespace PRIRONOR
 
                                         QuoteGrid.ResetLinkedSymbol = false;
                                     }
-                                    catch (Exception e) { MTError.AddError(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.NoActionNeeded, null, null, e, $"PortfolioWindow.POPULATE1 Grid.Row={Grid.Row} Grid.Rows.Count={Grid.Rows.Count}"); }
+                                    catch (Exception e) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, e, $"PortfolioWindow.POPULATE1 Grid.Row={Grid.Row} Grid.Rows.Count={Grid.Rows.Count}"); }
                                 });
                             }
                         }
@@ -422,11 +422,11 @@ namespace PRIRONOR
                         MTErrorObj err = null;
                         if (IsClosed || IsDisposed)
                         {
-                            err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e1, "PortfolioWindow.POPULATE2 - window closed. Not important");
+                            err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e1, "PortfolioWindow.POPULATE2 - window closed. Not important");
                         }
                         else
                         {
-                            err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.NoActionNeeded, null, null, e1, $"PortfolioWindow.POPULATE2");
+                            err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, e1, $"PortfolioWindow.POPULATE2");
                         }
                         MTError.AddError(err);
                     }
@@ -457,11 +457,11 @@ namespace PRIRONOR
                             MTErrorObj err = null;
                             if (IsClosed || IsDisposed)
                             {
-                                err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e2, "PortfolioWindow.POPULATE3 - window closed. Not important");
+                                err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e2, "PortfolioWindow.POPULATE3 - window closed. Not important");
                             }
                             else
                             {
-                                err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.High, MTErrorObj.Actions.NoActionNeeded, null, null, e2, $"PortfolioWindow.POPULATE3");
+                                err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, e2, $"PortfolioWindow.POPULATE3");
                             }
                             MTError.AddError(err);
                         }

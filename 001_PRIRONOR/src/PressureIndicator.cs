@@ -208,7 +208,7 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                if (MTLogging.Level(0)) MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High, MTErrorObj.Actions.Investigate | MTErrorObj.Actions.Log, $"PRESSURE - DRAW ERROR: {exc.Message}", null, exc, "QRM.PRESSURE");
+                if (MTLogging.Level(0)) MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, $"PRESSURE - DRAW ERROR: {exc.Message}", null, exc, "QRM.PRESSURE");
             }
 
             return true;
@@ -271,7 +271,7 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                if (MTLogging.Level(0)) MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High, MTErrorObj.Actions.Investigate | MTErrorObj.Actions.Log, $"PRESSURE - DRAW ERROR: {exc.Message}", null, exc, "QRM.PRESSURE");
+                if (MTLogging.Level(0)) MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, $"PRESSURE - DRAW ERROR: {exc.Message}", null, exc, "QRM.PRESSURE");
             }
 
             return true;
@@ -359,7 +359,7 @@ namespace PRIRONOR
             }
             catch (Exception exc)
             {
-                if (MTLogging.Level(0)) MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High, MTErrorObj.Actions.Investigate | MTErrorObj.Actions.Log, $"QUOTETREND - DRAW ERROR: {exc.Message}", null, exc, "QRM.QUOTETREND");
+                if (MTLogging.Level(0)) MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, $"QUOTETREND - DRAW ERROR: {exc.Message}", null, exc, "QRM.QUOTETREND");
             }
 
             return true;

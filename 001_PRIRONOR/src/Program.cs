@@ -232,8 +232,8 @@ namespace PRIRONOR
             }
             catch (InvalidAsynchronousStateException ex)
             {
-                var Actions = (MTErrorObj.Actions.Propagate | MTErrorObj.Actions.Log);
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High,
+                var Actions = (MTErrorObj.Actions.Log | MTErrorObj.Actions.Log);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
                     Actions, null, MiscUtil.StackTrace, ex, code.ToString());
 
                 MTError.AddError(err);
@@ -248,8 +248,8 @@ namespace PRIRONOR
             }
             catch (InvalidAsynchronousStateException ex)
             {
-                var Actions = (MTErrorObj.Actions.Propagate | MTErrorObj.Actions.Log);
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High,
+                var Actions = (MTErrorObj.Actions.Log | MTErrorObj.Actions.Log);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
                     Actions, null, MiscUtil.StackTrace, ex, code.ToString());
 
                 MTError.AddError(err);
@@ -264,8 +264,8 @@ namespace PRIRONOR
             }
             catch (InvalidAsynchronousStateException ex)
             {
-                var Actions = (MTErrorObj.Actions.Propagate | MTErrorObj.Actions.Log);
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High,
+                var Actions = (MTErrorObj.Actions.Log | MTErrorObj.Actions.Log);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
                     Actions, null, MiscUtil.StackTrace, ex, code.ToString());
 
                 MTError.AddError(err);
@@ -285,8 +285,8 @@ namespace PRIRONOR
             }
             catch (InvalidAsynchronousStateException ex)
             {
-                var Actions = (MTErrorObj.Actions.Propagate | MTErrorObj.Actions.Log);
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High,
+                var Actions = (MTErrorObj.Actions.Log | MTErrorObj.Actions.Log);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
                     Actions, null, MiscUtil.StackTrace, ex, code.ToString());
 
                 MTError.AddError(err);

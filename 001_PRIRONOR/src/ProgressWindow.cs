@@ -154,7 +154,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				if (errorAction != MTErrorObj.Actions.None) MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Medium, errorAction, null, null, ex, GetType().Name);
+				if (errorAction != MTErrorObj.Actions.None) MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, errorAction, null, null, ex, GetType().Name);
 				return false;
 			}
 		}
@@ -169,7 +169,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				if (errorAction != MTErrorObj.Actions.None) MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Medium, errorAction, null, null, ex, GetType().Name);
+				if (errorAction != MTErrorObj.Actions.None) MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, errorAction, null, null, ex, GetType().Name);
 				return false;
 			}
 		}

@@ -632,7 +632,7 @@ namespace PRIRONOR
                 }
             }
 
-            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.WinControl, MTErrorObj.Severities.Notify, MTErrorObj.Actions.Log, exception: ex); }
+            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, exception: ex); }
         }
 
         private static void _drawChart(Graphics g, Rectangle bounds, QuoteTile tile)

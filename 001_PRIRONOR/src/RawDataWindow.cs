@@ -325,7 +325,7 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.Inform | MTErrorObj.Actions.Move, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, e);
             }
         }
 
@@ -410,7 +410,7 @@ namespace PRIRONOR
                     }
                     catch (Exception e) 
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.High, MTErrorObj.Actions.Inform, null, null, e);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e);
                         Thread.Sleep(50);
                         action();
                     }
@@ -438,12 +438,12 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTErrorObj.Actions action = MTErrorObj.Actions.Inform;
+                MTErrorObj.Actions action = MTErrorObj.Actions.ShowToUser;
                 // Repeated Populate failures also get the Move action; the first failure only
                 // informs.
                 if (!lastPopulateSuccess)
-                    action |= MTErrorObj.Actions.Move;
-                MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Moderate, action, null, null, e );
+                    action |= MTErrorObj.Actions.Log;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, action, null, null, e );
                 lastPopulateSuccess = false;
             }
             finally
@@ -472,7 +472,7 @@ namespace PRIRONOR
             {
                 Grid.Invalidate();
 
-            }, null, PostErrorCount > 5 ? MTErrorObj.Actions.Inform | MTErrorObj.Actions.Move : MTErrorObj.Actions.Inform);
+            }, null, PostErrorCount > 5 ? MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log : MTErrorObj.Actions.ShowToUser);
         }
 
 
@@ -560,7 +560,7 @@ namespace PRIRONOR
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.Inform, null, null, e, String.Format("filter.Count={0}, dataIndex={1}", Filter.Count, dataIndex));
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, e, String.Format("filter.Count={0}, dataIndex={1}", Filter.Count, dataIndex));
             }
             return -1;
         }
@@ -655,7 +655,7 @@ namespace PRIRONOR
                 catch (VirtualTicksException vte)
                 {
                     var sMsg = String.Format("OwnerDraw-Get Ticks - VirtualTicksException: tickRow={0}, e.Row={1}, e.Col={2}, Filter.Count={3} Grid.Rows.Fixed={4} Grid.Rows.Count={5}", tickRow, e.Row, e.Col, Filter.Count, Grid.Rows.Fixed, Grid.Rows.Count);
-                    MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.High, MTErrorObj.Actions.Inform, null, null, vte, sMsg);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, vte, sMsg);
                     // Index errors mean the filter and grid are out of step. needPopulate is set
                     // before the async repopulate so further paints bail out early instead of
                     // raising the same error again.
@@ -666,7 +666,7 @@ namespace PRIRONOR
                 catch (ArgumentOutOfRangeException aoore)
                 {
                     var sMsg = String.Format("OwnerDraw-Get Ticks - Index out of Range: tickRow={0}, e.Row={1}, e.Col={2}, Filter.Count={3} Grid.Rows.Fixed={4} Grid.Rows.Count={5}", tickRow, e.Row, e.Col, Filter.Count, Grid.Rows.Fixed, Grid.Rows.Count);
-                    MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.High, MTErrorObj.Actions.Inform, null, null, aoore, sMsg);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, aoore, sMsg);
                     needPopulate = true;
                     PopulateAsync();
                     return false;
@@ -677,7 +677,7 @@ namespace PRIRONOR
                     // queued for it.
                     Debug.WriteLine(String.Format("RAW DATA - LockRecursion Error - Stacktrace: {0}", MiscUtil.StackTrace));
 
-                    MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.High, MTErrorObj.Actions.Inform, String.Format("RawDataWindow - _OwnerDrawCell(e.Row={1}, e.Col={2} ) ERROR: {0}", recurseErr.Message, e.Row, e.Col), null, recurseErr, "RawDataWindowOwnerDraw" );
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, String.Format("RawDataWindow - _OwnerDrawCell(e.Row={1}, e.Col={2} ) ERROR: {0}", recurseErr.Message, e.Row, e.Col), null, recurseErr, "RawDataWindowOwnerDraw" );
                     return false;
                 }
 
@@ -976,7 +976,7 @@ namespace PRIRONOR
                                 if (IsClosed) return;
 
                                 ResizeAllColumns();
-                            }, null, MTErrorObj.Actions.Inform);
+                            }, null, MTErrorObj.Actions.ShowToUser);
                         }
                         break;
 

@@ -572,7 +572,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 if (IsClosed || IsDisposed) return;
-                MTError.AddError(MTErrorObj.ErrorTypes.UI, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, $"{GetType().Name}.OwnerDrawCell Row={e.Row} Col={e.Col}");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, $"{GetType().Name}.OwnerDrawCell Row={e.Row} Col={e.Col}");
             }
         }
         #endregion

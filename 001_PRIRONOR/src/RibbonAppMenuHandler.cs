@@ -74,7 +74,7 @@ namespace PRIRONOR
                 }
                 catch (Exception exError)
                 {
-                    MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Ignore, null, null, exError);
+                    MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, null, null, exError);
                     MTError.AddError(er);
                 }
                 finally
@@ -498,7 +498,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Critical, MTErrorObj.Actions.UserRetry, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
             finally
             {
@@ -534,7 +534,7 @@ namespace PRIRONOR
             }
             catch (Exception exError)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Critical, MTErrorObj.Actions.UserRetry, null, null, exError);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, exError);
             }
         }
 
@@ -644,7 +644,7 @@ namespace PRIRONOR
                     }
                     catch (Exception exError)
                     {
-                        MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Caution, MTErrorObj.Actions.UserRetry, null, null, exError);
+                        MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, exError);
                         MTError.AddError(er);
                     }
                     break;
@@ -746,7 +746,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Retry,
+                MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log,
                     string.Format(MTTranslate.Main.GetMiscString("UNABLETOSAVELAYOUTS", English: "Unable to save the current layout to file \"{0}\".  An error occurred: {1}"), FileName, ex.Message), null, ex);
                 MTError.AddError(er);
             }
@@ -830,13 +830,13 @@ namespace PRIRONOR
             }
             catch (FileNotFoundException ex)
             {
-                MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.File, MTErrorObj.Severities.Caution, MTErrorObj.Actions.PreventLoss,
+                MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                     string.Format(MTTranslate.Main.GetMiscString("UNABLETOLOADNOTATLOCATION", English: "Unable to load the layout file \"{0}\".  The file is no longer at the specified location."), FileName), null, ex);
                 MTError.AddError(er);
             }
             catch (Exception ex)
             {
-                MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Critical, MTErrorObj.Actions.UserRetry,
+                MTErrorObj er = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser,
                     string.Format(MTTranslate.Main.GetMiscString("UNABLETOLOADERROR", English: "Unable to load the layout file \"{0}\".  An error occurred: {1}"), FileName, ex.Message), null, ex);
                 MTError.AddError(er);
             }

@@ -43,7 +43,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    Util.MTErrorObj err = new Util.MTErrorObj(Util.MTErrorObj.ErrorTypes.RuntimeCompile, Util.MTErrorObj.Severities.Fatal, Util.MTErrorObj.Actions.Terminate, null, null, ex);
+                    Util.MTErrorObj err = new Util.MTErrorObj(Util.MTErrorObj.ErrorTypes.Error, Util.MTErrorObj.Severities.Critical, Util.MTErrorObj.Actions.Shutdown, null, null, ex);
                     Util.MTError.AddError(err);
                 }
             }
@@ -223,7 +223,7 @@ namespace PRIRONOR
                 {
                     MTSettings.CompileErrorsLastRun = true;
                     System.Diagnostics.Debug.WriteLine(string.Format("RuntimeScript.Compile ERROR- Compiled file not found: Stack {0}", Util.MiscUtil.StackTrace));
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.RuntimeCompile, MTErrorObj.Severities.Major, MTErrorObj.Actions.AskForGlobalIgnore, null, null, ex);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
                     MTError.AddError(err);
                     System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex).Throw();
                 }

@@ -311,7 +311,7 @@ namespace PRIRONOR
                         }
                         catch (ScriptException sx)
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify, "The Scan encountered an error", sx.Message, sx, $"ScanManager - SCAN THREAD - EXCEPTION 1: scan={ScanID}, port={PortID}, scanIndex={scanIndex}, Chart={(chart == null ? "NULL" : "NOT Null")}");
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, "The Scan encountered an error", sx.Message, sx, $"ScanManager - SCAN THREAD - EXCEPTION 1: scan={ScanID}, port={PortID}, scanIndex={scanIndex}, Chart={(chart == null ? "NULL" : "NOT Null")}");
                             // A script error stops the whole scan, not only this thread, and
                             // leaves the inner loop. The outer loop then exits because DisplayType
                             // is None.
@@ -323,9 +323,9 @@ namespace PRIRONOR
                             MTErrorObj.Actions errActions = MTErrorObj.Actions.Log;
                             // Display is added only while the grid still exists, so a disposed
                             // grid gets a log entry and no message.
-                            if (QuoteGrid != null && !QuoteGrid.IsDisposed) errActions |= MTErrorObj.Actions.Display; //don't show message during shutdown
-                            MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Warn, errActions, null, null, ex, $"ScanManager - SCAN THREAD - EXCEPTION 2: scan={ScanID}, port={PortID}, scanIndex={scanIndex}, Chart={(chart == null ? "NULL" : "NOT Null")}");
-                            MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify, "The Scan encountered an error", ex.Message, ex, $"ScanManager - SCAN THREAD - EXCEPTION 2: scan={ScanID}, port={PortID}, scanIndex={scanIndex}, Chart={(chart == null ? "NULL" : "NOT Null")}");
+                            if (QuoteGrid != null && !QuoteGrid.IsDisposed) errActions |= MTErrorObj.Actions.ShowToUser; //don't show message during shutdown
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, errActions, null, null, ex, $"ScanManager - SCAN THREAD - EXCEPTION 2: scan={ScanID}, port={PortID}, scanIndex={scanIndex}, Chart={(chart == null ? "NULL" : "NOT Null")}");
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, "The Scan encountered an error", ex.Message, ex, $"ScanManager - SCAN THREAD - EXCEPTION 2: scan={ScanID}, port={PortID}, scanIndex={scanIndex}, Chart={(chart == null ? "NULL" : "NOT Null")}");
                             Stop(true);
                             break;
                         }
@@ -336,8 +336,8 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTErrorObj.Actions errActions = MTErrorObj.Actions.Log;
-                if (!MTSettings.CurrentApp.InShutdown) errActions |= MTErrorObj.Actions.Display; //don't show message during shutdown
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Warn, errActions, null, null, ex, $"ScanManager - CHART SCAN THREAD - EXCEPTION 3: scan={ScanID}, port={PortID}");
+                if (!MTSettings.CurrentApp.InShutdown) errActions |= MTErrorObj.Actions.ShowToUser; //don't show message during shutdown
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, errActions, null, null, ex, $"ScanManager - CHART SCAN THREAD - EXCEPTION 3: scan={ScanID}, port={PortID}");
                 MTError.AddError(err);
             }
             finally
@@ -694,7 +694,7 @@ namespace PRIRONOR
                             var aggEx = scanException as AggregateException;
                             for (int i = 0; i < aggEx.InnerExceptions.Count; i++)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Warn, MTErrorObj.Actions.Log, null, null, aggEx.InnerExceptions[i], $"ScanManager.Start: INNER EX#{i + 1} PortID={PortID}, ScanID={ScanID}, IsStarted={IsStarted} isReallyStarted={isReallyStarted}");
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, aggEx.InnerExceptions[i], $"ScanManager.Start: INNER EX#{i + 1} PortID={PortID}, ScanID={ScanID}, IsStarted={IsStarted} isReallyStarted={isReallyStarted}");
                             }
                             scanException = aggEx.InnerExceptions[0];
                         }
@@ -705,15 +705,15 @@ namespace PRIRONOR
                         ScriptException se = scanException as ScriptException;
                         isScriptException = true;
                         MTErrorObj.Actions errActions = MTErrorObj.Actions.Log;
-                        if (isReallyStarted) errActions |= MTErrorObj.Actions.Notify; //don't show message during restarts unless we crash on resart
+                        if (isReallyStarted) errActions |= MTErrorObj.Actions.ShowToUser; //don't show message during restarts unless we crash on resart
                         switch (se.ErrorCode)
                         {
                             case "INTONLY":
                             case "HISTONLY":
-                                MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Warn, errActions, scanException.Message, null, null, se.ErrorCode);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, errActions, scanException.Message, null, null, se.ErrorCode);
                                 break;
                             default:
-                                MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Warn, errActions, null, null, scanException);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, errActions, null, null, scanException);
                                 break;
                         }
                     }
@@ -722,8 +722,8 @@ namespace PRIRONOR
                         MTErrorObj.Actions errActions = MTErrorObj.Actions.Log;
                         // Other errors raise a notification only if the scan is still running and
                         // was not stopped after this Start.
-                        if (IsStarted && isReallyStarted) errActions |= MTErrorObj.Actions.Notify; //always notify during startup issues
-                        MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Warn, errActions, null, null, scanException, $"ScanManager.Start: PortID={PortID}, ScanID={ScanID}, IsStarted={IsStarted} scanList.Length={qrmList?.Length}\r\nSTACK: \r\n{MiscUtil.GetStackTrace()}");
+                        if (IsStarted && isReallyStarted) errActions |= MTErrorObj.Actions.ShowToUser; //always notify during startup issues
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, errActions, null, null, scanException, $"ScanManager.Start: PortID={PortID}, ScanID={ScanID}, IsStarted={IsStarted} scanList.Length={qrmList?.Length}\r\nSTACK: \r\n{MiscUtil.GetStackTrace()}");
                     }
                 }
                 // Any initialization error stops the scan, including one that is not a script
@@ -1073,7 +1073,7 @@ namespace PRIRONOR
                     catch (ScriptException tex)
                     {
                         //so that it pops only once.  There is more log info above.
-                        MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify, "The Scan encountered an error", tex.Message, tex, $"ScanManager - SCAN THREAD - EXCEPTION 1: scan={ScanID}, port={PortID}");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, "The Scan encountered an error", tex.Message, tex, $"ScanManager - SCAN THREAD - EXCEPTION 1: scan={ScanID}, port={PortID}");
                         // Any error stops the scan and leaves the loop. The _scanTaskStarted reset
                         // below still runs, because the break exits the loop normally.
                         Stop(true);
@@ -1082,9 +1082,9 @@ namespace PRIRONOR
                     catch (Exception ex)
                     {
                         MTErrorObj.Actions errActions = MTErrorObj.Actions.Log;
-                        if (QuoteGrid != null && !QuoteGrid.IsDisposed) errActions |= MTErrorObj.Actions.Display; //don't show message during shutdown
-                        MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Warn, errActions, null, null, ex, $"ScanManager - SCAN THREAD - EXCEPTION 2: scan={ScanID}, port={PortID}");
-                        MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify, "The Scan encountered an error", ex.Message, ex, $"ScanManager - SCAN THREAD - EXCEPTION 3: scan={ScanID}, port={PortID}");
+                        if (QuoteGrid != null && !QuoteGrid.IsDisposed) errActions |= MTErrorObj.Actions.ShowToUser; //don't show message during shutdown
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, errActions, null, null, ex, $"ScanManager - SCAN THREAD - EXCEPTION 2: scan={ScanID}, port={PortID}");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, "The Scan encountered an error", ex.Message, ex, $"ScanManager - SCAN THREAD - EXCEPTION 3: scan={ScanID}, port={PortID}");
                         Stop(true);
                         break;
                     }
@@ -1097,8 +1097,8 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 MTErrorObj.Actions errActions = MTErrorObj.Actions.Log;
-                if (!MTSettings.CurrentApp.InShutdown) errActions |= MTErrorObj.Actions.Display; //don't show message during shutdown
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Warn, errActions, null, null, ex, $"ScanManager - SCAN THREAD - EXCEPTION 3: scan={ScanID}, port={PortID}" + " ThreadName=" + Thread.CurrentThread.Name);
+                if (!MTSettings.CurrentApp.InShutdown) errActions |= MTErrorObj.Actions.ShowToUser; //don't show message during shutdown
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, errActions, null, null, ex, $"ScanManager - SCAN THREAD - EXCEPTION 3: scan={ScanID}, port={PortID}" + " ThreadName=" + Thread.CurrentThread.Name);
                 MTError.AddError(err);
             }
             finally
@@ -1281,8 +1281,8 @@ namespace PRIRONOR
             {
                 // if error it may be because "SCanResult"+scanResultPos doesnt exist yet in AllColumns.
                 MTErrorObj.Actions errActions = MTErrorObj.Actions.Log;
-                if (quoteGrid != null && !quoteGrid.IsDisposed) errActions |= MTErrorObj.Actions.Display;
-                MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Warn, errActions, null, null, ex, "ScanManager - CheckScahColumns:");
+                if (quoteGrid != null && !quoteGrid.IsDisposed) errActions |= MTErrorObj.Actions.ShowToUser;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, errActions, null, null, ex, "ScanManager - CheckScahColumns:");
 
             }
         }
@@ -1323,17 +1323,17 @@ namespace PRIRONOR
                     {
                         case "INTONLY":
                         case "HISTONLY":
-                            MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Warn, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify, tex.Message, null, null, tex.ErrorCode);
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, tex.Message, null, null, tex.ErrorCode);
                             break;
                         default:
-                            MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Warn, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify, null, null, tex);
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, null, null, tex);
                             break;
                     }
                 }
                 catch (Exception ex)
                 {
                     isScriptException = true;
-                    MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Warn, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, null, null, ex);
                 }
                 // Any failure here stops the whole scan.
                 if (isScriptException) Stop(true);

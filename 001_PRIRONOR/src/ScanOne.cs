@@ -437,7 +437,7 @@ namespace PRIRONOR
                 // Before Start has finished, Started is still false, so a non-script exception is
                 // swallowed here and setup returns without indicators or an error.
                 if (!Started) return;
-                Util.MTErrorObj err = new Util.MTErrorObj(Util.MTErrorObj.ErrorTypes.Scanning, Util.MTErrorObj.Severities.Error, Util.MTErrorObj.Actions.LogOnly, null, null, ex);
+                Util.MTErrorObj err = new Util.MTErrorObj(Util.MTErrorObj.ErrorTypes.Error, Util.MTErrorObj.Severities.High, Util.MTErrorObj.Actions.Log, null, null, ex);
                 Util.MTError.AddError(err);
                 errMsg = "Exception compiling/instantiating scancode for " + ScanID;
             }
@@ -952,7 +952,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 bool disp = (!this.ScanManager.IsStarted || !(Started) && Backfilled);
-                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Scanning, Util.MTErrorObj.Severities.Info, Util.MTErrorObj.Actions.DebugBreak, $"Scan Full Recalc error  {(disp ? "SCAN STOPPED - error should not matter" : "")}", exception: ex);
+                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Error, Util.MTErrorObj.Severities.Low, Util.MTErrorObj.Actions.Log, $"Scan Full Recalc error  {(disp ? "SCAN STOPPED - error should not matter" : "")}", exception: ex);
                 if (disp) return false;
 
                 HasErrors = true;
@@ -992,7 +992,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 bool disp = (!this.ScanManager.IsStarted || !(Started) && Backfilled);
-                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Scanning, Util.MTErrorObj.Severities.Info, Util.MTErrorObj.Actions.DebugBreak, "ScanOne.PartialRecalc: Redo Data error: PB.Recalculate ScanID=" + ScanID + " Symbol=" + StrSymbol+ " " + (disp ? "SCAN STOPPED - error should not matter" : ""), exception: ex);
+                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Error, Util.MTErrorObj.Severities.Low, Util.MTErrorObj.Actions.Log, "ScanOne.PartialRecalc: Redo Data error: PB.Recalculate ScanID=" + ScanID + " Symbol=" + StrSymbol+ " " + (disp ? "SCAN STOPPED - error should not matter" : ""), exception: ex);
                 if (disp) return false;
                 HasErrors = true;
                 WriteLog(this, "ScanOne.PartialRecalc: Redo Data error");
@@ -1042,7 +1042,7 @@ namespace PRIRONOR
                             catch (Exception inde)
                             {
                                 disp = (!this.ScanManager.IsStarted || !(Started) && Backfilled);
-                                var err = new Util.MTErrorObj(Util.MTErrorObj.ErrorTypes.Scanning, Util.MTErrorObj.Severities.Info, Util.MTErrorObj.Actions.DebugBreak, exception: inde, mess: $"ScanOne.PartialRecalc - ind.Recalculate ScanID=" + ScanID + " Symbol=" + StrSymbol + " ind=" + ci.Indicator.ID + " " + (disp ? "SCAN STOPPED - error should not matter" : ""));
+                                var err = new Util.MTErrorObj(Util.MTErrorObj.ErrorTypes.Error, Util.MTErrorObj.Severities.Low, Util.MTErrorObj.Actions.Log, exception: inde, mess: $"ScanOne.PartialRecalc - ind.Recalculate ScanID=" + ScanID + " Symbol=" + StrSymbol + " ind=" + ci.Indicator.ID + " " + (disp ? "SCAN STOPPED - error should not matter" : ""));
                                 Util.MTError.AddError(err);
                                 if (disp) return;
                                 if (PB != null) PB.IndicatorExecutionError = inde;
@@ -1075,12 +1075,12 @@ namespace PRIRONOR
                 PB.JustDidFullRecalc = FullRecalc;
                 if (idxchartCandles == null)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Scanning, MTErrorObj.Severities.Info, MTErrorObj.Actions.DebugBreak, $"CANDLES is NULL in SCANONE for {StrSymbol} Chartdata null? = {ChartData == null} {FakeChartCandles == null}");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, $"CANDLES is NULL in SCANONE for {StrSymbol} Chartdata null? = {ChartData == null} {FakeChartCandles == null}");
                     return;
                 }
                 if (DummySeriesList == null)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Scanning, MTErrorObj.Severities.Info, MTErrorObj.Actions.LogOnly, "DummySeriesList is NULL for " + StrSymbol + " in SCANONE");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, "DummySeriesList is NULL for " + StrSymbol + " in SCANONE");
                     return;
                 }
                 PB?.Recalculate(idxchartCandles, ChartData == null || ChartData.Historical ? 1 : ChartData.CandleSize / MTUtil.TenThousand, DummySeriesList, FullRecalc);
@@ -1125,7 +1125,7 @@ namespace PRIRONOR
                                         sb.Append((e + 1).ToString()).Append(": ").Append(sc[e]).Append("\r\n");
                                     }
                                     es = sb.ToString();
-                                    MTError.AddError(MTErrorObj.ErrorTypes.Scanning, MTErrorObj.Severities.Info, MTErrorObj.Actions.DebugBreak, "Code: \r\n" + sb.ToString(), exception: ex);
+                                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, "Code: \r\n" + sb.ToString(), exception: ex);
                                 }
                                 streamerBase.LogPage(c, id + ".cs", "ERRORSCRIPT");
                             }
@@ -1137,7 +1137,7 @@ namespace PRIRONOR
                     }
                 }
                 disp = (!this.ScanManager.IsStarted || !(Started) && Backfilled);
-                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Scanning, Util.MTErrorObj.Severities.Info, Util.MTErrorObj.Actions.DebugBreak, null, null, ex, $"ScanOne.PartialRecalc: Redo Data error: PB.Recalculate FullRecalc={FullRecalc} {(PB == null ? "PB is NULL" : "")} {(disp ? "SCAN STOPPED - error should not matter" : "")}, LoggingDesc={GetLoggingDesc()}");
+                Util.MTError.AddError(Util.MTErrorObj.ErrorTypes.Error, Util.MTErrorObj.Severities.Low, Util.MTErrorObj.Actions.Log, null, null, ex, $"ScanOne.PartialRecalc: Redo Data error: PB.Recalculate FullRecalc={FullRecalc} {(PB == null ? "PB is NULL" : "")} {(disp ? "SCAN STOPPED - error should not matter" : "")}, LoggingDesc={GetLoggingDesc()}");
                 if (disp) return;
 
                 // A full-recalc failure is stored as the execution error, which later recalcs

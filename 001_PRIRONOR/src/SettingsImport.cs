@@ -113,7 +113,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Low, MTErrorObj.Actions.DisplayAdmins, null, null, ex, "Import");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, null, null, ex, "Import");
 			}
 			if (IsDisposed) return;
 			btImport.Enabled = true;

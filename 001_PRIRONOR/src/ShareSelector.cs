@@ -198,13 +198,13 @@ namespace PRIRONOR
 						return SendMail(sa, sa.AddressTOSMS, sharedObject, text, image);
 
 					default:
-						MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Info, MTErrorObj.Actions.ErrorMessage, $"Sharing to {sa.ShareType} is not available.");
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, $"Sharing to {sa.ShareType} is not available.");
 						return false;
 				}
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.ErrorMessage | MTErrorObj.Actions.Log, "Sharing failed: " + ex.Message, null, ex, sa.LogDesc);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, "Sharing failed: " + ex.Message, null, ex, sa.LogDesc);
 				return false;
 			}
 		}
@@ -213,7 +213,7 @@ namespace PRIRONOR
 		{
 			if (string.IsNullOrWhiteSpace(addressTO) || string.IsNullOrWhiteSpace(sa.SendAccount))
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Info, MTErrorObj.Actions.ErrorMessage, "Sharing needs a sending account and an address to send to.");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, "Sharing needs a sending account and an address to send to.");
 				return false;
 			}
 
@@ -230,7 +230,7 @@ namespace PRIRONOR
 			}
 			if (string.IsNullOrWhiteSpace(host))
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Info, MTErrorObj.Actions.ErrorMessage, $"No mail server is known for {sa.SendAccount}.");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, $"No mail server is known for {sa.SendAccount}.");
 				return false;
 			}
 

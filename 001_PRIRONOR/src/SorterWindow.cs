@@ -167,7 +167,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 if (!IsClosed)
-                    MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, "SorterWindow.RefreshSymbols", null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, "SorterWindow.RefreshSymbols", null, ex);
             }
             finally
             {

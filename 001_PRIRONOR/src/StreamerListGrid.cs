@@ -82,7 +82,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.NonCritical,  MTErrorObj.Actions.Log, null, null, e, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,  MTErrorObj.Actions.Log, null, null, e, null);
 			}
 		}
 	#endregion constructors instantiation
@@ -113,7 +113,7 @@ namespace PRIRONOR
 			_uiTaskScheduler = TaskScheduler.FromCurrentSynchronizationContext();
 
 			DelayedActionPopulate = new MTDelayedAction(MTSettings.PERFORMANCE_NEWS_SLEEP, "StreamerListGrid: Populate", SynchronizationContext.Current);
-			DelayedActionPopulate.ErrorAction = MTErrorObj.Actions.Ignore;
+			DelayedActionPopulate.ErrorAction = MTErrorObj.Actions.None;
 
 			// Grid setup is serialized through the shared C1 lock when MTManagedWindow.UseC1Lock
 			// is set.
@@ -219,7 +219,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.NonCritical,  MTErrorObj.Actions.Log, null, null, e, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,  MTErrorObj.Actions.Log, null, null, e, null);
 			}
 		}
 		
@@ -317,7 +317,7 @@ namespace PRIRONOR
 					}
 					catch (Exception e)
 					{
-						MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.NonCritical,  MTErrorObj.Actions.Log, null, null, e, null);
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,  MTErrorObj.Actions.Log, null, null, e, null);
 					}
 				}));
 			}
@@ -466,7 +466,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.NonCritical,  MTErrorObj.Actions.Ignore, null, null, e, "StreamerListGrid.POPULATE");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,  MTErrorObj.Actions.None, null, null, e, "StreamerListGrid.POPULATE");
 			}
 		}
 
@@ -660,9 +660,9 @@ namespace PRIRONOR
 						// component restart and re-init.
 						MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
 						if (!MTSettings.CurrentApp.InShutdown)
-							actions |= MTErrorObj.Actions.RestartComponents | MTErrorObj.Actions.ReInit;
+							actions |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
 
-						MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Critical, actions, null, null, e, "StreamerListGrid.POPULATE");
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, actions, null, null, e, "StreamerListGrid.POPULATE");
 					}
 					finally
 					{
@@ -688,7 +688,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.NonCritical,  MTErrorObj.Actions.Log, null, null, e, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,  MTErrorObj.Actions.Log, null, null, e, null);
 			}
 			finally
 			{
@@ -908,7 +908,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.NonCritical,  MTErrorObj.Actions.Ignore | MTErrorObj.Actions.RestartComponents | MTErrorObj.Actions.ReInit, null, null, e, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,  MTErrorObj.Actions.None | MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, null);
 			}
 		}
 
@@ -923,7 +923,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.NonCritical, MTErrorObj.Actions.Ignore, null, null, e, $"CancelAllBackfills: Streamer={streamer?.StreamerID} Streamer={streamer?.InstanceID} backfillType={backfillType}");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, null, null, e, $"CancelAllBackfills: Streamer={streamer?.StreamerID} Streamer={streamer?.InstanceID} backfillType={backfillType}");
 			}
 		}
 
@@ -1001,7 +1001,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.NonCritical,  MTErrorObj.Actions.Log, null, null, e, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,  MTErrorObj.Actions.Log, null, null, e, null);
 			}
 		}
 
@@ -1068,7 +1068,7 @@ namespace PRIRONOR
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.NonCritical,  MTErrorObj.Actions.Log, null, null, e, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,  MTErrorObj.Actions.Log, null, null, e, null);
 			}
 		}
 
@@ -1208,17 +1208,17 @@ namespace PRIRONOR
 					}
 					catch (Exception e)
 					{
-						MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.NonCritical, MTErrorObj.Actions.Ignore, null, null, e, null);
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, null, null, e, null);
 					}
 				}));
 			}
 			catch (InvalidOperationException invalidOp)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Information, MTErrorObj.Actions.Ignore, null, null, invalidOp, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.None, null, null, invalidOp, null);
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.NonCritical,  MTErrorObj.Actions.Log, null, null, e, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,  MTErrorObj.Actions.Log, null, null, e, null);
 			}
 
 
@@ -1518,7 +1518,7 @@ namespace PRIRONOR
 			}
 			catch (InvalidAsynchronousStateException ex)
 			{
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Information, MTErrorObj.Actions.Log, null, MiscUtil.StackTrace, ex, code.ToString()));
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, MiscUtil.StackTrace, ex, code.ToString()));
 			}
 		}
 		public void UIPost(SendOrPostCallback code, object state = null)
@@ -1533,7 +1533,7 @@ namespace PRIRONOR
 			catch (Exception ex) when (ex is InvalidOperationException ||
 				   ex is InvalidAsynchronousStateException)
 			{
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Information, MTErrorObj.Actions.Ignore, null, MiscUtil.StackTrace, ex, code.ToString()));
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.None, null, MiscUtil.StackTrace, ex, code.ToString()));
 			}
 		}
 		public void UISend(Delegate code, object state = null)
@@ -1547,7 +1547,7 @@ namespace PRIRONOR
 			}
 			catch (InvalidAsynchronousStateException ex)
 			{
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Information, MTErrorObj.Actions.Log, null, MiscUtil.StackTrace, ex, code.ToString()));
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, MiscUtil.StackTrace, ex, code.ToString()));
 			}
 		}
 		public void UISend(SendOrPostCallback code, object state = null)
@@ -1561,7 +1561,7 @@ namespace PRIRONOR
 			}
 			catch (InvalidAsynchronousStateException ex)
 			{
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.Information, MTErrorObj.Actions.Log, null, MiscUtil.StackTrace, ex, code.ToString()));
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, MiscUtil.StackTrace, ex, code.ToString()));
 			}
 		}
 	#endregion Delegate Invocation and SynchronizationContext Logic

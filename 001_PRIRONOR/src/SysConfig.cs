@@ -57,7 +57,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "SysConfig.GetSection: " + fileName);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "SysConfig.GetSection: " + fileName);
 				section = null;
 			}
 			if (section == null) section = new T();

@@ -210,7 +210,7 @@ namespace PRIRONOR
                 if (!string.IsNullOrWhiteSpace(actionName))
                 {
                     var msg = PRIRONOR.Util.MTTranslate.Main.GetMiscString("ACCOUNTREADONLY", $"Account \"{account.Parent.Name}: {account.Name}\" is set as Read-Only. {actionName} is not permitted unless you first turn off the Read-Only flag on SETTINGS / TRADING / ACCOUNTS", true);
-                    var err = new MTErrorObj(MTErrorObj.ErrorTypes.Trade, MTErrorObj.Severities.Serious, MTErrorObj.Actions.None, msg);
+                    var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, msg);
                     MTError.AddError(err);
                 }
                 return false;
@@ -319,14 +319,14 @@ namespace PRIRONOR
             var streamer = MTSettings.CurrentApp.StreamSys.GetTradeStreamer(this, null);
             if (streamer != null)
             {
-                var ticketSettings = streamer.GetTradeTicketSettings(AccountID, SymbolType.None);
+                var ticketSettings = streamer.GetTradeTicketSettings(AccountID, SymbolType.Any);
                 var supportedSymType = ticketSettings.SettingsSymbolType;
                 foreach (SymbolType symType in Enum.GetValues(typeof(SymbolType)))
                 {
                     // SettingsSymbolType is a bit mask. A type is added only if its bit is set and
                     // no entry for it exists yet.
                     if ((supportedSymType & symType) == 0 || TA_TypePrefs.Exists(X => X.SymType == symType) ||
-                            symType == SymbolType.All)
+                            symType == SymbolType.ALL_TYPES)
                         continue;
                     var newTypePrefs = new TradeAccountTypePrefs(symType);
                     TA_TypePrefs.Add(newTypePrefs);
@@ -336,8 +336,8 @@ namespace PRIRONOR
 
         public TradeAccountTypePrefs GetTypePrefs(string symbol)
         {
-            // A blank symbol is looked up as SymbolType.None, the general fallback entry.
-            if (string.IsNullOrWhiteSpace(symbol)) return GetTypePrefs(SymbolType.None);
+            // A blank symbol is looked up as SymbolType.Any, the general fallback entry.
+            if (string.IsNullOrWhiteSpace(symbol)) return GetTypePrefs(SymbolType.Any);
             else return GetTypePrefs(MTSymbolContract.GetSymbolType(symbol));
         }
 
@@ -347,8 +347,8 @@ namespace PRIRONOR
             // Returns null if none match or the list is null.
             if (TA_TypePrefs == null) return null;
             var typePrefs = TA_TypePrefs.FirstOrDefault(X => X.SymType == symType);
-            if (typePrefs == null && symType == SymbolType.FutureOption) typePrefs = TA_TypePrefs.FirstOrDefault(X => X.SymType == SymbolType.Option);
-            if (typePrefs == null) typePrefs = TA_TypePrefs.FirstOrDefault(X => X.SymType == SymbolType.None);
+            if (typePrefs == null && symType == SymbolType.FutureOpt) typePrefs = TA_TypePrefs.FirstOrDefault(X => X.SymType == SymbolType.Option);
+            if (typePrefs == null) typePrefs = TA_TypePrefs.FirstOrDefault(X => X.SymType == SymbolType.Any);
             return typePrefs;
         }
 
@@ -453,7 +453,7 @@ namespace PRIRONOR
                     }
                     catch (Exception exx)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.UIError, MTErrorObj.Severities.Major, MTErrorObj.Actions.Recover,
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
                             details: $"currentPegMode={currentPegMode}, updateType={updateType}, Bid={symData.Bid}, Ask={symData.Ask}, Last={symData.Last}",
                             exception: exx);
                     }
@@ -526,18 +526,18 @@ namespace PRIRONOR
                             {
                                 // Options use open/close actions. A bid click opens a long when
                                 // short or flat, otherwise it closes.
-                                if (actPosition != null && (actPosition.IsShort || actPosition.QTY == 0)) leg.Action = OrderAction.BuyToOpen;
-                                else leg.Action = OrderAction.BuyToClose;
+                                if (actPosition != null && (actPosition.IsShort || actPosition.QTY == 0)) leg.Action = OrderAction.BuyOpen;
+                                else leg.Action = OrderAction.BuyClose;
                             }
                             else if (isAsk)
                             {
-                                if (actPosition != null && actPosition.IsShort) leg.Action = OrderAction.SellToClose;
-                                else leg.Action = OrderAction.SellToOpen;
+                                if (actPosition != null && actPosition.IsShort) leg.Action = OrderAction.SellClose;
+                                else leg.Action = OrderAction.SellOpen;
                             }
                             else
                             {
-                                if (useAccountPos && (actPosition.IsShort || actPosition.QTY == 0)) leg.Action = OrderAction.BuyToOpen;
-                                else leg.Action = OrderAction.SellToOpen;
+                                if (useAccountPos && (actPosition.IsShort || actPosition.QTY == 0)) leg.Action = OrderAction.BuyOpen;
+                                else leg.Action = OrderAction.SellOpen;
                             }
                         }
                         break;
@@ -640,7 +640,7 @@ namespace PRIRONOR
                         if (leg.LimitPrice == 0) leg.LimitPrice = GetBracketDefaultHigh(symData, leg.Symbol, price);
                     }
                     break;
-                case OrderType.TrailingStopMarket:
+                case OrderType.TStop:
                     {
                         // For a trailing stop the stop price holds the trail distance, not a
                         // level. E.g. last 50, bracket 1.00 and 2%: high = 51, so the distance is

@@ -78,7 +78,7 @@ namespace PRIRONOR
                     }
                     catch (Exception exy)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Warning, MTErrorObj.Actions.DetailMessage | MTErrorObj.Actions.SendReport, null, null, exy);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, exy);
                         // Any half-built watcher is disposed and cleared so that a later Load call
                         // can try to create it again.
                         if (FileWatcher != null)
@@ -93,7 +93,7 @@ namespace PRIRONOR
             }
             catch (Exception exx)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Warning, MTErrorObj.Actions.DetailMessage | MTErrorObj.Actions.SendReport | MTErrorObj.Actions.IgnoreMessage, null, null, exx);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log | MTErrorObj.Actions.None, null, null, exx);
             }
             finally
             {
@@ -170,10 +170,10 @@ namespace PRIRONOR
             }
             catch (Exception exx)
             {
-                var OP = MTErrorObj.Actions.DetailMessage;
+                var OP = MTErrorObj.Actions.ShowToUser;
                 if (MTSettings.IsDevEnvironment)
-                    OP |= MTErrorObj.Actions.SendReport | MTErrorObj.Actions.IgnoreMessage;
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Warning, OP, null, null, exx, "FileName=" + filename);
+                    OP |= MTErrorObj.Actions.Log | MTErrorObj.Actions.None;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, OP, null, null, exx, "FileName=" + filename);
                 return false;
             }
 
@@ -406,7 +406,7 @@ namespace PRIRONOR
             }
             catch (Exception exx)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Warning, MTErrorObj.Actions.DetailMessage | MTErrorObj.Actions.SendReport | MTErrorObj.Actions.IgnoreMessage, null, null, exx);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log | MTErrorObj.Actions.None, null, null, exx);
             }
             finally
             {

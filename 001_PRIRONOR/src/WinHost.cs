@@ -475,7 +475,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Severe, MTErrorObj.Actions.MessageBox_Close, null, null, ex, "TOOLSTRIP HOST Closed");
+                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex, "TOOLSTRIP HOST Closed");
                 MTError.AddError(mtEx);
             }
         }
@@ -543,7 +543,7 @@ namespace PRIRONOR
                         }
                         catch (Exception ex)
                         {
-                            MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Info, MTErrorObj.Actions.Wrn_MessageBox, null, null, ex, "TOOLSTRIP Clear");
+                            MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, null, null, ex, "TOOLSTRIP Clear");
                             MTError.AddError(mtEx);
                         }
                     }
@@ -563,7 +563,7 @@ namespace PRIRONOR
                 }
                 catch (Exception ex)
                 {
-                    MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Severe, MTErrorObj.Actions.UI_Thread, null, null, ex, "TOOLSTRIP Close");
+                    MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, "TOOLSTRIP Close");
                     MTError.AddError(mtEx);
                 }
             }
@@ -765,7 +765,7 @@ namespace PRIRONOR
             catch (Exception ex)
             {
                 if (IsDisposed || IsClosed) return;
-                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Low, MTErrorObj.Actions.UI_Thread, null, null, ex, null);
+                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(mtEx);
                 return;
             }
@@ -949,7 +949,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Low, MTErrorObj.Actions.Wrn_MessageBox, null, null, ex, null);
+                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
                 MTError.AddError(mtEx);
                 return;
             }
@@ -978,7 +978,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex)
                     {
-                        MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Low, MTErrorObj.Actions.Wrn_MessageBox, null, null, ex, null);
+                        MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
                         MTError.AddError(mtEx);
                     }
                 }
@@ -1014,7 +1014,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Low, MTErrorObj.Actions.UI_Thread, null, null, ex, null);
+                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(mtEx);
                 return;
             }
@@ -1058,17 +1058,17 @@ namespace PRIRONOR
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = MTErrorObj.Actions.Wrn_MessageBox;
-                    errorAction |= MTErrorObj.Actions.Cleanup;
+                    errorAction = MTErrorObj.Actions.ShowToUser;
+                    errorAction |= MTErrorObj.Actions.Log;
                 }
-                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Info, errorAction, null, MiscUtil.StackTrace, ex, $"Type={GetType()}, IsDisposed={IsDisposed}, IsClosed={IsClosed}, _postErrorCount={_postErrorCount}");
+                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction, null, MiscUtil.StackTrace, ex, $"Type={GetType()}, IsDisposed={IsDisposed}, IsClosed={IsClosed}, _postErrorCount={_postErrorCount}");
                 MTError.AddError(mtEx);
 
                 return false;
             }
             catch (InvalidAsynchronousStateException ex)
             {
-                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Low, MTErrorObj.Actions.UI_Thread, null, null, ex, null);
+                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(mtEx);
                 return false;
             }
@@ -1086,17 +1086,17 @@ namespace PRIRONOR
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = MTErrorObj.Actions.Wrn_MessageBox;
-                    errorAction |= MTErrorObj.Actions.Cleanup;
+                    errorAction = MTErrorObj.Actions.ShowToUser;
+                    errorAction |= MTErrorObj.Actions.Log;
                 }
-                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Info, errorAction, null, MiscUtil.StackTrace, ex, $"Type={GetType()}, IsDisposed={IsDisposed}, IsClosed={IsClosed}, _postErrorCount={_postErrorCount}");
+                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction, null, MiscUtil.StackTrace, ex, $"Type={GetType()}, IsDisposed={IsDisposed}, IsClosed={IsClosed}, _postErrorCount={_postErrorCount}");
                 MTError.AddError(mtEx);
 
                 return false;
             }
             catch (InvalidAsynchronousStateException ex)
             {
-                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Low, MTErrorObj.Actions.UI_Thread, null, null, ex, null);
+                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(mtEx);
                 return false;
             }
@@ -1120,17 +1120,17 @@ namespace PRIRONOR
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = MTErrorObj.Actions.Wrn_MessageBox;
-                    errorAction |= MTErrorObj.Actions.Cleanup;
+                    errorAction = MTErrorObj.Actions.ShowToUser;
+                    errorAction |= MTErrorObj.Actions.Log;
                 }
-                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Info, errorAction, null, MiscUtil.StackTrace, ex, $"Type={GetType()}, IsDisposed={IsDisposed}, IsClosed={IsClosed}, _postErrorCount={_postErrorCount}");
+                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction, null, MiscUtil.StackTrace, ex, $"Type={GetType()}, IsDisposed={IsDisposed}, IsClosed={IsClosed}, _postErrorCount={_postErrorCount}");
                 MTError.AddError(mtEx);
 
                 return false;
             }
             catch (InvalidAsynchronousStateException ex)
             {
-                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Low, MTErrorObj.Actions.UI_Thread, null, null, ex, null);
+                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(mtEx);
                 return false;
             }
@@ -1148,17 +1148,17 @@ namespace PRIRONOR
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = MTErrorObj.Actions.Wrn_MessageBox;
-                    errorAction |= MTErrorObj.Actions.Cleanup;
+                    errorAction = MTErrorObj.Actions.ShowToUser;
+                    errorAction |= MTErrorObj.Actions.Log;
                 }
-                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Info, errorAction, null, MiscUtil.StackTrace, ex, $"Type={GetType()}, IsDisposed={IsDisposed}, IsClosed={IsClosed}, _postErrorCount={_postErrorCount}");
+                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction, null, MiscUtil.StackTrace, ex, $"Type={GetType()}, IsDisposed={IsDisposed}, IsClosed={IsClosed}, _postErrorCount={_postErrorCount}");
                 MTError.AddError(mtEx);
 
                 return false;
             }
             catch (InvalidAsynchronousStateException ex)
             {
-                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Low, MTErrorObj.Actions.UI_Thread, null, null, ex, null);
+                MTErrorObj mtEx = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(mtEx);
                 return false;
             }

@@ -65,7 +65,7 @@ namespace PRIRONOR
             }
             catch (System.Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Throw, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 
@@ -131,7 +131,7 @@ namespace PRIRONOR
                 }
                 catch (System.Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Throw, null, null, ex, null);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 }
             }, null);
 
@@ -229,13 +229,13 @@ namespace PRIRONOR
                     }
                     catch (System.Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Throw, null, null, ex, null);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                     }
                 }, null);
             }
             catch (System.Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Throw, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 
@@ -569,7 +569,7 @@ namespace PRIRONOR
                             }
                             catch (System.Exception ex1)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Throw, null, null, ex1, null);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex1, null);
                             }
                         }
 
@@ -588,7 +588,7 @@ namespace PRIRONOR
                     }
                     catch (Exception ex2)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, ex2, "WindowListGrid.POPULATE");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex2, "WindowListGrid.POPULATE");
                     }
                     finally
                     {
@@ -598,7 +598,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Throw, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
         #endregion
@@ -756,7 +756,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 
@@ -798,7 +798,7 @@ namespace PRIRONOR
             }
             catch (System.Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
         }
@@ -831,7 +831,7 @@ namespace PRIRONOR
             }
             catch (System.Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
         }
@@ -862,7 +862,7 @@ namespace PRIRONOR
                 }
                 catch (System.Exception ex)
                 {
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, ex, null);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                     MTError.AddError(err);
                 }
         }
@@ -894,7 +894,7 @@ namespace PRIRONOR
                 }
                 catch (System.Exception ex)
                 {
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, ex, null);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                     MTError.AddError(err);
                 }
         }
@@ -924,7 +924,7 @@ namespace PRIRONOR
             }
             catch (System.Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
         }
@@ -962,7 +962,7 @@ namespace PRIRONOR
                             }
                             catch (System.Exception ex)
                             {
-                                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, ex, null);
+                                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                                 MTError.AddError(err);
                             }
                         }, null);
@@ -971,7 +971,7 @@ namespace PRIRONOR
                 }
                 catch (System.Exception ex)
                 {
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, ex, null);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                     MTError.AddError(err);
                 }
         }
@@ -1005,7 +1005,7 @@ namespace PRIRONOR
                 }
                 catch (System.Exception ex)
                 {
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, ex, null);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                     MTError.AddError(err);
                 }
         }
@@ -1045,7 +1045,7 @@ namespace PRIRONOR
             }
             catch (System.Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Error, MTErrorObj.Actions.Throw, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 
@@ -1095,7 +1095,7 @@ namespace PRIRONOR
             }
             catch (System.Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
             finally
@@ -1277,7 +1277,7 @@ namespace PRIRONOR
             }
             catch (InvalidAsynchronousStateException iasex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Throw, null, MiscUtil.StackTrace, iasex, code.ToString());
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, MiscUtil.StackTrace, iasex, code.ToString());
                 MTError.AddError(err);
             }
         }
@@ -1291,7 +1291,7 @@ namespace PRIRONOR
             }
             catch (InvalidAsynchronousStateException iasex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Throw, null, MiscUtil.StackTrace, iasex, code.ToString());
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, MiscUtil.StackTrace, iasex, code.ToString());
                 MTError.AddError(err);
             }
         }
@@ -1310,7 +1310,7 @@ namespace PRIRONOR
             }
             catch (InvalidAsynchronousStateException iasex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Throw, null, MiscUtil.StackTrace, iasex, code.ToString());
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, MiscUtil.StackTrace, iasex, code.ToString());
                 MTError.AddError(err);
             }
         }
@@ -1324,7 +1324,7 @@ namespace PRIRONOR
             }
             catch (InvalidAsynchronousStateException iasex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Throw, null, MiscUtil.StackTrace, iasex, code.ToString());
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, MiscUtil.StackTrace, iasex, code.ToString());
                 MTError.AddError(err);
             }
         }

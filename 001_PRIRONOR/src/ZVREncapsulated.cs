@@ -91,7 +91,7 @@ namespace PRIRONOR
             // Delayed action handles all calculations with a delay
             // This is important for preventing concurrent ZVR calculations on multiple symbols
             DelayedActionDataChanged = new MTDelayedAction(200, "DelayedActionDataChanged");
-            DelayedActionDataChanged.ErrorAction = MTErrorObj.Actions.LogInternal;
+            DelayedActionDataChanged.ErrorAction = MTErrorObj.Actions.Log;
             DelayedActionDataChanged.StartDelay = 50;
 
             // Subscribe new data to window, subscribe handler and save subscription ID
@@ -107,7 +107,7 @@ namespace PRIRONOR
                     // Check needed because of UI thread delays
                     if (win.IsClosed || win.IsDisposed) return;
                     win.Backfill(BackfillSourceID, StreamerSymbolSubType.TimeSalesAndAccessors, this.Symbol, null, true);
-                }), null, MTErrorObj.Actions.LogInternal))
+                }), null, MTErrorObj.Actions.Log))
                 {
                     if (win.IsClosed || win.IsDisposed) return;
                     win.Backfill(BackfillSourceID, StreamerSymbolSubType.TimeSalesAndAccessors, this.Symbol, null, true);
@@ -155,7 +155,7 @@ namespace PRIRONOR
                 if (MTLogging.Level(10)) if (DateTime.UtcNow > LastShow)
                 {
                     LastShow = DateTime.UtcNow.AddMinutes(5);
-                    MTError.AddError(MTErrorObj.ErrorTypes.MTime, MTErrorObj.Severities.Information, MTErrorObj.Actions.LogInternal,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log,
                         string.Format("ZVR SYMBOL={0} Now = {1} NextFullRecalc = {2} diff={3}", ChartData.Symbol.Symbol, DateTime.UtcNow, new DateTime(ChartData.NextFullRecalcTimeStamp),
                         new DateTime(ChartData.NextFullRecalcTimeStamp) - DateTime.UtcNow));
                 }

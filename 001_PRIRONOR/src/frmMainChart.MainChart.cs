@@ -139,11 +139,11 @@ namespace PRIRONOR
 						// Order types other than ONEOCO, ONEOTO and ICOTO, and anything pasted,
 						// finish placement on this press. Of the pasted ones, only bracket types
 						// without "|xmit|" in their command skip auto-transmit.
-						if (DraggingFakeTC != null && (DraggingFakeTC.FromPaste || (DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ONEOCO && DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ONEOTO && DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ICOTO)))
+						if (DraggingFakeTC != null && (DraggingFakeTC.FromPaste || (DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.OCO && DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.Conditional && DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.Conditional)))
 						{
 							// if after a "PASTE" we auto-transmit
 							if (  ( DraggingFakeTC.CommandFromPaste != null &&  DraggingFakeTC.CommandFromPaste.Contains("|xmit|"))
-								|| (DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ONEOCO && DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ONEOTO && DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.ICOTO)
+								|| (DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.OCO && DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.Conditional && DraggingFakeTC.OrderType != PRIRONOR.Trading.OrderType.Conditional)
 								)
 								TradeCapAutoTransmit(DraggingFakeTC);
 
@@ -162,9 +162,9 @@ namespace PRIRONOR
 						// Unpasted bracket orders continue below: Price2 starts at the first
 						// price, and a second-line drag begins at once.
 						if (DraggingFakeTC != null &&
-							((DraggingFakeTC.OrderType == PRIRONOR.Trading.OrderType.ONEOCO
-							|| DraggingFakeTC.OrderType == PRIRONOR.Trading.OrderType.ONEOTO
-							|| DraggingFakeTC.OrderType == PRIRONOR.Trading.OrderType.ICOTO)
+							((DraggingFakeTC.OrderType == PRIRONOR.Trading.OrderType.OCO
+							|| DraggingFakeTC.OrderType == PRIRONOR.Trading.OrderType.Conditional
+							|| DraggingFakeTC.OrderType == PRIRONOR.Trading.OrderType.Conditional)
 							&& !DraggingFakeTC.FromPaste)
 							)
 						{
@@ -274,9 +274,9 @@ namespace PRIRONOR
 							catch (Exception xcp)
 							{
 								MTErrorObj Error;
-								Error = new MTErrorObj(MTErrorObj.ErrorTypes.FILE,
-													   MTErrorObj.Severities.WARNING,
-													   MTErrorObj.Actions.NOTHING,
+								Error = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+													   MTErrorObj.Severities.Medium,
+													   MTErrorObj.Actions.None,
 													   null,
 													   null, xcp, "CHART.MAIN_MOUSEDOWN LOGGING OToModify");
 								MTError.AddError(Error);
@@ -305,9 +305,9 @@ namespace PRIRONOR
 							catch (Exception xcp)
 							{
 								MTErrorObj Error;
-								Error = new MTErrorObj(MTErrorObj.ErrorTypes.FILE,
-													   MTErrorObj.Severities.WARNING,
-													   MTErrorObj.Actions.NOTHING,
+								Error = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+													   MTErrorObj.Severities.Medium,
+													   MTErrorObj.Actions.None,
 													   null,
 													   null, xcp, "CHART.MAIN_MOUSEDOWN LOGGING OToTransmit");
 								MTError.AddError(Error);
@@ -453,7 +453,7 @@ namespace PRIRONOR
 										// For ONEOTO, Price2 is held relative to PositionPrice, so
 										// the start price is their sum. For example, 100 + (-2) =
 										// 98. Other types hold Price2 as an absolute price.
-										if (tco.OrderType == PRIRONOR.Trading.OrderType.ONEOTO)
+										if (tco.OrderType == PRIRONOR.Trading.OrderType.Conditional)
 											PlacingOrderStartPrice = tco.PositionPrice + tco.Price2;
 										else
 											PlacingOrderStartPrice = tco.Price2;
@@ -701,9 +701,9 @@ namespace PRIRONOR
                                 if (!bCustomFibOK)
                                 {
                                     if(InvokeRequired)
-                                        MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.FILE,
-                                                                       MTErrorObj.Severities.ERROR,
-                                                                        MTErrorObj.Actions.CANCEL,
+                                        MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                                                                       MTErrorObj.Severities.High,
+                                                                        MTErrorObj.Actions.Log,
                                                                         null,
                                                                         null, null, "DrawingItem is being nulled NOT in GUI context - 2.1!"));
                                     DrawingItem = null;
@@ -803,9 +803,9 @@ namespace PRIRONOR
 			} 
 			catch (Exception Exc)
 			{
-				MTErrorObj.ErrorTypes Type = MTErrorObj.ErrorTypes.FILE;
-				MTErrorObj.Severities Severity = MTErrorObj.Severities.WARNING;
-				MTErrorObj.Actions Action = MTErrorObj.Actions.NOTHING;
+				MTErrorObj.ErrorTypes Type = MTErrorObj.ErrorTypes.Error;
+				MTErrorObj.Severities Severity = MTErrorObj.Severities.Medium;
+				MTErrorObj.Actions Action = MTErrorObj.Actions.None;
 				MTErrorObj Error;
 
 				// The axis range and candle size are logged, since the visible-candle calculation

@@ -183,14 +183,14 @@ namespace PRIRONOR.Charting
                             }
                         catch (PaintbarRuntimeCompileException compilex)
                             {
-                            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Indicator, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, string.Format("Error compiling paintbar {0}: Errors: {1}\r\n", paintbarID, compilex.CompileErrorsStr), compilex);
+                            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, string.Format("Error compiling paintbar {0}: Errors: {1}\r\n", paintbarID, compilex.CompileErrorsStr), compilex);
                             MTError.AddError(err);
                             CompileError = string.Format("Error compiling paintbar {0}: {1}", paintbarID, compilex.CompileErrorsStr);
                             PB.CompileErrors = compilex.CompileErrorsStr;
                             }
                         catch (Exception ex)
                             {
-                            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Indicator, MTErrorObj.Severities.Low, MTErrorObj.Actions.Show, null, string.Format("Error compiling paintbar {0}", paintbarID), ex);
+                            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, null, string.Format("Error compiling paintbar {0}", paintbarID), ex);
                             MTError.AddError(err);
                             CompileError = string.Format("General error compiling paintbar {0}: {1}", paintbarID, ex.Message);
                             }

@@ -759,7 +759,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception E)
             {
-                MTErrorObj t1 = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Diagnose, null, null, E, null);
+                MTErrorObj t1 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, E, null);
                 MTError.AddError(t1);
             }
         }

@@ -306,9 +306,9 @@ namespace PRIRONOR.Charting
       catch (Exception exc)
       {
         MTErrorObj error = new MTErrorObj(
-            MTErrorObj.ErrorTypes.ChartingError
-          , MTErrorObj.Severities.Error
-          , MTErrorObj.Actions.Ignore
+            MTErrorObj.ErrorTypes.Error
+          , MTErrorObj.Severities.High
+          , MTErrorObj.Actions.None
           , null
           , null
           , exc
@@ -412,9 +412,9 @@ namespace PRIRONOR.Charting
       catch (Exception exc)
       {
         MTErrorObj error = new MTErrorObj(
-          MTErrorObj.ErrorTypes.ChartingError,
-          MTErrorObj.Severities.Error,
-          MTErrorObj.Actions.Ignore,
+          MTErrorObj.ErrorTypes.Error,
+          MTErrorObj.Severities.High,
+          MTErrorObj.Actions.None,
           null,
           null,
           exc,
@@ -459,9 +459,9 @@ namespace PRIRONOR.Charting
       catch (Exception exc)
       {
         MTErrorObj error = new MTErrorObj(
-          MTErrorObj.ErrorTypes.ChartingError,
-          MTErrorObj.Severities.Error,
-          MTErrorObj.Actions.Ignore,
+          MTErrorObj.ErrorTypes.Error,
+          MTErrorObj.Severities.High,
+          MTErrorObj.Actions.None,
           null,
           null,
           exc,
@@ -555,9 +555,9 @@ namespace PRIRONOR.Charting
       catch (InvalidAsynchronousStateException exc)
       {
         MTErrorObj error = new MTErrorObj(
-          MTErrorObj.ErrorTypes.ChartingError,
-          MTErrorObj.Severities.Warning,
-          MTErrorObj.Actions.UserClosing,
+          MTErrorObj.ErrorTypes.Error,
+          MTErrorObj.Severities.Medium,
+          MTErrorObj.Actions.ShowToUser,
           null,
           null,
           exc,
@@ -575,9 +575,9 @@ namespace PRIRONOR.Charting
       catch (InvalidAsynchronousStateException exc)
       {
         MTErrorObj error = new MTErrorObj(
-          MTErrorObj.ErrorTypes.ChartingError,
-          MTErrorObj.Severities.Warning,
-          MTErrorObj.Actions.UserClosing,
+          MTErrorObj.ErrorTypes.Error,
+          MTErrorObj.Severities.Medium,
+          MTErrorObj.Actions.ShowToUser,
           null,
           null,
           exc,
@@ -599,9 +599,9 @@ namespace PRIRONOR.Charting
       catch (InvalidAsynchronousStateException exc)
       {
         MTErrorObj error = new MTErrorObj(
-          MTErrorObj.ErrorTypes.ChartingError,
-          MTErrorObj.Severities.Warning,
-          MTErrorObj.Actions.UserClosing,
+          MTErrorObj.ErrorTypes.Error,
+          MTErrorObj.Severities.Medium,
+          MTErrorObj.Actions.ShowToUser,
           null,
           null,
           exc,
@@ -619,9 +619,9 @@ namespace PRIRONOR.Charting
       catch (InvalidAsynchronousStateException exc)
       {
         MTErrorObj error = new MTErrorObj(
-          MTErrorObj.ErrorTypes.ChartingError,
-          MTErrorObj.Severities.Warning,
-          MTErrorObj.Actions.UserClosing,
+          MTErrorObj.ErrorTypes.Error,
+          MTErrorObj.Severities.Medium,
+          MTErrorObj.Actions.ShowToUser,
           null,
           null,
           exc,

@@ -506,7 +506,7 @@ namespace PRIRONOR.Charting
                 }
                 catch (Exception ex)
                 {
-                    var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.IndParam, MTErrorObj.Severities.RedBoxError, MTErrorObj.Actions.BadCode, null, null, ex, $"PB.Name={pb?.Name}, PB.ParamValues.Count={pb?.ParamValues?.Count} ParamValues.Count={ParamValues.Count} editItemCount={editItemCount}  numStaticEditItems={numStaticEditItems} itemInde{li}");
+                    var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, $"PB.Name={pb?.Name}, PB.ParamValues.Count={pb?.ParamValues?.Count} ParamValues.Count={ParamValues.Count} editItemCount={editItemCount}  numStaticEditItems={numStaticEditItems} itemInde{li}");
                     MTError.AddError(errObj);
                 }
                 finally
@@ -522,7 +522,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.IndParam, MTErrorObj.Severities.RedBoxError, MTErrorObj.Actions.BadCode, null, null, ex, null);
+                var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(errObj);
             }
         }
@@ -656,7 +656,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.IndParam, MTErrorObj.Severities.IndicatorError, MTErrorObj.Actions.BadCode, null, null, ex, $"Editor_Paintbar - CREATE: PB.Name={PB.Name}, PB.ParamValues.Count={PB.ParamValues.Count} ParamValues.Count={ParamValues.Count} editItemCount={editItemCount}  numStaticEditItems={numStaticEditItems}");
+                var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, $"Editor_Paintbar - CREATE: PB.Name={PB.Name}, PB.ParamValues.Count={PB.ParamValues.Count} ParamValues.Count={ParamValues.Count} editItemCount={editItemCount}  numStaticEditItems={numStaticEditItems}");
                 MTError.AddError(errObj);
             }
             finally
@@ -684,7 +684,7 @@ namespace PRIRONOR.Charting
                 }
                 catch (Exception ex)
                 {
-                    var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.IndParam, MTErrorObj.Severities.RedBoxError, MTErrorObj.Actions.BadCode, null, null, ex, null);
+                    var errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                     MTError.AddError(errObj);
                 }
             });

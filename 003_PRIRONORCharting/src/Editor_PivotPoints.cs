@@ -298,7 +298,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ee)
             {
-                MTErrorObj eo = new MTErrorObj(MTErrorObj.ErrorTypes.MTNativeCodeError, MTErrorObj.Severities.Error, MTErrorObj.Actions.ReportToUs, null, null, ee, "Editor_PivotPoints - create");
+                MTErrorObj eo = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ee, "Editor_PivotPoints - create");
                 MTError.AddError(eo);
             }
             finally

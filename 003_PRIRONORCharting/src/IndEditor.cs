@@ -588,7 +588,7 @@ namespace PRIRONOR.Charting {
       catch (Exception ex) {
         // Any failure while building is logged as a non-fatal, low-severity error. The panel keeps
         // whatever controls were made so far.
-        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.NonFatal, MTErrorObj.Severities.Low, MTErrorObj.Actions.Logic, null, null, ex, "IndEditor - create");
+        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "IndEditor - create");
         MTError.AddError(err);
       }
       finally {

@@ -482,8 +482,8 @@ namespace PRIRONOR.Charting
                 }
                 catch (System.Exception exc)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Low,
-                        MTErrorObj.Actions.DefaultBehavior, null, null, exc);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                        MTErrorObj.Actions.Log, null, null, exc);
                 }
             }
             else this.OK();
@@ -616,8 +616,8 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Critical,
-                    MTErrorObj.Actions.LogAndContinue, null, null, ex, "TOOLSTRIP HOST Closed");
+                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,
+                    MTErrorObj.Actions.Log, null, null, ex, "TOOLSTRIP HOST Closed");
                 MTError.AddError(me);
             }
         }
@@ -689,8 +689,8 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Critical,
-                    MTErrorObj.Actions.LogAndContinue, null, null, ex, "TOOLSTRIP Close");
+                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,
+                    MTErrorObj.Actions.Log, null, null, ex, "TOOLSTRIP Close");
                 MTError.AddError(me);
             }
         }
@@ -1090,7 +1090,7 @@ namespace PRIRONOR.Charting
             }
             catch (InvalidAsynchronousStateException exc)
             {
-                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Normal,
+                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
                     MTErrorObj.Actions.Log, null, null, exc);
                 MTError.AddError(me);
             }
@@ -1106,7 +1106,7 @@ namespace PRIRONOR.Charting
             }
             catch (InvalidAsynchronousStateException exc)
             {
-                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Normal,
+                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
                     MTErrorObj.Actions.Log, null, null, exc);
                 MTError.AddError(me);
             }
@@ -1122,7 +1122,7 @@ namespace PRIRONOR.Charting
             }
             catch (InvalidAsynchronousStateException exc)
             {
-                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Normal,
+                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
                     MTErrorObj.Actions.Log, null, null, exc);
                 MTError.AddError(me);
             }
@@ -1138,7 +1138,7 @@ namespace PRIRONOR.Charting
             }
             catch (InvalidAsynchronousStateException exc)
             {
-                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Normal,
+                MTErrorObj me = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
                     MTErrorObj.Actions.Log, null, null, exc);
                 MTError.AddError(me);
             }

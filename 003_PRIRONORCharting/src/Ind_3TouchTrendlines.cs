@@ -585,13 +585,13 @@ namespace PRIRONOR.Charting
                 // On the first exception the whole draw is run once more with isRetry set; a
                 // second failure is only logged, and only at Recorder level.
                 if (!isRetry) return _drawCustomAfterSeries(g, series, CRect, align, true);
-                else if (MTLogging.Level((int)MTErrorObj.Severities.Recorder))
+                else if (MTLogging.Level((int)MTErrorObj.Severities.Low))
                 {
                     int totcount, midcount;
                     totcount = this.ShowOnlyUnbroken ? TheLines.threelines.Count : TheLines.threelines.Count + TheLines.fourlines.Count;
                     midcount = TheLines.threelines.Count;
                     string message = string.Format("Ex in 3TTrendL: totcount={0}, midcount={1}, n={2}, 3l={3}, 4l={4}", totcount, midcount, curn, TheLines.threelines.Count, TheLines.fourlines.Count);
-                    MTError.AddError(MTErrorObj.ErrorTypes.Voyager, MTErrorObj.Severities.Recorder, MTErrorObj.Actions.Continue, null, null, e, message);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, e, message);
                 }
             }
             return false;

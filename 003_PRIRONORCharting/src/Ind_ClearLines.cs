@@ -381,9 +381,9 @@ namespace PRIRONOR.Charting
 			catch (Exception ex)
 			{
 				MTError.AddError(new MTErrorObj(
-					MTErrorObj.ErrorTypes.IndicatorCode,
-					MTErrorObj.Severities.Major,
-					MTErrorObj.Actions.LogOnly,
+					MTErrorObj.ErrorTypes.Error,
+					MTErrorObj.Severities.High,
+					MTErrorObj.Actions.Log,
 					null,
 					null,
 					ex,

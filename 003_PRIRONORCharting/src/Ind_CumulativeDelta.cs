@@ -514,7 +514,7 @@ namespace PRIRONOR.Charting
                 if (i >= HACandles.Count)
                     return;                  // this commonly happens regardless and is harmless
 
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.NormalException, MTErrorObj.Severities.Alert, MTErrorObj.Actions.ReportToUser
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser
                                                         , null, null, E, "SmHA: " + E.Message + " | " + string.Format("index={0}, dots.Count={1}", i, HACandles.Count));
                 MTError.AddError(err);
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(E).Throw();
@@ -629,7 +629,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception E)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.NormalException, MTErrorObj.Severities.Alert, MTErrorObj.Actions.ReportToUser
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser
                                                         , null, null, E, "PSAR Draw: " + E.Message + " | " + string.Format("index={0}, dots.Count={1}", procEnd, HACandles.Count));
                 MTError.AddError(err);
             }

@@ -314,8 +314,8 @@ namespace PRIRONOR.Charting
 					DetectRects.Add(new Rectangle(xleft-1, ytop-1, xright-xleft+2, ybottom-ytop+2));
 				} //for each tobe drawn
 				g.Pen.Width = highlightwidth(1);
-			}catch(Exception ex) {MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.CallBackFunc,
-											 MTErrorObj.Severities.Error,MTErrorObj.Actions.LogError,
+			}catch(Exception ex) {MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+											 MTErrorObj.Severities.High,MTErrorObj.Actions.Log,
 											 string.Format("{0}",ex.Message),null,ex,
 											 "DARVAS BOX Draw");MTError.AddError(errobj);}
 			return false; //go ahead and draw the rest of the series

@@ -511,9 +511,9 @@ namespace PRIRONOR.Charting
             {
                 // Drawing errors are only logged, so a bad index does not take down the paint
                 // cycle.
-                MTErrorObj.ErrorTypes t = MTErrorObj.ErrorTypes.ProgLogic;
-                MTErrorObj.Severities seve = MTErrorObj.Severities.Major;
-                MTErrorObj.Actions act = MTErrorObj.Actions.LogErrorOnly;
+                MTErrorObj.ErrorTypes t = MTErrorObj.ErrorTypes.Error;
+                MTErrorObj.Severities seve = MTErrorObj.Severities.High;
+                MTErrorObj.Actions act = MTErrorObj.Actions.Log;
                 MTErrorObj errorObj;
                 string s = string.Format("DeltaD Draw: {0} | index={1}, dots.Count={2}", error.Message, c, dots.Count);
                 errorObj = new MTErrorObj(t, seve, act, null, null, error,s);

@@ -818,8 +818,8 @@ namespace PRIRONOR.Charting
 					g.Pen.Width = 1;
 				}
 			} catch(Exception ex) {
-				MTErrorObj nerr = new MTErrorObj(MTErrorObj.ErrorTypes.Script, MTErrorObj.Severities.Medium,
-					MTErrorObj.Actions.RestartApp,
+				MTErrorObj nerr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+					MTErrorObj.Actions.Shutdown,
 					string.Format("{0} | index={1}", ex.Message, i), null, ex, "DeMark Seq Draw");
 				MTError.AddError(nerr);
 			}

@@ -234,7 +234,7 @@ namespace PRIRONOR.Charting
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Calc, MTErrorObj.Severities.High, MTErrorObj.Actions.UserMessage, string.Format("{0}", ex.Message), null, ex, "TraceVal HLine"));
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, string.Format("{0}", ex.Message), null, ex, "TraceVal HLine"));
 			}
 			if (foundDay == -1) return null;
 			lock (CacheLock)
@@ -345,7 +345,7 @@ namespace PRIRONOR.Charting
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Calc, MTErrorObj.Severities.High, MTErrorObj.Actions.UserMessage, string.Format("{0}", ex.Message), null, ex, "Hor line Draw");
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, string.Format("{0}", ex.Message), null, ex, "Hor line Draw");
 				MTError.AddError(err);
 			}
 			// Returns true only when the last drawn level changed since the previous paint.
@@ -439,7 +439,7 @@ namespace PRIRONOR.Charting
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Calc, MTErrorObj.Severities.High, MTErrorObj.Actions.UserMessage, string.Format("{0}", ex.Message), null, ex, "Hor line Draw");
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, string.Format("{0}", ex.Message), null, ex, "Hor line Draw");
 				MTError.AddError(err);
 			}
 			if (lineval != lastvalue)
@@ -872,7 +872,7 @@ namespace PRIRONOR.Charting
 				if (lines == null) errdeets = "Recalculate: lines=null";
 				else
 					errdeets = String.Format("Recalculate: lines.Length={0}, DayNum={1}, day={2} Symbol", lines.Length, DayNum, day);
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Calc, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, errdeets));
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, errdeets));
 			}
 		}
 	}

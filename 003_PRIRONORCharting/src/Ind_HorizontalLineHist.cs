@@ -335,7 +335,7 @@ namespace PRIRONOR.Charting
             catch (Exception ex)
             {
             
-                PRIRONOR.Util.MTErrorObj err = new PRIRONOR.Util.MTErrorObj(PRIRONOR.Util.MTErrorObj.ErrorTypes.Sys, PRIRONOR.Util.MTErrorObj.Severities.Low, PRIRONOR.Util.MTErrorObj.Actions.Log,
+                PRIRONOR.Util.MTErrorObj err = new PRIRONOR.Util.MTErrorObj(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.Low, PRIRONOR.Util.MTErrorObj.Actions.Log,
                     string.Format("{0}", ex.Message), null, ex,"Hor line Draw");
                 PRIRONOR.Util.MTError.AddError(err);
                

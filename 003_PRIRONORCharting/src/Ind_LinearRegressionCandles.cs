@@ -526,7 +526,7 @@ namespace PRIRONOR.Charting
           }
           catch (Exception ex)
           {
-            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unhandled, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log,
+            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
               null, null, ex, $"LOOP ERROR LRC: {ex.Message} | index={i}, dots.Count={LRCandles.Count}, BeforeLoop={BeforeLoop}");
             MTError.AddError(err);
           }
@@ -536,7 +536,7 @@ namespace PRIRONOR.Charting
       }
       catch (Exception ex)
       {
-        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unhandled, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log,
+        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
           null, null, ex, $"PSAR Draw: {ex.Message} | index={i}, dots.Count={LRCandles.Count}");
         MTError.AddError(err);
       }
@@ -566,7 +566,7 @@ namespace PRIRONOR.Charting
         // within the list.
         if (i < LRCandles.Count)
         {
-          MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unhandled, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log,
+          MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
           null, null, ex, $"SmHA: {ex.Message} | index={i}, dots.Count={LRCandles.Count}");
           MTError.AddError(err);
           System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex).Throw();

@@ -337,7 +337,7 @@ namespace PRIRONOR.Charting
 					else
 						errMessage = string.Format("Recalculate: lines.Length={0}, DayNum={1}, day={2} Symbol", lines.Length, daynum, i);
 					
-					MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Internal, MTErrorObj.Severities.High, MTErrorObj.Actions.ContactSupport, null, null, e, errMessage));
+					MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, errMessage));
 				}
 			}
 		}

@@ -356,7 +356,7 @@ namespace PRIRONOR.Charting
       }
       catch (Exception e)
       {
-        MTErrorObj se = new MTErrorObj(MTErrorObj.ErrorTypes.DrawingIndicator, MTErrorObj.Severities.Warnings, MTErrorObj.Actions.LogAndContinue,
+        MTErrorObj se = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
           string.Format(@"{0}", e.Message),
           null, e, @"NLB BOX Draw");
         MTError.AddError(se);

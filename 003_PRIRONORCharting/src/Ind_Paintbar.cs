@@ -485,9 +485,9 @@ namespace PRIRONOR.Charting
             }
             catch (Exception e)
             {
-                MTErrorObj.ErrorTypes et = MTErrorObj.ErrorTypes.NotAssigned;
+                MTErrorObj.ErrorTypes et = MTErrorObj.ErrorTypes.None;
                 MTErrorObj.Severities se = MTErrorObj.Severities.Medium;
-                MTErrorObj.Actions a = MTErrorObj.Actions.Continue;
+                MTErrorObj.Actions a = MTErrorObj.Actions.Log;
                 string ErrDesc = String.Format("Ind_Paintbar RECALCULATE ERROR: FullRecalc={0} {1}, this.PassedInstanceID={2} ScanLogDesc={3}", FullRecalc,
                     ThePaintbar == null ? "ThePaintbar is NULL" : "ThePaintbar NOT NULL", PassedInstanceID, (this as Ind_Scan)?.Scan?.GetLoggingDesc());
                 MTError.AddError(et, se, a, null, null, e, ErrDesc);

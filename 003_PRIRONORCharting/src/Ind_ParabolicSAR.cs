@@ -472,9 +472,9 @@ namespace PRIRONOR.Charting
             catch (Exception err)
             {
                 MTErrorObj err1 = new MTErrorObj(
-                    MTErrorObj.ErrorTypes.Calc,
-                    MTErrorObj.Severities.Minor,
-                    MTErrorObj.Actions.Normal,
+                    MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.Low,
+                    MTErrorObj.Actions.Log,
                     null, null, err,
                     string.Format("PSAR Draw: {0} | index={1}, dots.Count={2}",
                         err.Message, index, dots.Count));
@@ -503,9 +503,9 @@ namespace PRIRONOR.Charting
                 // An index past the end is ignored quietly. Other errors are logged and rethrown.
                 if (first >= dots.Count) return;
                 MTErrorObj err1 = new MTErrorObj(
-                    MTErrorObj.ErrorTypes.Calc,
-                    MTErrorObj.Severities.Minor,
-                    MTErrorObj.Actions.Normal,
+                    MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.Low,
+                    MTErrorObj.Actions.Log,
                     null, null, err,
                     string.Format("PSAR.GetMinMaxY: {0} | index={1}, dots.Count={2}",
                         err.Message, first, dots.Count));

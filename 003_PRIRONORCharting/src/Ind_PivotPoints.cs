@@ -560,8 +560,8 @@ namespace PRIRONOR.Charting
 			}
 			catch (Exception e)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.indicator, MTErrorObj.Severities.error,
-					MTErrorObj.Actions.error_message, String.Format("{0}", e.Message), null, e, "Pivot Points Draw");
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+					MTErrorObj.Actions.ShowToUser, String.Format("{0}", e.Message), null, e, "Pivot Points Draw");
 				MTError.AddError(err);
 			}
 			return false;
@@ -987,7 +987,7 @@ namespace PRIRONOR.Charting
 					}
 					int num3 = 0;
 					if (RecalcedOffsets != null) num3 = RecalcedOffsets.Length;
-					MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.indicator, MTErrorObj.Severities.error, MTErrorObj.Actions.error_message,
+					MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser,
 						null, null, e, String.Format("lines is {0}, day={1}, i={2}, offsetsLength={3}, lines0={4}, lines1={5}, NumberOfPivotLines={6}", (lines == null ? "NULL" : "not null"), day, i, num3, num1, num2, NumberOfPivotLines)));
 					if (MTLogging.Level(ID_PivotCheckBox)) System.Diagnostics.Debug.WriteLine(String.Format("Ind_PivotPoints.Recalculate ERROR: STACK=\r\n{0}",MiscUtil.GetStackTrace(8)));
 					// Logs the state and then rethrows with its original stack trace once lines

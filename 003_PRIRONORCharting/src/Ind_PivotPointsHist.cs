@@ -241,7 +241,7 @@ namespace PRIRONOR.Charting
             {
                 MTErrorObj ndE;
                 string extra = String.Format("Pivot Points Draw: lineNum={0}, day={1}, ", i, day);
-                MTError.AddError(ndE = new MTErrorObj(MTErrorObj.ErrorTypes.Library, MTErrorObj.Severities.Error, MTErrorObj.Actions.Terminate, null, null, e, extra));
+                MTError.AddError(ndE = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Shutdown, null, null, e, extra));
             }
             return false;
         }

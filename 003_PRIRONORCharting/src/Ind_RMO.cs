@@ -411,8 +411,8 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.CustomIndicator, MTErrorObj.Severities.ErrorRecoverable,
-                MTErrorObj.Actions.RestoreState, String.Format("{0}", ex.Message), null, ex, "RMO Draw before");
+                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                MTErrorObj.Actions.Log, String.Format("{0}", ex.Message), null, ex, "RMO Draw before");
                 MTError.AddError(e);
             }
         }
@@ -469,8 +469,8 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.CustomIndicator, MTErrorObj.Severities.ErrorRecoverable,
-                MTErrorObj.Actions.RestoreState, String.Format("{0}", ex.Message), null, ex, "RMO Draw after");
+                MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                MTErrorObj.Actions.Log, String.Format("{0}", ex.Message), null, ex, "RMO Draw after");
                 MTError.AddError(e);
             }
             // Returning false keeps the normal series drawing in place.

@@ -396,7 +396,7 @@ namespace PRIRONOR.Charting
                 catch (Exception ex)
                 {
                     string s = string.Format("ERROR-Ind_RegressionChannels: left={0}, right={1}", c.leftCoord, c.rightCoord);
-                    MTError.AddError(MTErrorObj.ErrorTypes.NonCritical, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Continue, null, null, ex, s);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, s);
                     // The error is logged and then rethrown with its original stack trace.
                     ExceptionDispatchInfo.Capture(ex).Throw();
                 }

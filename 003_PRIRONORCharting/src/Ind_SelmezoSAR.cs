@@ -369,7 +369,7 @@ namespace PRIRONOR.Charting
                     catch (Exception ex)
                     {
                         //bulk detectrects probably out of synch
-                        var err = new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Normal, MTErrorObj.Actions.PopupErrBox, null, null, ex, string.Format("MSAR Draw: {0} | index={1}, dots.Count={2}", ex.Message, i, dots.Count));
+                        var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, string.Format("MSAR Draw: {0} | index={1}, dots.Count={2}", ex.Message, i, dots.Count));
                         MTError.AddError(err);
                     }
 
@@ -380,7 +380,7 @@ namespace PRIRONOR.Charting
             catch (Exception ex)
             {
                 //Detectrects probably out of synch
-                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.PopupErrBox, null, null, ex, string.Format("MSAR Draw: {0} | index={1}, dots.Count={2}", ex.Message, i, dots.Count));
+                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, string.Format("MSAR Draw: {0} | index={1}, dots.Count={2}", ex.Message, i, dots.Count));
                 MTError.AddError(err);
             }
             return false;

@@ -469,7 +469,7 @@ namespace PRIRONOR.Charting
             catch (Exception ex)
             {
                 string s = string.Format("ERROR-Ind_SingleRegressionChannelHist: X1={0}, Y1={1}, X2={2}, Y2={3}, XX1={4}, XX2={5}", X1, Y1, X2, Y2, _X1, _X2);
-                MTError.AddError(MTErrorObj.ErrorTypes.NonCritical, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Continue, null, null, ex, s);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, s);
                 // The error is logged with the pixel values and then rethrown with its original
                 // stack trace.
                 ExceptionDispatchInfo.Capture(ex).Throw();

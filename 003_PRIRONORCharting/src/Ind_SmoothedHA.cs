@@ -804,8 +804,8 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTErrorObj newError = new MTErrorObj(MTErrorObj.ErrorTypes.UnexpectedCodeException,
-                    MTErrorObj.Severities.Error, MTErrorObj.Actions.ResetApp,
+                MTErrorObj newError = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
                     null, null, ex, String.Format("PSAR Draw: {0} | index={1}, dots.Count={2}",
                     ex.Message, index, HACandles.Count));
                 MTError.AddError(newError);
@@ -837,8 +837,8 @@ namespace PRIRONOR.Charting
                 // list; otherwise it is swallowed.
                 if (first < HACandles.Count)
                 {
-                    MTErrorObj newError = new MTErrorObj(MTErrorObj.ErrorTypes.UnexpectedCodeException,
-                        MTErrorObj.Severities.Error, MTErrorObj.Actions.ResetApp,
+                    MTErrorObj newError = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                        MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
                         null, null, ex, String.Format("SmHA: {0} | index={1}, dots.Count={2}",
                         ex.Message, first, HACandles.Count));
                     MTError.AddError(newError);

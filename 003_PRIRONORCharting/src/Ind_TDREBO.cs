@@ -503,7 +503,7 @@ namespace PRIRONOR.Charting
 			}
 			catch (Exception e)
 			{
-				MTErrorObj err=new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Normal, MTErrorObj.Actions.InternalCheck, string.Format("{0}",e.Message), null, e, "Pivot Points Draw");
+				MTErrorObj err=new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, string.Format("{0}",e.Message), null, e, "Pivot Points Draw");
 				MTError.AddError(err);
 			}
 			return false;
@@ -831,7 +831,7 @@ namespace PRIRONOR.Charting
 						if (RecalcedOffsets != null)
 							offsetlen = RecalcedOffsets.Length;
 						
-						MTErrorObj err=new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Normal, MTErrorObj.Actions.InternalCheck, null, null, e, string.Format("lines is {0}, day={1}, i={2}, offsetsLength={3}, lines0={4}, lines1={5}, NumberOfPivotLines={6}",lines==null ? "NULL" : "not null", day, i, offsetlen, amaxy, amaxx, NumberOfPivotLines));
+						MTErrorObj err=new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e, string.Format("lines is {0}, day={1}, i={2}, offsetsLength={3}, lines0={4}, lines1={5}, NumberOfPivotLines={6}",lines==null ? "NULL" : "not null", day, i, offsetlen, amaxy, amaxx, NumberOfPivotLines));
 						MTError.AddError(err);
 						if (MTLogging.Level(ID_PivotCheckBox))
 							Debug.WriteLine(string.Format("Ind_TDREBO.Recalculate ERROR: STACK=\r\n{0}", MiscUtil.GetStackTrace(8)));

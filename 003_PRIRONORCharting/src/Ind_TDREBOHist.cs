@@ -274,7 +274,7 @@ namespace PRIRONOR.Charting
       }
       catch (Exception ex)
       {
-        MTErrorObj Error = new MTErrorObj(MTErrorObj.ErrorTypes.ShouldntHappen, MTErrorObj.Severities.High, MTErrorObj.Actions.NoRecover, null, null, ex, String.Format("Pivot Points Draw: lineNum={0}, day={1}, ", pivotnum2, pivotday2));
+        MTErrorObj Error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, String.Format("Pivot Points Draw: lineNum={0}, day={1}, ", pivotnum2, pivotday2));
         MTError.AddError(Error);
       }
       return false;

@@ -472,7 +472,7 @@ namespace PRIRONOR.Charting
             {
                 // A drawing failure is logged with low severity and not thrown, so the chart keeps
                 // painting.
-                MTErrorObj codeerror = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Low, MTErrorObj.Actions.Stop,
+                MTErrorObj codeerror = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log,
                    String.Format("{0}", ex.Message), null, ex, "TTMSquese Draw");
                 MTError.AddError(codeerror);
             }

@@ -350,9 +350,9 @@ namespace PRIRONOR.Charting
             }
             catch (Exception e)
             {
-                MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.CODE_ERROR,
-                    MTErrorObj.Severities.ALERT,
-                    MTErrorObj.Actions.CONTINUE,
+                MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.Log,
                     string.Format("{0}", e.Message),
                     null,            //error string params
                     e,               //exception

@@ -188,7 +188,7 @@ namespace PRIRONOR.Charting
                     }
                     catch (Exception e)
                     {
-                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue,
+                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
                             $"startvis={startviscandle} endvis={endviscandle} PassedC.Count={PassedCandles.Count}, BMin {BottomMin} BMax {BottomMax}, st {startQ} en {endQ}, {e.Message}", null, e,
                             "VWAPClearState");
                         MTError.AddError(err);
@@ -198,12 +198,12 @@ namespace PRIRONOR.Charting
                     HistPeriod hp = new HistPeriod();
                     if (PassedHistQuotes.Length <= startQ)
                     {
-                        MTError.WriteLine(MTErrorObj.ErrorTypes.Program, $" ****** PROBLEM 1 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={initQuotesCount}, initCandleCount={initCandleCount}, startQ={startQ}, endQ={endQ}", null, "VVAPClearState");
+                        MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $" ****** PROBLEM 1 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={initQuotesCount}, initCandleCount={initCandleCount}, startQ={startQ}, endQ={endQ}", null, "VVAPClearState");
 
                     }
                     else if (PassedHistQuotes.Length <= endQ)
                     {
-                        MTError.WriteLine(MTErrorObj.ErrorTypes.Program, $" ****** PROBLEM 2 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={initQuotesCount}, initCandleCount={initCandleCount}, startQ={startQ}, endQ={endQ}", null, "VVAPClearState");
+                        MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $" ****** PROBLEM 2 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={initQuotesCount}, initCandleCount={initCandleCount}, startQ={startQ}, endQ={endQ}", null, "VVAPClearState");
                     }
                     else
                     {

@@ -220,9 +220,9 @@ namespace PRIRONOR.Charting
 				}
 				catch (Exception e)
 				{
-					MTErrorObj MTE = new MTErrorObj(MTErrorObj.ErrorTypes.ChartRelated,
-						MTErrorObj.Severities.Med,
-						MTErrorObj.Actions.Retry,
+					MTErrorObj MTE = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+						MTErrorObj.Severities.Medium,
+						MTErrorObj.Actions.Log,
 						$"startvis={startviscandle} endvis={endviscandle} PassedC.Count={PassedCandles.Count}, BMin {BottomMin} BMax {BottomMax}, st {startQ} en {endQ}, {e.Message}",
 						null, e, "VWAPClearState");
 					MTError.AddError(MTE);
@@ -232,10 +232,10 @@ namespace PRIRONOR.Charting
 				// On an exception above, startQ and endQ stay -123, which passes both checks and
 				// reaches the indexing below.
 				if (PassedHistQuotes.Length <= startQ) {
-					MTError.WriteLine(MTErrorObj.ErrorTypes.ChartRelated, $" ****** PROBLEM 1 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={initQuotesCount}, initCandleCount={initCandleCount}, startQ={startQ}, endQ={endQ}", null, "VVAPClearState");
+					MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $" ****** PROBLEM 1 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={initQuotesCount}, initCandleCount={initCandleCount}, startQ={startQ}, endQ={endQ}", null, "VVAPClearState");
 				}
 				else if (PassedHistQuotes.Length <= endQ) {
-					MTError.WriteLine(MTErrorObj.ErrorTypes.ChartRelated, $" ****** PROBLEM 2 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={initQuotesCount}, initCandleCount={initCandleCount}, startQ={startQ}, endQ={endQ}", null, "VVAPClearState");
+					MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $" ****** PROBLEM 2 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={initQuotesCount}, initCandleCount={initCandleCount}, startQ={startQ}, endQ={endQ}", null, "VVAPClearState");
 				}
 				else {
 					HP.start = PassedHistQuotes[startQ].QuoteDate;

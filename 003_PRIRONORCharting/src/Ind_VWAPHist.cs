@@ -222,7 +222,7 @@ namespace PRIRONOR.Charting
 				}
 				catch (Exception e)
 				{
-					MTErrorObj anErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.System,MTErrorObj.Severities.Error, MTErrorObj.Actions.Quit,
+					MTErrorObj anErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error,MTErrorObj.Severities.High, MTErrorObj.Actions.Shutdown,
 					   string.Format("startvis={5} endvis={6} PassedC.Count={7}, BMin {1} BMax {2}, st {3} en {4}, {0}", e.Message, this.BottomMin
 					   , this.BottomMax, startQ, endQ, startviscandle, endviscandle, PassedCandles.Count),null,e, "VWAPClearState");
 					MTError.AddError(anErrorObj);
@@ -231,12 +231,12 @@ namespace PRIRONOR.Charting
 				// startQ stays -123 if the try block threw before setting it; only the index
 				// checks below guard the array access.
 				if (this.PassedHistQuotes.Length <= startQ)
-					MTError.WriteLine(MTErrorObj.ErrorTypes.System,
+					MTError.WriteLine(MTErrorObj.ErrorTypes.Error,
 						string.Format(" ****** PROBLEM 1 - PassedHistQuotes.Count()={0}, PassedCandles.Count={1}, initQuotesCount={2}, initCandleCount={3}, startQ={4}, endQ={5}",
 						PassedHistQuotes.Length, PassedCandles.Count, initQuotesCount, initCandleCount, startQ, endQ),null, "VVAPClearState");
 				else
 				if (this.PassedHistQuotes.Length <= endQ)
-					MTError.WriteLine(MTErrorObj.ErrorTypes.System,
+					MTError.WriteLine(MTErrorObj.ErrorTypes.Error,
 						string.Format(" ****** PROBLEM 2 - PassedHistQuotes.Count()={0}, PassedCandles.Count={1}, initQuotesCount={2}, initCandleCount={3}, startQ={4}, endQ={5}",
 						PassedHistQuotes.Length, PassedCandles.Count, initQuotesCount, initCandleCount, startQ, endQ),null, "VVAPClearState");
 				else

@@ -554,7 +554,7 @@ namespace PRIRONOR.Charting
                     }
                     catch (Exception ex)
                     {
-                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Chart, MTErrorObj.Severities.Low, MTErrorObj.Actions.Debug,
+                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log,
                             $"lengths = {slots}, {other.GetLength(1)} {bar} {colorslot}", null, ex, "DayData add");
                         MTError.AddError(err);
                     }
@@ -869,7 +869,7 @@ namespace PRIRONOR.Charting
                         }
                         catch (Exception ex)
                         {
-                            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Chart, MTErrorObj.Severities.Low, MTErrorObj.Actions.Debug, $"startvis={startviscandle} endvis={endviscandle} PassedC.Count={PassedCandles.Count}, BMin {BottomMin} BMax {BottomMax}, st {startvisquote} en {endvisquote}, {ex.Message}", null, ex, "VBPClearState");
+                            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, $"startvis={startviscandle} endvis={endviscandle} PassedC.Count={PassedCandles.Count}, BMin {BottomMin} BMax {BottomMax}, st {startvisquote} en {endvisquote}, {ex.Message}", null, ex, "VBPClearState");
                             MTError.AddError(err);
                         }
 
@@ -878,12 +878,12 @@ namespace PRIRONOR.Charting
                         // array, no profile is built.
                         if (PassedHistQuotes.Length <= startvisquote)
                         {
-                            MTError.WriteLine(MTErrorObj.ErrorTypes.Chart, $" ****** PROBLEM 1 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={countinitQ}, initCandleCount={countinitC}, startQ={startvisquote}, endQ={endvisquote}", null, "VBP.ClearState");
+                            MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $" ****** PROBLEM 1 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={countinitQ}, initCandleCount={countinitC}, startQ={startvisquote}, endQ={endvisquote}", null, "VBP.ClearState");
                             return;
                         }
                         if (PassedHistQuotes.Length <= endvisquote)
                         {
-                            MTError.WriteLine(MTErrorObj.ErrorTypes.Chart, $" ****** PROBLEM 2 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={countinitQ}, initCandleCount={countinitC}, startQ={startvisquote}, endQ={endvisquote}", null, "VBP.ClearState");
+                            MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $" ****** PROBLEM 2 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={countinitQ}, initCandleCount={countinitC}, startQ={startvisquote}, endQ={endvisquote}", null, "VBP.ClearState");
                             return;
                         }
 
@@ -1208,7 +1208,7 @@ namespace PRIRONOR.Charting
             }
             catch (VirtualTicksException ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Chart, MTErrorObj.Severities.Low, MTErrorObj.Actions.Retry,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log,
                     null,
                     null, ex, null);
 
@@ -1228,7 +1228,7 @@ namespace PRIRONOR.Charting
                 {
                     
                 }
-                MTError.AddError(MTErrorObj.ErrorTypes.Chart, MTErrorObj.Severities.Low, MTErrorObj.Actions.Debug,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log,
                     $"Ind_VolByPrice error: {(Intraday? "INTRADAY" :"HISTORIOCAL")} Symbol={PassedSym?.Symbol} DayNum={DayNum}, price = {Price} low = {low}. dayBarHeight={barh}, barheight = {barheight}",
                     null, ex, "CALC ERROR");
             }
@@ -1707,7 +1707,7 @@ namespace PRIRONOR.Charting
                                     catch (Exception ex)
                                     {
 
-                                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Chart, MTErrorObj.Severities.Low, MTErrorObj.Actions.Debug,
+                                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log,
                                             $"bar = {j}, D.bids = {D.bids[j]}, D.asks = {D.asks[j]} D.maxvol = {D.maxvol}, origMaxVol={tVol}, ex={ex.Message}", null, ex, "VBPDraw");
                                         MTError.AddError(err);
                                          return;
@@ -1986,7 +1986,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Chart, MTErrorObj.Severities.Low, MTErrorObj.Actions.Debug,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log,
                                 $"data.Count={data.Count}, day={i}, DetectRects.Count={DetectRects.Count} : {ex.Message}", null, ex, "VBPDraw");
                 MTError.AddError(err);
             }
@@ -2127,7 +2127,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Chart, MTErrorObj.Severities.Low, MTErrorObj.Actions.Debug,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log,
                     $"{ex.Message}", null, ex, "VBMinMax");
                 MTError.AddError(err);
             }

@@ -187,7 +187,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ee)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ERROR_BADCODE, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, ee, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ee, null);
             }
 
         }

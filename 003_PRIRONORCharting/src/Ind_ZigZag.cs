@@ -809,9 +809,9 @@ namespace PRIRONOR.Charting
             }
             catch (Exception e)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.General,
-                    MTErrorObj.Severities.Serious,
-                    MTErrorObj.Actions.LogOnly,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.Log,
                     null, null,
                     e,
                     string.Format("zigzag draw"));

@@ -1348,7 +1348,7 @@ namespace PRIRONOR.Charting
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.IndicatorRuntime, MTErrorObj.Severities.Ignorable, MTErrorObj.Actions.Exit, null, null, ex,
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Shutdown, null, null, ex,
 					String.Format("SetValues problem passedseries.count={0}", PassedSeries == null ? "null" : PassedSeries.Count.ToString()));
 				return;
 			}
@@ -1390,7 +1390,7 @@ namespace PRIRONOR.Charting
 			catch (Exception ex)
 			{
 				if (candles.Count > 100)
-					MTError.AddError(MTErrorObj.ErrorTypes.IndicatorRuntime, MTErrorObj.Severities.Ignorable, MTErrorObj.Actions.Continue, null, null, ex,
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex,
 						String.Format("Indicator recalc problem lastcandles={0} count={1}", lastInCandles, candles.Count));
 				BaseRecalculate(candles, interval, series, true);
 				seriesIndex++;
@@ -1622,7 +1622,7 @@ namespace PRIRONOR.Charting
 					}
 				}
 			}
-			catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.IndicatorRuntime, MTErrorObj.Severities.Ignorable, MTErrorObj.Actions.Exit, null, null, ex, "FindXPointInSeries Indicator"); }
+			catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Shutdown, null, null, ex, "FindXPointInSeries Indicator"); }
 		}
 		/// <summary>
 		/// Convenience overload: the first and last values are computed into a scratch variable and
@@ -1720,7 +1720,7 @@ namespace PRIRONOR.Charting
 					}
 				}
 			}
-			catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.IndicatorRuntime, MTErrorObj.Severities.Ignorable, MTErrorObj.Actions.Exit, null, null, ex, String.Format("GetSeriesMinMax Indicator")); }
+			catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Shutdown, null, null, ex, String.Format("GetSeriesMinMax Indicator")); }
 			return sum;
 		}
 		/// <summary>
@@ -1840,7 +1840,7 @@ namespace PRIRONOR.Charting
 						sum /= (maxind - minind + 1);
 				}
 			}
-			catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.IndicatorRuntime, MTErrorObj.Severities.Ignorable, MTErrorObj.Actions.Exit, null, null, ex, String.Format("GetSeriesMinMax Indicator")); }
+			catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Shutdown, null, null, ex, String.Format("GetSeriesMinMax Indicator")); }
 			return sum;
 		}
 

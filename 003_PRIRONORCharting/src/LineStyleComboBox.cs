@@ -67,7 +67,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Error, MTErrorObj.Actions.Stop, null, null, ex, "LineStyleComboBox - create");
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, "LineStyleComboBox - create");
                 MTError.AddError(err);
             }
             finally
@@ -200,7 +200,7 @@ namespace PRIRONOR.Charting
             {
                 // Drawing errors are logged as info and the row is left part drawn, so one bad
                 // item cannot stop the list painting.
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Info, MTErrorObj.Actions.Continue, null, null, ex, "LineStyleComboBox - Draw");
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "LineStyleComboBox - Draw");
                 MTError.AddError(err);
             }
         }

@@ -936,7 +936,7 @@ namespace PRIRONOR.Charting
             {
                 // Drawing errors are logged as minor and ignored, so a failed paint never stops
                 // the chart.
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Other, MTErrorObj.Severities.Minor, MTErrorObj.Actions.Ignore, null, null, ex, string.Format("MTr Draw: {0} | index={1}, dots.Count={2}", ex.Message, endidx, boxes.Count)));
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.None, null, null, ex, string.Format("MTr Draw: {0} | index={1}, dots.Count={2}", ex.Message, endidx, boxes.Count)));
             }
             return false;
         }

@@ -268,7 +268,7 @@ namespace PRIRONOR.Charting
             {
                 // Layout errors are logged and the picker continues with whatever sizes were
                 // already set.
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Error, MTErrorObj.Actions.Continue, null, null, e, "UpdateUI");
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, "UpdateUI");
                 MTError.AddError(err);
             }
             finally

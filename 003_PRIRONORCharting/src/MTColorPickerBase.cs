@@ -294,7 +294,7 @@ namespace PRIRONOR.Charting
 				{
 					// Lookup failures are reported through MTError instead of escaping the
 					// property setter.
-					MTErrorObj newError = new MTErrorObj(MTErrorObj.ErrorTypes.Software,MTErrorObj.Severities.Normal,MTErrorObj.Actions.ReportError,null,null,ex,null);
+					MTErrorObj newError = new MTErrorObj(MTErrorObj.ErrorTypes.Error,MTErrorObj.Severities.Medium,MTErrorObj.Actions.Log,null,null,ex,null);
 					MTError.AddError(newError);
 				}
 			}

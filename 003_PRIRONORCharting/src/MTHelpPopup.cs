@@ -75,10 +75,10 @@ namespace PRIRONOR.Charting {
                 Process.Start(path);
             }
             catch (Win32Exception ex) {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Bug, null, null, ex, string.Format("OpenExternal: {0}", path));
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, string.Format("OpenExternal: {0}", path));
             }
             catch (Exception ex) {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.ShowStopper, MTErrorObj.Actions.Reinstall, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 

@@ -85,11 +85,11 @@ namespace PRIRONOR.Charting
 			}
 			catch (System.ComponentModel.Win32Exception noBrowser)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Charting, MTErrorObj.Severities.Warning_, MTErrorObj.Actions.AssumeDefault, null, null, noBrowser, $"OpenExternal: {path}");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, noBrowser, $"OpenExternal: {path}");
 			}
 			catch (System.Exception other)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Charting, MTErrorObj.Severities.Error_, MTErrorObj.Actions.Log, null, null, other);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, other);
 			}
 		}
 		

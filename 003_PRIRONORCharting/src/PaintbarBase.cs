@@ -1415,7 +1415,7 @@ namespace PRIRONOR.Charting
                             {
                                 if (l1 > ser.XValues.Count - 1 || l2 > ser.XValues.Count - 1)
                                 {
-                                    MTError.AddError(MTErrorObj.ErrorTypes.SoftwareError, MTErrorObj.Severities.Blocking, MTErrorObj.Actions.LogOnServer,
+                                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log,
                                         string.Format("binary search error? l1={0} l2={1} count={2} wascached={3}",
                                         l1, l2, ser.XValues.Count, changed));
                                     l1 = l2 = ser.XValues.Count - 1;
@@ -1461,7 +1461,7 @@ namespace PRIRONOR.Charting
                 }
                 catch (IndexOutOfRangeException iore)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.SoftwareError, MTErrorObj.Severities.Warning, MTErrorObj.Actions.LogOnServer, null, null, iore,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, iore,
                         string.Format("GetDoubleValue Error: Source = {0} l1={1} l2={2} ser.Count={3} XCoord={4}",
                                                 Source.GetType().ToString(), l1, l2, lastcount, XCoord));
 
@@ -1481,7 +1481,7 @@ namespace PRIRONOR.Charting
                 catch (Exception ex)
                 {
 
-                    MTError.AddError(MTErrorObj.ErrorTypes.SoftwareError, MTErrorObj.Severities.Blocking, MTErrorObj.Actions.LogOnServer, null, null, ex,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex,
                         string.Format("GetDoubleValue Error: Source = {0} l1={1} l2={2} ser.Count={3} XCoord={4}",
                                                     Source.GetType().ToString(), l1, l2, lastcount, XCoord));
 
@@ -1630,7 +1630,7 @@ namespace PRIRONOR.Charting
                         {
                             if (l1 > ser.XValues.Count - 1 || l2 > ser.XValues.Count - 1)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.SoftwareError, MTErrorObj.Severities.Blocking, MTErrorObj.Actions.LogOnServer,
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log,
                                     string.Format("binary search error? l1={0} l2={1} count={2} wascached={3}",
                                     l1, l2, ser.XValues.Count, changed));
                                 l1 = l2 = ser.XValues.Count - 1;
@@ -2750,7 +2750,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.SoftwareError, MTErrorObj.Severities.Warning, MTErrorObj.Actions.LogOnServer, null, null, ex,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex,
                     string.Format("GetTradingSessionInfo ERROR: this.ID={0} PassedSymbolTimeFrameID={1} timestamp={2} offstart={3} offend={4} PassedOffsets.Count={5} loopIndex={6}",
                     this.ID, this.PassedSymbolTimeFrameID, timestamp, sstart, send, this.PassedOffsets?.Length, i));
                 // The error is logged with the loop state and then rethrown unchanged.
@@ -3596,7 +3596,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.SoftwareError, MTErrorObj.Severities.Warning, MTErrorObj.Actions.LogLocally, null, null, ex,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex,
                     string.Format("SetColor *{0}*, , resultNum: {1});",
                         NamedColor, resultNum));
             }
@@ -3613,7 +3613,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.SoftwareError, MTErrorObj.Severities.Warning, MTErrorObj.Actions.LogLocally, null, null, ex,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex,
                     string.Format("SetColor *{0}*, , resultNum: {1});",
                         NamedColor, resultNum));
             }
@@ -3630,7 +3630,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.SoftwareError, MTErrorObj.Severities.Warning, MTErrorObj.Actions.LogLocally, null, null, ex,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex,
                     string.Format("SetColor *{0}*, , resultNum: {1});",
                         NamedColor, resultNum));
             }
@@ -4344,7 +4344,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.SoftwareError, MTErrorObj.Severities.Warning, MTErrorObj.Actions.LogOnServer, null, null, ex,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex,
                     string.Format("PBAR Draw: {0} | index={1}, dots.Count={2}",
                     ex.Message, bi, this.PaintbarValues.Count));
             }

@@ -141,8 +141,8 @@ namespace PRIRONOR.Charting
             {
                 // An exception thrown in the paintbar's calculation is logged as fatal with the
                 // action to stop the application.
-                MTErrorObj errorObj = new MTErrorObj(MTErrorObj.ErrorTypes.ProgLogic,
-                    MTErrorObj.Severities.Fatal, MTErrorObj.Actions.StopApp,
+                MTErrorObj errorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.Critical, MTErrorObj.Actions.Shutdown,
                     String.Format("Error in user code of paintbar {0}, ID: {1}", CurrentIndFileHeaderREF.Name, CurrentIndFileHeaderREF.ID), null,
                     error, "PaintbarError");
                 MTError.AddError(errorObj);

@@ -65,7 +65,7 @@ namespace PRIRONOR.Charting
             }
             catch (Exception ex)
             {
-                MTErrorObj mte = new(MTErrorObj.ErrorTypes.Class, MTErrorObj.Severities.NoError, MTErrorObj.Actions.Continue, null, null, ex, "ShapeComboBox - create");
+                MTErrorObj mte = new(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.None, MTErrorObj.Actions.Log, null, null, ex, "ShapeComboBox - create");
                 MTError.AddError(mte);
             }
         }
@@ -277,7 +277,7 @@ namespace PRIRONOR.Charting
             {
                 // A drawing failure is logged as fatal with a closing action, unlike the
                 // constructor, which logs and continues.
-                MTErrorObj mte = new(MTErrorObj.ErrorTypes.Class, MTErrorObj.Severities.Fatal, MTErrorObj.Actions.Closing, null, null, ex, "ShapeComboBox - Draw");
+                MTErrorObj mte = new(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, "ShapeComboBox - Draw");
                 MTError.AddError(mte);
             }
         }

@@ -286,7 +286,7 @@ namespace PRIRONOR.Charting
 			catch(Exception ex)	{
 				// The error is logged and loading continues. Patterns keeps whatever was added
 				// before the failure and is not null, so no later call retries.
-				MTError.AddError(MTErrorObj.ErrorTypes.Charting, MTErrorObj.Severities.Error_, MTErrorObj.Actions.Continue, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 
 				Trace.WriteLine($"Patterns = {Patterns.Count}");
 

@@ -79,7 +79,7 @@ namespace PRIRONOR.RegWin
             }
             catch (Exception ex)
             {
-                Util.MTError.AddError(new MTErrorObj(ErrorTypes.Standard, Severities.Normal, Actions.Log, null, null, ex, string.Format("SET CULTURE issue for ={0}", customCulture)));
+                Util.MTError.AddError(new MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex, string.Format("SET CULTURE issue for ={0}", customCulture)));
             }
             if (Force2DigitDayMonth)
             {
@@ -207,7 +207,7 @@ namespace PRIRONOR.RegWin
                     }
                     catch (Exception ex)
                     {
-                        Util.MTError.AddError(new MTErrorObj(ErrorTypes.Standard, Severities.Normal, Actions.Log | Actions.Popup, null, MiscUtil.StackTrace, ex, string.Format("Type={0}, SafeText={1}", GetType(), this.SafeText)));
+                        Util.MTError.AddError(new MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log | Actions.ShowToUser, null, MiscUtil.StackTrace, ex, string.Format("Type={0}, SafeText={1}", GetType(), this.SafeText)));
                     }
                 }
                 if (MTLogging.Level(10))
@@ -390,7 +390,7 @@ namespace PRIRONOR.RegWin
             }
             catch (ObjectDisposedException dex)
             {
-                MTError.AddError(new MTErrorObj(ErrorTypes.Standard, Severities.Normal, Actions.Log, null, null, dex, string.Format("MTManagedWindow.OnSizedChanged ({0}) SafeText={1}", GetType(), this.SafeText)));
+                MTError.AddError(new MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, dex, string.Format("MTManagedWindow.OnSizedChanged ({0}) SafeText={1}", GetType(), this.SafeText)));
             }
         }
         #endregion
@@ -577,7 +577,7 @@ namespace PRIRONOR.RegWin
                     }
                     catch (Exception ex)
                     {
-                        var merr = new MTErrorObj(ErrorTypes.Standard, Severities.Normal, Actions.Log, null, null, ex, string.Format("MTManagedWindow.IsEnabledTS ({0})", GetType()));
+                        var merr = new MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex, string.Format("MTManagedWindow.IsEnabledTS ({0})", GetType()));
                         MTError.AddError(merr);
                     }
                     finally
@@ -703,7 +703,7 @@ namespace PRIRONOR.RegWin
                         }
                         catch (Exception ex)
                         {
-                            var merr = new Util.MTErrorObj(ErrorTypes.Standard, Severities.Normal, Actions.Log, null, null, ex);
+                            var merr = new Util.MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex);
                             Util.MTError.AddError(merr);
                         }
                     }
@@ -832,7 +832,7 @@ namespace PRIRONOR.RegWin
                 }
                 catch (Exception ex)
                 {
-                    var merr = new Util.MTErrorObj(ErrorTypes.Standard, Severities.Normal, Actions.Log, null, null, ex);
+                    var merr = new Util.MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex);
                     Util.MTError.AddError(merr);
                 }
             }
@@ -873,7 +873,7 @@ namespace PRIRONOR.RegWin
                     }
                     catch (Exception ex)
                     {
-                        var merr = new MTErrorObj(ErrorTypes.Standard, Severities.Normal, Actions.Log, null, null, ex, string.Format("MTManagedWindow.UpdateTopmost ({0})", GetType()));
+                        var merr = new MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex, string.Format("MTManagedWindow.UpdateTopmost ({0})", GetType()));
                         MTError.AddError(merr);
                     }
                     finally
@@ -893,7 +893,7 @@ namespace PRIRONOR.RegWin
                             }
                             catch (Exception ex)
                             {
-                                var merr = new MTErrorObj(ErrorTypes.Standard, Severities.Normal, Actions.Log, null, null, ex, string.Format("MTManagedWindow.UpdateTopmost ({0})", this.GetType()));
+                                var merr = new MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex, string.Format("MTManagedWindow.UpdateTopmost ({0})", this.GetType()));
                                 MTError.AddError(merr);
                             }
                         }
@@ -901,12 +901,12 @@ namespace PRIRONOR.RegWin
             }
             catch (System.ComponentModel.InvalidAsynchronousStateException ex3)
             {
-                MTErrorObj lastError5 = new MTErrorObj(ErrorTypes.Standard, Severities.Normal, Actions.Log, null, null, ex3, null);
+                MTErrorObj lastError5 = new MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex3, null);
                 MTError.AddError(lastError5);
             }
             catch (System.Reflection.TargetInvocationException ex2)
             {
-                MTErrorObj lastError4 = new MTErrorObj(ErrorTypes.Standard, Severities.Critical, Actions.Log | Actions.Popup, null, null, ex2, null);
+                MTErrorObj lastError4 = new MTErrorObj(ErrorTypes.Error, Severities.Critical, Actions.Log | Actions.ShowToUser, null, null, ex2, null);
                 MTError.AddError(lastError4);
             }
         }
@@ -975,7 +975,7 @@ namespace PRIRONOR.RegWin
                 }
                 catch (System.Threading.ThreadAbortException ex)
                 {
-                    MTErrorObj merr = new MTErrorObj(ErrorTypes.Standard, Severities.Fatal, Actions.Log | Actions.Popup, null, null, ex,
+                    MTErrorObj merr = new MTErrorObj(ErrorTypes.Error, Severities.Critical, Actions.Log | Actions.ShowToUser, null, null, ex,
                         string.Format("MTManagedWindow.CreateInThread: type={0} ABORT", type));
                 }
                 catch (Exception ex)
@@ -990,7 +990,7 @@ namespace PRIRONOR.RegWin
                         {
                         }
                     }
-                    MTErrorObj merr = new MTErrorObj(ErrorTypes.Standard, Severities.Fatal, Actions.Log | Actions.Popup | Actions.Throw, null, null, ex);
+                    MTErrorObj merr = new MTErrorObj(ErrorTypes.Error, Severities.Critical, Actions.Log | Actions.ShowToUser | Actions.Log, null, null, ex);
                     MTError.AddError(merr);
                 }
             }
@@ -1075,7 +1075,7 @@ namespace PRIRONOR.RegWin
             }
             catch (Exception ex)
             {
-                MTErrorObj merr = new MTErrorObj(ErrorTypes.Standard, Severities.Normal, Actions.Log, null, null, ex,
+                MTErrorObj merr = new MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex,
                     string.Format("MTManagedWindow.BringToFront ({0}), CheckForIllegalCrossThreadCalls={1} WinAPI.CheckForIllegalCrossThreadCalls={2}", GetType(),
                     Control.CheckForIllegalCrossThreadCalls, WinAPI.CheckForIllegalCrossThreadCalls));
                 MTError.AddError(merr);
@@ -1118,8 +1118,8 @@ namespace PRIRONOR.RegWin
                         Debug.WriteLine(string.Format("MTManagedWindow BTF-SYNC.WaitOne - TIMED OUT {0}  ({1}) _bringToFrontLastHandle={2}", lastTimeoutCount, callingHandle, _bringToFrontLastHandle), "~WRN~");
                         Debug.WriteLine(string.Format("BRING TO FRONT TIMEOUT: SafeText={0}, OnTop={1}({2}), FEnabled={3}", new object[] { this.SafeText, OnTop, _onTop, IsFullWinEnabled }), "TOPMOST");
                         var mWErr = new Util.MTErrorObj(
-                            Util.MTErrorObj.ErrorTypes.Standard,
-                            Util.MTErrorObj.Severities.Normal,
+                            Util.MTErrorObj.ErrorTypes.Error,
+                            Util.MTErrorObj.Severities.Medium,
                             Util.MTErrorObj.Actions.Log,
                             string.Format("MTManagedWindow.BringToFrontSafe TIMEOUT _bringToFrontLastHandle ={0}, WinID={1}, last Lock {2} sec SafeText={3}",
                                                                                          _bringToFrontLastHandle, WinID, ((DateTime.UtcNow - _bringToFrontLastWaitStart).Milliseconds / 1000.0).ToString("##0.00#"), SafeText));
@@ -1155,7 +1155,7 @@ namespace PRIRONOR.RegWin
                             }
                             catch (Exception ex)
                             {
-                                Util.MTErrorObj merr = new Util.MTErrorObj(ErrorTypes.Standard, Severities.Normal, Actions.Log, null, null, ex, string.Format("MTManagedWindow.BringToFrontSafe ({0})", GetType()));
+                                Util.MTErrorObj merr = new Util.MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex, string.Format("MTManagedWindow.BringToFrontSafe ({0})", GetType()));
                                 Util.MTError.AddError(merr);
                             }
                             finally
@@ -1203,7 +1203,7 @@ namespace PRIRONOR.RegWin
             }
             catch (ArgumentException ex)
             {
-                MTErrorObj merr = new MTErrorObj(ErrorTypes.Standard, Severities.Critical, Actions.Log, null, null, ex, string.Format("BringToFront WinID={0}, SafeHandle={1}, SafeText={2}", WinID, SafeHandle, SafeText));
+                MTErrorObj merr = new MTErrorObj(ErrorTypes.Error, Severities.Critical, Actions.Log, null, null, ex, string.Format("BringToFront WinID={0}, SafeHandle={1}, SafeText={2}", WinID, SafeHandle, SafeText));
                 MTError.AddError(merr);
             }
         }
@@ -1311,13 +1311,13 @@ namespace PRIRONOR.RegWin
                 {
                     errorAction = Actions.Log;
                     if (PostErrorCount > 5)
-                        errorAction |= Actions.Popup;
-                    errorAction |= Actions.Popup;
+                        errorAction |= Actions.ShowToUser;
+                    errorAction |= Actions.ShowToUser;
                 }
 
                 MTErrorObj aex = new MTErrorObj(
-                    ErrorTypes.Standard,
-                    Severities.Normal,
+                    ErrorTypes.Error,
+                    Severities.Medium,
                     errorAction,
                     null,
                     MTErrorObj.GetExceptionDetails(ex, true),
@@ -1336,11 +1336,11 @@ namespace PRIRONOR.RegWin
                 if (errorAction == Actions.None)
                 {
                     errorAction = Actions.Log;
-                    errorAction |= Actions.Popup;
+                    errorAction |= Actions.ShowToUser;
                 }
                 MTErrorObj aex = new MTErrorObj(
-                    ErrorTypes.Standard,
-                    Severities.Normal, 
+                    ErrorTypes.Error,
+                    Severities.Medium, 
                     errorAction, 
                     null, 
                     MTErrorObj.GetExceptionDetails(ex, true), 

@@ -245,13 +245,13 @@ namespace PRIRONOR.RegWin
 		}
 	    catch (System.ObjectDisposedException ode)
 		{
-		var m = new MTErrorObj(ErrorTypes.InternalError, Severities.Warning, Actions.StopApplication
+		var m = new MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Shutdown
 		    , null, null, ode, $"MTRibbonForm.OnResize ({GetType()})");
 		MTError.AddError(m);
 		}
 	    catch (System.NullReferenceException nre)
 		{
-		var m = new MTErrorObj(ErrorTypes.InternalError, Severities.Error, Actions.StopApplication
+		var m = new MTErrorObj(ErrorTypes.Error, Severities.High, Actions.Shutdown
 		    , null, null, nre, $"MTRibbonForm.OnResize ({GetType()}) this.Size={this.Size}");
 		MTError.AddError(m);
 		}
@@ -331,7 +331,7 @@ namespace PRIRONOR.RegWin
 		}
 	    catch (InvalidOperationException ioe)
 		{
-		MTError.AddError(ErrorTypes.InternalError, Severities.Error, Actions.StopApplication
+		MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Shutdown
 		    , null, null, ioe, null);
 		Thread.Sleep(50);
 		VisualStyleOrTheme = IsSettingsWindow ? SettingsVisualStyle : AppVisualStyle;
@@ -754,7 +754,7 @@ namespace PRIRONOR.RegWin
 			    }
 			catch (Exception ex)
 			    {
-			    MTError.AddError(ErrorTypes.InternalError, Severities.Error, Actions.StopApplication
+			    MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Shutdown
 				, $"Exception {ex.Message} while setting theme to (none).", null, ex, null);
 			    continue;
 			    }
@@ -832,14 +832,14 @@ namespace PRIRONOR.RegWin
 			    }
 			catch (System.Reflection.TargetInvocationException te)
 			    {
-			    MTError.AddError(ErrorTypes.InternalError, Severities.Error, Actions.StopApplication
+			    MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Shutdown
 				, $"Invocation Exception {te.Message} while setting theme to {theme.Name} - inner exception follows."
 				, null, te.InnerException, null);
 			    continue;
 			    }
 			catch (Exception ex)
 			    {
-			    MTError.AddError(ErrorTypes.InternalError, Severities.Error, Actions.StopApplication
+			    MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Shutdown
 				, $"Exception {ex.Message} while setting theme to {theme.Name}.", null, ex, null);
 			    continue;
 			    }
@@ -887,7 +887,7 @@ namespace PRIRONOR.RegWin
 			    }
 			catch (Exception ex)
 			    {
-			    var m = new MTErrorObj(ErrorTypes.InternalError, Severities.Warning, Actions.Continue, null, null, ex
+			    var m = new MTErrorObj(ErrorTypes.Error, Severities.Medium, Actions.Log, null, null, ex
 				, string.Format("SwitchToStyleOrTheme SetBounds error changing bounds from {0} TO {1}", was, bounds));
 			    }
 			}
@@ -1225,7 +1225,7 @@ namespace PRIRONOR.RegWin
 		}
 	    catch (Exception ex)
 		{
-		var m = new MTErrorObj(ErrorTypes.InternalError, Severities.Error, Actions.StopApplication
+		var m = new MTErrorObj(ErrorTypes.Error, Severities.High, Actions.Shutdown
 		    , "Disposing MTRibbonForm", null, ex, null);
 		MTError.AddError(m);
 		}

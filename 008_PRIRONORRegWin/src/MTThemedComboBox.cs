@@ -59,8 +59,8 @@ namespace PRIRONOR.RegWin
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Customization, MTErrorObj.Severities.Critical,
-                    MTErrorObj.Actions.Abort, null, null, ex, "MTThemedComboBox - create");
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,
+                    MTErrorObj.Actions.Log, null, null, ex, "MTThemedComboBox - create");
                 MTError.AddError(err);
             }
         }
@@ -216,8 +216,8 @@ namespace PRIRONOR.RegWin
 				if (MTParentForm?.IsDisposed == true || (MTParentForm as MTManagedWindow)?.IsClosed == true)
 					return;
 
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Customization, MTErrorObj.Severities.ErrorNoMessage,
-					MTErrorObj.Actions.Retry, null, null, ex, "MTThemedComboBox - Draw");
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+					MTErrorObj.Actions.Log, null, null, ex, "MTThemedComboBox - Draw");
 				MTError.AddError(err);
 			}
 		}

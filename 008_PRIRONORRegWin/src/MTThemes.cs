@@ -185,7 +185,7 @@ namespace PRIRONOR.RegWin {
 						// Don't worry. This is the case for at least one theme on a 2nd machine
 					}
 					else {
-						MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.SoftwareConfig, MTErrorObj.Severities.Warning, MTErrorObj.Actions.MessageBox, null, null, Ex, "MTThemes.Initialize " + trgs[i]);
+						MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, Ex, "MTThemes.Initialize " + trgs[i]);
 						MTError.AddError(err);
 					}
 				}

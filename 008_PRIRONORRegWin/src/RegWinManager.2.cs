@@ -357,7 +357,7 @@ namespace PRIRONOR.RegWin
 							}
 							catch (Exception ex)
 							{
-								MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowWarning | MTErrorObj.Actions.ShowDB, null, null, ex);
+								MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser, null, null, ex);
 								MTError.AddError(err);
 							}
 						}, null);
@@ -369,7 +369,7 @@ namespace PRIRONOR.RegWin
 				}
 				catch (Exception ex)
 				{
-					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowDB | MTErrorObj.Actions.ShowWarning | MTErrorObj.Actions.Log, null, null, ex);
+					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex);
 					MTError.AddError(err);
 				}
 			}
@@ -489,7 +489,7 @@ namespace PRIRONOR.RegWin
 						}
 						catch (Exception ex)
 						{
-							MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowWarning | MTErrorObj.Actions.ShowDB | MTErrorObj.Actions.Log, null, null, ex);
+							MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex);
 							MTError.AddError(err);
 						}
 					}
@@ -618,7 +618,7 @@ namespace PRIRONOR.RegWin
             }
 			catch (Exception ex)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.NonCritical, MTErrorObj.Actions.ShowWarning, null, null, ex);
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(err);
 			}
         }
@@ -716,7 +716,7 @@ namespace PRIRONOR.RegWin
 				}
 				catch (Exception ex)
 				{
-					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.NonCritical, MTErrorObj.Actions.ShowWarning, null, null, ex,
+					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex,
 						string.Format("Handle={0}, InstanceID={1}, WinID={2}", win.Handle, rec.InstanceID, rec.WinID));
 					MTError.AddError(err);
 				}
@@ -753,7 +753,7 @@ namespace PRIRONOR.RegWin
 				}
 				catch (Exception ex)
 				{
-					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.NonCritical, MTErrorObj.Actions.ShowWarning, null, null, ex,
+					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex,
 						string.Format("InstanceID={0}, WinID={1}", rec?.InstanceID, winID));
 					MTError.AddError(err);
 				}
@@ -784,7 +784,7 @@ namespace PRIRONOR.RegWin
 				}
 				catch (Exception ex)
 				{
-					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.NonCritical, MTErrorObj.Actions.ShowWarning, null, null, ex,
+					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex,
 						string.Format("InstanceID={0}, WinID={1}", rec?.InstanceID, winID));
 					MTError.AddError(err);
 				}
@@ -821,7 +821,7 @@ namespace PRIRONOR.RegWin
 				}
 				catch (Exception ex)
 				{
-					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.NonCritical, MTErrorObj.Actions.ShowWarning, null, null, ex,
+					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex,
 						string.Format("InstanceID={0}, WinID={1}", rec?.InstanceID, winID));
 					MTError.AddError(err);
 				}
@@ -849,7 +849,7 @@ namespace PRIRONOR.RegWin
 				}
 				catch (Exception ex)
 				{
-					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ShowWarning | MTErrorObj.Actions.ShowDB, null, null, ex);
+					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser, null, null, ex);
 					MTError.AddError(err);
 				}
 			}
@@ -1436,7 +1436,7 @@ namespace PRIRONOR.RegWin
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.NonCritical, MTErrorObj.Actions.ShowWarning, null, null, ex);
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(err);
 			}
 
@@ -1707,10 +1707,10 @@ namespace PRIRONOR.RegWin
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj.Actions actions = MTErrorObj.Actions.ShowWarning;
+				MTErrorObj.Actions actions = MTErrorObj.Actions.ShowToUser;
 				// During shutdown the error is only warned about, without the extra display.
-				if (!App.InShutdown) actions |= MTErrorObj.Actions.ShowDB;
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Unknown, MTErrorObj.Severities.Critical, actions, null, null, ex);
+				if (!App.InShutdown) actions |= MTErrorObj.Actions.ShowToUser;
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, actions, null, null, ex);
 				MTError.AddError(err);
 			}
 		}

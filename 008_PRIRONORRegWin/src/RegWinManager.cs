@@ -158,7 +158,7 @@ namespace PRIRONOR.RegWin
             }
             catch( ThreadAbortException ex )
             {
-                MTErrorObj err = new MTErrorObj( MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Med, 
+                MTErrorObj err = new MTErrorObj( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, 
                     MTErrorObj.Actions.Log, null, null, ex, 
                     $"RegWinManager.CloseRegWindow ABORTED WinID={this.WinID}, ThreadID={this.ThreadID}, InstanceID={this.InstanceID}, StoredID={this.StoredID}, Symbol={this.Symbol}");
             }
@@ -166,8 +166,8 @@ namespace PRIRONOR.RegWin
             {}
             catch( Exception ex )
             {
-                MTErrorObj err = new MTErrorObj( MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.High, 
-                    MTErrorObj.Actions.LogAndShowToUser, null, null, ex, 
+                MTErrorObj err = new MTErrorObj( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, 
+                    MTErrorObj.Actions.ShowToUser, null, null, ex, 
                     $"RegWinManager.CloseRegWindow WinID={this.WinID}, ThreadID={this.ThreadID}, InstanceID={this.InstanceID}, StoredID={this.StoredID}, Symbol={this.Symbol}");
                 MTError.AddError( err );
             }

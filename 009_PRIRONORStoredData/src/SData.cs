@@ -303,7 +303,7 @@ namespace PRIRONOR.StoredData
             }
             catch(Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, "uncaught exception in symdata.notify: " + ex.Message, null, ex, "SYMDATA");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, "uncaught exception in symdata.notify: " + ex.Message, null, ex, "SYMDATA");
             }
         }
         internal void HistNotify(IMTData dataSource, SymbolDataChangeType changeType)
@@ -320,7 +320,7 @@ namespace PRIRONOR.StoredData
             }
             catch(Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, "uncaught exception in symdata.histNotify: " + ex.Message, null, ex, "SYMDATA");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, "uncaught exception in symdata.histNotify: " + ex.Message, null, ex, "SYMDATA");
             }
         }
         #endregion
@@ -375,7 +375,7 @@ namespace PRIRONOR.StoredData
                 }
                 catch (Exception e)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Important, MTErrorObj.Actions.Log, null, null, e, "SDATA.CreateMMF - Error backing up existing file");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, "SDATA.CreateMMF - Error backing up existing file");
                 }
             }
             else if(!Directory.Exists(Path.GetDirectoryName(MMFQualifiedFileName)))
@@ -544,7 +544,7 @@ namespace PRIRONOR.StoredData
                 {
                     if (MTLogging.Level(0))
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Informational, MTErrorObj.Actions.Log, string.Format("SDATA.CloseMMF - ERROR getting file size: {0}", ex.Message), null, ex, "SDATA");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, string.Format("SDATA.CloseMMF - ERROR getting file size: {0}", ex.Message), null, ex, "SDATA");
                     }
 
                 }
@@ -667,7 +667,7 @@ namespace PRIRONOR.StoredData
                     {
                         if (MTLogging.Level(0))
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Important, MTErrorObj.Actions.Log, string.Format("SDATA.CloseMMF - ERROR: {0}", e.Message), null, e, "SDATA");
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, string.Format("SDATA.CloseMMF - ERROR: {0}", e.Message), null, e, "SDATA");
                         }
                     }
                     MMF.Dispose();
@@ -813,7 +813,7 @@ namespace PRIRONOR.StoredData
                     {
                         var existingIndex = -1;
                         if (ItemsIndex.ContainsKey(sd.Symbol)) existingIndex = ItemsIndex[sd.Symbol];
-                        MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Important, MTErrorObj.Actions.Log, String.Format("SDATA.AddSymbolItem INDEX ERROR: Symbol={0} ItemCount={1} existingIndex={2}  IsOpen={3} ERROR: {4}",
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, String.Format("SDATA.AddSymbolItem INDEX ERROR: Symbol={0} ItemCount={1} existingIndex={2}  IsOpen={3} ERROR: {4}",
                                     sd.Symbol, ItemCount, existingIndex, IsOpen, ex.Message), null, ex, "SDATA");
                         var edi = ExceptionDispatchInfo.Capture(ex);
                         edi.Throw();
@@ -1241,7 +1241,7 @@ namespace PRIRONOR.StoredData
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Informational, MTErrorObj.Actions.Log, string.Format("SDATA.Consolidate - Symbol={0} IsCancellationRequested={1} IsOpen={2} ERROR: {3}",
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, string.Format("SDATA.Consolidate - Symbol={0} IsCancellationRequested={1} IsOpen={2} ERROR: {3}",
                                         sd.Symbol, cancelToken.IsCancellationRequested, IsOpen, ex.Message), null, ex, "SDATA");
                     }
                 }
@@ -1525,7 +1525,7 @@ namespace PRIRONOR.StoredData
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break | MTErrorObj.Actions.Beep, "SDATA.ClearAllData - ERROR: " + ex.Message, null, ex, "SDATA");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, "SDATA.ClearAllData - ERROR: " + ex.Message, null, ex, "SDATA");
             }
             finally
             {
@@ -1550,7 +1550,7 @@ namespace PRIRONOR.StoredData
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break | MTErrorObj.Actions.Beep, string.Format("SDATA.ClearAllHistData - ERROR: {0}", ex.Message), null, ex, "SDATA");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, string.Format("SDATA.ClearAllHistData - ERROR: {0}", ex.Message), null, ex, "SDATA");
             }
             finally
             {
@@ -1570,7 +1570,7 @@ namespace PRIRONOR.StoredData
                 }
                 catch (Exception e)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Important, MTErrorObj.Actions.Log, string.Format("SDATA.NotifyAll {0} - ERROR: {1}", Items[i], e.Message), null, e, "SDATA");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, string.Format("SDATA.NotifyAll {0} - ERROR: {1}", Items[i], e.Message), null, e, "SDATA");
                 }
             }
         }
@@ -1588,7 +1588,7 @@ namespace PRIRONOR.StoredData
                 }
                 catch (Exception e)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Important, MTErrorObj.Actions.Log, string.Format("SDATA.NotifyAll {0} - ERROR: {1}", sd, e.Message), null, e, "SDATA");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, string.Format("SDATA.NotifyAll {0} - ERROR: {1}", sd, e.Message), null, e, "SDATA");
                 }
             }
         }
@@ -1746,7 +1746,7 @@ namespace PRIRONOR.StoredData
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break, null, null, ex, "SDATA.GetTicksFromPage error - details following");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex, "SDATA.GetTicksFromPage error - details following");
                     StringBuilder sb = new StringBuilder("SDATA.GetTicksFromPage issue : ");
                     try
                     {
@@ -1766,7 +1766,7 @@ namespace PRIRONOR.StoredData
                     }
                     catch (Exception ex2)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break, null, null, ex2, "SDATA.GetTicksFromPage EXCEPTION IN EXCEPTION");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex2, "SDATA.GetTicksFromPage EXCEPTION IN EXCEPTION");
                     }
                     Trace.WriteLine(sb.ToString(), "~ERR~");
                     var edi = ExceptionDispatchInfo.Capture(ex);
@@ -1809,7 +1809,7 @@ namespace PRIRONOR.StoredData
                     // logging.
                     if (!IsOpen) return -1;
 
-                    MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break, null, null, ex, "SDATA.GetTicksFromPage error - details following");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex, "SDATA.GetTicksFromPage error - details following");
                     StringBuilder sb = new StringBuilder("SDATA.GetTicksFromPage issue : ");
                     try
                     {
@@ -1829,7 +1829,7 @@ namespace PRIRONOR.StoredData
                     }
                     catch (Exception ex2)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break, null, null, ex2, "SDATA.GetTicksFromPage EXCEPTION IN EXCEPTION");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex2, "SDATA.GetTicksFromPage EXCEPTION IN EXCEPTION");
                     }
                     Trace.WriteLine(sb.ToString(), "~ERR~");
                     var edi = ExceptionDispatchInfo.Capture(ex);
@@ -2317,7 +2317,7 @@ namespace PRIRONOR.StoredData
                         }
                         catch(Exception ex)
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break | MTErrorObj.Actions.Beep, null, null, ex, String.Format(String.Format("FAILED creating new MMF file! Size: {0} msg: {1}", newFileSize, ex.Message), result, offset, newBottom, Header.Capacity));
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex, String.Format(String.Format("FAILED creating new MMF file! Size: {0} msg: {1}", newFileSize, ex.Message), result, offset, newBottom, Header.Capacity));
                             var edi = ExceptionDispatchInfo.Capture(ex);
                             edi.Throw();
                         }
@@ -2361,7 +2361,7 @@ namespace PRIRONOR.StoredData
             }
             catch (UnauthorizedAccessException uaex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break | MTErrorObj.Actions.Beep, null, null, uaex, String.Format("SDATA.NewPage result={0}, offset={1} init FirstEmptyPage={2}, Header.Capacity={3}", result, offset, newBottom, Header.Capacity));
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, uaex, String.Format("SDATA.NewPage result={0}, offset={1} init FirstEmptyPage={2}, Header.Capacity={3}", result, offset, newBottom, Header.Capacity));
                 var edi = ExceptionDispatchInfo.Capture(uaex);
                 edi.Throw();
                 return -1;
@@ -2505,7 +2505,7 @@ namespace PRIRONOR.StoredData
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Important, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break, null, null, ex, "SDATA.ConsolidateNeeded");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex, "SDATA.ConsolidateNeeded");
                 }
                 return Ret;
             }
@@ -2657,7 +2657,7 @@ namespace PRIRONOR.StoredData
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Important, MTErrorObj.Actions.Log, null, null, ex, "SDATA.Consolidate 2");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, "SDATA.Consolidate 2");
                     }
                 }
                 DateTime end = DateTime.UtcNow;
@@ -2724,11 +2724,11 @@ namespace PRIRONOR.StoredData
             }
             catch (IOException ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Important, MTErrorObj.Actions.Log | MTErrorObj.Actions.Beep, null, null, ex, "SDATA.Consolidate");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex, "SDATA.Consolidate");
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Important, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break, null, null, ex, "SDATA.Consolidate");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex, "SDATA.Consolidate");
             }
             finally
             {
@@ -2742,7 +2742,7 @@ namespace PRIRONOR.StoredData
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Informational, MTErrorObj.Actions.Log, null, null, ex, "SDATA.Consolidate.Cleanup");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, "SDATA.Consolidate.Cleanup");
                 }
             }
             return false;
@@ -2955,7 +2955,7 @@ namespace PRIRONOR.StoredData
                     // loop forever.
                     if (pages[Next])
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | (Debugger.IsAttached ? MTErrorObj.Actions.Break : 0), "SDATA.PageMap - Problem detected. Circular reference.", String.Format("Page {0} is already used", Next), null, "SDATA");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | (Debugger.IsAttached ? MTErrorObj.Actions.Log : 0), "SDATA.PageMap - Problem detected. Circular reference.", String.Format("Page {0} is already used", Next), null, "SDATA");
                         problemDetected = true;
                         break;
                     }
@@ -3006,7 +3006,7 @@ namespace PRIRONOR.StoredData
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break, String.Format("SDATA.LoadHeader DataPageSize={0} - ERROR: {1}", Header.DataPageSize, ex.Message), null, ex, "SDATA");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, String.Format("SDATA.LoadHeader DataPageSize={0} - ERROR: {1}", Header.DataPageSize, ex.Message), null, ex, "SDATA");
                 var edi = ExceptionDispatchInfo.Capture(ex);
                 edi.Throw();
             }
@@ -3209,7 +3209,7 @@ namespace PRIRONOR.StoredData
                                     // A duplicate symbol still takes an Items slot and a table
                                     // entry. Only the index keeps pointing at the first copy.
                                     if (ItemsIndex.ContainsKey(sd.Symbol)) existingIndex = ItemsIndex[sd.Symbol];
-                                    MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Important, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break, String.Format("SDATA.AddSymbolItem INDEX ERROR: Symbol={0} ItemCount={1} existingIndex={2}  IsOpen={3} ERROR: {4}",
+                                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, String.Format("SDATA.AddSymbolItem INDEX ERROR: Symbol={0} ItemCount={1} existingIndex={2}  IsOpen={3} ERROR: {4}",
                                                 sd.Symbol, ItemCount, existingIndex, IsOpen, ex.Message), null, ex, "SDATA");
                                 }
 
@@ -3320,7 +3320,7 @@ namespace PRIRONOR.StoredData
                         }
                         catch (Exception ex)
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, String.Format("SDATA.ValidateData 1 - ERROR: {0}", ex.Message));
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, String.Format("SDATA.ValidateData 1 - ERROR: {0}", ex.Message));
                             if (!problemDetected)
                             {
                                 problemDetected = true;
@@ -3330,18 +3330,18 @@ namespace PRIRONOR.StoredData
                                 }
                                 catch (Exception ex2)
                                 {
-                                    MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex2, String.Format("SDATA.ValidateData 2 - ERROR: {0}", ex2.Message));
+                                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex2, String.Format("SDATA.ValidateData 2 - ERROR: {0}", ex2.Message));
                                 }
                             }
                         }
                         ReadError = true;
-                        MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Important, MTErrorObj.Actions.Log, null, null, null, String.Format("DATA VALIDATION FAILED for {0} and has been cleared", sd.Symbol));
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, null, String.Format("DATA VALIDATION FAILED for {0} and has been cleared", sd.Symbol));
                     }
                     if (!sd.ValidateHistData())
                     {
                         if (!ReadError) resetSymbols.Add(sd.Symbol);
                         sd.ClearHistData();
-                        MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Important, MTErrorObj.Actions.Log, null, null, null, String.Format("HIST DATA VALIDATION FAILED for {0} and has been cleared", sd.Symbol));
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, null, String.Format("HIST DATA VALIDATION FAILED for {0} and has been cleared", sd.Symbol));
                     }
 
 
@@ -3463,7 +3463,7 @@ namespace PRIRONOR.StoredData
             }
             catch (UnauthorizedAccessException uaex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Any, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Break | MTErrorObj.Actions.Beep, null, null, uaex, String.Format("SDATA.ValidateEmptyPages result={0}, offset={1} PageNum={2}", isValid, offset, Next));
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, uaex, String.Format("SDATA.ValidateEmptyPages result={0}, offset={1} PageNum={2}", isValid, offset, Next));
             }
             return false;
         }

@@ -125,7 +125,7 @@ namespace PRIRONOR.StoredData
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.Warning, MTErrorObj.Actions.CheckCode, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
 			}
 			SetVersion(CURRENT_DB_VERSION);
 			return CURRENT_DB_VERSION;
@@ -169,7 +169,7 @@ namespace PRIRONOR.StoredData
 					{
 						LocalTrans.Rollback();
 						LocalTrans = null;
-						MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.CheckCode, null, null, ex, "SDRAW.EraseAll");
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "SDRAW.EraseAll");
 					}
 					finally
 					{
@@ -375,7 +375,7 @@ namespace PRIRONOR.StoredData
 						{
 							LocalTrans.Rollback();
 							LocalTrans = null;
-							MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.CheckCode, null, null, ex, "SDRAW.EraseAll");
+							MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "SDRAW.EraseAll");
 						}
 						finally
 						{
@@ -849,7 +849,7 @@ namespace PRIRONOR.StoredData
 					{
 						myTrans.Rollback();
 						myTrans = null;
-						MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.CheckCode, commandText, null, ex, "SDRAW.SwitchDrawItemAlertIDToNewSymbol");
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, commandText, null, ex, "SDRAW.SwitchDrawItemAlertIDToNewSymbol");
 					}
 					finally
 					{
@@ -983,7 +983,7 @@ namespace PRIRONOR.StoredData
 				{
 					LocalTrans.Rollback();
 					LocalTrans = null;
-					MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.CheckCode, null, null, ex, "SDRAW.EraseAll");
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "SDRAW.EraseAll");
 				}
 				finally
 				{
@@ -1013,7 +1013,7 @@ namespace PRIRONOR.StoredData
 				{
 					LocalTrans.Rollback();
 					LocalTrans = null;
-					MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.CheckCode, null, null, ex, "SDRAW.EraseLoadedNonUniques");
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "SDRAW.EraseLoadedNonUniques");
 				}
 				finally
 				{
@@ -1042,7 +1042,7 @@ namespace PRIRONOR.StoredData
 				catch (Exception ex)
 				{
 					if (MTLogging.Level(0))
-						MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.TellUser, null, null, ex, "SDraw.RemoveDrawItem - ERROR");
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, "SDraw.RemoveDrawItem - ERROR");
 				}
 			}
 		}
@@ -1066,7 +1066,7 @@ namespace PRIRONOR.StoredData
 				catch (Exception ex)
 				{
 					if (MTLogging.Level(0))
-						MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.CheckCode, null, null, ex, "SDraw.DeleteAllDrawItemsForSymbol - ERROR");
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "SDraw.DeleteAllDrawItemsForSymbol - ERROR");
 				}
 			}
 		}
@@ -1301,7 +1301,7 @@ namespace PRIRONOR.StoredData
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.TellUser, null, null, ex, "SDRAW.RemoveOrphanedTrendlines");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, "SDRAW.RemoveOrphanedTrendlines");
 				IDs.Clear();
 			}
 			finally
@@ -1340,7 +1340,7 @@ namespace PRIRONOR.StoredData
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.TellUser, null, null, ex, "SDRAW.LeaveOnlyOrphanedAlertIDs");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, "SDRAW.LeaveOnlyOrphanedAlertIDs");
 				IDs.Clear();
 			}
 			finally
@@ -1387,7 +1387,7 @@ namespace PRIRONOR.StoredData
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.TellUser, null, null, ex, "SDRAW.RemoveTrendlinesForAlertIDs");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, "SDRAW.RemoveTrendlinesForAlertIDs");
 				IDs.Clear();
 			}
 			finally
@@ -1482,7 +1482,7 @@ namespace PRIRONOR.StoredData
 				}
 				catch (Exception ex)
 				{
-					MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.CheckCode, null, null, ex, "SDRAW.Close");
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "SDRAW.Close");
 				}
 				finally
 				{
@@ -1494,7 +1494,7 @@ namespace PRIRONOR.StoredData
 					}
 					catch (Exception ex)
 					{
-						MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.CheckCode, null, null, ex, "SDRAW.Close DBWrite");
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "SDRAW.Close DBWrite");
 					}
 					try
 					{
@@ -1503,7 +1503,7 @@ namespace PRIRONOR.StoredData
 					}
 					catch (Exception ex)
 					{
-						MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.CheckCode, null, null, ex, "SDRAW.Close DBRead");
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, "SDRAW.Close DBRead");
 					}
 				}
 			}
@@ -1552,7 +1552,7 @@ namespace PRIRONOR.StoredData
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.CheckCode, string.Format("Cannot read double {0} from sdraw", which), null, ex, "SDRAW.GetValue");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, string.Format("Cannot read double {0} from sdraw", which), null, ex, "SDRAW.GetValue");
 			}
 			return 0d;
 		}
@@ -1565,7 +1565,7 @@ namespace PRIRONOR.StoredData
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.CheckCode, string.Format("Cannot read int32 {0} from sdraw", which), null, ex, "SDRAW.GetValue");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, string.Format("Cannot read int32 {0} from sdraw", which), null, ex, "SDRAW.GetValue");
 			}
 			return 0;
 		}
@@ -1578,7 +1578,7 @@ namespace PRIRONOR.StoredData
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.CheckCode, string.Format("Cannot read int64 {0} from sdraw", which), null, ex, "SDRAW.GetValue");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, string.Format("Cannot read int64 {0} from sdraw", which), null, ex, "SDRAW.GetValue");
 			}
 			return 0L;
 		}
@@ -1591,7 +1591,7 @@ namespace PRIRONOR.StoredData
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Disk, MTErrorObj.Severities.SoftError, MTErrorObj.Actions.CheckCode, string.Format("Cannot read Float {0} from sdraw", which), null, ex, "SDRAW.GetValue");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, string.Format("Cannot read Float {0} from sdraw", which), null, ex, "SDRAW.GetValue");
 			}
 			return 0f;
 		}

@@ -304,7 +304,7 @@ namespace PRIRONOR.StoredData
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.UNEXPECTED, MTErrorObj.Severities.SEVERE, MTErrorObj.Actions.ERROR,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log,
                         null, null, e, "SNEWS.Close");
             }
             finally
@@ -1021,7 +1021,7 @@ namespace PRIRONOR.StoredData
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.UNEXPECTED, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.ERROR,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                         null, null, e, "GETNEWSITEM problem ");
                 return null;
             }
@@ -1475,7 +1475,7 @@ namespace PRIRONOR.StoredData
                 }
                 catch (Exception e2)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.UNEXPECTED, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.ERROR,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                         null, null, e2, $"SqlNews._updateSymbolRecords - InsertIntoNewsItemSymbols error SymbolID={SymbolID}, NewsItemID={NewsItemID}");
                 }
             }

@@ -1300,7 +1300,7 @@ namespace PRIRONOR.StoredData
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, $"Too few ticks after backfill to show: {NumTicks}", null, ex);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, $"Too few ticks after backfill to show: {NumTicks}", null, ex);
                         return;
                     }
                 }
@@ -2400,11 +2400,11 @@ namespace PRIRONOR.StoredData
                                         Trace.Assert(false, problem);
                                     else
                                     {
-                                        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, problem);
+                                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, problem);
                                         string userMessage = ScriptPrompt.AppName + " has detected corruption in the stored quote data. This can occur if the program was not properly shut down previously.  The issue should be automatically fixed next time " + ScriptPrompt.AppName + " starts up. Please restart the program.";
                                         if (_MMF != null)
                                             _MMF.ConsolidateOnStartup = true;
-                                        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Display | MTErrorObj.Actions.MessageBox, userMessage);
+                                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser, userMessage);
                                     }
                                 }
                             }
@@ -2493,11 +2493,11 @@ namespace PRIRONOR.StoredData
                 }
                 catch (OperationCanceledException ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Data, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, string.Format("DoBackfillMerge- {1} - ERROR: {0}", ex.Message, Symbol), null, null, "DoBackfillMerge");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, string.Format("DoBackfillMerge- {1} - ERROR: {0}", ex.Message, Symbol), null, null, "DoBackfillMerge");
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, string.Format("DoBackfillMerge- {1} - ERROR: {0}", ex.Message, Symbol), null, ex, "DoBackfillMerge");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, string.Format("DoBackfillMerge- {1} - ERROR: {0}", ex.Message, Symbol), null, ex, "DoBackfillMerge");
                 }
             }
             finally
@@ -2949,7 +2949,7 @@ namespace PRIRONOR.StoredData
             {
                 if (!_MMF.IsOpen)
                     return;
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Trace, null, null, ex, $"SymbolData.CopyTicks for {Symbol} ERROR error loopCount={loopCount}, firstPage={firstPage} lastPage={lastPage}, initStartIndex={beginStartIndex}, startIndex={startIndex}, endIndex={endIndex}, initToArrayLength={initToArrayLength}, startTo={startTo}, noLock={noLock}");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex, $"SymbolData.CopyTicks for {Symbol} ERROR error loopCount={loopCount}, firstPage={firstPage} lastPage={lastPage}, initStartIndex={beginStartIndex}, startIndex={startIndex}, endIndex={endIndex}, initToArrayLength={initToArrayLength}, startTo={startTo}, noLock={noLock}");
                 // The exception is raised again with its original stack after logging. A store
                 // that has closed returns silently.
                 ExceptionDispatchInfo.Capture(ex).Throw();
@@ -3080,14 +3080,14 @@ namespace PRIRONOR.StoredData
                     var day = HistQuotes[i];
                     if ((i > 0) && (day.QuoteDate < (HistQuotes[i - 1].QuoteDate)))
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                             $"Sym: {Symbol} Date sequence error {day.QuoteDate}>={HistQuotes[i - 1].QuoteDate}",
                             null, null, "DEBUG: ERROR VALIDATING HIST DATA: ");
                         return false;
                     }
                     if (day.QuoteDate <= 0)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                             $"Sym: {Symbol} Bad Date {day.QuoteDate}",
                             null, null, "DEBUG: ERROR VALIDATING HIST DATA: ");
                         return false;
@@ -3098,14 +3098,14 @@ namespace PRIRONOR.StoredData
                     var yep = HistEvents[i];
                     if ((i > 0) && (yep.EventDate < (HistEvents[i - 1].EventDate)))
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                             $"Sym: {Symbol} Event Date sequence error {yep.EventDate}>={HistEvents[i - 1].EventDate}",
                             null, null, "DEBUG: ERROR VALIDATING HIST DATA: ");
                         return false;
                     }
                     if (yep.EventDate <= 0)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                             $"Sym: {Symbol} Bad Event Date {yep.EventDate}",
                             null, null, "DEBUG: ERROR VALIDATING HIST DATA: ");
                         return false;
@@ -3138,7 +3138,7 @@ namespace PRIRONOR.StoredData
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Trace, null, null, ex, "DEBUG: ERROR VALIDATING DATA: ");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex, "DEBUG: ERROR VALIDATING DATA: ");
                 }
             }
             finally
@@ -3737,7 +3737,7 @@ namespace PRIRONOR.StoredData
                 var topTick = ticks[ticks.Length - 1];
                 if (topTick < 0 || topTick >= HistQuotes.Count)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log | MTErrorObj.Actions.Display,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser,
                         $"Error deleting hist data {topTick} {HistQuotes.Count} {ticks[ticks.Length - 1]} {ticks[0]} ");
                     return false;
                 }
@@ -4472,7 +4472,7 @@ namespace PRIRONOR.StoredData
                                 }
                                 catch (ArgumentOutOfRangeException ex)
                                 {
-                                    MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log | MTErrorObj.Actions.Display, "Data significantly changed while clearing. Please try again", null, ex);
+                                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, "Data significantly changed while clearing. Please try again", null, ex);
                                     return true;
                                 }
                             }
@@ -4606,7 +4606,7 @@ namespace PRIRONOR.StoredData
                 calcedEnd += (TickPages - 1) * _MMF.TicksPerPage;
                 if (NumTicks != calcedEnd)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
                         $"For symbol {Symbol}: Numticks mismatch NumTicks={NumTicks} PageTicks={calcedEnd}, NumPages={TickPages}");
                 }
                 NumTicks = calcedEnd;
@@ -4688,7 +4688,7 @@ namespace PRIRONOR.StoredData
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, $"uncaught exception in symdata.notify: {ex.Message}", null, ex, "SYMDATA");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, $"uncaught exception in symdata.notify: {ex.Message}", null, ex, "SYMDATA");
             }
         }
 
@@ -4707,7 +4707,7 @@ namespace PRIRONOR.StoredData
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, $"uncaught exception in symdata.histNotify: {ex.Message}", null, ex, "SYMDATA");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, $"uncaught exception in symdata.histNotify: {ex.Message}", null, ex, "SYMDATA");
 			}
 		}
 		#endregion

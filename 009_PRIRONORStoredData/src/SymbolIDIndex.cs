@@ -110,7 +110,7 @@ namespace PRIRONOR.StoredData
                     // stored string from those records.
                     _totitems = pos;
                     Recreated = true;
-                    MTError.AddError(MTErrorObj.ErrorTypes.FileParse, MTErrorObj.Severities.HighError, MTErrorObj.Actions.MessageBox, String.Format("symbol ID index error - not reading more: {0}, {1}, {2} {3} {4}  ==={5}===",arr[i+1],arr[i+2],i+1,i+2,arr.Length, str.Substring(0,Math.Min(1500,str.Length))),null, e, null);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, String.Format("symbol ID index error - not reading more: {0}, {1}, {2} {3} {4}  ==={5}===",arr[i+1],arr[i+2],i+1,i+2,arr.Length, str.Substring(0,Math.Min(1500,str.Length))),null, e, null);
                     break;
                 }
                 symIDList[pos] = new SymbolIDItem(SymbolIDItem.CompareType.Symbol,sym,ind,tick);

@@ -146,7 +146,7 @@ namespace PRIRONOR.StoredData
                 catch (Exception e)
                 {
                     if (MTLogging.Level(0))
-                        MTError.AddError(MTErrorObj.ErrorTypes.Processing, MTErrorObj.Severities.Error, MTErrorObj.Actions.Debug, String.Format("Bad Timestamp: {0}", _data.TimeStampTicks), null, e);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, String.Format("Bad Timestamp: {0}", _data.TimeStampTicks), null, e);
                 }
                 return new DateTime(0);
             }
@@ -166,7 +166,7 @@ namespace PRIRONOR.StoredData
                 catch (Exception e)
                 {
                     if (MTLogging.Level(0))
-                        MTError.AddError(MTErrorObj.ErrorTypes.Processing, MTErrorObj.Severities.Error, MTErrorObj.Actions.Debug, String.Format("Bad Timestamp: {0}", _data.ExDivDateTicks), null, e);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, String.Format("Bad Timestamp: {0}", _data.ExDivDateTicks), null, e);
                 }
                 return new DateTime(0);
             }
@@ -635,7 +635,7 @@ namespace PRIRONOR.StoredData
                 catch (Exception e)
                 {
                     if (MTLogging.Level(0))
-                        MTError.AddError(MTErrorObj.ErrorTypes.Processing, MTErrorObj.Severities.Error, MTErrorObj.Actions.Debug, String.Format("Bad LastBackfillDataDate: {0}", _data.LastBackfillDataDate), null, e);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, String.Format("Bad LastBackfillDataDate: {0}", _data.LastBackfillDataDate), null, e);
                 }
                 return new DateTime(0);
             }
@@ -653,7 +653,7 @@ namespace PRIRONOR.StoredData
                 catch (Exception e)
                 {
                     if (MTLogging.Level(0))
-                        MTError.AddError(MTErrorObj.ErrorTypes.Processing, MTErrorObj.Severities.Error, MTErrorObj.Actions.Debug, String.Format("Bad FirstBackfillDataDate: {0}", _data.FirstBackfillDataDate), null, e);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, String.Format("Bad FirstBackfillDataDate: {0}", _data.FirstBackfillDataDate), null, e);
                 }
                 return new DateTime(0);
             }

@@ -106,7 +106,7 @@ namespace PRIRONOR.StoredData
                         }
                         catch (Exception ex)
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.GeneralSoftware, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, null, null, ex, string.Format("TickfilterDeleted Offfsets Symbol: {0}, MTUtil.Utc = {1} ({2}) StartFromDT = {3} ({4})", Ticks?.SymbolData?.Symbol, now, now.Ticks, start_dt.ToString("u"), start_dt.Ticks));
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, null, null, ex, string.Format("TickfilterDeleted Offfsets Symbol: {0}, MTUtil.Utc = {1} ({2}) StartFromDT = {3} ({4})", Ticks?.SymbolData?.Symbol, now, now.Ticks, start_dt.ToString("u"), start_dt.Ticks));
                             // This fallback applies when AddDays throws because the tick time is
                             // near DateTime.MaxValue.
                             start_dt = DateTime.UtcNow.AddDays(1);
@@ -249,7 +249,7 @@ namespace PRIRONOR.StoredData
                 return _update(changeType);
             } catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.GeneralSoftware, MTErrorObj.Severities.Warning, MTErrorObj.Actions.None, null, null, ex, string.Format("TickFilterDeleted.Update error for changeType={0}. GOING TO RETRY ", changeType));
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex, string.Format("TickFilterDeleted.Update error for changeType={0}. GOING TO RETRY ", changeType));
                 // Retries once; if the retry throws too, that exception reaches the caller.
                 return _update(changeType);
             }
@@ -486,7 +486,7 @@ namespace PRIRONOR.StoredData
             catch (Exception ex)
             {
                 // When an empty list throws here, left and right may already be 0 and -1.
-                MTError.AddError(MTErrorObj.ErrorTypes.GeneralSoftware, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, null, null, ex, "BinarySearchTime");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex, "BinarySearchTime");
             }
         }
     }

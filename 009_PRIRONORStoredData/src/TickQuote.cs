@@ -152,7 +152,7 @@ namespace PRIRONOR.StoredData
 				}
 				catch (ArgumentOutOfRangeException) {
                     MTError.AddError(
-                        MTErrorObj.ErrorTypes.GeneralSoftware, MTErrorObj.Severities.Warning, MTErrorObj.Actions.None, null, null, null,
+                        MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, null,
                         string.Format("Bad TICK time: QuoteTimeTicks={0}", QuoteTimeTicks));
 					// An out-of-range time is logged and returned as DateTime.MaxValue rather than
 					// thrown.

@@ -230,9 +230,9 @@ namespace PRIRONOR.StoredData
                 if (page != null)
                 {
                     MTError.AddError(
-                                   MTErrorObj.ErrorTypes.Program,
-                                   Util.MTErrorObj.Severities.Error,
-                                   Util.MTErrorObj.Actions.Stop,
+                                   MTErrorObj.ErrorTypes.Error,
+                                   Util.MTErrorObj.Severities.High,
+                                   Util.MTErrorObj.Actions.Log,
                                    $"symbol {SymbolData.Symbol}, this.Count={Count}, SymbolData.NumTicks={SymbolData.NumTicks}, rowIndex={rowIndex}, page.LowestIndex={page.LowestIndex}, page.HighestIndex={page.HighestIndex}, page._tickData.Length={page._tickData.Length}, TicksPerPage={TicksPerPage} loadedIntoCache={bLoadedIntoCache}" + Environment.NewLine +
                                    $"{LogCurrentCache()} ERROR: {ex.Message}",
                                    null,
@@ -245,9 +245,9 @@ namespace PRIRONOR.StoredData
                 else
                 {
                     MTError.AddError(
-                                     MTErrorObj.ErrorTypes.Program,
-                                     Util.MTErrorObj.Severities.Error,
-                                     Util.MTErrorObj.Actions.Stop,
+                                     MTErrorObj.ErrorTypes.Error,
+                                     Util.MTErrorObj.Severities.High,
+                                     Util.MTErrorObj.Actions.Log,
                                      $"PAGE IS NULL ERROR: {ex.Message}",
                                      null,
                                      ex,
@@ -408,9 +408,9 @@ namespace PRIRONOR.StoredData
             catch (Exception ex)
             {
                 MTError.AddError(
-                    MTErrorObj.ErrorTypes.Program,
-                    Util.MTErrorObj.Severities.Info,
-                    Util.MTErrorObj.Actions.Stop,
+                    MTErrorObj.ErrorTypes.Error,
+                    Util.MTErrorObj.Severities.Low,
+                    Util.MTErrorObj.Actions.Log,
                     null,
                     null,
                     ex,
@@ -632,9 +632,9 @@ namespace PRIRONOR.StoredData
             catch(Exception ex)
             {
                 MTError.AddError(
-                                MTErrorObj.ErrorTypes.Program,
-                                Util.MTErrorObj.Severities.Error,
-                                Util.MTErrorObj.Actions.Stop,
+                                MTErrorObj.ErrorTypes.Error,
+                                Util.MTErrorObj.Severities.High,
+                                Util.MTErrorObj.Actions.Log,
                                 null,
                                 null,
                                 ex,

@@ -68,7 +68,7 @@ namespace PRIRONOR.TaskbarNotifier
                 }
                 catch (Exception ex)
                 {
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Popup, null, null, ex, null);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
                     MTError.AddError(err);
                 }
             });
@@ -158,7 +158,7 @@ namespace PRIRONOR.TaskbarNotifier
                 }
                 catch (Exception ex)
                 {
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ErrWindow, null, null, ex, null);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
                     MTError.AddError(err);
                 }
             });
@@ -205,7 +205,7 @@ namespace PRIRONOR.TaskbarNotifier
                 }
                 catch (Exception ex)
                 {
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ErrWindow, null, null, ex, null);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
                     MTError.AddError(err);
                 }
             }
@@ -283,7 +283,7 @@ namespace PRIRONOR.TaskbarNotifier
                         }
                         catch (Exception ex)
                         {
-                            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ErrWindow, null, null, ex, null);
+                            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
                             MTError.AddError(err);
                         }
                     });
@@ -295,7 +295,7 @@ namespace PRIRONOR.TaskbarNotifier
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ErrWindow, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
             return retv;
@@ -340,7 +340,7 @@ namespace PRIRONOR.TaskbarNotifier
                 }
             }
             else
-                UISend(_bringToFront, errorAction: MTErrorObj.Actions.Popup);
+                UISend(_bringToFront, errorAction: MTErrorObj.Actions.ShowToUser);
         }
 
         private void _bringToFront(object dummy = null)
@@ -361,7 +361,7 @@ namespace PRIRONOR.TaskbarNotifier
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ErrWindow, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
         }
@@ -415,7 +415,7 @@ namespace PRIRONOR.TaskbarNotifier
 
                 // After more than 5 failed posts or sends, errors go to the error window instead
                 // of a popup.
-                UIPost(_showNextEvent, errorAction: PostErrorCount > 5 ? MTErrorObj.Actions.ErrWindow : MTErrorObj.Actions.Popup);
+                UIPost(_showNextEvent, errorAction: PostErrorCount > 5 ? MTErrorObj.Actions.Log : MTErrorObj.Actions.ShowToUser);
             }, ignoreIfActive: false);
         }
 
@@ -466,7 +466,7 @@ namespace PRIRONOR.TaskbarNotifier
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ErrWindow, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
         }
@@ -593,7 +593,7 @@ namespace PRIRONOR.TaskbarNotifier
                 }
                 catch (Exception ex)
                 {
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ErrWindow, null, null, ex, null);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
                     MTError.AddError(err);
                 }
             });
@@ -635,7 +635,7 @@ namespace PRIRONOR.TaskbarNotifier
                     }
                     catch (Exception ex)
                     {
-                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Info, MTErrorObj.Actions.Popup, null, null, ex, null);
+                        MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
                         MTError.AddError(err);
                     }
                 });
@@ -646,7 +646,7 @@ namespace PRIRONOR.TaskbarNotifier
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.ErrWindow, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
         }
@@ -679,9 +679,9 @@ namespace PRIRONOR.TaskbarNotifier
             {
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
-                    errorAction = MTErrorObj.Actions.Popup | MTErrorObj.Actions.Log;
+                    errorAction = MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
 
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Info, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
                 MTError.AddError(err);
                 return false;
             }
@@ -699,8 +699,8 @@ namespace PRIRONOR.TaskbarNotifier
             {
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
-                    errorAction = MTErrorObj.Actions.Popup | MTErrorObj.Actions.Log;
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Info, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
+                    errorAction = MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
                 MTError.AddError(err);
                 return false;
             }
@@ -723,8 +723,8 @@ namespace PRIRONOR.TaskbarNotifier
             {
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
-                    errorAction = MTErrorObj.Actions.Popup | MTErrorObj.Actions.Log;
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Info, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
+                    errorAction = MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
                 MTError.AddError(err);
                 return false;
             }
@@ -742,8 +742,8 @@ namespace PRIRONOR.TaskbarNotifier
             {
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
-                    errorAction = MTErrorObj.Actions.Popup | MTErrorObj.Actions.Log;
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Info, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
+                    errorAction = MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log;
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction, null, MiscUtil.StackTrace, ex, code.ToString());
                 MTError.AddError(err);
                 return false;
             }

@@ -94,7 +94,7 @@ namespace PRIRONOR.TaskbarNotifier {
             Shown?.Invoke( this, EventArgs.Empty );
          }
          catch( Exception e ) {
-            MTError.AddError( MTErrorObj.ErrorTypes.TemporaryTool, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Logged | MTErrorObj.Actions.InvestigateActivity, null, null, e, null );
+            MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, null );
          }
       }
       protected virtual void OnClosed() {
@@ -102,7 +102,7 @@ namespace PRIRONOR.TaskbarNotifier {
             Closed?.Invoke( this, EventArgs.Empty );
          }
          catch( Exception e ) {
-            MTError.AddError( MTErrorObj.ErrorTypes.TemporaryTool, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Logged | MTErrorObj.Actions.InvestigateActivity, null, null, e, null );
+            MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, null );
          }
       }
       protected virtual void OnUserAction( string action, object actionPayload = null ) {
@@ -120,13 +120,13 @@ namespace PRIRONOR.TaskbarNotifier {
                      UserAction?.Invoke( this, new TBNotifyEventArgs( action, actionPayload ) );
                   }
                   catch( Exception e ) {
-                     MTError.AddError( MTErrorObj.ErrorTypes.TemporaryTool, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Logged | MTErrorObj.Actions.InvestigateActivity, null, null, e, null );
+                     MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, null );
                   }
                } ).LogExceptions( null, false );
             }
          }
          catch( Exception e ) {
-            MTError.AddError( MTErrorObj.ErrorTypes.TemporaryTool, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Logged | MTErrorObj.Actions.InvestigateActivity, null, null, e, null );
+            MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, null );
          }
       }
       #endregion
@@ -177,7 +177,7 @@ namespace PRIRONOR.TaskbarNotifier {
             return NotificationWindow;
          }
          catch( Exception e ) {
-            MTError.AddError( MTErrorObj.ErrorTypes.TemporaryTool, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Logged | MTErrorObj.Actions.InvestigateCoding, null, null, e, null );
+            MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, null );
          }
          return null;
       }
@@ -196,7 +196,7 @@ namespace PRIRONOR.TaskbarNotifier {
             }
          }
          catch( Exception e ) {
-            MTError.AddError( MTErrorObj.ErrorTypes.TemporaryTool, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Logged | MTErrorObj.Actions.InvestigateCoding, null, null, e, null );
+            MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, null );
          }
       }
 
@@ -218,7 +218,7 @@ namespace PRIRONOR.TaskbarNotifier {
             OnShown();
          }
          catch( Exception e ) {
-            MTError.AddError( MTErrorObj.ErrorTypes.TemporaryTool, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Logged | MTErrorObj.Actions.InvestigateCoding, null, null, e, null );
+            MTError.AddError( MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, e, null );
          }
       }
 

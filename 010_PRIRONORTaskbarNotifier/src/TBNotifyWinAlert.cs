@@ -221,7 +221,7 @@ namespace PRIRONOR.TaskbarNotifier
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Normal, MTErrorObj.Actions.Default, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex, null);
             }
         }
 
@@ -373,7 +373,7 @@ namespace PRIRONOR.TaskbarNotifier
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Normal, MTErrorObj.Actions.EventUserAction, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
             }
         }
 
@@ -427,7 +427,7 @@ namespace PRIRONOR.TaskbarNotifier
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Normal, MTErrorObj.Actions.EventCollectionPopulate, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
             }
             finally
             {
@@ -452,7 +452,7 @@ namespace PRIRONOR.TaskbarNotifier
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Normal, MTErrorObj.Actions.EventUserAction, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
             }
         }
 
@@ -492,7 +492,7 @@ namespace PRIRONOR.TaskbarNotifier
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Normal, MTErrorObj.Actions.EventCollectionPopulate, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
             }
             finally
             {
@@ -519,7 +519,7 @@ namespace PRIRONOR.TaskbarNotifier
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Normal, MTErrorObj.Actions.EventUserAction, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
             }
         }
     }

@@ -81,7 +81,7 @@ namespace PRIRONOR.APIServer
                 WebSocketServer server = new WebSocketServer();
                 if (!server.Setup(new RootConfig(), config, connectionFilters: GetConnectionFilters()))
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.APPLICATION, MTErrorObj.Severities.ERROR, MTErrorObj.Actions.NETWORK_FAILED, "API WS SERVER - setup failed on port " + Port, null, null, LOG_CATEGORY);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, "API WS SERVER - setup failed on port " + Port, null, null, LOG_CATEGORY);
                     return false;
                 }
                 server.NewSessionConnected += SessionStarted;
@@ -98,7 +98,7 @@ namespace PRIRONOR.APIServer
                 if (!server.Start())
                 {
                     _stop.Cancel();
-                    MTError.AddError(MTErrorObj.ErrorTypes.APPLICATION, MTErrorObj.Severities.ERROR, MTErrorObj.Actions.NETWORK_FAILED, "API WS SERVER - could not listen on port " + Port, null, null, LOG_CATEGORY);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, "API WS SERVER - could not listen on port " + Port, null, null, LOG_CATEGORY);
                     return false;
                 }
                 _server = server;
@@ -108,7 +108,7 @@ namespace PRIRONOR.APIServer
             catch (Exception ex)
             {
                 _stop?.Cancel();
-                MTError.AddError(MTErrorObj.ErrorTypes.APPLICATION, MTErrorObj.Severities.ERROR, MTErrorObj.Actions.NETWORK_FAILED, "API WS SERVER - start on port " + Port + ": " + ex.Message, null, ex, LOG_CATEGORY);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, "API WS SERVER - start on port " + Port + ": " + ex.Message, null, ex, LOG_CATEGORY);
                 return false;
             }
         }
@@ -126,7 +126,7 @@ namespace PRIRONOR.APIServer
             if (!server.IsListening)
             {
                 _stop.Cancel();
-                MTError.AddError(MTErrorObj.ErrorTypes.APPLICATION, MTErrorObj.Severities.ERROR, MTErrorObj.Actions.NETWORK_FAILED, "API WS SERVER - could not listen on port " + Port, null, null, LOG_CATEGORY);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, "API WS SERVER - could not listen on port " + Port, null, null, LOG_CATEGORY);
                 return false;
             }
             _sharpServer = server;
@@ -149,7 +149,7 @@ namespace PRIRONOR.APIServer
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.APPLICATION, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, "API WS SERVER - stop: " + ex.Message, null, ex, LOG_CATEGORY);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, "API WS SERVER - stop: " + ex.Message, null, ex, LOG_CATEGORY);
             }
             _stop?.Cancel();
             APICommQueue.InMessage.Clear();
@@ -181,7 +181,7 @@ namespace PRIRONOR.APIServer
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, "API WS SERVER - command: " + ex.Message, null, ex, LOG_CATEGORY);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, "API WS SERVER - command: " + ex.Message, null, ex, LOG_CATEGORY);
                     APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, "Exception " + ex.Message, false));
                 }
             }
@@ -278,7 +278,7 @@ namespace PRIRONOR.APIServer
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, "API WS SERVER - send to " + item.SessionID + ": " + ex.Message, null, ex, LOG_CATEGORY);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, "API WS SERVER - send to " + item.SessionID + ": " + ex.Message, null, ex, LOG_CATEGORY);
                 }
             }
         }

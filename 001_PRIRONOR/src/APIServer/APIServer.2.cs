@@ -203,7 +203,7 @@ namespace PRIRONOR.APIServer
                 {
                     // Any exception ends the remaining symbols, is logged, and sends the client a
                     // raw text message rather than a JSON response.
-                    MTErrorObj oErr = new MTErrorObj(MTErrorObj.ErrorTypes.script, MTErrorObj.Severities.error, MTErrorObj.Actions.displayError, "Exception " + e.Message, null,
+                    MTErrorObj oErr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, "Exception " + e.Message, null,
                                         e, "APIServer streaming ProcessGetHistory");
                     MTError.AddError(oErr);
                     APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, "Exception " + e.Message, false));

@@ -339,7 +339,7 @@ namespace PRIRONOR.APIServer
                 session = APISessions.GetMainServerSession(SessionID);
             } catch (Exception Ex) {
                 string JSON3 = JSON == null ? "-" : JSON.ToString();
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Major, MTErrorObj.Actions.Notify,
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser,
                      "Exception " + Ex.Message + " in " + From + ". JSON: " + JSON3, null, Ex));
                 return false;
             }

@@ -298,14 +298,14 @@ namespace PRIRONOR.APIServer
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, "Exception " + ex.Message + " in SessionClosed. Stopping session session id " + websession.SessionID + " from " + websession.Origin + " not found", null, ex);
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, "Exception " + ex.Message + " in SessionClosed. Stopping session session id " + websession.SessionID + " from " + websession.Origin + " not found", null, ex);
 				MTError.AddError(err);
 				return;
 			}
 
 			if (session==null)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, "Stopping session NOT FOUND: session id " + websession.SessionID + " from " + websession.Origin, null, null, LOG_CATEGORY);
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, "Stopping session NOT FOUND: session id " + websession.SessionID + " from " + websession.Origin, null, null, LOG_CATEGORY);
 				MTError.AddError(err);
 
 				return;
@@ -387,7 +387,7 @@ namespace PRIRONOR.APIServer
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, "Incoming message: session id " + session.SessionID + " from " + session.Origin + " not found. Message: " + message, null, ex);
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, "Incoming message: session id " + session.SessionID + " from " + session.Origin + " not found. Message: " + message, null, ex);
 				MTError.AddError(err);
 				return;
 			}
@@ -491,14 +491,14 @@ namespace PRIRONOR.APIServer
 				}
 				catch (Exception ex)
 				{
-					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.None, "Exception " + ex.Message + " in SessionClosed. Stopping session session id " + ID + "not found", null, ex);
+					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, "Exception " + ex.Message + " in SessionClosed. Stopping session session id " + ID + "not found", null, ex);
 					MTError.AddError(err);
 					return;
 				}
 
 				if (session==null)
 				{
-					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, "Stopping session NOT FOUND: session id " + ID, null, null, LOG_CATEGORY);
+					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.None, "Stopping session NOT FOUND: session id " + ID, null, null, LOG_CATEGORY);
 					MTError.AddError(err);
 				}
 				else

@@ -38,8 +38,8 @@ namespace PRIRONOR.APIServer
         catch (Exception ex)
         {
           // non fatal
-          MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.API, MTErrorObj.Severities.Medium,
-                                 MTErrorObj.Actions.Retry, "Incoming message: session id " + this.ID + ". Message: " + data,
+          MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+                                 MTErrorObj.Actions.Log, "Incoming message: session id " + this.ID + ". Message: " + data,
                                  null, ex, null);
           MTError.AddError(err);
           return;

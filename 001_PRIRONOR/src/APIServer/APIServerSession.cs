@@ -1063,8 +1063,8 @@ namespace PRIRONOR.APIServer
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Severe,
-                    MTErrorObj.Actions.Alert, null, null, ex,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,
+                    MTErrorObj.Actions.ShowToUser, null, null, ex,
                     "API_WS");
                 MTError.AddError(err);
             }
@@ -1183,7 +1183,7 @@ namespace PRIRONOR.APIServer
             catch (Exception ex)
             {
                 if (MTLogging.Level(10))
-                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Major, MTErrorObj.Actions.Alert,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser,
                          "L1Changed API server", null, ex);
             }
         }
@@ -1345,7 +1345,7 @@ namespace PRIRONOR.APIServer
             catch (Exception ex)
             {
                 if (MTLogging.Level(10))
-                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Major, MTErrorObj.Actions.Alert,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser,
                          "L1Changed API server", null, ex);
             }
         }

@@ -51,8 +51,8 @@ namespace PRIRONOR.APIServer
           if (BadSessions.Contains(sessid) == false)
           {
             BadSessions.Add(sessid);
-            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.API, MTErrorObj.Severities.Medium,
-                                   MTErrorObj.Actions.Retry, "Streaming API Sessions.GetWebSocketSession Error: session " + sessid + " does not exist!");
+            MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+                                   MTErrorObj.Actions.Log, "Streaming API Sessions.GetWebSocketSession Error: session " + sessid + " does not exist!");
             MTError.AddError(err);
             return null;
           }
@@ -71,8 +71,8 @@ namespace PRIRONOR.APIServer
         // A duplicate id is reported and returns null; the session already registered is kept.
         if (wsSessions.TryGetValue(sessid, out existing_session) == true)
         {
-          MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.API, MTErrorObj.Severities.High,
-                                 MTErrorObj.Actions.Retry, "Sessions.AddWebSocketSession Error: session " + sessid + " already exists.", null, null, "API_WS");
+          MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                                 MTErrorObj.Actions.Log, "Sessions.AddWebSocketSession Error: session " + sessid + " already exists.", null, null, "API_WS");
           MTError.AddError(err);
           return null;
         }
@@ -93,8 +93,8 @@ namespace PRIRONOR.APIServer
         // Removing an unknown id is reported as an error but otherwise does nothing.
         if (wsSessions.TryGetValue(sessid, out session) == false)
         {
-          MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.API, MTErrorObj.Severities.High,
-                                 MTErrorObj.Actions.Retry, "Session.Remove Error: session " + sessid + " does not exist.", null, null, "API_WS");
+          MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
+                                 MTErrorObj.Actions.Log, "Session.Remove Error: session " + sessid + " does not exist.", null, null, "API_WS");
           MTError.AddError(err);
           return;
         }

@@ -964,7 +964,7 @@ namespace PRIRONOR.Arbitrage
 					{
 						if ( !cs.CryptoAllowArbitrage )
 						{
-							MTError.AddError( MTErrorObj.ErrorTypes.Warning , MTErrorObj.Severities.Warning , MTErrorObj.Actions.ShowMessageBox , "Streamer: " + cs.StreamerID + ", Account " + rec.account1.Name + " does not allow Arbitrage" , null , null , null );
+							MTError.AddError( MTErrorObj.ErrorTypes.Warning , MTErrorObj.Severities.Medium , MTErrorObj.Actions.ShowToUser , "Streamer: " + cs.StreamerID + ", Account " + rec.account1.Name + " does not allow Arbitrage" , null , null , null );
 							Trace.WriteLine( "ARBITRAGE: SEND TRADES: ABORTED - Streamer: " + cs.StreamerID + ", Account " + rec.account1.Name + " does not allow Arbitrage" );
 							rec.Parent.UIPost( o => { rec.Parent.txtLog.AppendText( "SEND TRADES: ABORTED - Streamer: " + cs.StreamerID + ", Account " + rec.account1.Name + " does not allow Arbitrage" ); } , null );
 							return null;
@@ -979,7 +979,7 @@ namespace PRIRONOR.Arbitrage
 					{
 						if ( cs.CryptoAllowArbitrage == false )
 						{
-							MTError.AddError( MTErrorObj.ErrorTypes.Warning , MTErrorObj.Severities.Warning , MTErrorObj.Actions.ShowMessageBox , "Streamer: " + cs.StreamerID + ", Account " + rec.account2.Name + " does not allow Arbitrage" , null , null , null );
+							MTError.AddError( MTErrorObj.ErrorTypes.Warning , MTErrorObj.Severities.Medium , MTErrorObj.Actions.ShowToUser , "Streamer: " + cs.StreamerID + ", Account " + rec.account2.Name + " does not allow Arbitrage" , null , null , null );
 							Trace.WriteLine( "ARBITRAGE: SEND TRADES: ABORTED - Streamer: " + cs.StreamerID + ", Account " + rec.account2.Name + " does not allow Arbitrage" );
 							rec.Parent.UIPost( o => { rec.Parent.txtLog.AppendText( "SEND TRADES: ABORTED - Streamer: " + cs.StreamerID + ", Account " + rec.account2.Name + " does not allow Arbitrage" ); } , null );
 							return null;
@@ -1018,7 +1018,7 @@ namespace PRIRONOR.Arbitrage
 			}
 			catch ( Exception exception )
 			{
-				MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Error , MTErrorObj.Actions.LogSoftwareError , null , null , exception , null );
+				MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.High , MTErrorObj.Actions.Log , null , null , exception , null );
 			}
 
 			return null;
@@ -1204,7 +1204,7 @@ namespace PRIRONOR.Arbitrage
 											failedDT = DateTime.UtcNow;
 											failed = true;
 
-											MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Warning , MTErrorObj.Actions.LogSoftwareError ,
+											MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.Medium , MTErrorObj.Actions.Log ,
 																$"Order FAILED. Order Status={trans.StatusID}: {acct.AccountKey} => {order.GetDescription()}" , null , null , null );
 											logText = $"ARBITRAGE: ORDER FAILED: Status={trans.StatusID}: {acct.AccountKey} => {order.GetDescription()}";
 											Trace.WriteLine( logText );
@@ -1362,17 +1362,17 @@ namespace PRIRONOR.Arbitrage
 				}
 				catch ( OverflowException oex )
 				{
-					MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Error , MTErrorObj.Actions.LogSoftwareError ,
+					MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.High , MTErrorObj.Actions.Log ,
 										null , null , oex , $"this.AbortLimit={AbortLimit}" );
-					MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Warning , MTErrorObj.Actions.SendToDevelopers ,
+					MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.Medium , MTErrorObj.Actions.Log ,
 										$"Order ERROR: this.AbortLimit={AbortLimit} {acct.AccountKey} => {order.GetDescription()}" ,
 					oex.ToString( ) , null , null );
 
 				}
 				catch ( Exception exception )
 				{
-					MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Error , MTErrorObj.Actions.LogSoftwareError , null , null , exception , null );
-					MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Warning , MTErrorObj.Actions.SendToDevelopers , "Order ERROR: " + acct.AccountKey + " => " + order.GetDescription() , exception.ToString() , null , null );
+					MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.High , MTErrorObj.Actions.Log , null , null , exception , null );
+					MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.Medium , MTErrorObj.Actions.Log , "Order ERROR: " + acct.AccountKey + " => " + order.GetDescription() , exception.ToString() , null , null );
 				}
 
 				if ( failed )
@@ -1381,7 +1381,7 @@ namespace PRIRONOR.Arbitrage
 				if ( !completed && !PendingCommandFailed )
 				{
 					Notify( rec.account1.Parent.Name + " order TIMEOUT" , order.GetDescription() + " ORDERID=" + order.OrderID );
-					MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Warning , MTErrorObj.Actions.LogSoftwareError , "Order TIMED OUT: " + acct.AccountKey + " => " + order.GetDescription() + " ORDERID=" + order.OrderID , null , null , null );
+					MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.Medium , MTErrorObj.Actions.Log , "Order TIMED OUT: " + acct.AccountKey + " => " + order.GetDescription() + " ORDERID=" + order.OrderID , null , null , null );
 					return false;
 				}
 				{
@@ -1393,7 +1393,7 @@ namespace PRIRONOR.Arbitrage
 			}
 			catch ( Exception exception )
 			{
-				MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Error , MTErrorObj.Actions.LogSoftwareError , null , null , exception , null );
+				MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.High , MTErrorObj.Actions.Log , null , null , exception , null );
 			}
 			finally
 			{
@@ -1547,7 +1547,7 @@ namespace PRIRONOR.Arbitrage
 									case OrderStatus.Suspended:
 									case OrderStatus.Canceled:
 										failed = true;
-										MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Warning , MTErrorObj.Actions.SendToDevelopers ,
+										MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.Medium , MTErrorObj.Actions.Log ,
 															$"Order FAILED. Order Status={trans.StatusID}: {account.AccountKey} => {order.GetDescription()}" , null , null , null );
 										// Keeps the loop going until failed ends it, after the
 										// error has been recorded.
@@ -1563,8 +1563,8 @@ namespace PRIRONOR.Arbitrage
 				}
 				catch ( Exception exception )
 				{
-					MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Error , MTErrorObj.Actions.LogSoftwareError , null , null , exception , null );
-					MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Warning , MTErrorObj.Actions.SendToDevelopers , "Order ERROR: " + account.AccountKey + " => " + order.GetDescription() , exception.ToString() , null , null );
+					MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.High , MTErrorObj.Actions.Log , null , null , exception , null );
+					MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.Medium , MTErrorObj.Actions.Log , "Order ERROR: " + account.AccountKey + " => " + order.GetDescription() , exception.ToString() , null , null );
 				}
 
 				if ( failed )
@@ -1573,7 +1573,7 @@ namespace PRIRONOR.Arbitrage
 				if ( !completed && !PendingCommandFailed )
 				{
 					Notify( account.Parent.Name + " order TIMEOUT" , order.GetDescription() + " ORDERID=" + order.OrderID );
-					MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Warning , MTErrorObj.Actions.LogSoftwareError , "Order TIMED OUT: " + account.AccountKey + " => " + order.GetDescription() + " ORDERID=" + order.OrderID , null , null , null );
+					MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.Medium , MTErrorObj.Actions.Log , "Order TIMED OUT: " + account.AccountKey + " => " + order.GetDescription() + " ORDERID=" + order.OrderID , null , null , null );
 					return false;
 				}
 				{
@@ -1585,7 +1585,7 @@ namespace PRIRONOR.Arbitrage
 			}
 			catch ( Exception exception )
 			{
-				MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Error , MTErrorObj.Actions.LogSoftwareError , null , null , exception , null );
+				MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.High , MTErrorObj.Actions.Log , null , null , exception , null );
 			}
 			finally
 			{
@@ -1615,7 +1615,7 @@ namespace PRIRONOR.Arbitrage
 			}
 			catch ( Exception exception )
 			{
-				MTError.AddError( MTErrorObj.ErrorTypes.InternalError , MTErrorObj.Severities.Error , MTErrorObj.Actions.CopyTextShowMessageBox , null , null , exception , null );
+				MTError.AddError( MTErrorObj.ErrorTypes.Error , MTErrorObj.Severities.High , MTErrorObj.Actions.ShowToUser , null , null , exception , null );
 
 			}
 			finally
@@ -1693,7 +1693,7 @@ namespace PRIRONOR.Arbitrage
 							kind = "NOTE";
 							break;
 
-						case MTErrorObj.ErrorTypes.Information:
+						case MTErrorObj.ErrorTypes.Info:
 							kind = "Info";
 							break;
 
@@ -1702,7 +1702,7 @@ namespace PRIRONOR.Arbitrage
 							iconKind = PRIRONOR.TaskDialog.eSysIcons.Warning;
 							break;
 
-						case MTErrorObj.ErrorTypes.InternalError:
+						case MTErrorObj.ErrorTypes.Error:
 							iconKind = PRIRONOR.TaskDialog.eSysIcons.Error;
 							kind = "Problem";
 							// This flag is set on the UI thread and read by the trade thread's

@@ -179,7 +179,7 @@ namespace PRIRONOR.Arbitrage
 				}
 				catch (Exception ex)
 				{
-					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.ET_DATA, MTErrorObj.Severities.SEV_WARN, MTErrorObj.Actions.AC_LOG | MTErrorObj.Actions.AC_SHOW_STATUS | MTErrorObj.Actions.AC_MESSAGEBOX, null, null, ex, null);
+					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowIndicator | MTErrorObj.Actions.ShowToUser, null, null, ex, null);
 					MTError.AddError(err);
 				}
 
@@ -227,7 +227,7 @@ namespace PRIRONOR.Arbitrage
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.ET_DATA, MTErrorObj.Severities.SEV_WARN, MTErrorObj.Actions.AC_LOG | MTErrorObj.Actions.AC_SHOW_STATUS | MTErrorObj.Actions.AC_MESSAGEBOX, null, null, ex, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowIndicator | MTErrorObj.Actions.ShowToUser, null, null, ex, null);
 			}
 		}
 
@@ -302,20 +302,20 @@ namespace PRIRONOR.Arbitrage
 				{
 					MTErrorObj.Actions actions;
 
-					actions = MTErrorObj.Actions.AC_LOG | MTErrorObj.Actions.AC_SHOW_STATUS;
+					actions = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowIndicator;
 					// The message box is added only while errorShown is false.
-					if (!errorShown) actions |= MTErrorObj.Actions.AC_MESSAGEBOX;
+					if (!errorShown) actions |= MTErrorObj.Actions.ShowToUser;
 
-					MTError.AddError(MTErrorObj.ErrorTypes.ET_DATA, MTErrorObj.Severities.SEV_WARN, actions, string.Format("ARBSITE GetDepthData Task ERROR: {0}", ex.Message), null, ex, "ARBSITE-LEVELII-GETDATA");
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, actions, string.Format("ARBSITE GetDepthData Task ERROR: {0}", ex.Message), null, ex, "ARBSITE-LEVELII-GETDATA");
 				}
 				catch (Exception exAll)
 				{
 					MTErrorObj.Actions actions;
 
-					actions = MTErrorObj.Actions.AC_LOG | MTErrorObj.Actions.AC_SHOW_STATUS;
-					if (!errorShown) actions |= MTErrorObj.Actions.AC_MESSAGEBOX;
+					actions = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowIndicator;
+					if (!errorShown) actions |= MTErrorObj.Actions.ShowToUser;
 
-					MTError.AddError(MTErrorObj.ErrorTypes.ET_DATA, MTErrorObj.Severities.SEV_WARN, actions, string.Format("ARBSITE GetDepthData Task ERROR: {0}", exAll.Message), null, exAll, "ARBSITE-LEVELII-GETDATA");
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, actions, string.Format("ARBSITE GetDepthData Task ERROR: {0}", exAll.Message), null, exAll, "ARBSITE-LEVELII-GETDATA");
 				}
 
 			} while (0 < Interlocked.Decrement(ref this.numPendingDataUpdates));

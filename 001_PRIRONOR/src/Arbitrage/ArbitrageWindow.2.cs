@@ -67,7 +67,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Source, MTErrorObj.Severities.Failure, MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex);
             }
             finally
             {
@@ -134,7 +134,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Source, MTErrorObj.Severities.Failure, MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.Crash | MTErrorObj.Actions.Log, null, null, ex);
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Shutdown | MTErrorObj.Actions.Log, null, null, ex);
                 MTError.AddError(err);
             }
             finally
@@ -233,16 +233,16 @@ namespace PRIRONOR.Arbitrage
             }
             catch (InvalidOperationException ex)
             {
-                MTErrorObj.ErrorTypes type = MTErrorObj.ErrorTypes.Source;
-                MTErrorObj.Severities sev = MTErrorObj.Severities.Failure;
-                MTErrorObj.Actions act = MTErrorObj.Actions.DisplayError;
+                MTErrorObj.ErrorTypes type = MTErrorObj.ErrorTypes.Error;
+                MTErrorObj.Severities sev = MTErrorObj.Severities.High;
+                MTErrorObj.Actions act = MTErrorObj.Actions.ShowToUser;
 
                 MTError.AddError(type, sev, act, null, null, ex);
 
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Source, MTErrorObj.Severities.Failure, MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.Crash | MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Shutdown | MTErrorObj.Actions.Log, null, null, ex);
             }
             SetCaption();
         }
@@ -446,7 +446,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Source, MTErrorObj.Severities.Failure, MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.Crash | MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Shutdown | MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -531,7 +531,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Source, MTErrorObj.Severities.Failure, MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -557,9 +557,9 @@ namespace PRIRONOR.Arbitrage
                 }
                 catch (Exception e)
                 {
-                    MTErrorObj.Actions act = MTErrorObj.Actions.DisplayError;
-                    if (Debugger.IsAttached) act |= MTErrorObj.Actions.Crash;
-                    MTError.AddError(MTErrorObj.ErrorTypes.Source, MTErrorObj.Severities.Failure, act, null, null, e);
+                    MTErrorObj.Actions act = MTErrorObj.Actions.ShowToUser;
+                    if (Debugger.IsAttached) act |= MTErrorObj.Actions.Shutdown;
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, act, null, null, e);
                 }
                 // The next refresh is due 2 minutes after this response, whether it succeeded or
                 // not. This overwrites the 20 s value set by UpdateRow.
@@ -742,7 +742,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Source, MTErrorObj.Severities.Failure, MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.Crash | MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Shutdown | MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -768,7 +768,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Source, MTErrorObj.Severities.Failure, MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.Crash | MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Shutdown | MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 

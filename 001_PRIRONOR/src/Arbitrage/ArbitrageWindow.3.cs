@@ -40,7 +40,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, exception: ex);
             }
         }
 
@@ -209,18 +209,18 @@ namespace PRIRONOR.Arbitrage
             }
             catch (System.IO.FileNotFoundException exFNF)
             {
-                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Parm,
-                    MTErrorObj.Severities.WarnUser,
-                    MTErrorObj.Actions.FileLoadFail,
+                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.Medium,
+                    MTErrorObj.Actions.Log,
                     string.Format("Unable to load the Crypto Arb Settings file \"{0}\".  The file is no longer at the specified location.", FileName),
                     exception: exFNF);
                 MTError.AddError(error);
             }
             catch (Exception ex)
             {
-                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Interface,
-                    MTErrorObj.Severities.DisplayToUser,
-                    MTErrorObj.Actions.Ignore,
+                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.Medium,
+                    MTErrorObj.Actions.None,
                     string.Format("Unable to load the Crypto Arb Settings file \"{0}\".  An error occurred: {1}", FileName, ex.Message),
                     exception: ex);
                 MTError.AddError(error);
@@ -264,7 +264,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, exception: ex);
             }
         }
         #endregion Ribbon Settings Helper Methods
@@ -339,7 +339,7 @@ namespace PRIRONOR.Arbitrage
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, exception: ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, exception: ex);
                 }
         }
 
@@ -389,7 +389,7 @@ namespace PRIRONOR.Arbitrage
                     MTContentWindow.CreateInThread(typeof(ChartWindowIntraday), new MTSymbol(p.ChartSymbol));
                 }
             }
-            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, exception: ex); }
+            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, exception: ex); }
         }
 
         private void SiteGrid_Click(object sender, EventArgs e)
@@ -413,7 +413,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.Ignore, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, exception: ex);
             }
         }
 
@@ -491,7 +491,7 @@ namespace PRIRONOR.Arbitrage
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.CalculationNotExecuted, exception: ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, exception: ex);
 
                 }
             }
@@ -678,7 +678,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Interface, MTErrorObj.Severities.DisplayToUser, MTErrorObj.Actions.ValueNotProcessed, exception: ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, exception: ex);
             }
         }
         #endregion Event Handlers

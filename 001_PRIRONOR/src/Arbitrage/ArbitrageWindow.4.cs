@@ -125,10 +125,10 @@ namespace PRIRONOR.Arbitrage
                         }
                         catch (Exception ex3)
                         {
-                            var actions = MTErrorObj.Actions.DisplayError;
+                            var actions = MTErrorObj.Actions.ShowToUser;
                             if (Debugger.IsAttached)
-                                actions |= MTErrorObj.Actions.Debugger;
-                            MTError.AddError(MTErrorObj.ErrorTypes.Bug, MTErrorObj.Severities.Warning,
+                                actions |= MTErrorObj.Actions.Log;
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
                                   actions, null, null, ex3, null);
                         }
                         finally
@@ -147,8 +147,8 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex3)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Bug, MTErrorObj.Severities.Warning,
-                      MTErrorObj.Actions.DisplayError,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+                      MTErrorObj.Actions.ShowToUser,
                       null, null, ex3, null);
             }
             finally
@@ -184,7 +184,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Bug, MTErrorObj.Severities.Warning, MTErrorObj.Actions.DisplayError,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser,
                                    null, null, ex, null);
             }
             finally
@@ -392,8 +392,8 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex3)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Bug, MTErrorObj.Severities.Warning,
-                      MTErrorObj.Actions.DisplayError, null, null, ex3,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+                      MTErrorObj.Actions.ShowToUser, null, null, ex3,
                       $"GetTradeAccount Params: row={e.Row} col={e.Col}");
             }
         }
@@ -439,7 +439,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex3)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Bug, MTErrorObj.Severities.Warning, MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.Log,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log,
                       null, null, ex3, null);
             }
         }
@@ -469,7 +469,7 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex3)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Bug, MTErrorObj.Severities.Warning, MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.Log,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log,
                       null, null, ex3, null);
             }
         }
@@ -688,8 +688,8 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex3)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Bug, MTErrorObj.Severities.Warning,
-                      MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.Debugger | MTErrorObj.Actions.Log,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+                      MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log | MTErrorObj.Actions.Log,
                       null, null, ex3, null);
             }
         }
@@ -714,8 +714,8 @@ namespace PRIRONOR.Arbitrage
             }
             catch (Exception ex3)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Bug, MTErrorObj.Severities.Warning,
-                      MTErrorObj.Actions.DisplayError | MTErrorObj.Actions.Debugger | MTErrorObj.Actions.Log,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
+                      MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log | MTErrorObj.Actions.Log,
                       $"OptionRiskWindow - Cleanup onFormClosed - Streamer Unsubscribe. Form: {Name}", null, ex3, "CLEANUP");
             }
             finally

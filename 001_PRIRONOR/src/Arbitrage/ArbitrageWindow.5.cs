@@ -79,7 +79,7 @@ namespace PRIRONOR.Arbitrage
         {
             Profit = Total = 0.0;
             Streamer.Streamer s = MTSettings.CurrentApp.StreamSys.GetStreamer("GDAX");
-            MTSymbolContract msc = new() { SymbolType = SymbolType.CURRENCY, Currency = "USD" };
+            MTSymbolContract msc = new() { SymbolType = SymbolType.Cash, Currency = "USD" };
             for (int i = 0; i < balanceCurrencyQTYTotal.Length; i++)
             {
                 msc.Symbol = balanceCurrencies[i];

@@ -458,7 +458,7 @@ namespace PRIRONOR.Arbitrage
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 				MTError.AddError(err);
 			}
 		}
@@ -564,7 +564,7 @@ namespace PRIRONOR.Arbitrage
 			}
 			catch (InvalidOperationException ex)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.Resolve, null, null, ex);
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 				MTError.AddError(err);
 			}
 			catch (Exception ex)
@@ -572,9 +572,9 @@ namespace PRIRONOR.Arbitrage
 				MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
 				if (callCount > 0)
 				{
-					actions |= (MTErrorObj.Actions.RestartService | MTErrorObj.Actions.NotifyAdmin);
+					actions |= (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
 				}
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, actions, null, null, ex);
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, ex);
 				MTError.AddError(err);
 			}
 			finally
@@ -649,7 +649,7 @@ namespace PRIRONOR.Arbitrage
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.NotifyAdmin, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, null, null, ex);
 				return null;
 			}
 		}
@@ -681,7 +681,7 @@ namespace PRIRONOR.Arbitrage
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.NotifyAdmin, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser, null, null, ex);
 			}
 		}
 

@@ -188,9 +188,9 @@ namespace PRIRONOR.ChartPattern
             }
             catch (Exception ex)
             {
-                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Display,
-                                                    MTErrorObj.Severities.Error,
-                                                    MTErrorObj.Actions.Ignore,
+                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                                                    MTErrorObj.Severities.High,
+                                                    MTErrorObj.Actions.None,
                                                     null, null,
                                                     ex,
                                                     "TOOLSTRIP HOST Closed");
@@ -254,9 +254,9 @@ namespace PRIRONOR.ChartPattern
             }
             catch (Exception ex)
             {
-                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Display,
-                                                        MTErrorObj.Severities.Error,
-                                                        MTErrorObj.Actions.Ignore,
+                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                                                        MTErrorObj.Severities.High,
+                                                        MTErrorObj.Actions.None,
                                                         null, null,
                                                         ex,
                                                         "TOOLSTRIP Close");
@@ -391,9 +391,9 @@ namespace PRIRONOR.ChartPattern
             }
             catch (System.ComponentModel.InvalidAsynchronousStateException iase)
             {
-                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Display,
-                                                    MTErrorObj.Severities.Info,
-                                                    MTErrorObj.Actions.Continue,
+                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                                                    MTErrorObj.Severities.Low,
+                                                    MTErrorObj.Actions.Log,
                                                     null, null,
                                                     iase,
                                                     null);
@@ -411,9 +411,9 @@ namespace PRIRONOR.ChartPattern
             }
             catch (System.ComponentModel.InvalidAsynchronousStateException iase)
             {
-                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Display,
-                                                    MTErrorObj.Severities.Info,
-                                                    MTErrorObj.Actions.Continue,
+                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                                                    MTErrorObj.Severities.Low,
+                                                    MTErrorObj.Actions.Log,
                                                     null, null,
                                                     iase,
                                                     null);
@@ -433,9 +433,9 @@ namespace PRIRONOR.ChartPattern
             }
             catch (System.ComponentModel.InvalidAsynchronousStateException iase)
             {
-                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Display,
-                                                    MTErrorObj.Severities.Info,
-                                                    MTErrorObj.Actions.Continue,
+                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                                                    MTErrorObj.Severities.Low,
+                                                    MTErrorObj.Actions.Log,
                                                     null, null,
                                                     iase,
                                                     null);
@@ -453,9 +453,9 @@ namespace PRIRONOR.ChartPattern
             }
             catch (System.ComponentModel.InvalidAsynchronousStateException iase)
             {
-                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Display,
-                                                    MTErrorObj.Severities.Info,
-                                                    MTErrorObj.Actions.Continue,
+                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                                                    MTErrorObj.Severities.Low,
+                                                    MTErrorObj.Actions.Log,
                                                     null, null,
                                                     iase,
                                                     null);
@@ -595,9 +595,9 @@ namespace PRIRONOR.ChartPattern
             }
             catch (Exception me)
             {
-                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Display,
-                                                    MTErrorObj.Severities.Error,
-                                                    MTErrorObj.Actions.Ignore,
+                MTErrorObj error = new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                                                    MTErrorObj.Severities.High,
+                                                    MTErrorObj.Actions.None,
                                                     null, null,
                                                     me,
                                                     "Creating ColorPickHost");

@@ -139,7 +139,7 @@ namespace PRIRONOR.ChartPattern
             }
             catch (Exception)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Forms, MTErrorObj.Severities.ReportOnly, MTErrorObj.Actions.Copy, "The requested Clipboard operation did not succeed");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, "The requested Clipboard operation did not succeed");
                 Trace.WriteLine(string.Format("IQXPTicksWin.Copy - ERROR: rows {0}-{1} Stack Trace: \r\n{2}", Grid.Selection.TopRow, Grid.Selection.BottomRow, MiscUtil.GetStackTrace(10)));
             }
             return false;
@@ -382,7 +382,7 @@ namespace PRIRONOR.ChartPattern
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Forms, MTErrorObj.Severities.Error, MTErrorObj.Actions.Startup, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
             }
         }
 
@@ -806,7 +806,7 @@ namespace PRIRONOR.ChartPattern
 
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Forms, MTErrorObj.Severities.Error, MTErrorObj.Actions.AsyncUpdateUI, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
             }
             finally
             {
@@ -999,7 +999,7 @@ namespace PRIRONOR.ChartPattern
                 // error is ignored.
                 if (!IsClosed)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Forms, MTErrorObj.Severities.Error, MTErrorObj.Actions.AsyncUpdateUI, null, null, e);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
                 }
             }
         }

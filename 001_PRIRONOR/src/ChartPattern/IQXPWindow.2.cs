@@ -100,7 +100,7 @@ namespace PRIRONOR.ChartPattern {
                 labNoSymbols.Left = Grid.Width / 2 - labNoSymbols.Width / 2;
                 labNoSymbols.Top = Grid.Height / 2 - labNoSymbols.Height / 2;
             } catch (Exception ex) {
-                MTErrorObj Error = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.DiscardError, null, null, ex);
+                MTErrorObj Error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
                 MTError.AddError(Error);
             }
         }
@@ -320,7 +320,7 @@ namespace PRIRONOR.ChartPattern {
                     // it. A racing thread's extra instance is dropped.
                     if (Interlocked.CompareExchange(ref _delayedActionPopulate, new MTDelayedAction(100, "IQXPWindow-Populate"), null) == null) {
                         _delayedActionPopulate.GetSyncContext = GetSyncContext;
-                        _delayedActionPopulate.ErrorAction = MTErrorObj.Actions.FlagForUser;
+                        _delayedActionPopulate.ErrorAction = MTErrorObj.Actions.ShowToUser;
                     }
                 }
                 return _delayedActionPopulate;
@@ -388,7 +388,7 @@ namespace PRIRONOR.ChartPattern {
                     NeedToRedrawMainBMP = true;
                     panLast.Invalidate();
                 } catch (Exception ex) {
-                    MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.DiscardError, null, null, ex, "IQXPWindow.POPULATE");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex, "IQXPWindow.POPULATE");
                 } finally {
                     Grid.EndUpdate();
                     ResumeLayout();
@@ -480,7 +480,7 @@ namespace PRIRONOR.ChartPattern {
                     // unsubscribe path works from this list.
                     subSymbolList = symbolParams;
                 } catch (Exception ex) {
-                    MTErrorObj Error = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.DiscardError, null, null, ex);
+                    MTErrorObj Error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
                     MTError.AddError(Error);
                 }
                 if (MTLogging.Level(1)) { Trace.WriteLine(string.Format("IQXPWindow.StreamSubscribe END CurrentStreamer {0} null, Form:{1})", (CurrentStreamer == null ? "IS" : "is NOT "), this.Text), "~INF~"); }
@@ -510,7 +510,7 @@ namespace PRIRONOR.ChartPattern {
                         CurrentStreamer.SymbolDelete(new MTSymbol(symbol), StreamSubID, StreamerSymbolSubType.Level1);
                     }
                 } catch (Exception ex) {
-                    MTErrorObj Error = new MTErrorObj(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.DiscardError, null, null, ex);
+                    MTErrorObj Error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
                     MTError.AddError(Error);
                 }
             }

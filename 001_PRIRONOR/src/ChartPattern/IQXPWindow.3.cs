@@ -304,7 +304,7 @@ namespace PRIRONOR.ChartPattern
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.GRID, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Default, null, null, ex, null);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex, null);
                 }
             }
         }
@@ -338,7 +338,7 @@ namespace PRIRONOR.ChartPattern
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.GRID, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, $"IQXPWindow.GetMTSymbolList - ERROR: {ex.Message}", null, ex, "GRID");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, $"IQXPWindow.GetMTSymbolList - ERROR: {ex.Message}", null, ex, "GRID");
             }
             return null;
         }
@@ -414,7 +414,7 @@ namespace PRIRONOR.ChartPattern
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.GRID, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Default, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex, null);
             }
         }
 

@@ -108,7 +108,7 @@ namespace PRIRONOR.ChartPattern
 			}
 			catch (Exception E)
 			{
-				MTErrorObj Err = new MTErrorObj(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Medium, MTErrorObj.Actions.MessageBox, null, null, E);
+				MTErrorObj Err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, E);
 				MTError.AddError(Err);
 			}
 		}
@@ -307,7 +307,7 @@ namespace PRIRONOR.ChartPattern
 					}
 					catch (Exception err)
 					{
-						MTErrorObj MTErr = new MTErrorObj(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogFile, null, null, err);
+						MTErrorObj MTErr = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, err);
 						MTError.AddError(MTErr);
 					}
 				}
@@ -710,7 +710,7 @@ namespace PRIRONOR.ChartPattern
 			}
 			catch (Exception err)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Generic, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogFile, null, null, err);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, err);
 			}
 		}
 	}

@@ -242,7 +242,7 @@ namespace PRIRONOR.ChartPattern
 					catch (Exception e)
 					{
 						//don't be fatal, it is just the symbols
-						MTError.AddError(MTErrorObj.ErrorTypes.Ignored, MTErrorObj.Severities.Error, MTErrorObj.Actions.Error, null, null, e);
+						MTError.AddError(MTErrorObj.ErrorTypes.Warning, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
 					}
 				}
 			}
@@ -380,7 +380,7 @@ namespace PRIRONOR.ChartPattern
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Ignored, MTErrorObj.Severities.Error, MTErrorObj.Actions.Error, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Warning, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 			}
 			finally
 			{
@@ -452,7 +452,7 @@ namespace PRIRONOR.ChartPattern
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Ignored, MTErrorObj.Severities.Error, MTErrorObj.Actions.Show, null, null, e);
+				MTError.AddError(MTErrorObj.ErrorTypes.Warning, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e);
 			}
 		}
 
@@ -668,7 +668,7 @@ namespace PRIRONOR.ChartPattern
 								// callback cannot leave the LED frozen.
 								System.Threading.Interlocked.Exchange(ref (LEDUpdaterCount), (Int64)0L);
 							}
-						}, null, MTErrorObj.Actions.Ignore))
+						}, null, MTErrorObj.Actions.None))
 							System.Threading.Interlocked.Exchange(ref (LEDUpdaterCount), (Int64)0L);
 					}
 				}
@@ -846,7 +846,7 @@ namespace PRIRONOR.ChartPattern
 					}
 					catch (Exception ex)
 					{
-						MTError.AddError(MTErrorObj.ErrorTypes.Ignored, MTErrorObj.Severities.Error, MTErrorObj.Actions.Error, null, null, ex, "SetSortColumn");
+						MTError.AddError(MTErrorObj.ErrorTypes.Warning, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, "SetSortColumn");
 					}
 				}
 			}

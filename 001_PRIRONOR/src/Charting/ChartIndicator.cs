@@ -1129,7 +1129,7 @@ namespace PRIRONOR.Charting
                                         this.Indicator.ID,
                                         this.InstanceID,
                                         FullRecalc);
-                                    MTErrorObj EO = new MTErrorObj(ErrorTypes.Application, Severities.Error, Actions.Repaint,
+                                    MTErrorObj EO = new MTErrorObj(ErrorTypes.Error, Severities.High, Actions.Log,
                                         null, null, vex, MoreInfo);
                                     MTError.AddError(EO);
                                 }
@@ -1140,7 +1140,7 @@ namespace PRIRONOR.Charting
                                         this.Indicator.ID,
                                         this.InstanceID,
                                         FullRecalc);
-                                    MTErrorObj EO = new MTErrorObj(ErrorTypes.Application, Severities.Error, Actions.Repaint,
+                                    MTErrorObj EO = new MTErrorObj(ErrorTypes.Error, Severities.High, Actions.Log,
                                         null, null, ex, MoreInfo);
                                     MTError.AddError(EO);
 
@@ -1201,7 +1201,7 @@ namespace PRIRONOR.Charting
             catch (Exception ex)
             {
                 if (MTLogging.Level(10))
-                    MTError.AddError(ErrorTypes.Application, Severities.Error, Actions.Repaint,
+                    MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log,
                         $"Exception in ChartIndicator.Calculate: candles.Count={candles.Count}  AnchorCandleNum={AnchorCandleNum}  EX: {ex}", 
                         code: "CHIND");
             }    

@@ -124,7 +124,7 @@ namespace PRIRONOR.MTLookup
             }
             catch (Exception ee)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.IssueWithData, MTErrorObj.Severities.MildFunctionalIssue, MTErrorObj.Actions.ContactVendor, null, null, ee, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ee, null);
             }
         }
         public bool SuppressInitialTextChanged
@@ -222,7 +222,7 @@ namespace PRIRONOR.MTLookup
                     }
                     catch (Exception ee)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.IssueWithData, MTErrorObj.Severities.MildFunctionalIssue, MTErrorObj.Actions.ContactVendor, null, null, ee, null);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ee, null);
                     }
 
                 }

@@ -361,7 +361,7 @@ namespace PRIRONOR.MTLookup
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Error, MTErrorObj.Actions.Notify, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
             }
         }
 
@@ -381,7 +381,7 @@ namespace PRIRONOR.MTLookup
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Error, MTErrorObj.Actions.Notify, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
             }
         }
 
@@ -408,7 +408,7 @@ namespace PRIRONOR.MTLookup
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Error, MTErrorObj.Actions.Notify, null, null, ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
             }
         }
 

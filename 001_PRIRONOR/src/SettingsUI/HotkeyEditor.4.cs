@@ -184,7 +184,7 @@ namespace PRIRONOR.SettingsUI
             catch (Exception ex)
             {
 
-                MTErrorObj errobj=new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.DoNotKeepGoing, null, null, ex, null);
+                MTErrorObj errobj=new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(errobj);
             }
             finally
@@ -310,11 +310,11 @@ namespace PRIRONOR.SettingsUI
                                 Activate();
                                 BringToFront(true);
                             }
-                            catch (Exception ex) { MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.KeepGoing, null, null, ex, null)); }
-                        }, null, MTErrorObj.Actions.Default);
+                            catch (Exception ex) { MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null)); }
+                        }, null, MTErrorObj.Actions.None);
                     }
-                    catch (Exception ex) { MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.KeepGoing, null, null, ex, null)); }
-                }, null, MTErrorObj.Actions.Default);
+                    catch (Exception ex) { MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null)); }
+                }, null, MTErrorObj.Actions.None);
             }
             else
             {
@@ -323,7 +323,7 @@ namespace PRIRONOR.SettingsUI
                     if (MTLogging.Level(10)) Trace.WriteLine($"HotkeyEditor.OnShown IN POST 2 ACITIVATE WinID={WinID} ({GetType()}, {Handle:X}) ", "~INF~");
                     Activate();
                     BringToFront(true);
-                }, null, MTErrorObj.Actions.Default);
+                }, null, MTErrorObj.Actions.None);
             }
 
         }
@@ -437,7 +437,7 @@ namespace PRIRONOR.SettingsUI
             }
             catch (Exception ex)
             {
-                MTErrorObj errobj=new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.Retry, null, null, ex, null);
+                MTErrorObj errobj=new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(errobj);
             }
         }
@@ -596,7 +596,7 @@ namespace PRIRONOR.SettingsUI
             }
             catch (Exception ex)
             {
-                MTErrorObj errobj=new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.KeepGoing, null, null, ex, null);
+                MTErrorObj errobj=new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(errobj);
             }
         }
@@ -698,7 +698,7 @@ namespace PRIRONOR.SettingsUI
             }
             catch (Exception ex)
             {
-                MTErrorObj errobj=new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.Abort, null, null, ex, null);
+                MTErrorObj errobj=new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(errobj);
             }
         }

@@ -162,7 +162,7 @@ namespace PRIRONOR.SettingsUI
 			{
 				// Paint errors are logged and resumed so one bad node does not stop the rest of
 				// the tree from drawing.
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Resume,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
 					null, null, x, null);
 				MTError.AddError(err);
 			}
@@ -219,7 +219,7 @@ namespace PRIRONOR.SettingsUI
 			}
 			catch (Exception x)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser,
 					null, null, x, null);
 				MTError.AddError(err);
 			}
@@ -240,7 +240,7 @@ namespace PRIRONOR.SettingsUI
 			}
 			catch (Exception x)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Resume,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
 					null, null, x, null);
 				MTError.AddError(err);
 			}
@@ -282,7 +282,7 @@ namespace PRIRONOR.SettingsUI
 			}
 			catch (Exception x)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Resume,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
 					null, null, x, null);
 				MTError.AddError(err);
 			}
@@ -317,7 +317,7 @@ namespace PRIRONOR.SettingsUI
 			}
 			catch (Exception x)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser,
 					null, null, x, null);
 				MTError.AddError(err);
 			}
@@ -350,7 +350,7 @@ namespace PRIRONOR.SettingsUI
 			}
 			catch (Exception x)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser,
 					null, null, x, null);
 				MTError.AddError(err);
 			}
@@ -386,7 +386,7 @@ namespace PRIRONOR.SettingsUI
 			}
 			catch (Exception x)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Resume,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
 					null, null, x, null);
 				MTError.AddError(err);
 			}
@@ -420,7 +420,7 @@ namespace PRIRONOR.SettingsUI
 			}
 			catch (Exception x)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser,
 					null, null, x, null);
 				MTError.AddError(err);
 			}
@@ -483,7 +483,7 @@ namespace PRIRONOR.SettingsUI
 			}
 			catch (Exception x)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser,
 					null, null, x, null);
 				MTError.AddError(err);
 			}
@@ -517,7 +517,7 @@ namespace PRIRONOR.SettingsUI
 			}
 			catch (Exception x)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser,
 					null, null, x, null);
 				MTError.AddError(err);
 			}
@@ -542,7 +542,7 @@ namespace PRIRONOR.SettingsUI
 			}
 			catch (Exception x)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Resume,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
 					null, null, x, null);
 				MTError.AddError(err);
 			}
@@ -562,7 +562,7 @@ namespace PRIRONOR.SettingsUI
 			}
 			catch (Exception x)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser,
 					null, null, x, null);
 				MTError.AddError(err);
 			}
@@ -636,7 +636,7 @@ namespace PRIRONOR.SettingsUI
 			}
 			catch (Exception x)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Resume,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
 					null, null, x, null);
 				MTError.AddError(err);
 			}
@@ -725,7 +725,7 @@ namespace PRIRONOR.SettingsUI
 			}
 			catch (Exception x)
 			{
-				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Resume,
+				MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
 					null, null, x, null);
 				MTError.AddError(err);
 			}

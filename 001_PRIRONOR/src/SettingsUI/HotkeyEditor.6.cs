@@ -51,7 +51,7 @@ namespace PRIRONOR.SettingsUI
             }
             catch (Exception E)
             {
-                MTErrorObj er = new(MTErrorObj.ErrorTypes.CallStack, MTErrorObj.Severities.Minor, MTErrorObj.Actions.SaveToServer, null, null, E);
+                MTErrorObj er = new(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, E);
                 MTError.AddError(er);
             }
         }

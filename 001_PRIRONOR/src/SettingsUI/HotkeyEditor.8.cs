@@ -328,7 +328,7 @@ namespace PRIRONOR.SettingsUI
             }
             catch (Exception ex)
             {
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Minor, MTErrorObj.Actions.DoNotKeepGoing, null, null, ex));
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex));
                 MessageBox.Show(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
@@ -407,7 +407,7 @@ namespace PRIRONOR.SettingsUI
             }
             catch (Exception ex)
             {
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Minor, MTErrorObj.Actions.DoNotKeepGoing, null, null, ex));
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex));
                 MessageBox.Show(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }

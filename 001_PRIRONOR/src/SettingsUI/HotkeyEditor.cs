@@ -205,7 +205,7 @@ namespace PRIRONOR.SettingsUI
                     WinAPI.CheckForIllegalCrossThreadCalls = true;
                 } catch (ThreadAbortException _Exception)
                 {
-                    MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.AppInformation, MTErrorObj.Severities.AppInformation, MTErrorObj.Actions.Close, null, null, _Exception, "HotkeyEditor.CreateInThread: ABORT");
+                    MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Info, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, _Exception, "HotkeyEditor.CreateInThread: ABORT");
                     return;
                 } catch (Exception _Exception) {
                     if (w != null)
@@ -215,7 +215,7 @@ namespace PRIRONOR.SettingsUI
                             Monitor.Exit(WinStartupLock);
                         } catch (Exception ) { }
                     }
-                    MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.AppInformation, MTErrorObj.Severities.AppInformation, MTErrorObj.Actions.CatchContinue, null, null, _Exception, null);
+                    MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Info, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, _Exception, null);
                     MTError.AddError(errobj);
                 }
             });

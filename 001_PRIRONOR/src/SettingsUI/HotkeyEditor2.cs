@@ -87,7 +87,7 @@ namespace PRIRONOR.SettingsUI {
 					}
 				}
 			} catch(Exception ex) {
-				MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Low, MTErrorObj.Actions.Default, null, null, ex);
+				MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.None, null, null, ex);
 				MTError.AddError(e1);
 			}
 		}
@@ -178,7 +178,7 @@ namespace PRIRONOR.SettingsUI {
 				ResizeFlowPanel();
 				mainPan_Resize(null, EventArgs.Empty);
 			} catch(Exception ex) {
-				MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Low, MTErrorObj.Actions.Default, null, null, ex);
+				MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.None, null, null, ex);
 				MTError.AddError(e1);
 			}
 		}
@@ -216,7 +216,7 @@ namespace PRIRONOR.SettingsUI {
 						_HelpToolTip.LinkClicked += _HelpToolTip_LinkClicked;
 						MTRibbonForm.ThemeTheControl(this, _HelpToolTip);
 					} catch(Exception ex) {
-						MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
+						MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
 						MTError.AddError(e);
 					}
 				}
@@ -230,7 +230,7 @@ namespace PRIRONOR.SettingsUI {
 				if(e.HRef == "copy") Clipboard.SetText(ErrorToolTipText);
 				Activate();
 			} catch(Exception ex) {
-				MTError.AddError(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
 			}
 		}
 
@@ -384,7 +384,7 @@ namespace PRIRONOR.SettingsUI {
 					this.Close();
 				}
 			} catch(Exception ex) {
-				MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
+				MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
 				MTError.AddError(e1);
 			}
 		}
@@ -460,7 +460,7 @@ namespace PRIRONOR.SettingsUI {
 				CurrentKey.UniqueID = SaveHotkeyHandler(CurrentKey, false);
 				DoBottomButtons();
 			} catch(Exception ex) {
-				MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
+				MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
 				MTError.AddError(e1);
 			}
 		}
@@ -501,7 +501,7 @@ namespace PRIRONOR.SettingsUI {
 					SaveHotkeyHandler(CurrentKey, true);
 				}
 			} catch(Exception ex) {
-				MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
+				MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
 				MTError.AddError(e1);
 			}
 		}
@@ -532,7 +532,7 @@ namespace PRIRONOR.SettingsUI {
 				CurrentKey.UniqueID = SaveHotkeyHandler(CurrentKey, true);
 				this.Close();
 			} catch(Exception ex) {
-				MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Software, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
+				MTErrorObj e1 = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex);
 				MTError.AddError(e1);
 			}
 		}

@@ -31,7 +31,7 @@ namespace PRIRONOR.Streamer
                 case StreamerNotify.LoginNeeded:
                     {
                         HasConnected = false;
-                        if (!string.IsNullOrEmpty(StreamerScript.ErrorMessage)) MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.CommError, MTErrorObj.Severities.High, MTErrorObj.Actions.None, $"Failed to log in: StreamerID={StreamerID}, InstanceID={InstanceID} for {ForStr} msg: {StreamerScript.ErrorMessage}", code: "STREAMER"));
+                        if (!string.IsNullOrEmpty(StreamerScript.ErrorMessage)) MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, $"Failed to log in: StreamerID={StreamerID}, InstanceID={InstanceID} for {ForStr} msg: {StreamerScript.ErrorMessage}", code: "STREAMER"));
                         ErrorMsg = $"Failed login: {StreamerScript.ErrorMessage}";
                         if (MTSettings.CurrentApp.InShutdown) return;
                         DialogResult result = DialogResult.Cancel;
@@ -206,7 +206,7 @@ namespace PRIRONOR.Streamer
                     }
                 case StreamerNotify.LoginFailed:
                     {
-                        if (!string.IsNullOrEmpty(StreamerScript.ErrorMessage)) MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.CommError, MTErrorObj.Severities.High, MTErrorObj.Actions.None, $"Failed to connect: StreamerID={StreamerID}, InstanceID={InstanceID} msg: {StreamerScript.ErrorMessage}", code: "STREAMER"));
+                        if (!string.IsNullOrEmpty(StreamerScript.ErrorMessage)) MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, $"Failed to connect: StreamerID={StreamerID}, InstanceID={InstanceID} msg: {StreamerScript.ErrorMessage}", code: "STREAMER"));
                         ErrorMsg = $"Failed connect: {StreamerScript.ErrorMessage}";
                         // A failed connect pauses before marking the connection lost so that the
                         // state change sees the paused status.
@@ -372,7 +372,7 @@ namespace PRIRONOR.Streamer
             }
             catch (Exception err)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.CommError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, err, "this.StreamerID - LoadDataFile: fileCODE=" + fileCODE);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, err, "this.StreamerID - LoadDataFile: fileCODE=" + fileCODE);
             }
             return null;
         }
@@ -395,7 +395,7 @@ namespace PRIRONOR.Streamer
             }
             catch (Exception err)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.CommError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, err, "this.StreamerID - LoadStringFile: fileCODE=" + FFile);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, err, "this.StreamerID - LoadStringFile: fileCODE=" + FFile);
             }
             return data;
         }
@@ -419,7 +419,7 @@ namespace PRIRONOR.Streamer
             }
             catch (Exception err)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.CommError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, err, "this.StreamerID - SaveDataFile: fileCODE=" + fileCODE);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, err, "this.StreamerID - SaveDataFile: fileCODE=" + fileCODE);
             }
             return;
         }
@@ -666,7 +666,7 @@ namespace PRIRONOR.Streamer
             }
             catch (Exception err)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.CommError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, err, StreamerID);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, err, StreamerID);
             }
             return null;
         }

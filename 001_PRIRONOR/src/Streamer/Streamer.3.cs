@@ -156,7 +156,7 @@ namespace PRIRONOR.Streamer
 									catch (Exception exp) {
 										ScriptNotify(StreamerNotify.Connecting_Error);
 
-										MTError.AddError(MTErrorObj.ErrorTypes.Streamer, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Reset, null, null, exp, StreamerID);
+										MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exp, StreamerID);
 									}
 									break;
 								case StreamerStates.Connecting:
@@ -281,7 +281,7 @@ namespace PRIRONOR.Streamer
 																// Returning when inactivity login is needed stops
 																// all further snapshot requests in this cycle.
 																if (InactivityLoginNeeded) {
-																	if (MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.General, $"STREAMER.Main(): InactivityLoginNeeded!! LastActivityTimeTicks={StreamerScript.LastActivityTimeTicks}  InactivityLoginTime={StreamerScript.InactivityLoginTime}", null, this.StreamerID);
+																	if (MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $"STREAMER.Main(): InactivityLoginNeeded!! LastActivityTimeTicks={StreamerScript.LastActivityTimeTicks}  InactivityLoginTime={StreamerScript.InactivityLoginTime}", null, this.StreamerID);
 																	ScriptNotify(StreamerNotify.InactivityLogout);
 																	break;
 																}
@@ -319,12 +319,12 @@ namespace PRIRONOR.Streamer
 										// subscription work was skipped by the timer or the limit.
 										StreamerScript.StreamIn();
 									}
-									catch (ThreadAbortException exp) { MTError.AddError(MTErrorObj.ErrorTypes.Streamer, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, exp, StreamerID); }
-									catch (Exception exp) { MTError.AddError(MTErrorObj.ErrorTypes.Streamer, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Reset, null, null, exp, StreamerID); }
+									catch (ThreadAbortException exp) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exp, StreamerID); }
+									catch (Exception exp) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exp, StreamerID); }
 									break;
 								default:
 
-									MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Streamer, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, $"UNKNOWN STREAMER STATE = {(long)_state} in StreamerID={StreamerID}, InstanceID={InstanceID}  - killing streamer", null, null, "STREAMER"));
+									MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, $"UNKNOWN STREAMER STATE = {(long)_state} in StreamerID={StreamerID}, InstanceID={InstanceID}  - killing streamer", null, null, "STREAMER"));
 
 									// Any state outside the handled set ends the loop; the finally
 									// block then marks the streamer Dead.
@@ -341,25 +341,25 @@ namespace PRIRONOR.Streamer
 						}
 						catch (ThreadAbortException exp)
 						{
-							MTError.AddError(MTErrorObj.ErrorTypes.Streamer, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, exp, $"StreamerID={StreamerID}, InstanceID={InstanceID}: Main()");
+							MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, exp, $"StreamerID={StreamerID}, InstanceID={InstanceID}: Main()");
 							// A thread abort leaves the loop; other exceptions are logged and the
 							// loop carries on.
 							break;
 						}
 						catch (IOException exp)
 						{
-							MTError.AddError(MTErrorObj.ErrorTypes.Streamer, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, exp, $"StreamerID={StreamerID}, InstanceID={InstanceID}: Main()");
+							MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exp, $"StreamerID={StreamerID}, InstanceID={InstanceID}: Main()");
 						}
 						catch (Exception exp) {
 							MTErrorObj.Actions errorAction = MTErrorObj.Actions.Log;
 							// Message dialogs are suppressed when there is no dashboard and no
 							// layout reload is in progress.
-							if (!MTSettings.CurrentApp.InLayoutReload && (MTSettings.CurrentApp.Logo?.Dashboard == null)) errorAction |= MTErrorObj.Actions.SuppressMessageDialog;
-							MTError.AddError(MTErrorObj.ErrorTypes.Streamer, MTErrorObj.Severities.Fatal, errorAction, null, null, exp);
+							if (!MTSettings.CurrentApp.InLayoutReload && (MTSettings.CurrentApp.Logo?.Dashboard == null)) errorAction |= MTErrorObj.Actions.ShowToUser;
+							MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, errorAction, null, null, exp);
 						}
 					}
 				}
-				catch (System.Threading.ThreadAbortException exp) { MTError.AddError(MTErrorObj.ErrorTypes.Streamer, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, exp, $"StreamerID={StreamerID}, InstanceID={InstanceID}: Main()"); }
+				catch (System.Threading.ThreadAbortException exp) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, exp, $"StreamerID={StreamerID}, InstanceID={InstanceID}: Main()"); }
 			}
 			finally
 			{

@@ -58,7 +58,7 @@ namespace PRIRONOR.Streamer
 						string _implied_ = null;
 						_implied_ = $" current Imb={totalCurrentImplied}";
 
-						MTError.WriteLine(MTErrorObj.ErrorTypes.Simple, $"STREAMER.DoSTreamingSubChanges: InstanceID={InstanceID}, ForTrading={ForTrading}, current L1={totalCurrentL1}, current L2={totalCurrentL2},{_implied_} MAX L1 | 2 | News={maxConcurrentChartFago} | {maxConcurrentChartHago} | {maxConcurrentChartMago} \r\n\t ADD LIST={StreamerSymbol.GetListString(addList, 2, "~")},\r\n\t DELETE LIST={StreamerSymbol.GetListString(deleteList, 2, "`")}\r\n", null, this.StreamerID);
+						MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $"STREAMER.DoSTreamingSubChanges: InstanceID={InstanceID}, ForTrading={ForTrading}, current L1={totalCurrentL1}, current L2={totalCurrentL2},{_implied_} MAX L1 | 2 | News={maxConcurrentChartFago} | {maxConcurrentChartHago} | {maxConcurrentChartMago} \r\n\t ADD LIST={StreamerSymbol.GetListString(addList, 2, "~")},\r\n\t DELETE LIST={StreamerSymbol.GetListString(deleteList, 2, "`")}\r\n", null, this.StreamerID);
 					}
 
 					List<string> impliedQuotesInNeeded = new List<string>();
@@ -161,7 +161,7 @@ namespace PRIRONOR.Streamer
 								}
 								catch (ArgumentException ae)
 								{
-									MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.High, MTErrorObj.Actions.InvalidResult, null, null, ae, "DoStreamingSubChanges - DUP L1OtherSymbolsAndData!! for " + symData.Symbol);
+									MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ae, "DoStreamingSubChanges - DUP L1OtherSymbolsAndData!! for " + symData.Symbol);
 								}
 
 								// If in new list, still need to register
@@ -332,7 +332,7 @@ namespace PRIRONOR.Streamer
 						{
 							if (MTLogging.Level(10))
 							{
-								MTError.WriteLine(MTErrorObj.ErrorTypes.Simple, $"STREAMER.DoSTreamingSubChanges: InactivityLoginNeeded!! LastActivityTimeTicks={StreamerScript.LastActivityTimeTicks}  InactivityLoginTime={StreamerScript.InactivityLoginTime}", null, StreamerID);
+								MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $"STREAMER.DoSTreamingSubChanges: InactivityLoginNeeded!! LastActivityTimeTicks={StreamerScript.LastActivityTimeTicks}  InactivityLoginTime={StreamerScript.InactivityLoginTime}", null, StreamerID);
 							}
 
 							// will notify SubManager so that when we are back this will be handled...
@@ -396,18 +396,18 @@ namespace PRIRONOR.Streamer
 				if (_killit)
 					return;
 
-				MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.High, MTErrorObj.Actions.EmailAdmin, null, null, e, "DoStreamingSubChanges");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, "DoStreamingSubChanges");
 			}
 			catch (Exception e)
 			{
 				if (_killit)
 					return;
 
-				MTErrorObj.Actions actions = MTErrorObj.Actions.InvalidResult;
+				MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
 				// Stop is added to the error actions unless the app is shutting down.
 				actions |=
-					  !MTSettings.CurrentApp.InShutdown ? MTErrorObj.Actions.Stop : MTErrorObj.Actions.NONE;
-				MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.High, actions, null, null, e, "DoStreamingSubChanges");
+					  !MTSettings.CurrentApp.InShutdown ? MTErrorObj.Actions.Log : MTErrorObj.Actions.None;
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, e, "DoStreamingSubChanges");
 			}
 		}
 
@@ -455,7 +455,7 @@ namespace PRIRONOR.Streamer
 			{
 				if (MTLogging.Level(10))
 				{
-					MTError.WriteLine(MTErrorObj.ErrorTypes.Simple, $"STREAMER.DoBackfills: CHECKING: NumActiveBackfills={bfs.NumActiveBackfills}, maxConcurrentBF={maxConcurrentBF}", null, StreamerID);
+					MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $"STREAMER.DoBackfills: CHECKING: NumActiveBackfills={bfs.NumActiveBackfills}, maxConcurrentBF={maxConcurrentBF}", null, StreamerID);
 				}
 				// Cleared here, so the shutdown log inside the loop below never fires on this
 				// pass.
@@ -475,7 +475,7 @@ namespace PRIRONOR.Streamer
 					{
 						if (MTLogging.Level(10))
 						{
-							MTError.WriteLine(MTErrorObj.ErrorTypes.Simple, $"STREAMER.DoBackfills: InactivityLoginNeeded!! LastActivityTimeTicks={StreamerScript.LastActivityTimeTicks}  InactivityLoginTime={StreamerScript.InactivityLoginTime}", null, StreamerID);
+							MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $"STREAMER.DoBackfills: InactivityLoginNeeded!! LastActivityTimeTicks={StreamerScript.LastActivityTimeTicks}  InactivityLoginTime={StreamerScript.InactivityLoginTime}", null, StreamerID);
 						}
 
 						// will notify SubManager so that when we are back this will be handled...
@@ -501,7 +501,7 @@ namespace PRIRONOR.Streamer
 						{
 							if (MTLogging.Level(10))
 							{
-								MTError.WriteLine(MTErrorObj.ErrorTypes.Simple, $"SKIPPING (Already Active) REQ {BF.Sub} for {BF.Symbol} {BF.BackfillStartDate}, {bfs.NumActiveBackfills}, {maxConcurrentBF}", null, "STREAMER (" + StreamerID + "): DoBackfill");
+								MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $"SKIPPING (Already Active) REQ {BF.Sub} for {BF.Symbol} {BF.BackfillStartDate}, {bfs.NumActiveBackfills}, {maxConcurrentBF}", null, "STREAMER (" + StreamerID + "): DoBackfill");
 							}
 
 							// A symbol already being backfilled for this instance is dropped from
@@ -561,7 +561,7 @@ namespace PRIRONOR.Streamer
 										{
 											if (MTLogging.Level(10))
 											{
-												MTError.WriteLine(MTErrorObj.ErrorTypes.Simple, $"DOBACKFILLS: SKIPPING AUTO BACKFILL for {BF.Symbol}. No Gaps. MinStartDate={dt}", null, StreamerID);
+												MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $"DOBACKFILLS: SKIPPING AUTO BACKFILL for {BF.Symbol}. No Gaps. MinStartDate={dt}", null, StreamerID);
 											}
 
 											ActiveBackfillManager.Current.BackfillFinished(BF, InstanceID, true);
@@ -606,7 +606,7 @@ namespace PRIRONOR.Streamer
 
 						if (MTLogging.Level(10))
 						{
-							MTError.WriteLine(MTErrorObj.ErrorTypes.Simple, $"Starting REQ {BF.Sub} for {BF.Symbol}, {bfs.NumActiveBackfills}, {maxConcurrentBF}, {(dt == DateTime.MinValue ? "FULL" : "AUTO " + dt)} ORIGBFStartDate={BF.BackfillStartDate}", null, $"STREAMER ({StreamerID}): DoBackfill");
+							MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $"Starting REQ {BF.Sub} for {BF.Symbol}, {bfs.NumActiveBackfills}, {maxConcurrentBF}, {(dt == DateTime.MinValue ? "FULL" : "AUTO " + dt)} ORIGBFStartDate={BF.BackfillStartDate}", null, $"STREAMER ({StreamerID}): DoBackfill");
 						}
 
 						// The token source is handed to ActiveBackfillManager, so the backfill can
@@ -635,13 +635,13 @@ namespace PRIRONOR.Streamer
 
 						if (MTLogging.Level(10))
 						{
-							MTError.WriteLine(MTErrorObj.ErrorTypes.Simple, $"Finished REQ {BF.Sub} for {BF.Symbol}, {bfs.NumActiveBackfills}, {maxConcurrentBF}", null, $"STREAMER ({StreamerID}): DoBackfill");
+							MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $"Finished REQ {BF.Sub} for {BF.Symbol}, {bfs.NumActiveBackfills}, {maxConcurrentBF}", null, $"STREAMER ({StreamerID}): DoBackfill");
 						}
 					}
 					else
 					{
 						if (MTLogging.Level(10))
-							MTError.WriteLine(MTErrorObj.ErrorTypes.Simple, $"STREAMER.DoBackfills: NO SYMBOL FOUND!!! should not happen since count was > 0", null, StreamerID);
+							MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $"STREAMER.DoBackfills: NO SYMBOL FOUND!!! should not happen since count was > 0", null, StreamerID);
 
 						return;
 					}

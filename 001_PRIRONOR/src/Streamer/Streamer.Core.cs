@@ -251,7 +251,7 @@ namespace PRIRONOR.Streamer
 			if (StreamerScript is IDisposable d)
 			{
 				try { d.Dispose(); }
-				catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Streamer, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, StreamerID); }
+				catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, StreamerID); }
 			}
 			Status = StreamerStatus.Killed;
 		}
@@ -419,7 +419,7 @@ namespace PRIRONOR.Streamer
 			try { return (string)mi.Invoke(StreamerScript, new object[] { currency }); }
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Streamer, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, $"CryptoGetDepositAddress {StreamerID}");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, $"CryptoGetDepositAddress {StreamerID}");
 				return null;
 			}
 		}
@@ -520,7 +520,7 @@ namespace PRIRONOR.Streamer
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Streamer, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, $"UpdateValidatedPasswords {StreamerID}");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, $"UpdateValidatedPasswords {StreamerID}");
 			}
 		}
 
@@ -536,7 +536,7 @@ namespace PRIRONOR.Streamer
 				try { _accounts = ts.GetAccounts() ?? new List<KeyVal>(); }
 				catch (Exception ex)
 				{
-					MTError.AddError(MTErrorObj.ErrorTypes.Streamer, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, $"GetAccounts {StreamerID}");
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, $"GetAccounts {StreamerID}");
 					return _accounts ?? new List<KeyVal>();
 				}
 				if (UserSiteInfo is TradeSettingsUser tsu) tsu.UpdateAccounts(_accounts);
@@ -664,7 +664,7 @@ namespace PRIRONOR.Streamer
 				}
 				catch (Exception ex)
 				{
-					MTError.AddError(MTErrorObj.ErrorTypes.Streamer, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, null, null, ex, $"DoTradeCommands {StreamerID}");
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, $"DoTradeCommands {StreamerID}");
 					MTTradeManager.Current.NotifyCommandCompleted(StreamerID, new TradeCmdNotifyEventArgs(cmd, false, ex.Message));
 				}
 			}

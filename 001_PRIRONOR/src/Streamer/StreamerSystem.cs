@@ -200,12 +200,12 @@ namespace PRIRONOR.Streamer
 			}
 			catch (RuntimeCompileException rce)
 			{
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify,
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser,
 					null, rce.CompileErrorsStr, rce, $"Site script of {site.ID}: {file}"));
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Notify,
+				MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser,
 					null, null, ex, $"Site script of {site.ID}: {file}"));
 			}
 			return null;

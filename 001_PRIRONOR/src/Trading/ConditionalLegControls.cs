@@ -93,7 +93,7 @@ namespace PRIRONOR.Trading
                      }
                      break;
                   case OrderType.StopMarket:
-                  case OrderType.Stop_Limit:
+                  case OrderType.StopLimit:
                      {
                      labelPrice1.Text = "Stop";
                      ShowPrice1(true);
@@ -115,7 +115,7 @@ namespace PRIRONOR.Trading
                      labelPrice1.Text = "Offset Tk";
                      }
                      break;
-                  case OrderType.TStop_Limit:
+                  case OrderType.TStopLimit:
                      {
                      labelPrice1.Text = "Offset";
                      }
@@ -158,13 +158,13 @@ namespace PRIRONOR.Trading
                      ShowPrice2(false);
                      }
                      break;
-                  case OrderType.Stop_Limit:
+                  case OrderType.StopLimit:
                      {
                      labelPrice2.Text = "Limit";
                      ShowPrice2(true);
                      }
                      break;
-                  case OrderType.TStop_Limit:
+                  case OrderType.TStopLimit:
                      {
                      labelPrice2.Text = "Limit Offset";
                      ShowPrice2(true);
@@ -220,11 +220,11 @@ namespace PRIRONOR.Trading
                            {
                            // Stop and Stop_Limit share the stop price in field 1, so moving
                            // between them keeps the stop the user entered.
-                           if (lastDefaultOrderType != OrderType.Stop_Limit)
+                           if (lastDefaultOrderType != OrderType.StopLimit)
                               setStp = true;
                            }
                            break;
-                        case OrderType.Stop_Limit:
+                        case OrderType.StopLimit:
                            {
                            // Stop_Limit always reloads the second field's limit default, even when
                            // the stop price in field 1 is kept.
@@ -237,7 +237,7 @@ namespace PRIRONOR.Trading
                         case OrderType.OnePartial:
                         case OrderType.TStop:
                         case OrderType.TStopTick:
-                        case OrderType.TStop_Limit:
+                        case OrderType.TStopLimit:
                            {
                            setTStpLimit = true;
                            }
@@ -383,7 +383,7 @@ namespace PRIRONOR.Trading
                                  numPrice1.Value = leg.StopPrice;
                                  numPrice1.SetCustomIncrement(1);
                                  break;
-                              case OrderType.TStop_Limit:
+                              case OrderType.TStopLimit:
                                  numPrice1.Value = leg.StopPrice;
                                  switch (leg.LimitPriceType)
                                     {
@@ -543,7 +543,7 @@ namespace PRIRONOR.Trading
                                     numPrice1.Value = (long)(delta / Parent.CurrentMinTickSize);
                                  numPrice1.SetCustomIncrement(1);
                                  break;
-                              case OrderType.TStop_Limit:
+                              case OrderType.TStopLimit:
                                  if (leg.LimitPriceType == OrderPriceType.OffsetPoints)
                                     {
                                     isPercentMode = true;
@@ -569,7 +569,7 @@ namespace PRIRONOR.Trading
                         case OrderType.StopMarket:
                            numPrice1.Value = -Convert.ToDecimal(numPrice1.Value);
                            break;
-                        case OrderType.Stop_Limit:
+                        case OrderType.StopLimit:
                            numPrice1.Value = -Convert.ToDecimal(numPrice1.Value);
                            numPrice2.Value = -Convert.ToDecimal(numPrice2.Value);
                            break;
@@ -598,7 +598,7 @@ namespace PRIRONOR.Trading
             {
             // Any failure while laying out the controls is logged instead of thrown, so the ticket
             // stays usable.
-            MTError.AddError(ErrorTypes.Programmer, Severities.Major, Actions.Error, null, null, e, null);
+            MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, e, null);
             }
          }
 
@@ -689,7 +689,7 @@ namespace PRIRONOR.Trading
                   leg.StopPriceType = OrderPriceType.OffsetPercent;
                }
                break;
-            case OrderType.TStop_Limit:
+            case OrderType.TStopLimit:
                {
                leg.StopPrice = numEditGetValue(numPrice1, leg.StopPrice);
                if (numPrice1.EntryModePercent)
@@ -709,7 +709,7 @@ namespace PRIRONOR.Trading
                leg.StopPrice = numEditGetValue(numPrice1, leg.StopPrice) * 100;
                }
                break;
-            case OrderType.Stop_Limit:
+            case OrderType.StopLimit:
             case OrderType.TStop_LOC:
                {
                if (useOffsets)

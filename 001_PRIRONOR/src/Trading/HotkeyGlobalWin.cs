@@ -60,7 +60,7 @@ namespace PRIRONOR.Trading
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, "HotkeyGlobalWin.Start", null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, "HotkeyGlobalWin.Start", null, ex);
                     return;
                 }
                 finally

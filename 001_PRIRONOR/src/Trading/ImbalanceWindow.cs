@@ -163,7 +163,7 @@ namespace PRIRONOR.Trading
                 catch (Exception ex)
                 {
                     if (!IsClosed)
-                        MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log, "ImbalanceWindow.RefreshSymbols", null, ex);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, "ImbalanceWindow.RefreshSymbols", null, ex);
                 }
             }, "ImbalanceWindow - refresh symbols", null, GetSyncContext);
         }

@@ -111,7 +111,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Urgent, MTErrorObj.Actions.Log, "uncaught exception in MTLocateReservePictureBox.Notify: " + ex.Message, null, ex, "MTLocateReservePictureBox");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, "uncaught exception in MTLocateReservePictureBox.Notify: " + ex.Message, null, ex, "MTLocateReservePictureBox");
             }
         }
 

@@ -142,7 +142,7 @@ namespace PRIRONOR.Trading
                 if (newValue > 0)
                 {
                     // Only whole quantities for non-crypto symbols
-                    if (MTSymbolContract.GetSymbolType(symbol) != SymbolType.CRYPTO)
+                    if (MTSymbolContract.GetSymbolType(symbol) != SymbolType.Crypto)
                         newValue = Math.Max(1, newValue.MTTruncate(0));
 
                     Value = newValue;

@@ -424,7 +424,7 @@ namespace PRIRONOR.Trading
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.MTCustomCode, MTErrorObj.Severities.UserMessage, MTErrorObj.Actions.ShowToUser, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 			}
 		}
 
@@ -575,7 +575,7 @@ namespace PRIRONOR.Trading
 					{
 						symbol = new Shared.MTSymbolContract()
 						{
-							SymbolType = Shared.SymbolType.Forex
+							SymbolType = Shared.SymbolType.Cash
 						};
 					}
 					// OffsetPT holds a percent, so base 50 with amount 2 gives 50 * 1.02 = 51.
@@ -631,11 +631,11 @@ namespace PRIRONOR.Trading
 				 }
 				 catch (Exception e)
 				 {
-					 MTError.AddError(MTErrorObj.ErrorTypes.MTCustomCode, MTErrorObj.Severities.Error
-						 , MTErrorObj.Actions.GeneralNonBlocking
+					 MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High
+						 , MTErrorObj.Actions.Log
 						 , exception: e);
 				 }
-			 }, null, ParentForm.PostErrorCount > 5 ? MTErrorObj.Actions.GeneralForPopupsThatDontNeedApp : MTErrorObj.Actions.GeneralNonBlocking);
+			 }, null, ParentForm.PostErrorCount > 5 ? MTErrorObj.Actions.ShowToUser : MTErrorObj.Actions.Log);
 		}
 
 		private void OffsetField_EntryModeChanged(object sender, EventArgs e)
@@ -832,7 +832,7 @@ namespace PRIRONOR.Trading
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.MTCustomCode, MTErrorObj.Severities.UserMessage, MTErrorObj.Actions.ShowToUser, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 			}
 		}
 
@@ -888,7 +888,7 @@ namespace PRIRONOR.Trading
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.MTCustomCode, MTErrorObj.Severities.Error, MTErrorObj.Actions.GeneralForPopupsThatDontNeedApp, exception: ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, exception: ex);
 			}
 		}
 

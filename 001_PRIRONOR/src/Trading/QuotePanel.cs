@@ -189,7 +189,7 @@ namespace PRIRONOR.Trading
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.DiscardError, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
                 }
             }
             UpdateDisplay();
@@ -206,7 +206,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.System, MTErrorObj.Severities.Moderate, MTErrorObj.Actions.DiscardError, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.None, null, null, ex);
             }
             _subSymbol = null;
             _subID = 0;

@@ -321,24 +321,24 @@ namespace PRIRONOR.Trading
                 }
                 catch (System.InvalidOperationException e)
                 {
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.Build, null, null, e);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
                     MTError.AddError(err);
                 }
                 catch (Exception e)
                 {
                     string logInfo = $"colIndex={colIndex}, NumViewColumns={numViewCols}, NumColumnsCreated={numViewPlusColsCreated}, NumActualColumns={numGridColsCreated}, Grid.Cols.Count={Grid.Cols.Count}";
 
-                    MTErrorObj.Actions actions = MTErrorObj.Actions.LogToFile;
+                    MTErrorObj.Actions actions = MTErrorObj.Actions.Log;
                     // On the first failure the error is only logged and the build is run once more
                     // with callCount 1. A second failure is also reported to the database and
                     // server and is not retried, so recursion stops at two attempts.
                     if (callCount > 0)
                     {
-                        actions |= MTErrorObj.Actions.Database | MTErrorObj.Actions.Server;
+                        actions |= MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
                     }
                     else needsReset = true;
 
-                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, actions, null, null, e, logInfo);
+                    MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, actions, null, null, e, logInfo);
                     MTError.AddError(err);
                 }
                 finally
@@ -548,7 +548,7 @@ namespace PRIRONOR.Trading
                 // Errors raised while the window is closing or disposed are dropped, not shown.
                 if (IsClosed || IsDisposed) return;
 
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e);
             }
         }
 
@@ -652,11 +652,11 @@ namespace PRIRONOR.Trading
             }
             catch (InvalidOperationException e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.LogToFile, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e);
             }
         }
 
@@ -714,11 +714,11 @@ namespace PRIRONOR.Trading
             }
             catch (InvalidOperationException e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.LogToFile, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e);
             }
         }
 
@@ -875,7 +875,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception Er)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error,MTErrorObj.Actions.Display, null, null, Er);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,MTErrorObj.Actions.ShowToUser, null, null, Er);
             }
             // Only a change to a single account sets changesMade. ALL, NONE and SYNCED already
             // raise their own notifications inside the switch.
@@ -969,7 +969,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception er)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, null, null, er);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, er);
             }
         }
 
@@ -1128,7 +1128,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.Build, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -1233,9 +1233,9 @@ namespace PRIRONOR.Trading
             }
             catch (Exception er)
             {
-                MTErrorObj.ErrorTypes type = MTErrorObj.ErrorTypes.Exception;
-                MTErrorObj.Severities severity = MTErrorObj.Severities.Error;
-                MTErrorObj.Actions actions = MTErrorObj.Actions.Display;
+                MTErrorObj.ErrorTypes type = MTErrorObj.ErrorTypes.Error;
+                MTErrorObj.Severities severity = MTErrorObj.Severities.High;
+                MTErrorObj.Actions actions = MTErrorObj.Actions.ShowToUser;
                 Exception ex = er;
                 string logInfo = string.Format("TradeAdminBase - Cleanup onFormClosed - Streamer Unsubscribe. Form: {0}", this.Name);
                 string UniqueID = "CLEANUP";
@@ -1295,7 +1295,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.Display, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e);
             }
         }
 

@@ -461,7 +461,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(ErrorTypes.Trading, Severities.Error, Actions.Config, null, null, ex, "TradeBalancesUC.POPULATE");
+                MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex, "TradeBalancesUC.POPULATE");
             }
             finally
             {
@@ -488,7 +488,7 @@ namespace PRIRONOR.Trading
                 r.UserData = rec;
             } catch (Exception ex)
             {
-                MTErrorObj err = new MTErrorObj(ErrorTypes.Trading, Severities.Error, Actions.Config, null, null, ex, null);
+                MTErrorObj err = new MTErrorObj(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }
         }

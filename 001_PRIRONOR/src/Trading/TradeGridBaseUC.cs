@@ -131,11 +131,11 @@ namespace PRIRONOR.Trading
 			}
 			catch (ArgumentException exc)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Cancel, null, null, exc, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exc, null);
 			}
 			catch (Exception exc)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Process, null, null, exc, null);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, exc, null);
 			}
 		}
 

@@ -518,7 +518,7 @@ namespace PRIRONOR.Trading
                 numPrice1.SetCultureInfo(MTSettings.AppCulture);
                 numPrice2.SetCultureInfo(MTSettings.AppCulture);
                 numQTY.SetCultureInfo(MTSettings.AppCulture);
-            }, null, MTErrorObj.Actions.Display);
+            }, null, MTErrorObj.Actions.ShowToUser);
         }
 
 
@@ -580,7 +580,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Update, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -638,7 +638,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Update, "UpdateSavedOrder error. Orig JSON: " + rec.JSON.ToString(), null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, "UpdateSavedOrder error. Orig JSON: " + rec.JSON.ToString(), null, ex);
             }
             return true;
         }
@@ -940,7 +940,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Update, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
             finally
             {
@@ -1121,7 +1121,7 @@ namespace PRIRONOR.Trading
                 var symbolPref = acctSettings.GetTypePrefs(TabSymbolType);
                 // When there is no preference for the tab's symbol type and the tab accepts any
                 // type, the first preference set is used.
-                if (symbolPref == null && TabSymbolType == SymbolType.STAny)
+                if (symbolPref == null && TabSymbolType == SymbolType.Any)
                     symbolPref = acctSettings.TA_TypePrefs.FirstOrDefault();
                 if (symbolPref != null)
                 {
@@ -1998,7 +1998,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Adjust, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -2069,8 +2069,8 @@ namespace PRIRONOR.Trading
 
                 switch (symbolType)
                 {
-                    case SymbolType.STStock:
-                    case SymbolType.STSingleStockOpt:
+                    case SymbolType.Stock:
+                    case SymbolType.Option:
                         // Stocks and single-stock options round the display size to the nearest
                         // 10. A nonzero entry that rounds to zero becomes 10. For example, 4
                         // becomes 10, 14 becomes 10 and 15 becomes 20.
@@ -2203,7 +2203,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
         }
 
@@ -2243,7 +2243,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Update, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -2289,7 +2289,7 @@ namespace PRIRONOR.Trading
                     {
                         _updateRouteSkipSeparator(targetIndex);
                     }
-                }, null, MTErrorObj.Actions.Display);
+                }, null, MTErrorObj.Actions.ShowToUser);
             }
         }
 
@@ -2366,7 +2366,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Adjust, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
             return newInst;
         }
@@ -2388,7 +2388,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Adjust, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -2504,7 +2504,7 @@ namespace PRIRONOR.Trading
                         var matchSymbolContract = new MTSymbolContract(leg.Symbol);
                         // During layout the symbol comes from the order. A symbol whose type does
                         // not match this tab's symbol type is blanked rather than shown.
-                        if (TabSymbolType != SymbolType.STAny && TabSymbolType != matchSymbolContract.SymbolType)
+                        if (TabSymbolType != SymbolType.Any && TabSymbolType != matchSymbolContract.SymbolType)
                         {
                             txtSymbol.Value = "";
                             return;
@@ -2679,11 +2679,11 @@ namespace PRIRONOR.Trading
                 }
                 catch (ArgumentException ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Submit, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Adjust, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                 }
             }
             finally
@@ -2702,7 +2702,7 @@ namespace PRIRONOR.Trading
                                 {
                                     EnableSubmitButtons(null, true);
                                 }
-                            }, null, MTErrorObj.Actions.Display))
+                            }, null, MTErrorObj.Actions.ShowToUser))
                         {
                             MTDelayedAction.DelayedAction(10, () =>
                             {
@@ -2819,7 +2819,7 @@ namespace PRIRONOR.Trading
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display, null, null, ex);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
                     }
                 });
                 if (string.IsNullOrWhiteSpace(newValue))
@@ -2847,7 +2847,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
         }
 
@@ -2872,7 +2872,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
         }
 
@@ -2889,7 +2889,7 @@ namespace PRIRONOR.Trading
                 {
                     switch (MTSymbolContract.GetSymbolType(TradeParent.QuoteSymbolData?.Symbol))
                     {
-                        case SymbolType.STCoins:
+                        case SymbolType.Crypto:
                         case SymbolType.CryptoFut:   // swaps (perpetuals)
                             isCrypto = true;
                             break;
@@ -2944,7 +2944,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser,
                     null, null, ex, $"IsRetry={IsRetry}, INNER EX: {(ex.InnerException == null ? "" : ex.InnerException.ToString() + "\r\n")}");
             }
             return false;
@@ -3389,7 +3389,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Update, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 

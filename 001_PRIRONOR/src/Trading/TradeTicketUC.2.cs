@@ -76,7 +76,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.Display, MTErrorObj.Actions.Log, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, e);
             }
 
         }
@@ -159,7 +159,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.Display, MTErrorObj.Actions.Log, "UpdateSavedOrder error. Orig JSON: " + rec.JSON.ToString(), null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, "UpdateSavedOrder error. Orig JSON: " + rec.JSON.ToString(), null, ex);
             }
             // True is returned even when the update throws. The exception is only logged, together
             // with the original JSON.
@@ -456,7 +456,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.Display, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
             finally
             {
@@ -615,7 +615,7 @@ namespace PRIRONOR.Trading
                 // it only when options are supported and the ticket is not crypto.
                 if (ts == null)
                     return true;
-                else if (ts.SymbolType == SymbolType.Equity)
+                else if (ts.SymbolType == SymbolType.Stock)
                 {
                     if (TradeParent != null && (TradeParent.IsCryptoSite || TradeParent.IsCryptoCurrency))
                         return false;
@@ -719,7 +719,7 @@ namespace PRIRONOR.Trading
 
                 if (account.TA_TypePrefs == null) account.InitTypePrefs();
                 TradeAccountTypePrefs typePrefs = account.GetTypePrefs(this.TabSymbolType);
-                if (typePrefs == null && this.TabSymbolType == SymbolType.Equity)
+                if (typePrefs == null && this.TabSymbolType == SymbolType.Stock)
                     typePrefs = account.TA_TypePrefs.FirstOrDefault();    // first could be option, but we need to show something
                 if (typePrefs != null)
                 {

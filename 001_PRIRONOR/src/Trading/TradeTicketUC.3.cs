@@ -259,7 +259,7 @@ namespace PRIRONOR.Trading
 
                 switch (rl_leg.OrderType)
                 {
-                    case OrderType.NONE:
+                    case OrderType.None:
                         break;
                     case OrderType.Market:
                         showTIF = false;
@@ -382,7 +382,7 @@ namespace PRIRONOR.Trading
                 {
                     switch (rl_leg.TIF)
                     {
-                        case OrderTimeInForce.DAY:
+                        case OrderTimeInForce.Day:
                             showDateTIF = true;
                             break;
                         case OrderTimeInForce.GTC:
@@ -574,7 +574,7 @@ namespace PRIRONOR.Trading
 
             switch (leg.OrderType)
             {
-                case OrderType.NONE:
+                case OrderType.None:
                     break;
                 case OrderType.Market:
                     break;
@@ -818,7 +818,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception err)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.OrderEntry, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Modify, null, null, err);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, err);
             }
         }
 
@@ -892,8 +892,8 @@ namespace PRIRONOR.Trading
 
                 switch (leg.Symbol.GetSymbolType())
                 {
-                    case SymbolType.Futu:
-                    case SymbolType.Opts:
+                    case SymbolType.Future:
+                    case SymbolType.Option:
                         // Round to the nearest multiple of 10, e.g. 47 becomes 50 and 44 becomes
                         // 40; the double cast is needed because Math.Round on a double gives a
                         // double, which is then cast to int.

@@ -141,7 +141,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
         }
 
@@ -179,7 +179,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Update, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -225,7 +225,7 @@ namespace PRIRONOR.Trading
                     {
                         _updateRouteSkipSeparator(targetIndex);
                     }
-                }, null, MTErrorObj.Actions.Display);
+                }, null, MTErrorObj.Actions.ShowToUser);
             }
         }
 
@@ -301,7 +301,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Adjust, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
             return newInst;
         }
@@ -323,7 +323,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Adjust, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -439,7 +439,7 @@ namespace PRIRONOR.Trading
                         var matchSymbolContract = new MTSymbolContract(leg.Symbol);
                         // During layout the symbol comes from the order. A symbol whose type does
                         // not match this tab's symbol type is blanked rather than shown.
-                        if (TabSymbolType != SymbolType.STAny && TabSymbolType != matchSymbolContract.SymbolType)
+                        if (TabSymbolType != SymbolType.Any && TabSymbolType != matchSymbolContract.SymbolType)
                         {
                             txtSymbol.Value = "";
                             return;
@@ -579,11 +579,11 @@ namespace PRIRONOR.Trading
                 }
                 catch (ArgumentException ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Submit, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Adjust, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                 }
             }
             finally
@@ -602,7 +602,7 @@ namespace PRIRONOR.Trading
                                 {
                                     EnableSubmitButtons(null, true);
                                 }
-                            }, null, MTErrorObj.Actions.Display))
+                            }, null, MTErrorObj.Actions.ShowToUser))
                         {
                             MTDelayedAction.DelayedAction(10, () =>
                             {
@@ -710,7 +710,7 @@ namespace PRIRONOR.Trading
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display, null, null, ex);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
                     }
                 });
                 if (string.IsNullOrWhiteSpace(newValue))
@@ -738,7 +738,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
         }
 
@@ -762,7 +762,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Display, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
         }
 
@@ -777,7 +777,7 @@ namespace PRIRONOR.Trading
                 {
                     switch (MTSymbolContract.GetSymbolType(TradeParent.QuoteSymbolData?.Symbol))
                     {
-                        case SymbolType.STCoins:
+                        case SymbolType.Crypto:
                         case SymbolType.CryptoFut:   // swaps (perpetuals)
                             isCrypto = true;
                             break;

@@ -570,7 +570,7 @@ namespace PRIRONOR.Trading
                 numLeg1Price2.SetCultureInfo(MTSettings.AppCulture);
                 numLeg2Price1.SetCultureInfo(MTSettings.AppCulture);
                 numLeg2Price2.SetCultureInfo(MTSettings.AppCulture);
-            }, null, MTErrorObj.Actions.Ignore);
+            }, null, MTErrorObj.Actions.None);
         }
 
         public Control ToolTipAnchor { get { return labOrderStatus; } }

@@ -242,7 +242,7 @@ namespace PRIRONOR.Trading
                                     case OrderType.StopLimit:
                                     case OrderType.TradeTheBid:
                                         newLegs[i].LimitPrice = newLegs[i].LimitPrice - baseprice;
-                                        newLegs[i].LimitPriceType = OrderPriceType.Variable;
+                                        newLegs[i].LimitPriceType = OrderPriceType.OffsetPoints;
                                         break;
                                     default:
                                         break;
@@ -256,7 +256,7 @@ namespace PRIRONOR.Trading
                                     case OrderType.StopLimit:
                                     case OrderType.TradeTheBid:
                                         newLegs[i].StopPrice = newLegs[i].StopPrice - baseprice;
-                                        newLegs[i].StopPriceType = OrderPriceType.Variable;
+                                        newLegs[i].StopPriceType = OrderPriceType.OffsetPoints;
                                         break;
                                     default:
                                         break;
@@ -404,7 +404,7 @@ namespace PRIRONOR.Trading
 			}
 			catch (Exception e)
 			{
-				MTError.AddError(ErrorTypes.UI, Severities.Error, Actions.Report, null, null, e);
+				MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, e);
 			}
 			finally
 			{
@@ -470,7 +470,7 @@ namespace PRIRONOR.Trading
 				// Also unpaused on exceptions, for the same reason.
 				if (UpdateQuotePanelPause)
 					quotePanel.PauseNotify(false);
-				MTError.AddError(ErrorTypes.UI, Severities.Error, Actions.Report, null, null, e);
+				MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, e);
 			}
 		}
         //******************************************************************************
@@ -526,13 +526,13 @@ namespace PRIRONOR.Trading
 			if (ShowCompact)
 				return 3;
             MTTradeTicketSettings settings = GetTicketSettings(_lastSettingsSymbolType);
-            var tabSymbolType = SymbolType.NA;
+            var tabSymbolType = SymbolType.Any;
             if (settings != null)
             {
                 tabSymbolType = settings.SymbolType;
 				ribCBShowDisplaySize.Visible = settings.DisplaySizeEnabled;
             }
-            if(tabSymbolType == SymbolType.NA)
+            if(tabSymbolType == SymbolType.Any)
             {
                 return 3;
             }
@@ -596,7 +596,7 @@ namespace PRIRONOR.Trading
 			InSelectTab = true;
 			try
 			{
-                SymbolType newTabType = SymbolType.NA;
+                SymbolType newTabType = SymbolType.Any;
                 C1DockingTabPage newPage = null;
 				switch (index)
 				{
@@ -614,7 +614,7 @@ namespace PRIRONOR.Trading
                         break;
                     case 3:
 						newPage = TabPageAny;
-                        newTabType = SymbolType.NA;
+                        newTabType = SymbolType.Any;
                         break;
 					default:
 						break;
@@ -732,7 +732,7 @@ namespace PRIRONOR.Trading
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(ErrorTypes.UI, Severities.Error, Actions.Report, null, null, ex);
+				MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex);
 			}
 			finally
 			{
@@ -791,7 +791,7 @@ namespace PRIRONOR.Trading
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(ErrorTypes.UI, Severities.Error, Actions.AddLog, null, null, ex);
+				MTError.AddError(ErrorTypes.Error, Severities.High, Actions.Log, null, null, ex);
 			}
 		}
 

@@ -60,7 +60,7 @@ namespace PRIRONOR.Trading
 				// truncation yields 0, the quantity is still set to 0.
 				CurrentQTY = (decimal)MTUtil.MTTruncate(result, 0);
 			}
-			catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.Roll, null, null, ex); }
+			catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex); }
 			finally
 			{
 				// Runs on every exit, including the early returns, so the trace always records the
@@ -192,11 +192,11 @@ namespace PRIRONOR.Trading
 						case MTErrorObj.ErrorTypes.Info: caption = "NOTE"; break;
 						case MTErrorObj.ErrorTypes.Verbose: caption = "Info"; break;
 						case MTErrorObj.ErrorTypes.Warning: caption = "Warning"; iconType = eSysIcons.Warning; break;
-						case MTErrorObj.ErrorTypes.Exception: iconType = eSysIcons.Error; caption = "Problem"; break;
+						case MTErrorObj.ErrorTypes.Error: iconType = eSysIcons.Error; caption = "Problem"; break;
 					}
 
 					// Error uses tooltip
-					if (args.EventType == MTErrorObj.ErrorTypes.Exception)
+					if (args.EventType == MTErrorObj.ErrorTypes.Error)
 					{
 						// Exceptions appear as an HTML-encoded tooltip shown for 30 seconds, not
 						// as a modal dialog.
@@ -242,7 +242,7 @@ namespace PRIRONOR.Trading
 							TradeAccountView.CreateInThread(typeof(TradeAccountView), AccountKey, TradeAccountView.AccountTab.Transactions, false, null, null, false, true);
 						}
 					}
-					catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.Roll, null, null, ex); }
+					catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex); }
 				}, null, 0);
 			}
 		}
@@ -533,7 +533,7 @@ namespace PRIRONOR.Trading
 				ErrorTooltipShow(sError, 200, MTSettings.TRADE_ErrorTooltipDuration * 1000);
 			}
 			}
-			catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, MTErrorObj.Actions.Roll, null, null, ex); }
+			catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex); }
 			return null;
 		}
 	}

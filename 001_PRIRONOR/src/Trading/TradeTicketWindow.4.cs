@@ -475,7 +475,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.CodeError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, "Error in " + this.GetType().FullName + " UIChange", null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, "Error in " + this.GetType().FullName + " UIChange", null, ex);
                 throw ex;
             }
         }

@@ -248,7 +248,7 @@ namespace PRIRONOR.Trading
             // The saved orders belong to the signed-in user: none before sign-in.
             if (MTSettings.Hotkeys == null)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Info, MTErrorObj.Severities.UserMessage, MTErrorObj.Actions.ShowToUser, "Sign in to use saved orders.");
+                MTError.AddError(MTErrorObj.ErrorTypes.Info, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, "Sign in to use saved orders.");
                 return;
             }
             HookHotkeys(true);

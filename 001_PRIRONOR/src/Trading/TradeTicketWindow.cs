@@ -553,7 +553,7 @@ namespace PRIRONOR.Trading
 
 
         #region Disable Order Types
-        private SymbolType _lastSettingsSymbolType = SymbolType.Unknown;
+        private SymbolType _lastSettingsSymbolType = SymbolType.Any;
         private string _lastSettingsAccountKey = null;
         private MTTradeTicketSettings _lastSettings = null;
         private bool _lastSettingsActive = false;

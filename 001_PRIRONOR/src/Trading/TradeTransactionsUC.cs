@@ -171,7 +171,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception e)
             {
-                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.ReLoad, null, null, e);
+                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
                 MTError.AddError(errObj);
             }
         }
@@ -198,7 +198,7 @@ namespace PRIRONOR.Trading
                     }
                     catch (Exception e)
                     {
-                        MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.User, null, null, e);
+                        MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e);
                         MTError.AddError(errObj);
                     }
                 }
@@ -493,7 +493,7 @@ namespace PRIRONOR.Trading
                 }
                 catch (Exception e)
                 {
-                    MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.User, null, null, e);
+                    MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e);
                     MTError.AddError(errObj);
                 }
                 editorUC.EditorRow = null;
@@ -602,7 +602,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, ex);
+                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
                 MTError.AddError(errObj);
             }
         }
@@ -878,7 +878,7 @@ namespace PRIRONOR.Trading
                             if (useC1Lock) Monitor.Exit(MTManagedWindow.C1Lock);
                         }
                     }
-                    catch (Exception e) { MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.User, null, null, e); MTError.AddError(errObj); }
+                    catch (Exception e) { MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, e); MTError.AddError(errObj); }
 
                     colSymbol = Grid.Cols[1];
                     ConfigureColumn(colSymbol, new ColParams("SYMBOL", 20, true));
@@ -938,9 +938,9 @@ namespace PRIRONOR.Trading
                 }
                 catch (Exception e)
                 {
-                    MTErrorObj.ErrorTypes errType = MTErrorObj.ErrorTypes.Program;
-                    MTErrorObj.Severities severity = MTErrorObj.Severities.Error;
-                    MTErrorObj.Actions action = MTErrorObj.Actions.Report;
+                    MTErrorObj.ErrorTypes errType = MTErrorObj.ErrorTypes.Error;
+                    MTErrorObj.Severities severity = MTErrorObj.Severities.High;
+                    MTErrorObj.Actions action = MTErrorObj.Actions.Log;
                     MTErrorObj errObj;
                     string details = string.Format("Grid.Cols.Count={0} Grid.Cols.Fixed={1} gridCol={2} CurrentView.Columns.Count={3} numExtraColumns={4}\r\n CurrentView={5}",
                         Grid.Cols.Count, Grid.Cols.Fixed, gridCol, CurrentView.Columns.Count, numExtraColumns, CurrentView.GetLogDesc()
@@ -1100,7 +1100,7 @@ namespace PRIRONOR.Trading
                 }
                 catch (ArgumentException ae)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.ReLoad, null, null, ae, "TradeTransactionsUC.POPULATE DUPLICATE Item IDs?");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ae, "TradeTransactionsUC.POPULATE DUPLICATE Item IDs?");
                     DisposeQRMs();  // Dispose all, if the grid cannot be repopulated incremently
                     tempQRMs = new Dictionary<string, QuoteRowManager>();
                     abortChanges = true;
@@ -1375,7 +1375,7 @@ namespace PRIRONOR.Trading
                                         }
                                         catch (Exception reallyBadException)
                                         {
-                                            MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, reallyBadException,
+                                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, reallyBadException,
                                                 string.Format("TradeTransactionsUC.POPULATE COMPOUND ORDER UPDATE addedRow={0}, nodeRowIndex={1}, currentNode={2}, trans={3}",
                                                     rowIndex,
                                                     groupRows,
@@ -1495,7 +1495,7 @@ namespace PRIRONOR.Trading
                             }
                             catch (Exception reallyBadException)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.User, null, null, reallyBadException,
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, reallyBadException,
                                     string.Format("NodeIndex={0}, numNodes={1}, allTrans={2}", nodeIndex, numNodes, abortChanges)
                                     );
                                 // An exception while reading a group node marks the pass for one
@@ -1536,7 +1536,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, e, "TradeTransactionsUC.POPULATE");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, "TradeTransactionsUC.POPULATE");
             }
             finally
             {
@@ -1631,8 +1631,8 @@ namespace PRIRONOR.Trading
                             Grid.RowSel = InitSelBottomIndex;
                             Grid.ScrollPosition = initScrollPosition;
                         }
-                        catch (Exception e) { MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.User, null, null, e, string.Format("initScrollPosition={0}, InitSelTopIndex={1}, InitSelBottomIndex={2}, ", initScrollPosition, InitSelTopIndex, InitSelBottomIndex)); MTError.AddError(errObj); }
-                    }, null, MTErrorObj.Actions.User);
+                        catch (Exception e) { MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, e, string.Format("initScrollPosition={0}, InitSelTopIndex={1}, InitSelBottomIndex={2}, ", initScrollPosition, InitSelTopIndex, InitSelBottomIndex)); MTError.AddError(errObj); }
+                    }, null, MTErrorObj.Actions.ShowToUser);
                 }
             }
         }
@@ -1781,7 +1781,7 @@ namespace PRIRONOR.Trading
                                 newRow[col.Index] = MTTradeUtil.GetActionDesc(transRec.Action);
                             break;
                         case "ORDERTYPE":
-                            if (transRec.OrderType != OrderType.NONE)  // only set a value if the backend set one
+                            if (transRec.OrderType != OrderType.None)  // only set a value if the backend set one
                                 newRow[col.Index] = MTTradeUtil.GetOrderTypeDesc(transRec.OrderType);
                             break;
                         case "LIMITPRICE":
@@ -1988,7 +1988,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception e)
             {
-                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, e);
+                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
                 MTError.AddError(errObj);
             }
             return newRowIndex;
@@ -2070,7 +2070,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, e);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
             }
         }
 
@@ -2133,7 +2133,7 @@ namespace PRIRONOR.Trading
                                 unitPrice = trans.LimitPrice;
                                 break;
                             case OrderType.TARGET:
-                            case OrderType.BRACKET:
+                            case OrderType.Bracket:
                                 // For target and bracket orders, a buy uses the higher of the stop
                                 // price and the last price, and a sell uses the lower.
                                 if (trans.IsBuy) unitPrice = Math.Max(trans.StopPrice, ((SymbolPersistentData)QRM.SymbolData).Last); else unitPrice = Math.Min(trans.StopPrice, ((SymbolPersistentData)QRM.SymbolData).Last);
@@ -2256,7 +2256,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception e)
             {
-                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, e);
+                MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e);
                 MTError.AddError(errObj);
             }
         }

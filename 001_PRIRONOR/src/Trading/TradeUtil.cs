@@ -28,7 +28,7 @@ namespace PRIRONOR.Trading {
                         finePrint = streamer.TradeMandetoryNotice;
                         // This cast assumes every trade streamer is a Streamer; any other type
                         // would throw, and the catch below would return false.
-                        isCrypto = (streamer as PRIRONOR.Streamer.Streamer).SiteConfig.Supports(SymbolType.Cryptocurrency);
+                        isCrypto = (streamer as PRIRONOR.Streamer.Streamer).SiteConfig.Supports(SymbolType.Crypto);
                     }
                     string estValue = null;
                     decimal total = order.GetEstimatedValue(currentPrice);
@@ -102,7 +102,7 @@ namespace PRIRONOR.Trading {
                 if (resp == DialogResult.Yes)
                     return true;
             }
-            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Error, MTErrorObj.Actions.NoAction, null, null, ex, null); }
+            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex, null); }
             return false;
         }
 
@@ -145,7 +145,7 @@ namespace PRIRONOR.Trading {
                     estValue = currencySymbol + amount + currencySuffix;
                 return estValue;
             }
-            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Code, MTErrorObj.Severities.Error, MTErrorObj.Actions.ChangeTradeDone, null, null, ex, null); }
+            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null); }
             return null;
         }
 

@@ -313,9 +313,9 @@ namespace PRIRONOR.Trading
                 catch (ThreadAbortException ex1)
                 {
                     var err = new MTErrorObj(
-                        MTErrorObj.ErrorTypes.ProgramError,
+                        MTErrorObj.ErrorTypes.Error,
                         MTErrorObj.Severities.High,
-                        MTErrorObj.Actions.Alert,
+                        MTErrorObj.Actions.ShowToUser,
                         null, null, ex1,
                         String.Format("TradeWindowBase.CreateInThread: type={0} ABORT", type)
                     );
@@ -330,9 +330,9 @@ namespace PRIRONOR.Trading
                     if (CatchThreadExceptions)
                     {
                         var err = new MTErrorObj(
-                            MTErrorObj.ErrorTypes.ProgramError,
+                            MTErrorObj.ErrorTypes.Error,
                             MTErrorObj.Severities.High,
-                            MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report,
+                            MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log,
                             null, null, ex,
                             String.Format("TradeWindowBase.CreateInThread: type={0}", type)
                         );
@@ -558,11 +558,11 @@ namespace PRIRONOR.Trading
             }
             catch (System.ArgumentException ex1)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Report, null, null, ex1);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex1);
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -647,7 +647,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError,MTErrorObj.Severities.Medium,MTErrorObj.Actions.Log,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error,MTErrorObj.Severities.Medium,MTErrorObj.Actions.Log,
                    "Error separating incoming JSONPASTE "+ex.Message,null,ex);
 
                 return list;
@@ -792,7 +792,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                              "Error further separating incoming JSONPASTE "+ex.Message, null, ex);
                 return list;
             }
@@ -1015,7 +1015,7 @@ namespace PRIRONOR.Trading
                         }
                         catch (Exception ex1)
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                                 $"JSONPASTE exception 1  for: WinID={this.WinID} InstanceID={this.InstanceID} StrSymbol={this.StrSymbol} ", null, ex1);
 
                             return sHotkeyError + ": " + ex1.Message;
@@ -1259,7 +1259,7 @@ namespace PRIRONOR.Trading
 
                 catch (Exception ex2)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, "JSONPASTE exception 2",
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, "JSONPASTE exception 2",
                         null, ex2);
 
                     return sHotkeyError + ": " + ex2.Message;
@@ -1363,7 +1363,7 @@ namespace PRIRONOR.Trading
 
             // save site flag to improve performance
             var site = MTSettings.CurrentApp.GetSite(newAccount?.SiteID);
-            this.IsCryptoSite = site?.Supports(SymbolType.CRYPTOCURRENCY) ?? false;
+            this.IsCryptoSite = site?.Supports(SymbolType.Crypto) ?? false;
 
             UpdateTradeLockIcon();
 
@@ -1493,13 +1493,13 @@ namespace PRIRONOR.Trading
                 // these patterns are common when control events cause order changes, its ok.
                 catch (System.InvalidOperationException ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
                 }
-            }, null, this.PostErrorCount > 5 ? MTErrorObj.Actions.Alert : MTErrorObj.Actions.Log);
+            }, null, this.PostErrorCount > 5 ? MTErrorObj.Actions.ShowToUser : MTErrorObj.Actions.Log);
         }
         #endregion
 
@@ -1669,7 +1669,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log,
                     null, null, ex, 
                     String.Format("ribCmbAccount_SelectedIndexChanged Params: index={0}, oldAccountKey={1} = newAccountKey={2}", index, oldAccountKey, newAccountKey));
             }
@@ -1806,11 +1806,11 @@ namespace PRIRONOR.Trading
             }
             catch (System.InvalidOperationException ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex);
             }
             finally
             {
@@ -1851,7 +1851,7 @@ namespace PRIRONOR.Trading
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                     }
                 }, "PopulateAccounts.SetImages", _populateCancel.Token, true);
             }
@@ -1872,7 +1872,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -2299,7 +2299,7 @@ namespace PRIRONOR.Trading
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
                 }
 
             }, null, MTErrorObj.Actions.Log);
@@ -2338,7 +2338,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception exp)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log,
                     null, null, exp);
             }
         }
@@ -2389,11 +2389,11 @@ namespace PRIRONOR.Trading
                             // these patterns are common when control events cause other actions, its ok.
                             catch (System.InvalidOperationException ex)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                             }
                             catch (Exception ex)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert, null, null, ex);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
                             }
                         });
                 }
@@ -2414,11 +2414,11 @@ namespace PRIRONOR.Trading
                             // these patterns are common when control events cause other actions, its ok.
                             catch (System.InvalidOperationException ex)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                             }
                             catch (Exception ex)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert, null, null, ex);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
                             }
                         });
                     }
@@ -2426,7 +2426,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -2528,11 +2528,11 @@ namespace PRIRONOR.Trading
             }
             catch (System.ArgumentException ex1)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Report, null, null, ex1);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex1);
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log,
                    null, null, ex);
             }
         }
@@ -2548,7 +2548,7 @@ namespace PRIRONOR.Trading
         /// <param name="action"></param>
         /// <param name="FromHotkey"></param>
         /// <returns></returns>
-        public bool TRADE_CancelAll(OrderAction action = OrderAction.Cancellable, bool FromHotkey = false)
+        public bool TRADE_CancelAll(OrderAction action = (OrderAction.AllBuys | OrderAction.AllSells), bool FromHotkey = false)
         {
             if (!TradeAccount.AllowTrading(Account, "Cancelling Orders"))
                 return false;
@@ -2568,7 +2568,7 @@ namespace PRIRONOR.Trading
                     string order = null;
                     switch (action)
                     {
-                        case OrderAction.Cancellable:
+                        case (OrderAction.AllBuys | OrderAction.AllSells):
                             order = "";
                             break;
 

@@ -111,7 +111,7 @@ namespace PRIRONOR.Trading
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, "TradingAuthPrompt callback", null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, "TradingAuthPrompt callback", null, ex);
                 }
             };
 
@@ -214,7 +214,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Trading, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, "TradingAuthPrompt.OnTradingAuthChanged", null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, "TradingAuthPrompt.OnTradingAuthChanged", null, ex);
             }
         }
 

@@ -357,9 +357,9 @@ namespace PRIRONOR.Shared
                     {
                         // Dictionary.Add throws on a repeated symbol. The first exchange seen for
                         // that symbol is kept, and the loop carries on.
-                        PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Exception,
-                            PRIRONOR.Util.MTErrorObj.Severities.Exception,
-                            PRIRONOR.Util.MTErrorObj.Actions.LogIt, "DUPLICATE symbol in LoadSymbolExchanges " + item.Symbol, null, ex, "LoadSymbolExchanges");
+                        PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error,
+                            PRIRONOR.Util.MTErrorObj.Severities.High,
+                            PRIRONOR.Util.MTErrorObj.Actions.Log, "DUPLICATE symbol in LoadSymbolExchanges " + item.Symbol, null, ex, "LoadSymbolExchanges");
                         asymbol = item.Symbol;
                     }
                 }
@@ -727,9 +727,9 @@ namespace PRIRONOR.Shared
                 }
                 catch (Exception ex)
                 {
-                    PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Exception,
-                        PRIRONOR.Util.MTErrorObj.Severities.Exception,
-                        PRIRONOR.Util.MTErrorObj.Actions.LogIt, "uncaught exception in Imbalance Notify: " + ex.Message, null, ex, "ImbalanceReserve");
+                    PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error,
+                        PRIRONOR.Util.MTErrorObj.Severities.High,
+                        PRIRONOR.Util.MTErrorObj.Actions.Log, "uncaught exception in Imbalance Notify: " + ex.Message, null, ex, "ImbalanceReserve");
                 }
             }
         }

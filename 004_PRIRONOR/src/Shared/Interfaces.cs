@@ -171,7 +171,7 @@ namespace PRIRONOR.Shared
         /// Returns whether the delegate was posted. The error action decides what happens if the
         /// posted code throws, and it does nothing by default.
         /// </summary>
-        bool UIPost(Delegate code, object state = null, MTErrorObj.Actions errorAction = MTErrorObj.Actions.Nothing);
+        bool UIPost(Delegate code, object state = null, MTErrorObj.Actions errorAction = MTErrorObj.Actions.None);
 
         bool ShowWait { get; set; }
 

@@ -22,7 +22,7 @@ namespace PRIRONOR.Shared {
 
         public Func<SynchronizationContext> GetSyncContext;
         private SynchronizationContext _syncContext = null;
-        public MTErrorObj.Actions ErrorAction = MTErrorObj.Actions.Default;
+        public MTErrorObj.Actions ErrorAction = MTErrorObj.Actions.None;
         public Func<Exception, MTErrorObj.Actions, MTErrorObj.Actions> ErrorHandler = null;
         bool codeStarted = false;
         long delayedRestartCount = 0;
@@ -172,22 +172,22 @@ namespace PRIRONOR.Shared {
                     } catch (System.ComponentModel.InvalidAsynchronousStateException ei) {
                         // A lost target thread defaults to Reload. The ErrorHandler may replace
                         // that action, and 0 from it suppresses the error object.
-                        ErrorActionStep = Actions.Reload;
+                        ErrorActionStep = Actions.Log;
                         if (ErrorHandler != null && (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
-                            MTErrorObj eos = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, ErrorActionStep, exception: ei, code: LogText);
+                            MTErrorObj eos = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, ErrorActionStep, exception: ei, code: LogText);
                         }
                     } catch (System.InvalidOperationException ei) {
                         ErrorActionStep = ErrorAction;
-                        if (ErrorActionStep == Actions.Default) ErrorActionStep = Actions.Ignore | Actions.Reload;
+                        if (ErrorActionStep == Actions.None) ErrorActionStep = Actions.None | Actions.Log;
                         if (ErrorHandler != null && (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
-                            MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, ErrorActionStep, details: MiscUtil.StackTrace, exception: ei, code: LogText);
+                            MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, ErrorActionStep, details: MiscUtil.StackTrace, exception: ei, code: LogText);
                             AddError(e);
                         }
 
                     } catch (Exception ei) {
-                        ErrorActionStep = Actions.Ignore | Actions.AbortSession;
+                        ErrorActionStep = Actions.None | Actions.Log;
                         if (ErrorHandler != null && (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
-                            MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, ErrorActionStep, exception: ei, code: LogText);
+                            MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, ErrorActionStep, exception: ei, code: LogText);
                         }
                     } finally {
                         // Better to trigger once for all previuos messages but some could not be lost cause the previous from itcall may not have been ended.
@@ -218,16 +218,16 @@ namespace PRIRONOR.Shared {
                 return true;
             } catch (InvalidOperationException ei) {
                 Actions ErrorActionStep = ErrorAction;
-                if (ErrorActionStep == Actions.Default) ErrorActionStep = Actions.Ignore | Actions.Reload;
+                if (ErrorActionStep == Actions.None) ErrorActionStep = Actions.None | Actions.Log;
                 if (ErrorHandler != null && (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
-                    MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, ErrorActionStep, exception: ei, code: LogText);
+                    MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, ErrorActionStep, exception: ei, code: LogText);
                     AddError(e);
                 }
             } catch (System.ComponentModel.InvalidAsynchronousStateException ei) {
                 Actions ErrorActionStep = ErrorAction;
-                if (ErrorActionStep == Actions.Default) ErrorActionStep = Actions.Ignore | Actions.Reload;
+                if (ErrorActionStep == Actions.None) ErrorActionStep = Actions.None | Actions.Log;
                 if (ErrorHandler != null && (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
-                    MTErrorObj eos = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Warning, ErrorActionStep, exception: ei, code: LogText);
+                    MTErrorObj eos = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, ErrorActionStep, exception: ei, code: LogText);
                     AddError(eos);
                 }
             }
@@ -285,10 +285,10 @@ namespace PRIRONOR.Shared {
                             if (token.IsCancellationRequested) return;
                             code();
                         } catch (System.ComponentModel.InvalidAsynchronousStateException ei) {
-                            MTErrorObj errorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, Actions.Reload, exception: ei, code: logText);
+                            MTErrorObj errorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, Actions.Log, exception: ei, code: logText);
                             // Errors/Exceptions must be logged and reported. If something more must be custom done, better use MTTimer class.
                         } catch (Exception ei) {
-                            AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Error, Actions.Reload, exception: ei, code: logText );
+                            AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, Actions.Log, exception: ei, code: logText );
                         }
                     }, null);
                     dStep = 100;

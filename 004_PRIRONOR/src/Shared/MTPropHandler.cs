@@ -203,7 +203,7 @@ namespace PRIRONOR.Shared
                 {
                     // Any failure, including a null KV.V or a wrong value type, is logged and then
                     // the loop continues with the next setting.
-                    PRIRONOR.Util.MTError.AddError((MTErrorObj.ErrorTypes.SharedMTError), (MTErrorObj.Severities.ERROR), (MTErrorObj.Actions.ABORT), exception: ex);
+                    PRIRONOR.Util.MTError.AddError((MTErrorObj.ErrorTypes.Error), (MTErrorObj.Severities.High), (MTErrorObj.Actions.Log), exception: ex);
                 }
             }
         }
@@ -246,9 +246,9 @@ namespace PRIRONOR.Shared
             }
             catch (System.Exception ex)
             {
-                PRIRONOR.Util.MTErrorObj.ErrorTypes errorType = MTErrorObj.ErrorTypes.SharedMTError;
-                PRIRONOR.Util.MTErrorObj.Severities severity = MTErrorObj.Severities.ERROR;
-                PRIRONOR.Util.MTErrorObj.Actions action = MTErrorObj.Actions.ABORT;
+                PRIRONOR.Util.MTErrorObj.ErrorTypes errorType = MTErrorObj.ErrorTypes.Error;
+                PRIRONOR.Util.MTErrorObj.Severities severity = MTErrorObj.Severities.High;
+                PRIRONOR.Util.MTErrorObj.Actions action = MTErrorObj.Actions.Log;
                 string junk = string.Format(@"propertyName={0}", propertyName);
                 MTError.AddError(errorType, severity, action, exception: ex, details: junk);
             }

@@ -1503,7 +1503,7 @@ namespace PRIRONOR.Shared
         {
           // Out-of-range parts such as Month 13 or Day 31 in February make the constructor throw.
           // The error is logged and DateTime.MinValue is returned instead of throwing.
-          MTError.AddError(MTErrorObj.ErrorTypes.Application, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report,
+          MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
             null, null, ex, $"MTSymbolContract.get_ExpireDate: Invalid Date: Year={Year}, Month={Month}, Day={Day}");
           Debug.WriteLine($"MTSymbolContract.get_ExpireDate: Invalid Date: Year={Year}, Month={Month}, Day={Day} STACKTRACE:\r\n{MiscUtil.GetStackTrace(6)}");
         }

@@ -217,9 +217,9 @@ namespace PRIRONOR.Shared
             }
             catch (Exception err)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.SCRIPTING,
-                                                    MTErrorObj.Severities.MINOR,
-                                                    MTErrorObj.Actions.NONE,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error,
+                                                    MTErrorObj.Severities.Low,
+                                                    MTErrorObj.Actions.None,
                                                     null, null, err, "TIME CHANGE");
             }
         }

@@ -861,27 +861,6 @@ namespace PRIRONOR.Shared
         [Description("ALL TYPES")]
         ALL_TYPES = Stock | Option | Index | MutFund | Future | FutureOpt | Warrant | Cash | Crypto | CryptoFut | Bond | Cmdty | CFD,
 
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        CRYPTO = Crypto,
-        OPTION = Option,
-
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        None = Any,
-        All = ALL_TYPES,
-        FutureOption = FutureOpt,
-        Equity = Stock,
-        STStock = Stock,
-        CRYPTOCURRENCY = Crypto,
-        Cryptocurrency = Crypto,
-        STCoins = Crypto,
-        STAny = Any,
-        NA = Any,
-        Unknown = Any,
-        Opts = Option,
-        STSingleStockOpt = Option,
-        Futu = Future,
-        CURRENCY = Cash,
-        Forex = Cash,
         // Kinds the program's files name that no member above covers.
         EuropeanOption = 0x8000,
         IndexOption = 0x10000,
@@ -894,17 +873,6 @@ namespace PRIRONOR.Shared
         Cashflow = 0x800000,
         CryptoStock = 0x1000000,
         CryptoStockForex = 0x2000000,
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        Currency = Cash,
-        IND = Index,
-        Indice = Index,
-        OEQ = Option,
-        FOP = FutureOpt,
-        FutOption = FutureOpt,
-        FxFuture = Future,
-        CryptoSwap = CryptoFut,
-        CertOfDeposit = Bond,
-        ZeroCoupBond = Bond,
         // Kinds the program's files tell apart from the ones above in their switches.
         ETF = 0x4000000,
         OPTFUT = 0x8000000,

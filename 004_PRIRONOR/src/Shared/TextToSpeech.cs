@@ -287,7 +287,7 @@ namespace PRIRONOR.Shared
 							}
 							catch (Exception e)
 							{
-								MTError.AddError(MTErrorObj.ErrorTypes.Util, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ShowUser, $"Error playing {NonOverlap.Voice} at {NonOverlap.Speed} {NonOverlap.Text}", null, e, null);
+								MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, $"Error playing {NonOverlap.Voice} at {NonOverlap.Speed} {NonOverlap.Text}", null, e, null);
 							}
 						}
 					}
@@ -325,7 +325,7 @@ namespace PRIRONOR.Shared
 						}
 						catch (Exception e)
 						{
-							MTError.AddError(MTErrorObj.ErrorTypes.Util, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ShowUser, $"Error playing {N.Voice} at {N.Speed} {N.Text}", null, e, null);
+							MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, $"Error playing {N.Voice} at {N.Speed} {N.Text}", null, e, null);
 						}
 
 					}
@@ -348,7 +348,7 @@ namespace PRIRONOR.Shared
 				catch (Exception MainError)
 				{
 					mainErrorCount++;
-					MTError.AddError(MTErrorObj.ErrorTypes.Util, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ShowUser, null, null, MainError, "TextToSpeach - MAIN RUN ERROR");
+					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, MainError, "TextToSpeach - MAIN RUN ERROR");
 					// After more than 20 errors the loop stops, and cleanup below still runs.
 					if (mainErrorCount > 20)
 					{
@@ -386,7 +386,7 @@ namespace PRIRONOR.Shared
 			}
 			catch (Exception ExitFail)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.Util, MTErrorObj.Severities.Warning, MTErrorObj.Actions.ShowUser, null, null, ExitFail, "TextToSpeach - RUN EXIT ERROR");
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ExitFail, "TextToSpeach - RUN EXIT ERROR");
 			}
 		}
 	}

@@ -110,8 +110,8 @@ namespace PRIRONOR.Shared
             {
                 // The failure is logged and null is returned. It only escalates to a thrown
                 // exception when both ShowTimezoneErrors and ThrowException are true.
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.App, MTErrorObj.Severities.ReallyBad,
-                                                (ShowTimezoneErrors && ThrowException) ? MTErrorObj.Actions.ThrowException : MTErrorObj.Actions.ErrorMessage,
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,
+                                                (ShowTimezoneErrors && ThrowException) ? MTErrorObj.Actions.Log : MTErrorObj.Actions.ShowToUser,
                                                 null, $"Current Stacktrace = {MiscUtil.StackTrace}", ex, null));
                 return null;
             }
@@ -225,7 +225,7 @@ namespace PRIRONOR.Shared
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.App, MTErrorObj.Severities.ReallyBad, MTErrorObj.Actions.ErrorMessage, null, null, ex, string.Format("TimeFrame({0}.tzCalcDate SET ERROR: _UTCRollover={1}, Session.UTCStart={2}, Session.UTCEnd={3}"
+                    MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.ShowToUser, null, null, ex, string.Format("TimeFrame({0}.tzCalcDate SET ERROR: _UTCRollover={1}, Session.UTCStart={2}, Session.UTCEnd={3}"
                                                                                                                                                                 , ID, _UTCRollover, Session.UTCStart, Session.UTCEnd)));
                     // The exception is rethrown through ExceptionDispatchInfo so that the caller
                     // keeps the original stack trace after it has been logged.

@@ -626,7 +626,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception TheException)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Script, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Continue | MTErrorObj.Actions.LogErrorToFile, null, null, TheException, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, TheException, null);
             }
         }
         #endregion
@@ -819,9 +819,9 @@ namespace PRIRONOR.Trading
                             }
                             catch (Exception TheException)
                             {
-                                MTErrorObj.Actions m = MTErrorObj.Actions.Continue | MTErrorObj.Actions.LogErrorToFile;
+                                MTErrorObj.Actions m = MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
                                 string mStr = "MTTradeManager - NOTIFICATION THREAD ThreadName=" + Thread.CurrentThread.Name + ": MTTradeTransactions NOTIFICATIONS";
-                                MTError.AddError(MTErrorObj.ErrorTypes.Script, MTErrorObj.Severities.Warning, m, null, null, TheException, mStr);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, m, null, null, TheException, mStr);
                             }
                         }
                         else Parallel.For(0, _itemChangedNotifyQueue.Count, i =>
@@ -833,9 +833,9 @@ namespace PRIRONOR.Trading
                             }
                             catch (Exception TheException)
                             {
-                                MTErrorObj.Actions m = MTErrorObj.Actions.Continue | MTErrorObj.Actions.LogErrorToFile;
+                                MTErrorObj.Actions m = MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
                                 string mStr = "MTTradeManager - NOTIFICATION THREAD ThreadName=" + Thread.CurrentThread.Name + ": MTTradeTransactions NOTIFICATIONS";
-                                MTError.AddError(MTErrorObj.ErrorTypes.Script, MTErrorObj.Severities.Warning, m, null, null, TheException, mStr);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, m, null, null, TheException, mStr);
                             }
                         });
                     }
@@ -865,9 +865,9 @@ namespace PRIRONOR.Trading
                 }
                 catch (Exception TheException)
                 {
-                    MTErrorObj.Actions m = MTErrorObj.Actions.Continue | MTErrorObj.Actions.LogErrorToFile;
+                    MTErrorObj.Actions m = MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
                     string mStr = "MTTradeManager - NOTIFICATION THREAD ThreadName=" + Thread.CurrentThread.Name + ": Probably FILL NOTIFICATIONS";
-                    MTError.AddError(MTErrorObj.ErrorTypes.Script, MTErrorObj.Severities.Warning, m, null, null, TheException, mStr);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, m, null, null, TheException, mStr);
                 }
 
             } //end while
@@ -900,9 +900,9 @@ namespace PRIRONOR.Trading
                             }
                             catch (Exception TheException)
                             {
-                                MTErrorObj.Actions m = MTErrorObj.Actions.Continue | MTErrorObj.Actions.LogErrorToFile;
+                                MTErrorObj.Actions m = MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
                                 string mStr = "MTTradeManager - NOTIFICATION THREAD ThreadName=" + Thread.CurrentThread.Name + ": itemID=" + notifyArgKey;
-                                MTError.AddError(MTErrorObj.ErrorTypes.Script, MTErrorObj.Severities.Warning, m, null, null, TheException, mStr);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, m, null, null, TheException, mStr);
                             }
                         }
                         else Parallel.For(0, _itemChangedNotifyDetailedQueue.Count, i =>
@@ -915,18 +915,18 @@ namespace PRIRONOR.Trading
                             }
                             catch (Exception TheException)
                             {
-                                MTErrorObj.Actions m = MTErrorObj.Actions.Continue | MTErrorObj.Actions.LogErrorToFile;
+                                MTErrorObj.Actions m = MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
                                 string mStr = "MTTradeManager - NOTIFICATION THREAD ThreadName=" + Thread.CurrentThread.Name + ": itemID=" + notifyArgKey;
-                                MTError.AddError(MTErrorObj.ErrorTypes.Script, MTErrorObj.Severities.Warning, m, null, null, TheException, mStr);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, m, null, null, TheException, mStr);
                             }
                         });
                     }
                 }
                 catch (Exception TheException)
                 {
-                    MTErrorObj.Actions m = MTErrorObj.Actions.Continue | MTErrorObj.Actions.LogErrorToFile;
+                    MTErrorObj.Actions m = MTErrorObj.Actions.Log | MTErrorObj.Actions.Log;
                     string mStr = "MTTradeManager - NOTIFICATION THREAD ThreadName=" + Thread.CurrentThread.Name + ": Probably FILL NOTIFICATIONS";
-                    MTError.AddError(MTErrorObj.ErrorTypes.Script, MTErrorObj.Severities.Warning, m, null, null, TheException, mStr);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, m, null, null, TheException, mStr);
                 }
 
             } //end while

@@ -465,8 +465,8 @@ namespace PRIRONOR.Trading
                         }
                         catch (Exception err)
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Minor,
-                                MTErrorObj.Actions.Continue, null, null, err, null);
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                                MTErrorObj.Actions.Log, null, null, err, null);
                             if (retry)
                             {
                                 break;
@@ -519,8 +519,8 @@ namespace PRIRONOR.Trading
                 }
                 catch (Exception err)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Minor,
-                        MTErrorObj.Actions.Continue, null, null, err, null);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                        MTErrorObj.Actions.Log, null, null, err, null);
                     if (retry)
                     {
                         break;
@@ -960,8 +960,8 @@ namespace PRIRONOR.Trading
                     }
                     catch (Exception err)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Minor,
-                            MTErrorObj.Actions.Continue, null, null, err, null);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                            MTErrorObj.Actions.Log, null, null, err, null);
                         if (retry)
                         {
                             break;
@@ -1047,8 +1047,8 @@ namespace PRIRONOR.Trading
                 }
                 catch (Exception err)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Minor,
-                        MTErrorObj.Actions.Continue, null, null, err, null);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                        MTErrorObj.Actions.Log, null, null, err, null);
                 }
             }
             return hash;

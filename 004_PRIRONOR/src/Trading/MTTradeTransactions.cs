@@ -293,7 +293,7 @@ namespace PRIRONOR.Trading
 
                 if (!Items.Remove(oldItem))
                 {
-                  var err = new MTErrorObj(MTErrorObj.ErrorTypes.TRADE, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log
+                  var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log
                                          , $"MTTradeTransactions.SetItems: problem removing existing order: RecID={oldItem.RecID} AccountID={oldItem.AccountID} OrderID={oldItem.OrderID}"
                                          , MiscUtil.StackTrace);
                   MTError.AddError(err);
@@ -332,7 +332,7 @@ namespace PRIRONOR.Trading
               // latest instances passed in.
               if (!Items.Remove(oldItem))
               {
-                var err = new MTErrorObj(MTErrorObj.ErrorTypes.TRADE, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log
+                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log
                                        , $"MTTradeTransactions.SetItems: problem removing existing order: RecID={oldItem.RecID} AccountID={oldItem.AccountID} OrderID={oldItem.OrderID}"
                                        , MiscUtil.StackTrace);
                 MTError.AddError(err);
@@ -391,7 +391,7 @@ namespace PRIRONOR.Trading
 
               if (! Items.Remove(oldItem))
               {
-                var err = new MTErrorObj(MTErrorObj.ErrorTypes.TRADE, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Log
+                var err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log
                                        , $"MTTradeTransactions.AddItems: problem removing existing order: RecID={oldItem.RecID} AccountID={oldItem.AccountID} OrderID={oldItem.OrderID}"
                                        , MiscUtil.StackTrace);
                 MTError.AddError(err);

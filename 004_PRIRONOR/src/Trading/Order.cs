@@ -832,9 +832,9 @@ IntID = IntIDCounter++;			CommandType = TradeCommandType.NewOrder;
                 }
                 catch (Exception e1)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.Resolve, null, null, e1);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e1);
                 }
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, msg);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, msg);
             }
         }
 

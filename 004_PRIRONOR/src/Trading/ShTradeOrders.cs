@@ -64,44 +64,12 @@ namespace PRIRONOR.Trading
         [Description("LASTOPEN")]
         LastOpen = 0x1000,
 
-        // Other spellings used by the program's files (aliases): the cancel-all choices name the
-        // buy side, the sell side or both.
-        BUY = Buy,
-        SELL = Sell,
-        CancelBuy = AllBuys, CancelBuyOVRIDE = AllBuys, CancelOpenBuyLimit = AllBuys,
-        CancelSell = AllSells, CancelSellOVRIDE = AllSells, CancelOpenSellLimit = AllSells,
-        Both = AllBuys | AllSells, NOT_SET = AllBuys | AllSells, Cancellable = AllBuys | AllSells,
-
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        BuyToOpen = BuyOpen,
-        BuyToClose = BuyClose,
-        SellToOpen = SellOpen,
-        SellToClose = SellClose,
-        SellShort = Short,
-        BuyCover = Cover,
-        BuyToCover = Cover,
-        ALL = AllBuys | AllSells,
         // Kinds the program's files name that no member above covers.
         Chain = 0x2000,
         DoNotExercise = 0x4000,
         Sell_Short_Exempt = 0x8000,
         Special = 0x10000,
         Position = 0x20000,
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        CoverShort = Cover,
-        BuyProtect_ = Cover,
-        MarketBuyPositionProtect = Cover,
-        BuyMinus = Buy,
-        BuyEnter = Buy,
-        SellPlus = Sell,
-        SellProtect = Sell,
-        MarketSellPositionProtect = Sell,
-        SellEnter = Short,
-        MarketBuyReverse = Reverse,
-        MarketSellReverse = Reverse,
-        CancelLastOpen = LastOpen,
-        PreOpenBuy = BuyOpen,
-        PreOpenCover = BuyClose,
     }
 
     /// <summary>
@@ -155,7 +123,6 @@ namespace PRIRONOR.Trading
         Unbalanced_Iron_Condor = 0x20000L,
 
         Unbalanced_Vertical_Roll = 0x40000L,
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
     }
 
     /// <summary>
@@ -207,13 +174,7 @@ namespace PRIRONOR.Trading
         OTOCO_IF = 0x1000000,
         OTOCO_OCO = 0x2000000,
         Conditional = 0x4000000,
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        OCO = OCA,
-        OTO = OTA,
-        IfDone = OTA,
         OSO = 0x8000000,
-        OTOCO = OTOCA,
-        Bracket = OTOCA,
     }
 
     /// <summary>
@@ -237,27 +198,12 @@ namespace PRIRONOR.Trading
         [Description("tk")]
         OffsetTicks = 0x04,
 
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        Percent = OffsetPercent,
-        PERCENT = OffsetPercent,
-        Offset = OffsetPoints,
-        Variable = OffsetPoints,
         // Kinds the program's files name that no member above covers.
         Price = 0x8,
         BasisPoints = 0x10,
         Net = 0x20,
         Pegged = 0x40,
         StandardUsingLimit = 0x80,
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        Ticks = OffsetTicks,
-        TICKS = OffsetTicks,
-        Incremental = OffsetPoints,
-        Auto = OffsetPoints,
-        FIXED = Price,
-        FixedPrice = Price,
-        Exact = Price,
-        Decimal = Price,
-        NetLimit = Net,
     }
 
     /// <summary>
@@ -344,10 +290,6 @@ namespace PRIRONOR.Trading
         MKT100 = 0x20000,
         Shortable = 0x40000,
         Work = 0x80000,
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        AllOrNone = AON,
-        DoNotReduce = DNR,
-        HiddenDisplay = Hidden,
     }
 
     /// <summary>
@@ -459,7 +401,6 @@ namespace PRIRONOR.Trading
         PartiallyFilled = 0x8000L,
         OrderNotFound = 0x10000L,
         OverRide = 0x20000L,
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
     }
 
     /// <summary>
@@ -500,13 +441,6 @@ namespace PRIRONOR.Trading
         [Description("Day*")]
         Day_During = 0x800,
 
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        DAY = Day,
-        Gtd = GTD,
-
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        GTF = GTC,
-        GTFExtended = GTC_ext,
         // Kinds the program's files name that no member above covers.
         OPG = 0x1000,
         FOK = 0x2000,
@@ -516,26 +450,7 @@ namespace PRIRONOR.Trading
         GoodThruCrossing = 0x20000,
         Weekly = 0x40000,
         Monthly = 0x80000,
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        ExtendedDayPlus = Day_ext,
-        ExtendedHoursDay = Day_ext,
-        ExtendedHoursGTC = GTC_ext,
-        GoodThruDate = GTD,
-        GoodTillDate = GTD,
-        CustomDate = GTD,
         GoodTilTime = 0x100000,
-        GoodTillDateTime = GTT,
-        GoodTilCancel = GTC,
-        GoodTillCancel = GTC,
-        GoodTillCanceled = GTC,
-        ImmediateOrCancel = IOC,
-        FillOrKill = FOK,
-        GoodThruFullOrKill = FOK,
-        MIC = MOC,
-        OnClose = MOC,
-        OnTheClose = MOC,
-        MIO = OPG,
-        OnOpen = OPG,
     }
 
     /// <summary>
@@ -617,35 +532,6 @@ namespace PRIRONOR.Trading
         Conditional = 0x1_0000_0000UL,
         SavedOrders = 0x2_0000_0000UL,
 
-        // Other spellings used by the program's files (aliases).
-        Unknown = None,
-
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        BRACKET = Bracket,
-        NONE = None,
-        Stop_Limit = StopLimit,
-        Stop_limit = StopLimit,
-        TStop_Limit = TStopLimit,
-        bracket = Bracket,
-        limit = Limit,
-        stoplimit = StopLimit,
-
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        TrailingStopMarket = TStop,
-        LMT = Limit,
-        MKT = Market,
-        STP = StopMarket,
-        Stop = StopMarket,
-        STPLMT = StopLimit,
-        TrailingStop = TStop,
-        TrailingStopPercent = TStopPT,
-        TrailingStopTicks = TStopTick,
-        TrailingStopLimit = TStopLimit,
-        LimitOnClose = LOC,
-        LimitOnOpen = LOO,
-        UNSET = None,
-        StopLimitOnBid = StopLimit,
-        StopOnBidorAsk = StopMarket,
         // algorithmic orders (the order type panel leaves them out by default)
         BulkOrder = 0x4_0000_0000UL,
         TWAPOrder = 0x8_0000_0000UL,
@@ -679,64 +565,6 @@ namespace PRIRONOR.Trading
         Goodtil_Date = 0x2000000000000UL,
         Even = 0x4000000000000UL,
         Forex = 0x8000000000000UL,
-        // Other spellings used by the program's files (aliases, after the members so those keep their names).
-        Undefined = None,
-        Unspecified = None,
-        SpotTradeMkt = Market,
-        OpenOrder = Market,
-        Quote = Market,
-        LimitOrder = Limit,
-        TakeProfit = Limit,
-        stop = StopMarket,
-        StopOrder = StopMarket,
-        StopLoss = StopMarket,
-        HiddenSL = StopMarket,
-        OffsetLevel = StopMarket,
-        StopLmt = StopLimit,
-        LimitStop = StopLimit,
-        StopLossLimit = StopLimit,
-        CAP_STOP_LIMIT = StopLimit,
-        TrailStop = TStopTick,
-        TrailingStopOrder = TStop,
-        TRAILSTP = TStop,
-        trailing = TStop,
-        TrailingAmount = TStopDLR,
-        TrailingStopAmount = TStopDLR,
-        TrailStopPct = TStopPT,
-        PctTrail = TStopPT,
-        trailingpercent = TStopPT,
-        TrailStopLimit = TStopLimit,
-        TrailingStopLmt = TStopLimit,
-        TRAILSTPLIMIT = TStopLimit,
-        TStopLim = TStopLimit,
-        trailinglimit = TStopLimit,
-        MarketClose = MOC,
-        MarketOnClose = MOC,
-        MktOnClose = MOC,
-        MarketOnTheClose = MOC,
-        LimitClose = LOC,
-        LimitOnTheClose = LOC,
-        MarketOnOpen = MOO,
-        MKT_ON_OPEN = MOO,
-        OnOpen = LOO,
-        LMT_ON_OPEN = LOO,
-        OneCancelsOther = OCO,
-        OcoStop = OCO,
-        CAP_OCO = OCO,
-        TrailingStopOCO = OCO,
-        ONEOCO = OCO,
-        OneTriggersOther = Conditional,
-        ONEOTO = Conditional,
-        ICOTO = Conditional,
-        MIT = MarketIfTouched,
-        mit = MarketIfTouched,
-        lit = LimitIfTouched,
-        LimitTouched = LimitIfTouched,
-        LimitIfTouchedTrailing = LimitIfTouched,
-        MarketToLimit = MTL,
-        PEG = Pegged,
-        PeggedToMarket = Pegged,
-        Compound = Bracket,
         // Broker kinds past the last free bit: each a value of its own under bit 62 (kind number in
         // bits 52-61; bit 63 stays clear, XmlSerializer reads enum values as long), so == and switch tell
         // them apart; as a flag set they only test as some broker kind.
@@ -759,7 +587,6 @@ namespace PRIRONOR.Trading
         MarketWithProtection = 0x4110000000000000UL,
         Market_Stop = 0x4120000000000000UL,
         Oco = 0x4130000000000000UL,
-        OnClose = LOC,
         OneCancelsOtherAdvanced = 0x4150000000000000UL,
         PineOrder = 0x4160000000000000UL,
         PortfolioSim = 0x4170000000000000UL,

@@ -478,7 +478,7 @@ namespace PRIRONOR.Trading
     public TradeCmdNotifyEventArgs(ITradeCommand command, bool IsSuccess, string eventText)
     {
       Command = command;
-      if (IsSuccess) EventType = MTErrorObj.ErrorTypes.Success;
+      if (IsSuccess) EventType = MTErrorObj.ErrorTypes.Info;
       else
       {
         EventType = MTErrorObj.ErrorTypes.Error;
@@ -493,7 +493,7 @@ namespace PRIRONOR.Trading
     {
       Command = command;
       EventType = eventType;
-      if (EventType != MTErrorObj.ErrorTypes.Success && eventText != null)
+      if (EventType != MTErrorObj.ErrorTypes.Info && eventText != null)
       {
         {
           if (eventText.Length > 1500) eventText = eventText.SubstringBefore(1500);
@@ -502,7 +502,7 @@ namespace PRIRONOR.Trading
       }
     }
 
-    public bool IsSuccess { get { return EventType == MTErrorObj.ErrorTypes.Success; } }
+    public bool IsSuccess { get { return EventType == MTErrorObj.ErrorTypes.Info; } }
 
     public string StreamerID { get; set; }
     public ITradeCommand Command { get; set; }

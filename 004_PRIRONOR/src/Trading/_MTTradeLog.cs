@@ -315,8 +315,8 @@ namespace PRIRONOR.Trading
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Severe,
-                        MTErrorObj.Actions.LogAlert | MTErrorObj.Actions.IntegrationAlert,
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical,
+                        MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.ShowToUser,
                         null, null,
                         ex, "TradeLog - NOTIFICATION THREAD");
                 }

@@ -173,7 +173,7 @@ namespace System
             {
                 // A failure is logged and traced, and the strict ordering result is still returned
                 // instead of rethrowing.
-                MTErrorObj ErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Technical, MTErrorObj.Severities.High, MTErrorObj.Actions.ContinueAlert, null, null, Y,
+                MTErrorObj ErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, Y,
                     string.Format("AlmostEqualTo: value1={0}  value2={1}", value1, value2));
                 MTError.AddError(ErrorObj);
                 Trace.WriteLine(string.Format("AlmostEqualTo: value1={0}  value2={1}: STACK TRACE: {2}", value1, value2, MiscUtil.GetStackTrace(15)));

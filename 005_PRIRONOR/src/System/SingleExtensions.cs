@@ -218,9 +218,9 @@ namespace System
             {
                 // The error is logged and shown to the user, but the computed iRet is still
                 // returned, so the caller always gets a result.
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Exception,
-                    MTErrorObj.Severities.E1,
-                    MTErrorObj.Actions.LogAndDisplay, null, null, ex,
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.High,
+                    MTErrorObj.Actions.ShowToUser, null, null, ex,
                     string.Format("AlmostEqualTo: value1={0}  value2={1}", value1, value2)));
                 System.Diagnostics.Trace.WriteLine(string.Format("AlmostEqualTo: value1={0}  value2={1}: STACK TRACE: {2}", value1, value2, MiscUtil.GetStackTrace(15)));
             }

@@ -57,7 +57,7 @@ namespace System
             }
             catch (Exception ex)
             {
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.E1, MTErrorObj.Actions.Log, null, null, ex,
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex,
                     string.Format("Measuretring: value={0}", value)));
             }
             return SF1;
@@ -85,7 +85,7 @@ namespace System
             }
             catch (ArgumentException AE)
             {
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.E1, MTErrorObj.Actions.Log, null, null, AE,
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, AE,
                     string.Format("Measure2 ERROR: Parameter={0}, text={1} font={2}, fontSize={3}, rect={4}", AE.ParamName, 0, font?.Name, font?.Size, rect)));
                 // The exception is rethrown after logging and keeps its original stack trace.
                 ExceptionDispatchInfo.Capture(AE).Throw();
@@ -193,8 +193,8 @@ namespace System
             catch (Exception ex)
             {
                 MTError.AddError(new MTErrorObj(
-                    MTErrorObj.ErrorTypes.Exception,
-                    MTErrorObj.Severities.E1,
+                    MTErrorObj.ErrorTypes.Error,
+                    MTErrorObj.Severities.High,
                     MTErrorObj.Actions.Log, null, null, ex,
                     "String Extensions: MeasureString: value=" + value + " StackTrace\r\n" + MiscUtil.StackTrace));
             }
@@ -401,7 +401,7 @@ namespace System
             }
             catch (Exception ex)
             {
-                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.E1,
+                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High,
                     MTErrorObj.Actions.Log, null, null, ex, string.Format("ContainsIndexOf: value={0}", value)));
             }
             return -1;

@@ -605,13 +605,13 @@ namespace PRIRONOR.HTTPHandler
 			{
 				string errMsg = $"Req# {reqNum}: WebException: {PRIRONOR.Util.MiscUtil.CleanStackTrace(wex)}";
 				if (PRIRONOR.Util.MTLogging.Level(ErrorLogLevel))
-					PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.System, PRIRONOR.Util.MTErrorObj.Severities.ERROR, PRIRONOR.Util.MTErrorObj.Actions.Abort, errMsg, null, wex, "HTTP");	
+					PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.High, PRIRONOR.Util.MTErrorObj.Actions.Log, errMsg, null, wex, "HTTP");	
 			}
 			catch (Exception ex)
 			{
 				string errMsg = $"Req# {reqNum}: General Exception: {PRIRONOR.Util.MiscUtil.CleanStackTrace(ex)}";
 				if (PRIRONOR.Util.MTLogging.Level(ErrorLogLevel))
-					PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.System, PRIRONOR.Util.MTErrorObj.Severities.ERROR, PRIRONOR.Util.MTErrorObj.Actions.Abort, errMsg, null, ex, "HTTP");
+					PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.High, PRIRONOR.Util.MTErrorObj.Actions.Log, errMsg, null, ex, "HTTP");
 			}
 		}
 		public T GetTaskResult<T>(Task<T> RequestTask, string URL = null)
@@ -683,7 +683,7 @@ namespace PRIRONOR.HTTPHandler
                 string errMsg = $"ERROR: {LogURL ?? ""} \t{webExtraInfo}\r\n{PRIRONOR.Util.MiscUtil.CleanStackTrace(ex)}";
 
 				if (PRIRONOR.Util.MTLogging.Level(ErrorLogLevel))
-					PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.System, PRIRONOR.Util.MTErrorObj.Severities.ERROR, PRIRONOR.Util.MTErrorObj.Actions.Abort, errMsg, null, ex, "HTTP");
+					PRIRONOR.Util.MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.High, PRIRONOR.Util.MTErrorObj.Actions.Log, errMsg, null, ex, "HTTP");
 			}
 
 			if (!EatExceptions)
@@ -840,9 +840,9 @@ namespace PRIRONOR.HTTPHandler
 			catch (Exception ex)
 			{
 				string errMsg = "SetAllCookies FAILED JSON Serialization for " + JSONStr;
-				PRIRONOR.Util.MTErrorObj.ErrorTypes eType = PRIRONOR.Util.MTErrorObj.ErrorTypes.System;
-				PRIRONOR.Util.MTErrorObj.Severities sev = PRIRONOR.Util.MTErrorObj.Severities.WARNING;
-				PRIRONOR.Util.MTErrorObj.Actions act = PRIRONOR.Util.MTErrorObj.Actions.Abort;
+				PRIRONOR.Util.MTErrorObj.ErrorTypes eType = PRIRONOR.Util.MTErrorObj.ErrorTypes.Error;
+				PRIRONOR.Util.MTErrorObj.Severities sev = PRIRONOR.Util.MTErrorObj.Severities.Medium;
+				PRIRONOR.Util.MTErrorObj.Actions act = PRIRONOR.Util.MTErrorObj.Actions.Log;
 				string logName = errMsg;
 				PRIRONOR.Util.MTError.AddError(eType, sev, act, null, null, ex, logName);
 			}

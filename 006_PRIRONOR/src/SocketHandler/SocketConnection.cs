@@ -117,7 +117,7 @@ namespace PRIRONOR.SocketHandler
                     if (possibleHosts == null || possibleHosts.Length == 0)
                     {
                         sock.ProxyType = ProxyTypes.None;
-                        PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.socketErr, MTErrorObj.Severities.warning, MTErrorObj.Actions.logged, null, null, ex,
+                        PRIRONOR.Util.MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex,
                             string.Format("SOCKET({0}) - couldnt find IP for proxy", SocketConnection.SocksProxyAddress));
                         return;
                     }
@@ -224,7 +224,7 @@ namespace PRIRONOR.SocketHandler
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.socketErr, MTErrorObj.Severities.warning, MTErrorObj.Actions.logged, null, null, ex, string.Format("SOCKET({0}) - CLOSE", Name));
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, string.Format("SOCKET({0}) - CLOSE", Name));
                 }
             }
             else if (this.Connected)
@@ -306,7 +306,7 @@ namespace PRIRONOR.SocketHandler
             }
             catch (Exception ex)
             {
-                MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.socketErr, PRIRONOR.Util.MTErrorObj.Severities.info, PRIRONOR.Util.MTErrorObj.Actions.logged,
+                MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.Low, PRIRONOR.Util.MTErrorObj.Actions.Log,
                     null, null, ex, "SOCKET(" + this.Name + "): CloseSocket: MainSocket is " + (MainSocket == null ? "NULL" : "not null"));
             }
         }
@@ -426,12 +426,12 @@ namespace PRIRONOR.SocketHandler
                     // send, fails with IOException instead of using the disposed socket.
                     MainSocket = null;
                     string msg = "SOCKET(" + this.Name + "): MainSocket Displosed";
-                    MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.socketErr, PRIRONOR.Util.MTErrorObj.Severities.warning, PRIRONOR.Util.MTErrorObj.Actions.logged,
+                    MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.Medium, PRIRONOR.Util.MTErrorObj.Actions.Log,
                         msg, null, ex, "SOCKET");
                 }
                 catch (System.Exception ex)
                 {
-                    MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.socketErr, PRIRONOR.Util.MTErrorObj.Severities.info, PRIRONOR.Util.MTErrorObj.Actions.logged,
+                    MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.Low, PRIRONOR.Util.MTErrorObj.Actions.Log,
                         null, null, ex, "SOCKET(" + this.Name + "): HandleDataSend: MainSocket is " + (MainSocket == null ? "NULL" : "not null") + " fullSendBuffer is " + (fullSendBuffer == null ? "NULL" : "not null"));
                     // Rethrows the exception while keeping its original stack trace.
                     ExceptionDispatchInfo exDispatch = ExceptionDispatchInfo.Capture(ex);
@@ -480,7 +480,7 @@ namespace PRIRONOR.SocketHandler
             else
             {
                 var msg = string.Format("ERROR: ({0}) \t{1}", Name, MiscUtil.CleanStackTrace(ex));
-                if (MTLogging.Level(10)) MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.socketErr, PRIRONOR.Util.MTErrorObj.Severities.warning, PRIRONOR.Util.MTErrorObj.Actions.logged,
+                if (MTLogging.Level(10)) MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.Medium, PRIRONOR.Util.MTErrorObj.Actions.Log,
                         msg, null, ex, "SOCKET");
 
                 allIsWell = false;
@@ -603,7 +603,7 @@ namespace PRIRONOR.SocketHandler
                                         // would not reach this method's handlers.
                                         ReadError = rEx;
                                         var msg = string.Format("SOCKET ({0}) exception: {1}", Name, rEx.Message);
-                                        if (MTLogging.Level(10)) MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.socketErr, PRIRONOR.Util.MTErrorObj.Severities.warning, PRIRONOR.Util.MTErrorObj.Actions.logged,
+                                        if (MTLogging.Level(10)) MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.Medium, PRIRONOR.Util.MTErrorObj.Actions.Log,
                                                 msg, null, rEx, "SOCKET");
                                     }
                                 }
@@ -673,7 +673,7 @@ namespace PRIRONOR.SocketHandler
             {
                 var msg = string.Format("SOCKET({0}): General Exception: {1}", Name,
                                     MiscUtil.CleanStackTrace(ex));
-                if (MTLogging.Level(10)) MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.socketErr, PRIRONOR.Util.MTErrorObj.Severities.warning, PRIRONOR.Util.MTErrorObj.Actions.logged,
+                if (MTLogging.Level(10)) MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.Medium, PRIRONOR.Util.MTErrorObj.Actions.Log,
                         msg, null, ex, "SOCKET");
             }
             finally
@@ -770,7 +770,7 @@ namespace PRIRONOR.SocketHandler
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.socketErr, PRIRONOR.Util.MTErrorObj.Severities.warning, PRIRONOR.Util.MTErrorObj.Actions.logged,
+                    MTError.AddError(PRIRONOR.Util.MTErrorObj.ErrorTypes.Error, PRIRONOR.Util.MTErrorObj.Severities.Medium, PRIRONOR.Util.MTErrorObj.Actions.Log,
                         null, null, ex, string.Format("SOCKET({0}) - DISPOSE.CLOSE", Name));
                 }
             }

@@ -173,8 +173,8 @@ namespace PRIRONOR.SocketHandler
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.EXCEPTION, MTErrorObj.Severities.MIN,
-                        MTErrorObj.Actions.ALERT, null, null, ex, $"SOCKET({Name}) - CLOSE");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                        MTErrorObj.Actions.ShowToUser, null, null, ex, $"SOCKET({Name}) - CLOSE");
                 }
             }
             else
@@ -192,8 +192,8 @@ namespace PRIRONOR.SocketHandler
                         }
                         catch (Exception ex)
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.EXCEPTION, MTErrorObj.Severities.MIN,
-                                MTErrorObj.Actions.ALERT, null, null, ex, $"SOCKET({Name}) - CLOSE. Reason {ex.Message}");
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                                MTErrorObj.Actions.ShowToUser, null, null, ex, $"SOCKET({Name}) - CLOSE. Reason {ex.Message}");
                             try
                             {
                                 MainClient.Close();
@@ -204,8 +204,8 @@ namespace PRIRONOR.SocketHandler
                             }
                             catch (Exception ex1)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.EXCEPTION, MTErrorObj.Severities.MIN,
-                                    MTErrorObj.Actions.ALERT, null, null, ex1, $"SOCKET({Name}) - CLOSE");
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                                    MTErrorObj.Actions.ShowToUser, null, null, ex1, $"SOCKET({Name}) - CLOSE");
                             }
                             // Returns without starting the receive task, so the instance is left
                             // disconnected with MainStream still set to the unauthenticated
@@ -388,7 +388,7 @@ namespace PRIRONOR.SocketHandler
                     var errorString = $"TCPClient ({Name}): Connected General Exception : {MiscUtil.CleanStackTrace(ex)}";
 
                     if (MTLogging.Level(100))
-                        MTError.AddError(MTErrorObj.ErrorTypes.EXCEPTION, MTErrorObj.Severities.MAJ, MTErrorObj.Actions.ALERT, errorString, null, ex, "TCPClient");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, errorString, null, ex, "TCPClient");
                 }
                 return false;
             }
@@ -502,7 +502,7 @@ namespace PRIRONOR.SocketHandler
                     string s = $"ERROR: ({Name}) \t{MiscUtil.CleanStackTrace(ex)}";
 
                     if (MTLogging.Level(10))
-                        MTError.AddError(MTErrorObj.ErrorTypes.EXCEPTION, MTErrorObj.Severities.MIN, MTErrorObj.Actions.ALERT, s, null, ex, "SOCKET");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, s, null, ex, "SOCKET");
 
                     retVal = false;
                 }
@@ -627,7 +627,7 @@ namespace PRIRONOR.SocketHandler
                 string s = $"SOCKET({Name}): General Exception: {MiscUtil.CleanStackTrace(ex)}";
 
                 if (MTLogging.Level(10))
-                    MTError.AddError(MTErrorObj.ErrorTypes.EXCEPTION, MTErrorObj.Severities.MIN, MTErrorObj.Actions.ALERT, s, null, ex, "SOCKET");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, s, null, ex, "SOCKET");
             }
         }
         public Task<bool> GETStreamingFromFile(string FileName)
@@ -699,8 +699,8 @@ namespace PRIRONOR.SocketHandler
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.EXCEPTION, MTErrorObj.Severities.MIN,
-                        MTErrorObj.Actions.ALERT, null, null, ex, $"SOCKET({Name}) - DISPOSE.CLOSE");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
+                        MTErrorObj.Actions.ShowToUser, null, null, ex, $"SOCKET({Name}) - DISPOSE.CLOSE");
                 }
             }
         }

@@ -298,7 +298,7 @@ namespace PRIRONOR.SocketHandler
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, null, null, ex, "WEBSOCKET (" + Name + "): websocket_MessageReceived ERROR STREAMING IN: " + e.Message.SubstringBefore(ReceiveLogMaxMsgLength));
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, "WEBSOCKET (" + Name + "): websocket_MessageReceived ERROR STREAMING IN: " + e.Message.SubstringBefore(ReceiveLogMaxMsgLength));
                         IsConnected = false;
                         CloseSocket();
                         OnError(new System.IO.ErrorEventArgs(ex));
@@ -504,7 +504,7 @@ namespace PRIRONOR.SocketHandler
                     var addr = WinAPI.GetHostAddresses(proxyServerAddress, false);
                     if (addr == null || addr.Length == 0)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.RetryCurrentAction, null, null, e, $"SOCKET({proxyServerAddress}) - couldnt find IP for proxy");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, $"SOCKET({proxyServerAddress}) - couldnt find IP for proxy");
                         return null;
                     }
                     ipAddress = addr[0];
@@ -557,7 +557,7 @@ namespace PRIRONOR.SocketHandler
                     var addr = WinAPI.GetHostAddresses(proxyServerAddress, false);
                     if (addr == null || addr.Length == 0)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.RetryCurrentAction, null, null, e, $"SOCKET({proxyServerAddress}) - couldnt find IP for proxy");
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, $"SOCKET({proxyServerAddress}) - couldnt find IP for proxy");
                         return;
                     }
                     ipAddress = addr[0];
@@ -587,7 +587,7 @@ namespace PRIRONOR.SocketHandler
             if (e.Exception != null)
             {
                 HttpConnectProxy proxy = sender as HttpConnectProxy;
-                MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.RetryCurrentAction, null, null, e.Exception, $"WEBSOCKET ({Name}): PROXY ERROR: proxyEndpoint={proxy?.ProxyEndPoint} proxy.TargetHostHame={proxy?.TargetHostHame} for {TargetHost} connected={e.Connected}");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e.Exception, $"WEBSOCKET ({Name}): PROXY ERROR: proxyEndpoint={proxy?.ProxyEndPoint} proxy.TargetHostHame={proxy?.TargetHostHame} for {TargetHost} connected={e.Connected}");
             }
          }
 
@@ -620,7 +620,7 @@ namespace PRIRONOR.SocketHandler
             }
             catch (Exception e)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Alert, MTErrorObj.Actions.RetryCurrentAction, null, null, e, "WEBSOCKET (" + Name + "): DISCONNECT");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, "WEBSOCKET (" + Name + "): DISCONNECT");
             }
         }
         private void CloseSocket()
@@ -920,7 +920,7 @@ namespace PRIRONOR.SocketHandler
                 }
                 catch (Exception e)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.TryCatch, MTErrorObj.Severities.Error, MTErrorObj.Actions.RetryCurrentAction, null, null, e, $"SOCKET({Name}) - DISPOSE.CLOSE");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, $"SOCKET({Name}) - DISPOSE.CLOSE");
 
                 }
             }

@@ -302,7 +302,7 @@ namespace PRIRONOR.ChartPattern
             }
             catch (Exception Ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Assert, $"IQXP - Cleanup onFormClosed - Streamer Unsubscribe. Form: {this.Name}", null, Ex, "CLEANUP");
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, $"IQXP - Cleanup onFormClosed - Streamer Unsubscribe. Form: {this.Name}", null, Ex, "CLEANUP");
             }
             finally
             {
@@ -379,7 +379,7 @@ namespace PRIRONOR.ChartPattern
             }
             catch (Exception Ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Assert, null, null, Ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, Ex, null);
             }
         }
 
@@ -515,7 +515,7 @@ namespace PRIRONOR.ChartPattern
             }
             catch (Exception Ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, Ex, null);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, Ex, null);
             }
         }
 
@@ -674,7 +674,7 @@ namespace PRIRONOR.ChartPattern
             }
             catch (Exception Ex)
             {
-                MTErrorObj Error = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.User, null, null, Ex, null);
+                MTErrorObj Error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, Ex, null);
                 MTError.AddError(Error);
             }
         }
@@ -720,7 +720,7 @@ namespace PRIRONOR.ChartPattern
             }
             catch (Exception Ex)
             {
-                MTErrorObj Error = new MTErrorObj(MTErrorObj.ErrorTypes.General, MTErrorObj.Severities.Error, MTErrorObj.Actions.UserNoContinue, null, null, Ex, null);
+                MTErrorObj Error = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, Ex, null);
                 MTError.AddError(Error);
             }
         }

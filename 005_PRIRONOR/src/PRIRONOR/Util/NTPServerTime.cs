@@ -160,7 +160,7 @@ namespace PRIRONOR.Util
                 }
                 catch (Exception serr)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.Session, MTErrorObj.Severities.Debug, MTErrorObj.Actions.Ignored, string.Format("SNTP Server connection failed. Server: {0} Error: {1} \r\n", no, serr.Message), null, serr, "TimeSync");
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.None, string.Format("SNTP Server connection failed. Server: {0} Error: {1} \r\n", no, serr.Message), null, serr, "TimeSync");
                 }
                 no = RandomServer;//Something wrong so try another server at random
                 retries++;

@@ -150,7 +150,7 @@ namespace PRIRONOR.Util
 								{
 									// An assembly whose types cannot be listed is logged and
 									// skipped, and the search continues.
-									MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Fatal, MTErrorObj.Severities.Major, MTErrorObj.Actions.Recover, null, null, ex, "typeName=" + typeName + ", a.FullName=" + assembly.FullName);
+									MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, "typeName=" + typeName + ", a.FullName=" + assembly.FullName);
 									MTError.AddError(err);
 									Trace.WriteLine("ObjectUtil.TypeFindType ERROR Full Stack: " + MiscUtil.StackTrace);
 								}

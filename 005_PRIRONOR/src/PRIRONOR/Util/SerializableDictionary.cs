@@ -226,7 +226,7 @@ namespace PRIRONOR.Util
 				}
 				catch (Exception ex)
 				{
-					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Fatal, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Recover, null, null, ex, $"SerializableDictionary.WriteXml ERROR!!! key={key}, value={itemValue} TValue={typeof(TValue)}");
+					MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Critical, MTErrorObj.Actions.Log, null, null, ex, $"SerializableDictionary.WriteXml ERROR!!! key={key}, value={itemValue} TValue={typeof(TValue)}");
 					MTError.AddError(err);
 					// Rethrows after logging and keeps the original stack. Elements already
 					// written for this item stay in the output.

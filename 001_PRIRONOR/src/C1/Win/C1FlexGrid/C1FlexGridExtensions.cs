@@ -149,7 +149,7 @@ namespace C1.Win.C1FlexGrid
                 // Errors are logged as a warning and the widest value found so far is still
                 // returned.
                 string mes = string.Format("MeasureColWidth: col={0}, startRow={1}, numRows={2}", col, startRow, numRows);
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.ProgrammingError, MTErrorObj.Severities.Warning,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium,
                     MTErrorObj.Actions.Log, null, null, ex, mes);
                 MTError.AddError(err);
             }

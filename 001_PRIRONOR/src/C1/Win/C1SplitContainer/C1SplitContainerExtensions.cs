@@ -39,7 +39,7 @@ namespace C1.Win.C1SplitContainer
                         _updateSplitControlsVisualStyle(child, value); // recurse
                 }
             }
-            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.ProgrammingError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Hide, null, null, ex); }
+            catch (Exception ex) { MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex); }
         }
     }
 }

@@ -28,7 +28,7 @@ namespace System.Windows.Forms
         string s = string.Format("SetSplitterDistance ERROR: split={0}, value={1}, newValue={2}, split.Panel1MinSize={3}, split.Width={4}, split.Panel2MinSize={5}"
           , split.Name, value, newValue, split.Panel1MinSize, split.Width, split.Panel2MinSize);
 
-        MTError.AddError(MTErrorObj.ErrorTypes.ToolExecutionError, MTErrorObj.Severities.Minor, MTErrorObj.Actions.Log, null, null, ex, s);
+        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, ex, s);
 
         System.Diagnostics.Trace.WriteLine("SetSplitterDistance ERROR STACK: \r\n" + MiscUtil.StackTrace);
       }

@@ -664,6 +664,8 @@ namespace PRIRONOR
                                     break;
                                 case "UPDATE":
                                     string filename = CombineWithinFolder(path, rec.CFileName);
+                                    // a file of a folder the app data does not hold yet (Paintbars/...)
+                                    Directory.CreateDirectory(Path.GetDirectoryName(filename));
                                     if (File.Exists(filename))
                                     {
                                         File.SetAttributes(filename, FileAttributes.Normal);

@@ -294,7 +294,7 @@ namespace VendorServices
 						"<SourceID>VENDORSERVICES</SourceID>" +
 						$"<ClientIP>{X(clientIP)}</ClientIP>" +
 						$"<Flags>{X(u.Flags)}</Flags>" +
-						"<LastUpdates></LastUpdates>" +
+						$"<LastUpdates>{(BuiltInUpdates().Any() ? "<QuietVer>" + BuiltInVersion + "</QuietVer>" : "")}</LastUpdates>" +
 						"</ResponseLogin>");
 					return;
 
@@ -409,22 +409,40 @@ namespace VendorServices
 
 		#region Updates
 		/// <summary>
-		/// The updates on offer (none unless the admin call put some), as the program reads them: files
-		/// of the program's AppData folder, to be updated.
+		/// The vendor's own files every user gets (the built-in scans, Paintbars/CPT_*.Paintbar), kept
+		/// beside this program in updates/ under the path they take in the program's AppData folder.
+		/// The sign-in names their version as the quiet update, which the program fetches at start.
+		/// </summary>
+		private static string BuiltInDir => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates");
+		private const string BuiltInVersion = "1.0.0.0";
+
+		private static IEnumerable<UpdateRec> BuiltInUpdates()
+		{
+			if (!Directory.Exists(BuiltInDir)) return Enumerable.Empty<UpdateRec>();
+			return Directory.GetFiles(BuiltInDir, "*", SearchOption.AllDirectories).OrderBy(f => f).Select((f, i) => new UpdateRec()
+			{
+				ID = 1000 + i, SFileName = Path.GetFileName(f), Version = BuiltInVersion,
+				CFileName = f.Substring(BuiltInDir.Length + 1).Replace(Path.DirectorySeparatorChar, '/'),
+			});
+		}
+
+		/// <summary>
+		/// The updates on offer (the built-in files, and those the admin call put), as the program
+		/// reads them: files of the program's AppData folder, to be updated.
 		/// </summary>
 		private static void CheckUpdates(HttpListenerContext ctx)
 		{
 			Store store;
 			lock (dataLock) store = Load();
 			var sb = new StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?><CheckUpdatesRec><UpdateList>");
-			foreach (UpdateRec r in store.Updates)
+			foreach (UpdateRec r in BuiltInUpdates().Concat(store.Updates))
 				sb.Append($"<FileRec><ID>{r.ID}</ID><SFileName>{X(r.SFileName)}</SFileName><Ver>{X(r.Version)}</Ver><CFileName>{X(r.CFileName ?? r.SFileName)}</CFileName><CFilePath>APPDATA</CFilePath><UpdateCmd>UPDATE</UpdateCmd></FileRec>");
 			sb.Append("</UpdateList><DLURLs /></CheckUpdatesRec>");
 			Reply(ctx, 200, "text/xml", sb.ToString());
 		}
 
 		/// <summary>
-		/// A file of the data folder's files/ (an update file), or File=LULD: the limit-band
+		/// A file of the data folder's files/ (an update file) or a built-in one, or File=LULD: the limit-band
 		/// symbol list of files/LULD.csv, dated today.
 		/// </summary>
 		private static void GetUpdateFile(HttpListenerContext ctx, NameValueCollection pars)
@@ -439,6 +457,8 @@ namespace VendorServices
 				return;
 			}
 			string path = string.IsNullOrWhiteSpace(file) ? null : Path.Combine(files, Path.GetFileName(file));
+			UpdateRec builtIn = path == null || File.Exists(path) ? null : BuiltInUpdates().FirstOrDefault(r => r.SFileName == Path.GetFileName(file));
+			if (builtIn != null) path = Path.Combine(BuiltInDir, builtIn.CFileName);
 			if (path == null || !File.Exists(path))
 			{
 				Reply(ctx, 404, "text/plain", "not found");

@@ -87,12 +87,29 @@ namespace PRIRONOR.Tests.Settings
 			Vendor.Get($"/admin/update?SFileName=Ind_ADX.ind&Version={have}");
 
 			var check = new CheckUpdates();
-			Assert.Empty(check.GetUpdateRecord().UpdateList);
+			Assert.DoesNotContain(check.GetUpdateRecord().UpdateList, r => r.CFileName == "Ind_ADX.ind");
 
 			Vendor.Get($"/admin/update?SFileName=Ind_ADX.ind&Version={newer}");
-			var offered = check.GetUpdateRecord().UpdateList.Single();
+			var offered = check.GetUpdateRecord().UpdateList.Single(r => r.SFileName == "Ind_ADX.ind");
 			Assert.Equal("Ind_ADX.ind", offered.CFileName);
 			Assert.Equal(newer, offered.Ver);
+		}
+
+		// a new free-plan user: the quiet update the sign-in starts brings the vendor's built-in scans into the app data, where the scan list reads them
+		[Fact]
+		public void QuietUpdate_BringsTheBuiltInScans_IntoTheScanList()
+		{
+			Vendor.SignIn("builtin");
+			Assert.True(MTSettings.RestrictScansToBuiltIn);
+			var applied = new ManualResetEvent(false);
+			var check = new CheckUpdates { Auto = true };                // as App.DoQuietUpdate
+			check.StatusUpdate += (s, t) => { if (t == CheckUpdates.StatusType.ApplyUpdatesFinished) applied.Set(); };
+			check.Start();
+			Assert.True(applied.WaitOne(30000), "updates applied");
+			MTSettings.CurrentApp.InitPaintbars();                       // as the next start
+			MTSettings.CurrentApp.InitPaintbarsWait();
+			var scan = Indicator.AvailablePaintbars.Cast<PaintbarFileHeader>().SingleOrDefault(p => p.ID == "CPT_UpDay");
+			Assert.True(scan != null && scan.HasScanResult && !scan.HasErrors, "the built-in scan, listed for a free plan");
 		}
 
 		private class Status : IStatusUpdate

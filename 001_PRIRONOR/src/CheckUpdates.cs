@@ -557,7 +557,12 @@ namespace PRIRONOR
 
         private void DownloadComplete()
         {
-            DownloadFinished = true;
+            // the last downloads can end together, each on its own thread: the files are applied once
+            lock (ActiveWebClients)
+            {
+                if (DownloadFinished) return;
+                DownloadFinished = true;
+            }
             OnStatusUpdate(StatusType.DownloadFilesFinished);
 
             if (!UpdateAborted) if (ApplyFiles()) UpdateFailed = false; else UpdateFailed = true;

@@ -108,8 +108,11 @@ namespace PRIRONOR.Tests.Settings
 			Assert.True(applied.WaitOne(30000), "updates applied");
 			MTSettings.CurrentApp.InitPaintbars();                       // as the next start
 			MTSettings.CurrentApp.InitPaintbarsWait();
-			var scan = Indicator.AvailablePaintbars.Cast<PaintbarFileHeader>().SingleOrDefault(p => p.ID == "CPT_UpDay");
-			Assert.True(scan != null && scan.HasScanResult && !scan.HasErrors, "the built-in scan, listed for a free plan");
+			foreach (string id in new[] { "CPT_UpDay", "CPT_DownDay" })
+			{
+				var scan = Indicator.AvailablePaintbars.Cast<PaintbarFileHeader>().SingleOrDefault(p => p.ID == id);
+				Assert.True(scan != null && scan.HasScanResult && !scan.HasErrors, id + ", listed for a free plan");
+			}
 		}
 
 		private class Status : IStatusUpdate

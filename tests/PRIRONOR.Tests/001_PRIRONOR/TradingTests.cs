@@ -286,6 +286,25 @@ namespace PRIRONOR.Tests.Trading
 			Assert.True(Pump(() => Position() == before + 30), $"position {Position()}");
 		}
 
+		// a saved order made from the ticket's order (Save Order): its legs are written by their declared names, and it sends and fills
+		[Fact]
+		public void SavedOrder_MadeFromTheTicketsOrder_SendsAndFills()
+		{
+			GrantHotkeys();
+			Ready();
+			win.JSONPaste(@"{ ""Command"": [ { ""Order"": { ""Send"": false, ""Drop"": true, ""Legs"": [ { ""Action"": ""Buy"", ""OrderType"": ""Limit"", ""Quantity"": 20, ""LimitPrice"": 1000 } ] } } ] }", false, false, "hk-save");
+			Assert.True(Pump(() => win.CurrentOrder?.GetLeg(0)?.LimitPrice == 1000m), "the ticket's order");
+			var rec = MTSettings.Hotkeys.MakeHotkeyFromOrder("SO-made", "Buy 20", win.CurrentOrder, 0);
+			rec.IsSavedOrder = true;
+			var leg = rec.JSON.SelectToken("Command[0].Order.Legs[0]");
+			Assert.Equal(("Buy", "Limit"), ((string)leg["Action"], (string)leg["OrderType"]));
+			MTSettings.Hotkeys.AddItem(rec, true);
+			double before = Position();
+			var run = typeof(TradeTicketWindow).GetMethod("DoSavedOrders", BindingFlags.NonPublic | BindingFlags.Instance);
+			Authorize(() => run.Invoke(win, new object[] { StoredOrderDropdownActions.Send, rec.UniqueID }));
+			Assert.True(Pump(() => Position() == before + 20), $"position {Position()}");
+		}
+
 		[Fact]
 		public void HotkeySavedForTheTicket_RunsOnItsKey_AndFills()
 		{

@@ -199,8 +199,8 @@ namespace PRIRONOR
 
         /// <summary>
         /// A saved order made from a ticket's order: a hotkey whose one command drops the order's
-        /// legs into the window (Send false). Prices are kept as offsets from the last price when
-        /// one is known ("Price+0.25"), so the saved order follows the market.
+        /// legs into the window (Send false), with their prices as numbers, the form the windows
+        /// read an order's legs in.
         /// </summary>
         public MTHotkeyRec MakeHotkeyFromOrder(string uniqueID, string name, Order order, double quoteLast)
         {
@@ -213,8 +213,8 @@ namespace PRIRONOR
                     jl["Action"] = leg.Action.ToString();
                     jl["OrderType"] = leg.OrderType.ToString();
                     jl["Quantity"] = leg.Quantity.ToString(CultureInfo.InvariantCulture);
-                    if (leg.LimitPrice != 0) jl["LimitPrice"] = PriceText(leg.LimitPrice, quoteLast);
-                    if (leg.StopPrice != 0) jl["StopPrice"] = PriceText(leg.StopPrice, quoteLast);
+                    if (leg.LimitPrice != 0) jl["LimitPrice"] = leg.LimitPrice.ToString(CultureInfo.InvariantCulture);
+                    if (leg.StopPrice != 0) jl["StopPrice"] = leg.StopPrice.ToString(CultureInfo.InvariantCulture);
                     jl["TIF"] = leg.TIF.ToString();
                     if (!string.IsNullOrWhiteSpace(leg.Routing)) jl["Routing"] = leg.Routing;
                     jl["SpInstructions"] = leg.SpInstructions.ToString();
@@ -238,13 +238,6 @@ namespace PRIRONOR
             rec.IsSavedOrder = true;
             rec.ActiveWinType = MTHotkeyWinType.All;
             return rec;
-        }
-
-        private static string PriceText(decimal price, double quoteLast)
-        {
-            if (quoteLast <= 0) return price.ToString(CultureInfo.InvariantCulture);
-            decimal diff = price - (decimal)quoteLast;
-            return "Price" + (diff >= 0 ? "+" : "-") + Math.Abs(diff).ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>Records written by older versions: a missing global variables record is made, empty JSON gets a Command list.</summary>

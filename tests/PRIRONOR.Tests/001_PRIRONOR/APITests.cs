@@ -187,6 +187,9 @@ namespace PRIRONOR.Tests.API
 				Assert.Equal("OK", (string)update["status"]);
 				Assert.Equal("t1", (string)update["reqID"]);
 				Assert.Equal("INITK", (string)update["payload"]?["order"]?["Legs"]?[0]?["Symbol"]);
+				// the order's enum values by their declared names
+				var leg = update["payload"]["order"]["Legs"][0];
+				Assert.Equal(("Buy", "Market"), ((string)leg["Action"], (string)leg["OrderType"]));
 
 				// a limit far below the market stays open at the broker until it is cancelled
 				Func<string, Func<JObject, bool>> status = st => m => m["payload"]["transactions"].Any(t => (string)t["StatusID"] == st);

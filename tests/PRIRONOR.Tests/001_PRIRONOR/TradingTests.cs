@@ -286,7 +286,7 @@ namespace PRIRONOR.Tests.Trading
 			Assert.True(Pump(() => Position() == before + 30), $"position {Position()}");
 		}
 
-		// a saved order made from the ticket's order (Save Order): its legs are written by their declared names, and it sends and fills
+		// a saved order made from the ticket's order (Save Order): its legs are written by their declared names and prices, and it sends and fills
 		[Fact]
 		public void SavedOrder_MadeFromTheTicketsOrder_SendsAndFills()
 		{
@@ -294,7 +294,7 @@ namespace PRIRONOR.Tests.Trading
 			Ready();
 			win.JSONPaste(@"{ ""Command"": [ { ""Order"": { ""Send"": false, ""Drop"": true, ""Legs"": [ { ""Action"": ""Buy"", ""OrderType"": ""Limit"", ""Quantity"": 20, ""LimitPrice"": 1000 } ] } } ] }", false, false, "hk-save");
 			Assert.True(Pump(() => win.CurrentOrder?.GetLeg(0)?.LimitPrice == 1000m), "the ticket's order");
-			var rec = MTSettings.Hotkeys.MakeHotkeyFromOrder("SO-made", "Buy 20", win.CurrentOrder, 0);
+			var rec = MTSettings.Hotkeys.MakeHotkeyFromOrder("SO-made", "Buy 20", win.CurrentOrder, 50);   // the ticket's last price
 			rec.IsSavedOrder = true;
 			var leg = rec.JSON.SelectToken("Command[0].Order.Legs[0]");
 			Assert.Equal(("Buy", "Limit"), ((string)leg["Action"], (string)leg["OrderType"]));

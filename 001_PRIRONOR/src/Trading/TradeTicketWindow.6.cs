@@ -288,7 +288,8 @@ namespace PRIRONOR.Trading
             Order order = JSONPasteMakeOrderFromJSON(JSON);
             if (order != null)
             {
-                if (!string.IsNullOrEmpty(symbol)) order.SetSymbol(symbol);
+                // "Default" (as the saved orders and the hotkey editor write it) is the window's symbol
+                if (!string.IsNullOrEmpty(symbol) && symbol != "Default") order.SetSymbol(symbol);
                 else order.SetSymbol(this.StrSymbol);
 
                 // Prices are normalized before any offsets are resolved or the order is sent.

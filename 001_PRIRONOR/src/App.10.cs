@@ -212,7 +212,7 @@ namespace PRIRONOR
 					}
 					catch (System.Exception ex)
 					{
-						MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.NoAction, null, null, ex, null);
+						MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.None, null, null, ex, null);
 						MTError.AddError(errObj);
 					}
 					Trace.WriteLine("CHECKED FOLDERS", "~INF~");
@@ -299,7 +299,7 @@ namespace PRIRONOR
 						// A failed registry write marks startup for abort, but the code carries on
 						// to the end of the try block; the finally block queues the shutdown.
 						AbortStartup = true;
-						MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Med, MTErrorObj.Actions.DisplayMsgBox, null, null, ex, "unable to write to the registry");
+						MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, "unable to write to the registry");
 						MTError.AddError(errObj);
 					}
 
@@ -445,7 +445,7 @@ namespace PRIRONOR
 					}
 					catch (System.Exception ex)
 					{
-						MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Med, MTErrorObj.Actions.DisplayMsgBox, null, null, ex, null);
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex, null);
 					}
 
 					// Username is taken as non-null here. If login produced no username, ToLower
@@ -878,7 +878,7 @@ namespace PRIRONOR
 				catch (Exception ex)
 				{
 					AbortStartup = true;
-					MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.ThrowException, null, null, ex, null);
+					MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 					MTError.AddError(errObj);
 				}
 			}
@@ -949,7 +949,7 @@ namespace PRIRONOR
 			catch (System.Exception ex)
 			{
 				AbortStartup = true;
-				MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.High, MTErrorObj.Actions.ThrowException, null, null, ex, null);
+				MTErrorObj errObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex, null);
 				MTError.AddError(errObj);
 			}
 			finally

@@ -265,7 +265,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Logout, null, null, ex);
+				MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 			}
 
 			return AuthResult.UnknownResponse;
@@ -339,11 +339,11 @@ namespace PRIRONOR
 						return AuthResult.UnknownResponse;
 
 					mtpr.Rewind();
-					MTErrorObj.Actions eAction = MTErrorObj.Actions.Display;
+					MTErrorObj.Actions eAction = MTErrorObj.Actions.ShowToUser;
 					if (MTSettings.IsDeveloper || MTSettings.IsDevEnvironment)
-						eAction = MTErrorObj.Actions.Trace;
+						eAction = MTErrorObj.Actions.Log;
 
-					MTErrorObj mte = new MTErrorObj(	MTErrorObj.ErrorTypes.User,
+					MTErrorObj mte = new MTErrorObj(	MTErrorObj.ErrorTypes.Error,
 						MTErrorObj.Severities.Medium, 
 						eAction,
 						null,
@@ -454,7 +454,7 @@ namespace PRIRONOR
 				catch (AggregateException ex)
 				{
 					Exception tex = ex.Unwrap();
-					MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, tex);
+					MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, tex);
 					MTError.AddError(mte);
 					LastLoginErrorMessage = $"Server Error: {tex.Message}";
 
@@ -465,7 +465,7 @@ namespace PRIRONOR
 				}
 				catch (Exception ex)
 				{
-					MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+					MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 					MTError.AddError(mte);
 
 					if (!retryWithAlternate && (new DateTime(2015, 7, 4).Ticks > DateTime.UtcNow.Ticks))
@@ -570,7 +570,7 @@ namespace PRIRONOR
 					else
 					{
 						errorDetails = JSONUtil.GetJPropertyString(o, "message", null);
-						MTError.AddError(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display,
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser,
 							$"Bad Login - response {errorDetails}", null, null, $"PARTNER LOGIN");
 						errorDetails = $"Server Error: {errorDetails}";
 						retValue = AuthResult.InvalidCredentials;
@@ -581,7 +581,7 @@ namespace PRIRONOR
 			catch (AggregateException ex)
 			{
 				Exception tex = ex.Unwrap();
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, tex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, tex);
 				MTError.AddError(mte);
 				errorDetails = $"Server Error: {tex.Message}";
 				if (tex is WebException)
@@ -591,7 +591,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 				errorDetails = $"App Error: {ex.Message}";
 
@@ -646,7 +646,7 @@ namespace PRIRONOR
 					var nodes = root.SelectNodes("*");
 					if (root.Name == "Error")
 					{
-						MTError.AddError(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display,
+						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser,
 							$"Bad Login - response {nodes[0].InnerText}", null, null, $"MBT APP LOGIN");
 						errorDetails = nodes[0].InnerText;
 						retValue = AuthResult.InvalidCredentials;
@@ -661,7 +661,7 @@ namespace PRIRONOR
 			catch (AggregateException ex)
 			{
 				Exception tex = ex.Unwrap();
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, tex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, tex);
 				MTError.AddError(mte);
 				errorDetails = $"Server Error: {tex.Message}";
 				if (tex is WebException)
@@ -671,7 +671,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 				errorDetails = $"App Error: {ex.Message}";
 
@@ -741,12 +741,12 @@ namespace PRIRONOR
 			catch (AggregateException ex)
 			{
 				Exception tex = ex.Unwrap();
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, tex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, tex);
 				MTError.AddError(mte);
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 			}
 
@@ -791,7 +791,7 @@ namespace PRIRONOR
 			catch (AggregateException ex)
 			{
 				Exception tex = ex.Unwrap();
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, tex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, tex);
 				MTError.AddError(mte);
 
 				if (tex is WebException)
@@ -801,7 +801,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 				return AuthResult.UnknownResponse;
 			}
@@ -899,7 +899,7 @@ namespace PRIRONOR
 			catch (AggregateException ex)
 			{
 				Exception tex = ex.Unwrap();
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, tex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, tex);
 				MTError.AddError(mte);
 
 				if (tex is WebException)
@@ -909,7 +909,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 				return AuthResult.UnknownResponse;
 			}
@@ -1691,7 +1691,7 @@ namespace PRIRONOR
 					userSettings.Users[_userName].AEKCrypt = null;
 					userSettings.Users[_userName].FlagsCrypt = null;
 				} catch (Exception ex) {
-					MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Display, null, null, ex);
+					MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
 					MTError.AddError(mte);
 				}
 				userSettings.Save();
@@ -1723,7 +1723,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 			}
 
@@ -1741,7 +1741,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Display, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.ShowToUser, null, null, ex);
 				MTError.AddError(mte);
 			}
 
@@ -1772,7 +1772,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 				MTError.AddError(mte);
 			}
 			return null;
@@ -1799,7 +1799,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.User, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
+				MTErrorObj mte = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, ex);
 				MTError.AddError(mte);
 			}
 

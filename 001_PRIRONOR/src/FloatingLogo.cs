@@ -148,7 +148,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogDebug, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
             return null;
         }
@@ -205,7 +205,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogDebug, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
             return null;
         }
@@ -484,7 +484,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
         private void _showDashboard(object dummy = null)
@@ -519,7 +519,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogDebug, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -652,7 +652,7 @@ namespace PRIRONOR
                         sb.AppendLine(moreInfo);
                 }
 
-                List<MTErrorObj> errors = MTError.GetErrors(MTErrorObj.ErrorTypes.All, MTErrorObj.Severities.All, MTErrorObj.Actions.ShowUser);
+                List<MTErrorObj> errors = MTError.GetErrors(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser);
                 if (errors.Count > 0 )
                 {
                     moreInfo=$"Has {errors.Count} Error{(errors.Count > 1 ? "s" : "")}";
@@ -664,7 +664,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogShowUser, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
 
         }
@@ -797,7 +797,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogShowUser, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
             }
         }
         private void NotifyMenu_Click(object sender, EventArgs e)
@@ -1444,7 +1444,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogDebug, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -1534,7 +1534,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
 
         }
@@ -1578,7 +1578,7 @@ namespace PRIRONOR
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Medium, MTErrorObj.Actions.LogDebug, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
 
         }
@@ -1641,9 +1641,9 @@ namespace PRIRONOR
                 {
                     // With no error action given, the default both logs the failure and shows it
                     // to the user.
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
                     errorAction, null, MiscUtil.StackTrace, e, code.ToString());
 
                 MTError.AddError(err);
@@ -1653,9 +1653,9 @@ namespace PRIRONOR
             {
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low, errorAction,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction,
                     null, MiscUtil.StackTrace, e, code.ToString());
                 MTError.AddError(err);
                 return false;
@@ -1676,9 +1676,9 @@ namespace PRIRONOR
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
                     errorAction, null, MiscUtil.StackTrace, e, code.ToString());
 
                 MTError.AddError(err);
@@ -1688,9 +1688,9 @@ namespace PRIRONOR
             {
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low, errorAction,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction,
                     null, MiscUtil.StackTrace, e, code.ToString());
                 MTError.AddError(err);
                 return false;
@@ -1714,9 +1714,9 @@ namespace PRIRONOR
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
                     errorAction, null, MiscUtil.StackTrace, e, code.ToString());
 
                 MTError.AddError(err);
@@ -1726,9 +1726,9 @@ namespace PRIRONOR
             {
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low, errorAction,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction,
                     null, MiscUtil.StackTrace, e, code.ToString());
                 MTError.AddError(err);
                 return false;
@@ -1749,9 +1749,9 @@ namespace PRIRONOR
                 Interlocked.Increment(ref _postErrorCount);
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low,
                     errorAction, null, MiscUtil.StackTrace, e, code.ToString());
 
                 MTError.AddError(err);
@@ -1761,9 +1761,9 @@ namespace PRIRONOR
             {
                 if (errorAction == MTErrorObj.Actions.None)
                 {
-                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowUser);
+                    errorAction = (MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowToUser);
                 }
-                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.Low, errorAction,
+                MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, errorAction,
                     null, MiscUtil.StackTrace, e, code.ToString());
                 MTError.AddError(err);
                 return false;

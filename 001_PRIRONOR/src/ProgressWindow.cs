@@ -162,7 +162,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				if (errorAction != MTErrorObj.Actions.None) MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Medium, errorAction, null, null, ex, GetType().Name);
+				if (errorAction != MTErrorObj.Actions.None) MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, errorAction, null, null, ex, GetType().Name);
 				return false;
 			}
 		}
@@ -177,7 +177,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex)
 			{
-				if (errorAction != MTErrorObj.Actions.None) MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Medium, errorAction, null, null, ex, GetType().Name);
+				if (errorAction != MTErrorObj.Actions.None) MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, errorAction, null, null, ex, GetType().Name);
 				return false;
 			}
 		}

@@ -313,9 +313,9 @@ namespace PRIRONOR.Trading
                 catch (ThreadAbortException ex1)
                 {
                     var err = new MTErrorObj(
-                        MTErrorObj.ErrorTypes.ProgramError,
+                        MTErrorObj.ErrorTypes.Error,
                         MTErrorObj.Severities.High,
-                        MTErrorObj.Actions.Alert,
+                        MTErrorObj.Actions.ShowToUser,
                         null, null, ex1,
                         String.Format("TradeWindowBase.CreateInThread: type={0} ABORT", type)
                     );
@@ -330,9 +330,9 @@ namespace PRIRONOR.Trading
                     if (CatchThreadExceptions)
                     {
                         var err = new MTErrorObj(
-                            MTErrorObj.ErrorTypes.ProgramError,
+                            MTErrorObj.ErrorTypes.Error,
                             MTErrorObj.Severities.High,
-                            MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report,
+                            MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log,
                             null, null, ex,
                             String.Format("TradeWindowBase.CreateInThread: type={0}", type)
                         );
@@ -560,11 +560,11 @@ namespace PRIRONOR.Trading
             }
             catch (System.ArgumentException ex1)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Report, null, null, ex1);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex1);
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -649,7 +649,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError,MTErrorObj.Severities.Medium,MTErrorObj.Actions.Log,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error,MTErrorObj.Severities.Medium,MTErrorObj.Actions.Log,
                    "Error separating incoming JSONPASTE "+ex.Message,null,ex);
 
                 return list;
@@ -794,7 +794,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                              "Error further separating incoming JSONPASTE "+ex.Message, null, ex);
                 return list;
             }
@@ -1017,7 +1017,7 @@ namespace PRIRONOR.Trading
                         }
                         catch (Exception ex1)
                         {
-                            MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
+                            MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log,
                                 $"JSONPASTE exception 1  for: WinID={this.WinID} InstanceID={this.InstanceID} StrSymbol={this.StrSymbol} ", null, ex1);
 
                             return sHotkeyError + ": " + ex1.Message;
@@ -1261,7 +1261,7 @@ namespace PRIRONOR.Trading
 
                 catch (Exception ex2)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, "JSONPASTE exception 2",
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, "JSONPASTE exception 2",
                         null, ex2);
 
                     return sHotkeyError + ": " + ex2.Message;
@@ -1365,7 +1365,7 @@ namespace PRIRONOR.Trading
 
             // save site flag to improve performance
             var site = MTSettings.CurrentApp.GetSite(newAccount?.SiteID);
-            this.IsCryptoSite = site?.Supports(SymbolType.CRYPTOCURRENCY) ?? false;
+            this.IsCryptoSite = site?.Supports(SymbolType.Crypto) ?? false;
 
             UpdateTradeLockIcon();
 
@@ -1495,13 +1495,13 @@ namespace PRIRONOR.Trading
                 // these patterns are common when control events cause order changes, its ok.
                 catch (System.InvalidOperationException ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
                 }
-            }, null, this.PostErrorCount > 5 ? MTErrorObj.Actions.Alert : MTErrorObj.Actions.Log);
+            }, null, this.PostErrorCount > 5 ? MTErrorObj.Actions.ShowToUser : MTErrorObj.Actions.Log);
         }
         #endregion
 
@@ -1671,7 +1671,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log,
                     null, null, ex, 
                     String.Format("ribCmbAccount_SelectedIndexChanged Params: index={0}, oldAccountKey={1} = newAccountKey={2}", index, oldAccountKey, newAccountKey));
             }
@@ -1808,11 +1808,11 @@ namespace PRIRONOR.Trading
             }
             catch (System.InvalidOperationException ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex);
             }
             finally
             {
@@ -1853,7 +1853,7 @@ namespace PRIRONOR.Trading
                     }
                     catch (Exception ex)
                     {
-                        MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                        MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                     }
                 }, "PopulateAccounts.SetImages", _populateCancel.Token, true);
             }
@@ -1874,7 +1874,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -2301,7 +2301,7 @@ namespace PRIRONOR.Trading
                 }
                 catch (Exception ex)
                 {
-                    MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert, null, null, ex);
+                    MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
                 }
 
             }, null, MTErrorObj.Actions.Log);
@@ -2340,7 +2340,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception exp)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log,
                     null, null, exp);
             }
         }
@@ -2391,11 +2391,11 @@ namespace PRIRONOR.Trading
                             // these patterns are common when control events cause other actions, its ok.
                             catch (System.InvalidOperationException ex)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                             }
                             catch (Exception ex)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert, null, null, ex);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
                             }
                         });
                 }
@@ -2416,11 +2416,11 @@ namespace PRIRONOR.Trading
                             // these patterns are common when control events cause other actions, its ok.
                             catch (System.InvalidOperationException ex)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex);
                             }
                             catch (Exception ex)
                             {
-                                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert, null, null, ex);
+                                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser, null, null, ex);
                             }
                         });
                     }
@@ -2428,7 +2428,7 @@ namespace PRIRONOR.Trading
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report, null, null, ex);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log, null, null, ex);
             }
         }
 
@@ -2530,11 +2530,11 @@ namespace PRIRONOR.Trading
             }
             catch (System.ArgumentException ex1)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Report, null, null, ex1);
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log | MTErrorObj.Actions.Log, null, null, ex1);
             }
             catch (Exception ex)
             {
-                MTError.AddError(MTErrorObj.ErrorTypes.ProgramError, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Alert | MTErrorObj.Actions.Report,
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.ShowToUser | MTErrorObj.Actions.Log,
                    null, null, ex);
             }
         }
@@ -2550,7 +2550,7 @@ namespace PRIRONOR.Trading
         /// <param name="action"></param>
         /// <param name="FromHotkey"></param>
         /// <returns></returns>
-        public bool TRADE_CancelAll(OrderAction action = OrderAction.Cancellable, bool FromHotkey = false)
+        public bool TRADE_CancelAll(OrderAction action = (OrderAction.AllBuys | OrderAction.AllSells), bool FromHotkey = false)
         {
             if (!TradeAccount.AllowTrading(Account, "Cancelling Orders"))
                 return false;
@@ -2570,7 +2570,7 @@ namespace PRIRONOR.Trading
                     string order = null;
                     switch (action)
                     {
-                        case OrderAction.Cancellable:
+                        case (OrderAction.AllBuys | OrderAction.AllSells):
                             order = "";
                             break;
 

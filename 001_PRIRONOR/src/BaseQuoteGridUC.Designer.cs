@@ -656,6 +656,7 @@ namespace PRIRONOR
             Row row = qrm.Row;
             if (row == null || row.Index < Grid.Rows.Fixed || row.Index >= Grid.Rows.Count || !ReferenceEquals(Grid.Rows[row.Index], row)) return;
             SymbolData sd = qrm.SymbolData;
+            if (sd != null && HasOptionGreeks) _updateOptionGreeks(sd);
 
             for (int c = 0; c < Grid.Cols.Count; c++)
             {
@@ -691,6 +692,21 @@ namespace PRIRONOR
                     if (changed) tile.Invalidate();
                 }
             }
+        }
+
+        /// <summary>
+        /// An option row's greeks are worked out from its underlying (GetUnderlyingGreekData) at
+        /// most once a second; ResetOptionGreekData clears the schedule.
+        /// </summary>
+        private void _updateOptionGreeks(SymbolData sd)
+        {
+            DateTime next, now = DateTime.UtcNow;
+            if (GetUnderlyingGreekData == null || sd.SymbolType != SymbolType.Option) return;
+            if (_optionGreekNextUpdate.TryGetValue(sd.Symbol, out next) && now < next) return;
+            double price, yield;
+            if (!GetUnderlyingGreekData(sd.Symbol, out price, out yield)) return;
+            sd.CalculateOptionGreeks(price, yield, null, MTSettings.OPT_ZeroRiskRate, MTSettings.OPT_GreekCalcBasis);
+            _optionGreekNextUpdate[sd.Symbol] = now.AddSeconds(1);
         }
 
         /// <summary>

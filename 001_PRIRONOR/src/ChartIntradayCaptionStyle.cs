@@ -7,7 +7,9 @@ namespace PRIRONOR
     /// </summary>
     public enum ChartIntradayCaptionStyle
     {
+        [System.ComponentModel.Description("<SYMBOL>  <LAST>  (<PERIOD>/<FREQ>)  Bid <BID>  Ask <ASK>")]
         SymbolLastTypeBidAsk,
+        [System.ComponentModel.Description("<ACCOUNT> - <SYMBOL>")]
         AccountSymbol
     }
 }

@@ -570,6 +570,7 @@ namespace PRIRONOR
             PopulateColumns();
             if (FontSizeIncrease != 0) GridFontChange(0, true);
             RedrawDepth();
+            UIPost(PopulateSources);
         }
 
         /// <summary>

@@ -286,6 +286,9 @@ namespace PRIRONOR
 			labelValPrevClose.Text = s;
 			labelValVolume.Text = s;
 			labelValHighLow.Text = s;
+			// The NBBO row is built from these when the book is empty.
+			L1Bid = L1Ask = 0;
+			L1BidSize = L1AskSize = 0;
 		}
 
 		private void ClearGrid()

@@ -55,8 +55,9 @@ namespace PRIRONOR
 			}
 			instanceID = localLayout.InstanceID;
 
-			// A window of this type showing the symbol is reused unless another one is asked for.
-			if (!(newInstance && GetAllowMultipleInstances(type)))
+			// A window of this type showing the symbol is reused unless another one is asked for;
+			// a layout's window is reused when its instance is open.
+			if (isParamFromLayout || !(newInstance && GetAllowMultipleInstances(type)))
 			{
 				RegWindowRec existingWin = isParamFromLayout
 					? MTManagedWindow.RegWinManager.GetRegWindowExisting(type, strSymbol, instanceID)

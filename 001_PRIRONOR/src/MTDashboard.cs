@@ -42,7 +42,10 @@ namespace PRIRONOR
 			dashboardUC = new DashboardUC() { Dock = DockStyle.Fill };
 			tabDashboard.Controls.Add(dashboardUC);
 			tabSources.Controls.Add(new StreamerListGrid() { Dock = DockStyle.Fill });
-			tabWindows.Controls.Add(new WindowListGrid() { Dock = DockStyle.Fill });
+			WindowListGrid windowList = new WindowListGrid() { Dock = DockStyle.Fill };
+			tabWindows.Controls.Add(windowList);
+			windowList.Start(RegWinManager);
+			FormClosed += (s, e) => windowList.CloseCleanup();
 			tabs.TabPages.AddRange(new TabPage[] { tabDashboard, tabSources, tabWindows });
 			tabs.Dock = DockStyle.Fill;
 			Controls.Add(tabs);

@@ -46,6 +46,7 @@ namespace PRIRONOR
             PopulateColumns = _populateColumns;
             PopulateRows = _populateRows;
             AllColumns = new MTColumns(MTColumnListType.IndexPanel);
+            SetDefaultView = AllColumns.SetDefaultView;
             TileControl.Orientation = LayoutOrientation.Horizontal;
             AllowNonPortEdit = true; // Index panel doesn't allow rows to be added except by drag/drop, so there shouldn't be any locks on editing index panel. 
         }

@@ -221,6 +221,15 @@ namespace StandInFeedScript
 				ErrorMessage = "No prices in " + PriceFile;
 				return false;
 			}
+			// the symbol lookup of this site's source offers its symbols
+			LookupSymbols.Source source = LookupSymbols.LookupSourceFromStreamerID(ID);
+			lock (LookupSymbols.LookupList)
+			{
+				List<LookupSymbols.SymbolItem> list = LookupSymbols.LookupList[(int)source];
+				foreach (string sym in _history.Keys)
+					if (!list.Any(i => i.Symbol == sym)) list.Add(new LookupSymbols.SymbolItem(sym, ID, sym + " (" + Streamer.SiteConfig.Name + ")"));
+				LookupSymbols.LookupLastReceived[(int)source] = DateTime.UtcNow;
+			}
 			PostHeadlines(null);
 			return true;
 		}

@@ -29,7 +29,7 @@ namespace PRIRONOR.TaskbarNotifier {
       private readonly Timer timer = new Timer();
       protected States State = States.Hidden;
       protected int timeToStay, timeToHide;
-      private int increment;
+      private int increment, shownHeight;
       private double opacityStep;
 
       private string titleText, contentText;
@@ -207,6 +207,7 @@ namespace PRIRONOR.TaskbarNotifier {
       private void ShowFully() {
          timer.Stop();
          Bounds = StackBounds;
+         shownHeight = StackBounds.Height;
          Opacity = FullOpacity;
          State = States.Visible;
          timer.Interval = Math.Max( 1, timeToStay );
@@ -251,6 +252,9 @@ namespace PRIRONOR.TaskbarNotifier {
       /// <summary>Shows the given height of the popup, grown from the slot's screen-side edge.</summary>
       private void SetHeight( int height ) {
          height = Math.Max( 1, Math.Min( height, StackBounds.Height ) );
+         // kept here: the window system may keep the window higher (Mono and the window manager
+         // hold a small window at a least height), which must not stop the slide
+         shownHeight = height;
          int top = IsTop ? StackBounds.Top : StackBounds.Bottom - height;
          SetBounds( StackBounds.Left, top, StackBounds.Width, height );
       }
@@ -262,8 +266,8 @@ namespace PRIRONOR.TaskbarNotifier {
             case States.Appearing:
                if( ShowMethod == ShowMethods.Fade && Opacity + opacityStep < FullOpacity )
                   Opacity += opacityStep;
-               else if( ShowMethod == ShowMethods.SlideOut && Height + increment < StackBounds.Height )
-                  SetHeight( Height + increment );
+               else if( ShowMethod == ShowMethods.SlideOut && shownHeight + increment < StackBounds.Height )
+                  SetHeight( shownHeight + increment );
                else
                   ShowFully();
                break;
@@ -281,8 +285,8 @@ namespace PRIRONOR.TaskbarNotifier {
                   ShowFully();
                else if( ShowMethod == ShowMethods.Fade && Opacity - opacityStep > 0.01 )
                   Opacity -= opacityStep;
-               else if( ShowMethod == ShowMethods.SlideOut && Height - increment > 0 )
-                  SetHeight( Height - increment );
+               else if( ShowMethod == ShowMethods.SlideOut && shownHeight - increment > 0 )
+                  SetHeight( shownHeight - increment );
                else
                   Hide();
                break;

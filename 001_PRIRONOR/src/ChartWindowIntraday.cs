@@ -1045,8 +1045,8 @@ namespace PRIRONOR
         #endregion
         /// <summary>
         /// A frequency value of 0 is replaced by a default for its type: 1 second, 200 ticks, 10000
-        /// points, or 0.1 for percent-open and ATR. The frequency is then read again. Other types
-        /// are returned with 0.
+        /// points, 0.1 for percent-open and ATR, or a 0.25 box (as a historical chart's). The
+        /// frequency is then read again. Other types are returned with 0.
         /// </summary>
         protected override ChartFrequency GetChartFreq()
         {
@@ -1069,6 +1069,9 @@ namespace PRIRONOR
                         break;
                     case MTChartFreqType.ATR:
                         MTChartUtil.SetChartFreq(_chartFreq, ChartType, new ChartFrequency(0.1, cf.FreqType));
+                        break;
+                    case MTChartFreqType.Renko:
+                        MTChartUtil.SetChartFreq(_chartFreq, ChartType, new ChartFrequency(.25, cf.FreqType));
                         break;
                 }
 

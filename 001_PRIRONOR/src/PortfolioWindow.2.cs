@@ -225,6 +225,8 @@ namespace PRIRONOR
                 ribToggleStart.SmallImage = new Bitmap(Resources.StartSmall);
             }
             QuoteGrid.SetQuotesActive(ribToggleStart.Pressed);
+            // the portfolio keeps it, so it opens as it was left
+            QuoteGrid.SavePortfolio();
         }
 
         private void Streamer_StateChanged(object sender, Streamer.Streamer.StateChangedEventArgs e)

@@ -222,6 +222,22 @@ namespace PRIRONOR.Tests.Charts
 			Assert.All(ci.SeriesList, x => Assert.True(x.Count > 20, ind.Name + " " + x.GetType().Name + " " + x.Count));
 		}
 
+		// an intraday chart's caption shows its symbol and quote; a Renko chart's legend its box size
+		[Fact]
+		public void IntradayCaption_ShowsTheSymbol_RenkoLegendTheBoxSize()
+		{
+			user.Store.AddSymbolItem(new MTSymbol("AAPL"));
+			var layout = new MTLayoutChart { Symbol = new MTSymbol("AAPL"), Type = typeof(ChartWindowIntraday), ClassType = typeof(ChartWindowIntraday).FullName, ChartPeriod = new ChartPeriod { DaysValue = 1 } };
+			var w = new ChartWindowIntraday(layout) { LayoutParams = layout }; wins.Add(w);
+			w.Show();
+			Assert.True(SignedIn.Pump(() => w.IsLoaded && w.ChartData != null), "chart loaded");
+			w._setCaption();
+			Assert.StartsWith("AAPL ", w.Text);
+			Assert.Contains("Bid", w.Text);
+			w.ChartType = MTChartType.Renko;
+			Assert.Equal("0.25", w.ChartFreq.ToString());
+		}
+
 		// drawings stored under their other spellings come back from the stored data as the right chart items
 		[Fact]
 		public void DrawingsSaved_AreFoundAgainAfterReopen_AsTheirChartItems()

@@ -205,6 +205,25 @@ namespace PRIRONOR.Tests.Depth
 		static void Raise(Control c, string on, EventArgs e) =>
 			typeof(Control).GetMethod(on, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
 
+		// Level II opened from a layout lists the sources serving depth; a quote shown, then a symbol with none: no NBBO row is left from the other
+		[Fact]
+		public void LevelII_ListsItsSources_AndANewSymbolClearsTheQuote()
+		{
+			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("ACME"), StreamerID = "YAHOO", Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
+			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
+			LevelIIWindow w = null;
+			Func<int> sources = () => (int)w.Invoke((Func<int>)(() => ((C1.Win.C1Ribbon.RibbonComboBox)Get(w, "ribCmbSource")).Items.Count));
+			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true && sources() > 0, 20000), "sources listed");
+			try
+			{
+				Assert.True(Pump(() => (double)Get(w, "L1Bid") > 0, 20000), "ACME's quote");
+				w.Invoke((Action)(() => w.Symbol = new MTSymbol("ZZZQ")));
+				Assert.Equal(0d, (double)Get(w, "L1Bid"));
+				Assert.Equal(0d, (double)Get(w, "L1Ask"));
+			}
+			finally { w.Invoke((Action)w.Close); }
+		}
+
 		// a click in the bid column at a price's row places a buy capsule; its confirm button sends it
 		// behind the trading password, the broker's working order is drawn on that row, and its cancel
 		// button cancels it

@@ -109,6 +109,39 @@ namespace PRIRONOR.Tests.Options
 			risk.Invoke((Action)risk.Close);
 		}
 
+		// the chain's Delta and Gamma columns: each option's greeks worked out from its quote and the underlying's last, anew when that moves
+		[Fact]
+		public void GreekColumns_FollowTheUnderlying()
+		{
+			var under = user.Store.AddSymbolItem(new MTSymbol("AAPL"));
+			under.Last = 150;
+			var chain = Chain(out var e1);
+			var w = Received("AAPL", OptionChainType.ListByCalendar, chain.LastRefreshed, x => Get(x, "CurrentChain") != null);
+			w.Show();
+			var uc = (BaseQuoteGridUC)Get(w, "LeftGridUC");
+			QuoteRowManager row = null;
+			Assert.True(Pump(() => (row = uc.Grid.Rows.Cast<C1.Win.C1FlexGrid.Row>().Select(r => r.UserData as QuoteRowManager)
+				.FirstOrDefault(q => q?.SymbolData?.Symbol == Opt(e1, 'C', 150))) != null), string.Join(",", uc.Grid.Rows.Cast<C1.Win.C1FlexGrid.Row>().Select(r => (r.UserData as QuoteRowManager)?.SymbolData?.Symbol)));
+			// the Delta and Gamma columns added to the calls' view
+			uc.CurrentView.Columns.Add(new ColParams("DELTA", 50));
+			uc.CurrentView.Columns.Add(new ColParams("GAMMA", 50));
+			uc.RepopulateEverything();
+			Assert.True(Pump(() => uc.Grid.Cols.Contains("DELTA") && (row = uc.Grid.Rows.Cast<C1.Win.C1FlexGrid.Row>().Select(r => r.UserData as QuoteRowManager)
+				.FirstOrDefault(q => q?.SymbolData?.Symbol == Opt(e1, 'C', 150))) != null), "the columns");
+			row.SymbolData.Bid = 5; row.SymbolData.Ask = 5.2;
+			uc.ResetOptionGreekData();
+			uc.UpdateRow(new List<QuoteRowManager> { row });
+			double delta = row.SymbolData.Delta;
+			Assert.InRange(delta, 0.4, 0.8);
+			Assert.True(row.SymbolData.Gamma > 0);
+			Assert.Equal(delta, (double)uc.Grid[row.Row.Index, "DELTA"]);
+
+			under.Last = 160;
+			uc.ResetOptionGreekData();
+			uc.UpdateRow(new List<QuoteRowManager> { row });
+			Assert.True(row.SymbolData.Delta > delta);
+		}
+
 		static bool Pump(Func<bool> done)
 		{
 			var until = DateTime.UtcNow.AddSeconds(15);

@@ -306,5 +306,78 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.True(Pump(() => grid.ScanManager.StartFinished && result("RISE") == "1.75"), $"RISE's last close is up 1.75: '{result("RISE")}'");
 			Assert.True(Pump(() => string.IsNullOrEmpty(result("FALL"))), $"FALL's last close is down: '{result("FALL")}'");
 		}
+		static object Field(object o, string name) => typeof(PortfolioWindow).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
+
+		// START pressed in the window: the portfolio keeps it (its settings are saved with it), so a restart opens it started
+		[Fact]
+		public void Start_IsKeptWithThePortfolio()
+		{
+			var port = new PortfolioSimple("Started") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			port.AddSymbol(new PortItem("ACME"), true);
+			Open(port, false);
+			win.Invoke((Action)(() =>
+			{
+				((C1.Win.C1Ribbon.RibbonToggleButton)Field(win, "ribToggleStart")).Pressed = true;
+				typeof(PortfolioWindow).GetMethod("ribToggleStart_Click", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(win, new object[] { null, EventArgs.Empty });
+			}));
+			Assert.True(port.QuotesActive);
+		}
+
+		// Index Panel ticked: the panel shows its tiles with the default columns, no error
+		[Fact]
+		public void IndexPanel_Ticked_ShowsItsColumns()
+		{
+			var port = new PortfolioSimple("Indexed") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			port.AddSymbol(new PortItem("ACME"), true);
+			Open(port, false);
+			var errors = new List<string>();
+			MTError.OnErrorHandler onError = e => { if (e.Exception != null) lock (errors) errors.Add(e.Exception.ToString()); };
+			MTError.OnError += onError;
+			try
+			{
+				win.Invoke((Action)(() => typeof(PortfolioWindow).GetMethod("SetShowIndexPanel", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).Invoke(win, new object[] { true })));
+				Assert.True(Pump(() => ((MTIndexPanelUC)Field(win, "_indexPanelUC"))?.Grid.Cols.Count > 1), "the panel's columns");
+			}
+			finally { MTError.OnError -= onError; }
+			Assert.True(errors.Count == 0, string.Join("\n", errors));
+		}
+
+		// the dashboard's Windows tab lists the open windows
+		[Fact]
+		public void DashboardWindowsTab_ListsTheOpenWindows()
+		{
+			var port = new PortfolioSimple("Listed") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			Open(port, false);
+			using (var dash = new MTDashboard(null, null))
+			{
+				var list = AllControls(dash).OfType<C1.Win.C1FlexGrid.C1FlexGrid>().First(g => g.GetType().Name == "WindowListGrid");
+				Assert.True(Pump(() => list.Rows.Count > list.Rows.Fixed), "a row per window");
+			}
+		}
+
+		static IEnumerable<System.Windows.Forms.Control> AllControls(System.Windows.Forms.Control c) =>
+			c.Controls.Cast<System.Windows.Forms.Control>().SelectMany(x => new[] { x }.Concat(AllControls(x)));
+
+		// a layout loaded again while its window is open: the window is reused, not opened twice
+		[Fact]
+		public void LayoutLoadedTwice_KeepsOneWindow()
+		{
+			var news = new MTLayoutNews { Type = typeof(NewsWindow), ClassType = typeof(NewsWindow).FullName, Symbol = new MTSymbol("*ALL*"), InstanceID = 1 };
+			Func<List<NewsWindow>> open = () => PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<NewsWindow>().Where(w => !w.IsClosed).ToList();
+			try
+			{
+				for (int i = 0; i < 2; i++)
+				{
+					Assert.True(MTContentWindow.CreateInThread(typeof(NewsWindow), null, true, null, news));     // as App opens a layout's windows
+					Assert.True(Pump(() => open().Count > 0 && open().All(w => w.IsLoaded)), "news opened");
+				}
+				Thread.Sleep(500);
+				Assert.Single(open());
+			}
+			finally { foreach (var w in open()) w.Invoke((Action)w.Close); }
+		}
 	}
 }

@@ -175,6 +175,18 @@ namespace PRIRONOR.Tests.Streams
 			Assert.True(s.IsSubscribed("GLOBX", StreamerSymbolSubType.L1));
 		}
 
+		// part of a feed symbol typed in a symbol box offers it: the connected site fills its source's lookup list
+		[Fact]
+		public void ConnectedSite_OffersItsSymbolsToTheLookup()
+		{
+			feed.Sys.CloseOne("FEED");
+			Feed();
+			var box = new System.Windows.Forms.TextBox();
+			var popup = new PRIRONOR.MTLookup.MTSymbolPopup(box, x => { });
+			popup.PopulateLookupList("glo", LookupSymbols.LookupSourceFromStreamerID("FEED"));
+			Assert.Equal("GLOBX", popup.AutoList.GetItemText(0, 0));
+		}
+
 		[Fact]
 		public void WrongPasswordIsReportedAsAFailedLogin()
 		{

@@ -100,6 +100,17 @@ namespace PRIRONOR.Tests.Notifications
             }
         }
 
+        // a popup sliding out in small steps goes, though the window system keeps a small window higher than asked
+        [Fact]
+        public void Popup_SlidesAwayAfterItsTime()
+        {
+            using (var win = new TBNotifyWinGeneral { BackgroundImage = new Bitmap(350, 100) })
+            {
+                win.Show("Layout Loaded", "loaded", 50, 200, 400);
+                Assert.True(WaitFor(() => win.IsDisposed, ms: 5000), "the popup went");
+            }
+        }
+
         [Fact]
         public void BlankActionFromWindow_IsLoggedAndReachesNoHandler()
         {

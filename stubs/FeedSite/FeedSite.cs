@@ -221,6 +221,15 @@ namespace StandInFeedScript
 				ErrorMessage = "No prices in " + PriceFile;
 				return false;
 			}
+			// the symbol lookup of this site's source offers its symbols
+			LookupSymbols.Source source = LookupSymbols.LookupSourceFromStreamerID(ID);
+			lock (LookupSymbols.LookupList)
+			{
+				List<LookupSymbols.SymbolItem> list = LookupSymbols.LookupList[(int)source];
+				foreach (string sym in _history.Keys)
+					if (!list.Any(i => i.Symbol == sym)) list.Add(new LookupSymbols.SymbolItem(sym, ID, sym + " (" + Streamer.SiteConfig.Name + ")"));
+				LookupSymbols.LookupLastReceived[(int)source] = DateTime.UtcNow;
+			}
 			// headlines only from a site that serves news (the same feed under other IDs serves less)
 			if (Streamer.SiteConfig.Supports(StreamerSymbolSubType.News)) PostHeadlines(null);
 			return true;

@@ -589,7 +589,11 @@ namespace PRIRONOR
 
             try
             {
-                Application.Exit();
+                // On Mono the windows' forms and loop are the shared UI thread's: they end there, and
+                // so does the process, as Program.Main ends it after its loop (a modal box's loop
+                // open meanwhile takes the quit that the outer one would need).
+                if (UIThreadSyncContext.Shared != null) UIThreadSyncContext.Shared.Post(a => { Application.Exit(); Environment.Exit(0); }, null);
+                else Application.Exit();
             }
             catch (Exception ex) { Trace.WriteLine(string.Format("Application.Exit() ERROR: {0}", ex.CleanStackTrace())); Process.GetCurrentProcess().Kill(); }
         }

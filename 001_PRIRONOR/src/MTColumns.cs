@@ -469,8 +469,8 @@ namespace PRIRONOR
                     D(l, "ROUTING", "Routing", "Route", "Rt", str, 60);
                     D(l, "CONDITION", "Condition", "Cond", "Cnd", str, 60);
                     D(l, "SPINSTRUCTIONS", "Special Instructions", "Sp Inst", "SI", str, 60);
-                    D(l, "POSQTY", "Position Quantity", "Pos Qty", "PQ", dbl);
-                    D(l, "POSPAID", "Position Paid", "Pos Paid", "PP", dbl);
+                    D(l, "POSQTY", "Position Quantity", "Pos Qty", "PQ", dbl, 60, true);
+                    D(l, "POSPAID", "Position Paid", "Pos Paid", "PP", dbl, 60, true, ALIGN_DefaultPriceDigits);
                     D(l, "ROWNUM", "Row Number", "#", "#", lng, 30);
                     Ids(l, dbl, "BID", "ASK", "LAST", "MIDPOINT", "CHANGE", "CHANGEPT", "HIGH", "LOW");
                     Ids(l, lng, "VOLUME");

@@ -59,6 +59,7 @@ namespace PRIRONOR
 		public List<KeyVal> SiteParams { get; set; } = new List<KeyVal>();
 
 		/// <summary>raised after the record was changed through Update/CopySensitive/OnChanged</summary>
+		[field: NonSerialized]
 		public event EventHandler Changed;
 
 		public void OnChanged()

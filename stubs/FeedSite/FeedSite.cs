@@ -784,7 +784,6 @@ namespace StandInFeedScript
 				if (pos == 0) { a.Qty.Remove(t.Symbol); a.AvgPrice.Remove(t.Symbol); }
 				else { a.Qty[t.Symbol] = pos; a.AvgPrice[t.Symbol] = avg; }
 			}
-			MTTradeManager.Current.OnOrderFilled(new OrderFilledEventArgs(t, qty, touch));
 			return true;
 		}
 
@@ -840,11 +839,20 @@ namespace StandInFeedScript
 			string key = Key(a);
 			MTTradeTransaction copy;
 			lock (_lock) copy = t.Copy();
-			MTTradeTransactions trans = MTTradeManager.Current.GetTransactions(key);
-			if (trans.GetItem(copy.OrderID) == null) trans.AddItem(copy, true, MTTradeTransactions.FillHandling.Notify);
-			else trans.UpdateItem(copy, MTTradeTransactions.FillHandling.Notify, true, true, true);
+			// fills are raised and logged by the transactions (NotifyLog); placed and canceled orders by LogOrder
+			MTTradeManager.Current.GetTransactions(key).UpdateItems(new[] { copy }, MTTradeTransactions.FillHandling.NotifyLog, true, true, LogOrder);
 			MTTradeManager.Current.GetPositions(key).SetItems(GetPositions(a));
 			MTTradeManager.Current.GetBalances(key).SetItems(GetBalances(a));
+		}
+
+		/// <summary>Writes a placed (no earlier record) or newly canceled order to the program's trade log.</summary>
+		private void LogOrder(MTTradeTransaction existing, MTTradeTransaction order, string rejectionText, bool ignoreModify, bool useOrderDate, bool? addOriginal)
+		{
+			ActivityType act = existing == null ? ActivityType.OrderEntryRequest
+				: order.StatusID == OrderStatus.Canceled && existing.StatusID != OrderStatus.Canceled ? ActivityType.UROUT : ActivityType.None;
+			if (act == ActivityType.None) return;
+			MTTradeManager.Current.TradeLog.AddItem(new MTTradeLogRec(order.SiteID, order.AccountID)
+				{ OrderID = order.OrderID, Action = order.Action, Activity = act, Symbol = order.Symbol, Desc = act.GetEnumString() + ": " + order.GetDescription() });
 		}
 
 		private void PushAll(Account a)

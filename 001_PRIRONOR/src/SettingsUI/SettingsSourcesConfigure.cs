@@ -163,7 +163,9 @@ namespace PRIRONOR.SettingsUI
 			foreach (var kv in Logins)
 			{
 				if (sites.TryGetValue(kv.Key, out SiteSettingsUser current) && current.Username == kv.Value.Username && current.Password == kv.Value.Password && current.ExtraField == kv.Value.ExtraField) continue;
-				sites[kv.Key] = kv.Value.Copy();
+				// the running source keeps the stored login object: change it in place
+				if (current != null) current.CopySensitive(kv.Value);
+				else sites[kv.Key] = kv.Value.Copy();
 			}
 			if (cmbBackfill.SelectedItem is string bf) MTSettings.DefaultBackfillSourceID = bf;
 			if (cmbHistBackfill.SelectedItem is string hbf) MTSettings.DefaultHistBackfillSourceID = hbf;

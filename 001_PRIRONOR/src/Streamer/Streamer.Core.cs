@@ -107,6 +107,7 @@ namespace PRIRONOR.Streamer
 		/// <summary>trade commands waiting for the thread</summary>
 		private readonly List<ITradeCommand> _tradeCommands = new List<ITradeCommand>();
 		private List<KeyVal> _accounts = null;
+		private readonly object _accountsLock = new object();
 		#endregion
 
 		/// <summary>
@@ -531,6 +532,8 @@ namespace PRIRONOR.Streamer
 		public List<KeyVal> GetAccounts(bool refresh)
 		{
 			if (!(StreamerScript is ITradeStreamerScript ts)) return _accounts ?? new List<KeyVal>();
+			// one caller at a time: two threads asking at the sign-in would both add the accounts to the login
+			lock (_accountsLock)
 			if (refresh || _accounts == null)
 			{
 				try { _accounts = ts.GetAccounts() ?? new List<KeyVal>(); }

@@ -50,6 +50,8 @@ namespace PRIRONOR.Streamer
 		public Streamer GetStreamer(string streamerID, SiteSettingsUser userSettings = null, string scriptFile = null, bool OnlyInitialized = false, string reqSource = null, bool NoLog = false)
 		{
 			if (string.IsNullOrWhiteSpace(streamerID)) return null;
+			// a trading login signs in on a trading streamer of its own, never on the running quote streamer
+			if (userSettings is TradeSettingsUser tradeLogin) return FindOrMakeTradeStreamer(streamerID, tradeLogin, OnlyInitialized, false, reqSource) as Streamer;
 			Streamer s;
 			lock (_lock)
 			{
@@ -137,10 +139,12 @@ namespace PRIRONOR.Streamer
 		{
 			if (string.IsNullOrWhiteSpace(siteID)) return null;
 			Streamer s;
+			TradeSettingsUser asked = login;
+			Func<Streamer, bool> isTheOne = X => !X.ForQuotes && !X.IsKilled && X.StreamerID == siteID &&
+				(asked == null ? X.IsTemp : (X.UserSiteInfo == asked || (X.UserSiteInfo as TradeSettingsUser)?.NodeID == asked.NodeID));
 			lock (_lock)
 			{
-				s = _streamers.FirstOrDefault(X => !X.ForQuotes && !X.IsKilled && X.StreamerID == siteID &&
-					(login == null ? X.IsTemp : (X.UserSiteInfo == login || (X.UserSiteInfo as TradeSettingsUser)?.NodeID == login.NodeID)));
+				s = _streamers.FirstOrDefault(isTheOne);
 				if (s != null || OnlyInitialized) return s;
 			}
 			if (login == null)
@@ -156,6 +160,9 @@ namespace PRIRONOR.Streamer
 
 			lock (_lock)
 			{
+				// another thread may have made it meanwhile
+				s = _streamers.FirstOrDefault(isTheOne);
+				if (s != null) return s;
 				s = new Streamer(site, login, scriptClass, false, login.IsTemp);
 				_streamers.Add(s);
 			}

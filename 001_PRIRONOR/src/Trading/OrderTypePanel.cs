@@ -58,7 +58,6 @@ namespace PRIRONOR.Trading
 
         public event EventHandler<CMBClickEventArgs> AdvancedOrderTypeChanged;
         public event EventHandler ClearAfterOrderChanged;
-        public event EventHandler CurrentOrderTypeChanged;
 
         public OrderTypePanel()
         {
@@ -213,7 +212,7 @@ namespace PRIRONOR.Trading
         private void TypeButton_Click(object sender, EventArgs e)
         {
             CurrentOrderType = (OrderType)((Control)sender).Tag;
-            CurrentOrderTypeChanged?.Invoke(this, EventArgs.Empty);
+            OnClick(e);   // the trade windows take the chosen type on the panel's Click
         }
 
         private void CmbConditional_SelectionChangeCommitted(object sender, EventArgs e)

@@ -180,7 +180,7 @@ namespace PRIRONOR.Trading
             //
             // TradeTicketWindow
             //
-            this.ClientSize = new System.Drawing.Size(520, 330);
+            this.ClientSize = new System.Drawing.Size(740, 380);
             this.Name = "TradeTicketWindow";
             this.Text = "Trade Ticket";
             this.ResumeLayout(false);

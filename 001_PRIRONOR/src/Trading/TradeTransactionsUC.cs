@@ -1947,7 +1947,7 @@ namespace PRIRONOR.Trading
                                 // Uses the same formula as PopulatePositions, so an initial
                                 // populate and a later position update show the same number.
                                 if (value != 0)
-                                    newRow[col.Index] = trProds.Average(X => X.QTY * X.Paid) / value;
+                                    newRow[col.Index] = trProds.Sum(X => X.QTY * X.Paid) / value;
                             }
                             else newRow[col.Index] = null;
                             break;
@@ -2444,12 +2444,11 @@ namespace PRIRONOR.Trading
                 }
                 if (AllColumns["POSPAID"].InstanceExists)
                 {
-                    // The paid value is the average of quantity times paid across this symbol's
-                    // positions, divided by the summed quantity. For two positions of 100 at 10
-                    // and 100 at 20 that is 1500 / 200 = 7.5. A zero total quantity clears the
-                    // cell and avoids dividing by zero.
+                    // The paid value is the quantity-weighted average price of this symbol's
+                    // positions: for 100 at 10 and 100 at 20 that is 3000 / 200 = 15. A zero
+                    // total quantity clears the cell and avoids dividing by zero.
                     if (value != 0) row["POSPAID"] =
-                        trProds.Average(X => X.QTY * X.Paid) / value; else row["POSPAID"] = null;
+                        trProds.Sum(X => X.QTY * X.Paid) / value; else row["POSPAID"] = null;
                 }
             }
         }

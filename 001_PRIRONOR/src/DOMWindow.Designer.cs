@@ -423,27 +423,27 @@ namespace PRIRONOR
             this.Grid.MouseUp += new MouseEventHandler(this.Grid_MouseUp);
             this.Grid.Resize += new System.EventHandler(this.Grid_Resize);
             //
-            // BelowGrid: order buttons and the P/L line
+            // BelowGrid: one row of order buttons as tall as the bar (GridFontChange sizes them
+            // with it); under it the P/L line (panPL, as tall as the bar too) with Flatten and Reverse
             //
-            this.BelowGrid.Controls.Add(this.panPL);
-            this.BelowGrid.Controls.Add(this.btReverse);
-            this.BelowGrid.Controls.Add(this.btFlatten);
             this.BelowGrid.Controls.Add(this.btCancelSell);
             this.BelowGrid.Controls.Add(this.btCancelAll);
             this.BelowGrid.Controls.Add(this.btCancelBuy);
             this.BelowGrid.Controls.Add(this.btSell);
             this.BelowGrid.Controls.Add(this.btBuy);
             this.BelowGrid.Dock = DockStyle.Bottom;
-            this.BelowGrid.Height = 64;
+            this.BelowGrid.Height = 24;
             this.BelowGrid.Name = "BelowGrid";
             this.BelowGrid.MouseClick += new MouseEventHandler(this.BelowGrid_MouseClick);
-            SetButton(this.btBuy, "btBuy", "BUY", 2, 2, 60);
-            SetButton(this.btSell, "btSell", "SELL", 186, 2, 60);
-            SetButton(this.btCancelBuy, "btCancelBuy", "Cxl Buy", 2, 24, 60);
-            SetButton(this.btCancelAll, "btCancelAll", "Cxl All", 64, 24, 60);
-            SetButton(this.btCancelSell, "btCancelSell", "Cxl Sell", 126, 24, 60);
-            SetButton(this.btFlatten, "btFlatten", "Flatten", 64, 2, 60);
-            SetButton(this.btReverse, "btReverse", "Reverse", 126, 2, 60);
+            SetButton(this.btBuy, "btBuy", "BUY", 2, 1, 50);
+            SetButton(this.btCancelBuy, "btCancelBuy", "Cxl Buy", 54, 1, 50);
+            SetButton(this.btCancelAll, "btCancelAll", "Cxl All", 106, 1, 50);
+            SetButton(this.btCancelSell, "btCancelSell", "Cxl Sell", 158, 1, 50);
+            SetButton(this.btSell, "btSell", "SELL", 210, 1, 50);
+            SetButton(this.btFlatten, "btFlatten", "Flatten", 150, 0, 56);
+            SetButton(this.btReverse, "btReverse", "Reverse", 206, 0, 56);
+            this.btFlatten.Height = this.btReverse.Height = 22;
+            this.btFlatten.Anchor = this.btReverse.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Right;
             this.btBuy.Click += new System.EventHandler(this.btBuySell_Click);
             this.btSell.Click += new System.EventHandler(this.btBuySell_Click);
             this.btSell.Paint += new PaintEventHandler(this.btSell_Paint);
@@ -453,22 +453,26 @@ namespace PRIRONOR
             this.btCancelSell.Click += new System.EventHandler(this.btCancelBuy_Click);
             this.btFlatten.Click += new System.EventHandler(this.btFlatten_Click);
             this.btReverse.Click += new System.EventHandler(this.btReverse_Click);
+            // placed, not docked: GridFontChange sizes labPl to its text; the buttons stay in front at the right
+            this.panPL.Size = new Size(262, 22);
+            this.panPL.Controls.Add(this.btReverse);
+            this.panPL.Controls.Add(this.btFlatten);
             this.panPL.Controls.Add(this.labPl);
             this.panPL.Controls.Add(this.labDisplay);
             this.panPL.Controls.Add(this.labWhich);
             this.panPL.Dock = DockStyle.Bottom;
-            this.panPL.Height = 18;
             this.panPL.Name = "panPL";
-            this.labWhich.Dock = DockStyle.Left;
+            this.labWhich.Bounds = new Rectangle(0, 0, 70, 22);
+            this.labWhich.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left;
             this.labWhich.Name = "labWhich";
             this.labWhich.TextAlign = ContentAlignment.MiddleLeft;
-            this.labWhich.Width = 90;
             this.labWhich.MouseDown += new MouseEventHandler(this.labWhich_MouseDown);
             this.labWhich.MouseUp += new MouseEventHandler(this.labWhich_MouseUp);
-            this.labDisplay.Dock = DockStyle.Right;
+            this.labDisplay.Bounds = new Rectangle(146, 0, 4, 22);
+            this.labDisplay.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Right;
             this.labDisplay.Name = "labDisplay";
-            this.labDisplay.Width = 4;
-            this.labPl.Dock = DockStyle.Fill;
+            this.labPl.Bounds = new Rectangle(70, 0, 76, 22);
+            this.labPl.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.labPl.Name = "labPl";
             this.labPl.TextAlign = ContentAlignment.MiddleRight;
             this.btLocateReserve.Name = "btLocateReserve";
@@ -499,6 +503,7 @@ namespace PRIRONOR
             this.panelMain.Controls.Add(this.splitLevel1);
             this.panelMain.Controls.Add(this.panSource);
             this.panelMain.Controls.Add(this.BelowGrid);
+            this.panelMain.Controls.Add(this.panPL);
             this.panelMain.Controls.Add(this.qtyPanel);
             this.panelMain.Controls.Add(this.balancesPanel);
             this.panelMain.Controls.Add(this.btLocateReserve);

@@ -70,9 +70,10 @@ namespace PRIRONOR.TaskDialog
             Action<string, bool> addText = (text, bold) =>
             {
                 if (string.IsNullOrEmpty(text)) return;
-                var lbl = new LinkLabel { AutoSize = true, MaximumSize = new Size(width - 30, 0), Text = text };
+                // a plain label: the text holds no link, and Mono's LinkLabel measures each line as a
+                // range of its own, which GDI+ refuses past 32 lines (a long error's stack trace)
+                var lbl = new Label { AutoSize = true, MaximumSize = new Size(width - 30, 0), Text = text };
                 if (bold) lbl.Font = new Font(lbl.Font.FontFamily, lbl.Font.Size * 1.2f, FontStyle.Bold);
-                lbl.LinkArea = new LinkArea(0, 0);
                 flow.Controls.Add(lbl);
             };
             addText(p.MainInstruction, true);

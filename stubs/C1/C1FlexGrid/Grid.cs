@@ -704,7 +704,7 @@ namespace C1.Win.C1FlexGrid
         public HitTestInfo HitTest(int x, int y)
         {
             int r = -1, c = -1;
-            for (int i = 0, top = 0; i < Rows.Count && r < 0; i++)
+            for (int i = 0, top = 0; i < Rows.Count && r < 0 && Cols.Count > 0; i++)   // a grid without columns has no cell to hit
             {
                 Rectangle rc = CellRect(i, 0, top);
                 top += rc.Height;

@@ -205,6 +205,64 @@ namespace PRIRONOR.Tests.Depth
 		static void Raise(Control c, string on, EventArgs e) =>
 			typeof(Control).GetMethod(on, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
 
+		// the bottom bar as the user meets it: its buttons are not covered, a quantity tab sets the order
+		// quantity, the Market type button sets the order type
+		[Fact]
+		public void BottomBar_ButtonsUncovered_QuantityTabAndMarketButtonTakeEffect()
+		{
+			var login = MTSettings.TradeSites.Values.FirstOrDefault(u => u.SiteID == "FEED");
+			if (login == null)
+			{
+				login = new TradeSettingsUser { SiteID = "FEED", Username = "demo", Password = "demo123" };
+				login.Accounts.Add(new TradeAccount { Parent = login, AccountID = "DEMO1" });
+				MTSettings.TradeSites.Add(login);
+			}
+			var account = login.Accounts[0];
+			var sdata = typeof(App).GetField("SDATA", BindingFlags.Instance | BindingFlags.NonPublic);
+			var oldStore = sdata.GetValue(MTSettings.CurrentApp);
+			sdata.SetValue(MTSettings.CurrentApp, feed.Store); // as App's start opens it
+			var feedStreamer = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" });
+			Assert.True(FeedFixture.WaitUntil(() => feedStreamer.State == PRIRONOR.Shared.StreamerStates.IdleOrStreaming));
+			var layout = new MTLayoutDOM { Symbol = new MTSymbol("ACME"), StreamerID = "FEED", AccountKey = account.AccountKey };
+			var w = new DOMWindow(layout) { Size = new System.Drawing.Size(300, 700), StartPosition = FormStartPosition.Manual, Location = System.Drawing.Point.Empty };
+			try
+			{
+				w.LayoutParams = layout;
+				w.Show();
+				Assert.True(Pump(() => (Get(w, "lastSymData") as SymbolData)?.Ask > 0 && w.Account?.AccountKey == account.AccountKey), $"{w.Account?.AccountKey} {(Get(w, "lastSymData") as SymbolData)?.Ask}");
+				// a button is not covered: it is the topmost control at its own centre
+				// (Reverse and Flatten show as the account's preferences say; their place is checked all the same)
+				void Uncovered(string name)
+				{
+					var bt = (Control)Get(w, name);
+					var at = w.PointToClient(bt.PointToScreen(new System.Drawing.Point(bt.Width / 2, bt.Height / 2)));
+					Assert.Same(bt, w.GetChildAtPoint(at, GetChildAtPointSkip.None) is Control c ? Deepest(c, w, at) : null);
+				}
+				foreach (var name in new[] { "btBuy", "btSell", "btCancelAll" }) Uncovered(name);
+				var tabs = (System.Collections.IList)Get(Get(w, "qtyPanel"), "tabs");
+				var tab100 = tabs.Cast<Control>().First(t => t.Text == "100");
+				Raise(tab100, "OnClick", EventArgs.Empty);
+				var market = ((System.Collections.Generic.Dictionary<OrderType, CheckBox>)Get(Get(w, "orderTypePanel"), "typeButtons"))[OrderType.Market];
+				Raise(market, "OnClick", EventArgs.Empty);
+				Assert.Equal(OrderType.Market, (OrderType)Get(w, "CurrentOrderType"));
+				Assert.Equal(100, (double)Get(w, "TheQty"));
+				Uncovered("btReverse");
+				Uncovered("btFlatten");
+			}
+			finally
+			{
+				w.Close();
+				sdata.SetValue(MTSettings.CurrentApp, oldStore);
+			}
+		}
+
+		static Control Deepest(Control c, Control root, System.Drawing.Point inRoot)
+		{
+			var p = c.PointToClient(root.PointToScreen(inRoot));
+			var child = c.GetChildAtPoint(p, GetChildAtPointSkip.None);
+			return child == null ? c : Deepest(child, root, inRoot);
+		}
+
 		// a click in the bid column at a price's row places a buy capsule; its confirm button sends it
 		// behind the trading password, the broker's working order is drawn on that row, and its cancel
 		// button cancels it

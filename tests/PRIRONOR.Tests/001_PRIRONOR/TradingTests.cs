@@ -88,6 +88,18 @@ namespace PRIRONOR.Tests.Trading
 			}
 		}
 
+		// the settings page copies the account while a ticket listens to its login's Changed
+		[Fact]
+		public void AccountCopy_WithAWindowListeningToItsLogin_Copies()
+		{
+			var login = new TradeSettingsUser { SiteID = "FEED", Username = "demo" };
+			var account = new TradeAccount { Parent = login, AccountID = "DEMO1" };
+			login.Accounts.Add(account);
+			var ticket = new Form();
+			login.Changed += (s, e) => ticket.Text = "changed";
+			Assert.Equal("DEMO1", account.Copy().AccountID);
+		}
+
 		[Fact]
 		public void HotkeyVars_ExpressionsAndIF_AreEvaluatedInOrder()
 		{

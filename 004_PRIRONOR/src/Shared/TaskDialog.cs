@@ -71,15 +71,24 @@ namespace PRIRONOR.TaskDialog
             {
                 if (string.IsNullOrEmpty(text)) return;
                 // The texts are the program's own markup: <A href="...">title</A> becomes a link, "&" stays itself.
-                var lbl = new LinkLabel { AutoSize = true, MaximumSize = new Size(width - 30, 0), UseMnemonic = false };
-                if (bold) lbl.Font = new Font(lbl.Font.FontFamily, lbl.Font.Size * 1.2f, FontStyle.Bold);
-                lbl.ParseLinks(text);
-                lbl.LinkClicked += (s, e) =>
+                // A text without a link gets a plain label: Mono's LinkLabel measures each line as a
+                // range of its own, which GDI+ refuses past 32 lines (a long error's stack trace).
+                Label lbl;
+                if (text.IndexOf("<A ", StringComparison.OrdinalIgnoreCase) < 0)
+                    lbl = new Label { AutoSize = true, MaximumSize = new Size(width - 30, 0), UseMnemonic = false, Text = text };
+                else
                 {
-                    TaskDialog.LinkClicked?.Invoke(s, e);
-                    TaskDialog.LinkClickedResult = true;
-                    if (p.CloseOnLinkClick) Close();
-                };
+                    var link = new LinkLabel { AutoSize = true, MaximumSize = new Size(width - 30, 0), UseMnemonic = false };
+                    link.ParseLinks(text);
+                    link.LinkClicked += (s, e) =>
+                    {
+                        TaskDialog.LinkClicked?.Invoke(s, e);
+                        TaskDialog.LinkClickedResult = true;
+                        if (p.CloseOnLinkClick) Close();
+                    };
+                    lbl = link;
+                }
+                if (bold) lbl.Font = new Font(lbl.Font.FontFamily, lbl.Font.Size * 1.2f, FontStyle.Bold);
                 flow.Controls.Add(lbl);
             };
             addText(p.MainInstruction, true);

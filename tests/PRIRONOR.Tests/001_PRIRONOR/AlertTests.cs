@@ -403,6 +403,7 @@ namespace PRIRONOR.Tests.Alerts
 			MTSettings.VendorServicesURL = $"http://127.0.0.1:{port}/";
 			Assert.True(AlertFixture.WaitUntil(() => { try { http.GET(MTSettings.VendorServicesURL + "admin/user?uid=tester&pwd=pw-9"); return true; } catch { return false; } }, 15000));
 			MTSettings.AccountCryptObj = new CryptoAES();
+			Directory.CreateDirectory(MTSettings.AppDataPath);	// as the program's start makes it: the sign-in's update check reads its config
 		}
 
 		void SignIn(string flags)

@@ -348,7 +348,7 @@ namespace PRIRONOR
                     Dragging = ChartDragItemType.None;
                     Charts[0].RefreshOverlay(false);
                 }
-                else if (Dragging == ChartDragItemType.TradeCapsulePrice)
+                else if (Dragging == ChartDragItemType.TradeCapsulePrice || IsDraggingCapsulePlacement)
                     FinishCapsulePriceDrag();
                 else if (Dragging == ChartDragItemType.TradeCapsule || Dragging == ChartDragItemType.PosCapsule)
                 {
@@ -470,7 +470,7 @@ namespace PRIRONOR
                 Dragging = ChartDragItemType.None;
                 IsDraggingCapsulePlacement = false;
                 if (placementInitialRibQTY != 0) ribTradeQty.Value = placementInitialRibQTY;
-                UpdateNewOrderDetails(cap);
+                GetOrderFromTradeCapsule(cap, false, false, false);   // the order takes the price it was dropped at
                 if (TradeAutoTransmit) TradeCapAutoTransmit(cap);
             }
             else
@@ -483,7 +483,7 @@ namespace PRIRONOR
                 }
                 Dragging = ChartDragItemType.None;
                 if (cap.IsClientOnly)
-                    UpdateNewOrderDetails(cap);
+                    GetOrderFromTradeCapsule(cap, false, false, false);
                 else if (TradeAutoTransmit)
                     TRADE_ModifyOrder(cap);
                 else

@@ -467,6 +467,29 @@ namespace PRIRONOR.Tests.Charts
 		}
 
 		[Fact]
+		public void BuyThenAClickOnTheChart_PlacesTheCapsuleAtThatPrice_AndItsSendButtonFills()
+		{
+			Tick("ribCBTradingEnable");
+			((MTRibNumericEdit)typeof(ChartWindow).GetField("ribTradeQty", SignedIn.Any).GetValue(win)).Value = 1;
+			double before = Position();
+			var chart = (Control)typeof(ChartWindow).GetField("mainChart", SignedIn.Any).GetValue(win);
+			void Mouse(string handler, int x, int y) => typeof(ChartWindow).GetMethod(handler, SignedIn.Any).Invoke(win, new object[] { chart, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+			var r = ((Steema.TeeChart.TChart)chart).Chart.AdjustedChartRect;
+			typeof(ChartWindow).GetMethod("TradeAction", SignedIn.Any).Invoke(win, new object[] { MTShortcuts.Action.Chart_Buy, r.Left + r.Width / 2, 0.0 });
+			// the capsule follows the mouse to a row of the chart and is dropped there with a click
+			int y = r.Top + r.Height / 3;
+			Mouse("mainChart_MouseMove", r.Left + r.Width / 2, y);
+			Mouse("mainChart_MouseDown", r.Left + r.Width / 2, y);
+			Mouse("mainChart_MouseUp", r.Left + r.Width / 2, y);
+			var cap = win.VTR.TradeCapsuleList.Single(c => c.BuySide && c.IsClientOnly);
+			Assert.Contains(cap.Price.ToString("0.00"), cap.GetCapsuleDescription());
+			win.Refresh();   // its pill and send button are drawn
+			Assert.True(SignedIn.Pump(() => !cap.RTransmit.IsEmpty), "send button drawn");
+			System.Threading.Thread.Sleep(MTSettings.CapsuleSubmitClickCheck + 50);
+			AnsweringPrompts(() => Mouse("mainChart_MouseDown", cap.RTransmit.X + 2, cap.RTransmit.Y + 2), () => MTTradeManager.Current.GetTransactions(account.AccountKey).GetItemsBySymbol("ACME").Any(t => Math.Abs(t.StopPrice - cap.Price) < 1e-6), "order sent at the capsule's price");
+		}
+
+		[Fact]
 		public void HotkeySavedForTheChart_RunsOnItsKey_AndFills()
 		{
 			PRIRONOR.Tests.Trading.TicketTests.GrantHotkeys();

@@ -293,6 +293,9 @@ namespace PRIRONOR.Tests.Charts
 			ChartInfo volumePane = w.Charts[1];
 			Assert.Equal("Volume", lists[1].GetItemText(lists[1].Items[0]));
 
+			// the list shows every item, so the pick needs no scroll: in the test host the windows have UI threads of their own,
+			// and a list that scrolls there waits for an X event another thread's loop may take
+			lists[0].Height = lists[0].ItemHeight * (lists[0].Items.Count + 2);
 			lists[0].SelectedItem = lists[0].Items.Cast<IndicatorListMember>().First(m => m.IndicatorClass == typeof(Ind_SMA));
 			dlg.Controls.OfType<Button>().First(b => b.Text == "Add >").PerformClick();
 			var sma = w.Charts[0].Indicators.Single(ci => ci.Indicator is Ind_SMA);

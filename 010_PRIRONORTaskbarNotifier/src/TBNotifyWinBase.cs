@@ -174,6 +174,13 @@ namespace PRIRONOR.TaskbarNotifier {
 
       protected virtual void OnHidden() {
          Close();
+         // Mono ignores Close while a modal box of another window is active: the popup goes from
+         // the screen now and closes on a later tick
+         if( !IsDisposed ) {
+            Visible = false;
+            timer.Interval = StepInterval;
+            timer.Start();
+         }
       }
 
       protected virtual void OnUserAction( string action, object actionPayload = null ) {
@@ -289,6 +296,10 @@ namespace PRIRONOR.TaskbarNotifier {
                   SetHeight( shownHeight - increment );
                else
                   Hide();
+               break;
+
+            case States.Hidden:
+               Close();
                break;
          }
       }

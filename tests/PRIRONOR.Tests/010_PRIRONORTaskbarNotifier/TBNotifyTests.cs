@@ -100,6 +100,50 @@ namespace PRIRONOR.Tests.Notifications
             }
         }
 
+        // On the program's one UI thread a popup goes after its time, also while a modal box stands open (Mono ignores Close then)
+        [Fact]
+        public void Manager_OnSharedUIThread_PopupGoesAfterItsTime()
+        {
+            AppDomain domain = AppDomain.CreateDomain("TBNotifyShared", null, AppDomain.CurrentDomain.SetupInformation);
+            try { domain.DoCallBack(SharedRun); }
+            finally { AppDomain.Unload(domain); }
+        }
+
+        static void SharedRun()
+        {
+            var mgr = new TBNotifyManager();
+            var evt = new TBNotifyEventGeneral { NotifyTitle = "Layout Loaded", NotifyContent = "loaded", DelayStaying = 300, DelayHiding = 400 };
+            var ui = new Thread(() =>
+            {
+                UIThreadSyncContext.Share();
+                mgr.Start();
+                Application.Run();
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            try
+            {
+                Assert.True(WaitFor(() => mgr.Enabled, pump: false));
+                Assert.True(mgr.AddEvent(evt));
+                Assert.True(WaitFor(() => evt.IsShown, pump: false));
+                // a box asked meanwhile (the feed's login) stands open while the popup goes
+                UIThreadSyncContext.Shared.Post(_ =>
+                {
+                    var box = new Form();
+                    var t = new System.Windows.Forms.Timer { Interval = 2500 };
+                    t.Tick += (o, e) => { t.Stop(); box.Close(); };
+                    box.Load += (o, e) => t.Start();
+                    box.ShowDialog();
+                }, null);
+                Assert.True(WaitFor(() => !evt.IsShown && mgr.Count == 0, pump: false, ms: 8000), "the popup went");
+            }
+            finally
+            {
+                mgr.Shutdown();
+            }
+        }
+
         // a popup sliding out in small steps goes, though the window system keeps a small window higher than asked
         [Fact]
         public void Popup_SlidesAwayAfterItsTime()

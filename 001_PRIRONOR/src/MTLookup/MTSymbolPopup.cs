@@ -414,8 +414,10 @@ namespace PRIRONOR.MTLookup
 
         public void Close()
         {
-            // Items are cleared before closing, so the next open never shows stale rows.
+            // Items are cleared before closing, so the next open never shows stale rows, and no
+            // row is selected (a move still reaching the closed list must not unselect a gone row).
             AutoList?.ClearItems();
+            prevrow = -1;
             _pop?.Close();
         }
 

@@ -115,6 +115,14 @@ namespace PRIRONOR.Tests.Quotes
 				Assert.Equal(new[] { "AC", "ACME", "MACE", "XYZ" }, shown);
 				Assert.Equal(0, popup.PopulateLookupList("1a", LookupSymbols.Source.Default));    // text starting with a digit looks up nothing
 				Assert.Equal(0, popup.AutoList.ListCount);
+
+				// the pointer leaves a hovered row as the popup closes on a click (Mono still sends the move to the list)
+				popup.PopulateLookupList("ac", LookupSymbols.Source.Default);
+				popup.prevrow = 3;
+				popup.Close();
+				var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+				typeof(PRIRONOR.MTLookup.MTSymbolPopup).GetField("MouseWhenPopped", flags).SetValue(popup, new System.Drawing.Point(-10000, -10000));
+				typeof(PRIRONOR.MTLookup.MTSymbolPopup).GetMethod("AutoList_MouseMove", flags).Invoke(popup, new object[] { popup.AutoList, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 0, 5, 5, 0) });
 			}
 			lock (LookupSymbols.LookupList) list.Clear();
 		}

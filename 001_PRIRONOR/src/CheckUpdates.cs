@@ -494,6 +494,13 @@ namespace PRIRONOR
 
         private void DownloadItem()
         {
+            // the start's loop and each download's end take the next file: one at a time, so a file
+            // taken is among the active ones before another caller finds none left
+            lock (ActiveWebClients) DownloadNextItem();
+        }
+
+        private void DownloadNextItem()
+        {
             if (ActionQueue.Any())
             {
                 FileRec rec = ActionQueue.Dequeue();

@@ -564,12 +564,7 @@ namespace PRIRONOR
 
         private void DownloadComplete()
         {
-            // the last downloads can end together, each on its own thread: the files are applied once
-            lock (ActiveWebClients)
-            {
-                if (DownloadFinished) return;
-                DownloadFinished = true;
-            }
+            DownloadFinished = true;
             OnStatusUpdate(StatusType.DownloadFilesFinished);
 
             if (!UpdateAborted) if (ApplyFiles()) UpdateFailed = false; else UpdateFailed = true;

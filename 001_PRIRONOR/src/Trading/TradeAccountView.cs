@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
@@ -112,6 +113,15 @@ namespace PRIRONOR.Trading
         }
 
         public override int DisplayGroup { get { return 30; } }
+
+        // the popup menu works on the grid's selection and carries its edit/cancel items, as the trade admin windows do
+        public override List<MTSymbol> MainActionSymbols { get { return transactionsUC.MainActionSymbols; } }
+
+        public override void PopulateMainPopupMenu(ContextMenuStrip menu, List<MTSymbol> Symbols = null, List<MTShortcuts.Action> ExcludeItems = null)
+        {
+            base.PopulateMainPopupMenu(menu, Symbols, ExcludeItems);
+            transactionsUC.PopulateMainPopupMenu(menu, Symbols ?? MainActionSymbols, ExcludeItems);
+        }
 
         public override void _setCaption()
         {

@@ -277,6 +277,33 @@ namespace PRIRONOR.Tests.Trading
 		}
 
 		[Fact]
+		public void AccountView_PopupMenuCancelsTheSelectedOrder()
+		{
+			SendLimit("BUY", 10, 1m);       // far under the ask: stays open
+			MTTradeTransaction Resting() => Orders().FirstOrDefault(t => t.Symbol == "ACME" && t.LimitPrice == 1 && t.IsOpen);
+			Assert.True(Pump(() => Resting() != null));
+			string id = Resting().OrderID;
+			var sdata = typeof(App).GetField("SDATA", BindingFlags.Instance | BindingFlags.NonPublic);
+			var oldStore = sdata.GetValue(MTSettings.CurrentApp);
+			sdata.SetValue(MTSettings.CurrentApp, feed.Store);   // as App's start opens it: the menu looks the symbol up there
+			var view = new TradeAccountView(new MTLayoutTradeBase { AccountKey = account.AccountKey });
+			view.Show();
+			try
+			{
+				var grid = ((TradeTransactionsUC)view.Controls.Find("transactionsUC", true)[0]).Grid;
+				int Row() => grid.Rows.Cast<C1.Win.C1FlexGrid.Row>().FirstOrDefault(r => ((r.UserData as QuoteRowManager)?.GridSymbol ?? r.UserData) is MTTradeTransaction t && t.OrderID == id)?.Index ?? -1;
+				Assert.True(Pump(() => Row() > 0), "the order's row");
+				grid.Select(Row(), 1);
+				view.MainPopupMenuPreload = true;   // builds the menu as its opening does
+				var cancel = view.MainPopupMenu.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Cancel Transaction(s)");
+				Assert.True(cancel.Enabled);
+				Authorize(() => cancel.PerformClick());
+				Assert.True(Pump(() => Orders().Any(t => t.OrderID == id && t.StatusID == OrderStatus.Canceled)));
+			}
+			finally { view.Close(); sdata.SetValue(MTSettings.CurrentApp, oldStore); }
+		}
+
+		[Fact]
 		public void ZeroQuantity_IsRefused_AndNothingFills()
 		{
 			int orders = Orders().Count;

@@ -149,6 +149,8 @@ namespace PRIRONOR
             // Rows are filled without waiting, because index tiles read their prices and changes
             // from the quote grid.
             QuoteGrid.PopulateRowsAsync(QuoteGrid.PortfolioGetSymbols(), true, false);
+            // an index panel made while the layout was applied (before the window was loaded)
+            if (_indexPanelUC != null) InitIndexPanel();
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)

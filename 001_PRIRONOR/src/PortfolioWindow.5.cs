@@ -284,7 +284,7 @@ namespace PRIRONOR
           this.GrowIndexFontChange(0);
 
           // If the window is already loaded, the panel is started through a posted call; the call
-          // checks again that the window is still open.
+          // checks again that the window is still open. Otherwise OnShown starts it.
           if (base.IsLoaded)
           {
             UIPost((a) =>

@@ -352,6 +352,18 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.True(errors.Count == 0, string.Join("\n", errors));
 		}
 
+		// a layout with the index panel shown (a restart): the panel shows its symbols' tiles
+		[Fact]
+		public void IndexPanel_FromALayout_ShowsItsTiles()
+		{
+			var port = new PortfolioSimple("IndexedLayout") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			var layout = new MTLayoutPortfolio { Type = typeof(PortfolioWindow), ClassType = typeof(PortfolioWindow).FullName, Symbol = new MTSymbol(port.PortID), ShowIndexPanel = true, IndexPanelLayout = new MTIndexPanelLayout { Symbols = "ACME", StreamerID = "YAHOO" } };
+			Assert.True(MTContentWindow.CreateInThread(typeof(PortfolioWindow), null, true, null, layout));
+			Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<PortfolioWindow>().FirstOrDefault(w => !w.IsClosed))?.IsLoaded == true), "window opened");
+			Assert.True(Pump(() => (string)win.Invoke((Func<string>)(() => ((MTIndexPanelUC)Field(win, "_indexPanelUC"))?.GetTileSymbols())) == "ACME"), "ACME's tile");
+		}
+
 		// the dashboard's Windows tab lists the open windows
 		[Fact]
 		public void DashboardWindowsTab_ListsTheOpenWindows()

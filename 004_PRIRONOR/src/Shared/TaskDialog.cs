@@ -66,6 +66,8 @@ namespace PRIRONOR.TaskDialog
             ShowInTaskbar = p.Owner == null;
             StartPosition = p.Owner == null ? FormStartPosition.CenterScreen : FormStartPosition.CenterParent;
             int width = TaskDialog.EmulatedFormWidth;
+            // A DialogResult closes a modal box only: a modeless one is closed with its answer.
+            Action<DialogResult> answer = r => { DialogResult = r; if (!Modal) Close(); };
             var flow = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoSize = true, Padding = new Padding(10), MaximumSize = new Size(width, 0) };
             Action<string, bool> addText = (text, bold) =>
             {
@@ -109,7 +111,7 @@ namespace PRIRONOR.TaskDialog
             {
                 int index = i;
                 var cb = new Button { AutoSize = true, Text = commands[i] };
-                cb.Click += (s, e) => { CommandButtonResult = index; DialogResult = DialogResult.OK; };
+                cb.Click += (s, e) => { CommandButtonResult = index; answer(DialogResult.OK); };
                 flow.Controls.Add(cb);
             }
             if (!string.IsNullOrEmpty(p.VerificationText))
@@ -123,6 +125,7 @@ namespace PRIRONOR.TaskDialog
             foreach (var r in TaskDialog.ButtonResults(p.Buttons).Reverse())
             {
                 var b = new Button { Text = r.Item1, DialogResult = r.Item2 };
+                b.Click += (s, e) => answer(b.DialogResult);
                 buttons.Controls.Add(b);
                 if (r.Item2 == DialogResult.Cancel || r.Item2 == DialogResult.No) CancelButton = b;
             }
@@ -136,7 +139,7 @@ namespace PRIRONOR.TaskDialog
             if (p.PromptTimeoutSeconds > 0)
             {
                 var timer = new Timer { Interval = p.PromptTimeoutSeconds * 1000 };
-                timer.Tick += (s, e) => { timer.Stop(); DialogResult = p.PromptTimeoutAction; };
+                timer.Tick += (s, e) => { timer.Stop(); answer(p.PromptTimeoutAction); };
                 Shown += (s, e) => timer.Start();
                 FormClosed += (s, e) => timer.Dispose();
             }

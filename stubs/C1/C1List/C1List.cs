@@ -8,7 +8,8 @@ using System.Windows.Forms;
 namespace C1.Win.C1List
 {
     public enum RowSizingEnum { None, AllRows, IndividualRows }
-    public enum SelectionModeEnum { One, MultiSimple, MultiExtended, CheckBox, Multiple = MultiSimple }
+    // Multiple: the owner marks rows with SetSelected; a click selects the row clicked (it does not toggle it off)
+    public enum SelectionModeEnum { One, MultiSimple, MultiExtended, CheckBox, Multiple = MultiExtended }
 
     public class FetchRowStyleEventArgs : EventArgs
     {

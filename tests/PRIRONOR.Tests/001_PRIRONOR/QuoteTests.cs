@@ -127,6 +127,37 @@ namespace PRIRONOR.Tests.Quotes
 			lock (LookupSymbols.LookupList) list.Clear();
 		}
 
+		// a click on the row under the pointer picks its symbol (the hover selected it; the click keeps it)
+		[Fact]
+		public void Lookup_ClickOnTheHoveredRow_PicksItsSymbol()
+		{
+			var list = LookupSymbols.LookupList[(int)LookupSymbols.Source.Default];
+			lock (LookupSymbols.LookupList)
+			{
+				list.Clear();
+				foreach (var sym in new[] { "AC", "ACME" }) list.Add(new LookupSymbols.SymbolItem(sym, "NYSE", sym));
+			}
+			using (var form = new System.Windows.Forms.Form())
+			{
+				var box = new System.Windows.Forms.TextBox();
+				form.Controls.Add(box);
+				string picked = null;
+				var popup = new PRIRONOR.MTLookup.MTSymbolPopup(box, s => picked = s);
+				popup.PopulateLookupList("ac", LookupSymbols.Source.Default);
+				var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+				typeof(PRIRONOR.MTLookup.MTSymbolPopup).GetField("MouseWhenPopped", flags).SetValue(popup, new System.Drawing.Point(-10000, -10000));
+				var handle = popup.AutoList.Handle;   // as the popup shows it
+				var r = popup.AutoList.GetItemRectangle(1);
+				var at = new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, r.X + 5, r.Y + 5, 0);
+				typeof(PRIRONOR.MTLookup.MTSymbolPopup).GetMethod("AutoList_MouseMove", flags).Invoke(popup, new object[] { popup.AutoList, at });
+				typeof(System.Windows.Forms.Control).GetMethod("OnMouseDown", flags).Invoke(popup.AutoList, new object[] { at });
+				typeof(System.Windows.Forms.Control).GetMethod("OnClick", flags).Invoke(popup.AutoList, new object[] { EventArgs.Empty });
+				Assert.Equal("ACME", picked);
+				popup.Close();
+			}
+			lock (LookupSymbols.LookupList) list.Clear();
+		}
+
 		[Fact]
 		public void HistFilter_FindsHighLowBadSequenceAndDates_VolumeFilterKeepsBlocks()
 		{

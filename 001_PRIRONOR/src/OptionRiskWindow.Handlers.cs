@@ -321,6 +321,8 @@ namespace PRIRONOR
             if (!HasOpt || Chart.NumXLabels == 0 || GreeksHeight <= 0) return;
 
             string[] names = { "P&L", "Delta", "Gamma", "Theta", "Vega", "Maint" };
+            // the P&L is the selected line's, read off its series at each price
+            OptionPLSeries line = Chart.Series.FirstOrDefault(s => s.LineNumber == SelectedLine);
             using (SolidBrush br = new SolidBrush(text))
             using (StringFormat sf = new StringFormat { Alignment = StringAlignment.Center })
             {
@@ -336,7 +338,7 @@ namespace PRIRONOR
                         double v;
                         switch (flag)
                         {
-                            case OPTRISKViewEnum.PL: v = lab.PandL; break;
+                            case OPTRISKViewEnum.PL: v = line?.GetYforX(Chart, lab.Price) ?? 0; break;
                             case OPTRISKViewEnum.Delta: v = lab.Delta; break;
                             case OPTRISKViewEnum.Gamma: v = lab.Gamma; break;
                             case OPTRISKViewEnum.Theta: v = lab.Theta; break;

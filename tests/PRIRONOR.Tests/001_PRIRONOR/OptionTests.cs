@@ -109,6 +109,41 @@ namespace PRIRONOR.Tests.Options
 			risk.Invoke((Action)risk.Close);
 		}
 
+		// a chain's call dropped on option risk: the greek panel's P&L line shows the chart's P/L (the
+		// panel drawn again with that P/L zeroed differs)
+		[Fact]
+		public void DroppedLeg_GreekPanelShowsItsPL()
+		{
+			Chain(out var e1);
+			MTSettings.ShowOptionRiskWindow();
+			OptionRiskWindow risk = null;
+			Assert.True(Pump(() => (risk = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(r => r.Win).OfType<OptionRiskWindow>().FirstOrDefault())?.IsLoaded == true), "option risk opened");
+			var data = new DataObject("PRIRONOR.MTSymbols", new List<MTSymbol> { new MTSymbol(Opt(e1, 'C', 150)) });
+			risk.Invoke((Action)(() => typeof(OptionRiskWindow).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(risk, new object[] { new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) })));
+			var chart = Get(risk, "Chart");
+			var series = (System.Collections.IList)Get(chart, "Series");
+			Func<object, List<double>> yp = x => (List<double>)Get(x, "YP");
+			// the underlying's last and the leg's quote, as the feed gives them
+			var leg = user.Store.AddSymbolItem(new MTSymbol(Opt(e1, 'C', 150)));
+			leg.Last = leg.Bid = leg.Ask = 5; leg.TimeStamp = DateTime.UtcNow;
+			risk.Invoke((Action)(() =>
+			{
+				typeof(OptionRiskWindow).GetField("ChartLastPrice", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(risk, 150.0);
+				((List<OptionRiskInfo>)Get(risk, "Opt"))[0].SymData = leg;
+				typeof(OptionRiskWindow).GetMethod("ResetTheChart", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(risk, null);
+			}));
+			Assert.True(Pump(() => (bool)risk.Invoke((Func<bool>)(() => (int)Get(chart, "NumXLabels") > 0 && series.Count > 0 && yp(series[0]).Any(v => v != 0)))), "P/L charted");
+			Func<byte[]> panel = () => (byte[])risk.Invoke((Func<byte[]>)(() =>
+			{
+				using (var bm = risk.GetGreeksBM) using (var ms = new System.IO.MemoryStream()) { bm.Save(ms, System.Drawing.Imaging.ImageFormat.Bmp); return ms.ToArray(); }
+			}));
+			var shown = panel();
+			risk.Invoke((Action)(() => { foreach (var x in series) { var v = yp(x); for (int i = 0; i < v.Count; i++) v[i] = 0; } }));
+			Assert.NotEqual(shown, panel());
+			risk.Invoke((Action)risk.Close);
+		}
+
 		// the chain's Delta and Gamma columns: each option's greeks worked out from its quote and the underlying's last, anew when that moves
 		[Fact]
 		public void GreekColumns_FollowTheUnderlying()

@@ -98,7 +98,8 @@ namespace PRIRONOR.Charting
 			{
 				if (resourceMan == null)
 				{
-					System.Resources.ResourceManager manager = new System.Resources.ResourceManager("PRIRONOR.Charting.Properties.Resources", typeof(Properties.Resources).Assembly);
+					// the part's own resources, whose missing art comes back as placeholders
+					System.Resources.ResourceManager manager = Properties.Resources.ResourceManager;
 					resourceMan = manager;
 				}
 				return resourceMan;
@@ -198,7 +199,9 @@ namespace PRIRONOR.Charting
 								{
 									if(childNode.Name == "summary")
 									{
-										string sSum = childNode.InnerXml;
+										// The documentation keeps the comment's line breaks and indents; they
+										// are folded to single spaces, as the grid wraps the text itself.
+										string sSum = Regex.Replace(childNode.InnerXml, @"\s+", " ").Trim();
 
 										// Drops everything up to and including the first closing
 										// para tag; 7 is the length of "</para>".

@@ -101,17 +101,44 @@ namespace PRIRONOR.Tests.Settings
 		{
 			Vendor.SignIn("builtin");
 			Assert.True(MTSettings.RestrictScansToBuiltIn);
-			var applied = new ManualResetEvent(false);
-			var check = new CheckUpdates { Auto = true };                // as App.DoQuietUpdate
-			check.StatusUpdate += (s, t) => { if (t == CheckUpdates.StatusType.ApplyUpdatesFinished) applied.Set(); };
-			check.Start();
-			Assert.True(applied.WaitOne(30000), "updates applied");
+			QuietUpdate();
 			MTSettings.CurrentApp.InitPaintbars();                       // as the next start
 			MTSettings.CurrentApp.InitPaintbarsWait();
 			foreach (string id in new[] { "CPT_UpDay", "CPT_DownDay" })
 			{
 				var scan = Indicator.AvailablePaintbars.Cast<PaintbarFileHeader>().SingleOrDefault(p => p.ID == id);
 				Assert.True(scan != null && scan.HasScanResult && !scan.HasErrors, id + ", listed for a free plan");
+			}
+		}
+
+		static void QuietUpdate()
+		{
+			var applied = new ManualResetEvent(false);
+			var check = new CheckUpdates { Auto = true };                // as App.DoQuietUpdate
+			check.StatusUpdate += (s, t) => { if (t == CheckUpdates.StatusType.ApplyUpdatesFinished) applied.Set(); };
+			check.Start();
+			Assert.True(applied.WaitOne(30000), "updates applied");
+		}
+
+		// the quiet update also brings the candle patterns' texts (the charting part's documentation): from the next
+		// start the chart's Patterns dialog lists every pattern, each text on its own row
+		[Fact]
+		public void QuietUpdate_BringsThePatternTexts_ThePatternsDialogListsThem()
+		{
+			Vendor.SignIn("patterns");
+			QuietUpdate();
+			CandlePatternDefinition.Patterns = null;                     // as the next start
+			MTSettings.CurrentApp.InitPaintbars();
+			MTSettings.CurrentApp.InitPaintbarsWait();
+			PRIRONOR.Tests.Charts.SignedIn.AsAppStart();
+			using (var dlg = new ChartPatternSelection(new CandlePatternSelection(), "DEFAULT"))
+			{
+				dlg.Show();
+				var grid = (C1.Win.C1FlexGrid.C1FlexGridBase)typeof(ChartPatternSelection).GetField("Grid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
+				Assert.True(PRIRONOR.Tests.Charts.SignedIn.Pump(() => grid.Rows.Count == 85), "the header and the 84 patterns: " + grid.Rows.Count);
+				var hammer = CandlePatternDefinition.GetPatternDefinition("Hammer");
+				Assert.StartsWith("Hammer - 1-candle bullish reversal", hammer.Description);
+				Assert.DoesNotContain("\n", hammer.Description);
 			}
 		}
 

@@ -9,7 +9,8 @@ namespace PRIRONOR.Util
     /// <summary>
     /// The ResourceManager of a part whose art is not shipped: a resource the assembly lacks comes
     /// back as a blank placeholder of the type its property on the Resources class returns (a
-    /// transparent bitmap or icon, an empty string), sized by the optional size rule, else 16 x 16.
+    /// transparent bitmap or icon, an empty string), sized by the optional size rule, else 16 x 16;
+    /// a name the Resources class has no property for comes back null.
     /// </summary>
     public class PlaceholderResourceManager : ResourceManager
     {
@@ -32,6 +33,7 @@ namespace PRIRONOR.Util
             }
             catch (MissingManifestResourceException) { }
             Type type = _resourcesType.GetProperty(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)?.PropertyType;
+            if (type == null) return null;      // a name the Resources class does not have, as the real manager answers it
             Size size = _sizeOf?.Invoke(name) ?? new Size(16, 16);
             if (type == typeof(Icon))
                 using (Bitmap bmp = new Bitmap(size.Width, size.Height)) return Icon.FromHandle(bmp.GetHicon());

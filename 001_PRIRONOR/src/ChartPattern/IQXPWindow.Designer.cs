@@ -124,9 +124,13 @@ namespace PRIRONOR.ChartPattern
 			this.Tabs.TabIndex = 0;
 			this.pageTradeDisplay.Controls.Add(this.panDisp);
 			this.pageTradeDisplay.Name = "pageTradeDisplay";
+			// the pages' size in the window's default size: laid out narrower, the edit panel beside the grid would
+			// be squeezed to nothing and its right-anchored panels would keep that
+			this.pageTradeDisplay.Size = new Size(553, 283);
 			this.pageTradeDisplay.Text = "Trades";
 			this.pageSymbolList.Controls.Add(this.panSymbols);
 			this.pageSymbolList.Name = "pageSymbolList";
+			this.pageSymbolList.Size = new Size(553, 283);
 			this.pageSymbolList.Text = "Symbols";
 			//
 			// trade display
@@ -211,11 +215,13 @@ namespace PRIRONOR.ChartPattern
 			this.rbVolume.Checked = true;
 			this.rbVolume.Location = new Point(120, 2);
 			this.rbVolume.Name = "rbVolume";
+			this.rbVolume.Size = new Size(68, 24);
 			this.rbVolume.Text = "Volume";
 			this.rbVolume.CheckedChanged += new System.EventHandler(this.rbVolume_CheckedChanged);
 			this.rbAmount.AutoSize = true;
 			this.rbAmount.Location = new Point(190, 2);
 			this.rbAmount.Name = "rbAmount";
+			this.rbAmount.Size = new Size(72, 24);
 			this.rbAmount.Text = "Amount";
 			this.labDollar.AutoSize = true;
 			this.labDollar.Location = new Point(4, 24);
@@ -245,14 +251,18 @@ namespace PRIRONOR.ChartPattern
 			this.panSyms.Location = new Point(2, 56);
 			this.panSyms.Name = "panSyms";
 			this.panSyms.Size = new Size(240, 70);
+			// the box and the button beside it follow the panel's width (IQXPWindow_Resize places them in it)
 			this.txtAdHoc.AcceptsReturn = false;
+			this.txtAdHoc.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			this.txtAdHoc.CharacterCasing = CharacterCasing.Upper;
 			this.txtAdHoc.Multiline = true;
 			this.txtAdHoc.Name = "txtAdHoc";
 			this.txtAdHoc.KeyPress += new KeyPressEventHandler(this.txtAdHoc_KeyPress);
+			this.btAddHoc.Anchor = AnchorStyles.Top | AnchorStyles.Right;
 			this.btAddHoc.Name = "btAddHoc";
 			this.btAddHoc.Text = "Add";
 			this.btAddHoc.Click += new System.EventHandler(this.btAddHoc_Click);
+			this.picHelp.Anchor = AnchorStyles.Top | AnchorStyles.Right;
 			this.picHelp.Image = global::PRIRONOR.Properties.Resources.Help16trans;
 			this.picHelp.Name = "picHelp";
 			this.picHelp.Size = new Size(16, 16);
@@ -311,7 +321,7 @@ namespace PRIRONOR.ChartPattern
 			this.panelEditSymbols.Dock = DockStyle.Fill;
 			// The ticks window button sits on the tab strip, at its right end.
 			this.btTicks.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-			this.btTicks.Location = new Point(300, 1);
+			this.btTicks.Location = new Point(480, 1);
 			this.btTicks.Name = "btTicks";
 			this.btTicks.Size = new Size(60, 20);
 			this.btTicks.Text = "Ticks";

@@ -137,6 +137,19 @@ namespace PRIRONOR.Tests.Ribbons
 			Call(grid, grid.GetType(), "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 50, 100, 0));
 		}
 
+		// the IQXP window at its default size shows its edit panel's panels, boxes and buttons whole
+		[Fact]
+		public void IqxpWindow_AtItsDefaultSize_ShowsTheEditPanelWhole()
+		{
+			var layout = new PRIRONOR.ChartPattern.MTLayoutIQXP { Symbol = new MTSymbol("**NA**") };
+			var w = new PRIRONOR.ChartPattern.IQXPWindow(layout) { LayoutParams = layout }; wins.Add(w);
+			w.Show();
+			Assert.True(SignedIn.Pump(() => w.IsLoaded), "loaded");
+			var panel = (Control)Get(w, "panelEditSymbols");
+			foreach (Control c in panel.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())))
+				Assert.True(!c.Visible || c.Parent.ClientRectangle.Contains(c.Bounds), c.Name + " " + c.Bounds + " in " + c.Parent.Name + " " + c.Parent.ClientSize);
+		}
+
 		// the chart's Patterns dialog and the dashboard's Headline Search open
 		[Fact]
 		public void PatternsAndHeadlineSearch_Open()

@@ -235,6 +235,7 @@ namespace PRIRONOR.ChartPattern
 			this.numVol.Name = "numVol";
 			this.numVol.Size = new Size(120, 20);
 			this.numVol.Value = 100;
+			this.btSetSelected.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			this.btSetSelected.Location = new Point(142, 22);
 			this.btSetSelected.Name = "btSetSelected";
 			this.btSetSelected.Text = "Set Selected";
@@ -251,7 +252,8 @@ namespace PRIRONOR.ChartPattern
 			this.panSyms.Location = new Point(2, 56);
 			this.panSyms.Name = "panSyms";
 			this.panSyms.Size = new Size(240, 70);
-			// the box and the button beside it follow the panel's width (IQXPWindow_Resize places them in it)
+			// the box and the button beside it follow the panel's width (IQXPWindow_Resize places them in it), as the
+			// Set Selected button does, when the grid beside the panel widens for its symbols
 			this.txtAdHoc.AcceptsReturn = false;
 			this.txtAdHoc.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			this.txtAdHoc.CharacterCasing = CharacterCasing.Upper;

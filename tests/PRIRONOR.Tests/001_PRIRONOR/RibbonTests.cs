@@ -137,7 +137,8 @@ namespace PRIRONOR.Tests.Ribbons
 			Call(grid, grid.GetType(), "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 50, 100, 0));
 		}
 
-		// the IQXP window at its default size shows its edit panel's panels, boxes and buttons whole
+		// the IQXP window at its default size shows its edit panel's panels, boxes and buttons whole, also once the
+		// symbol grid beside it widens for its symbols
 		[Fact]
 		public void IqxpWindow_AtItsDefaultSize_ShowsTheEditPanelWhole()
 		{
@@ -146,8 +147,9 @@ namespace PRIRONOR.Tests.Ribbons
 			w.Show();
 			Assert.True(SignedIn.Pump(() => w.IsLoaded), "loaded");
 			var panel = (Control)Get(w, "panelEditSymbols");
-			foreach (Control c in panel.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())))
-				Assert.True(!c.Visible || c.Parent.ClientRectangle.Contains(c.Bounds), c.Name + " " + c.Bounds + " in " + c.Parent.Name + " " + c.Parent.ClientSize);
+			for (int pass = 0; pass < 2; pass++, ((Control)Get(w, "Grid")).Width += 40)
+				foreach (Control c in panel.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())))
+					Assert.True(!c.Visible || c.Parent.ClientRectangle.Contains(c.Bounds), c.Name + " " + c.Bounds + " in " + c.Parent.Name + " " + c.Parent.ClientSize);
 		}
 
 		// the chart's Patterns dialog and the dashboard's Headline Search open

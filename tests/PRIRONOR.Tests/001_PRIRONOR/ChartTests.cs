@@ -479,8 +479,9 @@ namespace PRIRONOR.Tests.Charts
 			void Mouse(string handler, int x, int y) => typeof(ChartWindow).GetMethod(handler, SignedIn.Any).Invoke(win, new object[] { chart, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
 			var r = ((Steema.TeeChart.TChart)chart).Chart.AdjustedChartRect;
 			typeof(ChartWindow).GetMethod("TradeAction", SignedIn.Any).Invoke(win, new object[] { MTShortcuts.Action.Chart_Buy, r.Left + r.Width / 2, 0.0 });
-			// the capsule follows the mouse to a row of the chart and is dropped there with a click
-			int y = r.Top + r.Height / 3;
+			// the capsule follows the mouse to a row of the chart and is dropped there with a click: low, under the
+			// feed's prices, so this buy stop fills at once (left working, it would fill during a later test of the class)
+			int y = r.Bottom - r.Height / 10;
 			Mouse("mainChart_MouseMove", r.Left + r.Width / 2, y);
 			Mouse("mainChart_MouseDown", r.Left + r.Width / 2, y);
 			Mouse("mainChart_MouseUp", r.Left + r.Width / 2, y);

@@ -526,12 +526,14 @@ namespace PRIRONOR
                     (bool authenticated) => { 
                         if (!authenticated) return;
                         Cap.Submitted = DateTime.Now; 
+                        if (!ModifyOrder) mainCap.PendingTransmit = true;   // waits for the broker's transaction of its ClientOrderID (TradeCapsuleFindPending)
                         _submitOrder(authenticated); 
                     }, default(Point), ToolStripDropDownDirection.BelowRight, ConfirmAccountModify)) 
                 return true;
 
             // No prompt was shown, so the order is stamped and sent directly.
             Cap.Submitted = DateTime.Now;
+            if (!ModifyOrder) mainCap.PendingTransmit = true;
             _submitOrder(true);
             return true;
         }

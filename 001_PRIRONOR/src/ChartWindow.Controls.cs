@@ -165,6 +165,7 @@ namespace PRIRONOR
                 initToolTipFLATTEN = ribBTTradeFlatten.ToolTip;
                 initToolTipREVERSE = ribBTTradeReverse.ToolTip;
                 SetupRibbonTradeButtons();
+                UpdateTradingConfigured();   // chart trading and the Trading tab's groups follow the accounts configured so far
                 // each drawing tool button carries its drawing type
                 foreach (DrawType type in Enum.GetValues(typeof(DrawType)))
                 {

@@ -439,8 +439,38 @@ namespace PRIRONOR
         internal bool AllowEdit_StopLimitPrice = true;
         internal bool AllowEdit_StopPrice = true;
         internal bool AllowEdit_TIF = true;
-        internal MTTradePositions CurrentPositions;
-        internal MTTradeTransactions CurrentTransactions;
+        private MTTradePositions _currentPositions;
+        private MTTradeTransactions _currentTransactions;
+        /// <summary>The account's positions, fetched and subscribed to on first read while the window is open; set null to let go of them.</summary>
+        internal MTTradePositions CurrentPositions
+        {
+            get
+            {
+                if (_currentPositions == null && !IsClosed && (_currentPositions = MTTradeManager.Current.GetPositions(AccountKey)) != null)
+                    _currentPositions.ItemsChangedDetailed += Positions_ItemsChangedDetailed;
+                return _currentPositions;
+            }
+            set
+            {
+                if (value == null && _currentPositions != null) _currentPositions.ItemsChangedDetailed -= Positions_ItemsChangedDetailed;
+                if (value == null) _currentPositions = null;
+            }
+        }
+        /// <summary>The account's orders, fetched and subscribed to on first read while the window is open; set null to let go of them.</summary>
+        internal MTTradeTransactions CurrentTransactions
+        {
+            get
+            {
+                if (_currentTransactions == null && !IsClosed && (_currentTransactions = MTTradeManager.Current.GetTransactions(AccountKey)) != null)
+                    _currentTransactions.ItemsChangedDetailed += Transactions_ItemsChangedDetailed;
+                return _currentTransactions;
+            }
+            set
+            {
+                if (value == null && _currentTransactions != null) _currentTransactions.ItemsChangedDetailed -= Transactions_ItemsChangedDetailed;
+                if (value == null) _currentTransactions = null;
+            }
+        }
         internal int _getPosNeeded;
         internal int _getTransNeeded;
         internal TradeCommandType _flattenReverseAction;

@@ -491,6 +491,7 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => !cap.RTransmit.IsEmpty), "send button drawn");
 			System.Threading.Thread.Sleep(MTSettings.CapsuleSubmitClickCheck + 50);
 			AnsweringPrompts(() => Mouse("mainChart_MouseDown", cap.RTransmit.X + 2, cap.RTransmit.Y + 2), () => MTTradeManager.Current.GetTransactions(account.AccountKey).GetItemsBySymbol("ACME").Any(t => Math.Abs(t.StopPrice - cap.Price) < 1e-6), "order sent at the capsule's price");
+			Assert.True(SignedIn.Pump(() => !cap.IsClientOnly && cap.IsFilled), "the capsule follows its order's fill");
 		}
 
 		[Fact]

@@ -201,7 +201,7 @@ namespace PRIRONOR
             {
                 var chartLayout = (MTLayoutChart)layoutChart;
                 chartLayout.ChartType = MTChartType.BarCandle;
-                chartLayout.ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Custom, ChartPeriod.PeriodUnit.Time) { MonthsValue = 24 };
+                chartLayout.ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Last, ChartPeriod.PeriodUnit.Time) { MonthsValue = 24 };
                 chartLayout.ChartFreq = new List<ChartFrequency>() { new ChartFrequency(1, MTChartFreqType.Weeks) };
                 chartLayout.Flags = ChartLayoutFlags.DrawSnapToCandles | ChartLayoutFlags.ShowCandleCountdown | ChartLayoutFlags.ShowTraceIndicators;
                 chartLayout.ChartHeightPercent = new List<double>(new double[] { 80, 20 });
@@ -364,7 +364,7 @@ namespace PRIRONOR
             intraDayLayout.SymbolLinkColor = colorLink;
 
             intraDayLayout.ChartType = MTChartType.BarCandle;
-            intraDayLayout.ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Custom, ChartPeriod.PeriodUnit.Bars) { BarsValue = 500 };
+            intraDayLayout.ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Last, ChartPeriod.PeriodUnit.Bars) { BarsValue = 500 };
             intraDayLayout.ChartFreq = new List<ChartFrequency>() { new ChartFrequency(1, MTChartFreqType.Time) };
             intraDayLayout.Flags = ChartLayoutFlags.DrawSnapToCandles | ChartLayoutFlags.ShowCandleCountdown | ChartLayoutFlags.ShowPressure | ChartLayoutFlags.ShowTraceIndicators;
             intraDayLayout.ChartHeightPercent = new List<double>(new double[] { 80, 20 });
@@ -435,7 +435,7 @@ namespace PRIRONOR
             dayChartLayout.SymbolLinkColor = colorLink;
 
             dayChartLayout.ChartType = MTChartType.BarCandle;
-            dayChartLayout.ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Custom, ChartPeriod.PeriodUnit.Bars) { BarsValue = 150 };
+            dayChartLayout.ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Last, ChartPeriod.PeriodUnit.Bars) { BarsValue = 150 };
             dayChartLayout.ChartFreq = new List<ChartFrequency>() { new ChartFrequency(1, MTChartFreqType.Weeks) };
             dayChartLayout.Flags = ChartLayoutFlags.DrawSnapToCandles | ChartLayoutFlags.ShowCandleCountdown | ChartLayoutFlags.ShowTraceIndicators;
             dayChartLayout.ChartHeightPercent = new List<double>(new double[] { 80, 20 });

@@ -325,6 +325,18 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => !((System.Drawing.Rectangle)field.GetValue(w)).IsEmpty), "overlay painted");
 		}
 
+		// the first-run layout's intraday chart opens over the last 500 candles, a period its title names
+		[Fact]
+		public void FirstRunLayoutChart_OpensOverARealPeriod()
+		{
+			var layout = MTSettings.CurrentApp.Layout_BuildInitial(new PRIRONOR.Config.MTConfigList<PRIRONOR.Config.MTLayoutBase>()).OfType<MTLayoutChart>().Single(l => l.Type == typeof(ChartWindowIntraday));
+			layout.Symbol = new MTSymbol("AAPL"); // the link group's symbol
+			layout.SymbolLinkColor = MTLinkColor.None;
+			var w = ShownChart(layout);
+			w._setCaption();
+			Assert.Contains("(500 bars/1 min)", w.Text);
+		}
+
 		// a line drawn with the mouse is on the chart again after its layout is saved to a file and opened
 		[Fact]
 		public void Drawing_SurvivesLayoutSaveAndReopen()

@@ -467,6 +467,7 @@ namespace PRIRONOR
 				this.ChartType = ChartType;
 
 				UpdateRibChartType();
+				UpdateRibChartFreq();
 
 				UIPost(delegate
 				{

@@ -337,6 +337,18 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Contains("(500 bars/1 min)", w.Text);
 		}
 
+		// a chart switched to Renko on the ribbon names its box size where its frequency was
+		[Fact]
+		public void RibbonRenko_LabelsTheBoxSize()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			Call(w, "PopulateRibChartTypes");
+			C1.Win.C1Ribbon.RibbonMenu Menu(string name) => (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField(name, SignedIn.Any).GetValue(w);
+			Menu("ribChartType").Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => Equals(b.Tag, MTChartType.Renko)).PerformClick();
+			Assert.Equal("Chart Type: Renko", Menu("ribChartType").Text);
+			Assert.Equal("Box Size: 0.25", Menu("ribFreq").Text);
+		}
+
 		// a line drawn with the mouse is on the chart again after its layout is saved to a file and opened
 		[Fact]
 		public void Drawing_SurvivesLayoutSaveAndReopen()

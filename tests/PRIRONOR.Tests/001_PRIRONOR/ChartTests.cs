@@ -325,6 +325,30 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => !((System.Drawing.Rectangle)field.GetValue(w)).IsEmpty), "overlay painted");
 		}
 
+		// the first-run layout's intraday chart opens over the last 500 candles, a period its title names
+		[Fact]
+		public void FirstRunLayoutChart_OpensOverARealPeriod()
+		{
+			var layout = MTSettings.CurrentApp.Layout_BuildInitial(new PRIRONOR.Config.MTConfigList<PRIRONOR.Config.MTLayoutBase>()).OfType<MTLayoutChart>().Single(l => l.Type == typeof(ChartWindowIntraday));
+			layout.Symbol = new MTSymbol("AAPL"); // the link group's symbol
+			layout.SymbolLinkColor = MTLinkColor.None;
+			var w = ShownChart(layout);
+			w._setCaption();
+			Assert.Contains("(500 bars/1 min)", w.Text);
+		}
+
+		// a chart switched to Renko on the ribbon names its box size where its frequency was
+		[Fact]
+		public void RibbonRenko_LabelsTheBoxSize()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			Call(w, "PopulateRibChartTypes");
+			C1.Win.C1Ribbon.RibbonMenu Menu(string name) => (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField(name, SignedIn.Any).GetValue(w);
+			Menu("ribChartType").Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => Equals(b.Tag, MTChartType.Renko)).PerformClick();
+			Assert.Equal("Chart Type: Renko", Menu("ribChartType").Text);
+			Assert.Equal("Box Size: 0.25", Menu("ribFreq").Text);
+		}
+
 		// a line drawn with the mouse is on the chart again after its layout is saved to a file and opened
 		[Fact]
 		public void Drawing_SurvivesLayoutSaveAndReopen()

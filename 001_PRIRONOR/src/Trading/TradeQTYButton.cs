@@ -90,9 +90,10 @@ namespace PRIRONOR.Trading
             };
 
 
-            path.AddLines(shape);
-            // The clip region uses the wider outline (right edge at Width) so the border drawn one
-            // pixel inside it is not cut off.
+            // A closed figure: Mono's GDI+ makes an open one (AddLines) an empty region, and the
+            // button draws blank from its second paint on. The clip region uses the wider outline
+            // (right edge at Width) so the border drawn one pixel inside it is not cut off.
+            path.AddPolygon(shape);
             Region = new Region(path);
 
             // 40%/60% Offset of the legacy trading button

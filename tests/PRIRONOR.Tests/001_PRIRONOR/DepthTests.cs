@@ -147,6 +147,22 @@ namespace PRIRONOR.Tests.Depth
 		}
 
 		// a plan that limits the DOM to some symbols: a layout with another symbol opens on **NA**
+		// a quantity tab paints itself in its own shape: the clip region it sets while painting holds
+		// its inside (an empty one leaves the tab blank from its next paint on)
+		[Fact]
+		public void QuantityTab_ClipRegionHoldsItsInside()
+		{
+			using (var tab = new PRIRONOR.Trading.TradeQTYButton { Text = "100", Size = new System.Drawing.Size(40, 18) })
+			using (var bmp = new System.Drawing.Bitmap(40, 18))
+			using (var g = System.Drawing.Graphics.FromImage(bmp))
+			{
+				typeof(Control).GetMethod("OnPaint", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tab, new object[] { new PaintEventArgs(g, tab.ClientRectangle) });
+				var clip = new System.Drawing.Region(tab.ClientRectangle); // the next paint's clip: its area within the region
+				clip.Intersect(tab.Region);
+				Assert.True(clip.IsVisible(20, 9));
+			}
+		}
+
 		[Theory]
 		[InlineData("SPY", "SPY")]
 		[InlineData("AAPL", "**NA**")]

@@ -72,7 +72,7 @@ namespace PRIRONOR
 		public decimal TA_QTY_QtyMax { get; set; } = decimal.MaxValue;
 
 		/// <summary>the actions (buy, sell, short, cover ...) the ticket shows for this kind of symbol</summary>
-		public OrderAction ShowActions { get; set; } = OrderAction.AllBuys | OrderAction.AllSells;
+		public OrderAction ShowActions { get; set; } = OrderAction.AllBuys | OrderAction.AllSells | OrderAction.Flatten | OrderAction.Reverse;
 
 		public override string ToString() => SymType.ToString();
 	}

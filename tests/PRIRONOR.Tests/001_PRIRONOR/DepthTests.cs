@@ -291,6 +291,81 @@ namespace PRIRONOR.Tests.Depth
 			}
 		}
 
+		// a quantity tab, then BUY (a market capsule at the quick buttons' default) confirmed, buys that
+		// quantity at the broker; the Reverse and Flatten buttons the account shows turn the position
+		// to a short of it and back to none
+		[Fact]
+		public void MarketBuy_Reverse_Flatten_ReachTheBroker()
+		{
+			var login = MTSettings.TradeSites.Values.FirstOrDefault(u => u.SiteID == "FEED");
+			if (login == null)
+			{
+				login = new TradeSettingsUser { SiteID = "FEED", Username = "demo", Password = "demo123" };
+				login.Accounts.Add(new TradeAccount { Parent = login, AccountID = "DEMO1" });
+				MTSettings.TradeSites.Add(login);
+			}
+			var account = login.Accounts[0];
+			var sdata = typeof(App).GetField("SDATA", BindingFlags.Instance | BindingFlags.NonPublic);
+			var oldStore = sdata.GetValue(MTSettings.CurrentApp);
+			sdata.SetValue(MTSettings.CurrentApp, feed.Store); // as App's start opens it
+			var feedStreamer = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" });
+			Assert.True(FeedFixture.WaitUntil(() => feedStreamer.State == PRIRONOR.Shared.StreamerStates.IdleOrStreaming));
+			var (confirm, frConfirm, freq, notice) = (MTSettings.TRADE_ConfirmSubmit, MTSettings.TRADE_ConfirmFlattenReverse, MTSettings.TradingAuthFreq, MTSettings.TRADE_ShowSuccessSubmit);
+			MTSettings.TRADE_ConfirmSubmit = MTSettings.TRADE_ConfirmFlattenReverse = MTSettings.TRADE_ShowSuccessSubmit = false;
+			MTSettings.TradingAuthFreq = SecurityAuthFreq.PerSessionPerAccount;
+			TradingAuthPrompt.ClearAuth(null);
+			var layout = new MTLayoutDOM { Symbol = new MTSymbol("ACME"), StreamerID = "FEED", AccountKey = account.AccountKey };
+			var w = new DOMWindow(layout) { Size = new System.Drawing.Size(500, 700), StartPosition = FormStartPosition.Manual, Location = System.Drawing.Point.Empty };
+			var timer = new Timer { Interval = 50 }; // answers the trading password prompt with the app password
+			timer.Tick += (s, a) =>
+			{
+				foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+					if (f.Controls.Find("txtPassword", true).FirstOrDefault() is Control box && box.Text == "")
+					{ box.Text = FeedFixture.AppPassword; ((Button)f.Controls.Find("btOK", true)[0]).PerformClick(); }
+			};
+			try
+			{
+				w.LayoutParams = layout;
+				w.Show();
+				timer.Start();
+				var grid = (BaseGrid)Get(w, "Grid");
+				Assert.True(Pump(() => (Get(w, "lastSymData") as SymbolData)?.Ask > 0 && w.Account?.AccountKey == account.AccountKey && (double)Get(w, "TopRowPrice") > 0));
+				Func<double> position = () => MTTradeManager.Current.GetPositions(account.AccountKey).Items.ToList().Where(p => p.Symbol == "ACME").Sum(p => p.QTY);
+				double before = position();
+				var tabs = (System.Collections.IList)Get(Get(w, "qtyPanel"), "tabs");
+				Raise(tabs.Cast<Control>().First(t => t.Text == "100"), "OnClick", EventArgs.Empty);
+				Raise((Control)Get(w, "btBuy"), "OnClick", EventArgs.Empty);
+				var cap = ((List<TradeCapsule>)Get(Get(w, "VTR"), "TradeCapsuleList")).Single();
+				Assert.Equal((OrderType.Market, 100d), (cap.OrderType, cap.Qty));
+				Assert.True(Pump(() => cap.TopInDOM && cap.RPill.Width > 0)); // drawn on the ladder
+				var pt = new System.Drawing.Point(cap.RPill.X + cap.RPill.Width / 2, cap.RPill.Y + cap.RPill.Height / 2);
+				Cursor.Position = grid.PointToScreen(pt);
+				Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
+				Control confirmBt = null;
+				Assert.True(Pump(() => (confirmBt = (Control)Get(w, "btConfirm"))?.Visible == true && confirmBt.Tag == cap));
+				Raise(confirmBt, "OnClick", EventArgs.Empty);
+				Assert.True(Pump(() => position() == before + 100, 20000), $"{position()}");
+				foreach (var (name, after) in new[] { ("btReverse", -before - 100), ("btFlatten", 0d) })
+				{
+					var bt = (Control)Get(w, name);
+					Assert.True(bt.Visible, name);
+					Raise(bt, "OnClick", EventArgs.Empty);
+					Assert.True(Pump(() => position() == after, 20000), $"{name}: {position()}");
+				}
+			}
+			finally
+			{
+				timer.Dispose();
+				w.Close();
+				sdata.SetValue(MTSettings.CurrentApp, oldStore);
+				MTSettings.TRADE_ConfirmSubmit = confirm;
+				MTSettings.TRADE_ConfirmFlattenReverse = frConfirm;
+				MTSettings.TradingAuthFreq = freq;
+				MTSettings.TRADE_ShowSuccessSubmit = notice;
+				TradingAuthPrompt.ClearAuth(null);
+			}
+		}
+
 		static Control Deepest(Control c, Control root, System.Drawing.Point inRoot)
 		{
 			var p = c.PointToClient(root.PointToScreen(inRoot));

@@ -218,6 +218,9 @@ namespace PRIRONOR
             // A restricted symbol is replaced before the base applies the layout. If the
             // restricted form differs from the requested symbol, the window gets "**NA**" instead,
             // so it never opens on a symbol the account may not view.
+            // A DOM opened with no symbol (Global_DOM without symbols) shows the "**NA**"
+            // placeholder, as a restricted one does: the window's code reads its symbol throughout.
+            if (value != null && value.Symbol == null) value.Symbol = new MTSymbol("**NA**");
             string restrictedSymbol = MTSymbolContract.GetRestrictedSymbol(value?.StrSymbol, MTSettings.ACCOUNT_RestrictDOMSymbols);
             if (!string.IsNullOrWhiteSpace(restrictedSymbol))
             {

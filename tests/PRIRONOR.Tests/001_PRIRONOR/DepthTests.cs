@@ -163,6 +163,28 @@ namespace PRIRONOR.Tests.Depth
 			}
 		}
 
+		// a DOM opened with no symbol (Global_DOM without symbols) opens, shows and takes a trade
+		// account without missing its symbol
+		[Fact]
+		public void EmptyDOM_OpensWithoutErrors()
+		{
+			var errors = new List<string>();
+			// (the overlay's paint fails here alike with a symbol: not this job)
+			MTError.OnErrorHandler onError = e => { if (e.Exception is NullReferenceException && !e.Exception.StackTrace.Contains("OverlayPaint")) lock (errors) errors.Add(e.Exception.StackTrace.Split('\n').FirstOrDefault()); };
+			MTError.OnError += onError;
+			try
+			{
+				var layout = new MTLayoutDOM();
+				var w = new DOMWindow(layout); wins.Add(w);
+				w.LayoutParams = layout;
+				w.Show();
+				w.AccountKey = "FEED:DEMO1";
+				for (var end = DateTime.UtcNow.AddSeconds(2); DateTime.UtcNow < end; System.Threading.Thread.Sleep(20)) Application.DoEvents();
+			}
+			finally { MTError.OnError -= onError; }
+			Assert.Empty(errors);
+		}
+
 		[Theory]
 		[InlineData("SPY", "SPY")]
 		[InlineData("AAPL", "**NA**")]

@@ -359,12 +359,18 @@ namespace PRIRONOR.Tests.Depth
 				Raise((Control)Get(w, "btBuy"), "OnClick", EventArgs.Empty);
 				var cap = ((List<TradeCapsule>)Get(Get(w, "VTR"), "TradeCapsuleList")).Single();
 				Assert.Equal((OrderType.Market, 100d), (cap.OrderType, cap.Qty));
-				Assert.True(Pump(() => cap.TopInDOM && cap.RPill.Width > 0)); // drawn on the ladder
-				var pt = new System.Drawing.Point(cap.RPill.X + cap.RPill.Width / 2, cap.RPill.Y + cap.RPill.Height / 2);
-				Cursor.Position = grid.PointToScreen(pt);
-				Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
+				// it sits at the last price, which the feed moves: the ladder is brought to it (as its
+				// off-ladder arrow does) and the mouse put on it until its buttons show
+				var center = typeof(DOMWindow).GetMethod("CenterPrices", BindingFlags.Instance | BindingFlags.NonPublic);
 				Control confirmBt = null;
-				Assert.True(Pump(() => (confirmBt = (Control)Get(w, "btConfirm"))?.Visible == true && confirmBt.Tag == cap));
+				Assert.True(Pump(() =>
+				{
+					if (!cap.TopInDOM || cap.RPill.Width == 0) { center.Invoke(w, new object[] { cap.PositionPrice }); return false; }
+					var pt = new System.Drawing.Point(cap.RPill.X + cap.RPill.Width / 2, cap.RPill.Y + cap.RPill.Height / 2);
+					Cursor.Position = grid.PointToScreen(pt);
+					Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
+					return (confirmBt = (Control)Get(w, "btConfirm"))?.Visible == true && confirmBt.Tag == cap;
+				}, 20000));
 				Raise(confirmBt, "OnClick", EventArgs.Empty);
 				Assert.True(Pump(() => position() == before + 100, 20000), $"{position()}");
 				foreach (var (name, after) in new[] { ("btReverse", -before - 100), ("btFlatten", 0d) })

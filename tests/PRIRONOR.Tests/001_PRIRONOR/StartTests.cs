@@ -192,7 +192,9 @@ namespace PRIRONOR.Tests.Start
 			Directory.CreateDirectory(ownKeys);
 			if (keys != ownKeys) foreach (var f in Directory.GetFiles(keys)) File.Copy(f, Path.Combine(ownKeys, Path.GetFileName(f)), true);
 			string dir = Path.GetDirectoryName(Path.GetDirectoryName(MTSettings.AppDataPath));
-			string tmp = Path.Combine(dir, "tmp");	// the pipe of the running program lies here
+			// the pipe of the running program lies here, in a short folder: Mono refuses a pipe
+			// (a Unix socket) whose path passes 107 characters, and the program then shuts down
+			string tmp = Path.Combine(Path.GetTempPath(), "pipe" + Guid.NewGuid().ToString("N").Substring(0, 8));
 			Directory.CreateDirectory(tmp);
 			// a layout file of the logo and the raw data window of the first-run layout
 			var handed = new MTConfigList<MTLayoutBase>();

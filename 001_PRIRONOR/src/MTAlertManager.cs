@@ -1199,16 +1199,14 @@ namespace PRIRONOR
 				if (C > 0 && (MTSettings.CurrentApp.InStartup || MTSettings.CurrentApp.InLayoutReload)) return;
 				for (int i = 0; i < C; i++)
 				{
-					MTAlertQueRec U = UpdateQueue.PeekOne();
+					// Taken off the queue before it runs, so a quote that comes in meanwhile is no
+					// longer skipped as already queued (MTAlertHandler.DATA_QuoteChanged).
+					MTAlertQueRec U = UpdateQueue.DequeueOne();
 					if (U == null) return;
 
 					if (MTLogging.Level(10)) Trace.WriteLine(string.Format("ALERT RECALC QUE Process: START ALERT DEF ID={0}, AlertID={1}, Symbol={2}, updateType={3} Desc={4}", U.AlertHandler.AlertDef.ID, U.AlertID, U.SymData.Symbol, U.UpdateType, U.AlertHandler.AlertDef.GetDesc()));
 
 					U.AlertHandler.QuoteChanged(U.SymData, U.args, U.UpdateType);
-
-					// The record is dequeued only after QuoteChanged returns. If it throws, the
-					// record stays at the head of the queue.
-					UpdateQueue.DequeueOne();
 				}
 
 			});

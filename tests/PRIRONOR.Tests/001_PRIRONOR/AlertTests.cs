@@ -218,12 +218,23 @@ namespace PRIRONOR.Tests.Alerts
 			var a = Define(new MTAlertVolumeInc { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.VolumeInc, internalSymbols = "VINC", MainValue = 100, MainDuration = TimeSpan.FromMinutes(10).Ticks });
 			try
 			{
-				long now = DateTime.UtcNow.Ticks;
+				// noon (UTC) of the last Saturday, out of any trading day: each tick queues a full recalc
+				long now = DateTime.UtcNow.Date.AddDays(-1 - (int)DateTime.UtcNow.DayOfWeek).AddHours(12).Ticks;
 				for (int m = 10; m >= 2; m -= 2) Feed("VINC", 10f + m / 100f, 100, now - TimeSpan.FromMinutes(m).Ticks);
 				Feed("VINC", 10.3f, 100, now - TimeSpan.FromSeconds(20).Ticks);
 				Thread.Sleep(200);
 				Assert.Empty(Log("VINC"));
 
+				// the burst comes while the recalc queued by the tick before it runs (it has taken its
+				// tick count and waits for the symbol's lock)
+				var sd = fx.Store.FindSymbolItem("VINC", true);
+				Assert.True(sd.AddTick(new TickQuote(10.35f, 10.34f, 10.36f, 1, now - TimeSpan.FromSeconds(10).Ticks)));
+				var held = new ManualResetEventSlim();
+				var writer = new Thread(() => { sd.SymbolLock.EnterWriteLock(); held.Set(); Thread.Sleep(1000); sd.SymbolLock.ExitWriteLock(); });
+				writer.Start();
+				held.Wait();
+				sd.Notify(SymbolDataChangeType.Added);
+				Thread.Sleep(300);
 				Feed("VINC", 10.4f, 1000, now);                  // 1100 in the last minute, the window's minute averages 160
 				Assert.True(AlertFixture.WaitUntil(() => Log("VINC").Count > 0), "volume increase alert logged");
 				Assert.Equal(MTAlertType.VolumeInc, Log("VINC").Single().AlertType);

@@ -151,7 +151,8 @@ namespace PRIRONOR
                 }
               }
 
-              if (StickyCap != null)             //needed by sticky
+              bool sticky = StickyCap != null;   // the scroll below clears StickyCap (Grid_AfterScroll)
+              if (sticky)             //needed by sticky
               {
                 // Keeps the capsule's previous on-screen bounds so the grid can be scrolled to
                 // hold it at the same pixel row after its price is recalculated.
@@ -173,8 +174,6 @@ namespace PRIRONOR
                 }
                 int newrow = RowFromPrice(StickyCap.PositionPrice);
                 int newtop = newrow * Grid.RowHeight + Grid.ScrollPosition.Y;
-                // BeginUpdate here is only balanced by the EndUpdate below when StickyCap is set;
-                // both checks must stay in step.
                 Grid.BeginUpdate();
                 if (newtop != bp.Top)          //determines sticky capsule
                 {
@@ -185,7 +184,7 @@ namespace PRIRONOR
               }
 
               Grid.Invalidate();
-              if (StickyCap != null)            //needed by sticky
+              if (sticky)            //needed by sticky
                 Grid.EndUpdate();
 
               LEDUpdater.UpdateLED(null, true);

@@ -739,6 +739,8 @@ namespace PRIRONOR
                                     // so any fill marker painted above is covered.
                                     if (!gotOrders)
                                         e.DrawCell(DrawCellFlags.All);
+                                    else
+                                        e.Handled = true; // the order drawn is the cell: the grid paints nothing over it
 
                                     if (gotUpArrow)
                                     {

@@ -371,6 +371,12 @@ namespace PRIRONOR.Tests.Depth
 					Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
 					return (confirmBt = (Control)Get(w, "btConfirm"))?.Visible == true && confirmBt.Tag == cap;
 				}, 20000));
+				// the ladder shows it: the grid paints nothing over the cell the DOM drew it in
+				using (var bm = new System.Drawing.Bitmap(grid.Width, grid.Height))
+				{
+					grid.DrawToBitmap(bm, new System.Drawing.Rectangle(System.Drawing.Point.Empty, grid.Size));
+					Assert.NotEqual(System.Drawing.Color.White.ToArgb(), bm.GetPixel(cap.RPill.X + 4, cap.RPill.Y + cap.RPill.Height / 2).ToArgb());
+				}
 				Raise(confirmBt, "OnClick", EventArgs.Empty);
 				Assert.True(Pump(() => position() == before + 100, 20000), $"{position()}");
 				foreach (var (name, after) in new[] { ("btReverse", -before - 100), ("btFlatten", 0d) })

@@ -556,7 +556,9 @@ namespace PRIRONOR
          UIPost(DoCapsuleButtons);
          UIPost(RefreshSides);
 
-         Overlay?.Refresh();
+         // painted once the scroll's update block has ended (a sticky capsule scrolls inside one): a
+         // copy of the grid taken during it is blank
+         Overlay?.Invalidate();
       }
 
       /// <summary>Used to draw the "flip book" or "circle arrow" style animation for modify orders</summary>

@@ -146,7 +146,6 @@ namespace PRIRONOR.Tests.Depth
 			Assert.Contains((false, 50.0, 505.0), pix);                        // best ask alone
 		}
 
-		// a plan that limits the DOM to some symbols: a layout with another symbol opens on **NA**
 		// a quantity tab paints itself in its own shape: the clip region it sets while painting holds
 		// its inside (an empty one leaves the tab blank from its next paint on)
 		[Fact]
@@ -185,6 +184,7 @@ namespace PRIRONOR.Tests.Depth
 			Assert.Empty(errors);
 		}
 
+		// a plan that limits the DOM to some symbols: a layout with another symbol opens on **NA**
 		[Theory]
 		[InlineData("SPY", "SPY")]
 		[InlineData("AAPL", "**NA**")]
@@ -243,6 +243,25 @@ namespace PRIRONOR.Tests.Depth
 		static void Raise(Control c, string on, EventArgs e) =>
 			typeof(Control).GetMethod(on, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
 
+		static readonly System.Reflection.FieldInfo sdata = typeof(App).GetField("SDATA", BindingFlags.Instance | BindingFlags.NonPublic);
+
+		/// <summary>The feed's demo trade account, with windows subscribing through the feed's store (as App's start opens it) and the data site signed in; oldStore is the store it replaced.</summary>
+		TradeAccount FeedAccount(out object oldStore)
+		{
+			var login = MTSettings.TradeSites.Values.FirstOrDefault(u => u.SiteID == "FEED");
+			if (login == null)
+			{
+				login = new TradeSettingsUser { SiteID = "FEED", Username = "demo", Password = "demo123" };
+				login.Accounts.Add(new TradeAccount { Parent = login, AccountID = "DEMO1" });
+				MTSettings.TradeSites.Add(login);
+			}
+			oldStore = sdata.GetValue(MTSettings.CurrentApp);
+			sdata.SetValue(MTSettings.CurrentApp, feed.Store);
+			var feedStreamer = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" }); // the data site's sign-in
+			Assert.True(FeedFixture.WaitUntil(() => feedStreamer.State == PRIRONOR.Shared.StreamerStates.IdleOrStreaming));
+			return login.Accounts[0];
+		}
+
 		// Level II opened from a layout lists the sources serving depth; a quote shown, then a symbol with none: no NBBO row is left from the other
 		[Fact]
 		public void LevelII_ListsItsSources_AndANewSymbolClearsTheQuote()
@@ -267,19 +286,7 @@ namespace PRIRONOR.Tests.Depth
 		[Fact]
 		public void BottomBar_ButtonsUncovered_QuantityTabAndMarketButtonTakeEffect()
 		{
-			var login = MTSettings.TradeSites.Values.FirstOrDefault(u => u.SiteID == "FEED");
-			if (login == null)
-			{
-				login = new TradeSettingsUser { SiteID = "FEED", Username = "demo", Password = "demo123" };
-				login.Accounts.Add(new TradeAccount { Parent = login, AccountID = "DEMO1" });
-				MTSettings.TradeSites.Add(login);
-			}
-			var account = login.Accounts[0];
-			var sdata = typeof(App).GetField("SDATA", BindingFlags.Instance | BindingFlags.NonPublic);
-			var oldStore = sdata.GetValue(MTSettings.CurrentApp);
-			sdata.SetValue(MTSettings.CurrentApp, feed.Store); // as App's start opens it
-			var feedStreamer = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" });
-			Assert.True(FeedFixture.WaitUntil(() => feedStreamer.State == PRIRONOR.Shared.StreamerStates.IdleOrStreaming));
+			var account = FeedAccount(out var oldStore);
 			var layout = new MTLayoutDOM { Symbol = new MTSymbol("ACME"), StreamerID = "FEED", AccountKey = account.AccountKey };
 			var w = new DOMWindow(layout) { Size = new System.Drawing.Size(300, 700), StartPosition = FormStartPosition.Manual, Location = System.Drawing.Point.Empty };
 			try
@@ -319,19 +326,7 @@ namespace PRIRONOR.Tests.Depth
 		[Fact]
 		public void MarketBuy_Reverse_Flatten_ReachTheBroker()
 		{
-			var login = MTSettings.TradeSites.Values.FirstOrDefault(u => u.SiteID == "FEED");
-			if (login == null)
-			{
-				login = new TradeSettingsUser { SiteID = "FEED", Username = "demo", Password = "demo123" };
-				login.Accounts.Add(new TradeAccount { Parent = login, AccountID = "DEMO1" });
-				MTSettings.TradeSites.Add(login);
-			}
-			var account = login.Accounts[0];
-			var sdata = typeof(App).GetField("SDATA", BindingFlags.Instance | BindingFlags.NonPublic);
-			var oldStore = sdata.GetValue(MTSettings.CurrentApp);
-			sdata.SetValue(MTSettings.CurrentApp, feed.Store); // as App's start opens it
-			var feedStreamer = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" });
-			Assert.True(FeedFixture.WaitUntil(() => feedStreamer.State == PRIRONOR.Shared.StreamerStates.IdleOrStreaming));
+			var account = FeedAccount(out var oldStore);
 			var (confirm, frConfirm, freq, notice) = (MTSettings.TRADE_ConfirmSubmit, MTSettings.TRADE_ConfirmFlattenReverse, MTSettings.TradingAuthFreq, MTSettings.TRADE_ShowSuccessSubmit);
 			MTSettings.TRADE_ConfirmSubmit = MTSettings.TRADE_ConfirmFlattenReverse = MTSettings.TRADE_ShowSuccessSubmit = false;
 			MTSettings.TradingAuthFreq = SecurityAuthFreq.PerSessionPerAccount;
@@ -413,19 +408,7 @@ namespace PRIRONOR.Tests.Depth
 		[Fact]
 		public void LadderClick_ConfirmedOrderWorksOnItsRow_AndItsCancelButtonCancelsIt()
 		{
-			var login = MTSettings.TradeSites.Values.FirstOrDefault(u => u.SiteID == "FEED");
-			if (login == null)
-			{
-				login = new TradeSettingsUser { SiteID = "FEED", Username = "demo", Password = "demo123" };
-				login.Accounts.Add(new TradeAccount { Parent = login, AccountID = "DEMO1" });
-				MTSettings.TradeSites.Add(login);
-			}
-			var account = login.Accounts[0];
-			var sdata = typeof(App).GetField("SDATA", BindingFlags.Instance | BindingFlags.NonPublic);
-			var oldStore = sdata.GetValue(MTSettings.CurrentApp);
-			sdata.SetValue(MTSettings.CurrentApp, feed.Store); // as App's start opens it
-			var feedStreamer = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" }); // the data site's sign-in
-			Assert.True(FeedFixture.WaitUntil(() => feedStreamer.State == PRIRONOR.Shared.StreamerStates.IdleOrStreaming));
+			var account = FeedAccount(out var oldStore);
 			var (confirm, freq, notice) = (MTSettings.TRADE_ConfirmSubmit, MTSettings.TradingAuthFreq, MTSettings.TRADE_ShowSuccessSubmit);
 			MTSettings.TRADE_ConfirmSubmit = MTSettings.TRADE_ShowSuccessSubmit = false;
 			MTSettings.TradingAuthFreq = SecurityAuthFreq.PerSessionPerAccount;

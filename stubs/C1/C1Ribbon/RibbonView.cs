@@ -67,12 +67,13 @@ namespace C1.Win.C1Ribbon
         }
 
         /// <summary>A menu shown for a click is disposed once it has closed (after the click on its entry is handled), having
-        /// run what its closing does.</summary>
-        internal static void DisposeOnClose(ContextMenuStrip menu, Action closed)
+        /// run what its closing does; one dropped from a group drop-down closes that too when an entry has been picked.</summary>
+        internal static void DisposeOnClose(ContextMenuStrip menu, Action closed, Control host = null)
         {
             menu.Closed += (s, e) =>
             {
                 closed?.Invoke();
+                if (e.CloseReason == ToolStripDropDownCloseReason.ItemClicked && host is RibbonGroupsDropDown) host.FindForm()?.Close();
                 menu.BeginInvoke(new Action(menu.Dispose));
             };
         }
@@ -176,7 +177,7 @@ namespace C1.Win.C1Ribbon
                 case RibbonComboBox cb:
                     cb.DroppedDown = true;      // its owner may fill the list now (DropDown)
                     var cm = new ContextMenuStrip();
-                    DisposeOnClose(cm, () => cb.DroppedDown = false);
+                    DisposeOnClose(cm, () => cb.DroppedDown = false, host);
                     for (int k = 0; k < cb.Items.Count; k++)
                     {
                         int index = k;
@@ -191,7 +192,7 @@ namespace C1.Win.C1Ribbon
                 case RibbonMenu m:
                     m.DroppedDown = true;       // its owner may fill the list now (DropDown)
                     var menu = new ContextMenuStrip();
-                    DisposeOnClose(menu, () => m.DroppedDown = false);
+                    DisposeOnClose(menu, () => m.DroppedDown = false, host);
                     foreach (RibbonItem sub in m.Items.Where(x => x.Visible && !(x is RibbonSeparator)))
                         menu.Items.Add(MenuEntry(sub));
                     if (menu.Items.Count > 0) menu.Show(host, where);
@@ -307,7 +308,8 @@ namespace C1.Win.C1Ribbon
     }
 
     /// <summary>The drop-down of ribbon groups (a folded group, or the tab of a minimized ribbon): its items are clicked and
-    /// typed in as on the ribbon; it closes when another window is activated or a plain item has been clicked.</summary>
+    /// typed in as on the ribbon; it closes when another window is activated (a click outside it), on Escape, or when a plain
+    /// item or an entry of an item's list has been clicked.</summary>
     internal class RibbonGroupsDropDown : Control
     {
         readonly List<RibbonGroup> groups;
@@ -341,7 +343,7 @@ namespace C1.Win.C1Ribbon
             var form = new Form
             {
                 FormBorderStyle = FormBorderStyle.None, ShowInTaskbar = false, StartPosition = FormStartPosition.Manual,
-                Bounds = new Rectangle(at, new Size(width, height)),
+                Bounds = new Rectangle(at, new Size(width, height)), KeyPreview = true,
             };
             Form owner = host.FindForm();
             if (owner == open) owner = owner.Owner;
@@ -363,7 +365,10 @@ namespace C1.Win.C1Ribbon
             form.FormClosed += (s, e) => { Application.Idle -= idle; if (open == form) open = null; };
             // The items' text boxes are theirs: they leave with the drop-down instead of being disposed with it.
             form.FormClosing += (s, e) => { foreach (TextBox b in view.Controls.OfType<TextBox>().ToList()) { b.Visible = false; view.Controls.Remove(b); } };
+            form.KeyDown += (s, e) => { if (e.KeyCode == Keys.Escape) form.Close(); };
             form.Show(owner);
+            // Active from the start: a first click in it then opens an item's list, instead of activating it and so closing that list.
+            form.Activate();
         }
 
         protected override void OnPaint(PaintEventArgs e)

@@ -28,8 +28,8 @@ namespace PRIRONOR.Tests.Ribbons
 		static object Call(object o, Type t, string name, params object[] args) =>
 			t.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
 
-		/// <summary>The ribbon painted at its size: the items it shows and the groups it folds to a button.</summary>
-		static (List<(RibbonItem item, Rectangle rect)> shown, List<(RibbonGroup group, Rectangle rect)> folded) Paint(C1Ribbon ribbon)
+		/// <summary>The ribbon (or a group drop-down) painted at its size: the items it shows and the groups it folds to a button.</summary>
+		static (List<(RibbonItem item, Rectangle rect)> shown, List<(RibbonGroup group, Rectangle rect)> folded) Paint(Control ribbon)
 		{
 			using (var bmp = new Bitmap(Math.Max(1, ribbon.Width), Math.Max(1, ribbon.Height)))
 			using (var g = Graphics.FromImage(bmp))
@@ -47,6 +47,64 @@ namespace PRIRONOR.Tests.Ribbons
 			w.Show();
 			Assert.True(SignedIn.Pump(() => w.IsLoaded), "chart loaded");
 			return w;
+		}
+
+		/// <summary>The chart at its own size with the ribbon group holding its Timeframe menu dropped down by a click: the
+		/// drop-down's window.</summary>
+		static Form TimeframeGroupDroppedDown(ChartWindowIntraday w)
+		{
+			var ribbon = (C1Ribbon)Get(w, "Ribbon");
+			ribbon.Minimized = false;
+			var menu = (RibbonMenu)Get(w, "ribTimeframe");
+			ribbon.SelectedTab = menu.Tab;
+			Click(ribbon, Paint(ribbon).folded.Single(f => f.group.Items.Contains(menu)).rect);
+			return Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.Cast<Control>()).Single(c => c.GetType().Name == "RibbonGroupsDropDown").FindForm();
+		}
+
+		// a folded group's drop-down is the active window once dropped, so the user's first click in it opens an item's list
+		// (a click that first activated it would close that list again)
+		[Fact]
+		public void Chart_FoldedGroupDroppedDown_IsActive()
+		{
+			var drop = TimeframeGroupDroppedDown(Chart());
+			Assert.True(SignedIn.Pump(() => Form.ActiveForm == drop, 3000));
+		}
+
+		// Escape closes a group drop-down
+		[Fact]
+		public void Chart_FoldedGroupDroppedDown_EscapeClosesIt()
+		{
+			var drop = TimeframeGroupDroppedDown(Chart());
+			Control view = drop.Controls[0];
+			Call(view, typeof(Control), "WndProc", Message.Create(view.Handle, 0x100, (IntPtr)Keys.Escape, IntPtr.Zero));   // WM_KEYDOWN
+			Assert.True(SignedIn.Pump(() => drop.IsDisposed, 3000));
+		}
+
+		// a click on the chart's Main tab while the Timeframes group is dropped down shows the Main tab uncovered
+		[Fact]
+		public void Chart_FoldedGroupDroppedDown_MainTabClickedClosesIt()
+		{
+			var w = Chart();
+			var drop = TimeframeGroupDroppedDown(w);
+			var ribbon = (C1Ribbon)Get(w, "Ribbon");
+			SignedIn.Pump(() => Form.ActiveForm == drop, 3000);
+			w.Activate();   // the click activates the chart's window
+			Click(ribbon, ((List<(RibbonTab tab, Rectangle rect)>)Get(ribbon, "tabRects")).Single(t => t.tab.Text == "Main").rect);
+			Assert.True(SignedIn.Pump(() => drop.IsDisposed, 3000));
+		}
+
+		// picking a timeframe from the Timeframe list in the dropped down group closes the drop-down
+		[Fact]
+		public void Chart_TimeframePickedInFoldedGroup_ClosesTheDropDown()
+		{
+			var w = Chart();
+			var drop = TimeframeGroupDroppedDown(w);
+			Control view = drop.Controls[0];
+			Click(view, Paint(view).shown.Single(s => s.item == Get(w, "ribTimeframe")).rect);
+			var list = ((List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+				.Select(r => r.Target).OfType<ContextMenuStrip>().Single(m => m.Visible);
+			list.Items.OfType<ToolStripMenuItem>().Last(i => !i.HasDropDownItems).PerformClick();
+			Assert.True(SignedIn.Pump(() => drop.IsDisposed, 3000));
 		}
 
 		// a plain click on a tab of the chart's minimized ribbon drops that tab's groups down

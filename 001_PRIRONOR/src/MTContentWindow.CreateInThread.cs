@@ -56,12 +56,15 @@ namespace PRIRONOR
 			instanceID = localLayout.InstanceID;
 
 			// A window of this type showing the symbol is reused unless another one is asked for;
-			// a layout's window is reused when its instance is open.
+			// a layout's window is reused when its instance is open: a trade window other than a
+			// chart, DOM or Level II is found by its account, as App.CloseWindowsNotInLayout keeps it.
 			if (isParamFromLayout || !(newInstance && GetAllowMultipleInstances(type)))
 			{
-				RegWindowRec existingWin = isParamFromLayout
-					? MTManagedWindow.RegWinManager.GetRegWindowExisting(type, strSymbol, instanceID)
-					: MTManagedWindow.RegWinManager.GetRegWindowExisting(type, strSymbol);
+				RegWindowRec existingWin = !isParamFromLayout
+					? MTManagedWindow.RegWinManager.GetRegWindowExisting(type, strSymbol)
+					: localLayout is Trading.MTLayoutTradeBase tradeLayout && !type.Implements(typeof(ChartWindow)) && !type.Implements(typeof(DOMWindow)) && !type.Implements(typeof(LevelIIWindow))
+					? MTManagedWindow.RegWinManager.GetRegWindowExistingByAccountKey(type, tradeLayout.AccountKey, instanceID)
+					: MTManagedWindow.RegWinManager.GetRegWindowExisting(type, strSymbol, instanceID);
 				if (existingWin != null && existingWin.Win is MTContentWindow)
 				{
 					if (MTLogging.Level(10))

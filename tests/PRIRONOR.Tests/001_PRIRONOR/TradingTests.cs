@@ -391,6 +391,30 @@ namespace PRIRONOR.Tests.Trading
 			MTSettings.Hotkeys.Remove(rec.UniqueID);
 		}
 
+		// an option risk window on an underlying, its layout loaded twice while it is open (a layout keeps its symbol
+		// in UnderlyingSymbol): the window is found by its account and reused, not opened again
+		[Fact]
+		public void LayoutLoadedTwice_KeepsOneOptionRiskWindow()
+		{
+			var app = RegWinManager.App;
+			PRIRONOR.Tests.Charts.SignedIn.AsAppStart();   // the chart colours the window draws with
+			RegWinManager.App = app;
+			MTSettings.ShowOptionRiskWindow();
+			Func<List<OptionRiskWindow>> open = () => MTManagedWindow.RegWinManager.RegWin.Select(r => r.Win).OfType<OptionRiskWindow>().Where(w => !w.IsClosed).ToList();
+			Assert.True(Pump(() => open().Count == 1 && open()[0].IsLoaded && open()[0].AccountKey == account.AccountKey), "option risk opened on the account");
+			var risk = open()[0];
+			try
+			{
+				risk.Invoke((Action)(() => risk.Symbol = new MTSymbol("ACME")));
+				var saved = (PRIRONOR.Config.MTLayoutBase)risk.Invoke((Func<PRIRONOR.Config.MTLayoutBase>)(() => risk.LayoutParams.DeepClone()));   // as a layout is saved
+				for (int i = 0; i < 2; i++)
+					Assert.True(MTContentWindow.CreateInThread(saved.Type, null, true, null, saved.DeepClone()));   // as App opens a layout's windows
+				Pump(() => false, 1000);
+				Assert.Single(open());
+			}
+			finally { foreach (var w in open()) w.Invoke((Action)w.Close); }
+		}
+
 		[Fact]
 		public void AccountView_ShowsTheBrokersBalances()
 		{

@@ -62,8 +62,8 @@ namespace PRIRONOR
         internal double PaceValue;
         internal double? ZVRIndicatorValue;
         internal Color ZVRIndicatorColor;
-        internal bool ZVRIsShowing;
-        internal bool DoZVR;
+        internal bool ZVRIsShowing => ShowZVR;
+        internal bool DoZVR = true;
         internal Font ZVRFontBold;
         internal Font ZVRFontNormal;
         internal ChartColorSet _chartColors;
@@ -88,7 +88,7 @@ namespace PRIRONOR
         internal ChartPeriod LastCustPeriod;
         internal ChartFrequency LastCustFrequency;
         internal ChartPeriod FlushRightPeriod;
-        internal ChartPeriod SaveChartPeriod;
+        internal ChartPeriod SaveChartPeriod = new ChartPeriod();
         internal ChartPeriod custPeriodValue;
         internal ChartPeriod custAnchorValue;
         internal ChartFrequency custFrequencyValue;
@@ -152,7 +152,7 @@ namespace PRIRONOR
         internal Cursor CopyCursor;
         internal Cursor HandGrabCursor;
         internal Cursor SetToCursor;
-        internal Cursor GeneralChartCursor;
+        internal Cursor GeneralChartCursor = Cursors.Cross;
         internal Font FixedFont;
         internal string FixedFontText;
         internal Point FixedFontTextPos;
@@ -231,7 +231,7 @@ namespace PRIRONOR
         internal double OldXMax;
         internal double LastVisXMin;
         internal double LastVisXMax;
-        internal double NonTimeBasedOffset;
+        internal double NonTimeBasedOffset = 0.5;
         internal long BottomTicksInterval;
         internal int HalfCandleMult;
         internal int TimePaddingStartX;
@@ -340,7 +340,7 @@ namespace PRIRONOR
         internal MTDelayedAction _delayedActionPopulateAccountData;
         internal MTDelayedAction _delayedActionRecalcAndShowCompareSymbols;
         internal MTDelayedAction _delayedActionShowPriceTooltip;
-        internal MTDelayedAction DelayedActionCheckCalcs;
+        internal MTDelayedAction DelayedActionCheckCalcs = new MTDelayedAction(300, "CHART: CheckPositionCalcs");
         internal System.Windows.Forms.Timer ChartTimer;
         internal bool VisIndTimerRunning;
         internal long lastRepaint;

@@ -186,7 +186,7 @@ namespace PRIRONOR.Tests.Charts
 	}
 
 	[Collection("SData")]
-	public class ChartWindowTests : IDisposable
+	public partial class ChartWindowTests : IDisposable
 	{
 		readonly SignedIn user = new SignedIn();
 		readonly List<Form> wins = new List<Form>();
@@ -409,7 +409,7 @@ namespace PRIRONOR.Tests.Charts
 
 	/// <summary>Chart trading on the stand-in feed and its simulated broker, through a chart window made from a layout.</summary>
 	[Collection("SData")]
-	public class ChartTradingTests : IClassFixture<PRIRONOR.Tests.Streams.FeedFixture>, IDisposable
+	public partial class ChartTradingTests : IClassFixture<PRIRONOR.Tests.Streams.FeedFixture>, IDisposable
 	{
 		readonly TradeAccount account;
 		readonly object oldStore;

@@ -1,0 +1,76 @@
+using System;
+using System.Windows.Forms;
+using C1.Win.C1Ribbon;
+using PRIRONOR.Shared;
+using PRIRONOR.Trading;
+using Xunit;
+
+namespace PRIRONOR.Tests.Charts
+{
+	/// <summary>Chart state the chart code reads: what it is given where the chart sets it up, seen through the chart's own flows.</summary>
+	public partial class ChartWindowTests
+	{
+		static object Field(ChartWindow w, string name) => typeof(ChartWindow).GetField(name, SignedIn.Any).GetValue(w);
+
+		// a layout that shows ZVR opens with the ZVR button there and pressed and its box running; the button turns it off and on
+		[Fact]
+		public void LayoutWithZVR_ShowsItsButtonAndBox_TheButtonTogglesIt()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 }, Flags = ChartLayoutFlags.ShowZVR });
+			var zvr = (RibbonToggleButton)Field(w, "ribZVR");
+			Assert.True(SignedIn.Pump(() => zvr.Enabled && zvr.Visible && Field(w, "ZVR") != null), "ZVR button and box");
+			Assert.True(zvr.Pressed);
+			zvr.Pressed = false;
+			Call(w, "ribZVR_Click", zvr, EventArgs.Empty);
+			Assert.False(w.ShowZVR);
+			Assert.Null(Field(w, "ZVR"));
+			zvr.Pressed = true;
+			Call(w, "ribZVR_Click", zvr, EventArgs.Empty);
+			Assert.NotNull(Field(w, "ZVR"));
+		}
+
+		// the X axis settings saved before a reload keep the chart's period with them
+		[Fact]
+		public void XAxisSettingsSaved_KeepTheChartsPeriod()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 2 } });
+			Call(w, "SaveXAxisSettings");
+			Assert.Equal(2, ((ChartPeriod)Field(w, "SaveChartPeriod"))?.DaysValue);
+		}
+
+		// the mouse leaving the chart gives it back its cross cursor (after a hand over a drawing)
+		[Fact]
+		public void MouseLeavingTheChart_LeavesItsCrossCursor()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			var chart = (Control)Field(w, "mainChart");
+			chart.Cursor = Cursors.Hand;
+			Call(w, "mainChart_MouseLeave", chart, EventArgs.Empty);
+			Assert.Same(Cursors.Cross, chart.Cursor);
+		}
+	}
+
+	public partial class ChartTradingTests
+	{
+		// a chart showing its position's P&L works the position's figures out (its paid price of the day)
+		[Fact]
+		public void PositionWithItsPL_GetsItsCalculations()
+		{
+			Tick("ribCBTradingEnable");
+			AnsweringPrompts(() => Tick("ribCBTradingArm"), () => win.TradeAutoTransmit, "auto-transmit armed");
+			double before = Position();
+			((MTRibNumericEdit)typeof(ChartWindow).GetField("ribTradeQty", SignedIn.Any).GetValue(win)).Value = 5;
+			typeof(ChartWindow).GetMethod("TradeAction", SignedIn.Any).Invoke(win, new object[] { MTShortcuts.Action.Chart_BuyAtAsk, 0, 0.0 });
+			Assert.True(SignedIn.Pump(() => Position() == before + 5), $"position {Position()}");
+			foreach (var name in new[] { "ribCBTradingShowPos", "ribCBTradingShowPosPL" })
+			{
+				var b = (RibbonToggleButton)typeof(ChartWindow).GetField(name, SignedIn.Any).GetValue(win);
+				b.Pressed = true;
+				typeof(ChartWindow).GetMethod(name + "_Click", SignedIn.Any).Invoke(win, new object[] { b, EventArgs.Empty });
+			}
+			Assert.True(SignedIn.Pump(() => win.VTR.PosCapsuleList.Count > 0), "position capsule");
+			var pos = win.VTR.PosCapsuleList[0].Position;
+			Assert.True(SignedIn.Pump(() => pos.CalcDayPaid != 0), "paid price of the day");
+		}
+	}
+}

@@ -1,7 +1,9 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using C1.Win.C1Ribbon;
 using PRIRONOR.Shared;
+using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
 using Xunit;
 
@@ -36,6 +38,25 @@ namespace PRIRONOR.Tests.Charts
 			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 2 } });
 			Call(w, "SaveXAxisSettings");
 			Assert.Equal(2, ((ChartPeriod)Field(w, "SaveChartPeriod"))?.DaysValue);
+		}
+
+		// a daily chart over a month shows the month's first bar whole: its range starts at that bar's left edge
+		[Fact]
+		public void DailyChartOverAMonth_StartsAtItsFirstBarsEdge()
+		{
+			var sd = user.Store.AddSymbolItem(new MTSymbol("IBM"));
+			sd.SaveHistQuotes(Enumerable.Range(1, 40).Select(i => new HistQuote(1000, DateTime.UtcNow.Date.AddDays(-i), 10, 12, 9, 11)).ToArray());
+			sd.LoadHistQuotes();
+			try
+			{
+				var hist = typeof(ChartWindow).Assembly.GetType("PRIRONOR.ChartWindowHist");
+				var layout = new MTLayoutChart { Symbol = new MTSymbol("IBM"), Type = hist, ClassType = hist.FullName, ChartPeriod = new ChartPeriod("1 month") };
+				var w = (ChartWindow)Activator.CreateInstance(hist, layout); w.LayoutParams = layout; wins.Add(w);
+				w.Show();
+				Assert.True(SignedIn.Pump(() => w.IsLoaded && w.ChartData?.ChartCandles.Count == 40), "chart loaded");
+				Assert.Equal(Math.Ceiling(w.Charts.ChartXMin) - 0.5, w.Charts.ChartXMin); // the month's first bar (X its number) from its left edge
+			}
+			finally { sd.UnloadHistQuotes(); }
 		}
 
 		// the mouse leaving the chart gives it back its cross cursor (after a hand over a drawing)

@@ -457,6 +457,12 @@ namespace PRIRONOR
                     g.DrawString(text, font, fore, pos.RPill.Left + 4, pos.RPill.Top + 2);
                     g.DrawString("x", font, fore, pos.RClose.Left + 3, pos.RClose.Top + 2);
                 }
+                // the position's figure picked in its menu, worked out by CheckPositionCalcs, above it
+                if (TradeShowPosPL)
+                {
+                    GetUpperCapStrings(pos, ChartData.Symbol, out string X1, out string X2, CapPosValueShown);
+                    DrawBoxOnTopOfPosition(g, pos, col, X1 + ": " + X2);
+                }
                 pos.BeenDrawn = true;
             }
         }

@@ -73,7 +73,7 @@ namespace PRIRONOR.Tests.Charts
 
 	public partial class ChartTradingTests
 	{
-		// a chart showing its position's P&L works the position's figures out (its paid price of the day)
+		// a chart showing its position's P&L works the position's figures out (its paid price of the day) and shows the one picked above the position
 		[Fact]
 		public void PositionWithItsPL_GetsItsCalculations()
 		{
@@ -92,6 +92,8 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => win.VTR.PosCapsuleList.Count > 0), "position capsule");
 			var pos = win.VTR.PosCapsuleList[0].Position;
 			Assert.True(SignedIn.Pump(() => pos.CalcDayPaid != 0), "paid price of the day");
+			win.Refresh();   // the figure picked in the capsule's menu is drawn above it
+			Assert.True(SignedIn.Pump(() => !win.VTR.PosCapsuleList[0].RFilled.IsEmpty), "its figure drawn");
 		}
 	}
 }

@@ -436,6 +436,7 @@ namespace PRIRONOR
                         if (Portfolio.PortID != _lastOverLimitPortID)
                         {
                             MTSettings.ACCOUNT_AccessPrompt(MTParent, LoginFlags.PORTFOLIOSYMBOLS);
+                            _lastOverLimitPortID = Portfolio.PortID;
                         }
                     }
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using C1.Win.C1Ribbon;
 using PRIRONOR.Shared;
@@ -94,6 +95,43 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => pos.CalcDayPaid != 0), "paid price of the day");
 			win.Refresh();   // the figure picked in the capsule's menu is drawn above it
 			Assert.True(SignedIn.Pump(() => !win.VTR.PosCapsuleList[0].RFilled.IsEmpty), "its figure drawn");
+		}
+	}
+}
+
+namespace PRIRONOR.Tests.Quotes
+{
+	public partial class PortfolioWindowTests
+	{
+		// a free plan's portfolio found with more symbols than the plan shows asks for the upgrade once, not again when its symbols change
+		[Fact]
+		public void PortfolioOverThePlansLimit_AsksOnce()
+		{
+			var acct = MTSettings.AppAccount;
+			var flags = typeof(AppAccountSettingsClass).GetField("_accountLoginFlags", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+			var limit = typeof(AppAccountSettingsClass).GetProperty("RESTRICT_SymbolsInPorts");
+			var asked = typeof(MTSettings).GetField("_lastAccountAccessPrompt", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+			var oldFlags = acct.Flags;
+			flags.SetValue(acct, oldFlags | PRIRONOR.Util.ServerShared.LoginFlags.SymbolsInPortfolio);   // the plan shows 2 symbols a portfolio
+			limit.SetValue(acct, 2);
+			try
+			{
+				var port = new PortfolioSimple("OverLimit") { StreamerID = "YAHOO" };
+				MTSettings.Portfolios.Add(port);
+				foreach (var s in new[] { "ACME", "GLOBX", "INIT" }) port.AddSymbol(new PortItem(s), true);
+				var grid = Open(port, false);   // found over the limit as it opens (no prompt while a layout loads)
+				Assert.True(Pump(() => grid.SymbolsOverLimit), "over the limit");
+				asked.SetValue(null, DateTime.MinValue);   // the prompts' 5 seconds gone by
+				win.Invoke((Action)(() => port.AddSymbol(new PortItem("ZED"), true)));
+				Thread.Sleep(1000);
+				Assert.Equal(DateTime.MinValue, (DateTime)asked.GetValue(null));
+			}
+			finally
+			{
+				flags.SetValue(acct, oldFlags);
+				limit.SetValue(acct, 0);
+				foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Text.Contains("Account Restriction")).ToList()) f.Invoke((Action)f.Close);
+			}
 		}
 	}
 }

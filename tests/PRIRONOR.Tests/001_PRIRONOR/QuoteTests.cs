@@ -218,7 +218,7 @@ namespace PRIRONOR.Tests.Quotes
 	}
 	/// <summary>The portfolio window on a portfolio of the signed-in user, streaming from the stand-in feed.</summary>
 	[Collection("SData")]
-	public class PortfolioWindowTests : IClassFixture<PRIRONOR.Tests.Streams.FeedFixture>, IDisposable
+	public partial class PortfolioWindowTests : IClassFixture<PRIRONOR.Tests.Streams.FeedFixture>, IDisposable
 	{
 		PortfolioWindow win;
 		readonly PRIRONOR.Tests.Streams.FeedFixture feed;

@@ -347,7 +347,7 @@ namespace PRIRONOR
 
             set
             {
-                if (_chartPeriod == value)
+                if (ReferenceEquals(_chartPeriod, value))
                     return;
 
                 _chartPeriod = value;

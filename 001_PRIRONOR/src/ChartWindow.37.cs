@@ -377,6 +377,7 @@ namespace PRIRONOR
                     location = new System.Drawing.Point(mainChart.Chart.Axes.Right.Visible ? bounds.Right - 2 : bounds.Left + 2, location.Y);
                 // The dialog is seeded with the current Y range of the first axis of the first
                 // chart. For example, a range of 95 to 105 gives a window size of 10.
+                EditAxisParams = AxisParams.Copy();
                 EditAxisParams.NowAbsFrom = Charts[0].ChartAxes[0].ChartYMin;
                 EditAxisParams.NowAbsTo = Charts[0].ChartAxes[0].ChartYMax;
                 EditAxisParams.NowWindowSize = Charts[0].ChartAxes[0].ChartYMax - Charts[0].ChartAxes[0].ChartYMin;

@@ -121,7 +121,7 @@ namespace PRIRONOR
         internal MTThemedContextMenu _pegPopupMenu;
         internal MTThemedContextMenu _posCapsuleMenu;
         internal MTThemedContextMenu _tradeCapsuleMenu;
-        internal MTThemedContextMenu YAxisMenu;
+        internal MTThemedContextMenu _YAxisMenu;
         /// <summary>The drawing being drawn or edited.</summary>
         internal ChartDrawItem DrawingItem;
         internal ChartDrawItem EditingItem;
@@ -348,7 +348,7 @@ namespace PRIRONOR
         internal bool _inLoadAndSetupCharts;
         internal int _recalcLastChartDataInstance;
         internal double _scrollWheelDelta;
-        internal double _zoomUnit;
+        internal double _zoomUnit = 0.1;
         internal double _xclippointmain;
         internal double _xclippointother;
         internal bool CanSetXClipPointOther;

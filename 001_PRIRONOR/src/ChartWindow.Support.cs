@@ -16,7 +16,7 @@ namespace PRIRONOR
 {
     /// <summary>
     /// Chart window helpers the window's other parts call: open-chart bookkeeping, painting suspension,
-    /// capsule placement and painting, pegged capsules, trendline alert refresh, the max pain and X axis
+    /// capsule placement and painting, pegged capsules, trendline alert refresh, the max pain, X and Y axis
     /// menus, the on-chart box menus and the ribbon trade actions.
     /// </summary>
     public partial class ChartWindow
@@ -277,6 +277,35 @@ namespace PRIRONOR
                 ChartDataUpdated(false, false);
             };
             menu.Items.Add(reset);
+            ToolStripMenuItem edit = new ToolStripMenuItem("Axis Settings...");
+            edit.Click += (s, e) => ShowAxisParams();
+            menu.Items.Add(edit);
+        }
+
+        /// <summary>The price axis menu, made and filled like the X axis one.</summary>
+        public MTThemedContextMenu YAxisMenu
+        {
+            get
+            {
+                if (_YAxisMenu == null)
+                {
+                    _YAxisMenu = new MTThemedContextMenu();
+                    _YAxisMenu.Opening += (sender, e) =>
+                    {
+                        PopulateYAxisMenu(YAxisMenu);
+                    };
+
+                    _YAxisMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem());
+                }
+                _YAxisMenu.SkinIt();
+                return _YAxisMenu;
+            }
+        }
+
+        /// <summary>The price axis menu: edit the axis (its type and range).</summary>
+        private void PopulateYAxisMenu(ContextMenuStrip menu)
+        {
+            menu.Items.Clear();
             ToolStripMenuItem edit = new ToolStripMenuItem("Axis Settings...");
             edit.Click += (s, e) => ShowAxisParams();
             menu.Items.Add(edit);

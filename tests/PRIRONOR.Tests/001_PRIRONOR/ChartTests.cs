@@ -186,7 +186,7 @@ namespace PRIRONOR.Tests.Charts
 	}
 
 	[Collection("SData")]
-	public class ChartWindowTests : IDisposable
+	public partial class ChartWindowTests : IDisposable
 	{
 		readonly SignedIn user = new SignedIn();
 		readonly List<Form> wins = new List<Form>();

@@ -1,0 +1,66 @@
+using System;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+using PRIRONOR.Shared;
+using Xunit;
+
+namespace PRIRONOR.Tests.Charts
+{
+	/// <summary>The chart's zoom and its axis menus and axis editor, on the chart ShownChart opens.</summary>
+	public partial class ChartWindowTests
+	{
+		MTLayoutChart OneDay() => new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } };
+
+		static WinHost AxisEditor(ChartWindow w) => (WinHost)typeof(ChartWindow).GetField("axisParamHost", SignedIn.Any).GetValue(w);
+
+		// each Zoom In on the ribbon shows a tenth fewer bars (a range of 110 becomes 100), Zoom Out a tenth more, give or take the
+		// half-candle pads (30000 ms for one-minute candles) the chart keeps at the right
+		[Fact]
+		public void RibbonZoomIn_ShowsFewerBars_ZoomOutMore()
+		{
+			var w = ShownChart(OneDay());
+			Func<double> range = () => w.Charts.ChartXMax - w.Charts.ChartXMin;
+			double before = range();
+			Call(w, "ribZoomIn_Click", null, EventArgs.Empty);
+			double once = range();
+			Call(w, "ribZoomIn_Click", null, EventArgs.Empty);
+			double twice = range();
+			Assert.InRange(once - before / 1.1, -30000, 30000);
+			Assert.InRange(twice - once / 1.1, -30000, 30000);
+			Call(w, "ribZoomOut_Click", null, EventArgs.Empty);
+			Assert.InRange(range() - twice * 1.1, -30000, 60000);
+		}
+
+		// a right click on the price axis opens its menu, whose Axis Settings... opens the axis editor
+		[Fact]
+		public void RightClickOnThePriceAxis_OpensItsMenu_AxisSettingsOpensTheEditor()
+		{
+			var w = ShownChart(OneDay());
+			var chart = w.Charts[0].TheChart;
+			var r = chart.Chart.AdjustedChartRect;
+			Call(w, "Chart_MouseClick", chart, new MouseEventArgs(MouseButtons.Right, 1, chart.Axes.Right.Visible ? r.Right + 10 : r.Left - 10, r.Top + r.Height / 2, 0));
+			Assert.True(SignedIn.Pump(() => w.YAxisMenu.Visible), "menu shown");
+			w.YAxisMenu.Items.Cast<ToolStripItem>().Single(i => i.Text == "Axis Settings...").PerformClick();
+			Assert.IsType<ChartAxisSelector>(AxisEditor(w).Editor);
+			AxisEditor(w).Close();
+		}
+
+		// Axis Settings... of the X axis menu opens the editor on the chart's price range; a fixed range set there is the chart's after OK
+		[Fact]
+		public void AxisSettings_OpensTheEditorOnThePriceRange_AFixedRangeIsApplied()
+		{
+			var w = ShownChart(OneDay());
+			w.XAxisMenu.Show(w.Charts[0].TheChart, System.Drawing.Point.Empty);
+			w.XAxisMenu.Items.Cast<ToolStripItem>().Single(i => i.Text == "Axis Settings...").PerformClick();
+			var host = AxisEditor(w);
+			var p = (ChartAxisParams)host.Params[0];
+			Assert.Equal(w.Charts[0].ChartAxes[0].ChartYMax, p.NowAbsTo);
+			p.AxisType = ChartAxisParams.AxisTypeEnum.Absolute; p.AbsFrom = 90; p.AbsTo = 120; // as typed in its grid
+			Call(w, "axisParamHost_ParameterChanged", host, new PropertyChangedEventArgs("AbsTo"));
+			typeof(WinHost).GetMethod("OK", SignedIn.Any).Invoke(host, null);
+			Assert.True(SignedIn.Pump(() => w.Charts[0].ChartAxes[0].ChartYMin == 90 && w.Charts[0].ChartAxes[0].ChartYMax == 120),
+				w.Charts[0].ChartAxes[0].ChartYMin + " " + w.Charts[0].ChartAxes[0].ChartYMax);
+		}
+	}
+}

@@ -740,6 +740,9 @@ namespace PRIRONOR
                     Parent.Height = winHeight;
                     Width = winWidth;
                     Height = winHeight;
+                    // The item holding the form takes its size too; Mono's control host does not
+                    // follow its control's size, and centres the form in its first, larger one.
+                    tsch.Size = Size;
                 }
                 else
                 {

@@ -32,7 +32,7 @@ namespace PRIRONOR.Tests.Charts
 			Assert.InRange(range() - twice * 1.1, -30000, 60000);
 		}
 
-		// a right click on the price axis opens its menu, whose Axis Settings... opens the axis editor
+		// a right click on the price axis opens its menu, whose Axis Settings... opens the axis editor in its drop-down, which stays open
 		[Fact]
 		public void RightClickOnThePriceAxis_OpensItsMenu_AxisSettingsOpensTheEditor()
 		{
@@ -42,6 +42,7 @@ namespace PRIRONOR.Tests.Charts
 			Call(w, "Chart_MouseClick", chart, new MouseEventArgs(MouseButtons.Right, 1, chart.Axes.Right.Visible ? r.Right + 10 : r.Left - 10, r.Top + r.Height / 2, 0));
 			Assert.True(SignedIn.Pump(() => w.YAxisMenu.Visible), "menu shown");
 			w.YAxisMenu.Items.Cast<ToolStripItem>().Single(i => i.Text == "Axis Settings...").PerformClick();
+			Assert.False(SignedIn.Pump(() => AxisEditor(w) == null, 1000), "the editor stays open");
 			Assert.IsType<ChartAxisSelector>(AxisEditor(w).Editor);
 			AxisEditor(w).Close();
 		}

@@ -168,8 +168,8 @@ namespace Steema.TeeChart
 				Parent?.OnBeforeDraw(g);
 				Axes.CalcRanges();
 				Parent?.OnBeforeDrawSeries(g);
-				foreach (var s in Series) if (s.BackgroundSeries && s.Visible) s.DrawValues(g);
-				foreach (var s in Series) if (!s.BackgroundSeries && s.Visible) s.DrawValues(g);
+				foreach (var s in Series) if (s.BackgroundSeries && s.Visible) lock (s.PointsLock) s.DrawValues(g);
+				foreach (var s in Series) if (!s.BackgroundSeries && s.Visible) lock (s.PointsLock) s.DrawValues(g);
 				Parent?.OnAfterDraw(g);
 			}
 			finally

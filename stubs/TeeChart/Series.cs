@@ -82,6 +82,9 @@ namespace Steema.TeeChart.Styles
 		public ChartPen Pen { get; } = new ChartPen();
 		public List<Color> Colors => colors;
 
+		/// <summary>Held while points are added or cleared and while the series is drawn: the program fills series off the UI thread.</summary>
+		internal readonly object PointsLock = new object();
+
 		/// <summary>The chart the series is in (set by SeriesCollection.Add).</summary>
 		public Chart Chart { get; internal set; }
 
@@ -125,6 +128,7 @@ namespace Steema.TeeChart.Styles
 		internal void ValueRange(bool horizontal, out double min, out double max)
 		{
 			min = double.MaxValue; max = double.MinValue;
+			lock (PointsLock)
 			for (int l = horizontal ? 0 : 1; l < (horizontal ? 1 : valueLists.Count); l++)
 				for (int i = 0; i < valueLists[l].Count; i++)
 				{
@@ -144,14 +148,17 @@ namespace Steema.TeeChart.Styles
 		/// <summary>Adds a point; with XValues in ascending order it goes in its place by X. Returns its index.</summary>
 		protected int AddPoint(double x, Color color, params double[] values)
 		{
-			int index = XValues.Count;
-			if (XValues.Order == ValueListOrder.Ascending)
-				while (index > 0 && XValues[index - 1] > x) index--;
-			XValues.Insert(index, x);
-			for (int i = 1; i < valueLists.Count; i++)
-				valueLists[i].Insert(index, i - 1 < values.Length ? values[i - 1] : 0);
-			colors.Insert(index, color);
-			return index;
+			lock (PointsLock)
+			{
+				int index = XValues.Count;
+				if (XValues.Order == ValueListOrder.Ascending)
+					while (index > 0 && XValues[index - 1] > x) index--;
+				XValues.Insert(index, x);
+				for (int i = 1; i < valueLists.Count; i++)
+					valueLists[i].Insert(index, i - 1 < values.Length ? values[i - 1] : 0);
+				colors.Insert(index, color);
+				return index;
+			}
 		}
 
 		public int Add(double x, double y) => AddPoint(x, Color.Empty, y);
@@ -159,8 +166,11 @@ namespace Steema.TeeChart.Styles
 
 		public void Clear()
 		{
-			foreach (var v in valueLists) v.Clear();
-			colors.Clear();
+			lock (PointsLock)
+			{
+				foreach (var v in valueLists) v.Clear();
+				colors.Clear();
+			}
 		}
 
 		/// <summary>The colour point index is drawn with: its own colour if it was given one, else the series colour.</summary>

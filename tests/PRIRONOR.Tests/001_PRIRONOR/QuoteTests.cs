@@ -345,6 +345,44 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.True(Pump(() => grid.ScanManager.StartFinished && result("RISE") == "1.75"), $"RISE's last close is up 1.75: '{result("RISE")}'");
 			Assert.True(Pump(() => string.IsNullOrEmpty(result("FALL"))), $"FALL's last close is down: '{result("FALL")}'");
 		}
+
+		// the vendor's built-in scans (as the quiet update brings them) on an intraday portfolio when the feed has no bar since the
+		// last day's: each compares that day's close with the day before's, a bar each, and shows the rise or fall in percent
+		[Fact]
+		public void BuiltInDayScans_WithoutTodaysBars_CompareTheLastDayWithTheDayBefore()
+		{
+			string root = AppContext.BaseDirectory;
+			while (!File.Exists(Path.Combine(root, "PRIRONOR.sln"))) root = Path.GetDirectoryName(root);
+			Directory.CreateDirectory(MTSettings.PaintbarGlobalDefPath);
+			foreach (var f in Directory.GetFiles(Path.Combine(root, "stubs", "VendorServices", "updates", "Paintbars")))
+				File.Copy(f, Path.Combine(MTSettings.PaintbarGlobalDefPath, Path.GetFileName(f)), true);
+			PRIRONOR.Tests.Charts.SignedIn.AsAppStart();
+			MTSettings.CurrentApp.InitPaintbars();
+			MTSettings.CurrentApp.InitPaintbarsWait();
+			var port = new PortfolioSimple("DayScans") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			foreach (var (sym, close) in new[] { ("DAYUP", 21f), ("DAYDN", 19f) })
+			{
+				port.AddSymbol(new PortItem(sym), true);
+				var sd = feed.Store.AddSymbolItem(new MTSymbol(sym));
+				var days = new PRIRONOR.Charting.ChartDataObject("T", sd, true) { NumDays = 2, ShowExtendedHours = MTSettings.CHART_ShowExtendedHours };
+				days.FullRecalc(false);                                  // the last two sessions begun, as the scan's chart counts them
+				sd.AddTick(new TickQuote(20, 19.99f, 20.01f, 100, days.Offsets.First().OrigFrom));
+				sd.AddTick(new TickQuote(close, close - 0.01f, close + 0.01f, 100, days.Offsets.Last().OrigFrom));
+			}
+			var grid = Open(port, false);
+			var rows = Rows(grid);
+			Func<string, string> result = sym => (string)win.Invoke((Func<string>)(() =>
+				grid.Grid.GetDataDisplay(rows().First(q => q.GridSymbol.Symbol == sym).Row.Index, grid.Grid.Cols.IndexOf(MTColumns.idScanResult(0, 0)))));
+			Assert.True(Pump(() => rows().Count(q => q.GridSymbol.Symbol.StartsWith("DAY")) == 2), "a row per symbol");
+			grid.ScanManager.BackfillSourceID = "YAHOO";                  // as the window's START picks it
+			foreach (var (scan, sym) in new[] { ("CPT_UpDay", "DAYUP"), ("CPT_DownDay", "DAYDN") })
+			{
+				Assert.True(grid.ScanManager.Start(scan, MTScanDisplayType.Display, autoBackfill: true));
+				Assert.True(Pump(() => grid.ScanManager.StartFinished && result(sym) == "5.00"), $"{scan}: {sym} moved 5%: '{result(sym)}'");
+				grid.ScanManager.Stop();
+			}
+		}
 		static object Field(object o, string name) => typeof(PortfolioWindow).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
 
 		// START pressed in the window: the portfolio keeps it (its settings are saved with it), so a restart opens it started

@@ -91,7 +91,15 @@ namespace PRIRONOR.TaskDialog
                     lbl = link;
                 }
                 if (bold) lbl.Font = new Font(lbl.Font.FontFamily, lbl.Font.Size * 1.2f, FontStyle.Bold);
-                flow.Controls.Add(lbl);
+                // A text taller than half the screen (a stack trace) scrolls in a box of that height, so the box and its buttons stay on screen
+                int maxHeight = Screen.PrimaryScreen.WorkingArea.Height / 2;
+                if (lbl.GetPreferredSize(new Size(width - 30, 0)).Height <= maxHeight) flow.Controls.Add(lbl);
+                else
+                {
+                    var scroll = new Panel { AutoScroll = true, Size = new Size(width - 20, maxHeight) };
+                    scroll.Controls.Add(lbl);
+                    flow.Controls.Add(scroll);
+                }
             };
             addText(p.MainInstruction, true);
             addText(p.Content, false);

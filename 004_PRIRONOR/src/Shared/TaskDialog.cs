@@ -96,7 +96,8 @@ namespace PRIRONOR.TaskDialog
                 if (lbl.GetPreferredSize(new Size(width - 30, 0)).Height <= maxHeight) flow.Controls.Add(lbl);
                 else
                 {
-                    var scroll = new Panel { AutoScroll = true, Size = new Size(width - 20, maxHeight) };
+                    lbl.MaximumSize = new Size(width - 30 - SystemInformation.VerticalScrollBarWidth, 0);
+                    var scroll = new Panel { AutoScroll = true, Size = new Size(width - 30, maxHeight) };
                     scroll.Controls.Add(lbl);
                     flow.Controls.Add(scroll);
                 }

@@ -14,17 +14,17 @@ namespace C1.Win.C1Ribbon
     /// </summary>
     internal static class RibbonView
     {
-        /// <summary>Lays the items out in a row from x; those past right are left out, or, with a wrap margin (wrapLeft 0 or more),
-        /// go on in a row below starting there.</summary>
+        /// <summary>Lays the items out in a row from x (a toolbar's or toggle group's items in its place); those past right are left
+        /// out, or, with a wrap margin (wrapLeft 0 or more), go on in a row below starting there.</summary>
         internal static List<(RibbonItem item, Rectangle rect)> Layout(Graphics g, Font font, IEnumerable<RibbonItem> items, int x, int y, int height, int right, int wrapLeft = -1)
         {
             var l = new List<(RibbonItem, Rectangle)>();
             foreach (RibbonItem i in items)
             {
                 if (!i.Visible) continue;
-                if (i is RibbonToolBar tb)
+                if (i is RibbonToolBar || i is RibbonToggleGroup)
                 {
-                    l.AddRange(Layout(g, font, tb.Items, x, y, height, right, wrapLeft));
+                    l.AddRange(Layout(g, font, ((RibbonItemHost)i).Items, x, y, height, right, wrapLeft));
                     if (l.Count > 0) { x = l[l.Count - 1].Item2.Right + 2; y = l[l.Count - 1].Item2.Y; }
                     continue;
                 }

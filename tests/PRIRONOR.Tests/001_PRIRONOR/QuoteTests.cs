@@ -385,6 +385,25 @@ namespace PRIRONOR.Tests.Quotes
 		}
 		static object Field(object o, string name) => typeof(PortfolioWindow).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
 
+		// the scan's Intraday/Daily switch shows on the ribbon, and a click on Daily turns the scan to daily data
+		[Fact]
+		public void ScanDailyClickedOnTheRibbon_ScansDailyData()
+		{
+			var port = new PortfolioSimple("ScanDaily") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			Open(port, false);
+			win.Invoke((Action)(() =>
+			{
+				win.Width = 3000;
+				var ribbon = (C1.Win.C1Ribbon.C1Ribbon)PRIRONOR.Tests.Depth.DepthTests.Get(win, "Ribbon");
+				var daily = Field(win, "ribScanDataHist");
+				ribbon.Minimized = false;
+				ribbon.SelectedTab = ((C1.Win.C1Ribbon.RibbonItem)daily).Tab;
+				PRIRONOR.Tests.Ribbons.RibbonTests.Click(ribbon, PRIRONOR.Tests.Ribbons.RibbonTests.Paint(ribbon).shown.Single(s => s.item == daily).rect);
+			}));
+			Assert.True((bool)Field(win, "ScanHistorical"));
+		}
+
 		// START pressed in the window: the portfolio keeps it (its settings are saved with it), so a restart opens it started
 		[Fact]
 		public void Start_IsKeptWithThePortfolio()

@@ -29,7 +29,7 @@ namespace PRIRONOR.Tests.Ribbons
 			t.GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
 
 		/// <summary>The ribbon (or a group drop-down) painted at its size: the items it shows and the groups it folds to a button.</summary>
-		static (List<(RibbonItem item, Rectangle rect)> shown, List<(RibbonGroup group, Rectangle rect)> folded) Paint(Control ribbon)
+		internal static (List<(RibbonItem item, Rectangle rect)> shown, List<(RibbonGroup group, Rectangle rect)> folded) Paint(Control ribbon)
 		{
 			using (var bmp = new Bitmap(Math.Max(1, ribbon.Width), Math.Max(1, ribbon.Height)))
 			using (var g = Graphics.FromImage(bmp))
@@ -37,7 +37,7 @@ namespace PRIRONOR.Tests.Ribbons
 			return (((List<(RibbonItem, Rectangle)>)Get(ribbon, "shown")).ToList(), ((List<(RibbonGroup, Rectangle)>)Get(ribbon, "folded")).ToList());
 		}
 
-		static void Click(Control host, Rectangle r) =>
+		internal static void Click(Control host, Rectangle r) =>
 			Call(host, typeof(Control), "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, r.Right - 4, r.Top + 4, 0));
 
 		ChartWindowIntraday Chart()

@@ -414,7 +414,7 @@ namespace VendorServices
 		/// The sign-in names their version as the quiet update, which the program fetches at start.
 		/// </summary>
 		private static string BuiltInDir => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates");
-		private const string BuiltInVersion = "1.0.0.1";
+		private const string BuiltInVersion = "1.0.0.2";
 
 		private static IEnumerable<UpdateRec> BuiltInUpdates()
 		{

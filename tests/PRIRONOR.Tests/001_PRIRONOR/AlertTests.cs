@@ -32,6 +32,7 @@ namespace PRIRONOR.Tests.Alerts
 		{
 			Directory.CreateDirectory(Folder);
 			oldEnv = envNames.Select(Environment.GetEnvironmentVariable).ToArray();
+			UserKeyStore.Keep();
 			foreach (var n in envNames) Environment.SetEnvironmentVariable(n, Path.Combine(Folder, n));
 			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
 			Directory.CreateDirectory(MTSettings.UserLocalDataPath);

@@ -39,6 +39,7 @@ namespace PRIRONOR.Tests.Charts
 		{
 			Directory.CreateDirectory(Folder);
 			oldEnv = envNames.Select(Environment.GetEnvironmentVariable).ToArray();
+			UserKeyStore.Keep();
 			foreach (var n in envNames) Environment.SetEnvironmentVariable(n, Path.Combine(Folder, n));
 			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
 			Directory.CreateDirectory(MTSettings.UserLocalDataPath);
@@ -66,6 +67,7 @@ namespace PRIRONOR.Tests.Charts
 
 		public void Dispose()
 		{
+			SharedUIThread.End();
 			Store.CloseMMF();
 			MTSettings.ClearUserConfig();
 			PRIRONOR.RegWin.RegWinManager.App = oldRegApp;
@@ -377,6 +379,7 @@ namespace PRIRONOR.Tests.Charts
 			MTSettings.SDRAWClose();
 
 			var saved = MTSettings.CurrentApp.LoadLayoutConfig(file).CurrentLayout.OfType<MTLayoutChart>().Single();
+			SharedUIThread.Share();
 			Assert.True(MTContentWindow.CreateInThread(saved.Type, null, true, null, saved));
 			ChartWindowIntraday again = null;
 			Assert.True(SignedIn.Pump(() => (again = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<ChartWindowIntraday>().FirstOrDefault(x => x != w))?.IsLoaded == true), "reopened");

@@ -107,6 +107,7 @@ namespace PRIRONOR.Tests.Depth
 		public void LevelII_FromALayout_DepthRecord_FillsTheGridAndAggregatesPerPrice()
 		{
 			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("AAPL"), Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
+			SharedUIThread.Share();
 			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
 			LevelIIWindow w = null;
 			var grid = new Func<C1.Win.C1FlexGrid.C1FlexGrid>(() => (C1.Win.C1FlexGrid.C1FlexGrid)Get(w, "Grid"));
@@ -267,6 +268,7 @@ namespace PRIRONOR.Tests.Depth
 		public void LevelII_ListsItsSources_AndANewSymbolClearsTheQuote()
 		{
 			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("ACME"), StreamerID = "YAHOO", Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
+			SharedUIThread.Share();
 			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
 			LevelIIWindow w = null;
 			Func<int> sources = () => (int)w.Invoke((Func<int>)(() => ((C1.Win.C1Ribbon.RibbonComboBox)Get(w, "ribCmbSource")).Items.Count));
@@ -278,7 +280,7 @@ namespace PRIRONOR.Tests.Depth
 				Assert.Equal(0d, (double)Get(w, "L1Bid"));
 				Assert.Equal(0d, (double)Get(w, "L1Ask"));
 			}
-			finally { w.Invoke((Action)w.Close); }
+			finally { w.Invoke((Action)w.Close); SharedUIThread.End(); }
 		}
 
 		// the bottom bar as the user meets it: its buttons are not covered, a quantity tab sets the order

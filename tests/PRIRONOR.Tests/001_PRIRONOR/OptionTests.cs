@@ -96,6 +96,7 @@ namespace PRIRONOR.Tests.Options
 			Assert.All(buy.Concat(sell), o => Assert.True(o.CallPut && o.ExpireDate == e1));
 
 			// the legs dragged from the chain onto the option risk window the Tools menu opens (the drop as the window takes it)
+			SharedUIThread.Share();
 			MTSettings.ShowOptionRiskWindow();
 			OptionRiskWindow risk = null;
 			Assert.True(Pump(() => (risk = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(r => r.Win).OfType<OptionRiskWindow>().FirstOrDefault())?.IsLoaded == true), "option risk opened");
@@ -115,12 +116,14 @@ namespace PRIRONOR.Tests.Options
 		public void DroppedLeg_GreekPanelShowsItsPL()
 		{
 			Chain(out var e1);
+			SharedUIThread.Share();
 			MTSettings.ShowOptionRiskWindow();
 			OptionRiskWindow risk = null;
 			Assert.True(Pump(() => (risk = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(r => r.Win).OfType<OptionRiskWindow>().FirstOrDefault())?.IsLoaded == true), "option risk opened");
 			var data = new DataObject("PRIRONOR.MTSymbols", new List<MTSymbol> { new MTSymbol(Opt(e1, 'C', 150)) });
 			risk.Invoke((Action)(() => typeof(OptionRiskWindow).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic)
 				.Invoke(risk, new object[] { new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) })));
+			Assert.True(Pump(() => ((List<OptionRiskInfo>)Get(risk, "Opt")).Count == 1), "leg dropped");
 			var chart = Get(risk, "Chart");
 			var series = (System.Collections.IList)Get(chart, "Series");
 			Func<object, List<double>> yp = x => (List<double>)Get(x, "YP");

@@ -25,6 +25,7 @@ namespace PRIRONOR.Tests.Quotes
 		public UserFixture()
 		{
 			MTSettings.ClearUserConfig();
+			UserKeyStore.Keep();
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "local"));
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "roaming"));
 			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
@@ -232,6 +233,7 @@ namespace PRIRONOR.Tests.Quotes
 		public void Dispose()
 		{
 			try { win?.Invoke((Action)win.Close); } catch (ObjectDisposedException) { }
+			SharedUIThread.End();
 			MTSettings.CurrentApp.RWinManager = null;
 		}
 
@@ -249,6 +251,7 @@ namespace PRIRONOR.Tests.Quotes
 			MTSettings.CurrentApp.InLayoutReload = true;
 			try
 			{
+				SharedUIThread.Share();
 				Assert.True(MTContentWindow.CreateInThread(typeof(PortfolioWindow), null, true, null, layout));
 				Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<PortfolioWindow>().FirstOrDefault(w => !w.IsClosed))?.IsLoaded == true), "window opened");
 			}
@@ -390,6 +393,7 @@ namespace PRIRONOR.Tests.Quotes
 			var port = new PortfolioSimple("IndexedLayout") { StreamerID = "YAHOO" };
 			MTSettings.Portfolios.Add(port);
 			var layout = new MTLayoutPortfolio { Type = typeof(PortfolioWindow), ClassType = typeof(PortfolioWindow).FullName, Symbol = new MTSymbol(port.PortID), ShowIndexPanel = true, IndexPanelLayout = new MTIndexPanelLayout { Symbols = "ACME", StreamerID = "YAHOO" } };
+			SharedUIThread.Share();
 			Assert.True(MTContentWindow.CreateInThread(typeof(PortfolioWindow), null, true, null, layout));
 			Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<PortfolioWindow>().FirstOrDefault(w => !w.IsClosed))?.IsLoaded == true), "window opened");
 			Assert.True(Pump(() => (string)win.Invoke((Func<string>)(() => ((MTIndexPanelUC)Field(win, "_indexPanelUC"))?.GetTileSymbols())) == "ACME"), "ACME's tile");
@@ -418,6 +422,7 @@ namespace PRIRONOR.Tests.Quotes
 		{
 			var news = new MTLayoutNews { Type = typeof(NewsWindow), ClassType = typeof(NewsWindow).FullName, Symbol = new MTSymbol("*ALL*"), InstanceID = 1 };
 			Func<List<NewsWindow>> open = () => PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<NewsWindow>().Where(w => !w.IsClosed).ToList();
+			SharedUIThread.Share();
 			try
 			{
 				for (int i = 0; i < 2; i++)

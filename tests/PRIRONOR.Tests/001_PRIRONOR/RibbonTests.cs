@@ -101,6 +101,7 @@ namespace PRIRONOR.Tests.Ribbons
 		[Fact]
 		public void OptionRisk_ShowsMain_AndTakesAnUnderlyingEnteredWithReturn()
 		{
+			SharedUIThread.Share();
 			MTSettings.ShowOptionRiskWindow();
 			OptionRiskWindow risk = null;
 			Assert.True(SignedIn.Pump(() => (risk = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(r => r.Win).OfType<OptionRiskWindow>().FirstOrDefault())?.IsLoaded == true), "option risk opened");

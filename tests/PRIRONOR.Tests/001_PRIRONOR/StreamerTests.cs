@@ -39,6 +39,7 @@ namespace PRIRONOR.Tests.Streams
 		public FeedFixture()
 		{
 			Directory.CreateDirectory(Folder);
+			UserKeyStore.Keep();
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Folder, "data"));
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "config"));
 			string root = AppContext.BaseDirectory;

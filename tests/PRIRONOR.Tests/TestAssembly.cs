@@ -27,5 +27,18 @@ namespace PRIRONOR.Tests
 	{
 		public static void Share() => PRIRONOR.Util.UIThreadSyncContext.Share();
 		public static void End() => typeof(PRIRONOR.Util.UIThreadSyncContext).GetProperty("Shared").SetValue(null, null);
+
+		/// <summary>
+		/// The app's popup notifier (App.NotifyManager) runs on the program's UI thread, started at
+		/// its first use. With no thread shared it would start on a UI thread of its own, whose
+		/// message loop runs for the rest of the test process beside the tests' own: the fixtures
+		/// that stand for the signed-in app put the notifier in place unstarted, and a test of its
+		/// popups starts it on its shared thread.
+		/// </summary>
+		public static void HoldNotifier()
+		{
+			var field = typeof(PRIRONOR.App).GetField("_notifyManager", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+			if (field.GetValue(PRIRONOR.MTSettings.CurrentApp) == null) field.SetValue(PRIRONOR.MTSettings.CurrentApp, new PRIRONOR.TaskbarNotifier.TBNotifyManager());
+		}
 	}
 }

@@ -33,6 +33,7 @@ namespace PRIRONOR.Tests.Alerts
 			Directory.CreateDirectory(Folder);
 			oldEnv = envNames.Select(Environment.GetEnvironmentVariable).ToArray();
 			UserKeyStore.Keep();
+			SharedUIThread.HoldNotifier();
 			foreach (var n in envNames) Environment.SetEnvironmentVariable(n, Path.Combine(Folder, n));
 			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
 			Directory.CreateDirectory(MTSettings.UserLocalDataPath);
@@ -140,18 +141,29 @@ namespace PRIRONOR.Tests.Alerts
 		public void Popup_ShowsTheTrigger_ItsDisableButtonPausesTheAlert()
 		{
 			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.PriceUp, internalSymbols = "POPA", MainPrice = 20, Notify_PopupWindow = true });
+			SharedUIThread.Share();                             // the notifier runs on the app's UI thread, this one
+			var notifier = MTSettings.CurrentApp.NotifyManager;
+			notifier.Start();
+			Func<Func<bool>, int, bool> pump = (done, ms) => PRIRONOR.Tests.Charts.SignedIn.Pump(done, ms);
 			try
 			{
 				Feed("POPA", 21f);
 				PRIRONOR.TaskbarNotifier.TBNotifyWinBase win = null;
-				Assert.True(AlertFixture.WaitUntil(() => (win = MTSettings.CurrentApp.NotifyManager.FindEvent(e => (e as PRIRONOR.TaskbarNotifier.TBNotifyEventAlert)?.Symbol == "POPA")?.NotificationWindow) != null, 10000), "popup shown");
-				Assert.True(AlertFixture.WaitUntil(() => win.Text.Contains("POPA")), "its title");   // set after the window is made
-				System.Windows.Forms.Control disable = null; // the popup lays out its buttons on its own thread
-				Assert.True(AlertFixture.WaitUntil(() => win.IsHandleCreated && (disable = (System.Windows.Forms.Control)win.Invoke((Func<object>)(() => win.Controls.Find("AlertDisable", true).FirstOrDefault()))) != null), "its Disable button");
+				Assert.True(pump(() => (win = notifier.FindEvent(e => (e as PRIRONOR.TaskbarNotifier.TBNotifyEventAlert)?.Symbol == "POPA")?.NotificationWindow) != null, 10000), "popup shown");
+				Assert.True(pump(() => win.Text.Contains("POPA"), 5000), "its title");   // set after the window is made
+				System.Windows.Forms.Control disable = null; // the popup lays out its buttons on the notifier's thread
+				Assert.True(pump(() => win.IsHandleCreated && (disable = (System.Windows.Forms.Control)win.Invoke((Func<object>)(() => win.Controls.Find("AlertDisable", true).FirstOrDefault()))) != null, 5000), "its Disable button");
 				win.Invoke((Action)((System.Windows.Forms.Button)disable).PerformClick);
-				Assert.True(AlertFixture.WaitUntil(() => !Alerts[a.ID].Enabled), "the alert is paused");
+				Assert.True(pump(() => !Alerts[a.ID].Enabled, 5000), "the alert is paused");
 			}
-			finally { Alerts.Remove(a.ID); MTSettings.CurrentApp.NotifyManager.Clear(); }
+			finally
+			{
+				Alerts.Remove(a.ID);
+				notifier.Clear();
+				notifier.Shutdown();
+				System.Windows.Forms.Application.DoEvents();    // its form closes
+				SharedUIThread.End();
+			}
 		}
 
 		[Fact]
@@ -414,6 +426,7 @@ namespace PRIRONOR.Tests.Alerts
 			vendor = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", $"\"{exe}\" --port {port} --data \"{folder}\"") { UseShellExecute = false });
 			MTSettings.VendorServicesURL = $"http://127.0.0.1:{port}/";
 			Assert.True(AlertFixture.WaitUntil(() => { try { http.GET(MTSettings.VendorServicesURL + "admin/user?uid=tester&pwd=pw-9"); return true; } catch { return false; } }, 15000));
+			SharedUIThread.HoldNotifier();
 			MTSettings.AccountCryptObj = new CryptoAES();
 			Directory.CreateDirectory(MTSettings.AppDataPath);	// as the program's start makes it: the sign-in's update check reads its config
 		}

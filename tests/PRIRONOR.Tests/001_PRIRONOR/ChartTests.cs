@@ -40,6 +40,7 @@ namespace PRIRONOR.Tests.Charts
 			Directory.CreateDirectory(Folder);
 			oldEnv = envNames.Select(Environment.GetEnvironmentVariable).ToArray();
 			UserKeyStore.Keep();
+			SharedUIThread.HoldNotifier();
 			foreach (var n in envNames) Environment.SetEnvironmentVariable(n, Path.Combine(Folder, n));
 			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
 			Directory.CreateDirectory(MTSettings.UserLocalDataPath);

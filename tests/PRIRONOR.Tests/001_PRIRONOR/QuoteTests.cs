@@ -26,6 +26,7 @@ namespace PRIRONOR.Tests.Quotes
 		{
 			MTSettings.ClearUserConfig();
 			UserKeyStore.Keep();
+			SharedUIThread.HoldNotifier();
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "local"));
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "roaming"));
 			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);

@@ -72,6 +72,7 @@ namespace PRIRONOR.Tests.Start
 		public static string UseUserFolder(string name)
 		{
 			string dir = Path.Combine(Root, name);
+			SharedUIThread.HoldNotifier();
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "local"));
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(dir, "roaming"));
 			Directory.CreateDirectory(MTSettings.AppDataPath);

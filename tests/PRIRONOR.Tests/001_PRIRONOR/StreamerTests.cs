@@ -40,6 +40,7 @@ namespace PRIRONOR.Tests.Streams
 		{
 			Directory.CreateDirectory(Folder);
 			UserKeyStore.Keep();
+			SharedUIThread.HoldNotifier();
 			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Folder, "data"));
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "config"));
 			string root = AppContext.BaseDirectory;

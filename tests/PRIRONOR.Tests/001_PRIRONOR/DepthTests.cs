@@ -107,6 +107,7 @@ namespace PRIRONOR.Tests.Depth
 		public void LevelII_FromALayout_DepthRecord_FillsTheGridAndAggregatesPerPrice()
 		{
 			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("AAPL"), Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
+			SharedUIThread.Share();
 			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
 			LevelIIWindow w = null;
 			var grid = new Func<C1.Win.C1FlexGrid.C1FlexGrid>(() => (C1.Win.C1FlexGrid.C1FlexGrid)Get(w, "Grid"));
@@ -267,6 +268,7 @@ namespace PRIRONOR.Tests.Depth
 		public void LevelII_ListsItsSources_AndANewSymbolClearsTheQuote()
 		{
 			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("ACME"), StreamerID = "YAHOO", Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
+			SharedUIThread.Share();
 			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
 			LevelIIWindow w = null;
 			Func<int> sources = () => (int)w.Invoke((Func<int>)(() => ((C1.Win.C1Ribbon.RibbonComboBox)Get(w, "ribCmbSource")).Items.Count));
@@ -278,7 +280,7 @@ namespace PRIRONOR.Tests.Depth
 				Assert.Equal(0d, (double)Get(w, "L1Bid"));
 				Assert.Equal(0d, (double)Get(w, "L1Ask"));
 			}
-			finally { w.Invoke((Action)w.Close); }
+			finally { w.Invoke((Action)w.Close); SharedUIThread.End(); }
 		}
 
 		// the bottom bar as the user meets it: its buttons are not covered, a quantity tab sets the order
@@ -355,23 +357,26 @@ namespace PRIRONOR.Tests.Depth
 				var cap = ((List<TradeCapsule>)Get(Get(w, "VTR"), "TradeCapsuleList")).Single();
 				Assert.Equal((OrderType.Market, 100d), (cap.OrderType, cap.Qty));
 				// it sits at the last price, which the feed moves: the ladder is brought to it (as its
-				// off-ladder arrow does) and the mouse put on it until its buttons show
+				// off-ladder arrow does) and the mouse put on it until its buttons show, and the ladder
+				// shows it: the grid paints nothing over the cell the DOM drew it in (checked while the
+				// price is the one it was drawn at: a later one moves it to another cell)
 				var center = typeof(DOMWindow).GetMethod("CenterPrices", BindingFlags.Instance | BindingFlags.NonPublic);
 				Control confirmBt = null;
+				bool shown = false;
 				Assert.True(Pump(() =>
 				{
+					if (shown) return true;
 					if (!cap.TopInDOM || cap.RPill.Width == 0) { center.Invoke(w, new object[] { cap.PositionPrice }); return false; }
 					var pt = new System.Drawing.Point(cap.RPill.X + cap.RPill.Width / 2, cap.RPill.Y + cap.RPill.Height / 2);
 					Cursor.Position = grid.PointToScreen(pt);
 					Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
-					return (confirmBt = (Control)Get(w, "btConfirm"))?.Visible == true && confirmBt.Tag == cap;
+					if ((confirmBt = (Control)Get(w, "btConfirm"))?.Visible != true || confirmBt.Tag != cap) return false;
+					using (var bm = new System.Drawing.Bitmap(grid.Width, grid.Height))
+					{
+						grid.DrawToBitmap(bm, new System.Drawing.Rectangle(System.Drawing.Point.Empty, grid.Size));
+						return shown = bm.GetPixel(cap.RPill.X + 4, cap.RPill.Y + cap.RPill.Height / 2).ToArgb() != System.Drawing.Color.White.ToArgb();
+					}
 				}, 20000));
-				// the ladder shows it: the grid paints nothing over the cell the DOM drew it in
-				using (var bm = new System.Drawing.Bitmap(grid.Width, grid.Height))
-				{
-					grid.DrawToBitmap(bm, new System.Drawing.Rectangle(System.Drawing.Point.Empty, grid.Size));
-					Assert.NotEqual(System.Drawing.Color.White.ToArgb(), bm.GetPixel(cap.RPill.X + 4, cap.RPill.Y + cap.RPill.Height / 2).ToArgb());
-				}
 				Raise(confirmBt, "OnClick", EventArgs.Empty);
 				Assert.True(Pump(() => position() == before + 100, 20000), $"{position()}");
 				foreach (var (name, after) in new[] { ("btReverse", -before - 100), ("btFlatten", 0d) })

@@ -181,6 +181,8 @@ namespace PRIRONOR
             Controls.Add(_grid);
             NeededWidth = 280;
             NeededHeight = 260;
+            // The needed size is measured again from the docked grid (ResizeCanvas), so the grid starts at it.
+            Size = new Size(NeededWidth, NeededHeight);
         }
 
         public override object[] Params

@@ -338,6 +338,16 @@ namespace PRIRONOR
         private void tsdd_Closing(object sender, ToolStripDropDownClosingEventArgs e)
         {
             if (PRIRONOR.Util.MTLogging.Level(100)) Debug.WriteLine($"EDIT HOST - tsdd_Closing reason: {e.CloseReason}");
+            // On Mono the open drop-down gets the keys first, and Return clicks its one item, this
+            // form, closing it before the control being edited has taken the typed value. That
+            // control is given the Return first, so the close applies what was typed.
+            if (e.CloseReason == ToolStripDropDownCloseReason.ItemClicked && !HostInitiatedClose)
+            {
+                Control c = this;
+                while (c is ContainerControl && ((ContainerControl)c).ActiveControl != null) c = ((ContainerControl)c).ActiveControl;
+                Message m = Message.Create(c.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);
+                c.PreProcessMessage(ref m);
+            }
             if (InListDropdown)
             {
                 switch (e.CloseReason)
@@ -461,6 +471,10 @@ namespace PRIRONOR
                 {
                     if (PRIRONOR.Util.MTLogging.Level(100)) Debug.WriteLine($"TOOLSTRIP HOST - OnFormClosed - closing ToolStrip");
                     this.HostInitiatedClose = true;
+                    // Mono gives the keyboard back only when the drop-down dismisses itself, as on
+                    // Escape; after a plain Close the next key would go to the disposed drop-down.
+                    Message esc = Message.Create(tsdd.Handle, 0x100, (IntPtr)Keys.Escape, IntPtr.Zero);
+                    tsdd.PreProcessMessage(ref esc);
                     tsdd.Close();
                     tsdd.Dispose();
                     tsdd = null;
@@ -658,8 +672,10 @@ namespace PRIRONOR
                 if (this.panelControl.Visible)
                 {
                     // The gap right of Apply in the designer layout, 458-380-75 = 3 px, is used as
-                    // the spacing between every pair of buttons.
-                    int leftRightMargin = panelControl.Width - btApply.Left - btApply.Width;
+                    // the spacing between every pair of buttons. It is taken from the designer's
+                    // figures: Mono leaves a hidden anchored button where it was when the panel is
+                    // resized, so a hidden Apply no longer tells the gap.
+                    int leftRightMargin = 458 - 380 - 75;
                     int rightPos = panelControl.Width;
                     int cw = leftRightMargin;
                     if (btApply.Visible)

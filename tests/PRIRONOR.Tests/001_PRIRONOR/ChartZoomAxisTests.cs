@@ -63,5 +63,31 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => w.Charts[0].ChartAxes[0].ChartYMin == 90 && w.Charts[0].ChartAxes[0].ChartYMax == 120),
 				w.Charts[0].ChartAxes[0].ChartYMin + " " + w.Charts[0].ChartAxes[0].ChartYMax);
 		}
+
+		// Return after a range typed in the axis editor's grid: on Mono the open drop-down takes the key first and clicks its item, the
+		// editor under the mouse, which closes it; the range typed is the chart's after that close
+		[Fact]
+		public void ReturnInTheAxisEditor_AppliesTheTypedRange()
+		{
+			var w = ShownChart(OneDay());
+			w.XAxisMenu.Show(w.Charts[0].TheChart, System.Drawing.Point.Empty);
+			w.XAxisMenu.Items.Cast<ToolStripItem>().Single(i => i.Text == "Axis Settings...").PerformClick();
+			var host = AxisEditor(w);
+			var p = (ChartAxisParams)host.Params[0];
+			p.AxisType = ChartAxisParams.AxisTypeEnum.Absolute; p.AbsFrom = 90; // as picked in its grid
+			var grid = host.Editor.Controls.OfType<PropertyGrid>().Single();
+			grid.SelectedGridItem = grid.SelectedGridItem.Parent.GridItems.Cast<GridItem>().Single(g => g.Label == "AbsTo");
+			var edit = Edits(grid).OfType<TextBox>().Single(t => t.Visible);
+			edit.Focus();
+			edit.Text = "120";
+			host.tsch.Select(); // the mouse is over it
+			var m = Message.Create(host.tsdd.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);
+			host.tsdd.PreProcessMessage(ref m); // Return, as Mono's message loop hands it to the open drop-down
+			Assert.True(SignedIn.Pump(() => AxisEditor(w) == null && w.Charts[0].ChartAxes[0].ChartYMax == 120, 3000),
+				w.Charts[0].ChartAxes[0].ChartYMin + " " + w.Charts[0].ChartAxes[0].ChartYMax);
+			Assert.Equal(90, w.Charts[0].ChartAxes[0].ChartYMin);
+		}
+
+		static System.Collections.Generic.IEnumerable<Control> Edits(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Edits(x)));
 	}
 }

@@ -229,6 +229,9 @@ namespace StandInFeedScript
 				foreach (string sym in _history.Keys)
 					if (!list.Any(i => i.Symbol == sym)) list.Add(new LookupSymbols.SymbolItem(sym, ID, sym + " (" + Streamer.SiteConfig.Name + ")"));
 				LookupSymbols.LookupLastReceived[(int)source] = DateTime.UtcNow;
+				// and so does the lookup of any source (the trade ticket's symbol box)
+				List<LookupSymbols.SymbolItem> any = LookupSymbols.LookupList[(int)LookupSymbols.Source.Any];
+				any.AddRange(list.Where(i => !any.Any(a => a.Symbol == i.Symbol)).ToList());
 			}
 			// headlines only from a site that serves news (the same feed under other IDs serves less)
 			if (Streamer.SiteConfig.Supports(StreamerSymbolSubType.News)) PostHeadlines(null);

@@ -55,6 +55,7 @@ namespace PRIRONOR.MTLookup
         private bool _dolookups = true;
         public int MaxPopupHeight = 400;
         private DateTime LastReturnSent = default(DateTime);
+        private DateTime LastLookupAsked = default(DateTime);
         /// <summary>
         /// Starts as true so the first OnTextChanged, which is often raised while the form is being
         /// built, only clears the flag and opens no popup.
@@ -416,6 +417,7 @@ namespace PRIRONOR.MTLookup
                 {
                     // Showing the popup is put off by 100 ms, and ccv then re-reads the text and
                     // caret at that later point.
+                    LastLookupAsked = DateTime.Now;
                     PRIRONOR.Shared.MTDelayedAction.DelayedAction(
                                                      100,
                                                      ccv,
@@ -438,6 +440,8 @@ namespace PRIRONOR.MTLookup
                     return;
 
                 if (!this.ContainsFocus && SuppressInitialTextChanged) return;
+                // A Return since this lookup was asked took the text as it is, so no list is shown.
+                if (LastReturnSent > LastLookupAsked) return;
 
                 int p1;
                 int p2;

@@ -158,6 +158,28 @@ namespace PRIRONOR.Tests.Quotes
 			lock (LookupSymbols.LookupList) list.Clear();
 		}
 
+		// Return in a symbol box takes the typed symbol: the lookup its last key asked for, due just
+		// after the Return, puts no list over the box
+		[Fact]
+		public void Lookup_DueAfterReturn_ShowsNoList()
+		{
+			var list = LookupSymbols.LookupList[(int)LookupSymbols.Source.Default];
+			lock (LookupSymbols.LookupList) { list.Clear(); list.Add(new LookupSymbols.SymbolItem("INITK", "NYSE", "Initk")); }
+			using (var form = new System.Windows.Forms.Form())
+			{
+				var box = new PRIRONOR.MTLookup.MTSymbolC1TextBox { LookupSource = LookupSymbols.Source.Default, SuppressInitialTextChanged = false };
+				form.Controls.Add(box);
+				form.Show();
+				box.Text = "INITK";
+				var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+				typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetMethod("OnKeyDown", flags).Invoke(box, new object[] { new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Return) });
+				box.AcceptsReturn = true;    // as the Return it sends on comes back to the box
+				typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetMethod("ccv", flags).Invoke(box, null);
+				Assert.False(box.PopupShowing);
+			}
+			lock (LookupSymbols.LookupList) list.Clear();
+		}
+
 		[Fact]
 		public void HistFilter_FindsHighLowBadSequenceAndDates_VolumeFilterKeepsBlocks()
 		{

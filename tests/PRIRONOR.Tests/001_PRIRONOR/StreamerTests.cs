@@ -185,6 +185,8 @@ namespace PRIRONOR.Tests.Streams
 			var popup = new PRIRONOR.MTLookup.MTSymbolPopup(box, x => { });
 			popup.PopulateLookupList("glo", LookupSymbols.LookupSourceFromStreamerID("FEED"));
 			Assert.Equal("GLOBX", popup.AutoList.GetItemText(0, 0));
+			popup.PopulateLookupList("initk", LookupSymbols.Source.Any);    // the trade ticket's box
+			Assert.Equal("INITK", popup.AutoList.GetItemText(0, 0));
 		}
 
 		[Fact]

@@ -43,6 +43,16 @@ namespace PRIRONOR.MTLookup
             content.Location = Point.Empty;
         }
 
+        /// <summary>The lookup boxes name the side the anchor is on: AboveRight opens the popup under
+        /// position (under the word), BelowRight over it (above the box, near the screen's bottom).</summary>
+        public new void Show(Control control, Point position, ToolStripDropDownDirection direction)
+        {
+            base.Show(control, position, direction == ToolStripDropDownDirection.AboveRight ? ToolStripDropDownDirection.BelowRight
+                : direction == ToolStripDropDownDirection.AboveLeft ? ToolStripDropDownDirection.BelowLeft
+                : direction == ToolStripDropDownDirection.BelowRight ? ToolStripDropDownDirection.AboveRight
+                : direction == ToolStripDropDownDirection.BelowLeft ? ToolStripDropDownDirection.AboveLeft : direction);
+        }
+
         protected override void OnOpened(EventArgs e)
         {
             Activated = DateTime.Now;

@@ -180,6 +180,28 @@ namespace PRIRONOR.Tests.Quotes
 			lock (LookupSymbols.LookupList) list.Clear();
 		}
 
+		// the lookup list opens under the word typed, the box stays in sight
+		[Fact]
+		public void Lookup_OpensUnderTheBox()
+		{
+			var list = LookupSymbols.LookupList[(int)LookupSymbols.Source.Default];
+			lock (LookupSymbols.LookupList) { list.Clear(); list.Add(new LookupSymbols.SymbolItem("INITK", "NYSE", "Initk")); }
+			using (var form = new System.Windows.Forms.Form { StartPosition = System.Windows.Forms.FormStartPosition.Manual, Location = new System.Drawing.Point(100, 100) })
+			{
+				var box = new PRIRONOR.MTLookup.MTSymbolC1TextBox { LookupSource = LookupSymbols.Source.Default, SuppressInitialTextChanged = false };
+				form.Controls.Add(box);
+				form.Show();
+				box.Text = "INI";
+				var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+				typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetMethod("ccv", flags).Invoke(box, null);
+				var popup = (PRIRONOR.MTLookup.MTSymbolPopup)typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetField("popup", flags).GetValue(box);
+				Assert.True(box.PopupShowing);
+				Assert.True(popup.pop.Top >= box.PointToScreen(System.Drawing.Point.Empty).Y + box.Height / 2, $"list at {popup.pop.Top}, box at {box.PointToScreen(System.Drawing.Point.Empty).Y}");
+				popup.Close();
+			}
+			lock (LookupSymbols.LookupList) list.Clear();
+		}
+
 		[Fact]
 		public void HistFilter_FindsHighLowBadSequenceAndDates_VolumeFilterKeepsBlocks()
 		{

@@ -408,7 +408,7 @@ namespace C1.Win.C1Ribbon
         string committed;
         bool joined;
 
-        /// <summary>Shows the box over the item's place on the host for typing (until the item is no longer shown); Enter commits the text, leaving the box commits a changed text.</summary>
+        /// <summary>Shows the box over the item's place on the host for typing (until the item is no longer shown); Enter commits the text and leaves the box to the ribbon, leaving the box commits a changed text.</summary>
         internal void Edit(Control host, Rectangle r)
         {
             TextBox box = TextBox;
@@ -418,7 +418,7 @@ namespace C1.Win.C1Ribbon
                 box.TextChanged += (s, e) => Text = box.Text;
                 box.KeyPress += (s, e) => OnKeyPress(e);
                 box.GotFocus += (s, e) => OnGotFocus(e);
-                box.KeyDown += (s, e) => { OnKeyDown(e); if (!e.Handled && e.KeyCode == Keys.Enter) { e.SuppressKeyPress = true; OnChangeCommitted(EventArgs.Empty); } };
+                box.KeyDown += (s, e) => { OnKeyDown(e); if (!e.Handled && e.KeyCode == Keys.Enter) { e.SuppressKeyPress = true; OnChangeCommitted(EventArgs.Empty); box.Parent?.Focus(); } };
                 box.LostFocus += (s, e) => { OnLostFocus(e); Commit(); };
             }
             if (box.Parent != host) host.Controls.Add(box);

@@ -160,6 +160,50 @@ namespace PRIRONOR.Tests.Quotes
 			lock (LookupSymbols.LookupList) list.Clear();
 		}
 
+		// Return in a symbol box takes the typed symbol: the lookup its last key asked for, due just
+		// after the Return, puts no list over the box
+		[Fact]
+		public void Lookup_DueAfterReturn_ShowsNoList()
+		{
+			var list = LookupSymbols.LookupList[(int)LookupSymbols.Source.Default];
+			lock (LookupSymbols.LookupList) { list.Clear(); list.Add(new LookupSymbols.SymbolItem("INITK", "NYSE", "Initk")); }
+			using (var form = new System.Windows.Forms.Form())
+			{
+				var box = new PRIRONOR.MTLookup.MTSymbolC1TextBox { LookupSource = LookupSymbols.Source.Default, SuppressInitialTextChanged = false };
+				form.Controls.Add(box);
+				form.Show();
+				box.Text = "INITK";
+				var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+				typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetMethod("OnKeyDown", flags).Invoke(box, new object[] { new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Return) });
+				box.AcceptsReturn = true;    // as the Return it sends on comes back to the box
+				typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetMethod("ccv", flags).Invoke(box, null);
+				Assert.False(box.PopupShowing);
+			}
+			lock (LookupSymbols.LookupList) list.Clear();
+		}
+
+		// the lookup list opens under the word typed, the box stays in sight
+		[Fact]
+		public void Lookup_OpensUnderTheBox()
+		{
+			var list = LookupSymbols.LookupList[(int)LookupSymbols.Source.Default];
+			lock (LookupSymbols.LookupList) { list.Clear(); list.Add(new LookupSymbols.SymbolItem("INITK", "NYSE", "Initk")); }
+			using (var form = new System.Windows.Forms.Form { StartPosition = System.Windows.Forms.FormStartPosition.Manual, Location = new System.Drawing.Point(100, 100) })
+			{
+				var box = new PRIRONOR.MTLookup.MTSymbolC1TextBox { LookupSource = LookupSymbols.Source.Default, SuppressInitialTextChanged = false };
+				form.Controls.Add(box);
+				form.Show();
+				box.Text = "INI";
+				var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+				typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetMethod("ccv", flags).Invoke(box, null);
+				var popup = (PRIRONOR.MTLookup.MTSymbolPopup)typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetField("popup", flags).GetValue(box);
+				Assert.True(box.PopupShowing);
+				Assert.True(popup.pop.Top >= box.PointToScreen(System.Drawing.Point.Empty).Y + box.Height / 2, $"list at {popup.pop.Top}, box at {box.PointToScreen(System.Drawing.Point.Empty).Y}");
+				popup.Close();
+			}
+			lock (LookupSymbols.LookupList) list.Clear();
+		}
+
 		[Fact]
 		public void HistFilter_FindsHighLowBadSequenceAndDates_VolumeFilterKeepsBlocks()
 		{

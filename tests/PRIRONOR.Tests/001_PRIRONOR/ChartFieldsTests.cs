@@ -90,11 +90,10 @@ namespace PRIRONOR.Tests.Charts
 				b.Pressed = true;
 				typeof(ChartWindow).GetMethod(name + "_Click", SignedIn.Any).Invoke(win, new object[] { b, EventArgs.Empty });
 			}
-			Assert.True(SignedIn.Pump(() => win.VTR.PosCapsuleList.Count > 0), "position capsule");
-			var pos = win.VTR.PosCapsuleList[0].Position;
-			Assert.True(SignedIn.Pump(() => pos.CalcDayPaid != 0), "paid price of the day");
+			// the capsules are read as a copy: the chart renews them as the position's fills come in
+			Assert.True(SignedIn.Pump(() => win.VTR.PosCapsuleList.ToArray().FirstOrDefault()?.Position?.CalcDayPaid is double paid && paid != 0), "position capsule with its paid price of the day");
 			win.Refresh();   // the figure picked in the capsule's menu is drawn above it
-			Assert.True(SignedIn.Pump(() => !win.VTR.PosCapsuleList[0].RFilled.IsEmpty), "its figure drawn");
+			Assert.True(SignedIn.Pump(() => win.VTR.PosCapsuleList.ToArray().Any(c => c != null && !c.RFilled.IsEmpty)), "its figure drawn");
 		}
 	}
 }

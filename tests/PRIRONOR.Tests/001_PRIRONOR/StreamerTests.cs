@@ -222,8 +222,12 @@ namespace PRIRONOR.Tests.Streams
 		{
 			var s = Feed();
 			s.SymbolAdd(new MTSymbol("INITK"), s.Subscribe(), StreamerSymbolSubType.L2);
-			L2FullRecord rec = null;
-			Assert.True(FeedFixture.WaitUntil(() => (rec = s.GetL2Record("INITK", false, false)) != null && rec.BidItems.Length == 10 && rec.AskItems.Length == 10));
+			L2FullRecord live = null, rec = null;
+			Assert.True(FeedFixture.WaitUntil(() => (live = s.GetL2Record("INITK", false, false)) != null));
+			DataChangedHandler copy = (d, e) => rec = new L2FullRecord("INITK", live);   // the book as each update has finished it
+			live.DataChangedSync += copy;
+			Assert.True(FeedFixture.WaitUntil(() => rec != null && rec.BidItems.Length == 10 && rec.AskItems.Length == 10));
+			live.DataChangedSync -= copy;
 			var quotes = Prices("INITK").Select(f => (bid: Num(f[4]), ask: Num(f[5]))).ToList();
 			double bestBid = rec.BidItems.Max(e => e.Price), bestAsk = rec.AskItems.Min(e => e.Price);
 			Assert.Contains((bestBid, bestAsk), quotes);

@@ -64,7 +64,7 @@ namespace PRIRONOR.Tests.Charts
 		[Fact]
 		public void MouseLeavingTheChart_LeavesItsCrossCursor()
 		{
-			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			var w = ShownChart(OneDay());
 			var chart = (Control)Field(w, "mainChart");
 			chart.Cursor = Cursors.Hand;
 			Call(w, "mainChart_MouseLeave", chart, EventArgs.Empty);

@@ -14,6 +14,14 @@ namespace PRIRONOR.Tests.Charts
 
 		static WinHost AxisEditor(ChartWindow w) => (WinHost)typeof(ChartWindow).GetField("axisParamHost", SignedIn.Any).GetValue(w);
 
+		/// <summary>The axis editor Axis Settings... of the X axis menu opens.</summary>
+		static WinHost AxisSettingsOfTheXAxisMenu(ChartWindow w)
+		{
+			w.XAxisMenu.Show(w.Charts[0].TheChart, System.Drawing.Point.Empty);
+			w.XAxisMenu.Items.Cast<ToolStripItem>().Single(i => i.Text == "Axis Settings...").PerformClick();
+			return AxisEditor(w);
+		}
+
 		// each Zoom In on the ribbon shows a tenth fewer bars (a range of 110 becomes 100), Zoom Out a tenth more, give or take the
 		// half-candle pads (30000 ms for one-minute candles) the chart keeps at the right
 		[Fact]
@@ -52,9 +60,7 @@ namespace PRIRONOR.Tests.Charts
 		public void AxisSettings_OpensTheEditorOnThePriceRange_AFixedRangeIsApplied()
 		{
 			var w = ShownChart(OneDay());
-			w.XAxisMenu.Show(w.Charts[0].TheChart, System.Drawing.Point.Empty);
-			w.XAxisMenu.Items.Cast<ToolStripItem>().Single(i => i.Text == "Axis Settings...").PerformClick();
-			var host = AxisEditor(w);
+			var host = AxisSettingsOfTheXAxisMenu(w);
 			var p = (ChartAxisParams)host.Params[0];
 			Assert.Equal(w.Charts[0].ChartAxes[0].ChartYMax, p.NowAbsTo);
 			p.AxisType = ChartAxisParams.AxisTypeEnum.Absolute; p.AbsFrom = 90; p.AbsTo = 120; // as typed in its grid
@@ -70,9 +76,7 @@ namespace PRIRONOR.Tests.Charts
 		public void ReturnInTheAxisEditor_AppliesTheTypedRange()
 		{
 			var w = ShownChart(OneDay());
-			w.XAxisMenu.Show(w.Charts[0].TheChart, System.Drawing.Point.Empty);
-			w.XAxisMenu.Items.Cast<ToolStripItem>().Single(i => i.Text == "Axis Settings...").PerformClick();
-			var host = AxisEditor(w);
+			var host = AxisSettingsOfTheXAxisMenu(w);
 			var p = (ChartAxisParams)host.Params[0];
 			p.AxisType = ChartAxisParams.AxisTypeEnum.Absolute; p.AbsFrom = 90; // as picked in its grid
 			var grid = host.Editor.Controls.OfType<PropertyGrid>().Single();

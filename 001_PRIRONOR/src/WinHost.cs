@@ -770,14 +770,15 @@ namespace PRIRONOR
 
                 if (PRIRONOR.Util.MTLogging.Level(100)) Debug.WriteLine($"WinHost Editor_NeededSizeChanged - END Width={Width}, Height={Height}, newWidth={winWidth}, newHeight={winHeight}, NeededWidth={Editor.NeededWidth}, NeededHeight={Editor.NeededHeight}, PanelHeight={PanelHeight}");
                 Editor.Dock = DockStyle.Fill;
-                if(!Hosted)
+                if(!Hosted || Parent != null)
                 {
                     // The corner is worked out again from the final size, because the above-left
-                    // and left directions depend on width and height.
+                    // and left directions depend on width and height. A hosted form moves its
+                    // drop-down, which was placed before the editor had its size.
                     var loc = GetAdjustedLocation(passedDirection, passedLocation);
                     var outrect = new Rectangle(loc, Size);
                     PRIRONOR.Shared.MTUtil.ValidateWinPosition(passedLocation, ref outrect);
-                    Location = outrect.Location;
+                    (Hosted ? Parent : this).Location = outrect.Location;
                     Size = outrect.Size;
                 }
             }

@@ -295,7 +295,7 @@ namespace PRIRONOR
                         PopulateYAxisMenu(YAxisMenu);
                     };
 
-                    _YAxisMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem());
+                    PopulateYAxisMenu(_YAxisMenu);   // Show places it by its size before Opening runs
                 }
                 _YAxisMenu.SkinIt();
                 return _YAxisMenu;

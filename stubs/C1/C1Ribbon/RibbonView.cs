@@ -196,7 +196,7 @@ namespace C1.Win.C1Ribbon
                     foreach (RibbonItem sub in m.Items.Where(x => x.Visible && !(x is RibbonSeparator)))
                         menu.Items.Add(MenuEntry(sub));
                     if (menu.Items.Count > 0) menu.Show(host, where);
-                    else { m.DroppedDown = false; menu.Dispose(); }
+                    else { m.DroppedDown = false; menu.Dispose(); if (host is RibbonGroupsDropDown d) Application.AddMessageFilter(d); }
                     break;
                 default:
                     i.PerformClick();
@@ -309,8 +309,8 @@ namespace C1.Win.C1Ribbon
 
     /// <summary>The drop-down of ribbon groups (a folded group, or the tab of a minimized ribbon): its items are clicked and
     /// typed in as on the ribbon; it closes when another window is activated (a click outside it), on Escape, or when a plain
-    /// item or an entry of an item's list has been clicked.</summary>
-    internal class RibbonGroupsDropDown : Control
+    /// item or an entry of an item's list (its own, or one its owner shows) has been clicked.</summary>
+    internal class RibbonGroupsDropDown : Control, IMessageFilter
     {
         readonly List<RibbonGroup> groups;
         bool wrap;
@@ -322,6 +322,17 @@ namespace C1.Win.C1Ribbon
         {
             this.groups = groups.ToList();
             SetStyle(ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer | ControlStyles.AllPaintingInWmPaint, true);
+        }
+
+        /// <summary>Watching once a menu whose owner shows a list of its own was clicked: a click outside the drop-down (a pick
+        /// in that list) closes it when handled.</summary>
+        public bool PreFilterMessage(ref Message m)
+        {
+            Form form = IsDisposed ? null : FindForm();
+            bool outside = form != null && m.Msg == 0x202 && FromHandle(m.HWnd)?.FindForm() != form;    // WM_LBUTTONUP
+            if (form == null || outside) Application.RemoveMessageFilter(this);
+            if (outside) form.BeginInvoke(new Action(() => { if (!form.IsDisposed) form.Close(); }));
+            return false;
         }
 
         /// <summary>Drops the groups down under a place of the host, as wide as given (0: as wide as the groups).</summary>

@@ -154,7 +154,8 @@ namespace C1.Win.C1Ribbon
                 if (r.Contains(p))
                 {
                     if (item is RibbonTextBox tb && tb.Enabled && !tb.ReadOnly) tb.Edit(host, r);
-                    else if (item is RibbonSplitButton sb && sb.Enabled && p.X < r.Right - 16) { sb.PerformClick(); host.Invalidate(); }  // its button; the arrow drops its list
+                    else if (item is RibbonSplitButton sb && sb.Enabled && p.X < r.Right - 16)   // its button (closing a group drop-down first, as a picked entry does); the arrow drops its list
+                    { if (host is RibbonGroupsDropDown) host.FindForm()?.Close(); sb.PerformClick(); host.Invalidate(); }
                     else Click(host, item, new Point(r.Left, r.Bottom));
                     return item;
                 }
@@ -309,7 +310,7 @@ namespace C1.Win.C1Ribbon
 
     /// <summary>The drop-down of ribbon groups (a folded group, or the tab of a minimized ribbon): its items are clicked and
     /// typed in as on the ribbon; it closes when another window is activated (a click outside it), on Escape, or when a plain
-    /// item or an entry of an item's list has been clicked.</summary>
+    /// item, a split button's button or an entry of an item's list has been clicked.</summary>
     internal class RibbonGroupsDropDown : Control
     {
         readonly List<RibbonGroup> groups;

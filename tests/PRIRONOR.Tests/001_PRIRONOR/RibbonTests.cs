@@ -49,13 +49,13 @@ namespace PRIRONOR.Tests.Ribbons
 			return w;
 		}
 
-		/// <summary>The chart at its own size with the ribbon group holding its Timeframe menu dropped down by a click: the
-		/// drop-down's window.</summary>
-		static Form TimeframeGroupDroppedDown(ChartWindowIntraday w)
+		/// <summary>The chart at its own size with the ribbon group holding its Timeframe menu (or the item named) dropped down
+		/// by a click: the drop-down's window.</summary>
+		static Form TimeframeGroupDroppedDown(ChartWindowIntraday w, string item = "ribTimeframe")
 		{
 			var ribbon = (C1Ribbon)Get(w, "Ribbon");
 			ribbon.Minimized = false;
-			var menu = (RibbonMenu)Get(w, "ribTimeframe");
+			var menu = (RibbonItem)Get(w, item);
 			ribbon.SelectedTab = menu.Tab;
 			Click(ribbon, Paint(ribbon).folded.Single(f => f.group.Items.Contains(menu)).rect);
 			return Application.OpenForms.Cast<Form>().SelectMany(f => f.Controls.Cast<Control>()).Single(c => c.GetType().Name == "RibbonGroupsDropDown").FindForm();
@@ -105,6 +105,22 @@ namespace PRIRONOR.Tests.Ribbons
 				.Select(r => r.Target).OfType<ContextMenuStrip>().Single(m => m.Visible);
 			list.Items.OfType<ToolStripMenuItem>().Last(i => !i.HasDropDownItems).PerformClick();
 			Assert.True(SignedIn.Pump(() => drop.IsDisposed, 3000));
+		}
+
+		// a click on the button part of a split button in the dropped down Data group (Clear; Save Template's opens a dialog)
+		// closes the drop-down before the button's click is handled
+		[Fact]
+		public void Chart_SplitButtonPartClickedInFoldedGroup_ClosesTheDropDownFirst()
+		{
+			var w = Chart();
+			var drop = TimeframeGroupDroppedDown(w, "ribBtClear");
+			var clear = (RibbonSplitButton)Get(w, "ribBtClear");
+			bool closed = false;
+			clear.Click += (s, e) => closed = drop.IsDisposed;
+			Control view = drop.Controls[0];
+			var r = Paint(view).shown.Single(s => s.item == clear).rect;
+			Call(view, typeof(Control), "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, r.Left + 4, r.Top + 4, 0));
+			Assert.True(closed);
 		}
 
 		// a plain click on a tab of the chart's minimized ribbon drops that tab's groups down

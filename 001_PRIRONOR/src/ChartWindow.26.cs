@@ -721,7 +721,7 @@ public partial class ChartWindow
                     PopulateXAxisMenu(XAxisMenu);
                 };
 
-                _XAxisMenu.Items.Add(new System.Windows.Forms.ToolStripMenuItem());
+                PopulateXAxisMenu(_XAxisMenu);   // Show places it by its size before Opening runs
             }
             _XAxisMenu.SkinIt();
             return _XAxisMenu;

@@ -429,6 +429,7 @@ namespace PRIRONOR
             }
             axisParamHost.Dispose();
             axisParamHost = null;
+            axisParamValue = null;
         }
         #endregion
 

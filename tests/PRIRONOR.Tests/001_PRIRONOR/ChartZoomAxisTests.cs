@@ -70,6 +70,22 @@ namespace PRIRONOR.Tests.Charts
 				w.Charts[0].ChartAxes[0].ChartYMin + " " + w.Charts[0].ChartAxes[0].ChartYMax);
 		}
 
+		// a range typed and cancelled is not applied by a later editor closed with no change
+		[Fact]
+		public void AxisEditorCancelled_ItsRangeIsNotAppliedByTheNextClose()
+		{
+			var w = ShownChart(OneDay());
+			double max = w.Charts[0].ChartAxes[0].ChartYMax;
+			var host = AxisSettingsOfTheXAxisMenu(w);
+			var p = (ChartAxisParams)host.Params[0];
+			p.AxisType = ChartAxisParams.AxisTypeEnum.Absolute; p.AbsFrom = 90; p.AbsTo = 120;
+			Call(w, "axisParamHost_ParameterChanged", host, new PropertyChangedEventArgs("AbsTo"));
+			typeof(WinHost).GetMethod("Cancel", SignedIn.Any).Invoke(host, null);
+			Assert.True(SignedIn.Pump(() => AxisEditor(w) == null));
+			AxisSettingsOfTheXAxisMenu(w).Close();
+			Assert.False(SignedIn.Pump(() => w.Charts[0].ChartAxes[0].ChartYMax != max, 2000), "the cancelled range is applied");
+		}
+
 		// Return after a range typed in the axis editor's grid: on Mono the open drop-down takes the key first and clicks its item, the
 		// editor under the mouse, which closes it; the range typed is the chart's after that close
 		[Fact]

@@ -236,6 +236,7 @@ namespace PRIRONOR
             newtsdd.Font = PRIRONOR.Util.Paintbox.Font("Microsoft Sans Serif", 8.25F);
             newtsdd.AutoSize = false;
             newtsdd.AutoClose = true;
+            newtsdd.Padding = Padding.Empty;
 
             ToolStripControlHost newtsch = null;
 
@@ -263,6 +264,8 @@ namespace PRIRONOR
 
             newtsch.BackColor = newtsdd.BackColor;
             newtsch.AutoSize = false;
+            newtsch.Margin = Padding.Empty;
+            newtsch.ControlAlign = ContentAlignment.TopLeft;
             newtsch.BackColor = newtsdd.BackColor;
             newtsch.Control.Location = new Point(0, 0);
             newtsdd.Items.Add(newtsch);

@@ -760,7 +760,7 @@ namespace PRIRONOR
                     Width = winWidth;
                     Height = winHeight;
                     // The item holding the form takes its size too; Mono's control host does not
-                    // follow its control's size, and centres the form in its first, larger one.
+                    // follow its control's size.
                     tsch.Size = Size;
                 }
                 else

@@ -824,6 +824,18 @@ namespace PRIRONOR
             });
         }
 
+        /// <summary>
+        /// On Mono a ConfigureNotify of the host's window that comes late, with a size the form has
+        /// since left, makes Mono send the form SC_SIZE (or SC_MOVE); the form answers by closing
+        /// every open drop-down, this host's own too, which disposes the host in the middle of that
+        /// message. A hosted form is never sized or moved by the user, so these are not passed on.
+        /// </summary>
+        protected override void WndProc(ref Message m)
+        {
+            if (Hosted && m.Msg == 0x112 && ((int)m.WParam & 0xFFE0) == 0xF000) return;
+            base.WndProc(ref m);
+        }
+
 
         private void Editor_IsDirtyChanged(object sender, EventArgs e)
         {

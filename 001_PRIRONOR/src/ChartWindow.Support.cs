@@ -282,7 +282,8 @@ namespace PRIRONOR
             menu.Items.Add(edit);
         }
 
-        /// <summary>The price axis menu, made and filled like the X axis one.</summary>
+        /// <summary>The price axis menu, made like the X axis one; its item is the same at every showing, so it is filled once,
+        /// before Show places it by its size.</summary>
         public MTThemedContextMenu YAxisMenu
         {
             get
@@ -290,12 +291,7 @@ namespace PRIRONOR
                 if (_YAxisMenu == null)
                 {
                     _YAxisMenu = new MTThemedContextMenu();
-                    _YAxisMenu.Opening += (sender, e) =>
-                    {
-                        PopulateYAxisMenu(YAxisMenu);
-                    };
-
-                    PopulateYAxisMenu(_YAxisMenu);   // Show places it by its size before Opening runs
+                    PopulateYAxisMenu(_YAxisMenu);
                 }
                 _YAxisMenu.SkinIt();
                 return _YAxisMenu;

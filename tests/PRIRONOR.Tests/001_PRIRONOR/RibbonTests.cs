@@ -51,7 +51,7 @@ namespace PRIRONOR.Tests.Ribbons
 
 		/// <summary>The chart at its own size with the ribbon group holding its Timeframe menu (or the item named) dropped down
 		/// by a click: the drop-down's window.</summary>
-		static Form TimeframeGroupDroppedDown(ChartWindowIntraday w, string item = "ribTimeframe")
+		static Form FoldedGroupDroppedDown(ChartWindowIntraday w, string item = "ribTimeframe")
 		{
 			var ribbon = (C1Ribbon)Get(w, "Ribbon");
 			ribbon.Minimized = false;
@@ -66,7 +66,7 @@ namespace PRIRONOR.Tests.Ribbons
 		[Fact]
 		public void Chart_FoldedGroupDroppedDown_IsActive()
 		{
-			var drop = TimeframeGroupDroppedDown(Chart());
+			var drop = FoldedGroupDroppedDown(Chart());
 			Assert.True(SignedIn.Pump(() => Form.ActiveForm == drop, 3000));
 		}
 
@@ -74,7 +74,7 @@ namespace PRIRONOR.Tests.Ribbons
 		[Fact]
 		public void Chart_FoldedGroupDroppedDown_EscapeClosesIt()
 		{
-			var drop = TimeframeGroupDroppedDown(Chart());
+			var drop = FoldedGroupDroppedDown(Chart());
 			Control view = drop.Controls[0];
 			Call(view, typeof(Control), "WndProc", Message.Create(view.Handle, 0x100, (IntPtr)Keys.Escape, IntPtr.Zero));   // WM_KEYDOWN
 			Assert.True(SignedIn.Pump(() => drop.IsDisposed, 3000));
@@ -85,7 +85,7 @@ namespace PRIRONOR.Tests.Ribbons
 		public void Chart_FoldedGroupDroppedDown_MainTabClickedClosesIt()
 		{
 			var w = Chart();
-			var drop = TimeframeGroupDroppedDown(w);
+			var drop = FoldedGroupDroppedDown(w);
 			var ribbon = (C1Ribbon)Get(w, "Ribbon");
 			SignedIn.Pump(() => Form.ActiveForm == drop, 3000);
 			w.Activate();   // the click activates the chart's window
@@ -98,7 +98,7 @@ namespace PRIRONOR.Tests.Ribbons
 		public void Chart_TimeframePickedInFoldedGroup_ClosesTheDropDown()
 		{
 			var w = Chart();
-			var drop = TimeframeGroupDroppedDown(w);
+			var drop = FoldedGroupDroppedDown(w);
 			Control view = drop.Controls[0];
 			Click(view, Paint(view).shown.Single(s => s.item == Get(w, "ribTimeframe")).rect);
 			var list = ((List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
@@ -113,7 +113,7 @@ namespace PRIRONOR.Tests.Ribbons
 		public void Chart_SplitButtonPartClickedInFoldedGroup_ClosesTheDropDownFirst()
 		{
 			var w = Chart();
-			var drop = TimeframeGroupDroppedDown(w, "ribBtClear");
+			var drop = FoldedGroupDroppedDown(w, "ribBtClear");
 			var clear = (RibbonSplitButton)Get(w, "ribBtClear");
 			bool closed = false;
 			clear.Click += (s, e) => closed = drop.IsDisposed;

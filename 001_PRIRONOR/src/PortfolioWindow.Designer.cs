@@ -610,6 +610,7 @@ namespace PRIRONOR
 
                     if (QuoteGrid.CurrentView.Columns.Count < 1) QuoteGrid.SetDefaultView?.Invoke(QuoteGrid.CurrentView);
                     AllColumns.Reset();
+                    ScanManager.ScanAddExistingColumns(QuoteGrid);
                     QuoteGrid.CurrentView.Validate(AllColumns, AllColumns.ListType, Portfolio is PortfolioWatchlist);
                     if (Portfolio is PortfolioWatchlist) QuoteGrid.CurrentView.Columns.RemoveAll(X => X.ID == "NOTE");
 

@@ -290,7 +290,7 @@ namespace PRIRONOR.Tests.Quotes
 		}
 
 		/// <summary>the portfolio's window opened from a layout as App.ApplyLayout opens a layout's windows, then told the layout is loaded; its grid</summary>
-		BaseQuoteGridUC Open(PortfolioSimple port, bool totalRow)
+		BaseQuoteGridUC Open(PortfolioBase port, bool totalRow)
 		{
 			var layout = new MTLayoutPortfolio { Type = typeof(PortfolioWindow), ClassType = typeof(PortfolioWindow).FullName, Symbol = new MTSymbol(port.PortID), ShowTotalRow = totalRow };
 			MTSettings.CurrentApp.InLayoutReload = true;
@@ -364,6 +364,26 @@ namespace PRIRONOR.Tests.Quotes
 		[Fact]
 		public void Scan_RunsThePaintbarOnEachRowsHistory_FillsItsResultColumn()
 		{
+			var result = StartUpScan(new PortfolioSimple("Scanned") { StreamerID = "YAHOO" }, "RISE", "FALL", out _);
+			Assert.True(Pump(() => result("RISE") == "1.75"), $"RISE's last close is up 1.75: '{result("RISE")}'");
+			Assert.True(Pump(() => string.IsNullOrEmpty(result("FALL"))), $"FALL's last close is down: '{result("FALL")}'");
+		}
+
+		// a scan running in a watchlist, Display Type Tiles and back to Grid: the scan's result column shows again, with its values
+		[Fact]
+		public void Scan_TilesThenGrid_KeepsTheResultColumn()
+		{
+			var result = StartUpScan(new PortfolioWatchlist("ScannedTiles") { StreamerID = "YAHOO" }, "TRISE", "TFALL", out var grid);
+			Assert.True(Pump(() => result("TRISE") == "1.75"), $"TRISE's result: '{result("TRISE")}'");
+			foreach (var type in new[] { BaseQuoteGridDisplayType.TileSimple, BaseQuoteGridDisplayType.Grid })
+				win.Invoke((Action)(() => grid.SetDisplayType(type, true)));      // as the Display Type list's pick
+			Func<bool> shown = () => (bool)win.Invoke((Func<bool>)(() => grid.Grid.Cols.Contains(MTColumns.idScanResult(0, 0)) && grid.Grid.Cols[MTColumns.idScanResult(0, 0)].Visible));
+			Assert.True(Pump(() => shown() && result("TRISE") == "1.75"), $"the result column shown ({shown()}) with TRISE's result: '{result("TRISE")}'");
+		}
+
+		/// <summary>the paintbar UPSCAN (the last close's rise) started as a scan over the port's rows, one rising and one falling over 4 days of history; the result column's text by symbol</summary>
+		Func<string, string> StartUpScan(PortfolioBase port, string rise, string fall, out BaseQuoteGridUC grid)
+		{
 			var def = new ChartPaintbarDefinition { ID = "UPSCAN", Name = "Up close", NumScanResults = 1, NeedsCandles = true,
 				Code = "if (Close[0] > Close[1]) SetScanResult(Close[0] - Close[1]);\r\n" };
 			Directory.CreateDirectory(MTSettings.PaintbarDefPath);
@@ -371,27 +391,25 @@ namespace PRIRONOR.Tests.Quotes
 			PRIRONOR.Tests.Charts.SignedIn.AsAppStart();                 // the default colour set the scan's paintbar takes
 			MTSettings.CurrentApp.InitPaintbars();                       // as App's start: the paintbar folder read into Indicator.AvailablePaintbars
 			MTSettings.CurrentApp.InitPaintbarsWait();
-			var port = new PortfolioSimple("Scanned") { StreamerID = "YAHOO" };
 			MTSettings.Portfolios.Add(port);
 			var day = DateTime.UtcNow.Date.AddDays(-5);
-			foreach (var s in new[] { ("RISE", new[] { 10f, 11, 10.5f, 12.25f }), ("FALL", new[] { 10f, 12, 13, 12.5f }) })
+			foreach (var s in new[] { (rise, new[] { 10f, 11, 10.5f, 12.25f }), (fall, new[] { 10f, 12, 13, 12.5f }) })
 			{
 				port.AddSymbol(new PortItem(s.Item1), true);
 				var sd = feed.Store.AddSymbolItem(new MTSymbol(s.Item1));
 				sd.SaveHistQuotes(s.Item2.Select((c, i) => new HistQuote(1000, day.AddDays(i), c, c + 1, c - 1, c)).ToArray());
 				sd.LoadHistQuotes();
 			}
-			var grid = Open(port, false);
-			var rows = Rows(grid);
+			var g = grid = Open(port, false);
+			var rows = Rows(g);
 			Func<string, QuoteRowManager> row = sym => rows().FirstOrDefault(q => q.GridSymbol.Symbol == sym);
-			Assert.True(Pump(() => row("RISE") != null && row("FALL") != null), "a row per symbol");
+			Assert.True(Pump(() => row(rise) != null && row(fall) != null), "a row per symbol");
 
-			grid.ScanManager.IsHistorical = true;
-			Assert.True(grid.ScanManager.Start("UPSCAN", MTScanDisplayType.Display, autoBackfill: false));
-			Func<string, string> result = sym => (string)win.Invoke((Func<string>)(() =>
-				grid.Grid.GetDataDisplay(row(sym).Row.Index, grid.Grid.Cols.IndexOf(MTColumns.idScanResult(0, 0)))));
-			Assert.True(Pump(() => grid.ScanManager.StartFinished && result("RISE") == "1.75"), $"RISE's last close is up 1.75: '{result("RISE")}'");
-			Assert.True(Pump(() => string.IsNullOrEmpty(result("FALL"))), $"FALL's last close is down: '{result("FALL")}'");
+			g.ScanManager.IsHistorical = true;
+			Assert.True(g.ScanManager.Start("UPSCAN", MTScanDisplayType.Display, autoBackfill: false));
+			Assert.True(Pump(() => g.ScanManager.StartFinished), "scan started");
+			return sym => (string)win.Invoke((Func<string>)(() => row(sym)?.Row is C1.Win.C1FlexGrid.Row r && r.Index >= 0 ?
+				g.Grid.GetDataDisplay(r.Index, g.Grid.Cols.IndexOf(MTColumns.idScanResult(0, 0))) : null));
 		}
 
 		// the vendor's built-in scans (as the quiet update brings them) on an intraday portfolio when the feed has no bar since the

@@ -20,21 +20,24 @@ namespace PRIRONOR
 		public event LinkColorChangedEventHandler BeforeManualUpdate;
 		public event LinkColorChangedEventHandler AfterManualUpdate;
 
-		public bool Enabled { get; }
+		/// <summary>
+		/// Whether the window takes the group's symbol as its own; a window that only sends its rows'
+		/// symbols to the group (a portfolio, a log, the portfolio's Flip) picks its colour all the same.
+		/// </summary>
+		public bool ReceivesSymbol { get; }
 		public bool IncludeOptionChoices { get; set; }
 		public bool IncludeActiveWindow { get; set; }
 		public bool LinkOptionSymbol { get; }
 
-		public MTLinkSymbolObject(RibbonSplitButton button, bool enabled, bool includeOptionChoices, bool linkOptionSymbol)
+		public MTLinkSymbolObject(RibbonSplitButton button, bool receivesSymbol, bool includeOptionChoices, bool linkOptionSymbol)
 		{
 			this.button = button;
-			Enabled = enabled;
+			ReceivesSymbol = receivesSymbol;
 			IncludeOptionChoices = includeOptionChoices;
 			LinkOptionSymbol = linkOptionSymbol;
 			IncludeActiveWindow = !linkOptionSymbol;
 			if (button != null)
 			{
-				button.Enabled = enabled;
 				button.Click += (s, e) => Pick(_value == MTLinkColor.None ? MTLinkColor.Blue : MTLinkColor.None);
 			}
 			Populate();

@@ -470,6 +470,43 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.True((bool)Field(win, "ScanHistorical"));
 		}
 
+		// Flip's Link list picked to a colour, then Flip's Start: that colour's link group is sent the portfolio's symbols in turn
+		[Fact]
+		public void Flip_LinkPickedThenStarted_SendsThePortfoliosSymbolsInTurn()
+		{
+			var port = new PortfolioSimple("Flipped") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			foreach (var sym in new[] { "FLIPA", "FLIPB" }) port.AddSymbol(new PortItem(sym), true);
+			Open(port, false);
+			var link = (C1.Win.C1Ribbon.RibbonSplitButton)Field(win, "ribFlipColor");
+			Assert.True(Pump(() => (int)win.Invoke((Func<int>)(() => link.Items.Count)) > 0), "Flip's colours listed (as the layout has loaded)");
+			var sent = new List<string>();
+			SymbolLinkChangedEventHandler linked = (s, e) => { lock (sent) sent.Add(e.NewSymbol.Symbol); };      // a window linked Red
+			MTSettings.SymbolLinkMgr.Subscribe(MTLinkColor.Red, linked);
+			var flip = (C1.Win.C1Ribbon.RibbonToggleButton)Field(win, "ribFlip");
+			try
+			{
+				win.Invoke((Action)(() =>
+				{
+					win.Width = 3000;
+					var ribbon = (C1.Win.C1Ribbon.C1Ribbon)PRIRONOR.Tests.Depth.DepthTests.Get(win, "Ribbon");
+					ribbon.Minimized = false;
+					ribbon.SelectedTab = link.Tab;
+					PRIRONOR.Tests.Ribbons.RibbonTests.Click(ribbon, PRIRONOR.Tests.Ribbons.RibbonTests.Paint(ribbon).shown.Single(s => s.item == link).rect);   // its arrow
+					((List<WeakReference>)typeof(System.Windows.Forms.ToolStripManager).GetField("toolstrips", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null))
+						.Select(r => r.Target).OfType<System.Windows.Forms.ContextMenuStrip>().SingleOrDefault(m => m.Visible)?.Items.Cast<System.Windows.Forms.ToolStripItem>().Single(i => i.Text == "Red").PerformClick();
+					((C1.Win.C1Ribbon.RibbonNumericBox)Field(win, "ribFlipSeconds")).Value = 1;
+					flip.Pressed = true;                                 // Start
+				}));
+				Assert.True(Pump(() => { lock (sent) return sent.Take(2).SequenceEqual(new[] { "FLIPA", "FLIPB" }); }), "sent: " + string.Join(",", sent));
+			}
+			finally
+			{
+				win.Invoke((Action)(() => flip.Pressed = false));        // Stop
+				MTSettings.SymbolLinkMgr.Unsubscribe(MTLinkColor.Red, linked);
+			}
+		}
+
 		// START pressed in the window: the portfolio keeps it (its settings are saved with it), so a restart opens it started
 		[Fact]
 		public void Start_IsKeptWithThePortfolio()

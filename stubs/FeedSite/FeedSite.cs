@@ -356,6 +356,8 @@ namespace StandInFeedScript
 				bool newHigh = q.Price > sd.High, newLow = q.Price < sd.Low && sd.Low != 0;
 				if (newHigh) sd.High = q.Price;
 				if (q.Price < sd.Low || sd.Low == 0) sd.Low = q.Price;
+				List<Tick> rows;          // the 52 weeks' high and low: of the rows held for the symbol and the day's
+				if (_history.TryGetValue(sym, out rows)) { sd.High52 = Math.Max(sd.High, rows.Max(k => k.Price)); sd.Low52 = Math.Min(sd.Low, rows.Min(k => k.Price)); }
 				if (isTrade)
 				{
 					sd.Volume += q.Size;

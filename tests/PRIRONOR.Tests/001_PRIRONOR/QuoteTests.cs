@@ -493,8 +493,10 @@ namespace PRIRONOR.Tests.Quotes
 					ribbon.Minimized = false;
 					ribbon.SelectedTab = link.Tab;
 					PRIRONOR.Tests.Ribbons.RibbonTests.Click(ribbon, PRIRONOR.Tests.Ribbons.RibbonTests.Paint(ribbon).shown.Single(s => s.item == link).rect);   // its arrow
-					((List<WeakReference>)typeof(System.Windows.Forms.ToolStripManager).GetField("toolstrips", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null))
-						.Select(r => r.Target).OfType<System.Windows.Forms.ContextMenuStrip>().SingleOrDefault(m => m.Visible)?.Items.Cast<System.Windows.Forms.ToolStripItem>().Single(i => i.Text == "Red").PerformClick();
+					var list = ((List<WeakReference>)typeof(System.Windows.Forms.ToolStripManager).GetField("toolstrips", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null))
+						.Select(r => r.Target).OfType<System.Windows.Forms.ContextMenuStrip>().SingleOrDefault(m => m.Visible);
+					list?.Items.Cast<System.Windows.Forms.ToolStripItem>().Single(i => i.Text == "Red").PerformClick();
+					list?.Close();
 					((C1.Win.C1Ribbon.RibbonNumericBox)Field(win, "ribFlipSeconds")).Value = 1;
 					flip.Pressed = true;                                 // Start
 				}));

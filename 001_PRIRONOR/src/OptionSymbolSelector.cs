@@ -73,6 +73,8 @@ namespace PRIRONOR
 
             txtUnderlying.SetBounds(8, 8, 150, 20);
             txtUnderlying.CharacterCasing = CharacterCasing.Upper;
+            // Return in the box loads the chain there, before the form's OK takes it.
+            txtUnderlying.PreviewKeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) e.IsInputKey = true; };
             txtUnderlying.KeyDown += (s, e) => { if (e.KeyCode == Keys.Enter) { LoadChain(txtUnderlying.Text); e.SuppressKeyPress = true; } };
             cmbExpire.SetBounds(8, 34, 150, 21);
             cmbExpire.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -192,7 +194,7 @@ namespace PRIRONOR
             var item = lstStrikes.SelectedItem as StrikeItem;
             if (item == null) return;
             _resultSent = true;
-            _callback?.Invoke(item.Option.Symbol, DialogResult.OK);
+            _callback?.Invoke(item.Option.GetSystemSymbol(), DialogResult.OK);
             Close();
         }
 

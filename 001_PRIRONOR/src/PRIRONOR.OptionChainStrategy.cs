@@ -1185,9 +1185,9 @@ namespace PRIRONOR
                         switch (ColumnNumber)
                         {
                             case 1:
-                                return LeftData.Bid + RightData.Ask;
+                                return LeftData.Bid + RightData.Bid;
                             case 2:
-                                return LeftData.Ask + RightData.Bid;
+                                return LeftData.Ask + RightData.Ask;
                         }
                         break;
                     case OptionChainType.BuyWrite:

@@ -335,6 +335,10 @@ namespace C1.Win.C1FlexGrid
             {
                 if (r < 0 || r >= Rows.Count || c < 0 || c >= Cols.Count) throw new ArgumentOutOfRangeException(r < 0 || r >= Rows.Count ? "row" : "col");
                 Row rr = Rows[r];
+                // text put in a typed column is stored as that type, where it converts
+                Type t = Cols[c].DataType;
+                if (value is string text && t != null && t != typeof(string) && t != typeof(object))
+                    try { value = Convert.ChangeType(text, Nullable.GetUnderlyingType(t) ?? t, CultureInfo.CurrentCulture); } catch (Exception) { }
                 if (value == null) rr.data.Remove(Cols[c]); else rr.data[Cols[c]] = value;
                 if (updating == 0) Invalidate();
                 CellChanged?.Invoke(this, new RowColEventArgs(r, c));
@@ -867,21 +871,20 @@ namespace C1.Win.C1FlexGrid
             if (se.Cancel) return false;
             if (editor != null) FinishEditing();
             editRow = r; editCol = c;
+            // an editor set in StartEdit serves that edit alone, as the text box does
             Control ed = customEditor ?? new TextBox { BorderStyle = System.Windows.Forms.BorderStyle.None };
+            customEditor = null;
             ed.Bounds = GetCellRect(r, c, true);
             ed.Text = GetDataDisplay(r, c);
-            if (ed != customEditor)
+            ed.TextChanged += (s, a) => ChangeEdit?.Invoke(this, EventArgs.Empty);
+            ed.KeyDown += (s, a) =>
             {
-                ed.TextChanged += (s, a) => ChangeEdit?.Invoke(this, EventArgs.Empty);
-                ed.KeyDown += (s, a) =>
-                {
-                    KeyDownEdit?.Invoke(this, new KeyEditEventArgs(editRow, editCol, a.KeyData));
-                    if (a.KeyCode == Keys.Enter) { a.Handled = true; FinishEditing(); }
-                    else if (a.KeyCode == Keys.Escape) { a.Handled = true; FinishEditing(true); }
-                };
-                ed.KeyPress += (s, a) => KeyPressEdit?.Invoke(this, a);
-                ed.LostFocus += (s, a) => { if (editor != null) FinishEditing(); };
-            }
+                KeyDownEdit?.Invoke(this, new KeyEditEventArgs(editRow, editCol, a.KeyData));
+                if (a.KeyCode == Keys.Enter) { a.Handled = true; FinishEditing(); }
+                else if (a.KeyCode == Keys.Escape) { a.Handled = true; FinishEditing(true); }
+            };
+            ed.KeyPress += (s, a) => KeyPressEdit?.Invoke(this, a);
+            ed.LostFocus += (s, a) => { if (editor != null) FinishEditing(); };
             editor = ed;
             SetupEditor?.Invoke(this, new RowColEventArgs(r, c));
             if (editor.Parent != this) Controls.Add(editor);
@@ -919,12 +922,8 @@ namespace C1.Win.C1FlexGrid
                     }
                 }
             }
-            if (ed == customEditor) ed.Visible = false;
-            else
-            {
-                Controls.Remove(ed);
-                ed.Dispose();
-            }
+            Controls.Remove(ed);
+            ed.Dispose();
             LeaveEdit?.Invoke(this, new RowColEventArgs(r, c));
             Focus();
             return true;
@@ -1061,8 +1060,8 @@ namespace C1.Win.C1FlexGrid
         {
             base.OnMouseDoubleClick(e);
             HitTestInfo hit = HitTest(e.X, e.Y);
-            // EditOnRequest: the grid starts no editor itself, only StartEditing calls of the owner do
-            if (hit.Type == HitTestTypeEnum.Cell && (EditOptions & EditFlags.EditOnRequest) == 0) StartEditing(hit.Row, hit.Column);
+            // EditOnRequest leaves out only editing started by typing; a double click asks for it
+            if (hit.Type == HitTestTypeEnum.Cell) StartEditing(hit.Row, hit.Column);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
@@ -1119,7 +1118,7 @@ namespace C1.Win.C1FlexGrid
                     if (KeyActionEnter == KeyActionEnum.MoveDown) { r = NextShown(r, 1); move = MoveCursorEnum.CellDown; }
                     else { c = Math.Min(Cols.Count - 1, c + 1); move = MoveCursorEnum.CellNext; }
                     break;
-                case Keys.F2: if ((EditOptions & EditFlags.EditOnRequest) == 0) StartEditing(r, c); e.Handled = true; return;
+                case Keys.F2: StartEditing(r, c); e.Handled = true; return;
                 default: return;
             }
             e.Handled = true;

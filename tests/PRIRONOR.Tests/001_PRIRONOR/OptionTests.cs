@@ -211,6 +211,78 @@ namespace PRIRONOR.Tests.Options
 			Assert.Equal(saved[0], saved[1]);
 		}
 
+		// Add Option's picker: the strike picked and OK hand back that option's own symbol, not its root
+		[Fact]
+		public void OptionPicker_HandsBackThePickedOptionsSymbol()
+		{
+			Chain(out var e1);
+			MTSettings.OPTSELECT_LastPutCall = true;
+			MTSettings.OPTSELECT_LastStrikeRange = OptionStrikeRange.All;
+			string picked = null;
+			var sel = OptionSymbolSelector.Show(null, System.Drawing.Point.Empty, "AAPL", (sym, res) => picked = sym); wins.Add(sel);
+			var strikes = (ListBox)Get(sel, "lstStrikes");
+			Assert.True(Pump(() => strikes.Items.Count == 3), "strikes listed");
+			strikes.SelectedIndex = 0;
+			((Button)Get(sel, "btOK")).PerformClick();
+			Assert.Equal(Opt(e1, 'C', 140), picked);
+		}
+
+		// the portfolio's Add Option: the underlying typed and Return, as the message loop hands the key
+		// to the box, loads its chain's expiries
+		[Fact]
+		public void OptionPicker_UnderlyingAndReturn_ListsItsExpiries()
+		{
+			Chain(out var e1);
+			var sel = OptionSymbolSelector.Show(null, System.Drawing.Point.Empty, null, (sym, res) => { }); wins.Add(sel);
+			var box = (TextBox)Get(sel, "txtUnderlying");
+			box.Text = "AAPL";
+			box.Focus();
+			var msg = Message.Create(box.Handle, 0x100, (IntPtr)Keys.Return, IntPtr.Zero);   // WM_KEYDOWN
+			if (box.PreProcessControlMessage(ref msg) != PreProcessControlState.MessageProcessed)
+				typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { msg });
+			var expiries = (ComboBox)Get(sel, "cmbExpire");
+			Assert.True(Pump(() => expiries.Items.Count == 2), "expiries listed");
+			Assert.Equal(e1.ToString("yyyy-MM-dd"), expiries.Items[0]);
+		}
+
+		// a strangle's combined quote: bid the call's bid plus the put's, ask the asks
+		[Fact]
+		public void Strangles_BidAndAskAreTheLegsSums()
+		{
+			var chain = Chain(out var e1);
+			var strategy = new OptionChainStrategy(chain) { ChainType = OptionChainType.Strangles };
+			var call = user.Store.AddSymbolItem(new MTSymbol(Opt(e1, 'C', 160)));
+			call.Bid = 1.40; call.Ask = 1.50;
+			var put = user.Store.AddSymbolItem(new MTSymbol(Opt(e1, 'P', 140)));
+			put.Bid = 1.30; put.Ask = 1.45;
+			Assert.Equal(2.70, strategy.GetCenterDynamicValue(1, call, put), 6);
+			Assert.Equal(2.95, strategy.GetCenterDynamicValue(2, call, put), 6);
+		}
+
+		// a click on an option leg's row reads the row back as Populate wrote it, the leg unchanged
+		[Fact]
+		public void LegRowClicked_LeavesTheLegAsItWas()
+		{
+			Chain(out var e1);
+			SharedUIThread.Share();
+			MTSettings.ShowOptionRiskWindow();
+			OptionRiskWindow risk = null;
+			Assert.True(Pump(() => (risk = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(r => r.Win).OfType<OptionRiskWindow>().FirstOrDefault())?.IsLoaded == true), "option risk opened");
+			var data = new DataObject("PRIRONOR.MTSymbols", new List<MTSymbol> { new MTSymbol(Opt(e1, 'P', 150)) });
+			risk.Invoke((Action)(() => typeof(OptionRiskWindow).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(risk, new object[] { new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) })));
+			Assert.True(Pump(() => ((List<OptionRiskInfo>)Get(risk, "Opt")).Count == 1), "leg dropped");
+			var leg = ((List<OptionRiskInfo>)Get(risk, "Opt"))[0];
+			var grid = (C1.Win.C1FlexGrid.C1FlexGrid)Get(risk, "Grid");
+			risk.Invoke((Action)(() =>
+			{
+				grid.Select(1, 1);
+				typeof(OptionRiskWindow).GetMethod("Grid_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(risk, new object[] { grid, EventArgs.Empty });
+			}));
+			Assert.Equal((false, 150.0, e1), (leg.Call, leg.Strike, leg.Exp));
+			risk.Invoke((Action)risk.Close);
+		}
+
 		[Fact]
 		public void NoChain_ShowsTheStatusMessage()
 		{

@@ -8,7 +8,7 @@ namespace PRIRONOR.MTLookup
     /// A drop-down window that hosts one control (the symbol lookup list). It is a
     /// ToolStripDropDown, so Show(control, point, direction), AutoClose, FocusOnOpen,
     /// Close and Visible come from the base class. Activated records when the popup
-    /// was last opened; MTSymbolPopup.PopActivated reads it.
+    /// last took the focus; MTSymbolPopup.PopActivated reads it.
     /// </summary>
     public class Popup : ToolStripDropDown
     {
@@ -16,7 +16,8 @@ namespace PRIRONOR.MTLookup
 
         public Control Content { get; private set; }
 
-        /// <summary>Local time the popup was last opened; DateTime.MinValue before the first open.</summary>
+        /// <summary>Local time the popup last took the focus as it opened (the box it belongs to then
+        /// loses it and commits); DateTime.MinValue when it never did.</summary>
         public DateTime Activated { get; private set; } = DateTime.MinValue;
 
         /// <summary>When true the hosted control takes the focus as the popup opens; the lookup
@@ -55,9 +56,8 @@ namespace PRIRONOR.MTLookup
 
         protected override void OnOpened(EventArgs e)
         {
-            Activated = DateTime.Now;
             base.OnOpened(e);
-            if (FocusOnOpen) Content.Focus();
+            if (FocusOnOpen) { Activated = DateTime.Now; Content.Focus(); }
             // Mono's drop-down takes every key as it opens (ToolStrip.KeyboardActive) and drops those
             // meant for other controls: without the focus, typing stays with the box the popup belongs to.
             else if (PRIRONOR.Util.WinAPI.IsMono) typeof(ToolStrip).GetProperty("KeyboardActive", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.SetValue(this, false);

@@ -97,6 +97,12 @@ namespace C1.Win.C1SplitContainer
         /// </summary>
         protected override void OnLayout(LayoutEventArgs e)
         {
+            LayoutPanels();
+            base.OnLayout(e);
+        }
+
+        internal void LayoutPanels()
+        {
             var left = DisplayRectangle;
             var shown = Shown();
             for (int i = 0; i < shown.Count; i++)
@@ -117,7 +123,6 @@ namespace C1.Win.C1SplitContainer
                     default: p.Bounds = new Rectangle(left.Right - size, left.Y, size, left.Height); left.Width -= size + gap; break;
                 }
             }
-            base.OnLayout(e);
         }
 
         C1SplitterPanel dragged;    // the panel whose splitter is being dragged
@@ -209,11 +214,12 @@ namespace C1.Win.C1SplitContainer
         public PanelTextAlign HeaderTextAlign { get; set; }
         public bool KeepRelativeSize { get; set; } = true;
         public bool Resizable { get; set; } = true;
-        /// <summary>The percent of the space still left in the container that the panel takes (0: its own Height or Width).</summary>
+        /// <summary>The percent of the space still left in the container that the panel takes (0: its own Height or Width);
+        /// the panels are laid out anew at once, also while the container's layout is suspended.</summary>
         public double SizeRatio
         {
             get => sizeRatio;
-            set { sizeRatio = value; Parent?.PerformLayout(); }
+            set { sizeRatio = value; (Parent as C1SplitContainer)?.LayoutPanels(); }
         }
         double sizeRatio;
         public bool ResizeWhileDragging { get; set; }

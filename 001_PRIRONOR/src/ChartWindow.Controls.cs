@@ -470,7 +470,7 @@ namespace PRIRONOR
             this.ribExtendedHours.LostFocus += new System.EventHandler(this.ribItem_LostFocus);
             this.ribShowEntireDay.Name = "ribShowEntireDay";
             this.ribShowEntireDay.Text = "Entire Day";
-            this.ribGroupTimeframes.Items.Add(this.ribShowEntireDay);
+            this.ribViewOptions.Items.Add(this.ribShowEntireDay);
             this.ribShowEntireDay.Click += new System.EventHandler(this.ribShowEntireDay_Click);
             this.ribbonGroupColors.Name = "ribbonGroupColors";
             this.ribbonGroupColors.Text = "Display";
@@ -526,15 +526,15 @@ namespace PRIRONOR
             this.ribBTEditPatterns.Click += new System.EventHandler(this.ribBTEditPatterns_Click);
             this.ribBTEditInd_HideAll.Name = "ribBTEditInd_HideAll";
             this.ribBTEditInd_HideAll.Text = "Hide All";
-            this.ribGroupIndicators.Items.Add(this.ribBTEditInd_HideAll);
+            this.ribBTEditIndicators.Items.Add(this.ribBTEditInd_HideAll);
             this.ribBTEditInd_HideAll.Click += new System.EventHandler(this.ribBTEditInd_HideAll_Click);
             this.ribBTEditInd_HideMain.Name = "ribBTEditInd_HideMain";
             this.ribBTEditInd_HideMain.Text = "Hide Main";
-            this.ribGroupIndicators.Items.Add(this.ribBTEditInd_HideMain);
+            this.ribBTEditIndicators.Items.Add(this.ribBTEditInd_HideMain);
             this.ribBTEditInd_HideMain.Click += new System.EventHandler(this.ribBTEditInd_HideMain_Click);
             this.ribBTEditInd_HideSeparate.Name = "ribBTEditInd_HideSeparate";
             this.ribBTEditInd_HideSeparate.Text = "Hide Separate";
-            this.ribGroupIndicators.Items.Add(this.ribBTEditInd_HideSeparate);
+            this.ribBTEditIndicators.Items.Add(this.ribBTEditInd_HideSeparate);
             this.ribBTEditInd_HideSeparate.Click += new System.EventHandler(this.ribBTEditInd_HideSeparate_Click);
             this.ribGroupBoxes.Name = "ribGroupBoxes";
             this.ribGroupBoxes.Text = "Boxes";

@@ -439,7 +439,7 @@ namespace C1.Win.C1Ribbon
 
         void Commit() { if (Text != committed) OnChangeCommitted(EventArgs.Empty); }
 
-        protected virtual void OnChangeCommitted(EventArgs e) { committed = Text; ChangeCommitted?.Invoke(this, e); }
+        protected internal virtual void OnChangeCommitted(EventArgs e) { committed = Text; ChangeCommitted?.Invoke(this, e); }
         protected virtual void OnKeyDown(KeyEventArgs e) => KeyDown?.Invoke(this, e);
         protected virtual void OnKeyPress(KeyPressEventArgs e) => KeyPress?.Invoke(this, e);
     }

@@ -182,7 +182,7 @@ namespace C1.Win.C1Ribbon
                     for (int k = 0; k < cb.Items.Count; k++)
                     {
                         int index = k;
-                        cm.Items.Add(cb.Items[k].Text, null, (s, e) => cb.SelectedIndex = index);
+                        cm.Items.Add(cb.Items[k].Text, null, (s, e) => { cb.SelectedIndex = index; cb.OnChangeCommitted(EventArgs.Empty); });   // a pick commits, as a typed entry does
                     }
                     if (cm.Items.Count == 0) { cb.DroppedDown = false; cm.Dispose(); }
                     else cm.Show(host, where);

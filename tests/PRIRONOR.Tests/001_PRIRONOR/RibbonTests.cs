@@ -170,6 +170,23 @@ namespace PRIRONOR.Tests.Ribbons
 			Assert.Contains(menu.Items.Cast<RibbonItem>(), i => i.Visible && !(i is RibbonSeparator));
 		}
 
+		// "Always" picked from the extended-hours list is committed: the chart takes it
+		[Fact]
+		public void Chart_ExtendedHoursPickedFromTheList_IsTaken()
+		{
+			var w = Chart();
+			w.Width = 3000;   // the Timeframes group shown on the ribbon
+			var ribbon = (C1Ribbon)Get(w, "Ribbon");
+			ribbon.Minimized = false;
+			var combo = (RibbonComboBox)Get(w, "ribExtendedHours");
+			ribbon.SelectedTab = combo.Tab;
+			Click(ribbon, Paint(ribbon).shown.Single(s => s.item == combo).rect);
+			var list = ((List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+				.Select(r => r.Target).OfType<ContextMenuStrip>().Single(m => m.Visible);
+			list.Items[combo.Items.Cast<RibbonItem>().ToList().FindIndex(i => (ChartExtendedHoursDisplay)i.Tag == ChartExtendedHoursDisplay.Always)].PerformClick();
+			Assert.Equal(ChartExtendedHoursDisplay.Always, w.ShowExtendedHours);
+		}
+
 		// option risk opens on its Main tab (its Trading tab hidden), and an underlying typed and entered with Return is
 		// taken, also when leaving the box for the lookup popup had committed it first (a commit the window ignores)
 		[Fact]

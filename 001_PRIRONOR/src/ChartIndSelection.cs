@@ -159,8 +159,9 @@ namespace PRIRONOR
             IChartWindow chart = ParentChart as IChartWindow;
             Point at = _onChart.PointToScreen(new Point(_onChart.Width, 0));
             _host = IndEditorHost.OpenDropDown(this, at, ToolStripDropDownDirection.BelowRight, chart?.ColorSetID ?? MTColor.COLORSET_ID_DEFAULT,
-                chart?.ChartBackgroundColor ?? Color.Black, ci.Indicator, true, IndEditorHost.DialogButtons.OK | IndEditorHost.DialogButtons.Cancel, ci.Description);
-            _host.ParameterChanged += (s, e) => Changed(e.PropertyName);
+                chart?.ChartBackgroundColor ?? Color.Black, ci.Indicator, false, IndEditorHost.DialogButtons.OK | IndEditorHost.DialogButtons.Cancel, ci.Description);
+            IndEditorHost host = _host;
+            host.ParameterChanged += (s, e) => { ci.Indicator.ParamValues = host.ParamValues; Changed(e.PropertyName); };   // the edit is the editor's copy until its OK
         }
     }
 }

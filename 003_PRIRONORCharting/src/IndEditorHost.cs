@@ -1044,6 +1044,7 @@ namespace PRIRONOR.Charting
             Apply();
             DialogResult = DialogResult.OK;
             Close();
+            if (!IsDisposed) tsdd?.Close();   // Mono closes no form while another (the dialog that opened the editor) is modal: the drop-down's close disposes it
         }
 
         internal void Cancel()
@@ -1052,6 +1053,7 @@ namespace PRIRONOR.Charting
 
             DialogResult = DialogResult.Cancel;
             Close();
+            if (!IsDisposed) tsdd?.Close();
         }
 
         public event System.ComponentModel.PropertyChangedEventHandler ParameterChanged;

@@ -317,6 +317,36 @@ namespace PRIRONOR.Tests.Charts
 			dlg.Dispose();
 		}
 
+		// in the modal indicator dialog, the indicator editor's OK closes it with the edit kept, its Cancel closes it with the edit dropped
+		[Fact]
+		public void IndicatorDialogEditor_OKKeepsTheEdit_CancelDropsIt_BothClose()
+		{
+			var sma = new ChartIndicator(typeof(Ind_SMA), 0, true);
+			var dlg = new ChartIndSelection(true, "AAPL") { ChartIndicators = new List<ChartIndicator> { sma } };
+			var closed = new List<bool>();
+			dlg.Shown += (s, e) =>
+			{
+				try
+				{
+					foreach (int period in new[] { 5, 8 })
+					{
+						dlg.Controls.OfType<ListBox>().Last().SelectedIndex = 0;
+						dlg.Controls.OfType<Button>().First(b => b.Text == "Edit...").PerformClick();
+						var host = (IndEditorHost)typeof(ChartIndSelection).GetField("_host", SignedIn.Any).GetValue(dlg);
+						SignedIn.Pump(() => host.Visible, 3000);
+						host.Editor.ParamValues[Ind_SMA.ID_Period].IntValue = period;
+						typeof(IndEditorHost).GetMethod(period == 5 ? "OK" : "Cancel", SignedIn.Any).Invoke(host, null);
+						closed.Add(SignedIn.Pump(() => host.IsDisposed, 3000));
+					}
+				}
+				finally { dlg.Close(); }
+			};
+			dlg.ShowDialog();
+			dlg.Dispose();
+			Assert.Equal(new[] { true, true }, closed);
+			Assert.Equal(5, sma.ParamValues[Ind_SMA.ID_Period].IntValue);
+		}
+
 		// a chart opened from a menu (from no layout of its own) starts with candles over 5 days, and its overlay paints past the chart's picture
 		[Fact]
 		public void ChartFromAMenu_StartsWithCandlesOverFiveDays_AndItsOverlayPaints()

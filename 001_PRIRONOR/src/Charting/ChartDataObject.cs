@@ -955,7 +955,7 @@ namespace PRIRONOR.Charting
         /// <summary>
         /// The candles either side of a chart X value (ms of chart time, or candle number): Start is the
         /// last candle starting at or before X, Stop the first starting at or after it (equal when X is on
-        /// a candle); -1 where there is none.
+        /// a candle, or past the last candle, which both are then); Start is -1 before the first candle.
         /// </summary>
         public void FindXPointInCandles(double X, out int Start, out int Stop)
         {
@@ -970,6 +970,7 @@ namespace PRIRONOR.Charting
             }
             if (Start >= 0 && ChartCandles[Start].Timestamp == X) Stop = Start;
             else if (Start + 1 < ChartCandles.Count) Stop = Start + 1;
+            else Stop = Start;
         }
 
         public void FindXPointInCandles(long X, ref int Start, ref int Stop)

@@ -283,7 +283,8 @@ namespace PRIRONOR.Charting
         public void Data_QuoteChanged(IMTData dataSource, EventArgs e)
         {
             if (_killed || ParentThreadHandling) return;
-            UpdateRecalc();
+            if ((e as SymbolDataEventArgs)?.ChangeType == SymbolDataChangeType.Deleted) FullRecalc();   // ticks taken out (spike removal) change candles already made
+            else UpdateRecalc();
         }
 
         public void HistData_Changed(IMTData dataSource, EventArgs e)

@@ -333,10 +333,10 @@ namespace PRIRONOR.Tests.Charts
 						dlg.Controls.OfType<ListBox>().Last().SelectedIndex = 0;
 						dlg.Controls.OfType<Button>().First(b => b.Text == "Edit...").PerformClick();
 						var host = (IndEditorHost)typeof(ChartIndSelection).GetField("_host", SignedIn.Any).GetValue(dlg);
-						SignedIn.Pump(() => host.Visible, 3000);
+						SignedIn.Pump(() => host.Visible);
 						host.Editor.ParamValues[Ind_SMA.ID_Period].IntValue = period;
 						typeof(IndEditorHost).GetMethod(period == 5 ? "OK" : "Cancel", SignedIn.Any).Invoke(host, null);
-						closed.Add(SignedIn.Pump(() => host.IsDisposed, 3000));
+						closed.Add(SignedIn.Pump(() => host.IsDisposed));
 					}
 				}
 				finally { dlg.Close(); }

@@ -92,8 +92,10 @@ namespace PRIRONOR
             string f = _filter.Text.Trim();
             _available.BeginUpdate();
             _available.Items.Clear();
+            // as a layout's load does, an indicator only for charts of the other kind is not offered
             foreach (IndicatorListMember m in Indicator.Available.OrderBy(x => x.Name))
-                if (f.Length == 0 || (m.Name ?? "").IndexOf(f, StringComparison.OrdinalIgnoreCase) >= 0)
+                if (m.HistOrIntraday != (_intraday ? IndicatorHistOrIntraday.HistOnly : IndicatorHistOrIntraday.IntradayOnly) &&
+                    (f.Length == 0 || (m.Name ?? "").IndexOf(f, StringComparison.OrdinalIgnoreCase) >= 0))
                     _available.Items.Add(m);
             _available.EndUpdate();
         }

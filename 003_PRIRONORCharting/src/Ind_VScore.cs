@@ -198,7 +198,7 @@ namespace PRIRONOR.Charting
                 // the session sums when a new trading day starts. PrevNonZero is not cleared.
                 while (CurrentState.off < PassedOffsets.Length)
                 {
-                    if (candle.Timestamp * 10000 >= PassedOffsets[CurrentState.off].ChartTo)
+                    if (candle.Timestamp * 10000 < PassedOffsets[CurrentState.off].ChartTo)
                         break;
                     CurrentState.off++;
                     if (CurrentState.off < PassedOffsets.Length)

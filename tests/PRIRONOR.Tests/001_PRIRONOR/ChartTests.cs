@@ -317,6 +317,44 @@ namespace PRIRONOR.Tests.Charts
 			dlg.Dispose();
 		}
 
+		// VScore added in the dialog to an intraday chart of two days gets its values: the last is the close less the last session's VWAP
+		// in its volume-weighted SDs
+		[Fact]
+		public void IndicatorDialog_VScoreOnAnIntradayChart_IsTheCloseFromTheSessionsVWAPInSDs()
+		{
+			var days = new ChartDataObject("T", user.Store.AddSymbolItem(new MTSymbol("AAPL")), true) { NumDays = 2 };
+			days.FullRecalc(false);
+			for (int i = 0; i < 30; i++) days.Symbol.AddTick(new TickQuote(90 + i % 3, 89.9f, 90.1f, 100, days.Offsets[0].OrigFrom + i * TimeSpan.TicksPerMinute));
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 2 } });
+			var dlg = new ChartIndSelection(true, "AAPL") { ParentChart = w };
+			typeof(ChartWindow).GetField("DlgIndSelection", SignedIn.Any).SetValue(w, dlg); // as EditIndicators opens it
+			var added = new ChartIndicator(typeof(Ind_VScore), 1, true); // as the dialog's Add makes it
+			added.AssignColors(2000);
+			dlg.ChartIndicators = new List<ChartIndicator> { added };
+			Call(w, "IndSelection_ParameterChanged", dlg, new System.ComponentModel.PropertyChangedEventArgs("Add"));
+			var vscore = w.Charts[1].Indicators.Single(ci => ci.Indicator is Ind_VScore);
+			Assert.True(SignedIn.Pump(() => vscore.SeriesList[0].Count > 0), "VScore has values");
+			double[] p = Enumerable.Range(0, 30).Select(i => 100.0 + i % 7).ToArray();
+			double vwap = p.Average(), sd = Math.Sqrt(p.Average(x => x * x) - vwap * vwap);
+			Assert.Equal((p.Last() - vwap) / sd, vscore.SeriesList[0].YValues[vscore.SeriesList[0].Count - 1], 3);
+			Assert.Null(vscore.Indicator.IndicatorExecutionError);
+			dlg.Dispose();
+		}
+
+		// the dialog lists for a chart only the indicators it can take, each name once: no daily-only one for an intraday chart, no intraday-only one for a daily chart
+		[Fact]
+		public void IndicatorDialog_ListsWhatItsChartCanTake_EachNameOnce()
+		{
+			foreach (bool intraday in new[] { true, false })
+				using (var dlg = new ChartIndSelection(intraday, "AAPL"))
+				{
+					var listed = dlg.Controls.OfType<ListBox>().First().Items.Cast<IndicatorListMember>().ToList();
+					Assert.Equal(listed.Count, listed.Select(m => m.Name).Distinct().Count());
+					Assert.DoesNotContain(listed, m => m.HistOrIntraday == (intraday ? IndicatorHistOrIntraday.HistOnly : IndicatorHistOrIntraday.IntradayOnly));
+					Assert.Contains(listed, m => m.IndicatorClass == (intraday ? typeof(Ind_VWAPBands) : typeof(Ind_VWAPBandsHist)));
+				}
+		}
+
 		// a chart opened from a menu (from no layout of its own) starts with candles over 5 days, and its overlay paints past the chart's picture
 		[Fact]
 		public void ChartFromAMenu_StartsWithCandlesOverFiveDays_AndItsOverlayPaints()

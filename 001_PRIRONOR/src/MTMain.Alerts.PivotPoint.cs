@@ -232,7 +232,7 @@ namespace PRIRONOR
                     ps.PrevDT = 0L;
 					ps.PrevPrice = 0.0;
 	
-					VirtualTicks dataView = new VirtualTicks(cdo.Symbol, SData.Current.TicksPerPage);
+					VirtualTicks dataView = new VirtualTicks(cdo.Symbol, SData.Current.TicksPerPage, noLocks: true);
 	
 					cdo.Symbol.SymbolLock.EnterReadLock();
 	

@@ -447,6 +447,10 @@ namespace PRIRONOR.Charting
                 _lastTickPrice = price;
                 ChartTicks.Add(q);
                 AddPoint(i, oi, q.QuoteTimeTicks, price, q.Volume);
+                // the day's high, low, open and close and its first and last candle, as pivots and session lines read them
+                TimeOffset.UpdateHighLow(Offsets, oi, (float)price, q.QuoteTimeTicks);
+                if (Offsets[oi].StartCandle == -1) Offsets[oi].StartCandle = ChartCandles.Count - 1;
+                Offsets[oi].EndCandle = ChartCandles.Count - 1;
             }
             _state.LastUpdateNumTicks = numTicks;
         }

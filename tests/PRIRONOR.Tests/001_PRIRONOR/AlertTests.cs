@@ -205,6 +205,25 @@ namespace PRIRONOR.Tests.Alerts
 			finally { Alerts.Remove(a.ID); }
 		}
 
+		// a pivot point alert: the day before (high 110, low 90, close 100) gives the pivot 100; today's tick that crosses it fires at its price
+		[Fact]
+		public void PivotPointAlert_FiresWhenTodaysTickCrossesThePreviousDaysPivot()
+		{
+			var days = new PRIRONOR.Charting.ChartDataObject("T", fx.Store.AddSymbolItem(new MTSymbol("PIVA")), true) { NumDays = 2 };
+			days.FullRecalc(false);
+			long before = days.Offsets[0].OrigSessionStart, today = days.Offsets[1].OrigSessionStart, m = TimeSpan.TicksPerMinute;
+			Feed("PIVA", 100f, 100, before + m); Feed("PIVA", 110f, 100, before + 2 * m); Feed("PIVA", 90f, 100, before + 3 * m); Feed("PIVA", 100f, 100, before + 4 * m);
+			var a = Define(new MTAlertPivotPoints { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.PivotPointUp, internalSymbols = "PIVA", PPType = MTAlertPivotPoints.PivotFlags.Type_PivotPoints, Point_Pivot = true });
+			try
+			{
+				Feed("PIVA", 98f, 100, today + m);
+				Feed("PIVA", 101f, 100, today + 2 * m);
+				Assert.True(AlertFixture.WaitUntil(() => Log("PIVA").Count > 0), "pivot alert logged");
+				Assert.Equal(101, Log("PIVA").Single().TriggerValue, 3);
+			}
+			finally { Alerts.Remove(a.ID); }
+		}
+
 		[Fact]
 		public void VolumeAlert_CountsOnlyTheTicksInsideItsWindow()
 		{

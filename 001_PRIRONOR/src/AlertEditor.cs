@@ -151,6 +151,15 @@ namespace PRIRONOR
 			y += height + 6;
 		}
 
+		/// <summary>Return in a drop-down list is the list's (it picks the entry); elsewhere it presses OK.</summary>
+		protected override bool ProcessDialogKey(Keys keyData)
+		{
+			Control focused = ActiveControl;
+			while (focused is ContainerControl inner && inner.ActiveControl != null) focused = inner.ActiveControl;
+			if (keyData == Keys.Return && focused is ComboBox) return false;
+			return base.ProcessDialogKey(keyData);
+		}
+
 		/// <summary>
 		/// Starts the editor on its own thread; it shows initialAlertID ("NEW" or null with a
 		/// symbol starts a new alert for that symbol).

@@ -75,6 +75,7 @@ namespace StandInFeedScript
 		private readonly Dictionary<string, string[]> _stories = new Dictionary<string, string[]>();
 		private readonly Dictionary<string, Account> _accounts = new Dictionary<string, Account>();
 		private DateTime _lastStep = DateTime.MinValue;
+		private DateTime _newsStart; // the news file's ages count from here
 		private long _orderSeq = 0;
 		private int _activeBackfills = 0;
 		private long _bytes = 0;
@@ -146,11 +147,12 @@ namespace StandInFeedScript
 				}
 				foreach (string line in Streamer.LoadStringFile(NewsFile))
 				{
-					// id|minutes old|symbols|headline|story
+					// id|minutes old (below zero: minutes after the start)|symbols|headline|story
 					string[] f = line.Split('|');
 					if (f.Length < 5 || f[0].StartsWith("#")) continue;
 					_stories[f[0].Trim()] = f;
 				}
+				_newsStart = DateTime.UtcNow;
 				_loaded = true;
 			}
 		}
@@ -243,6 +245,8 @@ namespace StandInFeedScript
 			if (!Connected) return;
 			DateTime now = DateTime.UtcNow;
 			if ((now - _lastStep).TotalMilliseconds < ReplayStepMS) return;
+			// the headlines whose time came since the last step
+			if (Streamer.SiteConfig.Supports(StreamerSymbolSubType.News)) PostHeadlines(null, _lastStep);
 			_lastStep = now;
 			List<string> syms;
 			lock (_lock)
@@ -404,8 +408,8 @@ namespace StandInFeedScript
 		#endregion
 
 		#region News
-		/// <summary>Adds the headlines (of one symbol, or all) to the news store.</summary>
-		private void PostHeadlines(string symbol)
+		/// <summary>Adds the headlines (of one symbol, or all) whose time has come (after since) to the news store.</summary>
+		private void PostHeadlines(string symbol, DateTime since = default(DateTime))
 		{
 			SNews news = SNews.Current;
 			if (news == null) return;
@@ -414,7 +418,8 @@ namespace StandInFeedScript
 			{
 				List<string> syms = f[2].Split(',').Select(s => s.Trim().ToUpperInvariant()).Where(s => s.Length > 0).ToList();
 				if (symbol != null && !syms.Contains(symbol)) continue;
-				DateTime ts = now.AddMinutes(-D(f[1]));
+				DateTime ts = _newsStart.AddMinutes(-D(f[1]));
+				if (ts > now || ts <= since) continue;
 				news.AddNewsItem(ts, now, f[3].Trim(), Streamer.SiteConfig.ShortName, ID + "::" + f[0].Trim(), syms, NewsFlags.None, false);
 			}
 		}

@@ -119,8 +119,8 @@ namespace PRIRONOR
         {
             IndicatorListMember m = _available.SelectedItem as IndicatorListMember;
             if (m == null) return;
-            // main-chart indicators go on chart 0, the others each on a new chart under the main one
-            int forChart = m.ShowType == IndicatorShowType.OnMain ? 0 :
+            // main-chart indicators (and those only for it, as pivots) go on chart 0, the others each on a new chart under the main one
+            int forChart = m.ShowType == IndicatorShowType.OnMain || m.ShowType == IndicatorShowType.OnlyOnMain ? 0 :
                 (_chartIndicators.Count == 0 ? 1 : Math.Max(1, _chartIndicators.Max(x => x.ForChart) + 1));
             ChartIndicator ci = new ChartIndicator(m.IndicatorClass, forChart, _intraday);
             if (ci.Indicator != null && !ci.IsAuthorized)

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using PRIRONOR.Charting;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
+using PRIRONOR.Util;
 
 namespace PRIRONOR
 {
@@ -145,7 +146,7 @@ namespace PRIRONOR
             SidebarButtonClicked = IndEditorHost.DialogButtons.None;
             if (_host != null && !_host.IsDisposed) _host.Close();
             _host = IndEditorHost.OpenDropDown(owner, location, direction, ColorSetID, ChartBackgroundColor,
-                DrawingType.ToString(), _params.ParamDefinitions, _params.ParamValues, typeof(AnnotationEditor), 0, true, SideButtons());
+                DrawingType.ToString(), _params.ParamDefinitions, _params.ParamValues.DeepClone(), typeof(AnnotationEditor), 0, true, SideButtons());
             _host.DropDownParent = owner;
             _host.ParameterChanged += (s, e) =>
             {

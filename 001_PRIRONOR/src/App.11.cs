@@ -792,7 +792,14 @@ namespace PRIRONOR
             {
 				MTErrorObj myError = new MTErrorObj(MTErrorObj.ErrorTypes.Error/*MT1006*/, MTErrorObj.Severities.Critical, action | MTErrorObj.Actions.ShowSync | MTErrorObj.Actions.Log, null, null, (Exception)e.ExceptionObject);
                 MTError.AddError(myError);
-                _appShutdown();
+                // On the shared UI thread (Mono) the shutdown closes the windows through this thread,
+                // so it runs on a thread of its own while this one pumps again.
+                if (UIThreadSyncContext.OnShared)
+                {
+                    new Thread(() => { try { _appShutdown(); } finally { Environment.Exit(1); } }) { Name = "APP.Shutdown" }.Start();
+                    Application.Run();
+                }
+                else _appShutdown();
             }
 			finally
 			{

@@ -533,7 +533,7 @@ namespace PRIRONOR
                     if (!TypeCanBeAnAlert(Charts[0].ChartDrawItems[i]))
                         continue;
 
-                    if ((Charts[0].ChartDrawItems[i].Flags & DrawItemFlags.AlertTrendlineUp) == 0)
+                    if ((Charts[0].ChartDrawItems[i].Flags & DrawItemFlags.IS_ALERT) == 0)
                         continue;
 
                     Lines.Add(Charts[0].ChartDrawItems[i]);
@@ -573,7 +573,7 @@ namespace PRIRONOR
             if (!TypeCanBeAnAlert(Item))
                 return null;
 
-            if ((Item.Flags & DrawItemFlags.AlertTrendlineUp) == 0)
+            if ((Item.Flags & DrawItemFlags.IS_ALERT) == 0)
                 return null;
 
             var item = Item;

@@ -210,9 +210,9 @@ namespace PRIRONOR
                 SnapDrawToCandles(ref x, ref y, out double _);
 
             ChartDrawItem item = DrawingItem;
-            if (DrawingItemPoint == 5)
+            if (DrawingItemPoint == 5 || DrawingItemPoint == 99)
             {
-                // the whole drawing moves from where it was when the press began
+                // the whole drawing moves (a risk/reward tool's body answers 99) from where it was when the press began
                 ChartDrawItem orig = DrawingItemNum >= 0 && DrawingItemNum < Charts[Which].ChartDrawItems.Count ? Charts[Which].ChartDrawItems[DrawingItemNum] : null;
                 if (orig != null)
                 {
@@ -233,10 +233,13 @@ namespace PRIRONOR
                 item.PixelCoord[DrawingItemPoint] = new PointF(x, y);
                 if (item is ChartDrawItem_HLine)
                     for (int i = 0; i < item.RelevantCoords; i++) item.PixelCoord[i].Y = y;
-                // a new three-anchor drawing gets its third anchor from the first two while the second is dragged
-                if (DrawingItemNum == -1 && DrawingItemPoint == 1 && item.RelevantCoords == 3 && !(item is ChartDrawItem_RiskReward))
+                // a new three-anchor drawing (started with two) gets its third anchor from the first two while the second is dragged
+                if (DrawingItemNum == -1 && DrawingItemPoint == 1 && item.DefiningCoords == 3)
                 {
-                    if (item is ChartDrawItem_Channel)
+                    item.RelevantCoords = 3;
+                    if (item is ChartDrawItem_RiskReward) // the stop as far from the entry as the target
+                        item.PixelCoord[2] = new PointF(item.PixelCoord[0].X, 2 * item.PixelCoord[0].Y - item.PixelCoord[1].Y);
+                    else if (item is ChartDrawItem_Channel)
                         item.PixelCoord[2] = new PointF(item.PixelCoord[0].X, item.PixelCoord[0].Y + Math.Max(10, Math.Abs(item.PixelCoord[1].Y - item.PixelCoord[0].Y) / 2));
                     else
                         item.PixelCoord[2] = new PointF(item.PixelCoord[1].X, item.PixelCoord[0].Y);

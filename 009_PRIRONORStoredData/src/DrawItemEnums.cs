@@ -175,7 +175,7 @@ namespace PRIRONOR.StoredData
         TextAbsSize = FixedSize,
         // Flags the program's files name that no member above covers. Any drawing: bits 39-43 (clear of
         // FibFactor, bits 11-38, and of the text boxes' ChartDrawItem.Flag, bits 48-59). Text boxes only:
-        // bits 34-37; horizontal lines: 38; lines: 47; Fibonacci fans and retracements: 48-50.
+        // bits 34-37; horizontal lines: 38; Fibonacci fans and retracements: 48-50.
         HIDDEN = 0x1UL << 39,
         VISIBLE = 0x1UL << 40,
         HIDE_PRICE_DISPLAY = 0x1UL << 41,
@@ -186,7 +186,6 @@ namespace PRIRONOR.StoredData
         DrawPriceRect = 0x1UL << 36,
         SnapToPixel = 0x1UL << 37,
         ConfigHLine = 0x1UL << 38,
-        AlertTrendlineUp = 0x1UL << 47,
         FIBFAN_USE_FIRST_TWO_PRICES_ONLY = 0x1UL << 48,
         FIB_RETRACE_USE_ALL = 0x1UL << 49,
         FIB_RETRACE_USE_WINDOW = 0x1UL << 50,

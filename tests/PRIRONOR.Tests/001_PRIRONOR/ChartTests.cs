@@ -389,6 +389,50 @@ namespace PRIRONOR.Tests.Charts
 			again.Invoke((Action)again.Close);
 		}
 
+		/// <summary>Draws a new drawing of the type with the chart's mouse code, pressed at from and let go at to.</summary>
+		static ChartDrawItem DrawWithMouse(ChartWindow w, DrawType type, System.Drawing.Point from, System.Drawing.Point to)
+		{
+			Call(w, "SetDrawingType", type);
+			var chart = w.Charts[0].TheChart;
+			Call(w, "mainChart_MouseDown", chart, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
+			Call(w, "mainChart_MouseMove", chart, new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
+			Call(w, "mainChart_MouseUp", chart, new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
+			return w.Charts[0].ChartDrawItems.Last();
+		}
+
+		// two words typed into a text drawing's editor become its text on the chart
+		[Fact]
+		public void TextDrawing_WordsTypedInItsEditor_AreItsText()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			var r = w.Charts[0].TheChart.Chart.AdjustedChartRect;
+			var text = DrawWithMouse(w, DrawType.Text, new System.Drawing.Point(r.Left + 20, r.Top + 20), new System.Drawing.Point(r.Left + 150, r.Top + 60));
+			Call(w, "EditCurrentlySelectedDrawItem", null, r.Left + 20, r.Top + 80);
+			var host = (IndEditorHost)typeof(AnnotationParamEditor).GetField("_host", SignedIn.Any).GetValue(typeof(ChartWindow).GetField("DrawEditor", SignedIn.Any).GetValue(w));
+			try
+			{
+				Func<Control, IEnumerable<Control>> all = null;
+				all = c => c.Controls.Cast<Control>().SelectMany(x => all(x).Concat(new[] { x }));
+				var box = all(host.Editor).OfType<C1.Win.C1Input.C1TextBox>().Single(t => (t.Tag as ParVal)?.ID == (int)KnownID.Text);
+				box.Text = "Hello world"; // typed, then Return commits it
+				typeof(Control).GetMethod("OnKeyDown", SignedIn.Any).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
+				Assert.True(SignedIn.Pump(() => text.Text == "Hello world"), text.Text);
+			}
+			finally { host.Close(); }
+		}
+
+		// a triangle drawn with the mouse has its third corner where the mouse code puts it (at the second's time, the first's price), not at the chart's corner
+		[Fact]
+		public void Triangle_DrawnWithTheMouse_HasItsThirdCorner()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			var r = w.Charts[0].TheChart.Chart.AdjustedChartRect;
+			var triangle = DrawWithMouse(w, DrawType.Triangle, new System.Drawing.Point(r.Left + 20, r.Bottom - 20), new System.Drawing.Point(r.Right - 20, r.Top + 20));
+			Assert.IsType<ChartDrawItem_Triangle>(triangle);
+			Assert.Equal(triangle.Coords[0].Y, triangle.Coords[2].Y, 6);
+			Assert.Equal(triangle.Coords[1].XDT, triangle.Coords[2].XDT);
+		}
+
 		// painting a chart (its legend sets the axis font bold and larger for a title and back) reads the same fonts again: no font is made per paint
 		[Fact]
 		public void ChartPaint_ReadsTheSameFonts()

@@ -164,7 +164,7 @@ namespace PRIRONOR
                 DateTime tmpStart = DateTime.UtcNow;
                 long tmpStartTicks = tmpStart.Ticks;
 
-                double[] custom = MTSettings.CHART_CustFibTraceLevels.ToArray();
+                double[] custom = MTSettings.CHART_CustFibTraceLevels?.ToArray();
                 int tmpN = 0;
                 if (custom != null)
                     tmpN = custom.Length;

@@ -434,8 +434,9 @@ namespace PRIRONOR
                         SDraw sdraw = MTSettings.SDRAW;
                         if (sdraw != null) sdraw.AddDrawItem(DrawListSymbol, item, item.FilePage);
                     }
-                    if (!string.IsNullOrEmpty(item.AlertID))
-                        UpdateTrendlineAlert(item, false);
+                    // a moved alert line's alert takes the line's new place
+                    MTAlertTrendline alert = string.IsNullOrEmpty(item.AlertID) ? null : UpdateTrendlineAlert(item, false);
+                    if (alert != null) MTSettings.Alerts[alert.ID] = alert;
                 }
 
                 NotifyDrawItemChanges();

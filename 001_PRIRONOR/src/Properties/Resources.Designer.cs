@@ -6,8 +6,8 @@ namespace PRIRONOR.Properties {
     // class via a tool like ResGen or Visual Studio.
     // To add or remove a member, edit your .ResX file then rerun ResGen
     // with the /str option, or rebuild your VS project.
-    // The art is not shipped: PlaceholderResourceManager hands out a blank placeholder of each
-    // property's type (bitmap, icon, empty string, empty byte array).
+    // Resources.resx holds the quote tile definitions; the art is not shipped: PlaceholderResourceManager
+    // hands out a blank placeholder of the type of each other property (bitmap, icon, empty string, empty byte array).
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]

@@ -310,7 +310,8 @@ namespace C1.Win.C1Ribbon
 
     /// <summary>The drop-down of ribbon groups (a folded group, or the tab of a minimized ribbon): its items are clicked and
     /// typed in as on the ribbon; it closes when another window is activated (a click outside it), on Escape, or when a plain
-    /// item, a split button's button or an entry of an item's list (its own, or one its owner shows) has been clicked.</summary>
+    /// item, a split button's button or an entry of an item's list (its own, or one its owner shows) has been clicked (or an
+    /// entry of its owner's list picked with Return).</summary>
     internal class RibbonGroupsDropDown : Control, IMessageFilter
     {
         readonly List<RibbonGroup> groups;
@@ -325,14 +326,15 @@ namespace C1.Win.C1Ribbon
             SetStyle(ControlStyles.ResizeRedraw | ControlStyles.OptimizedDoubleBuffer | ControlStyles.AllPaintingInWmPaint, true);
         }
 
-        /// <summary>Watching once a menu whose owner shows a list of its own was clicked: a click outside the drop-down (a pick
-        /// in that list) closes it when handled.</summary>
+        /// <summary>Watching once a menu whose owner shows a list of its own was clicked: a click outside the drop-down or a
+        /// Return (a pick in that list) closes it when handled.</summary>
         public bool PreFilterMessage(ref Message m)
         {
             Form form = IsDisposed ? null : FindForm();
-            bool outside = form != null && m.Msg == 0x202 && FromHandle(m.HWnd)?.FindForm() != form;    // WM_LBUTTONUP
-            if (form == null || outside) Application.RemoveMessageFilter(this);
-            if (outside) form.BeginInvoke(new Action(() => { if (!form.IsDisposed) form.Close(); }));
+            bool picked = form != null && (m.Msg == 0x202 && FromHandle(m.HWnd)?.FindForm() != form    // WM_LBUTTONUP
+                || m.Msg == 0x100 && (Keys)(int)m.WParam == Keys.Return);                                // WM_KEYDOWN
+            if (form == null || picked) Application.RemoveMessageFilter(this);
+            if (picked) form.BeginInvoke(new Action(() => { if (!form.IsDisposed) form.Close(); }));
             return false;
         }
 

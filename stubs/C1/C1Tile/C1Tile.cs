@@ -204,7 +204,8 @@ namespace C1.Win.C1Tile
 
     /// <summary>
     /// The tile control: groups of tiles laid out in cells (CellWidth x CellHeight, CellSpacing apart)
-    /// along the Orientation; each tile is drawn plainly with its texts, then its Paint event is raised.
+    /// along the Orientation; each tile is drawn plainly with its texts (those its template's text elements select, each at
+    /// the element's margin; without a template its first four, joined), then its Paint event is raised.
     /// </summary>
     public class C1TileControl : Control
     {
@@ -252,10 +253,14 @@ namespace C1.Win.C1Tile
 
         public void InvalidateTiles() => Invalidate();
 
-        /// <summary>Reads templates (Template elements with Name and element children, margins as "l,t,r,b") from an XML stream.</summary>
+        /// <summary>Reads the cell size (CellWidth, CellHeight, CellSpacing of the root) and templates (Template elements with Name
+        /// and element children, margins as "l,t,r,b") from an XML stream.</summary>
         public void LoadXml(Stream stream)
         {
             XDocument doc = XDocument.Load(stream);
+            CellWidth = (int?)doc.Root.Attribute("CellWidth") ?? CellWidth;
+            CellHeight = (int?)doc.Root.Attribute("CellHeight") ?? CellHeight;
+            CellSpacing = (int?)doc.Root.Attribute("CellSpacing") ?? CellSpacing;
             foreach (XElement te in doc.Descendants().Where(e => e.Name.LocalName == "Template"))
             {
                 var t = new Template { Name = (string)te.Attribute("Name") ?? "", Description = (string)te.Attribute("Description") ?? "" };
@@ -343,7 +348,10 @@ namespace C1.Win.C1Tile
                     Color fore = t == hot && !HotForeColor.IsEmpty ? HotForeColor : t.ForeColor.IsEmpty ? ForeColor : t.ForeColor;
                     using (var b = new SolidBrush(back)) g.FillRectangle(b, r);
                     string text = string.Join("\n", new[] { t.Text, t.Text1, t.Text2, t.Text3 }.Where(s => !string.IsNullOrEmpty(s)));
-                    using (var b = new SolidBrush(fore)) g.DrawString(text, Font, b, r);
+                    using (var b = new SolidBrush(fore))
+                        if (t.Template == null) g.DrawString(text, Font, b, r);
+                        else foreach (TextElement te in TextElements(t.Template.Elements))     // each where its margin puts it in the tile
+                            g.DrawString(Texts(t)[te.TextSelector], Font, b, new RectangleF(r.X + te.Margin.Left, r.Y + te.Margin.Top, r.Width - te.Margin.Left, r.Height - te.Margin.Top));
                     var state = g.Save();
                     g.SetClip(r);
                     t.RaisePaint(new PaintEventArgs(g, r));
@@ -351,6 +359,9 @@ namespace C1.Win.C1Tile
                 }
             }
         }
+
+        static string[] Texts(Tile t) => new[] { t.Text, t.Text1, t.Text2, t.Text3, t.Text4, t.Text5, t.Text6, t.Text7, t.Text8, t.Text9 };
+        static IEnumerable<TextElement> TextElements(IEnumerable<BaseElement> els) => els.SelectMany(e => e is TextElement te ? new[] { te } : TextElements(e.Children));
 
         protected override void OnMouseMove(MouseEventArgs e)
         {

@@ -334,6 +334,35 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.Equal(10 * 50 + 5 * 20, total.PortItemSymbol.Paid, 3);
 		}
 
+		// the portfolio shown as chart tiles: each symbol's tile is laid out by its tile definition and paints its chart at the definition's size, with no error
+		[Fact]
+		public void ChartTiles_PaintEachSymbolsChart()
+		{
+			var port = new PortfolioSimple("Charted") { StreamerID = "YAHOO", QuotesActive = true };
+			MTSettings.Portfolios.Add(port);
+			port.AddSymbol(new PortItem("ACME"), true);
+			port.AddSymbol(new PortItem("GLOBX"), true);
+			var grid = Open(port, false);
+			Assert.True(Pump(() => Rows(grid)().Count(q => q.SymbolData?.Last > 0) == 2), "quotes in both rows");
+			win.Invoke((Action)(() => grid.SetDisplayType(BaseQuoteGridDisplayType.TileSimpleChart, true)));   // as the Display Type menu's pick
+			Func<List<QuoteTile>> tiles = () => (List<QuoteTile>)win.Invoke((Func<List<QuoteTile>>)(() => grid.TileControl.Groups.SelectMany(g => g.Tiles).OfType<QuoteTile>().ToList()));
+			Assert.True(Pump(() => tiles().Count == 2), "a tile per symbol");
+			Assert.All(tiles(), t => Assert.NotNull(t.Template));
+
+			int thread = (int)win.Invoke((Func<int>)(() => Thread.CurrentThread.ManagedThreadId));
+			var errors = new List<string>();
+			MTError.OnErrorHandler onError = e => { if (Thread.CurrentThread.ManagedThreadId == thread) lock (errors) errors.Add(e.Details); };
+			MTError.OnError += onError;
+			try
+			{
+				win.Invoke((Action)(() => { var tc = grid.TileControl; using (var bmp = new System.Drawing.Bitmap(tc.Width, tc.Height))
+					tc.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height)); }));
+			}
+			finally { MTError.OnError -= onError; }
+			Assert.Empty(errors);
+			Assert.All(tiles(), t => Assert.Equal(new System.Drawing.Size(147, 64), ((QuoteRowManager)t.Tag).Chart.ChartSize));
+		}
+
 		// another window's thread ending (its exit frees the pens, brushes and fonts Paintbox handed out) leaves this grid's styles whole: its live rows paint without errors
 		[Fact]
 		public void Grid_PaintsItsLiveRows_AfterAnotherWindowsThreadEnds()

@@ -34,6 +34,17 @@ namespace PRIRONOR
         {
             _optionGreekNextUpdate.Clear();
         }
+        /// <summary>The chart manager has drawn a row's chart again: its cell or tile is painted with it.</summary>
+        private void ChartManager_ChartUpdated(ChartInlineChart chart)
+        {
+            UIPost((a) =>
+            {
+                if (IsDisposed) return;
+                QuoteRowManager qrm = GetChartQRMs().Find(q => q.Chart == chart);
+                if (qrm != null) UpdateChart(qrm);
+            }, null);
+        }
+
         public void UpdateChart(QuoteRowManager QRM)
         {
             if (QRM != null && QRM.Row != null && QRM.Chart != null)

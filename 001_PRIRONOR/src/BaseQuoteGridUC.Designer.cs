@@ -307,6 +307,7 @@ namespace PRIRONOR
             GridDropHandler = baseGridDropHandler;
             DDManager = new MTDragDropManager(this);
             ChartManager = new ChartInlineChartManager();
+            ChartManager.ChartUpdated += ChartManager_ChartUpdated;
             TimeConvert = TimeConverterFactory.GetTimeConverter(MTSettings.DisplayTimeZoneID);
 
             DelayedActionSymbolResize = new MTDelayedAction(200, "BaseQuoteGridUC.SymbolResize") { GetSyncContext = GetSyncContext };

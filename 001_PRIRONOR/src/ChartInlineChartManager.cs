@@ -7,8 +7,8 @@ namespace PRIRONOR
 {
     /// <summary>
     /// Brings a grid's or tile view's inline charts up to date off the UI thread: charts whose
-    /// NeededUpdate is set are queued (each once) and a worker thread runs their UpdateChartData, so the
-    /// next paint finds the candles ready.
+    /// NeededUpdate is set are queued (each once) and a worker thread runs their UpdateChartData and draws
+    /// their image, then tells ChartUpdated, so the cell or tile is painted again with it.
     /// </summary>
     public class ChartInlineChartManager : IDisposable
     {
@@ -21,6 +21,9 @@ namespace PRIRONOR
         public ChartInlineChartManager()
         {
         }
+
+        /// <summary>Raised on the manager's thread when a chart's image has been drawn again from its data.</summary>
+        public event Action<ChartInlineChart> ChartUpdated;
 
         /// <summary>Queues a chart for its update; a chart already waiting is not queued twice.</summary>
         public void Add(ChartInlineChart chart)
@@ -60,7 +63,11 @@ namespace PRIRONOR
                 try
                 {
                     if (chart.NeededUpdate != ChartInlineChart.UpdateType.None)
+                    {
                         chart.UpdateChartData();
+                        chart.CreateChart();        // the image its cell or tile draws
+                        if (chart.ChartImage != null) ChartUpdated?.Invoke(chart);
+                    }
                 }
                 catch (Exception ex)
                 {

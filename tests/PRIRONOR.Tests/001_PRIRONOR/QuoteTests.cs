@@ -361,6 +361,7 @@ namespace PRIRONOR.Tests.Quotes
 			finally { MTError.OnError -= onError; }
 			Assert.Empty(errors);
 			Assert.All(tiles(), t => Assert.Equal(new System.Drawing.Size(147, 64), ((QuoteRowManager)t.Tag).Chart.ChartSize));
+			Assert.True(Pump(() => tiles().All(t => ((QuoteRowManager)t.Tag).Chart.ChartImage != null)), "each tile's chart drawn");
 		}
 
 		// another window's thread ending (its exit frees the pens, brushes and fonts Paintbox handed out) leaves this grid's styles whole: its live rows paint without errors

@@ -669,18 +669,21 @@ namespace PRIRONOR
                             if (qrm.Chart is null)
                                 continue;
 
-                            if (IsHist)
+                            lock (qrm.Chart.ChartRecalcLock)    // not while the chart manager updates it
                             {
-                                qrm.Chart.Historical = IsHist;
-                                qrm.Chart.Period = _inlineChartPeriod;
-                            }
-                            else
-                            {
-                                qrm.Chart.Period = _inlineChartPeriod;
-                                qrm.Chart.Historical = IsHist;
-                            }
+                                if (IsHist)
+                                {
+                                    qrm.Chart.Historical = IsHist;
+                                    qrm.Chart.Period = _inlineChartPeriod;
+                                }
+                                else
+                                {
+                                    qrm.Chart.Period = _inlineChartPeriod;
+                                    qrm.Chart.Historical = IsHist;
+                                }
 
-                            qrm.Chart.NeededUpdate = updateType;
+                                qrm.Chart.NeededUpdate = updateType;
+                            }
                             NeededReset = true;
                         }
                     }

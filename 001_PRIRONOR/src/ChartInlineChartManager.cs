@@ -62,12 +62,15 @@ namespace PRIRONOR
                 }
                 try
                 {
-                    if (chart.NeededUpdate != ChartInlineChart.UpdateType.None)
-                    {
-                        chart.UpdateChartData();
-                        chart.CreateChart();        // the image its cell or tile draws
-                        if (chart.ChartImage != null) ChartUpdated?.Invoke(chart);
-                    }
+                    bool drawn = false;
+                    lock (chart.ChartRecalcLock)    // a new period is set under it too, so it is not cleared unhandled
+                        if (chart.NeededUpdate != ChartInlineChart.UpdateType.None)
+                        {
+                            chart.UpdateChartData();
+                            chart.CreateChart();        // the image its cell or tile draws
+                            drawn = chart.ChartImage != null;
+                        }
+                    if (drawn) ChartUpdated?.Invoke(chart);
                 }
                 catch (Exception ex)
                 {

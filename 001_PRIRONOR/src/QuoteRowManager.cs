@@ -197,7 +197,7 @@ namespace PRIRONOR
                 host.TotalUpdate();
                 if (Chart != null)
                 {
-                    Chart.NeededUpdate = ChartInlineChart.UpdateType.Update;
+                    if (Chart.NeededUpdate < ChartInlineChart.UpdateType.Update) Chart.NeededUpdate = ChartInlineChart.UpdateType.Update;   // a full one asked for (a new period) stays
                     host.UpdateChart(this);
                 }
                 if (Pressure.Visible) UpdatePressure();

@@ -653,6 +653,7 @@ namespace PRIRONOR
 								return false;
 							}
 							if (ForDetailed) TranspBackColor = DetailedBack;
+							LastNumChartCandles = 1;    // until the candles are drawn: a chart cleared for want of them is drawn in full next time
 							if (ChartCandles == null)
 							{
 								g.Clear(TranspBackColor);

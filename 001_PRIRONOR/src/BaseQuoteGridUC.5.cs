@@ -34,14 +34,17 @@ namespace PRIRONOR
         {
             _optionGreekNextUpdate.Clear();
         }
-        /// <summary>The chart manager has drawn a row's chart again: its cell or tile is painted with it.</summary>
+        /// <summary>The chart manager has brought a row's chart up to date: its image is drawn again here, on the
+        /// UI thread (text drawn on another thread beside it can crash Mono's drawing), and its cell or tile painted with it.</summary>
         private void ChartManager_ChartUpdated(ChartInlineChart chart)
         {
             UIPost((a) =>
             {
                 if (IsDisposed) return;
                 QuoteRowManager qrm = GetChartQRMs().Find(q => q.Chart == chart);
-                if (qrm != null) UpdateChart(qrm);
+                if (qrm == null) return;
+                lock (chart.ChartRecalcLock) chart.CreateChart();
+                UpdateChart(qrm);
             }, null);
         }
 

@@ -7,8 +7,8 @@ namespace PRIRONOR
 {
     /// <summary>
     /// Brings a grid's or tile view's inline charts up to date off the UI thread: charts whose
-    /// NeededUpdate is set are queued (each once) and a worker thread runs their UpdateChartData and draws
-    /// their image, then tells ChartUpdated, so the cell or tile is painted again with it.
+    /// NeededUpdate is set are queued (each once) and a worker thread runs their UpdateChartData, then
+    /// tells ChartUpdated, so the cell or tile draws the chart's image again and is painted with it.
     /// </summary>
     public class ChartInlineChartManager : IDisposable
     {
@@ -22,7 +22,7 @@ namespace PRIRONOR
         {
         }
 
-        /// <summary>Raised on the manager's thread when a chart's image has been drawn again from its data.</summary>
+        /// <summary>Raised on the manager's thread when a chart's data has been brought up to date.</summary>
         public event Action<ChartInlineChart> ChartUpdated;
 
         /// <summary>Queues a chart for its update; a chart already waiting is not queued twice.</summary>
@@ -62,15 +62,14 @@ namespace PRIRONOR
                 }
                 try
                 {
-                    bool drawn = false;
+                    bool updated = false;
                     lock (chart.ChartRecalcLock)    // a new period is set under it too, so it is not cleared unhandled
                         if (chart.NeededUpdate != ChartInlineChart.UpdateType.None)
                         {
                             chart.UpdateChartData();
-                            chart.CreateChart();        // the image its cell or tile draws
-                            drawn = chart.ChartImage != null;
+                            updated = true;
                         }
-                    if (drawn) ChartUpdated?.Invoke(chart);
+                    if (updated) ChartUpdated?.Invoke(chart);
                 }
                 catch (Exception ex)
                 {

@@ -53,6 +53,14 @@ namespace PRIRONOR
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
+        /// <summary>A copy of the set's ID, name and colours, with no charts listening to it.</summary>
+        public new ChartColorSet Copy()
+        {
+            var c = (ChartColorSet)base.Copy();
+            c.PropertyChanged = null;
+            return c;
+        }
+
         public override string ToString()
         {
             return Name ?? NodeID ?? base.ToString();

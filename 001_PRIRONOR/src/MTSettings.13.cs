@@ -962,6 +962,7 @@ namespace PRIRONOR
 		}
 
 		public static event PropertyChangedEventHandler UserChartColorSetsChanged;
+		public static void OnUserChartColorSetsChanged() => UserChartColorSetsChanged?.Invoke(null, new PropertyChangedEventArgs(nameof(UserChartColorSets)));
 		public static event PropertyChangedEventHandler TimeFramesChanged;
 		#region Methods
 		/// <summary>

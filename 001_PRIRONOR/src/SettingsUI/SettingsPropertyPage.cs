@@ -241,9 +241,9 @@ namespace PRIRONOR.SettingsUI
 	}
 
 	/// <summary>What charts show and in which colours and styles.</summary>
-	public class SettingsChartsColors : SettingsPropertyPage
+	public class SettingsChartsDisplay : SettingsPropertyPage
 	{
-		public SettingsChartsColors() : base("ChartsDisplay", "Charts - Display") { }
+		public SettingsChartsDisplay() : base("ChartsDisplay", "Charts - Display") { }
 	}
 
 	/// <summary>Option chain sources and display.</summary>

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -178,6 +181,35 @@ namespace PRIRONOR.Tests.Settings
 			string sent = Directory.GetFiles(uploads, "*-4711-*.CPTExport").Single();
 			Assert.Equal("it froze", File.ReadAllText(sent + ".comment.txt"));
 			Assert.Contains(MTSettings.ImportFileEntries(sent), X => X.EndsWith(Path.GetFileName(MTSettings.LogFileName)));
+		}
+
+		// Colors > Edit Color Sets opens the colour sets at the chart's set; a colour of it changed there and applied is what the chart's set shows
+		[Fact]
+		public void EditColorSets_OpensAtTheChartsSet_AppliedColourIsTheSets()
+		{
+			Vendor.SignIn("colors");
+			PRIRONOR.Tests.Charts.SignedIn.AsAppStart();
+			MTSettings.UserChartColorSets.Items.Add(new ChartColorSet() { NodeID = "OTHER", Name = "Other" });
+			MTSettings.UserChartColorSets.Items.Add(new ChartColorSet() { NodeID = "MINE", Name = "Mine" });
+			var chartColors = MTSettings.CurrentApp.GetChartColorSet("MINE");
+			SharedUIThread.Share();
+			SettingsWindow w = null;
+			try
+			{
+				MTSettings.ShowSettingsWindow(typeof(SettingsChartsColors), "MINE");
+				Assert.True(PRIRONOR.Tests.Charts.SignedIn.Pump(() => (w = MTSettings.CurrentSettingsWindow)?.IsHandleCreated == true, 20000));
+				Func<Control, IEnumerable<Control>> all = null;
+				all = c => c.Controls.Cast<Control>().SelectMany(X => all(X).Prepend(X));
+				var grid = all(w).OfType<PropertyGrid>().Single();
+				TypeDescriptor.GetProperties(grid.SelectedObject)["Back1"].SetValue(grid.SelectedObject, Color.Navy);
+				all(w).OfType<Button>().Single(X => X.Text == "Apply").PerformClick();
+				Assert.Equal(Color.Navy, chartColors.Back1);
+			}
+			finally
+			{
+				w?.Close();
+				SharedUIThread.End();
+			}
 		}
 	}
 }

@@ -28,7 +28,7 @@ namespace PRIRONOR
         }
 
         /// <summary>The colours as the indicators take them.</summary>
-        [XmlIgnore]
+        [XmlIgnore, Newtonsoft.Json.JsonIgnore]
         public ChartColorsBase Core
         {
             get { return this; }

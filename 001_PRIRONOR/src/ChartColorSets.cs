@@ -6,10 +6,13 @@ namespace PRIRONOR
 {
 	/// <summary>
 	/// The chart colour sets: the program's (chartcolorsets.xml in the app data) or the user's
-	/// own (<user>_chartcolorsets.xml). Looked up by NodeID or by position.
+	/// own (<user>_chartcolorsets.xml). Looked up by NodeID or by position. Saved as JSON, which
+	/// keeps the colours (the XML serializer writes a Color as an empty element).
 	/// </summary>
 	public class ChartColorSets : MTConfigBase
 	{
+		public ChartColorSets() { SaveFormat = EncodingFormat.JSON; }
+
 		public List<ChartColorSet> Items = new List<ChartColorSet>();
 
 		public int Count => Items.Count;

@@ -38,7 +38,7 @@ namespace PRIRONOR.SettingsUI
 			btNew.Click += (s, e) => AddSet(new ChartColorSet() { Name = "New Colors" });
 			btCopy.Click += (s, e) => { if (Shown != null) { var c = Shown.Copy(); c.Name = "Copy of " + Shown.Name; AddSet(c); } };
 			btDelete.Click += BtDelete_Click;
-			txtName.TextChanged += (s, e) => { if (!Loading && Sets.Contains(Shown)) { Shown.Name = txtName.Text; SetDirty(true); } };
+			txtName.TextChanged += TxtName_TextChanged;
 			Controls.AddRange(new Control[] { lstSets, btNew, btCopy, btDelete, txtName, grid });
 
 			var user = MTSettings.UserChartColorSets;
@@ -87,6 +87,16 @@ namespace PRIRONOR.SettingsUI
 			c.NodeID = "USER" + n;
 			Sets.Add(c);
 			FillList(c);
+			SetDirty(true);
+		}
+
+		private void TxtName_TextChanged(object sender, EventArgs e)
+		{
+			if (Loading || !Sets.Contains(Shown)) return;
+			Shown.Name = txtName.Text;
+			Loading = true;
+			try { lstSets.Items[lstSets.SelectedIndex] = Shown; }
+			finally { Loading = false; }
 			SetDirty(true);
 		}
 

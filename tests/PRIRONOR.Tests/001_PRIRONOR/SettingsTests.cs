@@ -183,7 +183,7 @@ namespace PRIRONOR.Tests.Settings
 			Assert.Contains(MTSettings.ImportFileEntries(sent), X => X.EndsWith(Path.GetFileName(MTSettings.LogFileName)));
 		}
 
-		// Colors > Edit Color Sets opens the colour sets at the chart's set; a colour of it changed there and applied is what the chart's set shows
+		// Colors > Edit Color Sets opens the colour sets at the chart's set; a colour of it changed there and applied is what the chart's set shows, and after the settings are read again
 		[Fact]
 		public void EditColorSets_OpensAtTheChartsSet_AppliedColourIsTheSets()
 		{
@@ -204,6 +204,9 @@ namespace PRIRONOR.Tests.Settings
 				TypeDescriptor.GetProperties(grid.SelectedObject)["Back1"].SetValue(grid.SelectedObject, Color.Navy);
 				all(w).OfType<Button>().Single(X => X.Text == "Apply").PerformClick();
 				Assert.Equal(Color.Navy, chartColors.Back1);
+				MTSettings.Save(true);
+				MTSettings.ClearUserConfig();
+				Assert.Equal(Color.Navy, MTSettings.CurrentApp.GetChartColorSet("MINE").Back1);
 			}
 			finally
 			{

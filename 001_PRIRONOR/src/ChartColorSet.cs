@@ -28,7 +28,7 @@ namespace PRIRONOR
         }
 
         /// <summary>The colours as the indicators take them.</summary>
-        [XmlIgnore]
+        [XmlIgnore, Newtonsoft.Json.JsonIgnore]
         public ChartColorsBase Core
         {
             get { return this; }
@@ -51,6 +51,14 @@ namespace PRIRONOR
         public void OnPropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>A copy of the set's ID, name and colours, with no charts listening to it.</summary>
+        public new ChartColorSet Copy()
+        {
+            var c = (ChartColorSet)base.Copy();
+            c.PropertyChanged = null;
+            return c;
         }
 
         public override string ToString()

@@ -177,6 +177,7 @@ namespace PRIRONOR
                         // series is ever drawn.
                         switch (ChartType)
                         {
+                            case MTChartType.Line:
                             case MTChartType.TickUp:
                             case MTChartType.TickAll:
                                 Charts.MainSeries = MainTick;
@@ -206,6 +207,11 @@ namespace PRIRONOR
                                         MainCandle.BoxSize = ChartFreq.Value;
                                         MainCandle.VbPCandles = null; // this doesn't call SetCloseVbPColor, but data gets updated to repaint soon so don't worry
                                         break;
+                                    case MTChartType.OHLC:
+                                    case MTChartType.Tick_OHLC:
+                                    case MTChartType.Volume_OHLC:
+                                    case MTChartType.Range_OHLC:
+                                    case MTChartType.Kase_OHLC:
                                     case MTChartType.MidPoint:
                                         MainCandle.ShowOpen = true;
                                         MainCandle.Style = CandleStyles.CandleBar;

@@ -95,6 +95,15 @@ namespace PRIRONOR
 							case MTChartType.TACandle:
 							case MTChartType.Tradingview:
 							case MTChartType.VbP:
+							case MTChartType.Tick_Candlestick:
+							case MTChartType.Tick_OHLC:
+							case MTChartType.Volume_Candlestick:
+							case MTChartType.Volume_OHLC:
+							case MTChartType.Range_Candlestick:
+							case MTChartType.Range_OHLC:
+							case MTChartType.Kase_Candlestick:
+							case MTChartType.Kase_OHLC:
+							case MTChartType.PandF:
 								// A series with fewer than 3 points is always rebuilt, because the
 								// incremental path needs existing points to patch.
 								if (MainCandle.Count < 3)
@@ -107,6 +116,7 @@ namespace PRIRONOR
 									FullRecalc = true;
 								}
 								break;
+							case MTChartType.Line:
 							case MTChartType.Tick:
 							case MTChartType.ColoredTick:
 								if (MainTick.Count < 3)
@@ -216,6 +226,15 @@ namespace PRIRONOR
 								case MTChartType.TACandle:
 								case MTChartType.Tradingview:
 								case MTChartType.VbP:
+								case MTChartType.Tick_Candlestick:
+								case MTChartType.Tick_OHLC:
+								case MTChartType.Volume_Candlestick:
+								case MTChartType.Volume_OHLC:
+								case MTChartType.Range_Candlestick:
+								case MTChartType.Range_OHLC:
+								case MTChartType.Kase_Candlestick:
+								case MTChartType.Kase_OHLC:
+								case MTChartType.PandF:
 									if (ChartData.ChartCandles == null)
 									{
 										return;
@@ -233,6 +252,7 @@ namespace PRIRONOR
 											MainCandle.Add((double)t, c.Open, c.High, c.Low, c.Close, c.Boxsize);
 									}
 									break;
+								case MTChartType.Line:
 								case MTChartType.Tick:
 									if (ChartData.ChartCandles == null)
 									{
@@ -318,6 +338,15 @@ namespace PRIRONOR
 								case MTChartType.TACandle:
 								case MTChartType.Tradingview:
 								case MTChartType.VbP:
+								case MTChartType.Tick_Candlestick:
+								case MTChartType.Tick_OHLC:
+								case MTChartType.Volume_Candlestick:
+								case MTChartType.Volume_OHLC:
+								case MTChartType.Range_Candlestick:
+								case MTChartType.Range_OHLC:
+								case MTChartType.Kase_Candlestick:
+								case MTChartType.Kase_OHLC:
+								case MTChartType.PandF:
 									// The last plotted bar's index is used to index ChartCandles.
 									// This holds because the check above forces a full recalc
 									// whenever MainCandle has more points than ChartCandles.
@@ -398,6 +427,7 @@ namespace PRIRONOR
 									}
 									break;
 								// update single price in Tick chart
+								case MTChartType.Line:
 								case MTChartType.Tick:
 									int lastMainTickIndex = MainTick.Count - 1;
 

@@ -469,6 +469,8 @@ namespace Steema.TeeChart.Styles
 				int yo = v.CalcYPosValue(OpenValues[i]), yh = v.CalcYPosValue(HighValues[i]);
 				int yl = v.CalcYPosValue(LowValues[i]), yc = v.CalcYPosValue(CloseValues[i]);
 				var c = CloseValues[i] >= OpenValues[i] ? UpCloseColor : DownCloseColor;
+				// SolidAndHollow: up candles hollow, down candles filled
+				bool hollow = Hollow || (SolidAndHollow && CloseValues[i] > OpenValues[i]);
 				if (i < Colors.Count && !Colors[i].IsEmpty) c = Colors[i];
 				using (var pen = new Pen(Style == CandleStyles.CandleStick && !WicksSameColor ? HighLowPen.Color : c, ThickerWicks ? 2 : 1))
 				{
@@ -476,8 +478,8 @@ namespace Steema.TeeChart.Styles
 					if (Style == CandleStyles.CandleStick)
 					{
 						var body = Rectangle.FromLTRB(x - w / 2, Math.Min(yo, yc), x - w / 2 + w, Math.Max(Math.Max(yo, yc), Math.Min(yo, yc) + 1));
-						using (var b = new SolidBrush(c)) if (!Hollow) gr.FillRectangle(b, body);
-						if (w > ShowOutlineLimit || Hollow) gr.DrawRectangle(Hollow ? pen : Pen.DrawingPen, body);
+						using (var b = new SolidBrush(c)) if (!hollow) gr.FillRectangle(b, body);
+						if (w > ShowOutlineLimit || hollow) gr.DrawRectangle(hollow ? pen : Pen.DrawingPen, body);
 					}
 					else
 					{

@@ -53,7 +53,7 @@ namespace PRIRONOR.Charting
         public HistQuote PrevHistQuote;
         public List<DayLabel> DayLabels = new List<DayLabel>();
 
-        /// <summary>Intraday: ticks per candle (time), count per candle (tick/volume charts) or box size × 1,000,000.</summary>
+        /// <summary>Intraday: ticks per candle (time), count per candle (tick/volume charts), minutes (volume-by-price) or box size × 1,000,000.</summary>
         public long CandleSize = TimeSpan.TicksPerMinute;
         /// <summary>Historical candle size (days, weeks, months ...), and the chosen frequency of range charts.</summary>
         public ChartFrequency HistCandleSize = new ChartFrequency(1, MTChartFreqType.Days);
@@ -219,7 +219,7 @@ namespace PRIRONOR.Charting
             get { return Symbol != null && Symbol.IsCryptoCurrency && Symbol.Symbol.EndsWith("BTC"); }
         }
 
-        private enum CandleKind { Time, TickCount, VolumeCount, Range, Renko, PointFigure }
+        private enum CandleKind { Time, TickCount, VolumeCount, Range, Renko, PointFigure, VbP }
 
         private CandleKind Kind
         {
@@ -243,6 +243,8 @@ namespace PRIRONOR.Charting
                         return CandleKind.Renko;
                     case MTChartType.PandF:
                         return CandleKind.PointFigure;
+                    case MTChartType.VbP_Candles:
+                        return CandleKind.VbP;
                     default:
                         return CandleKind.Time;
                 }
@@ -549,6 +551,16 @@ namespace PRIRONOR.Charting
                 case CandleKind.PointFigure:
                     AddPointFigure(tickIndex, oi, origTicks, price, volume);
                     break;
+                case CandleKind.VbP:
+                    {
+                        // volume-by-price candles span CandleSize minutes and are plotted by their number
+                        long size = Math.Max(1, CandleSize) * TimeSpan.TicksPerMinute;
+                        if (ChartCandles.Count > 0 && ChartCandles[ChartCandles.Count - 1].OrigTimestamp == origTicks / size * size)
+                            AddToLast(tickIndex, origTicks, price, volume);
+                        else
+                            ChartCandles.Add(NewCandle(tickIndex, oi, origTicks / size * size, price, volume));
+                        break;
+                    }
             }
         }
 

@@ -234,7 +234,6 @@ namespace PRIRONOR.Shared
         // Kinds the program's files name that no member above covers.
         TimeFrame = 15,
         Bars = 16,
-        PercentOpen = 17,
         ATR = 18,
         HalfYear = 19,
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
@@ -244,8 +243,9 @@ namespace PRIRONOR.Shared
         Minute = Time,
         Ticks = Tick,
         Ticker = Tick,
-        Points = Range,
+        Points = Volume,
         PercentRange = Range,
+        PercentOpen = Range,
         ByBoxSize = BoxSize,
         RenkoKagi = BoxSize,
         Renko = BoxSize,

@@ -352,6 +352,29 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal("Box Size: 0.25", Menu("ribFreq").Text);
 		}
 
+		// a chart type picked in the ribbon's list fills the main series with its candles: Tick OHLC as bars, and VbP Candles (plotted
+		// by number), whose indicators end so the chart answers again
+		[Fact]
+		public void RibbonChartType_TickOHLCAndVbP_DrawTheirCandles()
+		{
+			var layout = MTSettings.CurrentApp.Layout_BuildInitial(new PRIRONOR.Config.MTConfigList<PRIRONOR.Config.MTLayoutBase>()).OfType<MTLayoutChart>().Single(l => l.Type == typeof(ChartWindowIntraday));
+			layout.Symbol = new MTSymbol("AAPL");
+			layout.SymbolLinkColor = MTLinkColor.None;
+			var w = ShownChart(layout);
+			Call(w, "PopulateRibChartTypes");
+			var list = (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField("ribChartType", SignedIn.Any).GetValue(w);
+			var main = (Candle)typeof(ChartWindow).GetField("MainCandle", SignedIn.Any).GetValue(w);
+			foreach (var type in new[] { MTChartType.Tick_OHLC, MTChartType.VbP_Candles })
+			{
+				list.Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => Equals(b.Tag, type)).PerformClick();
+				Assert.True(SignedIn.Pump(() => w.ChartData.ChartType == type && main.Count > 0 && main.Count == w.ChartData.ChartCandles.Count), type + " drawn");
+				Assert.Equal(CandleStyles.CandleBar, main.Style);
+			}
+			bool answered = false;
+			w.BeginInvoke((Action)(() => answered = true));
+			Assert.True(SignedIn.Pump(() => answered), "the chart answers");
+		}
+
 		// a line drawn with the mouse is on the chart again after its layout is saved to a file and opened
 		[Fact]
 		public void Drawing_SurvivesLayoutSaveAndReopen()

@@ -375,11 +375,12 @@ namespace PRIRONOR
         private int lastw = 0;
         private int lasth = 0;
         private string LastText = "";
+        private string LastFamily = "";
         /// <summary>
         /// Finds the largest whole point size at which Text fits width by height. The search starts
         /// from the fontsize field, so it resumes from the previous result. It grows while the text
         /// fits. Once it has grown, the first overflow steps back one size and stops. If it only
-        /// shrinks, it stops at a minimum of 2. The result is cached on width, height and Text
+        /// shrinks, it stops at a minimum of 2. The result is cached on width, height, Text and family
         /// unless Forced is true. Empty or null text returns the current size unchanged.
         /// </summary>
         private Font GetFontSize(Graphics g, string Text, FontFamily FontFamily, int width, int height, bool Forced = false)
@@ -393,11 +394,12 @@ namespace PRIRONOR
 
             // The stored fontsize is reused as-is when nothing changed, so repeated paints do not
             // re-measure.
-            if (Forced || width != lastw || height != lasth || LastText != Text)
+            if (Forced || width != lastw || height != lasth || LastText != Text || LastFamily != FontFamily.Name)
             {
                 lasth = height;
                 lastw = width;
                 LastText = Text;
+                LastFamily = FontFamily.Name;
 
                 bool LastWasTooSmall = false;
                 while (true)

@@ -299,11 +299,13 @@ namespace PRIRONOR
             {
                 if (MouseActionChart != null) MouseActionChart.Capture = false;
 
-                // a click without a drag: a horizontal line or a text box is placed where clicked
+                // a click without a drag: a horizontal line is placed where clicked, the Text tool opens the box its text is typed in
                 if (PendingDrawingItem)
                 {
                     PendingDrawingItem = false;
-                    if (e.Button == MouseButtons.Left && (SelectedDrawType == DrawType.HLine || SelectedDrawType == DrawType.Text))
+                    if (e.Button == MouseButtons.Left && SelectedDrawType == DrawType.Text)
+                        bew();
+                    else if (e.Button == MouseButtons.Left && SelectedDrawType == DrawType.HLine)
                     {
                         if (MouseActionChart == null) MouseActionChart = sender as TChart;
                         StartDrawItem();
@@ -402,7 +404,7 @@ namespace PRIRONOR
             {
                 bool zeroSize = item.RelevantCoords > 1 && !(item is ChartDrawItem_HLine) &&
                     Math.Abs(item.PixelCoord[0].X - item.PixelCoord[1].X) < 2 && Math.Abs(item.PixelCoord[0].Y - item.PixelCoord[1].Y) < 2;
-                if (DrawingItemNum == -1 && zeroSize && !(item is ChartDrawItem_Text))
+                if (DrawingItemNum == -1 && zeroSize)
                 {
                     // a click that made no shape adds nothing
                     ci.RefreshOverlay(false);

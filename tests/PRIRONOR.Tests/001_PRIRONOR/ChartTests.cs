@@ -465,7 +465,7 @@ namespace PRIRONOR.Tests.Charts
 			Call(w, "mainChart_MouseDown", chart, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
 			Call(w, "mainChart_MouseMove", chart, new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
 			Call(w, "mainChart_MouseUp", chart, new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
-			return w.Charts[0].ChartDrawItems.Last();
+			return w.Charts[0].ChartDrawItems.LastOrDefault();
 		}
 
 		// two words typed into a text drawing's editor become its text on the chart
@@ -487,6 +487,23 @@ namespace PRIRONOR.Tests.Charts
 				Assert.True(SignedIn.Pump(() => text.Text == "Hello world"), text.Text);
 			}
 			finally { host.Close(); }
+		}
+
+		// a click with the Text tool opens the box its words are typed in, and Return places a text drawing that holds them in a box of their size
+		[Fact]
+		public void TextDrawing_PlacedByAClick_ShowsItsWords()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			var r = w.Charts[0].TheChart.Chart.AdjustedChartRect;
+			var at = new System.Drawing.Point(r.Left + 60, r.Top + 60);
+			Cursor.Position = w.Charts[0].TheChart.PointToScreen(at); // the box opens where the mouse was pressed
+			DrawWithMouse(w, DrawType.Text, at, at);
+			var box = (TextBox)typeof(ChartWindow).GetField("txtFixed", SignedIn.Any).GetValue(w);
+			box.Text = "Hi there"; // typed, then Return places it
+			typeof(Control).GetMethod("OnKeyPress", SignedIn.Any).Invoke(box, new object[] { new KeyPressEventArgs('\r') });
+			var text = w.Charts[0].ChartDrawItems.Last();
+			Assert.Equal("Hi there", text.Text);
+			Assert.True(text.PixelCoord[1].X - text.PixelCoord[0].X > 10 && text.PixelCoord[1].Y - text.PixelCoord[0].Y > 5, $"{text.PixelCoord[0]} {text.PixelCoord[1]}");
 		}
 
 		// a triangle drawn with the mouse has its third corner where the mouse code puts it (at the second's time, the first's price), not at the chart's corner

@@ -343,13 +343,17 @@ namespace PRIRONOR
             if (PRIRONOR.Util.MTLogging.Level(100)) Debug.WriteLine($"EDIT HOST - tsdd_Closing reason: {e.CloseReason}");
             // On Mono the open drop-down gets the keys first, and Return clicks its one item, this
             // form, closing it before the control being edited has taken the typed value. That
-            // control is given the Return first, so the close applies what was typed.
+            // control is given the Return first, so the close applies what was typed. An error box it
+            // shows for a value it refuses takes the focus; as for an open list, that does not close
+            // the drop-down a second time inside this close.
             if (e.CloseReason == ToolStripDropDownCloseReason.ItemClicked && !HostInitiatedClose)
             {
                 Control c = this;
                 while (c is ContainerControl && ((ContainerControl)c).ActiveControl != null) c = ((ContainerControl)c).ActiveControl;
                 Message m = Message.Create(c.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);
+                InListDropdown = true;
                 c.PreProcessMessage(ref m);
+                InListDropdown = false;
             }
             if (InListDropdown)
             {

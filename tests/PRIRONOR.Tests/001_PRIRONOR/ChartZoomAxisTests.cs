@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using PRIRONOR.Shared;
+using PRIRONOR.Util;
 using Xunit;
 
 namespace PRIRONOR.Tests.Charts
@@ -106,6 +107,39 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => AxisEditor(w) == null && w.Charts[0].ChartAxes[0].ChartYMax == 120, 3000),
 				w.Charts[0].ChartAxes[0].ChartYMin + " " + w.Charts[0].ChartAxes[0].ChartYMax);
 			Assert.Equal(90, w.Charts[0].ChartAxes[0].ChartYMin);
+		}
+
+		// a blank AbsFrom taken by Return is refused in the grid's error box, whose coming closes the drop-down a second time inside
+		// its own close on Mono; after the box's OK the editor is closed once, with nothing applied to it after, and opens again
+		[Fact]
+		public void BlankAbsFromRefusedOnReturn_TheEditorClosesOnce_AndOpensAgain()
+		{
+			var w = ShownChart(OneDay());
+			var host = AxisSettingsOfTheXAxisMenu(w);
+			var grid = host.Editor.Controls.OfType<PropertyGrid>().Single();
+			grid.SelectedGridItem = grid.SelectedGridItem.Parent.GridItems.Cast<GridItem>().Single(g => g.Label == "AbsFrom");
+			var edit = Edits(grid).OfType<TextBox>().Single(t => t.Visible);
+			edit.Focus();
+			edit.Text = "";
+			host.tsch.Select();
+			var errors = new System.Collections.Generic.List<string>();
+			MTError.OnErrorHandler onError = e => errors.Add(e.Details + e.Exception);
+			bool refused = false;
+			MTError.OnError += onError;
+			try
+			{
+				using (var timer = new Timer { Interval = 50 })
+				{
+					timer.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Properties Window").ToList()) { refused = true; box.AcceptButton.PerformClick(); } };
+					timer.Start();
+					var m = Message.Create(host.tsdd.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);
+					host.tsdd.PreProcessMessage(ref m);
+					Assert.True(SignedIn.Pump(() => refused && AxisEditor(w) == null), "refused and closed");
+				}
+			}
+			finally { MTError.OnError -= onError; }
+			Assert.Empty(errors);
+			AxisSettingsOfTheXAxisMenu(w).Close();
 		}
 
 		static System.Collections.Generic.IEnumerable<Control> Edits(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Edits(x)));

@@ -669,8 +669,9 @@ namespace PRIRONOR {
 
                     // Cached grid and separator lines are reused only when nothing forces a
                     // redraw, the x range is unchanged, and the pixel width is unchanged.
-                    // Otherwise the separators, grid and labels are rebuilt and the range is
-                    // recorded for the next comparison.
+                    // Otherwise the separators, grid and labels are rebuilt and the range of the
+                    // axis they were laid out on is recorded for the next comparison: a paint
+                    // before the axis takes a new range keeps nothing.
                     if (!ShouldRedrawVertScale && (GridLines.Count != 0 ||
                                                    DayLines.Count != 0 ||
                                                    SessionLines.Count != 0) &&
@@ -697,8 +698,8 @@ namespace PRIRONOR {
                         }
                         CalcVertGridAndLabels(chart.Chart, g);
                         DrawVertGrid(chart.Chart, g, Lines: true);
-                        Charts.LastXMin = Charts.ChartXMin;
-                        Charts.LastXMax = Charts.ChartXMax;
+                        Charts.LastXMin = chart.Axes.Bottom.Minimum;
+                        Charts.LastXMax = chart.Axes.Bottom.Maximum;
                         Charts.LastChartPixelWidth = chart.Width;
                         spot = 6;
                     }

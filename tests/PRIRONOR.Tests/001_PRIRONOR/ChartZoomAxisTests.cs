@@ -142,6 +142,29 @@ namespace PRIRONOR.Tests.Charts
 			AxisSettingsOfTheXAxisMenu(w).Close();
 		}
 
+		// a Period preset picked in the ribbon's list shows its own span at once, time labels too: after "30 minutes" the labels of the
+		// last 10 minutes, the pick before, are not kept (on 30 one-minute bars)
+		[Fact]
+		public void PeriodPicked_ShowsItsOwnSpanAndLabels()
+		{
+			var w = ShownChart(OneDay());
+			Call(w, "PopulateRibPeriod");
+			var menu = (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField("ribPeriod", SignedIn.Any).GetValue(w);
+			var grid = (System.Collections.IList)typeof(ChartWindow).GetField("GridLines", SignedIn.Any).GetValue(w);
+			foreach (var minutes in new[] { 10, 30 })
+			{
+				Call(w, "RibPeriod_Click", menu.Items.Cast<C1.Win.C1Ribbon.RibbonItem>().Single(b => b.Text == minutes + " minutes"), EventArgs.Empty);
+				var axis = w.Charts[0].TheChart.Axes.Bottom;
+				double labelled() // minutes between the first and the last time label
+				{
+					var d = grid.Cast<object>().Select(g => (DateTime)g.GetType().GetField("date").GetValue(g)).ToList();
+					return d.Count == 0 ? 0 : (d.Max() - d.Min()).TotalMinutes;
+				}
+				Assert.True(SignedIn.Pump(() => Math.Abs(axis.Maximum - axis.Minimum - minutes * 60000) < 60000 && labelled() >= minutes / 2 && labelled() <= minutes),
+					$"{minutes}: span {(axis.Maximum - axis.Minimum) / 60000} min, labels over {labelled()} min");
+			}
+		}
+
 		static System.Collections.Generic.IEnumerable<Control> Edits(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Edits(x)));
 	}
 }

@@ -86,7 +86,7 @@ namespace PRIRONOR
         internal MTLinkColor _traceLinkColor = MTLinkColor.None;
         internal bool ChartPFCombine;
         internal ChartPeriod LastCustPeriod;
-        internal ChartFrequency LastCustFrequency;
+        internal ChartFrequency LastCustFrequency = new ChartFrequency();
         internal ChartPeriod FlushRightPeriod;
         internal ChartPeriod SaveChartPeriod = new ChartPeriod();
         internal ChartPeriod custPeriodValue;

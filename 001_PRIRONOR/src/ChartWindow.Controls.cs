@@ -195,6 +195,7 @@ namespace PRIRONOR
 
             Borrow = new ChartBorrowIcon(this);
             Borrow.Changed += Borrow_Changed;
+            ChartTypeChanged += ChartWindow_ChartTypeChanged;
 
             TraceLinkObject = new MTLinkTraceObject();
             TraceLinkObject.ValueChanged += TraceLinkObject_ValueChanged;

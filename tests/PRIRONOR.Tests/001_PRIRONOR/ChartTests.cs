@@ -443,6 +443,20 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => answered), "the chart answers");
 		}
 
+		// a chart switched to Tick Candle on the ribbon lists tick counts in its Frequency list, not the minutes of its candles before
+		[Fact]
+		public void RibbonTickCandle_ListsTickFrequencies()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			Call(w, "PopulateRibChartTypes");
+			Call(w, "PopulateRibFreq");
+			C1.Win.C1Ribbon.RibbonMenu Menu(string name) => (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField(name, SignedIn.Any).GetValue(w);
+			Assert.Contains(Menu("ribFreq").Items.Cast<C1.Win.C1Ribbon.RibbonItem>(), i => i.Text == "15 min");
+			Menu("ribChartType").Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => Equals(b.Tag, MTChartType.Tick_Candlestick)).PerformClick();
+			Assert.True(SignedIn.Pump(() => Menu("ribFreq").Items.Cast<C1.Win.C1Ribbon.RibbonItem>().Any(i => i.Text.Contains("tick"))), "tick counts listed");
+			Assert.DoesNotContain(Menu("ribFreq").Items.Cast<C1.Win.C1Ribbon.RibbonItem>(), i => i.Text.EndsWith(" min"));
+		}
+
 		// a line drawn with the mouse is on the chart again after its layout is saved to a file and opened
 		[Fact]
 		public void Drawing_SurvivesLayoutSaveAndReopen()

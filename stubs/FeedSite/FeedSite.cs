@@ -66,6 +66,7 @@ namespace StandInFeedScript
 		private readonly Dictionary<string, List<Tick>> _history = new Dictionary<string, List<Tick>>();
 		private readonly Dictionary<string, List<Tick>> _replay = new Dictionary<string, List<Tick>>();
 		private readonly Dictionary<string, double> _prevClose = new Dictionary<string, double>(); // the last price before the replayed day
+		private readonly Dictionary<string, double[]> _range52 = new Dictionary<string, double[]>(); // the highest and lowest price of the rows held
 		private readonly Dictionary<string, int> _cursor = new Dictionary<string, int>();
 		private readonly Dictionary<string, Tick> _quote = new Dictionary<string, Tick>();
 		private readonly Dictionary<string, double> _lastPrice = new Dictionary<string, double>();
@@ -142,6 +143,7 @@ namespace StandInFeedScript
 						if (before != null) _prevClose[g.Key] = before.Price;
 						foreach (Tick k in ticks) k.Time = k.Time.AddDays(shift);
 						_history[g.Key] = ticks;
+						_range52[g.Key] = new[] { ticks.Max(k => k.Price), ticks.Min(k => k.Price) };
 						_quote[g.Key] = ticks[ticks.Count - 1];
 					}
 				}
@@ -360,8 +362,8 @@ namespace StandInFeedScript
 				bool newHigh = q.Price > sd.High, newLow = q.Price < sd.Low && sd.Low != 0;
 				if (newHigh) sd.High = q.Price;
 				if (q.Price < sd.Low || sd.Low == 0) sd.Low = q.Price;
-				List<Tick> rows;          // the 52 weeks' high and low: of the rows held for the symbol and the day's
-				if (_history.TryGetValue(sym, out rows)) { sd.High52 = Math.Max(sd.High, rows.Max(k => k.Price)); sd.Low52 = Math.Min(sd.Low, rows.Min(k => k.Price)); }
+				double[] range;           // the 52 weeks' high and low: of the rows held for the symbol and the day's
+				if (_range52.TryGetValue(sym, out range)) { sd.High52 = Math.Max(sd.High, range[0]); sd.Low52 = Math.Min(sd.Low, range[1]); }
 				if (isTrade)
 				{
 					sd.Volume += q.Size;

@@ -140,6 +140,7 @@ namespace PRIRONOR.Charting
         // renko/point and figure: current direction (1 up, -1 down, 0 none) and the last box edge
         private int _boxDir = 0;
         private double _boxBase = double.NaN;
+        private double _boxVolume = 0;   // volume of the ticks since the last brick, which the next brick carries
         private long _countInCandle = 0;
 
         public class DayLabel
@@ -336,6 +337,7 @@ namespace PRIRONOR.Charting
                 _state = new ChartDataObjectState();
                 _boxDir = 0;
                 _boxBase = double.NaN;
+                _boxVolume = 0;
                 _countInCandle = 0;
                 LastCumulativeVolume = 0;
                 Volumes = new VolumeSums();
@@ -580,6 +582,7 @@ namespace PRIRONOR.Charting
         private void AddRenko(int tickIndex, int oi, long origTicks, double price, double volume)
         {
             double box = BoxSize(price);
+            _boxVolume += volume;
             if (double.IsNaN(_boxBase))
             {
                 _boxBase = Math.Floor(price / box) * box;
@@ -593,7 +596,7 @@ namespace PRIRONOR.Charting
                 if (price >= top)
                 {
                     double open = _boxDir >= 0 ? _boxBase : _boxBase + box;
-                    AddBrick(tickIndex, oi, origTicks, open, open + box, volume);
+                    AddBrick(tickIndex, oi, origTicks, open, open + box, _boxVolume);
                     _boxBase = open + box;
                     _boxDir = 1;
                     made = true;
@@ -601,20 +604,19 @@ namespace PRIRONOR.Charting
                 else if (price <= bottom)
                 {
                     double open = _boxDir <= 0 ? _boxBase : _boxBase - box;
-                    AddBrick(tickIndex, oi, origTicks, open, open - box, volume);
+                    AddBrick(tickIndex, oi, origTicks, open, open - box, _boxVolume);
                     _boxBase = open - box;
                     _boxDir = -1;
                     made = true;
                 }
                 else break;
-                volume = 0;
+                _boxVolume = 0;
             }
             if (!made && RenkoWithWicks && ChartCandles.Count > 0)
             {
                 ChartCandle last = ChartCandles[ChartCandles.Count - 1];
                 last.High = Math.Max(last.High, price);
                 last.Low = Math.Min(last.Low, price);
-                last.Volume += volume;
                 ChartCandles[ChartCandles.Count - 1] = last;
             }
         }

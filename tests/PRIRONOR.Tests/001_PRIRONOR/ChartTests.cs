@@ -443,6 +443,19 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => answered), "the chart answers");
 		}
 
+		// a chart switched to Renko on the ribbon gives its bricks the volume of the ticks that made them, for its volume pane
+		[Fact]
+		public void RibbonRenko_BricksCarryTheTicksVolume()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			Call(w, "PopulateRibChartTypes");
+			var list = (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField("ribChartType", SignedIn.Any).GetValue(w);
+			var main = (Candle)typeof(ChartWindow).GetField("MainCandle", SignedIn.Any).GetValue(w);
+			list.Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => Equals(b.Tag, MTChartType.Renko)).PerformClick();
+			Assert.True(SignedIn.Pump(() => w.ChartData.ChartType == MTChartType.Renko && main.Count > 0 && main.Count == w.ChartData.ChartCandles.Count), "bricks drawn");
+			Assert.Equal(30 * 100, w.ChartData.ChartCandles.Sum(c => c.Volume)); // the 30 ticks of 100, the last making a brick
+		}
+
 		// a chart switched to Tick Candle on the ribbon lists tick counts in its Frequency list, not the minutes of its candles before
 		[Fact]
 		public void RibbonTickCandle_ListsTickFrequencies()

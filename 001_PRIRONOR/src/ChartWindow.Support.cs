@@ -180,7 +180,7 @@ namespace PRIRONOR
             if (!TradeCapsuleFixedPosition && ChartData != null && ChartData.ChartCandles.Count > 0)
             {
                 var last = ChartData.ChartCandles[ChartData.ChartCandles.Count - 1];
-                x = mainChart.Axes.Bottom.CalcXPosValue(last.Timestamp) + 40;
+                x = mainChart.Axes.Bottom.CalcXPosValue(ChartData.ChartOrigToX(last.OrigTimestamp)) + 40;
             }
             return Math.Max(r.Left + 40, Math.Min(x, r.Right - 40));
         }

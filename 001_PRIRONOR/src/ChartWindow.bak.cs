@@ -258,7 +258,7 @@ namespace PRIRONOR
 									{
 										return;
 									}
-									if (Intraday)
+									if (ChartData.ChartIsTimeBased)
 									{
 										long t = 0;
 										for (int i = 0; i < ChartData.ChartCandles.Count; i++)
@@ -441,7 +441,7 @@ namespace PRIRONOR
 
 									// XClipPointMain ensures we clip the bar we're updating but none of the others
 									XClipPointMain = 0;
-									if (Intraday)
+									if (ChartData.ChartIsTimeBased)
 									{
 										if (ChartData.ChartCandles.Count > 1)
 										{

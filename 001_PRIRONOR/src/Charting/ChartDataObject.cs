@@ -15,8 +15,8 @@ namespace PRIRONOR.Charting
     /// Chart X values: on time-based charts a candle's Timestamp is its chart time in milliseconds, where
     /// chart time is the real time shifted by its session's Offset so that the gaps between sessions
     /// (Offsets) are closed. On the other charts (tick, volume, range, renko, point and figure) Timestamp
-    /// is the candle's number. Historical candles keep their day (ms) in Timestamp, but their chart X is
-    /// the candle's number, as on the charts that are not time-based.
+    /// is the chart time of the candle's first tick, but their chart X is the candle's number. Historical
+    /// candles keep their day (ms) in Timestamp, and their chart X is the candle's number too.
     /// </summary>
     public class ChartDataObject : IDisposable
     {
@@ -468,8 +468,8 @@ namespace PRIRONOR.Charting
             c.IsFirstInOffset = ChartCandles.Count == 0 || GetOffsetNumFromOrig(ChartCandles[ChartCandles.Count - 1].OrigTimestamp) != offsetIndex;
             c.OrigTimestamp = origTicks;
             c.OrigTimestampEnd = origTicks;
-            c.Timestamp = ChartCandles.Count;
-            c.TimestampEnd = ChartCandles.Count + 1;
+            c.Timestamp = (origTicks + Offsets[offsetIndex].Offset) / 10000;
+            c.TimestampEnd = c.Timestamp;
             return c;
         }
 
@@ -485,6 +485,7 @@ namespace PRIRONOR.Charting
             c.LastCandleTick = tickIndex;
             c.NumTicks++;
             if (!ChartIsTimeBased) c.OrigTimestampEnd = origTicks;
+            if (!ChartIsTimeBased) c.TimestampEnd = c.Timestamp + (origTicks - c.OrigTimestamp) / 10000;
             ChartCandles[n] = c;
         }
 
@@ -970,7 +971,7 @@ namespace PRIRONOR.Charting
         }
 
         /// <summary>
-        /// The candles either side of a chart X value (ms of chart time, or candle number): Start is the
+        /// The candles either side of a chart time X (ms, as the candles' Timestamp): Start is the
         /// last candle starting at or before X, Stop the first starting at or after it (equal when X is on
         /// a candle, or past the last candle, which both are then); Start is -1 before the first candle.
         /// </summary>

@@ -142,7 +142,7 @@ namespace PRIRONOR.Tests.Charts
 			Assert.False(cdo.ChartIsTimeBased);
 			// up 10-11, 11-12, 12-13; 11.5 is not two boxes down; 10.9 is: a down brick 12-11
 			Assert.Equal(new[] { (10.0, 11.0), (11, 12), (12, 13), (12, 11) }, cdo.ChartCandles.Select(k => (k.Open, k.Close)).ToArray());
-			Assert.Equal(new long[] { 0, 1, 2, 3 }, cdo.ChartCandles.Select(k => k.Timestamp).ToArray());
+			Assert.Equal(new long[] { 2, 3, 3, 5 }.Select(i => (a + i * s + cdo.Offsets[1].Offset) / 10000), cdo.ChartCandles.Select(k => k.Timestamp));
 
 			// no box size chosen for renko yet: the chart window gives a candle size of 1, the bricks are a hundredth
 			cdo.CandleSize = 1;
@@ -441,6 +441,25 @@ namespace PRIRONOR.Tests.Charts
 			bool answered = false;
 			w.BeginInvoke((Action)(() => answered = true));
 			Assert.True(SignedIn.Pump(() => answered), "the chart answers");
+		}
+
+		// a Line Tick chart of two days given the 1 day period on the ribbon shows the last day's ticks, with time labels
+		[Fact]
+		public void RibbonLineTick_OneDayPeriod_ShowsTheLastDay_WithTimeLabels()
+		{
+			var days = new ChartDataObject("T", user.Store.AddSymbolItem(new MTSymbol("AAPL")), true) { NumDays = 2 };
+			days.FullRecalc(false);
+			for (int i = 0; i < 30; i++) days.Symbol.AddTick(new TickQuote(90 + i % 3, 89.9f, 90.1f, 100, days.Offsets[0].OrigFrom + i * TimeSpan.TicksPerMinute));
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 2 } });
+			Call(w, "PopulateRibChartTypes");
+			C1.Win.C1Ribbon.RibbonMenu Menu(string name) => (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField(name, SignedIn.Any).GetValue(w);
+			Menu("ribChartType").Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => Equals(b.Tag, MTChartType.Line_Tick)).PerformClick();
+			Assert.True(SignedIn.Pump(() => w.ChartData.ChartType == MTChartType.Line_Tick && w.ChartData.ChartCandles.Count == 60), "Line Tick candles");
+			Call(w, "PopulateRibPeriod");
+			Menu("ribPeriod").Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().First(b => (b.Tag as ChartPeriod)?.DaysValue == 1).PerformClick();
+			var grid = (System.Collections.IList)typeof(ChartWindow).GetField("GridLines", SignedIn.Any).GetValue(w);
+			Assert.True(SignedIn.Pump(() => { w.Charts[0].TheChart.Refresh(); return Math.Round(w.Charts.ChartXMin) == 30 && grid.Count > 0; }), w.Charts.ChartXMin + ".." + w.Charts.ChartXMax + ", labels " + grid.Count);
+			Assert.Equal(59, Math.Round(w.Charts.ChartXMax));
 		}
 
 		// a chart switched to Tick Candle on the ribbon lists tick counts in its Frequency list, not the minutes of its candles before

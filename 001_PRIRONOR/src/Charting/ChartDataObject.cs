@@ -485,7 +485,7 @@ namespace PRIRONOR.Charting
             c.LastCandleTick = tickIndex;
             c.NumTicks++;
             if (!ChartIsTimeBased) c.OrigTimestampEnd = origTicks;
-            if (!ChartIsTimeBased) c.TimestampEnd = c.Timestamp + (origTicks - c.OrigTimestamp) / 10000;
+            if (!ChartIsTimeBased) c.TimestampEnd = OrigToChart(origTicks) / 10000;
             ChartCandles[n] = c;
         }
 

@@ -443,6 +443,20 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => answered), "the chart answers");
 		}
 
+		// a chart switched to Tick Candle on the ribbon lists tick counts in its Frequency list, not the minutes of its candles before
+		[Fact]
+		public void RibbonTickCandle_ListsTickFrequencies()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			Call(w, "PopulateRibChartTypes");
+			Call(w, "PopulateRibFreq");
+			C1.Win.C1Ribbon.RibbonMenu Menu(string name) => (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField(name, SignedIn.Any).GetValue(w);
+			Assert.Contains(Menu("ribFreq").Items.Cast<C1.Win.C1Ribbon.RibbonItem>(), i => i.Text == "15 min");
+			Menu("ribChartType").Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => Equals(b.Tag, MTChartType.Tick_Candlestick)).PerformClick();
+			Assert.True(SignedIn.Pump(() => Menu("ribFreq").Items.Cast<C1.Win.C1Ribbon.RibbonItem>().Any(i => i.Text.Contains("tick"))), "tick counts listed");
+			Assert.DoesNotContain(Menu("ribFreq").Items.Cast<C1.Win.C1Ribbon.RibbonItem>(), i => i.Text.EndsWith(" min"));
+		}
+
 		// a Line Tick chart of two days given the 1 day period on the ribbon shows the last day's ticks, with time labels
 		[Fact]
 		public void RibbonLineTick_OneDayPeriod_ShowsTheLastDay_WithTimeLabels()
@@ -460,20 +474,6 @@ namespace PRIRONOR.Tests.Charts
 			var grid = (System.Collections.IList)typeof(ChartWindow).GetField("GridLines", SignedIn.Any).GetValue(w);
 			Assert.True(SignedIn.Pump(() => { w.Charts[0].TheChart.Refresh(); return Math.Round(w.Charts.ChartXMin) == 30 && grid.Count > 0; }), w.Charts.ChartXMin + ".." + w.Charts.ChartXMax + ", labels " + grid.Count);
 			Assert.Equal(59, Math.Round(w.Charts.ChartXMax));
-		}
-
-		// a chart switched to Tick Candle on the ribbon lists tick counts in its Frequency list, not the minutes of its candles before
-		[Fact]
-		public void RibbonTickCandle_ListsTickFrequencies()
-		{
-			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
-			Call(w, "PopulateRibChartTypes");
-			Call(w, "PopulateRibFreq");
-			C1.Win.C1Ribbon.RibbonMenu Menu(string name) => (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField(name, SignedIn.Any).GetValue(w);
-			Assert.Contains(Menu("ribFreq").Items.Cast<C1.Win.C1Ribbon.RibbonItem>(), i => i.Text == "15 min");
-			Menu("ribChartType").Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => Equals(b.Tag, MTChartType.Tick_Candlestick)).PerformClick();
-			Assert.True(SignedIn.Pump(() => Menu("ribFreq").Items.Cast<C1.Win.C1Ribbon.RibbonItem>().Any(i => i.Text.Contains("tick"))), "tick counts listed");
-			Assert.DoesNotContain(Menu("ribFreq").Items.Cast<C1.Win.C1Ribbon.RibbonItem>(), i => i.Text.EndsWith(" min"));
 		}
 
 		// a line drawn with the mouse is on the chart again after its layout is saved to a file and opened

@@ -62,7 +62,7 @@ namespace C1.Win.C1Ribbon
                 if (pressed) using (var b = new SolidBrush(SystemColors.ControlDark)) g.FillRectangle(b, r);
                 using (var b = new SolidBrush(i.Enabled ? (i.ForeColor.IsEmpty ? fore : i.ForeColor) : SystemColors.GrayText))
                 using (var sf = new StringFormat { LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.NoWrap })
-                    g.DrawString(Caption(i), i.Font ?? font, b, r, sf);
+                    g.DrawString(Caption(i).Replace("&&", "&"), i.Font ?? font, b, r, sf);   // "&&" is the escape of a shown '&'
             }
         }
 
@@ -121,7 +121,7 @@ namespace C1.Win.C1Ribbon
                         g.DrawRectangle(line, r);
                         using (var b = new SolidBrush(fore))
                         using (var sf = new StringFormat { LineAlignment = StringAlignment.Center, FormatFlags = StringFormatFlags.NoWrap })
-                            g.DrawString(vis[k].Text + " \u25BE", f, b, r, sf);
+                            g.DrawString(vis[k].Text.Replace("&&", "&") + " \u25BE", f, b, r, sf);
                         folded.Add((vis[k], r));
                         x += foldedWidth[k];
                     }
@@ -130,7 +130,7 @@ namespace C1.Win.C1Ribbon
                         var items = wrap ? Layout(g, f, vis[k].Items, x, top, 22, right, x) : Layout(g, f, vis[k].Items, x, top, 22, int.MaxValue);
                         Draw(g, f, fore, items);
                         shown.AddRange(items);
-                        g.DrawString(vis[k].Text, f, text, x, (items.Count > 0 ? items.Max(i => i.rect.Bottom) : top + 22) + 4);
+                        g.DrawString(vis[k].Text.Replace("&&", "&"), f, text, x, (items.Count > 0 ? items.Max(i => i.rect.Bottom) : top + 22) + 4);
                         x += wrap ? Math.Min(full[k], right - x + 8) : full[k];
                     }
                     g.DrawLine(line, x - 6, top - 2, x - 6, bottom);

@@ -320,11 +320,18 @@ namespace PRIRONOR
                                 newdata.DetailedTickCount = MTSettings.CHART_DetailedTickCount;
 
                                 DateTime dtShiftDate = DateTime.UtcNow;
-                                if (ChartType == MTChartType.TickAll || ChartType == MTChartType.TickUp || ChartType == MTChartType.Point ||
-                                ChartType == MTChartType.Volume || ChartType == MTChartType.MidPoint ||
-                                ChartType == MTChartType.Line || ChartType == MTChartType.Candlestick || ChartType == MTChartType.OHLC ||
-                                ChartType == MTChartType.Tick_Candlestick || ChartType == MTChartType.Tick_OHLC ||
+                                if (ChartType == MTChartType.Line_Tick || ChartType == MTChartType.Tick_Candlestick || ChartType == MTChartType.Tick_OHLC ||
                                 ChartType == MTChartType.Volume_Candlestick || ChartType == MTChartType.Volume_OHLC)
+                                {
+                                    // tick and volume charts: the ticks or the volume of a candle, as their countdown reads it
+                                    newdata.ChartType = ChartType;
+                                    newdata.CandleSize = Convert.ToInt64(Math.Round(ChartFreq.Value));
+                                    newdata.HistCandleSize = ChartFreq.Copy();
+                                }
+
+                                else if (ChartType == MTChartType.TickAll || ChartType == MTChartType.TickUp || ChartType == MTChartType.Point ||
+                                ChartType == MTChartType.Volume || ChartType == MTChartType.MidPoint ||
+                                ChartType == MTChartType.Line || ChartType == MTChartType.Candlestick || ChartType == MTChartType.OHLC)
                                 {
                                     newdata.ChartType = ChartType;
                                     newdata.HistCandleSize = ChartFreq.Copy();

@@ -513,8 +513,7 @@ namespace PRIRONOR.Charting
                 case CandleKind.TickCount:
                 case CandleKind.VolumeCount:
                     {
-                        // tick and volume charts are given their count like minutes (count × TicksPerMinute)
-                        long count = Math.Max(1, CandleSize / TimeSpan.TicksPerMinute);
+                        long count = Math.Max(1, CandleSize);
                         if (ChartCandles.Count > 0 && _countInCandle < count)
                             AddToLast(tickIndex, origTicks, price, volume);
                         else

@@ -98,10 +98,9 @@ namespace PRIRONOR.Shared
 
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
         LineChart = Line, LineCharts = Line, ClosingLine = Line, HistoricalLine = Line,
-        Tick = Line_Tick, TickAll = Line_Tick, LineTick = Line_Tick, TickLine = Line_Tick, TicksChart = Line_Tick,
+        Tick = Line_Tick, TickAll = Line_Tick, TickLine = Line_Tick, TicksChart = Line_Tick,
         Candle = Candlestick, CandleStick = Candlestick, Candlesticks = Candlestick, CandleChart = Candlestick, BarCandle = Candlestick,
         BarChart = OHLC, BarCharts = OHLC,
-        TickCandle = Tick_Candlestick,
         Volume_Candle = Volume_Candlestick, VolCandleStick = Volume_Candlestick, CandleVolume = Volume_Candlestick,
         OHLCVolume = Volume_OHLC, BarsVolume = Volume_OHLC,
         Range = Range_Candlestick, RangeBars = Range_Candlestick, RangeChart = Range_Candlestick,
@@ -187,6 +186,9 @@ namespace PRIRONOR.Shared
         TickXTicks2 = 106,
         Tradingview = 107,
         VolHLC = 108,
+        // Kinds whose price labels step by at least their frequency (apart from the list's Line Tick and Tick Candle, whose frequency is a count of ticks)
+        LineTick = 109,
+        TickCandle = 110,
         // Other spellings used by the program's files (aliases): the chart-type menu walks
         // HistChart1..MaxDef, the FIRST..LAST range.
         HistChart1 = Line,

@@ -443,6 +443,22 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => answered), "the chart answers");
 		}
 
+		// a Tick Candle chart of 10 ticks a candle, picked in the ribbon's lists, makes its 30 ticks 3 candles and counts down the ticks of the last
+		[Fact]
+		public void RibbonTickCandle_CountsItsTicksPerCandle()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			Call(w, "PopulateRibChartTypes");
+			C1.Win.C1Ribbon.RibbonMenu Menu(string name) => (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField(name, SignedIn.Any).GetValue(w);
+			Menu("ribChartType").Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => Equals(b.Tag, MTChartType.Tick_Candlestick)).PerformClick();
+			Assert.True(SignedIn.Pump(() => Menu("ribFreq").Items.Cast<C1.Win.C1Ribbon.RibbonItem>().Any(i => i.Text == "10 ticks")), "tick counts listed");
+			Menu("ribFreq").Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(i => i.Text == "10 ticks").PerformClick();
+			Assert.True(SignedIn.Pump(() => w.ChartData.ChartType == MTChartType.Tick_Candlestick && w.ChartData.ChartCandles.Count == 3), "3 candles of 10 ticks");
+			var countdown = ((ChartBoxBase[])typeof(ChartWindow).GetField("DragBoxes", SignedIn.Any).GetValue(w)).OfType<ChartBoxCountdown>().Single();
+			typeof(ChartBoxCountdown).GetMethod("DoBoxStrings", SignedIn.Any).Invoke(countdown, null);
+			Assert.Equal("0 / 10t", ((string[,])typeof(ChartBoxBase).GetField("BoxString", SignedIn.Any).GetValue(countdown))[0, 1]);
+		}
+
 		// a chart switched to Tick Candle on the ribbon lists tick counts in its Frequency list, not the minutes of its candles before
 		[Fact]
 		public void RibbonTickCandle_ListsTickFrequencies()

@@ -196,6 +196,7 @@ namespace PRIRONOR
             Borrow = new ChartBorrowIcon(this);
             Borrow.Changed += Borrow_Changed;
             ChartTypeChanged += ChartWindow_ChartTypeChanged;
+            ChartPeriodChanged += ChartWindow_ChartPeriodChanged;
 
             TraceLinkObject = new MTLinkTraceObject();
             TraceLinkObject.ValueChanged += TraceLinkObject_ValueChanged;

@@ -459,6 +459,17 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal("0 / 10t", ((string[,])typeof(ChartBoxBase).GetField("BoxString", SignedIn.Any).GetValue(countdown))[0, 1]);
 		}
 
+		// a Period picked in the ribbon's list is the one its label names
+		[Fact]
+		public void RibbonPeriod_LabelsThePick()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			Call(w, "PopulateRibPeriod");
+			var menu = (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField("ribPeriod", SignedIn.Any).GetValue(w);
+			menu.Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => b.Text == "50 bars").PerformClick();
+			Assert.True(SignedIn.Pump(() => menu.Text.EndsWith(": 50 bars")), menu.Text);
+		}
+
 		// a chart switched to Tick Candle on the ribbon lists tick counts in its Frequency list, not the minutes of its candles before
 		[Fact]
 		public void RibbonTickCandle_ListsTickFrequencies()

@@ -408,10 +408,12 @@ namespace PRIRONOR
 							}
 						}
 
-						// Removing the alert removes the stored drawing as well, so the chart item
-						// list is left as it is here.
-						MTSettings.Alerts.Remove(alertID);//also removes it from sdraw!
-						return;
+						// Removing the alert hands back the trendline's ID; its stored line is removed
+						// after the alert lock is released, and the chart item below.
+						var tlID = MTSettings.Alerts.Remove(alertID);
+						if (tlID != null)
+							lock (MTSettings.SDRAWLock)
+								MTSettings.SDRAW.RemoveTrendlinesForAlertIDs(new List<string> { tlID });
 					}
 					// A failed removal is logged, and the chart is still refreshed and the
 					// selection cleared.

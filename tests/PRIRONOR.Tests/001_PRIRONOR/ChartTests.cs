@@ -614,6 +614,31 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal(triangle.Coords[1].XDT, triangle.Coords[2].XDT);
 		}
 
+		// an alert line deleted with Yes to the box is gone from the chart and the stored drawings along with its alert
+		[Fact]
+		public void AlertLine_DeletedWithYes_LeavesTheChartWithItsAlert()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			var r = w.Charts[0].TheChart.Chart.AdjustedChartRect;
+			var line = DrawWithMouse(w, DrawType.Alert, new System.Drawing.Point(r.Left + 20, r.Bottom - 20), new System.Drawing.Point(r.Right - 20, r.Top + 20));
+			Assert.NotNull(MTSettings.Alerts[line.AlertID]);
+			var stored = w.GetDrawingSymbol(true).Item1;
+			Assert.Single(MTSettings.SDRAW.GetDrawItemsForSymbol(stored));
+			using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+			{
+				timer.Tick += (s, e) =>
+				{
+					if (Application.OpenForms.OfType<PRIRONOR.TaskDialog.frmTaskDialog>().FirstOrDefault() is Form box)
+						box.Controls[0].Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().Single(b => b.DialogResult == DialogResult.Yes).PerformClick();
+				};
+				timer.Start();
+				Call(w, "DeleteDrawingItem", -1); // what the Delete key calls; the box is modal
+			}
+			Assert.Null(MTSettings.Alerts[line.AlertID]);
+			Assert.Empty(w.Charts[0].ChartDrawItems);
+			Assert.Null(MTSettings.SDRAW.GetDrawItemsForSymbol(stored)); // none stored
+		}
+
 		// painting a chart (its legend sets the axis font bold and larger for a title and back) reads the same fonts again: no font is made per paint
 		[Fact]
 		public void ChartPaint_ReadsTheSameFonts()

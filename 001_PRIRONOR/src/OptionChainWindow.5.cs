@@ -280,6 +280,7 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 	{
 		col.Name = colText;
 		col.Caption = colText;
+		((RowCol)col).Visible = true;
 		((RowCol)col).AllowDragging = false;
 		((RowCol)col).AllowEditing = false;
 		((RowCol)col).AllowResizing = false;

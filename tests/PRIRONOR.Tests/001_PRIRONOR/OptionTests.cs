@@ -259,6 +259,24 @@ namespace PRIRONOR.Tests.Options
 			Assert.Equal(2.95, strategy.GetCenterDynamicValue(2, call, put), 6);
 		}
 
+		// a new window's TYPE changed on the ribbon from the list to Strangles: the centre shows Strikes, Bid
+		// and Ask, and its panel is as wide as they are
+		[Fact]
+		public void TypeChangedToStrangles_CentreShowsItsColumnsWhole()
+		{
+			var chain = Chain(out _);
+			var w = Received("AAPL", OptionChainType.ListByCalendar, chain.LastRefreshed, x => Get(x, "CurrentChain") != null);
+			w.Show();
+			var types = (C1.Win.C1Ribbon.RibbonMenu)Get(w, "ribChainType");
+			Assert.True(Pump(() => types.Items.Count > 0), "types listed");
+			types.Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => Equals(b.Tag, OptionChainType.Strangles)).PerformClick();
+			var grid = ((BaseQuoteGridUC)Get(w, "CenterGridUC")).Grid;
+			Assert.True(Pump(() => grid.Cols[0].Caption == "Strikes"), "strangles' columns made");
+			var shown = grid.Cols.Cast<C1.Win.C1FlexGrid.Column>().Where(c => c.Visible).ToList();
+			Assert.Equal(new[] { "Strikes", "Bid", "Ask" }, shown.Select(c => c.Caption));
+			Assert.True(((Control)Get(w, "splitPanelCenter")).Width >= shown.Sum(c => c.Width), "centre panel fits its columns");
+		}
+
 		// a click on an option leg's row reads the row back as Populate wrote it, the leg unchanged
 		[Fact]
 		public void LegRowClicked_LeavesTheLegAsItWas()

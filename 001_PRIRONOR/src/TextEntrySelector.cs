@@ -8,7 +8,8 @@ namespace PRIRONOR
 {
     /// <summary>
     /// A small entry box that pops up over a window: a title, a description (its HELP links
-    /// open the help), a label and a text field as wide as the sample text given. Enter (or OK)
+    /// open the help), a label and a text field as wide as the sample text given, which lists the
+    /// symbols of the lookup source given as they are typed when the entry takes symbols. Enter (or OK)
     /// hands the text to the callback, Escape closes it without a call. The entry type can make
     /// the text upper case, keep one symbol only, offer the option chain of the typed underlying
     /// (the chosen option goes into the field) and add a "compare" tick passed as the callback's
@@ -28,7 +29,7 @@ namespace PRIRONOR
 
         private readonly Action<string, bool> _action;
         private readonly EntryType _type;
-        private readonly TextBox txtEntry = new TextBox();
+        private readonly MTLookup.MTSymbolTextBox txtEntry = new MTLookup.MTSymbolTextBox();
         private readonly CheckBox cbCompare = new CheckBox();
 
         /// <summary>The lookup source symbols typed here are meant for.</summary>
@@ -45,6 +46,8 @@ namespace PRIRONOR
         {
             var sel = new TextEntrySelector(initText, actionRExec, ttTitle, ttText, lblText, lblToolTip, charEntryWidth, type, preSelectResult, onClickImgHelp);
             sel.Lookup = lookup;
+            if ((type & (EntryType.SingleSymbol | EntryType.ShowOptionChain | EntryType.CompareSymbol)) != 0)
+                sel.txtEntry.LookupSource = lookup;
             sel.StartPosition = FormStartPosition.Manual;
             sel.Location = location;
             Form owner = target?.FindForm();

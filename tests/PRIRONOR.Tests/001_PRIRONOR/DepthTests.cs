@@ -185,6 +185,28 @@ namespace PRIRONOR.Tests.Depth
 			Assert.Empty(errors);
 		}
 
+		// a letter typed onto a DOM opens its "New ... Symbol" box; a second letter lists the symbols
+		// of the window's lookup source that hold the typed text
+		[Fact]
+		public void TypedSymbolBox_ListsTheWindowsLookupSymbols()
+		{
+			var list = PRIRONOR.Shared.LookupSymbols.LookupList[(int)PRIRONOR.Shared.LookupSymbols.Source.Default];
+			lock (PRIRONOR.Shared.LookupSymbols.LookupList) { list.Clear(); list.Add(new PRIRONOR.Shared.LookupSymbols.SymbolItem("ACME", "NYSE", "Acme Corp")); }
+			var w = Dom("SPY");
+			w.LookupSource = PRIRONOR.Shared.LookupSymbols.Source.Default;
+			w.Show();
+			typeof(DOMWindow).GetMethod("ShowTypedSymbol", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, new object[] { "A" });
+			var sel = Application.OpenForms.OfType<TextEntrySelector>().Single(); wins.Add(sel);
+			var box = sel.Controls.OfType<TextBox>().Single();
+			Assert.True(SignedIn.Pump(() => box.Focused));
+			box.AppendText("C");
+			var popup = (box as PRIRONOR.MTLookup.MTSymbolTextBox)?.popup;
+			Assert.True(popup?.PopupShowing == true, "no list under the box");
+			Assert.Equal("ACME", popup.AutoList.GetItemText(0, 0));
+			popup.Close();
+			lock (PRIRONOR.Shared.LookupSymbols.LookupList) list.Clear();
+		}
+
 		// a plan that limits the DOM to some symbols: a layout with another symbol opens on **NA**
 		[Theory]
 		[InlineData("SPY", "SPY")]

@@ -184,11 +184,11 @@ namespace Microsoft.Web.WebView2.WinForms
 			return IPAddress.IsLoopback(address) || Dns.GetHostAddresses(Dns.GetHostName()).Contains(address);
 		}
 
-		/// <summary>The text of an HTML page: scripts, styles and comments dropped, block ends as line
+		/// <summary>The text of an HTML page: scripts, styles, the head, a title and comments dropped, block ends as line
 		/// breaks, other tags removed, entities decoded.</summary>
 		private static string Strip(string html)
 		{
-			string text = Regex.Replace(html, @"<(script|style|head)\b.*?</\1\s*>|<!--.*?-->", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+			string text = Regex.Replace(html, @"<(script|style|head|title)\b.*?</\1\s*>|<!--.*?-->", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
 			text = Regex.Replace(text, @"<br\s*/?>|</(p|div|li|tr|h[1-6]|table|ul|ol|blockquote|pre)\s*>", "\n", RegexOptions.IgnoreCase);
 			text = Regex.Replace(text, @"<[^>]*>", "");
 			text = WebUtility.HtmlDecode(text);

@@ -153,6 +153,9 @@ namespace PRIRONOR
 
         private void Accept()
         {
+            // Return on a row picked in the lookup list puts its symbol in the field (as in the other
+            // symbol boxes); the next Return takes it.
+            if (txtEntry.popup.HitReturn()) return;
             string text = txtEntry.Text ?? "";
             if ((_type & EntryType.UpperCase) != 0) text = text.ToUpperInvariant();
             if ((_type & EntryType.SingleSymbol) != 0)

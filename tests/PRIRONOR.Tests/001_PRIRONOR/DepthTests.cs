@@ -186,7 +186,7 @@ namespace PRIRONOR.Tests.Depth
 		}
 
 		// a letter typed onto a DOM opens its "New ... Symbol" box; a second letter lists the symbols
-		// of the window's lookup source that hold the typed text
+		// of the window's lookup source that hold the typed text, and Return on a row picks it
 		[Fact]
 		public void TypedSymbolBox_ListsTheWindowsLookupSymbols()
 		{
@@ -203,7 +203,9 @@ namespace PRIRONOR.Tests.Depth
 			var popup = (box as PRIRONOR.MTLookup.MTSymbolTextBox)?.popup;
 			Assert.True(popup?.PopupShowing == true, "no list under the box");
 			Assert.Equal("ACME", popup.AutoList.GetItemText(0, 0));
-			popup.Close();
+			popup.MoveDown();
+			((Button)sel.AcceptButton).PerformClick();     // Return on the row picks it into the field
+			Assert.Equal("ACME", box.Text);
 			lock (PRIRONOR.Shared.LookupSymbols.LookupList) list.Clear();
 		}
 

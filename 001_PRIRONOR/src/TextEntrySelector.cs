@@ -151,11 +151,16 @@ namespace PRIRONOR
             });
         }
 
+        /// <summary>Return on a row picked in the lookup list puts its symbol in the field (as in the
+        /// other symbol boxes) before OK takes the text; the next Return takes it.</summary>
+        protected override bool ProcessDialogKey(Keys keyData)
+        {
+            if (keyData == Keys.Enter && txtEntry.popup.HitReturn()) return true;
+            return base.ProcessDialogKey(keyData);
+        }
+
         private void Accept()
         {
-            // Return on a row picked in the lookup list puts its symbol in the field (as in the other
-            // symbol boxes); the next Return takes it.
-            if (txtEntry.popup.HitReturn()) return;
             string text = txtEntry.Text ?? "";
             if ((_type & EntryType.UpperCase) != 0) text = text.ToUpperInvariant();
             if ((_type & EntryType.SingleSymbol) != 0)

@@ -204,7 +204,7 @@ namespace PRIRONOR.Tests.Depth
 			Assert.True(popup?.PopupShowing == true, "no list under the box");
 			Assert.Equal("ACME", popup.AutoList.GetItemText(0, 0));
 			popup.MoveDown();
-			((Button)sel.AcceptButton).PerformClick();     // Return on the row picks it into the field
+			typeof(Control).GetMethod("ProcessDialogKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { Keys.Enter });    // Return on the row
 			Assert.Equal("ACME", box.Text);
 			lock (PRIRONOR.Shared.LookupSymbols.LookupList) list.Clear();
 		}

@@ -30,7 +30,9 @@ namespace C1.Win.C1Ribbon
         public bool Enabled { get; set; } = true;
         public bool Visible { get; set; } = true;
         public object Tag { get; set; }
-        public string ToolTip { get; set; } = "";
+        string toolTip = "";
+        /// <summary>Redraws the ribbon when it changes: a config toolbar item without text shows it.</summary>
+        public string ToolTip { get => toolTip; set { if (toolTip == value) return; toolTip = value ?? ""; Repaint(); } }
         public string KeyTip { get; set; } = "";
         public string Description { get; set; } = "";
         public string HelpText { get; set; } = "";

@@ -39,8 +39,10 @@ namespace C1.Win.C1Ribbon
             return l;
         }
 
+        /// <summary>An item's text; an item of the config toolbar without text shows its tooltip.</summary>
         internal static string Caption(RibbonItem i)
         {
+            string text = i.Text.Length == 0 && i.Owner is RibbonConfigToolBar ? i.ToolTip : i.Text;
             switch (i)
             {
                 case RibbonSeparator _: return "";
@@ -48,8 +50,8 @@ namespace C1.Win.C1Ribbon
                 case RibbonComboBox cb: return (cb.Label.Length > 0 ? cb.Label + " " : "") + cb.Text + " \u25BE";
                 case RibbonNumericBox nb: return (nb.Label.Length > 0 ? nb.Label + " " : "") + nb.Value;
                 case RibbonEditItem ed: return (ed.Label.Length > 0 ? ed.Label + " " : "") + ed.Text;
-                case RibbonMenu m: return m.Text + " \u25BE";
-                default: return i.Text;
+                case RibbonMenu m: return text + " \u25BE";
+                default: return text;
             }
         }
 
@@ -281,6 +283,14 @@ namespace C1.Win.C1Ribbon
             }
             shown.Clear();
             folded.Clear();
+            // The config toolbar's items at the right end of the tab row; where they don't all fit beside the tabs, each is
+            // narrowed alike (its text cut short).
+            var config = RibbonView.Layout(g, f, ConfigToolBar.Items, 0, 2, TabRow - 4, int.MaxValue);
+            int total = config.Count > 0 ? config[config.Count - 1].rect.Right : 0;
+            float k = Math.Max(0, Math.Min(1f, (Width - 4 - x) / (float)Math.Max(1, total)));
+            config = config.Select(c => (c.item, new Rectangle(Width - 4 - (int)(total * k) + (int)(c.rect.X * k), c.rect.Y, (int)(c.rect.Width * k), c.rect.Height))).ToList();
+            RibbonView.Draw(g, f, ForeColor, config);
+            shown.AddRange(config);
             try { if (!Minimized && SelectedTab != null) RibbonView.PaintGroups(g, f, ForeColor, SelectedTab.Groups, 4, TabRow + 4, Width - 4, Height - 4, shown, folded); }
             finally { RibbonView.PlaceEditBoxes(this, shown); }
         }

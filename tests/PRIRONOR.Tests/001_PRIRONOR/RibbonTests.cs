@@ -187,6 +187,18 @@ namespace PRIRONOR.Tests.Ribbons
 			Assert.Equal(ChartExtendedHoursDisplay.Always, w.ShowExtendedHours);
 		}
 
+		// the chart's Symbol Link colour is picked from the list its arrow drops on the ribbon's config toolbar
+		[Fact]
+		public void Chart_SymbolLinkColourPickedOnTheRibbon_LinksTheChart()
+		{
+			var w = Chart();
+			var ribbon = (C1Ribbon)Get(w, "Ribbon");
+			Click(ribbon, Paint(ribbon).shown.Single(s => s.item == Get(w, "ribSymbolLink")).rect);
+			((List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+				.Select(r => r.Target).OfType<ContextMenuStrip>().Where(m => m.Visible).SelectMany(m => m.Items.OfType<ToolStripMenuItem>()).Single(i => i.Text == "Red").PerformClick();
+			Assert.Equal(PRIRONOR.Util.MTLinkColor.Red, ((MTLinkSymbolObject)Get(w, "SymbolLinkObject")).Value);
+		}
+
 		// option risk opens on its Main tab (its Trading tab hidden), and an underlying typed and entered with Return is
 		// taken, also when leaving the box for the lookup popup had committed it first (a commit the window ignores)
 		[Fact]

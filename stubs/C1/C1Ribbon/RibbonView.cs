@@ -217,18 +217,24 @@ namespace C1.Win.C1Ribbon
         List<(RibbonTab tab, Rectangle rect)> tabRects = new List<(RibbonTab, Rectangle)>();
         Rectangle appMenuRect;
 
-        /// <summary>The tab row and one row of items; the tab row alone when minimized or without tabs, nothing when
-        /// there is neither a tab nor an application menu or the minimized tab row is hidden.</summary>
+        /// <summary>The tab row and the groups (as high as the window made the ribbon, else one row of items); the tab row
+        /// alone when minimized or without tabs, nothing when there is neither a tab nor an application menu or the
+        /// minimized tab row is hidden.</summary>
         int FullHeight()
         {
             bool tabs = Tabs.Any(t => t.Visible);
             if (!tabs && ApplicationMenu.LeftPaneItems.Count == 0 || Minimized && HideTabHeaderRow) return 0;
-            return Minimized || !tabs ? TabRow : TabRow + 50;
+            return Minimized || !tabs ? TabRow : givenHeight > 0 ? givenHeight : TabRow + 50;
         }
 
-        /// <summary>A ribbon whose window gave it no size of its own follows its content.</summary>
-        void AutoHeight() { if (Height == autoHeight) Height = autoHeight = FullHeight(); }
-        int autoHeight;
+        /// <summary>The ribbon follows its content; a height its window gave it (taller than the tab row) is its height with
+        /// the groups shown.</summary>
+        void AutoHeight()
+        {
+            if (Height != autoHeight && Height > TabRow) givenHeight = Height;
+            Height = autoHeight = FullHeight();
+        }
+        int autoHeight, givenHeight;
 
         protected override void OnHandleCreated(EventArgs e)
         {

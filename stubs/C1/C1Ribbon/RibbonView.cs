@@ -39,8 +39,10 @@ namespace C1.Win.C1Ribbon
             return l;
         }
 
+        /// <summary>An item's text; an item of the config toolbar without text shows its tooltip.</summary>
         internal static string Caption(RibbonItem i)
         {
+            string text = i.Text.Length == 0 && i.Owner is RibbonConfigToolBar ? i.ToolTip : i.Text;
             switch (i)
             {
                 case RibbonSeparator _: return "";
@@ -48,8 +50,8 @@ namespace C1.Win.C1Ribbon
                 case RibbonComboBox cb: return (cb.Label.Length > 0 ? cb.Label + " " : "") + cb.Text + " \u25BE";
                 case RibbonNumericBox nb: return (nb.Label.Length > 0 ? nb.Label + " " : "") + nb.Value;
                 case RibbonEditItem ed: return (ed.Label.Length > 0 ? ed.Label + " " : "") + ed.Text;
-                case RibbonMenu m: return m.Text + " \u25BE";
-                default: return i.Text;
+                case RibbonMenu m: return text + " \u25BE";
+                default: return text;
             }
         }
 
@@ -215,18 +217,24 @@ namespace C1.Win.C1Ribbon
         List<(RibbonTab tab, Rectangle rect)> tabRects = new List<(RibbonTab, Rectangle)>();
         Rectangle appMenuRect;
 
-        /// <summary>The tab row and one row of items; the tab row alone when minimized or without tabs, nothing when
-        /// there is neither a tab nor an application menu or the minimized tab row is hidden.</summary>
+        /// <summary>The tab row and the groups (as high as the window made the ribbon, else one row of items); the tab row
+        /// alone when minimized or without tabs, nothing when there is neither a tab nor an application menu or the
+        /// minimized tab row is hidden.</summary>
         int FullHeight()
         {
             bool tabs = Tabs.Any(t => t.Visible);
             if (!tabs && ApplicationMenu.LeftPaneItems.Count == 0 || Minimized && HideTabHeaderRow) return 0;
-            return Minimized || !tabs ? TabRow : TabRow + 50;
+            return Minimized || !tabs ? TabRow : givenHeight > 0 ? givenHeight : TabRow + 50;
         }
 
-        /// <summary>A ribbon whose window gave it no size of its own follows its content.</summary>
-        void AutoHeight() { if (Height == autoHeight) Height = autoHeight = FullHeight(); }
-        int autoHeight;
+        /// <summary>The ribbon follows its content; a height its window gave it (taller than the tab row) is its height with
+        /// the groups shown.</summary>
+        void AutoHeight()
+        {
+            if (Height != autoHeight && Height > TabRow) givenHeight = Height;
+            Height = autoHeight = FullHeight();
+        }
+        int autoHeight, givenHeight;
 
         protected override void OnHandleCreated(EventArgs e)
         {
@@ -281,6 +289,14 @@ namespace C1.Win.C1Ribbon
             }
             shown.Clear();
             folded.Clear();
+            // The config toolbar's items at the right end of the tab row; where they don't all fit beside the tabs, each is
+            // narrowed alike (its text cut short).
+            var config = RibbonView.Layout(g, f, ConfigToolBar.Items, 0, 2, TabRow - 4, int.MaxValue);
+            int total = config.Count > 0 ? config[config.Count - 1].rect.Right : 0;
+            float k = Math.Max(0, Math.Min(1f, (Width - 4 - x) / (float)Math.Max(1, total)));
+            config = config.Select(c => (c.item, new Rectangle(Width - 4 - (int)(total * k) + (int)(c.rect.X * k), c.rect.Y, (int)(c.rect.Width * k), c.rect.Height))).ToList();
+            RibbonView.Draw(g, f, ForeColor, config);
+            shown.AddRange(config);
             try { if (!Minimized && SelectedTab != null) RibbonView.PaintGroups(g, f, ForeColor, SelectedTab.Groups, 4, TabRow + 4, Width - 4, Height - 4, shown, folded); }
             finally { RibbonView.PlaceEditBoxes(this, shown); }
         }

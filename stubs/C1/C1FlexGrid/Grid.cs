@@ -68,11 +68,11 @@ namespace C1.Win.C1FlexGrid
 
         public void DrawCell() => DrawCell(DrawCellFlags.All);
 
-        /// <summary>Draws the given parts of the cell with the current Style, Text and Image.</summary>
+        /// <summary>Draws the given parts of the cell with the current Style, Text and Image; the cell is then the handler's, drawn (Handled).</summary>
         public void DrawCell(DrawCellFlags flags)
         {
             (Style ?? grid.Styles.Normal).Render(Graphics, Bounds, Text, Image, flags);
-            if ((flags & DrawCellFlags.Content) != 0) Handled = true;
+            Handled = true;
         }
     }
 

@@ -324,6 +324,14 @@ namespace PRIRONOR
       this.ribIndChartPeriod.Text = $"{LABEL_InlinePeriod}: {MTChartUtil.GetInlinePeriodText(_indexPanelUC.InlineChartHist, _indexPanelUC.InlineChartPeriod, false)}";
     }
 
+    void QuoteGrid_InlineChartPeriodChanged(object sender, EventArgs e)
+    {
+      if (!base.IsLoaded)
+        return;
+
+      this.ribChartPeriod.Text = $"{LABEL_InlinePeriod}: {MTChartUtil.GetInlinePeriodText(QuoteGrid.InlineChartHist, QuoteGrid.InlineChartPeriod, false)}";
+    }
+
     void _indexPanelUC_StreamerIDChanged(object sender, EventArgs e)
     {
       if (IsClosed || IsDisposed)

@@ -214,6 +214,7 @@ namespace PRIRONOR
             QuoteGrid.OverLimitChanged += QuoteGrid_OverLimitChanged;
             QuoteGrid.AutoRefreshTimeFrameIDChanged += QuoteGrid_AutoRefreshTimeFrameIDChanged;
             QuoteGrid.UpdateRowProcessed += QuoteGrid_UpdateRowProcessed;
+            QuoteGrid.InlineChartPeriodChanged += QuoteGrid_InlineChartPeriodChanged;
             _activeGrid = QuoteGrid;
 
             StreamerLED = new StatusLED()

@@ -197,7 +197,9 @@ namespace PRIRONOR
                 host.TotalUpdate();
                 if (Chart != null)
                 {
-                    if (Chart.NeededUpdate < ChartInlineChart.UpdateType.Update) Chart.NeededUpdate = ChartInlineChart.UpdateType.Update;   // a full one asked for (a new period) stays
+                    // a backfill brings ticks older than the candles made: they are made again in full; a full one asked for (a new period) stays
+                    ChartInlineChart.UpdateType needed = (e as SymbolDataEventArgs)?.ChangeType == SymbolDataChangeType.Backfilled ? ChartInlineChart.UpdateType.Full : ChartInlineChart.UpdateType.Update;
+                    if (Chart.NeededUpdate < needed) Chart.NeededUpdate = needed;
                     host.UpdateChart(this);
                 }
                 if (Pressure.Visible) UpdatePressure();

@@ -364,6 +364,72 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.True(Pump(() => tiles().All(t => ((QuoteRowManager)t.Tag).Chart.ChartImage != null)), "each tile's chart drawn");
 		}
 
+		// START and chart tiles, then the portfolio's Backfill brings the session's earlier ticks (as the feed merges them): the tile's chart is made again, its bars in time order
+		[Fact]
+		public void ChartTiles_Backfilled_DrawTheirBarsInTimeOrder()
+		{
+			var chart = InlineChart("BFORD", BaseQuoteGridDisplayType.TileSimpleChart, out var sd, out var from);
+			Func<string> bars = () => { lock (chart.ChartRecalcLock) return string.Join(" ", chart.ChartCandles.Select(c => (c.OrigTimestamp - from.Ticks) / TimeSpan.TicksPerMinute)); };
+			Assert.True(Pump(() => bars() == "20 21 22 23 24 25 26 27 28 29"), $"the bars of the ticks since START: {bars()}");
+			var earlier = Enumerable.Range(0, 10).Select(m => new TickQuote(45 + 0.5f * m, 0, 0, 100, from.AddMinutes(m).Ticks)).ToList();
+			sd.MergeBackfill(MTUtil.GetTimeFrameOrDefault(sd.TimeFrameID), earlier, 1, CancellationToken.None,
+				new PRIRONOR.RScriptBase.StreamerSymbol(sd.Symbol, null, 0, MTSettings.DefaultBackfillType, PRIRONOR.RScriptBase.StreamerSymbol.ActionType.Added, from));
+			sd.Notify();
+			Assert.True(Pump(() => bars() == "0 1 2 3 4 5 6 7 8 9 20 21 22 23 24 25 26 27 28 29"), $"the bars in time order: {bars()}");
+		}
+
+		// Display Type Grid with the Inline Chart column: the row's cell shows its chart as the chart draws it, not the "-" the column is measured with
+		[Fact]
+		public void Grid_InlineChartColumn_ShowsTheRowsChart()
+		{
+			var chart = InlineChart("GCHRT", BaseQuoteGridDisplayType.Grid, out _, out _);
+			var grid = (BaseQuoteGridUC)Field(win, "QuoteGrid");
+			// of the pixels the chart's image draws (other than its back), the share the grid's cell shows
+			Func<double> shown = () => (double)win.Invoke((Func<double>)(() =>
+			{
+				using (var bmp = new System.Drawing.Bitmap(grid.Grid.Width, grid.Grid.Height))
+				{
+					grid.Grid.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height));
+					var cell = grid.Grid.GetCellRect(grid.Grid.Rows.Fixed, grid.Grid.Cols["CHART"].Index);
+					lock (chart.ChartImageLock)
+					{
+						var img = chart.ChartImage as System.Drawing.Bitmap;
+						if (img == null) return 0;
+						int drawn = 0, same = 0;
+						for (int x = 0; x < img.Width; x++)
+							for (int y = 0; y < img.Height; y++)
+								if (img.GetPixel(x, y) != img.GetPixel(0, 0)) { drawn++; if (bmp.GetPixel(cell.X + x, cell.Y + y) == img.GetPixel(x, y)) same++; }
+						return drawn < 100 ? 0 : (double)same / drawn;
+					}
+				}
+			}));
+			Assert.True(Pump(() => shown() > 0.9), $"the chart shown in its cell: {shown():P0} of its pixels");
+		}
+
+		/// <summary>a started portfolio of one symbol the feed does not stream, shown as displayType; its row's inline chart once made, with ticks
+		/// a minute apart from 20 minutes after the start of the chart's last whole session (from) streamed into it</summary>
+		ChartInlineChart InlineChart(string symbol, BaseQuoteGridDisplayType displayType, out SymbolData sd, out DateTime from)
+		{
+			var port = new PortfolioSimple(symbol) { StreamerID = "YAHOO", QuotesActive = true };
+			MTSettings.Portfolios.Add(port);
+			port.AddSymbol(new PortItem(symbol), true);
+			var data = sd = feed.Store.AddSymbolItem(new MTSymbol(symbol));
+			var grid = Open(port, false);
+			QuoteRowManager qrm = null;
+			Assert.True(Pump(() => Rows(grid)().Any(q => q.GridSymbol.Symbol == symbol)), "the symbol's row");
+			win.Invoke((Action)(() => { if (displayType == BaseQuoteGridDisplayType.Grid) grid.InsertColumn(grid.AllColumns["CHART"], C1.Win.C1FlexGrid.C1FlexGridExtensions.GetColsFixed(grid.Grid));   // the column chooser's pick dropped in front
+				else grid.SetDisplayType(displayType, true); }));
+			Assert.True(Pump(() => (qrm = Rows(grid)().FirstOrDefault(q => q.GridSymbol.Symbol == symbol))?.Chart?.Offsets.Length > 0), "the row's chart made");
+			var session = qrm.Chart.Offsets.Last(o => o.OrigTo <= DateTime.UtcNow.Ticks && o.OrigTo - o.OrigFrom >= TimeSpan.TicksPerHour);
+			var start = from = new DateTime(session.OrigFrom, DateTimeKind.Utc);
+			foreach (int m in Enumerable.Range(20, 10))
+			{
+				data.AddTick(new TickQuote(50 + 0.5f * m, 0, 0, 100, start.AddMinutes(m).Ticks));     // as the feed streams a trade
+				data.Notify();
+			}
+			return qrm.Chart;
+		}
+
 		// another window's thread ending (its exit frees the pens, brushes and fonts Paintbox handed out) leaves this grid's styles whole: its live rows paint without errors
 		[Fact]
 		public void Grid_PaintsItsLiveRows_AfterAnotherWindowsThreadEnds()

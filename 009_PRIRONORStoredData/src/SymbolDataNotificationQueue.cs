@@ -8,7 +8,8 @@ namespace PRIRONOR.StoredData
 	/// <summary>
 	/// Delivers SymbolData change notifications to their (non-sync) DataChanged listeners on one
 	/// background thread. A symbol waits in the queue at most once: a new change while it waits
-	/// only replaces the change type to deliver. Until Start is called, or after Stop,
+	/// only replaces the change type to deliver (a plain Added leaves a waiting backfill or
+	/// deletion). Until Start is called, or after Stop,
 	/// notifications are delivered at once on the calling thread.
 	/// </summary>
 	public static class SymbolDataNotificationQueue
@@ -34,8 +35,12 @@ namespace PRIRONOR.StoredData
 				Deliver(symbolData, changeType);
 				return;
 			}
-			// Only the first change since the last delivery queues the symbol.
-			if (symbolData.UpdateLastNotifyChangeType(changeType) == SymbolDataChangeType.NONE)
+			// Only the first change since the last delivery queues the symbol. A plain Added does not hide a
+			// waiting backfill or deletion (listeners make their data again on those): that one is put back,
+			// and queued again if it was delivered meanwhile.
+			SymbolDataChangeType waiting = symbolData.UpdateLastNotifyChangeType(changeType);
+			if (waiting == SymbolDataChangeType.NONE || changeType == SymbolDataChangeType.Added && (waiting == SymbolDataChangeType.Backfilled || waiting == SymbolDataChangeType.Deleted)
+				&& symbolData.UpdateLastNotifyChangeType(waiting) == SymbolDataChangeType.NONE)
 			{
 				_queue.Enqueue(symbolData);
 				_signal.Set();

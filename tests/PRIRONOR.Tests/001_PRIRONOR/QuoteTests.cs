@@ -372,10 +372,15 @@ namespace PRIRONOR.Tests.Quotes
 			Func<string> bars = () => { lock (chart.ChartRecalcLock) return string.Join(" ", chart.ChartCandles.Select(c => (c.OrigTimestamp - from.Ticks) / TimeSpan.TicksPerMinute)); };
 			Assert.True(Pump(() => bars() == "20 21 22 23 24 25 26 27 28 29"), $"the bars of the ticks since START: {bars()}");
 			var earlier = Enumerable.Range(0, 10).Select(m => new TickQuote(45 + 0.5f * m, 0, 0, 100, from.AddMinutes(m).Ticks)).ToList();
-			sd.MergeBackfill(MTUtil.GetTimeFrameOrDefault(sd.TimeFrameID), earlier, 1, CancellationToken.None,
-				new PRIRONOR.RScriptBase.StreamerSymbol(sd.Symbol, null, 0, MTSettings.DefaultBackfillType, PRIRONOR.RScriptBase.StreamerSymbol.ActionType.Added, from));
-			sd.Notify();
-			Assert.True(Pump(() => bars() == "0 1 2 3 4 5 6 7 8 9 20 21 22 23 24 25 26 27 28 29"), $"the bars in time order: {bars()}");
+			SymbolDataNotificationQueue.Start();      // as App's start: data changes reach the rows from the queue's thread
+			try
+			{
+				sd.MergeBackfill(MTUtil.GetTimeFrameOrDefault(sd.TimeFrameID), earlier, 1, CancellationToken.None,
+					new PRIRONOR.RScriptBase.StreamerSymbol(sd.Symbol, null, 0, MTSettings.DefaultBackfillType, PRIRONOR.RScriptBase.StreamerSymbol.ActionType.Added, from));
+				sd.Notify();                          // the feed's quote after its merge
+				Assert.True(Pump(() => bars() == "0 1 2 3 4 5 6 7 8 9 20 21 22 23 24 25 26 27 28 29"), $"the bars in time order: {bars()}");
+			}
+			finally { SymbolDataNotificationQueue.Stop(); }
 		}
 
 		// Display Type Grid with the Inline Chart column: the row's cell shows its chart as the chart draws it, not the "-" the column is measured with

@@ -378,7 +378,7 @@ namespace PRIRONOR.Tests.Quotes
 				sd.MergeBackfill(MTUtil.GetTimeFrameOrDefault(sd.TimeFrameID), earlier, 1, CancellationToken.None,
 					new PRIRONOR.RScriptBase.StreamerSymbol(sd.Symbol, null, 0, MTSettings.DefaultBackfillType, PRIRONOR.RScriptBase.StreamerSymbol.ActionType.Added, from));
 				sd.Notify();                          // the feed's quote after its merge
-				Assert.True(Pump(() => bars() == "0 1 2 3 4 5 6 7 8 9 20 21 22 23 24 25 26 27 28 29"), $"the bars in time order: {bars()}");
+				Assert.True(Pump(() => { PaintShown(); return bars() == "0 1 2 3 4 5 6 7 8 9 20 21 22 23 24 25 26 27 28 29"; }), $"the bars in time order: {bars()}");
 			}
 			finally { SymbolDataNotificationQueue.Stop(); }
 		}
@@ -411,6 +411,10 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.True(Pump(() => shown() > 0.9), $"the chart shown in its cell: {shown():P0} of its pixels");
 		}
 
+		/// <summary>the grid or tiles InlineChart shows, painted (as when on screen: a cell or tile painted hands its chart to the chart manager)</summary>
+		System.Windows.Forms.Control shown;
+		void PaintShown() => win.Invoke((Action)(() => { using (var bmp = new System.Drawing.Bitmap(shown.Width, shown.Height)) shown.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height)); }));
+
 		/// <summary>a started portfolio of one symbol the feed does not stream, shown as displayType; its row's inline chart once made, with ticks
 		/// a minute apart from 20 minutes after the start of the chart's last whole session (from) streamed into it</summary>
 		ChartInlineChart InlineChart(string symbol, BaseQuoteGridDisplayType displayType, out SymbolData sd, out DateTime from)
@@ -424,7 +428,8 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.True(Pump(() => Rows(grid)().Any(q => q.GridSymbol.Symbol == symbol)), "the symbol's row");
 			win.Invoke((Action)(() => { if (displayType == BaseQuoteGridDisplayType.Grid) grid.InsertColumn(grid.AllColumns["CHART"], C1.Win.C1FlexGrid.C1FlexGridExtensions.GetColsFixed(grid.Grid));   // the column chooser's pick dropped in front
 				else grid.SetDisplayType(displayType, true); }));
-			Assert.True(Pump(() => (qrm = Rows(grid)().FirstOrDefault(q => q.GridSymbol.Symbol == symbol))?.Chart?.Offsets.Length > 0), "the row's chart made");
+			shown = displayType == BaseQuoteGridDisplayType.Grid ? (System.Windows.Forms.Control)grid.Grid : grid.TileControl;
+			Assert.True(Pump(() => { PaintShown(); return (qrm = Rows(grid)().FirstOrDefault(q => q.GridSymbol.Symbol == symbol))?.Chart?.Offsets.Length > 0; }), "the row's chart made");
 			var session = qrm.Chart.Offsets.Last(o => o.OrigTo <= DateTime.UtcNow.Ticks && o.OrigTo - o.OrigFrom >= TimeSpan.TicksPerHour);
 			var start = from = new DateTime(session.OrigFrom, DateTimeKind.Utc);
 			foreach (int m in Enumerable.Range(20, 10))

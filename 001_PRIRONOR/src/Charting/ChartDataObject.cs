@@ -714,12 +714,13 @@ namespace PRIRONOR.Charting
             if (hq.Count > 0) LastHistQuote = hq[hq.Count - 1];
             if (hq.Count > 1) PrevHistQuote = hq[hq.Count - 2];
 
-            foreach (HistQuote q in hq)
+            for (int i = 0; i < hq.Count; i++)
             {
+                HistQuote q = hq[i];
                 if (Inverted)
-                    AddHistBar(q.QuoteDateTime, -q.Open, -q.Low, -q.High, -q.Close, q.Volume);
+                    AddHistBar(q.QuoteDateTime, -q.Open, -q.Low, -q.High, -q.Close, q.Volume, i, i);
                 else
-                    AddHistBar(q.QuoteDateTime, q.Open, q.High, q.Low, q.Close, q.Volume);
+                    AddHistBar(q.QuoteDateTime, q.Open, q.High, q.Low, q.Close, q.Volume, i, i);
             }
             UpdateHistoricalLastBar();
         }
@@ -746,7 +747,8 @@ namespace PRIRONOR.Charting
 
         private int _histDaysInCandle = 0;
 
-        private void AddHistBar(DateTime day, double open, double high, double low, double close, double volume)
+        /// <summary>Adds a day to the candles; firstQuote and lastQuote are the HistQuotes entries it joins (today's quote, not among them, gives an empty range past the last).</summary>
+        private void AddHistBar(DateTime day, double open, double high, double low, double close, double volume, int firstQuote, int lastQuote)
         {
             if (open == 0 && close == 0) return;
             if (open == 0) open = close;
@@ -772,6 +774,7 @@ namespace PRIRONOR.Charting
                 c.PreHAClose = close;
                 c.Volume += volume;
                 c.NumTicks++;
+                c.LastCandleTick = lastQuote;
                 c.OrigTimestampEnd = day.Date.AddDays(1).Ticks;
                 c.TimestampEnd = c.OrigTimestampEnd / 10000;
                 ChartCandles[n] = c;
@@ -783,7 +786,7 @@ namespace PRIRONOR.Charting
                 ChartCandles.Add(new ChartCandle
                 {
                     Open = open, High = Math.Max(high, Math.Max(open, close)), Low = Math.Min(low, Math.Min(open, close)),
-                    Close = close, PreHAClose = close, Volume = volume, NumTicks = 1,
+                    Close = close, PreHAClose = close, Volume = volume, NumTicks = 1, FirstCandleTick = firstQuote, LastCandleTick = lastQuote,
                     OrigTimestamp = origStart, OrigTimestampEnd = day.Date.AddDays(1).Ticks,
                     Timestamp = origStart / 10000, TimestampEnd = day.Date.AddDays(1).Ticks / 10000,
                     IsFirstInOffset = ChartCandles.Count == 0
@@ -818,9 +821,9 @@ namespace PRIRONOR.Charting
                 return false;
             }
             if (n >= 0 && HistCandleStart(today).Ticks == ChartCandles[n].OrigTimestamp && (HistCandleSize == null || HistCandleSize.FreqType != MTChartFreqType.Days))
-                AddHistBar(today, last, last, last, last, 0);
+                AddHistBar(today, last, last, last, last, 0, HistQuotes.Length, HistQuotes.Length - 1);
             else if (n < 0 || ChartCandles[n].OrigTimestampEnd <= today.Ticks)
-                AddHistBar(today, last, last, last, last, 0);
+                AddHistBar(today, last, last, last, last, 0, HistQuotes.Length, HistQuotes.Length - 1);
             return false;
         }
 

@@ -186,6 +186,30 @@ namespace PRIRONOR.Tests.Charts
 			}
 			finally { sd.UnloadHistQuotes(); }
 		}
+
+		[Fact]
+		public void HistoricalChart_MonthlyVwap_WeighsEachDayOfTheMonthByItsVolume()
+		{
+			var sd = user.Store.AddSymbolItem(new MTSymbol("IBM"));
+			var jan = new DateTime(2024, 1, 2);
+			(long v, float c)[] days = { (100, 10), (300, 12), (600, 11), (200, 13) };
+			sd.SaveHistQuotes(days.Select((d, i) => new HistQuote(d.v, jan.AddDays(i), d.c, d.c, d.c, d.c))
+				.Concat(new[] { new HistQuote(500, new DateTime(2024, 2, 1), 20, 20, 20, 20), new HistQuote(100, new DateTime(2024, 2, 2), 14, 14, 14, 14) }).ToArray());
+			sd.LoadHistQuotes();
+			try
+			{
+				var cdo = new ChartDataObject("H", sd, true) { Intraday = false, NumDays = 99999 };
+				cdo.FullRecalc(false);
+				// passed to the indicator as the chart window passes them
+				var ind = new Ind_VWAPHist { PassedHistQuotes = new Indicator.PassedHistQuotesClass(cdo.HistQuotes, false) };
+				var s = PRIRONOR.Tests.Charting.Run.Calc(ind, cdo.ChartCandles, p => p[Ind_VWAPHist.ID_Period].IntValue = (int)VWAPPeriod.Monthly)[0];
+				Func<int, double> at = x => Enumerable.Range(0, s.Count).Where(i => s.XValues[i] == x).Select(i => s.YValues[i]).Single();
+				// Jan 4: (100 x 10 + 300 x 12 + 600 x 11) / 1000; Feb 2: (500 x 20 + 100 x 14) / 600
+				Assert.Equal(11.2, at(2), 9);
+				Assert.Equal(19.0, at(5), 9);
+			}
+			finally { sd.UnloadHistQuotes(); }
+		}
 	}
 
 	[Collection("SData")]

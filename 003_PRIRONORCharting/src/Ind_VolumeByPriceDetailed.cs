@@ -1483,9 +1483,9 @@ namespace PRIRONOR.Charting
                     OneDayData D = data[i];
                     if (D == null)
                         continue;
-                    // An offset index outside the current offsets stops the whole paint, so none
-                    // of the remaining periods are drawn.
-                    if (PassedOffsets != null)
+                    // On an intraday chart an offset index outside the current offsets stops the whole
+                    // paint, so none of the remaining periods are drawn; a daily chart's periods are its own.
+                    if (PassedOffsets != null && Intraday)
                         if (D.OffsetNum < 0 || D.OffsetNum >= PassedOffsets.Length)
                             return; // blank out 
 

@@ -678,8 +678,8 @@ namespace PRIRONOR
                                 }
                                 else
                                 {
-                                    qrm.Chart.Period = _inlineChartPeriod;
                                     qrm.Chart.Historical = IsHist;
+                                    qrm.Chart.Period = _inlineChartPeriod;
                                 }
 
                                 qrm.Chart.NeededUpdate = updateType;

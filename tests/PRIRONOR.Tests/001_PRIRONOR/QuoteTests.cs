@@ -383,6 +383,19 @@ namespace PRIRONOR.Tests.Quotes
 			finally { SymbolDataNotificationQueue.Stop(); }
 		}
 
+		// Chart Period 1 month, then 30 minutes again: the tile's chart makes one-minute candles again, a later tick joining its minute's candle
+		[Fact]
+		public void ChartTiles_PeriodBackFromHistorical_MakeMinuteCandles()
+		{
+			var chart = InlineChart("PBACK", BaseQuoteGridDisplayType.TileSimpleChart, out var sd, out var from);
+			var grid = (BaseQuoteGridUC)Field(win, "QuoteGrid");
+			win.Invoke((Action)(() => { grid.SetInlineChartPeriod(true, 1); grid.SetInlineChartPeriod(false, 30L * TimeSpan.TicksPerMinute); }));   // as the Chart Period menu's picks
+			sd.AddTick(new TickQuote(65, 0, 0, 100, from.AddMinutes(29.5).Ticks));
+			sd.Notify();
+			Func<string> bars = () => { lock (chart.ChartRecalcLock) return string.Join(" ", chart.ChartCandles.Select(c => (c.OrigTimestamp - from.Ticks) / TimeSpan.TicksPerMinute)); };
+			Assert.True(Pump(() => { PaintShown(); return bars() == "20 21 22 23 24 25 26 27 28 29"; }), $"a candle a minute: {bars()}");
+		}
+
 		// Display Type Grid with the Inline Chart column: the row's cell shows its chart as the chart draws it, not the "-" the column is measured with
 		[Fact]
 		public void Grid_InlineChartColumn_ShowsTheRowsChart()

@@ -58,7 +58,10 @@ namespace PRIRONOR.Tests.StoredDataPart
 		public void TicksWrittenAreReadBackThroughVirtualTicksAndFilter()
 		{
 			var sd = store.AddSymbolItem(new MTSymbol("AAPL"));
-			var t0 = DateTime.UtcNow.AddMinutes(-10).Ticks;
+			// in the last weekday's session (10:00 New York): the filter keeps ticks of the sessions only
+			var day = DateTime.UtcNow.Date;
+			while (day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday || day.AddHours(15) > DateTime.UtcNow) day = day.AddDays(-1);
+			var t0 = day.AddHours(15).Ticks;
 			float[] prices = { 10f, 11f, 12f, 13f };
 			double[] sizes = { 100, 5000, 200, 7000 };
 			for (int i = 0; i < prices.Length; i++)

@@ -671,16 +671,9 @@ namespace PRIRONOR
 
                             lock (qrm.Chart.ChartRecalcLock)    // not while the chart manager updates it
                             {
-                                if (IsHist)
-                                {
-                                    qrm.Chart.Historical = IsHist;
-                                    qrm.Chart.Period = _inlineChartPeriod;
-                                }
-                                else
-                                {
-                                    qrm.Chart.Historical = IsHist;
-                                    qrm.Chart.Period = _inlineChartPeriod;
-                                }
+                                // the period's candle size depends on whether the chart is historical: that is set first
+                                qrm.Chart.Historical = IsHist;
+                                qrm.Chart.Period = _inlineChartPeriod;
 
                                 qrm.Chart.NeededUpdate = updateType;
                             }

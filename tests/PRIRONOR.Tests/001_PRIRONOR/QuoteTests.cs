@@ -369,7 +369,7 @@ namespace PRIRONOR.Tests.Quotes
 		public void ChartTiles_Backfilled_DrawTheirBarsInTimeOrder()
 		{
 			var chart = InlineChart("BFORD", BaseQuoteGridDisplayType.TileSimpleChart, out var sd, out var from);
-			Func<string> bars = () => { lock (chart.ChartRecalcLock) return string.Join(" ", chart.ChartCandles.Select(c => (c.OrigTimestamp - from.Ticks) / TimeSpan.TicksPerMinute)); };
+			Func<string> bars = () => Bars(chart, from);
 			Assert.True(Pump(() => bars() == "20 21 22 23 24 25 26 27 28 29"), $"the bars of the ticks since START: {bars()}");
 			var earlier = Enumerable.Range(0, 10).Select(m => new TickQuote(45 + 0.5f * m, 0, 0, 100, from.AddMinutes(m).Ticks)).ToList();
 			SymbolDataNotificationQueue.Start();      // as App's start: data changes reach the rows from the queue's thread
@@ -392,7 +392,7 @@ namespace PRIRONOR.Tests.Quotes
 			win.Invoke((Action)(() => { grid.SetInlineChartPeriod(true, 1); grid.SetInlineChartPeriod(false, 30L * TimeSpan.TicksPerMinute); }));   // as the Chart Period menu's picks
 			sd.AddTick(new TickQuote(65, 0, 0, 100, from.AddMinutes(29.5).Ticks));
 			sd.Notify();
-			Func<string> bars = () => { lock (chart.ChartRecalcLock) return string.Join(" ", chart.ChartCandles.Select(c => (c.OrigTimestamp - from.Ticks) / TimeSpan.TicksPerMinute)); };
+			Func<string> bars = () => Bars(chart, from);
 			Assert.True(Pump(() => { PaintShown(); return bars() == "20 21 22 23 24 25 26 27 28 29"; }), $"a candle a minute: {bars()}");
 		}
 
@@ -423,6 +423,9 @@ namespace PRIRONOR.Tests.Quotes
 			}));
 			Assert.True(Pump(() => shown() > 0.9), $"the chart shown in its cell: {shown():P0} of its pixels");
 		}
+
+		/// <summary>the chart's candles, as minutes from from</summary>
+		static string Bars(ChartInlineChart chart, DateTime from) { lock (chart.ChartRecalcLock) return string.Join(" ", chart.ChartCandles.Select(c => (c.OrigTimestamp - from.Ticks) / TimeSpan.TicksPerMinute)); }
 
 		/// <summary>the grid or tiles InlineChart shows, painted (as when on screen: a cell or tile painted hands its chart to the chart manager)</summary>
 		System.Windows.Forms.Control shown;

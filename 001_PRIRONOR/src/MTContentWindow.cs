@@ -403,6 +403,7 @@ namespace PRIRONOR
 			: base(MTSettings.AppCultureName, true)
 		{
 			IsJustMTManagedWindow = false;
+			AllowAllShow = true;
 
 			// The C1 lock is held around component creation only at run time, and is released in
 			// finally even if setup throws.

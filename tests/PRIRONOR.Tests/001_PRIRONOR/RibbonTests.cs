@@ -199,6 +199,17 @@ namespace PRIRONOR.Tests.Ribbons
 			Assert.Equal(PRIRONOR.Util.MTLinkColor.Red, ((MTLinkSymbolObject)Get(w, "SymbolLinkObject")).Value);
 		}
 
+		// Minimize All hides the chart, and the restore (as the logo's click asks it) shows it again
+		[Fact]
+		public void Chart_MinimizeAllThenRestore_ShowsItAgain()
+		{
+			var w = Chart();
+			Call(MTSettings.CurrentApp, typeof(App), "_onMinimizeAll", new object[] { null });
+			Assert.False(w.Visible);
+			Call(MTSettings.CurrentApp, typeof(App), "_onRestoreAll", true);
+			Assert.True(w.Visible);
+		}
+
 		// option risk opens on its Main tab (its Trading tab hidden), and an underlying typed and entered with Return is
 		// taken, also when leaving the box for the lookup popup had committed it first (a commit the window ignores)
 		[Fact]

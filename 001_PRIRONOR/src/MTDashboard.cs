@@ -39,7 +39,7 @@ namespace PRIRONOR
 			Text = "ChartPattern Trader - Dashboard";
 			SaveSettings = false;
 
-			dashboardUC = new DashboardUC() { Dock = DockStyle.Fill };
+			dashboardUC = new DashboardUC() { Dock = DockStyle.Fill, ParentLogo = logo };
 			tabDashboard.Controls.Add(dashboardUC);
 			tabSources.Controls.Add(new StreamerListGrid() { Dock = DockStyle.Fill });
 			WindowListGrid windowList = new WindowListGrid() { Dock = DockStyle.Fill };

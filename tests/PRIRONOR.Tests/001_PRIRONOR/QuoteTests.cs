@@ -694,6 +694,25 @@ namespace PRIRONOR.Tests.Quotes
 			}
 		}
 
+		// a logo hidden from its menu comes back by the dashboard's View > Show Floating Logo
+		[Fact]
+		public void HiddenLogo_ShownAgainFromTheDashboardsViewMenu()
+		{
+			var logo = new FloatingLogo();   // as App's start makes it, with its dashboard
+			try
+			{
+				Assert.True(Pump(() => logo.IsReady), "logo and dashboard made");
+				var logoWin = logo.GetLogoWin();
+				MTSettings.ShowFloatingLogo = false;    // as the logo's Hide Floating Logo
+				logo.Visible = false;
+				Assert.True(Pump(() => !(bool)logoWin.Invoke((Func<bool>)(() => logoWin.Visible))), "logo hidden");
+				var item = (System.Windows.Forms.ToolStripMenuItem)typeof(DashboardUC).GetField("showFloatingLogoToolStripMenuItem", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(logo.Dashboard.dashboardUC);
+				logo.Dashboard.Invoke((Action)item.PerformClick);
+				Assert.True(Pump(() => (bool)logoWin.Invoke((Func<bool>)(() => logoWin.Visible))), "logo shown again");
+			}
+			finally { logo.Close(); }
+		}
+
 		static IEnumerable<System.Windows.Forms.Control> AllControls(System.Windows.Forms.Control c) =>
 			c.Controls.Cast<System.Windows.Forms.Control>().SelectMany(x => new[] { x }.Concat(AllControls(x)));
 

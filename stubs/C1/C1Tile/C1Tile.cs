@@ -382,14 +382,12 @@ namespace C1.Win.C1Tile
             Tile t = TileAt(e.Location);
             if (t == null || !t.Enabled) return;
             if (e.Button == MouseButtons.Left)
-            {
                 TileClicked?.Invoke(this, new TileEventArgs(t));
-                if (AllowChecking && (ModifierKeys & Keys.Control) != 0)
-                {
-                    t.Checked = !t.Checked;
-                    (t.Checked ? TileChecked : TileUnchecked)?.Invoke(this, new TileEventArgs(t));
-                    t.Invalidate();
-                }
+            else if (AllowChecking && e.Button == MouseButtons.Right)
+            {
+                t.Checked = !t.Checked;
+                (t.Checked ? TileChecked : TileUnchecked)?.Invoke(this, new TileEventArgs(t));
+                t.Invalidate();
             }
         }
     }

@@ -713,6 +713,25 @@ namespace PRIRONOR.Tests.Quotes
 			finally { logo.Close(); }
 		}
 
+		// a right-click on a dashboard tile offers to hide it, and the offer hides the tile
+		[Fact]
+		public void DashboardTile_RightClicked_OffersToHideIt()
+		{
+			using (var dash = new MTDashboard(null, null))
+			{
+				dash.Show();
+				var tiles = AllControls(dash).OfType<C1.Win.C1Tile.C1TileControl>().First();
+				var tile = tiles.Groups.SelectMany(g => g.Tiles).First(t => t.Visible && t.Tag is string);
+				var at = tiles.PointToClient(dash.PointToScreen(C1.Win.C1Tile.C1TileExtensions.GetTileLocation(tile)));
+				typeof(System.Windows.Forms.Control).GetMethod("OnMouseClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+					.Invoke(tiles, new object[] { new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Right, 1, at.X + 4, at.Y + 4, 0) });
+				var menu = (System.Windows.Forms.ContextMenuStrip)typeof(DashboardUC).GetField("_hideTileMenu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dash.dashboardUC);
+				Assert.True(menu != null && menu.Visible, "the tile's menu opened");
+				menu.Items.Cast<System.Windows.Forms.ToolStripItem>().Single(i => i.Text == "Hide Tile: " + tile.Text).PerformClick();
+				Assert.False(tile.Visible);
+			}
+		}
+
 		static IEnumerable<System.Windows.Forms.Control> AllControls(System.Windows.Forms.Control c) =>
 			c.Controls.Cast<System.Windows.Forms.Control>().SelectMany(x => new[] { x }.Concat(AllControls(x)));
 

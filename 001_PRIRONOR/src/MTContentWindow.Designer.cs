@@ -38,6 +38,8 @@ namespace PRIRONOR
 			ribBtHelp = new RibbonButton() { Name = "ribBtHelp", ToolTip = "Help" };
 			ribBtHelp.Click += ribBtHelp_Click;
 			ribConfigToolBar.Items.AddRange(new RibbonItem[] { ribSymbolLink, ribTraceLink, ribNotifyBackfill, ribBtMinAll, ribBtShowDashboard, ribShowRibbon, ribBtShowTabs, ribBtHelp });
+			LockTip = new C1.Win.C1SuperTooltip.C1SuperTooltip();
+			LockTip.LinkClicked += LockLabel_LinkClicked;
 
 			Controls.Add(Ribbon);
 			ResumeLayout(false);

@@ -789,11 +789,11 @@ namespace PRIRONOR
                                     defaultSchemes.Schemes.Add(new ColorScheme());
                                     // the depth of market windows' scheme (MTLayoutDOM.ColorSchemeID), its styles named as DOMColorScheme reads them
                                     defaultSchemes.Schemes.Add(new ColorScheme() { ID = "DOMDEFAULT", Name = "DOM Standard", Type = ColorSchemeType.DOM,
-                                        GridStyles = "HasBid{BackColor:200, 255, 200;ForeColor:Black;}\tHasAsk{BackColor:255, 210, 210;ForeColor:Black;}\tEmptyBid{BackColor:235, 250, 235;}\tEmptyAsk{BackColor:250, 235, 235;}\t"
+                                        GridStyles = new ColorScheme().GridStyles + "HasBid{BackColor:200, 255, 200;ForeColor:Black;}\tHasAsk{BackColor:255, 210, 210;ForeColor:Black;}\tEmptyBid{BackColor:235, 250, 235;}\tEmptyAsk{BackColor:250, 235, 235;}\t"
                                             + "Volume{BackColor:235, 235, 250;ForeColor:Black;}\tGenPrice{BackColor:White;ForeColor:Black;}\tCurrentPrice{BackColor:Gold;ForeColor:Black;}\tCurrentPosPrice{BackColor:Orange;ForeColor:Black;}\t" });
                                     // the level II windows' scheme (LevelIIWindow's default ID), one style per price level as SetColorScheme walks them
                                     defaultSchemes.Schemes.Add(new ColorScheme() { ID = "LIIDEFAULT", Name = "Level II Standard", Type = ColorSchemeType.LevelII,
-                                        GridStyles = "Level0{BackColor:Yellow;ForeColor:Black;}\tLevel1{BackColor:LimeGreen;ForeColor:Black;}\tLevel2{BackColor:Pink;ForeColor:Black;}\t"
+                                        GridStyles = new ColorScheme().GridStyles + "Level0{BackColor:Yellow;ForeColor:Black;}\tLevel1{BackColor:LimeGreen;ForeColor:Black;}\tLevel2{BackColor:Pink;ForeColor:Black;}\t"
                                             + "Level3{BackColor:SkyBlue;ForeColor:Black;}\tLevel4{BackColor:Orange;ForeColor:Black;}\t" });
                                     _colorSchemesConfig = defaultSchemes;
                                 }

@@ -111,8 +111,12 @@ namespace PRIRONOR
 		[XmlElement(Type = typeof(XmlColor))]
 		public Color LIIRowSelector = Color.Orange;
 		/// <summary>
-		/// The grid style sheet of the scheme (C1 style text); null keeps the grid's own styles.
+		/// The grid style sheet of the scheme (C1 style text); the standard one holds the styles the
+		/// quote grids read: up/down text, their border and fill marks (the tick colours above), the
+		/// row highlights and the last-price range text. Null keeps the grid's own styles.
 		/// </summary>
-		public string GridStyles = null;
+		public string GridStyles = "PositiveValue{ForeColor:Green;}\tNegativeValue{ForeColor:Red;}\tPositiveHighlightValue{ForeColor:Green;}\tNegativeHighlightValue{ForeColor:Red;}\t"
+			+ "PositiveBorder{Border:Flat,1,Green,Both;}\tNegativeBorder{Border:Flat,1,Firebrick,Both;}\tPositiveFill{BackColor:200, 255, 200;}\tNegativeFill{BackColor:255, 200, 200;}\t"
+			+ "HighlightFullRow{BackColor:Highlight;ForeColor:HighlightText;}\tHighlightHeaderOnly{}\tLastPriceRangeText{ForeColor:Black;}\t";
 	}
 }

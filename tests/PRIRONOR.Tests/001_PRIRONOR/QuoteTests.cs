@@ -456,6 +456,25 @@ namespace PRIRONOR.Tests.Quotes
 			return qrm.Chart;
 		}
 
+		// the standard colour scheme: a symbol down on its previous close has its Change drawn in the negative style's red
+		[Fact]
+		public void Grid_StandardScheme_DrawsAFallInTheNegativeStyle()
+		{
+			var port = new PortfolioSimple("Fallen") { StreamerID = "YAHOO", QuotesActive = true };
+			MTSettings.Portfolios.Add(port);
+			port.AddSymbol(new PortItem("FALLN"), true);
+			var sd = feed.Store.AddSymbolItem(new MTSymbol("FALLN"));
+			sd.PrevClose = 52;
+			sd.Last = 51;     // as the feed's quote
+			var grid = Open(port, false);
+			Assert.True(Pump(() => Rows(grid)().Any(q => q.GridSymbol.Symbol == "FALLN")), "the symbol's row");
+			C1.Win.C1FlexGrid.CellStyle drawn = null;
+			win.Invoke((Action)(() => { int chg = grid.Grid.Cols["CHANGE"].Index;
+				grid.Grid.OwnerDrawCell += (o, e) => { if (e.Col == chg && e.Row >= grid.Grid.Rows.Fixed) drawn = e.Style; };   // after the grid's own handler
+				using (var bmp = new System.Drawing.Bitmap(grid.Grid.Width, grid.Grid.Height)) grid.Grid.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height)); }));
+			Assert.Equal(System.Drawing.Color.Red.ToArgb(), drawn?.ForeColor.ToArgb());
+		}
+
 		// another window's thread ending (its exit frees the pens, brushes and fonts Paintbox handed out) leaves this grid's styles whole: its live rows paint without errors
 		[Fact]
 		public void Grid_PaintsItsLiveRows_AfterAnotherWindowsThreadEnds()

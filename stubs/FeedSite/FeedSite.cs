@@ -896,7 +896,7 @@ namespace StandInFeedScript
 			{
 				MTBalancesDisplayGroup g = new MTBalancesDisplayGroup(f[1], 1);
 				g.Key[0] = f[0];
-				g.Flags[0] = MTBalancesGroupFlag.Price;
+				g.Flags[0] = f[0].EndsWith("PL") ? MTBalancesGroupFlag.Price | MTBalancesGroupFlag.ColorValue : MTBalancesGroupFlag.Price;   // the P/L rows coloured by their sign
 				col.Groups.Add(g);
 			}
 			return new List<MTBalancesDisplayColumn>() { col };

@@ -266,7 +266,8 @@ namespace C1.Win.C1Tile
                 var t = new Template { Name = (string)te.Attribute("Name") ?? "", Description = (string)te.Attribute("Description") ?? "" };
                 foreach (XElement ee in te.Descendants().Where(e => e.Name.LocalName.EndsWith("Element")))
                 {
-                    BaseElement el = ee.Name.LocalName == "TextElement" ? new TextElement { Text = (string)ee.Attribute("Text") ?? "", TextSelector = (int?)ee.Attribute("TextSelector") ?? 0 }
+                    BaseElement el = ee.Name.LocalName == "TextElement" ? new TextElement { Text = (string)ee.Attribute("Text") ?? "", TextSelector = (int?)ee.Attribute("TextSelector") ?? 0,
+                        ForeColorSelector = (ForeColorSelector)Enum.Parse(typeof(ForeColorSelector), (string)ee.Attribute("ForeColorSelector") ?? "Default") }
                         : ee.Name.LocalName == "ImageElement" ? (BaseElement)new ImageElement { ImageSelector = (int?)ee.Attribute("ImageSelector") ?? 0 }
                         : new PanelElement();
                     el.Name = (string)ee.Attribute("Name") ?? "";
@@ -350,8 +351,9 @@ namespace C1.Win.C1Tile
                     string text = string.Join("\n", new[] { t.Text, t.Text1, t.Text2, t.Text3 }.Where(s => !string.IsNullOrEmpty(s)));
                     using (var b = new SolidBrush(fore))
                         if (t.Template == null) g.DrawString(text, Font, b, r);
-                        else foreach (TextElement te in TextElements(t.Template.Elements))     // each where its margin puts it in the tile
-                            g.DrawString(Texts(t)[te.TextSelector], Font, b, new RectangleF(r.X + te.Margin.Left, r.Y + te.Margin.Top, r.Width - te.Margin.Left, r.Height - te.Margin.Top));
+                        else foreach (TextElement te in TextElements(t.Template.Elements))     // each where its margin puts it in the tile, in the tile colour its ForeColorSelector names
+                            using (var tb = new SolidBrush(new[] { fore, fore, t.ForeColor1, t.ForeColor2, t.ForeColor3 }[(int)te.ForeColorSelector] is Color c && !c.IsEmpty ? c : fore))
+                                g.DrawString(Texts(t)[te.TextSelector], Font, tb, new RectangleF(r.X + te.Margin.Left, r.Y + te.Margin.Top, r.Width - te.Margin.Left, r.Height - te.Margin.Top));
                     var state = g.Save();
                     g.SetClip(r);
                     t.RaisePaint(new PaintEventArgs(g, r));

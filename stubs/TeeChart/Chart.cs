@@ -189,6 +189,9 @@ namespace Steema.TeeChart
 			SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor, true);
 		}
 
+		/// <summary>A new chart's size until it is placed, as the library's (a new pane's chart is drawn once before its panel lays it out).</summary>
+		protected override Size DefaultSize => new Size(400, 250);
+
 		public Chart Chart { get; }
 		public Axes Axes => Chart.Axes;
 		public SeriesCollection Series => Chart.Series;

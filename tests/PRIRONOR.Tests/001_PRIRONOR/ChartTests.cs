@@ -395,6 +395,38 @@ namespace PRIRONOR.Tests.Charts
 			dlg.Dispose();
 		}
 
+		// VScore added in the dialog (its window disabled meanwhile) to a daily chart of 60 days opens its pane with no error: the new
+		// pane's chart is drawn before its panel lays it out, at the size a new chart has
+		[Fact]
+		public void IndicatorDialog_VScoreOnADailyChart_OpensItsPaneWithNoError()
+		{
+			var days = Enumerable.Range(0, 90).Select(i => DateTime.UtcNow.Date.AddDays(i - 90)).Where(d => d.DayOfWeek != DayOfWeek.Saturday && d.DayOfWeek != DayOfWeek.Sunday).Take(60);
+			user.Store.AddSymbolItem(new MTSymbol("AAPL")).SaveHistQuotes(days.Select((d, i) => new HistQuote(1000, d, 100 + i % 7, 101 + i % 7, 99 + i % 7, 100 + i % 7)).ToArray());
+			var hist = typeof(ChartWindow).Assembly.GetType("PRIRONOR.ChartWindowHist");
+			var layout = new MTLayoutChart { Symbol = new MTSymbol("AAPL"), Type = hist, ClassType = hist.FullName, ChartFreq = new List<ChartFrequency> { new ChartFrequency(1, MTChartFreqType.Day) },
+				ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Last, ChartPeriod.PeriodUnit.Bars) { BarsValue = 150 } };
+			var w = (ChartWindow)Activator.CreateInstance(hist, layout); w.LayoutParams = layout; wins.Add(w);
+			w.Show();
+			Assert.True(SignedIn.Pump(() => w.IsLoaded && w.ChartData?.ChartCandles.Count == 60), "chart loaded");
+			var dlg = new ChartIndSelection(false, "AAPL") { ParentChart = w };
+			typeof(ChartWindow).GetField("DlgIndSelection", SignedIn.Any).SetValue(w, dlg); // as EditIndicators opens it
+			dlg.ChartIndicators = new List<ChartIndicator> { new ChartIndicator(typeof(Ind_VScore), 1, false) }; // as the dialog's Add makes it
+			var errors = new List<string>();
+			MTError.OnErrorHandler onError = e => { if (e.Code == "DrawXL") errors.Add(e.Exception?.Message); };
+			MTError.OnError += onError;
+			try
+			{
+				w.Enabled = false;
+				Call(w, "IndSelection_ParameterChanged", dlg, new System.ComponentModel.PropertyChangedEventArgs("Add"));
+				w.Enabled = true;
+				SignedIn.Pump(() => false, 1000);
+			}
+			finally { MTError.OnError -= onError; }
+			Assert.NotNull(w.Charts[1]);
+			Assert.Empty(errors);
+			dlg.Dispose();
+		}
+
 		// the dialog lists for a chart only the indicators it can take, each name once: no daily-only one for an intraday chart, no intraday-only one for a daily chart
 		[Fact]
 		public void IndicatorDialog_ListsWhatItsChartCanTake_EachNameOnce()

@@ -60,8 +60,8 @@ namespace C1.Win.C1FlexGrid
         /// <summary>The elements this style sets itself.</summary>
         public StyleElementFlags DefinedElements { get; private set; }
         public Color BackColor { get => backColor; set { backColor = value; DefinedElements |= StyleElementFlags.BackColor; } }
-        public Color ForeColor { get => foreColor; set { foreColor = value; DefinedElements |= StyleElementFlags.ForeColor; } }
-        // a style without its own font inherits Normal's, and Normal the default font (C1 styles never give null)
+        // a style without its own fore colour (or font) inherits Normal's, and Normal the default font (C1 styles never give null)
+        public Color ForeColor { get => foreColor.IsEmpty && owner != null && owner.Normal != this ? owner.Normal.ForeColor : foreColor; set { foreColor = value; DefinedElements |= StyleElementFlags.ForeColor; } }
         public Font Font { get => font ?? (owner != null && owner.Normal != this ? owner.Normal.Font : Control.DefaultFont); set { font = value; DefinedElements = value == null ? DefinedElements & ~StyleElementFlags.Font : DefinedElements | StyleElementFlags.Font; } }
         public TextAlignEnum TextAlign { get; set; } = TextAlignEnum.GeneralCenter;
         public ImageAlignEnum ImageAlign { get; set; } = ImageAlignEnum.LeftCenter;
@@ -91,7 +91,7 @@ namespace C1.Win.C1FlexGrid
         {
             if (s == null) return;
             if (!s.BackColor.IsEmpty) BackColor = s.BackColor;
-            if (!s.ForeColor.IsEmpty) ForeColor = s.ForeColor;
+            if (!s.foreColor.IsEmpty) ForeColor = s.foreColor;
             if (s.font != null) Font = s.font;
             if (!string.IsNullOrEmpty(s.Format)) Format = s.Format;
             TextAlign = s.TextAlign; ImageAlign = s.ImageAlign; WordWrap = s.WordWrap; Trimming = s.Trimming;
@@ -117,7 +117,7 @@ namespace C1.Win.C1FlexGrid
             var cc = new ColorConverter();
             var fc = new FontConverter();
             if (!BackColor.IsEmpty || includeEmpty) sb.Append("BackColor:").Append(cc.ConvertToInvariantString(BackColor)).Append(';');
-            if (!ForeColor.IsEmpty || includeEmpty) sb.Append("ForeColor:").Append(cc.ConvertToInvariantString(ForeColor)).Append(';');
+            if (!foreColor.IsEmpty || includeEmpty) sb.Append("ForeColor:").Append(cc.ConvertToInvariantString(foreColor)).Append(';');
             if (font != null) sb.Append("Font:").Append(fc.ConvertToInvariantString(font)).Append(';');
             if (!string.IsNullOrEmpty(Format)) sb.Append("Format:").Append(Format).Append(';');
             sb.Append("TextAlign:").Append(TextAlign).Append(';');

@@ -1167,9 +1167,9 @@ namespace PRIRONOR
                         switch (ColumnNumber)
                         {
                             case 2:
-                                return LeftData.Ask - RightData.Bid;
-                            case 3:
                                 return LeftData.Bid - RightData.Ask;
+                            case 3:
+                                return LeftData.Ask - RightData.Bid;
                         }
                         break;
                     case OptionChainType.Straddles:

@@ -579,7 +579,7 @@ namespace PRIRONOR
                 return;
             }
 
-            int WidthTotal = splitPanelLeft.Width + splitPanelRight.Width + splitPanelCenter.Width;
+            int WidthTotal = (HasLeft ? splitPanelLeft.Width : 0) + (HasRight ? splitPanelRight.Width : 0) + splitPanelCenter.Width;
             // The space left after the center column is split evenly between the visible sides.
             // For example, with 1000 total, a center of 200 and both sides shown, each side gets
             // 400.

@@ -259,6 +259,56 @@ namespace PRIRONOR.Tests.Options
 			Assert.Equal(2.95, strategy.GetCenterDynamicValue(2, call, put), 6);
 		}
 
+		// a calendar spread's quote: bid the near leg's bid less the far leg's ask, ask the near's ask less the far's bid
+		[Fact]
+		public void CalendarSpreads_BidIsBelowAsk()
+		{
+			var chain = Chain(out var e1);
+			var strategy = new OptionChainStrategy(chain) { ChainType = OptionChainType.CalendarSpreads };
+			var near = user.Store.AddSymbolItem(new MTSymbol(Opt(e1, 'C', 150)));
+			near.Bid = 4.95; near.Ask = 5.05;
+			var far = user.Store.AddSymbolItem(new MTSymbol(Opt(e1.AddDays(28), 'C', 150)));
+			far.Bid = 4.96; far.Ask = 5.06;
+			Assert.Equal(-0.11, strategy.GetCenterDynamicValue(2, near, far), 6);
+			Assert.Equal(0.09, strategy.GetCenterDynamicValue(3, near, far), 6);
+		}
+
+		// the chain's out-of-the-money call (strike 160, over the underlying's 150) shows its Last, Bid and Ask
+		// as the in-the-money call (140) does: the cells drawn hold dark text pixels
+		[Fact]
+		public void OutOfTheMoneyRow_ShowsItsQuote()
+		{
+			var chain = Chain(out var e1);
+			foreach (int k in new[] { 140, 160 })
+			{
+				var sd = user.Store.AddSymbolItem(new MTSymbol(Opt(e1, 'C', k)));
+				sd.Last = 1.25; sd.Bid = 1.20; sd.Ask = 1.30;
+			}
+			var style = PRIRONOR.RegWin.MTRibbonForm.AppVisualStyle;
+			PRIRONOR.RegWin.MTRibbonForm.AppVisualStyle = MTSettings.VisualStyle;   // as the program's start sets it: the window takes it on load
+			var w = Received("AAPL", OptionChainType.ListByCalendar, chain.LastRefreshed, x => Get(x, "CurrentChain") != null);
+			try { w.Show(); }
+			finally { PRIRONOR.RegWin.MTRibbonForm.AppVisualStyle = style; }
+			var grid = ((BaseQuoteGridUC)Get(w, "LeftGridUC")).Grid;
+			Func<int, string, int> inked = (strike, col) =>
+			{
+				var row = grid.Rows.Cast<C1.Win.C1FlexGrid.Row>().FirstOrDefault(r => (r.UserData as QuoteRowManager)?.GridSymbol.Symbol == Opt(e1, 'C', strike));
+				if (row == null) return 0;
+				var cell = grid.GetCellRect(row.Index, grid.Cols[col].Index);
+				using (var bmp = new System.Drawing.Bitmap(grid.Width, grid.Height))
+				{
+					grid.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, bmp.Width, bmp.Height));
+					int n = 0;
+					for (int x = cell.Left; x < cell.Right; x++)
+						for (int y = cell.Top; y < cell.Bottom; y++)
+							if (bmp.GetPixel(x, y).GetBrightness() < 0.5) n++;
+					return n;
+				}
+			};
+			Assert.True(Pump(() => inked(140, "LAST") > 0), "the in-the-money call's Last drawn");
+			Assert.All(new[] { "LAST", "BID", "ASK" }, col => Assert.True(inked(160, col) > 0, $"the out-of-the-money call's {col} drawn"));
+		}
+
 		// a new window's TYPE changed on the ribbon from the list to Strangles: the centre shows Strikes, Bid
 		// and Ask, and its panel is as wide as they are
 		[Fact]

@@ -653,8 +653,9 @@ namespace PRIRONOR
 
                 string newTimeFrameID = null;
                 // The saved timeframe for the new symbol, or the default one, is only applied on a
-                // real symbol change, not when the same symbol is set again.
-                if (oldSymbol != null && !oldSymbol.Equals(newSymbol))
+                // real symbol change, not when the same symbol is set again nor when a linked window's
+                // "SymbolLink:<colour>" placeholder takes its group's symbol (as a restored chart does).
+                if (oldSymbol != null && !oldSymbol.Equals(newSymbol) && !oldSymbol.Symbol.StartsWith("SymbolLink"))
                 {
                     SymbolData symData = (SymbolData)MTSettings.CurrentApp.SDATA.FindSymbolItem(newSymbol, true);
                     if (symData != null)

@@ -122,7 +122,8 @@ namespace PRIRONOR.SettingsUI
 		{
 			if (Loading || Shown == null) return;
 			Shown.ID = txtID.Text.Trim();
-			if (!txtName.ReadOnly) Shown.Name = txtName.Text.Trim();
+			// a name not yet set is typed a letter at a time: it is taken as a revision until the page shows the frame again
+			if (!txtName.ReadOnly) { Shown.Flags |= MiscRecFlag.IsMinorRevision; Shown.Name = txtName.Text.Trim(); Shown.Flags &= ~MiscRecFlag.IsMinorRevision; }
 			if (cmbZone.SelectedItem is string zone && zone != Shown.tzID) Shown.tzID = zone;
 			Shown.Session = new TimeFrameTimePeriod(dtStart.Value.TimeOfDay, dtEnd.Value.TimeOfDay, Shown.tzID);
 			Shown.TZDayOfWeek = cbDays.Select(X => X.Checked).ToArray();

@@ -358,7 +358,8 @@ namespace PRIRONOR
 
     public static ExportContent AUTOBACKUP_Content
     {
-      get { return RUserConfig.AUTOBACKUP_Content; }
+      // None means no choice has been saved: the backup holds what an export holds by default.
+      get { return RUserConfig.AUTOBACKUP_Content == ExportContent.None ? DefaultExportContent : RUserConfig.AUTOBACKUP_Content; }
       set { RUserConfig.AUTOBACKUP_Content = value; }
     }
     #endregion

@@ -17,7 +17,7 @@ namespace PRIRONOR
 	/// </summary>
 	public class SettingsExport : MTManagedWindow
 	{
-		private static readonly KeyValuePair<string, ExportContent>[] Choices =
+		internal static readonly KeyValuePair<string, ExportContent>[] Choices =
 		{
 			new KeyValuePair<string, ExportContent>("Settings", ExportContent.Settings),
 			new KeyValuePair<string, ExportContent>("Portfolios", ExportContent.Portfolios),

@@ -89,7 +89,7 @@ namespace PRIRONOR.SettingsUI
 				cmb.SelectedIndexChanged += Editor_Changed;
 				c = cmb;
 			}
-			else if (t == typeof(string) && values != null && values.Length > 0)
+			else if ((t == typeof(string) || t == typeof(int)) && values != null && values.Length > 0)   // a number's choices are by index
 			{
 				var cmb = new ComboBox() { DropDownStyle = ComboBoxStyle.DropDownList };
 				cmb.Items.AddRange(values);
@@ -160,7 +160,7 @@ namespace PRIRONOR.SettingsUI
 							for (int i = 0; i < cmb.Items.Count; i++)
 							{
 								object item = cmb.Items[i] is EnumChoice ec ? ec.Value : cmb.Items[i];
-								if (Equals(item, v)) { cmb.SelectedIndex = i; break; }
+								if (Equals(item, v) || Equals(i, v)) { cmb.SelectedIndex = i; break; }
 							}
 							break;
 						case TextBox tb: tb.Text = v as string ?? ""; break;
@@ -183,6 +183,7 @@ namespace PRIRONOR.SettingsUI
 				case NumericUpDown num: return Convert.ChangeType(num.Value, t, CultureInfo.InvariantCulture);
 				case ComboBox cmb:
 					if (cmb.SelectedItem is EnumChoice ec) return ec.Value;
+					if (t == typeof(int)) return cmb.SelectedIndex;
 					return cmb.SelectedItem ?? r.Loaded;
 				case TextBox tb: return tb.Text;
 			}
@@ -225,7 +226,26 @@ namespace PRIRONOR.SettingsUI
 	/// <summary>Automatic backup of the settings.</summary>
 	public class SettingsAppBackup : SettingsPropertyPage
 	{
-		public SettingsAppBackup() : base("AppBackup", "Backup") { }
+		// what the backup holds (MTSettings.AUTOBACKUP_Content), from the export's choices
+		private readonly CheckedListBox lstContent = new CheckedListBox() { CheckOnClick = true };
+
+		public SettingsAppBackup() : base("AppBackup", "Backup")
+		{
+			var lbl = new Label() { Text = "Backup content:" };
+			lbl.SetBounds(10, Controls.Cast<Control>().Max(X => X.Bottom) + 8, 380, 22);
+			lstContent.SetBounds(396, lbl.Top, 260, 200);
+			foreach (var c in SettingsExport.Choices) lstContent.Items.Add(c.Key, (MTSettings.AUTOBACKUP_Content & c.Value) == c.Value);
+			lstContent.ItemCheck += (s, e) => SetDirty(true);
+			Controls.AddRange(new Control[] { lbl, lstContent });
+		}
+
+		public override bool Apply()
+		{
+			ExportContent content = MTSettings.AUTOBACKUP_Content;
+			for (int i = 0; i < lstContent.Items.Count; i++) content = lstContent.GetItemChecked(i) ? content | SettingsExport.Choices[i].Value : content & ~SettingsExport.Choices[i].Value;
+			MTSettings.AUTOBACKUP_Content = content;
+			return base.Apply();
+		}
 	}
 
 	/// <summary>The local HTTP and WebSocket API.</summary>

@@ -97,6 +97,9 @@ namespace PRIRONOR
                 if (m.HistOrIntraday != (_intraday ? IndicatorHistOrIntraday.HistOnly : IndicatorHistOrIntraday.IntradayOnly) &&
                     (f.Length == 0 || (m.Name ?? "").IndexOf(f, StringComparison.OrdinalIgnoreCase) >= 0))
                     _available.Items.Add(m);
+            // the user's and the built-in paintbars, each put on the chart as a Paintbar indicator showing it
+            foreach (PaintbarFileHeader pb in Indicator.AvailablePaintbars.Where(x => x != null && !x.DoNotShow && (f.Length == 0 || (x.Name ?? "").IndexOf(f, StringComparison.OrdinalIgnoreCase) >= 0)).OrderBy(x => x.Name))
+                _available.Items.Add(pb);
             _available.EndUpdate();
         }
 
@@ -117,12 +120,14 @@ namespace PRIRONOR
 
         private void AddSelected()
         {
-            IndicatorListMember m = _available.SelectedItem as IndicatorListMember;
+            PaintbarFileHeader pb = _available.SelectedItem as PaintbarFileHeader;
+            IndicatorListMember m = pb != null ? new IndicatorListMember(typeof(Ind_Paintbar)) : _available.SelectedItem as IndicatorListMember;
             if (m == null) return;
             // main-chart indicators (and those only for it, as pivots) go on chart 0, the others each on a new chart under the main one
             int forChart = m.ShowType == IndicatorShowType.OnMain || m.ShowType == IndicatorShowType.OnlyOnMain ? 0 :
                 (_chartIndicators.Count == 0 ? 1 : Math.Max(1, _chartIndicators.Max(x => x.ForChart) + 1));
             ChartIndicator ci = new ChartIndicator(m.IndicatorClass, forChart, _intraday);
+            if (pb != null) ci.Indicator.ParamValues[Ind_Paintbar.ID_Paintbar].StringValue = pb.ID;
             if (ci.Indicator != null && !ci.IsAuthorized)
             {
                 MessageBox.Show(this, ci.Indicator.Name + " is not part of your plan.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -105,6 +105,8 @@ namespace PRIRONOR
 			if (loadedID == null && File.Exists(path)
 				&& MessageBox.Show(this, $"A paintbar '{id}' exists already. Replace it?", Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
 				return;
+			// a new or copied paintbar's header (a copy's is the original's) takes the ID it is saved under
+			if (loadedID == null) txtSource.Text = new System.Text.RegularExpressions.Regex("<ID>.*?</ID>").Replace(txtSource.Text, m => "<ID>" + System.Security.SecurityElement.Escape(id) + "</ID>", 1);
 			try
 			{
 				MTFiles.SaveConfigFile(path, txtSource.Text, null, true);

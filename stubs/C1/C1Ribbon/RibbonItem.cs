@@ -378,6 +378,9 @@ namespace C1.Win.C1Ribbon
         public event EventHandler DialogLauncherClick;
 
         public void PerformDialogLauncherClick() => DialogLauncherClick?.Invoke(this, EventArgs.Empty);
+
+        /// <summary>A group with a DialogLauncherClick handler shows its launcher.</summary>
+        internal bool HasDialogLauncher => DialogLauncherClick != null;
     }
 
     /// <summary>An entry of a list or menu pane; it shows the items given to it.</summary>

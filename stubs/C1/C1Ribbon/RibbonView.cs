@@ -132,7 +132,11 @@ namespace C1.Win.C1Ribbon
                         var items = wrap ? Layout(g, f, vis[k].Items, x, top, 22, right, x) : Layout(g, f, vis[k].Items, x, top, 22, int.MaxValue);
                         Draw(g, f, fore, items);
                         shown.AddRange(items);
-                        g.DrawString(vis[k].Text.Replace("&&", "&"), f, text, x, (items.Count > 0 ? items.Max(i => i.rect.Bottom) : top + 22) + 4);
+                        int textTop = (items.Count > 0 ? items.Max(i => i.rect.Bottom) : top + 22) + 4;
+                        g.DrawString(vis[k].Text.Replace("&&", "&"), f, text, x, textTop);
+                        // the group's dialog launcher at the right of its text, clicked as an item
+                        var launcher = new Rectangle(x + (wrap ? Math.Min(full[k], right - x + 8) : full[k]) - 24, textTop, 16, f.Height);
+                        if (vis[k].HasDialogLauncher) { using (var b = new SolidBrush(fore)) g.DrawString("\u2198", f, b, launcher); shown.Add((vis[k], launcher)); }
                         x += wrap ? Math.Min(full[k], right - x + 8) : full[k];
                     }
                     g.DrawLine(line, x - 6, top - 2, x - 6, bottom);
@@ -143,7 +147,7 @@ namespace C1.Win.C1Ribbon
         internal static int GroupWidth(Graphics g, Font f, RibbonGroup grp)
         {
             var items = Layout(g, f, grp.Items, 0, 0, 22, int.MaxValue);
-            return Math.Max(items.Count > 0 ? items.Max(i => i.rect.Right) : 0, (int)g.MeasureString(grp.Text, f).Width) + 12;
+            return Math.Max(items.Count > 0 ? items.Max(i => i.rect.Right) : 0, (int)g.MeasureString(grp.Text, f).Width + (grp.HasDialogLauncher ? 18 : 0)) + 12;
         }
 
         /// <summary>What a click at a point of a host showing these items and folded groups does: a folded group drops down, a
@@ -188,6 +192,9 @@ namespace C1.Win.C1Ribbon
                     }
                     if (cm.Items.Count == 0) { cb.DroppedDown = false; cm.Dispose(); }
                     else cm.Show(host, where);
+                    break;
+                case RibbonGroup grp:          // its dialog launcher
+                    grp.PerformDialogLauncherClick();
                     break;
                 case RibbonNumericBox nb:
                     nb.SpinUp();

@@ -323,7 +323,7 @@ namespace PRIRONOR.Tests.Charts
 			// the list shows every item, so the pick needs no scroll: in the test host the windows have UI threads of their own,
 			// and a list that scrolls there waits for an X event another thread's loop may take
 			lists[0].Height = lists[0].ItemHeight * (lists[0].Items.Count + 2);
-			lists[0].SelectedItem = lists[0].Items.Cast<IndicatorListMember>().First(m => m.IndicatorClass == typeof(Ind_SMA));
+			lists[0].SelectedItem = lists[0].Items.OfType<IndicatorListMember>().First(m => m.IndicatorClass == typeof(Ind_SMA));
 			dlg.Controls.OfType<Button>().First(b => b.Text == "Add >").PerformClick();
 			var sma = w.Charts[0].Indicators.Single(ci => ci.Indicator is Ind_SMA);
 			Assert.False(sma.ParamValues[Ind_SMA.ID_ColorThick].ColorValue.IsEmpty);
@@ -338,6 +338,45 @@ namespace PRIRONOR.Tests.Charts
 			dlg.Controls.OfType<Button>().First(b => b.Text == "< Remove").PerformClick();
 			Assert.Null(w.Charts[1]);
 			Assert.True(volumePane.TheChart.IsDisposed);
+			dlg.Dispose();
+		}
+
+		// a user's paintbar is listed in the indicator dialog; added there, it is on the price pane as a Paintbar indicator showing it and
+		// marks the candles that close above their open and no others
+		[Fact]
+		public void IndicatorDialog_AddsAUsersPaintbar_ItMarksTheCandlesClosingAboveTheirOpen()
+		{
+			Directory.CreateDirectory(MTSettings.PaintbarDefPath);
+			new ChartPaintbarDefinition { ID = "CLOSEUP", Name = "Close above open", Code = "if (Close[0] > Open[0]) SetColor(System.Drawing.Color.Lime);\r\n" }.Save(false);
+			MTSettings.CurrentApp.InitPaintbars();
+			MTSettings.CurrentApp.InitPaintbarsWait();
+			var sd = user.Store.AddSymbolItem(new MTSymbol("AAPL"));
+			var session = new ChartDataObject("T", sd, true);
+			session.FullRecalc(false);
+			for (int i = 0; i < 30; i++)   // each minute opens at 100 and closes above it every third minute, below it otherwise
+			{
+				long t = session.Offsets.Last().OrigFrom + i * TimeSpan.TicksPerMinute;
+				sd.AddTick(new TickQuote(100, 99.9f, 100.1f, 100, t));
+				sd.AddTick(new TickQuote(i % 3 == 0 ? 101 : 99, 99.9f, 100.1f, 100, t + 30 * TimeSpan.TicksPerSecond));
+			}
+			var layout = new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } };
+			var w = new ChartWindowIntraday(layout) { LayoutParams = layout }; wins.Add(w);
+			w.Show();
+			Assert.True(SignedIn.Pump(() => w.IsLoaded && w.ChartData?.ChartCandles.Count > 0), "chart loaded");
+			var dlg = new ChartIndSelection(true, "AAPL") { ParentChart = w };
+			typeof(ChartWindow).GetField("DlgIndSelection", SignedIn.Any).SetValue(w, dlg); // as EditIndicators opens it
+			dlg.ChartIndicators = new List<ChartIndicator>();
+			dlg.ParameterChanged += (s, e) => Call(w, "IndSelection_ParameterChanged", s, e);
+			dlg.Show(w);
+			var lists = dlg.Controls.OfType<ListBox>().ToList();
+			lists[0].Height = lists[0].ItemHeight * (lists[0].Items.Count + 2);   // no scroll for the pick, as above
+			lists[0].SelectedItem = lists[0].Items.OfType<PaintbarFileHeader>().Single(p => p.ID == "CLOSEUP");
+			dlg.Controls.OfType<Button>().First(b => b.Text == "Add >").PerformClick();
+			var pb = w.Charts[0].Indicators.Single(ci => ci.Indicator is Ind_Paintbar);
+			Assert.Equal("CLOSEUP", pb.PaintbarID);
+			var up = w.ChartData.ChartCandles.Where(c => c.Close > c.Open).Select(c => c.candlenum).ToList();
+			Func<List<int>> marked = () => ((Ind_Paintbar)pb.Indicator).ThePaintbar?.PaintbarValues.Select(v => v.candlenum).ToList() ?? new List<int>();
+			Assert.True(SignedIn.Pump(() => up.Count == 10 && marked().SequenceEqual(up)), $"{up.Count} up candles, marked: {string.Join(",", marked())}");
 			dlg.Dispose();
 		}
 
@@ -402,7 +441,7 @@ namespace PRIRONOR.Tests.Charts
 			foreach (bool intraday in new[] { true, false })
 				using (var dlg = new ChartIndSelection(intraday, "AAPL"))
 				{
-					var listed = dlg.Controls.OfType<ListBox>().First().Items.Cast<IndicatorListMember>().ToList();
+					var listed = dlg.Controls.OfType<ListBox>().First().Items.OfType<IndicatorListMember>().ToList();
 					Assert.Equal(listed.Count, listed.Select(m => m.Name).Distinct().Count());
 					Assert.DoesNotContain(listed, m => m.HistOrIntraday == (intraday ? IndicatorHistOrIntraday.HistOnly : IndicatorHistOrIntraday.IntradayOnly));
 					Assert.Contains(listed, m => m.IndicatorClass == (intraday ? typeof(Ind_VWAPBands) : typeof(Ind_VWAPBandsHist)));

@@ -170,6 +170,30 @@ namespace PRIRONOR.Tests.Ribbons
 			Assert.Contains(menu.Items.Cast<RibbonItem>(), i => i.Visible && !(i is RibbonSeparator));
 		}
 
+		// the Timeframe group's dialog launcher, drawn beside the group's name on the chart's ribbon, opens Settings at Charts - Timeframes
+		[Fact]
+		public void Chart_TimeframeGroupLauncherClicked_OpensTheTimeframesPage()
+		{
+			var w = Chart();
+			w.Width = 3000;   // the Timeframes group shown on the ribbon
+			var ribbon = (C1Ribbon)Get(w, "Ribbon");
+			ribbon.Minimized = false;
+			var group = (RibbonGroup)Get(w, "ribGroupTimeframes");
+			ribbon.SelectedTab = ((RibbonItem)Get(w, "ribTimeframe")).Tab;
+			SharedUIThread.Share();
+			try
+			{
+				Click(ribbon, Paint(ribbon).shown.Single(s => s.item == group).rect);
+				Assert.True(SignedIn.Pump(() => MTSettings.CurrentSettingsWindow?.IsHandleCreated == true
+					&& Get(MTSettings.CurrentSettingsWindow, "CurrentPage") is PRIRONOR.SettingsUI.SettingsChartsTimeframes, 20000));
+			}
+			finally
+			{
+				MTSettings.CurrentSettingsWindow?.Close();
+				SharedUIThread.End();
+			}
+		}
+
 		// "Always" picked from the extended-hours list is committed: the chart takes it
 		[Fact]
 		public void Chart_ExtendedHoursPickedFromTheList_IsTaken()

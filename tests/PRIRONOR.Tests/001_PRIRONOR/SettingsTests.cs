@@ -38,6 +38,41 @@ namespace PRIRONOR.Tests.Settings
 			Assert.True(!before == MTSettings.TRADE_DoubleClickBidAskToTrade);
 		}
 
+		// a new time frame's name typed a letter at a time on the Charts - Timeframes page is the name kept
+		[Fact]
+		public void TimeframesPage_NameTypedLetterByLetter_IsTheNameKept()
+		{
+			Vendor.SignIn("timeframes");
+			using (var page = new SettingsChartsTimeframes())
+			{
+				typeof(SettingsChartsTimeframes).GetMethod("BtNew_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { null, EventArgs.Empty });
+				var name = (TextBox)typeof(SettingsChartsTimeframes).GetField("txtName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+				foreach (char c in "Midday") name.Text += c;
+				Assert.True(page.Apply());
+			}
+			Assert.Equal("Midday", MTSettings.UserTimeFrames.Items.Single(X => X.ID == "USER1").Name);
+		}
+
+		// a copy of a user's paintbar saved under its own name is listed beside the original (its header names its own ID)
+		[Fact]
+		public void PaintbarCopy_SavedUnderItsName_IsListedBesideTheOriginal()
+		{
+			Vendor.SignIn("pbcopy");
+			Directory.CreateDirectory(MTSettings.PaintbarDefPath);
+			new ChartPaintbarDefinition { ID = "UPBAR", Name = "Up bar", Code = "if (Close[0] > Open[0]) SetColor(Color.Lime);\r\n" }.Save(false);
+			MTSettings.CurrentApp.InitPaintbars();
+			MTSettings.CurrentApp.InitPaintbarsWait();
+			using (var editor = new PaintbarEditor())
+			{
+				typeof(PaintbarEditor).GetMethod("LoadDefinition", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { "COPY:UPBAR" });   // the list's Copy
+				Assert.Equal("UPBAR_Copy", ((TextBox)typeof(PaintbarEditor).GetField("txtID", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor)).Text);
+				typeof(PaintbarEditor).GetMethod("Save", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, null);
+			}
+			var ids = Indicator.AvailablePaintbars.Cast<PaintbarFileHeader>().Select(X => X.ID).ToList();
+			Assert.Contains("UPBAR", ids);
+			Assert.Contains("UPBAR_Copy", ids);
+		}
+
 		[Fact]
 		public void TradingAccountsPage_RefusesTwoAccountsOfOneName()
 		{

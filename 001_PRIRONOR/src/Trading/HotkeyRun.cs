@@ -115,6 +115,9 @@ namespace PRIRONOR.Trading
         {
             try
             {
+                // the symbol's quote, for the windows that set none of their own (DOM, chart)
+                SymbolData quote = GetL1Data(null, Window?.StrSymbol);
+                if (quote != null) Evaluator.SetPrice(Convert.ToDecimal(quote.Last)).SetBid(Convert.ToDecimal(quote.Bid)).SetAsk(Convert.ToDecimal(quote.Ask));
                 Window?.JSONPasteSetSystemVars(Evaluator);
                 if (!string.IsNullOrWhiteSpace(Window?.StrSymbol))
                 {
@@ -215,7 +218,19 @@ namespace PRIRONOR.Trading
                 {
                     try
                     {
+                        // An order's leg values may be expressions (Ask, DefaultQty, bid+0.5): worked out
+                        // here with the run's evaluator, as the windows work out a ChangeOrder's values.
+                        foreach (JObject leg in ((command["Order"] as JObject)?["Legs"] as JArray)?.OfType<JObject>() ?? Enumerable.Empty<JObject>())
+                            foreach (string field in new[] { "LimitPrice", "StopPrice", "Quantity" })
+                            {
+                                if (leg[field]?.Type != JTokenType.String) continue;
+                                object value = EvalExpression(Evaluator, (string)leg[field], out string err, Window);
+                                if (!string.IsNullOrEmpty(err)) throw new FormatException("Invalid " + field + " " + err);
+                                if (value is decimal d) leg[field] = d;
+                            }
                         Window.JSONPasteCommand(this, command, false);
+                        // A DOM stages a hotkey's order on its ladder, to be placed with a click.
+                        if (Window is DOMWindow dom && command["Order"] is JObject order) dom.JSONPasteProcessCapsule(order);
                     }
                     catch (Exception ex)
                     {
@@ -313,18 +328,18 @@ namespace PRIRONOR.Trading
             eval.SetFunction("intervarg", (Func<string, decimal>)(x => InterVarValue("*", x)));
         }
 
-        /// <summary>last(sym), bid(sym), ask(sym), high(sym), low(sym), open(sym), prevclose(sym): quotes of any symbol.</summary>
+        /// <summary>
+        /// high(sym), low(sym), open(sym): quotes of any symbol. None is named last, bid, ask or
+        /// prevclose: the evaluator ignores case, so it would take the place of the window's
+        /// Last, Bid, Ask or PrevClose variable.
+        /// </summary>
         public static void SetSymbolDataFunctions(MTInterpreter eval)
         {
             if (eval == null) return;
             Func<string, SymbolData> get = s => SData.Current.FindSymbolItem(s, true);
-            eval.SetFunction("last", (Func<string, decimal>)(s => Convert.ToDecimal(get(s)?.Last ?? 0)));
-            eval.SetFunction("bid", (Func<string, decimal>)(s => Convert.ToDecimal(get(s)?.Bid ?? 0)));
-            eval.SetFunction("ask", (Func<string, decimal>)(s => Convert.ToDecimal(get(s)?.Ask ?? 0)));
             eval.SetFunction("high", (Func<string, decimal>)(s => Convert.ToDecimal(get(s)?.High ?? 0)));
             eval.SetFunction("low", (Func<string, decimal>)(s => Convert.ToDecimal(get(s)?.Low ?? 0)));
             eval.SetFunction("open", (Func<string, decimal>)(s => Convert.ToDecimal(get(s)?.Open ?? 0)));
-            eval.SetFunction("prevclose", (Func<string, decimal>)(s => Convert.ToDecimal(get(s)?.PrevClose ?? 0)));
         }
 
         private static readonly Regex OffsetRx = new Regex(@"^\s*([+-])\s*(.*?)\s*(%?)\s*$", RegexOptions.Singleline);
@@ -448,7 +463,7 @@ namespace PRIRONOR.Trading
 
         #region Orders
         /// <summary>
-        /// Fills in the legs' quantities: a leg without one (or with "Default") takes the one before
+        /// Fills in the legs' quantities: a leg without one (or with "Default", "DefaultQty") takes the one before
         /// it, the first leg the window's quantity. Returns an error when a quantity cannot be had.
         /// </summary>
         public static string PropagateQuantityInLegs(JArray legs, decimal? defaultQty, bool fromPaste)
@@ -459,7 +474,8 @@ namespace PRIRONOR.Trading
             {
                 if (!(legs[i] is JObject leg)) return "Leg " + (i + 1) + " is not an object";
                 JToken qty = leg["Quantity"];
-                bool missing = qty == null || (qty.Type == JTokenType.String && ((string)qty == "" || string.Equals((string)qty, "Default", StringComparison.OrdinalIgnoreCase)));
+                bool missing = qty == null || (qty.Type == JTokenType.String && ((string)qty == "" || string.Equals((string)qty, "Default", StringComparison.OrdinalIgnoreCase)
+                    || string.Equals((string)qty, "DefaultQty", StringComparison.OrdinalIgnoreCase)));   // left by a window that sets no DefaultQty (DOM, chart)
                 if (missing)
                 {
                     if (previous != null) leg["Quantity"] = previous.DeepClone();

@@ -424,6 +424,29 @@ namespace PRIRONOR.Tests.Depth
 			}
 		}
 
+		// a hotkey's order in a DOM is staged on its ladder, to be placed with a click
+		[Fact]
+		public void HotkeyOrder_IsStagedOnTheLadder()
+		{
+			var account = FeedAccount(out var oldStore);
+			PRIRONOR.Tests.Trading.TicketTests.GrantHotkeys();
+			var layout = new MTLayoutDOM { Symbol = new MTSymbol("ACME"), StreamerID = "FEED", AccountKey = account.AccountKey };
+			var w = new DOMWindow(layout);
+			try
+			{
+				w.LayoutParams = layout;
+				w.Show();
+				Assert.True(Pump(() => w.Account?.AccountKey == account.AccountKey));
+				Assert.Null(w.JSONPaste(@"{ ""Command"": [ { ""Order"": { ""Send"": false, ""Legs"": [ { ""Action"": ""Buy"", ""OrderType"": ""Market"", ""Quantity"": ""5"" } ] } } ] }", false, false, "hk-dom"));
+				Assert.True(Pump(() => Get(w, "JSONPasteTempSavedOrder") is Order o && (o.GetLeg(0).Action, o.GetLeg(0).OrderType, o.GetLeg(0).Quantity) == (OrderAction.Buy, OrderType.Market, 5m)));
+			}
+			finally
+			{
+				w.Close();
+				sdata.SetValue(MTSettings.CurrentApp, oldStore);
+			}
+		}
+
 		static Control Deepest(Control c, Control root, System.Drawing.Point inRoot)
 		{
 			var p = c.PointToClient(root.PointToScreen(inRoot));

@@ -339,6 +339,22 @@ namespace PRIRONOR.Tests.Trading
 				$"{Find("cmbAction").Text} {((MTNumericEdit)Find("numQTY")).Value}");
 		}
 
+		// a hotkey's leg values written as expressions of the window's variables are worked out into the dropped order
+		[Fact]
+		public void HotkeyLegExpressions_AreWorkedOutIntoTheTicketsOrder()
+		{
+			GrantHotkeys();
+			Ready();
+			((MTNumericEdit)Find("numQTY")).Value = 7m;
+			decimal bid = Convert.ToDecimal(win.quotePanel.QuoteBid);
+			win.JSONPaste(@"{ ""Command"": [ { ""Order"": { ""Send"": false, ""Drop"": true,
+				""Legs"": [ { ""Action"": ""Sell"", ""OrderType"": ""Limit"", ""Quantity"": ""DefaultQty"", ""LimitPrice"": ""bid+0.5"" } ] } } ] }", false, false, "hk-legs");
+			TradeLeg Leg() => win.CurrentOrder.GetLeg(0);
+			// at the bid then or now, for the ticket's quantity
+			Assert.True(Pump(() => (Leg().Action, Leg().Quantity) == (OrderAction.Sell, 7m) && (Leg().LimitPrice == bid + 0.5m || Leg().LimitPrice == Convert.ToDecimal(win.quotePanel.QuoteBid) + 0.5m)),
+				$"{win.CurrentOrder.GetDescription()} {Leg().LimitPrice} bid {bid}");
+		}
+
 		[Fact]
 		public void SavedOrder_SentFromTheSavedOrdersMenu_Fills()
 		{

@@ -92,13 +92,15 @@ namespace PRIRONOR
             lock (Lock) return Items.FirstOrDefault(X => X.UniqueID == uniqueID);
         }
 
-        /// <summary>Stores the record under its UniqueID; with replace, a stored one of that ID is replaced.</summary>
+        /// <summary>Stores a copy of the record under its UniqueID; with replace, a stored one of that ID is replaced.</summary>
         public bool AddItem(MTHotkeyRec rec, bool replace)
         {
             if (rec == null) return false;
             lock (Lock)
             {
-                int idx = Items.FindIndex(X => X.UniqueID == rec.UniqueID);
+                string id = rec.UniqueID;   // read, so made, before the copy
+                rec = rec.Copy();   // the store keeps its own record: the editor goes on with (and marks) the one it passed
+                int idx = Items.FindIndex(X => X.UniqueID == id);
                 if (idx >= 0)
                 {
                     if (!replace) return false;

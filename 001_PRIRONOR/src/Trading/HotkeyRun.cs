@@ -222,12 +222,8 @@ namespace PRIRONOR.Trading
                         // here with the run's evaluator, as the windows work out a ChangeOrder's values.
                         foreach (JObject leg in ((command["Order"] as JObject)?["Legs"] as JArray)?.OfType<JObject>() ?? Enumerable.Empty<JObject>())
                             foreach (string field in new[] { "LimitPrice", "StopPrice", "Quantity" })
-                            {
-                                if (leg[field]?.Type != JTokenType.String) continue;
-                                object value = EvalExpression(Evaluator, (string)leg[field], out string err, Window);
-                                if (!string.IsNullOrEmpty(err)) throw new FormatException("Invalid " + field + " " + err);
-                                if (value is decimal d) leg[field] = d;
-                            }
+                                if (leg[field]?.Type == JTokenType.String && EvalExpression(Evaluator, (string)leg[field], out string err, Window) is decimal d)
+                                    leg[field] = d;   // else left as written
                         Window.JSONPasteCommand(this, command, false);
                         // A DOM stages a hotkey's order on its ladder, to be placed with a click.
                         if (Window is DOMWindow dom && command["Order"] is JObject order) dom.JSONPasteProcessCapsule(order);

@@ -100,6 +100,18 @@ namespace PRIRONOR.Tests.Trading
 			Assert.Equal("DEMO1", account.Copy().AccountID);
 		}
 
+		// the store keeps its own record: the editor marking its record ":nosave" as it closes leaves the stored one as saved
+		[Fact]
+		public void HotkeyStore_KeepsItsOwnRecord_TheEditorsMarkLeavesIt()
+		{
+			var hotkeys = new MTHotkeys();
+			var rec = new MTHotkeyRec(null, "Buy 7", JObject.Parse(@"{ ""Command"": [ { ""Hotkey"": { ""Hotkey"": ""F5"" } } ] }"));
+			hotkeys.AddItem(rec, true);
+			string id = rec.UniqueID;
+			rec.UniqueID += ":nosave";
+			Assert.Equal("Buy 7", hotkeys.GetItem(id)?.ShortDesc);
+		}
+
 		[Fact]
 		public void HotkeyVars_ExpressionsAndIF_AreEvaluatedInOrder()
 		{

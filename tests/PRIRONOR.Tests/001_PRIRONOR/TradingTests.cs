@@ -100,6 +100,18 @@ namespace PRIRONOR.Tests.Trading
 			Assert.Equal("DEMO1", account.Copy().AccountID);
 		}
 
+		// the store keeps its own record: the editor marking its record ":nosave" as it closes leaves the stored one as saved
+		[Fact]
+		public void HotkeyStore_KeepsItsOwnRecord_TheEditorsMarkLeavesIt()
+		{
+			var hotkeys = new MTHotkeys();
+			var rec = new MTHotkeyRec(null, "Buy 7", JObject.Parse(@"{ ""Command"": [ { ""Hotkey"": { ""Hotkey"": ""F5"" } } ] }"));
+			hotkeys.AddItem(rec, true);
+			string id = rec.UniqueID;
+			rec.UniqueID += ":nosave";
+			Assert.Equal("Buy 7", hotkeys.GetItem(id)?.ShortDesc);
+		}
+
 		[Fact]
 		public void HotkeyVars_ExpressionsAndIF_AreEvaluatedInOrder()
 		{
@@ -337,6 +349,22 @@ namespace PRIRONOR.Tests.Trading
 			Assert.Equal((OrderAction.Buy, 30m), (Leg().Action, Leg().Quantity));
 			Assert.True(Pump(() => Convert.ToDecimal(((MTNumericEdit)Find("numQTY")).Value) == 30m && Find("cmbAction").Text == "BUY"),
 				$"{Find("cmbAction").Text} {((MTNumericEdit)Find("numQTY")).Value}");
+		}
+
+		// a hotkey's leg values written as expressions of the window's variables are worked out into the dropped order
+		[Fact]
+		public void HotkeyLegExpressions_AreWorkedOutIntoTheTicketsOrder()
+		{
+			GrantHotkeys();
+			Ready();
+			((MTNumericEdit)Find("numQTY")).Value = 7m;
+			decimal bid = Convert.ToDecimal(win.quotePanel.QuoteBid);
+			win.JSONPaste(@"{ ""Command"": [ { ""Order"": { ""Send"": false, ""Drop"": true,
+				""Legs"": [ { ""Action"": ""Sell"", ""OrderType"": ""Limit"", ""Quantity"": ""DefaultQty"", ""LimitPrice"": ""bid+0.5"" } ] } } ] }", false, false, "hk-legs");
+			TradeLeg Leg() => win.CurrentOrder.GetLeg(0);
+			// at the bid then or now, for the ticket's quantity
+			Assert.True(Pump(() => (Leg().Action, Leg().Quantity) == (OrderAction.Sell, 7m) && (Leg().LimitPrice == bid + 0.5m || Leg().LimitPrice == Convert.ToDecimal(win.quotePanel.QuoteBid) + 0.5m)),
+				$"{win.CurrentOrder.GetDescription()} {Leg().LimitPrice} bid {bid}");
 		}
 
 		[Fact]

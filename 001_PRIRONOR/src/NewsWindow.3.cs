@@ -152,8 +152,8 @@ namespace PRIRONOR
                     // them only if the grid held just the header row before.
                     NeedResize = HeadlineGrid.Rows.Count <= 1 || ForceIndex == null;
 
-					//== Check Against Count ==
-					if (newsItemCount == HeadlineGrid.Rows.Count - HeadlineGrid.Rows.Fixed) return;  // No Update
+					//== Check Against Count == (and the rows shown: a changed filter may keep the count)
+					if (newsItemCount == HeadlineGrid.Rows.Count - HeadlineGrid.Rows.Fixed && newsIndex.SequenceEqual(DisplayedNewsIndex ?? newsIndex)) return;  // No Update
 
 					try
 					{

@@ -425,6 +425,61 @@ namespace PRIRONOR.Tests.Alerts
 		}
 	}
 
+	/// <summary>The news window of all news, open, filtered from its ribbon's Filter tab.</summary>
+	[Collection("SData")]
+	public class NewsWindowFilterTests : IClassFixture<AlertFixture>, IDisposable
+	{
+		NewsWindow win;
+		public NewsWindowFilterTests(AlertFixture fx)
+		{
+			PRIRONOR.RegWin.RegWinManager.App = MTSettings.CurrentApp;        // as App's start
+			if (PRIRONOR.RegWin.MTManagedWindow.RegWinManager == null) new PRIRONOR.RegWin.RegWinManager();
+			MTSettings.CurrentApp.RWinManager = PRIRONOR.RegWin.MTManagedWindow.RegWinManager;
+		}
+		public void Dispose()
+		{
+			try { win?.Invoke((Action)win.Close); } catch (ObjectDisposedException) { }
+			SharedUIThread.End();
+			MTSettings.CurrentApp.RWinManager = null;
+		}
+
+		static bool Pump(Func<bool> done)
+		{
+			var until = DateTime.UtcNow.AddSeconds(10);
+			while (!done()) { if (DateTime.UtcNow > until) return false; System.Windows.Forms.Application.DoEvents(); Thread.Sleep(10); }
+			return true;
+		}
+
+		// Symbols "zebq" then "yakq", each passing two headlines: the rows show the YAKQ ones
+		[Fact]
+		public void SymbolsFilterChanged_AsManyHeadlines_ShowsTheNewFiltersOnes()
+		{
+			DateTime now = DateTime.UtcNow;
+			foreach (var (title, sym) in new[] { ("Zebq opens a plant", "ZEBQ"), ("Zebq wins a contract", "ZEBQ"), ("Yakq raises fares", "YAKQ"), ("Yakq adds routes", "YAKQ") })
+				Assert.True(AlertFixture.News.AddNewsItem(now.AddMinutes(-1), now, title, "WIRE", "WIRE::" + title, new[] { sym }, parseTitleForSymbols: false));
+			var layout = new MTLayoutNews { Type = typeof(NewsWindow), ClassType = typeof(NewsWindow).FullName, Symbol = new MTSymbol("*ALL*"), InstanceID = 1 };
+			SharedUIThread.Share();
+			Assert.True(MTContentWindow.CreateInThread(typeof(NewsWindow), null, true, null, layout));      // as the Dashboard's All News
+			Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<NewsWindow>().FirstOrDefault(w => !w.IsClosed))?.IsLoaded == true), "news opened");
+			T Field<T>(string name) => (T)typeof(NewsWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(win);
+			Func<string> shown = () => (string)win.Invoke((Func<string>)(() =>
+			{
+				var grid = Field<C1.Win.C1FlexGrid.C1FlexGrid>("HeadlineGrid");
+				var item = typeof(NewsWindow).GetMethod("GetNewsItem", BindingFlags.Instance | BindingFlags.NonPublic);
+				return string.Join("|", Enumerable.Range(grid.Rows.Fixed, grid.Rows.Count - grid.Rows.Fixed).Select(r => ((NewsItem)item.Invoke(win, new object[] { r, true }))?.Title).OrderBy(t => t));
+			}));
+			foreach (var (symbols, expected) in new[] { ("zebq", "Zebq opens a plant|Zebq wins a contract"), ("yakq", "Yakq adds routes|Yakq raises fares") })
+			{
+				win.Invoke((Action)(() =>
+				{
+					Field<C1.Win.C1Ribbon.RibbonTextBox>("ribTextSymbols").Text = symbols;                     // typed (ticks Symbols)
+					typeof(NewsWindow).GetMethod("ribButFilter_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(win, new object[] { null, EventArgs.Empty });   // Filter
+				}));
+				Assert.True(Pump(() => shown() == expected), $"{symbols}: {shown()}");
+			}
+		}
+	}
+
 	/// <summary>
 	/// The plan limits on alerts and on paintbars/scans, read from the account's flags as the
 	/// vendor's sign-in service sends them (set by the stand-in's admin call, then a sign-in).

@@ -192,7 +192,7 @@ namespace PRIRONOR
 			}
 			finally
 			{
-				if (Portfolio != null)
+				if (_portfolio != null)
 				{
 					MTParent.Symbol = new MTSymbol(Portfolio.PortID, Portfolio.Name);
 				}

@@ -106,6 +106,9 @@ namespace PRIRONOR.Trading
             ribTxtPortSymbols.Visible = false;
             Imbalances.Changed += Imbalances_Changed;
             _subscribed = true;
+            // The layout was applied in PortfolioWindow's constructor; applied again, the grid
+            // would look its portfolio up among the stored ones and let go of this one.
+            InitSetParamsDone = layout != null;
         }
 
         public PortfolioImbalances ImbalancePortfolio { get { return _imbPortfolio; } }
@@ -129,6 +132,7 @@ namespace PRIRONOR.Trading
             if (QuoteGrid == null || ReferenceEquals(Portfolio, _imbPortfolio)) return;
             if (Portfolio != null) Portfolio.ItemsChanged -= Portfolio_ItemsChanged;
             _imbPortfolio.StreamerID = Portfolio?.StreamerID ?? _imbPortfolio.StreamerID;
+            _imbPortfolio.PortID = StrSymbol ?? _imbPortfolio.PortID;      // a portfolio window's symbol is its portfolio's ID
             QuoteGrid.SetPortfolio(_imbPortfolio);
             if (ReferenceEquals(Portfolio, _imbPortfolio))
                 _imbPortfolio.ItemsChanged += Portfolio_ItemsChanged;

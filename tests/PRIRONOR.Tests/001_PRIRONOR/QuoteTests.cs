@@ -667,6 +667,25 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.True(errors.Count == 0, string.Join("\n", errors));
 		}
 
+		// Dashboard > Alerts > Imbalances: the window opens on the imbalances' own portfolio, no error
+		[Fact]
+		public void Imbalances_FromTheDashboard_OpensOnItsPortfolio()
+		{
+			var errors = new List<string>();
+			MTError.OnErrorHandler onError = e => { if (e.Exception != null) lock (errors) errors.Add(e.Exception.ToString()); };
+			MTError.OnError += onError;
+			MTUtil._getTimeFrame = id => new TimeFrame(id);                                      // as App's start: the US market hours the imbalance sessions follow
+			try
+			{
+				SharedUIThread.Share();
+				Assert.True(MTContentWindow.CreateInThread(typeof(PRIRONOR.Trading.ImbalanceWindow), new MTSymbol("**NA**"), storedLayout: false));     // as MTSettings.ShowImbalanceWindow, from the type's default layout
+				Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<PRIRONOR.Trading.ImbalanceWindow>().FirstOrDefault(w => !w.IsClosed))?.IsLoaded == true || errors.Count > 0), "window opened");
+			}
+			finally { MTError.OnError -= onError; MTUtil._getTimeFrame = null; }
+			Assert.True(errors.Count == 0, string.Join("\n", errors));
+			Assert.Same(((PRIRONOR.Trading.ImbalanceWindow)win).ImbalancePortfolio, win.Portfolio);
+		}
+
 		// a layout with the index panel shown (a restart): the panel shows its symbols' tiles
 		[Fact]
 		public void IndexPanel_FromALayout_ShowsItsTiles()

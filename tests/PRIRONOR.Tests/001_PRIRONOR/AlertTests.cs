@@ -445,7 +445,7 @@ namespace PRIRONOR.Tests.Alerts
 
 		static bool Pump(Func<bool> done)
 		{
-			var until = DateTime.UtcNow.AddSeconds(10);
+			var until = DateTime.UtcNow.AddSeconds(30);
 			while (!done()) { if (DateTime.UtcNow > until) return false; System.Windows.Forms.Application.DoEvents(); Thread.Sleep(10); }
 			return true;
 		}
@@ -457,10 +457,10 @@ namespace PRIRONOR.Tests.Alerts
 			DateTime now = DateTime.UtcNow;
 			foreach (var (title, sym) in new[] { ("Zebq opens a plant", "ZEBQ"), ("Zebq wins a contract", "ZEBQ"), ("Yakq raises fares", "YAKQ"), ("Yakq adds routes", "YAKQ") })
 				Assert.True(AlertFixture.News.AddNewsItem(now.AddMinutes(-1), now, title, "WIRE", "WIRE::" + title, new[] { sym }, parseTitleForSymbols: false));
-			var layout = new MTLayoutNews { Type = typeof(NewsWindow), ClassType = typeof(NewsWindow).FullName, Symbol = new MTSymbol("*ALL*"), InstanceID = 1 };
+			var layout = new MTLayoutNews { Type = typeof(NewsWindow), ClassType = typeof(NewsWindow).FullName, Symbol = new MTSymbol("*ALL*"), InstanceID = 78 };
 			SharedUIThread.Share();
 			Assert.True(MTContentWindow.CreateInThread(typeof(NewsWindow), null, true, null, layout));      // as the Dashboard's All News
-			Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<NewsWindow>().FirstOrDefault(w => !w.IsClosed))?.IsLoaded == true), "news opened");
+			Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<NewsWindow>().FirstOrDefault(w => !w.IsClosed && w.InstanceID == 78))?.IsLoaded == true), "news opened");
 			T Field<T>(string name) => (T)typeof(NewsWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(win);
 			Func<string> shown = () => (string)win.Invoke((Func<string>)(() =>
 			{

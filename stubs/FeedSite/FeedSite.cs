@@ -60,6 +60,8 @@ namespace StandInFeedScript
 			public Dictionary<string, double> Qty = new Dictionary<string, double>();
 			public Dictionary<string, double> AvgPrice = new Dictionary<string, double>();
 			public List<MTTradeTransaction> Orders = new List<MTTradeTransaction>();
+			public Dictionary<string, string> Parent = new Dictionary<string, string>(); // a child order: the order whose fill starts it
+			public HashSet<string> Oca = new HashSet<string>(); // the orders of one-cancels-another groups (a group: one ClientOrderID)
 		}
 
 		private readonly object _lock = new object();
@@ -650,28 +652,59 @@ namespace StandInFeedScript
 
 		private static bool IsBuy(OrderAction action) { return (action & OrderAction.AllBuys) != 0; }
 
+		/// <summary>
+		/// Places an order, each leg an order of its own. The legs of a conditional order: a child
+		/// (OTA, OTT, OTOCA: of the first leg; OTOTA: of the leg before) waits (Pending) until its
+		/// parent fills; in a one-cancels-another group (OCA: all legs; OTOCA: the children) one
+		/// filled cancels the others (Push).
+		/// </summary>
 		private void NewOrder(Account a, Order order, ITradeCommand cmd)
 		{
-			TradeLeg leg = order == null ? null : order.GetLeg(0);
-			if (leg == null || string.IsNullOrWhiteSpace(leg.Symbol) || leg.Quantity <= 0)
+			List<TradeLeg> legs = order == null ? new List<TradeLeg>() : order.GetLegs();
+			if (legs.Count == 0 || legs.Any(leg => string.IsNullOrWhiteSpace(leg.Symbol) || leg.Quantity <= 0))
 			{
 				Done(cmd, false, "Order rejected: no symbol or quantity");
 				return;
 			}
-			MTTradeTransaction t = new MTTradeTransaction()
+			OrderConditionalType ct = order.ConditionalType;
+			// the ticket's plus legs give their prices as offsets from the main leg's price (of its quote for a market order)
+			Tick mq = GetQuote(legs[0].Symbol.ToUpperInvariant());
+			double main = (double)(legs[0].LimitPrice != 0 ? legs[0].LimitPrice : legs[0].StopPrice);
+			if (main == 0 && mq != null) main = mq.Price;
+			List<MTTradeTransaction> made = new List<MTTradeTransaction>();
+			foreach (TradeLeg leg in legs)
 			{
-				SiteID = ID, AccountID = a.ID, OrderID = ID + "-" + Interlocked.Increment(ref _orderSeq), ClientOrderID = order.ClientOrderID,
-				Symbol = leg.Symbol.ToUpperInvariant(), QTY = (double)leg.Quantity, RemainingQTY = (double)leg.Quantity, Action = leg.Action,
-				LimitPrice = (double)leg.LimitPrice, StopPrice = (double)leg.StopPrice, TIF = leg.TIF, OrderDT = DateTime.UtcNow,
-				StatusID = OrderStatus.Open, Cancelable = true, Editable = true, Fills = new List<MTTradeTransactionsFill>()
-			};
-			t.OrderType = leg.OrderType == OrderType.None ? OrderType.Market : leg.OrderType;
-			order.OrderID = t.OrderID;
-			lock (_lock) a.Orders.Add(t);
-			Tick q = GetQuote(t.Symbol);
-			if (q != null) TryFill(a, t, q);
-			Push(a, t);
-			Done(cmd, true, "Order " + t.OrderID + " accepted");
+				MTTradeTransaction t = new MTTradeTransaction()
+				{
+					SiteID = ID, AccountID = a.ID, OrderID = ID + "-" + Interlocked.Increment(ref _orderSeq), ClientOrderID = order.ClientOrderID,
+					Symbol = leg.Symbol.ToUpperInvariant(), QTY = (double)leg.Quantity, RemainingQTY = (double)leg.Quantity, Action = leg.Action,
+					LimitPrice = Price(leg.LimitPrice, leg.LimitPriceType, main), StopPrice = Price(leg.StopPrice, leg.StopPriceType, main), TIF = leg.TIF, OrderDT = DateTime.UtcNow,
+					StatusID = OrderStatus.Open, Cancelable = true, Editable = true, Fills = new List<MTTradeTransactionsFill>(), ConditionalType = ct
+				};
+				t.OrderType = leg.OrderType == OrderType.None ? OrderType.Market : leg.OrderType;
+				int parent = made.Count == 0 ? -1 : ct == OrderConditionalType.OTOTA ? made.Count - 1 : (ct & (OrderConditionalType.OTA | OrderConditionalType.OTT | OrderConditionalType.OTOCA)) != 0 ? 0 : -1;
+				lock (_lock)
+				{
+					if (parent >= 0) { a.Parent[t.OrderID] = made[parent].OrderID; t.StatusID = OrderStatus.Pending; }
+					if (ct == OrderConditionalType.OCA || (ct == OrderConditionalType.OTOCA && made.Count > 0)) a.Oca.Add(t.OrderID);
+					a.Orders.Add(t);
+				}
+				made.Add(t);
+			}
+			order.OrderID = made[0].OrderID;
+			foreach (MTTradeTransaction t in made)
+			{
+				Tick q = GetQuote(t.Symbol);
+				if (q != null) TryFill(a, t, q);
+				Push(a, t);
+			}
+			Done(cmd, true, "Order " + order.OrderID + " accepted");
+		}
+
+		/// <summary>A leg's price: given as it is, or as an offset from the main price (OffsetPercent in money, OffsetPoints in percent, as the ticket's legs send them).</summary>
+		private static double Price(decimal price, OrderPriceType type, double main)
+		{
+			return type == OrderPriceType.OffsetPercent ? Math.Round(main + (double)price, 2) : type == OrderPriceType.OffsetPoints ? Math.Round(main * (1 + (double)price / 100), 2) : (double)price;
 		}
 
 		private void ModifyOrder(Account a, Order order, ITradeCommand cmd)
@@ -770,6 +803,7 @@ namespace StandInFeedScript
 		/// </summary>
 		private bool TryFill(Account a, MTTradeTransaction t, Tick q)
 		{
+			if (t.StatusID != OrderStatus.Open) return false;   // a child waiting for its parent, or done
 			bool buy = IsBuy(t.Action);
 			double touch = buy ? q.Ask : q.Bid;
 			if (touch <= 0) return false;
@@ -868,6 +902,19 @@ namespace StandInFeedScript
 			MTTradeManager.Current.GetTransactions(key).UpdateItems(new[] { copy }, MTTradeTransactions.FillHandling.NotifyLog, true, true, LogOrder);
 			MTTradeManager.Current.GetPositions(key).SetItems(GetPositions(a));
 			MTTradeManager.Current.GetBalances(key).SetItems(GetBalances(a));
+			// a filled order starts its waiting children and cancels the others of its one-cancels-another group
+			List<MTTradeTransaction> next;
+			lock (_lock) next = t.StatusID != OrderStatus.Filled ? new List<MTTradeTransaction>() : a.Orders.Where(o => (o.StatusID == OrderStatus.Pending && a.Parent.ContainsKey(o.OrderID) && a.Parent[o.OrderID] == t.OrderID)
+				|| (o != t && (o.StatusID & OrderStatus.AllOpen) != 0 && o.ClientOrderID == t.ClientOrderID && a.Oca.Contains(o.OrderID) && a.Oca.Contains(t.OrderID))).ToList();
+			foreach (MTTradeTransaction o in next)
+			{
+				lock (_lock)
+				{
+					if (o.StatusID == OrderStatus.Pending) o.StatusID = OrderStatus.Open;
+					else { o.StatusID = OrderStatus.Canceled; o.CanceledDT = DateTime.UtcNow; o.Cancelable = o.Editable = false; }
+				}
+				Push(a, o);
+			}
 		}
 
 		/// <summary>Writes a placed (no earlier record) or newly canceled order to the program's trade log.</summary>
@@ -910,7 +957,8 @@ namespace StandInFeedScript
 				OrderType = OrderType.Market | OrderType.Limit | OrderType.StopMarket | OrderType.StopLimit,
 				TIF = OrderTimeInForce.Day | OrderTimeInForce.GTC, Action = OrderAction.AllBuys | OrderAction.AllSells,
 				AllowRouting = false, AllowReversal = true, SupportsOptions = true,
-				CommandType = TradeCommandType.Flatten | TradeCommandType.Reverse   // carried out in TradeCommand
+				CommandType = TradeCommandType.Flatten | TradeCommandType.Reverse,   // carried out in TradeCommand
+				ConditionalType = OrderConditionalType.OCA | OrderConditionalType.OTA | OrderConditionalType.OTT | OrderConditionalType.OTOCA | OrderConditionalType.OTOTA   // carried out in NewOrder and Push
 			};
 		}
 		#endregion

@@ -908,6 +908,7 @@ namespace PRIRONOR.Trading
             // the current position before the order is copied. This way the confirmation and the
             // send see the same final order.
             AcceptAllChange();
+            if (CurrentOrder.IsConditional) _addConditionalLegs(true, false);   // the plus legs as their fields hold them now
             UpdateOrderDetails(null, true);
 
             // The pending order is a copy made by CopyDef, plus the target account, which is

@@ -405,7 +405,7 @@ namespace PRIRONOR.Trading
 				if (ForConditionalOrder)
 					vals = new PricePegMode[] { PricePegMode.None, PricePegMode.Offset, PricePegMode.OffsetPT };
 				else
-					vals = (PricePegMode[])Enum.GetValues(typeof(PricePegMode));
+					vals = Enum.GetValues(typeof(PricePegMode)).Cast<PricePegMode>().Distinct().ToArray();   // an alias (NONE) is listed once
 
 				foreach (PricePegMode v in vals)
 				{

@@ -113,6 +113,23 @@ namespace PRIRONOR.Tests.Trading
 			Assert.Null(HotkeyRun.EvalExpression(run.Evaluator, "Qty +", out string error, null));
 			Assert.False(string.IsNullOrEmpty(error));
 		}
+
+		// the price peg button's list (the compact ticket's): each mode once, though None has a second name (NONE)
+		[Fact]
+		public void PricePegList_ShowsEachModeOnce()
+		{
+			using (var form = new Form())
+			{
+				var peg = new PricePegButton();
+				form.Controls.Add(peg);
+				form.Show();
+				typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(peg, new object[] { EventArgs.Empty });
+				var menu = (ContextMenuStrip)typeof(PricePegButton).GetProperty("MainPopupMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(peg);
+				var texts = menu.Items.Cast<ToolStripItem>().Select(i => i.Text).ToList();
+				menu.Close();
+				Assert.Equal(new[] { "--", "Bid", "Ask", "Last", "Mid", "Offset $", "Offset %" }, texts);
+			}
+		}
 	}
 }
 
@@ -263,6 +280,39 @@ namespace PRIRONOR.Tests.Trading
 			Assert.Equal("ACME", win.CurrentOrder.GetLeg(0).Symbol);
 			typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Enter) });
 			Assert.True(Pump(() => win.CurrentOrder.GetLeg(0).Symbol == "GLOBX"), win.CurrentOrder.GetLeg(0).Symbol);
+		}
+
+		// an OTOCA bracket from the ticket (the plus legs' prices offsets from the main price): the buy fills, then its
+		// target fills and the stop is canceled
+		[Fact]
+		public void BracketFromTheTicket_BuyFills_ThenTheTargetFillsAndTheStopIsCanceled()
+		{
+			new HTTPConnection().GET(MTSettings.VendorServicesURL + "admin/flags?uid=tester&flags=RESTWS%20RESTWS_MAIN%20CORD");
+			Assert.True(MTSettings.AppAccount.Authenticate());
+			Ready();
+			Pick("cmbAction", "BUY");
+			Pick("cmbOrderType", "Limit");
+			((MTNumericEdit)Find("numQTY")).Value = 10m;
+			((MTNumericEdit)Find("numPrice1")).Value = 1000m;   // over the ask: fills at once
+			void Click(string name) => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Find(name), new object[] { EventArgs.Empty });
+			Click("cbShowConditional");
+			Click("cbOTOCA");
+			Click("cbPlusLeg1");
+			Pick("cmbLeg1Action", "SELL");
+			Pick("cmbLeg1OrderType", "Limit");
+			((MTNumericEdit)Find("numLeg1Price1")).Value = -990m;   // 10: under the bid, fills once it works
+			Click("cbPlusLeg2");
+			Pick("cmbLeg2Action", "SELL");
+			Pick("cmbLeg2OrderType", "Stop Market");
+			((MTNumericEdit)Find("numLeg2Price1")).Value = -999.5m;   // 0.5: never reached
+			double before = Position();
+			int count = Orders().Count;
+			Authorize(() => ((Button)Find("btSubmit")).PerformClick());
+			List<MTTradeTransaction> Sent() => Orders().Skip(count).ToList();
+			Assert.True(Pump(() => Sent().Count == 3 && Sent().All(t => !t.IsOpen)), string.Join("\n", Sent()));
+			Assert.Equal(new[] { OrderStatus.Filled, OrderStatus.Filled, OrderStatus.Canceled }, Sent().Select(t => t.StatusID).ToArray());
+			Assert.Equal(new[] { 1000, 10, 0.5 }, Sent().Select(t => t.LimitPrice + t.StopPrice).ToArray());
+			Assert.Equal(before, Position());
 		}
 
 		[Fact]

@@ -261,15 +261,14 @@ namespace PRIRONOR
             {
 
                 bool allowSymbolEdit = true;
-                // Inside the trade ticket, combo boxes keep their own typing, and numeric editors
-                // keep the decimal point. This way, typing in those fields does not pop up symbol
-                // entry.
+                // Inside the trade ticket, combo boxes and numeric editors (quantity, prices) keep
+                // their own typing. This way, typing in those fields does not pop up symbol entry.
                 if (ActiveControl == TradeUC && TradeUC?.ActiveControl != null)
                 {
                     // if its on trade ticket UC, numbers are not allowed.  need to display OC.
                     if (TradeUC.ActiveControl is C1Combo ||
                         TradeUC.ActiveControl?.Parent is C1Combo) allowSymbolEdit = false;
-                    else if (TradeUC.ActiveControl is MTNumericEdit && keyStr == ".") allowSymbolEdit = false;
+                    else if (TradeUC.ActiveControl is MTNumericEdit) allowSymbolEdit = false;
 
                 }
                 if (allowSymbolEdit) { processed = true; ShowTypedSymbol(keyStr); }//<-- allow numbers and '.' and stock names to show symbol dialog

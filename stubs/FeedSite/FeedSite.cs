@@ -83,7 +83,7 @@ namespace StandInFeedScript
 		private int _activeBackfills = 0;
 		private long _bytes = 0;
 		private long _lastActivity = 0;
-		private string _user;
+		private string _account; // the account of the user signed in
 		private bool _loaded;
 
 		public IStreamer Streamer { get; set; }
@@ -205,7 +205,7 @@ namespace StandInFeedScript
 					Streamer.ScriptNotify(StreamerNotify.LoginNeeded);
 					return;
 				}
-				_user = u[0].Trim();
+				_account = u.Length >= 3 ? u[2].Trim() : null;
 				lock (_lock)
 				{
 					if (u.Length >= 3 && !_accounts.ContainsKey(u[2].Trim()))
@@ -582,7 +582,7 @@ namespace StandInFeedScript
 		#region Broker
 		public List<KeyVal> GetAccounts()
 		{
-			lock (_lock) return _accounts.Values.Select(a => new KeyVal(a.ID, "Stand-in " + a.ID)).ToList();
+			lock (_lock) return _accounts.Values.Where(a => a.ID == _account).Select(a => new KeyVal(a.ID, "Stand-in " + a.ID)).ToList();
 		}
 
 		private Account GetAccount(string accountID)

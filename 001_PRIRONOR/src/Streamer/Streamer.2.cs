@@ -511,7 +511,8 @@ namespace PRIRONOR.Streamer
                         default:
                             break;
                     }
-                    if (MTSettings.IsUserLoaded) MTSettings.CurrentApp.UpdateValidatedStreamers(InstanceID, nodemonew);
+                    // a data login may be offered for trading; a trading streamer's login is a trade login already
+                    if (MTSettings.IsUserLoaded && ForQuotes) MTSettings.CurrentApp.UpdateValidatedStreamers(InstanceID, nodemonew);
                 }
             }
             if (IsTrading)

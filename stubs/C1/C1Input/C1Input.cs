@@ -190,7 +190,7 @@ namespace C1.Win.C1Input
 
         void Commit()
         {
-            if (showing) return;
+            if (showing || Text == FormatValue(value)) return;   // nothing typed: an empty box holding no value commits no empty text
             object v;
             try { v = Convert(Text); }
             catch (FormatException) { return; }

@@ -458,9 +458,10 @@ namespace PRIRONOR.Tests.Alerts
 			foreach (var (title, sym) in new[] { ("Zebq opens a plant", "ZEBQ"), ("Zebq wins a contract", "ZEBQ"), ("Yakq raises fares", "YAKQ"), ("Yakq adds routes", "YAKQ") })
 				Assert.True(AlertFixture.News.AddNewsItem(now.AddMinutes(-1), now, title, "WIRE", "WIRE::" + title, new[] { sym }, parseTitleForSymbols: false));
 			var layout = new MTLayoutNews { Type = typeof(NewsWindow), ClassType = typeof(NewsWindow).FullName, Symbol = new MTSymbol("*ALL*"), InstanceID = 78 };
-			SharedUIThread.Share();
-			Assert.True(MTContentWindow.CreateInThread(typeof(NewsWindow), null, true, null, layout));      // as the Dashboard's All News
-			Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<NewsWindow>().FirstOrDefault(w => !w.IsClosed && w.InstanceID == 78))?.IsLoaded == true), "news opened");
+			win = new NewsWindow(layout);                     // as CreateInThread makes the Dashboard's All News
+			if (!win.InitSetParamsDone) win.LayoutParams = layout;
+			win.Show();
+			Assert.True(Pump(() => win.IsLoaded), "news opened");
 			T Field<T>(string name) => (T)typeof(NewsWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(win);
 			Func<string> shown = () => (string)win.Invoke((Func<string>)(() =>
 			{

@@ -438,7 +438,7 @@ namespace PRIRONOR.Tests.Alerts
 		}
 		public void Dispose()
 		{
-			try { win?.Invoke((Action)win.Close); } catch (ObjectDisposedException) { }
+			win?.Dispose();
 			SharedUIThread.End();
 			MTSettings.CurrentApp.RWinManager = null;
 		}
@@ -461,21 +461,18 @@ namespace PRIRONOR.Tests.Alerts
 			win = new NewsWindow(layout);                     // as CreateInThread makes the Dashboard's All News
 			if (!win.InitSetParamsDone) win.LayoutParams = layout;
 			win.Show();
-			Assert.True(Pump(() => win.IsLoaded), "news opened");
+			Assert.True(Pump(() => win.IsLoaded && win.IsHandleCreated), "news opened");
 			T Field<T>(string name) => (T)typeof(NewsWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(win);
-			Func<string> shown = () => (string)win.Invoke((Func<string>)(() =>
+			Func<string> shown = () =>                       // the window is on this thread: read and click it here
 			{
 				var grid = Field<C1.Win.C1FlexGrid.C1FlexGrid>("HeadlineGrid");
 				var item = typeof(NewsWindow).GetMethod("GetNewsItem", BindingFlags.Instance | BindingFlags.NonPublic);
 				return string.Join("|", Enumerable.Range(grid.Rows.Fixed, grid.Rows.Count - grid.Rows.Fixed).Select(r => ((NewsItem)item.Invoke(win, new object[] { r, true }))?.Title).OrderBy(t => t));
-			}));
+			};
 			foreach (var (symbols, expected) in new[] { ("zebq", "Zebq opens a plant|Zebq wins a contract"), ("yakq", "Yakq adds routes|Yakq raises fares") })
 			{
-				win.Invoke((Action)(() =>
-				{
-					Field<C1.Win.C1Ribbon.RibbonTextBox>("ribTextSymbols").Text = symbols;                     // typed (ticks Symbols)
-					typeof(NewsWindow).GetMethod("ribButFilter_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(win, new object[] { null, EventArgs.Empty });   // Filter
-				}));
+				Field<C1.Win.C1Ribbon.RibbonTextBox>("ribTextSymbols").Text = symbols;                     // typed (ticks Symbols)
+				typeof(NewsWindow).GetMethod("ribButFilter_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(win, new object[] { null, EventArgs.Empty });   // Filter
 				Assert.True(Pump(() => shown() == expected), $"{symbols}: {shown()}");
 			}
 		}

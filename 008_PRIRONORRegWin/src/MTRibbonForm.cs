@@ -947,6 +947,8 @@ namespace PRIRONOR.RegWin
 	/// Colours _ctrl and its children with the style's colours: input boxes get the input colours,
 	/// themed combos, check buttons and context menus recolour themselves, everything else takes the
 	/// general colours. A tag starting with "DONT" skips a control and its children, as in SetTheme;
+	/// one starting with "NoTheme" keeps the control's own colours (a colour picker's swatch) and
+	/// its children are still visited;
 	/// other forms are left to their own switch.
 	/// </summary>
 	public static void SwitchColors(Control _main, Control _ctrl, Color ForeColor, Color BackColor, Color InputForeColor, Color InputBackColor, VisualStyle newstyle)
@@ -963,7 +965,7 @@ namespace PRIRONOR.RegWin
 		_ctrl.ForeColor = InputForeColor;
 		_ctrl.BackColor = InputBackColor;
 		}
-	    else if (!(_ctrl is C1FlexGrid))
+	    else if (!(_ctrl is C1FlexGrid) && !(_ctrl.Tag is string && (_ctrl.Tag as string).StartsWith("NoTheme")))
 		{
 		_ctrl.ForeColor = ForeColor;
 		_ctrl.BackColor = BackColor;

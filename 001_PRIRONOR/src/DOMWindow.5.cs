@@ -594,6 +594,10 @@ namespace PRIRONOR
 		public string JSONPasteProcessCapsule(JObject JSON)
 		{
 			JSONPasteTempSavedOrder = JSONPasteMakeOrderFromJSON(JSON);
+			// A synthetic move at the cursor rebuilds the placement for the staged order.
+			Point clientPoint = Grid.PointToClient(Cursor.Position);
+			OldMousePrice = 0;
+			Grid_MouseMove(Grid, new MouseEventArgs(MouseButtons.None, 0, clientPoint.X, clientPoint.Y, 0));
 
 			return null;
 		}

@@ -134,10 +134,11 @@ namespace C1.Win.C1Ribbon
                         shown.AddRange(items);
                         int textTop = (items.Count > 0 ? items.Max(i => i.rect.Bottom) : top + 22) + 4;
                         g.DrawString(vis[k].Text.Replace("&&", "&"), f, text, x, textTop);
+                        int width = wrap ? Math.Min(full[k], right - x + 8) : full[k];
                         // the group's dialog launcher at the right of its text, clicked as an item
-                        var launcher = new Rectangle(x + (wrap ? Math.Min(full[k], right - x + 8) : full[k]) - 24, textTop, 16, f.Height);
+                        var launcher = new Rectangle(x + width - 24, textTop, 16, f.Height);
                         if (vis[k].HasDialogLauncher) { using (var b = new SolidBrush(fore)) g.DrawString("\u2198", f, b, launcher); shown.Add((vis[k], launcher)); }
-                        x += wrap ? Math.Min(full[k], right - x + 8) : full[k];
+                        x += width;
                     }
                     g.DrawLine(line, x - 6, top - 2, x - 6, bottom);
                 }

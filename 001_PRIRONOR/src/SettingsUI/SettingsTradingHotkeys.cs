@@ -21,6 +21,7 @@ namespace PRIRONOR.SettingsUI
 		private readonly Button btDelete = new Button() { Text = "Delete" };
 		private readonly Button btPrint = new Button() { Text = "Print" };
 		private bool Loading = false;
+		private bool DoubleClicking = false;   // between a double click's press and release
 		private MTHotkeys Hotkeys;
 
 		public SettingsTradingHotkeys()
@@ -34,6 +35,8 @@ namespace PRIRONOR.SettingsUI
 			// scrolled to its first control before it is shown waits for an expose that never comes.
 			lvKeys.Dock = DockStyle.Fill;
 			lvKeys.ItemChecked += LvKeys_ItemChecked;
+			lvKeys.MouseDown += (s, e) => DoubleClicking = e.Clicks > 1;
+			lvKeys.MouseUp += (s, e) => DoubleClicking = false;
 			lvKeys.DoubleClick += (s, e) => EditSelected();
 			var buttons = new Panel() { Dock = DockStyle.Bottom, Height = 35 };
 			int x = 10;
@@ -97,6 +100,14 @@ namespace PRIRONOR.SettingsUI
 		private void LvKeys_ItemChecked(object sender, ItemCheckedEventArgs e)
 		{
 			if (Loading || Hotkeys == null) return;
+			if (DoubleClicking)
+			{
+				// a double click opens the editor: the box the list flips on it is put back
+				Loading = true;
+				e.Item.Checked = !e.Item.Checked;
+				Loading = false;
+				return;
+			}
 			var rec = Hotkeys.GetItem(e.Item.Tag as string);
 			if (rec == null || rec.Enabled == e.Item.Checked) return;
 			var copy = rec.Copy();

@@ -95,6 +95,24 @@ namespace PRIRONOR.Tests.Settings
 			Assert.Equal("Second", MTSettings.TradeSites[login.NodeID].Accounts[1].Name);
 		}
 
+		// a double click on a hotkey's row (which opens its editor) leaves the hotkey on, though the list flips the row's box with it
+		[Fact]
+		public void HotkeysPage_RowDoubleClicked_LeavesTheHotkeyOn()
+		{
+			Vendor.SignIn("hotkeys");
+			using (var page = new SettingsTradingHotkeys())
+			{
+				var rec = new MTHotkeyRec(null, "Buy 5", Newtonsoft.Json.Linq.JObject.Parse(@"{ ""Command"": [ { ""Hotkey"": { ""Hotkey"": ""F5"" } } ] }"));
+				MTSettings.Hotkeys.AddItem(rec, true);
+				var lv = (ListView)typeof(SettingsTradingHotkeys).GetField("lvKeys", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+				// as the list takes a double click: its second press, the row's box flipped, the release
+				typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lv, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 40, 10, 0) });
+				lv.Items.Cast<ListViewItem>().Single(X => (string)X.Tag == rec.UniqueID).Checked = false;
+				typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lv, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 40, 10, 0) });
+				Assert.True(MTSettings.Hotkeys.GetItem(rec.UniqueID).Enabled);
+			}
+		}
+
 		[Fact]
 		public void Export_ThenImportIntoAFreshUserFolder()
 		{

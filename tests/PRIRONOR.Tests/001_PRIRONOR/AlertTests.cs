@@ -435,6 +435,7 @@ namespace PRIRONOR.Tests.Alerts
 			PRIRONOR.RegWin.RegWinManager.App = MTSettings.CurrentApp;        // as App's start
 			if (PRIRONOR.RegWin.MTManagedWindow.RegWinManager == null) new PRIRONOR.RegWin.RegWinManager();
 			MTSettings.CurrentApp.RWinManager = PRIRONOR.RegWin.MTManagedWindow.RegWinManager;
+			SharedUIThread.Share();     // the window's thread is the program's UI thread: a window closing there ends no thread
 		}
 		public void Dispose()
 		{

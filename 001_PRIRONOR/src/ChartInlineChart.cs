@@ -1085,7 +1085,8 @@ namespace PRIRONOR
 		}
 		public void UpdateChartData()
 		{
-			switch (NeededUpdate)
+			// Taken and cleared before the update, so one asked for while it runs (a backfill's full one) is done next time.
+			switch ((UpdateType)System.Threading.Interlocked.Exchange(ref _neededUpdate, (int)UpdateType.None))
 			{
 				case UpdateType.None:   return;
 				case UpdateType.Redraw: 
@@ -1100,10 +1101,8 @@ namespace PRIRONOR
 					FullRecalc();       
 					break;
 			}
-			// Cleared after every handled request. Redraws requested during the update are lost
-			// unless they are set again afterwards.
-			NeededUpdate = UpdateType.None;
 		}
-		public UpdateType NeededUpdate { get; set; } = UpdateType.None;
+		private int _neededUpdate = (int)UpdateType.None;
+		public UpdateType NeededUpdate { get { return (UpdateType)_neededUpdate; } set { _neededUpdate = (int)value; } }
 	}
 }

@@ -127,6 +127,11 @@ namespace C1.Win.C1Input
 
         public event EventHandler ValueChanged;
         public event UpDownButtonClickEventHandler UpDownButtonClick;
+
+        // The size takes in the border, as on Windows: Mono's Label leaves it out (outside compatible text
+        // rendering), so an AutoSize bordered label's line did not fit inside it and was not drawn.
+        public override Size GetPreferredSize(Size proposedSize) =>
+            base.GetPreferredSize(proposedSize) + (UseCompatibleTextRendering ? Size.Empty : Size - ClientSize);
     }
 
     public class C1PictureBox : PictureBox

@@ -37,6 +37,7 @@ namespace PRIRONOR.Tests.Alerts
 			foreach (var n in envNames) Environment.SetEnvironmentVariable(n, Path.Combine(Folder, n));
 			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
 			Directory.CreateDirectory(MTSettings.UserLocalDataPath);
+			Directory.CreateDirectory(MTSettings.AppDataPath);     // as the program's start makes it: a window's colour schemes are read there
 			if (PRIRONOR.Trading.MTTradeManager.Current == null) PRIRONOR.Trading.MTTradeManager.Current = new PRIRONOR.Trading.MTTradeManager();
 			MTSettings.AppAccount.Username = "tester";
 			MTSettings.AccountCryptObj = new CryptoCLEAR { CryptKey = "k" };
@@ -435,7 +436,6 @@ namespace PRIRONOR.Tests.Alerts
 			PRIRONOR.RegWin.RegWinManager.App = MTSettings.CurrentApp;        // as App's start
 			if (PRIRONOR.RegWin.MTManagedWindow.RegWinManager == null) new PRIRONOR.RegWin.RegWinManager();
 			MTSettings.CurrentApp.RWinManager = PRIRONOR.RegWin.MTManagedWindow.RegWinManager;
-			SharedUIThread.Share();     // the window's thread is the program's UI thread: a window closing there ends no thread
 		}
 		public void Dispose()
 		{

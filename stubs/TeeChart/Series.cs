@@ -382,7 +382,7 @@ namespace Steema.TeeChart.Styles
 
 		public int Add(double x, double high, double low) => AddPoint(x, Color.Empty, high, low);
 
-		/// <summary>The band filled with HighBrush, then the high and low lines.</summary>
+		/// <summary>The band filled with HighBrush where high is above low and with LowBrush where it is below, then the high and low lines.</summary>
 		internal override void DrawValues(Graphics3D g)
 		{
 			var gr = g.GDIplusCanvas;
@@ -390,11 +390,21 @@ namespace Steema.TeeChart.Styles
 			var h = GetHorizAxis; var v = GetVertAxis;
 			Point P(int i, ValueList list) => new Point(h.CalcXPosValue(XValues[i]), v.CalcYPosValue(list[i]));
 			bool Ok(int i) => !IsNull(HighValues[i]) && !IsNull(LowValues[i]);
+			void Fill(double d, params Point[] pts) { var b = d >= 0 ? HighBrush : LowBrush; if (b.Visible) gr.FillPolygon(b.DrawingBrush, pts); }
 			for (int i = 1; i < Count; i++)
 			{
 				if (!Ok(i - 1) || !Ok(i)) continue;
-				if (HighBrush.Visible)
-					gr.FillPolygon(HighBrush.DrawingBrush, new[] { P(i - 1, HighValues), P(i, HighValues), P(i, LowValues), P(i - 1, LowValues) });
+				double d0 = HighValues[i - 1] - LowValues[i - 1], d1 = HighValues[i] - LowValues[i];
+				Point h0 = P(i - 1, HighValues), h1 = P(i, HighValues), l0 = P(i - 1, LowValues), l1 = P(i, LowValues);
+				if (d0 * d1 < 0)
+				{
+					// high and low cross: each side of the crossing takes the brush of its own sign
+					double t = d0 / (d0 - d1);
+					var c = new Point((int)Math.Round(h0.X + t * (h1.X - h0.X)), (int)Math.Round(h0.Y + t * (h1.Y - h0.Y)));
+					Fill(d0, h0, c, l0);
+					Fill(d1, c, h1, l1);
+				}
+				else Fill(d0 + d1, h0, h1, l1, l0);
 				if (HighPen.Visible) gr.DrawLine(HighPen.DrawingPen, P(i - 1, HighValues), P(i, HighValues));
 				if (LowPen.Visible) gr.DrawLine(LowPen.DrawingPen, P(i - 1, LowValues), P(i, LowValues));
 			}

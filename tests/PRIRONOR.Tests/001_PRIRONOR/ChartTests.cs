@@ -466,6 +466,43 @@ namespace PRIRONOR.Tests.Charts
 			dlg.Dispose();
 		}
 
+		// RSI added in the dialog to a daily chart that rises, falls, then goes sideways: its pane is shaded with the positive colour only
+		// where RSI is above 70 and with the negative colour where it is under 30, not between the line and 70 elsewhere
+		[Fact]
+		public void IndicatorDialog_RsiPane_IsShadedOnlyAboveItsHighAndUnderItsLowLevel()
+		{
+			var days = Enumerable.Range(0, 200).Select(i => DateTime.UtcNow.Date.AddDays(i - 200)).Where(d => d.DayOfWeek != DayOfWeek.Saturday && d.DayOfWeek != DayOfWeek.Sunday).Take(120).ToList();
+			double c = 100; var closes = days.Select((d, i) => c += i % 2 == 0 ? (i < 40 ? 4 : i < 80 ? -4 : 1) : (i < 40 ? -1 : i < 80 ? 1 : -1)).ToList();
+			user.Store.AddSymbolItem(new MTSymbol("AAPL")).SaveHistQuotes(days.Select((d, i) => new HistQuote(1000, d, (float)closes[i], (float)closes[i], (float)closes[i], (float)closes[i])).ToArray());
+			var hist = typeof(ChartWindow).Assembly.GetType("PRIRONOR.ChartWindowHist");
+			var layout = new MTLayoutChart { Symbol = new MTSymbol("AAPL"), Type = hist, ClassType = hist.FullName, ChartFreq = new List<ChartFrequency> { new ChartFrequency(1, MTChartFreqType.Day) },
+				ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Last, ChartPeriod.PeriodUnit.Bars) { BarsValue = 150 } };
+			var w = (ChartWindow)Activator.CreateInstance(hist, layout); w.LayoutParams = layout; wins.Add(w);
+			w.Show();
+			Assert.True(SignedIn.Pump(() => w.IsLoaded && w.ChartData?.ChartCandles.Count == 120), "chart loaded");
+			var dlg = new ChartIndSelection(false, "AAPL") { ParentChart = w };
+			typeof(ChartWindow).GetField("DlgIndSelection", SignedIn.Any).SetValue(w, dlg); // as EditIndicators opens it
+			var added = new ChartIndicator(typeof(Ind_RSI), 1, false); // as the dialog's Add makes it
+			added.AssignColors(2000);
+			added.ParamValues[Ind_RSI.ID_Period].IntValue = 5;
+			dlg.ChartIndicators = new List<ChartIndicator> { added };
+			Call(w, "IndSelection_ParameterChanged", dlg, new System.ComponentModel.PropertyChangedEventArgs("Add"));
+			var rsi = w.Charts[1].Indicators.Single(ci => ci.Indicator is Ind_RSI);
+			HighLow upper = (HighLow)rsi.SeriesList[0], lower = (HighLow)rsi.SeriesList[1];
+			Assert.True(SignedIn.Pump(() => upper.Count == 120), "RSI has values");
+			SignedIn.Pump(() => false, 1000); // the new pane laid out and drawn
+			var chart = w.Charts[1].TheChart;
+			using (var bmp = new System.Drawing.Bitmap(chart.Width, chart.Height))
+			{
+				chart.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, chart.Width, chart.Height));
+				Func<HighLow, int, System.Drawing.Color> between = (band, i) => bmp.GetPixel(band.CalcXPos(i), band.CalcYPosValue((band.HighValues[i] + band.LowValues[i]) / 2));
+				int mid = Enumerable.Range(90, 30).First(i => upper.HighValues[i] > 35 && upper.HighValues[i] < 65), low = Enumerable.Range(60, 20).First(i => lower.HighValues[i] < 20);
+				Assert.NotEqual(upper.HighBrush.Color.ToArgb(), between(upper, mid).ToArgb());
+				Assert.Equal(lower.LowBrush.Color.ToArgb(), between(lower, low).ToArgb());
+			}
+			dlg.Dispose();
+		}
+
 		// the dialog lists for a chart only the indicators it can take, each name once: no daily-only one for an intraday chart, no intraday-only one for a daily chart
 		[Fact]
 		public void IndicatorDialog_ListsWhatItsChartCanTake_EachNameOnce()

@@ -27,14 +27,19 @@ namespace PRIRONOR
 	}
 	/// <summary>
 	/// The print preview of a window's printout (MTSettings.ShowPrintPreview): the pages of the
-	/// document, with Print, zoom and the printer's page setup. The progress window of the
+	/// document, page by page, with Print, zoom and the printer's page setup. The progress window of the
 	/// generation is closed once the preview shows.
 	/// </summary>
 	public class MTPrintPreview : PRIRONOR.RegWin.MTManagedWindow
 	{
 		private readonly C1PrintDocument Doc;
 		private readonly PrintDocument PrintDoc;
-		private readonly PrintPreviewControl Preview = new PrintPreviewControl() { Dock = DockStyle.Fill, UseAntiAlias = true };
+		// The pages are pictures the document draws itself: the preview of System.Drawing.Printing needs an installed printer.
+		private readonly PictureBox Preview = new PictureBox() { SizeMode = PictureBoxSizeMode.Zoom };
+		private readonly Panel Pane = new Panel() { Dock = DockStyle.Fill, AutoScroll = true, BackColor = SystemColors.AppWorkspace };
+		private readonly ToolStripLabel PageText = new ToolStripLabel();
+		private int PageNo;
+		private double Zoom = 0.75;
 		private readonly ToolStrip Tools = new ToolStrip() { Dock = DockStyle.Top, GripStyle = ToolStripGripStyle.Hidden };
 		private ProgressWindow ProgressWin;
 
@@ -52,23 +57,41 @@ namespace PRIRONOR
 			{
 				if (!string.IsNullOrWhiteSpace(saved.PrinterName)) PrintDoc.PrinterSettings.PrinterName = saved.PrinterName;
 				PrintDoc.DefaultPageSettings.Landscape = saved.Landscape;
+				Doc.Generate();
 			}
-			Preview.Document = PrintDoc;
+			ShowPage(0);
 
 			var btPrint = new ToolStripButton("Print...");
 			btPrint.Click += BtPrint_Click;
 			var btSetup = new ToolStripButton("Page Setup...");
 			btSetup.Click += BtSetup_Click;
 			var btZoomIn = new ToolStripButton("Zoom +");
-			btZoomIn.Click += (s, e) => { Preview.AutoZoom = false; Preview.Zoom = Math.Min(4, Preview.Zoom * 1.25); };
+			btZoomIn.Click += (s, e) => { Zoom = Math.Min(4, Zoom * 1.25); ShowPage(PageNo); };
 			var btZoomOut = new ToolStripButton("Zoom -");
-			btZoomOut.Click += (s, e) => { Preview.AutoZoom = false; Preview.Zoom = Math.Max(0.1, Preview.Zoom / 1.25); };
+			btZoomOut.Click += (s, e) => { Zoom = Math.Max(0.1, Zoom / 1.25); ShowPage(PageNo); };
+			var btPrev = new ToolStripButton("< Page");
+			btPrev.Click += (s, e) => ShowPage(PageNo - 1);
+			var btNext = new ToolStripButton("Page >");
+			btNext.Click += (s, e) => ShowPage(PageNo + 1);
 			var btClose = new ToolStripButton("Close");
 			btClose.Click += (s, e) => Close();
-			Tools.Items.AddRange(new ToolStripItem[] { btPrint, btSetup, new ToolStripSeparator(), btZoomIn, btZoomOut, new ToolStripSeparator(), btClose });
+			Tools.Items.AddRange(new ToolStripItem[] { btPrint, btSetup, new ToolStripSeparator(), btPrev, PageText, btNext, new ToolStripSeparator(), btZoomIn, btZoomOut, new ToolStripSeparator(), btClose });
 
-			Controls.Add(Preview);
+			Pane.Controls.Add(Preview);
+			Controls.Add(Pane);
 			Controls.Add(Tools);
+		}
+
+		/// <summary>
+		/// Shows the page (from 0; kept within the document's pages) at the zoom.
+		/// </summary>
+		private void ShowPage(int page)
+		{
+			PageNo = Math.Max(0, Math.Min(Doc.PageCount - 1, page));
+			Preview.Image?.Dispose();
+			Preview.Image = Doc.MakePageImage(PageNo);
+			Preview.Size = new System.Drawing.Size((int)(Preview.Image.Width * Zoom), (int)(Preview.Image.Height * Zoom));
+			PageText.Text = $"Page {PageNo + 1} of {Doc.PageCount}";
 		}
 
 		protected override void OnShown(EventArgs e)
@@ -84,7 +107,8 @@ namespace PRIRONOR
 			{
 				if (dlg.ShowDialog(this) == DialogResult.OK)
 				{
-					Preview.InvalidatePreview();
+					Doc.Generate();
+					ShowPage(PageNo);
 					SaveSettings();
 				}
 			}
@@ -95,8 +119,13 @@ namespace PRIRONOR
 			using (var dlg = new PrintDialog() { Document = PrintDoc, UseEXDialog = true })
 			{
 				if (dlg.ShowDialog(this) != DialogResult.OK) return;
-				SaveSettings();
-				PrintDoc.Print();
+				try
+				{
+					SaveSettings();
+					PrintDoc.Print();
+				}
+				// Printing needs a printer (the preview does not): where none is installed this says so
+				catch (InvalidPrinterException x) { MessageBox.Show(this, x.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning); }
 			}
 		}
 

@@ -1,5 +1,6 @@
 // Stand-in for the ComponentOne WinForms controls, which no registry here serves.
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Drawing.Printing;
@@ -156,6 +157,16 @@ namespace C1.C1Preview
     public class PageLayout
     {
         public PageSettings PageSettings { get; set; } = new PageSettings();
+
+        /// <summary>Where the body goes on the paper (hundredths of an inch): inside the printer page's margins, or, where
+        /// no printer is installed, inside 1-inch margins of a plain Letter page, since laying out and previewing need no printer.</summary>
+        internal Rectangle MarginBounds(out Size paper)
+        {
+            if (!PageSettings.PrinterSettings.IsValid) { paper = new Size(850, 1100); return new Rectangle(100, 100, 650, 900); }
+            Margins m = PageSettings.Margins;
+            paper = PageSettings.Bounds.Size;
+            return new Rectangle(m.Left, m.Top, paper.Width - m.Left - m.Right, paper.Height - m.Top - m.Bottom);
+        }
     }
 
     /// <summary>A plain print document: the body's render objects one below another, printed through System.Drawing.Printing.</summary>
@@ -167,26 +178,42 @@ namespace C1.C1Preview
         public string DocumentName { get; set; } = "";
         public string InnerXml { get; set; } = "";
         public int PageCount { get; private set; }
+        readonly List<int> pageStarts = new List<int> { 0 };
 
         public void Clear() => Body.Children.Clear();
 
-        /// <summary>Counts the pages the body takes.</summary>
+        /// <summary>Lays the body out on pages and counts them.</summary>
         public void Generate()
         {
             using (var bmp = new Bitmap(1, 1))
             using (Graphics g = Graphics.FromImage(bmp))
             {
-                var ps = PageLayout.PageSettings;
-                float pageH = ps.Bounds.Height - ps.Margins.Top - ps.Margins.Bottom, width = ps.Bounds.Width - ps.Margins.Left - ps.Margins.Right;
-                float y = 0; int pages = 1;
-                foreach (RenderObject o in Body.Children)
+                Rectangle mb = PageLayout.MarginBounds(out _);
+                float y = 0;
+                pageStarts.RemoveRange(1, pageStarts.Count - 1);
+                for (int i = 0; i < Body.Children.Count; i++)
                 {
-                    float h = o.Render(g, 0, 0, width, DefaultFont);
-                    if (y + h > pageH && y > 0) { pages++; y = 0; }
+                    float h = Body.Children[i].Render(g, 0, 0, mb.Width, DefaultFont);
+                    if (y + h > mb.Height && y > 0) { pageStarts.Add(i); y = 0; }
                     y += h;
                 }
-                PageCount = pages;
+                PageCount = pageStarts.Count;
             }
+        }
+
+        /// <summary>A picture of the page (from 0) as Generate laid it out, one pixel a hundredth of an inch.</summary>
+        public Image MakePageImage(int page)
+        {
+            Rectangle mb = PageLayout.MarginBounds(out Size paper);
+            var img = new Bitmap(paper.Width, paper.Height);
+            using (Graphics g = Graphics.FromImage(img))
+            {
+                g.Clear(Color.White);
+                float y = mb.Top;
+                int end = page + 1 < pageStarts.Count ? pageStarts[page + 1] : Body.Children.Count;
+                for (int i = pageStarts[page]; i < end; i++) y += Body.Children[i].Render(g, mb.Left, y, mb.Width, DefaultFont);
+            }
+            return img;
         }
 
         /// <summary>A PrintDocument that prints the body, object by object, on as many pages as it takes.</summary>

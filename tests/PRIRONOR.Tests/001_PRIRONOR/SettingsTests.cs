@@ -113,6 +113,21 @@ namespace PRIRONOR.Tests.Settings
 			}
 		}
 
+		// Print on the Hotkeys page lays the list out and previews it page by page though no printer is installed
+		[Fact]
+		public void HotkeysPage_Print_IsPreviewedWithNoPrinter()
+		{
+			Vendor.SignIn("hkprint");
+			using (var page = new SettingsTradingHotkeys())
+			using (var doc = new C1.C1Preview.C1PrintDocument())
+			{
+				MTSettings.Hotkeys.AddItem(new MTHotkeyRec(null, "Buy 5", Newtonsoft.Json.Linq.JObject.Parse(@"{ ""Command"": [ { ""Hotkey"": { ""Hotkey"": ""F5"" } } ] }")), true);
+				Assert.True(page.RenderPrintPreview(doc, null, CancellationToken.None));
+				using (var preview = new MTPrintPreview(doc, null))
+					Assert.Equal("Page 1 of 1", preview.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripLabel>().Single().Text);
+			}
+		}
+
 		[Fact]
 		public void Export_ThenImportIntoAFreshUserFolder()
 		{

@@ -23,7 +23,7 @@ namespace PRIRONOR
 		private readonly TextBox txtExtra = new TextBox();
 		private readonly CheckBox chkSave = new CheckBox() { Text = "Save password", AutoSize = true };
 		private readonly Label labError = new Label() { ForeColor = Color.Firebrick, AutoSize = false };
-		private readonly Button btOK = new Button() { Text = "Login", DialogResult = DialogResult.OK };
+		private readonly Button btOK = new Button() { Text = "Login" };
 		private readonly Button btCancel = new Button() { Text = "Cancel", DialogResult = DialogResult.Cancel };
 
 		public SiteLogin(Streamer.Streamer streamer, SiteSettingsUser userSiteInfo)
@@ -117,6 +117,7 @@ namespace PRIRONOR
 			_userSiteInfo.Password = txtPassword.Text;
 			_userSiteInfo.ExtraField = txtExtra.Text;
 			if (chkSave.Enabled) _userSiteInfo.SavePassword = chkSave.Checked;
+			DialogResult = DialogResult.OK;
 		}
 	}
 

@@ -134,6 +134,52 @@ namespace PRIRONOR.Tests.Settings
 			Assert.Equal(123, MTSettings.TRADE_ErrorTooltipDuration);
 		}
 
+		// File > Import of an export that holds the window layout, in a fresh home, and Yes to close the program: its
+		// shutdown (the open windows taken as the layout, then the exit's save) leaves the imported layout for the next start
+		[Fact]
+		public void ImportWindow_CloseNow_TheNextStartShowsTheImportedLayout()
+		{
+			Vendor.SignIn("importlayout");
+			PRIRONOR.Tests.Charts.SignedIn.AsAppStart();
+			var exported = Program.CurrentApp.Layout_BuildInitial(new PRIRONOR.Config.MTConfigList<PRIRONOR.Config.MTLayoutBase>());
+			MTSettings.CurrentLayout = exported;
+			MTSettings.Save(true);
+			string file = Path.Combine(Vendor.Root, "layout.CPTExport");
+			Assert.True(MTSettings.Export(file, null, true, ExportContent.Settings, CancellationToken.None, showErrors: false));
+			MTSettings.ClearUserConfig();
+			Vendor.UseUserFolder("importlayout-fresh");
+			MTSettings.AccountCryptObj.CryptKey = MTSettings.AppAccount.AEK;
+
+			var app = MTSettings.CurrentApp;
+			SharedUIThread.Share();
+			try
+			{
+				MTSettings.ShowImport(file);
+				SettingsImport w = null;
+				Assert.True(PRIRONOR.Tests.Charts.SignedIn.Pump(() => (w = MTSettings.CurrentSettingsImport)?.IsHandleCreated == true), "import window");
+				using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+				{
+					timer.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != w && f.Text == w.Text).ToList()) box.Controls.OfType<Button>().Single(b => b.Text == "Yes").PerformClick(); };
+					timer.Start();
+					w.Controls.OfType<Button>().Single(b => b.Text == "Import").PerformClick();
+					Assert.True(PRIRONOR.Tests.Charts.SignedIn.Pump(() => app.InShutdown), "Yes closes the program");
+				}
+				w.Close();
+				app.SaveLayout(true);                                    // the shutdown, then its exit
+				if (!app.ExitSaveComplete) MTSettings.Save(true);
+			}
+			finally
+			{
+				SharedUIThread.End();
+				foreach (string f in new[] { "_shutdownInitialRequest", "_checkUpdatesRestart" }) typeof(App).GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(app, false);
+				app.ExitSaveComplete = app.ShutdownFast = false;
+				object queue = typeof(App).GetField("ActionQueue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app);
+				queue.GetType().GetMethod("Clear").Invoke(queue, null);
+			}
+			MTSettings.ClearUserConfig();                                // the next start
+			Assert.Equal(exported.Select(X => X.ClassType), MTSettings.CurrentLayout?.Select(X => X.ClassType));
+		}
+
 		[Fact]
 		public void UpdateCheck_OffersANewerFile_NotTheSameVersion()
 		{

@@ -205,6 +205,33 @@ namespace PRIRONOR.Tests.Streams
 			finally { feed.Sys.CloseOne(s.InstanceID); }
 		}
 
+		// the site's login dialog as the streamer shows it: Login with a blank user name keeps it open with its message,
+		// Login with a user name then closes it as OK with that name for the site
+		[Fact]
+		public void LoginDialog_BlankUserName_StaysOpenWithItsMessage()
+		{
+			var user = new SiteSettingsUser { NodeID = "FEED", Username = "", Password = "demo123" };
+			using (var dlg = new SiteLogin(Feed(), user))
+			{
+				bool closed = false, keptOpen = false;
+				string error = null;
+				dlg.FormClosed += (o, e) => closed = true;
+				dlg.Shown += (o, e) =>
+				{
+					var login = (System.Windows.Forms.Button)dlg.AcceptButton;
+					login.PerformClick();
+					keptOpen = !closed;
+					error = dlg.Error;
+					dlg.Controls.OfType<System.Windows.Forms.TextBox>().First().Text = "demo";
+					login.PerformClick();
+				};
+				Assert.Equal(System.Windows.Forms.DialogResult.OK, dlg.ShowDialog());
+				Assert.True(keptOpen, "kept open after Login with a blank user name");
+				Assert.Equal("Please enter a user name.", error);
+				Assert.Equal("demo", user.Username);
+			}
+		}
+
 		[Fact]
 		public void DailyBackfillIsMergedIntoTheSymbolsData()
 		{

@@ -973,6 +973,7 @@ namespace PRIRONOR
 
 			// Clearing InStartup releases the background tasks waiting above.
 			InStartup = false;
+			ShowStartupTipOfTheDay();
 
 			MTSettings.Alerts?.AlertManager?.HandeUpdatesAsync();
 			if (MTSettings.IsAppLoggedIn)

@@ -220,8 +220,9 @@ namespace C1.Win.C1Tile
 
         public GroupCollection Groups { get; }
         public TemplateCollection Templates { get; } = new TemplateCollection();
-        public int CellWidth { get; set; } = 64;
-        public int CellHeight { get; set; } = 64;
+        int cellWidth = 64, cellHeight = 64;
+        public int CellWidth { get => cellWidth; set { cellWidth = value; Relayout(); } }
+        public int CellHeight { get => cellHeight; set { cellHeight = value; Relayout(); } }
         public int CellSpacing { get; set; } = 8;
         public int GroupSpacing { get; set; } = 24;
         public Padding SurfacePadding { get; set; } = new Padding(8);

@@ -770,6 +770,23 @@ namespace PRIRONOR.Tests.Quotes
 			}
 		}
 
+		// the dashboard's View > Small Tiles shrinks its tiles at once, and a second click gives them back their size
+		[Fact]
+		public void DashboardSmallTiles_ResizeTheTilesAtOnce()
+		{
+			using (var dash = new MTDashboard(null, null))
+			{
+				dash.Show();
+				var tile = AllControls(dash).OfType<C1.Win.C1Tile.C1TileControl>().First().Groups.SelectMany(g => g.Tiles).First(t => t.Visible);
+				var large = new System.Drawing.Size(tile.Width, tile.Height);
+				var item = (System.Windows.Forms.ToolStripMenuItem)typeof(DashboardUC).GetField("useSmallTilesToolStripMenuItem", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dash.dashboardUC);
+				item.PerformClick();
+				Assert.True(tile.Width < large.Width && tile.Height < large.Height, $"small tiles: {tile.Width}x{tile.Height}, large {large}");
+				item.PerformClick();
+				Assert.Equal(large, new System.Drawing.Size(tile.Width, tile.Height));
+			}
+		}
+
 		static IEnumerable<System.Windows.Forms.Control> AllControls(System.Windows.Forms.Control c) =>
 			c.Controls.Cast<System.Windows.Forms.Control>().SelectMany(x => new[] { x }.Concat(AllControls(x)));
 

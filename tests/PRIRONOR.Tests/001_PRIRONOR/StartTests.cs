@@ -243,5 +243,39 @@ namespace PRIRONOR.Tests.Start
 			// the layout it saved at its exit holds the window of the file it was handed
 			Assert.Contains(MTSettings.CurrentLayout, X => X.ClassType == "PRIRONOR.RawDataWindow");
 		}
+
+		// "Show tips at startup" is ticked for a new user: the end of the start sets the tip of the day going, once
+		[Fact]
+		public void Start_WithTipsAtStartup_SetsTheTipOfTheDayGoingOnce()
+		{
+			var acct = Vendor.SignIn("tips");
+			acct.RememberPassword = true;
+			acct.Save();	// the program's start signs in as this saved user (as in SecondLaunch_... above)
+			string saved = Path.Combine(MTSettings.UserLocalDataPath, "UserSystemSettings.config");
+			if (acct.SystemSettings.FileName != saved) File.Copy(acct.SystemSettings.FileName, saved, true);
+			string keys = (string)typeof(object).Assembly.GetType("Mono.Security.Cryptography.KeyPairPersistence").GetProperty("UserPath", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+			string ownKeys = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "keypairs");
+			Directory.CreateDirectory(ownKeys);
+			if (keys != ownKeys) foreach (var f in Directory.GetFiles(keys)) File.Copy(f, Path.Combine(ownKeys, Path.GetFileName(f)), true);
+			Assert.True(MTSettings.ShowTipsOnStartup);
+			string tmp = Path.Combine(Path.GetTempPath(), "pipe" + Guid.NewGuid().ToString("N").Substring(0, 8));
+			Directory.CreateDirectory(tmp);
+			var info = new System.Diagnostics.ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "PRIRONOR.exe")}\" /VENDORURL={Vendor.Url} /NOLAYOUT") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			info.EnvironmentVariables["TMPDIR"] = tmp;
+			info.EnvironmentVariables["MONO_IOMAP"] = "all";
+			using (var p = System.Diagnostics.Process.Start(info))
+			{
+				p.OutputDataReceived += (o, e) => { };
+				p.ErrorDataReceived += (o, e) => { };
+				p.BeginOutputReadLine();
+				p.BeginErrorReadLine();
+				string log = "";
+				// the start is over once the time sync that follows it is logged
+				for (int i = 0; i < 1800 && !log.Contains("CheckSyncTime(") && !p.HasExited; i++, Thread.Sleep(100)) log = File.Exists(MTSettings.LogFileName) ? File.ReadAllText(MTSettings.LogFileName) : "";
+				if (!p.HasExited) p.Kill();
+				Assert.Contains("CheckSyncTime(", log);
+				Assert.Single(System.Text.RegularExpressions.Regex.Matches(log, "ShowStartupTipOfTheDay: Initiating"));
+			}
+		}
 	}
 }

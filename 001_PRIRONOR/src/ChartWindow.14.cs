@@ -90,7 +90,7 @@ namespace PRIRONOR
 
             // No streamer handler and no explicit value: fall back to the symbol's own tick size,
             // or 0.01 when there is no symbol.
-            return symData?.MinTickSize ?? 0.01;
+            return symData?.MinTickSize.ToDouble() ?? 0.01;
         }
 
         public bool IsInverted

@@ -36,7 +36,7 @@ namespace PRIRONOR
 
             // A pasted buy order can't be placed from the ask column, and a pasted sell can't be
             // placed from the bid column.
-            if (JSONPasteTempSavedOrder != null && JSONPasteTempSavedOrder.GetLeg(0).Action != action)
+            if (JSONPasteTempSavedOrder != null && JSONPasteTempSavedOrder.GetLeg(0).IsBuy != (action == OrderAction.Buy))
                 return null;
 
             if (JSONPasteTempSavedOrder == null)

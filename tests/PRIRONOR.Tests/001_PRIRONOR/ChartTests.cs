@@ -889,6 +889,23 @@ namespace PRIRONOR.Tests.Charts
 			finally { MTSettings.Hotkeys.Remove(rec.UniqueID); }
 		}
 
+		// a hotkey's Buy Limit at Ask on a chart is sent at the ask as worked out, on the tick, and fills
+		[Fact]
+		public void HotkeyBuyLimitAtAsk_IsSentOnTheTick_AndFills()
+		{
+			PRIRONOR.Tests.Trading.TicketTests.GrantHotkeys();
+			Tick("ribCBTradingEnable");
+			double before = Position();
+			var trans = MTTradeManager.Current.GetTransactions(account.AccountKey);
+			int orders = trans.GetItemsBySymbol("ACME").Count;
+			AnsweringPrompts(() => Assert.Null(win.JSONPaste(@"{ ""Command"": [ { ""Order"": { ""Send"": ""true"",
+				""Legs"": [ { ""Action"": ""Buy"", ""OrderType"": ""Limit"", ""Quantity"": ""2"", ""LimitPrice"": ""Ask"" } ] } } ] }", false, false, "hk-ask")),
+				() => trans.GetItemsBySymbol("ACME").Count > orders, "order sent");
+			double limit = trans.GetItemsBySymbol("ACME").Last().LimitPrice;
+			Assert.Equal(Math.Round(limit, 2).ToString("R"), limit.ToString("R"));
+			Assert.True(SignedIn.Pump(() => Position() == before + 2), $"position {Position()} limit {limit:R} ask {win.ChartData.Symbol.Ask:R}");
+		}
+
 		[Fact]
 		public void PeriodTheSettingsRefuse_LeavesThePeriod_AGoodOneIsTaken()
 		{

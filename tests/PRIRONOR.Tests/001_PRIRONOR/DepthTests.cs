@@ -447,6 +447,44 @@ namespace PRIRONOR.Tests.Depth
 			}
 		}
 
+		// a hotkey's Sell order staged in a DOM is placed by a click in the ask column, selling at that row's price
+		[Fact]
+		public void HotkeySell_StagedInTheDOM_IsPlacedByAClickInTheAskColumn()
+		{
+			var account = FeedAccount(out var oldStore);
+			PRIRONOR.Tests.Trading.TicketTests.GrantHotkeys();
+			var layout = new MTLayoutDOM { Symbol = new MTSymbol("ACME"), StreamerID = "FEED", AccountKey = account.AccountKey };
+			var w = new DOMWindow(layout) { Size = new System.Drawing.Size(500, 700), StartPosition = FormStartPosition.Manual, Location = System.Drawing.Point.Empty };
+			try
+			{
+				w.LayoutParams = layout;
+				w.Show();
+				var grid = (BaseGrid)Get(w, "Grid");
+				Assert.True(Pump(() => (Get(w, "lastSymData") as SymbolData)?.Ask > 0 && w.Account?.AccountKey == account.AccountKey && (double)Get(w, "TopRowPrice") > 0));
+				double price = Math.Round(((SymbolData)Get(w, "lastSymData")).Ask + 2, 2);
+				int row = 1 + (int)Math.Round(((double)Get(w, "TopRowPrice") - price) / (double)(decimal)Get(w, "PriceInc"));
+				grid.ScrollPosition = new System.Drawing.Point(grid.ScrollPosition.X, (2 - row) * grid.RowHeight);
+				var pt = new System.Drawing.Point(grid.Cols["ASKS"].Left + 3, 2 * grid.RowHeight + grid.RowHeight / 2);
+				Cursor.Position = grid.PointToScreen(pt);
+				Assert.Null(w.JSONPaste(@"{ ""Command"": [ { ""Order"": { ""Send"": false, ""Legs"": [ { ""Action"": ""Sell"", ""OrderType"": ""Limit"", ""Quantity"": ""4"", ""LimitPrice"": ""bid+0.5"" } ] } } ] }", false, false, "hk-sell"));
+				Assert.True(Pump(() => Get(w, "JSONPasteTempSavedOrder") != null));
+				var e = new MouseEventArgs(MouseButtons.Left, 1, pt.X, pt.Y, 0);
+				Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
+				Raise(grid, "OnMouseDown", e);
+				Raise(grid, "OnMouseUp", e);
+				Raise(grid, "OnMouseClick", e);
+				var caps = (List<TradeCapsule>)Get(Get(w, "VTR"), "TradeCapsuleList");
+				Assert.True(Pump(() => caps.Count == 1), "placed");
+				Assert.Equal((false, 4d), (caps[0].BuySide, caps[0].Qty));   // a sell (named by the position held, as the ladder's own)
+				Assert.Equal(price, caps[0].Price, 6);
+			}
+			finally
+			{
+				w.Close();
+				sdata.SetValue(MTSettings.CurrentApp, oldStore);
+			}
+		}
+
 		static Control Deepest(Control c, Control root, System.Drawing.Point inRoot)
 		{
 			var p = c.PointToClient(root.PointToScreen(inRoot));

@@ -60,9 +60,11 @@ namespace PRIRONOR.SettingsUI
             Resize += (s, e) => Tree.Width = Math.Max(50, ClientSize.Width - 4);
             // Right click: Copy / Paste of this action's JSON.
             Tree.MouseClick += (s, e) => { if (e.Button == MouseButtons.Right) Editor?.ShowTreeMenu(this, Tree, e.Location); };
-            // A value ("Name: value") is typed in place, its name kept: a left click opens it.
+            // A value ("Name: value") is typed in place, its name kept: a left press opens it. Mono ends an
+            // open edit running the message loop (on the press, before it comes here, so its release may go
+            // by in there); a press taken inside that loop, while an edit still ends, opens nothing.
             Tree.LabelEdit = true;
-            Tree.NodeMouseClick += (s, e) => { if (e.Button == MouseButtons.Left && e.Node.Nodes.Count == 0 && e.Node.Text.Contains(":")) e.Node.BeginEdit(); };
+            Tree.MouseDown += (s, e) => { TreeNode n = Tree.GetNodeAt(e.Location); if (e.Button == MouseButtons.Left && n != null && n.Nodes.Count == 0 && n.Text.Contains(":") && !HotkeyEditorTrees.AllNodes(Tree.Nodes).Any(x => x.IsEditing)) n.BeginEdit(); };
             Tree.BeforeLabelEdit += (s, e) => e.CancelEdit = e.Node.Nodes.Count > 0 || !e.Node.Text.Contains(":");
             Tree.AfterLabelEdit += (s, e) =>
             {

@@ -95,6 +95,31 @@ namespace PRIRONOR.Tests.Settings
 			Assert.Equal("Second", MTSettings.TradeSites[login.NodeID].Accounts[1].Name);
 		}
 
+		// a hotkey's quantity typed in the editor's tree and ended with Return is kept though the next value is clicked while that edit still ends (Mono ends it running the message loop, as a DOM's paints keep it), and what is typed in an edit box then shown is kept too
+		[Fact]
+		public void HotkeyEditorTree_NextValueClickedWhileAnEditEnds_KeepsWhatIsTyped()
+		{
+			using (var form = new Form())
+			{
+				var pan = new CommandPanel() { Width = 300 };
+				form.Controls.Add(pan);
+				pan.Populate(null, Newtonsoft.Json.Linq.JObject.Parse(@"{ ""Order"": { ""Quantity"": ""5"", ""LimitPrice"": ""Ask"" } }"));
+				form.Show();
+				TreeView tree = pan.Tree;
+				TreeNode qty = tree.Nodes[0].Nodes[0], price = tree.Nodes[0].Nodes[1];
+				Action<TreeNode> click = n => { foreach (var m in new[] { "OnMouseDown", "OnMouseUp" }) typeof(Control).GetMethod(m, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 20, n.Bounds.Y + 2, 0) }); };
+				click(qty);
+				var box = tree.Controls.OfType<TextBox>().Single();
+				Action<string> typeAndReturn = s => { box.Text = s; typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Return) }); };
+				tree.BeginInvoke((Action)(() => click(price)));     // the next value's click, taken by the loop the Return's end runs
+				typeAndReturn("Quantity: 7");
+				bool shown = box.Visible;
+				if (shown) typeAndReturn("LimitPrice: Bid");
+				Assert.Equal("Quantity: 7", qty.Text);
+				Assert.True(!shown || price.Text == "LimitPrice: Bid");
+			}
+		}
+
 		// a double click on a hotkey's row (which opens its editor) leaves the hotkey on, though the list flips the row's box with it
 		[Fact]
 		public void HotkeysPage_RowDoubleClicked_LeavesTheHotkeyOn()

@@ -40,6 +40,10 @@ namespace PRIRONOR
 
     public MTStatusBar()
     {
+      // The sync context is taken from the constructing (window's) thread, so Start's UIPost calls
+      // (ShowAlertSystem) run even when Start comes before the handle is created; OnHandleCreated
+      // takes it again.
+      _syncContext = SynchronizationContext.Current;
       Init();
     }
 
@@ -1063,8 +1067,8 @@ namespace PRIRONOR
     /// <param name="errorAction"></param>
     public bool UIPost(Delegate code, object state = null, Actions errorAction = Actions.None)
     {
-      // Without a captured sync context (no handle created yet) or once disposed, nothing is
-      // queued and false is returned.
+      // Without a captured sync context (none on the constructing thread) or once disposed,
+      // nothing is queued and false is returned.
       if (_syncContext == null || IsDisposed) return false;
       try
       {

@@ -102,6 +102,16 @@ namespace PRIRONOR.TaskbarNotifier {
 
       protected override bool ShowWithoutActivation { get { return true; } }
 
+      /// <summary>
+      /// Raises the popup over the other windows without activating it, as it is shown: a
+      /// top-level form's own BringToFront activates it, which took the focus from the window in
+      /// use and closed its open menu each time the notifier brought its popups forward.
+      /// </summary>
+      public new void BringToFront() {
+         TopMost = false;
+         TopMost = true;
+      }
+
       private Rectangle CloseRectangle {
          get { return CloseImage == null ? Rectangle.Empty : new Rectangle( CloseBitmapLocation, new Size( CloseImage.Width / 3, CloseImage.Height ) ); }
       }

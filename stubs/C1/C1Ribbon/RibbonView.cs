@@ -442,6 +442,7 @@ namespace C1.Win.C1Ribbon
             {
                 if (i.OwnerDraw) { var d = new DrawItemEventArgs(g, r, i, DrawItemState.Default, ForeColor); i.RaiseDrawItem(d); }
                 else RibbonView.Draw(g, Font, ForeColor, new[] { (i, r) });
+                if (!i.OwnerDraw && i.SmallImage != null) g.DrawImage(i.SmallImage, r.X, r.Y + (r.Height - i.SmallImage.Height) / 2);   // a status button's icon (error, updates, alerts)
                 shown.Add((i, r));
             }
         }

@@ -705,6 +705,18 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.Same(((PRIRONOR.Trading.ImbalanceWindow)win).ImbalancePortfolio, win.Portfolio);
 		}
 
+		// opened as the dashboard opens a portfolio: its status bar shows the alert system's button
+		[Fact]
+		public void StatusBar_ShowsTheAlertButton()
+		{
+			var port = new PortfolioSimple("Alerted") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			SharedUIThread.Share();
+			Assert.True(MTContentWindow.CreateInThread(typeof(PortfolioWindow), new MTSymbol(port.PortID), storedLayout: false));     // as the dashboard's Open Portfolio, from the type's default layout
+			Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<PortfolioWindow>().FirstOrDefault(w => !w.IsClosed))?.IsLoaded == true), "window opened");
+			Assert.True(Pump(() => ((MTStatusBar)Field(win, "StatusBar")).StatusAlertSystem.Visible), "the alert button");
+		}
+
 		// a layout with the index panel shown (a restart): the panel shows its symbols' tiles
 		[Fact]
 		public void IndexPanel_FromALayout_ShowsItsTiles()

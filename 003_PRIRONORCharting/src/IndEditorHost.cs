@@ -801,12 +801,12 @@ namespace PRIRONOR.Charting
             // This is the primary computation needed to size the drop-down accordingly
             if ((this.Height != neededHeight) || (this.Width != neededWidth))
             {
-                this.Height = neededHeight;
-                this.Width = neededWidth;
+                this.Size = new Size(neededWidth, neededHeight);   // in one step: Mono takes a size X reports in between for the user resizing the form, which closes the drop-down
 
                 // The parent drop-down gets 3px more height than the form.
                 if (Hosted && this.Parent is ToolStripDropDown)
                 {
+                    tsch.Size = this.Size;   // .NET's host item follows its form's size; Mono's does not, and its layout would size the form back
                     (this.Parent as ToolStripDropDown).Height = neededHeight + 3;
                     (this.Parent as ToolStripDropDown).Width = neededWidth;
                 }

@@ -410,6 +410,41 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal(5, sma.ParamValues[Ind_SMA.ID_Period].IntValue);
 		}
 
+		// in the modal indicator dialog, a paintbar picked in the Paintbar indicator's editor builds its fields, and the editor's OK closes it
+		// with the pick kept and the dialog still running
+		[Fact]
+		public void IndicatorDialogPaintbarEditor_PickAndOK_KeepsThePick_DialogRuns()
+		{
+			Directory.CreateDirectory(MTSettings.PaintbarDefPath);
+			new ChartPaintbarDefinition { ID = "CLOSEUP", Name = "Close above open", Code = "if (Close[0] > Open[0]) SetColor(System.Drawing.Color.Lime);\r\n" }.Save(false);
+			MTSettings.CurrentApp.InitPaintbars();
+			MTSettings.CurrentApp.InitPaintbarsWait();
+			var pb = new ChartIndicator(typeof(Ind_Paintbar), 0, true);
+			var dlg = new ChartIndSelection(true, "AAPL") { ChartIndicators = new List<ChartIndicator> { pb } };
+			bool closed = false, running = false;
+			dlg.Shown += (s, e) =>
+			{
+				try
+				{
+					dlg.Controls.OfType<ListBox>().Last().SelectedIndex = 0;
+					dlg.Controls.OfType<Button>().First(b => b.Text == "Edit...").PerformClick();
+					var host = (IndEditorHost)typeof(ChartIndSelection).GetField("_host", SignedIn.Any).GetValue(dlg);
+					SignedIn.Pump(() => host.Visible);
+					host.Editor.Controls.Find("PBCombo", true).OfType<ComboBox>().Single().SelectedItem = "CLOSEUP";
+					SignedIn.Pump(() => false, 3000);
+					typeof(IndEditorHost).GetMethod("OK", SignedIn.Any).Invoke(host, null);
+					closed = SignedIn.Pump(() => host.IsDisposed);
+					SignedIn.Pump(() => false, 1000);
+					running = dlg.Visible;
+				}
+				finally { dlg.Close(); }
+			};
+			dlg.ShowDialog();
+			dlg.Dispose();
+			Assert.True(closed && running);
+			Assert.Equal("CLOSEUP", pb.PaintbarID);
+		}
+
 		// VScore added in the dialog to an intraday chart of two days gets its values: the last is the close less the last session's VWAP
 		// in its volume-weighted SDs
 		[Fact]

@@ -736,7 +736,7 @@ namespace PRIRONOR.Charting
                     btApply.Visible = Buttons.HasFlag(DialogButtons.Apply);
                 }
             }
-            // Worked example: pad = 440 - 362 - 75 = 3. With Apply, Cancel and OK visible, Apply
+            // Worked example: pad = 3. With Apply, Cancel and OK visible, Apply
             // goes to 440 - 3 - 75 = 362, Cancel to 284 and OK to 206. The width then grows 3, 81,
             // 159, 237, +100 for Set as Default = 337, and a final +3 gives 340.
             int headerHeight = 0;
@@ -750,7 +750,7 @@ namespace PRIRONOR.Charting
 
             if (panelControl.Visible)
             {
-                int pad = panelControl.Width - btApply.Left - btApply.Width;
+                int pad = btApply.Top;   // the designer's margin, 440 - 362 - 75: Mono lays out no hidden control, so a hidden Apply keeps its place when the row is resized and no longer shows it
                 int btLocation = panelControl.Width;
                 int buttonsWidth = pad;
 

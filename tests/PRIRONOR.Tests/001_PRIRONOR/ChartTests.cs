@@ -410,8 +410,8 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal(5, sma.ParamValues[Ind_SMA.ID_Period].IntValue);
 		}
 
-		// in the modal indicator dialog, a paintbar picked in the Paintbar indicator's editor builds its fields, and the editor's OK closes it
-		// with the pick kept and the dialog still running
+		// in the modal indicator dialog, a paintbar picked in the Paintbar indicator's editor builds its fields with the OK button still in its
+		// row, and that OK closes the editor with the pick kept and the dialog still running
 		[Fact]
 		public void IndicatorDialogPaintbarEditor_PickAndOK_KeepsThePick_DialogRuns()
 		{
@@ -421,7 +421,7 @@ namespace PRIRONOR.Tests.Charts
 			MTSettings.CurrentApp.InitPaintbarsWait();
 			var pb = new ChartIndicator(typeof(Ind_Paintbar), 0, true);
 			var dlg = new ChartIndSelection(true, "AAPL") { ChartIndicators = new List<ChartIndicator> { pb } };
-			bool closed = false, running = false;
+			bool inRow = false, closed = false, running = false;
 			dlg.Shown += (s, e) =>
 			{
 				try
@@ -432,7 +432,9 @@ namespace PRIRONOR.Tests.Charts
 					SignedIn.Pump(() => host.Visible);
 					host.Editor.Controls.Find("PBCombo", true).OfType<ComboBox>().Single().SelectedItem = "CLOSEUP";
 					SignedIn.Pump(() => false, 3000);
-					typeof(IndEditorHost).GetMethod("OK", SignedIn.Any).Invoke(host, null);
+					var ok = (Button)host.Controls.Find("btOK", true).Single();
+					inRow = ok.Right <= ok.Parent.Width;
+					ok.PerformClick();
 					closed = SignedIn.Pump(() => host.IsDisposed);
 					SignedIn.Pump(() => false, 1000);
 					running = dlg.Visible;
@@ -441,7 +443,7 @@ namespace PRIRONOR.Tests.Charts
 			};
 			dlg.ShowDialog();
 			dlg.Dispose();
-			Assert.True(closed && running);
+			Assert.True(inRow && closed && running);
 			Assert.Equal("CLOSEUP", pb.PaintbarID);
 		}
 

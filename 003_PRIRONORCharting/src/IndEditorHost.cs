@@ -337,7 +337,6 @@ namespace PRIRONOR.Charting
             // host item.
             tsdd.Size = tsch.Size;
 
-            tsch.Control.Location = new System.Drawing.Point(0, 0);
             tsch.Focus();
 
             return host;

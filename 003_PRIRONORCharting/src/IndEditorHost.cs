@@ -491,6 +491,14 @@ namespace PRIRONOR.Charting
         private Point passedLocation { get; set; }
         private ToolStripDropDownDirection passedDirection { get; set; }
         private Boolean Hosted { get; set; }
+
+        protected override void WndProc(ref Message m)
+        {
+            // In its drop-down the form has no frame for the user to move or size; Mono takes a move or size of it by
+            // its item for the user's (SC_MOVE / SC_SIZE) and closes the drop-down as if clicked away.
+            if (Hosted && m.Msg == 0x0112 && ((m.WParam.ToInt32() & 0xFFF0) == 0xF010 || (m.WParam.ToInt32() & 0xFFF0) == 0xF000)) return;
+            base.WndProc(ref m);
+        }
         public IndEditorHost.DialogButtons Buttons { get; set; }
 
         /// <summary>

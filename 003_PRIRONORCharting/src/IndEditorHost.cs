@@ -337,7 +337,6 @@ namespace PRIRONOR.Charting
             // host item.
             tsdd.Size = tsch.Size;
 
-            tsch.Control.Location = new System.Drawing.Point(0, 0);
             tsch.Focus();
 
             return host;
@@ -492,6 +491,14 @@ namespace PRIRONOR.Charting
         private Point passedLocation { get; set; }
         private ToolStripDropDownDirection passedDirection { get; set; }
         private Boolean Hosted { get; set; }
+
+        protected override void WndProc(ref Message m)
+        {
+            // In its drop-down the form has no frame for the user to move or size; Mono takes a move or size of it by
+            // its item for the user's (SC_MOVE / SC_SIZE) and closes the drop-down as if clicked away.
+            if (Hosted && m.Msg == 0x0112 && ((m.WParam.ToInt32() & 0xFFF0) == 0xF010 || (m.WParam.ToInt32() & 0xFFF0) == 0xF000)) return;
+            base.WndProc(ref m);
+        }
         public IndEditorHost.DialogButtons Buttons { get; set; }
 
         /// <summary>
@@ -736,7 +743,7 @@ namespace PRIRONOR.Charting
                     btApply.Visible = Buttons.HasFlag(DialogButtons.Apply);
                 }
             }
-            // Worked example: pad = 440 - 362 - 75 = 3. With Apply, Cancel and OK visible, Apply
+            // Worked example: pad = 3. With Apply, Cancel and OK visible, Apply
             // goes to 440 - 3 - 75 = 362, Cancel to 284 and OK to 206. The width then grows 3, 81,
             // 159, 237, +100 for Set as Default = 337, and a final +3 gives 340.
             int headerHeight = 0;
@@ -750,7 +757,7 @@ namespace PRIRONOR.Charting
 
             if (panelControl.Visible)
             {
-                int pad = panelControl.Width - btApply.Left - btApply.Width;
+                int pad = btApply.Top;   // the designer's margin, 440 - 362 - 75: Mono lays out no hidden control, so a hidden Apply keeps its place when the row is resized and no longer shows it
                 int btLocation = panelControl.Width;
                 int buttonsWidth = pad;
 
@@ -801,12 +808,12 @@ namespace PRIRONOR.Charting
             // This is the primary computation needed to size the drop-down accordingly
             if ((this.Height != neededHeight) || (this.Width != neededWidth))
             {
-                this.Height = neededHeight;
-                this.Width = neededWidth;
+                this.Size = new Size(neededWidth, neededHeight);   // in one step: Mono takes a size X reports in between for the user resizing the form, which closes the drop-down
 
                 // The parent drop-down gets 3px more height than the form.
                 if (Hosted && this.Parent is ToolStripDropDown)
                 {
+                    tsch.Size = this.Size;   // .NET's host item follows its form's size; Mono's does not, and its layout would size the form back
                     (this.Parent as ToolStripDropDown).Height = neededHeight + 3;
                     (this.Parent as ToolStripDropDown).Width = neededWidth;
                 }

@@ -405,8 +405,8 @@ namespace Steema.TeeChart.Styles
 					Fill(d1, c, h1, l1);
 				}
 				else Fill(d0 + d1, h0, h1, l1, l0);
-				if (HighPen.Visible) gr.DrawLine(HighPen.DrawingPen, P(i - 1, HighValues), P(i, HighValues));
-				if (LowPen.Visible) gr.DrawLine(LowPen.DrawingPen, P(i - 1, LowValues), P(i, LowValues));
+				if (HighPen.Visible) gr.DrawLine(HighPen.DrawingPen, h0, h1);
+				if (LowPen.Visible) gr.DrawLine(LowPen.DrawingPen, l0, l1);
 			}
 		}
 	}

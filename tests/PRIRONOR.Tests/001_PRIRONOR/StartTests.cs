@@ -178,10 +178,11 @@ namespace PRIRONOR.Tests.Start
 			Assert.Equal(initial.Select(Sig), MTSettings.CurrentLayout.Select(Sig));
 		}
 
-		[Fact]
-		public void SecondLaunch_HandsItsLayoutFileToTheRunningOne_ShutdownNeedsTheRightPassword()
+		/// <summary>the user of folder signed in and saved with the password remembered, as the program's start signs in; the
+		/// folder for the program's pipe</summary>
+		static string SaveSignedIn(string folder)
 		{
-			var acct = Vendor.SignIn("handover");
+			var acct = Vendor.SignIn(folder);
 			acct.RememberPassword = true;
 			acct.Save();	// the program's start signs in as this saved user
 			string saved = Path.Combine(MTSettings.UserLocalDataPath, "UserSystemSettings.config");
@@ -192,11 +193,32 @@ namespace PRIRONOR.Tests.Start
 			string ownKeys = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "keypairs");
 			Directory.CreateDirectory(ownKeys);
 			if (keys != ownKeys) foreach (var f in Directory.GetFiles(keys)) File.Copy(f, Path.Combine(ownKeys, Path.GetFileName(f)), true);
-			string dir = Path.GetDirectoryName(Path.GetDirectoryName(MTSettings.AppDataPath));
 			// the pipe of the running program lies here, in a short folder: Mono refuses a pipe
 			// (a Unix socket) whose path passes 107 characters, and the program then shuts down
 			string tmp = Path.Combine(Path.GetTempPath(), "pipe" + Guid.NewGuid().ToString("N").Substring(0, 8));
 			Directory.CreateDirectory(tmp);
+			return tmp;
+		}
+
+		/// <summary>the program started with args, its pipe in tmp, its output kept in output</summary>
+		static System.Diagnostics.Process Launch(string tmp, string args, System.Text.StringBuilder output)
+		{
+			var info = new System.Diagnostics.ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "PRIRONOR.exe")}\" {args}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			info.EnvironmentVariables["TMPDIR"] = tmp;
+			info.EnvironmentVariables["MONO_IOMAP"] = "all";
+			var p = System.Diagnostics.Process.Start(info);
+			p.OutputDataReceived += (o, e) => { lock (output) output.AppendLine(e.Data); };
+			p.ErrorDataReceived += (o, e) => { lock (output) output.AppendLine(e.Data); };
+			p.BeginOutputReadLine();
+			p.BeginErrorReadLine();
+			return p;
+		}
+
+		[Fact]
+		public void SecondLaunch_HandsItsLayoutFileToTheRunningOne_ShutdownNeedsTheRightPassword()
+		{
+			string tmp = SaveSignedIn("handover");
+			string dir = Path.GetDirectoryName(Path.GetDirectoryName(MTSettings.AppDataPath));
 			// a layout file of the logo and the raw data window of the first-run layout
 			var handed = new MTConfigList<MTLayoutBase>();
 			handed.AddRange(Program.CurrentApp.Layout_BuildInitial(new MTConfigList<MTLayoutBase>()).Where(X => X is MTLayoutLogo || X.ClassType == "PRIRONOR.RawDataWindow"));
@@ -206,21 +228,9 @@ namespace PRIRONOR.Tests.Start
 			MTSettings.ClearUserConfig();
 
 			var output = new System.Text.StringBuilder();
-			System.Diagnostics.Process Launch(string args)
-			{
-				var info = new System.Diagnostics.ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "PRIRONOR.exe")}\" {args}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-				info.EnvironmentVariables["TMPDIR"] = tmp;
-				info.EnvironmentVariables["MONO_IOMAP"] = "all";
-				var p = System.Diagnostics.Process.Start(info);
-				p.OutputDataReceived += (o, e) => { lock (output) output.AppendLine(e.Data); };
-				p.ErrorDataReceived += (o, e) => { lock (output) output.AppendLine(e.Data); };
-				p.BeginOutputReadLine();
-				p.BeginErrorReadLine();
-				return p;
-			}
-			void Second(string args) { using (var p = Launch(args)) Assert.True(p.WaitForExit(60000), "the second launch ends"); }
+			void Second(string args) { using (var p = Launch(tmp, args, output)) Assert.True(p.WaitForExit(60000), "the second launch ends"); }
 
-			var first = Launch($"/VENDORURL={Vendor.Url} /NOLAYOUT");
+			var first = Launch(tmp, $"/VENDORURL={Vendor.Url} /NOLAYOUT", output);
 			try
 			{
 				// the start is over once the time sync that follows it is logged
@@ -248,27 +258,10 @@ namespace PRIRONOR.Tests.Start
 		[Fact]
 		public void Start_WithTipsAtStartup_SetsTheTipOfTheDayGoingOnce()
 		{
-			var acct = Vendor.SignIn("tips");
-			acct.RememberPassword = true;
-			acct.Save();	// the program's start signs in as this saved user (as in SecondLaunch_... above)
-			string saved = Path.Combine(MTSettings.UserLocalDataPath, "UserSystemSettings.config");
-			if (acct.SystemSettings.FileName != saved) File.Copy(acct.SystemSettings.FileName, saved, true);
-			string keys = (string)typeof(object).Assembly.GetType("Mono.Security.Cryptography.KeyPairPersistence").GetProperty("UserPath", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-			string ownKeys = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "keypairs");
-			Directory.CreateDirectory(ownKeys);
-			if (keys != ownKeys) foreach (var f in Directory.GetFiles(keys)) File.Copy(f, Path.Combine(ownKeys, Path.GetFileName(f)), true);
+			string tmp = SaveSignedIn("tips");
 			Assert.True(MTSettings.ShowTipsOnStartup);
-			string tmp = Path.Combine(Path.GetTempPath(), "pipe" + Guid.NewGuid().ToString("N").Substring(0, 8));
-			Directory.CreateDirectory(tmp);
-			var info = new System.Diagnostics.ProcessStartInfo("mono", $"\"{Path.Combine(AppContext.BaseDirectory, "PRIRONOR.exe")}\" /VENDORURL={Vendor.Url} /NOLAYOUT") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-			info.EnvironmentVariables["TMPDIR"] = tmp;
-			info.EnvironmentVariables["MONO_IOMAP"] = "all";
-			using (var p = System.Diagnostics.Process.Start(info))
+			using (var p = Launch(tmp, $"/VENDORURL={Vendor.Url} /NOLAYOUT", new System.Text.StringBuilder()))
 			{
-				p.OutputDataReceived += (o, e) => { };
-				p.ErrorDataReceived += (o, e) => { };
-				p.BeginOutputReadLine();
-				p.BeginErrorReadLine();
 				string log = "";
 				// the start is over once the time sync that follows it is logged
 				for (int i = 0; i < 1800 && !log.Contains("CheckSyncTime(") && !p.HasExited; i++, Thread.Sleep(100)) log = File.Exists(MTSettings.LogFileName) ? File.ReadAllText(MTSettings.LogFileName) : "";

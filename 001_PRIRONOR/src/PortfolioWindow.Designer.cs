@@ -233,6 +233,8 @@ namespace PRIRONOR
             LEDHost = new RibPanelHost();
             LEDHost.Add(LEDPicStatus);
             StatusBar.LeftPaneItems.Add(LEDHost);
+            StatusBar.LabelMarketCountdown.Click += new System.EventHandler(StatusMarketCountdown_Click);
+            StatusBar.StatusMarketCountdown.Click += new System.EventHandler(StatusMarketCountdown_Click);
             Ribbon.RibbonEvent += Ribbon_RibbonEvent;
             // the file menu (layouts, export/import, settings, about, exit) of the ribbon
             AppMenuHandler = new RibbonAppMenuHandler(ribAppMenu);

@@ -278,7 +278,7 @@ namespace C1.Win.C1Ribbon
         public RibbonItemCollection LeftPaneItems { get; }
         public RibbonItemCollection RightPaneItems { get; }
         public VisualStyle VisualStyle { get; set; } = VisualStyle.Office2010Blue;
-        public int RightPaneWidth { get; set; } = 150;
+        public int RightPaneWidth { get; set; }   // 0: as wide as its visible items need
         public bool Sizing { get; set; }
         public void BeginInit() { }
         public void EndInit() { }

@@ -436,8 +436,9 @@ namespace C1.Win.C1Ribbon
             base.OnPaint(e);
             Graphics g = e.Graphics;
             shown.Clear();
-            var left = RibbonView.Layout(g, Font, LeftPaneItems, 2, 0, Height, Width - RightPaneWidth);
-            var right = RibbonView.Layout(g, Font, RightPaneItems, Math.Max(0, Width - RightPaneWidth), 0, Height, Width);
+            int rightWidth = RightPaneWidth > 0 ? RightPaneWidth : RibbonView.Layout(g, Font, RightPaneItems, 0, 0, Height, Width).Select(s => s.rect.Right + 2).LastOrDefault();
+            var left = RibbonView.Layout(g, Font, LeftPaneItems, 2, 0, Height, Width - rightWidth);
+            var right = RibbonView.Layout(g, Font, RightPaneItems, Math.Max(0, Width - rightWidth), 0, Height, Width);
             foreach (var (i, r) in left.Concat(right))
             {
                 if (i.OwnerDraw) { var d = new DrawItemEventArgs(g, r, i, DrawItemState.Default, ForeColor); i.RaiseDrawItem(d); }

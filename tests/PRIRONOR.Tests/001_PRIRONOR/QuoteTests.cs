@@ -705,16 +705,55 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.Same(((PRIRONOR.Trading.ImbalanceWindow)win).ImbalancePortfolio, win.Portfolio);
 		}
 
-		// opened as the dashboard opens a portfolio: its status bar shows the alert system's button
-		[Fact]
-		public void StatusBar_ShowsTheAlertButton()
+		/// <summary>a portfolio's window opened as the dashboard opens it; its status bar</summary>
+		MTStatusBar OpenedFromTheDashboard(string name)
 		{
-			var port = new PortfolioSimple("Alerted") { StreamerID = "YAHOO" };
+			var port = new PortfolioSimple(name) { StreamerID = "YAHOO" };
 			MTSettings.Portfolios.Add(port);
 			SharedUIThread.Share();
 			Assert.True(MTContentWindow.CreateInThread(typeof(PortfolioWindow), new MTSymbol(port.PortID), storedLayout: false));     // as the dashboard's Open Portfolio, from the type's default layout
 			Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<PortfolioWindow>().FirstOrDefault(w => !w.IsClosed))?.IsLoaded == true), "window opened");
-			Assert.True(Pump(() => ((MTStatusBar)Field(win, "StatusBar")).StatusAlertSystem.Visible), "the alert button");
+			return (MTStatusBar)Field(win, "StatusBar");
+		}
+
+		/// <summary>the status bar painted at its size: the items it shows and where</summary>
+		List<(C1.Win.C1Ribbon.RibbonItem item, System.Drawing.Rectangle rect)> Shown(MTStatusBar bar) => (List<(C1.Win.C1Ribbon.RibbonItem, System.Drawing.Rectangle)>)win.Invoke((Func<object>)(() =>
+		{
+			using (var bmp = new System.Drawing.Bitmap(bar.Width, bar.Height))
+			using (var g = System.Drawing.Graphics.FromImage(bmp))
+				typeof(System.Windows.Forms.Control).GetMethod("OnPaint", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(bar, new object[] { new System.Windows.Forms.PaintEventArgs(g, bar.ClientRectangle) });
+			return ((List<(C1.Win.C1Ribbon.RibbonItem, System.Drawing.Rectangle)>)PRIRONOR.Tests.Depth.DepthTests.Get(bar, "shown")).ToList();
+		}));
+
+		// opened as the dashboard opens a portfolio: its status bar shows the alert system's button
+		[Fact]
+		public void StatusBar_ShowsTheAlertButton()
+		{
+			var bar = OpenedFromTheDashboard("Alerted");
+			Assert.True(Pump(() => bar.StatusAlertSystem.Visible), "the alert button");
+		}
+
+		// its status bar shows the market countdown and, after "Now:", the time
+		[Fact]
+		public void StatusBar_ShowsTheCountdownAndTheTime()
+		{
+			var bar = OpenedFromTheDashboard("Clocked");
+			Assert.True(Pump(() => bar.StatusCurrentTime.Text.Length > 0), "the clock ticked");
+			var shown = Shown(bar).Select(s => s.item).ToList();
+			Assert.Contains(bar.StatusMarketCountdown, shown);
+			Assert.Contains(bar.StatusCurrentTime, shown);
+		}
+
+		// a click on the status bar's countdown opens the menu of the timeframe it counts down by
+		[Fact]
+		public void StatusBar_CountdownClicked_OpensTheTimeframeMenu()
+		{
+			var bar = OpenedFromTheDashboard("Counted");
+			Assert.True(Pump(() => bar.StatusMarketCountdown.Text.Length > 0), "the clock ticked");
+			var countdown = Shown(bar).Single(s => s.item == bar.StatusMarketCountdown).rect;
+			win.Invoke((Action)(() => PRIRONOR.Tests.Ribbons.RibbonTests.Click(bar, countdown)));
+			Assert.True(Pump(() => (bool)win.Invoke((Func<bool>)(() => win.TimeframeMenu.Visible))), "the timeframe menu");
+			win.Invoke((Action)win.TimeframeMenu.Close);
 		}
 
 		// a layout with the index panel shown (a restart): the panel shows its symbols' tiles

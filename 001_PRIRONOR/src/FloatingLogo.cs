@@ -1432,8 +1432,9 @@ namespace PRIRONOR
                         UIPost(new SendOrPostCallback(a =>
                         {
                             // The logo is made the foreground window first, so the context menu
-                            // can close when focus is lost.
-                            WinAPI.SetForegroundWindow(Logo.Handle);
+                            // can close when focus is lost; without user32 (Mono) the menu shows all the same.
+                            try { WinAPI.SetForegroundWindow(Logo.Handle); }
+                            catch (Exception ex) when (ex is EntryPointNotFoundException || ex is DllNotFoundException) { }
                             Point screenPoint = Logo.PointToScreen(e.Location);
                             ToolStripDropDownDirection direction = Shared.MTUtil.CalculateDropDownDirection(ref screenPoint, NotifyPopupMenu.DisplayRectangle, ToolStripDropDownDirection.BelowRight);
                             NotifyPopupMenu.Show(Logo, Logo.PointToClient(screenPoint), direction);

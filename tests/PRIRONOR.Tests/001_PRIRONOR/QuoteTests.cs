@@ -763,6 +763,24 @@ namespace PRIRONOR.Tests.Quotes
 			finally { logo.Close(); }
 		}
 
+		// a right click on the logo opens its menu
+		[Fact]
+		public void Logo_RightClicked_OpensItsMenu()
+		{
+			Assert.NotNull(MTSettings.StoredWindows);	// the user's settings read, as the sign-in leaves them
+			var logo = new FloatingLogo();
+			try
+			{
+				Assert.True(Pump(() => logo.IsReady), "logo and dashboard made");
+				var logoWin = logo.GetLogoWin();
+				logoWin.Invoke((Action)(() => typeof(System.Windows.Forms.Control).GetMethod("OnMouseClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+					.Invoke(logoWin, new object[] { new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Right, 1, 10, 10, 0) })));
+				var menu = typeof(FloatingLogo).GetField("_notifyPopupMenu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+				Assert.True(Pump(() => (bool)logoWin.Invoke((Func<bool>)(() => (menu.GetValue(logo) as System.Windows.Forms.ToolStripDropDown)?.Visible == true))), "the logo's menu opened");
+			}
+			finally { logo.Close(); }
+		}
+
 		// a right-click on a dashboard tile offers to hide it, and the offer hides the tile
 		[Fact]
 		public void DashboardTile_RightClicked_OffersToHideIt()

@@ -62,9 +62,10 @@ namespace PRIRONOR.SettingsUI
             Tree.MouseClick += (s, e) => { if (e.Button == MouseButtons.Right) Editor?.ShowTreeMenu(this, Tree, e.Location); };
             // A value ("Name: value") is typed in place, its name kept: a left press opens it. Mono ends an
             // open edit running the message loop (on the press, before it comes here, so its release may go
-            // by in there); a press taken inside that loop, while an edit still ends, opens nothing.
+            // by in there); a press taken inside that loop, while an edit still ends, opens once it has ended.
             Tree.LabelEdit = true;
-            Tree.MouseDown += (s, e) => { TreeNode n = Tree.GetNodeAt(e.Location); if (e.Button == MouseButtons.Left && n != null && n.Nodes.Count == 0 && n.Text.Contains(":") && !HotkeyEditorTrees.AllNodes(Tree.Nodes).Any(x => x.IsEditing)) n.BeginEdit(); };
+            TreeNode pressed = null;
+            Tree.MouseDown += (s, e) => { TreeNode n = Tree.GetNodeAt(e.Location); if (e.Button == MouseButtons.Left && n != null && n.Nodes.Count == 0 && n.Text.Contains(":")) { if (HotkeyEditorTrees.AllNodes(Tree.Nodes).Any(x => x.IsEditing)) pressed = n; else { pressed = null; n.BeginEdit(); } } };
             Tree.BeforeLabelEdit += (s, e) => e.CancelEdit = e.Node.Nodes.Count > 0 || !e.Node.Text.Contains(":");
             Tree.AfterLabelEdit += (s, e) =>
             {
@@ -74,6 +75,8 @@ namespace PRIRONOR.SettingsUI
                 Editor?.ValidateTheHotKey();
                 Editor?.DoBottomButtons();
             };
+            // The edit has ended (Mono keeps a new one only when this edit's end is cancelled): the value pressed meanwhile opens.
+            Tree.AfterLabelEdit += (s, e) => { TreeNode n = pressed; pressed = null; if (n != null) { e.CancelEdit = true; n.BeginEdit(); } };
         }
 
         /// <summary>Shows an action (a {"Command": ...} wrapper gives its first command), its Disabled flag in the box.</summary>

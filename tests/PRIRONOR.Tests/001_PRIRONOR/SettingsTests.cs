@@ -120,6 +120,29 @@ namespace PRIRONOR.Tests.Settings
 			}
 		}
 
+		// a value pressed while the edit before it still ends (Mono ends it running the message loop, long while a DOM streams) opens once that edit has ended, so what is typed next goes into it
+		[Fact]
+		public void HotkeyEditorTree_ValuePressedWhileAnEditEnds_OpensOnceItHasEnded()
+		{
+			using (var form = new Form())
+			{
+				var pan = new CommandPanel() { Width = 300 };
+				form.Controls.Add(pan);
+				pan.Populate(null, Newtonsoft.Json.Linq.JObject.Parse(@"{ ""Order"": { ""Quantity"": ""5"", ""LimitPrice"": ""Ask"" } }"));
+				form.Show();
+				TreeView tree = pan.Tree;
+				TreeNode qty = tree.Nodes[0].Nodes[0], price = tree.Nodes[0].Nodes[1];
+				Action<TreeNode> press = n => typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 20, n.Bounds.Y + 2, 0) });
+				press(qty);
+				var box = tree.Controls.OfType<TextBox>().Single();
+				box.Text = "Quantity: 7";
+				tree.BeginInvoke((Action)(() => press(price)));     // the next value's press, taken by the loop the Return's end runs
+				typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Return) });
+				Assert.Equal("Quantity: 7", qty.Text);
+				Assert.True(price.IsEditing && box.Visible);
+			}
+		}
+
 		// a double click on a hotkey's row (which opens its editor) leaves the hotkey on, though the list flips the row's box with it
 		[Fact]
 		public void HotkeysPage_RowDoubleClicked_LeavesTheHotkeyOn()

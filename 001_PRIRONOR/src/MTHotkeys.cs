@@ -231,7 +231,7 @@ namespace PRIRONOR
             if (order != null && order.ConditionalType != OrderConditionalType.None) jOrder["ConditionalType"] = order.ConditionalType.ToString();
             jOrder["Legs"] = legs;
             JObject json = new JObject();
-            json["Command"] = new JArray() { new JObject() { ["Order"] = jOrder } };
+            json["Command"] = new JObject() { ["Order"] = jOrder };
 
             string desc = name;
             if (string.IsNullOrWhiteSpace(desc) && order != null)

@@ -441,13 +441,28 @@ namespace PRIRONOR.Tests.Trading
 			Assert.True(Pump(() => win.CurrentOrder?.GetLeg(0)?.LimitPrice == 1000m), "the ticket's order");
 			var rec = MTSettings.Hotkeys.MakeHotkeyFromOrder("SO-made", "Buy 20", win.CurrentOrder, 50);   // the ticket's last price
 			rec.IsSavedOrder = true;
-			var leg = rec.JSON.SelectToken("Command[0].Order.Legs[0]");
+			var leg = rec.JSON.SelectToken("Command.Order.Legs[0]");
 			Assert.Equal(("Buy", "Limit"), ((string)leg["Action"], (string)leg["OrderType"]));
 			MTSettings.Hotkeys.AddItem(rec, true);
 			double before = Position();
 			var run = typeof(TradeTicketWindow).GetMethod("DoSavedOrders", BindingFlags.NonPublic | BindingFlags.Instance);
 			Authorize(() => run.Invoke(win, new object[] { StoredOrderDropdownActions.Send, rec.UniqueID }));
 			Assert.True(Pump(() => Position() == before + 20), $"position {Position()}");
+		}
+
+		// the ticket's limit price pegged to the bid with its peg button: the saved order made from the ticket keeps the peg
+		[Fact]
+		public void SavedOrder_MadeFromTheTicket_KeepsItsPeggedLimitPrice()
+		{
+			Ready();
+			Pick("cmbOrderType", "Limit");
+			((MTNumericEdit)Find("numQTY")).Value = 30m;
+			((MTNumericEdit)Find("numPrice1")).Value = 58.25m;
+			((PricePegButton)Find("pricePeg1")).PegMode = PricePegMode.Bid;
+			win.CurrentUC.BuildOrder(true);   // as Save Order does
+			var rec = MTSettings.Hotkeys.MakeHotkeyFromOrder("SO-peg", null, win.CurrentOrder, 50);
+			typeof(TradeTicketBaseUC).GetMethod("UpdateSavedOrder", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(win.CurrentUC, new object[] { rec });
+			Assert.Equal("peg(Bid,0)", (string)rec.JSON.SelectToken("Command.Order.Legs[0].LimitPrice"));
 		}
 
 		[Fact]

@@ -220,7 +220,7 @@ namespace PRIRONOR
         private long lastNotifyCount = 0;
         private long lastRequestCount = 0;
 
-        private long ActionQueueNextTimedAction = 0;
+        internal long ActionQueueNextTimedAction = 0;
         AutoResetEvent ActionQueueWaitHandle = new AutoResetEvent(false);
         Thread ActionQueueThread = null;
         TQueue<ActionRec> ActionQueue = new TQueue<ActionRec>();
@@ -316,7 +316,7 @@ namespace PRIRONOR
         /// Shutdown - This is the completion flag to indicate that all settings have been saved and the process is complete.
         /// If we open window while we are backing up then we need to recheck completion flag and possibly resave
         /// </summary>
-        bool shutdownBackupComplete = false;
+        internal bool shutdownBackupComplete = false;
 
         /// <summary>
         /// If this is true then there isn't a lot of incremental saving or delay between windows closing.  Save all global app settings

@@ -79,8 +79,14 @@ namespace PRIRONOR
 			bool plainAllowed = false, plainAsked = false;
 			var targets = ImportTargets();
 
+			// Under the save lock: a save under way (the timed one takes seconds) ends before the
+			// files are written, and none starts before the settings in memory are dropped.
+			lock (saveLock)
 			using (var zip = new C1ZipFile(fileName, false))
 			{
+				// What memory holds (the kept sign-in, the trade and alert logs) is saved first, as
+				// once settings are imported nothing saves again before the restart.
+				Save(true);
 				if (!string.IsNullOrEmpty(password)) zip.Password = password;
 				if (ProgressHandler != null) zip.Progress += ProgressHandler;
 
@@ -180,11 +186,18 @@ namespace PRIRONOR
 						MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Low, MTErrorObj.Actions.ShowToUser, null, null, ex, "Import: " + entry.FileName);
 					}
 				}
-			}
 
-			// The settings in memory would be written back over the imported files: they are
-			// dropped, so the imported ones are read on their next use.
-			if (userSettingsImported && !noReload) ClearUserConfig();
+				// The settings in memory would be written back over the imported files: they are
+				// dropped, so the imported ones are read on their next use. The timed save, the
+				// shutdown's backup and the exit's save would write the open windows over the
+				// imported layout: none of them runs again before the restart.
+				if (userSettingsImported && !noReload)
+				{
+					ClearUserConfig();
+					CurrentApp.ActionQueueNextTimedAction = long.MaxValue;
+					CurrentApp.ExitSaveComplete = CurrentApp.shutdownBackupComplete = true;
+				}
+			}
 			return result;
 		}
 	}

@@ -121,9 +121,6 @@ namespace PRIRONOR
 			if (ok && chosen.Any(X => X.StartsWith("UserSettings/", StringComparison.InvariantCultureIgnoreCase))
 				&& MessageBox.Show(this, "The imported settings are used after a restart. Close the program now?", Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 			{
-				// Saved now and not again by the shutdown (neither its backup nor the exit's save), as both save the open windows over the imported layout.
-				MTSettings.Save(true);
-				MTSettings.CurrentApp.ExitSaveComplete = true;
 				MTSettings.CurrentApp.AppShutdown("SettingsImport", true, true);
 			}
 		}

@@ -179,17 +179,7 @@ namespace PRIRONOR.Tests.Settings
 		[Fact]
 		public void ImportWindow_CloseNow_TheNextStartShowsTheImportedLayout()
 		{
-			Vendor.SignIn("importlayout");
-			PRIRONOR.Tests.Charts.SignedIn.AsAppStart();
-			var exported = Program.CurrentApp.Layout_BuildInitial(new PRIRONOR.Config.MTConfigList<PRIRONOR.Config.MTLayoutBase>());
-			MTSettings.CurrentLayout = exported;
-			MTSettings.Save(true);
-			string file = Path.Combine(Vendor.Root, "layout.CPTExport");
-			Assert.True(MTSettings.Export(file, null, true, ExportContent.Settings, CancellationToken.None, showErrors: false));
-			MTSettings.ClearUserConfig();
-			Vendor.UseUserFolder("importlayout-fresh");
-			MTSettings.AccountCryptObj.CryptKey = MTSettings.AppAccount.AEK;
-
+			var exported = ExportTheLayoutIntoAFreshHome("importlayout", out string file);
 			var app = MTSettings.CurrentApp;
 			SharedUIThread.Share();
 			try
@@ -215,6 +205,50 @@ namespace PRIRONOR.Tests.Settings
 				app.ExitSaveComplete = app.ShutdownFast = false;
 				object queue = typeof(App).GetField("ActionQueue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app);
 				queue.GetType().GetMethod("Clear").Invoke(queue, null);
+			}
+			MTSettings.ClearUserConfig();                                // the next start
+			Assert.Equal(exported.Select(X => X.ClassType), MTSettings.CurrentLayout?.Select(X => X.ClassType));
+		}
+
+		/// <summary>A user's export of the settings with a layout of its own, and the same account signed in to a fresh home.</summary>
+		static PRIRONOR.Config.MTConfigList<PRIRONOR.Config.MTLayoutBase> ExportTheLayoutIntoAFreshHome(string user, out string file)
+		{
+			Vendor.SignIn(user);
+			PRIRONOR.Tests.Charts.SignedIn.AsAppStart();
+			var exported = Program.CurrentApp.Layout_BuildInitial(new PRIRONOR.Config.MTConfigList<PRIRONOR.Config.MTLayoutBase>());
+			MTSettings.CurrentLayout = exported;
+			MTSettings.Save(true);
+			file = Path.Combine(Vendor.Root, user + ".CPTExport");
+			Assert.True(MTSettings.Export(file, null, true, ExportContent.Settings, CancellationToken.None, showErrors: false));
+			MTSettings.ClearUserConfig();
+			Vendor.UseUserFolder(user + "-fresh");
+			MTSettings.AccountCryptObj.CryptKey = MTSettings.AppAccount.AEK;
+			return exported;
+		}
+
+		// an import of an export that holds the window layout, in a fresh home, left waiting for the restart: the action
+		// queue's timed save, whose turn comes within the minutes after, leaves the imported layout for the next start
+		[Fact]
+		public void Import_ThenTheTimedSave_LeavesTheImportedLayout()
+		{
+			var exported = ExportTheLayoutIntoAFreshHome("importtimed", out string file);
+			var app = MTSettings.CurrentApp;
+			Assert.True(MTSettings.Import(file, null, null, null, false, CancellationToken.None));
+			var next = typeof(App).GetField("ActionQueueNextTimedAction", PRIRONOR.Tests.Charts.SignedIn.Any);
+			var inStartup = typeof(App).GetField("_inStartup", PRIRONOR.Tests.Charts.SignedIn.Any);
+			try
+			{
+				// the queue's turn (App.ActionQueueProcess) three minutes on, the program's start long done
+				inStartup.SetValue(app, false);
+				if ((long)next.GetValue(app) < DateTime.UtcNow.AddMinutes(3).Ticks)
+					typeof(App).GetMethod("ActionQueueTimedAction", PRIRONOR.Tests.Charts.SignedIn.Any).Invoke(app, null);
+			}
+			finally
+			{
+				inStartup.SetValue(app, true);
+				next.SetValue(app, 0L);
+				typeof(App).GetField("shutdownBackupComplete", PRIRONOR.Tests.Charts.SignedIn.Any).SetValue(app, false);
+				app.ExitSaveComplete = false;
 			}
 			MTSettings.ClearUserConfig();                                // the next start
 			Assert.Equal(exported.Select(X => X.ClassType), MTSettings.CurrentLayout?.Select(X => X.ClassType));

@@ -84,9 +84,6 @@ namespace PRIRONOR
 			lock (saveLock)
 			using (var zip = new C1ZipFile(fileName, false))
 			{
-				// What memory holds (the kept sign-in, the trade and alert logs) is saved first, as
-				// once settings are imported nothing saves again before the restart.
-				Save(true);
 				if (!string.IsNullOrEmpty(password)) zip.Password = password;
 				if (ProgressHandler != null) zip.Progress += ProgressHandler;
 
@@ -188,15 +185,8 @@ namespace PRIRONOR
 				}
 
 				// The settings in memory would be written back over the imported files: they are
-				// dropped, so the imported ones are read on their next use. The timed save, the
-				// shutdown's backup and the exit's save would write the open windows over the
-				// imported layout: none of them runs again before the restart.
-				if (userSettingsImported && !noReload)
-				{
-					ClearUserConfig();
-					CurrentApp.ActionQueueNextTimedAction = long.MaxValue;
-					CurrentApp.ExitSaveComplete = CurrentApp.shutdownBackupComplete = true;
-				}
+				// dropped, so the imported ones are read on their next use.
+				if (userSettingsImported && !noReload) ClearUserConfig();
 			}
 			return result;
 		}

@@ -106,10 +106,19 @@ namespace PRIRONOR
 			string password = txtPassword.Text;
 			btImport.Enabled = false;
 			lblStatus.Text = "Importing...";
-			bool ok = false;
+			bool ok = false, userSettings = chosen.Any(X => X.StartsWith("UserSettings/", StringComparison.InvariantCultureIgnoreCase));
 			try
 			{
-				ok = await Task.Run(() => MTSettings.Import(file, string.IsNullOrEmpty(password) ? null : password, chosen, null, false, CancellationToken.None));
+				ok = await Task.Run(() =>
+				{
+					// What memory holds (the kept sign-in, the trade and alert logs) is saved first: once the user's settings
+					// are imported nothing saves again before the restart, as the timed save, the shutdown's backup and the
+					// exit's save would write the open windows over the imported layout.
+					if (userSettings) MTSettings.Save(true);
+					bool done = MTSettings.Import(file, string.IsNullOrEmpty(password) ? null : password, chosen, null, false, CancellationToken.None);
+					if (userSettings) { var app = MTSettings.CurrentApp; app.ActionQueueNextTimedAction = long.MaxValue; app.ExitSaveComplete = app.shutdownBackupComplete = true; }
+					return done;
+				});
 			}
 			catch (Exception ex)
 			{
@@ -118,7 +127,7 @@ namespace PRIRONOR
 			if (IsDisposed) return;
 			btImport.Enabled = true;
 			lblStatus.Text = ok ? "Imported. Restart the program to use the imported settings." : "Some items were not imported (see the errors).";
-			if (ok && chosen.Any(X => X.StartsWith("UserSettings/", StringComparison.InvariantCultureIgnoreCase))
+			if (ok && userSettings
 				&& MessageBox.Show(this, "The imported settings are used after a restart. Close the program now?", Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 			{
 				MTSettings.CurrentApp.AppShutdown("SettingsImport", true, true);

@@ -207,17 +207,8 @@ namespace PRIRONOR.Tests.Settings
 			SharedUIThread.Share();
 			try
 			{
-				MTSettings.ShowImport(file);
-				SettingsImport w = null;
-				Assert.True(PRIRONOR.Tests.Charts.SignedIn.Pump(() => (w = MTSettings.CurrentSettingsImport)?.IsHandleCreated == true), "import window");
-				using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
-				{
-					timer.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != w && f.Text == w.Text).ToList()) box.Controls.OfType<Button>().Single(b => b.Text == "Yes").PerformClick(); };
-					timer.Start();
-					w.Controls.OfType<Button>().Single(b => b.Text == "Import").PerformClick();
-					Assert.True(PRIRONOR.Tests.Charts.SignedIn.Pump(() => app.InShutdown), "Yes closes the program");
-				}
-				w.Close();
+				ImportInTheWindow(file, "Yes");
+				Assert.True(PRIRONOR.Tests.Charts.SignedIn.Pump(() => app.InShutdown), "Yes closes the program");
 				app.SaveLayout(true);                                    // the shutdown, then its exit
 				if (!app.ExitSaveComplete) MTSettings.Save(true);
 			}
@@ -249,18 +240,36 @@ namespace PRIRONOR.Tests.Settings
 			return exported;
 		}
 
-		// an import of an export that holds the window layout, in a fresh home, left waiting for the restart: the action
-		// queue's timed save, whose turn comes within the minutes after, leaves the imported layout for the next start
+		/// <summary>File > Import of all that file holds, answer given when asked to close the program now (the import's window left closed).</summary>
+		static void ImportInTheWindow(string file, string answer)
+		{
+			MTSettings.ShowImport(file);
+			SettingsImport w = null;
+			Assert.True(PRIRONOR.Tests.Charts.SignedIn.Pump(() => (w = MTSettings.CurrentSettingsImport)?.IsHandleCreated == true), "import window");
+			bool answered = false;
+			using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+			{
+				timer.Tick += (s, e) => { foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != w && f.Text == w.Text).ToList()) { box.Controls.OfType<Button>().Single(b => b.Text == answer).PerformClick(); answered = true; } };
+				timer.Start();
+				w.Controls.OfType<Button>().Single(b => b.Text == "Import").PerformClick();
+				Assert.True(PRIRONOR.Tests.Charts.SignedIn.Pump(() => answered), "asked to close the program");
+			}
+			w.Close();
+		}
+
+		// File > Import of an export that holds the window layout, in a fresh home, and No to close the program now: the
+		// action queue's timed save, whose turn comes within the minutes after, leaves the imported layout for the next start
 		[Fact]
 		public void Import_ThenTheTimedSave_LeavesTheImportedLayout()
 		{
 			var exported = ExportTheLayoutIntoAFreshHome("importtimed", out string file);
 			var app = MTSettings.CurrentApp;
-			Assert.True(MTSettings.Import(file, null, null, null, false, CancellationToken.None));
 			var next = typeof(App).GetField("ActionQueueNextTimedAction", PRIRONOR.Tests.Charts.SignedIn.Any);
 			var inStartup = typeof(App).GetField("_inStartup", PRIRONOR.Tests.Charts.SignedIn.Any);
+			SharedUIThread.Share();
 			try
 			{
+				ImportInTheWindow(file, "No");
 				// the queue's turn (App.ActionQueueProcess) three minutes on, the program's start long done
 				inStartup.SetValue(app, false);
 				if ((long)next.GetValue(app) < DateTime.UtcNow.AddMinutes(3).Ticks)
@@ -268,6 +277,7 @@ namespace PRIRONOR.Tests.Settings
 			}
 			finally
 			{
+				SharedUIThread.End();
 				inStartup.SetValue(app, true);
 				next.SetValue(app, 0L);
 				typeof(App).GetField("shutdownBackupComplete", PRIRONOR.Tests.Charts.SignedIn.Any).SetValue(app, false);

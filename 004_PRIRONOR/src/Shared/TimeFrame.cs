@@ -436,6 +436,10 @@ namespace PRIRONOR.Shared
             // included. The candidate chosen is the earliest one that has not yet ended, or that
             // still has a rollover ahead.
             var offsets = MTUtil.CalcTimeOffsets(currentDT.AddDays(1), 4, this, ChartExtendedHoursDisplay.Never/*needed to say 'Ever' to avoid deadlock*/, 1, true/*3.0.98.5 - setting to true for all users*/);
+            // Across a weekend (or other days without a session) one day past currentDT reaches no
+            // session yet: the days are taken from further on until the session that comes next is among them.
+            for (int ahead = 2; ahead < 21 && !offsets.Any(val => val.OrigTo >= nowTicks); ahead++)
+                offsets = MTUtil.CalcTimeOffsets(currentDT.AddDays(ahead), 4, this, ChartExtendedHoursDisplay.Never, 1, true);
             TimeOffset next = needsRollover
                 ? offsets
                   .Where(val => val.OrigTo >= nowTicks || (val.EndDay && val.Rollover >= nowTicks))

@@ -76,6 +76,14 @@ namespace PRIRONOR.Tests.Part004
         }
 
         [Fact]
+        public void MilestoneOnAWeekendIsMondaysOpen()
+        {
+            // Saturday 2024-03-09 10:30, as the status bar's countdown asks: Monday's open comes next.
+            var next = UtcMarket().GetMilestone(new DateTime(2024, 3, 9, 10, 30, 0), out TimeFrameMilestone milestone);
+            Assert.Equal((new DateTime(2024, 3, 11, 9, 30, 0), TimeFrameMilestone.MarketOpen), (next, milestone));
+        }
+
+        [Fact]
         public void MarketDaysToCalendarDaysCountsBackOverWeekends()
         {
             Assert.Equal(4, UtcMarket().MarketDaysToCalendarDays(new DateTime(2024, 3, 11, 17, 0, 0), 2));

@@ -210,6 +210,7 @@ namespace C1.Win.C1Ribbon
                     else { m.DroppedDown = false; menu.Dispose(); if (host is RibbonGroupsDropDown d) Application.AddMessageFilter(d); }
                     break;
                 default:
+                    if (host is RibbonGroupsDropDown && !(i is RibbonEditItem)) host.FindForm()?.Close();   // a plain item closes a group drop-down first, as a split button's button does: a menu its click shows stays open
                     i.PerformClick();
                     break;
             }

@@ -95,6 +95,24 @@ namespace PRIRONOR.Tests.Charts
 			win.Refresh();   // the figure picked in the capsule's menu is drawn above it
 			Assert.True(SignedIn.Pump(() => win.VTR.PosCapsuleList.ToArray().Any(c => c != null && !c.RFilled.IsEmpty)), "its figure drawn");
 		}
+
+		// on a chart 760 px wide the Trade group folds: Saved Orders clicked in its drop-down opens the saved orders menu,
+		// which stays open once the drop-down has closed
+		[Fact]
+		public void SavedOrdersClickedInTheFoldedTradeGroup_OpensTheMenu()
+		{
+			Tick("ribCBTradingEnable");
+			win.Width = 760;
+			var drop = PRIRONOR.Tests.Ribbons.RibbonTests.FoldedGroupDroppedDown(win, "ribBtSavedOrders");
+			SignedIn.Pump(() => Form.ActiveForm == drop, 3000);
+			Control view = drop.Controls[0];
+			var button = typeof(ChartWindow).GetField("ribBtSavedOrders", SignedIn.Any).GetValue(win);
+			PRIRONOR.Tests.Ribbons.RibbonTests.Click(view, PRIRONOR.Tests.Ribbons.RibbonTests.Paint(view).shown.Single(s => s.item == button).rect);
+			ContextMenuStrip Menu() => ((System.Collections.Generic.List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null))
+				.Select(r => r.Target).OfType<ContextMenuStrip>().FirstOrDefault(m => m.Visible && m.Items.OfType<ToolStripMenuItem>().Any(i => i.Text.StartsWith("New saved order")));
+			Assert.True(SignedIn.Pump(() => drop.IsDisposed, 3000) & !SignedIn.Pump(() => Menu() == null, 2000));
+			Menu().Close();
+		}
 	}
 }
 

@@ -51,7 +51,7 @@ namespace PRIRONOR.Tests.Ribbons
 
 		/// <summary>The chart at its own size with the ribbon group holding its Timeframe menu (or the item named) dropped down
 		/// by a click: the drop-down's window.</summary>
-		static Form FoldedGroupDroppedDown(ChartWindowIntraday w, string item = "ribTimeframe")
+		internal static Form FoldedGroupDroppedDown(ChartWindowIntraday w, string item = "ribTimeframe")
 		{
 			var ribbon = (C1Ribbon)Get(w, "Ribbon");
 			ribbon.Minimized = false;

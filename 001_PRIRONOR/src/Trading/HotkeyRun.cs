@@ -223,7 +223,12 @@ namespace PRIRONOR.Trading
                         foreach (JObject leg in ((command["Order"] as JObject)?["Legs"] as JArray)?.OfType<JObject>() ?? Enumerable.Empty<JObject>())
                             foreach (string field in new[] { "LimitPrice", "StopPrice", "Quantity" })
                                 if (leg[field]?.Type == JTokenType.String && EvalExpression(Evaluator, (string)leg[field], out string err, Window) is decimal d)
+                                {
+                                    // a peg (peg(Bid, 0.1)) is kept as written too, for the tickets that peg their price to it (a DOM stages the number)
+                                    if (!(Window is DOMWindow) && ((string)leg[field]).TrimStart().StartsWith("peg(", StringComparison.OrdinalIgnoreCase))
+                                        leg[field + "StringFromJSON"] = leg[field];
                                     leg[field] = d;   // else left as written
+                                }
                         Window.JSONPasteCommand(this, command, false);
                         // A DOM stages a hotkey's order on its ladder, to be placed with a click.
                         if (Window is DOMWindow dom && command["Order"] is JObject order) dom.JSONPasteProcessCapsule(order);

@@ -201,6 +201,12 @@ namespace PRIRONOR.Trading
         public void SetPricePeg(PricePegButton button, PricePegMode pegMode, double offsetAmount)
         {
             if (button == null) return;
+            // a Bid, Ask or Last peg with an offset (peg(Bid, 0.1)) is an offset from that price
+            if (offsetAmount != 0 && (pegMode == PricePegMode.Bid || pegMode == PricePegMode.Ask || pegMode == PricePegMode.Last))
+            {
+                button.PegOffsetType = pegMode == PricePegMode.Bid ? PricePegOffsetType.Bid : pegMode == PricePegMode.Ask ? PricePegOffsetType.Ask : PricePegOffsetType.Last;
+                pegMode = PricePegMode.Offset;
+            }
             if (pegMode == PricePegMode.Offset || pegMode == PricePegMode.OffsetPT)
                 button.PegOffsetAmount = offsetAmount;
             button.PegMode = pegMode;

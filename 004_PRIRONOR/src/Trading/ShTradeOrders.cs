@@ -766,8 +766,10 @@ namespace PRIRONOR.Trading
         IsUpdateOnlyOneLeg = 0x1000000000000L,
         QuoteTime = 0x2000000000000L,
         UserMMID = 0x4000000000000L,
-        PricePegged = 0x8000000000000L,
-        QTYPercentWorking = 0x10000000000000L,
+        // A dropped order's fields, as SetOrder reads them: its prices (under IsBuySell), and its
+        // side, quantity, type and time in force.
+        PricePegged = Action,
+        QTYPercentWorking = IsAction | QTY | OrderType | TIF | TIFDate,
         PriceType = 0x20000000000000L,
         StopPrice = 0x40000000000000L,
         // Other spellings used by the program's files (aliases, after the members so those keep their names).

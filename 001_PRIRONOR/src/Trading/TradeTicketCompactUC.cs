@@ -1138,12 +1138,12 @@ namespace PRIRONOR.Trading
             var control = (cmbAction);
             OrderAction showAction = CurrentOrder.GetLeg(0).Action;
             // The combo lists only BUYSELL actions. An action outside that set is mapped onto its
-            // side's opening action, so a buy-side operation selects BuyOpen and a sell-side one
-            // selects SellLong.
+            // side's plain action, so a buy-side operation selects Buy and a sell-side one
+            // selects Sell.
             if ((showAction & allowed) == 0)
             {
                 if ((showAction & OrderAction.AllBuys) != 0)
-                    showAction = OrderAction.BuyOpen;
+                    showAction = OrderAction.Buy;
                 else if ((showAction & OrderAction.AllSells) != 0)
                     showAction = OrderAction.Sell;
             }
@@ -1163,13 +1163,13 @@ namespace PRIRONOR.Trading
 
                     switch (action)
                     {
-                        case OrderAction.BuyOpen:
+                        case OrderAction.Buy:
                         case OrderAction.Cover:
                             control.AddItem(MTTradeUtil.GetActionDesc(action));
                             control.RowColors.Add(MTThemes.GetColor(Theme_Color.PawnYellow));
                             // Only the first matching row on the leg's side is selected, so with
                             // both buy rows listed, the earlier enum value wins.
-                            if (selIndex < 0 && (showAction & (OrderAction.BuyOpen | OrderAction.Cover)) > 0)
+                            if (selIndex < 0 && (showAction & (OrderAction.Buy | OrderAction.Cover)) > 0)
                                 selIndex = itemIndex;
                             itemIndex++;
                             break;

@@ -485,17 +485,17 @@ namespace PRIRONOR.Tests.Depth
 			}
 		}
 
-		// Level II, Saved Orders > a saved order > Drop: the order's side, quantity, type and price fill the ticket panel;
-		// a limit pegged to the bid with an offset is pegged there too, its price the bid + the offset
+		// Level II, Saved Orders > a saved order > Drop: the order's side (shown in the side box), quantity, type and price
+		// fill the ticket panel; a limit pegged to the bid with an offset is pegged there too, its price the bid + the offset
 		[Theory]
-		[InlineData("52.45", "")]
-		[InlineData("peg(Bid, 0.1)", "Offset")]
-		public void LevelII_SavedOrderDrop_FillsTheTicketPanel(string limit, string peg)
+		[InlineData("52.45", "", OrderAction.Sell)]
+		[InlineData("peg(Bid, 0.1)", "Offset", OrderAction.Buy)]
+		public void LevelII_SavedOrderDrop_FillsTheTicketPanel(string limit, string peg, OrderAction side)
 		{
 			var account = FeedAccount(out var oldStore);
 			PRIRONOR.Tests.Trading.TicketTests.GrantHotkeys();
 			var rec = new MTHotkeyRec("SO-l2", "HS", Newtonsoft.Json.Linq.JObject.Parse(@"{ ""Command"": { ""Order"": { ""Send"": ""true"", ""Drop"": ""false"",
-				""Legs"": [ { ""Action"": ""Sell"", ""OrderType"": ""Limit"", ""Quantity"": 10, ""LimitPrice"": """ + limit + @""", ""TIF"": ""Day"" } ] } } }")) { IsSavedOrder = true };
+				""Legs"": [ { ""Action"": """ + side + @""", ""OrderType"": ""Limit"", ""Quantity"": 10, ""LimitPrice"": """ + limit + @""", ""TIF"": ""Day"" } ] } } }")) { IsSavedOrder = true };
 			MTSettings.Hotkeys.AddItem(rec, true);
 			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("ACME"), StreamerID = "FEED", AccountKey = account.AccountKey,
 				Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
@@ -511,9 +511,9 @@ namespace PRIRONOR.Tests.Depth
 				var ticket = (TradeTicketCompactUC)w.TradeUC;
 				w.Invoke((Action)(() => typeof(LevelIIWindow).GetMethod("DoSavedOrders", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { StoredOrderDropdownActions.Drop, rec.UniqueID })));
 				decimal Want() => limit == "52.45" ? 52.45m : Convert.ToDecimal(Get(w, "L1Bid")) + 0.1m;
-				Assert.True(Pump(() => (bool)w.Invoke((Func<bool>)(() => ticket.CurrentOrder.GetLeg(0) is TradeLeg l && (l.Action, l.Quantity, l.OrderType, l.LimitPrice) == (OrderAction.Sell, 10m, OrderType.Limit, Want())
-					&& ticket.numQTY.GetValue(0m) == 10m && (peg == "" ? PricePegMode.None : PricePegMode.Offset) == ticket.GetLimitPricePegMode()))),
-					(string)w.Invoke((Func<string>)(() => ticket.CurrentOrder.GetDescription() + " peg " + ticket.GetLimitPricePegMode() + " bid " + Get(w, "L1Bid"))));
+				Assert.True(Pump(() => (bool)w.Invoke((Func<bool>)(() => ticket.CurrentOrder.GetLeg(0) is TradeLeg l && (l.Action, l.Quantity, l.OrderType, l.LimitPrice) == (side, 10m, OrderType.Limit, Want())
+					&& ((Control)Get(ticket, "cmbAction")).Text == side.ToString().ToUpper() && ticket.numQTY.GetValue(0m) == 10m && (peg == "" ? PricePegMode.None : PricePegMode.Offset) == ticket.GetLimitPricePegMode()))),
+					(string)w.Invoke((Func<string>)(() => ((Control)Get(ticket, "cmbAction")).Text + ": " + ticket.CurrentOrder.GetDescription() + " peg " + ticket.GetLimitPricePegMode() + " bid " + Get(w, "L1Bid"))));
 			}
 			finally { w.Invoke((Action)w.Close); SharedUIThread.End(); sdata.SetValue(MTSettings.CurrentApp, oldStore); }
 		}

@@ -650,10 +650,11 @@ namespace PRIRONOR
                         {
                             return null; 
                         }
-                        // The price is taken from the stop price first, then the limit price.
+                        // The price is taken from the stop price first (a limit leg's is its limit
+                        // price), then the limit price.
                         // Market, MOC and MOO legs with neither fall back to the latest price.
                         decimal PriceToUse = 0;
-                        if (PriceToUse == decimal.Zero)
+                        if (PriceToUse == decimal.Zero && leg.OrderType != OrderType.Limit)
                         {
                             PriceToUse = leg.StopPrice;
                         }

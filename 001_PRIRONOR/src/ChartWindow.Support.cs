@@ -341,6 +341,8 @@ namespace PRIRONOR
             {
                 StartPlacementCapsule(buySell, RoundToPlacingTick(price), 0, x, new Point(x, mouse.Y));
                 IsDraggingCapsulePlacement = true;
+                // a dropped order's capsule (a fake order) is made without a price: it starts at the order's
+                lock (VTR.TradeCapsuleList) { TradeCapsule placing = GetPlacingOrderCapsule(); if (placing != null && placing.Price == 0) placing.Price = PlacingOrderPrice; }
                 return;
             }
 

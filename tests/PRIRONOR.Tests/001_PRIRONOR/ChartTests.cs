@@ -980,6 +980,57 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => Position() == before + 2), $"position {Position()} limit {limit:R} ask {win.ChartData.Symbol.Ask:R}");
 		}
 
+		/// <summary>A saved order as the ticket makes it (Drop, not Send), with one limit leg; stop, when given, is the ticket's stop price it carries too.</summary>
+		MTHotkeyRec SavedOrder(string action, decimal qty, decimal limit, decimal stop = 0)
+		{
+			PRIRONOR.Tests.Trading.TicketTests.GrantHotkeys();
+			Tick("ribCBTradingEnable");
+			var rec = new MTHotkeyRec(null, "Saved " + action, Newtonsoft.Json.Linq.JObject.Parse(@"{ ""Command"": { ""Order"": { ""Account"": ""Default"", ""Symbol"": ""Default"", ""Send"": ""false"", ""Drop"": ""true"",
+				""Legs"": [ { ""Action"": """ + action + @""", ""OrderType"": ""Limit"", ""Quantity"": """ + qty + @""", ""LimitPrice"": """ + limit + @"""" + (stop == 0 ? "" : @", ""StopPrice"": """ + stop + @"""") + @", ""TIF"": ""Day"" } ] } } }")) { IsSavedOrder = true };
+			MTSettings.Hotkeys.AddItem(rec, true);
+			return rec;
+		}
+
+		void RunSaved(StoredOrderDropdownActions action, MTHotkeyRec rec) => typeof(ChartWindow).GetMethod("DoSavedOrders", SignedIn.Any).Invoke(win, new object[] { action, rec.UniqueID });
+
+		// Saved Orders > an order > Drop: its capsule starts at the order's price, then follows the mouse as a BUY button's does
+		[Fact]
+		public void SavedOrderDropped_ItsCapsuleStartsAtItsPrice_ThenFollowsTheMouse()
+		{
+			decimal limit = Math.Round((decimal)win.ChartData.Symbol.Last, 2);
+			var rec = SavedOrder("Sell", 10, limit);
+			try
+			{
+				RunSaved(StoredOrderDropdownActions.Drop, rec);
+				Assert.True(SignedIn.Pump(() => win.VTR.TradeCapsuleList.Any(c => c.IsClientOnly)), "capsule staged");
+				var cap = win.VTR.TradeCapsuleList.Single(c => c.IsClientOnly);
+				Assert.Equal((double)limit, cap.Price);
+				var chart = (Steema.TeeChart.TChart)typeof(ChartWindow).GetField("mainChart", SignedIn.Any).GetValue(win);
+				var r = chart.Chart.AdjustedChartRect;
+				int y = r.Top + r.Height / 4;
+				typeof(ChartWindow).GetMethod("mainChart_MouseMove", SignedIn.Any).Invoke(win, new object[] { chart, new MouseEventArgs(MouseButtons.None, 0, r.Left + r.Width / 2, y, 0) });
+				double atMouse = (chart.Axes.Left.Visible ? chart.Axes.Left : chart.Axes.Right).CalcPosPoint(y);
+				Assert.InRange(cap.Price, atMouse - 0.01, atMouse + 0.01);
+			}
+			finally { MTSettings.Hotkeys.Remove(rec.UniqueID); }
+		}
+
+		// a saved limit order made from the ticket carries the ticket's stop price as well: sent from the chart it goes at its limit
+		[Fact]
+		public void SavedLimitOrderCarryingAStopPrice_SentFromTheChart_GoesAtItsLimit()
+		{
+			decimal limit = Math.Round((decimal)win.ChartData.Symbol.Ask, 2) + 1;   // over the ask: fills at once
+			var rec = SavedOrder("Buy", 3, limit, limit - 3);
+			try
+			{
+				var trans = MTTradeManager.Current.GetTransactions(account.AccountKey);
+				int orders = trans.GetItemsBySymbol("ACME").Count;
+				AnsweringPrompts(() => RunSaved(StoredOrderDropdownActions.Send, rec), () => trans.GetItemsBySymbol("ACME").Count > orders, "order sent");
+				Assert.Equal((double)limit, trans.GetItemsBySymbol("ACME").Last().LimitPrice, 6);
+			}
+			finally { MTSettings.Hotkeys.Remove(rec.UniqueID); }
+		}
+
 		[Fact]
 		public void PeriodTheSettingsRefuse_LeavesThePeriod_AGoodOneIsTaken()
 		{

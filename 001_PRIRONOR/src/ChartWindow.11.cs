@@ -867,7 +867,7 @@ namespace PRIRONOR
             // child transaction the recursion reaches.
             VTR.Lingerers.Add(c);                           //add it to one of the lingerers
 
-            TradeLeg toaddleg = receivedOrder.ConvertTransToLeg(trans, Modifying, true);
+            TradeLeg toaddleg = receivedOrder.ConvertTransToLeg(trans, Modifying, false);   // added below, its children by the recursion
 
             toaddleg.CapID = c.UniqueID;
 

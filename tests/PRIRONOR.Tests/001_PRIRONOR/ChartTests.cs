@@ -980,13 +980,13 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => Position() == before + 2), $"position {Position()} limit {limit:R} ask {win.ChartData.Symbol.Ask:R}");
 		}
 
-		/// <summary>A saved order as the ticket makes it (Drop, not Send), with one limit leg; stop, when given, is the ticket's stop price it carries too.</summary>
-		MTHotkeyRec SavedOrder(string action, decimal qty, decimal limit, decimal stop = 0)
+		/// <summary>A saved order as the ticket makes it (Drop, not Send), with one leg (a limit one unless said); stop, when given, is its stop price (on a limit leg, the ticket's stop price it carries too).</summary>
+		MTHotkeyRec SavedOrder(string action, decimal qty, decimal limit, decimal stop = 0, string type = "Limit")
 		{
 			PRIRONOR.Tests.Trading.TicketTests.GrantHotkeys();
 			Tick("ribCBTradingEnable");
 			var rec = new MTHotkeyRec(null, "Saved " + action, Newtonsoft.Json.Linq.JObject.Parse(@"{ ""Command"": { ""Order"": { ""Account"": ""Default"", ""Symbol"": ""Default"", ""Send"": ""false"", ""Drop"": ""true"",
-				""Legs"": [ { ""Action"": """ + action + @""", ""OrderType"": ""Limit"", ""Quantity"": """ + qty + @""", ""LimitPrice"": """ + limit + @"""" + (stop == 0 ? "" : @", ""StopPrice"": """ + stop + @"""") + @", ""TIF"": ""Day"" } ] } } }")) { IsSavedOrder = true };
+				""Legs"": [ { ""Action"": """ + action + @""", ""OrderType"": """ + type + @""", ""Quantity"": """ + qty + @""", ""LimitPrice"": """ + limit + @"""" + (stop == 0 ? "" : @", ""StopPrice"": """ + stop + @"""") + @", ""TIF"": ""Day"" } ] } } }")) { IsSavedOrder = true };
 			MTSettings.Hotkeys.AddItem(rec, true);
 			return rec;
 		}
@@ -1027,6 +1027,32 @@ namespace PRIRONOR.Tests.Charts
 				int orders = trans.GetItemsBySymbol("ACME").Count;
 				AnsweringPrompts(() => RunSaved(StoredOrderDropdownActions.Send, rec), () => trans.GetItemsBySymbol("ACME").Count > orders, "order sent");
 				Assert.Equal((double)limit, trans.GetItemsBySymbol("ACME").Last().LimitPrice, 6);
+			}
+			finally { MTSettings.Hotkeys.Remove(rec.UniqueID); }
+		}
+
+		// a dropped saved order placed with a click and sent with its send button goes once
+		[Fact]
+		public void SavedOrderDroppedPlacedAndSent_GoesAsOneOrder()
+		{
+			var rec = SavedOrder("Buy", 3, 0, (decimal)win.ChartData.Symbol.Last, "StopMarket");   // a buy stop: placed low, under the feed's prices, it fills at once
+			try
+			{
+				double before = Position();
+				RunSaved(StoredOrderDropdownActions.Drop, rec);
+				Assert.True(SignedIn.Pump(() => win.VTR.TradeCapsuleList.Any(c => c.IsClientOnly)), "capsule staged");
+				var chart = (Control)typeof(ChartWindow).GetField("mainChart", SignedIn.Any).GetValue(win);
+				void Mouse(string handler, int x, int y) => typeof(ChartWindow).GetMethod(handler, SignedIn.Any).Invoke(win, new object[] { chart, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+				var r = ((Steema.TeeChart.TChart)chart).Chart.AdjustedChartRect;
+				Mouse("mainChart_MouseMove", r.Left + r.Width / 2, r.Bottom - r.Height / 5);
+				Mouse("mainChart_MouseDown", r.Left + r.Width / 2, r.Bottom - r.Height / 5);
+				Mouse("mainChart_MouseUp", r.Left + r.Width / 2, r.Bottom - r.Height / 5);
+				var cap = win.VTR.TradeCapsuleList.Single(c => c.IsClientOnly);
+				win.Refresh();
+				Assert.True(SignedIn.Pump(() => !cap.RTransmit.IsEmpty), "send button drawn");
+				System.Threading.Thread.Sleep(MTSettings.CapsuleSubmitClickCheck + 50);
+				AnsweringPrompts(() => Mouse("mainChart_MouseDown", cap.RTransmit.X + 2, cap.RTransmit.Y + 2), () => Position() >= before + 3, "order sent and filled");
+				Assert.False(SignedIn.Pump(() => Position() > before + 3, 1500), $"position {Position()}");
 			}
 			finally { MTSettings.Hotkeys.Remove(rec.UniqueID); }
 		}

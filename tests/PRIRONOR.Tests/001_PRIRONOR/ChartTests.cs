@@ -980,6 +980,83 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => Position() == before + 2), $"position {Position()} limit {limit:R} ask {win.ChartData.Symbol.Ask:R}");
 		}
 
+		/// <summary>A saved order as the ticket makes it (Drop, not Send), with one leg (a limit one unless said); stop, when given, is its stop price (on a limit leg, the ticket's stop price it carries too).</summary>
+		MTHotkeyRec SavedOrder(string action, decimal qty, decimal limit, decimal stop = 0, string type = "Limit")
+		{
+			PRIRONOR.Tests.Trading.TicketTests.GrantHotkeys();
+			Tick("ribCBTradingEnable");
+			var rec = new MTHotkeyRec(null, "Saved " + action, Newtonsoft.Json.Linq.JObject.Parse(@"{ ""Command"": { ""Order"": { ""Account"": ""Default"", ""Symbol"": ""Default"", ""Send"": ""false"", ""Drop"": ""true"",
+				""Legs"": [ { ""Action"": """ + action + @""", ""OrderType"": """ + type + @""", ""Quantity"": """ + qty + @""", ""LimitPrice"": """ + limit + @"""" + (stop == 0 ? "" : @", ""StopPrice"": """ + stop + @"""") + @", ""TIF"": ""Day"" } ] } } }")) { IsSavedOrder = true };
+			MTSettings.Hotkeys.AddItem(rec, true);
+			return rec;
+		}
+
+		void RunSaved(StoredOrderDropdownActions action, MTHotkeyRec rec) => typeof(ChartWindow).GetMethod("DoSavedOrders", SignedIn.Any).Invoke(win, new object[] { action, rec.UniqueID });
+
+		// Saved Orders > an order > Drop: its capsule starts at the order's price, then follows the mouse as a BUY button's does
+		[Fact]
+		public void SavedOrderDropped_ItsCapsuleStartsAtItsPrice_ThenFollowsTheMouse()
+		{
+			decimal limit = Math.Round((decimal)win.ChartData.Symbol.Last, 2);
+			var rec = SavedOrder("Sell", 10, limit);
+			try
+			{
+				RunSaved(StoredOrderDropdownActions.Drop, rec);
+				Assert.True(SignedIn.Pump(() => win.VTR.TradeCapsuleList.Any(c => c.IsClientOnly)), "capsule staged");
+				var cap = win.VTR.TradeCapsuleList.Single(c => c.IsClientOnly);
+				Assert.Equal((double)limit, cap.Price);
+				var chart = (Steema.TeeChart.TChart)typeof(ChartWindow).GetField("mainChart", SignedIn.Any).GetValue(win);
+				var r = chart.Chart.AdjustedChartRect;
+				int y = r.Top + r.Height / 4;
+				typeof(ChartWindow).GetMethod("mainChart_MouseMove", SignedIn.Any).Invoke(win, new object[] { chart, new MouseEventArgs(MouseButtons.None, 0, r.Left + r.Width / 2, y, 0) });
+				double atMouse = (chart.Axes.Left.Visible ? chart.Axes.Left : chart.Axes.Right).CalcPosPoint(y);
+				Assert.InRange(cap.Price, atMouse - 0.01, atMouse + 0.01);
+			}
+			finally { MTSettings.Hotkeys.Remove(rec.UniqueID); }
+		}
+
+		// a saved limit order made from the ticket carries the ticket's stop price as well: sent from the chart it goes at its limit
+		[Fact]
+		public void SavedLimitOrderCarryingAStopPrice_SentFromTheChart_GoesAtItsLimit()
+		{
+			decimal limit = Math.Round((decimal)win.ChartData.Symbol.Ask, 2) + 1;   // over the ask: fills at once
+			var rec = SavedOrder("Buy", 3, limit, limit - 3);
+			try
+			{
+				var trans = MTTradeManager.Current.GetTransactions(account.AccountKey);
+				int orders = trans.GetItemsBySymbol("ACME").Count;
+				AnsweringPrompts(() => RunSaved(StoredOrderDropdownActions.Send, rec), () => trans.GetItemsBySymbol("ACME").Count > orders, "order sent");
+				Assert.Equal((double)limit, trans.GetItemsBySymbol("ACME").Last().LimitPrice, 6);
+			}
+			finally { MTSettings.Hotkeys.Remove(rec.UniqueID); }
+		}
+
+		// a dropped saved order placed with a click and sent with its send button goes once
+		[Fact]
+		public void SavedOrderDroppedPlacedAndSent_GoesAsOneOrder()
+		{
+			var rec = SavedOrder("Buy", 3, 0, (decimal)win.ChartData.Symbol.Last, "StopMarket");   // a buy stop: placed low, under the feed's prices, it fills at once
+			try
+			{
+				double before = Position();
+				RunSaved(StoredOrderDropdownActions.Drop, rec);
+				Assert.True(SignedIn.Pump(() => win.VTR.TradeCapsuleList.Any(c => c.IsClientOnly)), "capsule staged");
+				var chart = (Control)typeof(ChartWindow).GetField("mainChart", SignedIn.Any).GetValue(win);
+				void Mouse(string handler, int x, int y) => typeof(ChartWindow).GetMethod(handler, SignedIn.Any).Invoke(win, new object[] { chart, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+				var r = ((Steema.TeeChart.TChart)chart).Chart.AdjustedChartRect;
+				Mouse("mainChart_MouseMove", r.Left + r.Width / 2, r.Bottom - r.Height / 5);
+				Mouse("mainChart_MouseDown", r.Left + r.Width / 2, r.Bottom - r.Height / 5);
+				Mouse("mainChart_MouseUp", r.Left + r.Width / 2, r.Bottom - r.Height / 5);
+				var cap = win.VTR.TradeCapsuleList.Single(c => c.IsClientOnly);
+				win.Refresh();
+				Assert.True(SignedIn.Pump(() => !cap.RTransmit.IsEmpty), "send button drawn");
+				System.Threading.Thread.Sleep(MTSettings.CapsuleSubmitClickCheck + 50);
+				AnsweringPrompts(() => Mouse("mainChart_MouseDown", cap.RTransmit.X + 2, cap.RTransmit.Y + 2), () => Position() >= before + 3, "order sent and filled");
+				Assert.False(SignedIn.Pump(() => Position() > before + 3, 1500), $"position {Position()}");
+			}
+			finally { MTSettings.Hotkeys.Remove(rec.UniqueID); }
+		}
+
 		[Fact]
 		public void PeriodTheSettingsRefuse_LeavesThePeriod_AGoodOneIsTaken()
 		{

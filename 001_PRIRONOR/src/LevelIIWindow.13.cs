@@ -561,12 +561,14 @@ namespace PRIRONOR
 
         /// <summary>
         /// With the layout applied, the grids get the view's columns (and the saved font size);
-        /// the setters that rebuild them wait until the window is loaded.
+        /// the setters that rebuild them wait until the window is loaded. Trading restored on
+        /// before the load (which only set its flag) now builds the ticket and its order.
         /// </summary>
         protected override void OnLayoutLoaded()
         {
             base.OnLayoutLoaded();
             if (IsClosed) return;
+            if (TradingEnabled) SetTradingEnabled(true, true);
             PopulateColumns();
             if (FontSizeIncrease != 0) GridFontChange(0, true);
             RedrawDepth();

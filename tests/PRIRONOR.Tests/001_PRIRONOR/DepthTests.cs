@@ -518,6 +518,31 @@ namespace PRIRONOR.Tests.Depth
 			finally { w.Invoke((Action)w.Close); SharedUIThread.End(); sdata.SetValue(MTSettings.CurrentApp, oldStore); }
 		}
 
+		// a Level II restored from its layout with trading on builds its ticket panel, as one whose Trading box is
+		// ticked does, and Saved Orders > a saved order > Drop fills it
+		[Fact]
+		public void LevelII_RestoredWithTradingOn_SavedOrderDropFillsItsTicketPanel()
+		{
+			var account = FeedAccount(out var oldStore);
+			PRIRONOR.Tests.Trading.TicketTests.GrantHotkeys();
+			var rec = new MTHotkeyRec("SO-l2r", "HS", Newtonsoft.Json.Linq.JObject.Parse(@"{ ""Command"": { ""Order"": { ""Send"": ""true"", ""Drop"": ""false"",
+				""Legs"": [ { ""Action"": ""Sell"", ""OrderType"": ""Limit"", ""Quantity"": 10, ""LimitPrice"": ""52.45"", ""TIF"": ""Day"" } ] } } }")) { IsSavedOrder = true };
+			MTSettings.Hotkeys.AddItem(rec, true);
+			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("ACME"), StreamerID = "FEED", AccountKey = account.AccountKey, TradeEnabled = true,
+				Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
+			SharedUIThread.Share();
+			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
+			LevelIIWindow w = null;
+			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true, 20000));
+			try
+			{
+				Assert.True(Pump(() => w.TradeUC is TradeTicketCompactUC, 20000), "Level II ticket");
+				w.Invoke((Action)(() => typeof(LevelIIWindow).GetMethod("DoSavedOrders", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { StoredOrderDropdownActions.Drop, rec.UniqueID })));
+				Assert.True(Pump(() => (bool)w.Invoke((Func<bool>)(() => w.TradeUC.CurrentOrder.GetLeg(0) is TradeLeg l && (l.Action, l.Quantity, l.LimitPrice) == (OrderAction.Sell, 10m, 52.45m)))));
+			}
+			finally { w.Invoke((Action)w.Close); SharedUIThread.End(); sdata.SetValue(MTSettings.CurrentApp, oldStore); }
+		}
+
 		static Control Deepest(Control c, Control root, System.Drawing.Point inRoot)
 		{
 			var p = c.PointToClient(root.PointToScreen(inRoot));

@@ -810,7 +810,8 @@ namespace PRIRONOR.Trading
         Replace = ReplaceAll,
         Side_Buy = ActionTransitionToBuy,
         Side_Sell = ActionTransitionToSell,
-        QuteTime = QuoteTime,
+        // The order Level II loads for its symbol when trading turns on replaces the current one.
+        QuteTime = IsUpdateOnlyOneLeg,
         BidAskLast = BidPrice|AskPrice|LastPrice,
         Both = Symbol|QTY,
     }

@@ -519,7 +519,7 @@ namespace PRIRONOR.Tests.Depth
 		}
 
 		// a Level II restored from its layout with trading on builds its ticket panel, as one whose Trading box is
-		// ticked does, and Saved Orders > a saved order > Drop fills it
+		// ticked does, with an order of its symbol, and Saved Orders > a saved order > Drop fills it
 		[Fact]
 		public void LevelII_RestoredWithTradingOn_SavedOrderDropFillsItsTicketPanel()
 		{
@@ -538,7 +538,7 @@ namespace PRIRONOR.Tests.Depth
 			{
 				Assert.True(Pump(() => w.TradeUC is TradeTicketCompactUC, 20000), "Level II ticket");
 				w.Invoke((Action)(() => typeof(LevelIIWindow).GetMethod("DoSavedOrders", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { StoredOrderDropdownActions.Drop, rec.UniqueID })));
-				Assert.True(Pump(() => (bool)w.Invoke((Func<bool>)(() => w.TradeUC.CurrentOrder.GetLeg(0) is TradeLeg l && (l.Action, l.Quantity, l.LimitPrice) == (OrderAction.Sell, 10m, 52.45m)))));
+				Assert.True(Pump(() => (bool)w.Invoke((Func<bool>)(() => w.TradeUC.CurrentOrder.GetLeg(0) is TradeLeg l && (l.Symbol, l.Action, l.Quantity, l.LimitPrice) == ("ACME", OrderAction.Sell, 10m, 52.45m)))));
 			}
 			finally { w.Invoke((Action)w.Close); SharedUIThread.End(); sdata.SetValue(MTSettings.CurrentApp, oldStore); }
 		}

@@ -227,7 +227,7 @@ namespace PRIRONOR.Trading
 
             labOrderStatus.Text = "";
 
-            btBuy.Tag = OrderAction.BuyOpen;
+            btBuy.Tag = OrderAction.Buy;
             btSell.Tag = OrderAction.Sell;
 
             MTSettings.TradeSettingsChanged += MTSettings_TradeSettingsChanged;
@@ -293,11 +293,11 @@ namespace PRIRONOR.Trading
                 }
 
                 // force both buttons to either buy/sell or cover/short
-                if ((showActions & OrderAction.BuyOpen) != 0)
+                if ((showActions & OrderAction.Buy) != 0)
                 {
                     btBuy.Visible = true;
                     btBuy.Text = MTTranslate.Main.GetMiscString("BUY", "BUY");
-                    btBuy.Tag = OrderAction.BuyOpen;
+                    btBuy.Tag = OrderAction.Buy;
                 }
                 else if ((showActions & OrderAction.Cover) != 0)
                 {

@@ -485,6 +485,27 @@ namespace PRIRONOR.Tests.Depth
 			}
 		}
 
+		// a saved order of one limit leg of 10, and a Level II of ACME on the stand-in feed's account opened from its layout
+		// (trading on in it when said)
+		LevelIIWindow LevelIIWithSavedOrder(string id, OrderAction side, string limit, bool tradeEnabled, out MTHotkeyRec rec, out object oldStore)
+		{
+			var account = FeedAccount(out oldStore);
+			PRIRONOR.Tests.Trading.TicketTests.GrantHotkeys();
+			rec = new MTHotkeyRec(id, "HS", Newtonsoft.Json.Linq.JObject.Parse(@"{ ""Command"": { ""Order"": { ""Send"": ""true"", ""Drop"": ""false"",
+				""Legs"": [ { ""Action"": """ + side + @""", ""OrderType"": ""Limit"", ""Quantity"": 10, ""LimitPrice"": """ + limit + @""", ""TIF"": ""Day"" } ] } } }")) { IsSavedOrder = true };
+			MTSettings.Hotkeys.AddItem(rec, true);
+			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("ACME"), StreamerID = "FEED", AccountKey = account.AccountKey, TradeEnabled = tradeEnabled,
+				Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
+			SharedUIThread.Share();
+			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
+			LevelIIWindow w = null;
+			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true, 20000));
+			return w;
+		}
+
+		// the window's Saved Orders > the order > Drop
+		static void DropSaved(LevelIIWindow w, MTHotkeyRec rec) => w.Invoke((Action)(() => typeof(LevelIIWindow).GetMethod("DoSavedOrders", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { StoredOrderDropdownActions.Drop, rec.UniqueID })));
+
 		// Level II, Saved Orders > a saved order > Drop: the order's side (shown in the side box), quantity, type and price
 		// fill the ticket panel; a limit pegged to the bid with an offset is pegged there too, its price the bid + the offset
 		[Theory]
@@ -492,24 +513,14 @@ namespace PRIRONOR.Tests.Depth
 		[InlineData("peg(Bid, 0.1)", "Offset", OrderAction.Buy)]
 		public void LevelII_SavedOrderDrop_FillsTheTicketPanel(string limit, string peg, OrderAction side)
 		{
-			var account = FeedAccount(out var oldStore);
-			PRIRONOR.Tests.Trading.TicketTests.GrantHotkeys();
-			var rec = new MTHotkeyRec("SO-l2", "HS", Newtonsoft.Json.Linq.JObject.Parse(@"{ ""Command"": { ""Order"": { ""Send"": ""true"", ""Drop"": ""false"",
-				""Legs"": [ { ""Action"": """ + side + @""", ""OrderType"": ""Limit"", ""Quantity"": 10, ""LimitPrice"": """ + limit + @""", ""TIF"": ""Day"" } ] } } }")) { IsSavedOrder = true };
-			MTSettings.Hotkeys.AddItem(rec, true);
-			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("ACME"), StreamerID = "FEED", AccountKey = account.AccountKey,
-				Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
-			SharedUIThread.Share();
-			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
-			LevelIIWindow w = null;
-			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true, 20000));
+			var w = LevelIIWithSavedOrder("SO-l2", side, limit, false, out var rec, out var oldStore);
 			w.Invoke((Action)(() => { ((C1.Win.C1Ribbon.RibbonCheckBox)Get(w, "ribCBTradingEnable")).Checked = true;   // the ribbon's Trading box
 				typeof(LevelIIWindow).GetMethod("ribCBTradingEnable_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { null, EventArgs.Empty }); }));
 			Assert.True(Pump(() => w.TradeUC is TradeTicketCompactUC && (double)Get(w, "L1Bid") > 0, 20000), "Level II trading");
 			try
 			{
 				var ticket = (TradeTicketCompactUC)w.TradeUC;
-				w.Invoke((Action)(() => typeof(LevelIIWindow).GetMethod("DoSavedOrders", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { StoredOrderDropdownActions.Drop, rec.UniqueID })));
+				DropSaved(w, rec);
 				decimal Want() => limit == "52.45" ? 52.45m : Convert.ToDecimal(Get(w, "L1Bid")) + 0.1m;
 				Assert.True(Pump(() => (bool)w.Invoke((Func<bool>)(() => ticket.CurrentOrder.GetLeg(0) is TradeLeg l && (l.Action, l.Quantity, l.OrderType, l.LimitPrice) == (side, 10m, OrderType.Limit, Want())
 					&& ((Control)Get(ticket, "cmbAction")).Text == side.ToString().ToUpper() && ticket.numQTY.GetValue(0m) == 10m && (peg == "" ? PricePegMode.None : PricePegMode.Offset) == ticket.GetLimitPricePegMode()))),
@@ -523,21 +534,11 @@ namespace PRIRONOR.Tests.Depth
 		[Fact]
 		public void LevelII_RestoredWithTradingOn_SavedOrderDropFillsItsTicketPanel()
 		{
-			var account = FeedAccount(out var oldStore);
-			PRIRONOR.Tests.Trading.TicketTests.GrantHotkeys();
-			var rec = new MTHotkeyRec("SO-l2r", "HS", Newtonsoft.Json.Linq.JObject.Parse(@"{ ""Command"": { ""Order"": { ""Send"": ""true"", ""Drop"": ""false"",
-				""Legs"": [ { ""Action"": ""Sell"", ""OrderType"": ""Limit"", ""Quantity"": 10, ""LimitPrice"": ""52.45"", ""TIF"": ""Day"" } ] } } }")) { IsSavedOrder = true };
-			MTSettings.Hotkeys.AddItem(rec, true);
-			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("ACME"), StreamerID = "FEED", AccountKey = account.AccountKey, TradeEnabled = true,
-				Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
-			SharedUIThread.Share();
-			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
-			LevelIIWindow w = null;
-			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true, 20000));
+			var w = LevelIIWithSavedOrder("SO-l2r", OrderAction.Sell, "52.45", true, out var rec, out var oldStore);
 			try
 			{
 				Assert.True(Pump(() => w.TradeUC is TradeTicketCompactUC, 20000), "Level II ticket");
-				w.Invoke((Action)(() => typeof(LevelIIWindow).GetMethod("DoSavedOrders", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { StoredOrderDropdownActions.Drop, rec.UniqueID })));
+				DropSaved(w, rec);
 				Assert.True(Pump(() => (bool)w.Invoke((Func<bool>)(() => w.TradeUC.CurrentOrder.GetLeg(0) is TradeLeg l && (l.Symbol, l.Action, l.Quantity, l.LimitPrice) == ("ACME", OrderAction.Sell, 10m, 52.45m)))));
 			}
 			finally { w.Invoke((Action)w.Close); SharedUIThread.End(); sdata.SetValue(MTSettings.CurrentApp, oldStore); }

@@ -197,7 +197,7 @@ namespace PRIRONOR
                     row.Cells["PAID"].Value = item.Paid == 0 ? "" : item.Paid.ToString(CultureInfo.CurrentCulture);
                     row.Cells["PURCHASEDATE"].Value = item.PurchaseDate == DateTime.MinValue ? "" : item.PurchaseDate.ToString(MTSettings.DateFormat);
                     row.Cells["NOTE"].Value = item.Note;
-                    if (item.ItemID == itemID) row.Selected = true;
+                    if (item.ItemID == itemID) gridItems.CurrentCell = row.Cells["SYMBOL"];
                 }
                 lblStatus.Text = "";
             }

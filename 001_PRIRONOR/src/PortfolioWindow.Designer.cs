@@ -779,6 +779,7 @@ namespace PRIRONOR
             // 
             // ribGroupPortfolio
             // 
+            this.ribGroupPortfolio.HasLauncherButton = true;
             this.ribGroupPortfolio.Items.Add(this.ribCmbPortfolios);
             this.ribGroupPortfolio.Items.Add(this.ribToggleStart);
             this.ribGroupPortfolio.Items.Add(this.ribCmbSource);
@@ -788,6 +789,7 @@ namespace PRIRONOR
             this.ribGroupPortfolio.Items.Add(this.ribBtManualRefresh);
             this.ribGroupPortfolio.Name = "ribGroupPortfolio";
             this.ribGroupPortfolio.Text = "Portfolio";
+            this.ribGroupPortfolio.DialogLauncherClick += new System.EventHandler(this.PortEdit_Click);
             this.ribCmbPortfolios.Name = "ribCmbPortfolios";
             this.ribCmbPortfolios.Label = "Portfolio";
             this.ribCmbPortfolios.TextAreaWidth = 140;
@@ -852,11 +854,13 @@ namespace PRIRONOR
             // 
             // ribGroupData
             // 
+            this.ribGroupData.HasLauncherButton = true;
             this.ribGroupData.Items.Add(this.ribBtBackfillAll);
             this.ribGroupData.Items.Add(this.ribBtHistBackfillAll);
             this.ribGroupData.Items.Add(this.ribBtClearAll);
             this.ribGroupData.Name = "ribGroupData";
             this.ribGroupData.Text = "Data";
+            this.ribGroupData.DialogLauncherClick += new System.EventHandler(this.DATA_DialogLauncherClick);
             this.ribBtBackfillAll.Name = "ribBtBackfillAll";
             this.ribBtBackfillAll.SmallImage = Resources.BackfillSmall;
             this.ribBtBackfillAll.Text = "Backfill";
@@ -976,12 +980,14 @@ namespace PRIRONOR
             this.ribbonTabIndex.Groups.Add(this.ribGroupIndDisplaySettings);
             this.ribbonTabIndex.Name = "ribbonTabIndex";
             this.ribbonTabIndex.Text = "Index Panel";
+            this.ribGroupIndexSource.HasLauncherButton = true;
             this.ribGroupIndexSource.Items.Add(this.ribCmbIndSource);
             this.ribGroupIndexSource.Items.Add(this.ribIndFreqSeparator);
             this.ribGroupIndexSource.Items.Add(this.ribIndRefreshRate);
             this.ribGroupIndexSource.Items.Add(this.ribBtIndManualRefresh);
             this.ribGroupIndexSource.Name = "ribGroupIndexSource";
             this.ribGroupIndexSource.Text = "Source";
+            this.ribGroupIndexSource.DialogLauncherClick += new System.EventHandler(this.DATA_DialogLauncherClick);
             this.ribCmbIndSource.Name = "ribCmbIndSource";
             this.ribCmbIndSource.Label = "Source";
             this.ribCmbIndSource.TextAreaWidth = 120;

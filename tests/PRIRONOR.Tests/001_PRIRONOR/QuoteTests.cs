@@ -769,6 +769,63 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.True(Pump(() => (string)win.Invoke((Func<string>)(() => ((MTIndexPanelUC)Field(win, "_indexPanelUC"))?.GetTileSymbols())) == "ACME"), "ACME's tile");
 		}
 
+		// a row picked, the Portfolio group's launcher opens the portfolio editor on the window's portfolio with that row's symbol picked
+		[Fact]
+		public void PortfolioLauncherClicked_OpensTheEditorOnThePickedRow()
+		{
+			var port = new PortfolioSimple("Edited") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			foreach (var sym in new[] { "EDITA", "EDITB" }) port.AddSymbol(new PortItem(sym), true);
+			var grid = Open(port, false);
+			Assert.True(Pump(() => Rows(grid)().Count(q => q.GridSymbol.Symbol.StartsWith("EDIT")) == 2), "a row per symbol");
+			try
+			{
+				win.Width = 3000;
+				grid.Grid.Row = Rows(grid)().Single(q => q.GridSymbol.Symbol == "EDITB").Row.Index;
+				var ribbon = (C1.Win.C1Ribbon.C1Ribbon)PRIRONOR.Tests.Depth.DepthTests.Get(win, "Ribbon");
+				var group = Field(win, "ribGroupPortfolio");
+				ribbon.Minimized = false;
+				PRIRONOR.Tests.Ribbons.RibbonTests.Click(ribbon, PRIRONOR.Tests.Ribbons.RibbonTests.Paint(ribbon).shown.Single(s => s.item == group).rect);
+				Assert.True(Pump(() => MTSettings.CurrentPortEditor?.IsHandleCreated == true), "the editor opened");
+				var rows = (System.Windows.Forms.DataGridView)PRIRONOR.Tests.Depth.DepthTests.Get(MTSettings.CurrentPortEditor, "gridItems");
+				Assert.Same(port, PRIRONOR.Tests.Depth.DepthTests.Get(MTSettings.CurrentPortEditor, "Editing"));
+				Assert.Equal("EDITB", rows.SelectedRows.Cast<System.Windows.Forms.DataGridViewRow>().Single().Cells["SYMBOL"].Value);
+			}
+			finally { MTSettings.CurrentPortEditor?.Close(); }
+		}
+
+		// in a narrow window the Data group's launcher, in the group dropped down from its fold, opens the Sources settings on the grid's
+		// source; the Index Panel tab's Source launcher then on the index panel's
+		[Fact]
+		public void DataAndIndexSourceLaunchersClicked_OpenTheSourcesOnTheirSources()
+		{
+			var port = new PortfolioSimple("Sourced") { StreamerID = "FEED" };
+			MTSettings.Portfolios.Add(port);
+			var layout = new MTLayoutPortfolio { Type = typeof(PortfolioWindow), ClassType = typeof(PortfolioWindow).FullName, Symbol = new MTSymbol(port.PortID), ShowIndexPanel = true, IndexPanelLayout = new MTIndexPanelLayout { Symbols = "ACME", StreamerID = "YAHOO" } };
+			SharedUIThread.Share();
+			Assert.True(MTContentWindow.CreateInThread(typeof(PortfolioWindow), null, true, null, layout));
+			Assert.True(Pump(() => (win = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.ToList().Select(r => r.Win).OfType<PortfolioWindow>().FirstOrDefault(w => !w.IsClosed))?.IsLoaded == true), "window opened");
+			var ribbon = (C1.Win.C1Ribbon.C1Ribbon)PRIRONOR.Tests.Depth.DepthTests.Get(win, "Ribbon");
+			ribbon.Minimized = false;
+			Func<string> site = () => MTSettings.CurrentSettingsWindow != null && PRIRONOR.Tests.Depth.DepthTests.Get(MTSettings.CurrentSettingsWindow, "CurrentPage") is PRIRONOR.SettingsUI.SettingsSourcesConfigure page
+				? (PRIRONOR.Tests.Depth.DepthTests.Get(page, "SelectedSite") as PRIRONOR.RScriptBase.SiteSettingsGeneric)?.ID : null;
+			try
+			{
+				win.Width = 500;
+				var data = (C1.Win.C1Ribbon.RibbonGroup)Field(win, "ribGroupData");
+				PRIRONOR.Tests.Ribbons.RibbonTests.Click(ribbon, PRIRONOR.Tests.Ribbons.RibbonTests.Paint(ribbon).folded.Single(f => f.group == data).rect);
+				var drop = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().SelectMany(f => f.Controls.Cast<System.Windows.Forms.Control>()).Single(c => c.GetType().Name == "RibbonGroupsDropDown");
+				PRIRONOR.Tests.Ribbons.RibbonTests.Click(drop, PRIRONOR.Tests.Ribbons.RibbonTests.Paint(drop).shown.Single(s => s.item == data).rect);
+				Assert.True(Pump(() => MTSettings.CurrentSettingsWindow?.IsHandleCreated == true && site() == "FEED"), "the grid's source: " + site());
+				win.Width = 3000;
+				var index = Field(win, "ribGroupIndexSource");
+				ribbon.SelectedTab = (C1.Win.C1Ribbon.RibbonTab)Field(win, "ribbonTabIndex");
+				PRIRONOR.Tests.Ribbons.RibbonTests.Click(ribbon, PRIRONOR.Tests.Ribbons.RibbonTests.Paint(ribbon).shown.Single(s => s.item == index).rect);
+				Assert.True(Pump(() => site() == "YAHOO"), "the index panel's source: " + site());
+			}
+			finally { MTSettings.CurrentSettingsWindow?.Close(); }
+		}
+
 		// the dashboard's Windows tab lists the open windows
 		[Fact]
 		public void DashboardWindowsTab_ListsTheOpenWindows()

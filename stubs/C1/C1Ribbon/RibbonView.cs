@@ -194,7 +194,8 @@ namespace C1.Win.C1Ribbon
                     if (cm.Items.Count == 0) { cb.DroppedDown = false; cm.Dispose(); }
                     else cm.Show(host, where);
                     break;
-                case RibbonGroup grp:          // its dialog launcher
+                case RibbonGroup grp:          // its dialog launcher (closing a group drop-down first, as a plain item does)
+                    if (host is RibbonGroupsDropDown) host.FindForm()?.Close();
                     grp.PerformDialogLauncherClick();
                     break;
                 case RibbonNumericBox nb:

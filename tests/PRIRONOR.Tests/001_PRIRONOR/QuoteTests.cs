@@ -794,8 +794,8 @@ namespace PRIRONOR.Tests.Quotes
 			finally { MTSettings.CurrentPortEditor?.Close(); }
 		}
 
-		// in a narrow window the Data group's launcher, in the group dropped down from its fold, opens the Sources settings on the grid's
-		// source; the Index Panel tab's Source launcher then on the index panel's
+		// in a narrow window the Data group's launcher, in the group dropped down from its fold, closes the drop-down and opens the Sources
+		// settings on the grid's source; the Index Panel tab's Source launcher then on the index panel's
 		[Fact]
 		public void DataAndIndexSourceLaunchersClicked_OpenTheSourcesOnTheirSources()
 		{
@@ -816,6 +816,7 @@ namespace PRIRONOR.Tests.Quotes
 				PRIRONOR.Tests.Ribbons.RibbonTests.Click(ribbon, PRIRONOR.Tests.Ribbons.RibbonTests.Paint(ribbon).folded.Single(f => f.group == data).rect);
 				var drop = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().SelectMany(f => f.Controls.Cast<System.Windows.Forms.Control>()).Single(c => c.GetType().Name == "RibbonGroupsDropDown");
 				PRIRONOR.Tests.Ribbons.RibbonTests.Click(drop, PRIRONOR.Tests.Ribbons.RibbonTests.Paint(drop).shown.Single(s => s.item == data).rect);
+				Assert.True(drop.IsDisposed, "the drop-down closed");
 				Assert.True(Pump(() => MTSettings.CurrentSettingsWindow?.IsHandleCreated == true && site() == "FEED"), "the grid's source: " + site());
 				win.Width = 3000;
 				var index = Field(win, "ribGroupIndexSource");

@@ -214,6 +214,7 @@ namespace PRIRONOR
             this.ribNumPriceInc.Label = "Inc";
             this.ribNumPriceInc.Name = "ribNumPriceInc";
             this.ribNumPriceInc.ValueChanged += new System.EventHandler(this.ribNumPriceInc_ValueChanged);
+            this.ribNumPriceInc.UpDownClick += new MTRibNumericEdit.UpDownClickHandler(this.ribNumPriceInc_UpDownClick);
             this.ribbonToolBar4.Items.Add(this.ribCBShowVolume);
             this.ribbonToolBar4.Items.Add(this.ribbonSeparator2);
             this.ribbonToolBar4.Items.Add(this.ribCBCursorPL);

@@ -18,12 +18,13 @@ namespace C1.Win.C1Ribbon
         public string Name { get; set; } = "";
         public virtual string Text { get => text; set { if (text == value) return; text = value ?? ""; OnTextChanged(EventArgs.Empty); Repaint(); } }
 
-        /// <summary>Redraws the ribbon or status bar the item sits on.</summary>
+        /// <summary>Redraws the ribbon or status bar the item sits on, and the group drop-down its text box is typed in.</summary>
         internal void Repaint()
         {
             object o = Owner;
             while (o is RibbonItem ri) o = ri.Owner;
             (o as System.Windows.Forms.Control)?.Invalidate();
+            (this as RibbonEditItem)?.TextBox.Parent?.Invalidate();
         }
         public Image SmallImage { get; set; }
         public Image LargeImage { get; set; }
@@ -439,7 +440,8 @@ namespace C1.Win.C1Ribbon
         internal void Place(Control host, Rectangle r)
         {
             int label = Label.Length > 0 ? TextRenderer.MeasureText(Label + " ", host.Font).Width : 0;
-            TextBox.Bounds = new Rectangle(r.X + label, r.Y, Math.Max(r.Width - label, TextAreaWidth), r.Height);
+            int right = this is RibbonNumericBox ? RibbonView.SpinArrow(r, 1).Left : int.MaxValue;   // a number box's arrows stay uncovered
+            TextBox.Bounds = new Rectangle(r.X + label, r.Y, Math.Min(Math.Max(r.Width - label, TextAreaWidth), right - r.X - label), r.Height);
         }
 
         void Commit() { if (Text != committed) OnChangeCommitted(EventArgs.Empty); }
@@ -525,23 +527,39 @@ namespace C1.Win.C1Ribbon
         decimal value;
 
         public decimal Minimum { get; set; }
-        public decimal Maximum { get; set; } = 100;
+        /// <summary>Unbounded (as far as a whole number goes) unless given: the trade quantity boxes give none.</summary>
+        public decimal Maximum { get; set; } = int.MaxValue;
         public decimal Increment { get; set; } = 1;
         public int DecimalPlaces { get; set; }
         public string Format { get; set; } = "";
         public bool ThousandsSeparator { get; set; }
 
+        /// <summary>Setting it shows it as its text; the value set again while the text shows another number (a typed one) is set again.</summary>
         public decimal Value
         {
             get => value;
             set
             {
                 value = Math.Max(Minimum, Math.Min(Maximum, value));
-                if (this.value == value) return;
+                if (this.value == value && !(Typed(out decimal shown) && shown != value)) return;
                 this.value = value;
-                base.Text = value.ToString(string.IsNullOrEmpty(Format) ? "F" + DecimalPlaces : Format, CultureInfo.CurrentCulture);
+                base.Text = Shown(value);
                 OnValueChanged(EventArgs.Empty);
             }
+        }
+
+        /// <summary>The value as the box shows it: by Format, else with DecimalPlaces decimals where given, else as it is.</summary>
+        string Shown(decimal v) => v.ToString(Format.Length > 0 ? Format : DecimalPlaces > 0 ? "F" + DecimalPlaces : "", CultureInfo.CurrentCulture);
+
+        /// <summary>The number the text shows (false when it shows none).</summary>
+        bool Typed(out decimal number) => decimal.TryParse(Text, NumberStyles.Number, CultureInfo.CurrentCulture, out number);
+
+        /// <summary>A typed number becomes the value (kept between Minimum and Maximum); other text shows the value again.</summary>
+        protected internal override void OnChangeCommitted(EventArgs e)
+        {
+            if (Typed(out decimal typed)) Value = typed;
+            else base.Text = Shown(value);
+            base.OnChangeCommitted(e);
         }
 
         public event EventHandler ValueChanged;

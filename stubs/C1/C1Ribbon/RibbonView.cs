@@ -30,7 +30,8 @@ namespace C1.Win.C1Ribbon
                 }
                 string t = Caption(i);
                 int w = Math.Max(i is RibbonSeparator ? 4 : 16, (int)g.MeasureString(t, font).Width + 8);
-                if (i is RibbonTextBox tx) w = Math.Max(w, (tx.Label.Length > 0 ? (int)g.MeasureString(tx.Label + " ", font).Width : 0) + tx.TextAreaWidth);
+                if (i is RibbonTextBox || i is RibbonNumericBox) { var tx = (RibbonEditItem)i; w = Math.Max(w, (tx.Label.Length > 0 ? (int)g.MeasureString(tx.Label + " ", font).Width : 0) + Math.Max(tx.TextAreaWidth, i is RibbonNumericBox ? NumberWidth : 0)); }
+                if (i is RibbonNumericBox) w += 2 * SpinWidth;   // its up and down arrows
                 if (x + w > right && x > wrapLeft && wrapLeft >= 0) { x = wrapLeft; y += height + 2; }
                 else if (x + w > right && x > 0) break;
                 l.Add((i, new Rectangle(x, y, w, height)));
@@ -38,6 +39,12 @@ namespace C1.Win.C1Ribbon
             }
             return l;
         }
+
+        /// <summary>A number box's arrows' width each, and its text area's width where it gives none.</summary>
+        const int SpinWidth = 12, NumberWidth = 40;
+
+        /// <summary>The place of a number box's up arrow (delta 1) or down arrow (-1), side by side at the right of its place.</summary>
+        internal static Rectangle SpinArrow(Rectangle r, int delta) => new Rectangle(r.Right - (delta > 0 ? 2 : 1) * SpinWidth, r.Y, SpinWidth, r.Height);
 
         /// <summary>An item's text; an item of the config toolbar without text shows its tooltip.</summary>
         internal static string Caption(RibbonItem i)
@@ -64,7 +71,11 @@ namespace C1.Win.C1Ribbon
                 if (pressed) using (var b = new SolidBrush(SystemColors.ControlDark)) g.FillRectangle(b, r);
                 using (var b = new SolidBrush(i.Enabled ? (i.ForeColor.IsEmpty ? fore : i.ForeColor) : SystemColors.GrayText))
                 using (var sf = new StringFormat { LineAlignment = StringAlignment.Center, Trimming = StringTrimming.EllipsisCharacter, FormatFlags = StringFormatFlags.NoWrap })
-                    g.DrawString(Caption(i).Replace("&&", "&"), i.Font ?? font, b, r, sf);   // "&&" is the escape of a shown '&'
+                {
+                    bool spin = i is RibbonNumericBox;
+                    g.DrawString(Caption(i).Replace("&&", "&"), i.Font ?? font, b, spin ? Rectangle.FromLTRB(r.Left, r.Top, SpinArrow(r, 1).Left, r.Bottom) : r, sf);   // "&&" is the escape of a shown '&'
+                    if (spin) { g.DrawString("\u25B4", font, b, SpinArrow(r, 1), sf); g.DrawString("\u25BE", font, b, SpinArrow(r, -1), sf); }
+                }
             }
         }
 
@@ -152,7 +163,7 @@ namespace C1.Win.C1Ribbon
         }
 
         /// <summary>What a click at a point of a host showing these items and folded groups does: a folded group drops down, a
-        /// text box takes typing, another item is clicked. Gives the item or group clicked (null when none).</summary>
+        /// text box or number box takes typing (a number box's arrows step it), another item is clicked. Gives the item or group clicked (null when none).</summary>
         internal static RibbonItem ClickAt(Control host, Point p, List<(RibbonItem item, Rectangle rect)> shown, List<(RibbonGroup group, Rectangle rect)> folded)
         {
             foreach (var (grp, r) in folded)
@@ -160,7 +171,8 @@ namespace C1.Win.C1Ribbon
             foreach (var (item, r) in shown)
                 if (r.Contains(p))
                 {
-                    if (item is RibbonTextBox tb && tb.Enabled && !tb.ReadOnly) tb.Edit(host, r);
+                    if (item is RibbonNumericBox nb && nb.Enabled && p.X >= SpinArrow(r, 1).Left) { if (SpinArrow(r, 1).Contains(p)) nb.SpinUp(); else nb.SpinDown(); host.Invalidate(); }
+                    else if ((item is RibbonTextBox || item is RibbonNumericBox) && item.Enabled && !((RibbonEditItem)item).ReadOnly) ((RibbonEditItem)item).Edit(host, r);
                     else if (item is RibbonSplitButton sb && sb.Enabled && p.X < r.Right - 16)   // its button (closing a group drop-down first, as a picked entry does); the arrow drops its list
                     { if (host is RibbonGroupsDropDown) host.FindForm()?.Close(); sb.PerformClick(); host.Invalidate(); }
                     else Click(host, item, new Point(r.Left, r.Bottom));

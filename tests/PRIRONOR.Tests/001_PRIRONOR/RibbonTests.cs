@@ -264,6 +264,42 @@ namespace PRIRONOR.Tests.Ribbons
 			finally { risk.Invoke((Action)risk.Close); }
 		}
 
+		/// <summary>A DOM shown wide, its ribbon on the tab of the item named: the ribbon, the item and its place on it.</summary>
+		(C1Ribbon ribbon, RibbonNumericBox box, Rectangle rect) DomBox(string name)
+		{
+			var layout = new MTLayoutDOM { Symbol = new MTSymbol("AAPL") };
+			var w = new DOMWindow(layout) { LayoutParams = layout, Width = 3000 }; wins.Add(w);
+			w.Show();
+			Assert.True(SignedIn.Pump(() => w.IsLoaded), "DOM loaded");
+			var ribbon = (C1Ribbon)Get(w, "Ribbon");
+			var box = (RibbonNumericBox)Get(w, name);
+			ribbon.Minimized = false;
+			ribbon.SelectedTab = box.Tab;
+			return (ribbon, box, Paint(ribbon).shown.Single(s => s.item == box).rect);
+		}
+
+		static void ClickAt(Control host, int x, Rectangle r) =>
+			Call(host, typeof(Control), "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, x, r.Top + 4, 0));
+
+		// the DOM's Inc arrows step its increment ladder (custom increments allowed): up from 0.01 goes 0.02, 0.03, the
+		// down arrow comes back, as the Down key does while typing in it; the ladder takes each increment
+		[Fact]
+		public void Dom_IncArrowsClicked_StepTheIncrementLadder()
+		{
+			var (ribbon, inc, r) = DomBox("ribNumPriceInc");
+			inc.Value = 0.01m;
+			var seen = new List<decimal>();
+			foreach (int delta in new[] { 1, 1, -1 })
+			{
+				ClickAt(ribbon, r.Right - (delta > 0 ? 18 : 6), r);   // the up arrow, or the down arrow at the right end
+				seen.Add(((DOMWindow)ribbon.FindForm()).PriceInc);
+			}
+			ClickAt(ribbon, r.Left + 30, r);   // its text area opens for typing
+			Call(inc.TextBox, typeof(Control), "OnKeyDown", new KeyEventArgs(Keys.Down));
+			seen.Add(((DOMWindow)ribbon.FindForm()).PriceInc);
+			Assert.Equal(new[] { 0.02m, 0.03m, 0.02m, 0.01m }, seen);
+		}
+
 		// moving the mouse over a DOM whose ladder columns are not made yet throws nothing
 		[Fact]
 		public void FreshDom_MouseMovedOverItsLadder_ThrowsNothing()

@@ -13,7 +13,8 @@ namespace PRIRONOR.Trading
     /// <summary>
     /// The quantity tabs of a trade window: one tab per quantity step (the account's quantity
     /// spins) and a position tab holding the current position's size and price paid. A click on a
-    /// tab makes its quantity the CurrentValue and raises ValueChanged; the tab equal to the
+    /// tab makes its quantity the CurrentValue; a new CurrentValue (a tab's, or one set by the
+    /// window, as its ribbon's quantity box does) raises ValueChanged; the tab equal to the
     /// current value is shown selected.
     /// </summary>
     public class TradeQTYTabs : UserControl
@@ -66,6 +67,7 @@ namespace PRIRONOR.Trading
                 if (_currentValue == value) return;
                 _currentValue = value;
                 UpdateTabs(false);
+                ValueChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 

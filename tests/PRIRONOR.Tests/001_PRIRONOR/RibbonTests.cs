@@ -300,6 +300,20 @@ namespace PRIRONOR.Tests.Ribbons
 			Assert.Equal(new[] { 0.02m, 0.03m, 0.02m, 0.01m }, seen);
 		}
 
+		// the DOM's quantity box takes a typed 250 (Enter), the quantity orders go for; "abc" then leaves it at 250
+		[Fact]
+		public void Dom_QuantityTyped_IsTheOrderQuantity()
+		{
+			var (ribbon, qty, r) = DomBox("ribTradeQty");
+			foreach (string typed in new[] { "250", "abc" })
+			{
+				Click(ribbon, new Rectangle(r.Left, r.Top, 40, r.Height));   // its text area opens for typing
+				qty.TextBox.Text = typed;
+				Call(qty.TextBox, typeof(Control), "OnKeyDown", new KeyEventArgs(Keys.Enter));
+			}
+			Assert.Equal((250m, "250", 250d), (qty.Value, qty.Text, (double)Get(ribbon.FindForm(), "TheQty")));
+		}
+
 		// moving the mouse over a DOM whose ladder columns are not made yet throws nothing
 		[Fact]
 		public void FreshDom_MouseMovedOverItsLadder_ThrowsNothing()

@@ -209,9 +209,6 @@ namespace C1.Win.C1Ribbon
                 case RibbonGroup grp:          // its dialog launcher
                     grp.PerformDialogLauncherClick();
                     break;
-                case RibbonNumericBox nb:
-                    nb.SpinUp();
-                    break;
                 case RibbonMenu m:
                     m.DroppedDown = true;       // its owner may fill the list now (DropDown)
                     var menu = new ContextMenuStrip();

@@ -338,6 +338,7 @@ namespace PRIRONOR
             this.TradeSizeIt = new Label();
             this.labelTradeNotice = new LinkLabel();
             this.ChartTimer = new System.Windows.Forms.Timer(this.components);
+            this.VisIndTimer = new System.Windows.Forms.Timer(this.components);
             ((System.ComponentModel.ISupportInitialize)(this.Ribbon)).BeginInit();
             this.panelMain.SuspendLayout();
             this.SuspendLayout();
@@ -404,6 +405,7 @@ namespace PRIRONOR
             this.ribVbPLevels.Name = "ribVbPLevels";
             this.ribVbPLevels.Label = "Levels";
             this.ribGroupChartType.Items.Add(this.ribVbPLevels);
+            this.ribVbPLevels.ValueChanged += new System.EventHandler(this.RibVbPLevels_ValueChanged);
             this.ribVbPLevels.GotFocus += new System.EventHandler(this.ribItem_GotFocus);
             this.ribVbPLevels.LostFocus += new System.EventHandler(this.ribItem_LostFocus);
             this.ribPFCombine.Name = "ribPFCombine";
@@ -883,6 +885,7 @@ namespace PRIRONOR
             this.txtFixed.BorderStyle = BorderStyle.FixedSingle;
             this.txtFixed.KeyPress += new KeyPressEventHandler(this.txtFixed_KeyPress);
             this.txtFixed.TextChanged += new EventHandler(this.txtFixed_TextChanged);
+            this.txtFixed.LostFocus += new EventHandler(this.TxtFixed_LostFocus);
 
             // measuring labels: never shown, they carry the chart and capsule fonts
             this.SizeIt.Name = "SizeIt";
@@ -896,6 +899,9 @@ namespace PRIRONOR
 
             this.ChartTimer.Interval = 1000;
             this.ChartTimer.Tick += new EventHandler(this.ChartTimer_Tick);
+            this.VisIndTimer.Enabled = true;
+            this.VisIndTimer.Interval = 500;
+            this.VisIndTimer.Tick += new EventHandler(this.VisIndTimer_Tick);
 
             this.panelMain.Controls.Add(this.txtFixed);
             this.panelMain.Controls.Add(this.MainContainer);
@@ -906,8 +912,10 @@ namespace PRIRONOR
             this.panelMain.Controls.Add(this.SizeIt);
             this.panelMain.Controls.Add(this.TradeSizeIt);
 
+            this.KeyPreview = true;
             this.Name = "ChartWindow";
             this.Text = "Chart";
+            this.KeyDown += new KeyEventHandler(this.ChartWindow_KeyDown);
             ((System.ComponentModel.ISupportInitialize)(this.Ribbon)).EndInit();
             this.panelMain.ResumeLayout(false);
             this.ResumeLayout(false);

@@ -342,6 +342,7 @@ namespace PRIRONOR
         internal MTDelayedAction _delayedActionShowPriceTooltip;
         internal MTDelayedAction DelayedActionCheckCalcs = new MTDelayedAction(300, "CHART: CheckPositionCalcs");
         internal System.Windows.Forms.Timer ChartTimer;
+        internal System.Windows.Forms.Timer VisIndTimer;
         internal bool VisIndTimerRunning;
         internal long lastRepaint;
         internal int _inImageCaptureCount;

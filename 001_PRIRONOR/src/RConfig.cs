@@ -327,8 +327,8 @@ namespace PRIRONOR
 		public bool CHART_WheelScrolls = true;
 		[DefaultValue(false)]
 		public bool CHART_WheelOnAxis = false;
-		[DefaultValue(1)]
-		public int CHART_AutoScrollToLatest = 1;
+		[DefaultValue(30)]
+		public int CHART_AutoScrollToLatest = 30;
 		[DefaultValue(false)]
 		public bool CHART_IncludeOddLots = false;
 		[DefaultValue(false)]

@@ -754,21 +754,86 @@ namespace PRIRONOR.Tests.Charts
 			finally { host.Close(); }
 		}
 
+		/// <summary>The Text tool's box, opened by a click on the chart.</summary>
+		static TextBox TextBoxOpenedByAClick(ChartWindow w)
+		{
+			var r = w.Charts[0].TheChart.Chart.AdjustedChartRect;
+			var at = new System.Drawing.Point(r.Left + 60, r.Top + 60);
+			Cursor.Position = w.Charts[0].TheChart.PointToScreen(at); // the box opens where the mouse was pressed
+			DrawWithMouse(w, DrawType.Text, at, at);
+			return (TextBox)typeof(ChartWindow).GetField("txtFixed", SignedIn.Any).GetValue(w);
+		}
+
 		// a click with the Text tool opens the box its words are typed in, and Return places a text drawing that holds them in a box of their size
 		[Fact]
 		public void TextDrawing_PlacedByAClick_ShowsItsWords()
 		{
 			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
-			var r = w.Charts[0].TheChart.Chart.AdjustedChartRect;
-			var at = new System.Drawing.Point(r.Left + 60, r.Top + 60);
-			Cursor.Position = w.Charts[0].TheChart.PointToScreen(at); // the box opens where the mouse was pressed
-			DrawWithMouse(w, DrawType.Text, at, at);
-			var box = (TextBox)typeof(ChartWindow).GetField("txtFixed", SignedIn.Any).GetValue(w);
+			var box = TextBoxOpenedByAClick(w);
 			box.Text = "Hi there"; // typed, then Return places it
 			typeof(Control).GetMethod("OnKeyPress", SignedIn.Any).Invoke(box, new object[] { new KeyPressEventArgs('\r') });
 			var text = w.Charts[0].ChartDrawItems.Last();
 			Assert.Equal("Hi there", text.Text);
 			Assert.True(text.PixelCoord[1].X - text.PixelCoord[0].X > 10 && text.PixelCoord[1].Y - text.PixelCoord[0].Y > 5, $"{text.PixelCoord[0]} {text.PixelCoord[1]}");
+		}
+
+		// words typed in the Text tool's box become a text drawing when the box loses the focus, as to a click elsewhere
+		[Fact]
+		public void TextDrawing_BoxLosingTheFocus_PlacesItsWords()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			var box = TextBoxOpenedByAClick(w);
+			box.Text = "Hi1";
+			typeof(Control).GetMethod("OnLostFocus", SignedIn.Any).Invoke(box, new object[] { EventArgs.Empty });
+			Assert.False(box.Visible);
+			Assert.Equal("Hi1", w.Charts[0].ChartDrawItems.Last().Text);
+		}
+
+		// a chart scrolled back is left there while in use, and comes back to its latest bar once left alone for the setting's 30 seconds
+		[Fact]
+		public void ChartScrolledBack_ComesBackToItsLatestBar_AfterThirtyIdleSeconds()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			var idle = typeof(ChartWindow).GetField("LastKeyboardOrMouseAction_ForAutoScroll", SignedIn.Any);
+			double min = 0, max = 0;
+			w.Charts.GetWholeRange(ref min, ref max, (ChartAxisParams)typeof(ChartWindow).GetField("AxisParams", SignedIn.Any).GetValue(w));
+			double back = max - 10;
+			w.Charts.ChartXMin = back - 10;
+			w.Charts.ChartXMax = back;
+			idle.SetValue(w, MTUtil.UtcNowSynced.AddSeconds(-10));
+			SignedIn.Pump(() => false, 1500);
+			Assert.Equal(back, w.Charts.ChartXMax);
+			idle.SetValue(w, MTUtil.UtcNowSynced.AddSeconds(-31));
+			Assert.True(SignedIn.Pump(() => w.Charts.ChartXMax == max), w.Charts.ChartXMax + " of " + max);
+			Assert.Equal(max - 10, w.Charts.ChartXMin);
+		}
+
+		// a key pressed on the chart counts as its use, so the chart's idle time before it comes back to its latest bar starts again
+		[Fact]
+		public void KeyPressedOnTheChart_StartsItsIdleTimeAgain()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			var idle = typeof(ChartWindow).GetField("LastKeyboardOrMouseAction_ForAutoScroll", SignedIn.Any);
+			idle.SetValue(w, MTUtil.UtcNowSynced.AddSeconds(-60));
+			var chart = w.Charts[0].TheChart;
+			typeof(Control).GetMethod("WndProc", SignedIn.Any).Invoke(chart, new object[] { Message.Create(chart.Handle, 0x100, (IntPtr)Keys.ShiftKey, IntPtr.Zero) }); // WM_KEYDOWN
+			Assert.InRange((DateTime)idle.GetValue(w), MTUtil.UtcNowSynced.AddSeconds(-5), MTUtil.UtcNowSynced);
+		}
+
+		// a VbP Candles chart stepped to another number of levels in the ribbon's Levels box is loaded again with that many levels
+		[Fact]
+		public void RibbonVbPLevels_StepReloadsTheChartWithThatManyLevels()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			Call(w, "PopulateRibChartTypes");
+			var list = (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField("ribChartType", SignedIn.Any).GetValue(w);
+			list.Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => Equals(b.Tag, MTChartType.VbP_Candles)).PerformClick();
+			Assert.True(SignedIn.Pump(() => w.ChartData.ChartType == MTChartType.VbP_Candles), "VbP Candles");
+			var levels = (MTRibNumericEdit)typeof(ChartWindow).GetField("ribVbPLevels", SignedIn.Any).GetValue(w);
+			levels.SpinUp();
+			Assert.NotEqual(24, levels.Value);
+			Assert.True(SignedIn.Pump(() => w.ChartData.VbPLevels == levels.Value), w.ChartData.VbPLevels + " levels, the box " + levels.Value);
+			Assert.Equal(levels.Value, w.ChartVbPLevels);
 		}
 
 		// a triangle drawn with the mouse has its third corner where the mouse code puts it (at the second's time, the first's price), not at the chart's corner

@@ -562,17 +562,23 @@ namespace PRIRONOR
         /// <summary>
         /// With the layout applied, the grids get the view's columns (and the saved font size);
         /// the setters that rebuild them wait until the window is loaded. Trading restored on
-        /// before the load (which only set its flag) now builds the ticket and its order.
+        /// before the load (which only set its flag) now builds the ticket and its order. A layout
+        /// without highlighting gets the default one, and the Display group's menus are filled.
         /// </summary>
         protected override void OnLayoutLoaded()
         {
             base.OnLayoutLoaded();
             if (IsClosed) return;
             if (TradingEnabled) SetTradingEnabled(true, true);
+            ValidateHighlightSettings();
             PopulateColumns();
             if (FontSizeIncrease != 0) GridFontChange(0, true);
             RedrawDepth();
             UIPost(PopulateSources);
+            UIPost(PopulateColors);
+            UIPost(PopulatePanelsList);
+            UIPost(PopulateColumnList);
+            UIPost(PopulateRibOptions);
         }
 
         /// <summary>

@@ -245,7 +245,7 @@ namespace PRIRONOR {
 					if (allColumns[g].ColumnID == "SEPARATOR") break;
 					var tb = new RibbonToggleButton {
 						Name = allColumns[g].ColumnID,
-						Text = allColumns[g].FullName.Replace("Bid", "").Trim(),
+						Text = allColumns[g].FullName.Replace("Bid ", "").Trim(),
 						Tag = allColumns[g],
 						SelectableInListItem = true,
 						CanDepress = true

@@ -129,6 +129,34 @@ namespace PRIRONOR.Tests.Depth
 			finally { w.Invoke((Action)w.Close); }
 		}
 
+		// a Level II opened from a new layout, View tab, Display group: Colors lists the Level II schemes (the current one ticked)
+		// and Show Grid Lines, Panels its panels, Columns the bid-side columns (MMID unticked hides both sides), Options its six
+		// toggles; the layout holds no highlighting, so the window gets the default one
+		[Fact]
+		public void LevelII_FromANewLayout_FillsItsDisplayMenus_AndGetsTheDefaultHighlighting()
+		{
+			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("AAPL"), Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
+			SharedUIThread.Share();
+			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
+			LevelIIWindow w = null;
+			Func<string, C1.Win.C1Ribbon.RibbonMenu> menu = n => (C1.Win.C1Ribbon.RibbonMenu)Get(w, n);
+			Func<string, string[]> items = n => (string[])w.Invoke((Func<string[]>)(() => { menu(n).DroppedDown = true;
+				return menu(n).Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Select(b => b.Text + (b.Pressed ? "*" : "")).ToArray(); }));
+			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true && items("ribMenuOptions").Length > 0, 20000), "Display menus");
+			try
+			{
+				Assert.Equal(("Level II Standard*", "Show Grid Lines*"), (items("ribColors").First(), items("ribColors").Last()));
+				Assert.Equal(("Level I Quote*", "Depth Graph*"), (items("ribMenuPanels")[1], items("ribMenuPanels")[4]));
+				Assert.Equal(new[] { "Hide Odd Lots", "Round to Lot Size", "Show Open Orders*", "Show LULD*", "Show Display Size*", "Hide Ext. Hours NYSE" }, items("ribMenuOptions"));
+				Assert.Equal(new[] { "Market Maker*", "Bid*", "Size*", "Orders", "Time", "Volume $", "Tick" }, items("ribMenuColumns"));
+				var grid = (C1.Win.C1FlexGrid.C1FlexGrid)Get(w, "Grid");
+				w.Invoke((Action)(() => menu("ribMenuColumns").Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().First(b => b.Name == "BIDMMID").PerformClick()));
+				Assert.Equal((false, false), ((bool, bool))w.Invoke((Func<(bool, bool)>)(() => (grid.Cols["BIDMMID"].Visible, grid.Cols["ASKMMID"].Visible))));
+				Assert.Equal(DataHighlightType.HighLow | DataHighlightType.High_DateTime | DataHighlightType.High_Last | DataHighlightType.High_Solid | DataHighlightType.Block_Solid, w.HighlightType);
+			}
+			finally { w.Invoke((Action)w.Close); }
+		}
+
 		// the depth chart: cumulative bid size/value to the left of the mid, ask to the right
 		[Fact]
 		public void DepthChart_CurvesAreCumulativeSums()

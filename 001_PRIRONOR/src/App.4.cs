@@ -793,8 +793,8 @@ namespace PRIRONOR
                                             + "Volume{BackColor:235, 235, 250;ForeColor:Black;}\tGenPrice{BackColor:White;ForeColor:Black;}\tCurrentPrice{BackColor:Gold;ForeColor:Black;}\tCurrentPosPrice{BackColor:Orange;ForeColor:Black;}\t" });
                                     // the level II windows' scheme (LevelIIWindow's default ID), one style per price level as SetColorScheme walks them
                                     defaultSchemes.Schemes.Add(new ColorScheme() { ID = "LIIDEFAULT", Name = "Level II Standard", Type = ColorSchemeType.LevelII,
-                                        GridStyles = new ColorScheme().GridStyles + "Level0{BackColor:Yellow;ForeColor:Black;}\tLevel1{BackColor:LimeGreen;ForeColor:Black;}\tLevel2{BackColor:Pink;ForeColor:Black;}\t"
-                                            + "Level3{BackColor:SkyBlue;ForeColor:Black;}\tLevel4{BackColor:Orange;ForeColor:Black;}\t" });
+                                        GridStyles = new ColorScheme().GridStyles + "Level0{BackColor:Yellow;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel1{BackColor:LimeGreen;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel2{BackColor:Pink;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\t"
+                                            + "Level3{BackColor:SkyBlue;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel4{BackColor:Orange;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\t" });
                                     _colorSchemesConfig = defaultSchemes;
                                 }
                             }

@@ -990,6 +990,7 @@ namespace C1.Win.C1FlexGrid
                 content = new Rectangle(rc.X + indent, rc.Y, Math.Max(0, rc.Width - indent), rc.Height);
             }
             st.Render(g, content, text, img, DrawCellFlags.All);
+            if (st.Border.Style == BorderStyleEnum.None)    // a style with a border draws its own lines (none at width 0)
             using (var p = new Pen(fix ? SystemColors.ControlDark : SystemColors.ControlLight))
             {
                 g.DrawLine(p, rc.Right - 1, rc.Top, rc.Right - 1, rc.Bottom - 1);

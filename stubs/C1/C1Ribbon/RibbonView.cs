@@ -84,7 +84,7 @@ namespace C1.Win.C1Ribbon
         /// first; other items are clicked.</summary>
         internal static ToolStripMenuItem MenuEntry(RibbonItem item)
         {
-            var mi = new ToolStripMenuItem(item is RibbonMenu ? item.Text : Caption(item)) { Enabled = item.Enabled };
+            var mi = new ToolStripMenuItem(item is RibbonMenu ? item.Text : Caption(item)) { Enabled = item.Enabled, Checked = item is RibbonToggleButton t && t.Pressed };
             if (item is RibbonMenu m)
             {
                 mi.DropDownOpening += (s, e) =>

@@ -130,8 +130,8 @@ namespace PRIRONOR.Tests.Depth
 		}
 
 		// a Level II opened from a new layout, View tab, Display group: Colors lists the Level II schemes (the current one ticked)
-		// and Show Grid Lines, Panels its panels, Columns the bid-side columns (MMID unticked hides both sides), Options its six
-		// toggles; the layout holds no highlighting, so the window gets the default one
+		// and Show Grid Lines (which takes the book rows' lines off), Panels its panels, Columns the bid-side columns (MMID
+		// unticked hides both sides), Options its six toggles; the layout holds no highlighting, so the window gets the default one
 		[Fact]
 		public void LevelII_FromANewLayout_FillsItsDisplayMenus_AndGetsTheDefaultHighlighting()
 		{
@@ -140,12 +140,17 @@ namespace PRIRONOR.Tests.Depth
 			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
 			LevelIIWindow w = null;
 			Func<string, C1.Win.C1Ribbon.RibbonMenu> menu = n => (C1.Win.C1Ribbon.RibbonMenu)Get(w, n);
-			Func<string, string[]> items = n => (string[])w.Invoke((Func<string[]>)(() => { menu(n).DroppedDown = true;
+			Func<string, string[]> items = n => (string[])w.Invoke((Func<string[]>)(() => { menu(n).DroppedDown = true;   // as it drops down, a ticked entry marked *
 				return menu(n).Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Select(b => b.Text + (b.Pressed ? "*" : "")).ToArray(); }));
 			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true && items("ribMenuOptions").Length > 0, 20000), "Display menus");
 			try
 			{
 				Assert.Equal(("Level II Standard*", "Show Grid Lines*"), (items("ribColors").First(), items("ribColors").Last()));
+				Func<int> lines = () => (int)w.Invoke((Func<int>)(() => { var b = ((C1.Win.C1FlexGrid.C1FlexGrid)Get(w, "Grid")).Styles["Level0"].Border;   // the book rows' lines
+					return b.Style == C1.Win.C1FlexGrid.BorderStyleEnum.None ? 0 : b.Width; }));
+				Assert.Equal(1, lines());
+				w.Invoke((Action)(() => menu("ribColors").Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Last().PerformClick()));   // Show Grid Lines
+				Assert.Equal(0, lines());
 				Assert.Equal(("Level I Quote*", "Depth Graph*"), (items("ribMenuPanels")[1], items("ribMenuPanels")[4]));
 				Assert.Equal(new[] { "Hide Odd Lots", "Round to Lot Size", "Show Open Orders*", "Show LULD*", "Show Display Size*", "Hide Ext. Hours NYSE" }, items("ribMenuOptions"));
 				Assert.Equal(new[] { "Market Maker*", "Bid*", "Size*", "Orders", "Time", "Volume $", "Tick" }, items("ribMenuColumns"));

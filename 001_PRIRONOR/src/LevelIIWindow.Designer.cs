@@ -355,8 +355,8 @@ namespace PRIRONOR
             this.SourceName.Name = "SourceName";
             this.SourceName.TextAlign = ContentAlignment.MiddleCenter;
             //
-            // splitLevel1: last, change, volume, position quantity, VWAP on the left; high/low,
-            // open, previous close, position paid, exchange on the right
+            // splitLevel1: last, change, open, position quantity, VWAP on the left; previous close,
+            // volume, high/low, position paid, exchange on the right
             //
             this.splitLevel1.Dock = DockStyle.Top;
             this.splitLevel1.Height = 80;
@@ -364,12 +364,12 @@ namespace PRIRONOR
             this.splitLevel1.Name = "splitLevel1";
             AddL1Row(this.splitLevel1.Panel1, this.labelLast, "labelLast", "Last", this.labelValLast, "labelValLast", 0);
             AddL1Row(this.splitLevel1.Panel1, this.labelChange, "labelChange", "Chg", this.labelValChange, "labelValChange", 15);
-            AddL1Row(this.splitLevel1.Panel1, this.labelVolume, "labelVolume", "Vol", this.labelValVolume, "labelValVolume", 30);
+            AddL1Row(this.splitLevel1.Panel1, this.labelOpen, "labelOpen", "Open", this.labelValOpen, "labelValOpen", 30);
             AddL1Row(this.splitLevel1.Panel1, this.labelPosQTY, "labelPosQTY", "Pos", this.labelValPosQTY, "labelValPosQTY", 45);
             AddL1Row(this.splitLevel1.Panel1, this.labelVWAP, "labelVWAP", "VWAP", this.labelValVWAP, "labelValVWAP", 60);
-            AddL1Row(this.splitLevel1.Panel2, this.labelHighLow, "labelHighLow", "Hi/Lo", this.labelValHighLow, "labelValHighLow", 0);
-            AddL1Row(this.splitLevel1.Panel2, this.labelOpen, "labelOpen", "Open", this.labelValOpen, "labelValOpen", 15);
-            AddL1Row(this.splitLevel1.Panel2, this.labelPrevClose, "labelPrevClose", "Close", this.labelValPrevClose, "labelValPrevClose", 30);
+            AddL1Row(this.splitLevel1.Panel2, this.labelPrevClose, "labelPrevClose", "Close", this.labelValPrevClose, "labelValPrevClose", 0);
+            AddL1Row(this.splitLevel1.Panel2, this.labelVolume, "labelVolume", "Vol", this.labelValVolume, "labelValVolume", 15);
+            AddL1Row(this.splitLevel1.Panel2, this.labelHighLow, "labelHighLow", "Hi/Lo", this.labelValHighLow, "labelValHighLow", 30);
             AddL1Row(this.splitLevel1.Panel2, this.labelPosPAID, "labelPosPAID", "Paid", this.labelValPosPAID, "labelValPosPAID", 45);
             AddL1Row(this.splitLevel1.Panel2, this.labelExch, "labelExch", "Exch", this.labelValExch, "labelValExch", 60);
             this.labelValLast.DoubleClick += new System.EventHandler(this.labelLast_DoubleClick);

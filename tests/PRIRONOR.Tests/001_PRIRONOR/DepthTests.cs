@@ -162,6 +162,31 @@ namespace PRIRONOR.Tests.Depth
 			finally { w.Invoke((Action)w.Close); }
 		}
 
+		// Options' Hide Odd Lots on leaves the book's rows under a round lot out, off brings them back
+		[Fact]
+		public void LevelII_HideOddLots_HidesRowsUnderARoundLot_AndOffShowsThemAgain()
+		{
+			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("AAPL"), Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
+			SharedUIThread.Share();
+			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
+			LevelIIWindow w = null;
+			Func<C1.Win.C1Ribbon.RibbonToggleButton> hide = () => (C1.Win.C1Ribbon.RibbonToggleButton)w.Invoke((Func<object>)(() => { var m = (C1.Win.C1Ribbon.RibbonMenu)Get(w, "ribMenuOptions"); m.DroppedDown = true;
+				return m.Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().FirstOrDefault(b => b.Text == "Hide Odd Lots"); }));
+			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true && hide() != null, 20000), "Options menu");
+			try
+			{
+				var rec = Book("AAPL", ("B", "ARCA", 100, 10.00), ("B", "NSDQ", 50, 9.99), ("A", "EDGX", 70, 10.01), ("A", "ARCA", 300, 10.02));
+				w.Invoke((Action)(() => typeof(LevelIIWindow).GetMethod("Data_DepthChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, new object[] { rec, EventArgs.Empty })));
+				Func<double[]> sizes = () => ((L2Element[])Get(w, "BidItems")).Concat((L2Element[])Get(w, "AskItems")).Select(e => e.Size).Where(x => x > 0).ToArray();
+				Assert.True(Pump(() => sizes().Length == 4), "the book");
+				w.Invoke((Action)hide().PerformClick);
+				Assert.True(Pump(() => sizes().SequenceEqual(new[] { 100.0, 300 })), string.Join(",", sizes()));
+				w.Invoke((Action)hide().PerformClick);
+				Assert.True(Pump(() => sizes().Length == 4), string.Join(",", sizes()));
+			}
+			finally { w.Invoke((Action)w.Close); }
+		}
+
 		// the depth chart: cumulative bid size/value to the left of the mid, ask to the right
 		[Fact]
 		public void DepthChart_CurvesAreCumulativeSums()

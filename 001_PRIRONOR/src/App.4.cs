@@ -795,6 +795,9 @@ namespace PRIRONOR
                                     defaultSchemes.Schemes.Add(new ColorScheme() { ID = "LIIDEFAULT", Name = "Level II Standard", Type = ColorSchemeType.LevelII,
                                         GridStyles = new ColorScheme().GridStyles + "Level0{BackColor:Yellow;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel1{BackColor:LimeGreen;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel2{BackColor:Pink;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\t"
                                             + "Level3{BackColor:SkyBlue;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel4{BackColor:Orange;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\t" });
+                                    defaultSchemes.Schemes.Add(new ColorScheme() { ID = "LIIPASTEL", Name = "Level II Pastel", Type = ColorSchemeType.LevelII,
+                                        GridStyles = new ColorScheme().GridStyles + "Level0{BackColor:LightYellow;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel1{BackColor:PaleGreen;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel2{BackColor:MistyRose;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\t"
+                                            + "Level3{BackColor:LightBlue;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel4{BackColor:PeachPuff;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\t" });
                                     _colorSchemesConfig = defaultSchemes;
                                 }
                             }

@@ -162,6 +162,28 @@ namespace PRIRONOR.Tests.Depth
 			finally { w.Invoke((Action)w.Close); }
 		}
 
+		// Colors lists a second Level II scheme of the default set: picking it recolours the book's levels, picking back restores them
+		[Fact]
+		public void LevelII_AnotherColourScheme_RecoloursTheBook()
+		{
+			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("AAPL"), Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
+			SharedUIThread.Share();
+			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
+			LevelIIWindow w = null;
+			Func<string, C1.Win.C1Ribbon.RibbonToggleButton> scheme = n => (C1.Win.C1Ribbon.RibbonToggleButton)w.Invoke((Func<object>)(() => { var m = (C1.Win.C1Ribbon.RibbonMenu)Get(w, "ribColors"); m.DroppedDown = true;
+				return m.Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().FirstOrDefault(b => b.Text == n); }));
+			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true && scheme("Level II Standard") != null, 20000), "Colors menu");
+			try
+			{
+				Func<System.Drawing.Color> level0 = () => (System.Drawing.Color)w.Invoke((Func<object>)(() => ((C1.Win.C1FlexGrid.C1FlexGrid)Get(w, "Grid")).Styles["Level0"].BackColor));
+				w.Invoke((Action)scheme("Level II Pastel").PerformClick);
+				Assert.Equal(System.Drawing.Color.LightYellow, level0());
+				w.Invoke((Action)scheme("Level II Standard").PerformClick);
+				Assert.Equal(System.Drawing.Color.Yellow, level0());
+			}
+			finally { w.Invoke((Action)w.Close); }
+		}
+
 		// Options' Hide Odd Lots on leaves the book's rows under a round lot out, off brings them back
 		[Fact]
 		public void LevelII_HideOddLots_HidesRowsUnderARoundLot_AndOffShowsThemAgain()

@@ -573,6 +573,7 @@ namespace PRIRONOR
             ValidateHighlightSettings();
             PopulateColumns();
             if (FontSizeIncrease != 0) GridFontChange(0, true);
+            UpdateL1Height();
             RedrawDepth();
             UIPost(PopulateSources);
             UIPost(PopulateColors);

@@ -342,7 +342,7 @@ namespace StandInFeedScript
 
 		/// <summary>
 		/// Writes a quote into the symbol's level I record (a tick when it is a trade) and, when
-		/// the depth book is subscribed, a book of ten levels each side around it.
+		/// the depth book is subscribed, a book of ten levels each side around it (the inside levels hold the row's size).
 		/// </summary>
 		private void Publish(string sym, Tick q, bool isTrade)
 		{
@@ -388,8 +388,8 @@ namespace StandInFeedScript
 				int seed = sym.GetHashCode() & 0xFFFF;
 				for (int i = 0; i < 10; i++)
 				{
-					double bs = 100 * (1 + ((seed + i * 7 + (int)(q.Price * 100)) % 9));
-					double asz = 100 * (1 + ((seed + i * 5 + (int)(q.Price * 100)) % 9));
+					double bs = i == 0 ? q.Size : 100 * (1 + ((seed + i * 7 + (int)(q.Price * 100)) % 9));
+					double asz = i == 0 ? q.Size : 100 * (1 + ((seed + i * 5 + (int)(q.Price * 100)) % 9));
 					rec.AddItem((int)L2RecordType.Bid, "B" + i, "MM" + (i % 4), bs, Math.Round(q.Bid - i * TickSize, 2), 1 + i % 3, q.Time, i, false, null, false, i == 0 ? tickCode : 0);
 					rec.AddItem((int)L2RecordType.Ask, "A" + i, "MM" + ((i + 2) % 4), asz, Math.Round(q.Ask + i * TickSize, 2), 1 + i % 3, q.Time, i, false, null, false, i == 0 ? tickCode : 0);
 				}

@@ -300,6 +300,10 @@ namespace PRIRONOR.Charting
             }
 
             host.Show();
+            // Sized again now that it shows: sized before, its button row read as hidden and was left out of the height, so
+            // the row covered the editor's last fields. Its item takes the new size (on Mono it does not follow the form).
+            host.Editor_NeededSizeChanged(host.Editor, EventArgs.Empty);
+            tsch.Size = host.Size;
 
             if (MTLogging.Level(100)) System.Diagnostics.Debug.WriteLine(String.Format("IndEditorHost OpenDropDown - Shown"));
 

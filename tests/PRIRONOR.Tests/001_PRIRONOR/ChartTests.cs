@@ -410,6 +410,33 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal(5, sma.ParamValues[Ind_SMA.ID_Period].IntValue);
 		}
 
+		// in the modal indicator dialog, the VWAP histogram's editor shows its Period box above its OK and Cancel row, not behind it
+		[Fact]
+		public void IndicatorDialogVWAPEditor_PeriodBoxIsAboveTheButtonRow()
+		{
+			var vwap = new ChartIndicator(typeof(Ind_VWAPHist), 0, true);
+			var dlg = new ChartIndSelection(true, "AAPL") { ChartIndicators = new List<ChartIndicator> { vwap } };
+			int periodBottom = 0, rowTop = -1;
+			dlg.Shown += (s, e) =>
+			{
+				try
+				{
+					dlg.Controls.OfType<ListBox>().Last().SelectedIndex = 0;
+					dlg.Controls.OfType<Button>().First(b => b.Text == "Edit...").PerformClick();
+					var host = (IndEditorHost)typeof(ChartIndSelection).GetField("_host", SignedIn.Any).GetValue(dlg);
+					SignedIn.Pump(() => host.Visible);
+					var period = host.Editor.Controls.OfType<C1.Win.C1List.C1Combo>().Single();
+					var row = host.Controls.Find("btOK", true).Single().Parent;
+					periodBottom = period.PointToScreen(new System.Drawing.Point(0, period.Height)).Y;
+					rowTop = row.PointToScreen(System.Drawing.Point.Empty).Y;
+				}
+				finally { dlg.Close(); }
+			};
+			dlg.ShowDialog();
+			dlg.Dispose();
+			Assert.True(periodBottom <= rowTop, $"Period box bottom {periodBottom}, button row top {rowTop}");
+		}
+
 		// in the modal indicator dialog, a paintbar picked in the Paintbar indicator's editor builds its fields with the OK button still in its
 		// row, and that OK closes the editor with the pick kept and the dialog still running
 		[Fact]

@@ -72,10 +72,8 @@ namespace PRIRONOR.Streamer
             {
                 if (subscribedObject != null)
                 {
-                    // one handler at a time: on Mono, taking a list of handlers out of a longer one can leave
-                    // a broken list that throws on the source's next removal
-                    if (DataChangedCallback != null) foreach (DataChangedHandler h in DataChangedCallback.GetInvocationList()) subscribedObject.DataChanged -= h;
-                    if (DataChangedSyncCallback != null) foreach (DataChangedHandler h in DataChangedSyncCallback.GetInvocationList()) subscribedObject.DataChangedSync -= h;
+                    if (DataChangedCallback != null) subscribedObject.DataChanged -= DataChangedCallback;
+                    if (DataChangedSyncCallback != null) subscribedObject.DataChangedSync -= DataChangedSyncCallback;
                     subscribedObject = null;
                 }
             }
@@ -116,10 +114,8 @@ namespace PRIRONOR.Streamer
             {
                 if (subscribedObject != null)
                 {
-                    // one handler at a time: on Mono, taking a list of handlers out of a longer one can leave
-                    // a broken list that throws on the source's next removal
-                    if (DataChangedCallback != null) foreach (DataChangedHandler h in DataChangedCallback.GetInvocationList()) subscribedObject.DataChanged -= h;
-                    if (DataChangedSyncCallback != null) foreach (DataChangedHandler h in DataChangedSyncCallback.GetInvocationList()) subscribedObject.DataChangedSync -= h;
+                    if (DataChangedCallback != null) subscribedObject.DataChanged -= DataChangedCallback;
+                    if (DataChangedSyncCallback != null) subscribedObject.DataChangedSync -= DataChangedSyncCallback;
                 }
             }
 

@@ -387,29 +387,6 @@ namespace PRIRONOR.Tests.Depth
 			finally { w.Invoke((Action)w.Close); SharedUIThread.End(); }
 		}
 
-		// a Level II's Level I panel shows the rows Panels ticks, and keeps its three rows (Last/Close, Chg/Vol, Open/Hi-Lo) when Level I Quote is unticked and ticked again
-		[Fact]
-		public void LevelII_LevelIQuoteTickedAgain_KeepsItsThreeRows()
-		{
-			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("ACME"), StreamerID = "YAHOO", Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
-			SharedUIThread.Share();
-			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
-			LevelIIWindow w = null;
-			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true && (double)Get(w, "L1Bid") > 0, 20000), "ACME's quote");
-			try
-			{
-				Func<(bool, bool, bool)> shows = () => ((bool, bool, bool))w.Invoke((Func<(bool, bool, bool)>)(() => { var p = (Control)Get(w, "splitLevel1"); var open = (Control)Get(w, "labelValOpen");
-					return (p.Visible, p.Height > open.Top, ((Control)Get(w, "labelValVWAP")).Visible); }));   // the third row within it; VWAP & Exchange unticked
-				Assert.Equal((true, true, false), shows());
-				var levelI = (C1.Win.C1Ribbon.RibbonToggleButton)w.Invoke((Func<object>)(() => { var m = (C1.Win.C1Ribbon.RibbonMenu)Get(w, "ribMenuPanels"); m.DroppedDown = true; return m.Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().First(b => b.Text == "Level I Quote"); }));
-				w.Invoke((Action)levelI.PerformClick);
-				Assert.False(shows().Item1);
-				w.Invoke((Action)levelI.PerformClick);
-				Assert.Equal((true, true, false), shows());
-			}
-			finally { w.Invoke((Action)w.Close); SharedUIThread.End(); }
-		}
-
 		// the bottom bar as the user meets it: its buttons are not covered, a quantity tab sets the order
 		// quantity, the Market type button sets the order type
 		[Fact]

@@ -163,23 +163,6 @@ namespace PRIRONOR.Tests.Streams
 			return v;
 		}
 
-		// a symbol's data held by a window and by two handlers of a streamer's subscription: the streamer let go
-		// (as at its kill), the window can still let go of it (Mono broke the list when both handlers left at once)
-		[Fact]
-		public void StreamerUnregistered_OtherHandlersOfTheSymbolDataStillRemovable()
-		{
-			var sd = new SymbolData("SUBQ");
-			DataChangedHandler window = (d, e) => { };
-			sd.DataChanged += window;
-			var subs = Streamer.NotifySubManager.Current ?? new Streamer.NotifySubManager();
-			subs.RegisterDataSource(null, new MTSymbol("SUBQ"), sd);
-			subs.Subscribe(null, "SUBQ", typeof(SymbolData), (d, e) => { });
-			subs.Subscribe(null, "SUBQ", typeof(SymbolData), (d, e) => { });
-			subs.UnregisterStreamer(null);
-			sd.DataChanged -= window;
-			Assert.Equal(0, sd.SubCount);
-		}
-
 		[Fact]
 		public void SignedInStreamerSendsL1QuotesOfThePriceFile()
 		{

@@ -791,13 +791,14 @@ namespace PRIRONOR
                                     defaultSchemes.Schemes.Add(new ColorScheme() { ID = "DOMDEFAULT", Name = "DOM Standard", Type = ColorSchemeType.DOM,
                                         GridStyles = new ColorScheme().GridStyles + "HasBid{BackColor:200, 255, 200;ForeColor:Black;}\tHasAsk{BackColor:255, 210, 210;ForeColor:Black;}\tEmptyBid{BackColor:235, 250, 235;}\tEmptyAsk{BackColor:250, 235, 235;}\t"
                                             + "Volume{BackColor:235, 235, 250;ForeColor:Black;}\tGenPrice{BackColor:White;ForeColor:Black;}\tCurrentPrice{BackColor:Gold;ForeColor:Black;}\tCurrentPosPrice{BackColor:Orange;ForeColor:Black;}\t" });
-                                    // the level II windows' scheme (LevelIIWindow's default ID), one style per price level as SetColorScheme walks them
+                                    // the level II windows' schemes (LevelIIWindow's default ID first), one style per price level as SetColorScheme
+                                    // walks them, each row's lines its border (which the window sets to width 0 when grid lines are off)
+                                    string levels(params string[] backs) => new ColorScheme().GridStyles + string.Concat(System.Linq.Enumerable.Select(backs,
+                                        (back, n) => "Level" + n + "{BackColor:" + back + ";ForeColor:Black;Border:Flat,1,ControlDark,Both;}\t"));
                                     defaultSchemes.Schemes.Add(new ColorScheme() { ID = "LIIDEFAULT", Name = "Level II Standard", Type = ColorSchemeType.LevelII,
-                                        GridStyles = new ColorScheme().GridStyles + "Level0{BackColor:Yellow;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel1{BackColor:LimeGreen;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel2{BackColor:Pink;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\t"
-                                            + "Level3{BackColor:SkyBlue;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel4{BackColor:Orange;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\t" });
+                                        GridStyles = levels("Yellow", "LimeGreen", "Pink", "SkyBlue", "Orange") });
                                     defaultSchemes.Schemes.Add(new ColorScheme() { ID = "LIIPASTEL", Name = "Level II Pastel", Type = ColorSchemeType.LevelII,
-                                        GridStyles = new ColorScheme().GridStyles + "Level0{BackColor:LightYellow;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel1{BackColor:PaleGreen;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel2{BackColor:MistyRose;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\t"
-                                            + "Level3{BackColor:LightBlue;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\tLevel4{BackColor:PeachPuff;ForeColor:Black;Border:Flat,1,ControlDark,Both;}\t" });
+                                        GridStyles = levels("LightYellow", "PaleGreen", "MistyRose", "LightBlue", "PeachPuff") });
                                     _colorSchemesConfig = defaultSchemes;
                                 }
                             }

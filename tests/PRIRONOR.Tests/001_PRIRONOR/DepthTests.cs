@@ -140,7 +140,7 @@ namespace PRIRONOR.Tests.Depth
 			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
 			LevelIIWindow w = null;
 			Func<string, C1.Win.C1Ribbon.RibbonMenu> menu = n => (C1.Win.C1Ribbon.RibbonMenu)Get(w, n);
-			Func<string, string[]> items = n => (string[])w.Invoke((Func<string[]>)(() => { menu(n).DroppedDown = true;   // as it drops down, a ticked entry marked *
+			Func<string, string[]> items = n => (string[])w.Invoke((Func<string[]>)(() => { menu(n).DroppedDown = false; menu(n).DroppedDown = true;   // as it drops down, a ticked entry marked *
 				return menu(n).Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Select(b => b.Text + (b.Pressed ? "*" : "")).ToArray(); }));
 			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true && items("ribMenuOptions").Length > 0, 20000), "Display menus");
 			try

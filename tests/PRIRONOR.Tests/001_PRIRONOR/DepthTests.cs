@@ -461,25 +461,25 @@ namespace PRIRONOR.Tests.Depth
 				var cap = ((List<TradeCapsule>)Get(Get(w, "VTR"), "TradeCapsuleList")).Single();
 				Assert.Equal((OrderType.Market, 100d), (cap.OrderType, cap.Qty));
 				// it sits at the last price, which the feed moves: the ladder is brought to it (as its
-				// off-ladder arrow does) and the mouse put on it until its buttons show, and the ladder
-				// shows it: the grid paints nothing over the cell the DOM drew it in (checked while the
-				// price is the one it was drawn at: a later one moves it to another cell)
+				// off-ladder arrow does), painted, and the mouse put on the pill where that paint drew it
+				// until its buttons show (a paint left to the display can lag the price, and a pill cut
+				// off at an edge gets none); the grid paints nothing over the cell the DOM drew it in
 				var center = typeof(DOMWindow).GetMethod("CenterPrices", BindingFlags.Instance | BindingFlags.NonPublic);
 				Control confirmBt = null;
-				bool shown = false;
 				Assert.True(Pump(() =>
 				{
-					if (shown) return true;
-					if (!cap.TopInDOM || cap.RPill.Width == 0) { center.Invoke(w, new object[] { cap.PositionPrice }); return false; }
-					var pt = new System.Drawing.Point(cap.RPill.X + cap.RPill.Width / 2, cap.RPill.Y + cap.RPill.Height / 2);
-					Cursor.Position = grid.PointToScreen(pt);
-					Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
-					if ((confirmBt = (Control)Get(w, "btConfirm"))?.Visible != true || confirmBt.Tag != cap) return false;
-					using (var bm = new System.Drawing.Bitmap(grid.Width, grid.Height))
-					{
-						grid.DrawToBitmap(bm, new System.Drawing.Rectangle(System.Drawing.Point.Empty, grid.Size));
-						return shown = bm.GetPixel(cap.RPill.X + 4, cap.RPill.Y + cap.RPill.Height / 2).ToArgb() != System.Drawing.Color.White.ToArgb();
-					}
+					if (cap.TopInDOM && cap.RPill.Width > 0)
+						using (var bm = new System.Drawing.Bitmap(grid.Width, grid.Height))
+						{
+							grid.DrawToBitmap(bm, new System.Drawing.Rectangle(System.Drawing.Point.Empty, grid.Size));
+							var pt = new System.Drawing.Point(cap.RPill.X + cap.RPill.Width / 2, cap.RPill.Y + cap.RPill.Height / 2);
+							Cursor.Position = grid.PointToScreen(pt);
+							Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
+							if ((confirmBt = (Control)Get(w, "btConfirm"))?.Visible == true && confirmBt.Tag == cap)
+								return bm.GetPixel(cap.RPill.X + 4, cap.RPill.Y + cap.RPill.Height / 2).ToArgb() != System.Drawing.Color.White.ToArgb();
+						}
+					center.Invoke(w, new object[] { cap.PositionPrice });
+					return false;
 				}, 20000));
 				Raise(confirmBt, "OnClick", EventArgs.Empty);
 				Assert.True(Pump(() => position() == before + 100, 20000), $"{position()}");

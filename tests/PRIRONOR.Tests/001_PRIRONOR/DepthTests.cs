@@ -460,27 +460,32 @@ namespace PRIRONOR.Tests.Depth
 				Raise((Control)Get(w, "btBuy"), "OnClick", EventArgs.Empty);
 				var cap = ((List<TradeCapsule>)Get(Get(w, "VTR"), "TradeCapsuleList")).Single();
 				Assert.Equal((OrderType.Market, 100d), (cap.OrderType, cap.Qty));
-				// it sits at the last price, which the feed moves: the ladder is brought to it (as its
-				// off-ladder arrow does), painted, and the mouse put on the pill where that paint drew it
-				// until its buttons show (a paint left to the display can lag the price, and a pill cut
-				// off at an edge gets none); the grid paints nothing over the cell the DOM drew it in
+				// it sits at the last price, which the feed moves several times a second: the ladder is
+				// brought to it (as its off-ladder arrow does) and painted until a paint draws it; the
+				// grid paints nothing over the cell the DOM drew it in; then the mouse is put on the pill
+				// where a paint drew it until its buttons show (a price that moves during the paint
+				// leaves the pill a row from its price, and no buttons)
 				var center = typeof(DOMWindow).GetMethod("CenterPrices", BindingFlags.Instance | BindingFlags.NonPublic);
+				Func<System.Drawing.Bitmap> paint = () =>
+				{
+					cap.RPill = System.Drawing.Rectangle.Empty;   // set again by a paint that draws it
+					var bm = new System.Drawing.Bitmap(grid.Width, grid.Height);
+					grid.DrawToBitmap(bm, new System.Drawing.Rectangle(System.Drawing.Point.Empty, grid.Size));
+					if (cap.TopInDOM && cap.RPill.Width > 0) return bm;
+					bm.Dispose();
+					center.Invoke(w, new object[] { cap.PositionPrice });
+					return null;
+				};
+				Assert.True(Pump(() => { using (var bm = paint()) return bm?.GetPixel(cap.RPill.X + 4, cap.RPill.Y + cap.RPill.Height / 2).ToArgb() is int c && c != System.Drawing.Color.White.ToArgb(); }, 20000), "the pill");
 				Control confirmBt = null;
 				Assert.True(Pump(() =>
 				{
-					if (cap.TopInDOM && cap.RPill.Width > 0)
-						using (var bm = new System.Drawing.Bitmap(grid.Width, grid.Height))
-						{
-							grid.DrawToBitmap(bm, new System.Drawing.Rectangle(System.Drawing.Point.Empty, grid.Size));
-							var pt = new System.Drawing.Point(cap.RPill.X + cap.RPill.Width / 2, cap.RPill.Y + cap.RPill.Height / 2);
-							Cursor.Position = grid.PointToScreen(pt);
-							Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
-							if ((confirmBt = (Control)Get(w, "btConfirm"))?.Visible == true && confirmBt.Tag == cap)
-								return bm.GetPixel(cap.RPill.X + 4, cap.RPill.Y + cap.RPill.Height / 2).ToArgb() != System.Drawing.Color.White.ToArgb();
-						}
-					center.Invoke(w, new object[] { cap.PositionPrice });
-					return false;
-				}, 20000));
+					using (var bm = paint()) if (bm == null) return false;
+					var pt = new System.Drawing.Point(cap.RPill.X + cap.RPill.Width / 2, cap.RPill.Y + cap.RPill.Height / 2);
+					Cursor.Position = grid.PointToScreen(pt);
+					Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
+					return (confirmBt = (Control)Get(w, "btConfirm"))?.Visible == true && confirmBt.Tag == cap;
+				}, 20000), "its buttons");
 				Raise(confirmBt, "OnClick", EventArgs.Empty);
 				Assert.True(Pump(() => position() == before + 100, 20000), $"{position()}");
 				foreach (var (name, after) in new[] { ("btReverse", -before - 100), ("btFlatten", 0d) })

@@ -437,6 +437,9 @@ namespace PRIRONOR.Tests.Depth
 			MTSettings.TRADE_ConfirmSubmit = MTSettings.TRADE_ConfirmFlattenReverse = MTSettings.TRADE_ShowSuccessSubmit = false;
 			MTSettings.TradingAuthFreq = SecurityAuthFreq.PerSessionPerAccount;
 			TradingAuthPrompt.ClearAuth(null);
+			// rows of 0.25 (as the Inc box gives): the feed's replay moves the last price by up to a dollar a second, past a ladder of cents
+			bool hadInc = MTSettings.DOMSymbolPriceInc.TryGetValue("ACME", out var oldInc);
+			MTSettings.DOMSymbolPriceInc.AddIfNotExistsElseUpdate("ACME", 0.25m);
 			var layout = new MTLayoutDOM { Symbol = new MTSymbol("ACME"), StreamerID = "FEED", AccountKey = account.AccountKey };
 			var w = new DOMWindow(layout) { Size = new System.Drawing.Size(500, 700), StartPosition = FormStartPosition.Manual, Location = System.Drawing.Point.Empty };
 			var timer = new Timer { Interval = 50 }; // answers the trading password prompt with the app password
@@ -506,6 +509,7 @@ namespace PRIRONOR.Tests.Depth
 				MTSettings.TradingAuthFreq = freq;
 				MTSettings.TRADE_ShowSuccessSubmit = notice;
 				TradingAuthPrompt.ClearAuth(null);
+				if (hadInc) MTSettings.DOMSymbolPriceInc["ACME"] = oldInc; else MTSettings.DOMSymbolPriceInc.Remove("ACME");
 			}
 		}
 

@@ -479,15 +479,17 @@ namespace PRIRONOR.Tests.Depth
 					center.Invoke(w, new object[] { cap.PositionPrice });
 					return null;
 				};
-				Assert.True(Pump(() => { using (var bm = paint()) return bm?.GetPixel(cap.RPill.X + 4, cap.RPill.Y + cap.RPill.Height / 2).ToArgb() is int c && c != System.Drawing.Color.White.ToArgb(); }, 20000), "the pill");
+				bool drawn = false, shown = false;   // Pump asks once more when done
+				Assert.True(Pump(() => { if (drawn) return true; using (var bm = paint()) return drawn = bm?.GetPixel(cap.RPill.X + 4, cap.RPill.Y + cap.RPill.Height / 2).ToArgb() is int c && c != System.Drawing.Color.White.ToArgb(); }, 20000), "the pill");
 				Control confirmBt = null;
 				Assert.True(Pump(() =>
 				{
+					if (shown) return true;
 					using (var bm = paint()) if (bm == null) return false;
 					var pt = new System.Drawing.Point(cap.RPill.X + cap.RPill.Width / 2, cap.RPill.Y + cap.RPill.Height / 2);
 					Cursor.Position = grid.PointToScreen(pt);
 					Raise(grid, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, pt.X, pt.Y, 0));
-					return (confirmBt = (Control)Get(w, "btConfirm"))?.Visible == true && confirmBt.Tag == cap;
+					return shown = (confirmBt = (Control)Get(w, "btConfirm"))?.Visible == true && confirmBt.Tag == cap;
 				}, 20000), "its buttons");
 				Raise(confirmBt, "OnClick", EventArgs.Empty);
 				Assert.True(Pump(() => position() == before + 100, 20000), $"{position()}");

@@ -402,6 +402,7 @@ namespace PRIRONOR.Tests.Quotes
 		{
 			var chart = InlineChart("GCHRT", BaseQuoteGridDisplayType.Grid, out _, out _);
 			var grid = (BaseQuoteGridUC)Field(win, "QuoteGrid");
+			win.Invoke((Action)(() => grid.SetInlineChartPeriod(false, -2)));   // the Chart Period menu's two days: the ticks' session is shown while the market is open too
 			// of the pixels the chart's image draws (other than its back), the share the grid's cell shows
 			Func<double> shown = () => (double)win.Invoke((Func<double>)(() =>
 			{

@@ -429,12 +429,15 @@ namespace PRIRONOR
 					DateTime d1 = new DateTime(Convert.ToInt64(ChartData.ChartCandles[Convert.ToInt32(xmin)].Timestamp * TimeSpan.TicksPerMillisecond));
 					DateTime d2 = new DateTime(Convert.ToInt64(ChartData.ChartCandles[Convert.ToInt32(xmax)].Timestamp * TimeSpan.TicksPerMillisecond));
 					// The visible range is stored as whole years, months and days, and any time
-					// span is cleared.
+					// span is cleared. It is also kept as its bar count, in Bars, as DoPeriod
+					// keeps a custom period by its bars.
 					DateDifference Diff = new DateDifference(d1, d2);
 					CP.YearsValue = Diff.Years;
 					CP.MonthsValue = Diff.Months;
 					CP.DaysValue = Diff.Days;
 					CP.TimeSpanValue = new TimeSpan(0);
+					CP.Unit = PRIRONOR.Shared.ChartPeriod.PeriodUnit.Bars;
+					CP.BarsValue = Convert.ToInt32(xmax - xmin);
 				}
 				else
 				{

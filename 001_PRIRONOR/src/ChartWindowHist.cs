@@ -1308,13 +1308,13 @@ namespace PRIRONOR
 						if (ChartPeriod.Unit == ChartPeriod.PeriodUnit.BarsNum)
 						{
 							double chXmax2 = Math.Floor(Charts.ChartXMax) - ChartPeriod.BarsValue - NonTimeBasedOffset;
-							// If shifting left would pass the data start, the window is anchored
-							// at the left edge and extends right.
-							if (chXmax2 >= dMin)
+							// If shifting left would pass the data start, or the chart is flush
+							// left, the window is anchored at the left edge and extends right.
+							if (chXmax2 >= dMin && !SaveFlushLeft)
 								Charts.ChartXMin = chXmax2;
 							else
 							{
-								double chXmin2 = Math.Ceiling(Charts.ChartXMin) + ChartPeriod.BarsValue + NonTimeBasedOffset;
+								double chXmin2 = Math.Ceiling(SaveFlushLeft ? dMin : Charts.ChartXMin) + ChartPeriod.BarsValue + NonTimeBasedOffset;
 								Charts.ChartXMax = chXmin2;
 							}
 

@@ -41,6 +41,47 @@ namespace PRIRONOR.Tests.Charts
 			Assert.InRange(range() - twice * 1.1, -30000, 60000);
 		}
 
+		// on a daily chart of 60 days showing all its data, Zoom In on the ribbon shows fewer bars ending at the latest, again fewer, and
+		// Zoom Out more, each range kept by the recalculation new data brings; scrolled to the left end, Zoom In shows fewer bars there
+		[Fact]
+		public void DailyChart_RibbonZoom_ShowsFewerBarsEndingAtTheLatest_AndAtTheLeftEnd()
+		{
+			var days = Enumerable.Range(0, 90).Select(i => DateTime.UtcNow.Date.AddDays(i - 90)).Where(d => d.DayOfWeek != DayOfWeek.Saturday && d.DayOfWeek != DayOfWeek.Sunday).Take(60);
+			user.Store.AddSymbolItem(new MTSymbol("AAPL")).SaveHistQuotes(days.Select((d, i) => new HistQuote(1000, d, 100 + i % 7, 101 + i % 7, 99 + i % 7, 100 + i % 7)).ToArray());
+			var hist = typeof(ChartWindow).Assembly.GetType("PRIRONOR.ChartWindowHist");
+			var layout = new MTLayoutChart { Symbol = new MTSymbol("AAPL"), Type = hist, ClassType = hist.FullName, ChartFreq = new System.Collections.Generic.List<ChartFrequency> { new ChartFrequency(1, MTChartFreqType.Day) },
+				ChartPeriod = new ChartPeriod("all") };
+			var w = (ChartWindow)Activator.CreateInstance(hist, layout); w.LayoutParams = layout; wins.Add(w);
+			w.Show();
+			Assert.True(SignedIn.Pump(() => w.IsLoaded && w.ChartData?.ChartCandles.Count == 60), "chart loaded");
+			var bar = typeof(ChartWindow).GetField("MainScrollBar", SignedIn.Any).GetValue(w);
+			Func<string, object> scroll = name => bar.GetType().GetProperty(name).GetValue(bar);
+			// the range shown, once the scroll bar shows it too (as before a user's next click)
+			Func<double> range = () =>
+			{
+				Assert.True(SignedIn.Pump(() => (double)scroll("CurrentPos") == w.Charts.ChartXMin && (double)scroll("CurrentSpan") == w.Charts.ChartXMax - w.Charts.ChartXMin), "scroll bar set");
+				return w.Charts.ChartXMax - w.Charts.ChartXMin;
+			};
+			double all = range(), latest = w.Charts.ChartXMax;
+			var shown = new[] { "ribZoomIn_Click", "ribZoomIn_Click", "ribZoomOut_Click" }.Select(zoom =>
+			{
+				Call(w, zoom, null, EventArgs.Empty);
+				w.ChartData.FullRecalc();
+				Assert.Equal(latest, w.Charts.ChartXMax);
+				return range();
+			}).ToList();
+			Assert.InRange(shown[0], all / 1.2, all - 1);
+			Assert.InRange(shown[1], shown[0] / 1.2, shown[0] - 1);
+			Assert.InRange(shown[2], shown[1] + 1, all);
+
+			w.ScrollStart();
+			double left = range(), start = w.Charts.ChartXMin;
+			Assert.True((bool)scroll("IsFlushLeft"), "scrolled to the left end");
+			Call(w, "ribZoomIn_Click", null, EventArgs.Empty);
+			Assert.InRange(range(), left / 1.2, left - 1);
+			Assert.Equal(start, w.Charts.ChartXMin);
+		}
+
 		// a right click on the price axis opens its menu, whose Axis Settings... opens the axis editor in its drop-down, which stays open
 		[Fact]
 		public void RightClickOnThePriceAxis_OpensItsMenu_AxisSettingsOpensTheEditor()

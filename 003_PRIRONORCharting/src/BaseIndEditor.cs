@@ -15,7 +15,7 @@ namespace PRIRONOR.Charting
 {
     /// <summary>
     /// Base of the indicator parameter editors shown in an IndEditorHost. It holds the parameter
-    /// definitions and the values being edited; once both are set, CreateFields builds the controls.
+    /// definitions and the values being edited; once both are set and it is loaded, CreateFields builds the controls.
     /// Each Make... helper builds the control for one parameter, tags it with its ParVal, writes
     /// edits back into that ParVal and raises ParameterChanged with the parameter's ID.
     /// </summary>
@@ -82,7 +82,7 @@ namespace PRIRONOR.Charting
         /// <summary>Drops the old controls, builds new ones and works out the size they need.</summary>
         private void RebuildFields()
         {
-            if (_params == null || _paramValues == null) return;
+            if (_params == null || _paramValues == null || !Created) return;
             List<Control> old = new List<Control>();
             foreach (Control c in Controls) old.Add(c);
             Controls.Clear();
@@ -90,6 +90,13 @@ namespace PRIRONOR.Charting
             CreateFields();
             ResizeCanvas();
             OnNeededSizeChanged();
+        }
+
+        /// <summary>Builds the controls once loaded: a colour picker takes its size when it loads, which from now on it does as it is added.</summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            RebuildFields();
         }
 
         /// <summary>Works out NeededWidth and NeededHeight from the controls shown.</summary>
@@ -321,13 +328,13 @@ namespace PRIRONOR.Charting
         protected MTColorPicker MakeColorControl(IndParamDef param, ParVal paramValue, bool showThickness, bool showLineStyle, bool doTransparency)
         {
             MTColorPicker cp = new MTColorPicker(showThickness, showLineStyle);
-            Add(cp, paramValue);
             cp.ColorSetID = ColorSetID;
             cp.ChartBackgroundColor = _chartBackgroundColor;
             cp.LabelText = param.Label;
             cp.ValueColor = paramValue.ColorValue;
             if (showThickness) cp.ValueThickness = paramValue.ExtraIntValue;
             if (showLineStyle) cp.ValueLineStyle = (DashStyle)paramValue.Values[2].Int;
+            Add(cp, paramValue);   // last: added to the loaded editor, it lays itself out at once, by its label and boxes
             cp.DropDown += (s, e) => CMBDropDown?.Invoke(s, e);
             cp.DropDownClosed += (s, e) => CMBDropDownClosed?.Invoke(s, e);
             cp.ValueChanged += (s, e) =>

@@ -800,11 +800,12 @@ namespace PRIRONOR.Charting
             }
 
             int neededWidth = Editor.NeededWidth;
-            int neededHeight = Editor.NeededHeight + headerHeight;
+            int neededHeight = Editor.NeededHeight + headerHeight + (panelFull.Height - panelFull.ClientSize.Height);   // with the border around the editor and its rows
 
             // The editor's own needed width is raised to whatever the caption and buttons require.
-            // The sidebar width is added afterwards because it sits outside that area.
+            // The border and the sidebar width are added afterwards because they sit outside that area.
             if (neededWidth < minNeededWidth) neededWidth = minNeededWidth;
+            neededWidth += panelFull.Width - panelFull.ClientSize.Width;
 
             if (panelSidebar.Visible)
                 neededWidth += panelSidebar.Width;

@@ -259,5 +259,23 @@ namespace PRIRONOR.Tests.Charting
                 Assert.Equal(2, sma.ParamValues[Ind_SMA.ID_Period].IntValue);
             }
         }
+
+        // the editor in its drop-down shows each plot's colour, width and line style above its OK and Cancel row
+        [Fact]
+        public void PlotSettingsShowAboveTheButtonRow()
+        {
+            using (var form = new System.Windows.Forms.Form())
+            {
+                form.Show();
+                var host = IndEditorHost.OpenDropDown(form, new Point(100, 100), System.Windows.Forms.ToolStripDropDownDirection.BelowRight, "DEFAULT", Color.Black,
+                    new Ind_BollingerBands(), false, IndEditorHost.DialogButtons.OkCancel);
+                var row = host.Controls.Find("btOK", true).Single().Parent;
+                int rowTop = row.PointToScreen(Point.Empty).Y;
+                var bottoms = host.Editor.Controls.OfType<MTColorPicker>().Select(cp => cp.PointToScreen(new Point(0, cp.Height)).Y).ToList();
+                host.Close();
+                Assert.Equal(3, bottoms.Count);
+                Assert.All(bottoms, b => Assert.True(b <= rowTop, $"plot settings bottom {b}, button row top {rowTop}"));
+            }
+        }
     }
 }

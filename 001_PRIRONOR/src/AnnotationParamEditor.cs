@@ -19,6 +19,7 @@ namespace PRIRONOR
     {
         private Ind_AnnotationParams _params = new Ind_AnnotationParams(DrawType.Line);
         private IndEditorHost _host = null;
+        private IndParamValueCollection _opened = null;   // the values before the open editor's first change
         private bool _intraday = true;
         private bool _showPrice = false;
 
@@ -148,8 +149,10 @@ namespace PRIRONOR
             _host = IndEditorHost.OpenDropDown(owner, location, direction, ColorSetID, ChartBackgroundColor,
                 DrawingType.ToString(), _params.ParamDefinitions, _params.ParamValues.DeepClone(), typeof(AnnotationEditor), 0, true, SideButtons());
             _host.DropDownParent = owner;
+            _opened = null;
             _host.ParameterChanged += (s, e) =>
             {
+                if (_opened == null) _opened = _params.ParamValues.DeepClone();
                 _params.ParamValues.Update(_host.ParamValues);
                 PropertyChanged?.Invoke(this, EventArgs.Empty);
             };
@@ -164,6 +167,12 @@ namespace PRIRONOR
             HostLocation = host.tsdd != null ? host.tsdd.Bounds.Location : host.Location;
             if (host.DialogResult != DialogResult.Cancel)
                 _params.ParamValues.Update(host.ParamValues);
+            else if (_opened != null)
+            {
+                // changes were applied as made, so Cancel puts back the values the editor opened with
+                _params.ParamValues.Update(_opened);
+                PropertyChanged?.Invoke(this, EventArgs.Empty);
+            }
             if (host.SetAsDefaultSelected)
                 MTSettings.SaveIndicatorDefault(_params, DrawingType.ToString());
             if (ReferenceEquals(host, _host)) _host = null;

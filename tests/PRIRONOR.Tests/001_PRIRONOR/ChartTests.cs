@@ -781,6 +781,26 @@ namespace PRIRONOR.Tests.Charts
 			finally { host.Close(); }
 		}
 
+		// a trend line's width and colour changed in its editor show on the line at once, and Cancel puts the line back as it was
+		[Fact]
+		public void TrendLineEditor_CancelPutsBackTheLineAsItWas()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			var r = w.Charts[0].TheChart.Chart.AdjustedChartRect;
+			var line = DrawWithMouse(w, DrawType.Line, new System.Drawing.Point(r.Left + 20, r.Bottom - 20), new System.Drawing.Point(r.Right - 20, r.Top + 20));
+			int width = line.LineWidth, color = line.LineColor.GetColor(w.ColorSetID).ToArgb();
+			Call(w, "EditCurrentlySelectedDrawItem", null, r.Left + 20, r.Top + 80);
+			var host = (IndEditorHost)typeof(AnnotationParamEditor).GetField("_host", SignedIn.Any).GetValue(typeof(ChartWindow).GetField("DrawEditor", SignedIn.Any).GetValue(w));
+			var picker = host.Editor.Controls.OfType<MTColorPicker>().Single(p => (p.Tag as ParVal)?.ID == (int)KnownID.Color);
+			picker.ValueColor = new MTColor(System.Drawing.Color.Cyan);
+			picker.ValueThickness = width + 1;
+			Assert.True(SignedIn.Pump(() => line.LineWidth == width + 1), "shown while editing");
+			typeof(IndEditorHost).GetMethod("Cancel", SignedIn.Any).Invoke(host, null);
+			Assert.True(SignedIn.Pump(() => host.IsDisposed), "closed");
+			Assert.Equal(width, line.LineWidth);
+			Assert.Equal(color, line.LineColor.GetColor(w.ColorSetID).ToArgb());
+		}
+
 		/// <summary>The Text tool's box, opened by a click on the chart.</summary>
 		static TextBox TextBoxOpenedByAClick(ChartWindow w)
 		{

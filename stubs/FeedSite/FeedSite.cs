@@ -353,7 +353,7 @@ namespace StandInFeedScript
 			SymbolData sd = depthOnly ? null : Streamer.GetSymbolDataForL1(sym, true, true);
 			if (sd != null)
 			{
-				if (sd.Open == 0 || sd.TimeStamp.Date != q.Time.Date) { sd.Open = q.Price; sd.High = q.Price; sd.Low = q.Price; sd.Volume = 0; sd.HighLowCount = sd.HighTotalCount = sd.LowTotalCount = 0; }
+				if (sd.Open == 0 || sd.TimeStamp.Date != q.Time.Date) { sd.Open = q.Price; sd.High = q.Price; sd.Low = q.Price; sd.Volume = 0; sd.VWAP = 0; sd.HighLowCount = sd.HighTotalCount = sd.LowTotalCount = 0; }
 				double pc;
 				if (sd.PrevClose == 0 && _prevClose.TryGetValue(sym, out pc)) sd.PrevClose = pc;
 				sd.Bid = q.Bid;
@@ -368,6 +368,7 @@ namespace StandInFeedScript
 				if (_range52.TryGetValue(sym, out range)) { sd.High52 = Math.Max(sd.High, range[0]); sd.Low52 = Math.Min(sd.Low, range[1]); }
 				if (isTrade)
 				{
+					if (q.Size > 0) sd.VWAP = (float)((sd.VWAP * sd.Volume + q.Price * q.Size) / (sd.Volume + q.Size)); // the day's volume-weighted average
 					sd.Volume += q.Size;
 					sd.AddTick(new TickQuote((float)q.Price, (float)q.Bid, (float)q.Ask, q.Size, q.Time.Ticks));
 				}

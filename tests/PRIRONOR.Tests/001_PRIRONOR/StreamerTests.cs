@@ -177,6 +177,25 @@ namespace PRIRONOR.Tests.Streams
 			Assert.True(s.IsSubscribed("GLOBX", StreamerSymbolSubType.L1));
 		}
 
+		// the quote's VWAP: the volume-weighted average of the day's trades, each trade moving it; a quote of yesterday starts again
+		[Fact]
+		public void L1QuoteKeepsTheDaysVWAPOfItsTrades()
+		{
+			var s = Feed();
+			SymbolData sd = SData.Current.AddSymbolItem(new MTSymbol("UMBRL"));
+			sd.Open = 50; sd.Volume = 1000; sd.VWAP = 99; sd.TimeStamp = DateTime.UtcNow.AddDays(-1);
+			int first = sd.NumTicks;
+			var seen = new List<(float vwap, int ticks)>();
+			sd.DataChangedSync += (o, e) => { lock (seen) seen.Add((sd.VWAP, sd.NumTicks)); };
+			s.SymbolAdd(new MTSymbol("UMBRL"), s.Subscribe(), StreamerSymbolSubType.L1);
+			Assert.True(FeedFixture.WaitUntil(() => { lock (seen) return seen.Count(v => v.ticks > first) >= 3; }));
+			List<(float vwap, int ticks)> trades;
+			lock (seen) trades = seen.Where(v => v.ticks > first).ToList();
+			var ticks = sd.GetTicks(first, sd.NumTicks - 1);
+			foreach (var (vwap, n) in trades)
+				Assert.Equal(ticks.Take(n - first).Sum(t => t.Price * t.Volume) / ticks.Take(n - first).Sum(t => t.Volume), vwap, 0.001);
+		}
+
 		// part of a feed symbol typed in a symbol box offers it: the connected site fills its source's lookup list
 		[Fact]
 		public void ConnectedSite_OffersItsSymbolsToTheLookup()

@@ -78,6 +78,16 @@ namespace PRIRONOR.Tests.Charting
             Assert.Equal(new[] { 10, 10.5, 11.25, 12.125, 13.0625, 14.03125 }, ema);
         }
 
+        // the line style lists' styles 6-9 each plot in a dash pattern of their own
+        [Fact]
+        public void PlotsTakeTheListsFourCustomLineStyles()
+        {
+            var pens = new[] { 6, 7, 8, 9 }.Select(style => ((FastLine)Run.Calc(new Ind_SMA(), Run.Closes(1, 2),
+                p => p[Ind_SMA.ID_ColorThick].Values[2].Int = style)[0]).LinePen.DrawingPen).ToList();
+            Assert.All(pens, pen => Assert.Equal(System.Drawing.Drawing2D.DashStyle.Custom, pen.DashStyle));
+            Assert.Equal(4, pens.Select(pen => string.Join(",", pen.DashPattern)).Distinct().Count());
+        }
+
         [Fact]
         public void AverageTrueRangeCountsGapsFromThePreviousClose()
         {

@@ -286,7 +286,8 @@ namespace PRIRONOR.Charting
         public void Data_QuoteChanged(IMTData dataSource, EventArgs e)
         {
             if (_killed || ParentThreadHandling) return;
-            if ((e as SymbolDataEventArgs)?.ChangeType == SymbolDataChangeType.Deleted) FullRecalc();   // ticks taken out (spike removal) change candles already made
+            var change = (e as SymbolDataEventArgs)?.ChangeType;
+            if (change == SymbolDataChangeType.Deleted || change == SymbolDataChangeType.Backfilled) FullRecalc();   // ticks taken out (spike removal) or merged in before the last (backfill) change candles already made
             else UpdateRecalc();
         }
 

@@ -129,6 +129,23 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal((2, false), (updates, full));
 		}
 
+		// live ticks drawn, then the feed's backfill merges the last session's ticks in front of them: the chart shows them, each tick once
+		[Fact]
+		public void LiveCandle_ThenBackfill_ShowsTheEarlierCandles_LiveVolumeOnce()
+		{
+			user.Store.MaxStoredDays = 120; // as App.OpenSDATA sets it on a new store
+			var sd = user.Store.AddSymbolItem(new MTSymbol("BFILL"));
+			var cdo = new ChartDataObject("T", sd) { NumDays = 2, CandleSize = 30 * TimeSpan.TicksPerMinute };
+			cdo.FullRecalc(false);
+			long a = cdo.Offsets[0].OrigFrom, s = TimeSpan.TicksPerSecond;
+			Tick(sd, cdo.Offsets[1].OrigFrom + 5 * s, 20); Tick(sd, cdo.Offsets[1].OrigFrom + 9 * s, 21);
+			sd.Notify();
+			var earlier = new List<TickQuote> { new TickQuote(10, 0, 0, 100, a + 10 * s), new TickQuote(11, 0, 0, 100, a + 2400 * s) };
+			sd.MergeBackfill(MTUtil.GetTimeFrameOrDefault(sd.TimeFrameID), earlier, 2, System.Threading.CancellationToken.None,
+				new PRIRONOR.RScriptBase.StreamerSymbol(sd.Symbol, null, 0, MTSettings.DefaultBackfillType, PRIRONOR.RScriptBase.StreamerSymbol.ActionType.Added, new DateTime(a)));
+			Assert.Equal(new[] { (10.0, 100.0), (11, 100), (21, 200) }, cdo.ChartCandles.Select(c => (c.Close, c.Volume)));
+		}
+
 		[Fact]
 		public void RenkoBricks_OneBoxEach_TurnOnlyAfterTwoBoxes()
 		{

@@ -112,6 +112,9 @@ namespace PRIRONOR.Charting
       tsdd.Show(location);
       // Size is applied after Show so the drop-down takes the control host's final size.
       tsdd.Size = tsch.Size;
+      System.Drawing.Rectangle onScreen = tsdd.Bounds;
+      MTUtil.ValidateWinPosition(location, ref onScreen);   // Mono's drop-down, sized after it shows, does not keep itself on the screen
+      tsdd.Location = onScreen.Location;
       tsch.Control.Location = new System.Drawing.Point(0, 0);
       tsch.Focus();
 

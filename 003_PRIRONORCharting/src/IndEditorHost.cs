@@ -821,6 +821,9 @@ namespace PRIRONOR.Charting
                     tsch.Size = this.Size;   // .NET's host item follows its form's size; Mono's does not, and its layout would size the form back
                     (this.Parent as ToolStripDropDown).Height = neededHeight + 3;
                     (this.Parent as ToolStripDropDown).Width = neededWidth;
+                    Rectangle onScreen = Parent.Bounds;
+                    MTUtil.ValidateWinPosition(Parent.Location, ref onScreen);   // Mono's drop-down, sized after it shows, does not keep itself on the screen
+                    Parent.Location = onScreen.Location;
                 }
 
             }

@@ -180,7 +180,7 @@ namespace PRIRONOR.Charting
                         newWidth = strw;
                     }
                     Label.Text = this.LabelText;
-                    Label.Size = new Size(newWidth, Label.Height);
+                    Label.Size = new Size(newWidth, LabelHeight);
                     // 13 is the label row height; the controls start below it.
                     yOffset += 13;
                 }

@@ -277,5 +277,28 @@ namespace PRIRONOR.Tests.Charting
                 Assert.All(bottoms, b => Assert.True(b <= rowTop, $"plot settings bottom {b}, button row top {rowTop}"));
             }
         }
+
+        // ADX's editor opened at the screen's right edge shows whole, each picker's label row full height, and so does a colour list
+        [Fact]
+        public void EditorAndColourListAtTheRightEdgeShowWholeWithTheirLabels()
+        {
+            using (var form = new System.Windows.Forms.Form())
+            {
+                form.Show();
+                var screen = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
+                var at = new Point(screen.Right - 20, 100);
+                var host = IndEditorHost.OpenDropDown(form, at, System.Windows.Forms.ToolStripDropDownDirection.BelowRight, "DEFAULT", Color.Black,
+                    new Ind_ADX(), false, IndEditorHost.DialogButtons.OkCancel);
+                var labels = host.Editor.Controls.OfType<MTColorPicker>().Select(cp => cp.Label.Height).ToList();
+                var editor = host.Parent.Bounds;
+                host.Close();
+                var list = ColorPickHost.OpenDropDown(form, at, System.Windows.Forms.ToolStripDropDownDirection.BelowRight, null, "DEFAULT");
+                var colours = list.Parent.Bounds;
+                list.Close();
+                Assert.Equal(new[] { MTColorPickerBase.LabelHeight, MTColorPickerBase.LabelHeight, MTColorPickerBase.LabelHeight }, labels);
+                Assert.True(screen.Contains(editor), $"editor {editor}, screen {screen}");
+                Assert.True(screen.Contains(colours), $"colour list {colours}, screen {screen}");
+            }
+        }
     }
 }

@@ -252,9 +252,9 @@ namespace PRIRONOR
             try
             {
                 KeyVal timeframe = null;
-                if (sender is RibbonToggleButton && (sender as RibbonToggleButton).Tag is KeyVal)
+                if (sender is RibbonButton && (sender as RibbonButton).Tag is KeyVal)
                 {
-                    timeframe = (KeyVal)(sender as RibbonToggleButton).Tag;
+                    timeframe = (KeyVal)(sender as RibbonButton).Tag;
                 }
                 else if (sender is ToolStripMenuItem && (sender as ToolStripMenuItem).Tag is KeyVal)
                 {

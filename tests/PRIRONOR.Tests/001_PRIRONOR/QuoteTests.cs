@@ -795,6 +795,21 @@ namespace PRIRONOR.Tests.Quotes
 			finally { MTSettings.CurrentPortEditor?.Close(); }
 		}
 
+		// the ribbon's Chart Period > Custom ... opens the grid's custom period editor
+		[Fact]
+		public void RibbonChartPeriodCustomClicked_OpensTheCustomPeriodEditor()
+		{
+			var port = new PortfolioSimple("CustomPeriod") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			var grid = Open(port, false);
+			var menu = (C1.Win.C1Ribbon.RibbonMenu)Field(win, "ribChartPeriod");
+			Assert.True(Pump(() => menu.Items.Any(i => i.Text == "Custom ...")), "the menu populated");
+			win.Invoke((Action)(() => menu.Items.Single(i => i.Text == "Custom ...").PerformClick()));
+			var host = (System.Windows.Forms.Form)PRIRONOR.Tests.Depth.DepthTests.Get(grid, "custPeriodHost");
+			Assert.NotNull(host);
+			win.Invoke((Action)host.Close);
+		}
+
 		// in a narrow window the Data group's launcher, in the group dropped down from its fold, closes the drop-down and opens the Sources
 		// settings on the grid's source; the Index Panel tab's Source launcher then on the index panel's
 		[Fact]

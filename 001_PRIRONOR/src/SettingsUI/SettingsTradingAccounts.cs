@@ -215,9 +215,10 @@ namespace PRIRONOR.SettingsUI
 				var streamer = MTSettings.CurrentApp.StreamSys.GetStreamer(login.SiteID, login);
 				if (streamer == null) { lblInfo.Text = $"The site {login.SiteID} is not available."; return; }
 				// a login edited since its streamer was made signs in again with what is typed now
-				if (streamer.Username != login.Username || streamer.Password != login.Password) streamer.ForceRelogin();
+				if (streamer.Username != login.Username || streamer.Password != login.Password) streamer.ForceRelogin(login);
 				// a streamer just started signs in on its own thread: the broker knows the accounts once it is in
 				for (int i = 0; i < 150 && streamer.State < StreamerStates.ConnectReady && !streamer.LoginAborted; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(100); }
+				if (streamer.LoginAborted) { lblInfo.Text = streamer.ErrorMsg; return; }
 				var accounts = streamer.GetAccounts(true);
 				if (accounts == null || accounts.Count == 0) { lblInfo.Text = "The broker returned no accounts (check the login)."; return; }
 				if (login.UpdateAccounts(accounts, true)) SetDirty(true);

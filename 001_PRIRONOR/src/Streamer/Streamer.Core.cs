@@ -219,12 +219,14 @@ namespace PRIRONOR.Streamer
 		}
 
 		/// <summary>
-		/// Drops the current login and logs in again (with the stored credentials).
+		/// Drops the current login and logs in again (with the stored credentials, or as login when
+		/// given: an edited login of the streamer).
 		/// </summary>
-		public void ForceRelogin()
+		public void ForceRelogin(SiteSettingsUser login = null)
 		{
 			if (_killit) return;
 			Pause();
+			if (login != null) UserSiteInfo = login;
 			LoginAborted = false;
 			Faults.Clear();
 			Username = UserSiteInfo.Username;

@@ -17,6 +17,7 @@ using PRIRONOR.Streamer;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using Xunit;
+using WinForms = System.Windows.Forms;
 
 namespace PRIRONOR.Tests.Streams
 {
@@ -401,6 +402,28 @@ namespace PRIRONOR.Tests.Streams
 				ActiveBackfillManager.Current.BackfillActive -= h;
 				s.Resume();
 			}
+		}
+
+		// a broker login switched to another user on Settings > Trading - Accounts, its streamer signed in before, lists that user's accounts alone at Get Accounts
+		[Fact]
+		public void TradingAccountsPage_LoginSwitchedToAnotherUser_GetAccountsListsItsAccountsAlone()
+		{
+			var login = new TradeSettingsUser { SiteID = "FEED", Username = "demo", Password = "demo123" };
+			login.Accounts.Add(new TradeAccount { Parent = login, AccountID = "DEMO1" });
+			MTSettings.TradeSites[login.NodeID] = login;
+			var ts = (Streamer.Streamer)feed.Sys.GetTradeStreamer(login.Accounts[0], login);
+			Assert.True(FeedFixture.WaitUntil(() => ts.State == StreamerStates.IdleOrStreaming), $"state {ts.State} {ts.ErrorMsg}");
+			using (var page = new PRIRONOR.SettingsUI.SettingsTradingAccounts())
+			{
+				object F(string name) => page.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+				var logins = (WinForms.ListBox)F("lstLogins");
+				logins.SelectedIndex = logins.Items.IndexOf("FEED: demo");
+				((WinForms.TextBox)F("txtUser")).Text = "trader";
+				((WinForms.TextBox)F("txtPassword")).Text = "trader456";
+				page.GetType().GetMethod("BtGetAccounts_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, new object[] { null, EventArgs.Empty });
+				Assert.Equal(new[] { "TRD2" }, ((WinForms.ListView)F("lvAccounts")).Items.Cast<WinForms.ListViewItem>().Select(i => i.SubItems[1].Text));
+			}
+			MTSettings.TradeSites.Remove(login.NodeID);
 		}
 
 		[Fact]

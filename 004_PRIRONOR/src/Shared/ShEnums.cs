@@ -742,7 +742,7 @@ namespace PRIRONOR.Shared
         HistoricMinuteBarTrade = BackfillOHLC, IntradayHistory = BackfillOHLC, Intraday = BackfillOHLC, IntradayData = BackfillOHLC, IntradayPlus = BackfillOHLC,
         IntradayGeneral = BackfillOHLC, IntradayTrade = BackfillOHLC, CHART_INTRADAY_MIN = BackfillOHLC, RefOHLC = BackfillOHLC, HistoricalOpenMin = BackfillOHLC,
         ForecastTickerSubTypeIntraday = BackfillOHLC, RangeBars = BackfillOHLC,
-        HistoricTrade_Ticks = BackfillTICK, Tick = BackfillTICK, TICK = BackfillTICK, Ticks = BackfillTICK, TickData = BackfillTICK, BACKFILLTICK = BackfillTICK,
+        HistoricTrade_Ticks = BackfillTICK, Tick = BackfillTICK, TICK = BackfillTICK, Ticks = L1, TickData = BackfillTICK, BACKFILLTICK = BackfillTICK,
         CHART_INTRADAY_TICK = BackfillTICK, RefTicks = BackfillTICK, TimeSalesAndAccessors = BackfillTICK, LULDTimeAndSales = BackfillTICK, RawData = BackfillTICK,
         HistoricDayBarTrade = BackfillHIST, NonIntradayHistory = BackfillHIST, EOD_History = BackfillHIST, HistBackfill = BackfillHIST, HistoricalData = BackfillHIST,
         HistoricalDailyPlus = BackfillHIST, DayOrHigher = BackfillHIST, BACKFILLHIST = BackfillHIST, BACKFILLEOD = BackfillHIST, Hist_EOD_Data = BackfillHIST,

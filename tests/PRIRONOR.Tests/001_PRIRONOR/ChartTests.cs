@@ -968,6 +968,7 @@ namespace PRIRONOR.Tests.Charts
 		readonly bool oldNotice = MTSettings.TRADE_ShowSuccessSubmit;
 		static readonly System.Reflection.FieldInfo sdata = typeof(App).GetField("SDATA", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 		readonly ChartWindowIntraday win;
+		readonly PRIRONOR.Streamer.Streamer quotes;
 
 		public ChartTradingTests(PRIRONOR.Tests.Streams.FeedFixture feed)
 		{
@@ -983,7 +984,7 @@ namespace PRIRONOR.Tests.Charts
 				MTSettings.TradeSites.Add(login);
 			}
 			account = login.Accounts[0];
-			var quotes = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" }); // the data site the user signed in to
+			quotes = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" }); // the data site the user signed in to
 			Assert.True(SignedIn.Pump(() => quotes.State == StreamerStates.IdleOrStreaming));
 			var layout = new MTLayoutChart { Symbol = new MTSymbol("ACME"), AccountKey = account.AccountKey, ChartPeriod = new ChartPeriod { DaysValue = 5 } };
 			win = new ChartWindowIntraday(layout) { LayoutParams = layout };
@@ -1184,6 +1185,15 @@ namespace PRIRONOR.Tests.Charts
 				Assert.False(SignedIn.Pump(() => Position() > before + 3, 1500), $"position {Position()}");
 			}
 			finally { MTSettings.Hotkeys.Remove(rec.UniqueID); }
+		}
+
+		// the chart streams its own symbol's quotes; a symbol typed in its place is streamed instead
+		[Fact]
+		public void ChartStreamsItsSymbol_AndATypedSymbolInItsPlace()
+		{
+			Assert.True(SignedIn.Pump(() => quotes.IsSubscribed("ACME", StreamerSymbolSubType.StreamingQuotes)), "ACME streamed");
+			win.ChangeSymbol("GLOBX");
+			Assert.True(SignedIn.Pump(() => quotes.IsSubscribed("GLOBX", StreamerSymbolSubType.StreamingQuotes) && !quotes.IsSubscribed("ACME", StreamerSymbolSubType.StreamingQuotes)), "GLOBX streamed in ACME's place");
 		}
 
 		[Fact]

@@ -98,7 +98,7 @@ namespace PRIRONOR.Shared
 
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
         LineChart = Line, LineCharts = Line, ClosingLine = Line, HistoricalLine = Line,
-        Tick = Line_Tick, TickAll = Line_Tick, TickLine = Line_Tick, TicksChart = Line_Tick,
+        Tick = Line_Tick, TickAll = Line_Tick, TicksChart = Line_Tick,
         Candle = Candlestick, CandleStick = Candlestick, Candlesticks = Candlestick, CandleChart = Candlestick, BarCandle = Candlestick,
         BarChart = OHLC, BarCharts = OHLC,
         Volume_Candle = Volume_Candlestick, VolCandleStick = Volume_Candlestick, CandleVolume = Volume_Candlestick,
@@ -189,6 +189,8 @@ namespace PRIRONOR.Shared
         // Kinds whose price labels step by at least their frequency (apart from the list's Line Tick and Tick Candle, whose frequency is a count of ticks)
         LineTick = 109,
         TickCandle = 110,
+        // A line through every tick on a time axis, which no chart-type list offers (the list's Line Tick counts ticks and traces by its candles)
+        TickLine = 111,
         // Other spellings used by the program's files (aliases): the chart-type menu walks
         // HistChart1..MaxDef, the FIRST..LAST range.
         HistChart1 = Line,

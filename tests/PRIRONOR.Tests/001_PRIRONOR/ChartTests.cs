@@ -729,6 +729,23 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal(59, Math.Round(w.Charts.ChartXMax));
 		}
 
+		// a Line Tick chart traced (Always Trace) with the mouse over a tick fills the Trace box with that tick's price
+		[Fact]
+		public void RibbonLineTick_TraceBox_ShowsTheTickUnderTheMouse()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			Call(w, "PopulateRibChartTypes");
+			var list = (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField("ribChartType", SignedIn.Any).GetValue(w);
+			list.Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => Equals(b.Tag, MTChartType.Line_Tick)).PerformClick();
+			Assert.True(SignedIn.Pump(() => w.ChartData.ChartType == MTChartType.Line_Tick && w.Charts.MainSeries.Count == 30), "Line Tick drawn");
+			w.TraceShowAlways = true;
+			Call(w, "mainChart_MouseMove", w.Charts[0].TheChart, new MouseEventArgs(MouseButtons.None, 0, w.Charts.MainSeries.CalcXPos(12), w.Charts[0].TheChart.Chart.AdjustedChartRect.Top + 20, 0));
+			var box = ((ChartBoxBase[])typeof(ChartWindow).GetField("DragBoxes", SignedIn.Any).GetValue(w)).OfType<ChartBoxTrace>().Single();
+			typeof(ChartBoxTrace).GetMethod("DoBoxStrings", SignedIn.Any).Invoke(box, null);
+			var rows = (string[,])typeof(ChartBoxBase).GetField("BoxString", SignedIn.Any).GetValue(box);
+			Assert.Equal("C:105", string.Join("|", Enumerable.Range(0, 8).Select(r => rows[r, 0] + rows[r, 1]).Where(r => r.StartsWith("C:") || r.StartsWith("Price:")))); // 100 + 12 % 7
+		}
+
 		// a line drawn with the mouse is on the chart again after its layout is saved to a file and opened
 		[Fact]
 		public void Drawing_SurvivesLayoutSaveAndReopen()

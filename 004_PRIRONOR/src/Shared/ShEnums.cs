@@ -733,12 +733,12 @@ namespace PRIRONOR.Shared
 
         // Other spellings used by the program's files (aliases, after the members so those keep their names).
         Unspecified = Any, None = Any, NONE = Any, RefNone = Any,
-        Level1 = L1, Quote = L1, QUOTE = L1, MarketData = L1, StreamingQuotes = L1, RealtimeQuote = L1, REALTIME = L1, Quotes = L1, OptionRisk = L1,
+        Level1 = L1, Quote = L1, QUOTE = L1, MarketData = L1, StreamingQuotes = L1, RealtimeQuote = L1, Quotes = L1, OptionRisk = L1,
         DELAYEDQUOTE = DelayedQuote, FIXEDDELAYED = DelayedQuote,
         Level2 = L2, Quote2 = L2, LEVEL_II = L2, LevelII = L2, BaseType_LevelII = L2, MarketDepth = L2, DepthOfMarket = L2, SSST_LEVEL_II_FULL = L2,
         NEWS = News, NEWSSTORY = NewsStory,
         Financial = FundData, INSTRUMENT = FundData,
-        Default = Backfill, HistoricTrade = Backfill, IntraOrTickData = Backfill,
+        Default = Backfill, HistoricTrade = Backfill, IntraOrTickData = Backfill, REALTIME = Backfill,
         HistoricMinuteBarTrade = BackfillOHLC, IntradayHistory = BackfillOHLC, Intraday = BackfillOHLC, IntradayData = BackfillOHLC, IntradayPlus = BackfillOHLC,
         IntradayGeneral = BackfillOHLC, IntradayTrade = BackfillOHLC, CHART_INTRADAY_MIN = BackfillOHLC, RefOHLC = BackfillOHLC, HistoricalOpenMin = BackfillOHLC,
         ForecastTickerSubTypeIntraday = BackfillOHLC, RangeBars = BackfillOHLC,

@@ -199,5 +199,29 @@ namespace PRIRONOR.Tests.API
 				Assert.Contains(Ask("", "transactionsUpdate", status("Canceled"))["payload"]["transactions"], t => (string)t["OrderID"] == orderID && (string)t["StatusID"] == "Canceled");
 			}
 		}
+
+		[Fact]
+		public void WebSocketIntradayBackfillFinishesWithCandles()
+		{
+			MTSettings.Sites["FEED"] = new SiteSettingsUser { NodeID = "FEED", Name = "Stand-in Feed", Username = "demo", Password = "demo123" };
+			var got = new BlockingCollection<JObject>();
+			using (var ws = new WebSocketSharp.WebSocket($"ws://127.0.0.1:{wsPort}/"))
+			{
+				ws.OnMessage += (o, e) => { if (e.Data.StartsWith("{")) got.Add(JObject.Parse(e.Data)); };
+				ws.Connect();
+				JObject Ask(string json, string cmd, string action = null)
+				{
+					ws.Send(json);
+					while (got.TryTake(out JObject m, 15000))
+						if ((string)m["cmd"] == cmd && (action == null || (string)m["payload"]?["action"] == action)) return m;
+					return null;
+				}
+				Ask($"{{\"cmd\":\"connect\",\"pwd\":\"{FeedFixture.AppPassword}\"}}", "connect");
+				Ask("{\"cmd\":\"startDataStreamer\",\"streamerID\":\"FEED\"}", "startDataStreamer");
+				Assert.NotNull(Ask("{\"cmd\":\"backfill\",\"streamerID\":\"FEED\",\"sym\":\"GLOBX\",\"type\":\"intra\"}", "backfill", "finished"));
+				JObject candles = Ask("{\"cmd\":\"backfillAndGetCandles\",\"streamerID\":\"FEED\",\"sym\":\"ACME\",\"type\":\"intra\",\"candleSize\":\"5\"}", "getCandles");
+				Assert.NotEmpty((JArray)candles?["payload"]?["data"]);
+			}
+		}
 	}
 }

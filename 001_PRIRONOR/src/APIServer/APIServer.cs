@@ -72,7 +72,7 @@ namespace PRIRONOR.APIServer
 
                   // Chart times can differ from the original quote times, so the range checks and
                   // the output both use the original timestamp.
-                  long OrigTime = dObj.ChartToOrig(T.QuoteTimeTicks);
+                  long OrigTime = dObj.ChartToOrig(T.QuoteTime);
                   if (OrigTime < startDate.Ticks) continue;
                   if (OrigTime > endDate.Ticks) break;
                   // A tick with zero volume counts as a quote-only update, and it is skipped when
@@ -100,7 +100,7 @@ namespace PRIRONOR.APIServer
                {
                   TickQuote T = dObj.ChartTicks[i];
 
-                  long OrigTime = dObj.ChartToOrig(T.QuoteTimeTicks);
+                  long OrigTime = dObj.ChartToOrig(T.QuoteTime);
                   if (OrigTime > endDate.Ticks) continue;
                   if (TradesOnly && T.Volume == 0) continue;
 

@@ -451,7 +451,10 @@ namespace PRIRONOR.Charting
                 if (_lastTickPrice != 0 && price > _lastTickPrice) Volumes.SumPos += q.Volume;
                 else if (_lastTickPrice != 0 && price < _lastTickPrice) Volumes.SumNeg -= q.Volume;
                 _lastTickPrice = price;
-                ChartTicks.Add(q);
+                // the chart's ticks carry chart time in ms, as its candles do
+                TickQuote ct = q;
+                ct.QuoteTimeTicks = (q.QuoteTimeTicks + Offsets[oi].Offset) / 10000;
+                ChartTicks.Add(ct);
                 AddPoint(i, oi, q.QuoteTimeTicks, price, q.Volume);
                 // the day's high, low, open and close and its first and last candle, as pivots and session lines read them
                 TimeOffset.UpdateHighLow(Offsets, oi, (float)price, q.QuoteTimeTicks);

@@ -112,6 +112,27 @@ namespace PRIRONOR.Tests.Charts
 				w.Charts[0].ChartAxes[0].ChartYMin + " " + w.Charts[0].ChartAxes[0].ChartYMax);
 		}
 
+		// a press on the axis editor's caption drags the editor with the mouse; let go, it stays where it was let go
+		[Fact]
+		public void AxisEditorCaptionPressed_TheEditorFollowsTheMouseUntilLetGo()
+		{
+			var host = AxisSettingsOfTheXAxisMenu(ShownChart(OneDay()));
+			var from = host.tsdd.Location;
+			Func<int, int, int, System.Drawing.Point> mouse = (msg, x, y) =>
+			{
+				Cursor.Position = new System.Drawing.Point(from.X + x, from.Y + y);
+				var m = Message.Create(host.tsdd.Handle, msg, IntPtr.Zero, IntPtr.Zero);
+				Application.FilterMessage(ref m); // as Mono's message loop does with each message
+				return host.tsdd.Location;
+			};
+			mouse(0x200, 20, 8);
+			typeof(WinHost).GetMethod("control_MouseDown", SignedIn.Any).Invoke(host, new object[] { null, new MouseEventArgs(MouseButtons.Left, 1, 20, 8, 0) });
+			Assert.Equal(new System.Drawing.Point(from.X + 40, from.Y + 30), mouse(0x200, 60, 38));
+			mouse(0x202, 60, 38);
+			Assert.Equal(new System.Drawing.Point(from.X + 40, from.Y + 30), mouse(0x200, 90, 60));
+			host.Close();
+		}
+
 		// a range typed and cancelled is not applied by a later editor closed with no change
 		[Fact]
 		public void AxisEditorCancelled_ItsRangeIsNotAppliedByTheNextClose()

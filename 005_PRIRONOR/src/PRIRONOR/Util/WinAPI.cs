@@ -190,14 +190,51 @@ namespace PRIRONOR.Util
             return true;
         }
 
-        [DllImport("user32.dll")]
-        public static extern bool ReleaseCapture();
+        [DllImport("user32.dll", EntryPoint = "ReleaseCapture")]
+        private static extern bool ReleaseCaptureUser32();
 
-        [DllImport("user32.dll")]
-        public static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, UIntPtr wParam, IntPtr lParam);
+        // under Mono the pressed control keeps the mouse, so that the caption drag SendMessage starts there gets
+        // the moves and the letting go wherever the mouse goes
+        public static bool ReleaseCapture() => isMono || ReleaseCaptureUser32();
 
-        [DllImport("user32.dll")]
-        public static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
+        [DllImport("user32.dll", EntryPoint = "SendMessage")]
+        private static extern IntPtr SendMessageUser32(IntPtr hWnd, uint Msg, UIntPtr wParam, IntPtr lParam);
+
+        public static IntPtr SendMessage(IntPtr hWnd, uint Msg, UIntPtr wParam, IntPtr lParam) => isMono ? SendMessage(hWnd, Msg, (IntPtr)(long)(ulong)wParam, lParam) : SendMessageUser32(hWnd, Msg, wParam, lParam);
+
+        [DllImport("user32.dll", EntryPoint = "SendMessage")]
+        private static extern IntPtr SendMessageUser32(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
+
+        // under Mono the message goes to the window procedure of the control of this process; a press on
+        // the caption (WM_NCLBUTTONDOWN, HTCAPTION) moves the window with the mouse until the left button is let go
+        public static IntPtr SendMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam)
+        {
+            if (!isMono) return SendMessageUser32(hWnd, Msg, wParam, lParam);
+            Control c = Control.FromHandle(hWnd);
+            if (c == null) return IntPtr.Zero;
+            if (Msg == WM_NCLBUTTONDOWN && wParam == (IntPtr)HT_CAPTION)
+            {
+                Application.AddMessageFilter(new CaptionDrag(c));
+                return IntPtr.Zero;
+            }
+            Message m = Message.Create(hWnd, (int)Msg, wParam, lParam);
+            c.WindowTarget.OnMessage(ref m);
+            return m.Result;
+        }
+
+        // keeps the window where the mouse has gone since the caption was pressed, until WM_LBUTTONUP
+        private class CaptionDrag : IMessageFilter
+        {
+            private readonly Control window;
+            private readonly Point from, start = Control.MousePosition;
+            public CaptionDrag(Control window) { this.window = window; from = window.Location; }
+            public bool PreFilterMessage(ref Message m)
+            {
+                if (m.Msg == 0x0202 || window.IsDisposed) Application.RemoveMessageFilter(this);
+                else if (m.Msg == 0x0200) window.Location = new Point(from.X + Control.MousePosition.X - start.X, from.Y + Control.MousePosition.Y - start.Y);
+                return false;
+            }
+        }
 
         [DllImport("user32.dll")]
         public static extern IntPtr WindowFromPoint(POINT Point);

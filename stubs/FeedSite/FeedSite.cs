@@ -15,6 +15,7 @@ using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
+using PRIRONOR.Util;
 
 namespace StandInFeedScript
 {
@@ -38,6 +39,8 @@ namespace StandInFeedScript
 		/// <summary>milliseconds between two replayed ticks of a symbol</summary>
 		public const int ReplayStepMS = 500;
 		public const double TickSize = 0.01;
+		/// <summary>the rows' sessions are New York's: so is the day a quote's open, high, low, volume and VWAP count in</summary>
+		private static readonly TimeConverter NewYork = TimeConverterFactory.GetTimeConverter("Eastern Standard Time");
 
 		public static TradeScriptFlags TradeFlagsREF
 		{
@@ -353,7 +356,7 @@ namespace StandInFeedScript
 			SymbolData sd = depthOnly ? null : Streamer.GetSymbolDataForL1(sym, true, true);
 			if (sd != null)
 			{
-				if (sd.Open == 0 || sd.TimeStamp.Date != q.Time.Date) { sd.Open = q.Price; sd.High = q.Price; sd.Low = q.Price; sd.Volume = 0; sd.VWAP = 0; sd.HighLowCount = sd.HighTotalCount = sd.LowTotalCount = 0; }
+				if (sd.Open == 0 || Day(sd.TimeStamp) != Day(q.Time)) { sd.Open = q.Price; sd.High = q.Price; sd.Low = q.Price; sd.Volume = 0; sd.VWAP = 0; sd.HighLowCount = sd.HighTotalCount = sd.LowTotalCount = 0; }
 				double pc;
 				if (sd.PrevClose == 0 && _prevClose.TryGetValue(sym, out pc)) sd.PrevClose = pc;
 				sd.Bid = q.Bid;
@@ -367,11 +370,13 @@ namespace StandInFeedScript
 				double[] range;           // the 52 weeks' high and low: of the rows held for the symbol and the day's
 				if (_range52.TryGetValue(sym, out range)) { sd.High52 = Math.Max(sd.High, range[0]); sd.Low52 = Math.Min(sd.Low, range[1]); }
 				if (isTrade)
-				{
-					if (q.Size > 0) sd.VWAP = (float)((sd.VWAP * sd.Volume + q.Price * q.Size) / (sd.Volume + q.Size)); // the day's volume-weighted average
-					sd.Volume += q.Size;
-					sd.AddTick(new TickQuote((float)q.Price, (float)q.Bid, (float)q.Ask, q.Size, q.Time.Ticks));
-				}
+					lock (sd)   // every streamer of the site replays the same trade into this one record: the first of them stores it
+						if (isTrade = sd.NumTicks == 0 || sd.GetLastTick().QuoteTimeTicks / StepTicks < q.Time.Ticks / StepTicks)
+						{
+							if (q.Size > 0) sd.VWAP = (float)((sd.VWAP * sd.Volume + q.Price * q.Size) / (sd.Volume + q.Size)); // the day's volume-weighted average
+							sd.Volume += q.Size;
+							sd.AddTick(new TickQuote((float)q.Price, (float)q.Bid, (float)q.Ask, q.Size, q.Time.Ticks));
+						}
 				sd.TimeStamp = q.Time;
 				if (isTrade && (newHigh || newLow)) NewHighLow(sd, q, newHigh);
 				sd.Notify();
@@ -398,6 +403,15 @@ namespace StandInFeedScript
 				rec.SortIt((int)L2RecordType.Ask);
 				rec.Notify();
 			}
+		}
+
+		private const long StepTicks = TimeSpan.TicksPerMillisecond * ReplayStepMS;
+
+		/// <summary>the New York day of a time</summary>
+		private static DateTime Day(DateTime utc)
+		{
+			int? index = null;
+			return NewYork.UTCToLocal(utc, ref index).Date;
 		}
 
 		/// <summary>

@@ -435,4 +435,35 @@ namespace PRIRONOR.Tests.Streams
 			Assert.True(FeedFixture.WaitUntil(() => MTTradeManager.Current.GetPositions(key).Items.ToList().Any(p => p.Symbol == "ACME" && p.QTY == 200)));
 		}
 	}
+
+	// a symbol on the feed (a chart's level I) and on its depth source (a Level II's level I and depth): both replay the
+	// same trades into its one record, which stores each once; its day, begun before midnight New York, starts again
+	[Collection("SData")]
+	public class TwoSourceTests : IClassFixture<FeedFixture>
+	{
+		private readonly FeedFixture feed;
+		public TwoSourceTests(FeedFixture feed) { this.feed = feed; }
+
+		[Fact]
+		public void TradeOnTwoSourcesIsStoredOnce_InTheNewYorkDay()
+		{
+			var ny = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
+			SymbolData sd = SData.Current.AddSymbolItem(new MTSymbol("GLOBX"));
+			sd.Open = 50; sd.Volume = 1000000; sd.TimeStamp = TimeZoneInfo.ConvertTimeToUtc(TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, ny).Date, ny).AddMinutes(-1);
+			var chart = feed.Sys.GetStreamer("FEED", new SiteSettingsUser { NodeID = "FEED", Username = "demo", Password = "demo123" });
+			var depth = feed.Sys.GetStreamer("CBOESNAP");
+			Assert.True(FeedFixture.WaitUntil(() => chart.State == StreamerStates.IdleOrStreaming && depth.State == StreamerStates.IdleOrStreaming));
+			long start = DateTime.UtcNow.Ticks;
+			chart.SymbolAdd(new MTSymbol("GLOBX"), chart.Subscribe(), StreamerSymbolSubType.L1);
+			int sub = depth.Subscribe();
+			depth.SymbolAdd(new MTSymbol("GLOBX"), sub, StreamerSymbolSubType.L1);
+			depth.SymbolAdd(new MTSymbol("GLOBX"), sub, StreamerSymbolSubType.L2);
+			Assert.True(FeedFixture.WaitUntil(() => sd.NumTicks >= 6));
+			TickQuote[] ticks;
+			double volume;
+			lock (sd) { ticks = sd.GetTicks(0, sd.NumTicks - 1).Where(t => t.QuoteTimeTicks >= start).ToArray(); volume = sd.Volume; }
+			Assert.Equal(ticks.Length, ticks.Select(t => t.QuoteTimeTicks / (TimeSpan.TicksPerMillisecond * 500)).Distinct().Count());   // one a replay step
+			Assert.Equal(ticks.Sum(t => t.Volume), volume, 3);
+		}
+	}
 }

@@ -31,7 +31,7 @@ namespace PRIRONOR.StoredData
         FinishedPageLoad = Backfilled,
         BackFillBound = Backfilled,
         Replace = Edited,
-        ECN = Unknown,
+        ECN = Added,
         Other = Unknown,
 
         // Other spellings used by the program's files (aliases, after the members so those keep their names).

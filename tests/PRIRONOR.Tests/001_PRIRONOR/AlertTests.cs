@@ -206,6 +206,30 @@ namespace PRIRONOR.Tests.Alerts
 			finally { Alerts.Remove(a.ID); }
 		}
 
+		// a Daily High / Low alert made during the day: a live tick inside the day's range does not fire it, the one making a new day high / low does
+		[Theory]
+		[InlineData(MTAlertType.NewHigh, "DHIA", 1)]
+		[InlineData(MTAlertType.NewLow, "DLOA", -1)]
+		public void DailyHighLowAlert_FiresOnTheLiveTickMakingANewDayHighOrLow(MTAlertType type, string sym, int dir)
+		{
+			var sd = fx.Store.AddSymbolItem(new MTSymbol(sym));
+			Action<float> trade = p => { sd.High = Math.Max(sd.High, p); sd.Low = sd.Low == 0 ? p : Math.Min(sd.Low, p); Feed(sym, p); };   // as the feed writes a trade
+			trade(30f); trade(30f + dir * 0.2f); trade(30f - dir * 0.1f);
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = type, internalSymbols = sym });
+			try
+			{
+				trade(30f + dir * 0.05f);
+				Thread.Sleep(200);
+				Assert.Empty(Log(sym));
+
+				trade(30f + dir * 0.4f);
+				Assert.True(AlertFixture.WaitUntil(() => Log(sym).Count > 0), "new high / low logged");
+				Assert.Equal(type, Log(sym).Single().AlertType);
+				Assert.Equal(30 + dir * 0.4, Log(sym).Single().TriggerValue, 3);
+			}
+			finally { Alerts.Remove(a.ID); }
+		}
+
 		// a pivot point alert: the day before (high 110, low 90, close 100) gives the pivot 100; today's tick that crosses it fires at its price
 		[Fact]
 		public void PivotPointAlert_FiresWhenTodaysTickCrossesThePreviousDaysPivot()

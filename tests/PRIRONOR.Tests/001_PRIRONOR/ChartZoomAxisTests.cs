@@ -41,6 +41,23 @@ namespace PRIRONOR.Tests.Charts
 			Assert.InRange(range() - twice * 1.1, -30000, 60000);
 		}
 
+		// the plain wheel (scroll, the default) over a zoomed-in chart's plot scrolls it: a notch up shows earlier bars, a notch down later again
+		[Fact]
+		public void PlainWheelOverThePlot_ScrollsTheChartLeftAndRight()
+		{
+			var w = ShownChart(OneDay());
+			Call(w, "ribZoomIn_Click", null, EventArgs.Empty);
+			Call(w, "ribZoomIn_Click", null, EventArgs.Empty);
+			var bar = typeof(ChartWindow).GetField("MainScrollBar", SignedIn.Any).GetValue(w);
+			Assert.True(SignedIn.Pump(() => (double)bar.GetType().GetProperty("CurrentSpan").GetValue(bar) == w.Charts.ChartXMax - w.Charts.ChartXMin), "scroll bar set");
+			double latest = w.Charts.ChartXMax;
+			var mid = w.PointToClient(w.Charts[0].TheChart.PointToScreen(new System.Drawing.Point(w.Charts[0].TheChart.Width / 2, w.Charts[0].TheChart.Height / 2)));
+			Call(w, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, mid.X, mid.Y, 120));
+			Assert.True(SignedIn.Pump(() => w.Charts.ChartXMax < latest), "scrolled left");
+			Call(w, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, mid.X, mid.Y, -120));
+			Assert.True(SignedIn.Pump(() => w.Charts.ChartXMax == latest), "scrolled back right");
+		}
+
 		// on a daily chart of 60 days showing all its data, Zoom In on the ribbon shows fewer bars ending at the latest, again fewer, and
 		// Zoom Out more, each range kept by the recalculation new data brings; scrolled to the left end, Zoom In shows fewer bars there
 		[Fact]

@@ -199,8 +199,30 @@ namespace PRIRONOR.Util
         [DllImport("user32.dll")]
         public static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, IntPtr wParam, IntPtr lParam);
 
-        [DllImport("user32.dll")]
-        public static extern IntPtr WindowFromPoint(POINT Point);
+        [DllImport("user32.dll", EntryPoint = "WindowFromPoint")]
+        private static extern IntPtr WindowFromPointUser32(POINT Point);
+
+        // under Mono the deepest visible control of this process's shown forms under the screen point stands for the window
+        // there; as on Windows, a control answering WM_NCHITTEST with HTTRANSPARENT (a see-through overlay) is passed by
+        public static IntPtr WindowFromPoint(POINT Point)
+        {
+            if (!isMono) return WindowFromPointUser32(Point);
+            var pt = new Point(Point.X, Point.Y);
+            Control c = Application.OpenForms.Cast<Form>().Where(f => f.TopLevel && f.Visible && f.WindowState != FormWindowState.Minimized && f.Bounds.Contains(pt))
+                .OrderByDescending(f => f.TopMost).ThenByDescending(f => f == Form.ActiveForm).FirstOrDefault();
+            for (Control child = c; child != null; child = child.Controls.Cast<Control>().FirstOrDefault(k => k.Visible && k.Bounds.Contains(k.Parent.PointToClient(pt)) && !HitTransparent(k, pt)))
+                c = child;
+            return c?.Handle ?? IntPtr.Zero;
+        }
+
+        private static readonly System.Reflection.MethodInfo ControlWndProc = typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
+        private static bool HitTransparent(Control c, Point pt)
+        {
+            var args = new object[] { Message.Create(c.Handle, 0x84, IntPtr.Zero, (IntPtr)((pt.Y << 16) | (pt.X & 0xFFFF))) }; // WM_NCHITTEST
+            ControlWndProc.Invoke(c, args);
+            return ((Message)args[0]).Result == (IntPtr)(-1); // HTTRANSPARENT
+        }
 
         [StructLayout(LayoutKind.Sequential)]
         public struct ICONINFO

@@ -111,6 +111,8 @@ namespace PRIRONOR
                         // signed 16-bit halves of LParam. The low word is cast to short so that
                         // negative X values on monitors left of the primary keep their sign.
                         var p = new POINT(unchecked((short) (m.LParam.ToInt32() & 0xFFFF)), m.LParam.ToInt32() >> 16);
+                        // Mono measures it from the window under the cursor instead: the cursor's screen position is taken there
+                        if (WinAPI.IsMono) p = new POINT(MousePosition.X, MousePosition.Y);
                         windowUnderMouse = WinAPI.WindowFromPoint(p);
                         if (windowUnderMouse == GridHandle)
                         {

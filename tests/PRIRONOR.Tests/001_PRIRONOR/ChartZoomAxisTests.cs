@@ -58,6 +58,23 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => w.Charts.ChartXMax == latest), "scrolled back right");
 		}
 
+		// the wheel over the time axis, with Shift or (here) the wheel-on-axis setting, widens its label spacing; Mono measures the
+		// wheel's point from the window under the cursor (the chart), so the cursor is put there
+		[Fact]
+		public void WheelOverTheTimeAxis_WidensItsLabelSpacing()
+		{
+			var w = ShownChart(OneDay());
+			var axis = typeof(ChartWindow).GetField("BottomAxisRectangle", SignedIn.Any);
+			Assert.True(SignedIn.Pump(() => ((System.Drawing.Rectangle)axis.GetValue(w)).Height > 0), "time axis");
+			var r = (System.Drawing.Rectangle)axis.GetValue(w);
+			var at = new System.Drawing.Point(r.Left + r.Width / 3, r.Top + r.Height / 2);
+			Cursor.Position = w.Charts[0].TheChart.PointToScreen(at);
+			MTSettings.CHART_WheelOnAxis = true;
+			try { Call(w, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, at.X, at.Y, 120)); }
+			finally { MTSettings.CHART_WheelOnAxis = false; }
+			Assert.Equal(1, typeof(ChartWindow).GetField("LabelAxisWidthAdjustment", SignedIn.Any).GetValue(w));
+		}
+
 		// on a daily chart of 60 days showing all its data, Zoom In on the ribbon shows fewer bars ending at the latest, again fewer, and
 		// Zoom Out more, each range kept by the recalculation new data brings; scrolled to the left end, Zoom In shows fewer bars there
 		[Fact]

@@ -252,14 +252,7 @@ namespace PRIRONOR.Util
             return c?.Handle ?? IntPtr.Zero;
         }
 
-        private static readonly System.Reflection.MethodInfo ControlWndProc = typeof(Control).GetMethod("WndProc", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-
-        private static bool HitTransparent(Control c, Point pt)
-        {
-            var args = new object[] { Message.Create(c.Handle, 0x84, IntPtr.Zero, (IntPtr)((pt.Y << 16) | (pt.X & 0xFFFF))) }; // WM_NCHITTEST
-            ControlWndProc.Invoke(c, args);
-            return ((Message)args[0]).Result == (IntPtr)(-1); // HTTRANSPARENT
-        }
+        private static bool HitTransparent(Control c, Point pt) => SendMessage(c.Handle, 0x84, IntPtr.Zero, (IntPtr)((pt.Y << 16) | (pt.X & 0xFFFF))) == (IntPtr)(-1); // WM_NCHITTEST, HTTRANSPARENT
 
         [StructLayout(LayoutKind.Sequential)]
         public struct ICONINFO

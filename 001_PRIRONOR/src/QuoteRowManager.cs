@@ -329,7 +329,7 @@ namespace PRIRONOR
                         {
                             if (trig.AlertDef != null && trig.AlertDef.Notify_HighlightRow)
                             {
-                                highlight = trig.AlertDef.NotifyColor.GetColor("DEFAULT");
+                                highlight = trig.NotifyColor.GetColor("DEFAULT");
                                 outlineOnly = trig.AlertDef.Notify_HighlightRowOutline;
                                 break;
                             }

@@ -230,6 +230,30 @@ namespace PRIRONOR.Tests.Alerts
 			finally { Alerts.Remove(a.ID); }
 		}
 
+		// a Daily Low alert that highlights its row: the quote grid's row takes the alert's down colour, the colour of its Alert Log entry
+		[Fact]
+		public void DailyLowAlert_HighlightsItsRowInItsDownColour_AsItsLogEntry()
+		{
+			var sd = fx.Store.AddSymbolItem(new MTSymbol("DLOH"));
+			Action<float> trade = p => { sd.High = Math.Max(sd.High, p); sd.Low = sd.Low == 0 ? p : Math.Min(sd.Low, p); Feed("DLOH", p); };
+			trade(30f); trade(29.8f);
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.NewLow, internalSymbols = "DLOH", Notify_HighlightRow = true,
+				NotifyUpColor = System.Drawing.Color.LimeGreen, NotifyDownColor = System.Drawing.Color.Pink });
+			try
+			{
+				trade(29.5f);
+				Assert.True(AlertFixture.WaitUntil(() => Log("DLOH").Count > 0), "new low logged");
+				using (var grid = new BaseQuoteGridUC())
+				{
+					var row = new QuoteRowManager(new PortItem("DLOH"), grid.Grid.Rows.Add(), grid, true);   // the grid's row of the symbol
+					row.UpdateRowImage();
+					Assert.Equal(System.Drawing.Color.Pink.ToArgb(), row.RowHighlightColor?.ToArgb());
+					Assert.Equal(Log("DLOH").Single().HighlightColor.ToArgb(), row.RowHighlightColor?.ToArgb());
+				}
+			}
+			finally { Alerts.Remove(a.ID); }
+		}
+
 		// a pivot point alert: the day before (high 110, low 90, close 100) gives the pivot 100; today's tick that crosses it fires at its price
 		[Fact]
 		public void PivotPointAlert_FiresWhenTodaysTickCrossesThePreviousDaysPivot()

@@ -57,7 +57,9 @@ namespace PRIRONOR
 
                     try
                     {
-                        oData.SetData(DataFormats.Bitmap, true, capturedImage);
+                        // Mono's X11 clipboard keeps the object and serializes it only when asked,
+                        // after the using has disposed capturedImage, so there it gets its own copy.
+                        oData.SetData(DataFormats.Bitmap, true, WinAPI.IsMono ? capturedImage.Clone() : capturedImage);
                         // With copy set to true, the data stays on the clipboard after the
                         // application exits. ExternalException is thrown when the clipboard cannot
                         // be opened, and it is logged without retrying.

@@ -282,6 +282,30 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal("0.25", w.ChartFreq.ToString());
 		}
 
+		// Copy on one chart then Paste on another: the second takes the first one's symbol, twice with two symbols
+		[Fact]
+		public void CopyOnAChart_PasteOnAnother_TakesItsSymbol()
+		{
+			ChartWindowIntraday Open(string sym)
+			{
+				user.Store.AddSymbolItem(new MTSymbol(sym));
+				var layout = new MTLayoutChart { Symbol = new MTSymbol(sym), Type = typeof(ChartWindowIntraday), ClassType = typeof(ChartWindowIntraday).FullName, ChartPeriod = new ChartPeriod { DaysValue = 1 } };
+				var w = new ChartWindowIntraday(layout) { LayoutParams = layout }; wins.Add(w);
+				w.Show();
+				Assert.True(SignedIn.Pump(() => w.IsLoaded && w.ChartData != null), sym + " chart loaded");
+				return w;
+			}
+			var a = Open("SYNA"); var b = Open("SYNB"); var c = Open("SYNC");
+			foreach (var (from, to, sym) in new[] { (a, b, "SYNA"), (c, a, "SYNC") })
+			{
+				Clipboard.Clear();
+				from.Copy();
+				Assert.True(SignedIn.Pump(() => Clipboard.ContainsImage()), "copied");
+				Assert.True(to.Paste());
+				Assert.True(SignedIn.Pump(() => to.StrSymbol == sym), to.StrSymbol);
+			}
+		}
+
 		// drawings stored under their other spellings come back from the stored data as the right chart items
 		[Fact]
 		public void DrawingsSaved_AreFoundAgainAfterReopen_AsTheirChartItems()

@@ -7,13 +7,13 @@ namespace PRIRONOR
     /// <summary>
     /// Editor (hosted by WinHost) of the custom period of the quote grid's inline charts.
     /// Params are [bool isHist, long period]: an intraday period is in minutes (the grid turns
-    /// ticks into minutes before and back after), a historical one in days. IsHist and
+    /// ticks into minutes before and back after), a historical one in months. IsHist and
     /// ChartPeriod give the edited values; each change raises ParameterChanged.
     /// </summary>
     public class ChartPeriodInlineCustSelector : BaseWinEditor
     {
         public const long MaxMinutes = 60 * 24 * 30;
-        public const long MaxDays = 365 * 30;
+        public const long MaxMonths = 100;   // the grid reads 1 to 100 as months, more as a count of bars
 
         private readonly RadioButton _rbIntraday;
         private readonly RadioButton _rbHist;
@@ -42,7 +42,7 @@ namespace PRIRONOR
             set { _rbHist.Checked = value; _rbIntraday.Checked = !value; }
         }
 
-        /// <summary>Minutes (intraday) or days (historical).</summary>
+        /// <summary>Minutes (intraday) or months (historical).</summary>
         public long ChartPeriod
         {
             get { return (long)_value.Value; }
@@ -63,9 +63,9 @@ namespace PRIRONOR
                     long period = 0;
                     try { period = Convert.ToInt64(value[1]); } catch (Exception) { }
                     IsHist = hist;
-                    _value.Maximum = hist ? MaxDays : MaxMinutes;
+                    _value.Maximum = hist ? MaxMonths : MaxMinutes;
                     if (period > 0) ChartPeriod = period;
-                    _unit.Text = hist ? "days" : "minutes";
+                    _unit.Text = hist ? "months" : "minutes";
                 }
                 finally
                 {
@@ -79,8 +79,8 @@ namespace PRIRONOR
             if (_loading) return;
             if (name == "IsHist")
             {
-                _value.Maximum = IsHist ? MaxDays : MaxMinutes;
-                _unit.Text = IsHist ? "days" : "minutes";
+                _value.Maximum = IsHist ? MaxMonths : MaxMinutes;
+                _unit.Text = IsHist ? "months" : "minutes";
             }
             IsDirty = true;
             OnParameterChanged(name);

@@ -810,6 +810,29 @@ namespace PRIRONOR.Tests.Quotes
 			win.Invoke((Action)host.Close);
 		}
 
+		// the custom period editor's Daily unit is the one the grid applies: 3 typed there reads "3 months" on the ribbon
+		[Fact]
+		public void CustomPeriodDaily_ShowsTheUnitTheGridApplies()
+		{
+			var port = new PortfolioSimple("CustomPeriodDaily") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			var grid = Open(port, false);
+			var menu = (C1.Win.C1Ribbon.RibbonMenu)Field(win, "ribChartPeriod");
+			Assert.True(Pump(() => menu.Items.Any(i => i.Text == "Custom ...")), "the menu populated");
+			win.Invoke((Action)(() => menu.Items.Single(i => i.Text == "Custom ...").PerformClick()));
+			var host = (WinHost)PRIRONOR.Tests.Depth.DepthTests.Get(grid, "custPeriodHost");
+			string unit = (string)win.Invoke((Func<string>)(() =>
+			{
+				var editor = (ChartPeriodInlineCustSelector)host.Editor;
+				((System.Windows.Forms.RadioButton)PRIRONOR.Tests.Depth.DepthTests.Get(editor, "_rbHist")).PerformClick();
+				((System.Windows.Forms.NumericUpDown)PRIRONOR.Tests.Depth.DepthTests.Get(editor, "_value")).Value = 3;
+				string u = ((System.Windows.Forms.Label)PRIRONOR.Tests.Depth.DepthTests.Get(editor, "_unit")).Text;
+				((System.Windows.Forms.IButtonControl)host.btOK).PerformClick();
+				return u;
+			}));
+			Assert.True(Pump(() => menu.Text == "Chart Period: 3 " + unit), menu.Text + " after 3 " + unit);
+		}
+
 		// in a narrow window the Data group's launcher, in the group dropped down from its fold, closes the drop-down and opens the Sources
 		// settings on the grid's source; the Index Panel tab's Source launcher then on the index panel's
 		[Fact]

@@ -412,6 +412,7 @@ namespace PRIRONOR
                                     // must calc candlesize using this for proper navigation otherwise the candles are evaluated every 1e+006 ticks which is 2.7 hrs for a scaled PF!
                                     newdata.CandleSize = ChartDataObject.FromRangeSizeToLong(ChartFreq.Value);
                                     newdata.HistCandleSize = ChartFreq.Copy();
+                                    newdata.BoxSizePercent = ChartFreq.IsPercent; // do this after HistCandleSize
                                 }
 
                                 else if (ChartType == MTChartType.Kagi) // Kagi

@@ -182,10 +182,12 @@ namespace PRIRONOR {
                 // separator before its first item.
                 MTShared.MTChartFreqType lastFreqType = MTChartUtil.GetFreqType(MTShared.MTChartType.HistChart1);
                 for (MTChartType i = MTChartType.HistChart1; i < MTChartType.MaxDef; i++) {
-                    // On historical charts these intraday bar and "full minus 1" types are
-                    // skipped.
+                    // On historical charts these intraday bar and "full minus 1" types, and the
+                    // tick types, which have no historical frequency, are skipped.
                     if (Historical) {
                         switch (i) {
+                            case MTChartType.Tick_Candlestick:
+                            case MTChartType.Tick_OHLC:
                             case MTChartType.HistChartFullMinus1:
                             case MTChartType.HistBar1:
                             case MTChartType.HistBar5:

@@ -666,7 +666,7 @@ namespace PRIRONOR
 					case MTChartFreqType.Bars:
 						MTChartUtil.SetChartFreq(_chartFreq, ChartType, new ChartFrequency(200, curFreq.FreqType));
 						break;
-					case MTChartFreqType.Ticks:
+					case MTChartFreqType.Points:
 						MTChartUtil.SetChartFreq(_chartFreq, ChartType, new ChartFrequency(10000, curFreq.FreqType));
 						break;
 					case MTChartFreqType.Renko:

@@ -120,9 +120,10 @@ namespace PRIRONOR.Charting
                     {
                         var map = new SortedDictionary<double, double>();
                         double step = (c.High - c.Low) / levels;
-                        for (int t = c.FirstCandleTick; t <= c.LastCandleTick && Symbol != null && t < Symbol.NumTicks; t++)
+                        // a historical candle's ticks are its days (HistQuotes), each traded at its close
+                        for (int t = c.FirstCandleTick; t <= c.LastCandleTick && Symbol != null && t < (Historical ? HistQuotes.Length : Symbol.NumTicks); t++)
                         {
-                            TickQuote q = Symbol.Ticks[t];
+                            TickQuote q = Historical ? new TickQuote(HistQuotes[t].Close, 0, 0, HistQuotes[t].Volume, 0) : Symbol.Ticks[t];
                             double p = Inverted ? -TickPrice(q) : TickPrice(q);
                             double level = step <= 0 ? c.Low : c.Low + Math.Min(levels - 1, Math.Floor((p - c.Low) / step)) * step;
                             double v;
@@ -474,7 +475,7 @@ namespace PRIRONOR.Charting
             c.IsFirstInOffset = ChartCandles.Count == 0 || GetOffsetNumFromOrig(ChartCandles[ChartCandles.Count - 1].OrigTimestamp) != offsetIndex;
             c.OrigTimestamp = origTicks;
             c.OrigTimestampEnd = origTicks;
-            c.Timestamp = (origTicks + Offsets[offsetIndex].Offset) / 10000;
+            c.Timestamp = (origTicks + (Historical ? 0 : Offsets[offsetIndex].Offset)) / 10000;
             c.TimestampEnd = c.Timestamp;
             return c;
         }
@@ -542,15 +543,21 @@ namespace PRIRONOR.Charting
                                 AddToLast(tickIndex, origTicks, price, volume);
                                 break;
                             }
-                            // the candle closes at its range edge, and the next opens there
+                            // the candle closes at its range edge, and the next opens there; a price more than a range away makes a candle of the range for each range it passes
                             double edge = price > last.High ? last.Low + range : last.High - range;
                             last.Close = edge;
                             last.High = Math.Max(last.High, edge);
                             last.Low = Math.Min(last.Low, edge);
                             ChartCandles[ChartCandles.Count - 1] = last;
-                            var c = NewCandle(tickIndex, oi, origTicks, edge, volume);
-                            c.High = Math.Max(edge, price); c.Low = Math.Min(edge, price); c.Close = price;
-                            ChartCandles.Add(c);
+                            double to;
+                            do
+                            {
+                                to = price > edge ? Math.Min(price, edge + range) : Math.Max(price, edge - range);
+                                var c = NewCandle(tickIndex, oi, origTicks, edge, volume);
+                                c.High = Math.Max(edge, to); c.Low = Math.Min(edge, to); c.Close = to;
+                                ChartCandles.Add(c);
+                                edge = to; volume = 0;
+                            } while (to != price);
                         }
                         else
                             ChartCandles.Add(NewCandle(tickIndex, oi, origTicks, price, volume));
@@ -696,7 +703,7 @@ namespace PRIRONOR.Charting
                 ChartCandles[n] = col;
         }
 
-        /// <summary>Daily bars from the stored HistQuotes, joined into the historical candle size (days, weeks, months, quarters, years).</summary>
+        /// <summary>Daily bars from the stored HistQuotes, joined into the historical candle size (days, weeks, months, quarters, years), or made into the chart type's volume, range, renko or point and figure candles.</summary>
         private void BuildHistorical()
         {
             List<HistQuote> hq;
@@ -758,6 +765,14 @@ namespace PRIRONOR.Charting
             if (open == 0) open = close;
             if (low == 0) low = Math.Min(open, close);
             if (high == 0) high = Math.Max(open, close);
+            if (Kind != CandleKind.Time && Kind != CandleKind.TickCount && Kind != CandleKind.VbP)
+            {
+                // volume, range, renko and point and figure candles are made as from ticks: the day's open, its extremes in the order of its move, and its close with its volume
+                double[] path = close >= open ? new[] { open, low, high, close } : new[] { open, high, low, close };
+                for (int p = 0; p < path.Length; p++)
+                    AddPoint(firstQuote, -1, day.Date.Ticks, path[p], p == path.Length - 1 ? volume : 0);
+                return;
+            }
             DateTime start = HistCandleStart(day);
             bool sameCandle = false;
             if (ChartCandles.Count > 0)

@@ -656,6 +656,30 @@ namespace PRIRONOR.Tests.Charts
 			Assert.True(SignedIn.Pump(() => answered), "the chart answers");
 		}
 
+		// a daily chart's Chart Type list offers no tick kinds (they have no daily frequency), and Renko picked there makes bricks of its
+		// 0.25 box from the daily rows: 60 days rising 0.5 a day make some 120 up bricks, not 60 daily bars
+		[Fact]
+		public void HistoricalChartType_OffersNoTickKinds_RenkoMakesBricksFromTheDays()
+		{
+			var days = Enumerable.Range(0, 100).Select(i => DateTime.UtcNow.Date.AddDays(i - 100)).Where(d => d.DayOfWeek != DayOfWeek.Saturday && d.DayOfWeek != DayOfWeek.Sunday).Take(60);
+			user.Store.AddSymbolItem(new MTSymbol("AAPL")).SaveHistQuotes(days.Select((d, i) => new HistQuote(1000, d, 100 + i * 0.5f, 100.2f + i * 0.5f, 99.9f + i * 0.5f, 100.1f + i * 0.5f)).ToArray());
+			var hist = typeof(ChartWindow).Assembly.GetType("PRIRONOR.ChartWindowHist");
+			var layout = new MTLayoutChart { Symbol = new MTSymbol("AAPL"), Type = hist, ClassType = hist.FullName, ChartFreq = new List<ChartFrequency> { new ChartFrequency(1, MTChartFreqType.Day) },
+				ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Last, ChartPeriod.PeriodUnit.Bars) { BarsValue = 150 } };
+			var w = (ChartWindow)Activator.CreateInstance(hist, layout); w.LayoutParams = layout; wins.Add(w);
+			w.Show();
+			Assert.True(SignedIn.Pump(() => w.IsLoaded && w.ChartData?.ChartCandles.Count == 60), "chart loaded");
+			Call(w, "PopulateRibChartTypes");
+			var list = (C1.Win.C1Ribbon.RibbonMenu)typeof(ChartWindow).GetField("ribChartType", SignedIn.Any).GetValue(w);
+			var types = list.Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Select(b => b.Tag).ToList();
+			Assert.Contains(MTChartType.Renko, types);
+			Assert.DoesNotContain(MTChartType.Tick_Candlestick, types);
+			Assert.DoesNotContain(MTChartType.Tick_OHLC, types);
+			list.Items.OfType<C1.Win.C1Ribbon.RibbonToggleButton>().Single(b => Equals(b.Tag, MTChartType.Renko)).PerformClick();
+			Assert.True(SignedIn.Pump(() => w.ChartData.ChartType == MTChartType.Renko && w.ChartData.ChartCandles.Count > 60), w.ChartData.ChartCandles.Count + " candles");
+			Assert.All(w.ChartData.ChartCandles, c => Assert.Equal(0.25, c.Close - c.Open, 4));
+		}
+
 		// a chart switched to Renko on the ribbon gives its bricks the volume of the ticks that made them, for its volume pane
 		[Fact]
 		public void RibbonRenko_BricksCarryTheTicksVolume()

@@ -120,10 +120,9 @@ namespace PRIRONOR.Charting
                     {
                         var map = new SortedDictionary<double, double>();
                         double step = (c.High - c.Low) / levels;
-                        // a historical candle's ticks are its days (HistQuotes), each traded at its close
-                        for (int t = c.FirstCandleTick; t <= c.LastCandleTick && Symbol != null && t < (Historical ? HistQuotes.Length : Symbol.NumTicks); t++)
+                        for (int t = c.FirstCandleTick; t <= c.LastCandleTick && Symbol != null && t < Symbol.NumTicks; t++)
                         {
-                            TickQuote q = Historical ? new TickQuote(HistQuotes[t].Close, 0, 0, HistQuotes[t].Volume, 0) : Symbol.Ticks[t];
+                            TickQuote q = Symbol.Ticks[t];
                             double p = Inverted ? -TickPrice(q) : TickPrice(q);
                             double level = step <= 0 ? c.Low : c.Low + Math.Min(levels - 1, Math.Floor((p - c.Low) / step)) * step;
                             double v;

@@ -546,7 +546,7 @@ namespace PRIRONOR
 					if (symData != null)
 						{
 						symData.TimeframeIDChanged -= SymbolData_TimeFrameIDChanged;
-						MTSettings.CurrentApp.SDATA.Unsubscribe(symData.Symbol, SubscribeType.DataChanged, SymbolData_DataChanged);
+						MTSettings.CurrentApp.SDATA.Unsubscribe(symData.Symbol, SubscribeType.HistDataChanged, SymbolData_DataChanged);
 						symData.UnloadHistQuotes();
 						symData.UnloadHistEvents();
 						if (SubscribedRealTimeData)
@@ -555,7 +555,7 @@ namespace PRIRONOR
 							SubscribedRealTimeData = false;
 							}
 						}
-					symData = MTSettings.CurrentApp.SDATA.Subscribe(StrSymbol, SubscribeType.DataChanged, SymbolData_DataChanged);
+					symData = MTSettings.CurrentApp.SDATA.Subscribe(StrSymbol, SubscribeType.HistDataChanged, SymbolData_DataChanged);
 					symData.TimeframeIDChanged += SymbolData_TimeFrameIDChanged;
 					symData.LoadHistQuotes();
 					symData.LoadHistEvents();
@@ -678,6 +678,7 @@ namespace PRIRONOR
 				if (symData != null)
 					{
 					symData.DataChanged -= SymbolData_QuoteDataChanged;
+					symData.HistDataChanged -= SymbolData_DataChanged;
 					SubscribedRealTimeData = false;
 					}
 				}

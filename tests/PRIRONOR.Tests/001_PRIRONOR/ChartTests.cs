@@ -870,6 +870,44 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal("Hi1", w.Charts[0].ChartDrawItems.Last().Text);
 		}
 
+		// a historical chart's Historical Data window scrolled to its oldest day stays there while live ticks come; a backfill's new days are listed
+		[Fact]
+		public void HistoricalDataWindow_StaysScrolledWhileTicksCome_ListsABackfillsNewDays()
+		{
+			var sdata = typeof(App).GetField("SDATA", SignedIn.Any);
+			var oldStore = sdata.GetValue(MTSettings.CurrentApp);
+			sdata.SetValue(MTSettings.CurrentApp, user.Store); // as App's start opens it: the window subscribes through it
+			try
+			{
+				var sd = user.Store.AddSymbolItem(new MTSymbol("HDQA"));
+				var days = Enumerable.Range(0, 82).Select(i => new DateTime(2026, 7, 6).AddDays(i)).Where(d => d.DayOfWeek != DayOfWeek.Saturday && d.DayOfWeek != DayOfWeek.Sunday).ToList();
+				Func<IEnumerable<DateTime>, List<HistQuote>> bars = ds => ds.Select((d, i) => new HistQuote(1000 + i, d, 30, 31, 29, 30 + i % 5 * 0.1f)).ToList();
+				sd.SaveHistQuotes(bars(days.Skip(20)).ToArray());
+				var monday = days.Last().AddDays(3).AddHours(15); // the next Monday, trading: its live row on top
+				sd.Last = 31; sd.Volume = 100; sd.TimeStamp = monday;
+				var layout = new PRIRONOR.MTLayoutRawData { Symbol = new MTSymbol("HDQA") };
+				var w = (RawDataWindowBase)Activator.CreateInstance(typeof(RawDataWindowBase).Assembly.GetType("PRIRONOR.HistDataWindow"), layout); wins.Add(w);
+				w.Show();
+				var grid = w.Grid;
+				Assert.True(SignedIn.Pump(() => grid.Rows.Count == grid.Rows.Fixed + days.Count - 20 + 1), "history and today listed");
+				grid.TopRow = grid.Rows.Count - 3;
+				int top = grid.TopRow;
+				Assert.True(top > grid.Rows.Fixed);
+				for (int i = 0; i < 6; i++)
+				{
+					var t = monday.AddSeconds(i + 1);
+					sd.Last = 31 + i * 0.1; sd.Volume += 100; sd.TimeStamp = t;
+					sd.AddTick(new TickQuote((float)sd.Last, 0, 0, 100, t.Ticks));
+					sd.Notify();
+					SignedIn.Pump(() => false, 300);
+					Assert.Equal(top, grid.TopRow);
+				}
+				sd.MergeHistBackfill(bars(days.Take(20)), System.Threading.CancellationToken.None, out _);
+				Assert.True(SignedIn.Pump(() => grid.Rows.Count == grid.Rows.Fixed + days.Count + 1), "the backfill's days listed");
+			}
+			finally { sdata.SetValue(MTSettings.CurrentApp, oldStore); }
+		}
+
 		// a chart scrolled back is left there while in use, and comes back to its latest bar once left alone for the setting's 30 seconds
 		[Fact]
 		public void ChartScrolledBack_ComesBackToItsLatestBar_AfterThirtyIdleSeconds()

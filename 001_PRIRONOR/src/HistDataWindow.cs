@@ -135,6 +135,7 @@ namespace PRIRONOR
 
 		#region Overrides
 		public override string DisplayType => "Historical Data";
+		public override int DisplayGroup => 30;
 		public override List<MTShortcuts.Action> MainPopupMenuExcludeItems
 			{
 			get

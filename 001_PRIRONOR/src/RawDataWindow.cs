@@ -121,6 +121,7 @@ namespace PRIRONOR
             }
         }
 
+        public override int DisplayGroup { get { return 30; } }
 
         public override List<MTShortcuts.Action> MainPopupMenuExcludeItems
         {

@@ -48,6 +48,8 @@ namespace PRIRONOR
         public double HighlightBlockSize = 1000d;
         [DefaultValue(false)]
         public bool HighlightLastChange = false;
+        [DefaultValue(false)]
+        public bool HighlightSolidBidAsk = false;
 
         public MTLayoutRawData()
         {
@@ -406,6 +408,7 @@ namespace PRIRONOR
             raw.HighlightType = HighlightType;
             raw.HighlightBlockSize = HighlightBlockSize;
             raw.HighlightLastChange = HighlightLastChange;
+            raw.HighlightSolidBidAsk = Grid.HighlightSolidBidAsk;
             return raw;
         }
 
@@ -423,6 +426,7 @@ namespace PRIRONOR
                 HighlightType = raw.HighlightType;
                 HighlightBlockSize = raw.HighlightBlockSize;
                 HighlightLastChange = raw.HighlightLastChange;
+                Grid.HighlightSolidBidAsk = raw.HighlightSolidBidAsk;
             }
             if (CurrentView.Columns.Count == 0 && allColumns != null) allColumns.SetDefaultView(CurrentView);
             UpdateRibbonFromSettings();
@@ -700,6 +704,15 @@ namespace PRIRONOR
                     Grid.Invalidate();
                 }
             });
+        }
+
+        /// <summary>
+        /// A new symbol (the link group's, or one set on the window) lists that symbol's rows.
+        /// </summary>
+        protected override void OnSymbolChanged(MTSymbol oldSymbol, MTSymbol newSymbol)
+        {
+            base.OnSymbolChanged(oldSymbol, newSymbol);
+            if (IsLoaded) PopulateAsync();
         }
 
         protected virtual void SymbolData_TimeFrameIDChanged(object sender, EventArgs e)

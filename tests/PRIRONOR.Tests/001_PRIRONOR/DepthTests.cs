@@ -387,6 +387,36 @@ namespace PRIRONOR.Tests.Depth
 			finally { w.Invoke((Action)w.Close); SharedUIThread.End(); }
 		}
 
+		// the first-run layout's Blue Raw Data window (its own thread, as the program opens it) takes the Blue group's symbols
+		// and lists that symbol's data; with Highlighting > Solid Bid/Ask ticked, its layout opens a window Blue and ticked
+		[Fact]
+		public void RawData_LinkedBlue_FollowsTheGroup_AndItsLayoutKeepsBlueAndSolidBidAsk()
+		{
+			var type = typeof(RawDataWindowBase).Assembly.GetType("PRIRONOR.RawDataWindow");
+			var layout = new MTLayoutRawData { Symbol = new MTSymbol("SymbolLink:Blue"), SymbolLinkColor = MTLinkColor.Blue, Type = type, ClassType = type.FullName };
+			var oldStore = sdata.GetValue(MTSettings.CurrentApp);
+			sdata.SetValue(MTSettings.CurrentApp, feed.Store);      // the store App's start opens
+			SharedUIThread.Share();
+			Assert.True(MTContentWindow.CreateInThread(type, null, true, null, layout));
+			RawDataWindowBase w = null;
+			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<RawDataWindowBase>().FirstOrDefault(x => x.GetType() == type))?.IsLoaded == true, 20000));
+			try
+			{
+				foreach (var sym in new[] { "ACME", "GLOBX" })
+				{
+					MTSettings.SymbolLinkMgr.SetGroupSymbol(MTLinkColor.Blue, new MTSymbol(sym));
+					Assert.True(Pump(() => w.StrSymbol == sym && (Get(w, "symData") as PRIRONOR.StoredData.SymbolData)?.Symbol == sym), $"{sym}: {w.StrSymbol}");
+				}
+				var saved = (MTLayoutBase)w.Invoke((Func<MTLayoutBase>)(() => { ((C1.Win.C1Ribbon.RibbonCheckBox)Get(w, "ribCbSolidBidAsk")).Checked = true;
+					typeof(RawDataWindowBase).GetMethod("ribHighlight_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { null, EventArgs.Empty });
+					return w.LayoutParams; }));
+				Assert.Equal("SymbolLink:Blue", saved.StrSymbol);
+				using (var again = (RawDataWindowBase)Activator.CreateInstance(type, saved))
+					Assert.Equal((MTLinkColor.Blue, true), (again.SymbolLinkColor, again.Grid.HighlightSolidBidAsk));
+			}
+			finally { w.Invoke((Action)w.Close); SharedUIThread.End(); sdata.SetValue(MTSettings.CurrentApp, oldStore); }
+		}
+
 		// the bottom bar as the user meets it: its buttons are not covered, a quantity tab sets the order
 		// quantity, the Market type button sets the order type
 		[Fact]

@@ -29,7 +29,7 @@ namespace PRIRONOR
             {
                 base.OnMouseWheel(e);
                 // Mono measures the wheel's point from the window under the cursor: it is taken from the cursor there
-                if (WinAPI.IsMono) e = new MouseEventArgs(e.Button, e.Clicks, PointToClient(MousePosition).X, PointToClient(MousePosition).Y, e.Delta);
+                if (WinAPI.IsMono) { var cursor = PointToClient(MousePosition); e = new MouseEventArgs(e.Button, e.Clicks, cursor.X, cursor.Y, e.Delta); }
 
                 if (MTLogging.Level(LogLevels.Detailed)) Trace.WriteLine(string.Format("e.Button={0}, e.Clicks={1}, e.Delta={2}, e.Location={3} MouseWheelScrollDelta={4}, MouseWheelScrollLines={5}", e.Button, e.Clicks, e.Delta, e.Location, SystemInformation.MouseWheelScrollDelta, SystemInformation.MouseWheelScrollLines), "OnMouseWheel");
 

@@ -504,7 +504,8 @@ namespace PRIRONOR.Tests.Depth
 					cap.RPill = System.Drawing.Rectangle.Empty;   // set again by a paint that draws it
 					var bm = new System.Drawing.Bitmap(grid.Width, grid.Height);
 					grid.DrawToBitmap(bm, new System.Drawing.Rectangle(System.Drawing.Point.Empty, grid.Size));
-					if (cap.TopInDOM && cap.RPill.Width > 0) return bm;
+					// a pill drawn in a row the grid cuts off is brought to the centre as one not drawn
+					if (cap.TopInDOM && cap.RPill.Width > 0 && new System.Drawing.Rectangle(System.Drawing.Point.Empty, bm.Size).Contains(cap.RPill.X + 4, cap.RPill.Y + cap.RPill.Height / 2)) return bm;
 					bm.Dispose();
 					center.Invoke(w, new object[] { cap.PositionPrice });
 					return null;

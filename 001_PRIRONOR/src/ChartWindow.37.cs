@@ -170,6 +170,8 @@ namespace PRIRONOR
                 ChartFrequency startFreq = LastCustFrequency.Value == 0d ? MTSettings.GetLastUsedChartFreq(Historical, freqType, ChartFreq) : LastCustFrequency;
                 custFreqHost = WinHost.OpenDropDown(this, location, ToolStripDropDownDirection.BelowRight, typeof(ChartFreqCustSelector), new object[] { startFreq, freqType }, caption, false, buttons);
                 custFreqHost.ResultOnClose = DialogResult.OK;
+                // OK with no change applies the value the box opened with.
+                custFrequencyValue = (ChartFrequency)custFreqHost.Params[0];
                 custFreqHost.ParameterChanged += custFreqHost_ParameterChanged;
                 custFreqHost.FormClosed += custFreqHost_FormClosed;
             }

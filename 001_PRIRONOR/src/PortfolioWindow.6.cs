@@ -70,7 +70,7 @@ namespace PRIRONOR
     private PRIRONOR.Shared.ChartFrequency ScanChartFreq;
     private PRIRONOR.Shared.ChartExtendedHoursDisplay ScanShowExtendedHours;
     private bool ScanHA;
-    private PRIRONOR.Shared.ChartFrequency LastScanCustFrequency;
+    private PRIRONOR.Shared.ChartFrequency LastScanCustFrequency = new PRIRONOR.Shared.ChartFrequency();
     private PRIRONOR.Shared.ChartFrequency _lastScanIntradayFreq;
     private PRIRONOR.Shared.ChartFrequency _lastScanHistFreq;
     private WinHost custFreqHost;
@@ -624,6 +624,8 @@ namespace PRIRONOR
                 // Closing without pressing a button counts as OK, so the value picked so far is
                 // applied.
                 custFreqHost.ResultOnClose = DialogResult.OK;
+                // OK with no change applies the value the box opened with.
+                custFrequencyValue = (PRIRONOR.Shared.ChartFrequency)custFreqHost.Params[0];
                 custFreqHost.ParameterChanged += custFreqHost_ParameterChanged;
                 custFreqHost.FormClosed += custFreqHost_FormClosed;
                 return;

@@ -167,6 +167,19 @@ namespace PRIRONOR.Tests.Charts
 			host.Close();
 		}
 
+		// Custom Freq... closed with OK, with no change made, applies the frequency its box opened with
+		[Fact]
+		public void CustomFrequencyClosedUnchanged_AppliesTheValueItShows()
+		{
+			var w = ShownChart(OneDay());
+			typeof(ChartWindow).GetField("LastCustFrequency", SignedIn.Any).SetValue(w, new ChartFrequency(3));
+			Call(w, "ShowCustFrequency");
+			var host = (WinHost)typeof(ChartWindow).GetField("custFreqHost", SignedIn.Any).GetValue(w);
+			Assert.Equal(3m, ((NumericUpDown)host.Editor.Controls[0]).Value);
+			typeof(WinHost).GetMethod("OK", SignedIn.Any).Invoke(host, null);
+			Assert.True(SignedIn.Pump(() => w.ChartFreq.Value == 3), w.ChartFreq.ToString());
+		}
+
 		// a range typed and cancelled is not applied by a later editor closed with no change
 		[Fact]
 		public void AxisEditorCancelled_ItsRangeIsNotAppliedByTheNextClose()

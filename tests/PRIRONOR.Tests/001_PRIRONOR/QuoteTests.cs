@@ -833,6 +833,23 @@ namespace PRIRONOR.Tests.Quotes
 			Assert.True(Pump(() => menu.Text == "Chart Period: 3 " + unit), menu.Text + " after 3 " + unit);
 		}
 
+		// the scan chart's Custom frequency box closed with OK, nothing changed, sets the scan frequency the box shows
+		[Fact]
+		public void ScanCustomFrequencyClosedUnchanged_AppliesTheValueItShows()
+		{
+			var port = new PortfolioSimple("ScanCustomFreq") { StreamerID = "YAHOO" };
+			MTSettings.Portfolios.Add(port);
+			Open(port, false);
+			var host = (WinHost)win.Invoke((Func<object>)(() =>
+			{
+				typeof(PortfolioWindow).GetMethod("ShowCustFrequency", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(win, null);
+				return Field(win, "custFreqHost");
+			}));
+			decimal shown = (decimal)win.Invoke((Func<object>)(() => ((System.Windows.Forms.NumericUpDown)host.Editor.Controls[0]).Value));
+			win.Invoke((Action)(() => ((System.Windows.Forms.IButtonControl)host.btOK).PerformClick()));
+			Assert.True(Pump(() => ((ChartFrequency)Field(win, "ScanChartFreq")).Value == (double)shown), shown + " shown");
+		}
+
 		// in a narrow window the Data group's launcher, in the group dropped down from its fold, closes the drop-down and opens the Sources
 		// settings on the grid's source; the Index Panel tab's Source launcher then on the index panel's
 		[Fact]

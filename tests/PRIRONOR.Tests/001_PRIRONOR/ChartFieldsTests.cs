@@ -83,7 +83,7 @@ namespace PRIRONOR.Tests.Charts
 			double before = Position();
 			((MTRibNumericEdit)typeof(ChartWindow).GetField("ribTradeQty", SignedIn.Any).GetValue(win)).Value = 5;
 			typeof(ChartWindow).GetMethod("TradeAction", SignedIn.Any).Invoke(win, new object[] { MTShortcuts.Action.Chart_BuyAtAsk, 0, 0.0 });
-			Assert.True(SignedIn.Pump(() => Position() == before + 5), $"position {Position()}");
+			Assert.True(SignedIn.Pump(() => Position() == before + 5, ReplayRoundMS), $"position {Position()}");
 			foreach (var name in new[] { "ribCBTradingShowPos", "ribCBTradingShowPosPL" })
 			{
 				var b = (RibbonToggleButton)typeof(ChartWindow).GetField(name, SignedIn.Any).GetValue(win);

@@ -1072,6 +1072,9 @@ namespace PRIRONOR.Tests.Charts
 		static readonly System.Reflection.FieldInfo sdata = typeof(App).GetField("SDATA", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 		readonly ChartWindowIntraday win;
 		readonly PRIRONOR.Streamer.Streamer quotes;
+		/// <summary>An order at the ask of the moment fills once a later ask comes to its price: the feed replays ACME's day
+		/// (24 rows, one each 500 ms), so each ask comes round again within 12 s; the wait gives it two rounds.</summary>
+		internal const int ReplayRoundMS = 30000;
 
 		public ChartTradingTests(PRIRONOR.Tests.Streams.FeedFixture feed)
 		{
@@ -1146,7 +1149,7 @@ namespace PRIRONOR.Tests.Charts
 			typeof(ChartWindow).GetMethod("TradeAction", SignedIn.Any).Invoke(win, new object[] { MTShortcuts.Action.Chart_BuyAtAsk, 0, 0.0 });
 
 			Assert.Contains(win.VTR.TradeCapsuleList, c => c.BuySide && c.Qty == 20);
-			Assert.True(SignedIn.Pump(() => Position() == before + 20), $"position {Position()}");
+			Assert.True(SignedIn.Pump(() => Position() == before + 20, ReplayRoundMS), $"position {Position()}");
 		}
 
 		[Fact]
@@ -1205,12 +1208,18 @@ namespace PRIRONOR.Tests.Charts
 			double before = Position();
 			var trans = MTTradeManager.Current.GetTransactions(account.AccountKey);
 			int orders = trans.GetItemsBySymbol("ACME").Count;
+			SymbolData sd = win.ChartData.Symbol;
+			var asks = new System.Collections.Concurrent.ConcurrentBag<double> { sd.Ask };   // each ask the chart's quote has had
+			DataChangedHandler seen = (d, e) => asks.Add(sd.Ask);
+			sd.DataChangedSync += seen;
 			AnsweringPrompts(() => Assert.Null(win.JSONPaste(@"{ ""Command"": [ { ""Order"": { ""Send"": ""true"",
 				""Legs"": [ { ""Action"": ""Buy"", ""OrderType"": ""Limit"", ""Quantity"": ""2"", ""LimitPrice"": ""Ask"" } ] } } ] }", false, false, "hk-ask")),
 				() => trans.GetItemsBySymbol("ACME").Count > orders, "order sent");
+			sd.DataChangedSync -= seen;
 			double limit = trans.GetItemsBySymbol("ACME").Last().LimitPrice;
 			Assert.Equal(Math.Round(limit, 2).ToString("R"), limit.ToString("R"));
-			Assert.True(SignedIn.Pump(() => Position() == before + 2), $"position {Position()} limit {limit:R} ask {win.ChartData.Symbol.Ask:R}");
+			Assert.Contains(asks, a => Math.Abs(a - limit) < 0.005);
+			Assert.True(SignedIn.Pump(() => Position() == before + 2, ReplayRoundMS), $"position {Position()} limit {limit:R} ask {win.ChartData.Symbol.Ask:R}");
 		}
 
 		/// <summary>A saved order as the ticket makes it (Drop, not Send), with one leg (a limit one unless said); stop, when given, is its stop price (on a limit leg, the ticket's stop price it carries too).</summary>

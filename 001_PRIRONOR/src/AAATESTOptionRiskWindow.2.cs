@@ -59,10 +59,10 @@ public partial class AAATESTOptionRiskWindow : TradeWindowBase, IMessageFilter, 
       Rectangle imgFrameRect;
       imgFrameRect=grid.RectangleToScreen(grid.GetCellRect(rows[0],sDragCol));
       imgFrameRect.Width=0;
-      // msgIndex starts at the selection size capped at 4 and is then raised once for each row
+      // msgIndex starts at zero and is then raised once for each row
       // that has risk info. The loop below stops when it reaches exactly 4, and the bitmap size is
       // computed from its final value.
-      msgIndex=Math.Min(4,rows.Count);
+      msgIndex=0;
       CellStyle cstyle=((RowCol)this.Grid.Rows[rows[0]]).Style;
       if(cstyle==null){
          if(sDragCol<Grid.Cols.Fixed)cstyle=((RowCol)this.Grid.Rows[rows[0]]).StyleFixedDisplay;

@@ -700,7 +700,7 @@ namespace PRIRONOR
 			loc.Y += Height / 2 - 30;
 			TextEntrySelector.ShowCustText(this, startSymbol, action, loc, $"New {DisplayType} Symbol",
 				$"Enter the new <A href=\"HELP:symbology\">symbol</A> for this {DisplayType} window", "Symbol:", null,
-				"ABCDEFGHIJKLMNOPQRSTUVWZYZ", TextEntrySelector.EntryType.UpperCase | TextEntrySelector.EntryType.SingleSymbol | TextEntrySelector.EntryType.ShowOptionChain,
+				"ABCDEFGHIJKLMNOPQRSTUVWXYZ", TextEntrySelector.EntryType.UpperCase | TextEntrySelector.EntryType.SingleSymbol | TextEntrySelector.EntryType.ShowOptionChain,
 				DialogResult.OK, LookupSource);
 		}
 

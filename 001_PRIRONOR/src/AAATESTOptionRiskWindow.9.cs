@@ -448,6 +448,7 @@ namespace PRIRONOR
             }
           }
         }
+        G.Dispose();
         e.Graphics.DrawImage(greekbmp, new Point(0, 0));
       }
       catch (Exception exp)

@@ -161,7 +161,7 @@ namespace PRIRONOR.APIServer
                 }
                 try {
                     order = (Order)JsonConvert.DeserializeObject(jorder.ToString(), typeof(Order));
-                    List<MTTradeTransaction> items = MTTradeManager.Current.GetTransactions(accountKey).Items.ToList();
+                    List<MTTradeTransaction> items = MTTradeManager.Current.GetTransactions(accountKey)?.Items.ToList();
                     if (items != null) {
                         foreach (MTTradeTransaction item2 in items) {
                             if (item2.OrderID == sOrderID) {
@@ -411,6 +411,7 @@ namespace PRIRONOR.APIServer
                         "OK", HttpStatusCode.OK, "Trading account " + accountKey + " failed to start", reqID, null, null), false));
                     streamer.StateChanged -= serverSession.StreamerStateChanged;
                     streamer.StatusChanged -= serverSession.StreamerStatusChanged;
+                    serverSession.TradingStreamers.Remove(accountKey);
                     return;
                 }
                 if (MTTradeManager.Current.TradeAccountCount(accountKey) == 1) {

@@ -406,6 +406,8 @@ namespace PRIRONOR.APIServer
 				// Leading and trailing spaces, CR, LF and tabs are trimmed so that a leading
 				// newline does not hide the opening '{' or '<'.
 				message = message.Trim(blanks);
+				if (message.Length == 0)
+					return;
 				if (MTLogging.Level(ReceiveLogLevel))	// if debug logging set to print out received messages
 				{
 					// Before the session counts as connected, messages may carry the account

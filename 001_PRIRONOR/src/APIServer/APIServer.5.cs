@@ -56,6 +56,8 @@ namespace PRIRONOR.APIServer
           // Trimmed after the empty check, so the logged length and the format test see the text
           // without surrounding blanks.
           data = data.Trim(blanks);
+          if (data.Length == 0)
+            return;
           if (MTLogging.Level(CurrentServer.ReceiveLogLevel))
           {
             // Before the session is marked connected the message may carry the login password, so
@@ -70,8 +72,8 @@ namespace PRIRONOR.APIServer
           }
 
           // The first non-blank character fixes the session's format: '{' sets JSON, '<' sets XML,
-          // and afterwards input in the other format is refused. Relies on the trimmed data being
-          // non-empty; an all-blank message would throw here.
+          // and afterwards input in the other format is refused. An all-blank message was dropped
+          // above, so the trimmed data is not empty here.
           if (data[0] == '{' && session.XMLFormat != true)
           {
             session.XMLFormat = false;

@@ -508,6 +508,8 @@ namespace PRIRONOR.APIServer
                         {
                            CommQueueItem item = optsub.Value.PassedQueueItem;
                            APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, ses.Key, JSONResponse(item.IsXML, "getOptionChain", "fail", HttpStatusCode.BadRequest, "Didn't get the chain for " + optsub.Key, optsub.Value.ReqID), false));
+                           sessio.RemoveAllSymSubs(optsub.Key, "OCExpirationStrikes");
+                           sessio.RemoveAllSymSubs(optsub.Key, "OCStrikeExpirations");
                         }
                      }
                   }

@@ -1109,10 +1109,10 @@ namespace PRIRONOR.APIServer
                             case StreamerSymbolSubType.TickData:
 
                                 // The tick key is only tried when no intra subscription exists.
-                                // Any streamer without either key ends the whole handler,
-                                // including the later streamers.
+                                // A streamer without either key is skipped and the later
+                                // streamers are still searched.
                                 if (!bfs.TryGetValue("intra|" + Sym, out subIntra) && !bfs.TryGetValue("tick|" + Sym, out subTick))
-                                    return;
+                                    continue;
 
                                 if (subIntra != null)
                                     symb = subIntra;
@@ -1122,7 +1122,7 @@ namespace PRIRONOR.APIServer
 
                             case StreamerSymbolSubType.Hist_EOD_Data:
                                 if (!bfs.TryGetValue("hist|" + Sym, out symb))
-                                    return;
+                                    continue;
                                 break;
                         }
 

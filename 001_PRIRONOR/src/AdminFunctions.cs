@@ -282,7 +282,7 @@ namespace PRIRONOR {
         else if (double.TryParse(Side[i], NumberStyles.Float, CultureInfo.InvariantCulture, out _)) {
           sIsCompatibleNumber[i] = true;
         }
-        else if (Side[i] == "CandlePattern") return true;
+        else if (Side[i] == "CandlePattern") HasCandlePatterns = true;
         else {
           return false;
         }

@@ -187,9 +187,9 @@ namespace PRIRONOR
         public JObject ToJSON()
         {
             JObject retObup = new JObject();
-            // Unlike the description line, this reads AlertDef without a null check, so ToJSON
-            // requires IsValid to be true.
-            retObup["alertID"] = AlertDef.ID;
+            // Like the description line, the ID becomes a JSON null when the alert definition has
+            // been removed.
+            retObup["alertID"] = AlertDef?.ID;
             retObup["alertType"] = AlertType.ToString();
             retObup["alertDesc"] = AlertType.GetEnumString();
             retObup["alertLongDesc"] = AlertType.GetEnumLongDescription();

@@ -892,6 +892,7 @@ namespace PRIRONOR
 					Splash?.EndDisplay();
 				}
 			}
+			if (AbortStartup) return false;
 			/*********************************************************************    SPLASH SCREEN IS ENDED     ******************************************************************************/
 
 			try

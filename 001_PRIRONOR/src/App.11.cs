@@ -120,7 +120,7 @@ namespace PRIRONOR
 					sendLogsTask = MTSendLogFile.SendAsyncHTTP(null, new StatusUpdateDummy(), 0, "auto logging", desc, option, CancellationToken.None, true).ContinueWith(ant2 =>
 					{
 						if (MTLogging.Level(10)) Trace.WriteLine($"SEND LOGS: Sending BACKUP file FINISHED", "~INF~");
-						sendLogsTask = null;
+						lock (sendLogsLock) sendLogsTask = null;
 					}).LogExceptions("SEND LOGS: TASK", false);
 				}
 			}

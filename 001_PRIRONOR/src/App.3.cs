@@ -397,10 +397,9 @@ namespace PRIRONOR
 
 								if (fCheck)
 								{
-									// Add throws on a duplicate key. That is fine here because
-									// sourceCandidates is always empty when this stage starts, and
-									// a site ID should appear only once in the list.
-									sourceCandidates.Add(streamerID, si.SmartPriority);
+									// An earlier stage may already have recorded this site ID, so
+									// the entry is set rather than added.
+									sourceCandidates[streamerID] = si.SmartPriority;
 									candidateFound = true;
 								}
 							}
@@ -420,7 +419,7 @@ namespace PRIRONOR
 										// Zero marks the lowest priority. The loop breaks after
 										// the first public site, so at most one entry is added
 										// here.
-										sourceCandidates.Add(streamerID, 0);   //Minium priority level
+										sourceCandidates[streamerID] = 0;   //Minium priority level
 									candidateFound = true;
 									break;
 								}

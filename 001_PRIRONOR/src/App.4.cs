@@ -379,7 +379,7 @@ namespace PRIRONOR
                 if (WaitForExit)
                 {
                     p.WaitForExit();
-                    return File.ReadAllText(upDataFile);
+                    return upDataFile == null ? null : File.ReadAllText(upDataFile);
                 }
                 else
                 {
@@ -405,7 +405,7 @@ namespace PRIRONOR
             }
             finally
             {
-                if (WaitForExit)
+                if (WaitForExit && upDataFile != null)
                 {
                     File.Delete(upDataFile);
                 }

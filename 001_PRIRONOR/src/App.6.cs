@@ -106,8 +106,8 @@ namespace PRIRONOR
         {
           // DEPTH live data sources (only look for if not available on L1)
           if (srceIDsl2 == null)
-            if (srseldIDs.Contains(l1SourceID))
-              bestL1src = l1SourceID;
+            if (srseldIDs.Contains(l2SourceID))
+              srceIDsl2 = l2SourceID;
             else
               foreach (var src in srseldIDs)
               {

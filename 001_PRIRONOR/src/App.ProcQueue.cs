@@ -542,6 +542,8 @@ namespace PRIRONOR
                     siteList = initList.Select((site) => site).ToList();
                     return siteList;
                 case StreamerSymbolSubType.News:
+                    searchValue = StreamerSymbolSubType.News;
+                    break;
                 case StreamerSymbolSubType.Option:
                 case StreamerSymbolSubType.OptionMbo:
                     searchValue = StreamerSymbolSubType.Option;

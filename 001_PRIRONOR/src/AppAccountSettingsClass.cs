@@ -67,7 +67,7 @@ namespace PRIRONOR
 
 		public string FilterCurrentPassword(string value)
 		{
-			if (string.IsNullOrWhiteSpace(value))
+			if (string.IsNullOrWhiteSpace(value) || string.IsNullOrEmpty(_password))
 				return value;
 			else
 				return value.Replace(_password, "<**********>");
@@ -505,7 +505,7 @@ namespace PRIRONOR
 
 			string b64un = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(passedUsername));
 			string passwordHash = System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(passedPassword));
-			conn.LogURLFilter = (source) => source.Replace(passwordHash, "<**********>");
+			conn.LogURLFilter = (source) => source.Replace(Uri.EscapeDataString(passwordHash), "<**********>").Replace(passwordHash, "<**********>");
 
 			try
 			{
@@ -524,7 +524,7 @@ namespace PRIRONOR
 					string token = JSONUtil.GetJPropertyString(o["data"] as JObject, "access_token", null);
 
 					HttpAddress = URL + "/user/verify";
-					HttpContent = "access_token=" + token + "&username=" + b64un + "&password=" + passwordHash;
+					HttpContent = "access_token=" + token + "&username=" + Uri.EscapeDataString(b64un) + "&password=" + Uri.EscapeDataString(passwordHash);
 					HttpResult = conn.POST(HttpAddress, HttpContent);
 
 					o = JSONUtil.JObjectParse(HttpResult);
@@ -1122,6 +1122,7 @@ namespace PRIRONOR
 					if (authResult == AuthResult.ForceUpdate)
 					{
 						MTSettings.ForceAppUpdate = true;
+						pass = oldPass;	// the typed password was not checked, so it is not kept as the trading password
 						retValue = true;
 					}
 					else if (authResult == AuthResult.SUCCESS)
@@ -1199,7 +1200,7 @@ namespace PRIRONOR
 						}
 					}
 
-					retValue = (!string.IsNullOrWhiteSpace(AEK) && !string.IsNullOrWhiteSpace(Username) && !string.IsNullOrWhiteSpace(_password));
+					retValue = (authResult == AuthResult.ForceUpdate) || (!string.IsNullOrWhiteSpace(AEK) && !string.IsNullOrWhiteSpace(Username) && !string.IsNullOrWhiteSpace(_password));
 				}
 				loginForm.Dispose();
 			} while ((dlgResult != DialogResult.Cancel) && (!retValue));

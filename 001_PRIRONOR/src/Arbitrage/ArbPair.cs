@@ -612,12 +612,13 @@ namespace PRIRONOR.Arbitrage
 
 				if (Limit == 0)
 				{
-                    // Both sites get the larger of the two legs' quantity and price. A market leg
+                    // Both sites get the larger of the two legs' quantity. Each site keeps its own
+                    // price, and a leg without one takes the other leg's. A market leg
                     // contributes 0, so the marketable limit leg's figures win.
                     SiteLimitQty[0] = Math.Max(RetQty[0], RetQty[1]);
                     SiteLimitQty[1] = Math.Max(RetQty[0], RetQty[1]);
-					SiteLimitPrice[0] = Math.Max(RetPrice[0], RetPrice[1]);
-					SiteLimitPrice[1] = Math.Max(RetPrice[0], RetPrice[1]);
+					SiteLimitPrice[0] = RetPrice[0] > 0 ? RetPrice[0] : RetPrice[1];
+					SiteLimitPrice[1] = RetPrice[1] > 0 ? RetPrice[1] : RetPrice[0];
 
 					this.MovingAverage.Add(ProfitPerc);
 				}
@@ -689,6 +690,7 @@ namespace PRIRONOR.Arbitrage
 
 		public bool IsTradeRunning => _sendTradesTask != null;
 		private Task _sendTradesTask = null;
+		private readonly object _sendTradesLock = new object();
 
 		/// <summary>
 		/// Only one trade runs per pair. Returns null on every abort, and returns the running task
@@ -992,6 +994,10 @@ namespace PRIRONOR.Arbitrage
 				// The handler is removed before it is added, so it is never attached twice. The
 				// finally block clears _sendTradesTask, which allows the next trade, and detaches
 				// the handler even if the trade throws.
+				lock ( _sendTradesLock )
+				{
+					if ( _sendTradesTask != null )
+						return null;
 				_sendTradesTask = Task.Factory.StartNew(() => 
 				{
 					try
@@ -1008,11 +1014,12 @@ namespace PRIRONOR.Arbitrage
 					}
 					finally
 					{
-						_sendTradesTask = null;
+						lock ( _sendTradesLock ) _sendTradesTask = null;
 						MTTradeManager.Current.CommandCompleted -= TradeManager_CommandCompleted;
 					}
 				} , CancellationToken.None , TaskCreationOptions.LongRunning , TaskScheduler.Default )
 				.LogExceptions( "ArbitrageWindow.SendTrades" );
+				}
 
 				return _sendTradesTask;
 			}
@@ -1049,7 +1056,7 @@ namespace PRIRONOR.Arbitrage
 			}
 
 			PendingCommandFailed = false;
-			if ( !WaitForOrderLIMIT( rec , CancellationToken.None ) ) return;
+			if ( !WaitForOrderLIMIT( rec , rec.CancelToken ) ) return;
 
 			if ( rec.CancelToken.IsCancellationRequested )
 				return;
@@ -1144,7 +1151,7 @@ namespace PRIRONOR.Arbitrage
 					{
 						Thread.Sleep( 50 );
 
-						if ( rec.CancelToken.IsCancellationRequested )
+						if ( rec.CancelToken.IsCancellationRequested && string.IsNullOrWhiteSpace( rec.order1.OrderID ) )
 							return false;
 
 						if ( !string.IsNullOrWhiteSpace( rec.order1.OrderID ) )
@@ -1429,7 +1436,7 @@ namespace PRIRONOR.Arbitrage
 				firstOrder = rec.order2;
 				firstAccount = rec.account2;
 			}
-			else
+			else if ( rec.order2 != null )
 			{
 				secondOrder = rec.order2;
 				secondAccount = rec.account2;

@@ -48,6 +48,26 @@ namespace PRIRONOR.Tests.Trading
 			Assert.Equal(new[] { OrderAction.Buy, OrderAction.Sell }, pair.Action);
 		}
 
+		// both legs limit legs: each site's limit is its own book's top (a buy just under the best ask,
+		// a sell just over the best bid), not the higher of the two sites' prices
+		[Fact]
+		public void ArbitragePair_LimitLegs_EachSiteKeepsItsOwnLimitPrice()
+		{
+			var a = new ArbSite("BINANCE", "BTC-USD") { AskItems = Book(101, 5, 100, 1), BidItems = Book(99, 5) };
+			var b = new ArbSite("BINANCE", "BTC-USD") { AskItems = Book(104, 5), BidItems = Book(102, 5, 103, 1) };
+			ArbPair.defaultL2Delay = 20;
+			var pair = new ArbPair(a, b) { QuantityToTrade = 2 };
+			pair.DoLimit[0] = pair.DoLimit[1] = true;
+			var raise = typeof(ArbSite).GetMethod("OnL2Changed", BindingFlags.NonPublic | BindingFlags.Instance);
+			raise.Invoke(a, null);
+			raise.Invoke(b, null);
+			Assert.True(SpinWait.SpinUntil(() => pair.SiteLimitPrice[0] > 0 && pair.SiteLimitPrice[1] > 0 && pair.BuyPrice[1] > 0, 5000));
+
+			double[] bestAsk = { 100, 104 }, bestBid = { 99, 103 };
+			for (int i = 0; i < 2; i++)
+				Assert.Equal(pair.Action[i] == OrderAction.Buy ? bestAsk[i] - pair.LimitOffset : bestBid[i] + pair.LimitOffset, pair.SiteLimitPrice[i], 6);
+		}
+
 		[Fact]
 		public void TradingPassword_WrongOneRefused_RightOneAuthorizesTheAccount()
 		{

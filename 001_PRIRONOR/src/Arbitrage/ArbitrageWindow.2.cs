@@ -641,14 +641,14 @@ namespace PRIRONOR.Arbitrage
 
                         // Both the current tick and the average must exceed the threshold. A
                         // single spike does not fire.
-                        if (pair.ProfitPerc > TriggerPercentage && MovingAverage.Average > TriggerPercentage)
+                        if (pair.ProfitPerc > TriggerPercentage && MovingAverage.Average > TriggerPercentage && PairGrid.Rows[PairGrid.Selection.r1] == pair.DisplayRow)
                         {
                             // Both sides MUST be identical to trigger. 
                             UIPost(new SendOrPostCallback((object a) =>
                             {
                                 // The labels are read on the UI thread, and a trade fires only if
                                 // both sides still match what was armed.
-                                if (TriggerSite1Action == labSite1Action.Text && TriggerSite2Action == labSite2Action.Text)
+                                if (IsTriggerOn && TriggerSite1Action == labSite1Action.Text && TriggerSite2Action == labSite2Action.Text)
                                     TriggerIt();
 
                             }), null);
@@ -669,7 +669,9 @@ namespace PRIRONOR.Arbitrage
                         break;
                     case "MAX":
                         // Need to remove the transaction fee.
-                        pair.DisplayRow[col.Index] = pair.RemoveTransmissionFees(pair.Max * CurrencyUSD[pair.BaseSymbol], false).ToString("###,##0.00");
+                        double mCNV;
+                        CurrencyUSD.TryGetValue(pair.BaseSymbol, out mCNV);
+                        pair.DisplayRow[col.Index] = pair.RemoveTransmissionFees(pair.Max * mCNV, false).ToString("###,##0.00");
                         break;
                 }
             }

@@ -280,9 +280,11 @@ namespace PRIRONOR.Arbitrage
             string txts = txtTripleSetup.Text.Replace("\r", "").Replace("\n", "").Replace(",", " ");
             string[] syms = txts.Split(' ');
             if (syms.Length < 6) return;
+            double btcQty;
+            if (!double.TryParse(txtBTCQty.Text, out btcQty)) return;
             Triple = new ArbTriple(txtTripleSite.Text, syms[0], syms[1], syms[2], syms[3], syms[4], syms[5]);
             Triple.Changed += TripleChanged;
-            Triple.QtyOfBaseCurrencyToTrade = Convert.ToDouble(txtBTCQty.Text);
+            Triple.QtyOfBaseCurrencyToTrade = btcQty;
             Triple.Start();
         }
 

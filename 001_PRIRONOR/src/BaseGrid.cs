@@ -389,10 +389,10 @@ namespace PRIRONOR {
                 // If the scheme has no SubRow style, the sub-row variants carry only the border
                 // colouring.
                 if (StyleSubRow != null) StyleSubRowPositive.MergeWith(StyleSubRow);
-                StyleSubRowPositive.MergeWith(StylePositiveBorder);
+                if (StylePositiveBorder != null) StyleSubRowPositive.MergeWith(StylePositiveBorder);
                 StyleSubRowNegative = Styles.Add("SubRowNegative");
                 if (StyleSubRow != null) StyleSubRowNegative.MergeWith(StyleSubRow);
-                StyleSubRowNegative.MergeWith(StyleNegativeBorder);
+                if (StyleNegativeBorder != null) StyleSubRowNegative.MergeWith(StyleNegativeBorder);
                 styleNegativeValue = Styles["NegativeValue"];
                 stylePositiveValue = Styles["PositiveValue"];
                 StyleNegativeHighlightValue = Styles["NegativeHighlightValue"];

@@ -227,7 +227,7 @@ namespace PRIRONOR
                     if (AllowSorting)
                     {
                         // The index is captured when the menu opens. The click handlers below use
-                        // this captured value, not the sort state at click time.
+                        // this captured value to choose the column to sort.
                         int currentSortColumnIndex = GetSortColumnIndex();
                         bool colIsSortColumn = (col.Index == currentSortColumnIndex);
 
@@ -256,11 +256,10 @@ namespace PRIRONOR
                         {
                             // Reverse is done by sorting the same column again. If that toggles
                             // back to the default order, sorting once more gives the reversed
-                            // order. The check compares the captured index, so it holds only when
-                            // the captured sort was the default, and then the item is disabled.
+                            // order. The check reads the sort state after the first sort.
                             int prevColIndex = currentSortColumnIndex;
                             OnSort(prevColIndex);
-                            if (currentSortColumnIndex == colDefSort.Index) OnSort(prevColIndex);
+                            if (GetSortColumnIndex() == colDefSort.Index) OnSort(prevColIndex);
                         };
                         mItem.Enabled = (currentSortColumnIndex != colDefSort.Index);
                         menu.Items.Add(mItem);

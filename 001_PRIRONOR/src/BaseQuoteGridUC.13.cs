@@ -61,7 +61,11 @@ namespace PRIRONOR {
 
                 #region For Symbol column
                 if (symbolColIndex >= 0 && ((RowCol)((C1FlexGridBase)grid).Rows[i]).Visible) {
-                    string text = ((C1FlexGridBase)Grid)[i, symbolColIndex].ToString();
+                    object cellValue = ((C1FlexGridBase)Grid)[i, symbolColIndex];
+                    // A separator row has no symbol cell value, so it adds nothing here.
+                    if (cellValue == null)
+                        continue;
+                    string text = cellValue.ToString();
                     retSymbols.Add(new MTSymbol(text));
                     sbSelectedRowsText.Append(text);
                     sbSelectedRowsText.Append("\r\n");

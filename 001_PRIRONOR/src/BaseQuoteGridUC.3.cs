@@ -119,6 +119,9 @@ namespace PRIRONOR
 
 				if (value == null)
 				{
+					if (_portfolio != null)
+						_portfolio.ItemsChanged += BasePort_ItemsChanged;
+					QuotesActive = wasActive;
 					return false;
 				}
 

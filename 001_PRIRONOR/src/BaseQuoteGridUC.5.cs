@@ -137,9 +137,9 @@ namespace PRIRONOR
                     if (Grid.Rows == null || Grid.Rows.Count < Grid.Rows.Fixed) return;
                     foreach (C1.Win.C1FlexGrid.Row row in Grid.Rows)
                     {
-                        // Rows at index Grid.Rows.Fixed and above are data rows; the strict
-                        // greater-than skips the first of them too.
-                        if (IsSymbolRow(row) && row.Index > Grid.Rows.Fixed && row.UserData is QuoteRowManager)
+                        // Rows at index Grid.Rows.Fixed and above are data rows; the
+                        // comparison includes the first of them.
+                        if (IsSymbolRow(row) && row.Index >= Grid.Rows.Fixed && row.UserData is QuoteRowManager)
                         {
                             (row.UserData as QuoteRowManager).UpdateRowImage(null, null, true);
                         }

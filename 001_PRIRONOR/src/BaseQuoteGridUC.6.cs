@@ -37,7 +37,7 @@ namespace PRIRONOR
 		
 			List<TotalCalcRec> totalCalcRecs = null;
 			List<TotalCalcQRMs> totalCalcRecs2 = null;
-			var groupIndex = colGroupID.Index;
+			int groupIndex;
 			var isTradePositionsUC = this is PRIRONOR.Trading.TradeTransactionsUC;
 			try
 			{
@@ -53,6 +53,7 @@ namespace PRIRONOR
 				{
 					if (MTParent is null || MTParent.IsClosed || Grid is null || Grid.Nodes is null || colGroupID is null || Grid.Nodes.Count() == 0)
 						return; // abort;
+					groupIndex = colGroupID.Index;
 			
 					if (MTLogging.Level(30))
 						Trace.WriteLine("TOTALS Calc STARTED");

@@ -152,9 +152,9 @@ namespace PRIRONOR {
                 } else if (Grid.CurrentColorScheme != null) {
                     if (QRM.CellImage.ImageNews == null) imageChanged = true;
                     // The image Tag caches the age group last assigned. The news image is
-                    // reassigned only when that tag differs, which avoids redraws when nothing
-                    // changed.
-                    if (!newsAgeGroup.Equals(NewsBulbs?.Images[newsAgeGroup].Tag)) {
+                    // reassigned only when that tag differs or this row does not yet show that
+                    // image, which avoids redraws when nothing changed.
+                    if (!newsAgeGroup.Equals(NewsBulbs?.Images[newsAgeGroup].Tag) || QRM.CellImage.ImageNews != NewsBulbs.Images[newsAgeGroup]) {
                         imageDrawChanged = true;
                         NewsBulbs.Images[newsAgeGroup].Tag = newsAgeGroup;
                         QRM.CellImage.ImageNews = NewsBulbs.Images[newsAgeGroup];

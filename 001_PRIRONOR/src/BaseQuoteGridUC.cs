@@ -42,7 +42,7 @@ namespace PRIRONOR
 				// it has no nonzero Last.
 				if (L1SubType == StreamerSymbolSubType.Level1_ETF)
 					{
-					sd = CurrentStreamer.GetSymbolDataForL1(optionSymbol, false, false);
+					sd = CurrentStreamer.GetSymbolDataForL1(symbolContract.Underlying, false, false);
 					if (sd != null && sd.Last != 0.0)
 						{
 						underlyingPrice = sd.Last;
@@ -466,7 +466,7 @@ namespace PRIRONOR
 					// If there are no rows, still add a single empty group or the whole control will just not
 					// display the empty "Tiles go here" message.
 					tc.BeginUpdate();
-					if (TileControl.Groups.Count == 0 || grp.Tiles.Count > 1) tc.Groups.Add(grp);
+					if (TileControl.Groups.Count == 0 || grp.Tiles.Count > 0) tc.Groups.Add(grp);
 					tileShowGroups(TileControl.Groups.Count > 1);
 					tc.EndUpdate();
 

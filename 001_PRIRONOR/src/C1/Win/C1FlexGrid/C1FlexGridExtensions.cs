@@ -195,13 +195,13 @@ namespace C1.Win.C1FlexGrid
 
             // Node coordinates change as nodes are expanded
             int endRow = grid.Rows.Count - 1;
-            // Walks down from the first child while rows stay at or below the node's level, so
-            // nested grandchildren count as part of the last child's range. The walk also
-            // continues through later siblings at the same level.
+            // Walks down from the first child while rows stay deeper than the node's level, so
+            // nested grandchildren count as part of the last child's range. The walk stops at
+            // the next row at the node's level or above.
             while (curNode.Index < endRow)
             {
                 curNode = grid.Rows[curNode.Index + 1];
-                if (curNode.Node.Level < level)
+                if (curNode.Node.Level <= level)
                     break;
                 lastChildIdx = curNode.Index;
             }

@@ -150,7 +150,6 @@ namespace PRIRONOR
                 BoxStrings = 0;
 
                 string format = Parent.ChartData.Symbol.IsCryptoCurrency ? MTSettings.PriceCryptoFormat : MTSettings.PriceFormat;
-                MTSettings.PriceFormat = format;
                 var StrFormat = format;
 
                 // Each block writes the label at the current row, then writes the value with a

@@ -733,6 +733,26 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal("0 / 10t", ((string[,])typeof(ChartBoxBase).GetField("BoxString", SignedIn.Any).GetValue(countdown))[0, 1]);
 		}
 
+		// a Quote box drawn on a crypto symbol leaves the price format of all other prices as it was
+		[Fact]
+		public void QuoteBox_OnACryptoSymbol_LeavesThePriceFormat()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			string before = MTSettings.PriceFormat;
+			Assert.NotEqual(MTSettings.PriceCryptoFormat, before);
+			w.ChartData.Symbol.SymbolFlags |= SymbolDataFlag.IsCryptoCurrency;
+			var box = ((ChartBoxBase[])typeof(ChartWindow).GetField("DragBoxes", SignedIn.Any).GetValue(w)).OfType<ChartBoxQuote>().Single();
+			try
+			{
+				typeof(ChartBoxQuote).GetMethod("DoBoxStrings", SignedIn.Any).Invoke(box, null);
+				Assert.Equal(before, MTSettings.PriceFormat);
+			}
+			finally
+			{
+				MTSettings.PriceFormat = before;
+			}
+		}
+
 		// a Period picked in the ribbon's list is the one its label names
 		[Fact]
 		public void RibbonPeriod_LabelsThePick()

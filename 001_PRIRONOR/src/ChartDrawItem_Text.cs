@@ -777,9 +777,10 @@ namespace PRIRONOR
             var y2 = 0;
 
             cursor = Cursors.No;
+            ClipRect.Inflate(100, 100);
             if (!GetDrawCoords(ClipRect, out x1, out y1, out x2, out y2)) return -1;
 
-            ClipRect.Inflate(3, 3);
+            ClipRect.Inflate(-97, -97);
 
             if (!MTUtil.PointInsideRectangle(new Point(X, Y), ClipRect)) return -1;
 

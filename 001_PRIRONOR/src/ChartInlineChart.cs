@@ -709,7 +709,7 @@ namespace PRIRONOR
 												// Periods over 100 count candles back from the last
 												// one. For example, Period 120 starts the window 21
 												// candles before the last.
-												minimum = ChartCandles[start - (Convert.ToInt32(Period) - 100 + 1)].DTOrigTimeStamp;
+												minimum = ChartCandles[Math.Max(0, start - (Convert.ToInt32(Period) - 100 + 1))].DTOrigTimeStamp;
 											}
 											y1 = ChartCandles[start].Close;
 											y2 = ChartCandles[start].Close;

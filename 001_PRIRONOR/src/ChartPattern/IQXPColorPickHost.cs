@@ -243,7 +243,7 @@ namespace PRIRONOR.ChartPattern
                 tsch = null;
 
                 // destroy the tool strip
-                UIPost(a =>
+                SyncContext.Post(a =>
                 {// This operation must be on the GUI thread.
                     tsdd.Dispose();
                     tsdd = null;

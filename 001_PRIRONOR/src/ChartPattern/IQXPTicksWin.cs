@@ -332,6 +332,8 @@ namespace PRIRONOR.ChartPattern
 
             IQXPTicks.DataQueued -= Ticks_DataQueued;
             MTSettings.CurrentIQXPTicksWin = null;
+            if (Current == this)
+                Current = null;
         }
         #region MainPopupMenu
 
@@ -561,7 +563,7 @@ namespace PRIRONOR.ChartPattern
                 sb.AppendFormat("{1}{0}{2}{0}{3}{0}{4}{0}{5}{0}{6}{0}{7}{0}{8}{0}{9}{0}{10}{0}{11}{0}{12}", separator,
                     data.Symbol,
                     data.TickType,
-                    data.Timestamp.ToString(allColumns["TIMESTAMPDT"].DisplayFormat),
+                    TimeConvert.UTCToLocal(data.Timestamp, ref TimeConvertIndex).ToString(allColumns["TIMESTAMPDT"].DisplayFormat),
                     data.LastVol.NiceFormat(),
                     data.Last.NiceFormat(),
                     data.Bid.NiceFormat(),

@@ -339,7 +339,7 @@ namespace PRIRONOR.ChartPattern {
             }, false);
         }
         private void Portfolios_ValueChanged(object sender, ValueChangedEventArgs<string> e) {
-            DelayedActionPopulate.ActionDelayedRestart(() => { }, false);
+            Populate();
         }
         private void _populate(bool Update) {
             lock(Grid.CellUpdateLock) {
@@ -397,14 +397,14 @@ namespace PRIRONOR.ChartPattern {
             }
         }
         /// <summary>
-        /// Only rows whose UserData is an MTTradeLogRec with a non-blank symbol count. Duplicates
+        /// Only rows whose UserData is an IQXPRec with a non-blank symbol count. Duplicates
         /// are removed by MTSymbol equality.
         /// </summary>
         public List<MTSymbol> GetSelectedMTSymbols() {
             List<MTSymbol> result = new List<MTSymbol>();
             if (!Grid.IsSelectionValid) return result;
             for (int r = Grid.Selection.TopRow; r <= Grid.Selection.BottomRow; r++) {
-                MTTradeLogRec rec = Grid.Rows[r].UserData as MTTradeLogRec;
+                IQXPRec rec = Grid.Rows[r].UserData as IQXPRec;
                 if (rec != null && !String.IsNullOrWhiteSpace(rec.Symbol)) {
                     result.Add(new MTSymbol(rec.Symbol));
                 }
@@ -429,8 +429,8 @@ namespace PRIRONOR.ChartPattern {
             // so a selection that includes the header copies nothing.
             if (grid.Rows.Count == 0 || !grid.Selection.IsValid || grid.Selection.TopRow < grid.Rows.Fixed) return null;
             for (int r = grid.Selection.TopRow; r <= grid.Selection.BottomRow; r++) {
-                if (grid.Rows[r].IsVisible && grid.Rows[r].UserData is MTTradeLogRec) {
-                    MTTradeLogRec rec = grid.Rows[r].UserData as MTTradeLogRec;
+                if (grid.Rows[r].IsVisible && grid.Rows[r].UserData is IQXPRec) {
+                    IQXPRec rec = grid.Rows[r].UserData as IQXPRec;
                     foundData = true;
                     if (!String.IsNullOrWhiteSpace(rec.Symbol)) SymbolList.Add(new MTSymbol(rec.Symbol));
                     // Columns are taken from the Grid field, not the grid parameter. Hidden

@@ -341,6 +341,26 @@ namespace PRIRONOR.Tests.Ribbons
 					Assert.True(!c.Visible || c.Parent.ClientRectangle.Contains(c.Bounds), c.Name + " " + c.Bounds + " in " + c.Parent.Name + " " + c.Parent.ClientSize);
 		}
 
+		// a symbol listed in the IQXP window and selected in its grid is what the window's Copy takes and what its callers get as
+		// the selected symbols
+		[Fact]
+		public void IqxpWindow_CopiesTheSelectedSymbol()
+		{
+			var layout = new PRIRONOR.ChartPattern.MTLayoutIQXP { Symbol = new MTSymbol("**NA**") };
+			var w = new PRIRONOR.ChartPattern.IQXPWindow(layout) { LayoutParams = layout }; wins.Add(w);
+			w.Show();
+			Assert.True(SignedIn.Pump(() => w.IsLoaded), "loaded");
+			var syms = Get(w, "Symbols");
+			syms.GetType().GetMethod("Add", new[] { typeof(string), typeof(PRIRONOR.ChartPattern.IQXPRec) }).Invoke(syms, new object[] { "AAPL", new PRIRONOR.ChartPattern.IQXPRec("AAPL", true, 1000) });
+			Call(w, typeof(PRIRONOR.ChartPattern.IQXPWindow), "_populate", false);
+			var grid = (C1.Win.C1FlexGrid.C1FlexGridBase)Get(w, "Grid");
+			Assert.Equal(2, grid.Rows.Count);
+			grid.Select(1, 0);
+			Assert.Equal("AAPL", string.Join(",", w.GetSelectedMTSymbols().Select(s => s.Symbol)));
+			var data = (DataObject)Call(w, typeof(PRIRONOR.ChartPattern.IQXPWindow), "GridGetDragData", grid);
+			Assert.Contains("AAPL", data?.GetText());
+		}
+
 		// the chart's Patterns dialog and the dashboard's Headline Search open
 		[Fact]
 		public void PatternsAndHeadlineSearch_Open()

@@ -87,9 +87,8 @@ namespace PRIRONOR.ChartPattern
 											// The tooltip sits 18 px above the pointer and stays
 											// for 3 s. The slider is checked again because it may
 											// have appeared during the delay.
-											LastMousePos.Y -= 18;
 											if (!labSound.Visible)
-												DescToolTip.Show(elem.Hint, panLast, LastMousePos, 3 * 1000);
+												DescToolTip.Show(elem.Hint, panLast, new Point(LastMousePos.X, LastMousePos.Y - 18), 3 * 1000);
 										});
 										LastHint = elem.Hint;
 										break;

@@ -110,7 +110,7 @@ namespace PRIRONOR
 		protected void ResizeColumns()
 		{
 			Grid.Cols[COL_OnOff].Width = (int)"SelectW".Measure(Grid.Font).Width;
-			Grid.Cols[COL_BullBear].Width = 10;
+			Grid.Cols[COL_BullBear].Width = (int)"Bull/Bear".Measure(Grid.Font).Width + 18;
 			Grid.Cols[COL_ShowAs].Width = 94;
 			// The description column takes whatever width the other columns and a 100 px margin
 			// leave.

@@ -191,9 +191,9 @@ namespace PRIRONOR
 				tmp = CurrentLayoutOrder.GetLeg(-1).SpInstructions;
 			if (rib.Visible && !string.IsNullOrWhiteSpace(rib.Text))
 			{
-				// Any text containing "None", including "-None-", falls back to the layout order's
-				// leg value (or None when CtrlOnly is set) instead of being parsed.
-				if (!rib.Text.Contains("None"))
+				// The "-None-" entry falls back to the layout order's leg value (or None when
+				// CtrlOnly is set) instead of being parsed.
+				if (!rib.Text.Contains("-None-"))
 				{
 					OrderSpInstructions x = OrderSpInstructions.None;
 					string[] flags = rib.Text.Split(' ');

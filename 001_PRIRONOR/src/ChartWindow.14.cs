@@ -588,8 +588,11 @@ namespace PRIRONOR
 
         void EditCandlePatterns()
         {
-            // Takes the startup lock with no matching Exit in this method.
+            // The dialog's OnLoad releases the startup lock; the finally releases it if the
+            // dialog never loaded.
             Monitor.Enter(MTManagedWindow.WinStartupLock);
+            try
+            {
             if (CandlePatterns == null)
             {
                 CandlePatterns = new CandlePatternSelection();
@@ -620,6 +623,12 @@ namespace PRIRONOR
                     }
                 }
             }
+            }
+            finally
+            {
+                if (Monitor.IsEntered(MTManagedWindow.WinStartupLock))
+                    Monitor.Exit(MTManagedWindow.WinStartupLock);
+            }
         }
 
         private void PatternSelection_ParameterChanged(object sender, PropertyChangedEventArgs e)
@@ -649,6 +658,8 @@ namespace PRIRONOR
         void EditIndicators()
         {
             Monitor.Enter(MTManagedWindow.WinStartupLock);
+            try
+            {
             using (ChartIndSelection dlg = DlgIndSelection = new ChartIndSelection(Intraday, Symbol.Symbol))
             {
                 // Indicator symbols are captured before the edit, so only newly added ones are
@@ -686,6 +697,12 @@ namespace PRIRONOR
                     if (!OldChartIndSymbols.Contains(symbol))
                         AutoBackfill(symbol);
                 }
+            }
+            }
+            finally
+            {
+                if (Monitor.IsEntered(MTManagedWindow.WinStartupLock))
+                    Monitor.Exit(MTManagedWindow.WinStartupLock);
             }
         }
 

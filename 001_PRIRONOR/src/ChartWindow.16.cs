@@ -57,9 +57,6 @@ namespace PRIRONOR
             if ((MainContainer == null) || (ChartColors == null))
                 return;
 
-            panelMain.BackColor = ChartColors.Back;
-            panelMain.Refresh();
-
             // Control access must happen on the thread that created the window, so the whole
             // method reruns there synchronously.
             if (InvokeRequired)
@@ -70,6 +67,8 @@ namespace PRIRONOR
             }
             else
             {
+                panelMain.BackColor = ChartColors.Back;
+                panelMain.Refresh();
                 ChartBoxBase.gear = null;
                 // Marks the rebuild as in progress. The finally block clears it again even when an
                 // exception is caught.
@@ -562,8 +561,9 @@ namespace PRIRONOR
                 }
                 // This runs after the finally block, so it also runs after a caught error. The
                 // alert check must come after setup because the optimized recalc starts during it.
-                Charts[0].CheckForAlertIndicators(); // Do this after LoadandSetupCharts because optimized chart recalc occurs this way
-                if (Charts[0].HasAlertIndicators || Charts[0].HasAlertLogIndicator)
+                if (Charts != null)
+                    Charts[0].CheckForAlertIndicators(); // Do this after LoadandSetupCharts because optimized chart recalc occurs this way
+                if (Charts != null && (Charts[0].HasAlertIndicators || Charts[0].HasAlertLogIndicator))
                 {
                     if (Charts[0].HasAlertIndicators)
                         DisplayedAlerts.Update(StrSymbol, Charts[0], ColorSetID, true); // the chart recalc may be still running in a worker thread

@@ -112,7 +112,7 @@ namespace PRIRONOR
             if ((Charts != null && Charts.OldYAxisLabelWidth != 0) || ShowTradeBeadsOnAxis)
             {
                 if (chart.Axes.Left.Visible)
-					chart.Panel.MarginLeft = Math.Abs(Charts.OldYAxisLabelWidth);
+					chart.Panel.MarginLeft = Charts == null ? 0 : Math.Abs(Charts.OldYAxisLabelWidth);
                 else
                 {
 					int OldYAxisLabelWidth = Charts == null? 0: Charts.OldYAxisLabelWidth;

@@ -582,6 +582,8 @@ namespace PRIRONOR
             _recalcLastChartDataInstance = ChartData.InstanceID;
             DelayedActionRecalcAndShowCompareSymbols.ActionDelayedRestart(() =>
             {
+                try
+                {
                 if (IsClosed || IsDisposed)
                 {
                     InRecalcAndShowCompare = false;
@@ -607,6 +609,11 @@ namespace PRIRONOR
                         LoadAndSetupCharts(false);
                 }
                 InRecalcAndShowCompare = false;
+                }
+                finally
+                {
+                    InRecalcAndShowCompare = false;
+                }
             }, false);
         }
 

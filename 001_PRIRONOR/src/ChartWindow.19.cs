@@ -134,7 +134,7 @@ namespace PRIRONOR
 					if ((StartingTSReal > (1000L * 1000L)) && (!ChartData.ChartIsTimeBased))
 					{
 						var StartIndex = ChartData.Offsets[IdxOffset].StartCandle;
-						if (StartIndex < 0 || StartIndex > ChartData.ChartCandles.Count)
+						if (StartIndex < 0 || StartIndex >= ChartData.ChartCandles.Count)
 							return 0;
 						int Step;
 						if (ChartData.ChartCandles[StartIndex].Timestamp * 10000L < StartingTSReal)
@@ -352,7 +352,7 @@ namespace PRIRONOR
 
 				if (cinf.DrawingID == DrawingItemSelectedDrawingID)
 				{
-					var cdiTrg = cinf.ChartDrawItems[DrawingItemSelectedNum];
+					var cdiTrg = cinf.ChartDrawItems[drawingItemNum];
 					item = cdiTrg;
 					string alertID = null;
 					lock(MTSettings.SDRAWLock)
@@ -419,12 +419,12 @@ namespace PRIRONOR
 					// selection cleared.
 					try
 					{
-						cinf.ChartDrawItems.RemoveAt(DrawingItemSelectedNum);
+						cinf.ChartDrawItems.RemoveAt(drawingItemNum);
 					}
 					catch(Exception exc)
 					{
 						MTErrorObj ErrorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null,
-								string.Format("DeleteDrawingItem {0} out of {1}", DrawingItemSelectedNum, cinf.ChartDrawItems.Count), exc, string.Format("DeleteDrawingItem {0} out of {1}", DrawingItemSelectedNum, cinf.ChartDrawItems.Count));
+								string.Format("DeleteDrawingItem {0} out of {1}", drawingItemNum, cinf.ChartDrawItems.Count), exc, string.Format("DeleteDrawingItem {0} out of {1}", drawingItemNum, cinf.ChartDrawItems.Count));
 						MTError.AddError(ErrorObj);
 					}
 					cinf.RefreshChart(true);

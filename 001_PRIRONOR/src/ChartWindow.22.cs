@@ -332,6 +332,8 @@ namespace PRIRONOR
             }
         }
 
+        private Tuple<String, String> subscribedAlertDrawSymbol = null;
+
         private bool GetDrawItems(bool ForceIt = false)
         {
             if (ChartData == null || ChartData.Symbol == null)
@@ -349,6 +351,7 @@ namespace PRIRONOR
                 { return false; }
 
                 //Did something substantial change?
+                string prevDrawListSymbol = this.DrawListSymbol;
                 bool forceRefresh = ForceIt;
                 if (DrawSymbol != this.DrawListSymbol)
                 {
@@ -401,15 +404,16 @@ namespace PRIRONOR
 
                 if (forceRefresh)
                 {
-                    // This test is false here because DrawListSymbol was already set to DrawSymbol
-                    // above when the key changed, so the old subscriptions are not removed on this
-                    // path.
-                    if (this.DrawListSymbol != DrawSymbol)
+                    // Removes the subscriptions made on the previous load, under the keys that
+                    // were current then, before subscribing again.
+                    if (this.subscribedAlertDrawSymbol != null)
+                        SubAndNotify.Current.Unsubscribe(DRAW_SENDER, this.subscribedAlertDrawSymbol, DrawItemNotifyCallback);
+                    if (!string.IsNullOrEmpty(prevDrawListSymbol))
                     {
-                        SubAndNotify.Current.Unsubscribe(DRAW_SENDER, alertDrawSymbol, DrawItemNotifyCallback);
-                        SubAndNotify.Current.Unsubscribe(DRAW_SENDER, this.DrawListSymbol, DrawItemNotifyCallback);
+                        SubAndNotify.Current.Unsubscribe(DRAW_SENDER, prevDrawListSymbol, DrawItemNotifyCallback);
                         
                     }
+                    this.subscribedAlertDrawSymbol = alertDrawSymbol;
                     this.DrawListSymbol = DrawSymbol;
                     // With unique trendlines each window has its own key, so only the alert key
                     // needs change notifications from other windows; otherwise the shared window

@@ -250,7 +250,7 @@ namespace PRIRONOR {
                             if (isLimUpward && candle.High > yLim) {
                                 n4 = q;
                                 CyStop = candle.High;
-                            } else if (!isLimUpward && candle.Low > yLim) {
+                            } else if (!isLimUpward && candle.Low < yLim) {
                                 n4 = q;
                                 CyStop = candle.Low;
                             } else {

@@ -1035,6 +1035,33 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal(triangle.Coords[1].XDT, triangle.Coords[2].XDT);
 		}
 
+		// a risk/reward tool with its stop below the entry whose price has since risen, with neither level hit, shows the open result
+		// on the target's side: the same box a hit of its target shows, not the stop's
+		[Fact]
+		public void RiskRewardWithItsStopBelow_PriceAboveTheEntry_ShowsTheTargetsSide()
+		{
+			var w = ShownChart(new MTLayoutChart { Symbol = new MTSymbol("AAPL"), ChartPeriod = new ChartPeriod { DaysValue = 1 } });
+			var candles = w.ChartData.ChartCandles;
+			var first = candles[0]; var last = candles[candles.Count - 1];
+			Assert.True(last.Low > first.Close, "the price ends above the entry");
+			ChartDrawItem_RiskReward Tool(double target)
+			{
+				var axes = w.Charts[0].TheChart.Chart.Axes;
+				var rr = new ChartDrawItem_RiskReward { VAxis = axes.Left.Visible ? axes.Left : axes.Right, HAxis = axes.Bottom };
+				rr.Coords[0].Y = first.Close;   // entry
+				rr.Coords[1].Y = first.Close - 50;   // stop, below the entry and never reached
+				rr.Coords[2].Y = target;
+				rr.ChartCoord[0] = first.Timestamp; rr.ChartCoord[1] = last.Timestamp; rr.ChartCoord[2] = last.Timestamp;
+				Call(w, "RecalcProfitLossRectangles", rr, -1);
+				return rr;
+			}
+			var hit = Tool(candles.Skip(1).Max(c => c.High));   // a target the price reaches
+			Assert.True(hit.ProfitR.IsEmpty && !hit.LossR.IsEmpty, "target hit");
+			var open = Tool(first.Close + 50);   // a target never reached
+			Assert.True(open.ProfitR.IsEmpty, "the stop's box shown");
+			Assert.False(open.LossR.IsEmpty);
+		}
+
 		// an alert line deleted with Yes to the box is gone from the chart and the stored drawings along with its alert
 		[Fact]
 		public void AlertLine_DeletedWithYes_LeavesTheChartWithItsAlert()

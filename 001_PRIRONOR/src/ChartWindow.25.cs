@@ -194,6 +194,7 @@ namespace PRIRONOR
                                     else
                                     {
                                         ValueTime = new DateTime(ChartData.ChartToOrig(Date2.Ticks, false));
+                                        ValueTime = TimeConvert.UTCToLocal(ValueTime, ref OverlayTimeIndex);
                                         BoxText1 = string.Format("{0} {1}", MTSettings.AppCulture.DateTimeFormat.GetShortestDayName(ValueTime.DayOfWeek),
                                             ValueTime.ToString(MTSettings.AppCulture.DateTimeFormat.ShortDatePattern));
                                         BoxText2 = ValueTime.ToString("HH:mm:ss");

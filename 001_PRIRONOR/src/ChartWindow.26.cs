@@ -117,7 +117,7 @@ public partial class ChartWindow
                 return;
             if (!TraceFreestyle)
             {
-                YValue = Charts.MainSeries.YValues[TraceIndex];
+                YValue = Charts.MainSeries.YValues[TracePointIndex];
                 YInCoord = Charts.MainSeries.CalcYPosValue(YValue);
             }
             P = new Point(Charts.MainSeries.CalcXPos(TracePointIndex), UseForcedTrace ? YInCoord : (TraceFreestyle ? TraceY : Charts.MainSeries.CalcYPos(TracePointIndex)));
@@ -314,7 +314,7 @@ public partial class ChartWindow
                     double YInPriceP = IsInverted && TraceChartIndex == 0 ? -(SecondCalc - FirstCalc) : (SecondCalc - FirstCalc);
                     // The change is measured from the fixed point (FirstCalc) to the moved point
                     // (SecondCalc). For example, 50 to 55 gives Δ 5 and +10%.
-                    double YInPricePCT = IsInverted && TraceChartIndex == 0 ? -(SecondCalc - FirstCalc) * 100 / FirstCalc : (SecondCalc - FirstCalc) * 100 / FirstCalc;
+                    double YInPricePCT = IsInverted && TraceChartIndex == 0 ? -(SecondCalc - FirstCalc) * 100 / -FirstCalc : (SecondCalc - FirstCalc) * 100 / FirstCalc;
                     P1string = $"Δ {FormatLabel(ChartData.Symbol.IsCryptoCurrency, ChartData.IsBTC, YInPriceP, 1, Charts[0].ChartValueFormatString, true, false, 0, false, ((SymbolPersistentData)ChartData.Symbol).MinTickSize)}";
                     Thirdstring = $"({YInPricePCT.ToString("+##0.##;-##0.##;0;", MTSettings.AppCulture)}%)";
                     P1width = Convert.ToInt32(P1string.Measure(OverFontNormal).Width);

@@ -671,7 +671,7 @@ namespace PRIRONOR
                     // the line sits at 25.
                     var m = (rightY - leftY) / (rightX - leftX);
                     var b = rightY - rightX * m;
-                    var LastCandleTimestamp = ChartData.ChartCandles[ChartData.ChartCandles.Count - 1].OrigTimestamp;
+                    var LastCandleTimestamp = ChartData.OrigToChart(ChartData.ChartCandles[ChartData.ChartCandles.Count - 1].OrigTimestamp);
                     var LastCandleClose = ChartData.ChartCandles[ChartData.ChartCandles.Count - 1].Close;
                     var LineCrossPoint = m * LastCandleTimestamp + b;
 

@@ -120,7 +120,7 @@ namespace PRIRONOR
 						case OrderType.TStopLimit:
 							// For trailing stops the capsule price is a distance from the last
 							// price; a non-fixed stop uses the offset as it stands.
-							cap.Price = tr.LimitPrice - GetAdjustedPrice(ChartData.Symbol.Last, 0);
+							cap.Price = tr.StopPrice - GetAdjustedPrice(ChartData.Symbol.Last, 0);
 							if (tr.StopPriceType != OrderPriceType.Price)
 							{
 								cap.Price = tr.StopOffsetValue;

@@ -49,6 +49,7 @@ namespace PRIRONOR
                 {
                     if (MTSettings.CHART_WheelScrolls)
                     {
+                        _scrollWheelDelta = 0;
                         // Zoom steps are half the system scroll-line count per notch, and never
                         // less than 1. For example, one notch with 3 lines gives 1.5.
                         if (e.Delta > 0)
@@ -213,6 +214,7 @@ namespace PRIRONOR
                             // setting chooses scroll, and zoom is the alternative.
                             if (!MTSettings.CHART_WheelScrolls)
                             {
+                                _scrollWheelDelta = 0;
                                 if (e.Delta > 0)
                                     ZoomIn(Math.Max(1.0, numUnits * SystemInformation.MouseWheelScrollLines / 2.0));
                                 else

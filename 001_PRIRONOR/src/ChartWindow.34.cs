@@ -101,7 +101,7 @@ namespace PRIRONOR
                             editedInd.EditingIndicator.CopyDataForEditingTo(editedInd.Indicator);
                             UpdateStreamerSubscription(Symbol, Symbol, true);
                             LoadAndSetupCharts(false);
-                            AutoBackfill(compareSymbol);
+                            AutoBackfill(editingSymbol);
                             return;
                         }
                     }
@@ -171,7 +171,7 @@ namespace PRIRONOR
                         MTSettings.ShowPaintbarList(ColorSetID);
                     else
                     {
-                        await MTSettings.ShowPaintbarEditor(paintbarID, false, ColorSetID, WinCheck).LogExceptions("ChartWindow.indHost_FormClosed").ConfigureAwait(false);
+                        await MTSettings.ShowPaintbarEditor(paintbarID, false, ColorSetID, WinCheck).LogExceptions("ChartWindow.indHost_FormClosed").ConfigureAwait(true);
                         if (IsClosed || IsDisposed) return;
                     }
                 }
@@ -402,7 +402,7 @@ namespace PRIRONOR
                     else
                     {
                         DateTime MaxDT = DateTimeForward(DT.Ticks);
-                        if (allDates.Find(a => a.Date <= DT) != null) intreeCount++;
+                        if (allDates.Find(a => a.Date <= MaxDT) != null) intreeCount++;
 
                     }
 

@@ -500,7 +500,7 @@ namespace PRIRONOR
                 defButton = TaskDialog.TaskDialog.ShowTaskDialogBox(this,
                     string.Format(MTTranslate.Main.GetMiscString("CHART_AUTOTRANSCAP", "CHART TRADING - Enable Auto-Transmit - {0}", true), "ChartPattern Trader"),
                     string.Format(MTTranslate.Main.GetMiscString("CHART_AUTOTRANSMSG", msgb.ToString(), true), "ChartPattern Trader"),
-                    validString, null, null, null, null, null, eTaskDialogButtons.None, eSysIcons.Question);
+                    validString, null, null, null, null, null, eTaskDialogButtons.YesNo, eSysIcons.Question);
 
                 if (defButton != DialogResult.Yes) return;
 

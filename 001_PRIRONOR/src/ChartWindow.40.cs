@@ -43,7 +43,7 @@ namespace PRIRONOR
 					{
 						if(MTLogging.Level(10)) Trace.WriteLine("ChartWindow.ribBtNewChart_Click(CURRENT)", "~INF~");
 
-						layout = this.LayoutParams as MTLayoutChart;
+						layout = this.LayoutParams.DeepClone() as MTLayoutChart;
 					}
 					else
 					{

@@ -115,12 +115,13 @@ namespace PRIRONOR
                     {
                         foreach (var responseChild in responseOrder.AllChildTransactions)
                         {
-                            // A pair matches on equal order type plus any equality between limit
-                            // and stop prices, including crossed limit/stop comparisons, so one
-                            // confirmed child can match several provisional children.
+                            // A pair matches on equal order type plus any equality between a set
+                            // (non-zero) limit or stop price and either price of the confirmed
+                            // child, including crossed limit/stop comparisons; unset prices never
+                            // match.
                             if (fakechild.OrderType == responseChild.OrderType &&
-                                (fakechild.LimitPrice == responseChild.LimitPrice || fakechild.StopPrice == responseChild.StopPrice ||
-                                 fakechild.LimitPrice == responseChild.StopPrice || fakechild.StopPrice == responseChild.LimitPrice))
+                                ((fakechild.LimitPrice != 0 && (fakechild.LimitPrice == responseChild.LimitPrice || fakechild.LimitPrice == responseChild.StopPrice)) ||
+                                 (fakechild.StopPrice != 0 && (fakechild.StopPrice == responseChild.StopPrice || fakechild.StopPrice == responseChild.LimitPrice))))
                             {
                                 var child = fakechild;
                                 // The index is found by reference identity against the provisional

@@ -242,13 +242,14 @@ namespace PRIRONOR
                         string s = (e.TCapsule != null) ? TRADE_GetOrderInfoString(VTR.FindRootCapsule(e.TCapsule), e.TCapsule)
                                                           : TRADE_GetPosFilledString(e.PCapsule);
                         string s2 = s.Replace("\r\n", "<BR>");
-                        // Both branches of this case read e.TCapsule.RInfo to place the tooltip,
-                        // so a position-only click reaches here with TCapsule null.
-                        var PT1 = new Point(e.TCapsule.RInfo.Left + e.TCapsule.RInfo.Width / 2, e.TCapsule.RInfo.Top);
+                        // A trade capsule places the tooltip at its info area; a position-only
+                        // click places it at the click location.
+                        Rectangle infoRect = (e.TCapsule != null) ? e.TCapsule.RInfo : new Rectangle(e.Location, Size.Empty);
+                        var PT1 = new Point(infoRect.Left + infoRect.Width / 2, infoRect.Top);
 
                         InfoDataShown = true;
                         HintControl = mainChart;
-                        HintRect = e.TCapsule.RInfo;
+                        HintRect = infoRect;
                         // Newlines become <BR> because the tooltip renders HTML. Order info stays
                         // up for 30 s.
                         ChartTooltipShow(s2, 0, 30000, Rectangle.Empty, PT1, true);

@@ -236,6 +236,9 @@ namespace PRIRONOR {
             if (thiscapsule.RClose.Contains(location)) {
               thisarea = TradeCapsuleArea.Close;
             }
+            else if (thiscapsule.RFilled.Contains(location)) {
+              thisarea = TradeCapsuleArea.Filled;
+            }
             if (thisarea != TradeCapsuleArea.None || pillcheck) {
               if (thisarea == TradeCapsuleArea.None) thisarea = TradeCapsuleArea.Other;
               capsule = thiscapsule;
@@ -449,7 +452,7 @@ namespace PRIRONOR {
                   if (CRect.Height > 0) {
                     potentialadjhiesteem = (Max - Min) * (symbolHeight + RPHeight) / CRect.Height;
                     potentialadjlowesteem = (Max - Min) * (symbolHeight + RPOffset) / CRect.Height;
-                    Min = O.Price - potentialadjlowesteem;
+                    Min = temporalCapsuleCopy - potentialadjlowesteem;
                   }
                 }
 

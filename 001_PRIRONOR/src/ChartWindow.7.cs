@@ -137,7 +137,7 @@ namespace PRIRONOR
 
 			// The fills are built from this same snapshot. They are re-sorted by fill time inside
 			// that method.
-			_tradePopShowFills(allTrans);
+			_tradePopShowFills(new List<MTTradeTransaction>(allTrans));
 
 			// remove any orders left over from "new orders"
 			int i;

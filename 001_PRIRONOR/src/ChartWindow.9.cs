@@ -346,7 +346,7 @@ namespace PRIRONOR
             // post-success tasks
 
             // modify success means modify was accepted, so stop showing the Modify parameters and show success tip
-            if (!(args.EventType == MTErrorObj.ErrorTypes.Error))
+            if (args.EventType == MTErrorObj.ErrorTypes.Warning || args.IsSuccess)
             {
                 if (cmd.CommandType == TradeCommandType.ModifyOrder)
                 {

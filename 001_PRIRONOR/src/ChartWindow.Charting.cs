@@ -65,7 +65,7 @@ namespace PRIRONOR
 				if (MTSettings.IndicatorDefaults.ContainsKey(SelectedDrawType.ToString()))
 				{
 					AnnotationParamEditor AP = new AnnotationParamEditor();
-					AP.DrawingType = DrawType.Bitmap_Picture;
+					AP.DrawingType = SelectedDrawType;
 					if (AP.LoadDefaults())
 					{
 						AP.GetParams(item);

@@ -683,7 +683,8 @@ namespace PRIRONOR
         {
             CalcHeightPercentsFromSizeRatios();
             int cnum = Chart.ChartNumber;
-            _chart.Remove(Chart);
+            if (_chart.Remove(Chart) && cnum < 0)
+                MainChartPos--;
             CalcSizeRatiosFromHeightPercents();
         }
 

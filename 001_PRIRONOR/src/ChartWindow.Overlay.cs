@@ -568,8 +568,8 @@ namespace PRIRONOR
 				{
 					// Linear map of the click across this pad's pixel span onto its original
 					// session span. Example: pad 100..300 px, session 8h, click at 200 gives
-					// session start + 4h. Equal PadStartX and PadFinishx would divide by zero.
-					var dt = new DateTime(off.OrigSessionStart + ((X - PadStartX) * (off.OrigSessionEnd - off.OrigSessionStart)) / (PadFinishx - PadStartX));
+					// session start + 4h. A pad of zero pixels maps to its session start.
+					var dt = new DateTime(off.OrigSessionStart + (PadFinishx == PadStartX ? 0 : ((X - PadStartX) * (off.OrigSessionEnd - off.OrigSessionStart)) / (PadFinishx - PadStartX)));
 					return TimeConvert.UTCToLocal(dt, ref OverlayTimeIndex);
 				}
 				// The next pad starts where this one finished, both in chart time and in pixels.

@@ -1124,6 +1124,7 @@ namespace PRIRONOR
                             TheTransaction.StopPrice = PositionPrice;
                             TheTransaction.StopPrice = Math.Abs(Last - PositionPrice);
                             TheTransaction.TrailingParam = Math.Abs(Last - PositionPrice) / TickSize;
+                            Price = Math.Abs(Last - PositionPrice) / TickSize;
                         break;
                     case OrderType.StopMarket:
                     case OrderType.StopLimit:

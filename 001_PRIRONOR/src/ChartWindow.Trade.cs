@@ -307,7 +307,9 @@ namespace PRIRONOR
                         order.AddLeg(childLeg);
                     }
                 }
-                return StartPlacingConditionalOrder(XPixPos, XPos, order, JSONPasteTempSavedOrder != null);
+                string placedOrderID = StartPlacingConditionalOrder(XPixPos, XPos, order, JSONPasteTempSavedOrder != null);
+                savedOrder = legs;
+                return placedOrderID;
             }
             savedOrder = legs;
             leg.LimitPrice = (decimal)PlacingOrderPrice;

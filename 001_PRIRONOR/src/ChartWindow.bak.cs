@@ -123,6 +123,10 @@ namespace PRIRONOR
 								{
 									FullRecalc = true;
 								}
+								else if ((ChartData.ChartType == MTChartType.Tick || ChartData.ChartType == MTChartType.Line) && ChartData.ChartCandles != null && MainTick.Count > ChartData.ChartCandles.Count)
+								{
+									FullRecalc = true;
+								}
 								break;
 						}
 

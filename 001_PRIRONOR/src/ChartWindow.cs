@@ -128,9 +128,8 @@ namespace PRIRONOR
                                 Rectangle r = new Rectangle(midX - width, ypos - height / 2, width, height);
                                 g.FillRectangle(redSB, r);
                                 // The touch rectangle covers the whole half of the strip for
-                                // easier hits. Its height argument is r.Bottom, not a height, so
-                                // it reaches below the bar.
-                                InterestTreeTouch[InterestTreeNumRect].Rect = new Rectangle(leftX, r.Top, midX - leftX, r.Bottom);
+                                // easier hits. It has the same top and height as the bar.
+                                InterestTreeTouch[InterestTreeNumRect].Rect = new Rectangle(leftX, r.Top, midX - leftX, r.Height);
                                 InterestTreeTouch[InterestTreeNumRect].Qty = Convert.ToInt32(TreeItem.Item1);
                                 InterestTreeTouch[InterestTreeNumRect].IsCall = false;
                                 InterestTreeTouch[InterestTreeNumRect].Price = cprice;
@@ -139,7 +138,7 @@ namespace PRIRONOR
                                 width = Convert.ToInt32(TreeItem.Item2 * maxW / InterestTreeMaxValue);
                                 r = new Rectangle(midX + 1, ypos - height / 2, width, height);
                                 g.FillRectangle(greenSB, r);
-                                InterestTreeTouch[InterestTreeNumRect].Rect = new Rectangle(midX, r.Top, rightX - midX, r.Bottom);
+                                InterestTreeTouch[InterestTreeNumRect].Rect = new Rectangle(midX, r.Top, rightX - midX, r.Height);
                                 InterestTreeTouch[InterestTreeNumRect].Qty = Convert.ToInt32(TreeItem.Item2);
                                 InterestTreeTouch[InterestTreeNumRect].IsCall = true;
                                 InterestTreeTouch[InterestTreeNumRect].Price = cprice;
@@ -273,7 +272,7 @@ namespace PRIRONOR
 
                 List<OptionsForDate> mpDates = streamerBase.GetAllOptionsInterest(Symbol.Symbol);
                 // This sorts the expiry dates so the menu lists them oldest first.
-                mpDates = mpDates.OrderBy(item => item.Date).ToList();
+                mpDates = mpDates?.OrderBy(item => item.Date).ToList();
 
                 if (mpDates == null || mpDates.Count == 0)
                 {

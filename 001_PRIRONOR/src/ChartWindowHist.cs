@@ -964,7 +964,7 @@ namespace PRIRONOR
 					// Raises the month step until each labelled interval is at least MaxMonthWidth
 					// (scaled by the width adjustment) pixels wide. Example: 24 months over 600px
 					// with width 40 gives 600/24=25, so step 2 gives 600/12=50.
-					while (rect.Width / ((startMonth - endMonth) / monthMod) < MaxMonthWidth * adj)
+					while (monthMod < startMonth - endMonth && rect.Width / ((startMonth - endMonth) / monthMod) < MaxMonthWidth * adj)
 					{
 						monthMod++;
 					}

@@ -608,6 +608,30 @@ namespace PRIRONOR.Tests.Charts
 			dlg.Dispose();
 		}
 
+		// a narrow daily chart of six months with its axis labels widened all the way draws its month grid with no error
+		[Fact]
+		public void DailyChart_NarrowWithWidestLabels_DrawsItsMonthGridWithNoError()
+		{
+			var days = Enumerable.Range(0, 200).Select(i => DateTime.UtcNow.Date.AddDays(i - 200)).Where(d => d.DayOfWeek != DayOfWeek.Saturday && d.DayOfWeek != DayOfWeek.Sunday).Take(120);
+			user.Store.AddSymbolItem(new MTSymbol("AAPL")).SaveHistQuotes(days.Select((d, i) => new HistQuote(1000, d, 100 + i % 7, 101 + i % 7, 99 + i % 7, 100 + i % 7)).ToArray());
+			var hist = typeof(ChartWindow).Assembly.GetType("PRIRONOR.ChartWindowHist");
+			var layout = new MTLayoutChart { Symbol = new MTSymbol("AAPL"), Type = hist, ClassType = hist.FullName, ChartFreq = new List<ChartFrequency> { new ChartFrequency(1, MTChartFreqType.Day) },
+				ChartPeriod = new ChartPeriod(ChartPeriod.PeriodCategory.Last, ChartPeriod.PeriodUnit.Bars) { BarsValue = 150 }, LabelAxisWidthAdjustment = 10 };
+			var errors = new List<string>();
+			MTError.OnErrorHandler onError = e => { if (e.Code == "DrawXL") errors.Add(e.Exception?.Message); };
+			MTError.OnError += onError;
+			try
+			{
+				var w = (ChartWindow)Activator.CreateInstance(hist, layout); w.LayoutParams = layout; wins.Add(w);
+				w.Size = new System.Drawing.Size(260, 300);
+				w.Show();
+				Assert.True(SignedIn.Pump(() => w.IsLoaded && w.ChartData?.ChartCandles.Count == 120), "chart loaded");
+				SignedIn.Pump(() => false, 1000); // laid out and drawn
+			}
+			finally { MTError.OnError -= onError; }
+			Assert.Empty(errors);
+		}
+
 		// the dialog lists for a chart only the indicators it can take, each name once: no daily-only one for an intraday chart, no intraday-only one for a daily chart
 		[Fact]
 		public void IndicatorDialog_ListsWhatItsChartCanTake_EachNameOnce()

@@ -838,7 +838,7 @@ namespace PRIRONOR
                 caption = EnumUtil.GetEnumString(style);
                 if (style == ChartIntradayCaptionStyle.AccountSymbol)
                 {
-                    caption = caption.Replace("<ACCOUNT>", Account.DisplayName).Replace("<SYMBOL>", sd.DisplaySymbol);
+                    caption = caption.Replace("<ACCOUNT>", Account.DisplayName).Replace("<SYMBOL>", displaySymbol);
                 }
                 else if (sd != null)
                 {

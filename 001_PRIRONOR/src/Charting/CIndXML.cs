@@ -184,7 +184,7 @@ namespace PRIRONOR.Charting
 			{
 				return false;
 			}
-			if(p.IndID != IndID)
+			if(p.IndID != IndID || p.IndTypeStr != IndTypeStr)
 				return false;
 
 			if(p.ValueName != ValueName)

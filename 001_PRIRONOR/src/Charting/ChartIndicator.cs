@@ -834,12 +834,12 @@ namespace PRIRONOR.Charting
                             float divsum = 0;
                             for (var j = SecHistQuotes.Count - 1; j >= 0; j--)
                             {
-                                HistQuote oDay = SecHistQuotes[j]; oDay.Close -= divsum; oDay.Open -= divsum; oDay.High -= divsum; oDay.Low -= divsum; SecHistQuotes[j] = oDay; // if this is a struct, we need to replace it in the list
-                                while (divstart >= 0 && DivEvents[divstart].EventDate == SecHistQuotes[j].QuoteDate)
-                                {   // find events that occur prior to this day and fix up pricing
+                                while (divstart >= 0 && DivEvents[divstart].EventDate > SecHistQuotes[j].QuoteDate)
+                                {   // find events that occur after this day and fix up pricing
                                     divsum += (float)DivEvents[divstart].EventValue;
                                     divstart--;
                                 }
+                                HistQuote oDay = SecHistQuotes[j]; oDay.Close -= divsum; oDay.Open -= divsum; oDay.High -= divsum; oDay.Low -= divsum; SecHistQuotes[j] = oDay; // if this is a struct, we need to replace it in the list
                             }
                         }                     
 
@@ -1564,6 +1564,7 @@ namespace PRIRONOR.Charting
                             cAxisToUse.AxisGroup = -1;
                             chartInfo.ChartAxes.Add(cAxisToUse);
                             axisIndex = chartInfo.ChartAxes.Count - 1;
+                            curAxis = SeriesAxes[i];
                         }
                         newSeries.CustomVertAxis = chartInfo.ChartAxes[axisIndex].axis;
                         newSeries.BackgroundSeries = true;

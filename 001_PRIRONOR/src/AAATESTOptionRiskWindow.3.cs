@@ -114,8 +114,8 @@ namespace PRIRONOR
                 if (m.Msg == 0x20A) // WM_MOUSEWHEEL
                 {
                     // The low word of lParam is the screen x and the high word the screen y; the
-                    // arithmetic shift keeps a negative y on multi-monitor setups.
-                    POINT pos = new POINT((m.LParam.ToInt32() & 0xFFFF), (m.LParam.ToInt32() >> 16));
+                    // casts to short keep a negative x or y on multi-monitor setups.
+                    POINT pos = new POINT(unchecked((short)(m.LParam.ToInt64() & 0xFFFF)), unchecked((short)(m.LParam.ToInt64() >> 16)));
                     IntPtr hWnd = WinAPI.WindowFromPoint(pos);
                     if (hWnd == this.NumSpinHandle && this.EditingTextSoNoNewSymbol)
                     {

@@ -110,7 +110,7 @@ namespace PRIRONOR
                         // WM_MOUSEWHEEL carries the cursor position in screen coordinates, as two
                         // signed 16-bit halves of LParam. The low word is cast to short so that
                         // negative X values on monitors left of the primary keep their sign.
-                        var p = new POINT(unchecked((short) (m.LParam.ToInt32() & 0xFFFF)), m.LParam.ToInt32() >> 16);
+                        var p = new POINT(unchecked((short) (m.LParam.ToInt64() & 0xFFFF)), unchecked((short) (m.LParam.ToInt64() >> 16)));
                         // Mono measures it from the window under the cursor instead: the cursor's screen position is taken there
                         if (WinAPI.IsMono) p = new POINT(MousePosition.X, MousePosition.Y);
                         windowUnderMouse = WinAPI.WindowFromPoint(p);

@@ -816,7 +816,7 @@ namespace PRIRONOR
           case 0x020A:
             {
               // List all here: http://msdn.microsoft.com/en-us/library/ms645618(VS.85).aspx
-              POINT pos = new POINT(m.LParam.ToInt32() & 0xffff, m.LParam.ToInt32() >> 16);
+              POINT pos = new POINT(unchecked((short)(m.LParam.ToInt64() & 0xffff)), unchecked((short)(m.LParam.ToInt64() >> 16)));
               // Mono measures the point from the window under the cursor, not the screen: the cursor's screen position is taken there
               if (WinAPI.IsMono) pos = new POINT(MousePosition.X, MousePosition.Y);
               IntPtr hwnd = WinAPI.WindowFromPoint(pos);

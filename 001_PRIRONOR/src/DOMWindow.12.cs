@@ -693,7 +693,7 @@ namespace PRIRONOR
                   anytop = true;
                 }
               }
-              if (!anytop)
+              if (!anytop && captoshow.Count > 0)
                 captoshow[0].TopInDOM = true;
               ShownOrders[pricelevel] = newpriceid.ToArray();
             }

@@ -452,7 +452,7 @@ namespace PRIRONOR
                                     {
                                         // Bid levels are matched within the same half-open step
                                         // window used for prices. The first match wins.
-                                        if ((x > BidItems[got].Price * .999999) && (x < (BidItems[got].Price + dblPriceInc) * .999999))
+                                        if ((BidItems[got].Price > x * .999999) && (BidItems[got].Price < (x + dblPriceInc) * .999999))
                                         {
                                             Size = BidItems[got].Size;
                                             // A level that exists with size zero shows "-". An

@@ -295,9 +295,9 @@ namespace PRIRONOR
 					}
 
 					double newPrice = offset.GetOffValue(curCap.PositionPrice);
-					// The increment is capped at 0.1, so the price snaps to at most a tenth. For
-					// example, a PriceInc of 0.25 would still round 10.17 to 10.2, not 10.25.
-					decimal newDecPrice = AdjustPrice(Convert.ToDecimal(newPrice), 0, Math.Min(0.1m, PriceInc)); // Make sure our price fits the size of the contract
+					// The price snaps to the contract's increment. For example, a PriceInc of
+					// 0.25 rounds 10.17 to 10.25.
+					decimal newDecPrice = AdjustPrice(Convert.ToDecimal(newPrice), 0, PriceInc); // Make sure our price fits the size of the contract
 
 					double newQty = offQty.GetOffValue(curCap.Qty);
 
@@ -852,7 +852,7 @@ namespace PRIRONOR
 					case OrderType.TStopPT:
 						last = lastSymData.Last;
 
-						newCap.Price = origCap.BuySide ? last - NewPriceValue : last - NewPriceValue;
+						newCap.Price = origCap.BuySide ? NewPriceValue - last : last - NewPriceValue;
 
 						if (newPrice2Value != double.MinValue)
 							newCap.Price2 = newPrice2Value;

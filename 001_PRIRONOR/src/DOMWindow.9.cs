@@ -582,6 +582,7 @@ public partial class DOMWindow : TradeWindowBase, IMessageFilter,ISharableObject
         {
 
             ribTabOrder.Groups.Remove(ribGroupTradeDefaults); // just in case
+            ribTabTrading.Groups.Remove(ribGroupTradeDefaults);
             ribTabTrading.Groups.Remove(ribGroupTradeCONFIGURE);
             ribTabTrading.Groups.Add(ribGroupTradeDefaults);
             // The groups are removed first so repeated calls do not add them twice. The configure

@@ -80,7 +80,7 @@ namespace PRIRONOR
 							oneLink.ArrowRect = new Rectangle(0, rowY2 - 6, panWidth, 12);
 							// Link is a struct copy, so ArrowRect is written back; the modify and
 							// drag links (l = -1 and l = NumLeft) are not stored.
-							if (l < NumLeft) LinksOnLeft[l] = oneLink;
+							if (l >= 0 && l < NumLeft) LinksOnLeft[l] = oneLink;
 						}
 						else
 						{
@@ -126,7 +126,7 @@ namespace PRIRONOR
 							}
 							g.FillPolygon(br, new[] { new Point(4, rowY2 - 4), new Point(4, rowY2 + 4), new Point(0, rowY2) });
 							oneLink.ArrowRect = new Rectangle(0, rowY2 - 6, panWidth, 12);
-							if (l < NumRight) LinksOnRight[l] = oneLink;
+							if (l >= 0 && l < NumRight) LinksOnRight[l] = oneLink;
 						}
 						else
 						{

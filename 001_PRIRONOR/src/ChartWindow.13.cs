@@ -124,7 +124,7 @@ namespace PRIRONOR
 			else
 				ribTradeRoute.DropDownStyle = RibbonComboBoxStyle.DropDownList;
 
-			int selectInd = 0;
+			int selectInd = -1;
 			((System.Collections.CollectionBase)rib.Items).Clear();
 			int n = 0;
 			if (settings.AllowRouting && options != null)
@@ -136,13 +136,12 @@ namespace PRIRONOR
 						selectInd = n;
 					n += 1;
 				}
-				// selectInd starts at 0 and never goes negative, so when items exist the first one
-				// is chosen if oldValue is not found, and the else branch only runs for an empty
-				// list.
+				// selectInd stays -1 when oldValue is not in the list. Ad hoc routing then keeps
+				// oldValue as free text; otherwise, or with no old route, the first one is chosen.
 				if (selectInd >= 0 && rib.Items.Count > 0)
 					rib.SelectedIndex = selectInd;
 				else {
-					if (settings.AllowAdHocRouting)
+					if (settings.AllowAdHocRouting && !string.IsNullOrEmpty(oldValue))
 						rib.Text = oldValue;
 					else if (rib.Items.Count > 0)
 						rib.SelectedIndex = 0;

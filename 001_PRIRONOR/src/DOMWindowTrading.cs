@@ -254,6 +254,7 @@ namespace PRIRONOR
 				// on spaces and ORs them back.
 				cboSpInst.Items.Add(OrderSpInstructions.ISOWhole + " " + OrderSpInstructions.IISOParticipate);
 				if (SpInst == (OrderSpInstructions.ISOWhole | OrderSpInstructions.IISOParticipate)) Index = ItemCount;
+				ItemCount++;
 			}
 			if ((TheSpInst & (OrderSpInstructions.ISOWhole | OrderSpInstructions.IISOAggressive)) == (OrderSpInstructions.ISOWhole | OrderSpInstructions.IISOAggressive))
 			{
@@ -278,7 +279,7 @@ namespace PRIRONOR
 			// An order from the layout supplies the route; otherwise the current combo text is
 			// kept.
 			var Route = CurrentLayoutOrder == null ? GetRibTradeRoute() : CurrentLayoutOrder.GetLeg(-1).Routing;
-			int Index = 0;
+			int Index = -1;
 			// Free text is allowed when ad hoc routing is on or there is no list to pick from.
 			if (CurrentTradeTicketSettings.AllowAdHocRouting || CurrentTradeTicketSettings.RoutingOptions == null || CurrentTradeTicketSettings.RoutingOptions.Count == 0)
 				ribTradeRoute.DropDownStyle = RibbonComboBoxStyle.Default;
@@ -300,7 +301,7 @@ namespace PRIRONOR
 				if (Index >= 0 && cboRoute.Items.Count > 0) cboRoute.SelectedIndex = Index;
 				else
 				{
-					if (CurrentTradeTicketSettings.AllowAdHocRouting) cboRoute.Text = Route;
+					if (CurrentTradeTicketSettings.AllowAdHocRouting && !string.IsNullOrEmpty(Route)) cboRoute.Text = Route;
 					else if (cboRoute.Items.Count > 0) cboRoute.SelectedIndex = 0;
 				}
 			}

@@ -246,11 +246,10 @@ namespace PRIRONOR
               // Snaps the price down to the price increment so it lands on a grid row.
               acap.PositionPrice = Math.Floor((acap.PositionPrice+0.000001)/dblPriceInc)*dblPriceInc;
               if (leg.OrderType == OrderType.StopLimit || leg.OrderType == OrderType.StopLimit) {
-                // The limit is turned into an absolute price once here. The type is then reset to
-                // its default value so later reads use the price as it stands.
-                leg.LimitPrice = Convert.ToDecimal(ChartWindow.CalcOffsetPrice(acap.PositionPrice, Convert.ToDouble(leg.LimitPrice), leg.LimitPriceType));
-                leg.LimitPriceType = default(OrderPriceType);
-                if (acap.DOMStopLimitOffset == 0) acap.DOMStopLimitOffset = Convert.ToDouble(leg.LimitPrice) - acap.PositionPrice;
+                // The limit is worked out as an absolute price for this frame only; the leg keeps
+                // its own limit and type so it follows later positions.
+                double dLimitPrice = Convert.ToDouble(ChartWindow.CalcOffsetPrice(acap.PositionPrice, Convert.ToDouble(leg.LimitPrice), leg.LimitPriceType));
+                if (acap.DOMStopLimitOffset == 0) acap.DOMStopLimitOffset = dLimitPrice - acap.PositionPrice;
                 acap.Price2 = (double)(acap.PositionPrice + acap.DOMStopLimitOffset);
                 acap.Price = acap.PositionPrice;
               }

@@ -663,8 +663,8 @@ namespace PRIRONOR
                 {
                     double BestBid = 0, BestAsk = 0;
 
-                    for (int a = 0; a < Bids.Length; a++) if (Bids[0].Price != 0) { BestBid = Bids[0].Price; break; }
-                    for (int a = 0; a < Asks.Length; a++) if (Asks[0].Price != 0) { BestAsk = Asks[0].Price; break; }
+                    for (int a = 0; a < Bids.Length; a++) if (Bids[a].Price != 0) { BestBid = Bids[a].Price; break; }
+                    for (int a = 0; a < Asks.Length; a++) if (Asks[a].Price != 0) { BestAsk = Asks[a].Price; break; }
 
                     // A zero best price leaves the previous range unchanged.
                     if (BestBid == 0 || BestAsk == 0) return;
@@ -996,6 +996,7 @@ namespace PRIRONOR
 
         public void Paint()
         {
+            Graphics G = null;
             try
             {
                 if (ColorScheme == null) return;
@@ -1012,7 +1013,7 @@ namespace PRIRONOR
                 if (Full.Height == 0 || Full.Width == 0) return;
 
                 if (Bmp == null || Bmp.Width != Full.Width || Bmp.Height != Full.Height) { if (Bmp != null) Bmp.Dispose(); Bmp = new Bitmap(Full.Width, Full.Height); }
-                Graphics G = Graphics.FromImage(Bmp);
+                G = Graphics.FromImage(Bmp);
                 // The background and watermark are cached in BackBmp and rebuilt only on resize,
                 // symbol change or a new colour scheme, because sizing the watermark text is
                 // costly.
@@ -1050,6 +1051,7 @@ namespace PRIRONOR
                             }
                         }
                     }
+                    BG.Dispose();
                 }
                 G.DrawImage(BackBmp, new Point(0, 0));
 
@@ -1407,6 +1409,10 @@ namespace PRIRONOR
                 MTError.AddError(EObj);
                 // Dropping Bmp makes Main_Paint skip drawing until a later Paint succeeds.
                 Bmp = null;
+            }
+            finally
+            {
+                if (G != null) G.Dispose();
             }
         }
         /// <summary>

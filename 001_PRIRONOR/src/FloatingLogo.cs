@@ -377,9 +377,9 @@ namespace PRIRONOR
                         OnIsReadyChanged(EventArgs.Empty);
 
                     // When the dashboard becomes ready, it is shown or minimised to match the
-                    // DashShown value in the stored layout. This assumes _layoutParams holds an
+                    // DashShown value in the stored layout, when _layoutParams holds an
                     // MTLayoutLogo.
-                    if (IsDashboardReady)
+                    if (IsDashboardReady && _layoutParams is MTLayoutLogo)
                             DashboardVisible = (_layoutParams as MTLayoutLogo).DashShown;
                 }
             }
@@ -594,9 +594,9 @@ namespace PRIRONOR
                     if (Dashboard != null && !Dashboard.Disposing && !Dashboard.IsDisposed)
                     {
                         Dashboard.Close();
-                        if (Logo != null && !Logo.Disposing && !Logo.IsDisposed)
-                            Logo.Close();
                     }
+                    if (Logo != null && !Logo.Disposing && !Logo.IsDisposed)
+                        Logo.Close();
                 }));
         }
 

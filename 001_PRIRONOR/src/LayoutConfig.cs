@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Serialization;
@@ -74,6 +75,7 @@ namespace PRIRONOR
                     xml = mtpr.GetSourceFromPosition();
                 }
 
+                xml = Regex.Replace(xml, @"<TradeHideFilledTransArrows\b[^>]*?/>|<TradeHideFilledTransArrows\b[^>]*>.*?</TradeHideFilledTransArrows\s*>", "", RegexOptions.Singleline);
                 // This removes the text wherever it appears, not only where it is an element name.
                 xml = xml.ReplaceAll("TradeHideFilledTransArrows", "");
             }
@@ -207,7 +209,7 @@ namespace PRIRONOR
                 retVal = null;
             else if (AllScreens.Count == 1)
                 retVal = AllScreens[0];
-            else
+            else if (CurrentLayout != null)
             {
                 foreach (MTScreen screen in AllScreens)
                 {
@@ -239,7 +241,7 @@ namespace PRIRONOR
 
                     if (retVal == null) // First screen we hit with windows on it, default return screen
                         retVal = testScreen;
-                    else if (testScreen.WorkingArea.Top <= retVal.WorkingArea.Bottom && testScreen.WorkingArea.Left <= retVal.WorkingArea.Left)
+                    else if (testScreen.WorkingArea.Top <= retVal.WorkingArea.Top && testScreen.WorkingArea.Left <= retVal.WorkingArea.Left)
                         //  If the screen is above our current screen AND starts left, it's the new primary screen
                         retVal = testScreen;
                     else if (testScreen.WorkingArea.Right <= retVal.WorkingArea.Left)

@@ -287,6 +287,23 @@ namespace PRIRONOR.Tests.Settings
 			Assert.Equal(exported.Select(X => X.ClassType), MTSettings.CurrentLayout?.Select(X => X.ClassType));
 		}
 
+		// a stored layout whose chart still holds the TradeHideFilledTransArrows setting of older versions opens with that chart
+		[Fact]
+		public void StoredLayout_WithTheOldHideFilledArrowsSetting_OpensWithItsChart()
+		{
+			Vendor.SignIn("oldlayout");
+			var layout = new LayoutConfig { CurrentLayout = new PRIRONOR.Config.MTConfigList<PRIRONOR.Config.MTLayoutBase> { new MTLayoutChart { Symbol = new MTSymbol("AAPL"), Type = typeof(ChartWindowIntraday), ClassType = typeof(ChartWindowIntraday).FullName } } };
+			string xml = layout.GetClear();
+			int chart = xml.IndexOf('>', xml.IndexOf("<MTLayoutChart")) + 1;
+			Assert.True(chart > 0, xml);
+			xml = xml.Insert(chart, "<TradeHideFilledTransArrows>true</TradeHideFilledTransArrows>");
+			string file = Path.Combine(Vendor.Root, "oldlayout.layout");
+			PRIRONOR.Shared.MTFiles.SaveConfigFile(file, xml, MTSettings.AccountCryptObj);
+
+			var opened = MTSettings.CurrentApp.LoadLayoutConfig(file);
+			Assert.Equal("AAPL", opened?.CurrentLayout?.OfType<MTLayoutChart>().Single().Symbol.Symbol);
+		}
+
 		[Fact]
 		public void UpdateCheck_OffersANewerFile_NotTheSameVersion()
 		{

@@ -310,9 +310,9 @@ namespace PRIRONOR
 						// as the top bid price followed by "+". The ask side uses double.MinValue
 						// with "-".
 						if (bid.Price == double.MaxValue)
-							e.Text = ((float)bidTop).ToString(PriceFormat, MTSettings.AppCulture) + "+";
+							e.Text = bidTop.ToString(PriceFormat, MTSettings.AppCulture) + "+";
 						else
-							e.Text = drawBid ? bid.Price == 0 ? "" : ((float)bid.Price).ToString(PriceFormat, MTSettings.AppCulture) : "";
+							e.Text = drawBid ? bid.Price == 0 ? "" : bid.Price.ToString(PriceFormat, MTSettings.AppCulture) : "";
 						// The first owner-drawn bid price is traced once per showing, and the flag
 						// is cleared here.
 						if(LogWhenShowing)
@@ -326,9 +326,9 @@ namespace PRIRONOR
 					case "ASK":
 						e.Style = drawAsk ? GetRowLevelStyle(ask.ColorLevel, isBold, drawBigAsk, false) : Grid.Styles.EmptyArea;
 						if (ask.Price == double.MinValue)
-							e.Text = ((float)askTop).ToString(PriceFormat, MTSettings.AppCulture) + "-";
+							e.Text = askTop.ToString(PriceFormat, MTSettings.AppCulture) + "-";
 						else
-							e.Text = drawAsk ? ask.Price == 0 ? "" : ((float)ask.Price).ToString(PriceFormat, MTSettings.AppCulture) : "";
+							e.Text = drawAsk ? ask.Price == 0 ? "" : ask.Price.ToString(PriceFormat, MTSettings.AppCulture) : "";
 
 						break;
 

@@ -184,6 +184,39 @@ namespace PRIRONOR.Tests.Depth
 			finally { w.Invoke((Action)w.Close); }
 		}
 
+		// Level II's book shows a level's price as it comes, with every digit the price format asks for (as the aggregate grid does)
+		[Fact]
+		public void LevelII_BookPrice_IsShownInFullPrecision()
+		{
+			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("AAPL"), Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
+			SharedUIThread.Share();
+			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
+			LevelIIWindow w = null;
+			var grid = new Func<C1.Win.C1FlexGrid.C1FlexGrid>(() => (C1.Win.C1FlexGrid.C1FlexGrid)Get(w, "Grid"));
+			Func<string[]> shown = () => (string[])w.Invoke((Func<string[]>)(() => grid().Cols.Cast<C1.Win.C1FlexGrid.Column>().Where(c => c.Visible).Select(c => c.Name).ToArray()));
+			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true && shown().Contains("BID"), 20000), "columns on layout load");
+			try
+			{
+				var rec = Book("AAPL", ("B", "ARCA", 100, 65432.1235), ("A", "EDGX", 70, 65432.2345));
+				w.Invoke((Action)(() => typeof(LevelIIWindow).GetMethod("Data_DepthChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, new object[] { rec, EventArgs.Empty })));
+				Assert.True(Pump(() => ((L2Element[])Get(w, "AggAskItems"))?.Length > 0 && (int)w.Invoke((Func<int>)(() => grid().Rows.Count)) == 2)); // header + 1 row
+
+				Func<string, string> cellText = col => (string)w.Invoke((Func<string>)(() =>
+				{
+					using (var bmp = new System.Drawing.Bitmap(200, 40))
+					using (var g = System.Drawing.Graphics.FromImage(bmp))
+					{
+						var e = new C1.Win.C1FlexGrid.OwnerDrawCellEventArgs(grid(), g, grid().Rows.Fixed, grid().Cols[col].Index, grid().Styles.Normal, new System.Drawing.Rectangle(0, 0, 200, 20), "", null);
+						typeof(LevelIIWindow).GetMethod("Grid_OwnerDrawCell", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, new object[] { grid(), e });
+						return e.Text;
+					}
+				}));
+				Assert.Equal(65432.1235.ToString(MTSettings.PriceFormat, MTSettings.AppCulture), cellText("BID"));
+				Assert.Equal(65432.2345.ToString(MTSettings.PriceFormat, MTSettings.AppCulture), cellText("ASK"));
+			}
+			finally { w.Invoke((Action)w.Close); }
+		}
+
 		// Options' Hide Odd Lots on leaves the book's rows under a round lot out, off brings them back
 		[Fact]
 		public void LevelII_HideOddLots_HidesRowsUnderARoundLot_AndOffShowsThemAgain()

@@ -55,6 +55,7 @@ namespace PRIRONOR {
 			L2Element[] tempAsks=new L2Element[0];
 
 			bool roundLots=false;
+			bool isNbboFallback=false;
 			LotSize=1;
 			try {
 				if(data!=null) {
@@ -118,6 +119,7 @@ namespace PRIRONOR {
 						aitem.Price=this.L1Ask;
 						aitem.Size=this.L1AskSize;
 						tempAsks[0]=aitem;
+						isNbboFallback=true;
 					}
 				}
 
@@ -253,7 +255,7 @@ namespace PRIRONOR {
 									if(!LockedAll) {
 										if(n==items.Length) {
 											while(offset2<trans.Count) {
-												if(LockedOrderID==null || (LockedOrderSide==whichSide && offset2!=LockedOrderTransIndex)) {
+												if(LockedOrderID==null || LockedOrderSide!=whichSide || offset2!=LockedOrderTransIndex) {
 													newitem[n+offset1]=new L2Element {
 														ItemID=trans[offset2].OrderID,MMID=trans[offset2].MMID,
 														Size=trans[offset2].Size,Price=trans[offset2].Price,
@@ -463,7 +465,7 @@ namespace PRIRONOR {
 					// fallback. They are compared as whole numbers to avoid notifying on
 					// fractional changes.
 					if(lastSymData!=null && AggBidItems!=null && AggBidItems.Length>0 && AggAskItems!=null && AggAskItems.Length>0 &&
-						AggBidItems[0].MMID!=MMID_NBBO && AggAskItems[0].MMID!=MMID_NBBO) {
+						!isNbboFallback && AggBidItems[0].MMID!=MMID_NBBO && AggAskItems[0].MMID!=MMID_NBBO) {
 
 						bool update=false;
 						if((int)lastSymData.BidSize!=(int)AggBidItems[0].Size) {

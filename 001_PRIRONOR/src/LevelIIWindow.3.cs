@@ -35,7 +35,7 @@ namespace PRIRONOR
             bool CancelBuyStopsThenSend = JSONUtil.GetJPropertyString(JSON, "Send", "false").ToLower().Contains("cancelbuystopsthensend");
             bool CancelSellStopsThenSend = JSONUtil.GetJPropertyString(JSON, "Send", "false").ToLower().Contains("cancelsellstopsthensend");
 
-            decimal CurOrderQty = (TradeUC as TradeTicketCompactUC).CurrentOrder.GetLeg(0).Quantity;
+            decimal CurOrderQty = (TradeUC == null ? 0 : (TradeUC as TradeTicketCompactUC).CurrentOrder.GetLeg(0).Quantity);
 
             JToken itemLegs = JSON["Legs"];
             if (itemLegs != null && itemLegs is JArray)

@@ -208,9 +208,9 @@ namespace PRIRONOR
           textDelim = "\t";
         bool addTextHeaders = shareParams.IsSetTextHeaders;
         List<Column> visCols = new List<Column>();
-        // visCols is filled only while headers are written. When headers are off, or the grid has
-        // no fixed rows, no columns are collected and each row comes out as an empty line.
-        if (addTextHeaders && Grid.Rows.Fixed > 0)
+        // visCols is always filled. Header text is written only when headers are on and the grid
+        // has fixed rows.
+        bool writeHeaders = addTextHeaders && Grid.Rows.Fixed > 0;
         {
           foreach (Column col in Grid.Cols)
           {
@@ -226,10 +226,14 @@ namespace PRIRONOR
                 continue;
             }
             visCols.Add(col);
-            sb.Append(col.Caption);
-            sb.Append(textDelim);
+            if (writeHeaders)
+            {
+              sb.Append(col.Caption);
+              sb.Append(textDelim);
+            }
           }
-          sb.Append("\r\n");
+          if (writeHeaders)
+            sb.Append("\r\n");
         }
         L2Element l2Bid = new L2Element();
         L2Element l2Ask = new L2Element();

@@ -129,6 +129,33 @@ namespace PRIRONOR.Tests.Depth
 			finally { w.Invoke((Action)w.Close); }
 		}
 
+		// Level II shared as text with the header row turned off: the book's rows still carry their data
+		[Fact]
+		public void LevelII_ShareTextWithoutHeaders_KeepsTheBookRows()
+		{
+			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("AAPL"), Type = typeof(LevelIIWindow), ClassType = typeof(LevelIIWindow).FullName, CurrentView = new PRIRONOR.ColumnView() };
+			SharedUIThread.Share();
+			Assert.True(MTContentWindow.CreateInThread(typeof(LevelIIWindow), null, true, null, layout));
+			LevelIIWindow w = null;
+			var grid = new Func<C1.Win.C1FlexGrid.C1FlexGrid>(() => (C1.Win.C1FlexGrid.C1FlexGrid)Get(w, "Grid"));
+			Func<string[]> shown = () => (string[])w.Invoke((Func<string[]>)(() => grid().Cols.Cast<C1.Win.C1FlexGrid.Column>().Where(c => c.Visible).Select(c => c.Name).ToArray()));
+			Assert.True(Pump(() => (w = PRIRONOR.RegWin.MTManagedWindow.RegWinManager.RegWin.Select(x => x.Win).OfType<LevelIIWindow>().FirstOrDefault())?.IsLoaded == true && shown().Contains("BID"), 20000), "columns on layout load");
+			try
+			{
+				var rec = Book("AAPL", ("B", "ARCA", 100, 10.00), ("A", "EDGX", 70, 10.01));
+				w.Invoke((Action)(() => typeof(LevelIIWindow).GetMethod("Data_DepthChanged", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, new object[] { rec, EventArgs.Empty })));
+				Assert.True(Pump(() => ((L2Element[])Get(w, "AggAskItems"))?.Length > 0));
+
+				var text = (string)w.Invoke((Func<string>)(() => w.GetShareText(new PRIRONOR.Shared.ShareAction { TextDelimiter = "\t", IsSetTextHeaders = false })));
+				var rows = text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+				Assert.Single(rows);
+				Assert.Contains("ARCA", rows[0]);
+				Assert.Contains("EDGX", rows[0]);
+				Assert.Contains(10.01.ToString(MTSettings.PriceFormat, MTSettings.AppCulture), rows[0]);
+			}
+			finally { w.Invoke((Action)w.Close); }
+		}
+
 		// a Level II opened from a new layout, View tab, Display group: Colors lists the Level II schemes (the current one ticked)
 		// and Show Grid Lines (which takes the book rows' lines off), Panels its panels, Columns the bid-side columns (MMID
 		// unticked hides both sides), Options its six toggles; the layout holds no highlighting, so the window gets the default one

@@ -78,9 +78,11 @@ namespace PRIRONOR
 						caption = "Warning";
 						icon = eSysIcons.Warning;
 						break;
-					// Error-type events open no dialog here.
+					// Error-type events open a dialog with the error icon.
 					case MTErrorObj.ErrorTypes.Error:
-						return;
+						caption = "Problem";
+						icon = eSysIcons.Error;
+						break;
 					}
 					PRIRONOR.TaskDialog.TaskDialog.ShowTaskDialogBox(this, caption + " - " + command.GetCommandActionDesc() + " with " + MTSettings.CurrentApp.GetSiteShortName(args.StreamerID), args.EventText, description, null, null, null, null, null, eTaskDialogButtons.OK, icon, icon, 1, null, false);
 				});

@@ -327,6 +327,7 @@ namespace PRIRONOR
 					case MTAlertType.FibRetracementUpDown:
 					case MTAlertType.FibExpansionUpDown:
 					case MTAlertType.PivotPointUpDown:
+					case MTAlertType.PriceUpDown:
 						return true;
 					case MTAlertType.TradeFillFull:
 					case MTAlertType.TradeFillPartial:
@@ -395,6 +396,8 @@ namespace PRIRONOR
 					case MTAlertType.TrendlineDown:
 					case MTAlertType.FibRetracementDown:
 					case MTAlertType.FibExpansionDown:
+					case MTAlertType.CrossingDownRangePercent:
+					case MTAlertType.PivotPointDown:
 						return true;
 					case MTAlertType.PriceDown:
 						return true;
@@ -2036,7 +2039,8 @@ namespace PRIRONOR
 			target.NotifyColorValue = this.NotifyColorValue;
 			target.NotifyDownColorValue = this.NotifyDownColorValue;
 			target.NotifyIgnoreSessionStartDuration = this.NotifyIgnoreSessionStartDuration;
-			target.NotifyIgnoreSessionStartDuration = this.NotifyIgnoreSessionStartDuration;
+			target.NotifyPopupMonitorID = this.NotifyPopupMonitorID;
+			target.NotifyPopupCorner = this.NotifyPopupCorner;
 
 			// The share action is copied with AlertShare.Copy(), so the two alerts do not share
 			// one ShareAction instance.

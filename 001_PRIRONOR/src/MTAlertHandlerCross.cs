@@ -103,9 +103,9 @@ namespace PRIRONOR
 							});
 						}
 					}
-					// The baseline moves only on a crossing or when a price is zero. Between
-					// crossings, each quote is compared with that stored price, not the prior
-					// tick.
+					// The baseline moves only on a crossing, when a price is zero, or when it sits
+					// exactly on the level. Otherwise, each quote is compared with that stored
+					// price, not the prior tick.
 					PreviousPrice[dataSource.Symbol] = price;
 				}
 				else if (previous_price > AlertPrice && price <= AlertPrice)
@@ -129,6 +129,8 @@ namespace PRIRONOR
 					}
 					PreviousPrice[dataSource.Symbol] = price;
 				}
+				else if (previous_price == AlertPrice)
+					PreviousPrice[dataSource.Symbol] = price;
 			}
 			else
 				PreviousPrice[dataSource.Symbol] = price;

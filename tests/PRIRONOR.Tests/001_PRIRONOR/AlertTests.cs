@@ -187,6 +187,25 @@ namespace PRIRONOR.Tests.Alerts
 			finally { MTSettings.AlertsEnabled = true; Alerts.Remove(a.ID); }
 		}
 
+		// a quote landing exactly on a cross alert's level: a later move through the level still fires
+		[Fact]
+		public void CrossDownAlert_AfterAQuoteExactlyOnItsLevel_StillFiresOnTheNextCrossDown()
+		{
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.CrossingDown, internalSymbols = "CRSL", MainPrice = 50 });
+			try
+			{
+				Feed("CRSL", 49.5f);
+				Feed("CRSL", 50f);                               // exactly on the level
+				Feed("CRSL", 51f);
+				Assert.Empty(Log("CRSL"));
+
+				Feed("CRSL", 49f);
+				Assert.True(AlertFixture.WaitUntil(() => Log("CRSL").Count > 0), "cross down logged");
+				Assert.Equal(MTAlertType.CrossingDown, Log("CRSL").Single().AlertType);
+			}
+			finally { Alerts.Remove(a.ID); }
+		}
+
 		[Fact]
 		public void TrailingStop_FollowsTheHigh_TriggersOnThePullBack()
 		{

@@ -316,11 +316,11 @@ namespace PRIRONOR
 
                     highPrice = HistPrice(bt);
                     // Zero prices are skipped, so a bar with no volume never becomes the low.
-                    if (highPrice <= currentLowPrice && highPrice != 0)   //Historical can be 0 for constructed bars with no volume
+                    if (highPrice != 0)   //Historical can be 0 for constructed bars with no volume
                     {
                         // The low is moved only for up alerts. A falling tick is still checked
                         // against the high, because that is where a down move fires.
-                        if (UpAlert)
+                        if (UpAlert && highPrice <= currentLowPrice)
                         {
                             currentLowPrice = highPrice;
                             currentAlertChange = (IsPercentChange ? currentLowPrice * AlertPriceChange / 100 : AlertPriceChange); // Ensure we have a good tick that can change the currentLow all the time
@@ -359,9 +359,9 @@ namespace PRIRONOR
                             break;  //Second Alert has already pulled in more data, so we should be at current time!
                         }
                     }
-                    else if (highPrice >= currentHighPrice)
+                    if (highPrice != 0)
                     {
-                        if (DownAlert)
+                        if (DownAlert && highPrice >= currentHighPrice)
                         {
                             currentHighPrice = highPrice;
                             highAlertChange = (IsPercentChange ? currentHighPrice * AlertPriceChange / 100 : AlertPriceChange); // Ensure we have a good tick that can change the currentHigh all the time
@@ -371,7 +371,7 @@ namespace PRIRONOR
                         }
 
                         // An up move fires when the price has risen from the running low by at
-                        // least currentAlertChange. The low is only updated in the other branch,
+                        // least currentAlertChange. The low is only updated in the block above,
                         // so a new high cannot also move the low.
                         if (!ignoreTrigger && UpAlert && ((currentLowPrice + currentAlertChange) <= highPrice)) //don't trigger on initial loading of alert, return everthing on page     For Lows..
                         {

@@ -36,9 +36,6 @@ namespace PRIRONOR
                         // already past rolls over to tomorrow.
                         DateTime zeroTime = new DateTime(currentTime.Date.Ticks + Math.Max(0, AlertDef.MainDuration));
                             
-                        if (zeroTime < currentTime)
-                            zeroTime = zeroTime.AddDays(1);
-
                         if ((AlertDef.AlertFlags & MTAlertFlags.ReminderDailyAdjust) == 0)
                         {
                             // get the timezone we are using
@@ -53,6 +50,9 @@ namespace PRIRONOR
                                 zeroTime = zeroTime.AddHours(1);
 
                         }
+
+                        if (zeroTime <= currentTime)
+                            zeroTime = zeroTime.AddDays(1);
 
                         _nextTriggerDate = zeroTime;
                     }

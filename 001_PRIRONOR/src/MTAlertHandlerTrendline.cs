@@ -124,12 +124,14 @@ namespace PRIRONOR
             else if (UseHistData)
             {
                 // Daily history is rebuilt only once per calendar day of the quote, or when it has
-                // never been built; LastHistRecalc is updated on every price tick either way.
+                // never been built; LastHistRecalc is updated on every price tick except one that
+                // only queues the rebuild.
                 if (HistDates == null || (dataSource.TimeStamp.Date != LastHistRecalc.Date))
                     tmpNeedRecalc = 1;
                 else
                     tmpNeedRecalc = 0;
-                LastHistRecalc = dataSource.TimeStamp.Date;
+                if (tmpNeedRecalc == 0 || callType != AlertUpdateResponse.None)
+                    LastHistRecalc = dataSource.TimeStamp.Date;
             }
             else if (tmpDT > LastOffset.OrigTo)
             {
@@ -239,10 +241,13 @@ namespace PRIRONOR
                                 if (LineP == 0)
                                 {
                                     // When no later session date exists, or the anchor precedes
-                                    // the first, the loop leaves index 0; then X is 0 and Y keeps
-                                    // its previous value.
+                                    // the first, the loop leaves index 0; then X is 0 and Y is
+                                    // the anchor's price.
                                     if (tmpN1 == 0)
+                                    {
                                         X1 = tmpN1;
+                                        Y1 = AlertDef.LeftY;
+                                    }
                                     else
                                     {
                                         // Linear interpolation between the two bracketing session
@@ -255,7 +260,10 @@ namespace PRIRONOR
                                 else
                                 {
                                     if (tmpN1 == 0)
+                                    {
                                         X2 = tmpN1;
+                                        Y2 = AlertDef.RightY;
+                                    }
                                     else
                                     {
                                         X2 = tmpN1 - 1 + (Q - HistDates[tmpN1 - 1].Ticks / 10000L) / ((HistDates[tmpN1].Ticks / 10000L) - (HistDates[tmpN1 - 1].Ticks / 10000L));
@@ -633,7 +641,7 @@ namespace PRIRONOR
                             // Up requires strictly below then at or above; down is the mirror, so
                             // a tick that lands exactly on a level fires once and not again on the
                             // next tick.
-                            if ((PrevPrice < tmpLevelPriceAlert) && (tmpP >= tmpLevelPriceAlert))
+                            if ((PrevPrice != 0) && (PrevPrice < tmpLevelPriceAlert) && (tmpP >= tmpLevelPriceAlert))
                             {
                                 if ((AlertDef.AlertType & MTAlertType.TrendlineAllUp) != 0)
                                 {

@@ -949,10 +949,10 @@ namespace PRIRONOR
 			ConfigLock.EnterWriteLock();
 			try
 			{
-				// The result of RemoveFlag is discarded and the value passed is a cast copy, so
-				// newAlert.Flags is not changed by these two lines.
-				FlagsExt.RemoveFlag((long)newAlert.Flags, (long)MTAlertFlags.RunOnce);
-				FlagsExt.RemoveFlag((long)newAlert.Flags, (long)MTAlertFlags.Triggered);
+				// The run-once and triggered flags are cleared on the new alert before it is
+				// stored or copied.
+				newAlert.AlertFlags &= ~MTAlertFlags.RunOnce;
+				newAlert.AlertFlags &= ~MTAlertFlags.Triggered;
 				
 				if (update)
 				{

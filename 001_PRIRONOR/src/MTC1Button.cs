@@ -60,24 +60,23 @@ namespace PRIRONOR
                 using (SolidBrush sText = new SolidBrush(this.ForeColor))
                 using (Pen grid = new Pen(GridLineColor))
                 {
-                    // Drawing is based on the clip rectangle, so a partial repaint lays text,
-                    // image and line out against the invalidated area rather than the whole
-                    // button.
-                    var r = e.ClipRectangle;
+                    // Drawing is based on the client rectangle, so a partial repaint lays text,
+                    // image and line out against the whole button.
+                    var r = ClientRectangle;
                     r.Inflate(-5, -2);
                     e.Graphics.FillRectangle(sBack, r);
 
                     SizeF s = Text.Measure(Font);
                     e.Graphics.DrawString(Text, Font,
                                           sText,
-                                          e.ClipRectangle.Right - 4 - s.Width,
-                                          e.ClipRectangle.Center().Y - s.Height / 2);
+                                          ClientRectangle.Right - 4 - s.Width,
+                                          ClientRectangle.Center().Y - s.Height / 2);
                     // Image must be set when ForLocateReserve is used; it is drawn without a null
                     // check.
                     e.Graphics.DrawImage(Image,
-                                         e.ClipRectangle.Left + 1,
-                                         e.ClipRectangle.Center().Y - Image.Height / 2);
-                    e.Graphics.DrawLine(grid, e.ClipRectangle.X, e.ClipRectangle.Bottom - 1, e.ClipRectangle.Right, e.ClipRectangle.Bottom - 1);
+                                         ClientRectangle.Left + 1,
+                                         ClientRectangle.Center().Y - Image.Height / 2);
+                    e.Graphics.DrawLine(grid, ClientRectangle.X, ClientRectangle.Bottom - 1, ClientRectangle.Right, ClientRectangle.Bottom - 1);
                 }
             }
             else

@@ -228,13 +228,13 @@ namespace PRIRONOR
             const int width = 5;
             const int height = 3;
 
-            // Positions the arrow 2 px from the right edge of the clip rectangle, centred
-            // vertically. For a clip of X=0, Width=80, Height=23 this gives X=73 and Y=10.
+            // Positions the arrow 2 px from the right edge of the client rectangle, centred
+            // vertically. For a button of Width=80, Height=23 this gives X=73 and Y=10.
             Rectangle rect = new Rectangle()
             {
-                X = e.ClipRectangle.X + e.ClipRectangle.Width - width - 2,
+                X = ClientRectangle.X + ClientRectangle.Width - width - 2,
                 Width = width,
-                Y = e.ClipRectangle.Y + (e.ClipRectangle.Height - height) / 2,
+                Y = ClientRectangle.Y + (ClientRectangle.Height - height) / 2,
                 Height = height
             };
             // create an isoceles triangle

@@ -69,6 +69,7 @@ namespace PRIRONOR
             // Uses the field, not MainPopupMenu, so clearing never creates the menu.
             _mainPopupMenu?.Items.Clear();
             _ignoreClickList?.Clear();
+            _selectedItem = null;
             Text = null;
         }
         /// <summary>
@@ -172,6 +173,8 @@ namespace PRIRONOR
                     // it is populated.
                     _mainPopupMenu.Items.Add(new ToolStripMenuItem() { Tag = "***DUMMY***" });
                 }
+                if ((_mainPopupMenu.Items.Count > 1) && "***DUMMY***".Equals(_mainPopupMenu.Items[0].Tag))
+                    _mainPopupMenu.Items.RemoveAt(0);
                 // SkinIt runs on every access, not only when the menu is created.
                 return _mainPopupMenu.SkinIt();
             }
@@ -309,6 +312,7 @@ namespace PRIRONOR
         }
         public MTColoredLabelMenuItem(string txt) : base(txt)
         {
+            Text = txt;
         }
 
         #endregion Constructors

@@ -538,10 +538,10 @@ namespace PRIRONOR
             int num;
             // Equal cells, including two nulls, fall back to the symbol column's text so ties keep
             // a stable order. That tie-break is never reversed for descending, and a null symbol
-            // cell on the left side throws.
+            // cell sorts before any text.
             if (v1 == v2)
             {
-                int c = (r1[defaultSortIndex] as string).CompareTo(r2[defaultSortIndex] as string);
+                int c = string.Compare(r1[defaultSortIndex] as string, r2[defaultSortIndex] as string);
                 return c;
             }
             // Null cells are pushed last in both directions because this return sits before the

@@ -59,7 +59,7 @@ namespace PRIRONOR
                 {
                     if (_tempLock == null)
                     {
-                        _tempLock = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
+                        Interlocked.CompareExchange(ref _tempLock, new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion), null);
                     }
                     return _tempLock;
                 }

@@ -446,8 +446,10 @@ namespace PRIRONOR
 										lock (WindowsCloseHistory)
 										{
 											//first check if it already exists and removed it from history first -- to replace it! This we want to keep up to date at all times
-											if (!WindowsCloseHistoryDict.AddIfNotExistsElseUpdate(key,Layout))
-												WindowsCloseHistory.Remove(WindowsCloseHistoryDict[key]);
+											MTLayoutBase oldLayout;
+											if (WindowsCloseHistoryDict.TryGetValue(key, out oldLayout))
+												WindowsCloseHistory.Remove(oldLayout);
+											WindowsCloseHistoryDict.AddIfNotExistsElseUpdate(key, Layout);
 											WindowsCloseHistory.Insert(0, Layout);
 										}
 									}
@@ -478,6 +480,7 @@ namespace PRIRONOR
 			MTSettings.VisualStyleChanged -= MTSettings_VisualStyleChanged;
 			MTSettings.KeyboardShortcutsChanged -= MTSettings_KeyboardShortcutsChanged;
 			MTSettings.CurrentApp.LayoutLoadCompleted -= App_LayoutLoadCompleted;
+			ReleaseSubmenuHbitmaps();
 
 			if (MTTranslate.Enabled)
 			{
@@ -575,6 +578,15 @@ namespace PRIRONOR
 		#endregion
 
 		#region System Menu
+		private readonly List<IntPtr> SubmenuHbitmaps = new List<IntPtr>();
+
+		private void ReleaseSubmenuHbitmaps()
+		{
+			foreach (IntPtr h in SubmenuHbitmaps)
+				WinAPI.DeleteObject(h);
+			SubmenuHbitmaps.Clear();
+		}
+
 		public IntPtr SysHistWinMenu
 		{
 			get { return _sysHistWinMenu; }
@@ -610,6 +622,7 @@ namespace PRIRONOR
 				bmp.Dispose();
 			}
 			SubmenuBitmaps.Clear();
+			ReleaseSubmenuHbitmaps();
 
 			if (parent == IntPtr.Zero)
 				parent = WinAPI.CreatePopupMenu();
@@ -630,6 +643,7 @@ namespace PRIRONOR
 						// GetHbitmap creates a separate GDI bitmap that the menu item uses for
 						// every state. It is distinct from the Bitmap kept in SubmenuBitmaps.
 						IntPtr bmapHandle = newBmp.GetHbitmap();
+						SubmenuHbitmaps.Add(bmapHandle);
 
 						string title = WindowsCloseHistory[i].HistoryDescriptor(false);
 						WinAPI.MENUITEMINFO info = new WinAPI.MENUITEMINFO {

@@ -103,8 +103,9 @@ namespace PRIRONOR
 
 		public void GotHotkeyNotify(string sReqID, string sError, bool OK, int duration)
 		{
-			// Removed here without taking the lock that the other HotkeyReferrer methods take.
-			HotkeyReferrer.Remove(sReqID);
+			// Removed here under the same lock that the other HotkeyReferrer methods take.
+			lock (HotkeyReferrer)
+				HotkeyReferrer.Remove(sReqID);
 			// The tooltip is shown through UIPost because the notify can arrive off the UI thread.
 			UIPost(
 				(_) => { ErrorTooltipShow(sError, 0, MTSettings.TRADE_ErrorTooltipDuration * 1000); }
@@ -226,7 +227,11 @@ namespace PRIRONOR
 				ErrorToolTipTextShown += "<BR>" + S;
 				ErrorToolTipIsRedShown = ErrorToolTipRed;
 			}
-			else ErrorToolTipTextShown = S;
+			else
+			{
+				ErrorToolTipTextShown = S;
+				ErrorToolTipIsRedShown = ErrorToolTipRed;
+			}
 
 			if (!string.IsNullOrEmpty(ErrorToolTipText) && MTUtil.UtcNowSynced < DontCombineErrorToolTips) ErrorToolTipText += "\r\n" + value;
 			else ErrorToolTipText = value;
@@ -251,7 +256,7 @@ namespace PRIRONOR
 			if (delay > 0 || InvokeRequired)
 				MTDelayedAction.DelayedAction(delay, () =>
 				{
-					ErrorToolTip.BackColor = ErrorToolTipRed ? MTThemes.GetColor(Theme_Color.TooltipBright) : MTThemes.GetColor(Theme_Color.TooltipRed);
+					ErrorToolTip.BackColor = ErrorToolTipRed ? MTThemes.GetColor(Theme_Color.TooltipRed) : MTThemes.GetColor(Theme_Color.TooltipBright);
 					ErrorToolTip.ForeColor = ErrorToolTip.BackColor.GetContrastColor();
 					ErrorToolTip.BackgroundGradient = BackgroundGradient.None;
 
@@ -283,7 +288,7 @@ namespace PRIRONOR
 					// second, so quick repeated status text does not restart the show.
 					if (ErrorToolTipRed || DateTime.Now.Ticks - ToolTipShownDT.Ticks > TimeSpan.TicksPerSecond)
 					{
-						ErrorToolTip.BackColor = ErrorToolTipRed ? MTThemes.GetColor(Theme_Color.TooltipBright) : MTThemes.GetColor(Theme_Color.TooltipRed);
+						ErrorToolTip.BackColor = ErrorToolTipRed ? MTThemes.GetColor(Theme_Color.TooltipRed) : MTThemes.GetColor(Theme_Color.TooltipBright);
 						ErrorToolTip.ForeColor = ErrorToolTip.BackColor.GetContrastColor();
 						ErrorToolTip.BackgroundGradient = BackgroundGradient.None;
 

@@ -744,7 +744,7 @@ namespace PRIRONOR
                         {
                             // A site symbol the streamer does not support gets no row; it is
                             // skipped before any row or sort number is used.
-                            string siteSymbol = supportedSites.GetSiteSymbol(symbol);
+                            string siteSymbol = supportedSites?.GetSiteSymbol(symbol);
                             if (siteSymbol == null)
                             {
                                 continue;

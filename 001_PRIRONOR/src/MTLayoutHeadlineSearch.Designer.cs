@@ -68,7 +68,7 @@ namespace PRIRONOR
         public int BrowserAutoScrollUnits
         {
             get; set;
-        }
+        } = 150;
 
     }
 }

@@ -38,6 +38,18 @@ namespace PRIRONOR.Tests.Settings
 			Assert.True(!before == MTSettings.TRADE_DoubleClickBidAskToTrade);
 		}
 
+		// the Headline Search window's auto-scroll units set to 150, its layout saved, are read back after the config is reopened
+		[Fact]
+		public void HeadlineSearchLayout_ScrollUnits150_IsReadBackAfterTheConfigIsReopened()
+		{
+			Vendor.SignIn("hsearch");
+			string id = MTContentWindow.GenerateStoredID(typeof(HeadlineSearch), "*ALL*", 1);
+			MTSettings.SaveFormSettings(id, new MTLayoutHeadlineSearch { BrowserAutoScrollUnits = 150 });
+			MTSettings.Save(true);
+			MTSettings.ClearUserConfig();
+			Assert.Equal(150, ((MTLayoutHeadlineSearch)MTSettings.GetWindowSettings(id)).BrowserAutoScrollUnits);
+		}
+
 		// a new time frame's name typed a letter at a time on the Charts - Timeframes page is the name kept
 		[Fact]
 		public void TimeframesPage_NameTypedLetterByLetter_IsTheNameKept()

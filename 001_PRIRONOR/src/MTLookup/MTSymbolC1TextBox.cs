@@ -163,6 +163,7 @@ namespace PRIRONOR.MTLookup
 
         protected override void OnLeave(EventArgs e)
         {
+            base.OnLeave(e);
             popup.Close();
         }
 

@@ -427,6 +427,7 @@ namespace PRIRONOR.MTLookup
         protected override void OnLeave(EventArgs e)
         {
             if (popup.PopupShowing) popup.Close();
+            base.OnLeave(e);
         }
 
         protected override bool ProcessDialogKey(Keys keyData)

@@ -225,7 +225,8 @@ namespace PRIRONOR
 	
 					// The last offset is the current day; its boundaries drive the recalc traps on
 					// later ticks.
-					ps.LastOffset = Offsets[Offsets.Length - 1];
+					if (Offsets.Length > 0)
+						ps.LastOffset = Offsets[Offsets.Length - 1];
                     ps.NextRecalcTime = new DateTime(cdo.NextFullRecalcTimeStamp);
                     // These are cleared so that, if no usable historical tick is found, PrevPrice
                     // stays zero and the zero-price guard below yields no points.

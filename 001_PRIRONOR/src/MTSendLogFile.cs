@@ -198,7 +198,11 @@ namespace PRIRONOR
                 // When the parent window has closed, returning null skips the upload; the third
                 // stage then sees a null task and does nothing.
                 if (parent?.IsClosed ?? false)
+                {
+                    progress?.EndDisplay();
+                    progress = null;
                     return null;
+                }
 
                 if (!res)
                 {
@@ -217,12 +221,16 @@ namespace PRIRONOR
                 // the continuation and is logged rather than sent.
                 if (fileSize > 51200000)
                 {
+                    progress?.EndDisplay();
+                    progress = null;
                     throw new ApplicationException(string.Format("The export file is too large to be uploaded ({0}). Please remove some content and try again", fileSize));
                 }
 
                 if (cancelToken.IsCancellationRequested)
                 {
                     if (MTLogging.Level(10)) Trace.WriteLine("MTSendLogFile.SendAsyncHTTP: ABORTING 3", "~INF~");
+                    progress?.EndDisplay();
+                    progress = null;
                     return null;
                 }
 

@@ -73,6 +73,7 @@ namespace PRIRONOR
                 // the requested name.
                 bool isTemped = !tempPath.Equals(dir, StringComparison.InvariantCultureIgnoreCase);
                 if (isTemped) tempName = Path.Combine(tempPath, Path.GetRandomFileName().Replace(".", "") + ".tmp");
+                bool completed = false;
                 using (C1ZipFile zip = new C1ZipFile(tempName, true))
                 {
                     zip.OpenBatch();
@@ -454,7 +455,8 @@ namespace PRIRONOR
                         }
                         // Success here means only that the request was not cancelled; failed file
                         // additions tracked in zipResult do not change the result.
-                        return cancelToken.IsCancellationRequested ? false : true;
+                        completed = !cancelToken.IsCancellationRequested;
+                        return completed;
                     }
                     // cancelled:
                     catch (OperationCanceledException )
@@ -483,14 +485,17 @@ namespace PRIRONOR
                     {
                         // CloseBatch must run before the move so the archive is fully written and
                         // released; the move then replaces any existing file at fileName, and it
-                        // runs even after cancellation or an error, so the target can be
-                        // overwritten by a partial archive.
+                        // runs only when the export completed, otherwise the temp file is removed.
                         zip.CloseBatch();
                         //moving the temp file to the original file
                         if (isTemped)
                         {
-                            if (File.Exists(fileName)) File.Delete(fileName);
-                            File.Move(tempName, fileName);
+                            if (completed)
+                            {
+                                if (File.Exists(fileName)) File.Delete(fileName);
+                                File.Move(tempName, fileName);
+                            }
+                            else if (File.Exists(tempName)) File.Delete(tempName);
                         }
                     }
                 }

@@ -612,7 +612,7 @@ namespace PRIRONOR
                     if (specificAccount)
                     {
                         //Check for specific account
-                        foreach (TradeAccount acc in site.Accounts)
+                        foreach (TradeAccount acc in site.Accounts ?? new List<TradeAccount>())
                         {
                             if (SiteLoginHash.Equals(acc.AccountID, StringComparison.InvariantCultureIgnoreCase)) return site;
                         }

@@ -188,8 +188,8 @@ namespace PRIRONOR
         //*************************************
         public static List<RecentFileItem> GetRecentFiles(RecentFileType fileType)
         {
-            // Every recent-file method, including the ones that change the list, takes only the
-            // read lock, so two of them running together can change the same list concurrently.
+            // Recent-file methods that add or remove list entries take the write lock; the others
+            // take the read lock.
             LUserConfig.ConfigLock.EnterReadLock();
             try
             {
@@ -270,7 +270,7 @@ namespace PRIRONOR
         public static void RecentFileAdd(RecentFileType fileType, string newFilePath)
         {
             if (string.IsNullOrWhiteSpace(newFilePath)) return;
-            LUserConfig.ConfigLock.EnterReadLock();
+            LUserConfig.ConfigLock.EnterWriteLock();
             try
             { 
                 MTConfigList<RecentFileItem> recentFiles = _getRecentFile(fileType);
@@ -307,7 +307,7 @@ namespace PRIRONOR
             }
             finally 
             {
-                LUserConfig.ConfigLock.ExitReadLock();
+                LUserConfig.ConfigLock.ExitWriteLock();
             }
         }
 
@@ -316,7 +316,7 @@ namespace PRIRONOR
         public static void RecentFileDelete(RecentFileType fileType, string NodeID)
         {
             if (string.IsNullOrWhiteSpace(NodeID)) return;
-            LUserConfig.ConfigLock.EnterReadLock();
+            LUserConfig.ConfigLock.EnterWriteLock();
             try
             {
                 MTConfigList<RecentFileItem> recentFiles = _getRecentFile(fileType);
@@ -326,7 +326,7 @@ namespace PRIRONOR
             }
             finally 
             {
-                LUserConfig.ConfigLock.ExitReadLock();
+                LUserConfig.ConfigLock.ExitWriteLock();
             }
         }
 
@@ -334,7 +334,7 @@ namespace PRIRONOR
         public static void RecentFileDeleteByFilename(RecentFileType fileType, string filename)
         {
             if (string.IsNullOrWhiteSpace(filename)) return;
-            LUserConfig.ConfigLock.EnterReadLock();
+            LUserConfig.ConfigLock.EnterWriteLock();
             try
             {
                 MTConfigList<RecentFileItem> recentFiles = _getRecentFile(fileType);
@@ -346,7 +346,7 @@ namespace PRIRONOR
             }
             finally
             {
-                LUserConfig.ConfigLock.ExitReadLock();
+                LUserConfig.ConfigLock.ExitWriteLock();
             }
         }
 
@@ -511,6 +511,7 @@ namespace PRIRONOR
             if (RUserConfig == null || StoredWindows == null) return false;
 
             // create a copy of the layout, but remove any specific identifying info
+            defLayout = defLayout.DeepClone();
             if (defLayout is MTLayoutChart)
             {
                 ((MTLayoutChart)defLayout).StripSymbolData();  // remove chartID
@@ -520,8 +521,6 @@ namespace PRIRONOR
             // The default record is keyed by a per-type ID, so each form type keeps a single
             // default.
             defLayout.NodeID = defaultID;  // set the default storedID
-
-            defLayout = defLayout.DeepClone();
             // Defaults never carry a symbol-link colour, so a new window is not linked on
             // creation.
             defLayout.SymbolLinkColor = MTLinkColor.None;
@@ -630,12 +629,11 @@ namespace PRIRONOR
                 try
                 {
                     string strType = type.ToString();  // This LINQ statement fails with SQL-Client type if we use the == "operator" LINQ thinks "=" is a binary operator
-                    // The query is deferred, so it actually runs when the caller enumerates the
-                    // result, after the lock has already been released.
+                    // The query is run into a list here, while the lock is still held.
                     layouts = StoredWindows.Values.Where(layout => strType == layout.ClassType &&   // Get the right form types
                                                                    symbol == layout.StrSymbol &&    // Same symbol
                                                                    !openWindows.Contains(layout.NodeID)  // Exclude open windows...
-                                                        ).OrderByDescending(layout => layout.LastUsed);  // and sort by descending date
+                                                        ).OrderByDescending(layout => layout.LastUsed).ToList();  // and sort by descending date
                 }
                 finally
                 {
@@ -650,7 +648,7 @@ namespace PRIRONOR
                     string strType = type
                         .ToString(); // This LINQ statement fails with SQL-Client type if we use the == "operator" LINQ thinks "=" is a binary operator
                     layouts = StoredWindows.Values.Where(layout => strType == layout.ClassType && // Get the right form types
-                                                                   symbol == layout.StrSymbol).OrderByDescending(layout => layout.LastUsed);
+                                                                   symbol == layout.StrSymbol).OrderByDescending(layout => layout.LastUsed).ToList();
                 }
                 finally
                 {
@@ -689,7 +687,7 @@ namespace PRIRONOR
                                                                    strType == layout.ClassType &&   // Get the right form types
                                                                    AccountKey == (layout as MTLayoutTradeBase).AccountKey &&    // Same account
                                                                    !openWindows.Contains(layout.NodeID)  // Exclude open windows...
-                                                        ).OrderByDescending(layout => layout.LastUsed);  // and sort by descending date
+                                                        ).OrderByDescending(layout => layout.LastUsed).ToList();  // and sort by descending date
                 }
                 finally
                 {
@@ -705,7 +703,7 @@ namespace PRIRONOR
                         .ToString(); // This LINQ statement fails with SQL-Client type if we use the == "operator" LINQ thinks "=" is a binary operator
                     layouts = StoredWindows.Values.Where(layout => layout is MTLayoutTradeBase &&  // Trade layout type
                                                                    strType == layout.ClassType && // Get the right form types
-                                                                   AccountKey == (layout as MTLayoutTradeBase).AccountKey).OrderByDescending(layout => layout.LastUsed);
+                                                                   AccountKey == (layout as MTLayoutTradeBase).AccountKey).OrderByDescending(layout => layout.LastUsed).ToList();
                 }
                 finally
                 {

@@ -137,7 +137,7 @@ namespace PRIRONOR
             if (topVisibleRow > HeadlineGrid.Selection.TopRow)
             {
                 var top = HeadlineGrid.Selection.TopRow;
-                var bottom = topVisibleRow - 1;
+                var bottom = Math.Min(topVisibleRow - 1, HeadlineGrid.Selection.BottomRow);
                 code(top, bottom);
             }
             if (IsClosed) return;
@@ -146,7 +146,7 @@ namespace PRIRONOR
             // way.
             if (bottomVisibleRow < HeadlineGrid.Selection.BottomRow)
             {
-                var top = bottomVisibleRow + 1;
+                var top = Math.Max(bottomVisibleRow + 1, HeadlineGrid.Selection.TopRow);
                 var bottom = HeadlineGrid.Selection.BottomRow;
                 code(top, bottom);
             }

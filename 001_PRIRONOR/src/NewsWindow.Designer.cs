@@ -34,14 +34,14 @@ namespace PRIRONOR
             {
                 startSymbol = new MTSymbol("**NA-PERSYMBOLNEWS**");
 
-                SymbolData symData = SData.Current.AddSymbolItem(symbol);
+                SymbolData symData = SData.Current.AddSymbolItem(symbol ?? layout.Symbol);
 
                 MTSymbol passedSymbol = symbol;
                 MTSymbol passedLayoutSymbol = layout?.Symbol;
 
                 PRIRONOR.RegWin.RegWindowRec existingWin = null;
 
-                bool passedIsLinked = passedSymbol.Symbol.StartsWith("SymbolLink");
+                bool passedIsLinked = passedSymbol?.Symbol?.StartsWith("SymbolLink") ?? false;
                 string linkMatch = $"{"SymbolLink"}:{callerLinkColor}";
 
                 List<RegWindowRec> recs = MTManagedWindow.RegWinManager.GetRegWindows(type);

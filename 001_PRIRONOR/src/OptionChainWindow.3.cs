@@ -286,9 +286,17 @@ namespace PRIRONOR
             if (string.IsNullOrWhiteSpace(strText))
             {
                 //reset to defaults
-                ChainExpirationValue = DateTime.MinValue;
-                ChainExpirationType = OptionExpirationType.All;
-                this.UpdateRibChainExpire(0);
+                if (controlIndex == 1)
+                {
+                    ChainExpirationValue = DateTime.MinValue;
+                    ChainExpirationType = OptionExpirationType.All;
+                }
+                else
+                {
+                    ChainExpirationValue2 = DateTime.MinValue;
+                    ChainExpirationType2 = OptionExpirationType.All;
+                }
+                this.UpdateRibChainExpire(controlIndex);
 
                 UIPost(delegate { RecalcPopulate(); });
             }
@@ -587,9 +595,8 @@ namespace PRIRONOR
         private void UpdateRibChainSpread()
         {
             RibbonMenu rim = this.ribChainSpread;
-            // Only vertical spreads keep this menu visible here. Strangles, which PopulateSpreads
-            // does show, are hidden and emptied by this path.
-            if (CurrentChainStrategy.ChainType == OptionChainType.VerticalSpreads)
+            // Vertical spreads and strangles keep this menu visible here, as in PopulateSpreads.
+            if ((CurrentChainStrategy.ChainType == OptionChainType.VerticalSpreads) || (CurrentChainStrategy.ChainType == OptionChainType.Strangles))
             {
                 rim.Visible = true;
                 decimal val = ChainSpreadValue;

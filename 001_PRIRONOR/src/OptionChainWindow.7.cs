@@ -103,9 +103,9 @@ namespace PRIRONOR {
                   QuoteRowManager qrm = gridUC.GetQRM(qrmDict, r, new PortItem(toPa.GetSystemSymbol(), String.Format("{0}::{1}", r.Index, toPa.GetSystemSymbol())));
                   r.UserData = qrm;
 
-                  // Contracts not in the money take the alternate style, whose back colour
+                  // Contracts in the money take the alternate style, whose back colour
                   // SetColorScheme sets from the scheme's in-the-money colour.
-                  if (!CurrentChain.IsInTheMoney(toPa))
+                  if (CurrentChain.IsInTheMoney(toPa))
                     r.Style = gridUC.Grid.StyleAlternate;
                 }
                 rIdx++;

@@ -309,6 +309,21 @@ namespace PRIRONOR.Tests.Options
 			Assert.All(new[] { "LAST", "BID", "ASK" }, col => Assert.True(inked(160, col) > 0, $"the out-of-the-money call's {col} drawn"));
 		}
 
+		// with the underlying at 150 the 140 call is in the money and takes the in-the-money style; the
+		// 160 call is out of the money and does not
+		[Fact]
+		public void InTheMoneyRow_TakesTheInTheMoneyStyle()
+		{
+			var chain = Chain(out var e1);
+			var w = Received("AAPL", OptionChainType.ListByCalendar, chain.LastRefreshed, x => Get(x, "CurrentChain") != null);
+			w.Show();
+			var grid = ((BaseQuoteGridUC)Get(w, "LeftGridUC")).Grid;
+			Func<int, C1.Win.C1FlexGrid.Row> row = strike => grid.Rows.Cast<C1.Win.C1FlexGrid.Row>().FirstOrDefault(r => (r.UserData as QuoteRowManager)?.GridSymbol.Symbol == Opt(e1, 'C', strike));
+			Assert.True(Pump(() => row(140) != null && row(160) != null), "the calls' rows");
+			Assert.Same(grid.StyleAlternate, row(140).Style);
+			Assert.NotSame(grid.StyleAlternate, row(160).Style);
+		}
+
 		// a new window's TYPE changed on the ribbon from the list to Strangles: the centre shows Strikes, Bid
 		// and Ask, and its panel is as wide as they are
 		[Fact]

@@ -132,9 +132,9 @@ public partial class OptionChainWindow : MTContentWindow, IQuoteWindow, IColorSc
 					streamer.StateChanged -= Streamer_StateChanged;
 				}
 			}
-			// Subscribes only when StreamerID is not a site ID known to SiteExists; LastStreamerID
+			// Subscribes only when StreamerID is a site ID known to SiteExists; LastStreamerID
 			// is updated only once a handler is actually attached.
-			if (!Program.CurrentApp.SiteExists(StreamerID) && !UnsubscribeOnly)
+			if (Program.CurrentApp.SiteExists(StreamerID) && !UnsubscribeOnly)
 			{
 				Streamer.Streamer currentStreamer = LeftGridUC.CurrentStreamer;
 				if (currentStreamer != null)

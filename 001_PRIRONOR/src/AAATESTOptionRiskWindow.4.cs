@@ -312,8 +312,7 @@ namespace PRIRONOR
 			get { return quotePanel.StreamRefreshInterval; }
 			set
 			{
-				// The setter takes its value from the ribbon control, not from value.
-				quotePanel.StreamRefreshInterval = (int)ribRefreshRate.Value;
+				quotePanel.StreamRefreshInterval = value;
 				if (CurrentStreamer != null)
 					CurrentStreamer.ChangeRefresh(StreamSubID, quotePanel.StreamRefreshInterval, quotePanel.AutoRefreshTimeFrameID);
 			}

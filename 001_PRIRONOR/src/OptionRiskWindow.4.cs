@@ -281,7 +281,7 @@ namespace PRIRONOR
             get { return quotePanel.StreamRefreshInterval; }
             set
             {
-                quotePanel.StreamRefreshInterval = (int)ribRefreshRate.Value;
+                quotePanel.StreamRefreshInterval = value;
                 CurrentStreamer?.ChangeRefresh(this.StreamSubID, quotePanel.StreamRefreshInterval, quotePanel.AutoRefreshTimeFrameID);
             }
         }

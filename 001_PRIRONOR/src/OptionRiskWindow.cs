@@ -503,9 +503,9 @@ namespace PRIRONOR
       // the widest symbol text among the rows measured.
       System.Drawing.Rectangle rect = grid.RectangleToScreen(grid.GetCellRect(rows[0], col));
       rect.Width = 0;
-      // The preview is built from at most four rows. cnt is seeded here and counted again in the
-      // loop below, so the offset arithmetic that follows uses whatever value the loop leaves.
-      cnt = Math.Min(4, rows.Count);
+      // The preview is built from at most four rows. cnt starts at zero here and is counted in the
+      // loop below, so the offset arithmetic that follows uses the number of rows measured.
+      cnt = 0;
 
       // An explicit row style wins. Without one, fixed columns take the fixed display style and
       // the rest the normal display style, so the measuring font matches what the grid draws.

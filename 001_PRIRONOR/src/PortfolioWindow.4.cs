@@ -58,7 +58,8 @@ namespace PRIRONOR
                         if (r > 0)
                         {
                             QuoteRowManager qrm = Grid.Rows[r].UserData as QuoteRowManager;
-                            siblingItem = qrm.PortItemSymbol;
+                            if (qrm != null)
+                                siblingItem = qrm.PortItemSymbol;
                         }
 
                         // This makes the grid restore the selection by absolute position after the
@@ -635,7 +636,7 @@ namespace PRIRONOR
             if (keyData == Keys.Apps || (MTShortcuts.Action.None != MTSettings.KeyboardShortcuts.GetKeyAction(ShortcutSections, keyData)))
                 ActiveControl = QuoteGrid;
             
-            return base.ProcessMainActionShortcuts(keyData, false, null, null);
+            return base.ProcessMainActionShortcuts(keyData, CheckingOnly, ForceHotkey, PassedVars);
         }
 
         public override bool MainAction(MTShortcuts.Action menuAction, List<MTSymbol> Symbols)

@@ -226,9 +226,8 @@ namespace PRIRONOR
             try
             {
                 // SyncContext stays null until _syncContext is assigned elsewhere. A Delegate that
-                // is not a SendOrPostCallback throws InvalidCastException here, which is not
-                // caught.
-                SyncContext.Post((SendOrPostCallback)code, state);
+                // is not a SendOrPostCallback is wrapped and invoked dynamically.
+                SyncContext.Post(code as SendOrPostCallback ?? (s => code.DynamicInvoke(code.Method.GetParameters().Length == 0 ? null : new object[] { s })), state);
             }
             catch (InvalidAsynchronousStateException ex)
             {
@@ -260,7 +259,7 @@ namespace PRIRONOR
         {
             try
             {
-                SyncContext.Send((SendOrPostCallback)code, state);
+                SyncContext.Send(code as SendOrPostCallback ?? (s => code.DynamicInvoke(code.Method.GetParameters().Length == 0 ? null : new object[] { s })), state);
             }
             catch (InvalidAsynchronousStateException ex)
             {

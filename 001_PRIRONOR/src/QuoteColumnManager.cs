@@ -158,9 +158,9 @@ namespace PRIRONOR
             // Appends one '0' per zero directly after the separator in the format, e.g. "0.00"
             // adds two, so the fraction digits count toward the minimum width; a '#'-only fraction
             // adds none.
-            if (format != null && format.Contains(DecimalSeparator + "0"))
+            if (format != null && format.Contains(".0"))
             {
-                int startPosition = format.IndexOf(DecimalSeparator) + 1;
+                int startPosition = format.IndexOf('.') + 1;
                 for (int i = startPosition, iLen = format.Length; i < iLen; i++)
                     if (format[i] == '0')
                         b.Append('0');

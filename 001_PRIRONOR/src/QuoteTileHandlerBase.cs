@@ -667,7 +667,6 @@ namespace PRIRONOR
                     TileControl.BackColor = _mainBackColor;
                     if (HighlightBackColor == Color.Empty)
                         TileControl.HotBackColor = _mainBackColor;
-                    TileControl.HotBackColor = _mainBackColor;
                 }
             }
         }

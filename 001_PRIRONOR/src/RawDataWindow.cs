@@ -106,6 +106,8 @@ namespace PRIRONOR
             // Clearing Offsets together with a holiday-update notification makes the filter
             // rebuild its day offsets at the next Populate, since day boundaries depend on the
             // time frames.
+            if (Filter == null)
+                return;
             Filter.Offsets = null;
             Filter.Update(SymbolDataChangeType.HolidaysUpdated); // Force filter to re-create Offsets at next Populate();
         }

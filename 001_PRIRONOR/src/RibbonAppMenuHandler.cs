@@ -164,8 +164,6 @@ namespace PRIRONOR
                 _appMenu.LeftPaneItems.Add(new RibbonSeparator());
                 //------------------------------------------------------------------------
 
-                _appMenu.LeftPaneItems.Add(rsb);
-
                 //Login/Feedback Split -----------
                 rb = new RibbonButton(MTTranslate.Main.GetMiscString("APPLOGIN", English: "App Login"));
                 rb.Name = "App_Login";
@@ -173,9 +171,6 @@ namespace PRIRONOR
                 rb.Click += AppMenuButton_Click;
                 rb.CanBeAddedToQat = false;
                 _appMenu.LeftPaneItems.Add(rb);
-                // Yet another Add of the same Save Layout instance. A new rsb is only created
-                // further down, for Help.
-                _appMenu.LeftPaneItems.Add(rsb);
 
                 //Settings -------------
                 rb = new RibbonButton(MTTranslate.Main.GetMiscString("SETTINGS", English: "Settings"));

@@ -361,6 +361,18 @@ namespace PRIRONOR.Tests.Ribbons
 			Assert.Contains("AAPL", data?.GetText());
 		}
 
+		// the application menu lists Save Layout once, right after Load Layout
+		[Fact]
+		public void AppMenu_ListsSaveLayoutOnce_AfterLoadLayout()
+		{
+			var menu = new RibbonApplicationMenu();
+			var handler = Activator.CreateInstance(typeof(ChartWindowIntraday).Assembly.GetType("PRIRONOR.RibbonAppMenuHandler"), menu);
+			Call(handler, handler.GetType(), "CreateAppMenu");
+			var names = menu.LeftPaneItems.Cast<RibbonItem>().Select(i => i.Name).ToList();
+			Assert.Single(names, n => n == "SaveLayout");
+			Assert.Equal(names.IndexOf("LoadLayout") + 1, names.IndexOf("SaveLayout"));
+		}
+
 		// the chart's Patterns dialog and the dashboard's Headline Search open
 		[Fact]
 		public void PatternsAndHeadlineSearch_Open()

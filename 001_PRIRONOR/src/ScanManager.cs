@@ -549,7 +549,11 @@ namespace PRIRONOR
                 {
                     // A Stop during initialization ends the task here. The qrms already visited
                     // keep their cleared scan.
-                    if (!IsStarted) return; // user aborted the Start early
+                    if (!IsStarted)
+                    {
+                        if (_batchUpdating) QuoteGrid.UISend(a => QuoteGrid.Grid.EndUpdate(), null, MTErrorObj.Actions.None);
+                        return; // user aborted the Start early
+                    }
                     qrm.Scan?.Clear();
                     //we need to "clear" the scans even if we aren't IsStarted, since we won't have a handler to do it when we reset in the future!
                 }
@@ -1038,7 +1042,7 @@ namespace PRIRONOR
                             {
                                 // A Stop between dequeue and update drops these scans without
                                 // running them. Their InQueCount is already 0.
-                                if (DisplayType == MTScanDisplayType.None) return; //this happens on Windows HOme, we setscan off, show "room" - before _scanThreadMain goes away
+                                if (DisplayType == MTScanDisplayType.None) break; //this happens on Windows HOme, we setscan off, show "room" - before _scanThreadMain goes away
 
                                 Parallel.ForEach(scanList, scan =>
                                 {

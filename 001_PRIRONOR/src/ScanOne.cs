@@ -870,6 +870,13 @@ namespace PRIRONOR
             // The old handler is removed before ChartData is replaced, so the discarded object no
             // longer raises updates into this scan.
             if (ChartData != null) ChartData.Updated -= new UpdateEvent(ChartData_Updated);
+            PRIRONOR.Charting.ChartDataObject oldCd = ChartData;
+            ChartData = null;
+            if (oldCd != null)
+            {
+                oldCd.Kill();
+                oldCd.Dispose();
+            }
             if (NeedsCandles || Indicators.Count > 0)
             {
                 ChartData = new ChartDataObject("SCAN", ScanSymData, true);

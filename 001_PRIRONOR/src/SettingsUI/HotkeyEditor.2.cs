@@ -166,7 +166,7 @@ namespace PRIRONOR.SettingsUI
                 // When both lists are present, the no-effect part is appended as a follow-on
                 // sentence. Otherwise it becomes the full warning text.
                 if (sGlobalNoAction.Count > 0 && sGlobalAction.Count > 0) labGlobalWarning.Text += @" Also, <b>" + string.Join(", ", sGlobalNoAction) + "</b> action" + s + " will have no effect.";
-                else if (sGlobalNoAction.Count > 0 && sGlobalAction.Count == 0) labGlobalWarning.Text += "This is a global hotkey, which means that <b>" + string.Join(", ", sGlobalNoAction) + "</b> action" + s + " will have no effect.";
+                else if (sGlobalNoAction.Count > 0 && sGlobalAction.Count == 0) labGlobalWarning.Text = "This is a global hotkey, which means that <b>" + string.Join(", ", sGlobalNoAction) + "</b> action" + s + " will have no effect.";
                 labGlobalWarning.Visible = true;
             }
         }

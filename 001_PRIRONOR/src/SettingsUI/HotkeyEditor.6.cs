@@ -436,9 +436,9 @@ namespace PRIRONOR.SettingsUI
                     // is case-sensitive. A name that differs only in case passes here and gets no
                     // case, so the result is an empty object.
                     if (!CommandPanel.BaseTags.Contains(S2.ToLower())) return "Invalid action '" + S2 + "'";
-                    // From here on every action value has to be an object, which also covers the
+                    // From here on every action value has to be an object, except the
                     // scalar-valued TradeQty, Account and Delay.
-                    if (P.Value is not JObject) return "Action property value has to be an object";
+                    if (P.Value is not JObject && S2 != "TradeQty" && S2 != "Account" && S2 != "Delay") return "Action property value has to be an object";
                     JObject JO = new JObject();
 
                     // Each case rebuilds the action from only the known fields, filling in
@@ -450,7 +450,7 @@ namespace PRIRONOR.SettingsUI
                         case "TradeQty":
                             {
                                 // These scalar lookups read the top-level property, whose value
-                                // was already required to be an object.
+                                // may be a scalar.
                                 JO["TradeQty"] = JSONUtil.GetJPropertyString(JSON, "TradeQty", "DefaultQty");
                             }
                             break;

@@ -37,11 +37,11 @@ namespace PRIRONOR
             {
                 if (value == null)
                     return;
-                // The setter accepts either form and keeps only the part after the first colon; a
-                // leading colon (index 0) keeps the whole value. Null is ignored so the existing
+                // The setter accepts either form and keeps only the part after the first colon,
+                // including when the colon leads (empty site). Null is ignored so the existing
                 // ID stays.
                 int dex = value.IndexOf(':');
-                if (dex > 0)
+                if (dex >= 0)
                     _nodeID = value.Substring(dex + 1);
                 else
                     _nodeID = value;

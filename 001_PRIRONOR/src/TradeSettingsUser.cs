@@ -32,7 +32,7 @@ namespace PRIRONOR
 				if (value == null)
 					return;
 				int x = value.IndexOf(':');
-				if (x > 0)
+				if (x >= 0)
 					_nodeID = value.Substring(x+1);
 				else
 					_nodeID = value;

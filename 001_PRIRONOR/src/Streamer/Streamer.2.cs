@@ -488,7 +488,7 @@ namespace PRIRONOR.Streamer
             {
                 ErrorMsg = ""; //clean up the error message on non-login states
                 LoginAborted = false;
-                if (_state != value && value == StreamerStates.ConnectionLost) _lastFailedRetryTime = DateTime.UtcNow.Ticks;
+                if (oldstate != value && value == StreamerStates.ConnectionLost) _lastFailedRetryTime = DateTime.UtcNow.Ticks;
             }
             // Any login type other than User pins the site info once the connection is ready.
             if (_state == StreamerStates.ConnectReady)

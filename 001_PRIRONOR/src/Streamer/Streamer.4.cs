@@ -597,8 +597,11 @@ namespace PRIRONOR.Streamer
 								TimeFrame symTimeframe = StreamerTimeframe;
 								// There is no symbol data here, so only the streamer's own
 								// timeframe is used.
-								List<DateTime> ret = symTimeframe.MarketDays(MTSettings.UtcNowSynced, 2);
-								dt = symTimeframe.GetDayStart(ret[0]);
+								if (symTimeframe != null)
+								{
+									List<DateTime> ret = symTimeframe.MarketDays(MTSettings.UtcNowSynced, 2);
+									dt = symTimeframe.GetDayStart(ret[0]);
+								}
 							}
 							else
 								dt = BF.BackfillStartDate;

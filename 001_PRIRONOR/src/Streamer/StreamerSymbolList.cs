@@ -193,6 +193,7 @@ namespace PRIRONOR.Streamer
                         // matches are duplicates. They are removed from the back so earlier
                         // indexes stay valid.
                         _symlist[hits[0]].Action = Act;
+                        SymListDirty = true;
                         for (var i = hits.Count - 1; i > 0; i--)
                         {
                             _symlist.RemoveAt(hits[i]);
@@ -452,8 +453,6 @@ namespace PRIRONOR.Streamer
 
                 if (ret != null)
                 {
-                    ret2 = new StreamerSymbol(ret.Symbol, ret.Alias, 1, ret.Sub, StreamerSymbol.ActionType.Unspecified,
-                        ret.BackfillStartDate);
                     //If it's a backfill, then start from the beginning
                     if (StreamerSymbol.IsBackfillSub(sub))
                         foreach (var M in _symlist)
@@ -465,6 +464,8 @@ namespace PRIRONOR.Streamer
                             
                         }
 
+                    ret2 = new StreamerSymbol(ret.Symbol, ret.Alias, 1, ret.Sub, StreamerSymbol.ActionType.Unspecified,
+                        ret.BackfillStartDate);
                     if (_symlist.Remove(ret))
                     {
                         b = true;

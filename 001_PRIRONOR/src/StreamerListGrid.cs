@@ -32,7 +32,7 @@ namespace PRIRONOR
 		private bool showImbColumn = false;
 
 		/// <summary>
-		/// Column index equals the ColID value, so the enum order is the column order on screen. ID
+		/// Column index equals the ColID value when every optional column is shown, so the enum order is the column order on screen. ID
 		/// is the fixed column 0.
 		/// </summary>
 		private enum ColID
@@ -227,6 +227,7 @@ namespace PRIRONOR
 		{
 			Stopped = true;
 			PopulateReady = false;
+			firstTimeUnpause = true;
 
 			if (MTLogging.Level(10))
 				Debug.WriteLine(string.Format("StreamerListGrid - STOPPED"), "~INF~");
@@ -377,11 +378,14 @@ namespace PRIRONOR
 					for (int c = 0; c < this.Cols.Count; c++)
 					{
 						Column column = this.Cols[c];
+						ColID colId = (ColID)c;
+						if (!this.showImbColumn && colId >= ColID.Imb)
+							colId++;
 						// Each column's Name is the ColID text. All later lookups go by name, for
 						// example Cols["Bandwidth"].
-						column.Name = ((ColID)c).ToString();
+						column.Name = colId.ToString();
 
-						switch ((ColID)c)
+						switch (colId)
 						{
 							case ColID.ID:
 								column.DataType = typeof(string);

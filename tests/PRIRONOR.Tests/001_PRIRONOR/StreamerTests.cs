@@ -363,6 +363,32 @@ namespace PRIRONOR.Tests.Streams
 			}
 		}
 
+		/// <summary>the Sources grid stopped (its handle gone) and started and unpaused again (shown again) still follows a site's status</summary>
+		[Fact]
+		public void SourcesGridStoppedAndShownAgain_StillShowsAStatusChange()
+		{
+			var s = Feed();
+			using (var form = new System.Windows.Forms.Form())
+			{
+				var grid = (C1.Win.C1FlexGrid.C1FlexGrid)Activator.CreateInstance(typeof(App).Assembly.GetType("PRIRONOR.StreamerListGrid"));
+				form.Controls.Add(grid);
+				form.Show();
+				int Row(string id) { for (int r = grid.Rows.Fixed; r < grid.Rows.Count; r++) if ((grid.Rows[r].UserData as Streamer.Streamer)?.StreamerID == id) return r; return -1; }
+				string Status(string id) => Row(id) < 0 ? null : $"{grid[Row(id), "Status"]}";
+				Assert.True(Pump(() => Status("FEED") == "Running"), Status("FEED"));
+				void Call(string name, params object[] args) => grid.GetType().GetMethod(name).Invoke(grid, args);
+				Call("Stop");           // as the grid's handle going does
+				Call("Start");          // and the grid shown again
+				Call("Pause", false);
+				s.Pause();
+				try
+				{
+					Assert.True(Pump(() => Status("FEED") != null && Status("FEED") != "Running"), Status("FEED"));
+				}
+				finally { s.Resume(); }
+			}
+		}
+
 		private static bool Pump(Func<bool> done, int ms = 10000)
 		{
 			for (var end = DateTime.UtcNow.AddMilliseconds(ms); !done() && DateTime.UtcNow < end; Thread.Sleep(20))

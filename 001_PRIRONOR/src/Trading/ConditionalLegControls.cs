@@ -389,12 +389,12 @@ namespace PRIRONOR.Trading
                                     {
                                     case OrderPriceType.OffsetPoints:
                                        numPrice2.SetEntryModePercent(true, true);
-                                       numPrice2.Value = 0;
+                                       numPrice2.Value = leg.LimitPrice / 100;
                                        break;
                                     case OrderPriceType.OffsetPercent:
                                     default:
                                        numPrice2.SetEntryModePercent(false, false);
-                                       numPrice2.Value = 0;
+                                       numPrice2.Value = leg.LimitPrice;
                                        break;
                                     }
                                  break;

@@ -170,8 +170,9 @@ namespace PRIRONOR.Trading
             }
 
             // The base control still handles the key; the stored text is consumed when it raises
-            // the value change.
+            // the value change, and cleared here when no change was raised.
             base.OnKeyDown(e);
+            prevValue = null;
         }
 
         private void _upDownButtonClick(int delta)

@@ -108,10 +108,10 @@ namespace PRIRONOR.Trading
                         {
                             matched.Used = true;
                             item.CalcPendingOrders = matched.PendingOrders;
-                            // Pending quantity from calcCGO is positive for buys. It is negated
-                            // for shorts, so a sign opposite to the position still means the order
-                            // reduces it.
-                            item.CalcPendingQTY = item.IsShort ? -1 * matched.PendingQTY : matched.PendingQTY;
+                            // Pending quantity from calcCGO is positive for buys. Position
+                            // quantities are signed, so a sign opposite to the position means the
+                            // order reduces it.
+                            item.CalcPendingQTY = matched.PendingQTY;
                             if (item.QTY != 0)
                             {
                                 // Take pending orders into account in the current QTY
@@ -443,7 +443,7 @@ namespace PRIRONOR.Trading
 
                         fillPL += (baseQTY * (fillPrice - basePrice) * pos.CostMultiplier);
 
-                        closedQTY += baseQTY;
+                        closedQTY += Math.Abs(baseQTY);
                         fillQTY += baseQTY;
                         baseQTY = 0;
                         if (LogDetails)
@@ -464,7 +464,7 @@ namespace PRIRONOR.Trading
                             sb.AppendLine(string.Format("\tRPL Change 222 from {0} to {1} baseQTY={2} basePrice={3}", fillPL, fillPL - (fillQTY * (fillPrice - basePrice) * pos.CostMultiplier), baseQTY, basePrice));
 
                         fillPL -= (fillQTY * (fillPrice - basePrice) * pos.CostMultiplier);
-                        closedQTY += fillQTY;
+                        closedQTY += Math.Abs(fillQTY);
 
                         fillQTY = 0;
                         if (LogDetails)
@@ -600,7 +600,7 @@ namespace PRIRONOR.Trading
                     if (curLot.QTY > 0 && curLot.QTY + fill.QTY < 0 || curLot.QTY < 0 && curLot.QTY + fill.QTY > 0)
                     {
                         fillPL += curLot.QTY * (fill.Price - curLot.Price) * pos.CostMultiplier;
-                        fillQTY += curLot.QTY;
+                        fillQTY += Math.Abs(curLot.QTY);
                         fill.QTY += curLot.QTY; // preserves sign of fill for later remains calc
 
                         curLot = queue.DequeueOne();
@@ -618,7 +618,7 @@ namespace PRIRONOR.Trading
                     {
                         curLot.QTY += fill.QTY;
                         fillPL -= fill.QTY * (fill.Price - curLot.Price) * pos.CostMultiplier;
-                        fillQTY += fill.QTY;
+                        fillQTY += Math.Abs(fill.QTY);
                         i++; // next fill
                         if (curLot.QTY == 0)
                             curLot = queue.DequeueOne();
@@ -768,7 +768,7 @@ namespace PRIRONOR.Trading
                     if (curLot.QTY > 0 && curLot.QTY + fill.QTY < 0 || curLot.QTY < 0 && curLot.QTY + fill.QTY > 0)
                     {
                         fillPL += curLot.QTY * (fill.Price - curLot.Price) * pos.CostMultiplier;
-                        fillQTY += curLot.QTY;
+                        fillQTY += Math.Abs(curLot.QTY);
                         fill.QTY += curLot.QTY; // preserves sign of fill for later remains calc
 
                         curLot = stack.Count == 0 ? null : stack.Pop();
@@ -784,7 +784,7 @@ namespace PRIRONOR.Trading
                     {
                         curLot.QTY += fill.QTY;
                         fillPL -= fill.QTY * (fill.Price - curLot.Price) * pos.CostMultiplier;
-                        fillQTY += fill.QTY;
+                        fillQTY += Math.Abs(fill.QTY);
                         i++; // next fill
                         if (curLot.QTY == 0)
                             curLot = stack.Count == 0 ? null : stack.Pop();

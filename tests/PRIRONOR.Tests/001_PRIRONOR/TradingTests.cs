@@ -146,6 +146,25 @@ namespace PRIRONOR.Tests.Trading
 			Assert.False(string.IsNullOrEmpty(error));
 		}
 
+		// a long position partly sold at a profit (100 bought at 10, 30 sold at 12) realizes 60, or 2 a share, whichever P&L method works it out
+		[Theory]
+		[InlineData(PLMethod.AverageCostBasis)]
+		[InlineData(PLMethod.FIFO)]
+		[InlineData(PLMethod.LIFO)]
+		public void LongPartlySoldAtAProfit_RealizesAPositivePLPerShare(PLMethod method)
+		{
+			var now = DateTime.UtcNow;
+			var trans = new List<MTTradeTransaction>
+			{
+				new MTTradeTransaction("S", "A") { Symbol = "IBM", Action = OrderAction.Buy, Fills = new List<MTTradeTransactionsFill> { new MTTradeTransactionsFill { QTY = 100, Price = 10, FillDT = now.AddMinutes(-2) } } },
+				new MTTradeTransaction("S", "A") { Symbol = "IBM", Action = OrderAction.Sell, Fills = new List<MTTradeTransactionsFill> { new MTTradeTransactionsFill { QTY = 30, Price = 12, FillDT = now.AddMinutes(-1) } } },
+			};
+			var pos = new MTTradePosition("S", "A") { Symbol = "IBM", QTY = 70, CalcBoughtQTY = 100, CalcSoldQTY = 30, CalcDayBaseTimeTicks = now.AddHours(-1).Ticks };
+			Assert.True(pos.CalcPL(trans.GroupBy(t => t.Symbol).Single(), method, null));
+			Assert.Equal(60, pos.CalcRealizedPL, 6);
+			Assert.Equal(2, pos.CalcRealizedPLPerShare, 6);
+		}
+
 		// the price peg button's list (the compact ticket's): each mode once, though None has a second name (NONE)
 		[Fact]
 		public void PricePegList_ShowsEachModeOnce()

@@ -683,7 +683,8 @@ namespace PRIRONOR.Trading
 					switch (this.PegOffsetType)
 					{
 						case PricePegOffsetType.Main:
-							if (decimal.MinValue == (newValue = 100.0M * this.OffsetField.GetValue(decimal.MinValue))) return;
+							if (decimal.MinValue == (newValue = this.OffsetField.GetValue(decimal.MinValue))) return;
+							newValue *= 100.0M;
 							break;
 						default:
 							break;

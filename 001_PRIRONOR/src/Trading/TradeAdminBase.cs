@@ -1310,7 +1310,7 @@ namespace PRIRONOR.Trading
                 ActiveControl = QuoteGrid;
 
 
-            return base.ProcessMainActionShortcuts(keyData);
+            return base.ProcessMainActionShortcuts(keyData, CheckingOnly, ForceHotkey, PassedVars);
         }
 
         public override bool MainAction(MTShortcuts.Action menuAction, List<MTSymbol> Symbols)

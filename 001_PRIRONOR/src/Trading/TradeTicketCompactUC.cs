@@ -400,7 +400,7 @@ namespace PRIRONOR.Trading
             btLocateReserve.CheckParentAndSetEvents();
             btLocateReserve.Update();
 
-            MTParent.UIPost((a) =>
+            MTParent?.UIPost((a) =>
             {
                 if (!MTRibbonForm.IsATheme)
                     cmbRoute.EditorForeColor = Color.Black;
@@ -1444,6 +1444,7 @@ namespace PRIRONOR.Trading
                 control.AddItem($"{OrderSpInstructions.Work} {OrderSpInstructions.Enter}");
                 if (spInst == (OrderSpInstructions.Work | OrderSpInstructions.Enter))
                     selIndex = index;
+                index++;
             }
             if ((allowedSpInst & (OrderSpInstructions.Work | OrderSpInstructions.Shortable)) == (OrderSpInstructions.Work | OrderSpInstructions.Shortable))
             {

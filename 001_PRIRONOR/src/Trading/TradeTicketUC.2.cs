@@ -383,9 +383,9 @@ namespace PRIRONOR.Trading
                     dateTIFDate.MaxDate = now.AddDays(ts.MaxTIFDays).Date;
                     dateTIFDate.MinDate = now.Date;
                     // A TIF date outside the allowed range is reset to the latest allowed day. For
-                    // example, with MaxTIFDays = 90 it becomes now plus 90 days.
+                    // example, with MaxTIFDays = 90 it becomes the date 90 days from now.
                     if ((leg.TIFDate < dateTIFDate.MinDate) || leg.TIFDate > dateTIFDate.MaxDate)
-                        leg.TIFDate = now.AddDays(ts.MaxTIFDays);
+                        leg.TIFDate = now.AddDays(ts.MaxTIFDays).Date;
 
                     var symbol = GetSymbolData(leg.Symbol);
                     if (symbol != null)
@@ -697,8 +697,8 @@ namespace PRIRONOR.Trading
                 {
                     LoadUserPreferences();
                     SetActionDisplayMode();
+                    TradeParent.PauseSettingsCache(false);
                 }, null);
-                TradeParent.PauseSettingsCache(false);
             }
         }
         private void LoadUserPreferences()

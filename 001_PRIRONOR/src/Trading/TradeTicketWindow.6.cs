@@ -371,8 +371,9 @@ namespace PRIRONOR.Trading
                     bool priceSetInJSON = leg0.LimitPrice != 0 || leg0.StopPrice != 0;
                     bool pricePegSetInJSON = false;
                     // Six peg slots, two per leg for up to three legs. The leg is n / 2. Slot 0
-                    // reads the leg's Limit peg string and every other slot reads its Stop peg
-                    // string.
+                    // reads the leg's Limit peg string and slot 1 its Stop peg string. A
+                    // conditional leg's first slot reads its Limit peg on a limit leg and its Stop
+                    // peg otherwise, and its second slot reads the Limit peg of a stop-limit leg.
                     var pegMode = new PricePegMode[6];
                     var priceType = new PricePegMode[6];
                     double[] offsetAmt = new double[6];
@@ -382,7 +383,9 @@ namespace PRIRONOR.Trading
                         // default None and zero values.
                         if (n / 2 > (tokenLegs as JArray).Count - 1) break;
                         JObject onelegObject = ((tokenLegs as JArray)[n / 2] as JObject);
-                        string peg = JSONUtil.GetJPropertyString(onelegObject, (n == 0 ? "Limit" : "Stop") + "PriceStringFromJSON");
+                        OrderType legType = n / 2 < order.Count ? order.GetLeg(n / 2).OrderType : OrderType.None;
+                        bool limitLeg = legType == OrderType.Limit || legType == OrderType.LimitPlus || legType == OrderType.LimitMinus;
+                        string peg = JSONUtil.GetJPropertyString(onelegObject, (n == 0 || n > 1 && (n % 2 == 1 || limitLeg) ? "Limit" : "Stop") + "PriceStringFromJSON");
                         pegMode[n] = PricePegMode.None;
                         priceType[n] = PricePegMode.None;
                         offsetAmt[n] = 0;

@@ -985,7 +985,7 @@ namespace PRIRONOR.RegWin
                 }
                 catch (Exception ex)
                 {
-                    if (w != null)
+                    if (Monitor.IsEntered(WinStartupLock))
                     {
                         try
                         {

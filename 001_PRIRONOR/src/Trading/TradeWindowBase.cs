@@ -322,7 +322,7 @@ namespace PRIRONOR.Trading
                 }
                 catch (Exception ex)
                 {
-                    if (w != null)
+                    if (Monitor.IsEntered(MTManagedWindow.WinStartupLock))
                     {
                         try { Monitor.Exit(MTManagedWindow.WinStartupLock); } catch (Exception) { }
                     }

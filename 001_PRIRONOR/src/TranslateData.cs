@@ -179,9 +179,20 @@ namespace PRIRONOR
 
 
 
-            // This runs outside the try block, so malformed JSON throws to the caller instead of
-            // being logged here.
-            var data = Newtonsoft.Json.JsonConvert.DeserializeObject<TDictionary<string, MTTranslateItem>>(clear);
+            // Malformed JSON is reported here as a read error is, and the language is skipped, keeping its loaded entries.
+            TDictionary<string, MTTranslateItem> data = null;
+            try
+            {
+                data = Newtonsoft.Json.JsonConvert.DeserializeObject<TDictionary<string, MTTranslateItem>>(clear);
+            }
+            catch (Exception exx)
+            {
+                var OP = MTErrorObj.Actions.ShowToUser;
+                if (MTSettings.IsDevEnvironment)
+                    OP |= MTErrorObj.Actions.Log | MTErrorObj.Actions.None;
+                MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, OP, null, null, exx, "FileName=" + filename);
+                return false;
+            }
             if (data != null && data.Count > 0)
             {
                 txLoader.LangFiles[langIX] = data;

@@ -581,6 +581,12 @@ namespace PRIRONOR
                     }
                     catch (Exception){}
                     tsch = null;
+                    if (TSDDtInitiatedClose)
+                    {
+                        var dd = this.tsdd;
+                        this.tsdd = null;
+                        SyncContext.Post((s) => { if (!dd.IsDisposed) dd.Dispose(); }, null);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -635,13 +641,11 @@ namespace PRIRONOR
                     if (Buttons == WinHost.DialogButtons.Default)
                     {
                         btOK.Visible = btCancel.Visible = true;
+                        btCompareSymbol.Visible = btClear.Visible = btQuickShare.Visible = false;
 
                         // When the pop-up auto-closes, it would disappear on the first click
                         // elsewhere, so Apply is offered only when it stays open.
-                        if (!AutoClose)
-                        {
-                            btApply.Visible = true;
-                        }
+                        btApply.Visible = !AutoClose;
                     }
                     else
                     {

@@ -372,11 +372,11 @@ namespace PRIRONOR
                     return;
 
                 List<RegWindowRec> winList = RWinManager.ToList();
-                // An empty list clears only the cell contents and keeps the row count, so earlier
-                // rows stay as blank lines until the next refresh that has windows.
+                // An empty list removes all data rows and keeps only the fixed header row.
                 if (winList == null || winList.Count == 0)
                 {
-                    Clear(ClearFlags.Content);
+                    lock (CellUpdateLock)
+                        Rows.Count = Rows.Fixed;
                     return;
                 }
 

@@ -35,6 +35,7 @@ namespace PRIRONOR
         private Shared.MTDelayedAction          DelayedActionDataChanged;
 
         private int                             needFullRecalc = 0;
+        private volatile bool                   stopped = false;
         private DateTime                        LastShow = new DateTime();
         
         public event EventHandler               ValueUpdated;
@@ -56,6 +57,7 @@ namespace PRIRONOR
         /// </summary>
         public void Stop()
         {
+            stopped = true;
             PRIRONOR.StoredData.SData.Current.Unsubscribe(this.Symbol, SymbolData_DataChanged);
             if (DelayedActionDataChanged != null) DelayedActionDataChanged.AbortAllRestarts();
             if (ChartData != null) ChartData.Dispose();
@@ -64,6 +66,7 @@ namespace PRIRONOR
 
         public void Init()
         {
+            if (stopped) return;
             SymData = SData.Current.FindSymbolItem(this.Symbol, true);
             if (SymData == null)
             {
@@ -96,6 +99,11 @@ namespace PRIRONOR
 
             // Subscribe new data to window, subscribe handler and save subscription ID
             SData.Current.Subscribe(this.Symbol, this.SymbolData_DataChanged);
+            if (stopped)
+            {
+                Stop();
+                return;
+            }
 
             MTContentWindow win = ParentWin;
             if (win != null)

@@ -375,10 +375,10 @@ namespace PRIRONOR
 							for (int j = VTR.TradeCapsuleList.Count - 1; j >= 0; j--)
 							{
 								TradeCapsule tc = VTR.TradeCapsuleList[j];
-                                // Every list entry is replaced by the forced capsule. The first
-                                // iteration that is not an old copy therefore hits it in pass 2.
+                                // Every list entry other than the forced capsule is skipped, so
+                                // pass 2 hits it at its own index.
                                 if(FalseMouseDownCapsule != null)
-									tc = FalseMouseDownCapsule;
+									if (tc != FalseMouseDownCapsule) continue;
 
 								if (tc.IsOldCopy) continue;
 
@@ -815,7 +815,7 @@ namespace PRIRONOR
 									 null, Exc, string.Format("CHART.MAIN_MOUSEDOWN Bottom.Maximum={0}  Bottom.Minimum={1},  CandleSize={2}",
 										mainChart.Axes.Bottom.Maximum,
 										mainChart.Axes.Bottom.Minimum,
-										ChartData.CandleSize));
+										ChartData?.CandleSize));
 				MTError.AddError(Error);
 			}
 		}

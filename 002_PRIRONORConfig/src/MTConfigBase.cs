@@ -206,7 +206,7 @@ namespace PRIRONOR.Config
             {
                 if (IsConfigFile) HasErrors = true;  // we cannot trust the content of this file
                 Trace.WriteLine($"MTConfigBase.Open(\"{FileName}\", {AutoDeleteCorrupted})  FAILED:\n{MiscUtil.CleanStackTrace(ex)}", MTLogging.WARN);
-                if (AutoDeleteCorrupted)
+                if (AutoDeleteCorrupted && !(ex is IOException))
                 {
                     if (DeleteFile(FileName))
                     {
@@ -515,7 +515,7 @@ namespace PRIRONOR.Config
 
             var TransErr = false;
             int count = 0;
-            while (listReader.Depth > 0 && !TransErr)
+            while (listReader.Depth > 0 && listReader.ReadState == ReadState.Interactive)
             {
 
                 try
@@ -525,7 +525,8 @@ namespace PRIRONOR.Config
                     {
                         ObjectUtil.TryFindType(reader.Name, out type, null);
                     }
-                    if (type != null)
+                    // What is left of an item that failed (its end tag or inner nodes) is skipped below
+                    if (type != null && listReader.NodeType == XmlNodeType.Element)
                     {
                         base.Add((TValue)Serializer.GetXmlSerializerFor(type).Deserialize(listReader));
                     }

@@ -103,6 +103,27 @@ namespace PRIRONOR.Tests.Config
             Assert.Equal(new[] { "TestWindow:7:True", "TestWindow:0:True" }, created);
         }
 
+        [Fact]
+        public void Config_OneListItemUnreadable_KeepsTheOtherItemsAndTheFile()
+        {
+            var cfg = MTConfigBase.Open<TestConfig>(FileName, null, new ReaderWriterLockSlim());
+            cfg.SaveFormat = MTConfigBase.EncodingFormat.XML;
+            cfg.Name = "alerts";
+            cfg.Items.Add("a").Value = "one";
+            cfg.Items.Add("b").Value = "two";
+            cfg.Items.Add("c").Value = "three";
+            cfg.Save(null);
+            File.WriteAllText(FileName, File.ReadAllText(FileName).Replace("<NodeID>b</NodeID>", "<NodeID>b</NodeID><LastUsed>yesterday</LastUsed>"));   // item b no longer reads
+            MTConfigBase.HasErrors = false;
+
+            var back = MTConfigBase.Open<TestConfig>(FileName, null, new ReaderWriterLockSlim(), IsConfigFile: true);
+
+            Assert.Equal("alerts", back.Name);
+            Assert.Contains(back.Items, i => i.Value == "one");
+            Assert.Contains(back.Items, i => i.Value == "three");
+            Assert.True(File.Exists(FileName));
+        }
+
         [Theory]
         [InlineData(null)]                      // missing file
         [InlineData("<TestConfig><Name>x</Na")] // damaged file

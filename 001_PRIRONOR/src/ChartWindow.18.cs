@@ -585,16 +585,10 @@ namespace PRIRONOR
                 try
                 {
                 if (IsClosed || IsDisposed)
-                {
-                    InRecalcAndShowCompare = false;
                     return;
-                }
 
                 if (ChartData == null || _recalcLastChartDataInstance != ChartData.InstanceID)
-                {
-                    InRecalcAndShowCompare = false;
                     return;
-                }
 
                 List<ChartIndicator> comparesymbols = new List<ChartIndicator>();
                 foreach (ChartIndicator chartind in Charts[0].Indicators)
@@ -608,7 +602,6 @@ namespace PRIRONOR
                     if (!RecalcAndShowAllPaintbars(true))
                         LoadAndSetupCharts(false);
                 }
-                InRecalcAndShowCompare = false;
                 }
                 finally
                 {

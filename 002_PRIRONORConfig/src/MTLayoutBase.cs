@@ -259,7 +259,7 @@ namespace PRIRONOR.Config
                     symStr = NodeID.SubstringAfter("/").SubstringBefore("/");
 
                 string partsStr = null;
-                if (symStr.Contains("|"))
+                if (symStr != null && symStr.Contains("|"))
                 {
                     partsStr = symStr.SubstringAfter("|");
                     symStr = symStr.SubstringBefore("|");

@@ -455,12 +455,12 @@ namespace PRIRONOR.Charting
         protected override void DoCalcAndPlaceValue(double xCoord, ChartCandle candle, double interval,
             bool onCandle, bool FullRecalc)
         {
-            // A prevClose of 0 means no bar has been seen yet, so both averages are seeded with
-            // the close itself. A real close of exactly 0 would also reseed them.
+            // A prevClose of 0 means no bar has been seen yet, so both averages start at 0. A
+            // real close of exactly 0 would also reseed them.
             if (CurrentState.prevClose == 0)
             {
-                CurrentState.lastEMAUp = candle.Close;
-                CurrentState.lastEMADown = candle.Close;
+                CurrentState.lastEMAUp = 0;
+                CurrentState.lastEMADown = 0;
             }
             else
             {
@@ -497,10 +497,10 @@ namespace PRIRONOR.Charting
             CurrentState.prevClose = candle.Close;
 
             double rsi = 100;
-            // When the down average is 0, rs is forced to 1, which gives an RSI of 50 rather than
-            // dividing by zero.
+            // When the down average is 0, the RSI is 100, or 50 when the up average is 0 too,
+            // rather than dividing by zero.
             double rs = CurrentState.lastEMADown == 0 ? 1 : CurrentState.lastEMAUp / CurrentState.lastEMADown;
-            rsi = 100 * rs / (1 + rs);
+            rsi = (CurrentState.lastEMADown == 0 && CurrentState.lastEMAUp > 0) ? 100 : 100 * rs / (1 + rs);
 
             // Rescales RSI from 0..100 to roughly −5..+5 before smoothing. Example: an RSI of 70
             // gives 2.

@@ -534,7 +534,7 @@ namespace PRIRONOR.Charting
             // A null trend fails this guard, so this pattern always needs a confirmed downtrend.
             if (IsTrend(Ago + 2, TrendLength + 2) != -1)
                 return false;
-            else if (IsBearCandle(Ago + 3) && IsBearCandle(Ago + 2) && IsBearCandle(Ago + 1) && IsBearCandle(Ago) && IsMarubozu(Ago + 3, wickSize) && IsMarubozu(Ago + 2, wickSize) && IsMarubozu(Ago, wickSize) && TopWick(Ago + 1) > RangeAveragePeriod * LongWickPercent && ParentHigh(Ago + 2) > ParentClose(Ago + 1) && ParentOpen(Ago) > ParentHigh(Ago + 1) && ParentClose(Ago) < ParentLow(Ago + 1)) return true; else return false;
+            else if (IsBearCandle(Ago + 3) && IsBearCandle(Ago + 2) && IsBearCandle(Ago + 1) && IsBearCandle(Ago) && IsMarubozu(Ago + 3, wickSize) && IsMarubozu(Ago + 2, wickSize) && IsMarubozu(Ago, wickSize) && TopWick(Ago + 1) > CandleBody(Ago + 1) * LongWickPercent / 100.0 && ParentHigh(Ago + 2) > ParentClose(Ago + 1) && ParentOpen(Ago) > ParentHigh(Ago + 1) && ParentClose(Ago) < ParentLow(Ago + 1)) return true; else return false;
         }
 
         /// <summary>
@@ -805,8 +805,8 @@ namespace PRIRONOR.Charting
             double lO2 = ParentOpen(Ago + 1);
 
             // The last open must fall between the second candle's close and open. Its close must
-            // be above the second open and its open below the first close.
-            if (IsBearCandle(Ago + 2) && IsBearCandle(Ago + 1) && IsGapDown(Ago + 1) && IsBullCandle(Ago) && (ParentOpen(Ago) > ParentClose(Ago + 1)) && (ParentOpen(Ago) < ParentOpen(Ago + 1)) && (ParentClose(Ago) > lO2) && (ParentOpen(Ago) < hC3))
+            // be above the second open and below the first close.
+            if (IsBearCandle(Ago + 2) && IsBearCandle(Ago + 1) && IsGapDown(Ago + 1) && IsBullCandle(Ago) && (ParentOpen(Ago) > ParentClose(Ago + 1)) && (ParentOpen(Ago) < ParentOpen(Ago + 1)) && (ParentClose(Ago) > lO2) && (ParentClose(Ago) < hC3))
                 return true;
             else
                 return false;
@@ -1110,8 +1110,8 @@ namespace PRIRONOR.Charting
             double smallDiff = d10 * SmallDiff / 100;
 
             // The close must be at least the previous close and also at most the previous close
-            // minus smallDiff. Both hold together only when smallDiff is zero or negative.
-            if (IsBearCandle(Ago + 1) && CandleBody(Ago + 1) > d10 && IsBullCandle(Ago) && ParentOpen(Ago) < ParentLow(Ago + 1) && ParentClose(Ago) >= ParentClose(Ago + 1) && ParentClose(Ago) <= ParentClose(Ago + 1) - smallDiff) return true; else return false;
+            // plus smallDiff. So the close may sit just above the previous close.
+            if (IsBearCandle(Ago + 1) && CandleBody(Ago + 1) > d10 && IsBullCandle(Ago) && ParentOpen(Ago) < ParentLow(Ago + 1) && ParentClose(Ago) >= ParentClose(Ago + 1) && ParentClose(Ago) <= ParentClose(Ago + 1) + smallDiff) return true; else return false;
         }
 
         /// <summary>
@@ -1159,8 +1159,8 @@ namespace PRIRONOR.Charting
             Bullish = true, Reversal = true)]
         public bool MatchingLow(int Ago = 0, int RangeAveragePeriod = 10, int SmallWickPercent = 10, int TrendLength = 2, double SmallDiff = 5.0)
         {
-            // Needs a confirmed uptrend, the same guard as MatchingHigh.
-            if (IsTrend(Ago + 1, TrendLength + 1) != 1)
+            // Needs a confirmed downtrend, the mirror of the MatchingHigh guard.
+            if (IsTrend(Ago + 1, TrendLength + 1) != -1)
                 return false;
 
             double d10 = AverageCandleBody(RangeAveragePeriod);
@@ -1560,8 +1560,8 @@ namespace PRIRONOR.Charting
         public bool LadderTop(int Ago = 0, int RangeAveragePeriod = 10, double ShortPercent = 25.0, double LongWickRangePercent = 50.0,
             int TrendLength = 2)
         {
-            // Same downtrend requirement as LadderBottom.
-            if (IsTrend(Ago + 2, TrendLength + 3) != -1) return false;
+            // Mirror of LadderBottom: this one needs an uptrend.
+            if (IsTrend(Ago + 2, TrendLength + 3) != 1) return false;
             double d10 = AverageCandleBody(RangeAveragePeriod);
 
             double shortSize = d10 * ShortPercent / 100.0;
@@ -1732,7 +1732,7 @@ namespace PRIRONOR.Charting
         public bool LowPriceGappingPlay(int Ago = 0, int RangeAveragePeriod = 10, double ShortPercent = 30.0, double SmallWickPercent = 5.0, int TrendLength = 2)
         {
             // -- Preenche variaveis
-            if (IsTrend(Ago + 4, TrendLength + 1) != 1)
+            if (IsTrend(Ago + 4, TrendLength + 1) != -1)
                 return false;
 
             double d10 = AverageCandleBody(RangeAveragePeriod);
@@ -2003,7 +2003,7 @@ namespace PRIRONOR.Charting
             double closeBar4 = ParentClose(Ago + 4);
 
             // IsTrend(Ago + 1, 2) makes the closes of the three small candles fall.
-            if (IsBearCandle(Ago + 4) && CandleBody(Ago + 4) > d10 && CandleBody(Ago + 3) <= shortSize && CandleBody(Ago + 2) <= shortSize && CandleBody(Ago + 1) <= shortSize && IsBullCandle(Ago) && CandleBody(Ago) > d10 && IsTrend(Ago + 1, 2) == -1 && ParentClose(Ago + 3) < ParentHigh(Ago + 4) && ParentClose(Ago + 1) > ParentLow(Ago + 4))
+            if (IsBullCandle(Ago + 4) && CandleBody(Ago + 4) > d10 && CandleBody(Ago + 3) <= shortSize && CandleBody(Ago + 2) <= shortSize && CandleBody(Ago + 1) <= shortSize && IsBullCandle(Ago) && CandleBody(Ago) > d10 && IsTrend(Ago + 1, 2) == -1 && ParentClose(Ago + 3) < ParentHigh(Ago + 4) && ParentClose(Ago + 1) > ParentLow(Ago + 4))
                 return true;
             else
                 return false;
@@ -2036,7 +2036,7 @@ namespace PRIRONOR.Charting
 
             if (trend == 1 || trend == null)
             {
-                if (IsBearCandle(Ago + 1) && (CandleBody(Ago + 1) > d10) && IsBullCandle(Ago) && (CandleBody(Ago) > d10) && (Math.Abs(ParentOpen(Ago) - ParentOpen(Ago + 1)) < smallDiff) && TopWick(Ago) < smallDiff) return -1;
+                if (IsBearCandle(Ago + 1) && (CandleBody(Ago + 1) > d10) && IsBullCandle(Ago) && (CandleBody(Ago) > d10) && (Math.Abs(ParentOpen(Ago) - ParentOpen(Ago + 1)) < smallDiff) && TopWick(Ago) < smallDiff) return 1;
             }
 
             if (trend == -1 || trend == null)
@@ -2105,7 +2105,7 @@ namespace PRIRONOR.Charting
             if (trend == -1 || trend == null)
             {
                 if (IsBearCandle(Ago + 2) && IsBullCandle(Ago + 1) && IsBullCandle(Ago) && IsGapDown(Ago + 1) && (Math.Abs(CandleBody(Ago) - CandleBody(Ago + 1)) * 100.0 / (CandleBody(Ago) + 0.0000001) < SameSizePercent) && Math.Abs(ParentOpen(Ago) - ParentOpen(Ago + 1)) < nearSize)
-                    return 1;
+                    return -1;
             }
             return 0;
         }
@@ -2214,7 +2214,7 @@ namespace PRIRONOR.Charting
 
             // The middle candle opens above the first close, and the outer closes match within
             // nearSize.
-            if (IsBearCandle(Ago + 2) && IsBullCandle(Ago + 1) && (ParentOpen(Ago + 1) > ParentClose(Ago + 2) && IsBearCandle(Ago) && (Math.Abs(ParentClose(Ago + 1) - ParentClose(Ago)) < nearSize))) return true; else return false;
+            if (IsBearCandle(Ago + 2) && IsBullCandle(Ago + 1) && (ParentOpen(Ago + 1) > ParentClose(Ago + 2) && IsBearCandle(Ago) && (Math.Abs(ParentClose(Ago + 2) - ParentClose(Ago)) < nearSize))) return true; else return false;
         }
 
         /// <summary>
@@ -2428,9 +2428,9 @@ namespace PRIRONOR.Charting
             double wickSize = d10 * ShortWickPercent / 100.0;
             double shortSize = d10 * ShortPercent / 100.0;
 
-            // LongWickPercent is used as a plain factor here. With 150, the lower wick must exceed
-            // 150 times the body. The final checks read bar Ago - 1.
-            if (IsBearCandle(Ago + 2) && (CandleBody(Ago + 2) > d10) && (TopWick(Ago + 2) < wickSize) && (BottomWick(Ago + 2) > CandleBody(Ago + 2) * LongWickPercent) && IsBearCandle(Ago + 1) && (CandleBody(Ago + 1) < CandleBody(Ago + 2)) && (ParentLow(Ago + 1) > ParentLow(Ago + 2)) && IsBearCandle(Ago) && (CandleBody(Ago) < shortSize) && IsMarubozu(Ago, wickSize) && (ParentClose(Ago) > ParentLow(Ago - 1)) && (ParentClose(Ago) < ParentHigh(Ago - 1))) return true; else return false;
+            // LongWickPercent is a percent of the body. With 150, the lower wick must exceed
+            // 1.5 times the body. The final checks read bar Ago + 1.
+            if (IsBearCandle(Ago + 2) && (CandleBody(Ago + 2) > d10) && (TopWick(Ago + 2) < wickSize) && (BottomWick(Ago + 2) > CandleBody(Ago + 2) * LongWickPercent / 100.0) && IsBearCandle(Ago + 1) && (CandleBody(Ago + 1) < CandleBody(Ago + 2)) && (ParentLow(Ago + 1) > ParentLow(Ago + 2)) && IsBearCandle(Ago) && (CandleBody(Ago) < shortSize) && IsMarubozu(Ago, wickSize) && (ParentClose(Ago) > ParentLow(Ago + 1)) && (ParentClose(Ago) < ParentHigh(Ago + 1))) return true; else return false;
         }
 
         /// <summary>
@@ -2685,7 +2685,7 @@ namespace PRIRONOR.Charting
             double lC3 = ParentClose(Ago + 2);
             double hO2 = ParentOpen(Ago + 1);
             // The last candle opens inside the second body and closes inside the first body.
-            if (IsBullCandle(Ago + 2) && CandleBody(Ago + 2) > d10 && IsBullCandle(Ago + 1) && CandleBody(Ago + 1) > d10 && IsGapUp(Ago + 1) && IsBearCandle(Ago) && ParentClose(Ago) > ParentClose(Ago + 2) && ParentOpen(Ago) < ParentOpen(Ago + 1)) return true; else return false;
+            if (IsBullCandle(Ago + 2) && CandleBody(Ago + 2) > d10 && IsBullCandle(Ago + 1) && CandleBody(Ago + 1) > d10 && IsGapUp(Ago + 1) && IsBearCandle(Ago) && ParentClose(Ago) < ParentClose(Ago + 2) && ParentOpen(Ago) > ParentOpen(Ago + 1)) return true; else return false;
         }
 
         /// <summary>

@@ -663,7 +663,7 @@ namespace PRIRONOR.Charting
                         continue; // not close horizontally
                     }
 
-                    if (y > Math.Max(l.y1, l.y2) || y < Math.Min(l.y1, l.y2))
+                    if (y > Math.Max(l.y1, l.y2) + 9 || y < Math.Min(l.y1, l.y2) - 9)
                     {
                         continue;
                     }

@@ -670,7 +670,7 @@ namespace PRIRONOR.Charting
     {
       // The dialog opens on the current color and shares the custom-color slots with other
       // pickers.
-      System.Drawing.Color curColor = SelectedColor.GetColor(ColorSetID);
+      System.Drawing.Color curColor = SelectedColor != null ? SelectedColor.GetColor(ColorSetID) : System.Drawing.Color.Empty;
       using (var dlg = new System.Windows.Forms.ColorDialog())
       {
         dlg.AllowFullOpen = true;

@@ -133,6 +133,7 @@ namespace PRIRONOR.Charting
                             return;
 
                         Type pbType = null;
+                        lastPBID = pbName;
 
                         PaintbarFileHeader pbDef = Indicator.AvailablePaintbars[pbName];
                         // A paint bar with errors is still loaded when its error text is blank;

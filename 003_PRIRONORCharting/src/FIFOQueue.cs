@@ -195,7 +195,7 @@ namespace PRIRONOR.Charting
 				LastRangeAverageRange = 0;
 
 
-				if (index == 0)
+				if (index == count - 1)
 					lastVal = value;
 
 				int i = tail + index;
@@ -405,6 +405,7 @@ namespace PRIRONOR.Charting
 
 			// Removing the current high or low makes the cached extremes unreliable.
 			dirtyHighLow = dirtyHighLow || (oldval == low || oldval == high);
+			highat--; lowat--;
 			
 			if (++tail > capacity - 1) tail = 0;
 			count--;
@@ -425,6 +426,9 @@ namespace PRIRONOR.Charting
 			dirtyHighLow = dirtyHighLow || (oldval == low || oldval == high);
 			
 			count--;
+			lastPos = head - 1;
+			if (lastPos < 0) lastPos = capacity - 1;
+			lastVal = count == 0 ? 0 : buff[lastPos];
 		}
 
 		/// <summary>
@@ -504,7 +508,7 @@ namespace PRIRONOR.Charting
 			}
 
 		/// <summary>
-		/// Weighted by position from head, which is the slot after the newest value; the result is
+		/// Weighted by position counted back from the newest value, which has weight 1; the result is
 		/// the weighted sum over the plain sum, 0 when that sum is 0.
 		/// </summary>
 		public double COG
@@ -514,7 +518,8 @@ namespace PRIRONOR.Charting
 					if (count == 0) return 0;
 
 					double S = 0, S2 = 0;
-					int j = head;
+					int j = head - 1;
+					if (j < 0) j = capacity - 1;
 					for (int i = 0; i < count ;i++)
 					{										
 						S2 += buff[j]*(i+1);

@@ -280,14 +280,19 @@ namespace PRIRONOR.Charting {
                 // Runs the syntax check once straight away, so an invalid stored value already
                 // shows the error when the panel opens. The sender must be the control that was
                 // just registered, or no popup is found.
-                Filter_TextChanged(c, EventArgs.Empty);
+                if (l_ip.Label == "Desc. Filter")
+                  Filter_TextChanged(c, EventArgs.Empty);
               }
               editItemCount++;
             }
           }
           else if (l_ip.ParamType == IndParamTypes.RadioButtons) {
             // Each radio option becomes its own grid item. Every option shares the same (null)
-            // label.
+            // label. The arrays hold one slot per parameter, so they grow by the other options.
+            if (l_ip.ComboValues.Count > 1) {
+              Array.Resize(ref editItems, editItems.Length + l_ip.ComboValues.Count - 1);
+              Array.Resize(ref editLabels, editLabels.Length + l_ip.ComboValues.Count - 1);
+            }
             foreach (IndComboItem cmi in l_ip.ComboValues) {
               c = MakeRadioButton(l_ip, ParamValues[l_ip.ID], cmi.ID);
               c.Text = cmi.Text;
@@ -384,7 +389,7 @@ namespace PRIRONOR.Charting {
             editNumColorParams++;
             continue;
           }
-          if (editItems[i].Tag as ParVal != null && IndParamDef.IsAlertID((editItems[i].Tag as ParVal).ID)) {
+          if (!showcolordata && editItems[i].Tag as ParVal != null && IndParamDef.IsAlertID((editItems[i].Tag as ParVal).ID)) {
             editNumAlertParams++;
             continue;
           }
@@ -480,6 +485,7 @@ namespace PRIRONOR.Charting {
             List<int> colwidths = new List<int>();
             int colheight = 0;
             int cwi = 0;
+            int rowtop = int.MinValue;
             for (int i = 0; i < editItemCount; i++) {
               if (editItems[i].Tag as ParVal == null || !IndParamDef.IsColorID((editItems[i].Tag as ParVal).ID))
                 continue;
@@ -524,10 +530,11 @@ namespace PRIRONOR.Charting {
               if (IndParamDef.IsPaintbarColorID(((ParVal)editItems[i].Tag).ID) && ((ParVal)editItems[i].Tag).Disabled) {
                 break;
               }
-              if (cwi >= colwidths.Count) {
+              if (cwi >= colwidths.Count || editItems[i].Top != rowtop) {
                 x = editLeftMargin;
                 cwi = 0;
               }
+              rowtop = editItems[i].Top;
               // Second pass: each colour control is centred within the shared width of its
               // position, so the rows line up vertically.
               editItems[i].Location = new Point(x + colwidths[cwi] / 2 - editItems[i].Width / 2, editItems[i].Top);

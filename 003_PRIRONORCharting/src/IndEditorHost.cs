@@ -215,6 +215,8 @@ namespace PRIRONOR.Charting
             if ((indicator.GetType().Implements(typeof(Ind_Paintbar)) || indicator.IndicatorTypeID.Contains("Ind_Paintbar")) ||
                 indicator.IndicatorTypeID.Contains("Ind_Scan"))
             {
+                if (buttons == DialogButtons.Default && !realTime)
+                    buttons = DialogButtons.OK | DialogButtons.Cancel | DialogButtons.SetDefault | (DefaultPopupAutoClose ? DialogButtons.Default : DialogButtons.Apply);
                 buttons = buttons | DialogButtons.PaintbarEdit | DialogButtons.ShowError;
             }
 
@@ -689,14 +691,14 @@ namespace PRIRONOR.Charting
                 // Disposing the drop-down inside its own Closed handler would dispose the sender
                 // while it is still raising events, so that step is posted to run after the
                 // handler returns.
-                UIPost(code: (object a) =>
+                SyncContext.Post((object a) =>
                 {
                     tsdd.Dispose();
                     tsdd = null;
 
                     if (MTLogging.Level(100)) System.Diagnostics.Debug.WriteLine(String.Format("TOOLSTRIP - OnClosed  POST - Dispose DONE "));
 
-                });
+                }, null);
             }
             catch (Exception ex)
             {
@@ -1018,9 +1020,9 @@ namespace PRIRONOR.Charting
             Apply();
             btApply.Enabled = IsDirty;
 
-            // Each Apply click flips the drop-down's AutoClose. The AutoClose property and the
-            // button layout keep their old values.
-            if (tsdd != null) tsdd.AutoClose = !tsdd.AutoClose;
+            // Each Apply click keeps the drop-down's AutoClose in line with the AutoClose property.
+            // The AutoClose property and the button layout keep their old values.
+            if (tsdd != null) tsdd.AutoClose = AutoClose;
         }
 
         private void btCancel_Click(object sender, EventArgs e)

@@ -46,8 +46,8 @@ namespace PRIRONOR.Charting
         private const int ID_ColorWeakClimax = 100205;
         private const int ID_ColorWeakChurn = 100206;
         private const int ID_ColorLowVol = 100207;
-        private const int ID_ColorJunk1 = 100208;
-        private const int ID_ColorJunk2 = 100209;
+        private const int ID_ColorJunk1 = 100209;
+        private const int ID_ColorJunk2 = 100210;
 
         #endregion
 
@@ -145,13 +145,13 @@ namespace PRIRONOR.Charting
             iPar.Add(IndParamDef.NewColorParam(ID_ColorStrongClimaxChurn, "Strong Climax Churn", Color.DeepPink,  false));
             iPar.Add(IndParamDef.NewColorParam(ID_ColorStrongClimax, "Strong Climax", Color.Blue, false));
             iPar.Add(IndParamDef.NewColorParam(ID_ColorStrongChurn, "Strong Churn", Color.Yellow, false));
-            // Color ID 100208 is registered here as a misc param, and again at the end of the list
-            // as the MA colour/style param, so both definitions use the same key.
-            iPar.Add(IndParamDef.NewMiscParam(ID_ColorEMA, 0));
+            // The misc params break the colour rows; they take IDs of their own, so 100208 belongs
+            // to the MA colour/style param at the end of the list alone.
+            iPar.Add(IndParamDef.NewMiscParam(ID_ColorJunk1, 0));
             iPar.Add(IndParamDef.NewColorParam(ID_ColorWeakClimaxChurn, "Weak Climax Churn", Color.Magenta, false));
             iPar.Add(IndParamDef.NewColorParam(ID_ColorWeakClimax, "Weak Climax", Color.DeepSkyBlue, false));
             iPar.Add(IndParamDef.NewColorParam(ID_ColorWeakChurn, "Weak Churn", Color.DarkOrange, false));
-            iPar.Add(IndParamDef.NewMiscParam(ID_ColorEMA + 1, 0));
+            iPar.Add(IndParamDef.NewMiscParam(ID_ColorJunk2, 0));
             iPar.Add(IndParamDef.NewColorParam(ID_ColorLowVol, "Low Volume", Color.White, false));
             iPar.Add(IndParamDef.NewColorParam(ID_ColorRegular, "Regular", Color.Silver, false));
             iPar.Add(IndParamDef.NewColorStyleThicknessParam(ID_ColorEMA, "MA", new MTColor(Color.Empty), 0, DashStyle.Solid, false));
@@ -213,6 +213,7 @@ namespace PRIRONOR.Charting
 
                 // Elapsed time is capped at the bar's end (start + CandleInterval), so the
                 // projection never shrinks below the bar once the interval has passed.
+                CandleInterval = CandleSize / (double)TimeSpan.TicksPerMillisecond;
                 double now = Math.Min(MTUtil.GetUtcNowSynced().Ticks / TimeSpan.TicksPerMillisecond,
                     s.XValues[pos] - offset + CandleInterval);
 
@@ -468,13 +469,14 @@ namespace PRIRONOR.Charting
                 else
                     newc = CReg;
 
+                var firstPoint = FullRecalc && theSeries.XValues.Count == 0;
                 SetBarPoint(theSeries, xCoord, Vol, newc);
 
                 if (MAType == 0)
                 {
                     // The EMA is seeded with the first bar's volume on a full recalc. Otherwise it
                     // would ramp up from 0.
-                    if (FullRecalc && theSeries.XValues.Count == 0) CurrentState.lastEMA = Vol;
+                    if (firstPoint) CurrentState.lastEMA = Vol;
                     else 
                         CurrentState.lastEMA += EmaMult * (Vol - CurrentState.lastEMA);
                 }

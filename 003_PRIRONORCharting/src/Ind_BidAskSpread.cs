@@ -57,10 +57,10 @@ namespace PRIRONOR.Charting
             /// </summary>
             public int off; //current offset (session) - always keep it going forward in time to speed up search in future
             /// <summary>
-            /// Holds the last tick index processed in the current session. It is reset when a new
+            /// Holds the number of ticks already passed in the current session. It is reset when a new
             /// session day starts, so the leading-tick skip is measured from the session start.
             /// </summary>
-            public int ticks; //set this to the last tick processed
+            public int ticks; //count of ticks passed so far in this session
         }
 
         State CurrentState;
@@ -225,7 +225,7 @@ namespace PRIRONOR.Charting
                     if (tick.Bid == tick.Ask) continue; //skip 0 value ticks as they are considered closing ones (QUIK)
                     // Skips the first ff ticks of the session, counting across candles through
                     // CurrentState.ticks.
-                    if (i + CurrentState.ticks <= ff) continue;
+                    if (CurrentState.ticks + (i - candle.FirstCandleTick) < ff) continue;
                     if (ss > 0 && tick.QuoteTimeTicks < (SessionStart + ss)) continue;
                     if (tick.IsFilteredOrDeleted) continue;
                     if (tick.IsNonTickData) continue;
@@ -239,7 +239,7 @@ namespace PRIRONOR.Charting
                     max = Math.Max(tick.Ask - tick.Bid, max);
                 }
 
-                CurrentState.ticks = candle.LastCandleTick;
+                CurrentState.ticks += candle.LastCandleTick - candle.FirstCandleTick + 1;
             }
 
             // A candle with no usable ticks plots 0, and the EMA is still pulled toward that 0.

@@ -215,8 +215,8 @@ namespace PRIRONOR.Charting
 			//set the current RSI (RELATIVE STRENGTH INDEX)
 			if(CurrentState.prevClose == 0)
 			{
-				CurrentState.lastEMAUp = candle.Close;
-				CurrentState.lastEMADown = candle.Close;
+				CurrentState.lastEMAUp = 0;
+				CurrentState.lastEMADown = 0;
 			} //if
 			else
 			{
@@ -239,13 +239,14 @@ namespace PRIRONOR.Charting
 					CurrentState.lastEMADown += RSIEmaMult * (dblDown - CurrentState.lastEMADown);
 				} //else
 			} //else
-			// With no down average the ratio is forced to 1, giving an RSI of 50 rather than a
-			// division by zero.
+			// With no down average the ratio is forced to 1 rather than dividing by zero; the RSI
+			// is then 100, or 50 when there is no up average either.
 			dblLastRS = CurrentState.lastEMADown == 0 ? 1 : CurrentState.lastEMAUp / CurrentState.lastEMADown;
-			CurrentRSI = (100 * dblLastRS) / (1 + dblLastRS);
+			CurrentRSI = CurrentState.lastEMADown == 0 && CurrentState.lastEMAUp > 0 ? 100 : (100 * dblLastRS) / (1 + dblLastRS);
 
 
 			//RSI STREAK
+			int prevStreak = CurrentState.Streak;
 			if(candle.Close > CurrentState.prevClose)
 			{
 				if(CurrentState.Streak > 0) CurrentState.Streak++;
@@ -259,19 +260,19 @@ namespace PRIRONOR.Charting
 			}
 			else CurrentState.Streak = 0;
 
-			// This block updates the streak averages from the price change, not from the Streak
-			// count computed just above.
+			// This block updates the streak averages from the change in the Streak count
+			// computed just above.
 			if(CurrentState.prevClose == 0)
 			{
-				CurrentState.lastEMAUp = candle.Close;
-				CurrentState.lastEMADown = candle.Close;
+				CurrentState.lastStreakEMAUp = 0;
+				CurrentState.lastStreakEMADown = 0;
 			} //if
 			else
 			{
-				double dblUp = candle.Close - CurrentState.prevClose;
-				double dblDown = CurrentState.prevClose - candle.Close;
-				if(candle.Close > CurrentState.prevClose){dblDown = 0;}
-				else if(candle.Close < CurrentState.prevClose){dblUp = 0;}
+				double dblUp = CurrentState.Streak - prevStreak;
+				double dblDown = prevStreak - CurrentState.Streak;
+				if(CurrentState.Streak > prevStreak){dblDown = 0;}
+				else if(CurrentState.Streak < prevStreak){dblUp = 0;}
 				else {dblUp = 0; dblDown = 0;}
 
 				if(wilders)
@@ -287,7 +288,7 @@ namespace PRIRONOR.Charting
 
 			} //else
 			dblLastRS = CurrentState.lastStreakEMADown == 0 ? 1 : CurrentState.lastStreakEMAUp / CurrentState.lastStreakEMADown;
-			CurrentStreakRSI = (100 * dblLastRS) / (1 + dblLastRS);
+			CurrentStreakRSI = CurrentState.lastStreakEMADown == 0 && CurrentState.lastStreakEMAUp > 0 ? 100 : (100 * dblLastRS) / (1 + dblLastRS);
 
 
 			//Percent RANK

@@ -108,12 +108,13 @@ namespace PRIRONOR.Charting
 		private int basedOn;
 
 		/// <summary>
-		/// Only the first stage is reset. Both stages are reseeded from the first bar on a full
+		/// Both stages are reset. Both stages are reseeded from the first bar on a full
 		/// recalculation into an empty series.
 		/// </summary>
 		public override void ClearState()
 		{
 			CurrentState.lastEMA = 0;
+			CurrentState.lastEMA1 = 0;
 		}
 
 		protected override void RestoreState()

@@ -264,6 +264,8 @@ namespace PRIRONOR.Charting
 					if (CurrentState.OffNum < PassedOffsets.Length && PassedOffsets[CurrentState.OffNum].StartDay)
 					{
 						CurrentState.PrevVol = 0;
+						CurrentState.PrevHigh = Double.MinValue;
+						CurrentState.PrevLow = Double.MaxValue;
 						Buffer.Clear();
 					}
 					// Every session boundary clears the previous quote, so the first trade of a

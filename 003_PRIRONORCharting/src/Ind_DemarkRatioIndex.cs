@@ -102,9 +102,9 @@ namespace PRIRONOR.Charting
             // The combo item value picks the slot in both tables, so "None" (0) gives levels 0/0
             // and item 2 ("10/90") reads 90 and 10; slot 1 is never chosen by the combo items
             // shown.
-            int[] PossibleLevels = new int[] { 0, 90, 80, 75, 70, 60 };
+            int[] PossibleLevels = new int[] { 0, 0, 90, 80, 75, 70, 60 };
             HighLevel = PossibleLevels[ParamValues[ID_Levels].IntValue];
-            int[] PossibleLevels2 = new int[] { 0, 10, 20, 25, 30, 40 };
+            int[] PossibleLevels2 = new int[] { 0, 0, 10, 20, 25, 30, 40 };
             LowLevel = PossibleLevels2[ParamValues[ID_Levels].IntValue];
 
             Upper = (HighLow)PassedSeries[0];

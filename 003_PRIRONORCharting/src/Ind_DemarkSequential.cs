@@ -380,7 +380,7 @@ namespace PRIRONOR.Charting
 						}
 						// candlenum - 8 is the first bar of this 9-bar setup, so the countdown is
 						// rebuilt over the setup bars.
-						RunBuyCountdown(candle.candlenum - 8, candle.candlenum);
+						RunBuyCountdown(candle.candlenum - 8, candle.candlenum - 1);
 					}
 
 				}
@@ -403,7 +403,7 @@ namespace PRIRONOR.Charting
 				bc4 = this.BufferHigh[3];
 				double bc2 = this.BufferHigh[2];
 				double bc3 = this.BufferHigh[1];
-				double src = Math.Min(bc1, bc4);
+				double src = Math.Max(bc1, bc4);
 				bool noQ = (src > bc3 && src > bc2);
 				if (noQ) {
 					// add a Q
@@ -437,7 +437,7 @@ namespace PRIRONOR.Charting
 							SetXClipPoint = SellCount[SellCount.Count - 1].xcoord;
 							SellCount.RemoveAt(SellCount.Count - 1);
 						}
-						RunSellCountdown(candle.candlenum - 9, candle.candlenum);
+						RunSellCountdown(candle.candlenum - 8, candle.candlenum - 1);
 					}
 
 				} else {
@@ -449,7 +449,7 @@ namespace PRIRONOR.Charting
 
 					// this replaces the version below (which cant be removed as the paterns below need to be figured first
 					if (this.DoCombo) // setup 9 then, if price is right, do a count 1
-						RunSellCountdown(candle.candlenum - 9, candle.candlenum);
+						RunSellCountdown(candle.candlenum - 8, candle.candlenum);
 				}
 			}
 

@@ -196,12 +196,12 @@ namespace PRIRONOR.Charting
 
         protected override void DoCalcAndPlaceValue(double xCoord, ChartCandle candle, double interval, bool onCandle, bool FullRecalc)
         {
-            // prevClose 0 marks the first bar after ClearState. The up/down averages are seeded
-            // with the close, and both smoothing stages with the neutral 50.
+            // prevClose 0 marks the first bar after ClearState. The up/down averages start at 0,
+            // and both smoothing stages at the neutral 50.
             if (CurrentState.prevClose == 0)
             {
-                CurrentState.lastEMAUp = candle.Close;
-                CurrentState.lastEMADown = candle.Close;
+                CurrentState.lastEMAUp = 0;
+                CurrentState.lastEMADown = 0;
                 CurrentState.lastEMAN1 = 50;
                 CurrentState.lastEMAN2 = 50;
             }
@@ -261,10 +261,11 @@ namespace PRIRONOR.Charting
             CurrentState.prevClose = candle.Close;
 
             double res = 100;
-            // When the average loss is 0, Div is forced to 1, so res comes out as 50 instead of
-            // 100. Example: up 2, down 1 gives Div 2 and res 66.67.
+            // When the average loss is 0, Div is forced to 1 to avoid dividing by zero and res
+            // stays at 100 (50 when there are no gains either). Example: up 2, down 1 gives Div 2
+            // and res 66.67.
             double Div = (CurrentState.lastEMADown == 0 ? 1 : CurrentState.lastEMAUp / CurrentState.lastEMADown);
-            res = 100.0 * Div / (1.0 + Div);
+            res = (CurrentState.lastEMADown == 0 && CurrentState.lastEMAUp > 0 ? 100 : 100.0 * Div / (1.0 + Div));
 
             // Two chained EMAs (N1, then N2) smooth the RSI; the histogram is the double-smoothed
             // value minus its signal-period simple average.

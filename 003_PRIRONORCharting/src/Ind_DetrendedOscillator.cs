@@ -116,9 +116,9 @@ namespace PRIRONOR.Charting
         {
             this.CurrentState.PrevSig = 0.0; 
 
-            // Queue length for the lag, computed with integer division. Example: period 5 gives
-            // 5/2+1 = 3.
-            int hp = (period / 2) + 1;
+            // Queue length for the lag, computed with integer division. The oldest slot is
+            // period/2+1 bars back. Example: period 5 gives 5/2+2 = 4.
+            int hp = (period / 2) + 2;
 
             // The live and saved queues must share the same capacities, because SaveState and
             // RestoreState copy one into the other.
@@ -162,10 +162,10 @@ namespace PRIRONOR.Charting
             // queue.
             this.BuffAve.Add(this.BuffVal.Average);
 
-            // The SMA is read from the oldest slot of BuffAve, which holds up to period/2+1
-            // averages, so the value is compared with the average from that many bars back.
-            // Example: period 14 gives hp 8, so once full the price is compared with the SMA from
-            // 7 bars earlier.
+            // The SMA is read from the oldest slot of BuffAve, which holds up to period/2+2
+            // averages, so the value is compared with the average from period/2+1 bars back.
+            // Example: period 14 gives hp 9, so once full the price is compared with the SMA from
+            // 8 bars earlier.
             double dPrice = value - this.BuffAve.First;
 
             // The signal EMA is seeded with the first oscillator value rather than zero, so the

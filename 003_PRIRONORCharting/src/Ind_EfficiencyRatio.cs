@@ -115,12 +115,13 @@ namespace PRIRONOR.Charting
         public override void ClearState()
         {
             this.CurrentState.PrevVal = 0.0;
-            // All four queues hold period entries. Saved and live queues share sizes so CopyTo can
+            // The change queues hold period entries and the value queues hold period + 1, so the
+            // net move spans the same changes that are summed. Saved and live queues share sizes so CopyTo can
             // move state between them.
             this.AbsBuff = new FIFOQueue(period);
             this.SavedAbsBuff = new FIFOQueue(period);
-            this.ValBuff = new FIFOQueue(period);
-            this.SavedValBuff = new FIFOQueue(period);
+            this.ValBuff = new FIFOQueue(period + 1);
+            this.SavedValBuff = new FIFOQueue(period + 1);
         }
 
         protected override void RestoreState()

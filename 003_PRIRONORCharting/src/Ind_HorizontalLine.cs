@@ -475,10 +475,9 @@ namespace PRIRONOR.Charting
 				case HLINEValue.Last:
 				case HLINEValue.Bid:
 				case HLINEValue.Ask:
-					// Bid and Ask use lines[0] too, so they only work when lines holds a first
-					// slot.
-					double yy = lines[0].y;
-					if (ParamValues[100002].IntValue != 0)
+					// The newest slot holds the live level; for Last it is the single line.
+					double yy = lines[numdays - 1].y;
+					if (ParamValues[100002].IntValue != 0 && yy > -1e10 && yy < 1e10)
 					{
 						min = Math.Min(min, yy);
 						max = Math.Max(max, yy);
@@ -607,8 +606,8 @@ namespace PRIRONOR.Charting
 						if (RegSession)
 						{
 							// The symbol's PrevClose replaces the computed reg-session close only
-							// for the newest day, and only when it is nonzero and the option is
-							// set.
+							// for the newest day, and only when it is nonzero and the computed-value
+							// option is off.
 							if (UsePrevClose && PassedSym != null && PassedSym.PrevClose != 0 && day == PassedOffsets.Length - 1)
 								pline.y = PassedSym.PrevClose;
 							else
@@ -769,7 +768,7 @@ namespace PRIRONOR.Charting
 			{
 				CandleInterval = interval;
 				RegSession = ParamValues[ID_RegSession].IntValue != 0;
-				UsePrevClose = ParamValues[ID_PrevCloseComputed].IntValue != 0;
+				UsePrevClose = ParamValues[ID_PrevCloseComputed].IntValue == 0;
 				bool ShowOnlyLast = ParamValues[ID_ShowLastDayOnly].IntValue != 0;
 				if (FullRecalc)
 				{

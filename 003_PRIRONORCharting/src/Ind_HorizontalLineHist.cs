@@ -391,7 +391,7 @@ namespace PRIRONOR.Charting
 
             lock (CacheLock)
             {
-                if (CacheXCoord == XCoord && CachedIndex == AddIndex && CachedResult != null && CachedResult.Length > 0 && CachedDay >-1)
+                if (CacheXCoord == XCoord && CachedIndex == AddIndex && CachedResult != null && CachedResult.Length > 0 && CachedDay >-1 && lines != null && CachedDay < lines.Length)
                 {
                     // A cache hit returns the cached result with its value refreshed from the
                     // current line, because the level may have changed since caching. CachedDay is
@@ -588,6 +588,7 @@ namespace PRIRONOR.Charting
                                 // instead runs from the day after the previous month's third
                                 // Friday up to the day after this one.
                                 startday = firstfriday.AddDays(1).Ticks / (10000000l * 60 * 60 * 24);
+                                curdate = DateTimeHelper.FindDay(firstfriday.AddMonths(1), DayOfWeek.Friday, 3).AddDays(1);
                             }
                             else
                             {
@@ -607,10 +608,9 @@ namespace PRIRONOR.Charting
                             break;
                         case PeriodValue.Weekly:
                             // Steps back to the configured week-start day on or before the quote's
-                            // date. The AddDays(-1) is there because FindLastDay seems to search
-                            // strictly before its argument. The period end is 7 days after the
-                            // start.
-                            startday = DateTimeHelper.FindLastDay(curdate.AddDays(-1), StartOfWeekFromSettings).Ticks / (10000000l * 60 * 60 * 24);
+                            // date, so a quote on that day opens its own week. The period end is 7
+                            // days after the start.
+                            startday = DateTimeHelper.FindLastDay(curdate, StartOfWeekFromSettings).Ticks / (10000000l * 60 * 60 * 24);
                             curdate = new DateTime(startday * (24 * 3600 * 10000000l)).AddDays(7);
                             break;
                         case PeriodValue.Yearly:

@@ -89,8 +89,8 @@ namespace PRIRONOR.Charting
 		{
 			CurrentState = new State();
 			Price = new StateFIFOQueue(50);
-			Value3 = new StateFIFOQueue(6);
-			DeltaPhase = new StateFIFOQueue(40);
+			Value3 = new StateFIFOQueue(7);
+			DeltaPhase = new StateFIFOQueue(41);
 			InPhase = new StateFIFOQueue(5);
 			Quadrature = new StateFIFOQueue(3);
 		}

@@ -32,7 +32,7 @@ namespace PRIRONOR.Charting
 		/// price once it moves far enough away.
 		/// </summary>
 		TimePeriodQueue Queue = new TimePeriodQueue(300, TimePeriodType.seconds, 0);
-        int lastTickAdded = 0;
+        int lastTickAdded = -1;
         public long PrevTimestamp = 0;
         public double PrevXCoord = 0;
         Steema.TeeChart.Styles.FastLine UpSeries;
@@ -148,8 +148,13 @@ namespace PRIRONOR.Charting
 		public override void ClearState()
 		{
 			Queue.Clear();
-            lastTickAdded = 0;
+            lastTickAdded = -1;
             OffNum = 0;
+			ReferencePrice = 0;
+			PrevClose = -1;
+			LastValidTick = default;
+			LastRatchet = 0;
+			LastUpdate30SecInc = 0;
 			PrevXCoord = 0;	
 			PrevTimestamp = 0;
 			RefTime = 0;
@@ -244,7 +249,7 @@ namespace PRIRONOR.Charting
 				// position.
 				if (lastTickAdded >= VTicks.Count)
 					lastTickAdded = VTicks.Count - 1;
-				LastDebug = VTicks[lastTickAdded];
+				LastDebug = VTicks[Math.Max(lastTickAdded, 0)];
 				double QueueAverageFirst = 0.0;
 				long LFirst = 0;
 

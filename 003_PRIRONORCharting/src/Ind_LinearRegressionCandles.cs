@@ -529,6 +529,7 @@ namespace PRIRONOR.Charting
             MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log,
               null, null, ex, $"LOOP ERROR LRC: {ex.Message} | index={i}, dots.Count={LRCandles.Count}, BeforeLoop={BeforeLoop}");
             MTError.AddError(err);
+            i++;
           }
         }
 

@@ -508,16 +508,16 @@ namespace PRIRONOR.Charting
                 SeriesForShow[2] = null;
             }
 
-            // Legend slot 0 reads series 2 (signal) and slot 1 reads series 3 (main), matching the
+            // Legend slot 0 reads series 3 (main) and slot 1 reads series 2 (signal), matching the
             // value order in the header.
-            ValueToShow[0] = (series.Count > 2 && series[2].Count > 0) ? series[2].YValues[series[2].Count - 1] : 0.0;
+            ValueToShow[0] = (series.Count > 3 && series[3].Count > 0) ? series[3].YValues[series[3].Count - 1] : 0.0;
             // With PosNegColor the legend colors follow the sign of the value; otherwise each slot
             // uses its line's color parameter.
-            ColorForValueToShow[0] = PosNegColor ? (ValueToShow[0] >= 0 ? ID_ColorPositive : ID_ColorNegative) : ID_ColorThickSignal;
-            SeriesForShow[0] = series[2];
-            ValueToShow[1] = (series.Count > 3 && series[3].Count > 0) ? series[3].YValues[series[3].Count - 1] : 0.0;
-            ColorForValueToShow[1] = PosNegColor ? (ValueToShow[1] >= 0 ? ID_ColorPositive : ID_ColorNegative) : ID_ColorThickMain;
-            SeriesForShow[1] = series[3];
+            ColorForValueToShow[0] = PosNegColor ? (ValueToShow[0] >= 0 ? ID_ColorPositive : ID_ColorNegative) : ID_ColorThickMain;
+            SeriesForShow[0] = series[3];
+            ValueToShow[1] = (series.Count > 2 && series[2].Count > 0) ? series[2].YValues[series[2].Count - 1] : 0.0;
+            ColorForValueToShow[1] = PosNegColor ? (ValueToShow[1] >= 0 ? ID_ColorPositive : ID_ColorNegative) : ID_ColorThickSignal;
+            SeriesForShow[1] = series[2];
         }
         #endregion
 

@@ -321,8 +321,8 @@ namespace PRIRONOR.Charting
 
             double macd = ema1 - ema2;
 
-            // In SMA mode, the buffer average set here is then smoothed again by the EMA step
-            // below, which runs for every type except ZLMA.
+            // In SMA mode, the buffer average set here is the signal; the EMA step below is
+            // skipped.
             if (UseSMA == (int)MAType.SMA)
             {
                 Buffer3.Add(macd);
@@ -334,9 +334,9 @@ namespace PRIRONOR.Charting
                     CurrentState.lastSig = Buffer3.Average;
             }
 
-            // Both EMA and SMA reach this step; at the first point the signal starts equal to
+            // Only EMA reaches this step; at the first point the signal starts equal to
             // macd, which gives a histogram of 0.
-            if (UseSMA != (int)MAType.ZLMA)
+            else if (UseSMA != (int)MAType.ZLMA)
             {
                 if (FullRecalc &&
                     BandLine.XValues.Count == 0 && Bars.XValues.Count == 0)

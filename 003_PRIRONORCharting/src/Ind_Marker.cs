@@ -276,7 +276,8 @@ namespace PRIRONOR.Charting
 					if (FullRecalc)
 					{
 						CacheXCoord = -1;
-						lines = null;
+						if (lines == null)
+							lines = new Ind_Marker.HLine[24][];
 						lastDayStart = 0;
 						totalNumDays = 0;
 						for (i = 0; i < this.PassedOffsets.Length; i ++)
@@ -299,7 +300,7 @@ namespace PRIRONOR.Charting
 
 					SetXClipPoint = 0;
 
-					for (i = lastDayStart; i < this.PassedOffsets.Length && daynum < lines.Length; i ++)
+					for (i = lastDayStart; i < this.PassedOffsets.Length && daynum < lines[d].Length; i ++)
 					{
 						if (PassedOffsets[i].StartDay)
 						{

@@ -306,9 +306,9 @@ namespace PRIRONOR.Charting
 			if (Bars1.Colors[index] == ShortColor)
 			{
 				atv[0].value = Bars1.YValues[index];
-				atv[0].color = LongColor;
+				atv[0].color = ShortColor;
 				atv[1].value = Bars2.YValues[index];
-				atv[1].color = ShortColor;
+				atv[1].color = LongColor;
 			}
 			else
 			{

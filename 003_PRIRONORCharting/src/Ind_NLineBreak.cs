@@ -115,6 +115,7 @@ namespace PRIRONOR.Charting
         box.BoxTop = candle.High;
         box.BoxBot = candle.Low;
         Boxes.Add(box);
+        CurrentState.CurrentBox = box;
 
         // PrevBuff keeps the buffer from before this box so a re-evaluation of the same candle can
         // undo it.
@@ -137,6 +138,7 @@ namespace PRIRONOR.Charting
             box.BoxTop = candle.High;
             box.BoxBot = candle.Low;
             Boxes[Boxes.Count - 1] = box;
+            CurrentState.CurrentBox = box;
             PrevBuff.CopyTo(Buff);
             return;
           }
@@ -294,7 +296,8 @@ namespace PRIRONOR.Charting
     {
       TraceValue[] values = new TraceValue[3];
       values[0].value = 0; values[1].value = 0; values[2].value = 0;
-      Int32 Segment = Math.Max(FindNewFirstPoint(XCoord) - 1, 0);
+      Int32 Segment = FindNewFirstPoint(XCoord);
+      if (Segment > 0 && Boxes[Segment].BoxStartX > XCoord) Segment--;
       if (Segment == -1) return values;
       if (!(Segment < Boxes.Count)) return values;
       // The box covers [BoxStartX, BoxEndX). A single-candle box has equal ends, so it returns

@@ -118,6 +118,8 @@ namespace PRIRONOR.Charting
 			// signal away from the index.
 			CurrentState.PrevNVI = 1000;
 			CurrentState.PrevEMA = 1000;
+			CurrentState.PrevClose = 0;
+			CurrentState.PrevVol = 0;
 			// The multiplier is recomputed here in case the period changed since the last
 			// SetValues call.
 			EMAMult = (2.0 / (signal + 1.0));

@@ -470,8 +470,8 @@ namespace PRIRONOR.Charting
                         ignore = true;
                     else if (AtBidAsk == 2)
                     {                                                                              // at bid/ask combo
-                        // The bid test is checked before the ask test. Because of the else-if
-                        // chain, only one of bo and aa can be true.
+                        // The bid test is checked before the ask test. Each side is tested
+                        // separately, so both bo and aa can be true.
                         bool bo = false;
                         bool aa = false;
 
@@ -479,7 +479,8 @@ namespace PRIRONOR.Charting
                             bo = true;
                         else if (CurrentState.PrevTick.Bid == 0 && ti.Bid < ti.Price - almostpips)
                             bo = true;
-                        else if (CurrentState.PrevTick.Ask != 0 && CurrentState.PrevTick.Ask > ti.Price + almostpips)
+
+                        if (CurrentState.PrevTick.Ask != 0 && CurrentState.PrevTick.Ask > ti.Price + almostpips)
                             aa = true;
                         else if (CurrentState.PrevTick.Ask == 0 && ti.Ask > ti.Price + almostpips)
                             aa = true;
@@ -528,11 +529,12 @@ namespace PRIRONOR.Charting
                         color = ColorNeutral;
                 }
 
+                var firstPoint = FullRecalc && theSeries.XValues.Count == 0;
                 SetBarPoint(theSeries, xCoord, num, color);
 
                 // A full recalculation seeds the EMA with the first count instead of letting it
                 // climb from zero.
-                if (FullRecalc && theSeries.XValues.Count == 0)
+                if (firstPoint)
                     CurrentState.lastEMA = num;
                 else
                     CurrentState.lastEMA += EmaMult * (num - CurrentState.lastEMA);

@@ -79,6 +79,8 @@ namespace PRIRONOR.Charting
 
         private HighLow   bandseries = null;
 
+        private int seriesIndexOffset = 0;
+
         public Ind_Paintbar()
         {
             List<IndComboItem> comboItems = new List<IndComboItem>();
@@ -543,6 +545,7 @@ namespace PRIRONOR.Charting
                     // After Clear, the Count-based checks below always append during a full
                     // rebuild.
                     theSeries.Clear();
+                    seriesIndexOffset = ThePaintbar.PaintbarValues.Count;
 
                     for (int i=0; i < ThePaintbar.PaintbarValues.Count; i++)
                     {
@@ -551,6 +554,7 @@ namespace PRIRONOR.Charting
                         // YValues[i] and HighValues[i] writes depend on that alignment.
                         if (!double.IsNaN(ThePaintbar.PaintbarValues[i].YPos))
                         {
+                            seriesIndexOffset = i - theSeries.Count;
                             if (IsLine)
                             {
                                 lineseries = (FastLine)theSeries;
@@ -577,25 +581,26 @@ namespace PRIRONOR.Charting
                 else
                 {
                     // Only add new PB values to the series
-                    int lastSeriesIndex = IsLine ? theSeries.Count - 1 : cloud.Count - 1;
-                    for (int i = Math.Max(0, lastSeriesIndex); i < ThePaintbar.PaintbarValues.Count; i++)
+                    int lastSeriesIndex = (IsLine ? theSeries.Count - 1 : cloud.Count - 1) + seriesIndexOffset;
+                    for (int i = Math.Max(Math.Max(0, seriesIndexOffset), lastSeriesIndex); i < ThePaintbar.PaintbarValues.Count; i++)
                     {
+                        int s = i - seriesIndexOffset;
                         if (IsLine)
                         {
-                            if (i >= theSeries.Count)
+                            if (s >= theSeries.Count)
                                 theSeries.Add(ThePaintbar.PaintbarValues[i].XPos, ThePaintbar.PaintbarValues[i].YPos);
                             else
-                                theSeries.YValues[i] = ThePaintbar.PaintbarValues[i].YPos;
+                                theSeries.YValues[s] = ThePaintbar.PaintbarValues[i].YPos;
                         }
                         else
                         {
-                            if (i >= cloud.Count)
+                            if (s >= cloud.Count)
                                 cloud.Add(ThePaintbar.PaintbarValues[i].XPos, 
                                     ThePaintbar.PaintbarValues[i].YPos, ThePaintbar.PaintbarValues[i].YPos2);
                             else
                             {
-                                cloud.HighValues[i] = ThePaintbar.PaintbarValues[i].YPos;
-                                cloud.LowValues[i] = ThePaintbar.PaintbarValues[i].YPos2;
+                                cloud.HighValues[s] = ThePaintbar.PaintbarValues[i].YPos;
+                                cloud.LowValues[s] = ThePaintbar.PaintbarValues[i].YPos2;
                             }
                         }
                     }

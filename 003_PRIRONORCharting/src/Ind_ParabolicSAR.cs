@@ -263,7 +263,7 @@ namespace PRIRONOR.Charting
                 }
                 else if (CurrentState.DirLength >= 1 && CurrentState.SAR > CurrentState.CandleBack1.Low)
                     CurrentState.SAR = CurrentState.CandleBack1.Low;
-                else if (CurrentState.DirLength >= 2 && CurrentState.SAR > CurrentState.CandleBack2.Low)
+                if (CurrentState.DirLength >= 2 && CurrentState.SAR > CurrentState.CandleBack2.Low)
                     CurrentState.SAR = CurrentState.CandleBack2.Low;
             }
             else if (CurrentState.Direction == -1)
@@ -292,7 +292,7 @@ namespace PRIRONOR.Charting
                 }
                 else if (CurrentState.DirLength >= 1 && CurrentState.SAR < CurrentState.CandleBack1.High)
                     CurrentState.SAR = CurrentState.CandleBack1.High;
-                else if (CurrentState.DirLength >= 2 && CurrentState.SAR < CurrentState.CandleBack2.High)
+                if (CurrentState.DirLength >= 2 && CurrentState.SAR < CurrentState.CandleBack2.High)
                     CurrentState.SAR = CurrentState.CandleBack2.High;
             }
             // Shift happens after the flip test. The clamps above therefore always see the candles

@@ -279,7 +279,7 @@ namespace PRIRONOR.Charting
 
 			// A cache hit reuses the TraceValue objects but refreshes their values from the cached
 			// period row. This assumes the same lines were selected as before.
-			lock (CacheLock) if (CacheXCoord == XCoord && CachedIndex == AddIndex && CachedResult != null && CachedDay > -1)
+			lock (CacheLock) if (CacheXCoord == XCoord && CachedIndex == AddIndex && CachedResult != null && CachedDay > -1 && CachedResult.Length == NumberOfPivotLines)
 			{
 				for (int index = 0; index < NumberOfPivotLines; index++) CachedResult[index].value = lines[CachedDay, index].y;
 				return CachedResult.ToArray();
@@ -301,15 +301,14 @@ namespace PRIRONOR.Charting
 				{
 					int pivlinedrawnum = j;
 					bool showZero = false;
-					// In the trace path, the last two mid slots map to R1 and S2 slots, unlike the
-					// draw path, which uses 1 and 5.
+					// As in the draw path, the last two mid slots map to the R1 and S1 slots.
 					if (num > 0 && j == NumberOfPivotLines + num-1-1)
 						pivlinedrawnum = 1;
 					else if (num > 0 && j == NumberOfPivotLines + num - 1)
-						pivlinedrawnum = 6;
+						pivlinedrawnum = 5;
 					else if (num > 0 && j > (NumberOfPivotLines + 2))
 					{
-						pivlinedrawnum = j - (NumberOfPivotLines + 2) + 5;
+						pivlinedrawnum = j - (NumberOfPivotLines + 2) + 4;
 						showZero = true;
 					}
 					else if (num > 0 && j >= NumberOfPivotLines)
@@ -339,11 +338,13 @@ namespace PRIRONOR.Charting
 								// AddIndex looks that many periods back. Periods before the first
 								// one are skipped.
 								if (day-AddIndex < 0) continue;
-								if (num > 0 || j < NumberOfPivotLines) list.Add(new TraceValue(lines[day-AddIndex, ii].y, linecolor));
+								if (j < NumberOfPivotLines) list.Add(new TraceValue(lines[day-AddIndex, ii].y, linecolor));
 								else if (num > 0 && j == NumberOfPivotLines + num-1-1)
 									list.Add(new TraceValue((lines[day-AddIndex, 0].y + lines[day-AddIndex, 1].y)/2.0, linecolor));
 								else if (num > 0 && j == NumberOfPivotLines + num - 1)
 									list.Add(new TraceValue((lines[day-AddIndex, 0].y + lines[day-AddIndex, 5].y)/2.0, linecolor));
+								else
+									list.Add(new TraceValue((lines[day-AddIndex, ii].y + lines[day-AddIndex, ii+1].y)/2.0, linecolor));
 								cachedindex = day - AddIndex;
 							}
 						}
@@ -418,6 +419,8 @@ namespace PRIRONOR.Charting
 				draw_tc = false;
 				for (int j=0; j < NumberOfPivotLines + num; j++)
 				{
+					draw_bc = false;
+					draw_tc = false;
 					// The last two extra slots are P/R1 and P/S1 mids. The others are the averages
 					// of adjacent resistance or support levels.
 					i = j;
@@ -514,7 +517,7 @@ namespace PRIRONOR.Charting
 							else if (num > 0 && j >= NumberOfPivotLines)
 								valuetodisp = (lines[day, linenumber].y + lines[day, linenumber+1].y)/2.0;
 							int VertValue = YAxis.CalcYPosValue(valuetodisp);
-							if (draw_bc)
+							if (draw_bc && drawbc && drawtc)
 							{
 								ChartPen prevpen = g.Pen;
 								g.Brush.Color = bcBackColor;
@@ -814,6 +817,7 @@ namespace PRIRONOR.Charting
 						else
 						{
 							TimeOffset cur = RecalcedOffsets[totalNumDays];
+							if (this.ShouldInvert) cur.Invert();
 							// Values of magnitude 1e30 or more are treated as absent and are not
 							// merged. The close comes from the latest session that has one.
 							if (Math.Abs(PassedOffsets[i].DayHighSingle) < 1e30) cur.DayHighSingle = Math.Max(cur.DayHighSingle, PassedOffsets[i].DayHighSingle);
@@ -846,7 +850,7 @@ namespace PRIRONOR.Charting
 				// Turns the last index into a count. The line array gets one extra row for the
 				// projected period.
 				totalNumDays++;
-				lastDayStart = ShowLastOnly ? totalNumDays - 1 : 0;
+				lastDayStart = 0;
 				lines = new Ind_PivotPoints.PivotLine[totalNumDays+1, NumberOfPivotLines];
 			}
 			else
@@ -965,14 +969,14 @@ namespace PRIRONOR.Charting
 						// 6000000, which acts as an open right edge.
 						if (interval == 1)
 						{
-							if (day <= RecalcedOffsets.Length-1) lines[day, i].xRight = RecalcedOffsets[day].EndCandle + 0.49;
+							if (day < totalNumDays) lines[day, i].xRight = RecalcedOffsets[day].EndCandle + 0.49;
 							else lines[day, i].xRight = 6000000;
 						}
 						else
 						{
 							// On a time axis the projected period runs one day (in milliseconds)
 							// past the previous period's ChartTo.
-							if (day <= RecalcedOffsets.Length-1) lines[day, i].xRight = RecalcedOffsets[day].ChartTo/10000;
+							if (day < totalNumDays) lines[day, i].xRight = RecalcedOffsets[day].ChartTo/10000;
 							else lines[day, i].xRight = RecalcedOffsets[day-1].ChartTo/10000 + (24L * 60 * 60 * 1000);
 						}
 					}

@@ -60,7 +60,7 @@ namespace PRIRONOR.Charting
             {
                 // Cache hit: same X and offset reuse the earlier result, but values are refreshed
                 // from lines so an intrabar update of the current period is reflected.
-                if (CacheXCoord == XCoord && CachedIndex == AddIndex && CachedResult != null && CachedDay > -1)
+                if (CacheXCoord == XCoord && CachedIndex == AddIndex && CachedResult != null && CachedDay > -1 && CachedResult.Length == NumberOfPivotLines)
                 {
                     for (int q = 0; q < NumberOfPivotLines; q++)
                         CachedResult[q].value = lines[CachedDay, q].y;
@@ -120,7 +120,7 @@ namespace PRIRONOR.Charting
             {
                 CacheXCoord = XCoord;
                 CachedIndex = AddIndex;
-                if (arr.Count == 0) return null;
+                if (arr.Count == 0) { CachedResult = null; return null; }
                 CacheXCoord = XCoord;
                 CachedIndex = AddIndex;
                 CachedResult = arr.ToArray();
@@ -405,6 +405,7 @@ namespace PRIRONOR.Charting
                                     // begin is kept in whole days since DateTime's epoch and
                                     // compared with QuoteDate, so both must use that unit.
                                     begin = (expiration.AddDays(1).Ticks) / TimeSpan.TicksPerDay;
+                                    date = expiration.AddMonths(1).FindDay(DayOfWeek.Friday, 3).AddDays(1);
                                 }
                                 else
                                 {
@@ -432,9 +433,8 @@ namespace PRIRONOR.Charting
                             }
                         case PivotPeriodType.Weekly:
                             {
-                                // Stepping back a day first makes a date that falls on the
-                                // week-start day open its own week.
-                                begin = date.AddDays(-1).FindLastDay(Indicator.StartOfWeekFromSettings).Ticks / TimeSpan.TicksPerDay;
+                                // A date that falls on the week-start day opens its own week.
+                                begin = date.FindLastDay(Indicator.StartOfWeekFromSettings).Ticks / TimeSpan.TicksPerDay;
                                 date = new DateTime(begin * TimeSpan.TicksPerDay).AddDays(7);
                                 if (ShowPeriodLabel) ShowPeriod = "W";
                                 break;

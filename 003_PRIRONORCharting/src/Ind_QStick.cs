@@ -89,8 +89,8 @@ namespace PRIRONOR.Charting
           
             // Highlight and scan modes override the user colours: highlight uses the selected
             // colour and scan uses black.
-            var _neg = UseColorHighlightBand ? SettingsSelectedColor : (IsForScan ? Color.Black : ParamValues[ID_ColorNegative].ColorValue.GetColor(Parent.ColorSetID));
-            var _pos = UseColorHighlightBand ? SettingsSelectedColor : (IsForScan ? Color.Black : ParamValues[ID_ColorPositive].ColorValue.GetColor(Parent.ColorSetID));
+            var _neg = UseColorHighlightBand ? SettingsSelectedColor : (IsForScan || Parent == null ? Color.Black : ParamValues[ID_ColorNegative].ColorValue.GetColor(Parent.ColorSetID));
+            var _pos = UseColorHighlightBand ? SettingsSelectedColor : (IsForScan || Parent == null ? Color.Black : ParamValues[ID_ColorPositive].ColorValue.GetColor(Parent.ColorSetID));
             var _col = UseColorHighlight ? SettingsSelectedColor : ChartColors.Text;
             //if onMain, fade 50%
             if (ParamValues.OnChart== IndicatorShowType.OnMain)

@@ -256,7 +256,7 @@ namespace PRIRONOR.Charting
 
             // Impulse Up or Down
             bool bImpulseUp = CurrentState.lastSwingEMA > 0.0;
-            bool bImpulseDown = CurrentState.lastTrendEMA < 0.0;
+            bool bImpulseDown = CurrentState.lastSwingEMA < 0.0;
 
             // Impulse colours take priority; a bar that is neither impulse up nor down gets a
             // solid trend colour.

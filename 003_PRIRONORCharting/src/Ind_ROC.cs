@@ -170,11 +170,11 @@ namespace PRIRONOR.Charting {
 
             //calc
             double value = 0.0;
-            // On the very first bar there is nothing to compare with, so the line starts at 100
-            // and the EMA is seeded to the same value.
+            // On the very first bar there is nothing to compare with, so the line starts at 0
+            // (no change) and the EMA is seeded to the same value.
             if (Buff.Count == 1) {
-                CurrentState.lastEMA = 100.0;
-                value = 100.0;
+                CurrentState.lastEMA = 0.0;
+                value = 0.0;
             }
             else if (first == 0) {
                 value = 0.0;

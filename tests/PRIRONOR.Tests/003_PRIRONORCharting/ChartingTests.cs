@@ -170,7 +170,7 @@ namespace PRIRONOR.Tests.Charting
         public void RateOfChangeComparesWithTheOldestCloseInTheWindow()
         {
             var s = Run.Calc(new Ind_ROC(), Run.Closes(10, 11, 12, 15), p => p[Ind_ROC.ID_Period].IntValue = 3);
-            Assert.Equal(new[] { 100, 10, 20, 400 / 11.0 }, Run.Y(s[0]), new Tol(1e-9));
+            Assert.Equal(new[] { 0, 10, 20, 400 / 11.0 }, Run.Y(s[0]), new Tol(1e-9));
         }
 
         [Fact]
@@ -229,7 +229,7 @@ namespace PRIRONOR.Tests.Charting
             var sma = Run.Y(Run.Calc(new Ind_SMA(), Run.Closes(10, 11, 12), p => p[Ind_SMA.ID_Period].IntValue = 50)[0]);
             Assert.Equal(new[] { 10, 10.5, 11 }, sma);
             var roc = Run.Y(Run.Calc(new Ind_ROC(), Run.Closes(10, 11, 12), p => p[Ind_ROC.ID_Period].IntValue = 50)[0]);
-            Assert.Equal(new[] { 100, 10, 20.0 }, roc, new Tol(1e-9));
+            Assert.Equal(new[] { 0, 10, 20.0 }, roc, new Tol(1e-9));
         }
     }
 }

@@ -222,11 +222,11 @@ namespace PRIRONOR.Charting {
         //--------------------------------------------------------
         protected override void DoCalcAndPlaceValue(double xCoord, ChartCandle candle, double interval, bool onCandle, bool FullRecalc) {
             // A zero previous close marks the first bar after ClearState, so averages are seeded
-            // instead of updated; a genuine close of exactly 0 would also re-seed.
+            // with zero instead of updated; a genuine close of exactly 0 would also re-seed.
             if (CurrentState.prevClose == 0) {
-                CurrentState.lastEMAUp = candle.Close;
-                CurrentState.lastEMADown = candle.Close;
-                CurrentState.lastEMA = candle.Close;
+                CurrentState.lastEMAUp = 0;
+                CurrentState.lastEMADown = 0;
+                CurrentState.lastEMA = 0;
             }
             else { //change
                 double change = candle.Close - CurrentState.prevClose;
@@ -284,10 +284,11 @@ namespace PRIRONOR.Charting {
             //calc value
             double value;
             value = 100;
-            // With no losses the ratio is forced to 1, so the value is 50 rather than dividing by
-            // zero; for example up 2 and down 1 gives RS 2 and value 66.7.
+            // With no losses the value stays 100 (or 50 when there are no gains either) rather than
+            // dividing by zero; for example up 2 and down 1 gives RS 2 and value 66.7.
             double RS = (CurrentState.lastEMADown == 0) ? 1 : CurrentState.lastEMAUp / CurrentState.lastEMADown;
-            value = 100.0 * RS / (1 + RS);
+            if (CurrentState.lastEMADown != 0 || CurrentState.lastEMAUp == 0)
+                value = 100.0 * RS / (1 + RS);
 
 
             //calc ema

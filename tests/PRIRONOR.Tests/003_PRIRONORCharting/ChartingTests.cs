@@ -113,8 +113,8 @@ namespace PRIRONOR.Tests.Charting
         public void CutlerRsiAveragesGainsAndLossesOverThePeriod()
         {
             var s = Run.Calc(new Ind_RSI(), Run.Closes(10, 11, 12, 11, 13), p => { p[Ind_RSI.ID_Period].IntValue = 3; p[Ind_RSI.ID_RSIType].IntValue = 1; });
-            // no losses yet reads 50; then gains 1,1,0 / losses 0,0,1 give RS 2 (66.7), gains 1,0,2 / losses 0,1,0 give RS 3 (75)
-            Assert.Equal(new[] { 50, 50, 50, 200 / 3.0, 75 }, Run.Y(s[0]), new Tol(1e-9));
+            // no moves yet reads 50, gains without losses 100; then gains 1,1,0 / losses 0,0,1 give RS 2 (66.7), gains 1,0,2 / losses 0,1,0 give RS 3 (75)
+            Assert.Equal(new[] { 50, 100, 100, 200 / 3.0, 75 }, Run.Y(s[0]), new Tol(1e-9));
         }
 
         [Fact]

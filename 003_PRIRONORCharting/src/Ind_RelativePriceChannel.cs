@@ -29,7 +29,7 @@ namespace PRIRONOR.Charting
 		public const int ID_NeutralLow = 9;
 		public const int ID_ColorThick1 = 100200;
 		public const int ID_ColorThick2 = 100201;
-		public const int ID_ColorThick3 = 100203;
+		public const int ID_ColorThick3 = 100202;
 		public const int ID_ColorThick4 = 100203;
 #endregion
 
@@ -262,9 +262,9 @@ namespace PRIRONOR.Charting
 			if (BullSeries.Count == 0)
 			{
 				// prevClose is still 0 after ClearState, so no delta is taken on the first bar.
-				// The averages are seeded with the close instead.
-				CurrentState.lastEMAUp = candle.Close;
-				CurrentState.lastEMADown = candle.Close;
+				// The gain and loss averages start at zero, and lastEMA is seeded with the close.
+				CurrentState.lastEMAUp = 0;
+				CurrentState.lastEMADown = 0;
 				CurrentState.lastEMA = candle.Close;
 			}
 			else // else do calculation of Wilder averages
@@ -310,11 +310,12 @@ namespace PRIRONOR.Charting
 			CurrentState.prevClose = candle.Close;
 
 			// w is the gain/loss ratio. A zero loss average gives w = 1 instead of dividing by
-			// zero, which puts z at 50. With gain 2 and loss 1, w = 2 and z = 100*2/3, about 66.7.
+			// zero; z is then 100 with gains and 50 without. With gain 2 and loss 1, w = 2 and z =
+			// 100*2/3, about 66.7.
 			double w = CurrentState.lastEMADown == 0 ? 1 : CurrentState.lastEMAUp / CurrentState.lastEMADown;
 
 			// z is an RSI value in 0..100.
-			double z= 100 * w / (1 + w);
+			double z= (CurrentState.lastEMADown == 0 && CurrentState.lastEMAUp > 0) ? 100 : 100 * w / (1 + w);
 
 			// reset also needed states
 			if (BullSeries.Count == 0)
@@ -394,7 +395,7 @@ namespace PRIRONOR.Charting
 				g.Rectangle(R.Left, Y + 1, R.Right, Y + step + 1);
 			}
 
-			parval = ParamValues[ID_ColorThick3];
+			parval = ParamValues[ID_ColorThick4];
 			g.Brush.Color =
 				parval.ColorValue.GetColor(Parent.ColorSetID);
 			g.Rectangle(R.Left, Y+step+1, R.Right, Y + step + 2);
@@ -416,7 +417,7 @@ namespace PRIRONOR.Charting
 			ValueToShow[2] = BearSeries.Count > 0 ? BearSeries.HighValues[BearSeries.Count - 1] : 0; // value to the left of VS upper
 			ColorForValueToShow[2] = ID_ColorThick3;
 			ValueToShow[3] = BearSeries.Count > 0 ? BearSeries.LowValues[BearSeries.Count - 1] : 0; // value to the left of VS lower
-			ColorForValueToShow[3] = ID_ColorThick3;
+			ColorForValueToShow[3] = ID_ColorThick4;
 		}
 	}
 }

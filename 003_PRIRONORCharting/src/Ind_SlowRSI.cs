@@ -59,8 +59,8 @@ namespace PRIRONOR.Charting
             /// </summary>
             public double lastEMA;
             /// <summary>
-            /// Zero means no bar processed yet; DoCalcAndPlaceValue uses it to seed every average
-            /// from the first close.
+            /// Zero means no bar processed yet; DoCalcAndPlaceValue uses it to seed the price EMA
+            /// from the first close and the other averages with zero.
             /// </summary>
             public double prevClose;
         }
@@ -280,11 +280,11 @@ namespace PRIRONOR.Charting
 
             if (CurrentState.prevClose == 0.0)
             {
-                // First bar: every average starts at the close, so the first RSI is Close/Close =
-                // 1, giving 50.
-                CurrentState.lastEMAUp = candle.Close;
-                CurrentState.lastEMADown = candle.Close;
-                CurrentState.lastEMA = candle.Close;
+                // First bar: the price EMA starts at the close and the other averages at zero, so
+                // the first RSI is 50.
+                CurrentState.lastEMAUp = 0.0;
+                CurrentState.lastEMADown = 0.0;
+                CurrentState.lastEMA = 0.0;
                 CurrentState.lastRSIEMA = candle.Close;
             }
             else
@@ -357,11 +357,11 @@ namespace PRIRONOR.Charting
 
             up = 100;
 
-            // With no losses the ratio falls back to 1, giving an RSI of 50 rather than dividing
-            // by zero.
+            // With no losses the ratio falls back to 1 rather than dividing by zero; the RSI is
+            // then 100 if there are gains and 50 if there are none.
             double vDown = CurrentState.lastEMADown == 0.0 ? 1.0 : CurrentState.lastEMAUp / CurrentState.lastEMADown;
             // RSI = 100·r/(1+r); with r = 3 this is 75.
-            up = 100.0 * (vDown / (1.0 + vDown));
+            up = (CurrentState.lastEMADown == 0.0 && CurrentState.lastEMAUp > 0.0) ? 100.0 : 100.0 * (vDown / (1.0 + vDown));
 
             // calculate signal - it's always an EMA though
             CurrentState.lastEMA += EmaMultSig * (up - CurrentState.lastEMA);

@@ -570,10 +570,10 @@ namespace PRIRONOR.Charting
             if (seriesIndex < HACandles.Count)
             {
                 double _open;
-                // This branch requires seriesIndex > 1 while the append branch below requires > 0,
-                // so recalculating bar 1 takes its open from m[0] rather than from bar 0. Keep the
+                // This branch requires seriesIndex > 0 like the append branch below, so
+                // recalculating bar 1 takes its open from bar 0. Keep the
                 // two branches in step if this rule changes.
-                if (seriesIndex > 1)
+                if (seriesIndex > 0)
                     _open = (HACandles[seriesIndex - 1].Open + HACandles[seriesIndex - 1].Close) / 2;
                 else
                     _open = m[0];

@@ -221,14 +221,14 @@ namespace PRIRONOR.Charting
         {
             double price = (candle.Close + candle.High + candle.Low) / 3.0;
             double volume = candle.Volume;
-            // On an empty window the smoothing seeds start at the close price, not at a flow
-            // value. prevVal is not seeded here, so the first bar's flow is measured against 0
-            // after ClearState.
+            // On an empty window the smoothing seeds start at zero. prevVal is seeded with the
+            // typical price, so the first bar adds no flow.
             if (MFIValues.Count == 0)
             {
-                CurrentState.lastEMAUp = candle.Close;
-                CurrentState.lastEMADown = candle.Close;
-                CurrentState.lastEMA = candle.Close;
+                CurrentState.prevVal = price;
+                CurrentState.lastEMAUp = 0;
+                CurrentState.lastEMADown = 0;
+                CurrentState.lastEMA = 0;
             }
 
             // Positive fund
@@ -268,10 +268,10 @@ namespace PRIRONOR.Charting
 
             CurrentState.prevVal = price;
             double MFI = 100;
-            // When there is no negative flow the ratio is set to 1, so the MFI reads 50 instead of
-            // dividing by zero.
+            // When there is no negative flow the ratio is set to 1 instead of dividing by zero; the
+            // MFI then reads 100 if there is positive flow, otherwise 50.
             double mon_ratio = CurrentState.lastEMADown == 0 ? 1 : CurrentState.lastEMAUp / CurrentState.lastEMADown;
-            MFI = 100.0 * mon_ratio / (1.0 + mon_ratio);
+            MFI = (CurrentState.lastEMADown == 0 && CurrentState.lastEMAUp > 0) ? 100 : 100.0 * mon_ratio / (1.0 + mon_ratio);
             MFIValues.Add(MFI);
 
             // This rescales the MFI to where it sits between the lowest and highest MFI of the

@@ -185,14 +185,14 @@ namespace PRIRONOR.Charting
         protected override void DoCalcAndPlaceValue(double xCoord, ChartCandle candle, double interval, bool onCandle, bool FullRecalc)
         {
             // A previous close of 0 is treated as "no previous bar". The first bar seeds the
-            // averages with the close price and adds no move.
+            // averages with zero and adds no move.
             double a = 100.0;
             if (this.CurrentState.prevClose == 0.0)
             {
-                this.CurrentState.lastEMAUp = candle.Close;
-                this.CurrentState.lastEMADown = candle.Close;
-                this.CurrentState.lastSignalEMA = candle.Close;
-                this.CurrentState.lastSmoothEMA = candle.Close;
+                this.CurrentState.lastEMAUp = 0.0;
+                this.CurrentState.lastEMADown = 0.0;
+                this.CurrentState.lastSignalEMA = 0.0;
+                this.CurrentState.lastSmoothEMA = 0.0;
             }
             else
             {
@@ -237,12 +237,12 @@ namespace PRIRONOR.Charting
             }
             this.CurrentState.prevClose = candle.Close;
             a = 100.0;
-            // When the down average is zero, the ratio is forced to 1, which gives an RSI of 50
-            // instead of a division by zero.
+            // When the down average is zero, the ratio is forced to 1 instead of a division by
+            // zero; the RSI is then 100 if the up average is non-zero, otherwise 50.
             double num3 = (this.CurrentState.lastEMADown == 0.0) ? 1.0 : (this.CurrentState.lastEMAUp / this.CurrentState.lastEMADown);
             // RSI = 100*r/(1+r). For example, an up average of 3 and a down average of 1 give r =
             // 3, so RSI = 75.
-            a = (100.0 * num3) / (1.0 + num3);
+            a = ((this.CurrentState.lastEMADown == 0.0) && (this.CurrentState.lastEMAUp != 0.0)) ? 100.0 : ((100.0 * num3) / (1.0 + num3));
             this.RSIValues.Add(a);
             this.RSIValues.GetHighLow(out double num4, out double num5);
             // This is the stochastic step: the position of the RSI within its St. Period high/low

@@ -122,12 +122,12 @@ namespace PRIRONOR.Charting
         {
             double num = 0.0;
             // An empty close buffer marks the first bar after ClearState, and the averages are
-            // seeded with the close.
+            // seeded with zero.
             if (this.CloseValues.Count == 0)
             {
-                this.CurrentState.lastEMAUp = candle.Close;
-                this.CurrentState.lastEMADown = candle.Close;
-                this.CurrentState.lastEMA = candle.Close;
+                this.CurrentState.lastEMAUp = 0.0;
+                this.CurrentState.lastEMADown = 0.0;
+                this.CurrentState.lastEMA = 0.0;
             }
             this.CloseValues.Add(candle.Close);
             // The volatility measure is the standard deviation of the last Period closes. It is
@@ -157,10 +157,10 @@ namespace PRIRONOR.Charting
             }
             this.CurrentState.prevVal = candle.Close;
             num = 100.0;
-            // A zero down average forces the ratio to 1, which gives 50 instead of a division by
-            // zero.
+            // A zero down average forces the ratio to 1 instead of a division by zero; the RVI is
+            // then 100 if the up average is non-zero, otherwise 50.
             double num4 = (this.CurrentState.lastEMADown == 0.0) ? 1.0 : (this.CurrentState.lastEMAUp / this.CurrentState.lastEMADown);
-            num = (100.0 * num4) / (1.0 + num4);
+            num = ((this.CurrentState.lastEMADown == 0.0) && (this.CurrentState.lastEMAUp != 0.0)) ? 100.0 : ((100.0 * num4) / (1.0 + num4));
             this.RVIValues.Add(num);
             this.RVIValues.GetHighLow(out double num5, out double num6);
             // A flat St. Period range yields 0. Otherwise the value is placed within the range on

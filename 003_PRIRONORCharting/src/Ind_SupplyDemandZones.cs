@@ -521,14 +521,14 @@ namespace PRIRONOR.Charting
                 // third of the way toward a higher neighbouring close.
                 if (PeaksRes[lastXR] > 0)
                 {
-                    double move = zoney2 - candles[PeaksRes[lastXR] - 1].Close;
+                    double move = candles[PeaksRes[lastXR] - 1].Close - zoney2;
                     double y = zoney2, y3 = zoney2;
                     if (move > 0)
                         y = zoney2 + move / 3;
 
                     if (PeaksRes[lastXR] < candles.Count)
                     {
-                        move = zoney2 - candles[PeaksRes[lastXR] + 1].Close;
+                        move = candles[PeaksRes[lastXR] + 1].Close - zoney2;
                         if (move > 0)
                         {
                             y3 = zoney2 + move / 3;

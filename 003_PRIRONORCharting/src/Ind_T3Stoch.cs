@@ -279,7 +279,7 @@ namespace PRIRONOR.Charting
 				CurrentState.lastEMASlowK += SmoothSlowK * (StochK - CurrentState.lastEMASlowK);
 
 				// stoch d
-				CurrentState.lastEMAD += SmoothD * (CurrentState.lastEMASlowK - CurrentState.lastEMAD);
+				StochD = CurrentState.lastEMAD + SmoothD * (CurrentState.lastEMASlowK - CurrentState.lastEMAD);
 			}
 
 			StochSlowK = CurrentState.lastEMASlowK;

@@ -300,7 +300,7 @@ namespace PRIRONOR.Charting
 				// The cache is keyed on x coordinate and AddIndex; on a hit the values are
 				// refreshed from the current lines before copying, so incremental recalcs still
 				// show.
-				if (CacheXCoord == XCoord && CachedIndex == AddIndex && CachedResult != null && CachedDay > -1)
+				if (CacheXCoord == XCoord && CachedIndex == AddIndex && CachedResult != null && CachedDay > -1 && CachedResult.Length == this.NumberOfPivotLines)
 				{
 					for (int i = 0; i < this.NumberOfPivotLines; i++)
 						CachedResult[i].value = this.lines[CachedDay, i].y;
@@ -591,10 +591,10 @@ namespace PRIRONOR.Charting
 					break;
 			}
 			
-			// Offsets were already inverted when the periods were built, so this second negation
-			// flips the level again; inverted charts depend on this pairing.
+			// Offsets were already inverted when the periods were built, so the level is mirrored
+			// around the inverted open to keep each line on its own side in inverted space.
 			if ( ShouldInvert )
-				pline.y = -pline.y;
+				pline.y = 2*RecalcedOffsets[day].DayOpen - pline.y;
 			// Any level change sets SetXClipPoint, which Recalculate resets to 0 before each pass.
 			if ( pline.y != oy )
 				SetXClipPoint = 1;
@@ -716,6 +716,8 @@ namespace PRIRONOR.Charting
 							else
 							{
 								TimeOffset to = RecalcedOffsets[totalNumDays];
+								if ( ShouldInvert )
+									to.Invert();
 								// for this low/high, update the given overall low/high
 								if (Math.Abs(PassedOffsets[i].DayHighSingle) < 1.0E+30)
 									to.DayHighSingle = Math.Max(to.DayHighSingle, PassedOffsets[i].DayHighSingle);

@@ -60,6 +60,7 @@ namespace PRIRONOR.Charting
     int CachedIndex = 0;
     Indicator.TraceValue[] CachedResult = null;
     int CachedDay = 0;
+    int[] CachedPivotNums = null;
     private object CacheLock = new object();
 
     public override Indicator.TraceValue[] GetTraceValues(double XCoord, int AddIndex, bool ForPaintbar = false)
@@ -80,8 +81,8 @@ namespace PRIRONOR.Charting
         // since a partial recalc may have moved the last period's levels.
         if (CacheXCoord == XCoord && CachedIndex == AddIndex && CachedResult != null && CachedDay > -1)
         {
-          for (int i = 0; i < NumberOfPivotLines; i++)
-            CachedResult[i].value = lines[CachedDay, i].y;
+          for (int i = 0; i < CachedResult.Length; i++)
+            CachedResult[i].value = lines[CachedDay, CachedPivotNums[i]].y;
           return CachedResult;
         }
         #endregion
@@ -89,6 +90,7 @@ namespace PRIRONOR.Charting
 
       #region Get Values
       List<Indicator.TraceValue> tvlist = new List<Indicator.TraceValue>();
+      List<int> pnlist = new List<int>();
       bool ShowLastDay = (ParamValues[ID_ShowLastDayOnly].IntValue != 0);
       Color Color = Color.Black;
       int dayres = -1;
@@ -120,6 +122,7 @@ namespace PRIRONOR.Charting
                   // AddIndex reads the same line from AddIndex periods earlier; below index 0
                   // nothing is added.
                   tvlist.Add(new TraceValue(lines[pivotday - AddIndex, pivotnum].y, Color));
+                  pnlist.Add(pivotnum);
                   dayres = pivotday - AddIndex;
                 }
             }
@@ -138,10 +141,14 @@ namespace PRIRONOR.Charting
         // An empty result caches X and offset but not a result, so the next call with this X runs
         // the search again.
         if (tvlist.Count == 0)
+        {
+          CachedResult = null;
           return null;
+        }
         CacheXCoord = XCoord;
         CachedIndex = AddIndex;
         CachedResult = tvlist.ToArray();
+        CachedPivotNums = pnlist.ToArray();
         CachedDay = dayres;
         // A copy is returned so the caller cannot change the cached array that the cache hit path
         // refills.
@@ -424,6 +431,7 @@ namespace PRIRONOR.Charting
                 if (dt > nextExpiration)
                 {
                   Start = nextExpiration.AddDays(1).Ticks / TimeSpan.TicksPerDay;
+                  dt = DateTimeHelper.FindDay(nextExpiration.AddMonths(1), DayOfWeek.Friday, 3).AddDays(1);
                 }
                 else
                 {
@@ -451,7 +459,7 @@ namespace PRIRONOR.Charting
               break;
             case PivotPeriodType.Weekly:
               {
-                Start = DateTimeHelper.FindLastDay(dt.AddDays(-1), StartOfWeekFromSettings).Ticks / TimeSpan.TicksPerDay;
+                Start = DateTimeHelper.FindLastDay(dt, StartOfWeekFromSettings).Ticks / TimeSpan.TicksPerDay;
                 dt = new DateTime(Start * TimeSpan.TicksPerDay).AddDays(7);
                 if (ShowPeriodLabel) ShowPeriod = "W";
               }

@@ -161,17 +161,17 @@ namespace PRIRONOR.Charting
             double lastValue = CurrentState.lastEMA3;
             double retVal;
             // All-zero state means no bar has been processed since ClearState. The first close
-            // seeds every EMA, so the smoothing does not rise from zero.
+            // seeds the three price EMAs, so the smoothing does not rise from zero.
             if (CurrentState.lastEMA1 == 0.0 && CurrentState.lastEMA2 == 0.0 && CurrentState.lastEMASig == 0.0)
             {
                 CurrentState.lastEMA1 = originValue;
                 CurrentState.lastEMA2 = originValue;
                 CurrentState.lastEMA3 = originValue;
-                CurrentState.lastEMASig = originValue;
+                CurrentState.lastEMASig = 0.0;
 
                 lastValue = originValue;
                 // At the seed bar lastValue equals the close, so this is always 0 and the signal
-                // stays seeded at the close.
+                // stays seeded at 0.
                 retVal = originValue == 0 ? 0 : ((originValue - lastValue) * 100) / originValue;
                 CurrentState.lastEMASig += retVal;
             }

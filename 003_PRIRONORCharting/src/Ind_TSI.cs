@@ -242,7 +242,7 @@ namespace PRIRONOR.Charting
             double price = GetCandleValue(candle, basedOn);
             double DELTA = 0, DELTAAbs = 0;
             // The first point of a full recalculation has no previous price, so every average
-            // restarts at zero and no change is taken for this candle.
+            // restarts at zero, this candle's price is stored and no change is taken for it.
             if (FullRecalc && MainSeries.XValues.Count == 0)
             {
                 CurrentState.lastEMALong = 0.0;
@@ -250,7 +250,7 @@ namespace PRIRONOR.Charting
                 CurrentState.lastEMASig = 0.0;
                 CurrentState.lastEMALongAbs = 0.0;
                 CurrentState.lastEMAShortAbs = 0.0;
-                CurrentState.prevprice = 0.0;
+                CurrentState.prevprice = price;
             }
             else
             {

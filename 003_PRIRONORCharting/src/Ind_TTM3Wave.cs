@@ -476,7 +476,7 @@ namespace PRIRONOR.Charting
             BaseRecalculate(candles, interval, series, FullRecalc);
             for (int i = 0; i < 6; i++)
             {
-                if (series[i].Active)
+                if (ParamValues[ID_ShowA + i / 2].IntValue != 0)
                 {
                     // Legend values come from the line series (i + 6), because line i always holds
                     // wave i while bar slot i does not. Any missing or empty line shows 0.

@@ -169,8 +169,11 @@ namespace PRIRONOR.Charting
             long atrperiod = ParamValues[ID_ATRPeriod].LongValue;
             double keltwidth = ParamValues[ID_KeltWidth].FloatValue;
             double bollwidth = ParamValues[ID_BollWidth].FloatValue;
+            long momperiod = ParamValues[ID_MomentumPeriod].LongValue;
+            long momema = ParamValues[ID_MomentumEMA].LongValue;
+            long basedonval = ParamValues[ID_BasedOn].LongValue;
 
-            return String.Format("{0},{1},{2},{3}", period, atrperiod, keltwidth.ToString("##0.###", culture), bollwidth.ToString("##0.###", culture));
+            return String.Format("{0},{1},{2},{3},{4},{5},{6}", period, atrperiod, keltwidth.ToString("##0.###", culture), bollwidth.ToString("##0.###", culture), momperiod, momema, basedonval);
         }
 
         private int SqueezeThick = 0;

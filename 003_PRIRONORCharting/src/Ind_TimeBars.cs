@@ -373,10 +373,12 @@ namespace PRIRONOR.Charting
 						CurColor = ColorNeutral;
 				}
 
+				Boolean seriesWasEmpty = theSeries.XValues.Count == 0;
+
 				SetBarPoint(theSeries, xCoord, VVal, CurColor);
 
 				// ema
-				if (FullRecalc && (theSeries.XValues.Count == 0))
+				if (FullRecalc && seriesWasEmpty)
 					CurrentState.lastEMA = VVal;
 				else
 					CurrentState.lastEMA += EmaMult * (VVal - CurrentState.lastEMA);

@@ -214,8 +214,9 @@ namespace PRIRONOR.Charting
                         currStart = -1; int candleIdx = -1; //candleIdx must not start at 0 before we've set currStart
                         while (candleIdx < 0 && periodIdx < (PassedOffsets.Length))
                         {
-                            periodIdx++;
                             candleIdx = PassedOffsets[periodIdx].StartCandle;
+                            if (candleIdx < 0)
+                                periodIdx++;
                         }
                         if (periodIdx < (PassedOffsets.Length))
                             while (candleIdx < PassedCandles.Count)

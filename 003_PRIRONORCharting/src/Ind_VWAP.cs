@@ -217,10 +217,14 @@ namespace PRIRONOR.Charting
                             }
                         }
                     }                
+                    if (PassedOffsets.Length == 0)
+                        return;
                     TickQuote tq = new TickQuote();                                        
-                    // Regular-session limits come from the segment the current candle falls in.
-                    long regstart = PassedOffsets[CurrentState.off].OrigSessionStart;
-                    long regend = PassedOffsets[CurrentState.off].OrigSessionEnd;
+                    // Regular-session limits come from the segment the current candle falls in,
+                    // or from the last segment when the candle is past its end.
+                    int seg = Math.Min(CurrentState.off, PassedOffsets.Length - 1);
+                    long regstart = PassedOffsets[seg].OrigSessionStart;
+                    long regend = PassedOffsets[seg].OrigSessionEnd;
                     for (int i = candle.FirstCandleTick; i <= candle.LastCandleTick; i++)
                     {
                         tq = VTicks[i];

@@ -249,8 +249,10 @@ namespace PRIRONOR.Charting
 
 				TickQuote TQ = new TickQuote();
 
-				// Indexes with OffNum, which the loop above can leave equal to
-				// PassedOffsets.Length once a candle is past the last offset.
+				// Indexes with OffNum; a candle past the last offset has no session to read,
+				// so nothing is plotted for it.
+				if (CurrentState.OffNum >= PassedOffsets.Length)
+					return;
 				long startTimePassed = PassedOffsets[CurrentState.OffNum].OrigSessionStart; //start time for regular hours
 				long endTimePassed = PassedOffsets[CurrentState.OffNum].OrigSessionEnd;  //end time for regular hours
 

@@ -226,11 +226,11 @@ namespace PRIRONOR.Charting
 						$"startvis={startviscandle} endvis={endviscandle} PassedC.Count={PassedCandles.Count}, BMin {BottomMin} BMax {BottomMax}, st {startQ} en {endQ}, {e.Message}",
 						null, e, "VWAPClearState");
 					MTError.AddError(MTE);
+					return;
 				}
 				
 				HistPeriod HP = new HistPeriod();
-				// On an exception above, startQ and endQ stay -123, which passes both checks and
-				// reaches the indexing below.
+				// On an exception above, no period is built and nothing plots.
 				if (PassedHistQuotes.Length <= startQ) {
 					MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $" ****** PROBLEM 1 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={initQuotesCount}, initCandleCount={initCandleCount}, startQ={startQ}, endQ={endQ}", null, "VVAPClearState");
 				}
@@ -239,9 +239,9 @@ namespace PRIRONOR.Charting
 				}
 				else {
 					HP.start = PassedHistQuotes[startQ].QuoteDate;
-					// end is the day of the last visible bar, and end is exclusive, so bars on
-					// that last day begin a period beyond the list and stop accumulating.
-					HP.end = PassedHistQuotes[endQ].QuoteDate;
+					// end is the day after the last visible bar, and end is exclusive, so bars on
+					// that last day are included.
+					HP.end = PassedHistQuotes[endQ].QuoteDate + 1;
 					HP.high = double.MinValue;
 					HP.low = double.MaxValue;
 					periods.Insert(0, HP);
@@ -251,9 +251,9 @@ namespace PRIRONOR.Charting
 			{
 				HistPeriod HP = new HistPeriod();
 				HP.start = Anchor.Ticks / TimeSpan.TicksPerDay;
-				// Same exclusive end: bars on the last quote day are not included in the anchored
+				// Same exclusive end: bars on the last quote day are included in the anchored
 				// period.
-				HP.end = PassedHistQuotes[PassedHistQuotes.Length - 1].QuoteDate;
+				HP.end = PassedHistQuotes[PassedHistQuotes.Length - 1].QuoteDate + 1;
 				HP.high = double.MinValue;
 				HP.low = double.MaxValue;
 				periods.Insert(0, HP);
@@ -295,6 +295,7 @@ namespace PRIRONOR.Charting
 							if (dt > ThirdFrd)
 							{
 								openTime = ThirdFrd.AddDays(1).Ticks / TimeSpan.TicksPerDay;
+								dt = DateTimeHelper.FindDay(ThirdFrd.AddMonths(1), DayOfWeek.Friday, 3).AddDays(1);	//period ends after next month's option expiration
 							}
 							else
 							{
@@ -304,7 +305,7 @@ namespace PRIRONOR.Charting
 							}
 							break;
 						case VWAPPeriod.Weekly:
-							openTime = DateTimeHelper.FindLastDay(dt.AddDays(-1),Indicator.StartOfWeekFromSettings).Ticks / TimeSpan.TicksPerDay;
+							openTime = DateTimeHelper.FindLastDay(dt,Indicator.StartOfWeekFromSettings).Ticks / TimeSpan.TicksPerDay;
 							// Subtracting one second before adding seven days sets the end to the
 							// day before the next week start, once truncated to whole days.
 							dt = new DateTime(openTime * TimeSpan.TicksPerDay-10000000).AddDays(7);

@@ -230,7 +230,7 @@ namespace PRIRONOR.Charting
 				HistPeriod p = new HistPeriod();
 				// startQ stays -123 if the try block threw before setting it; only the index
 				// checks below guard the array access.
-				if (this.PassedHistQuotes.Length <= startQ)
+				if (startQ < 0 || endQ < 0 || this.PassedHistQuotes.Length <= startQ)
 					MTError.WriteLine(MTErrorObj.ErrorTypes.Error,
 						string.Format(" ****** PROBLEM 1 - PassedHistQuotes.Count()={0}, PassedCandles.Count={1}, initQuotesCount={2}, initCandleCount={3}, startQ={4}, endQ={5}",
 						PassedHistQuotes.Length, PassedCandles.Count, initQuotesCount, initCandleCount, startQ, endQ),null, "VVAPClearState");
@@ -242,7 +242,7 @@ namespace PRIRONOR.Charting
 				else
 				{
 					p.start = this.PassedHistQuotes[startQ].QuoteDate;
-					p.end = this.PassedHistQuotes[endQ].QuoteDate;
+					p.end = this.PassedHistQuotes[endQ].QuoteDate + 1;
 					p.high = double.MinValue;
 					p.low = double.MaxValue;
 					periods.Insert(0, p);
@@ -255,7 +255,7 @@ namespace PRIRONOR.Charting
 				// The anchor date is turned into a day number to match QuoteDate; the single
 				// period runs from there to the day of the last quote.
 				p.start = this.Anchor.Ticks / TimeSpan.TicksPerDay;
-				p.end = this.PassedHistQuotes[this.PassedHistQuotes.Length - 1].QuoteDate;
+				p.end = this.PassedHistQuotes[this.PassedHistQuotes.Length - 1].QuoteDate + 1;
 				p.high = double.MinValue;
 				p.low = double.MaxValue;
 				periods.Insert(0, p);
@@ -293,11 +293,12 @@ namespace PRIRONOR.Charting
 							// Option-expiry periods run from the day after one third Friday to the
 							// day after the next one.
 							DateTime temp = DateTimeHelper.FindDay(d, DayOfWeek.Friday, 3);  // third friday of this month
-							// Past this month's expiry: the period starts the next day and d is
-							// left as it is, so the period's end is the current quote's own day.
+							// Past this month's expiry: the period starts the next day and ends
+							// the day after next month's third Friday.
 							if (d > temp)
 							{
 								start = temp.AddDays(1).Ticks / TimeSpan.TicksPerDay;
+								d = DateTimeHelper.FindDay(temp.AddMonths(1), DayOfWeek.Friday, 3).AddDays(1);
 							}
 							else
 							{
@@ -307,9 +308,9 @@ namespace PRIRONOR.Charting
 							}
 							break;
 						case VWAPPeriod.Weekly:
-							// Searching from the day before d means a quote that falls on the week
+							// Searching from d itself means a quote that falls on the week
 							// start day itself still finds that day as its week start.
-							start = DateTimeHelper.FindLastDay(d.AddDays(-1), StartOfWeekFromSettings).Ticks / TimeSpan.TicksPerDay;
+							start = DateTimeHelper.FindLastDay(d, StartOfWeekFromSettings).Ticks / TimeSpan.TicksPerDay;
 							// One second is taken off the start before adding seven days, so the
 							// end lands on the day before the next week start after the division
 							// by TicksPerDay.

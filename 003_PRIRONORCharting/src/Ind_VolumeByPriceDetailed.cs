@@ -924,7 +924,7 @@ namespace PRIRONOR.Charting
                                     d = new DateTime(start * TimeSpan.TicksPerDay).AddMonths(1);
                                     break;
                                 case VbPPeriodType.Weekly:
-                                    start = d.AddDays(-1).FindLastDay(Indicator.StartOfWeekFromSettings).Ticks / TimeSpan.TicksPerDay;
+                                    start = d.FindLastDay(Indicator.StartOfWeekFromSettings).Ticks / TimeSpan.TicksPerDay;
                                     // The week end is one second (10,000,000 ticks) before the
                                     // start day plus 7 days, so it falls on the last day of that
                                     // week after truncation to days.
@@ -1512,7 +1512,7 @@ namespace PRIRONOR.Charting
                             double dEnd = D.endX;
                             double dNext = 0;
                             if (ExtendNextDay)
-                                if (D.OffsetNum < data.Count - 1)
+                                if (D.OffsetNum < data.Count - 1 && data[D.OffsetNum + 1] != null)
                                     dNext = data[D.OffsetNum + 1].endX;
 
                             StartPos = XAxis.CalcXPosValue(dStart) + 1;
@@ -1546,7 +1546,7 @@ namespace PRIRONOR.Charting
                                 OneDayData NextD = data[i + 1];
                                 if (NextD != null)
                                 {
-                                    j = NextD.NumOffsets;
+                                    j = NextD.OffsetNum;
                                     while (j < PassedOffsets.Length)
                                     {
                                         dNext = PassedOffsets[j].ChartTo / 10000;
@@ -1628,7 +1628,7 @@ namespace PRIRONOR.Charting
                                 // WidthPer scales how far the bars reach. With a 400 px span and
                                 // 70%, they reach 280 px. On the right side the bars grow
                                 // leftwards from EndPos.
-                                tmp = Convert.ToInt32(EndPos - (((EndPos - StartPos) * (100.0 - WidthPer)) / 100));
+                                tmp = Convert.ToInt32(EndPos - (((EndPos - StartPos) * (WidthPer + 0.0)) / 100));
                                 StartPos = EndPos;
                                 EndPos = tmp;
                             }
@@ -2235,12 +2235,12 @@ namespace PRIRONOR.Charting
                 OneDayData d = data[data.Count - 1];
                 // Output prices are bar centers: with low 100, barheight 0.25 and bar 4, the value
                 // is 100 + 4.5 × 0.25 = 101.125. Outputs are zero when their extension is off.
-                ValueToShow[0] = (ShouldInvert ? -(d.low + (d.midrangebar + 0.5) * d.barheight) : d.low + (d.midrangebar + 0.5) * d.barheight);
-                ColorForValueToShow[0] = ID_HighlightColor; 
+                ValueToShow[2] = (ShouldInvert ? -(d.low + (d.midrangebar + 0.5) * d.barheight) : d.low + (d.midrangebar + 0.5) * d.barheight);
+                ColorForValueToShow[2] = ID_HighlightColor; 
             }
             else
             {
-                ValueToShow[0] = 0;
+                ValueToShow[2] = 0;
             }
 
             if (ParamValues[ID_ExtendPOC].IntValue != 0)
@@ -2257,19 +2257,19 @@ namespace PRIRONOR.Charting
             if (ParamValues[ID_ExtendRange].IntValue != 0)
             {
                 OneDayData d = data[data.Count - 1];
-                ValueToShow[1] = (ShouldInvert ? -(d.low + (d.hirangebar + 0.5) * d.barheight) : d.low + (d.hirangebar + 0.5) * d.barheight);
-                ValueToShow[2] = (ShouldInvert ? -(d.low + (d.lorangebar + 0.5) * d.barheight) : d.low + (d.lorangebar + 0.5) * d.barheight);
+                ValueToShow[0] = (ShouldInvert ? -(d.low + (d.hirangebar + 0.5) * d.barheight) : d.low + (d.hirangebar + 0.5) * d.barheight);
+                ValueToShow[1] = (ShouldInvert ? -(d.low + (d.lorangebar + 0.5) * d.barheight) : d.low + (d.lorangebar + 0.5) * d.barheight);
                 if (IsDetailed)
-                    ColorForValueToShow[1] = ID_HighlightColor;
+                    ColorForValueToShow[0] = ID_HighlightColor;
                 else
-                    ColorForValueToShow[1] = ID_RangeHighlightColor;
+                    ColorForValueToShow[0] = ID_RangeHighlightColor;
                 // The low-range output uses the same color as the high-range output.
-                ColorForValueToShow[2] = ColorForValueToShow[1];
+                ColorForValueToShow[1] = ColorForValueToShow[0];
             }
             else
             {
+                ValueToShow[0] = 0;
                 ValueToShow[1] = 0;
-                ValueToShow[2] = 0;
             }
 
 

@@ -252,7 +252,7 @@ namespace PRIRONOR.Charting
                 // only toward the total.
                 while (CurrentState.OffNum < PassedOffsets.Length)
                 {
-                    if (candle.Timestamp * 10000 >= PassedOffsets[CurrentState.OffNum].ChartTo)
+                    if (candle.Timestamp * 10000 < PassedOffsets[CurrentState.OffNum].ChartTo)
                         break;
                     CurrentState.OffNum++;
                     if (CurrentState.OffNum < PassedOffsets.Length)

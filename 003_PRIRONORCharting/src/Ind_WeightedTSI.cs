@@ -196,11 +196,12 @@ namespace PRIRONOR.Charting
 			double temp = GetCandleValue(candle, basedOn);
 			double TSI;
 			// First bar of a full recalc: no change is known yet, so the buffers are left empty,
-			// TSI becomes 0 and the signal is seeded from 0. prevprice is not set on this bar, so
-			// the next bar's change is measured from the stale value.
+			// TSI becomes 0 and the signal is seeded from 0. prevprice is set on this bar, so
+			// the next bar's change is measured from this bar's price.
 			if (FullRecalc && ((Series)MainSeries).XValues.Count == 0)
 			{
 				CurrentState.lastEMASig = 0;
+				CurrentState.prevprice = temp;
 			}
 			else
 			{
@@ -212,7 +213,7 @@ namespace PRIRONOR.Charting
 				AbsLongBuff.Add(absChange);
 				AbsShortBuff.Add(AbsLongBuff.WeightedAverage);
 			}
-			if (LongBuff.Count == 0) TSI = 0;
+			if (LongBuff.Count == 0 || AbsShortBuff.WeightedAverage == 0) TSI = 0;
 			else
 				TSI = 100.0 * ShortBuff.WeightedAverage / AbsShortBuff.WeightedAverage;
 			// Example with factor 0.5: signal 10 and TSI 20 give 10 + 0.5 * (20 - 10) = 15.

@@ -224,6 +224,8 @@ namespace PRIRONOR.Charting
                     CurrentState.prevUp = true;
                     CurrentState.CumulativeVolume = candle.Volume;
                 }
+                else
+                    CurrentState.CumulativeVolume += candle.Volume;
 
                 // After any move beyond the threshold, the pivot jumps to this close.
                 CurrentState.lastPivot = close;

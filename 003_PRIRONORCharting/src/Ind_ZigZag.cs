@@ -247,6 +247,7 @@ namespace PRIRONOR.Charting
             // Restores the values and the ATR window kept by SaveState, so the last candle can be
             // recalculated without counting its true range twice.
             CurrentState = SavedState;
+            DrawLine = SaveDrawLine.ConvertAll(l => new ZigLine(l.X1, l.Y1, l.X2, l.Y2));
             // Recopy the ATR values
             SavedATRBuf.CopyTo(ATRBuf);
         }
@@ -258,6 +259,7 @@ namespace PRIRONOR.Charting
         protected override void SaveState()
         {
             SavedState = CurrentState;
+            SaveDrawLine = DrawLine.ConvertAll(l => new ZigLine(l.X1, l.Y1, l.X2, l.Y2));
             // copy the ATR values
             ATRBuf.CopyTo(SavedATRBuf);
         }
@@ -472,7 +474,7 @@ namespace PRIRONOR.Charting
                     // Cheap bounding-box rejection before the distance calculation; it relies on
                     // every stored segment having x1 <= x2.
                     if (x < l.x1 || x > l.x2) continue;
-                    if (y > Math.Max(l.y1, l.y2) || y < Math.Min(l.y1, l.y2)) continue;
+                    if (y > Math.Max(l.y1, l.y2) + 9 || y < Math.Min(l.y1, l.y2) - 9) continue;
                     double D = MTUtil.DistanceFromPointToLine(x, y, l.x1, l.y1, l.x2, l.y2, true);
                     if (D <= 9) return true;
                 }

@@ -707,7 +707,8 @@ namespace PRIRONOR.Charting
 		}
 		/// <summary>
 		/// The parameter values are deep-cloned so an editor can change them without touching this
-		/// instance. The axes, parent and sizes are shared references.
+		/// instance. The axes, parent and sizes are shared references, and so is the paintbar when
+		/// the copy has none yet; a paintbar the copy already holds is kept.
 		/// </summary>
 		public void CopyDataForEditingTo(Indicator newind)
 		{
@@ -720,8 +721,8 @@ namespace PRIRONOR.Charting
 			newind.Parent = Parent;
 
 			var newindpb = newind as Ind_Paintbar;
-			if (newindpb != null)
-				newindpb.ThePaintbar = newindpb.ThePaintbar;
+			if (newindpb != null && newindpb.ThePaintbar == null && this is Ind_Paintbar)
+				newindpb.ThePaintbar = ((Ind_Paintbar)this).ThePaintbar;
 		}
 
 		public long IndicatorID

@@ -802,7 +802,9 @@ namespace PRIRONOR.Charting
 			}
 
 			// StringValue doesn't have internal, so just handle it separately.
-			return string.IsNullOrWhiteSpace(this.StringValue) == string.IsNullOrWhiteSpace(V2.StringValue);
+			if (string.IsNullOrWhiteSpace(this.StringValue) || string.IsNullOrWhiteSpace(V2.StringValue))
+				return string.IsNullOrWhiteSpace(this.StringValue) == string.IsNullOrWhiteSpace(V2.StringValue);
+			return string.Equals(this.StringValue, V2.StringValue, StringComparison.Ordinal);
 		}
 		public override int GetHashCode()
 		{

@@ -459,8 +459,8 @@ namespace PRIRONOR.Charting
             // Queue sizes cover the deepest reads: Price up to 40 back, Value3 up to 6, DeltaPhase
             // up to 40, InPhase 2 and Quadrature 1.
             Price = new StateFIFOQueue(50);
-            Value3 = new StateFIFOQueue(6);
-            DeltaPhase = new StateFIFOQueue(40);
+            Value3 = new StateFIFOQueue(7);
+            DeltaPhase = new StateFIFOQueue(41);
             InPhase = new StateFIFOQueue(5);
             Quadrature = new StateFIFOQueue(3);
         }

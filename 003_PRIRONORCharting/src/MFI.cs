@@ -215,13 +215,13 @@ namespace PRIRONOR.Charting
             double TypicalPrice = (candle.Close + candle.High + candle.Low) / 3.0f;
             double Volume = candle.Volume;
 
-            // On the first bar after a clear, the state is seeded from the close, so the signal
-            // line starts from the close price instead of from zero.
+            // On the first bar after a clear, the state starts at zero, so the signal line does
+            // not start from the close price.
             if (BuffP.Count == 0)
             {
-                CurrentState.lastEMAUp = candle.Close;
-                CurrentState.lastEMADown = candle.Close;
-                CurrentState.lastEMA = candle.Close;
+                CurrentState.lastEMAUp = 0;
+                CurrentState.lastEMADown = 0;
+                CurrentState.lastEMA = 0;
             }
 
             double v = TypicalPrice * Volume;
@@ -246,11 +246,11 @@ namespace PRIRONOR.Charting
 
 
             double mval = 100;
-            // When the window holds no negative flow the ratio is forced to 1, which gives 50
-            // rather than 100. For example, positive 300 and negative 100 give a ratio of 3 and a
+            // When the window holds no negative flow the value is 100, or 50 when it holds no flow
+            // at all. For example, positive 300 and negative 100 give a ratio of 3 and a
             // value of 100 - 100/4 = 75.
             double ratio = (CurrentState.lastEMADown == 0) ? 1 : CurrentState.lastEMAUp / CurrentState.lastEMADown;
-            mval = 100 - 100 / (1 + ratio);
+            mval = (CurrentState.lastEMADown == 0 && CurrentState.lastEMAUp > 0) ? 100 : 100 - 100 / (1 + ratio);
 
             // The signal is an EMA of the index. With signal 2 the multiplier is 2/3, so each new
             // value closes two thirds of the gap.

@@ -198,7 +198,12 @@ public class IndParamValueCollection : IEnumerable<ParVal>, IXmlSerializable
 		XmlReader newReader=XmlReader.Create(reader.ReadSubtree(),settings);
 		newReader.ReadStartElement();
 		// An empty wrapper element keeps the current list unchanged.
-		if (wasEmpty) return;
+		if (wasEmpty)
+			{
+			newReader.Close();
+			reader.Read();
+			return;
+			}
 		try
 			{
 			// On a deserialization error the exception is only traced, and _list keeps its earlier
@@ -212,6 +217,11 @@ public class IndParamValueCollection : IEnumerable<ParVal>, IXmlSerializable
 		catch (XmlException e2)
 			{
 			Trace.WriteLine(string.Format("SerializableDictionary.ReadXml - ERROR XmlException:\n{0}",MiscUtil.CleanStackTrace(e2)),"~ERR~");
+			}
+		finally
+			{
+			newReader.Close();
+			reader.Read();
 			}
 		}
 

@@ -43,7 +43,7 @@ namespace PRIRONOR.Charting
         public int ValueThickness
         {
             // Returns 0 whenever the spin holds no int, such as a null or non-int value.
-            get { if (Spin.Value is int) return (int)Spin.Value; else return 0; }
+            get { if (_spin != null && _spin.Value is int) return (int)_spin.Value; else return 0; }
             set
             {
                 // Thickness is clamped to 0 through 20, matching the clamp applied to typed spin
@@ -250,14 +250,14 @@ namespace PRIRONOR.Charting
                     // Drop-down is at least 90 wide so the line samples stay readable when the
                     // combo itself is narrow.
                     Cmb.DropDownWidth = Math.Max(spinOffset, 90);
-                    // Reads Spin, which creates the spin control even when thickness is hidden.
-                    button.Height = Spin.Height;
+                    // Matches the spin height only when the thickness spin is shown.
+                    if (ShowThickness) button.Height = Spin.Height;
 
                     // For a combo below, the earlier placement is replaced so it sits directly
                     // under the resized button at the button's left.
-                    if (Cmb.Top != 0)
+                    if (!LineStyleOnRight)
                     {
-                        // after updating all the location the Cmb.Top is not 0
+                        // only the combo below is placed under the button
                         Cmb.Top = button.Top + button.Height;
                         Cmb.Left = button.Left;
                     }
@@ -306,7 +306,8 @@ namespace PRIRONOR.Charting
         }
         private void spinvaluechanged(object o, EventArgs e)
         {
-            // Casting throws if Value is not an int, such as when the editor is empty.
+            // Nothing to clamp when Value is not an int, such as when the editor is empty.
+            if (!(Spin.Value is int)) return;
             if ((int)Spin.Value > 20) Spin.Value = 20;
             if ((int)Spin.Value < 0) Spin.Value = 0;
         }

@@ -227,9 +227,9 @@ namespace PRIRONOR.Charting
 
 			Ribbon.Refresh();
 
-			if (_DescToolTip != null)
+			if (_DescToolTip != null && HideOnMouseUp)
 			{
-				// Leaving the button hides the balloon at once.
+				// Leaving the button hides the balloon at once, unless it holds a link to reach.
 				_DescToolTip.Hide();
 			}
 		}

@@ -119,7 +119,10 @@ namespace PRIRONOR.Util
         // Trim to the size of the period.
         public void TrimQueue(DateTime EndTime = new DateTime())
             {
-            while((_maxEntries!=0) && (queue.Count>_maxEntries)) totalsize -= queue.Dequeue().size;
+            lock (queue)
+                {
+                while((_maxEntries!=0) && (queue.Count>_maxEntries)) totalsize -= queue.Dequeue().size;
+                }
             // A zero-tick EndTime means none was given, so the newest entry's time is used.
             if (EndTime.Ticks == 0)
                 {

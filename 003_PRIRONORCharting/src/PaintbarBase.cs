@@ -2638,10 +2638,9 @@ namespace PRIRONOR.Charting
                 {
                     dos = MTUtil.CalcTimeOffsets(now, 3 + DaysBack * 2, tf, ChartExtendedHoursDisplay.Include_Regular_and_Extended_Hours, 1, false, true, false);
                     CurrentTradingSessionOffsets = dos;
+                    LastCurrentTradingSessionCall = now;
                 }
                 else dos = CurrentTradingSessionOffsets;
-
-                LastCurrentTradingSessionCall = now;
             }
             else dos = this.PassedOffsets;
 
@@ -2656,12 +2655,12 @@ namespace PRIRONOR.Charting
                     start--;
                 while (!dos[end].EndDay)
                     end++;
-                // For each earlier day, both cursors step back one before searching again. The
-                // last iteration keeps the found bounds.
+                // For each earlier day, start steps back one and end restarts there before
+                // searching again. The last iteration keeps the found bounds.
                 if (i != DaysBack)
                 {
                     start--;
-                    end--;
+                    end = start;
                 }
             }
             result._value = now;
@@ -3182,9 +3181,9 @@ namespace PRIRONOR.Charting
             // Scan results are recorded only on the last candle and only when the current value is
             // not flagged bad; earlier candles are ignored.
             if (!IsLastCandle || BadValue) return;
-            // The check is against MaxScanResults (30), not the length of ScanResults. A column
-            // below 30 but at or above NumScanResults is out of range for the array.
-            if (resultNum < MaxScanResults)
+            // The check is against the length of ScanResults, so columns that are not allocated
+            // are ignored.
+            if (resultNum < ScanResults.Length)
             {
                 ScanResults[resultNum].IsTriggered = value;
                 ScanResults[resultNum].Timestamp = PRIRONOR.Shared.MTUtil.UtcNowSyncedUnixSeconds;
@@ -3211,7 +3210,7 @@ namespace PRIRONOR.Charting
         public void SetScanResult(int resultNum, double value)
         {
             if (!IsLastCandle || BadValue) return;
-            if (resultNum < MaxScanResults)
+            if (resultNum < ScanResults.Length)
             {
                 ScanResults[resultNum].Num = value;
                 ScanResults[resultNum].Timestamp = PRIRONOR.Shared.MTUtil.UtcNowSyncedUnixSeconds;
@@ -3234,7 +3233,7 @@ namespace PRIRONOR.Charting
         public void SetScanResult(int resultNum, string value)
         {
             if (!IsLastCandle || BadValue) return;
-            if (resultNum < MaxScanResults)
+            if (resultNum < ScanResults.Length)
             {
                 ScanResults[resultNum].Str = value;
                 ScanResults[resultNum].Timestamp = PRIRONOR.Shared.MTUtil.UtcNowSyncedUnixSeconds;
@@ -3259,7 +3258,7 @@ namespace PRIRONOR.Charting
         public void SetScanResult(int resultNum, double numValue, string strValue)
         {
             if (!IsLastCandle || BadValue) return;
-            if (resultNum < MaxScanResults)
+            if (resultNum < ScanResults.Length)
             {
                 ScanResults[resultNum].Num = numValue;
                 ScanResults[resultNum].Str = strValue;
@@ -3271,28 +3270,28 @@ namespace PRIRONOR.Charting
         [MTNoAutoComplete]
         public bool GetScanResultIsTriggered(int resultNum)
         {
-            if (resultNum < MaxScanResults)
+            if (resultNum < ScanResults.Length)
                 return ScanResults[resultNum].IsTriggered;
             else return false;
         }
         [MTNoAutoComplete]
         public double GetScanResultNum(int resultNum)
         {
-            if (resultNum < MaxScanResults)
+            if (resultNum < ScanResults.Length)
                 return ScanResults[resultNum].Num;
             else return 0;
         }
         [MTNoAutoComplete]
         public string GetScanResultString(int resultNum)
         {
-            if (resultNum < MaxScanResults)
+            if (resultNum < ScanResults.Length)
                 return ScanResults[resultNum].Str;
             else return "";
         }
         [MTNoAutoComplete]
         public MTColor GetScanResultColor(int resultNum)
         {
-            if (resultNum < MaxScanResults)
+            if (resultNum < ScanResults.Length)
                 return ScanResults[resultNum].resultColor;
             else return new MTColor();
         }
@@ -3491,9 +3490,9 @@ namespace PRIRONOR.Charting
             lock (PaintbarValues)
             {
                 int index = PaintbarValues.Count - 1;
-                // The column color is stored for scan output when resultNum is below
-                // MaxScanResults. This runs even when no paintbar value is added.
-                if (resultNum < PaintbarBase.MaxScanResults)
+                // The column color is stored for scan output when resultNum is within the
+                // allocated result columns. This runs even when no paintbar value is added.
+                if (resultNum < this.ScanResults.Length)
                 {
                     this.ScanResults[resultNum].resultColor = new MTColor(color);
                 }
@@ -3535,7 +3534,7 @@ namespace PRIRONOR.Charting
             lock (PaintbarValues)
             {
                 int index = PaintbarValues.Count - 1;
-                if (resultNum < PaintbarBase.MaxScanResults)
+                if (resultNum < this.ScanResults.Length)
                 {
                     this.ScanResults[resultNum].resultColor = new MTColor((short)syscolor);
                 }
@@ -3718,7 +3717,7 @@ namespace PRIRONOR.Charting
             lock (PaintbarValues)
             {
                 int index = PaintbarValues.Count - 1;
-                if (resultNum < MaxScanResults)
+                if (resultNum < this.ScanResults.Length)
                 {
                     this.ScanResults[resultNum].resultColor = new MTColor(C);
                 }
@@ -3762,7 +3761,7 @@ namespace PRIRONOR.Charting
             lock (PaintbarValues)
             {
                 int index = PaintbarValues.Count - 1;
-                if (resultNum < PaintbarBase.MaxScanResults)
+                if (resultNum < this.ScanResults.Length)
                 {
                     this.ScanResults[resultNum].resultColor = new MTColor((short)syscolor);
                 }

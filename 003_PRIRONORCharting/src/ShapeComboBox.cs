@@ -240,13 +240,13 @@ namespace PRIRONOR.Charting
                     e.Graphics.FillRectangle(Paintbox.Brush(BackColor), e.CellRect);
                 }
 
-                // This fill with the style's back color paints over whichever background was drawn
-                // above, and the fore color is then always taken from the style.
-                e.Graphics.FillRectangle(Paintbox.Brush(e.Style.BackColor), e.CellRect);
-                if (e.Row != 0)
+                // Rows other than the selected one are filled with the style's back color and take
+                // the style's fore color.
+                if (e.Row != SelectedIndex)
+                {
+                    e.Graphics.FillRectangle(Paintbox.Brush(e.Style.BackColor), e.CellRect);
                     forecolor = e.Style.ForeColor;
-                else
-                    forecolor = e.Style.ForeColor;
+                }
                 e.Graphics.SmoothingMode = SmoothingMode.HighQuality;
                 FontToUse = null;
 

@@ -159,10 +159,11 @@ namespace PRIRONOR.Charting {
         }
 
         protected override void DoCalcAndPlaceValue(double xCoord, ChartCandle candle, double interval, bool onCandle, bool FullRecalc) {
-            // The centre line is not averaged here. It is the single candle value chosen by Based
-            // On, while Buffer is filled but never read in this method.
+            // The centre line is the simple moving average over Period of the candle value chosen
+            // by Based On, taken from Buffer.
             double Average = GetCandleValue(candle, basedOn);
             Buffer.Add(Average);
+            Average = Buffer.Average;
 
             // On the very first bar there is no previous close, so the bar's own close stands in
             // and the true range falls back to high minus low. Any close of exactly zero is also

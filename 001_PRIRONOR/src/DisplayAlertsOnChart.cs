@@ -150,8 +150,7 @@ namespace PRIRONOR
                     }
                     newAlerts = null;
 
-                    // Parameter 8 selects trailing stops here and also switches on the note text
-                    // below, so a nonzero trailing stop selector always shows notes.
+                    // Parameter 8 selects trailing stops; the note text below has its own checkbox.
                     i = pa.ParamValues[8].IntValue;
                     switch (i) // this is the type - 0 means off, 1 means notify when price is above, 2 means notify when price is below, 3 means notify when price is above or below
                     {
@@ -202,7 +201,7 @@ namespace PRIRONOR
                         else
                             disp.LineCol = pa.ParamValues[100200].ColorValue.GetColor(ColorSetID);
 
-                        if ((pa.ParamValues[8] != null) && (pa.ParamValues[8].IntValue != 0))
+                        if ((pa.ParamValues[Ind_PriceAlerts.ID_ShowNote] != null) && (pa.ParamValues[Ind_PriceAlerts.ID_ShowNote].IntValue != 0))
                             disp.sText = A.Note;
                         else
                             disp.sText = null;

@@ -27,7 +27,7 @@ namespace PRIRONOR.Charting {
         public const int ID_ShowType = 5;
         public const int ID_ShowActivation = 6;
 		public const int ID_TakeAlertColor = 7;
-		public const int ID_ShowNote = 8;
+		public const int ID_ShowNote = 10;
 		public const int ID_Spacer = 9;
 
 		/// <summary>

@@ -95,7 +95,7 @@ namespace PRIRONOR.Shared
 			// "3days" becomes "3 days". The '.' test keeps "1.5" whole. The two padding spaces
 			// give the last real digit a following character to test.
 			for (int i = sb.Length - 2; i >= 0; i--)
-				if (char.IsDigit(sb[i]) && !char.IsDigit(sb[i + 1]) && sb[i + 1] != '.')
+				if (char.IsDigit(sb[i]) && !char.IsDigit(sb[i + 1]) && sb[i + 1] != '.' && sb[i + 1] != ':' && sb[i + 1] != '-' && sb[i + 1] != '/')
 					sb.Insert(i + 1, ' ');
 			S = sb.ToString().Trim();
 
@@ -154,9 +154,9 @@ namespace PRIRONOR.Shared
 					t = d;
 				else if (DateTime.TryParseExact(tokens[i], "yy/MM/dd", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out d))
 					t = d;
-				else if (DateTime.TryParseExact(tokens[i], "hh:mm", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out d))
+				else if (DateTime.TryParseExact(tokens[i], "HH:mm", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out d))
 					time = d;
-				else if (DateTime.TryParseExact(tokens[i], "hh:mm:ss", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out d))
+				else if (DateTime.TryParseExact(tokens[i], "HH:mm:ss", DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out d))
 					time = d;
 				else if (tokens[i] == "s" || tokens[i] == "sc" || tokens[i] == "sec" || tokens[i] == "second" || tokens[i] == "seconds")
 					sec = val;
@@ -183,7 +183,7 @@ namespace PRIRONOR.Shared
 			// period is Last.
 			if (t != DateTime.MinValue)
 			{
-				t = new DateTime(t.Ticks + time.Ticks);
+				t = new DateTime(t.Ticks + time.TimeOfDay.Ticks);
 				PeriodType = PeriodCategory.From;
 				Unit = PeriodUnit.Time;
 				TimeValue = t;
@@ -476,7 +476,8 @@ namespace PRIRONOR.Shared
 		{
 			int hc = 17;
 			hc = hc * 23 + PeriodType.GetHashCode();
-			hc = hc * 23 + Unit.GetHashCode();
+			if (PeriodType == PeriodCategory.Last)
+				hc = hc * 23 + Unit.GetHashCode();
 			switch (PeriodType)
 			{
 				case PeriodCategory.Last:

@@ -15,8 +15,8 @@ namespace PRIRONOR.Shared
         }
 
         /// <summary>
-        /// Stores rec under Exch and overwrites its Exchange field. An empty record still replaces
-        /// the previous one for that exchange, because the Remove is followed by the assignment.
+        /// Stores rec under Exch and overwrites its Exchange field. An empty record is not stored;
+        /// it removes any previous record for that exchange.
         /// </summary>
         public void AddExchangeRec(string Exch, ImbalanceRecordOneExchange rec)
         {
@@ -25,6 +25,7 @@ namespace PRIRONOR.Shared
             {
                 if (Recs.ContainsKey(Exch))
                     Recs.Remove(Exch);
+                return;
             }
             Recs[Exch] = rec;
         }

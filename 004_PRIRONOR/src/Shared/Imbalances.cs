@@ -189,10 +189,12 @@ namespace PRIRONOR.Shared
 
         /// <summary>
         /// Body of the flood thread. It runs until Flooding is cleared. If no stock symbols were
-        /// collected, rnd.Next(0) returns 0 and indexing the empty list throws.
+        /// collected, it returns at once without producing any records.
         /// </summary>
         private static void FloodIt()
         {
+            if (FloodSymbols.Count == 0)
+                return;
             Flooding = true;
             // The seed changes only once per minute, because 600000000 ticks is 60 seconds.
             // Restarts within the same minute therefore repeat the same sequence.

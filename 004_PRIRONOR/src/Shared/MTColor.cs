@@ -138,6 +138,8 @@ namespace PRIRONOR.Shared {
                 case "Annotations": return new MTColor(ID_Annotations);
                 case "Background": return new MTColor(ID_Background);
                 case "Selected": return new MTColor(ID_Selected);
+                case "TradeFillBuy": return new MTColor(ID_TradeFillBuy);
+                case "TradeFillSell": return new MTColor(ID_TradeFillSell);
                 case "None": return new MTColor(ID_NONE);
             }
             // The length check together with the 13-character prefix leaves exactly one digit,
@@ -174,6 +176,8 @@ namespace PRIRONOR.Shared {
                     case ID_Annotations: return "Annotations";
                     case ID_Background: return "Background";
                     case ID_Selected: return "Selected";
+                    case ID_TradeFillBuy: return "TradeFillBuy";
+                    case ID_TradeFillSell: return "TradeFillSell";
                     case ID_NONE: return "None";
                     default:
                         if (ColorCode >= ID_MainIndicatorStart && ColorCode <= ID_MainIndicatorEnd) {

@@ -649,14 +649,16 @@ namespace PRIRONOR.Shared
               }
               Symbol = Symbol.SubstringBefore(underlyingpos);
             }
-            // A '.' in a futures root marks a crypto future, and the text after the dot is taken
-            // as its currency. Example: "BTC.USD" becomes CryptoFut, Symbol "BTC", Currency "USD".
+            // A '.' in a futures root marks a crypto future, unless the root is a listed futures
+            // root, and the text after the dot is taken as its currency. Example: "BTC.USD"
+            // becomes CryptoFut, Symbol "BTC", Currency "USD".
             underlyingpos = Symbol.IndexOf('.');
             if (underlyingpos > 0)
             {
               var currencysymbol = Symbol.Substring(underlyingpos + 1, Symbol.Length - underlyingpos - 1);
               var szSymbol = Symbol.Substring(0, underlyingpos);
-              var isCrypto = true;
+              var isCrypto = !lookupExchangeByFuturesSymbol.ContainsKey(Symbol)
+                && !(Symbol.Length > 3 && lookupExchangeByFuturesSymbol.ContainsKey(Symbol.Substring(0, Symbol.Length - 3)));
               if (isCrypto)
               {
                 SymbolType = SymbolType.CryptoFut;
@@ -971,6 +973,7 @@ namespace PRIRONOR.Shared
         switch (retVal)
         {
           case SymbolType.Future:
+          case SymbolType.Cash:
           case SymbolType.Crypto:
             var symbolContract = new MTSymbolContract(systemSymbol);
             return symbolContract.SymbolType;
@@ -1259,7 +1262,7 @@ namespace PRIRONOR.Shared
           var offset = lookupFutOptMonthOffset[Symbol];
           // The offset shifts the letter for listed futures options. Example: Month 3 with offset
           // 1 gives index 4, "J".
-          return _monthCodes[(this.Month + offset + 12) % 12];
+          return _monthCodes[(this.Month + offset + 11) % 12 + 1];
         }
         // With option month codes on, the getter always returns the call letter, whatever CallPut
         // is.
@@ -1282,7 +1285,7 @@ namespace PRIRONOR.Shared
                 && lookupFutOptMonthOffset.ContainsKey(Symbol))
               {
                 var offset = lookupFutOptMonthOffset[Symbol];
-                this.Month = (i - offset + 12) % 12;
+                this.Month = (i - offset + 11) % 12 + 1;
               }
               else
                 Month = i;
@@ -1305,7 +1308,7 @@ namespace PRIRONOR.Shared
           && lookupFutOptMonthOffset.ContainsKey(Symbol))
         {
           var offset = lookupFutOptMonthOffset[Symbol];
-          return ((this.Month + offset + 12) % 12).ToString("#0", CultureInfo.InvariantCulture);
+          return ((this.Month + offset + 11) % 12 + 1).ToString("#0", CultureInfo.InvariantCulture);
         }
         return Month.ToString("#0", CultureInfo.InvariantCulture);
       }
@@ -1316,7 +1319,7 @@ namespace PRIRONOR.Shared
           && lookupFutOptMonthOffset.ContainsKey(Symbol))
         {
           var offset = lookupFutOptMonthOffset[Symbol];
-          Month = (value.TryParse(0) - offset + 12) % 12;
+          Month = (value.TryParse(0) - offset + 11) % 12 + 1;
         }
         else
           Month = value.TryParse(0);

@@ -206,7 +206,7 @@ namespace PRIRONOR.Shared {
                 d_return = Math.Log(-Math.Log(d_return));
                 d_return = nsic[0] + d_return * (nsic[1] + d_return * (nsic[2] + d_return * (nsic[3] + d_return * (nsic[4] + d_return * (nsic[5] + d_return * (nsic[6] + d_return * (nsic[7] + d_return * nsic[8])))))));
             }
-            return Math.Abs(d_return);
+            return d_out < 0 ? -Math.Abs(d_return) : Math.Abs(d_return);
         }
 
         /// <summary>
@@ -523,7 +523,7 @@ namespace PRIRONOR.Shared {
         {
             double d1;
             d1 = (Math.Log(Price / Strike) + (Rate - Yield + Volatility * Volatility / 2) * Time) / (Volatility * Math.Sqrt(Time));
-            double temp = Math.Exp(-Yield * Time) * CND(d1) - 1;
+            double temp = Math.Exp(-Yield * Time) * (CND(d1) - 1);
             if (temp < -1) temp = -1;
             if (temp > 1) temp = 1;
             return temp;
@@ -602,7 +602,7 @@ namespace PRIRONOR.Shared {
             double d1, d2, blscharmPut;
             d1 = (Math.Log(Price / Strike) + (Rate - Yield + Volatility * Volatility / 2) * Time) / (Volatility * Math.Sqrt(Time));
             d2 = d1 - Volatility * Math.Sqrt(Time);
-            blscharmPut = Yield * Math.Exp(-Yield * Time) * CND(-d1) - Math.Exp(-Yield * Time) * phi(d1) * (2 * (Rate - Yield) * Time - d2 * Volatility * Math.Sqrt(Time)) / (2 * Time * Volatility * Math.Sqrt(Time));
+            blscharmPut = Yield * Math.Exp(-Yield * Time) * CND(-d1) + Math.Exp(-Yield * Time) * phi(d1) * (2 * (Rate - Yield) * Time - d2 * Volatility * Math.Sqrt(Time)) / (2 * Time * Volatility * Math.Sqrt(Time));
             return blscharmPut;
         }
         public static double blscolor(double Price, double Strike, double Rate, double Time, double Volatility, double Yield)
@@ -611,7 +611,7 @@ namespace PRIRONOR.Shared {
 
             d1 = (Math.Log(Price / Strike) + (Rate - Yield + Volatility * Volatility / 2) * Time) / (Volatility * Math.Sqrt(Time));
             d2 = d1 - Volatility * Math.Sqrt(Time);
-            blscolor = -Math.Exp(-Yield * Time) * (phi(d1) / (2 * Price * Time * Volatility * Math.Sqrt(Time))) * (2 * Yield * Time + 1 + (2 * (Rate - Yield) * Time - d2 * Volatility * Math.Sqrt(Time)) * d1 / (2 * Time * Volatility * Math.Sqrt(Time)));
+            blscolor = -Math.Exp(-Yield * Time) * (phi(d1) / (2 * Price * Time * Volatility * Math.Sqrt(Time))) * (2 * Yield * Time + 1 + (2 * (Rate - Yield) * Time - d2 * Volatility * Math.Sqrt(Time)) * d1 / (Volatility * Math.Sqrt(Time)));
             return blscolor;
         }
         public static double blsdualdeltaCall(double Price, double Strike, double Rate, double Time, double Volatility, double Yield)

@@ -865,7 +865,7 @@ namespace PRIRONOR.Shared
         [Description("Exchange Option")]
         OPTIONEXCHANGE=16384,
         [Description("ALL TYPES")]
-        ALL_TYPES = Stock | Option | Index | MutFund | Future | FutureOpt | Warrant | Cash | Crypto | CryptoFut | Bond | Cmdty | CFD,
+        ALL_TYPES = Stock | Option | Index | MutFund | Future | FutureOpt | Warrant | Cash | Crypto | CryptoFut | Bond | Cmdty | CFD | GlobalIndex,
 
         // Kinds the program's files name that no member above covers.
         EuropeanOption = 0x8000,

@@ -467,7 +467,7 @@ namespace PRIRONOR.Shared
                     if (next.EndDay)
                         milestone = TimeFrameMilestone.MarketClose;
                     else
-                        milestone = TimeFrameMilestone.BreakEnd;
+                        milestone = TimeFrameMilestone.BreakStart;
                 }
             }
             else if (needsRollover && (nowTicks < (next.Rollover - TimeSpan.TicksPerDay)))
@@ -652,12 +652,12 @@ namespace PRIRONOR.Shared
             if (_rollover != null)
                 TZRollover = (TimeSpan)_rollover;
             // A weekday array without exactly seven entries is ignored, and the Mon–Fri default is
-            // kept. An accepted array is shared by TZDayOfWeek and UTCDayOfWeek until tzCalcDate
-            // rebuilds the UTC flags.
+            // kept. An accepted array is used for TZDayOfWeek, and UTCDayOfWeek gets its own copy
+            // until tzCalcDate rebuilds the UTC flags.
             if ((_dayofweek != null) && (_dayofweek.Length == 7))
             {
                 TZDayOfWeek = _dayofweek;
-                UTCDayOfWeek = _dayofweek;
+                UTCDayOfWeek = (bool[])_dayofweek.Clone();
             }
             // Break counts outside the range 1–2 leave NumberOfBreaks at 0, although the break
             // arguments are still checked against _numbreaks.

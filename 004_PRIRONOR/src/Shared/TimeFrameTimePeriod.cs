@@ -164,16 +164,15 @@ namespace PRIRONOR.Shared
         public TimeFrameTimePeriod(TimeSpan start, TimeSpan end, string timezoneID, DateTime CalcDate)
             : this(start, end, timezoneID)
         {
-            // Assigned to the field directly, after the UTC values were already converted without
-            // a date. UTCStart and UTCEnd therefore keep the base-offset result until TZCalcDate
-            // or the zone is set again.
-            this._TZCalcDate = CalcDate;
+            // Assigned through the property, after the UTC values were already converted without
+            // a date, so UTCStart and UTCEnd are recomputed against the calculation date.
+            this.TZCalcDate = CalcDate;
         }
 
         public TimeFrameTimePeriod(TimeSpan start, TimeSpan end, TimeZoneInfo timezone, DateTime CalcDate)
             : this(start, end, timezone)
         {
-            this._TZCalcDate = CalcDate;
+            this.TZCalcDate = CalcDate;
         }
 
         public TimeSpan ConvertTZtoUTC(TimeZoneInfo TZ, TimeSpan TS)

@@ -171,7 +171,7 @@ namespace PRIRONOR.Shared
 
         public void ExtendToRollover()
         {
-            this.ChartTo = this.Rollover;
+            this.ChartTo = this.Rollover + this.Offset;
             this.OrigTo = this.Rollover;
             this.IsExtended = true;
         }

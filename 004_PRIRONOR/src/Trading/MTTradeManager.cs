@@ -1001,8 +1001,8 @@ namespace PRIRONOR.Trading
         private bool disposedValue = false;
 
         /// <summary>
-        /// Dispose neither stops the notification threads nor sets the stop flags.
-        /// StopNotifications must also be called, or the loops keep running.
+        /// Dispose sets the stop flags through StopNotifications, so the notification
+        /// loops end within about 100 ms.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -1010,6 +1010,7 @@ namespace PRIRONOR.Trading
             {
                 if (disposing)
                 {
+                    StopNotifications();
                     Transactions.Dispose();
                     Balances.Dispose();
                     Positions.Dispose();

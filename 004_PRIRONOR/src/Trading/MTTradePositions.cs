@@ -309,6 +309,8 @@ namespace PRIRONOR.Trading
                     didChange = true;
                     int index = Items.IndexOf(a);
                     Items.RemoveAt(index);
+                    newItem.RecID = a.RecID;
+                    newItem.ItemID = a.ItemID;
                     newItem.LastUpdatedTicks = DateTime.UtcNow.Ticks;
                     Items.Insert(index, newItem);
                 }
@@ -662,25 +664,25 @@ namespace PRIRONOR.Trading
         }
 
         /// <summary>
-        /// Throws when any string field is null. Symbol is hashed twice, and RealizedGAIN is left
+        /// A null string field adds 0 to the hash. Symbol is hashed twice, and RealizedGAIN is left
         /// out although SameAs checks it.
         /// </summary>
         public int GetSameAsHash()
         {
             int hc = 17;
-            hc = (hc * 23) + SiteID.GetHashCode();
-            hc = (hc * 23) + AccountID.GetHashCode();
-            hc = (hc * 23) + PositionID.GetHashCode();
+            hc = (hc * 23) + (SiteID?.GetHashCode() ?? 0);
+            hc = (hc * 23) + (AccountID?.GetHashCode() ?? 0);
+            hc = (hc * 23) + (PositionID?.GetHashCode() ?? 0);
             hc = (hc * 23) + AcctType.GetHashCode();
             hc = (hc * 23) + SymbolType.GetHashCode();
-            hc = (hc * 23) + Symbol.GetHashCode();
-            hc = (hc * 23) + Name.GetHashCode();
-            hc = (hc * 23) + Symbol.GetHashCode();
+            hc = (hc * 23) + (Symbol?.GetHashCode() ?? 0);
+            hc = (hc * 23) + (Name?.GetHashCode() ?? 0);
+            hc = (hc * 23) + (Symbol?.GetHashCode() ?? 0);
             hc = (hc * 23) + QTY.GetHashCode();
             hc = (hc * 23) + _brokerPaid.GetHashCode();
             hc = (hc * 23) + IsShort.GetHashCode();
             hc = (hc * 23) + CostMultiplier.GetHashCode();
-            hc = (hc * 23) + Currency.GetHashCode();
+            hc = (hc * 23) + (Currency?.GetHashCode() ?? 0);
             return hc;
         }
 

@@ -148,9 +148,9 @@ IntID = IntIDCounter++;			CommandType = TradeCommandType.NewOrder;
                 case OrderType.TStopLimit:
                     tl.StopPrice = Convert.ToDecimal(trans.TrailingParam);
                     tl.StopPriceType = trans.StopBasis;
-                    // TStopLimit overwrites the limit with trans.LimitPrice, skipping the -1e10
-                    // check above.
-                    tl.LimitPrice = Convert.ToDecimal(trans.LimitPrice);
+                    // TStopLimit sets the limit from trans.LimitPrice again, with the same -1e10
+                    // check as above.
+                    tl.LimitPrice = (trans.LimitPrice < -1e10) ? 0 : Convert.ToDecimal(trans.LimitPrice);
                     tl.LimitPriceType = trans.LimitPriceType;
                     break;
                 default:

@@ -438,7 +438,7 @@ namespace PRIRONOR.Trading
       tr.TIF = TIF;
       tr.TIFDT = TIFDate;
       tr.LimitPrice = LimitPrice.ToDouble();
-      LimitPriceType = LimitPriceType;
+      tr.LimitPriceType = LimitPriceType;
       // The stop price and stop basis are copied only for stop and trailing-stop types. Other
       // types leave them at the transaction's defaults.
       switch (tr.OrderType)

@@ -278,6 +278,7 @@ namespace PRIRONOR.Trading
         private void StartNotificationThread()
         {
             var thread = new System.Threading.Thread(_notifyThreadMain);
+            thread.IsBackground = true;
             thread.Start();
         }
         private bool _notifyThreadSTOP = false;

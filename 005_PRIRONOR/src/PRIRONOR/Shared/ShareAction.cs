@@ -165,6 +165,8 @@ namespace PRIRONOR.Shared
             rc.SendAccount = this.SendAccount;
             rc.FileNameFormatting = this.FileNameFormatting;
             rc.FileLocation = this.FileLocation;
+            rc.OmitImageMarks = this.OmitImageMarks;
+            rc.SharedTextHTML = this.SharedTextHTML;
 
             return rc;
         }
@@ -518,6 +520,8 @@ namespace PRIRONOR.Shared
                 SendAccount != source.SendAccount ||
                 FileNameFormatting != source.FileNameFormatting ||
                 FileLocation != source.FileLocation ||
+                OmitImageMarks != source.OmitImageMarks ||
+                SharedTextHTML != source.SharedTextHTML ||
                 FileName != source.FileName)
                 return false;
 

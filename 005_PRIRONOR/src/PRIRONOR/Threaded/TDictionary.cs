@@ -330,7 +330,7 @@ namespace PRIRONOR.Threaded
                 Lock_Dictionary.EnterReadLock();
                 try
                 {
-                    return m_Dictionary.Keys;
+                    return m_Dictionary.Keys.ToList<TKey>();
                 }
                 finally
                 {
@@ -480,7 +480,7 @@ namespace PRIRONOR.Threaded
                 Lock_Dictionary.EnterReadLock();
                 try
                 {
-                    return m_Dictionary.Values;
+                    return m_Dictionary.Values.ToList<TValue>();
                 }
                 finally
                 {
@@ -761,7 +761,10 @@ namespace PRIRONOR.Threaded
             // <dictionary/>, so it can stop here without looking for items.
             objreader2.ReadStartElement();
             if (wasEmpty)
+            {
+                reader.Read();
                 return;
+            }
             Type elemType = null;
             TValue valueDe = default(TValue);
             TKey keyDe = default(TKey);
@@ -883,7 +886,7 @@ namespace PRIRONOR.Threaded
                 // The serializer is chosen by the runtime type of each value, so derived types are
                 // written with their own element name. ReadXml relies on that name to find the
                 // type again.
-                var valueSerializer = Serializer.GetXmlSerializerFor(valueDef.GetType());
+                var valueSerializer = Serializer.GetXmlSerializerFor(valueDef == null ? typeof(TValue) : valueDef.GetType());
                 valueSerializer.Serialize(writer, valueDef, ns); //Следим чтоб хмл файл был чистый
                 writer.WriteEndElement();
                 writer.WriteEndElement();

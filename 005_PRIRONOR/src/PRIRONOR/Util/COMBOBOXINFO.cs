@@ -14,7 +14,7 @@ namespace PRIRONOR.Util
 		public int cbSize;
 		public RECT rcItem;
 		public RECT rcButton;
-		public System.IntPtr stateButton;
+		public int stateButton;
 		public System.IntPtr hwndCombo;
 		public System.IntPtr hwndItem;
 		public System.IntPtr hwndList;

@@ -109,6 +109,7 @@ namespace PRIRONOR.Util
 
             // longest variable name first
             vars.Sort((a, b) => -a.Length.CompareTo(b.Length));
+            Dictionary<string, string> repl = new Dictionary<string, string>();
             foreach (string sVar in vars)
             {
                 // DataTable expression keywords are left in place instead of being looked up.
@@ -122,13 +123,14 @@ namespace PRIRONOR.Util
                     sError = "Expression '" + Exp + "': Error: Invalid variable '" + sVar + "'";
                     return double.MinValue;
                 }
-                // Replacement hits every occurrence, including inside other words and literals;
-                // sorting longest first keeps "ab" intact before "a" is replaced.
+                // Replacement hits only whole names outside literals, in a single pass after all
+                // values are known.
                 if (val.IsNum)
-                    expfix = expfix.ReplaceAll(sVar, val.NumVal.ToString(CultureInfo.InvariantCulture));
+                    repl[sVar] = val.NumVal.ToString(CultureInfo.InvariantCulture);
                 else
-                    expfix = expfix.ReplaceAll(sVar, "'" + val.StrVal + "'");
+                    repl[sVar] = "'" + val.StrVal.Replace("'", "''") + "'";
             }
+            expfix = SubstituteVars(expfix, repl);
             try
             {
                 DataTable dt = new DataTable();
@@ -141,6 +143,32 @@ namespace PRIRONOR.Util
                 sError = sError = "Expression '" + Exp + "': Error: " + ex.Message;
                 return double.MinValue;
             }
+        }
+
+        private static string SubstituteVars(string exp, Dictionary<string, string> repl)
+        {
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            bool isInString = false;
+            int i = 0;
+            while (i < exp.Length)
+            {
+                char c = exp[i];
+                if (char.IsLetter(c) && !isInString)
+                {
+                    int start = i;
+                    while (i < exp.Length && char.IsLetter(exp[i]))
+                        i++;
+                    string name = exp.Substring(start, i - start);
+                    string rep;
+                    sb.Append(repl.TryGetValue(name, out rep) ? rep : name);
+                    continue;
+                }
+                if (c == '\'')
+                    isInString = !isInString;
+                sb.Append(c);
+                i++;
+            }
+            return sb.ToString();
         }
     }
 }

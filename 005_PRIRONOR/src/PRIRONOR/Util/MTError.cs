@@ -110,6 +110,8 @@ namespace PRIRONOR.Util
             lock (_LockObject)
             {
                 _queue.Clear();
+                _IndicatorError = null;
+                _ShowToUserError = null;
 
                 if (OnError != null)
                     OnError(null);

@@ -99,9 +99,7 @@ namespace PRIRONOR.Util
             {
                 lock (_listenerLock)
                 {
-                    if (_listener == null) return;
-
-                    _listener.LogRollover += value;
+                    Listener.LogRollover += value;
                 }
             }
             remove

@@ -100,9 +100,8 @@ namespace PRIRONOR.Util
 							}
 							catch (Exception) { }
 						}));
-					else 
-						if (_displayCompleteAction != null)
-							_displayCompleteAction();
+					if (_displayCompleteAction != null)
+						_displayCompleteAction();
 				}
 			}
 			catch (Exception) { }

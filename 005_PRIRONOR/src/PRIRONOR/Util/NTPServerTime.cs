@@ -213,8 +213,8 @@ namespace PRIRONOR.Util
             c[0] = 0x1B; //LeapIndicator = 0 (no warning), VersionNum = 3 (IPv4 only), Mode = 3 (Client Mode)
 
             var addresses = Dns.GetHostEntry(Server).AddressList;
-            // Port 123 is NTP. Only the first resolved address is tried.
-            IPEndPoint ep = new IPEndPoint(addresses[0], 123);
+            // Port 123 is NTP. Only the first resolved IPv4 address is tried.
+            IPEndPoint ep = new IPEndPoint(Array.Find(addresses, a => a.AddressFamily == AddressFamily.InterNetwork), 123);
             ProxySocket socket = new ProxySocket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp); //Changed for Proxy 
             socket.Connect(ep);
             socket.Send(c);

@@ -96,7 +96,10 @@ namespace PRIRONOR.Util
 			// Loop through Dictionary items read in "item"s; items/values...
 			//
 			if (wasEmpty)
+			{
+				reader.Read();
 				return;
+			}
 
 			Type VALUE_TYPE_NAME = null;
 			TValue item_value = default(TValue);

@@ -110,12 +110,16 @@ namespace PRIRONOR.Util
 				{
 					try
 					{
+						// Waits until MinStartTimeUTC, or returns early when Stop cancels.
+						while (!isShutDown && DateTime.UtcNow < p.MinStartTimeUTC && !p.CancelToken.WaitHandle.WaitOne(1))
+						{
+						}
+
 						#region Validate Data
 						// QUEUE TTL Expired
 						if (DateTime.UtcNow > p.ExpireTTL)
 						{
 							if (p.LogPlayStart) Trace.WriteLine($"UTIL.Sounds PLAY START ABORTED - expired for {p.LocationPath}, MinStartTimeUTC={p.MinStartTimeUTC}, ExpireTTL={p.ExpireTTL}");
-							p.OnPlayStopped();
 							continue;
 						}
 
@@ -123,7 +127,6 @@ namespace PRIRONOR.Util
 						if (p.Volume == 0)
 						{
 							if (p.LogPlayStart) Trace.WriteLine("UTIL.Sounds PLAY START ABORTED - VOLUME is MUTED");
-							p.OnPlayStopped();
 							continue;
 						}
 
@@ -137,7 +140,6 @@ namespace PRIRONOR.Util
 							if (!suffix.Contains(supportedTypes))
 							{
 								if (p.LogPlayStart) Trace.WriteLine("UTIL.Sounds PLAY START ABORTED - NOT SUPPORTED for " + p.LocationPath);
-								p.OnPlayStopped();
 								continue;
 							}
 						}

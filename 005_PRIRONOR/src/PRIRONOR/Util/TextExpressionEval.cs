@@ -114,6 +114,16 @@ namespace PRIRONOR.Util
             try
             {
 
+                // Negations are applied to the single result they precede before adjacent results
+                // are merged, so "not false false" stays "true false".
+                while (true)
+                {
+                    int n = Exp.Length;
+                    Exp = Exp.ReplaceAll("not true", "false");
+                    Exp = Exp.ReplaceAll("not false", "true");
+                    if (Exp.Length == n) break;
+                }
+
                 // Adjacent results with no operator between them are ANDed, so "true false"
                 // collapses to "false". This repeats until the length stops shrinking.
                 while (true)

@@ -219,6 +219,7 @@ namespace PRIRONOR.Util
             // Without this, a label repeated in the file would produce two entries for the same
             // text.
             Collected = Collected.Distinct().ToList();
+            bool anyChanged = false;
 
             for (int i = 1; i < LangFiles.Length; i++)
             {
@@ -247,6 +248,7 @@ namespace PRIRONOR.Util
                 {
                     if (Collected.Contains(key)) continue;
                     balancesExist.Remove(key);
+                    anyChanged = true;
                 }
 
                 int cnt = 0;
@@ -261,6 +263,7 @@ namespace PRIRONOR.Util
                             addItem.English = eng;
                             addItem.SourceFile = FileName;
                             addItem.GatheredChanged = DateTime.UtcNow;
+                            addItem.isChanged = anyChanged = true;
 
                             balancesExist.Add(eng, addItem);
                         }
@@ -270,6 +273,7 @@ namespace PRIRONOR.Util
                 //Write back to langData
                 foreach (var kvp in balancesExist)
                 {
+                    if (anyChanged) kvp.Value.isChanged = true;
                     try
                     {
                         // Numbering restarts at 0 on each call, e.g. "BAL-_ABC_0", "BAL-_ABC_1". A
@@ -279,6 +283,7 @@ namespace PRIRONOR.Util
                     catch { }
                 }
             }
+            if (anyChanged) LastChanged = DateTime.UtcNow;
 
 
         }

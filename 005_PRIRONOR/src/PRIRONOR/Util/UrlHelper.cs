@@ -52,7 +52,7 @@ namespace PRIRONOR.Util
             if (str == null) return null;
             // '+' becomes a space before %xx decoding, so an encoded %2b still decodes to '+'.
             // Each %xx becomes the single char with that code.
-            return Regex.Replace(str.Replace('+', ' '), "%[0-9a-zA-Z][0-9a-zA-Z]", new MatchEvaluator(UrlDecodeEvaluator));
+            return Regex.Replace(str.Replace('+', ' '), "%[0-9a-fA-F][0-9a-fA-F]", new MatchEvaluator(UrlDecodeEvaluator));
         }
         static string UrlDecodeEvaluator(Match match)
         {
@@ -81,7 +81,7 @@ namespace PRIRONOR.Util
         public static string UrlPathDecode(string str)
         {
             if (str == null) return null;
-            return Regex.Replace(str.Replace('+', ' '), "%[0-9a-zA-Z][0-9a-zA-Z]", new MatchEvaluator(UrlDecodeEvaluator));
+            return Regex.Replace(str, "%[0-9a-fA-F][0-9a-fA-F]", new MatchEvaluator(UrlPathDecodeEvaluator));
         }
         static string UrlPathDecodeEvaluator(Match match)
         {

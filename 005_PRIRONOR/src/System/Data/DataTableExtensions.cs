@@ -223,14 +223,13 @@ namespace System.Data
       if (!table.HasErrors)
         return null;
       var dr = table.GetErrors();
-      // Each error row is written with DataRow.ToString, which gives its type name, not the
-      // RowError text.
+      // Each error row is written with its RowError text.
       if (dr == null || dr.Length == 0) return null;
 
       var sb = new StringBuilder();
       foreach (DataRow d in dr)
       {
-        sb.AppendLine(d.ToString());
+        sb.AppendLine(d.RowError);
       }
       return sb.ToString();
     }//GetErrorText

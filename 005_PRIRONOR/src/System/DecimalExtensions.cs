@@ -19,7 +19,7 @@ namespace System
                 string CommasFormat = Commas ? "###,###,###,##0" : "#0";
                 // Order is the power of ten, e.g. 1234.5 gives 3 and format "#0.##" gives
                 // "1234.5". Zero gives negative infinity and takes the twelve-place branch.
-                double Order = Math.Floor(Math.Log10(Convert.ToDouble(value)));
+                double Order = Math.Floor(Math.Log10(Convert.ToDouble(Math.Abs(value))));
                 if (Order < -10)
                 {
                     return value.ToString(CommasFormat + ".############", culture);

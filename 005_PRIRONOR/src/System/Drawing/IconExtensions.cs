@@ -92,9 +92,9 @@ namespace System.Drawing
               g.DrawImage(badge, loc);
 
               var newIntPtr = bmp.GetHicon();
-              // The icon is built from a second GetHicon call, not from newIntPtr, so only the
-              // first handle is destroyed here.
-              Icon newIcon = Icon.FromHandle(bmp.GetHicon());
+              // The icon is cloned from newIntPtr so it owns its own copy, and the handle is
+              // destroyed here.
+              Icon newIcon = (Icon)Icon.FromHandle(newIntPtr).Clone();
               // Without user32 (Mono) the handle is the runtime's own and is not destroyed here.
               try { WinAPI.DestroyIcon(newIntPtr); }
               catch (Exception ex) when (ex is EntryPointNotFoundException || ex is DllNotFoundException) { }

@@ -138,7 +138,7 @@ namespace System.Drawing
         {
           for (int i = 0; i < width; i++)
           {
-            if (bitmap.GetPixel(i, j) == transparencyColor)
+            if (bitmap.GetPixel(i, j).ToArgb() == transparencyColor.ToArgb())
             {
             }
             else
@@ -147,7 +147,7 @@ namespace System.Drawing
               // After this loop, i sits on a transparent pixel or past the row end, and the for
               // loop's i++ steps over it.
               int x0 = i;
-              while (i < width && bitmap.GetPixel(i, j) != transparencyColor) i++;
+              while (i < width && bitmap.GetPixel(i, j).ToArgb() != transparencyColor.ToArgb()) i++;
 
               graphicsPath.AddRectangle(new Rectangle(x0, j, i - x0, 1));
             }

@@ -148,13 +148,13 @@ namespace System
         {
             // Zero is returned early because Log10(0) is -infinity, and converting that to an int
             // would throw.
-            if (value == 0) return value;
+            if (value == 0 || float.IsNaN(value)) return value;
             int iPower = Convert.ToInt32(Math.Floor(Math.Log10(Math.Abs(value))));
             if (iPower >= 7) return (float)Math.Round(value);
             // The rounding digits are |exponent - 4|. Example: 123.456 has exponent 2, so it
             // rounds to 2 decimals and gives 123.46. For exponents 5 and 6 this gives 1 and 2
             // decimals.
-            return (float)Math.Round(value, Math.Abs(iPower - 4));
+            return (float)Math.Round(value, Math.Min(15, Math.Abs(iPower - 4)));
         }
 
         /// <summary>

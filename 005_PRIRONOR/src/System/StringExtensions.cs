@@ -118,6 +118,7 @@ namespace System
 
             currentFont = new System.Drawing.Font(originalFont.Name, 20, originalFont.Style);
             System.Drawing.SizeF sizeStr = Measure(value, g, currentFont);
+            if (sizeStr.Width <= 0 || sizeStr.Height <= 0) return originalFont.Size;
 
             float ratioX = R.Width / sizeStr.Width;
             float ratioY = R.Height / sizeStr.Height;
@@ -153,6 +154,7 @@ namespace System
 
             currentFont = new System.Drawing.Font(originalFont.Name, 20, originalFont.Style);
             System.Drawing.RectangleF sizeStr = Measure2(value, currentFont);
+            if (sizeStr.Width <= 0 || sizeStr.Height <= 0) return originalFont.Size;
 
             float ratioX = R.Width / sizeStr.Width;
             float ratioY = R.Height / sizeStr.Height;
@@ -458,7 +460,7 @@ namespace System
         {
             // Returns the text after the character at index. If index is the last position or one
             // past it, the result is "".
-            if (source != null && index >= 0 && index < source.Length + 1)
+            if (source != null && index >= 0 && index < source.Length)
                 return source.Substring(index + 1);
             else
                 return source == null ? null : "";
@@ -719,7 +721,7 @@ namespace System
             if (string.IsNullOrWhiteSpace(input)) return new string[] { };
             // A quoted field keeps the commas inside it. The pattern is compiled once for each
             // thread.
-            if (csvSplit == null) csvSplit = new Regex("(?:^|,)(\"(?:[^\"]+)*\"|[^,]*)", RegexOptions.Compiled);
+            if (csvSplit == null) csvSplit = new Regex("(?:^|,)(\"[^\"]*\"|[^,]*)", RegexOptions.Compiled);
             var matches = csvSplit.Matches(input);
             var retV = new string[matches.Count];
             for (int i = 0; i < matches.Count; i++)

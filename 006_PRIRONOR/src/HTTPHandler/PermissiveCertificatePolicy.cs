@@ -43,7 +43,7 @@ namespace PRIRONOR.HTTPHandler {
                 if (exList == default(ListEntry))
                     _ignoredSubjects.Add(new ListEntry(subjectName).Increment());
                 else
-                    exList.Increment();
+                    _ignoredSubjects[_ignoredSubjects.IndexOf(exList)] = exList.Increment();
             }
         }
 
@@ -51,7 +51,7 @@ namespace PRIRONOR.HTTPHandler {
             lock (_syncRoot) {
                 var exList = _ignoredSubjects.FirstOrDefault(I => I.Value.Equals(subjectName));
                 if (exList != default(ListEntry)) {
-                    exList.Decrement();
+                    _ignoredSubjects[_ignoredSubjects.IndexOf(exList)] = exList.Decrement();
                     if (exList.Count == 0)
                         _ignoredSubjects.Remove(exList);
                 }

@@ -174,10 +174,17 @@ namespace PRIRONOR.SocketHandler
         /// <summary>
         /// A close requested through Disconnect sets DisconnectingSocket, and MainSocket is already
         /// null by then, so only the marker is cleared. Any other close is treated as remote, and
-        /// MainSocket is dropped so the next Connect builds a new socket.
+        /// MainSocket is dropped so the next Connect builds a new socket. Once Connect has built a
+        /// new MainSocket, a close from an older socket only clears the marker.
         /// </summary>
         private void websocket_Closed(object sender, EventArgs e)
         {
+            if (MainSocket != null && sender != MainSocket)
+            {
+                if (sender == DisconnectingSocket)
+                    DisconnectingSocket = null;
+                return;
+            }
             IsConnected = false;
             if (DisconnectingSocket != null)
                 DisconnectingSocket = null;
@@ -418,7 +425,7 @@ namespace PRIRONOR.SocketHandler
                 // The local version enum mirrors WebSocket4Net's numeric values, so the cast maps
                 // directly. The endpoint argument is always null; any proxy is attached afterwards
                 // by SetProxyOnSocket.
-                MainSocket = new WebSocket(TargetHost, SubProtocol, null, origHeaders, UserAgent, Origin, (WebSocket4Net.WebSocketVersion)SocketVersion, proxyEndPoint, SslProtocols.Tls12 | SslProtocols.Default);
+                MainSocket = new WebSocket(TargetHost, SubProtocol, null, origHeaders, UserAgent, Origin, (WebSocket4Net.WebSocketVersion)SocketVersion, proxyEndPoint, SslProtocols.Tls12);
                 SetProxyOnSocket(MainSocket);
                 if (_autopinginterval == 0)
                 {
@@ -677,9 +684,8 @@ namespace PRIRONOR.SocketHandler
 
         private Task SendTask = null;
         /// <summary>
-        /// At most one send task runs at a time. When data remains after a pass, the continuation
-        /// restarts the task. ForceStart skips the guard because SendTask still refers to the task
-        /// that just finished.
+        /// At most one send task runs at a time. The continuation clears SendTask, then restarts
+        /// the task when data remains after a pass.
         /// </summary>
         private void RequestDataSend(bool ForceStart = false)
         {
@@ -696,13 +702,10 @@ namespace PRIRONOR.SocketHandler
 
             SendTask.ContinueWith(ant =>
             {
+                SendTask = null;
                 if (sendBuffer.Count > 0)
                 {
-                    RequestDataSend(true);
-                }
-                else
-                {
-                    SendTask = null;
+                    RequestDataSend();
                 }
             }, TaskContinuationOptions.ExecuteSynchronously);
         }
@@ -808,10 +811,10 @@ namespace PRIRONOR.SocketHandler
         }
         public byte[] PeekBytes(int size)
         {
+            if (ReceiveBuffer.Count < size)
+                return null;
             byte[] buf = new byte[size];
             ReceiveBuffer.Peek(buf);
-            if (buf.Length < size)
-                return null;
             return buf;
         }
 

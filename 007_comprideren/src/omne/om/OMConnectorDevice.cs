@@ -201,6 +201,9 @@ namespace com.prideren.omne.om {
 				if (PRO_bEnabled) {
 					((OMConnectorCallback) OMgetCallback()).OMcall(OMgetDeviceName(), PRO_oServer, OMgetContext());
 				}
+				else if (PRO_oServer != null) {
+					PRO_oServer.OMcloseStream();
+				}
 			}
 			catch (OMException oMME) {
 				// Error 1002 is not logged; every other OM error is logged.

@@ -201,13 +201,14 @@ namespace com.prideren.omne.ose
             for ( int i = 0, m = PRI_oMarkList.Count; i < m; ++i )
             {
                 WatchInfo oWatch = (WatchInfo) PRI_oMarkList[ i ];
-                // Duplicates in the mark list are dropped by the Contains check; marks are not
-                // reset here, so a watch carries its count into the next query.
+                // Duplicates in the mark list are dropped by the Contains check; marks are
+                // reset once all marked watches have been checked.
                 if ( oWatch.PRO_iFindMark == c && ! oList.Contains( oWatch ) )
                 {
                     oList.Add( oWatch );
                 }
             }
+            clearMarked( oSe );
         }
 
         private void clearMarked( OmneStreamEngine oSe )

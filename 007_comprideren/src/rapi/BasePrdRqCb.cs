@@ -103,13 +103,13 @@ namespace com.prideren.rapi
                                          CB_PARM_SYMBOL,
                                          0);
             
-            // Both the close symbol and the close exchange must differ before the second lookup
-            // runs; if only one differs, the close pair is not looked up.
+            // The close symbol or the close exchange must differ before the second lookup
+            // runs; if both match the primary pair, the close pair is not looked up.
             if (
                 (!string.IsNullOrEmpty(sSymCb)) &&
                 (!string.IsNullOrEmpty(sExCb)) &&
-                (!sSymCb.Equals(sSym)) &&
-                (!sExCb.Equals(sEx))
+                ((!sSymCb.Equals(sSym)) ||
+                 (!sExCb.Equals(sEx)))
                )
             {
                 // have close sym/ex which is different
@@ -183,9 +183,9 @@ namespace com.prideren.rapi
                     }
                 }
             }
-            else if (iErrorCode != 0)
+            else if (iErrorCodeCb != 0)
             {
-                throw OMErrors.OMcreate(iErrorCode,this,"preparePrdRq");
+                throw OMErrors.OMcreate(iErrorCodeCb,this,"preparePrdRq");
             }
             
         }

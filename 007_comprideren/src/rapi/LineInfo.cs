@@ -380,11 +380,11 @@ namespace com.prideren.rapi
 
             TriggerExchange = oNM.OMgetDataString(54452, 0);
             TriggerSymbol = oNM.OMgetDataString(54451, 0);
-            // This fetches trigger reference data only when both the trigger symbol and the
-            // trigger exchange differ from the base ones. The same 23 error rule as for the base
+            // This fetches trigger reference data only when the trigger symbol or the trigger
+            // exchange differs from the base ones. The same 23 error rule as for the base
             // instrument applies here.
             if(!String.IsNullOrEmpty(TriggerExchange) && !String.IsNullOrEmpty(TriggerSymbol) &&
-                TriggerSymbol != Symbol && TriggerExchange != Exchange) {
+                (TriggerSymbol != Symbol || TriggerExchange != Exchange)) {
                 psTriggerHash = Utils.getHash(TriggerExchange,
                                               TriggerSymbol);
                 if(!oEngine.TryGetPrd(psTriggerHash,
@@ -448,9 +448,7 @@ namespace com.prideren.rapi
             }
 
             if(pbTriggerPricePRDRequired) {
-                // oTriggerPricePRD is null when only one of trigger symbol or exchange differs
-                // from the base. The lookup above requires both to differ, while this branch is
-                // reached when either differs.
+                // oTriggerPricePRD is null only if the lookup above did not produce one.
                 if(oTriggerPricePRD == null) {
                     oEngine.log("LineInfo::extract(" + OrderNum + ") : " + TriggerSymbol + "." + TriggerExchange + " has no trigger prd (null), using NaN", System.Diagnostics.TraceEventType.Information);
                     trigger = Double.NaN;

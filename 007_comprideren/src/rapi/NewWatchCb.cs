@@ -316,8 +316,7 @@ namespace com.prideren.rapi
                         if (iType == (int)CallbackType.Recap)
                         {
                             // When one side already came in, only the missing side is delivered
-                            // from the recap. These recap branches leave the received flags
-                            // unchanged.
+                            // from the recap. Both sides are then marked received.
                             if ((oSymCtx.PRO_bRcvdBestAsk == false) && (oSymCtx.PRO_bRcvdBestBid == false))
                             {
                                 PRO_oEngine.invokeBestBidAskQuoteCb(oWBid, oWAsk);
@@ -330,6 +329,8 @@ namespace com.prideren.rapi
                             {
                                 PRO_oEngine.invokeBestAskQuoteCb(oWAsk);
                             }
+                            oSymCtx.PRO_bRcvdBestAsk = true;
+                            oSymCtx.PRO_bRcvdBestBid = true;
                         }
                         else
                         {

@@ -1184,6 +1184,10 @@ namespace com.prideren.rapi
 			PRO_iBidQuoteGood = 0;
 			PRO_iBidQuoteBad = 0;
 
+			PRO_iBinaryContractList = 0;
+			PRO_iBinaryContractListGood = 0;
+			PRO_iBinaryContractListBad = 0;
+
 			PRO_iCloseMidPrice = 0;
 			PRO_iCloseMidPriceGood = 0;
 			PRO_iCloseMidPriceBad = 0;
@@ -1243,6 +1247,10 @@ namespace com.prideren.rapi
 			PRO_iMidPrice = 0;
 			PRO_iMidPriceGood = 0;
 			PRO_iMidPriceBad = 0;
+
+			PRO_iOpenInterest = 0;
+			PRO_iOpenInterestGood = 0;
+			PRO_iOpenInterestBad = 0;
 
 			PRO_iOpenPrice = 0;
 			PRO_iOpenPriceGood = 0;
@@ -1331,9 +1339,16 @@ namespace com.prideren.rapi
 			PRO_iAccountList = 0;
 			PRO_iAccountListGood = 0;
 			PRO_iAccountListBad = 0;
+			PRO_iAccountUpdate = 0;
+			PRO_iAccountUpdateGood = 0;
+			PRO_iAccountUpdateBad = 0;
 			PRO_iPasswordChange = 0;
 			PRO_iPasswordChangeGood = 0;
 			PRO_iPasswordChangeBad = 0;
+
+			PRO_iAutoLiquidate = 0;
+			PRO_iAutoLiquidateGood = 0;
+			PRO_iAutoLiquidateBad = 0;
 
 			PRO_iExchangeList = 0;
 			PRO_iExchangeListGood = 0;

@@ -322,7 +322,7 @@ namespace PRIRONOR.RegWin
             // pressed; otherwise the checked or unchecked text colour is used.
             MyTextRenderer.DrawText(pevent.Graphics, this.Text,
                 Font,
-                new Point(Width+3, Height / 2),
+                rc,
                 CurrentBackColor == Color_HoverBack ? Color_HoverFore : (Checked ? Color_ForeChecked : Color_ForeUnchecked),
                 flags);
 

@@ -1036,7 +1036,8 @@ namespace PRIRONOR.RegWin
 		if (!btimages.TryGetValue(name, out old_SmallImage))
 		    {
 		    old_SmallImage = item.SmallImage;
-		    old_SmallImage.Tag = "ORIG";
+		    if (old_SmallImage != null)
+			old_SmallImage.Tag = "ORIG";
 		    btimages.Add(name, old_SmallImage);
 		    }
 

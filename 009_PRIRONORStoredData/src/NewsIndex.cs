@@ -257,13 +257,17 @@ namespace PRIRONOR.StoredData
             }
             if (place < _count-1)
             {
-                // Only long keys are shifted here; for any other T the ids move but the keys stay
-                // put, and the pairs no longer line up.
+                // Long keys are shifted with a block copy; any other T is shifted with Array.Copy,
+                // so the pairs stay lined up.
                 if (typeof(T) == typeof(long))
                 {
                     // Byte offsets assume 8-byte values. For example, deleting place 2 when _count
                     // is 5 moves 2 * 8 bytes from offset 24 to offset 16.
                     System.Buffer.BlockCopy(value, place*8+8,value, place*8,(_count-place-1)*8);
+                }
+                else
+                {
+                    Array.Copy(value, place+1, value, place, _count-place-1);
                 }
                 Buffer.BlockCopy(index, place*4+4,index, place*4,(_count-place-1)*4);
             }
@@ -308,12 +312,13 @@ namespace PRIRONOR.StoredData
         }
 
         /// <summary>
-        /// Only the keys are copied; the ids in the new instance keep their default of zero.
+        /// The keys and their ids are both copied into the new instance.
         /// </summary>
         public NewsIndex<T> Copy()
         {
             NewsIndex<T> ind = new NewsIndex<T>(_capacity);
             Array.Copy(value,ind.value,value.Length);
+            Array.Copy(index,ind.index,index.Length);
             ind._count = _count;
             ind._maxindex = _maxindex;
             return ind;

@@ -37,7 +37,7 @@ namespace PRIRONOR.StoredData
         {
             get
             {
-                return _SymbolsStr.Replace("|", ",");
+                return SymbolsStr.Replace("|", ",");
             }
         }
         /// <summary>

@@ -833,7 +833,7 @@ namespace PRIRONOR.StoredData
 						chartsymbolID = (long)reader["ChartSymbolID"];
 					}
 				}
-				if (chartsymbolID != -1)
+				if (chartsymbolID != -1) lock (DBWriteLock)
 				{
 					SQLiteTransaction myTrans = DBWrite.BeginTransaction();
 					string commandText = $"update ChartSymbols set ChartSymbol=@ChartSymbol where ChartSymbolID={chartsymbolID}";
@@ -863,9 +863,8 @@ namespace PRIRONOR.StoredData
 		}
 
 		/// <summary>
-		/// Returns null, not an empty list, when the symbol has no items. Only setting the
-		/// parameter and starting the reader are locked, and the rows are read after the lock is
-		/// released.
+		/// Returns null, not an empty list, when the symbol has no items. The command stays
+		/// locked until the rows are read and the reader is closed.
 		/// </summary>
 		public List<DrawItem> GetDrawItemsForSymbol(string Symbol, bool like = false)
 		{
@@ -874,7 +873,6 @@ namespace PRIRONOR.StoredData
 			{
 				cmdGetDrawItemsForSymbol.Parameters["@ChartSymbol"].Value = Symbol;
 				reader = ExecuteRead(cmdGetDrawItemsForSymbol);
-			}
 			if (reader != null)
 				try
 				{
@@ -896,6 +894,7 @@ namespace PRIRONOR.StoredData
 				{
 					reader.Dispose();
 				}
+			}
 			return null;
 		}
 
@@ -910,7 +909,6 @@ namespace PRIRONOR.StoredData
 			{
 				cmdGetDrawItemsForSymbolLike.Parameters["@ChartSymbol"].Value = Symbol;
 				reader = ExecuteRead(cmdGetDrawItemsForSymbolLike);
-			}
 			if (reader != null)
 				try
 				{
@@ -930,6 +928,7 @@ namespace PRIRONOR.StoredData
 				{
 					reader.Dispose();
 				}
+			}
 			return null;
 		}
 		/// <summary>
@@ -942,7 +941,6 @@ namespace PRIRONOR.StoredData
 			{
 				cmdGetDrawItem.Parameters["@DrawItemID"].Value = ID;
 				reader = ExecuteRead(cmdGetDrawItem);
-			}
 			if (reader != null)
 				try
 				{
@@ -956,6 +954,7 @@ namespace PRIRONOR.StoredData
 				{
 					reader.Dispose();
 				}
+			}
 			return null;
 		}
 
@@ -1273,7 +1272,7 @@ namespace PRIRONOR.StoredData
 						{
 							// Rows whose AlertID is NULL or empty are passed over and never
 							// deleted.
-							string refID = (string)reader["AlertID"];
+							string refID = reader["AlertID"] as string;
 							if (!string.IsNullOrEmpty(refID))
 							{
 								int lstIndex = IDs.BinarySearch(refID);
@@ -1325,7 +1324,7 @@ namespace PRIRONOR.StoredData
 					{
 						while (reader.Read())
 						{
-							string refID = (string)reader["AlertID"];
+							string refID = reader["AlertID"] as string;
 							if (!string.IsNullOrEmpty(refID))
 							{
 								int lstIndex = IDs.BinarySearch(refID);
@@ -1366,7 +1365,7 @@ namespace PRIRONOR.StoredData
 					{
 						while (reader.Read())
 						{
-							string refID = (string)reader["AlertID"];
+							string refID = reader["AlertID"] as string;
 							if (!string.IsNullOrEmpty(refID))
 							{
 								if (IDs.BinarySearch(refID) >= 0)

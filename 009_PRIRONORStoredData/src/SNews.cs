@@ -1295,10 +1295,9 @@ namespace PRIRONOR.StoredData
                                     cmdUpdateNewsItem.Parameters["@Title"].Value = item.Title;
                                     cmdUpdateNewsItem.Parameters["@Source"].Value = item.Source;
                                     cmdUpdateNewsItem.Parameters["@URL"].Value = item.URL;
-                                    // exists.Flags is written here, not the merged item.Flags.
-                                    // With ItExists the two are the same object, so there is no
-                                    // difference in that case.
-                                    cmdUpdateNewsItem.Parameters["@Flags"].Value = exists.Flags;
+                                    // The merged item.Flags is written here. With ItExists the
+                                    // item and exists are the same object.
+                                    cmdUpdateNewsItem.Parameters["@Flags"].Value = item.Flags;
                                     cmdUpdateNewsItem.Parameters["@Timestamp"].Value = TSUnix;
                                     cmdUpdateNewsItem.Parameters["@ReceivedTimestamp"].Value = Convert.ToInt64(TimeConverter.DateTimeToUnixTime(item.Fetched));
                                     cmdUpdateNewsItem.Parameters["@Hash"].Value = item.Hash;
@@ -1356,6 +1355,8 @@ namespace PRIRONOR.StoredData
 
                                 #endregion
                             }
+                            else
+                                NewsItemID = exists.NewsItemID;
                         }
                     }
                     #endregion

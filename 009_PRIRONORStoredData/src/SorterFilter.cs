@@ -365,7 +365,7 @@ namespace PRIRONOR.StoredData {
 		/// </summary>
 		public string _valueTypeXML {
 			get {
-				return ValueType.FullName;
+				return ValueType?.FullName;
 			}
 			set {
 				switch (value) {

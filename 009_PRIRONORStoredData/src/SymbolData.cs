@@ -960,9 +960,8 @@ namespace PRIRONOR.StoredData
 
         public void SaveHistEvents(IEnumerable<HistEvent> Collection, bool IgnoreEmptyPages = false, bool Merge = true)
         {
-            // Events fit in one page. Unlike the quote save, this path dereferences _MMF before
-            // any null check.
-            if (Collection.Count() > _MMF.TicksPerPage)
+            // Events fit in one page. The limit is checked only when there is a store.
+            if (_MMF != null && Collection.Count() > _MMF.TicksPerPage)
             {
                 var ex = new ArgumentOutOfRangeException("SaveHistEvents", string.Format("# of events to save ({0}) greater than limit ({1})", Collection.Count(), _MMF.TicksPerPage));
                 ex.Source = "SymbolData.SaveHistEvents";
@@ -983,7 +982,9 @@ namespace PRIRONOR.StoredData
                         HistEvents.RemoveAll(X => fromInflux.Exists(Y => Y.EventDate == X.EventDate && Y.EventType == X.EventType));
                         HistEvents.AddRange(Collection);
                         HistEvents.Sort((x, y) => x.EventDate.CompareTo(y.EventDate));
-                        HistEvents = HistEvents.Distinct(new HistEvent.EventComparerForDistinct()).ToList();
+                        var distinctEvents = HistEvents.Distinct(new HistEvent.EventComparerForDistinct()).ToList();
+                        HistEvents.Clear();
+                        HistEvents.AddRange(distinctEvents);
 
                         if (MTLogging.Level(10))
                             Trace.WriteLine($"BACKFILL_GET_EVENTS - Finished MERGE: initial={initialHistCnt}, new={Collection.Count()}, result={HistEvents.Count}");
@@ -1124,9 +1125,9 @@ namespace PRIRONOR.StoredData
         {
             get
             {
-                // Only the minutes part of the elapsed time is compared, so this refreshes when
-                // that part exceeds 10. Between refreshes the last value is returned.
-                if (Math.Abs((MTUtil.UtcNowSynced - LastTimeDaysToExpCalculated).Minutes) > 10)
+                // This refreshes when more than 10 minutes have elapsed. Between refreshes the
+                // last value is returned.
+                if (Math.Abs((MTUtil.UtcNowSynced - LastTimeDaysToExpCalculated).TotalMinutes) > 10)
                 {
                     LastTimeDaysToExpCalculated = MTUtil.UtcNowSynced;
                     if (SymbolType != Shared.SymbolType.Option)
@@ -1504,7 +1505,7 @@ namespace PRIRONOR.StoredData
                 if (MTLogging.Level(10))
                     Trace.WriteLine($"BACKFILL - About to do DoBackfillMerge: Symbol={Symbol} BFTicks.Count={BFTicks.Count} Existing Count={NumTicks}", "~INF~");
                 LogTickQuoteData(BFTicks, "MergeBackfill MERGE BEFORE. DATA", false, 10);
-                var backfillstart = BF.BackfillStartDate;
+                var backfillstart = BF != null ? BF.BackfillStartDate : DateTime.MinValue;
                 // For a multi-day request whose ticks all fall on one date, the first tick's time
                 // is used as the start.
                 if (NumDays > 1 && BFTicks.Count > 0 && BFTicks[0].QuoteTimeTicks != 0 && BFTicks[0].QuoteTime.Date == BFTicks[BFTicks.Count - 1].QuoteTime.Date) //we might add a bunch of dormant days, so use the first otherwise keep the closed on the Requestedstart 
@@ -1693,14 +1694,15 @@ namespace PRIRONOR.StoredData
                     var ohlc = new TickQuote[6];
                     var ohlcCount = 0;
 
-                    for (int i = 0; i < originals.Count - 1; i++)
+                    for (int i = 0; i < originals.Count; i++)
                     {
                         lastTick = originals[i];
                         if (lastTick.IsDeleted)
                             continue;
-                        if (lastTick.QuoteTimeTicks < oldestTime)
+                        // The first newer tick closes the minute still open, then is copied as is.
+                        if (lastTick.QuoteTimeTicks < oldestTime || op != 0)
                         {
-                            var min = lastTick.QuoteTimeTicks / TimeSpan.TicksPerMinute;
+                            var min = lastTick.QuoteTimeTicks < oldestTime ? lastTick.QuoteTimeTicks / TimeSpan.TicksPerMinute : 0;
                             if (min != curMinTicks)
                             {
                                 // save previous minute
@@ -1723,13 +1725,19 @@ namespace PRIRONOR.StoredData
                                             AddTempTick(ohlc[k], 0);
                                     }
                                 }
+                                if (min == 0)
+                                {
+                                    op = 0;
+                                    AddTempTick(lastTick, 0);
+                                    continue;
+                                }
                                 // start next minute
                                 var p = lastTick.Price;
                                 lo = p;
                                 hi = p;
                                 cl = p;
                                 op = p;
-                                vol = 0;
+                                vol = lastTick.Volume;
                                 curMinTicks = min;
                                 ohlcCount = 1;
                                 ohlc[0] = lastTick;
@@ -1800,7 +1808,7 @@ namespace PRIRONOR.StoredData
                     double askTimesVol = 0;
 
                     long lastQuoteTicks = 0;
-                    for (int i = 0; i < originals.Count - 1; i++)
+                    for (int i = 0; i < originals.Count; i++)
                     {
                         var tick = originals[i];
                         if (tick.IsDeleted)
@@ -1828,6 +1836,8 @@ namespace PRIRONOR.StoredData
                         }
 
                     }
+                    if (cumVol != 0)
+                        AddTempTick(new TickQuote(at(priceTimesVol / cumVol), at(bidTimesVol / cumVol), at(askTimesVol / cumVol), cumVol, lastQuoteTicks, TickFlags.ConsolidatedOHLC), 0);
                 }
                 finally
                 {
@@ -2633,7 +2643,8 @@ namespace PRIRONOR.StoredData
                     if (TickPages >= 20000)
                     {
                         int remove_count = Math.Max(1, 2000);
-                        _MMF.EmptyPage(0, remove_count);
+                        for (int i = 0; i < remove_count; i++)
+                            _MMF.EmptyPage(PageMap[i], 1);
                         // copy is fast here, we just change the tickpage at index 0 to be the one formerly at 0+remove_count and repeat for all
                         Array.Copy(PageMap, remove_count, PageMap, 0, 20000 - remove_count);
                         TickPages -= remove_count;
@@ -2931,14 +2942,14 @@ namespace PRIRONOR.StoredData
                     long lastOffset;
                     if (firstPage == lastPage)
                     {
-                        lastOffset = (int)(endIndex - lastPage * _MMF.TicksPerPage);
+                        lastOffset = endIndex;
                     }
                     else
                     {
                         lastOffset = (firstPage + 1) * _MMF.TicksPerPage - 1;
                     }
                     initToArrayLength = ToArray.Length;
-                    var _ = _MMF.GetTicksFromPage(this, PageMap[firstPage], firstOffset, (int)lastOffset, ref ToArray, pagePos);
+                    var _ = _MMF.GetTicksFromPage(this, PageMap[firstPage], firstOffset, (int)(lastOffset - (long)firstPage * _MMF.TicksPerPage), ref ToArray, pagePos);
                     pagePos += (int)(lastOffset + 1 - startIndex);
                     startIndex = lastOffset + 1;
                     if (firstPage == lastPage)
@@ -3749,8 +3760,7 @@ namespace PRIRONOR.StoredData
                     //deleting backfilled data..
                     if (topTick == 0)
                     {
-                        LastBackfillDataDate = DateTime.MinValue;
-                        FirstBackfillDataDate = DateTime.MinValue;
+                        LastHistBackfillDataDate = 0;
                     }
                     else
                     {

@@ -138,10 +138,10 @@ namespace PRIRONOR.StoredData
         public int RecreateStorageString()
         {
             StringBuilder b = new StringBuilder();
-            for(int i = 0; i < symIDList.Length; ++i)
+            for(int i = 0; i < _totitems; ++i)
             {
                 if (symIDList[i].timestamp == 0)
-                    b.Append((String)Convert.ChangeType(symIDList[i].Symbol,typeof(String))).Append('|').Append(symIDList[i].index).Append('|').Append("0").Append('|');
+                    b.Append((String)Convert.ChangeType(symIDList[i].Symbol,typeof(String))).Append('|').Append(symIDList[i].index).Append('|').Append(0L.ToString(stampformat)).Append('|');
                 else
                     b.Append((String)Convert.ChangeType(symIDList[i].Symbol,typeof(String))).Append('|').Append(symIDList[i].index).Append('|').Append(symIDList[i].timestamp.ToString(stampformat)).Append('|');
             }
@@ -293,12 +293,12 @@ namespace PRIRONOR.StoredData
             }
             symIDList[P].timestamp = stamp;
             StringBuilder b = new StringBuilder();
-            // The search key starts with '|', so the first record in the string, which has no
-            // leading separator, is never found and throws.
+            // The search key starts with '|', so the string is searched with a leading separator
+            // added, which lets the first record be found too.
             b.Append('|').Append(symIDList[P].Symbol).Append('|').Append(symIDList[P].index).Append('|');
             string val = b.ToString();
             b = new StringBuilder(_stringToStore);
-            int pos = _stringToStore.IndexOf(val);
+            int pos = ("|" + _stringToStore).IndexOf(val);
             if (pos < 0) 
             {
                 System.ArgumentOutOfRangeException excep = new System.ArgumentOutOfRangeException("Corrupted index string?",String.Format("Could not find {0}",val));
@@ -307,7 +307,7 @@ namespace PRIRONOR.StoredData
             }
 
             string sval = stamp.ToString(stampformat);
-            pos = pos + val.Length;
+            pos = pos + val.Length - 1;
             // Overwrites exactly stamplength characters after "id|". This only works if the old
             // stamp was written as 11 digits.
             b.Remove(pos,stamplength).Insert(pos,sval);

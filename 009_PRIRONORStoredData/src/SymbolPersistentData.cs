@@ -483,7 +483,7 @@ namespace PRIRONOR.StoredData
         {
             get
             {
-                string mT = MinTickSize.ToString(CultureInfo.InvariantCulture);
+                string mT = MinTickSize.ToString("0.##########", CultureInfo.InvariantCulture);
                 int dec = mT.IndexOf('.');
                 if (dec < 0)
                     return 0;
@@ -519,12 +519,14 @@ namespace PRIRONOR.StoredData
                             }
                             break;
                     }
-                    // Only 0 or whole values of at least 1 are written here. A fractional contract
-                    // multiplier is still returned this time as the default of 1, but it is not
-                    // stored. CompareExchange writes only if the field is still 0, so a value set
+                    // 0 or whole values of at least 1 are written as is. A fractional contract
+                    // multiplier is written as negative thousandths, as the setter does.
+                    // CompareExchange writes only if the field is still 0, so a value set
                     // by another thread in the meantime is not overwritten.
                     if (d_CM == 0 || d_CM >= 1.0)
                         Interlocked.CompareExchange(ref _data.CostMultiplier, (int)d_CM, 0);
+                    else
+                        Interlocked.CompareExchange(ref _data.CostMultiplier, (int)(d_CM * -1000.0), 0);
                 }
                 // Negative means the thousandths encoding written by the setter.
                 if (_data.CostMultiplier < 0)

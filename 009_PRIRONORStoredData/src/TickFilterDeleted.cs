@@ -20,6 +20,7 @@ namespace PRIRONOR.StoredData
         DateTime lastRebuild = DateTime.MinValue;
         protected List<int> FilteredIndex = new List<int>();
         protected int CalcedTickCount = 0;
+        protected HashSet<int> seededRegSessions = new HashSet<int>();
 
         protected TickFilterDeleted() : base() { }
         public TickFilterDeleted(VirtualTicks ticks) : this(ticks, 0) { }
@@ -86,6 +87,7 @@ namespace PRIRONOR.StoredData
             set
             {
                 _offsets = value;
+                seededRegSessions.Clear();
                 if (_offsets == null)
                 {
                     var Tf = MTUtil.GetTimeFrameOrDefault(Ticks.SymbolData.TimeFrameID);
@@ -185,24 +187,40 @@ namespace PRIRONOR.StoredData
         {
             lock (FilteredIndex)
             {
-                CalcedTickCount = Ticks.Count;
+                int tickCount = Ticks.Count;
+                CalcedTickCount = startIndex;
                 if (startIndex == 0)
                 {
                     FilteredIndex.Clear();
                     Offsets = null;
                 }
-                for (int i = startIndex; i < CalcedTickCount; i++)
+                for (int i = startIndex; i < tickCount; i++)
                 {
                     var tick = Ticks[i];
                     if (tick.IsDeleted)
                         continue;
 
                     FilteredIndex.Add(i);
+                    CalcedTickCount = i + 1;
 
                     // Offsets block
+                    var offsetsBefore = _offsets;
                     maxOffsetIndex = FindOffset(tick, maxOffsetIndex);
+                    if (startIndex != 0 && !ReferenceEquals(offsetsBefore, _offsets))
+                    {
+                        // The sessions were rebuilt, so all ticks are indexed again into them.
+                        UpdateIndex(0);
+                        return;
+                    }
                     if (maxOffsetIndex >= 0)
                     {
+                        // Regular-session values copied from the whole day are cleared before real
+                        // ticks are merged in.
+                        if (seededRegSessions.Remove(maxOffsetIndex))
+                        {
+                            Offsets[maxOffsetIndex].DayHighSingleRegSession = Single.MinValue;
+                            Offsets[maxOffsetIndex].DayLowSingleRegSession = Single.MaxValue;
+                        }
                         Shared.TimeOffset.UpdateHighLow(Offsets, maxOffsetIndex, tick.Price, tick.QuoteTimeTicks, false, false);
                         Offsets[maxOffsetIndex].LastTick = i;
                         // FirstTick is set only on the first tick seen in a session, so it stays
@@ -215,6 +233,7 @@ namespace PRIRONOR.StoredData
                     }
 
                 }   // for loop
+                CalcedTickCount = tickCount;
 
                 // fix potential sequencing issues
                 for (int i = 0; i < Offsets.Length; i++)
@@ -223,9 +242,15 @@ namespace PRIRONOR.StoredData
                     // A session with no regular-session tick takes its whole-day high and low as
                     // the regular-session values.
                     if (o.DayHighSingleRegSession == Single.MinValue)
+                    {
                         o.DayHighSingleRegSession = o.DayHighSingle;
+                        seededRegSessions.Add(i);
+                    }
                     if (o.DayLowSingleRegSession == Single.MaxValue)
+                    {
                         o.DayLowSingleRegSession = o.DayLowSingle;
+                        seededRegSessions.Add(i);
+                    }
                     // TimeOffset is copied by value here, so the changed copy has to be written
                     // back.
                     Offsets[i] = o;

@@ -192,9 +192,12 @@ namespace PRIRONOR.StoredData
             {
                 // Fast path for repeated reads of the same row; returns the copy kept from the
                 // previous call.
-                if (rowIndex == lastRowIndex)
+                lock (_cachePageLock)
                 {
-                    return lastTickQuote;
+                    if (rowIndex == lastRowIndex)
+                    {
+                        return lastTickQuote;
+                    }
                 }
 
                 // get the index to the in-memory cache, or main memory
@@ -207,20 +210,25 @@ namespace PRIRONOR.StoredData
                     bLoadedIntoCache = true;
                 }
                 // Row 2345 with 1000 ticks per page reads slot 345 of the page starting at 2000.
-                lastTickQuote = page._tickData[rowIndex % TicksPerPage];
-                lastRowIndex = rowIndex;
+                TickQuote tick = page._tickData[rowIndex % TicksPerPage];
 
                 // The tick was copied out of the page above, so negation touches only the copy in
-                // lastTickQuote, never the cached page. A repeated read of the same row returns
+                // tick, never the cached page. A repeated read of the same row returns
                 // the already negated copy without negating it again.
                 if (Inverted)
                 {
-                    lastTickQuote.Ask = -lastTickQuote.Ask;
-                    lastTickQuote.Bid = -lastTickQuote.Bid;
-                    lastTickQuote.Price = -lastTickQuote.Price;
+                    tick.Ask = -tick.Ask;
+                    tick.Bid = -tick.Bid;
+                    tick.Price = -tick.Price;
                 }
 
-                return lastTickQuote;
+                lock (_cachePageLock)
+                {
+                    lastTickQuote = tick;
+                    lastRowIndex = rowIndex;
+                }
+
+                return tick;
             }
             catch (Exception ex)
             {
@@ -699,7 +707,17 @@ namespace PRIRONOR.StoredData
         public void CopyTo(TickQuote[] array, int arrayIndex)
         {
             // Copies from tick 0 as many ticks as fit after arrayIndex.
-            SymbolData.CopyTicks(0, array.Length - arrayIndex, array, arrayIndex, NoLocks);
+            SymbolData.CopyTicks(0, array.Length - arrayIndex - 1, array, arrayIndex, NoLocks);
+
+            if (Inverted)
+            {
+                for (int i = arrayIndex; i < array.Length; i++)
+                {
+                    array[i].Ask = -array[i].Ask;
+                    array[i].Bid = -array[i].Bid;
+                    array[i].Price = -array[i].Price;
+                }
+            }
         }
 
         /// <summary>

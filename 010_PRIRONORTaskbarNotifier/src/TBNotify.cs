@@ -76,7 +76,8 @@ namespace PRIRONOR.TaskbarNotifier
             // A false result means the form was null or disposed, or the post threw.
             if (!success)
             {
-                Thread.CurrentThread.Abort();
+                if (MTLogging.Level(10))
+                    Trace.WriteLine("TBNotifyManager.Shutdown UI form close was not posted");
             }
         }
 
@@ -441,7 +442,7 @@ namespace PRIRONOR.TaskbarNotifier
                     }
 
                     if (showEvent == null)
-                        return;
+                        break;
 
                     if (MTLogging.Level(10))
                         Trace.WriteLine($"TBNotifyManager._showNextEvent - CreateWindow for ID={showEvent.ID} PAYLOAD={showEvent.Payload}");
@@ -466,6 +467,7 @@ namespace PRIRONOR.TaskbarNotifier
             }
             catch (Exception ex)
             {
+                Interlocked.Exchange(ref inShowEvent, 0);
                 MTErrorObj err = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, MTErrorObj.Actions.Log, null, null, ex, null);
                 MTError.AddError(err);
             }

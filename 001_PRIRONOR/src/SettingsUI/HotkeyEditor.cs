@@ -193,8 +193,7 @@ namespace PRIRONOR.SettingsUI
                 try
                 {
                     // Monitor.Enter is taken on this thread. Here it is released only on the
-                    // general exception path after the window exists; the normal release happens
-                    // elsewhere.
+                    // general exception path; the normal release happens elsewhere.
                     Monitor.Enter(WinStartupLock);
                     w = new HotkeyEditor(_BeingEdited, _key, _globalvars, _saveHotkeyHandler, UseSettingsStyle, _parentRect);
                     w.Closed += (sender2, e2) => w.OnThreadExit();
@@ -209,7 +208,7 @@ namespace PRIRONOR.SettingsUI
                     MTErrorObj errobj = new MTErrorObj(MTErrorObj.ErrorTypes.Info, MTErrorObj.Severities.Low, MTErrorObj.Actions.Log, null, null, _Exception, "HotkeyEditor.CreateInThread: ABORT");
                     return;
                 } catch (Exception _Exception) {
-                    if (w != null)
+                    if (Monitor.IsEntered(WinStartupLock))
                     {
                         try
                         {

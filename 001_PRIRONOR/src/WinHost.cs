@@ -928,10 +928,9 @@ namespace PRIRONOR
             Apply();
 
             btApply.Enabled = IsDirty;
-            // Apply toggles the drop-down's AutoClose on each click, so repeated Apply clicks
-            // alternate it.
+            // Apply keeps the drop-down's AutoClose in line with the AutoClose property.
             if (tsdd != null)
-                tsdd.AutoClose = !tsdd.AutoClose;
+                tsdd.AutoClose = AutoClose;
         }
         private void btCancel_Click(Object sender, EventArgs e)
         {

@@ -511,7 +511,11 @@ namespace PRIRONOR.Config
             var readerSettings = new XmlReaderSettings() { IgnoreWhitespace = true };
             var listReader = XmlReader.Create(reader.ReadSubtree(), readerSettings);
             listReader.ReadStartElement();
-            if (wasEmpty) return;
+            if (wasEmpty)
+            {
+                reader.Read();
+                return;
+            }
 
             var TransErr = false;
             int count = 0;

@@ -89,9 +89,13 @@ namespace PRIRONOR.Util
             settings.IgnoreWhitespace = true;
             XmlReader subreader = XmlReader.Create(reader.ReadSubtree(), settings);
             subreader.ReadStartElement();
-            // An empty element has no children and no separate end tag, so it returns before
-            // ReadEndElement.
-            if (wasEmpty) return;
+            // An empty element has no children and no separate end tag, so the reader is moved
+            // past it instead of calling ReadEndElement.
+            if (wasEmpty)
+            {
+                reader.Read();
+                return;
+            }
 
             bool badData = false;
             int skipCount = 0;

@@ -439,11 +439,11 @@ namespace PRIRONOR.Charting
                 foreach (ScreenLine l in ScreenLines)
                 {
                     if (x < l.x1 || x > l.x2) continue;
-                    if (y > Math.Max(l.y1, l.y2) || y < Math.Min(l.y1, l.y2)) continue;
+                    if (y > Math.Max(l.y1, l.y2) + 9 || y < Math.Min(l.y1, l.y2) - 9) continue;
 
                     double dist = MTUtil.DistanceFromPointToLine(x, y, l.x1, l.y1, l.x2, l.y2, true);
                     // A hit is a point within 9 pixels of a drawn segment, also inside the
-                    // segment's bounding box.
+                    // segment's bounding box widened by 9 pixels up and down.
                     if (dist <= 9) return true;
                 }
                 return false;

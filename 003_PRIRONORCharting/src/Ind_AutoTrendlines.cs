@@ -145,10 +145,10 @@ namespace PRIRONOR.Charting
 				foreach (var l in Lines)
 				{
 					// Hit test uses the pixel segments stored by the last overlay draw, with a 9
-					// pixel tolerance inside the segment's bounding box.
+					// pixel tolerance around the segment.
 					if (x < l.x1 || x > l.x2)
 						continue;
-					if (y > Math.Max(l.y1, l.y2) || y < Math.Min(l.y1, l.y2))
+					if (y > Math.Max(l.y1, l.y2) + 9 || y < Math.Min(l.y1, l.y2) - 9)
 						continue;
 					var dist = MTUtil.DistanceFromPointToLine(x, y, l.x1, l.y1, l.x2, l.y2);
 					if (dist <= 9)

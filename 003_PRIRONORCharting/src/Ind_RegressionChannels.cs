@@ -332,11 +332,11 @@ namespace PRIRONOR.Charting
             {
                 foreach (Line l in Lines)
                 {
-                    // A click counts only within the segment's x and y extent and within 9 pixels
-                    // of the line.
+                    // A click counts only within the segment's x extent and within 9 pixels of the
+                    // line.
                     if (x < l.x1 || x > l.x2) continue;
 
-                    if (y > Math.Max(l.y1, l.y2) || y < Math.Min(l.y1, l.y2)) continue;
+                    if (y > Math.Max(l.y1, l.y2) + 9 || y < Math.Min(l.y1, l.y2) - 9) continue;
 
                     double n = MTUtil.DistanceFromPointToLine(x, y, l.x1, l.y1, l.x2, l.y2, true);
 

@@ -100,9 +100,9 @@ namespace PRIRONOR.Charting
         State CurrentState;
         public override void ClearState()
         {
-            ValueBuffer = new FIFOQueue(period);
+            ValueBuffer = new FIFOQueue(period + 1);
             DiffBuffer = new FIFOQueue(period);
-            SavedValueBuffer = new FIFOQueue(period);
+            SavedValueBuffer = new FIFOQueue(period + 1);
             SavedDiffBuffer = new FIFOQueue(period);
             // An empty previous candle makes the first diff come out as 0, so the first bar adds
             // no noise.

@@ -167,10 +167,10 @@ namespace PRIRONOR.Charting
 		/// </summary>
 		public override void ClearState()
 		{
-			ValueBuffer = new FIFOQueue(period);
+			ValueBuffer = new FIFOQueue(period + 1);
 			DiffBuffer = new FIFOQueue(period);
 			DevBuffer = new FIFOQueue(period);
-			SavedValueBuffer = new FIFOQueue(period);
+			SavedValueBuffer = new FIFOQueue(period + 1);
 			SavedDiffBuffer = new FIFOQueue(period);
 			SavedDevBuffer = new FIFOQueue(period);
 

@@ -143,12 +143,13 @@ namespace PRIRONOR.Charting
             double xCoord, ChartCandle candle, double interval,
             bool onCandle, bool FullRecalc)
         {
-            // A zero previous close marks the first bar after ClearState, so the averages are
-            // seeded with this close; a real close of exactly 0 would also re-seed them.
+            // A zero previous close marks the first bar after ClearState, so the up and down
+            // averages are seeded with zero and the adaptive average with this close; a real close
+            // of exactly 0 would also re-seed them.
             if (CurrentState.prevClose == 0)
             {
-                CurrentState.lastEMAUp = candle.Close;
-                CurrentState.lastEMADown = candle.Close;
+                CurrentState.lastEMAUp = 0;
+                CurrentState.lastEMADown = 0;
                 CurrentState.lastARSI = candle.Close;
             }
             else
@@ -180,11 +181,11 @@ namespace PRIRONOR.Charting
             CurrentState.prevClose = candle.Close;
 
             double rsi = 100.0;
-            // When the down average is zero, the ratio is forced to 1, so RSI becomes 50 rather
-            // than dividing by zero.
+            // When the down average is zero, the ratio is forced to 1 rather than dividing by
+            // zero; RSI is then 100 if the up average is non-zero, otherwise 50.
             double t = CurrentState.lastEMADown == 0 ? 1 : CurrentState.lastEMAUp / CurrentState.lastEMADown;
 
-            rsi = 100.0 * t / (1.0 + t);
+            rsi = (CurrentState.lastEMADown == 0 && CurrentState.lastEMAUp > 0) ? 100.0 : 100.0 * t / (1.0 + t);
 
             // vi is 0 at RSI 50 and 1 at RSI 0 or 100; for example, RSI 75 gives |0.75 - 0.5| * 2
             // = 0.5.

@@ -194,14 +194,12 @@ namespace PRIRONOR.Charting
             // 0.0 would reseed all three averages.
             if (CurrentState.prevClose == 0.0)
             {
-                // The first candle seeds the up/down averages with the close itself, so rs is 1
-                // and the first raw RSI reads 50 whatever the price.
-                CurrentState.lastEMAUp = candle.Close;
-                CurrentState.lastEMADown = candle.Close;
-                // Seeding the smoothed RSI with the close makes the first RSI step move it from
-                // price level towards 50, so early values are not meaningful until the warm-up
-                // bars have passed.
-                CurrentState.lastSmoothedRSI = candle.Close;
+                // The first candle seeds the up/down averages with zero, so rs is 1 and the first
+                // raw RSI reads 50 whatever the price.
+                CurrentState.lastEMAUp = 0.0;
+                CurrentState.lastEMADown = 0.0;
+                // The smoothed RSI also starts at zero, on the RSI scale rather than at the price.
+                CurrentState.lastSmoothedRSI = 0.0;
             }
             else
             {
@@ -263,12 +261,12 @@ namespace PRIRONOR.Charting
 
             }
 
-            // With no down movement rs is forced to 1 rather than dividing by zero, so a market
-            // with only rises reads 50, not 100.
+            // With no down movement rs is forced to 1 rather than dividing by zero; a market with
+            // only rises then reads 100, and one with no moves 50.
             var rs = CurrentState.lastEMADown == 0.0 ? 1.0 : CurrentState.lastEMAUp / CurrentState.lastEMADown;
             // rs/(1+rs) maps 0..infinity onto 0..100; for example up 2 and down 1 give rs 2 and a
             // raw RSI of 66.67.
-            double newValue = 100.0 * rs / (1.0 + rs);
+            double newValue = (CurrentState.lastEMADown == 0.0 && CurrentState.lastEMAUp > 0.0) ? 100.0 : 100.0 * rs / (1.0 + rs);
 
             // The smoothed value from before this bar is kept so its bar-to-bar change can serve
             // as the RSI's true range.

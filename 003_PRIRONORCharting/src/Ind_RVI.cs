@@ -265,10 +265,10 @@ namespace PRIRONOR.Charting {
 
             //calc value
             double value = 100;
-            // Zero downward volatility forces the ratio to 1, giving 50, which avoids division by
-            // zero.
+            // Zero downward volatility forces the ratio to 1, which avoids division by zero; the
+            // value is then 100 with upward volatility and 50 without.
             double RS = (CurrentState.lastEMADown == 0) ? 1 : CurrentState.lastEMAUp / CurrentState.lastEMADown;
-            value = 100.0 * RS / (1 + RS);
+            value = (CurrentState.lastEMADown == 0 && CurrentState.lastEMAUp > 0) ? 100 : 100.0 * RS / (1 + RS);
 
 
             if (BasedOn == 1) { //second one for low
@@ -303,7 +303,7 @@ namespace PRIRONOR.Charting {
                 //calc value
                 double valueLow = 100;
                 RS = (CurrentState.lastEMADownLow == 0) ? 1 : CurrentState.lastEMAUpLow / CurrentState.lastEMADownLow;
-                valueLow = 100.0 * RS / (1 + RS);
+                valueLow = (CurrentState.lastEMADownLow == 0 && CurrentState.lastEMAUpLow > 0) ? 100 : 100.0 * RS / (1 + RS);
 
                 // In High/Low mode the result is the mean of the high and low indexes, e.g. 60 and
                 // 40 give 50.

@@ -210,11 +210,14 @@ namespace PRIRONOR.Charting
                             CurrentState.PrevVol = 0;
                         }
                 }
+                if (PassedOffsets.Length == 0)
+                    return;
                 TickQuote T = new TickQuote();
-                // The session bounds are read from the current segment. This relies on off staying
-                // below PassedOffsets.Length after the loop.
-                Int64 sessionStart = PassedOffsets[CurrentState.off].OrigSessionStart;
-                Int64 sessionEnd = PassedOffsets[CurrentState.off].OrigSessionEnd;
+                // The session bounds are read from the current segment, or from the last segment
+                // when the candle is past its end.
+                int seg = Math.Min(CurrentState.off, PassedOffsets.Length - 1);
+                Int64 sessionStart = PassedOffsets[seg].OrigSessionStart;
+                Int64 sessionEnd = PassedOffsets[seg].OrigSessionEnd;
                 for (int i = candle.FirstCandleTick; i <= candle.LastCandleTick; i++)
                 {
                     T = VTicks[i];

@@ -193,10 +193,9 @@ namespace PRIRONOR.Charting
                             "VWAPClearState");
                         MTError.AddError(err);
                     }
-                    // If the try block threw, startQ and endQ stay -123; both bounds checks then
-                    // fail and PassedHistQuotes[-123] throws.
+                    // If the try block threw, startQ and endQ stay -123 and no period is built.
                     HistPeriod hp = new HistPeriod();
-                    if (PassedHistQuotes.Length <= startQ)
+                    if (startQ < 0 || endQ < 0 || PassedHistQuotes.Length <= startQ)
                     {
                         MTError.WriteLine(MTErrorObj.ErrorTypes.Error, $" ****** PROBLEM 1 - PassedHistQuotes.Count()={PassedHistQuotes.Length}, PassedCandles.Count={PassedCandles.Count}, initQuotesCount={initQuotesCount}, initCandleCount={initCandleCount}, startQ={startQ}, endQ={endQ}", null, "VVAPClearState");
 
@@ -208,7 +207,7 @@ namespace PRIRONOR.Charting
                     else
                     {
                         hp.start = PassedHistQuotes[startQ].QuoteDate;
-                        hp.end = PassedHistQuotes[endQ].QuoteDate;
+                        hp.end = PassedHistQuotes[endQ].QuoteDate + 1;
                         hp.high = double.MinValue;
                         hp.low = double.MaxValue;
                         // Visible mode gets a single period covering the visible quotes; earlier
@@ -221,8 +220,8 @@ namespace PRIRONOR.Charting
                     HistPeriod hp = new HistPeriod();
                     hp.start = Anchor.Ticks / TimeSpan.TicksPerDay;
                     // Anchored runs from the anchor date up to the last quote. An anchor after the
-                    // last quote gives start > end and no values.
-                    hp.end = PassedHistQuotes[PassedHistQuotes.Length - 1].QuoteDate;
+                    // last quote gives start >= end and no values.
+                    hp.end = PassedHistQuotes[PassedHistQuotes.Length - 1].QuoteDate + 1;
                     hp.high = double.MinValue;
                     hp.low = double.MaxValue;
                     periods.Insert(0, hp);
@@ -261,12 +260,14 @@ namespace PRIRONOR.Charting
                                 break;
                             case VWAPPeriod.OptExp:
                                 DateTime j = DateTimeHelper.FindDay(end, DayOfWeek.Friday, 3);
-                                // After the third Friday, the period starts the day after it. On
-                                // or before it, the period ends the day after it and starts the
+                                // After the third Friday, the period starts the day after it and
+                                // ends the day after next month's third Friday. On or before it,
+                                // the period ends the day after it and starts the
                                 // day after the previous month's third Friday.
                                 if (end > j)
                                 {
                                     start = j.AddDays(1).Ticks / TimeSpan.TicksPerDay;
+                                    end = DateTimeHelper.FindDay(j.AddMonths(1), DayOfWeek.Friday, 3).AddDays(1);
                                 }
                                 else
                                 {
@@ -281,7 +282,7 @@ namespace PRIRONOR.Charting
                                 int num = (int)end.DayOfWeek;
                                 // This value is overwritten on the next line.
                                 start = end.AddDays(-num).Ticks / TimeSpan.TicksPerDay;
-                                start = DateTimeHelper.FindLastDay(end.AddDays(-1), Indicator.StartOfWeekFromSettings).Ticks /
+                                start = DateTimeHelper.FindLastDay(end, Indicator.StartOfWeekFromSettings).Ticks /
                                         TimeSpan.TicksPerDay;
                                 // One second is subtracted before adding 7 days, so the truncated
                                 // end day is start + 6. A quote on the seventh day therefore

@@ -64,8 +64,8 @@ namespace System
         public static double Normalize(this double value)
         {
             // Returned early because Log10(0) is negative infinity, which Convert.ToInt32 rejects
-            // with OverflowException; NaN or infinite input still throws there.
-            if (value == 0) return value;
+            // with OverflowException, and so is NaN; infinite input still throws there.
+            if (value == 0 || double.IsNaN(value)) return value;
             int n = Convert.ToInt32(Math.Floor(Math.Log10(Math.Abs(value))));
             if (n > 7) return Math.Round(value, 2);
             switch (n)

@@ -318,18 +318,14 @@ namespace PRIRONOR.SocketHandler
             SendTask = Task.Factory.StartNew(HandleDataSend)
                             .LogExceptions($"SOCKET({Name}) - SEND");
 
-            // The continuation runs whether the send worked or failed. If data is still queued, a
-            // new sender is forced to start because SendTask is still set; otherwise SendTask is
-            // cleared so the next SendAsync can start one.
+            // The continuation runs whether the send worked or failed. SendTask is cleared first,
+            // so the next SendAsync can start a sender; if data is still queued, one is started.
             SendTask.ContinueWith(ant =>
             {
+                SendTask = null;
                 if (sendBuffer.Count > 0)
                 {
-                    RequestDataSend(true);
-                }
-                else
-                {
-                    SendTask = null;
+                    RequestDataSend();
                 }
             }, TaskContinuationOptions.ExecuteSynchronously);
         }

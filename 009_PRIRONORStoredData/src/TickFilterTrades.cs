@@ -32,18 +32,20 @@ namespace PRIRONOR.StoredData
         {
             lock (FilteredIndex)
             {
-                CalcedTickCount = Ticks.Count;
+                int tickCount = Ticks.Count;
+                bool appending = startIndex != 0;
+                CalcedTickCount = startIndex;
                 TickQuote tick, prevTick = new TickQuote();
                 if (startIndex == 0)
                 {
                     FilteredIndex.Clear();
                     Offsets = null;
                     // Get the first tick after the session open
-                    if (CalcedTickCount > 0)
+                    if (tickCount > 0)
                     {
                         // Finds the first qualifying trade, while feeding earlier non-deleted
                         // ticks into the session highs and lows.
-                        for (startIndex = 0; startIndex < CalcedTickCount; startIndex++)
+                        for (startIndex = 0; startIndex < tickCount; startIndex++)
                         {
                             tick = Ticks[startIndex];
                             if (!tick.IsDeleted)
@@ -77,22 +79,35 @@ namespace PRIRONOR.StoredData
                 if (prevTick.QuoteTimeTicks == 0 && startIndex > 0)
                     prevTick = Ticks[startIndex - 1];
 
-                for (int i = startIndex; i < CalcedTickCount; i++)
+                for (int i = startIndex; i < tickCount; i++)
                 {
                     tick = Ticks[i];
                     if (tick.IsDeleted )
                         continue;
 
                     // Offsets block
+                    var offsetsBefore = Offsets;
                     maxOffsetIndex = FindOffset(tick, maxOffsetIndex);
+                    if (appending && !ReferenceEquals(offsetsBefore, Offsets))
+                    {
+                        // The sessions were rebuilt, so all ticks are indexed again into them.
+                        UpdateIndex(0);
+                        return;
+                    }
                     if (maxOffsetIndex >= 0)
                     {
+                        if (seededRegSessions.Remove(maxOffsetIndex))
+                        {
+                            Offsets[maxOffsetIndex].DayHighSingleRegSession = Single.MinValue;
+                            Offsets[maxOffsetIndex].DayLowSingleRegSession = Single.MaxValue;
+                        }
                         Shared.TimeOffset.UpdateHighLow(Offsets, maxOffsetIndex, tick.Price, tick.QuoteTimeTicks, false, false);
                         // The high and low are updated before the size test, so small trades still
                         // shape the session range.
                         if (tick.Volume >= FilterTradeSize) 
                         {
                             FilteredIndex.Add(i);
+                            CalcedTickCount = i + 1;
                             Offsets[maxOffsetIndex].LastTick = i;
                             if (lastOffsetIndex != maxOffsetIndex)
                             {
@@ -103,6 +118,7 @@ namespace PRIRONOR.StoredData
                     }
                     prevTick = tick;
                 }
+                CalcedTickCount = tickCount;
 
                 // fix potential sequencing issues
                 for (int i = 0; i < Offsets.Length; i++)
@@ -111,9 +127,15 @@ namespace PRIRONOR.StoredData
                     // A session with no regular-session tick takes its whole-day high and low as
                     // the regular-session values.
                     if (o.DayHighSingleRegSession == Single.MinValue)
+                    {
                         o.DayHighSingleRegSession = o.DayHighSingle;
+                        seededRegSessions.Add(i);
+                    }
                     if (o.DayLowSingleRegSession == Single.MaxValue)
+                    {
                         o.DayLowSingleRegSession = o.DayLowSingle;
+                        seededRegSessions.Add(i);
+                    }
                     // TimeOffset is copied by value here, so the changed copy has to be written
                     // back.
                     Offsets[i] = o;

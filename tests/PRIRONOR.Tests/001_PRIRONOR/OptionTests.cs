@@ -391,6 +391,21 @@ namespace PRIRONOR.Tests.Options
 			Assert.Equal(37.524, OptionRiskInfo.blsvega(100, 100, 0.05, 1, 0.2, 0), 2);
 		}
 
+		// With a 3% yield: put delta = call delta - e^-qT, put charm = call charm + q e^-qT, color is
+		// the change of gamma per year of time left; the inverse normal is negative below 0.5.
+		[Fact]
+		public void Greeks_WithAYield_AndTheInverseNormalsLowTail()
+		{
+			double q = 0.03, h = 1e-4;
+			Assert.Equal(OptionRiskInfo.blsdeltaCall(100, 100, 0.05, 1, 0.2, q) - Math.Exp(-q), OptionRiskInfo.blsdeltaPut(100, 100, 0.05, 1, 0.2, q), 6);
+			Assert.Equal(OptionRiskInfo.blscharmCall(100, 100, 0.05, 1, 0.2, q) + q * Math.Exp(-q), OptionRiskInfo.blscharmPut(100, 100, 0.05, 1, 0.2, q), 6);
+			double dGamma = (OptionRiskInfo.blsgamma(100, 100, 0.05, 1 + h, 0.2, q) - OptionRiskInfo.blsgamma(100, 100, 0.05, 1 - h, 0.2, q)) / (2 * h);
+			Assert.Equal(dGamma, OptionRiskInfo.blscolor(100, 100, 0.05, 1, 0.2, q), 5);
+			Assert.Equal(-1.95996, OptionRiskInfo.NORMSINV(0.025), 3);
+			Assert.Equal(1.95996, OptionRiskInfo.NORMSINV(0.975), 3);
+			Assert.Equal(100 - 1.95996 * 10, OptionRiskInfo.NORMINV(0.025, 100, 10), 2);
+		}
+
 		// legs as the option risk window adds them: BuySell from the sign, Qty the size
 		[Theory]
 		[InlineData(120, 1700, 900)]  // both in the money

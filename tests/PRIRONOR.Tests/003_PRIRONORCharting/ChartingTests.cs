@@ -110,11 +110,79 @@ namespace PRIRONOR.Tests.Charting
         }
 
         [Fact]
+        public void InverseFisherRsiAndMoneyFlowReadTheTopOfAStraightRise()
+        {
+            var ift = Run.Y(Run.Calc(new Ind_InverseFisherTransformRSI(), Run.Closes(10, 11, 12, 11), p =>
+            { p[Ind_InverseFisherTransformRSI.ID_Period].IntValue = 3; p[Ind_InverseFisherTransformRSI.ID_IFTPeriod].IntValue = 2; p[Ind_InverseFisherTransformRSI.ID_WildersEMA].IntValue = 0; })[0]);
+            // the averages start at 0: no move reads RSI 50, gains alone 100, then up 0.375 / down 0.5 read 42.86;
+            // rescaled (0, 5, 5, -0.714) and weighted 1, 2 over the last two: 0, 10/3, 5, 25/21, each through tanh
+            Assert.Equal(new[] { 0, Math.Tanh(10 / 3.0), Math.Tanh(5), Math.Tanh(25 / 21.0) }, ift, new Tol(1e-9));
+
+            var mfi = (HighLow)Run.Calc(new Ind_MFI(), Run.Closes(10, 11, 12), p => p[Ind_MFI.ID_Period].IntValue = 3)[0];
+            // only positive money flow in the window: the index is at its top
+            Assert.Equal(new[] { 100, 100, 100.0 }, Enumerable.Range(0, mfi.Count).Select(i => mfi.HighValues[i]));
+        }
+
+        [Fact]
         public void CutlerRsiAveragesGainsAndLossesOverThePeriod()
         {
             var s = Run.Calc(new Ind_RSI(), Run.Closes(10, 11, 12, 11, 13), p => { p[Ind_RSI.ID_Period].IntValue = 3; p[Ind_RSI.ID_RSIType].IntValue = 1; });
             // no moves yet reads 50, gains without losses 100; then gains 1,1,0 / losses 0,0,1 give RS 2 (66.7), gains 1,0,2 / losses 0,1,0 give RS 3 (75)
             Assert.Equal(new[] { 50, 100, 100, 200 / 3.0, 75 }, Run.Y(s[0]), new Tol(1e-9));
+        }
+
+        [Fact]
+        public void MacdLegendShowsMainThenSignalAndTheSmaHistogramUsesThePlainAverage()
+        {
+            var c = Run.Closes(1, 2, 4, 8);
+            var macd = new Ind_MACD { Parent = new FakeChartWindow(), ChartColors = new ChartColorsBase() };
+            var ms = new List<Series> { new HighLow(), new Bar(), new FastLine(), new FastLine() };
+            macd.Recalculate(c, 1, ms, true);
+            // the header names slot 0 Main (series 3) and slot 1 Signal (series 2)
+            Assert.Equal(ms[3].YValues[3], macd.ValueToShow[0]);
+            Assert.Equal(ms[2].YValues[3], macd.ValueToShow[1]);
+            Assert.NotEqual(macd.ValueToShow[0], macd.ValueToShow[1]);
+
+            var hist = new Ind_MACDHistogram { Parent = new FakeChartWindow(), ChartColors = new ChartColorsBase() };
+            hist.ParamValues[Ind_MACDHistogram.ID_MA1].IntValue = 2;
+            hist.ParamValues[Ind_MACDHistogram.ID_MA2].IntValue = 3;
+            hist.ParamValues[Ind_MACDHistogram.ID_Smooth].IntValue = 2;
+            hist.ParamValues[Ind_MACDHistogram.ID_UseSMA].IntValue = (int)MAType.SMA;
+            var hs = new List<Series> { new HighLow(), new Bar() };
+            hist.Recalculate(c, 1, hs, true);
+            // MACD of SMA(2) - SMA(3): 0, 0, 3 - 7/3, 6 - 14/3; the signal is their SMA(2): 0, 0, 1/3, 1
+            Assert.Equal(new[] { 0, 0, 1 / 3.0, 1 / 3.0 }, Run.Y(hs[1]), new Tol(1e-9));
+        }
+
+        [Fact]
+        public void NviStartsAgainFromItsFirstBarOnEveryFullRecalculation()
+        {
+            var c = Run.Candles(new double[] { 10, 10, 10, 10, 50 }, new double[] { 11, 11, 11, 11, 40 }, new double[] { 12, 12, 12, 12, 80 });
+            var nvi = new Ind_NVI();
+            // only bar 1 has less volume than the bar before: 1000 * 11 / 10
+            Assert.Equal(new[] { 1000, 1100, 1100.0 }, Run.Y(Run.Calc(nvi, c)[0]), new Tol(1e-9));
+            // recalculated (say after a settings change), the first bar is not compared with the last one
+            Assert.Equal(new[] { 1000, 1100, 1100.0 }, Run.Y(Run.Calc(nvi, c)[0]), new Tol(1e-9));
+        }
+
+        [Fact]
+        public void ConnorsRsiTakesItsStreakPartFromTheChangesOfTheStreak()
+        {
+            var s = Run.Calc(new Ind_ConnorsRSI(), Run.Closes(10, 11, 10, 11, 12, 12), p => { p[Ind_ConnorsRSI.ID_RSIPeriod].IntValue = 2; p[Ind_ConnorsRSI.ID_StreakPeriod].IntValue = 2; p[Ind_ConnorsRSI.ID_RankPeriod].IntValue = 1; });
+            // streaks 1, 2, -1, 1, 2, 0 change by +1, -3, +2, +1, -2: Wilder's averages 0.53125 up, 1.1875 down give 340/11;
+            // the closes' averages (starting at 0) 0.40625 up, 0.0625 down give 260/3; a one-bar rank reads 100
+            Assert.Equal((100 + 260 / 3.0 + 340 / 11.0) / 3, Run.Y(s[0])[5], 9);
+        }
+
+        [Fact]
+        public void DemarkRatioIndexDrawsTheChosenWeakAndStrongLevels()
+        {
+            foreach (var (option, low, high) in new[] { (2, 10, 90), (3, 20, 80), (6, 40, 60) })
+            {
+                var ind = new Ind_DemarkRatioIndex();
+                Run.Calc(ind, Run.Closes(10, 11, 12, 11, 13), p => { p[Ind_DemarkRatioIndex.ID_Period].IntValue = 3; p[Ind_DemarkRatioIndex.ID_Levels].IntValue = option; });
+                Assert.Equal(new double[] { low, 50, high }, ind.GetYAxisGrid(0, 0, out _));
+            }
         }
 
         [Fact]
@@ -128,6 +196,53 @@ namespace PRIRONOR.Tests.Charting
             var s = Run.Calc(ind, c, p => p[Ind_VWAPHist.ID_Period].IntValue = (int)VWAPPeriod.All);
             // (1000) / 100, (1000 + 3600) / 400, (4600 + 800) / 500
             Assert.Equal(new[] { 10, 11.5, 10.8 }, Run.Y(s[0]), new Tol(1e-9));
+        }
+
+        // closes 10, 12 and 14 on volumes 100, 300 and 100 (VWAP 10, 11.5, 12): each period below takes in the newest day
+        [Fact]
+        public void HistoricalVwapPeriodsTakeInTheNewestDay()
+        {
+            Series[] Calc(Indicator ind, VWAPPeriod period, params DateTime[] days)
+            {
+                var quotes = days.Select((d, i) => new HistQuote(i == 1 ? 300 : 100, d, 10 + 2 * i, 10 + 2 * i, 10 + 2 * i, 10 + 2 * i)).ToArray();
+                var c = Run.Closes(quotes.Select(q => (double)q.Close).ToArray());
+                for (int i = 0; i < c.Count; i++) { var k = c[i]; k.FirstCandleTick = k.LastCandleTick = i; c[i] = k; }
+                ind.PassedHistQuotes = new Indicator.PassedHistQuotesClass(quotes, false);
+                return Run.Calc(ind, c, p => p[Ind_VWAPHist.ID_Period].IntValue = (int)period).ToArray();
+            }
+            // an expiration period begun after January 2024's third Friday (the 19th) runs to February's
+            Assert.Equal(new[] { 10, 11.5 }, Run.Y(Calc(new Ind_VWAPHist(), VWAPPeriod.OptExp, new DateTime(2024, 1, 22), new DateTime(2024, 1, 23))[0]), new Tol(1e-9));
+            // an anchored period (anchor 0001-01-01) runs to the last quote's day
+            Assert.Equal(new[] { 10, 11.5, 12 }, Run.Y(Calc(new Ind_VWAPBandsHist(), VWAPPeriod.Anchored, new DateTime(2024, 1, 2), new DateTime(2024, 1, 3), new DateTime(2024, 1, 4))[1]), new Tol(1e-9));
+            // a quote on the week-start day opens a week of its own
+            var weekStart = Enumerable.Range(0, 7).Select(i => new DateTime(2024, 1, 8).AddDays(i)).First(d => d.DayOfWeek == Indicator.StartOfWeekFromSettings);
+            Assert.Equal(new[] { 10, 12.0 }, Run.Y(Calc(new Ind_VWAPBandsHist(), VWAPPeriod.Weekly, weekStart.AddDays(-3), weekStart)[1]), new Tol(1e-9));
+        }
+
+        private class TdReboProbe : Ind_TDREBO
+        {
+            // the level for day 1 from day 0's range, on an upright or an inverted chart
+            public double Level(int pivnum, bool inverted)
+            {
+                Inverted = IsOnMain = inverted;
+                var days = new[] { new TimeOffset { DayHighSingle = 110, DayLowSingle = 100, DayOpenSingle = 104, DayCloseSingle = 108 },
+                                   new TimeOffset { DayHighSingle = 206, DayLowSingle = 198, DayOpenSingle = 200, DayCloseSingle = 204 } };
+                if (inverted) { days[0].Invert(); days[1].Invert(); }
+                RecalcedOffsets = days;
+                PreviousDay = 0;
+                var line = new PivotLine();
+                CalcPivot(ref line, pivnum, 1);
+                return line.y;
+            }
+        }
+
+        // open 200 and a range of 10: L1P 203.82, L2P 206.18, L1N 196.18, L2N 193.82; an inverted chart holds each level negated
+        [Fact]
+        public void TdReboLevelsOnAnInvertedChartAreTheUprightOnesNegated()
+        {
+            var probe = new TdReboProbe();
+            Assert.Equal(new[] { 203.82, 206.18, 196.18, 193.82 }, Enumerable.Range(0, 4).Select(n => probe.Level(n, false)), new Tol(1e-9));
+            Assert.Equal(new[] { -203.82, -206.18, -196.18, -193.82 }, Enumerable.Range(0, 4).Select(n => probe.Level(n, true)), new Tol(1e-9));
         }
 
         private class PivotProbe : Ind_MyPivots
@@ -167,10 +282,80 @@ namespace PRIRONOR.Tests.Charting
         }
 
         [Fact]
+        public void StarcBandsAndCentreOfGravityUseTheWholeWindow()
+        {
+            var s = Run.Calc(new Ind_STARCBands(), Run.Closes(10, 12, 14), p => { p[Ind_STARCBands.ID_Period].IntValue = 2; p[Ind_STARCBands.ID_Width].FloatValue = 1; });
+            // centre: the average of the last two closes; bands one average true range (0, 1, 2) either side
+            Assert.Equal(new[] { 10, 11, 13.0 }, Run.Y(s[1]), new Tol(1e-9));
+            Assert.Equal(new[] { 10, 12, 15.0 }, Enumerable.Range(0, s[0].Count).Select(i => ((HighLow)s[0]).HighValues[i]), new Tol(1e-9));
+
+            var cog = Run.Y(Run.Calc(new Ind_CenterOfGravity(), Run.Closes(1, 2, 3, 4), p => p[Ind_CenterOfGravity.ID_Period].IntValue = 3)[0]);
+            // -(3+1)/2 until the window fills; then the newest close weighs 1, the one before 2, the oldest 3:
+            // -(3*1 + 2*2 + 1*3) / 6 and -(4*1 + 3*2 + 2*3) / 9
+            Assert.Equal(new[] { -2, -2, -10 / 6.0, -16 / 9.0 }, cog, new Tol(1e-9));
+        }
+
+        [Fact]
         public void RateOfChangeComparesWithTheOldestCloseInTheWindow()
         {
             var s = Run.Calc(new Ind_ROC(), Run.Closes(10, 11, 12, 15), p => p[Ind_ROC.ID_Period].IntValue = 3);
             Assert.Equal(new[] { 0, 10, 20, 400 / 11.0 }, Run.Y(s[0]), new Tol(1e-9));
+        }
+
+        // the first close starts each line: a steady fall of 1 a bar reads -100 from the second bar on, a flat run reads 0,
+        // and TRIX's signal starts at 0, not at the close
+        [Fact]
+        public void MomentumLinesStartFromTheFirstClose()
+        {
+            var falling = Run.Closes(12, 11, 10, 9);
+            Assert.Equal(new[] { 0, -100, -100, -100.0 }, Run.Y(Run.Calc(new Ind_TSI(), falling)[0]), new Tol(1e-9));
+            Assert.Equal(new[] { 0, -100, -100, -100.0 }, Run.Y(Run.Calc(new Ind_WeightedTSI(), falling)[0]), new Tol(1e-9));
+            Assert.Equal(new[] { 0, 0, 0, 0.0 }, Run.Y(Run.Calc(new Ind_WeightedTSI(), Run.Closes(10, 10, 10, 10))[0]));
+            Assert.Equal(new[] { 0, 0, 0, 0.0 }, Run.Y(Run.Calc(new Ind_TRIX(), Run.Closes(10, 10, 10, 10))[1]));
+        }
+
+        [Fact]
+        public void ParabolicSarStaysAboveTheHighsOfBothPreviousBarsInADowntrend()
+        {
+            var c = Run.Candles(new double[] { 10, 10, 9, 9.5 }, new double[] { 9, 9, 8, 8.5 }, new double[] { 8, 8, 7, 7.5 });
+            var sar = new Ind_ParabolicSAR();
+            Run.Calc(sar, c, p => { p[Ind_ParabolicSAR.ID_Increment].FloatValue = 0.2; p[Ind_ParabolicSAR.ID_Maximum].FloatValue = 1; });
+            // bar 0 turns the trend down at its high 10; on bar 2 the SAR (10 - 0.6 * 3 = 8.2) is lifted
+            // past bar 1's high (9) to bar 0's high (10)
+            Assert.Equal(10, sar.GetTraceValues(2, 0)[0].value, 9);
+        }
+
+        [Fact]
+        public void NLineBreakTracesTheBoxUnderTheCursorAndKeepsTheFirstBox()
+        {
+            // box 0 is bar 0 (9 - 11); bar 1 closes above it and opens a rising box (11 - 12) that bars 2 and 3 extend
+            var c = Run.Candles(new double[] { 10, 11, 9, 10 }, new double[] { 11, 12, 11, 12 },
+                new double[] { 12, 12, 11.5, 11.5 }, new double[] { 11.5, 12, 11.5, 11.8 });
+            var nlb = new Ind_NLineBreak();
+            Run.Calc(nlb, c, p => p[100002].IntValue = 1);
+            // at the last box's start and inside it: top, bottom, rising
+            Assert.Equal(new[] { 12, 11, 1.0 }, nlb.GetTraceValues(1, 0).Select(t => t.value));
+            Assert.Equal(new[] { 12, 11, 1.0 }, nlb.GetTraceValues(2, 0).Select(t => t.value));
+            // the first box keeps its range, so the scale runs from 9 to 12
+            double min = double.MaxValue, max = double.MinValue;
+            nlb.GetMinMaxY(null, ref min, ref max, -1, 10);
+            Assert.Equal(new[] { 9, 12.0 }, new[] { min, max });
+        }
+
+        [Fact]
+        public void DetrendedOscillatorComparesWithTheAverageHalfAPeriodPlusOneBack()
+        {
+            var s = Run.Calc(new Ind_DetrendedOscillator(), Run.Closes(1, 2, 3, 4, 5, 6, 7), p => p[Ind_DetrendedOscillator.ID_Period].IntValue = 4);
+            // 4-bar averages 1, 1.5, 2, 2.5, 3.5, 4.5, 5.5; each close less the average from 4/2+1 = 3 bars back (the oldest while fewer)
+            Assert.Equal(new[] { 0, 1, 2, 3, 3.5, 4, 4.5 }, Run.Y(s[0]), new Tol(1e-9));
+        }
+
+        [Fact]
+        public void EfficiencyRatioOfASteadyTrendIsOne()
+        {
+            var s = Run.Calc(new Ind_EfficiencyRatio(), Run.Closes(10, 11, 12, 13, 14, 13), p => p[Ind_EfficiencyRatio.ID_Period].IntValue = 3);
+            // net move over the last 3 changes / their sum: 3/3 while rising, then |13 - 12| / 3
+            Assert.Equal(new[] { 0, 1, 1, 1, 1, 1 / 3.0 }, Run.Y(s[0]), new Tol(1e-9));
         }
 
         [Fact]
@@ -180,6 +365,26 @@ namespace PRIRONOR.Tests.Charting
             Run.Calc(ind, Run.Closes(1, 2, 3, 4, 5), p => p[Ind_SingleRegressionChannel.ID_Period].IntValue = 5, 60000);
             // the line is fitted to the finished bars (1 to 4) and carried to the last one; with no residuals the channel has no width
             Assert.Equal(new[] { 5.0, 5.0, 5.0 }, ind.ValueToShow, new Tol(1e-9));
+        }
+
+        public class TwoParamSets { public IndParamValueCollection First; public IndParamValueCollection Second; public string After; }
+
+        [Fact]
+        public void ParameterValuesCompareTheirTextAndReadBackWithWhatFollows()
+        {
+            Assert.NotEqual(new ParVal(1) { StringValue = "AAPL" }, new ParVal(1) { StringValue = "MSFT" });
+            Assert.Equal(new ParVal(1) { StringValue = "AAPL" }, new ParVal(1) { StringValue = "AAPL" });
+
+            var sets = new TwoParamSets { First = new Ind_SMA().ParamValues, Second = new Ind_SMA().ParamValues, After = "end" };
+            sets.First[Ind_SMA.ID_Period].IntValue = 7;
+            sets.Second[Ind_SMA.ID_Period].IntValue = 9;
+            var ser = new System.Xml.Serialization.XmlSerializer(typeof(TwoParamSets));
+            var w = new System.IO.StringWriter();
+            ser.Serialize(w, sets);
+            var back = (TwoParamSets)ser.Deserialize(new System.IO.StringReader(w.ToString()));
+            Assert.Equal(7, back.First[Ind_SMA.ID_Period].IntValue);
+            Assert.Equal(9, back.Second?[Ind_SMA.ID_Period].IntValue);
+            Assert.Equal("end", back.After);
         }
 
         [Fact]
@@ -196,6 +401,35 @@ namespace PRIRONOR.Tests.Charting
         }
 
         [Fact]
+        public void CandlePatternsFireAfterTheirTrendWithTheirDirection()
+        {
+            // each bar as (open, close), index = bars ago; highs and lows at the body ends; an average range of 2;
+            // Trend gives the newest bars, then the older ones from bar(from) to bar(9)
+            CandlePatternsBase Bars(params double[][] oc)
+            {
+                var pb = new Ind_Patterns();
+                pb.Ranges.Add(2.0);
+                var cp = new CandlePatternsBase(pb);
+                for (int a = 0; a < oc.Length; a++) cp.SetAgo(a, oc[a][0], Math.Max(oc[a][0], oc[a][1]), Math.Min(oc[a][0], oc[a][1]), oc[a][1]);
+                return cp;
+            }
+            double[][] Trend(int from, Func<int, double[]> bar, params double[][] newest) =>
+                newest.Concat(Enumerable.Range(from, 10 - from).Select(bar)).ToArray();
+
+            // rising bull bars, a long bear bar, then a long bull bar from the same open: bullish separating lines
+            Assert.Equal(1, Bars(Trend(2, a => new double[] { 19 - a, 20 - a }, new double[] { 20, 23 }, new double[] { 20, 17 })).SeparatingLines());
+            // falling bear bars, then two like white bars after a gap down: bearish side-by-side white lines
+            Assert.Equal(-1, Bars(Trend(2, a => new double[] { 11 + a, 10 + a }, new double[] { 10, 11 }, new double[] { 10, 11 })).SideBySideWhiteLines());
+            // a white bar between two black bars that close at the same price
+            Assert.True(Bars(Trend(2, a => new double[] { 11 + a, 10 + a }, new double[] { 15, 12 }, new double[] { 12.5, 14 })).StickSandwich());
+            // a long black bar, then a white bar opening below its low and closing just above its close
+            Assert.True(Bars(Trend(2, a => new double[] { 11 + a, 10 + a }, new double[] { 10.5, 11.05 }, new double[] { 14, 11 })).InNeck());
+            // in an uptrend a long white bar, three small bars drifting down inside it, then another long white bar
+            Assert.True(Bars(Trend(5, a => new double[] { 23 - a, 24 - a }, new double[] { 22, 26 }, new double[] { 22.4, 22 }, new double[] { 22.9, 22.5 },
+                new double[] { 23.4, 23 }, new double[] { 20, 24 })).RisingThreeMethods());
+        }
+
+        [Fact]
         public void VolumeByPriceFindsTheValueAreaMidpointAndPointOfControl()
         {
             // daily closes 10 .. 14 with their volumes; price increment 1 gives bars 10-11, 11-12, 12-13 and 13-14 (14 joins the top bar)
@@ -208,6 +442,14 @@ namespace PRIRONOR.Tests.Charting
             // bar volumes 100, 100, 300, 500 of 1000; with a 70% range the cuts fall at 150 (bar 1), 500 (bar 2) and 850 (bar 3);
             // the busiest bar is bar 3; values are bar centres: top, bottom, mid, POC
             Assert.Equal(new[] { 13.5, 11.5, 12.5, 13.5 }, ind.GetTraceValues(0, 0).Select(t => t.value), new Tol(1e-9));
+        }
+
+        // with a 1-point swing size: 10 starts, 12 turns the wave up, 14 carries it on and 13.5 stays within the swing
+        [Fact]
+        public void WeisWaveAddsEveryBarOfTheSwingToItsVolume()
+        {
+            var s = Run.Calc(new Ind_WeisWaveVolume(), Run.Closes(10, 12, 14, 13.5), p => { p[Ind_WeisWaveVolume.ID_PointPercent].IntValue = 1; p[Ind_WeisWaveVolume.ID_Value].FloatValue = 1; });
+            Assert.Equal(new[] { 100, 100, 200, 300.0 }, Run.Y(s[0]));
         }
 
         [Fact]

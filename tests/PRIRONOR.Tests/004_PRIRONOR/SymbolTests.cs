@@ -33,6 +33,25 @@ namespace PRIRONOR.Tests.Part004
         }
 
         [Fact]
+        public void DottedFutureRootsCryptoPairsAndShiftedMonthLetters()
+        {
+            var hhi = new MTSymbolContract("@HHI.HKZ24");
+            Assert.Equal((SymbolType.Future, "HHI.HK", 12, 2024), (hhi.SymbolType, hhi.Symbol, hhi.Month, hhi.Year));
+            Assert.Equal(SymbolType.Crypto, MTSymbolContract.GetSymbolType("#BTC.USD"));
+            Assert.Equal(SymbolType.Cash, MTSymbolContract.GetSymbolType("#EUR.USD"));
+
+            // ONG options' letters run one month ahead: November is "Z", and "F" is December.
+            var ong = new MTSymbolContract("^ONG_241115C50");
+            Assert.Equal(11, ong.Month);
+            Assert.Equal("Z", ong.MonthCode);
+            Assert.Equal("12", ong.MonthCode1);
+            ong.MonthCode = "F";
+            Assert.Equal(12, ong.Month);
+            ong.MonthCode1 = "1";
+            Assert.Equal(12, ong.Month);
+        }
+
+        [Fact]
         public void ExchangeCurrencyAndMultiplierAfterTheSeparator()
         {
             var c = new MTSymbolContract("IBM:NYSE$USD*50");

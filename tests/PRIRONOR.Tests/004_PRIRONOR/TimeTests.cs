@@ -39,6 +39,21 @@ namespace PRIRONOR.Tests.Part004
         }
 
         [Fact]
+        public void PeriodFromADateAtAnAfternoonTime()
+        {
+            var p = new ChartPeriod("21-05-03 14:30");
+            Assert.False(p.IsInvalid);
+            Assert.Equal(ChartPeriod.PeriodCategory.From, p.PeriodType);
+            Assert.Equal(new DateTime(2021, 5, 3, 14, 30, 0), p.TimeValue);
+            Assert.Equal(new DateTime(2021, 5, 3), new ChartPeriod("from 21/05/03").TimeValue);
+            // All Data is one period whatever its unit, so it hashes alike too.
+            var all = new ChartPeriod(ChartPeriod.PeriodCategory.All, ChartPeriod.PeriodUnit.Time);
+            var allBars = new ChartPeriod(ChartPeriod.PeriodCategory.All, ChartPeriod.PeriodUnit.Bars);
+            Assert.Equal(all, allBars);
+            Assert.Equal(all.GetHashCode(), allBars.GetHashCode());
+        }
+
+        [Fact]
         public void DateDifferenceCountsYearsMonthsDays()
         {
             var d = new DateDifference(new DateTime(2020, 1, 10), new DateTime(2021, 3, 15));
@@ -81,6 +96,17 @@ namespace PRIRONOR.Tests.Part004
             // Saturday 2024-03-09 10:30, as the status bar's countdown asks: Monday's open comes next.
             var next = UtcMarket().GetMilestone(new DateTime(2024, 3, 9, 10, 30, 0), out TimeFrameMilestone milestone);
             Assert.Equal((new DateTime(2024, 3, 11, 9, 30, 0), TimeFrameMilestone.MarketOpen), (next, milestone));
+        }
+
+        [Fact]
+        public void EveningSessionMovesTheUtcDaysNotTheZoneDays()
+        {
+            // A 20:00 Eastern start is 01:00 UTC the next day in winter.
+            var days = new[] { false, true, true, true, true, true, false };
+            var night = new TimeFrame("N", "Eastern Standard Time", new TimeFrameTimePeriod(new TimeSpan(20, 0, 0), new TimeSpan(16, 0, 0)), new TimeSpan(17, 0, 0), days);
+            night.tzCalcDate = new DateTime(2024, 1, 10);
+            Assert.Equal(new[] { false, true, true, true, true, true, false }, night.TZDayOfWeek);
+            Assert.Equal(new[] { false, false, true, true, true, true, true }, night.UTCDayOfWeek);
         }
 
         [Fact]

@@ -17,6 +17,14 @@ namespace PRIRONOR.Tests.Util
         public int Qty;
     }
 
+    public class Probe005Holder
+    {
+        public List<SerializableDictionary<string, int>> Dicts = new List<SerializableDictionary<string, int>>();
+        public List<TDictionary<string, int>> TDicts = new List<TDictionary<string, int>>();
+        public List<SerializableList<Probe005Item>> Lists = new List<SerializableList<Probe005Item>>();
+        public string After;
+    }
+
     public class IoTests
     {
         [Theory]
@@ -44,6 +52,30 @@ namespace PRIRONOR.Tests.Util
             var td = new TDictionary<string, Probe005Item> { { "k", item } };
             var tdBack = Serializer.Deserialize<TDictionary<string, Probe005Item>>(Serializer.Serialize(td));
             Assert.Equal(qty, tdBack["k"].Qty);
+        }
+
+        [Fact]
+        public void Serializer_EmptyDictionaryOrListInAListKeepsWhatFollows()
+        {
+            var holder = new Probe005Holder();
+            holder.Dicts.Add(new SerializableDictionary<string, int>());
+            holder.Dicts.Add(new SerializableDictionary<string, int> { { "x", 1 } });
+            holder.TDicts.Add(new TDictionary<string, int>());
+            holder.TDicts.Add(new TDictionary<string, int> { { "y", 2 } });
+            holder.Lists.Add(new SerializableList<Probe005Item>());
+            holder.Lists.Add(new SerializableList<Probe005Item> { new Probe005Item { Name = "z" } });
+            holder.After = "end";
+            string xml = Serializer.Serialize(holder);
+            var task = System.Threading.Tasks.Task.Run(() => Serializer.Deserialize<Probe005Holder>(xml, rethrow: true));
+            Assert.True(task.Wait(10000), "hangs");
+            var back = task.Result;
+            Assert.Equal(2, back.Dicts.Count);
+            Assert.Equal(1, back.Dicts[1]["x"]);
+            Assert.Equal(2, back.TDicts.Count);
+            Assert.Equal(2, back.TDicts[1]["y"]);
+            Assert.Equal(2, back.Lists.Count);
+            Assert.Equal("z", back.Lists[1][0].Name);
+            Assert.Equal("end", back.After);
         }
 
         [Fact]

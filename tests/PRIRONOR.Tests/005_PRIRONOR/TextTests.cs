@@ -35,6 +35,17 @@ namespace PRIRONOR.Tests.Util
             if (badVar != null) Assert.Contains("Invalid variable '" + badVar + "'", err);
         }
 
+        [Fact]
+        public void ExpressionEval_ShortNamesAndQuotesInValues()
+        {
+            var vars = new Dictionary<string, object> { { "a", 2 }, { "co", "O'Neil" } };
+            ExpVarValue get(string v) => vars.TryGetValue(v, out var o) ? new ExpVarValue(o) : ExpVarValue.Empty;
+            Assert.Equal(1, ExpressionEval.Evaluate("a > 1 and a < 5", out string err, get)); // "a" is not replaced inside "and"
+            Assert.Null(err);
+            Assert.Equal(1, ExpressionEval.Evaluate("co = 'o''neil'", out err, get));
+            Assert.Null(err);
+        }
+
         [Theory]
         [InlineData("cat and dog", "The Cat and the dog", true)]
         [InlineData("cat and not dog", "the cat", true)]
@@ -44,6 +55,15 @@ namespace PRIRONOR.Tests.Util
         [InlineData("\"big dog\"", "a big   dog barks", true)]
         [InlineData("\"big dog\"", "big red dog", false)]
         public void TextExpressionEval_MatchesWords(string filter, string title, bool expected)
+        {
+            Assert.Equal(expected, TextExpressionEval.CheckFilter(filter, title));
+        }
+
+        [Theory]
+        [InlineData("~cat dog", "a bird", false)]
+        [InlineData("~cat dog", "the cat", false)]
+        [InlineData("~cat dog", "a dog", true)]
+        public void TextExpressionEval_NegationTakesOnlyTheNextWord(string filter, string title, bool expected)
         {
             Assert.Equal(expected, TextExpressionEval.CheckFilter(filter, title));
         }
@@ -106,6 +126,18 @@ namespace PRIRONOR.Tests.Util
             Assert.Equal(-1.0, "not a number".TryParse(-1.0)); // falls back to the default
             Assert.Equal(-7, ((string)null).TryParse(-7));
             Assert.True("1".TryParse(false));
+        }
+
+        [Fact]
+        public void Extensions_NegativeTinyAndUnusualInput()
+        {
+            Assert.Equal("", "abc".SubstringAfter(3));
+            Assert.Equal("-1234.57", (-1234.5678m).NiceFormat(CultureInfo.InvariantCulture));
+            Assert.Equal("1234.57", 1234.5678m.NiceFormat(CultureInfo.InvariantCulture));
+            Assert.Equal(1e-12f, 1e-12f.Normalize());
+            Assert.True(float.IsNaN(float.NaN.Normalize()));
+            Assert.Equal("100%zz 1", UrlHelper.UrlDecode("100%zz+1"));
+            Assert.Equal("/a+b c", UrlHelper.UrlPathDecode("/a+b%20c"));
         }
 
         [Theory]

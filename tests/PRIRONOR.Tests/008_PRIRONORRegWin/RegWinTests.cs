@@ -192,6 +192,35 @@ namespace PRIRONOR.Tests.RegWin
         }
 
         [Fact]
+        public void CheckButton_DrawsItsLabelInsideTheButton()
+        {
+            using (var button = new MTCheckButton { Size = new Size(120, 30), Text = "Buy" })
+            {
+                Bitmap Paint(string text)
+                {
+                    button.Text = text;
+                    var bmp = new Bitmap(button.Width, button.Height);
+                    using (var g = Graphics.FromImage(bmp))
+                    using (var e = new PaintEventArgs(g, new Rectangle(Point.Empty, button.Size)))
+                        typeof(MTCheckButton).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(button, new object[] { e });
+                    return bmp;
+                }
+                using (Bitmap blank = Paint(""), label = Paint("Buy"))
+                {
+                    var xs = new List<int>();
+                    var ys = new List<int>();
+                    for (int x = 0; x < blank.Width; x++)
+                        for (int y = 0; y < blank.Height; y++)
+                            if (blank.GetPixel(x, y) != label.GetPixel(x, y)) { xs.Add(x); ys.Add(y); }
+                    Assert.NotEmpty(xs);
+                    // centred in the button
+                    Assert.InRange((xs.Min() + xs.Max()) / 2, 55, 65);
+                    Assert.InRange((ys.Min() + ys.Max()) / 2, 11, 19);
+                }
+            }
+        }
+
+        [Fact]
         public void ThemeList_HasBuiltInsAndCompleteMTThemeFilesOnly()
         {
             var names = MTThemes.GetThemeList().Select(kv => kv.Value).ToList();

@@ -80,6 +80,40 @@ namespace PRIRONOR.Tests.StoredDataPart
 		}
 
 		[Fact]
+		public void ConsolidatedMinutesKeepEveryTicksVolume_AndInvertedCopiesAreNegated()
+		{
+			var sd = store.AddSymbolItem(new MTSymbol("AAPL"));
+			// a tick a second over more than three pages, then a last minute of three ticks an hour later
+			var t0 = DateTime.UtcNow.Date.AddDays(-2).AddHours(13).Ticks;
+			double volume = 0;
+			int n = 0;
+			for (; n < 3 * store.TicksPerPage + 1; n++)
+			{
+				Assert.True(sd.AddTick(new TickQuote(10f + n % 7, 0, 0, 100 + n % 13, t0 + n * TimeSpan.TicksPerSecond)));
+				volume += 100 + n % 13;
+			}
+			var last = t0 + n * TimeSpan.TicksPerSecond + TimeSpan.TicksPerHour;
+			for (int k = 0; k < 3; k++)
+			{
+				Assert.True(sd.AddTick(new TickQuote(20f + k, 19.99f + k, 20.01f + k, 1000 * (k + 1), last + k * TimeSpan.TicksPerSecond)));
+				volume += 1000 * (k + 1);
+			}
+
+			Assert.True(sd.ConsolidateToOneMinuteData(0));
+			var ticks = new VirtualTicks(sd, store.TicksPerPage);
+			Assert.Equal(volume, ticks.Sum(t => t.Volume));
+			Assert.Equal(new[] { 20f, 21f, 22f }, ticks.Skip(ticks.Count - 3).Select(t => t.Price).ToArray());
+
+			// an inverted view copied to a list (through CopyTo) is negated like its indexer
+			var inverted = new VirtualTicks(sd, store.TicksPerPage, false, Inverted: true);
+			var copied = new List<TickQuote>(inverted);
+			Assert.Equal(ticks.Count, copied.Count);
+			Assert.Equal(new[] { -20f, -21f, -22f }, copied.Skip(copied.Count - 3).Select(t => t.Price).ToArray());
+			Assert.Equal(inverted[ticks.Count - 1].Ask, copied[ticks.Count - 1].Ask);
+			Assert.Equal(inverted[ticks.Count - 1].Bid, copied[ticks.Count - 1].Bid);
+		}
+
+		[Fact]
 		public void SymbolsWithDataSurviveReopenAndEmptyOnesAreDropped()
 		{
 			var aapl = store.AddSymbolItem(new MTSymbol("AAPL"));
@@ -170,6 +204,29 @@ namespace PRIRONOR.Tests.StoredDataPart
 				Assert.Equal(3, news.NewsItemsCount);
 			}
 			finally { news.Close(); }
+		}
+
+		[Fact]
+		public void MergeFromKeepsOneRowForAStoryAlreadyStored()
+		{
+			var old = new SNews { DataFolder = Folder };
+			old.Open("old.db");
+			var news = new SNews { DataFolder = Folder };
+			news.Open("news.db");
+			try
+			{
+				var now = DateTime.UtcNow;
+				Assert.True(old.AddNewsItem(now.AddHours(-2), now, "Apple earnings", "wire", "http://127.0.0.1/a", new[] { "AAPL" }, parseTitleForSymbols: false));
+				Assert.True(old.AddNewsItem(now.AddHours(-1), now, "Chip news", "wire", "http://127.0.0.1/b", new[] { "NVDA" }, parseTitleForSymbols: false));
+				Assert.True(news.AddNewsItem(now.AddHours(-2), now, "Apple earnings", "wire", "http://127.0.0.1/a", new[] { "AAPL" }, parseTitleForSymbols: false));
+
+				news.MergeFrom(old);
+				Assert.Equal(2, news.NewsItemsCount);
+				Assert.Equal(new[] { "Apple earnings", "Chip news" }, news.GetDateTimeIndex().Select(id => news.GetNewsItem(id).Title).ToArray());
+				// an item without symbols shows an empty list on the grids
+				Assert.Equal("", new NewsItem().SymbolsStrForDisplay);
+			}
+			finally { old.Close(); news.Close(); }
 		}
 
 		[Fact]

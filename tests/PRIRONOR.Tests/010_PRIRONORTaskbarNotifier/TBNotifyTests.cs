@@ -100,6 +100,17 @@ namespace PRIRONOR.Tests.Notifications
             }
         }
 
+        // the program's exit calls Shutdown also when the popups' window is gone: the caller goes on
+        [Fact]
+        public void Shutdown_WithoutItsWindow_LeavesTheCallingThreadRunning()
+        {
+            bool carriedOn = false;
+            var caller = new Thread(() => { new TBNotifyManager().Shutdown(); carriedOn = true; });
+            caller.Start();
+            Assert.True(caller.Join(5000));
+            Assert.True(carriedOn);
+        }
+
         // On the program's one UI thread a popup goes after its time, also while a modal box stands open (Mono ignores Close then)
         [Fact]
         public void Manager_OnSharedUIThread_PopupGoesAfterItsTime()

@@ -11,7 +11,7 @@ import argparse, os, re, struct, sys
 from xml.sax.saxutils import escape
 
 HERE = os.path.dirname(os.path.abspath(__file__))
-ENUMS = os.path.join(HERE, "..", "..", "004_PRIRONOR", "src", "Shared", "ShEnums.cs")
+ENUMS = os.path.join(HERE, "..", "..", "PRIRONOR.Shared", "src", "Shared", "ShEnums.cs")
 
 # the data kinds the stand-in serves (values of StreamerSymbolSubType)
 DATA_VALUES = {10, 20, 30, 40, 50, 55, 60, 70, 80, 81, 82, 90, 91, 92, 93, 100, 130, 131, 140}

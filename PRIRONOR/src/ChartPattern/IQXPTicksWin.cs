@@ -850,7 +850,7 @@ namespace PRIRONOR.ChartPattern
                 {
                     case "SYMBOL":
                         for (int i = 0; i < IQXPTicks.Count; ++i)
-                            cwidth = Math.Max(cwidth, cda(IQXPTicks[i].Symbol, ref CachedStr));
+                            cwidth = Math.Max(cwidth, CachedTextWidth(IQXPTicks[i].Symbol, ref CachedStr));
                         // SYMBOL and direction keep their measured width and take no share of the
                         // spare space, so they are left out of widthCount.
                         widthCount--;
@@ -864,25 +864,25 @@ namespace PRIRONOR.ChartPattern
 
                     case "LAST":
                         for (int i = 0; i < IQXPTicks.Count; ++i)
-                            cwidth = Math.Max(cwidth, cdb(IQXPTicks[i].Last, ref CachedDec));
+                            cwidth = Math.Max(cwidth, CachedNumberWidth(IQXPTicks[i].Last, ref CachedDec));
                         twidths[col] = cwidth + 6;
                         break;
 
                     case "VOLUME":
                         for (int i = 0; i < IQXPTicks.Count; ++i)
-                            cwidth = Math.Max(cwidth, cdb(IQXPTicks[i].TotVolume, ref CachedDec));
+                            cwidth = Math.Max(cwidth, CachedNumberWidth(IQXPTicks[i].TotVolume, ref CachedDec));
                         twidths[col] = cwidth + 6;
                         break;
 
                     case "LASTVOL":
                         for (int i = 0; i < IQXPTicks.Count; ++i)
-                            cwidth = Math.Max(cwidth, cdb(IQXPTicks[i].LastVol, ref CachedDec));
+                            cwidth = Math.Max(cwidth, CachedNumberWidth(IQXPTicks[i].LastVol, ref CachedDec));
                         twidths[col] = cwidth + 8;
                         break;
 
                     case "CHANGE":
                         for (int i = 0; i < IQXPTicks.Count; ++i)
-                            cwidth = Math.Max(cwidth, cdb(IQXPTicks[i].Change, ref CachedDec));
+                            cwidth = Math.Max(cwidth, CachedNumberWidth(IQXPTicks[i].Change, ref CachedDec));
                         twidths[col] = cwidth + 4;
                         break;
 
@@ -893,25 +893,25 @@ namespace PRIRONOR.ChartPattern
 
                     case "BID":
                         for (int i = 0; i < IQXPTicks.Count; ++i)
-                            cwidth = Math.Max(cwidth, cdb(IQXPTicks[i].Bid, ref CachedDec));
+                            cwidth = Math.Max(cwidth, CachedNumberWidth(IQXPTicks[i].Bid, ref CachedDec));
                         twidths[col] = cwidth + 6;
                         break;
 
                     case "ASK":
                         for (int i = 0; i < IQXPTicks.Count; ++i)
-                            cwidth = Math.Max(cwidth, cdb(IQXPTicks[i].Ask, ref CachedDec));
+                            cwidth = Math.Max(cwidth, CachedNumberWidth(IQXPTicks[i].Ask, ref CachedDec));
                         twidths[col] = cwidth + 6;
                         break;
 
                     case "HIGH":
                         for (int i = 0; i < IQXPTicks.Count; ++i)
-                            cwidth = Math.Max(cwidth, cdb(IQXPTicks[i].High, ref CachedDec));
+                            cwidth = Math.Max(cwidth, CachedNumberWidth(IQXPTicks[i].High, ref CachedDec));
                         twidths[col] = cwidth + 6;
                         break;
 
                     case "LOW":
                         for (int i = 0; i < IQXPTicks.Count; ++i)
-                            cwidth = Math.Max(cwidth, cdb(IQXPTicks[i].Low, ref CachedDec));
+                            cwidth = Math.Max(cwidth, CachedNumberWidth(IQXPTicks[i].Low, ref CachedDec));
                         twidths[col] = cwidth + 6;
                         break;
 
@@ -964,7 +964,7 @@ namespace PRIRONOR.ChartPattern
             }
         }
 
-        private float cda(string S, ref Dictionary<string, float> CachedStr)
+        private float CachedTextWidth(string S, ref Dictionary<string, float> CachedStr)
         {
             float W;
             if (CachedStr.TryGetValue(S, out W))
@@ -975,7 +975,7 @@ namespace PRIRONOR.ChartPattern
             return W;
         }
 
-        private float cdb(double Dec, ref Dictionary<double, float> CachedDec)
+        private float CachedNumberWidth(double Dec, ref Dictionary<double, float> CachedDec)
         {
             float W;
             if (CachedDec.TryGetValue(Dec, out W))
@@ -986,7 +986,7 @@ namespace PRIRONOR.ChartPattern
             return W;
         }
 
-        private void cdc() // 25 - optimize resize in case there are > 50 quotes 
+        private void InvalidateTopRow() // 25 - optimize resize in case there are > 50 quotes 
         {
             try
             {

@@ -16,7 +16,7 @@ namespace PRIRONOR.ChartPattern
         /// Handler for a UI event; copies this window with the first argument set to true and no
         /// further target.
         /// </summary>
-        private void cdu(object sender, EventArgs e) => this.Copy(true, null);
+        private void Copy_Click(object sender, EventArgs e) => this.Copy(true, null);
     }
 
     [Serializable]

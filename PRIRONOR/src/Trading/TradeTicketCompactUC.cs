@@ -625,11 +625,11 @@ namespace PRIRONOR.Trading
                         string pPegText;
                         JObject obj = legs[0] as JObject;
                         if (obj.ContainsKey("LimitPrice"))
-                            if ((pPegText = cho(pricePeg1)) != null)
+                            if ((pPegText = GetPegExpression(pricePeg1)) != null)
                                 obj["LimitPrice"] = (JToken)pPegText;
 
                         if (obj.ContainsKey("StopPrice"))
-                            if ((pPegText = cho(pricePeg2)) != null)
+                            if ((pPegText = GetPegExpression(pricePeg2)) != null)
                                 obj["StopPrice"] = (JToken)pPegText;
                     }
                 }
@@ -646,7 +646,7 @@ namespace PRIRONOR.Trading
         /// <summary>
         /// Returns the peg expression for the current peg setting of the button, or null if not pegged
         /// </summary>
-        internal static string cho(PricePegButton but)
+        internal static string GetPegExpression(PricePegButton but)
         {
             switch (but.PegMode)
             {

@@ -257,7 +257,7 @@ namespace PRIRONOR
 			// they are dropped.
 			allTrans.RemoveAll(a => ((a.StatusID & (OrderStatus.OrderNotFound | OrderStatus.OverRide)) != 0 && a.FilledQTY == 0));
 
-			bdm(allTrans);
+			MatchFakeChildOrderIDs(allTrans);
 			for (int i5 = 0; i5 < allTrans.Count; i5++)
 			{
 				MTTradeTransaction iT = allTrans[i5];

@@ -101,7 +101,7 @@ namespace PRIRONOR {
 			var yPos = axis.CalcPosPoint(y);
 			// On an inverted chart the axis values are negated, so the sign is flipped back to
 			// give the real price.
-			bgs(json, "priceAtMouse", IsInverted ? -yPos : yPos);
+			SetFormattedPrice(json, "priceAtMouse", IsInverted ? -yPos : yPos);
 			
 			// The position object is left out entirely when there is no position for the symbol.
 			var pos = CurrentPositions?.GetItemBySymbol(Symbol.Symbol);

@@ -304,7 +304,7 @@ namespace PRIRONOR
                 {
                     PendingDrawingItem = false;
                     if (e.Button == MouseButtons.Left && SelectedDrawType == DrawType.Text)
-                        bew();
+                        StartFixedFontTextOnClick();
                     else if (e.Button == MouseButtons.Left && SelectedDrawType == DrawType.HLine)
                     {
                         if (MouseActionChart == null) MouseActionChart = sender as TChart;

@@ -95,7 +95,7 @@ namespace PRIRONOR
         /// <summary>
         /// Makes sure that the market order (clientorderidnegative) tradecapsule has the correct orderid once the market order arrives.
         /// </summary>
-        private void bdm(List<PRIRONOR.Trading.MTTradeTransaction> TList)
+        private void MatchFakeChildOrderIDs(List<PRIRONOR.Trading.MTTradeTransaction> TList)
         {
             foreach (var responseOrder in TList)
             {
@@ -152,55 +152,55 @@ namespace PRIRONOR
             WindowSize
         }
 
-        private bool ben(ChartDrawItem item)
+        private bool IsAlertDrawItem(ChartDrawItem item)
         {
             // An item counts here only when its type can be an alert and bit 64 of its flags is
             // set.
             return TypeCanBeAnAlert(item) && ((long)item.Flags & 64) != 0;
         }
 
-        private bool beo(TradeBead a)
+        private bool IsDraggedTradeBead(TradeBead bead)
         {
             // Exact double equality: the bead matches only when its price is the very value stored
             // as the drag position.
-            return a.Price == CurrentTradeBeadDragY;
+            return bead.Price == CurrentTradeBeadDragY;
         }
 
-        private void bep(object a)
+        private void CaptureMainChartMouse(object state)
         {
             // Capturing the mouse keeps the chart receiving mouse events while the pointer is
             // outside it.
             mainChart.Capture = true;
         }
-        private void beq(object a)
+        private void RecaptureMainChartMouse(object state)
         {
             mainChart.Capture = true;
         }
-        private bool ber(TradeCapsule a)
+        private bool IsClientOldCopyOfDraggedOrder(TradeCapsule cap)
         {
             // Matches the client-only old copy of the capsule being dragged for placement.
-            return a.OrderID == PlacingOrderDragID && a.IsOldCopy && a.IsClientOnly;
+            return cap.OrderID == PlacingOrderDragID && cap.IsOldCopy && cap.IsClientOnly;
         }
-        private bool bes(TradeCapsule a)
+        private bool MatchesClientOldCopyOfDraggedOrder(TradeCapsule cap)
         {
-            return a.OrderID == PlacingOrderDragID && a.IsOldCopy && a.IsClientOnly;
+            return cap.OrderID == PlacingOrderDragID && cap.IsOldCopy && cap.IsClientOnly;
         }
-        private bool bet(TradeCapsule a)
+        private bool IsClientModifyOfDraggedOrder(TradeCapsule cap)
         {
             // Matches the client-only modified capsule of the order being dragged.
-            return a.OrderID == PlacingOrderDragID && a.IsModify && a.IsClientOnly;
+            return cap.OrderID == PlacingOrderDragID && cap.IsModify && cap.IsClientOnly;
         }
-        private bool beu(TradeCapsule a)
+        private bool IsOldCopyOfDraggedOrder(TradeCapsule cap)
         {
             // Unlike the predicates above, this one does not require the capsule to be
             // client-only.
-            return a.OrderID == PlacingOrderDragID && a.IsOldCopy;
+            return cap.OrderID == PlacingOrderDragID && cap.IsOldCopy;
         }
-        private bool bev(TradeCapsule a)
+        private bool IsModifyOfDraggedOrder(TradeCapsule cap)
         {
-            return a.OrderID == PlacingOrderDragID && a.IsModify;
+            return cap.OrderID == PlacingOrderDragID && cap.IsModify;
         }
-        private void bew()
+        private void StartFixedFontTextOnClick()
         {
             DateTime donow = DateTime.Now;
             // LastMouseDown holds tick values; DoubleClickTime is in milliseconds and a tick is
@@ -284,12 +284,12 @@ namespace PRIRONOR
 
         // InterestTreeRect stands in ChartWindow.cs.
 
-        private void bfm(object a)
+        private void FocusMainChart(object state)
         {
             ActiveControl = mainChart;
         }
 
-        private void bgs(JObject obj, string key, double value)
+        private void SetFormattedPrice(JObject obj, string key, double value)
         {
             // The label is formatted with the first chart's value format and then parsed to
             // decimal so the JSON holds the displayed digits; Convert.ToDecimal throws if the

@@ -154,9 +154,8 @@ namespace PRIRONOR
 
         private bool IsAlertDrawItem(ChartDrawItem item)
         {
-            // An item counts here only when its type can be an alert and bit 64 of its flags is
-            // set.
-            return TypeCanBeAnAlert(item) && ((long)item.Flags & 64) != 0;
+            // An item counts here only when its type can be an alert and its IsAlert flag is set.
+            return TypeCanBeAnAlert(item) && (item.Flags & PRIRONOR.StoredData.DrawItemFlags.IsAlert) != 0;
         }
 
         private bool IsDraggedTradeBead(TradeBead bead)

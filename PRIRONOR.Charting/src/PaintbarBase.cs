@@ -4735,46 +4735,46 @@ namespace PRIRONOR.Charting
                                     {
                                         case LineTextPosition.OnLeft:
                                             RectangleF rc1 = new RectangleF(rc.Left - size.Width, rc.Top - size.Height / 2, size.Width, size.Height);
-                                            hh(g, rc1, 5, angle);
+                                            RotateAroundCorner(g, rc1, 5, angle);
                                             g.DrawString(Txt, myfont, brush, rc1, new StringFormat() { Alignment = System.Drawing.StringAlignment.Far });
                                             break;
                                         case LineTextPosition.OnRight:
                                             RectangleF rc2 = new RectangleF(rc.Right, rc.Bottom - size.Height / 2, size.Width, size.Height);
-                                            hh(g, rc2, 4, angle);
+                                            RotateAroundCorner(g, rc2, 4, angle);
                                             g.DrawString(Txt, myfont, brush, rc2, new StringFormat() { Alignment = System.Drawing.StringAlignment.Near });
                                             break;
                                         case LineTextPosition.LeftAbove:
                                             RectangleF rc3 = new RectangleF(rc.Left, rc.Top - size.Height, size.Width, size.Height);
-                                            hh(g, rc3, 3, angle);
+                                            RotateAroundCorner(g, rc3, 3, angle);
                                             g.DrawString(Txt, myfont, brush, rc3, new StringFormat() { Alignment = System.Drawing.StringAlignment.Near });
                                             break;
                                         case LineTextPosition.CenterAbove:
                                             RectangleF rc4 = new RectangleF(rc.Left + rc.Width / 2 - size.Width / 2, rc.Top + rc.Height / 2 - size.Height, size.Width, size.Height);
-                                            hh(g, rc4, 7, angle);
+                                            RotateAroundCorner(g, rc4, 7, angle);
                                             g.DrawString(Txt, myfont, brush, rc4, new StringFormat() { Alignment = System.Drawing.StringAlignment.Near });
                                             break;
                                         case LineTextPosition.RightAbove:
                                             RectangleF rc5 = new RectangleF(rc.Right - size.Width, rc.Bottom - size.Height, size.Width, size.Height);
-                                            hh(g, rc5, 2, angle);
+                                            RotateAroundCorner(g, rc5, 2, angle);
                                             g.DrawString(Txt, myfont, brush, rc5, new StringFormat() { Alignment = System.Drawing.StringAlignment.Far });
                                             break;
                                         case LineTextPosition.LeftBelow:
                                             RectangleF rc6 = new RectangleF(rc.Left, rc.Top, size.Width, size.Height);
-                                            hh(g, rc6, 0, angle);
+                                            RotateAroundCorner(g, rc6, 0, angle);
                                             g.DrawString(Txt, myfont, brush, rc6, new StringFormat() { Alignment = System.Drawing.StringAlignment.Near });
                                             break;
                                         case LineTextPosition.CenterBelow:
                                             RectangleF rc7 = new RectangleF(rc.Left + rc.Width / 2 - size.Width / 2, rc.Top + rc.Height / 2, size.Width, size.Height);
-                                            hh(g, rc7, 6, angle);
+                                            RotateAroundCorner(g, rc7, 6, angle);
                                             g.DrawString(Txt, myfont, brush, rc7, new StringFormat() { Alignment = System.Drawing.StringAlignment.Near });
                                             break;
                                         case LineTextPosition.RightBelow:
                                             RectangleF rc8 = new RectangleF(rc.Right - size.Width, rc.Bottom, size.Width, size.Height);
-                                            hh(g, rc8, 1, angle);
+                                            RotateAroundCorner(g, rc8, 1, angle);
                                             g.DrawString(Txt, myfont, brush, rc8, new StringFormat() { Alignment = System.Drawing.StringAlignment.Far });
                                             break;
                                     }
-                                    // The transform set by hh is reset so that later drawing is
+                                    // The transform set by RotateAroundCorner is reset so that later drawing is
                                     // not rotated.
                                     g.Transform = new System.Drawing.Drawing2D.Matrix(1, 0, 0, 1, 0, 0);
                                 }
@@ -4788,7 +4788,7 @@ namespace PRIRONOR.Charting
             /// Rotates the graphics around the chosen corner of R by Angle; corner codes 0 to 7
             /// select corners and edge midpoints.
             /// </summary>
-            internal static void hh(Graphics gr, RectangleF R, int WhichCorner, float Angle)
+            internal static void RotateAroundCorner(Graphics gr, RectangleF R, int WhichCorner, float Angle)
             {
                 float xpos = 0;
                 float ypos = 0;

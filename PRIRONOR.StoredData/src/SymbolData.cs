@@ -1814,11 +1814,11 @@ namespace PRIRONOR.StoredData
                         if (tick.IsDeleted)
                             continue;
                         // Odd lots less than 10 ms apart are summed into one volume-weighted tick,
-                        // rounded by at(). Example: 10 at 5.00 and 30 at 5.04 give 40 at 5.03.
+                        // rounded by RoundPrice(). Example: 10 at 5.00 and 30 at 5.04 give 40 at 5.03.
                         if (!tick.IsOddLot() || (tick.QuoteTimeTicks - lastQuoteTicks > TimeSpan.TicksPerMillisecond * 10))
                         {
                             if (cumVol != 0)
-                                AddTempTick(new TickQuote(at(priceTimesVol / cumVol), at(bidTimesVol / cumVol), at(askTimesVol / cumVol), cumVol, lastQuoteTicks, TickFlags.ConsolidatedOHLC), 0);
+                                AddTempTick(new TickQuote(RoundPrice(priceTimesVol / cumVol), RoundPrice(bidTimesVol / cumVol), RoundPrice(askTimesVol / cumVol), cumVol, lastQuoteTicks, TickFlags.ConsolidatedOHLC), 0);
                             lastQuoteTicks = tick.QuoteTimeTicks;
                             AddTempTick(tick, 0);
                             cumVol = 0;
@@ -1837,7 +1837,7 @@ namespace PRIRONOR.StoredData
 
                     }
                     if (cumVol != 0)
-                        AddTempTick(new TickQuote(at(priceTimesVol / cumVol), at(bidTimesVol / cumVol), at(askTimesVol / cumVol), cumVol, lastQuoteTicks, TickFlags.ConsolidatedOHLC), 0);
+                        AddTempTick(new TickQuote(RoundPrice(priceTimesVol / cumVol), RoundPrice(bidTimesVol / cumVol), RoundPrice(askTimesVol / cumVol), cumVol, lastQuoteTicks, TickFlags.ConsolidatedOHLC), 0);
                 }
                 finally
                 {
@@ -4722,13 +4722,13 @@ namespace PRIRONOR.StoredData
 		}
 		#endregion
 
-		#region (float function) at
+		#region (float function) RoundPrice
 		/// <summary>
 		/// prices below 1 are rounded to 4 decimals, others to 2 decimals
 		/// </summary>
 		/// <param name="price"></param>
 		/// <returns></returns>
-		internal static float at(double price) {
+		internal static float RoundPrice(double price) {
 			// Example: 0.123456 becomes 0.1235 and 12.3456 becomes 12.35.
 			return price < 1d ? Convert.ToSingle(Math.Round(price, 4)) : Convert.ToSingle(Math.Round(price, 2));
 		}

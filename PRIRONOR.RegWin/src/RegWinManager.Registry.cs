@@ -1557,7 +1557,7 @@ namespace PRIRONOR.RegWin
 		}
 		#endregion
 
-		#region Caption Highlights (1853)
+		#region Caption Highlights
 
 		/// <summary>
 		/// Each call restarts a burst of up to four caption passes. The worker thread is created

@@ -27,15 +27,15 @@ namespace PRIRONOR.APIServer
 		/// <summary>
 		/// This static field holds the server that websocket-sharp sessions attach to in OnOpen.
 		/// </summary>
-		public static APIServer CurrentServer = null;										// #1-3: assign to API server from different sessions (one streaming session per API server)
-		static Dictionary<string, ScanResultRec> StoredScanResults = new Dictionary<string, ScanResultRec>();       // #1-6 scan saved/resumed results
-		public static PRIRONOR.Threaded.TDictionary<string, JObject> StartedScans = new PRIRONOR.Threaded.TDictionary<string, JObject>();		// #1-2: Track opened user sessions for non premium accounts
+		public static APIServer CurrentServer = null;										// assign to API server from different sessions (one streaming session per API server)
+		static Dictionary<string, ScanResultRec> StoredScanResults = new Dictionary<string, ScanResultRec>();       // scan saved/resumed results
+		public static PRIRONOR.Threaded.TDictionary<string, JObject> StartedScans = new PRIRONOR.Threaded.TDictionary<string, JObject>();		// Track opened user sessions for non premium accounts
 
 		/// <summary>
 		/// These characters are trimmed from both ends of each incoming message before the format
 		/// check.
 		/// </summary>
-		static char[] blanks = new char[4] { ' ', '\r', '\n', '\t' }; // #1-8: newline and tab added
+		static char[] blanks = new char[4] { ' ', '\r', '\n', '\t' };
 
 		// ***********************************************
 		// Stop trading streamer
@@ -129,7 +129,7 @@ namespace PRIRONOR.APIServer
 			// Determine parameters of streamer to start
 			string StreamerID = JSONUtil.GetJPropertyString(JSON, "streamerID", null); // e.g. YAHOO, DEMO, etc.
 			// The refresh value defaults to 10 when the request does not carry it.
-			int refreshperiod = JSONUtil.GetJPropertyInt(JSON, "refresh", 10);			// #1-8: Used to be 1, but was too fast
+			int refreshperiod = JSONUtil.GetJPropertyInt(JSON, "refresh", 10);			// Used to be 1, but was too fast
 
 			List<SiteSettingsGeneric> sites = MTSettings.CurrentApp.GetSiteList(StreamerSymbolSubType.Quotes);
 			// The ID is checked against the quote site list before the session lookup, so an
@@ -197,7 +197,7 @@ namespace PRIRONOR.APIServer
 					}
 				}
 				// If streamer is in "Idle" state (not running), we start it
-				if (s.Status == StreamerStatus.Idle)    // #2-7: check existing streamer
+				if (s.Status == StreamerStatus.Idle)    // check existing streamer
 				{
 					JObject jac = new JObject();
 					APICommQueue.OutMessage.Add(
@@ -315,7 +315,7 @@ namespace PRIRONOR.APIServer
 				lock (session)
 				{
 					// Unhook alerts inserted for this session
-					MTSettings.Alerts.AlertTriggered -= session.Alerts_AlertTriggered;      // #3-2
+					MTSettings.Alerts.AlertTriggered -= session.Alerts_AlertTriggered;
 					MTSettings.Alerts.Items.ValueChanged -= session.Alerts_Changed;
 					ActiveBackfillManager.Current.BackfillActive -= session.BackfillStartedEnded;
 
@@ -397,7 +397,7 @@ namespace PRIRONOR.APIServer
 				// The password is filtered out before the message reaches the trace log.
 				string obscured = MTSettings.AppAccount.FilterCurrentPassword(message);
 				Trace.WriteLine( String.Format("RECEIVING FAILED 2 (MISSING SESSION {0}): {1:D5}: {2}", session.SessionID, message.Length, obscured), LOG_CATEGORY);
-				// #2-8: do not respond to non-established requests
+				// do not respond to non-established requests
 				return;
 			}
 
@@ -422,8 +422,8 @@ namespace PRIRONOR.APIServer
 						Trace.WriteLine( String.Format("RECEIVING ({0}): {1:D5}: {2}", session.SessionID.SubstringBefore(10), message.Length, message), LOG_CATEGORY);
 				}
 
-				// Figure out XML or JSON  // #1-8 Implemented
-				if (message[0] == '{' && (apiSession.XMLFormat==null || !(bool)apiSession.XMLFormat))    // #3-2 change "==false" to "!"
+				// Figure out XML or JSON
+				if (message[0] == '{' && (apiSession.XMLFormat==null || !(bool)apiSession.XMLFormat))
 				{
 					apiSession.XMLFormat = false;
 					APICommQueue.InMessage.Add(new CommQueueItem((bool)apiSession.XMLFormat, session.SessionID, message));
@@ -508,7 +508,7 @@ namespace PRIRONOR.APIServer
 					lock (session)
 					{
 						// Unhook alerts inserted for this session
-						MTSettings.Alerts.AlertTriggered -= session.Alerts_AlertTriggered;      // #3-2
+						MTSettings.Alerts.AlertTriggered -= session.Alerts_AlertTriggered;
 						ActiveBackfillManager.Current.BackfillActive -= session.BackfillStartedEnded;
 		
 						// Unhook streamers hooked for this session

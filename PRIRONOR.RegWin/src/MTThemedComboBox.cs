@@ -146,7 +146,7 @@ namespace PRIRONOR.RegWin
 				{
 					Recolor(MTRibbonForm.AppVisualStyle);
 				}
-				else if(MTBack == Color.Empty || LastVisStyle != MTParentForm.VisualStyleOrTheme)   // Color.Empty in test for inheritance T-4.5.0 bug #1452
+				else if(MTBack == Color.Empty || LastVisStyle != MTParentForm.VisualStyleOrTheme)   // Color.Empty in test for inheritance T-4.5.0
 				{
 					Recolor(MTParentForm.VisualStyleOrTheme);
 					LastVisStyle = MTParentForm.VisualStyleOrTheme;

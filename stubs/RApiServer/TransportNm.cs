@@ -1,4 +1,4 @@
-// Stand-in for the broker's server (part 007's peer): the NM record as the client writes it.
+// Stand-in for the broker's server (com.prideren.rapi's peer): the NM record as the client writes it.
 using System;
 using System.Collections.Generic;
 using System.IO;

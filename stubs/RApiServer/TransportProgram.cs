@@ -1,4 +1,4 @@
-// Stand-in for the broker's server (part 007's peer): start from name=value settings.
+// Stand-in for the broker's server (com.prideren.rapi's peer): start from name=value settings.
 using System;
 using System.Collections.Generic;
 

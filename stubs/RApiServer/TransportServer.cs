@@ -1,4 +1,4 @@
-// Stand-in for the broker's server (part 007's peer): listeners, sessions, request dispatch, pushes.
+// Stand-in for the broker's server (com.prideren.rapi's peer): listeners, sessions, request dispatch, pushes.
 using System;
 using System.Collections.Generic;
 using System.Net;

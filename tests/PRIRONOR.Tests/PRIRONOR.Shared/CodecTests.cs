@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 using PRIRONOR.Shared;
 using Xunit;
 
-namespace PRIRONOR.Tests.Part004
+namespace PRIRONOR.Tests.SharedPart
 {
     public class CodecTests
     {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using PRIRONOR.Shared;
 using Xunit;
 
-namespace PRIRONOR.Tests.Part004
+namespace PRIRONOR.Tests.SharedPart
 {
     public class PropHandlerTests
     {

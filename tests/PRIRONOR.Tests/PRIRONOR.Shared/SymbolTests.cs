@@ -3,7 +3,7 @@ using System.Linq;
 using PRIRONOR.Shared;
 using Xunit;
 
-namespace PRIRONOR.Tests.Part004
+namespace PRIRONOR.Tests.SharedPart
 {
     public class SymbolTests
     {

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using PRIRONOR.TaskDialog;
 using Xunit;
 
-namespace PRIRONOR.Tests.Part004
+namespace PRIRONOR.Tests.SharedPart
 {
     public class TaskDialogTests
     {

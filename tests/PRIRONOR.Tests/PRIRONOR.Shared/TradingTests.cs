@@ -5,7 +5,7 @@ using PRIRONOR.Shared;
 using PRIRONOR.Trading;
 using Xunit;
 
-namespace PRIRONOR.Tests.Part004
+namespace PRIRONOR.Tests.SharedPart
 {
     public class TradingTests
     {

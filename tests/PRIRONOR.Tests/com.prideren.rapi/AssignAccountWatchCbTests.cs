@@ -3,7 +3,7 @@ using com.prideren.omne.om;
 using com.prideren.rapi;
 using Xunit;
 
-namespace PRIRONOR.Tests.Comprideren
+namespace PRIRONOR.Tests.RApi
 {
     public class AssignAccountWatchCbTests
     {

@@ -3,7 +3,7 @@ using com.prideren.omne.omnechannel;
 using com.prideren.rapi;
 using Xunit;
 
-namespace PRIRONOR.Tests.Comprideren
+namespace PRIRONOR.Tests.RApi
 {
     public class OmneMessageTests
     {

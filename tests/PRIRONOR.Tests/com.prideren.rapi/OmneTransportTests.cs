@@ -8,7 +8,7 @@ using com.prideren.rapi;
 using RApiServer;
 using Xunit;
 
-namespace PRIRONOR.Tests.Comprideren
+namespace PRIRONOR.Tests.RApi
 {
     /// <summary>
     /// The stream engine over TCP to the stand-in broker server on 127.0.0.1.

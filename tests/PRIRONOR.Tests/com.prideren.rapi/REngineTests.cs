@@ -8,7 +8,7 @@ using com.prideren.omne.om;
 using com.prideren.rapi;
 using Xunit;
 
-namespace PRIRONOR.Tests.Comprideren
+namespace PRIRONOR.Tests.RApi
 {
     /// <summary>Records what the engine hands its caller.</summary>
     public class RecordingCallbacks : RCallbacks

@@ -331,7 +331,7 @@ namespace PRIRONOR
 					mtpr.SkipToTag("ErrorDetail", true);
 					errorDetails = mtpr.ReadToTag("/ErrorDetail");
 
-					// Issue 9285: if users already logged in, we will receive the "Login marked current logout occurred" message which they can just ignore
+					// If users already logged in, we will receive the "Login marked current logout occurred" message which they can just ignore
 					if (errorDetails.Contains("error: 26 ")) 
 						return AuthResult.UnknownResponse;
 

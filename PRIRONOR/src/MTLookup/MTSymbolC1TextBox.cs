@@ -416,12 +416,12 @@ namespace PRIRONOR.MTLookup
 
                 if (this.LookupSource != 0)
                 {
-                    // Showing the popup is put off by 100 ms, and ccv then re-reads the text and
+                    // Showing the popup is put off by 100 ms, and ShowLookupPopup then re-reads the text and
                     // caret at that later point.
                     LastLookupAsked = DateTime.Now;
                     PRIRONOR.Shared.MTDelayedAction.DelayedAction(
                                                      100,
-                                                     ccv,
+                                                     ShowLookupPopup,
                                                      "Popup Show for Symbols",
                                                      (p as IUIThreading)?.SyncContext
                                                                                                           );
@@ -434,7 +434,7 @@ namespace PRIRONOR.MTLookup
         /// Runs after the delay. It re-checks disposal and focus, because the box may have closed
         /// or lost focus during the 100 ms.
         /// </summary>
-        private void ccv()
+        private void ShowLookupPopup()
         {
             {//Don't do any work when the editor is closing
                 if (this.IsDisposed || this.Parent.IsDisposed || this.Parent is BaseWinEditor && (this.Parent as BaseWinEditor).IsClosed)

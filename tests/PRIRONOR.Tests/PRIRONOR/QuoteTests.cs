@@ -176,7 +176,7 @@ namespace PRIRONOR.Tests.Quotes
 				var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
 				typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetMethod("OnKeyDown", flags).Invoke(box, new object[] { new System.Windows.Forms.KeyEventArgs(System.Windows.Forms.Keys.Return) });
 				box.AcceptsReturn = true;    // as the Return it sends on comes back to the box
-				typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetMethod("ccv", flags).Invoke(box, null);
+				typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetMethod("ShowLookupPopup", flags).Invoke(box, null);
 				Assert.False(box.PopupShowing);
 			}
 			lock (LookupSymbols.LookupList) list.Clear();
@@ -195,7 +195,7 @@ namespace PRIRONOR.Tests.Quotes
 				form.Show();
 				box.Text = "INI";
 				var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-				typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetMethod("ccv", flags).Invoke(box, null);
+				typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetMethod("ShowLookupPopup", flags).Invoke(box, null);
 				var popup = (PRIRONOR.MTLookup.MTSymbolPopup)typeof(PRIRONOR.MTLookup.MTSymbolC1TextBox).GetField("popup", flags).GetValue(box);
 				Assert.True(box.PopupShowing);
 				Assert.True(popup.pop.Top >= box.PointToScreen(System.Drawing.Point.Empty).Y + box.Height / 2, $"list at {popup.pop.Top}, box at {box.PointToScreen(System.Drawing.Point.Empty).Y}");

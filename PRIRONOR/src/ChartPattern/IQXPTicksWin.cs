@@ -30,14 +30,14 @@ namespace PRIRONOR.ChartPattern
 
         private MTSymbol _symbol = new MTSymbol("**NA**");
         private TimeFrame timeFrame = null;
-        private int MaxRealQuoteIndex = 0;  // 25 - MaxRealQuoteIndex is the index of the quote row having last = high or last = low subect to TimeToNow condition, -1 if no row matches the conditions
+        private int MaxRealQuoteIndex = 0;  // MaxRealQuoteIndex is the index of the quote row having last = high or last = low subect to TimeToNow condition, -1 if no row matches the conditions
         private long UTCTimeDiff = 0;
         private long TFSessionStartTime = -1;
         private string PriceFormat = MTSettings.PriceFormat;
         private string VolFormat = MTSettings.QuantityFormat;
         private string PriceCryptoFormat = MTSettings.PriceCryptoFormat;
         private string VolCryptoFormat = MTSettings.QuantityCryptoFormat;
-        private int realtimeRecIndex = -1;  // 25 - this keeps track of the row number showing the last real-time Quote 
+        private int realtimeRecIndex = -1;  // this keeps track of the row number showing the last real-time Quote 
         private MTDelayedAction DelayedActionDataUpdated = null;
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace PRIRONOR.ChartPattern
             ColorSchemeID = Grid.DEFAULTColorSchemeID = "Breeze";                       
             MTSettings.CurrentIQXPTicksWin = this;
             // Ticks are never stale, so no excess rows are deleted.
-            ExcessRowsDelete = 0;   // 25 - we'll never have stale records to delete in a chart
+            ExcessRowsDelete = 0;   // we'll never have stale records to delete in a chart
 
             allColumns = new MTColumns(MTColumnListType.IQXPTicks);
 
@@ -80,7 +80,7 @@ namespace PRIRONOR.ChartPattern
             if (traceLinkIndex >= 0)
                 ribQat.HotItemLinks.RemoveAt(traceLinkIndex);
 
-            // 25 - InitSetParamsDone cannot imply DDManager non-null - it is non-null only if the source is this grid.
+            // InitSetParamsDone cannot imply DDManager non-null - it is non-null only if the source is this grid.
             if (_layout != null)
             {
                 _layoutParams = SetParams(_layout, true);
@@ -95,7 +95,7 @@ namespace PRIRONOR.ChartPattern
             else 
                 base.InitThemeHandling();
 
-            // 25 - Clear button is on the Ticks form only:
+            // Clear button is on the Ticks form only:
             ribClear.Visible = true;
             this.ribClear.Click += RibClear_Click;
         }
@@ -112,7 +112,7 @@ namespace PRIRONOR.ChartPattern
             if (e.Cancel)
                 return;
 
-            // 25 - in theory, ! e.Cancel implies DDManager != null - so the condition in the "if" statement is redundant to Cancel only.
+            // in theory, ! e.Cancel implies DDManager != null - so the condition in the "if" statement is redundant to Cancel only.
             //      The "DDManager != null" only to keep readers of this source code convinced that there is no concern about DDManager.
             if (!e.Cancel && ((DDManager == null) || DDManager.OnGridBeforeSelChange(sender, e)))
             {
@@ -128,7 +128,7 @@ namespace PRIRONOR.ChartPattern
 
             try
             {
-                // 25 - Copy = false => DDManager == null => Grid_BeforeSelChange's "(DDManager == null) ||" is still needed
+                // Copy = false => DDManager == null => Grid_BeforeSelChange's "(DDManager == null) ||" is still needed
                 data = GridGetDragData(Grid, true, symbolsOnly);
                 if (data == null)
                     return false;
@@ -825,7 +825,7 @@ namespace PRIRONOR.ChartPattern
 
         protected override void ResizeAllColumns()
         {
-            // 25 - this would run out of memory on 1.5 million quotes with its prior format
+            // this would run out of memory on 1.5 million quotes with its prior format
             var CachedStr = new Dictionary<string, float>();
             var CachedDec = new Dictionary<double, float>();
 
@@ -887,7 +887,7 @@ namespace PRIRONOR.ChartPattern
                         break;
 
                     case "CHANGEPT":
-                        // 25 - we will always display to 2 decimal places
+                        // we will always display to 2 decimal places
                         twidths[col] = "000.00".Measure2(Grid.Font).Width + 6;
                         break;
 
@@ -986,7 +986,7 @@ namespace PRIRONOR.ChartPattern
             return W;
         }
 
-        private void InvalidateTopRow() // 25 - optimize resize in case there are > 50 quotes 
+        private void InvalidateTopRow() // optimize resize in case there are > 50 quotes 
         {
             try
             {
@@ -1013,7 +1013,7 @@ namespace PRIRONOR.ChartPattern
         /// Both counts equal the whole buffer, so filtering never hides or drops older ticks and
         /// the grid always has one row per buffered tick.
         /// </summary>
-        protected override int FilteredCount { get { return IQXPTicks.Count; } }  // 25 - needs to be IQXPTicks.Count so that Filter doesn't remove older ticks...
+        protected override int FilteredCount { get { return IQXPTicks.Count; } }  // needs to be IQXPTicks.Count so that Filter doesn't remove older ticks...
         protected override int UnfilteredCount { get { return IQXPTicks.Count; } }
         /// <summary>
         /// Number of rows to update, never less than 1: ticks minus grid rows minus one, so with

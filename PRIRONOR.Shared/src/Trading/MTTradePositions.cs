@@ -114,14 +114,14 @@ namespace PRIRONOR.Trading
             if (item == null) return;
             lock (Items)
             {
-                MTTradePosition a = Items.FirstOrDefault(X => X.PositionID == item.PositionID);
                 // A freshly generated ID forces a replace and a notice even when SameAs would
-                // match. The lookup above used the ID from before regeneration.
+                // match. The lookup below uses the regenerated ID.
                 if (generateNewPositionID)
                 {
                     item.GeneratePositionID();
                     didChange = true;
                 }
+                MTTradePosition a = Items.FirstOrDefault(X => X.PositionID == item.PositionID);
                 if (a == null)
                 {
                     didChange = true;

@@ -57,6 +57,16 @@ namespace PRIRONOR.Tests.SharedPart
         }
 
         [Fact]
+        public void PositionsSetItemWithNewIDReplacesTheSymbolRow()
+        {
+            var positions = new MTTradePositions();
+            positions.SetItem(new MTTradePosition("S", "A") { Symbol = "IBM", QTY = 10 }, true);
+            positions.SetItem(new MTTradePosition("S", "A") { Symbol = "IBM", QTY = 20 }, true);
+            Assert.Single(positions.Items);
+            Assert.Equal(20, positions.GetItemBySymbol("IBM").QTY);
+        }
+
+        [Fact]
         public void OrderCostUsesTheLimitPrice()
         {
             var t = new MTTradeTransaction("S", "A") { LimitPrice = 2.5, QTY = 4, CostMultiplier = 100 };

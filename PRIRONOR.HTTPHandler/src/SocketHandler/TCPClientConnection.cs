@@ -100,12 +100,25 @@ namespace PRIRONOR.SocketHandler
                 }
             }
             // Runs even when the parameterless constructor already made a client, so the buffer
-            // sizes and timeouts above are applied only when MainClient was null; this path never
-            // wraps the stream in TLS, whatever the Secure flag says.
+            // sizes and timeouts above are applied only when MainClient was null. A failed TLS
+            // handshake closes the client and throws, as a failed connect does.
             MainClient.Connect(TargetHost, TargetPort);
             if (Connected)
             {
                 MainStream = MainClient.GetStream();
+                if (_secure)
+                {
+                    MainStream = new SslStream(MainStream, false, CertificateAlwaysValidCallback, null);
+                    try
+                    {
+                        (MainStream as SslStream).AuthenticateAsClient(TargetHost, ClientCertificates, SslProtocol, false);
+                    }
+                    catch (Exception)
+                    {
+                        CloseTcpClient();
+                        throw;
+                    }
+                }
 
                 // The receive loop runs on its own task; when it ends for any reason, the
                 // continuation below closes the client and sets MainClient to null, which is what

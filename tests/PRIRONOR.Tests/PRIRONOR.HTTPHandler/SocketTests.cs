@@ -38,6 +38,19 @@ namespace PRIRONOR.Tests.HTTPHandler
             Assert.Throws<IOException>(() => conn.Send("x"));
         }
 
+        [Fact]
+        public void TcpClientConnectionSecureStartsTls()
+        {
+            int first = -1;
+            using (var server = new EchoServer(s => { first = s.ReadByte(); return false; }))
+            {
+                try { new TCPClientConnection("127.0.0.1", server.Port, Secure: true).Send("hello\n"); } catch (Exception) { }
+                Loopback.WaitFor(() => first >= 0 ? "" : null);
+                // 0x16 opens a TLS handshake record.
+                Assert.Equal(0x16, first);
+            }
+        }
+
         // The proxy side of a SOCKS handshake: checks the request for 127.0.0.1:7001, and
         // answers with reply code `reply` (SOCKS5 codes; 0 = success).
         static Func<NetworkStream, bool> SocksProxy(ProxyTypes type, string user, byte reply = 0)

@@ -123,8 +123,8 @@ namespace PRIRONOR
                         }
                     }
 
-                    // The stored price only moves on a cross or when seeding. Between crossings,
-                    // the baseline stays at the last side the price was on.
+                    // The stored price moves with every quote: the target moves with the day's
+                    // range, so an older baseline could sit on the other side of it.
                     PreviousPrice[dataSource.Symbol] = currentPrice;
                 }
                 else if (prevHour > targetPrice && currentPrice <= targetPrice)
@@ -149,6 +149,8 @@ namespace PRIRONOR
 
                     PreviousPrice[dataSource.Symbol] = currentPrice;
                 }
+                else
+                    PreviousPrice[dataSource.Symbol] = currentPrice;
             }
             else
                 PreviousPrice[dataSource.Symbol] = currentPrice;

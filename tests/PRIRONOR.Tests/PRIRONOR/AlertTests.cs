@@ -206,6 +206,24 @@ namespace PRIRONOR.Tests.Alerts
 			finally { Alerts.Remove(a.ID); }
 		}
 
+		// a cross-range alert (50% of the day's range): a new low moves the level below a price that stayed under it, that is no cross
+		[Fact]
+		public void CrossRangeDownAlert_ANewLowMovingTheLevel_IsNoCross()
+		{
+			var sd = fx.Store.AddSymbolItem(new MTSymbol("CRRL"));
+			Action<float> trade = p => { sd.High = Math.Max(sd.High, p); sd.Low = sd.Low == 0 ? p : Math.Min(sd.Low, p); Feed("CRRL", p); };
+			trade(90f); trade(110f); trade(99f);             // the level is 100
+			var a = Define(new MTAlertBase { AlertCategory = MTAlertCategory.SingleSymbol, AlertType = MTAlertType.CrossingDownRangePercent, internalSymbols = "CRRL", MainPrice = 50 });
+			try
+			{
+				trade(95f);
+				trade(85f);                                      // the level is now 97.5, the price was under it all along
+				Thread.Sleep(200);
+				Assert.Empty(Log("CRRL"));
+			}
+			finally { Alerts.Remove(a.ID); }
+		}
+
 		[Fact]
 		public void TrailingStop_FollowsTheHigh_TriggersOnThePullBack()
 		{

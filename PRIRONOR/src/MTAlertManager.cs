@@ -228,7 +228,7 @@ namespace PRIRONOR
 				lock (MTSettings.SDRAWLock)
 				{
 					var CURSDRAW = MTSettings.SDRAW;
-					CURSDRAW.RemoveOrphanedTrendlines(ref TrendlinesKeep);
+					CURSDRAW?.RemoveOrphanedTrendlines(ref TrendlinesKeep);
 				}
 
 				// Disabled alerts are dropped only after the keep list is built, so trendlines of

@@ -224,6 +224,22 @@ namespace PRIRONOR.Tests.Alerts
 			finally { Alerts.Remove(a.ID); }
 		}
 
+		// Start before a user's drawings are open (no user name yet): the alerts start all the same
+		[Fact]
+		public void Start_WithNoDrawingsStoreOpen_StartsTheAlerts()
+		{
+			var m = Alerts.AlertManager;
+			m.Stop();
+			MTSettings.SDRAWClose();
+			MTSettings.AppAccount.Username = null;
+			try
+			{
+				m.Start();
+				Assert.True(m.Started);
+			}
+			finally { MTSettings.AppAccount.Username = "tester"; m.Start(); }
+		}
+
 		[Fact]
 		public void TrailingStop_FollowsTheHigh_TriggersOnThePullBack()
 		{

@@ -162,9 +162,9 @@ namespace PRIRONOR
 			// from running at once.
 			lock (rec)
 			{
-				// Only reached for a Replace on a record already set up. A full recalculation is
-				// forced only when the timestamp is past the current session offset and has
-				// reached NextRecalcTime.
+				// Only reached for a new tick or a Replace on a record already set up. A full
+				// recalculation is forced only when the timestamp is past the current session
+				// offset and has reached NextRecalcTime.
 				if (recalcReason == 0)
 				{
 					// if we triggered a recalc by our NextRecalcTime, there is no need to search timestamps

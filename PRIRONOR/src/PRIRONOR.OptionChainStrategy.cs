@@ -293,10 +293,9 @@ namespace PRIRONOR
                                     try
                                     {
                                         // Key is expiry hash + strike + "1"/"0" for call/put + "S"
-                                        // for standard or "N" plus symbol; only non-standard keys
-                                        // carry the symbol. The lookups below must build the key
-                                        // the same way.
-                                        allOptions.Add(contract.ExpireDate.GetHashCode().ToString() + contract.StrikePrice.ToString(DictPriceFormat) + (contract.CallPut ? "1" : "0") + (contract.IsStandard ? "S" : "N" + contract.Symbol), i);
+                                        // for standard or "N", plus symbol. The lookups below must
+                                        // build the key the same way.
+                                        allOptions.Add(contract.ExpireDate.GetHashCode().ToString() + contract.StrikePrice.ToString(DictPriceFormat) + (contract.CallPut ? "1" : "0") + (contract.IsStandard ? "S" : "N") + contract.Symbol, i);
                                     }
                                     catch (Exception exp)
                                     {
@@ -355,7 +354,7 @@ namespace PRIRONOR
                                                 int rightI = -1;
                                                 if (Side == OptionSide.Call || Side == OptionSide.CallAndPut)
                                                 {
-                                                    if (allOptions.TryGetValue(hashKey + "1" + (streamerType == 0 ? "S" : "N" + Symbol), out whichOne))
+                                                    if (allOptions.TryGetValue(hashKey + "1" + (streamerType == 0 ? "S" : "N") + Symbol, out whichOne))
                                                     {
                                                         leftI = whichOne;
                                                     }
@@ -363,7 +362,7 @@ namespace PRIRONOR
 
                                                 if (Side == OptionSide.Put || Side == OptionSide.CallAndPut)
                                                 {
-                                                    if (allOptions.TryGetValue(hashKey + "0" + (streamerType == 0 ? "S" : "N" + Symbol), out whichOne))
+                                                    if (allOptions.TryGetValue(hashKey + "0" + (streamerType == 0 ? "S" : "N") + Symbol, out whichOne))
                                                     {
                                                         // With puts only, the put goes in the left column so
                                                         // that sideList[0] holds the only visible side.
@@ -396,8 +395,7 @@ namespace PRIRONOR
                                 for (int i = 0; i < effectiveOptions.Count; ++i)
                                 {
                                     contract = effectiveOptions[i];
-                                    // Unlike ListByStrike, the symbol is appended for standard
-                                    // contracts as well, and duplicates are skipped quietly rather
+                                    // Unlike ListByStrike, duplicates are skipped quietly rather
                                     // than ending the loop.
                                     string hash = contract.ExpireDate.GetHashCode().ToString() + contract.StrikePrice.ToString(DictPriceFormat) + (contract.CallPut ? "1" : "0") + (contract.IsStandard ? "S" : "N") + contract.Symbol;
                                     try

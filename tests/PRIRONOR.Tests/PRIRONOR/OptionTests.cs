@@ -245,6 +245,21 @@ namespace PRIRONOR.Tests.Options
 			Assert.Equal(e1.ToString("yyyy-MM-dd"), expiries.Items[0]);
 		}
 
+		// a chain listed by strike with its non-standard AAPL1 calls as well: each call shows once
+		[Fact]
+		public void ListByStrike_WithNonStandard_ListsEachContractOnce()
+		{
+			var chain = Chain(out var e1);
+			foreach (int k in new[] { 140, 150, 160 }) chain.Options.Add(new MTSymbolContract($".AAPL1_{e1:yyMMdd}C{k}"));
+			var w = Received("AAPL", OptionChainType.ListByStrike, chain.LastRefreshed, x => Get(x, "CurrentChain") != null);
+			w.ChainIncludeNSOptions = true;
+			var strategy = (OptionChainStrategy)Get(w, "CurrentChainStrategy");
+			strategy.Recalc();
+			var calls = strategy.GetOptionsLeft().SelectMany(g => g.Options).ToList();
+			Assert.Equal(9, calls.Count);
+			Assert.Equal(9, calls.Distinct().Count());
+		}
+
 		// a strangle's combined quote: bid the call's bid plus the put's, ask the asks
 		[Fact]
 		public void Strangles_BidAndAskAreTheLegsSums()

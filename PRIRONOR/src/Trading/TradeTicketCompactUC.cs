@@ -1893,6 +1893,7 @@ namespace PRIRONOR.Trading
                             firstLeg.LimitPriceType = OrderPriceType.OffsetPercent;
                         else
                             firstLeg.LimitPriceType = OrderPriceType.OffsetPoints;
+                        setPriceType = firstLeg.LimitPriceType;
                     }
                     else
                     {
@@ -1917,7 +1918,7 @@ namespace PRIRONOR.Trading
 
             // This only adjusts the entry mode for the basis just chosen. Offset turns offset mode
             // off, and Price leaves the modes as they are. LimitPriceType is then overwritten with
-            // setPriceType, which stays None for every type except OFS with an existing basis.
+            // setPriceType, which stays None for every type except OFS.
             switch (setPriceType)
             {
                 case OrderPriceType.None:

@@ -694,6 +694,7 @@ namespace PRIRONOR.Trading
                             leg.LimitPriceType = OrderPriceType.BasisPoints;
                         else
                             leg.LimitPriceType = OrderPriceType.OffsetPercent;
+                        newPriceType = leg.LimitPriceType;
                     }
                     else
                     {

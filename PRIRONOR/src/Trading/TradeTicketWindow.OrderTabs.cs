@@ -288,6 +288,7 @@ namespace PRIRONOR.Trading
 								currentLeg.Quantity = 0;
 								currentLeg.LimitPrice = 0;
 								currentLeg.LimitPriceType = OrderPriceType.None;
+								currentLeg.StopPrice = 0;
 								currentLeg.StopPriceType = OrderPriceType.None;
 								currentLeg.DisplaySize = null;
 								currentLeg.Routing = "";

@@ -333,6 +333,35 @@ namespace PRIRONOR.Tests.Trading
 			Assert.True(Pump(() => win.CurrentOrder.GetLeg(0).Symbol == "GLOBX"), win.CurrentOrder.GetLeg(0).Symbol);
 		}
 
+		// a stop entered for ACME is not kept when the ticket moves to another symbol
+		[Fact]
+		public void SymbolChange_DropsTheOldSymbolsStopPrice()
+		{
+			Ready();
+			Pick("cmbOrderType", "Stop Market");
+			((MTNumericEdit)Find("numPrice1")).Value = 1m;
+			Assert.Equal(1m, win.CurrentOrder.GetLeg(0).StopPrice);
+			win.SetOrder("GLOBX");
+			Assert.True(Pump(() => win.CurrentOrder.GetLeg(0).Symbol == "GLOBX"));
+			Assert.NotEqual(1m, win.CurrentOrder.GetLeg(0).StopPrice);
+		}
+
+		// a trailing stop limit picked for a leg with no limit basis keeps the basis it is given
+		[Fact]
+		public void TrailingStopLimit_KeepsItsDefaultLimitBasis()
+		{
+			Ready();
+			var leg = win.CurrentOrder.GetLeg(0);
+			leg.LimitPriceType = OrderPriceType.None;
+			leg.OrderType = OrderType.TStopLimit;   // as the order type list sets it, before the defaults
+			var sdata = typeof(App).GetField("SDATA", BindingFlags.Instance | BindingFlags.NonPublic);
+			var oldStore = sdata.GetValue(MTSettings.CurrentApp);
+			sdata.SetValue(MTSettings.CurrentApp, feed.Store);   // as App's start opens it: the stop's tick size is looked up there
+			try { typeof(TradeTicketUC).GetMethod("UpdatePriceDefaults", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(win.CurrentUC, new object[] { OrderType.Limit, OrderUpdateType.NONE }); }
+			finally { sdata.SetValue(MTSettings.CurrentApp, oldStore); }
+			Assert.NotEqual(OrderPriceType.None, leg.LimitPriceType);
+		}
+
 		// an OTOCA bracket from the ticket (the plus legs' prices offsets from the main price): the buy fills, then its
 		// target fills and the stop is canceled
 		[Fact]

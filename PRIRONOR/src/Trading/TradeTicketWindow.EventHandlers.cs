@@ -268,16 +268,16 @@ namespace PRIRONOR.Trading
 					// and direction is carried by the action.
 					tl.Quantity = Math.Abs((decimal)p.QTY);
 					tl.CostMultiplier = p.CostMultiplier;
-					// Stocks are given buy actions and everything else sell-to-open or
-					// sell-to-close, based on whether the position is short.
+					// The order closes the position: stocks with cover or sell and everything else
+					// with buy-to-close or sell-to-close, based on whether the position is short.
 					if (p.SymbolType == SymbolType.Stock)
 					{
 						if (p.IsShort) tl.Action = OrderAction.Cover;
-						else tl.Action = OrderAction.Buy;
+						else tl.Action = OrderAction.Sell;
 					}
 					else
 					{
-						if (p.IsShort) tl.Action = OrderAction.SellOpen;
+						if (p.IsShort) tl.Action = OrderAction.BuyClose;
 						else tl.Action = OrderAction.SellClose;
 					}
 

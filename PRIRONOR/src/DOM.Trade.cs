@@ -113,11 +113,11 @@ namespace PRIRONOR
 						decimal NewModifyPrice = AdjustPrice((decimal)NewPrice);
 
 						// A computed price of 0 means no usable source, so the capsule is left
-						// unchanged rather than moved to zero. The comparison uses the unrounded
-						// NewPrice, not NewModifyPrice.
-						if (NewPrice != 0 && TC.Price != NewPrice)
+						// unchanged rather than moved to zero. The capsule takes the price rounded
+						// to the price increment.
+						if (NewPrice != 0 && TC.Price != (double)NewModifyPrice)
 						{
-							TC.Price = NewPrice;
+							TC.Price = (double)NewModifyPrice;
 							bNeedRedraw = true;
 						}
 					}

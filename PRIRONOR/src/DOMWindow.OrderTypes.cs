@@ -631,9 +631,12 @@ namespace PRIRONOR
             if (cap.IsModify && cap.TheTransaction != null)
                 cap.TheTransaction.ModifiedOrderType = theLeg.OrderType;
 
-            // calc price back to position
-            cap.CalcPositionPrice(VTR.TradeCapsuleList, ((SymbolPersistentData)lastSymData).Last, ((SymbolPersistentData)lastSymData).Last, dblPriceInc, false);
-            cap.CalcPriceFromPosition(((SymbolPersistentData)lastSymData).Last, dblPriceInc);
+            // calc price back to position, once a quote has been received
+            if (lastSymData != null)
+            {
+                cap.CalcPositionPrice(VTR.TradeCapsuleList, ((SymbolPersistentData)lastSymData).Last, ((SymbolPersistentData)lastSymData).Last, dblPriceInc, false);
+                cap.CalcPriceFromPosition(((SymbolPersistentData)lastSymData).Last, dblPriceInc);
+            }
 
             if (cap.IsFakeTransaction)
             {

@@ -655,15 +655,15 @@ namespace PRIRONOR
                             // the closing size; for example QTY -200 yields an order for 200.
                             leg1.Quantity = Math.Abs((decimal)pos1.QTY);
                             leg1.CostMultiplier = pos1.CostMultiplier;
-                            // Options close with SellToClose or BuyToClose depending on IsShort;
+                            // Options close with BuyToClose when short and SellToClose when long;
                             // stocks and indexes close with CoverShort or Sell.
                             if (pos1.SymbolType == SymbolType.Option)
                             {
                                 // Option
                                 if (pos1.IsShort == true)
-                                    leg1.Action = OrderAction.SellClose;
-                                else
                                     leg1.Action = OrderAction.BuyClose;
+                                else
+                                    leg1.Action = OrderAction.SellClose;
                             }
                             else
                             {

@@ -570,8 +570,9 @@ namespace PRIRONOR {
                                 }
 
                                 if (trans.IsBuy) {
-                                    var idx = TransBid.FindIndex((T2) => T2.OrderID == T.OrderID);
-                                    // An existing row with the same OrderID is updated in place. A
+                                    var idx = TransBid.FindIndex((T2) => T2.OrderID == T.OrderID && !(trans.OrderType == OrderType.Market_Stop && T2.Type == OrderType.StopMarket));
+                                    // An existing row with the same OrderID, other than a market-stop
+                                    // order's stop row, is updated in place. A
                                     // filled order that was never on screen is not added, so fills
                                     // only update rows that are already shown.
                                     if (idx >= 0)
@@ -579,7 +580,7 @@ namespace PRIRONOR {
                                     else if (!T.Filled)
                                         TransBid.Add(T);
                                 } else {
-                                    var idx = TransAsk.FindIndex((Trans T2) => T2.OrderID == T.OrderID);
+                                    var idx = TransAsk.FindIndex((Trans T2) => T2.OrderID == T.OrderID && !(trans.OrderType == OrderType.Market_Stop && T2.Type == OrderType.StopMarket));
                                     if (idx >= 0)
                                         TransAsk[idx].ReplaceInfo(T);
                                     else if (!T.Filled)
@@ -588,15 +589,15 @@ namespace PRIRONOR {
 
                                 // Add a second order for STOP ORDERS
                                 if (isCancellable && trans.OrderType == OrderType.Market_Stop) {
-                                    var SecondT = new Trans() { MMID = trans.Routing, Price = trans.StopPrice, OrderID = trans.OrderID, Size = trans.RemainingQTY, Type = OrderType.StopMarket, TheTransaction = _trans };
+                                    var SecondT = new Trans() { MMID = trans.Routing, Price = trans.StopPrice, OrderID = trans.OrderID, Size = trans.RemainingQTY, Type = OrderType.StopMarket, TheTransaction = _trans, Touched = true };
                                     if (trans.IsBuy) {
-                                        var idx = TransBid.FindIndex((T2) => T2.OrderID == SecondT.OrderID);
+                                        var idx = TransBid.FindIndex((T2) => T2.OrderID == SecondT.OrderID && T2.Type == SecondT.Type);
                                         if (idx >= 0)
                                             TransBid[idx].ReplaceInfo(SecondT);
                                         else
                                             TransBid.Add(SecondT);
                                     } else {
-                                        var idx = TransAsk.FindIndex((Trans T2) => T2.OrderID == SecondT.OrderID);
+                                        var idx = TransAsk.FindIndex((Trans T2) => T2.OrderID == SecondT.OrderID && T2.Type == SecondT.Type);
                                         if (idx >= 0)
                                             TransAsk[idx].ReplaceInfo(SecondT);
                                         else

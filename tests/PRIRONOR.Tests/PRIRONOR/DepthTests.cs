@@ -11,6 +11,9 @@ using Xunit;
 
 namespace PRIRONOR.Tests.Depth
 {
+	using PRIRONOR.Trading;
+	using PRIRONOR.StoredData;
+
 	[Collection("SData")]
 	public class DepthTests : IDisposable
 	{
@@ -373,6 +376,67 @@ namespace PRIRONOR.Tests.Depth
 				MTConfigRecBase.CryptoObj = oldCrypt;
 			}
 			Assert.Null(MTSettings.ACCOUNT_RestrictDOMSymbols);
+		}
+
+		// a capsule pegged to the bid with an offset takes the pegged price on the ladder's steps: a bid of
+		// 10.00 plus 0.03 on a ladder of 0.05 is 10.05
+		[Fact]
+		public void PeggedCapsule_TakesThePeggedPriceOnTheLadderStep()
+		{
+			var w = Dom("AAPL");
+			w.PriceInc = 0.05m;
+			Set(w, "lastSymData", new SymbolData("AAPL") { Bid = 10.00, Ask = 10.10, Last = 10.05 });
+			var cap = new TradeCapsule { OrderType = OrderType.Limit, Peg = PricePegMode.Offset, OffsetPeg = PricePegMode.Bid, PegOffsetAmount = 0.03 };
+			((List<TradeCapsule>)Get(Get(w, "VTR"), "TradeCapsuleList")).Add(cap);
+			typeof(DOMWindow).GetMethod("UpdatePeggedCapsules", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, null);
+			Assert.Equal(10.05, cap.Price, 6);
+		}
+
+		// a capsule's order type changed from its menu before the symbol's first quote takes the new type
+		[Fact]
+		public void CapsuleTypeChange_BeforeTheFirstQuote_IsApplied()
+		{
+			var w = Dom("AAPL");
+			var cap = (TradeCapsule)typeof(DOMWindow).GetMethod("CreateNewTradeCapsule", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, new object[] { 10m, true, OrderType.Limit, false, false, PricePegMode.None, null });
+			Assert.True((bool)typeof(DOMWindow).GetMethod("UpdateCapsuleOrderType", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, new object[] { cap, OrderType.StopMarket, false }));
+			Assert.Equal(OrderType.StopMarket, cap.OrderType);
+		}
+
+		// a short option position dropped on a Level II with trading on gives an order to buy it back, a long one to sell it
+		[Theory]
+		[InlineData(-2, OrderAction.BuyClose)]
+		[InlineData(2, OrderAction.SellClose)]
+		public void LevelII_DroppedOptionPosition_IsClosed(double qty, OrderAction want)
+		{
+			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("ACME") };
+			var w = new LevelIIWindow(layout); wins.Add(w);
+			w.LayoutParams = layout;
+			Set(w, "_tradingEnabled", true);
+			var data = new DataObject("PRIRONOR.TradePositions", new List<MTTradePosition> { new MTTradePosition("S", "A") { Symbol = "ACME", QTY = qty, IsShort = qty < 0, SymbolType = PRIRONOR.Shared.SymbolType.Option } });
+			typeof(LevelIIWindow).GetMethod("Window_DragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(w, new object[] { w, new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
+			Assert.Equal((want, 2m), (w.CurrentOrder.GetLeg(0).Action, w.CurrentOrder.GetLeg(0).Quantity));
+		}
+
+		// a working market-stop order is shown on its side twice, at its limit and at its stop, and each row keeps its place on the next pass
+		[Fact]
+		public void LevelII_MarketStopOrder_ShowsItsStopRowToo()
+		{
+			var layout = new MTLayoutLevelII { Symbol = new MTSymbol("ACME") };
+			var w = new LevelIIWindow(layout); wins.Add(w);
+			w.LayoutParams = layout;
+			var trans = new MTTradeTransactions();
+			trans.AddItem(new MTTradeTransaction("S", "A") { Symbol = "ACME", OrderID = "1", Action = OrderAction.Buy, OrderType = OrderType.Market_Stop, StatusID = OrderStatus.Open, LimitPrice = 10, StopPrice = 10.5, QTY = 100, RemainingQTY = 100 }, false);
+			Set(w, "_currentTransactions", trans);
+			var populate = typeof(LevelIIWindow).GetMethod("_tradePopulateAccountData", BindingFlags.Instance | BindingFlags.NonPublic);
+			object[] first = null;
+			for (int i = 0; i < 2; i++)
+			{
+				Set(w, "_changedTransactionsAll", 1);
+				populate.Invoke(w, null);
+				var rows = ((System.Collections.IList)Get(w, "TransBid")).Cast<object>().ToArray();
+				Assert.Equal(new[] { (10.5, OrderType.StopMarket), (10.0, OrderType.Limit) }, rows.Select(r => ((double)Get(r, "Price"), (OrderType)Get(r, "Type"))));
+				Assert.Equal(first = first ?? rows, rows);   // each row updated in place
+			}
 		}
 	}
 }
@@ -831,5 +895,6 @@ namespace PRIRONOR.Tests.Depth
 				TradingAuthPrompt.ClearAuth(null);
 			}
 		}
+
 	}
 }

@@ -321,7 +321,6 @@ namespace PRIRONOR
 					else if (sStart.Contains("/"))
 					{
 						dtStart = sStart.QTGetDate();
-						dtStart = tz.LocalToUTC(dtStart.Value, ref microsecs);
 					}
 					else
 					{

@@ -106,6 +106,24 @@ namespace PRIRONOR.Tests.API
 			finally { MTSettings.Portfolios.Remove(id); }
 		}
 
+		// a time-sales request whose start is a date alone lists the trades from that day's midnight in New York
+		[Fact]
+		public void TimeSalesFromADateAlone_StartsAtThatDaysMidnight()
+		{
+			var tz = PRIRONOR.Util.TimeConverterFactory.GetTimeConverter("Eastern Standard Time");
+			int? hint = null;
+			DateTime day = tz.UTCToLocal(DateTime.UtcNow, ref hint).Date.AddDays(-2);
+			var sd = SData.Current.AddSymbolItem(new MTSymbol("TSDAY"));
+			foreach (var t in new[] { day.AddHours(1), day.AddHours(12), day.AddHours(36) })
+				Assert.True(sd.AddTick(new TickQuote(10, 9.99f, 10.01f, 100, tz.LocalToUTC(t, ref hint).Ticks)));
+
+			var (code, body) = Get("GETTIMESALES,TSDAY," + day.ToString("M/d/yyyy", CultureInfo.InvariantCulture) + ",0");
+			Assert.Equal(200, code);
+			string[] lines = body.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+			Assert.Equal(4, lines.Length);
+			Assert.StartsWith(day.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + ",01:00:00", lines[1]);
+		}
+
 		[Theory]
 		[InlineData("NOSUCHCMD,1", 404, "Error: Command")]
 		[InlineData("GETHISTORY,ACME", 400, "Error: Four parameters are required")]

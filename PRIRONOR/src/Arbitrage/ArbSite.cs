@@ -303,8 +303,8 @@ namespace PRIRONOR.Arbitrage
 					MTErrorObj.Actions actions;
 
 					actions = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowIndicator;
-					// The message box is added only while errorShown is false.
-					if (!errorShown) actions |= MTErrorObj.Actions.ShowToUser;
+					// The message box is added only once, while errorShown is false.
+					if (!errorShown) { actions |= MTErrorObj.Actions.ShowToUser; errorShown = true; }
 
 					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, actions, string.Format("ARBSITE GetDepthData Task ERROR: {0}", ex.Message), null, ex, "ARBSITE-LEVELII-GETDATA");
 				}
@@ -313,7 +313,7 @@ namespace PRIRONOR.Arbitrage
 					MTErrorObj.Actions actions;
 
 					actions = MTErrorObj.Actions.Log | MTErrorObj.Actions.ShowIndicator;
-					if (!errorShown) actions |= MTErrorObj.Actions.ShowToUser;
+					if (!errorShown) { actions |= MTErrorObj.Actions.ShowToUser; errorShown = true; }
 
 					MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, actions, string.Format("ARBSITE GetDepthData Task ERROR: {0}", exAll.Message), null, exAll, "ARBSITE-LEVELII-GETDATA");
 				}

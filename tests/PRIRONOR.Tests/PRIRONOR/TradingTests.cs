@@ -68,6 +68,24 @@ namespace PRIRONOR.Tests.Trading
 				Assert.Equal(pair.Action[i] == OrderAction.Buy ? bestAsk[i] - pair.LimitOffset : bestBid[i] + pair.LimitOffset, pair.SiteLimitPrice[i], 6);
 		}
 
+		// a site whose depth fails on every pass while updates keep coming shows its message once, and logs each failure
+		[Fact]
+		public void ArbitrageSite_DepthFailingOnEveryPass_ShowsItsMessageOnce()
+		{
+			var site = new ArbSite("BINANCE", "BTC-USD");
+			site.L2Changed += (s, e) => throw new InvalidOperationException("book not ready");
+			var shown = new List<bool>();
+			PRIRONOR.Util.MTError.OnErrorHandler onError = e => { if (e?.Code == "ARBSITE-LEVELII-GETDATA") lock (shown) shown.Add((e.Action & PRIRONOR.Util.MTErrorObj.Actions.ShowToUser) != 0); };
+			PRIRONOR.Util.MTError.OnError += onError;
+			try
+			{
+				var pass = typeof(ArbSite).GetMethod("GetDepthData", BindingFlags.NonPublic | BindingFlags.Instance);
+				for (int i = 0; i < 3; i++) pass.Invoke(site, new object[] { new L2FullRecord("BTC-USD", 10, 10) });
+			}
+			finally { PRIRONOR.Util.MTError.OnError -= onError; }
+			Assert.Equal(new[] { true, false, false }, shown);
+		}
+
 		[Fact]
 		public void TradingPassword_WrongOneRefused_RightOneAuthorizesTheAccount()
 		{

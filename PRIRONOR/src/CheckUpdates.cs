@@ -223,7 +223,7 @@ namespace PRIRONOR
                                                 }
                                             });
 
-            int TimesToRun = Math.Min(UpdateRecords.UpdateList.Count, concurrentDownloads);
+            int TimesToRun = Math.Min(ActionQueue.Count, concurrentDownloads);
             for (int i = 0; i < TimesToRun; i++)
             {
                 DownloadItem();

@@ -292,7 +292,7 @@ namespace PRIRONOR
                 StoredWindowsLock.EnterReadLock();
                 try
                 {
-                    ids = StoredWindows.Values.Where(layout => layout.HasBeenUsed(minLastUsed)).Select(layout => layout.NodeID).ToList();
+                    ids = StoredWindows.Values.Where(layout => symbol == layout.StrSymbol && layout.HasBeenUsed(minLastUsed)).Select(layout => layout.NodeID).ToList();
                 }
                 finally
                 {

@@ -482,7 +482,7 @@ namespace PRIRONOR.SettingsUI
             // left as it is.
             S = S.ReplaceAll("\\\"", "\"");
             S = S.Trim(new char[] { ' ' });
-            while (S.StartsWith("\"") && S.EndsWith("\""))
+            while (S.Length > 1 && S.StartsWith("\"") && S.EndsWith("\""))
             {
                 S = S.Length == 2 ? "" : S.Substring(1, S.Length - 2);
             }

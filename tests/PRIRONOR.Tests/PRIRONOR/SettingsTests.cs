@@ -333,6 +333,41 @@ namespace PRIRONOR.Tests.Settings
 			Assert.Equal(newer, offered.Ver);
 		}
 
+		// an update list of deletes alone, nothing in it to download, is applied once
+		[Fact]
+		public void UpdateDownload_NothingToDownload_AppliesTheListOnce()
+		{
+			Vendor.SignIn("nodownload");
+			var check = new CheckUpdates { Auto = true };
+			int applied = 0;
+			check.StatusUpdate += (s, t) => { if (t == CheckUpdates.StatusType.ApplyUpdatesStarted) applied++; };
+			var list = new List<PRIRONOR.Util.ServerShared.FileRec>();
+			foreach (string name in new[] { "gone1.txt", "gone2.txt" }) list.Add(new PRIRONOR.Util.ServerShared.FileRec { UpdateCmd = "DEL", CFilePath = "APPDATA", CFileName = name });
+			typeof(CheckUpdates).GetProperty("UpdateRecords").SetValue(check, new PRIRONOR.Util.ServerShared.CheckUpdatesRec { UpdateList = list });
+			check.DownloadFiles();
+			Assert.Equal(1, applied);
+		}
+
+		// of the stored windows used in the last week, those holding a symbol are the ones found for it
+		[Fact]
+		public void StoredWindowsWithASymbol_AreTheOnesHoldingIt()
+		{
+			Vendor.SignIn("withsymbol");
+			string acme = MTContentWindow.GenerateStoredID(typeof(ChartWindowIntraday), "ACME", 1), globx = MTContentWindow.GenerateStoredID(typeof(ChartWindowIntraday), "GLOBX", 1);
+			MTSettings.SaveFormSettings(acme, new MTLayoutChart { NodeID = acme, Symbol = new MTSymbol("ACME") });
+			MTSettings.SaveFormSettings(globx, new MTLayoutChart { NodeID = globx, Symbol = new MTSymbol("GLOBX") });
+			var found = MTSettings.GetWindowsWithIndexSymbol("ACME", DateTime.UtcNow.AddDays(-7), true);
+			Assert.Contains(acme, found);
+			Assert.DoesNotContain(globx, found);
+		}
+
+		// a hotkey value that is a lone double quote is kept as it is
+		[Fact]
+		public void HotkeyValue_ALoneQuote_IsKept()
+		{
+			Assert.Equal("\"", HotkeyEditor.GetExpression("Text: \"", true));
+		}
+
 		// a new free-plan user: the quiet update the sign-in starts brings the vendor's built-in scans into the app data, where the scan list reads them
 		[Fact]
 		public void QuietUpdate_BringsTheBuiltInScans_IntoTheScanList()

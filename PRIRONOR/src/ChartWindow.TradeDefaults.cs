@@ -726,7 +726,7 @@ namespace PRIRONOR
                if (TheCap.IsFakeTransaction)
                {
                   var Adj = (TheCap.TheTransaction as MTFakeTradeTransaction).Main;
-                  foreach (var other in this.VTR.TradeCapsuleList)
+                  foreach (var other in this.VTR.TradeCapsuleList.ToArray())
                   {
                      if (other == TheCap) continue;
                      if (other.IsFakeTransaction)
@@ -738,7 +738,7 @@ namespace PRIRONOR
                }
                else if (TheCap.TheTransaction != null)
                {
-                  foreach (var other in this.VTR.TradeCapsuleList)
+                  foreach (var other in this.VTR.TradeCapsuleList.ToArray())
                   {
                      if (other == TheCap) continue;
                      if (other.IsModify)

@@ -914,7 +914,7 @@ namespace PRIRONOR
 					{
 						MTFakeTradeTransaction masterTrans = (origCap.TheTransaction as MTFakeTradeTransaction).Main;
 
-						foreach (var newer in VTR.TradeCapsuleList)
+						foreach (var newer in VTR.TradeCapsuleList.ToArray())
 						{
 							if (newer != origCap && newer.IsFakeTransaction && (newer.TheTransaction as MTFakeTradeTransaction).Main == masterTrans)
 								TradeCapModifyOrderQtyOrPrice(NewQtyValue, double.MinValue, double.MinValue, numQtyOrderID, newer);
@@ -923,7 +923,7 @@ namespace PRIRONOR
 					// Needed for 'Free' platform users 
 					else if (origCap.TheTransaction != null)
 					{
-						foreach (var newer in VTR.TradeCapsuleList)
+						foreach (var newer in VTR.TradeCapsuleList.ToArray())
 						{
 							if (newer != origCap && newer.IsModify)
 							{

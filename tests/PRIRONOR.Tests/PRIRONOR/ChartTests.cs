@@ -1131,6 +1131,25 @@ namespace PRIRONOR.Tests.Charts
 				chart.DrawToBitmap(bmp, new System.Drawing.Rectangle(0, 0, chart.Width, chart.Height));
 			Assert.Same(font, axisFont.DrawingFont);
 		}
+
+		// a new quantity for the entry of a one-triggers-another order reaches its exit, whose unsent change it brings back to the
+		// quantity sent: the exit's modify is dropped
+		[Fact]
+		public void QuantityOfAnEntry_ReachesItsExit_AndDropsAModifyItUndoes()
+		{
+			var w = ShownChart(OneDay());
+			var entry = new MTTradeTransaction { OrderID = "E1", ConditionalType = OrderConditionalType.OTA, StatusID = OrderStatus.Open, Editable = true, OrderType = OrderType.Limit, QTY = 50, LimitPrice = 90 };
+			var exit = new MTTradeTransaction { OrderID = "X1", ParentOrder = entry, StatusID = OrderStatus.Open, Editable = true, OrderType = OrderType.Limit, QTY = 100, LimitPrice = 110 };
+			var a = new TradeCapsule { TheTransaction = entry, OrderID = "E1", Action = OrderAction.Buy, Qty = 50, RemainingQty = 50, Price = 90 };
+			var sent = new TradeCapsule { TheTransaction = exit, OrderID = "X1", Action = OrderAction.Sell, Qty = 100, RemainingQty = 100, Price = 110 };
+			var b = sent.MakeModifyCopy();
+			b.Qty = b.RemainingQty = 50;
+			sent.MakeOldCopy();
+			w.VTR.TradeCapsuleList.AddRange(new[] { a, sent, b });
+			Call(w, "TradeCapModifyOrderQtyOrPrice", 100.0, double.MinValue, double.MinValue, "E1", null);
+			Assert.Equal(100, b.Qty);
+			Assert.DoesNotContain(sent, w.VTR.TradeCapsuleList);
+		}
 	}
 
 	/// <summary>Chart trading on the stand-in feed and its simulated broker, through a chart window made from a layout.</summary>

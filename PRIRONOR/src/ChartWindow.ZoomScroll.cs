@@ -622,8 +622,8 @@ namespace PRIRONOR
 
             LastKeyboardOrMouseAction_ForAutoScroll = MTUtil.UtcNowSynced;
 
-            // This variant keeps the old right edge as the new left edge. It adds 0.5 before
-            // applying the same 3-candle floor.
+            // This variant keeps the left edge fixed. It adds 0.5 before applying the same
+            // 3-candle floor.
             var ratio = Math.Max(0.0, 1.0 + numUnits * _zoomUnit);
             var curRange = Charts.ChartXMax - Charts.ChartXMin;
             var newRange = curRange / ratio;
@@ -632,7 +632,7 @@ namespace PRIRONOR
             else
                 newRange = Math.Max(newRange + 0.5, 3);
 
-            var min = Charts.ChartXMax;
+            var min = Charts.ChartXMin;
             var max = min + newRange;
 
             var p = this.ChartPeriod.Copy(null);

@@ -41,6 +41,26 @@ namespace PRIRONOR.Tests.Charts
 			Assert.InRange(range() - twice * 1.1, -30000, 60000);
 		}
 
+		// on a zoomed-in chart scrolled a little to the left, Zoom In at the right keeps the left edge (as Zoom In at the left keeps the
+		// right one), give or take the half-candle pad (30000 ms), and shows fewer bars
+		[Fact]
+		public void ZoomInRight_KeepsTheLeftEdge_ShowsFewerBars()
+		{
+			var w = ShownChart(OneDay());
+			Call(w, "ribZoomIn_Click", null, EventArgs.Empty);
+			Call(w, "ribZoomIn_Click", null, EventArgs.Empty);
+			var bar = typeof(ChartWindow).GetField("MainScrollBar", SignedIn.Any).GetValue(w);
+			Func<string, object> scroll = name => bar.GetType().GetProperty(name).GetValue(bar);
+			Func<bool> set = () => (double)scroll("CurrentPos") == w.Charts.ChartXMin && (double)scroll("CurrentSpan") == w.Charts.ChartXMax - w.Charts.ChartXMin;
+			Assert.True(SignedIn.Pump(set), "scroll bar set");
+			w.ScrollLeft(1);
+			Assert.True(SignedIn.Pump(() => set() && !(bool)scroll("IsFlushRight")), "scrolled left");
+			double min = w.Charts.ChartXMin, max = w.Charts.ChartXMax;
+			w.ZoomInRight(1);
+			Assert.InRange(w.Charts.ChartXMin, min - 30000, min);
+			Assert.InRange(w.Charts.ChartXMax, min + 1, max - 1);
+		}
+
 		// the plain wheel (scroll, the default) over a zoomed-in chart's plot scrolls it: a notch up shows earlier bars, a notch down later again
 		[Fact]
 		public void PlainWheelOverThePlot_ScrollsTheChartLeftAndRight()

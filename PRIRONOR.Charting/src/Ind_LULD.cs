@@ -223,7 +223,7 @@ namespace PRIRONOR.Charting
 				// Candle timestamps are multiplied by 10000 to compare with the offsets' tick
 				// times. Each offset passed picks up that day's close and resets the reference
 				// price, and the queue is cleared only when the next offset starts a new day.
-				while ((OffNum < PassedOffsets.Length) && (candle.Timestamp*10000L >= PassedOffsets[OffNum].ChartTo))
+				while ((OffNum < PassedOffsets.Length - 1) && (candle.Timestamp*10000L >= PassedOffsets[OffNum].ChartTo))
 				{
 					PrevClose = PassedOffsets[OffNum].DayClose;
 					ReferencePrice = 0.0;
@@ -236,8 +236,8 @@ namespace PRIRONOR.Charting
 					}
 				}
 
-				// Assumes the loop above stopped before running past the last offset; if every
-				// offset has been passed this indexing throws.
+				// The loop above stops at the last offset, so a candle at or past its end is
+				// taken as part of it.
 				TimeOffset Off = PassedOffsets[OffNum];
 
 				TickQuote LastDebug = new TickQuote();

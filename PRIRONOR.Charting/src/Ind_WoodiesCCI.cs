@@ -347,12 +347,12 @@ namespace PRIRONOR.Charting
             ColorForValueToShow[0] = ID_ColorCCI;
             ValueToShow[1] = TurboCCI.Count > 0 ? TurboCCI.YValues[TurboCCI.Count - 1] : 0;
             ColorForValueToShow[1] = ID_ColorTurboCCI;
-            if (CurrentState.trend == -1 && CurrentState.trendcount >= 6)
+            if (CurrentState.trend == 1 && CurrentState.trendcount >= 6)
             {
                 ValueToShow[2] = 1;
                 ColorForValueToShow[2] = ID_ColorPositive;
             }
-            else if (CurrentState.trend == 1 && CurrentState.trendcount >= 6)
+            else if (CurrentState.trend == -1 && CurrentState.trendcount >= 6)
             {
                 ValueToShow[2] = -1;
             }

@@ -465,6 +465,18 @@ namespace PRIRONOR.Tests.Charting
             Assert.All(pb.PaintbarValues, v => Assert.Equal(Color.Green.ToArgb() & 0xFFFFFF, ((Color)v.PBColor).ToArgb() & 0xFFFFFF));
         }
 
+        // a steady fall keeps the CCI under zero: from its sixth bar the trend reads -1, a steady rise +1
+        [Fact]
+        public void WoodiesCciReadsADowntrendAsMinusOne()
+        {
+            foreach (var (closes, trend) in new[] { (Enumerable.Range(0, 10).Select(i => 20.0 - i), -1), (Enumerable.Range(0, 10).Select(i => 10.0 + i), 1) })
+            {
+                var ind = new Ind_WoodiesCCI { ChartColors = new ChartColorsBase() };
+                Run.Calc(ind, Run.Closes(closes.ToArray()), p => p[Ind_WoodiesCCI.ID_TrendPeriod].IntValue = 3);
+                Assert.Equal(trend, ind.ValueToShow[2]);
+            }
+        }
+
         [Fact]
         public void APeriodLongerThanTheDataAveragesWhatThereIs()
         {
@@ -478,6 +490,33 @@ namespace PRIRONOR.Tests.Charting
 
 namespace PRIRONOR.Tests.Charting
 {
+    /// <summary>Indicators that read the ticks of a symbol in the stored data.</summary>
+    [Collection("SData")] // SData.Current is one per process
+    public class TickIndicatorTests : PRIRONOR.Tests.StoredDataPart.TempFolderTest
+    {
+        // a candle at the end of the chart's last day (a tick of 10 in its session) gets the bands of that day round its price
+        [Fact]
+        public void LuldTakesACandleAtTheEndOfTheLastDayAsPartOfIt()
+        {
+            var store = new PRIRONOR.StoredData.SData(Folder, "ticks.mmf", false) { AppVersion = new Version(1, 0, 9000, 1) };
+            store.CreateMMF();
+            try
+            {
+                var sd = store.AddSymbolItem(new MTSymbol("AAPL"));
+                long t = DateTime.UtcNow.Date.AddDays(-2).AddHours(15).Ticks;
+                Assert.True(sd.AddTick(new PRIRONOR.StoredData.TickQuote(10f, 9.99f, 10.01f, 100, t)));
+                var c = Run.Closes(10);
+                var day = new TimeOffset(0, t - TimeSpan.TicksPerHour, t + TimeSpan.TicksPerHour) { ChartTo = c[0].Timestamp * 10000L };
+                var ind = new Ind_LULD { Intraday = true, PassedSym = sd, VTicks = new PRIRONOR.StoredData.VirtualTicks(sd, store.TicksPerPage), PassedOffsets = new[] { day } };
+                var s = Run.Calc(ind, c);
+                Assert.Equal(10, s[2].YValues[0], 6);
+                Assert.InRange(s[0].YValues[0], 10.5, 11);
+                Assert.InRange(s[1].YValues[0], 9, 9.5);
+            }
+            finally { store.CloseMMF(); }
+        }
+    }
+
     [Collection("WinForms")]
     public class EditorTests
     {

@@ -201,8 +201,9 @@ namespace PRIRONOR.Charting
                 if (PassedOffsets[i].StartDay)
                 {
                     // Candle times are in milliseconds, while ChartTo is in DateTime ticks, so the
-                    // candle time is converted before comparing.
-                    if (candle.Timestamp * TimeSpan.TicksPerMillisecond >= PassedOffsets[i].ChartTo)
+                    // candle time is converted before comparing. A candle at or past the end of the
+                    // last day is taken as part of it.
+                    if (candle.Timestamp * TimeSpan.TicksPerMillisecond >= PassedOffsets[i].ChartTo && i < PassedOffsets.Length - 1)
                     {
                         // The extra increment moves past the finished day's StartDay entry in
                         // addition to the loop's own step.

@@ -515,6 +515,26 @@ namespace PRIRONOR.Tests.Charting
             }
             finally { store.CloseMMF(); }
         }
+
+        // the same for the bid/ask spread, whose last day starts in the morning: the candle's spread of 0.02
+        [Fact]
+        public void BidAskSpreadTakesACandleAtTheEndOfTheLastDayAsPartOfIt()
+        {
+            var store = new PRIRONOR.StoredData.SData(Folder, "ticks.mmf", false) { AppVersion = new Version(1, 0, 9000, 1) };
+            store.CreateMMF();
+            try
+            {
+                var sd = store.AddSymbolItem(new MTSymbol("AAPL"));
+                long t = DateTime.UtcNow.Date.AddDays(-2).AddHours(15).Ticks;
+                Assert.True(sd.AddTick(new PRIRONOR.StoredData.TickQuote(10f, 9.99f, 10.01f, 100, t)));
+                var c = Run.Closes(10);
+                var day = new TimeOffset(0, t - TimeSpan.TicksPerHour, t + TimeSpan.TicksPerHour) { ChartTo = c[0].Timestamp * 10000L, StartDay = true, SessionStartCandle = -1 };
+                var ind = new Ind_BidAskSpread { Intraday = true, PassedSym = sd, VTicks = new PRIRONOR.StoredData.VirtualTicks(sd, store.TicksPerPage), PassedOffsets = new[] { day } };
+                var s = Run.Calc(ind, c);
+                Assert.Equal(0.02, s[0].YValues[0], 4);
+            }
+            finally { store.CloseMMF(); }
+        }
     }
 
     [Collection("WinForms")]

@@ -59,6 +59,7 @@ namespace PRIRONOR.Tests.SharedPart
         [Fact]
         public void PositionsSetItemWithNewIDReplacesTheSymbolRow()
         {
+            if (MTTradeManager.Current == null) MTTradeManager.Current = new MTTradeManager();
             var positions = new MTTradePositions();
             positions.SetItem(new MTTradePosition("S", "A") { Symbol = "IBM", QTY = 10 }, true);
             positions.SetItem(new MTTradePosition("S", "A") { Symbol = "IBM", QTY = 20 }, true);

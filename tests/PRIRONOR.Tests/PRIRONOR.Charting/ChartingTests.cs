@@ -494,9 +494,8 @@ namespace PRIRONOR.Tests.Charting
     [Collection("SData")] // SData.Current is one per process
     public class TickIndicatorTests : PRIRONOR.Tests.StoredDataPart.TempFolderTest
     {
-        // a candle at the end of the chart's last day (a tick of 10 in its session) gets the bands of that day round its price
-        [Fact]
-        public void LuldTakesACandleAtTheEndOfTheLastDayAsPartOfIt()
+        // runs ind over one candle of 10 at the end of the chart's only day, which holds one tick (bid 9.99, ask 10.01) in its session
+        private List<Series> CalcOverTheLastDaysEnd(Indicator ind, bool startDay)
         {
             var store = new PRIRONOR.StoredData.SData(Folder, "ticks.mmf", false) { AppVersion = new Version(1, 0, 9000, 1) };
             store.CreateMMF();
@@ -507,33 +506,32 @@ namespace PRIRONOR.Tests.Charting
                 Assert.True(sd.AddTick(new PRIRONOR.StoredData.TickQuote(10f, 9.99f, 10.01f, 100, t)));
                 var c = Run.Closes(10);
                 var day = new TimeOffset(0, t - TimeSpan.TicksPerHour, t + TimeSpan.TicksPerHour) { ChartTo = c[0].Timestamp * 10000L };
-                var ind = new Ind_LULD { Intraday = true, PassedSym = sd, VTicks = new PRIRONOR.StoredData.VirtualTicks(sd, store.TicksPerPage), PassedOffsets = new[] { day } };
-                var s = Run.Calc(ind, c);
-                Assert.Equal(10, s[2].YValues[0], 6);
-                Assert.InRange(s[0].YValues[0], 10.5, 11);
-                Assert.InRange(s[1].YValues[0], 9, 9.5);
+                if (startDay) { day.StartDay = true; day.SessionStartCandle = -1; }
+                ind.Intraday = true;
+                ind.PassedSym = sd;
+                ind.VTicks = new PRIRONOR.StoredData.VirtualTicks(sd, store.TicksPerPage);
+                ind.PassedOffsets = new[] { day };
+                return Run.Calc(ind, c);
             }
             finally { store.CloseMMF(); }
+        }
+
+        // a candle at the end of the chart's last day gets the bands of that day round its price
+        [Fact]
+        public void LuldTakesACandleAtTheEndOfTheLastDayAsPartOfIt()
+        {
+            var s = CalcOverTheLastDaysEnd(new Ind_LULD(), false);
+            Assert.Equal(10, s[2].YValues[0], 6);
+            Assert.InRange(s[0].YValues[0], 10.5, 11);
+            Assert.InRange(s[1].YValues[0], 9, 9.5);
         }
 
         // the same for the bid/ask spread, whose last day starts in the morning: the candle's spread of 0.02
         [Fact]
         public void BidAskSpreadTakesACandleAtTheEndOfTheLastDayAsPartOfIt()
         {
-            var store = new PRIRONOR.StoredData.SData(Folder, "ticks.mmf", false) { AppVersion = new Version(1, 0, 9000, 1) };
-            store.CreateMMF();
-            try
-            {
-                var sd = store.AddSymbolItem(new MTSymbol("AAPL"));
-                long t = DateTime.UtcNow.Date.AddDays(-2).AddHours(15).Ticks;
-                Assert.True(sd.AddTick(new PRIRONOR.StoredData.TickQuote(10f, 9.99f, 10.01f, 100, t)));
-                var c = Run.Closes(10);
-                var day = new TimeOffset(0, t - TimeSpan.TicksPerHour, t + TimeSpan.TicksPerHour) { ChartTo = c[0].Timestamp * 10000L, StartDay = true, SessionStartCandle = -1 };
-                var ind = new Ind_BidAskSpread { Intraday = true, PassedSym = sd, VTicks = new PRIRONOR.StoredData.VirtualTicks(sd, store.TicksPerPage), PassedOffsets = new[] { day } };
-                var s = Run.Calc(ind, c);
-                Assert.Equal(0.02, s[0].YValues[0], 4);
-            }
-            finally { store.CloseMMF(); }
+            var s = CalcOverTheLastDaysEnd(new Ind_BidAskSpread(), true);
+            Assert.Equal(0.02, s[0].YValues[0], 4);
         }
     }
 

@@ -109,10 +109,26 @@ namespace PRIRONOR.Tests.Util
             Assert.Throws<ArgumentOutOfRangeException>(() => new BufferQueue<int>().Enqueue(new int[3], 2, 5));
         }
 
+        [Fact]
+        public async Task BufferQueue_UniqueMode_KeysDequeuedWhileEnqueueing_CanBeQueuedAgain()
+        {
+            int refused = 0;
+            for (int round = 0; round < 100; round++)
+            {
+                var b = new BufferQueue<string>(true, s => s, 2);
+                var writer = Task.Factory.StartNew(() => { for (int i = 0; i < 2000; i++) b.Enqueue("k" + i); }, TaskCreationOptions.LongRunning);
+                var reader = Task.Factory.StartNew(() => { while (!writer.IsCompleted || b.Count > 0) b.Dequeue(); }, TaskCreationOptions.LongRunning);
+                await Task.WhenAll(writer, reader);
+                for (int i = 0; i < 2000; i++) if (!b.TryEnqueue("k" + i)) refused++; // every key was dequeued
+            }
+            Assert.Equal(0, refused);
+        }
+
         [Theory]
         [InlineData("GET /\r\n\r\nrest", "\r\n\r\n", 1, 9)]
         [InlineData("a;b;c;", ";", 2, 4)]
         [InlineData("no end", "\n", 1, -1)]
+        [InlineData("abc\n", "\n", 1, 4)]    // fills the queue exactly
         public void BufferQueue_PeekPattern(string data, string pattern, int times, int expected)
         {
             var b = new BufferQueue<byte>(4);
@@ -125,6 +141,7 @@ namespace PRIRONOR.Tests.Util
         [InlineData("{\"a\":[1,\"}\"]}{\"b\":2}", 13)]
         [InlineData("[1,{2]", -2)]
         [InlineData("{\"open\":", -1)]
+        [InlineData("{\"a\":12}", 8)]    // fills the queue exactly
         public void BufferQueue_PeekJSON(string data, int expected)
         {
             var b = new BufferQueue<byte>(8);

@@ -378,6 +378,7 @@ namespace PRIRONOR.Util
                         {
                             total = 0;
                             d = new T[length];
+                            lock (bufKeys) // Dequeue updates the keys under readlock only
                             for (int im = 0; im < length; im++)
                             {
                                 bool gv;
@@ -560,6 +561,7 @@ namespace PRIRONOR.Util
 
                 if (IsUnique)
                 {
+                    lock (bufKeys) // Enqueue updates the keys under appendlock only
                     for (int p = 0; p < bytesToMove; p++)
                     {
                         bufKeys[GetKey(data[offset + p])] = false;
@@ -659,6 +661,7 @@ namespace PRIRONOR.Util
             // Always false when the queue is not in unique mode.
             if (!IsUnique || Count == 0 || key == null) return false;
             lock (readlock)
+            lock (bufKeys) // Enqueue updates the keys under appendlock only
             {
                 bool exists;
                 return bufKeys.TryGetValue(key, out exists) && exists;
@@ -790,14 +793,16 @@ namespace PRIRONOR.Util
             if (count < lenp) return -1;
             lock (readlock)
             {
-                // One past the last item. When the buffer is full this equals head, so the loop
-                // below does not run and -1 is returned.
+                // One past the last item. When the buffer is full this equals head, so a scan
+                // that starts at head is let into the loop once by full.
                 int rend = (head + count) % capacity;
                 if (newpeekstart == -1) newpeekstart = head;
+                bool full = count == capacity && newpeekstart == head;
 
                 int j = 0;
-                for (int loop = newpeekstart, newstart = loop; loop != rend; /* intentionally blank, to be done at end of loop */)
+                for (int loop = newpeekstart, newstart = loop; loop != rend || full; /* intentionally blank, to be done at end of loop */)
                 {
+                    full = false;
                     if (!buff[loop].Equals(pattern[j]))
                     {
                         j = 0;
@@ -863,6 +868,7 @@ namespace PRIRONOR.Util
             {
                 int rend = (head + count) % capacity;
                 if (newpeekstart == -1) newpeekstart = head;
+                bool full = count == capacity && newpeekstart == head;
 
                 int depth = 0;
                 bool indepth = false;
@@ -871,8 +877,9 @@ namespace PRIRONOR.Util
                 byte prev = 0;
                 byte prev2 = 0;
                 Stack<pitem> stack = new Stack<pitem>();
-                for (int loop = newpeekstart; loop != rend; loop = (loop + 1) % capacity)
+                for (int loop = newpeekstart; loop != rend || full; loop = (loop + 1) % capacity)
                 {
+                    full = false;
                     byte bb = Convert.ToByte(buff[loop]);
                     if (inquote)
                     {

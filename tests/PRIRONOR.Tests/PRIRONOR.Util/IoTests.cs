@@ -173,5 +173,21 @@ namespace PRIRONOR.Tests.Util
                 await server;
             }
         }
+
+        [Fact]
+        public async Task NTPServerTime_QuickGetTime_ServerThatNeverAnswers_Throws()
+        {
+            using (var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 123)))
+            {
+                NTPServerTime.Server = "127.0.0.1";
+                try
+                {
+                    var ask = Task.Factory.StartNew(() => NTPServerTime.QuickGetTime(), TaskCreationOptions.LongRunning);
+                    Assert.Same(ask, await Task.WhenAny(ask, Task.Delay(15000))); // still waiting for a reply otherwise
+                    await Assert.ThrowsAsync<SocketException>(() => ask);
+                }
+                finally { NTPServerTime.Server = null; }
+            }
+        }
     }
 }

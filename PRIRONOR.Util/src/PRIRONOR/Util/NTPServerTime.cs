@@ -216,6 +216,7 @@ namespace PRIRONOR.Util
             // Port 123 is NTP. Only the first resolved IPv4 address is tried.
             IPEndPoint ep = new IPEndPoint(Array.Find(addresses, a => a.AddressFamily == AddressFamily.InterNetwork), 123);
             ProxySocket socket = new ProxySocket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp); //Changed for Proxy 
+            socket.ReceiveTimeout = 5000; // a lost reply throws instead of waiting forever
             socket.Connect(ep);
             socket.Send(c);
             socket.Receive(c);

@@ -173,21 +173,23 @@ namespace PRIRONOR.Shared {
                         // A lost target thread defaults to Reload. The ErrorHandler may replace
                         // that action, and 0 from it suppresses the error object.
                         ErrorActionStep = Actions.Log;
-                        if (ErrorHandler != null && (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
+                        if (ErrorHandler == null || (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
                             MTErrorObj eos = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, ErrorActionStep, exception: ei, code: LogText);
+                            AddError(eos);
                         }
                     } catch (System.InvalidOperationException ei) {
                         ErrorActionStep = ErrorAction;
                         if (ErrorActionStep == Actions.None) ErrorActionStep = Actions.None | Actions.Log;
-                        if (ErrorHandler != null && (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
+                        if (ErrorHandler == null || (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
                             MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.Medium, ErrorActionStep, details: MiscUtil.StackTrace, exception: ei, code: LogText);
                             AddError(e);
                         }
 
                     } catch (Exception ei) {
                         ErrorActionStep = Actions.None | Actions.Log;
-                        if (ErrorHandler != null && (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
+                        if (ErrorHandler == null || (ErrorActionStep = ErrorHandler(ei, ErrorActionStep)) != 0) {
                             MTErrorObj e = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, ErrorActionStep, exception: ei, code: LogText);
+                            AddError(e);
                         }
                     } finally {
                         // Better to trigger once for all previuos messages but some could not be lost cause the previous from itcall may not have been ended.
@@ -286,6 +288,7 @@ namespace PRIRONOR.Shared {
                             code();
                         } catch (System.ComponentModel.InvalidAsynchronousStateException ei) {
                             MTErrorObj errorObj = new MTErrorObj(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, Actions.Log, exception: ei, code: logText);
+                            AddError(errorObj);
                             // Errors/Exceptions must be logged and reported. If something more must be custom done, better use MTTimer class.
                         } catch (Exception ei) {
                             AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, Actions.Log, exception: ei, code: logText );

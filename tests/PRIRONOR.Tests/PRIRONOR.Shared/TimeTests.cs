@@ -1,5 +1,7 @@
 using System;
+using System.Threading;
 using PRIRONOR.Shared;
+using PRIRONOR.Util;
 using Xunit;
 
 namespace PRIRONOR.Tests.SharedPart
@@ -107,6 +109,20 @@ namespace PRIRONOR.Tests.SharedPart
             night.tzCalcDate = new DateTime(2024, 1, 10);
             Assert.Equal(new[] { false, true, true, true, true, true, false }, night.TZDayOfWeek);
             Assert.Equal(new[] { false, false, true, true, true, true, true }, night.UTCDayOfWeek);
+        }
+
+        [Fact]
+        public void DelayedActionThatThrowsOnTheContextIsReported()
+        {
+            var reported = new ManualResetEventSlim();
+            MTError.OnErrorHandler onError = e => { if (e.Code == "DelayedThrow" && e.Exception is FormatException) reported.Set(); };
+            MTError.OnError += onError;
+            try
+            {
+                new MTDelayedAction(0, "DelayedThrow", new SynchronizationContext()).ActionDelayedRestart(() => throw new FormatException("bad"));
+                Assert.True(reported.Wait(5000));
+            }
+            finally { MTError.OnError -= onError; }
         }
 
         [Fact]

@@ -3,8 +3,8 @@ using System;
 namespace PRIRONOR.StoredData
 {
     /// <summary>
-    /// Message and GetBaseException return only what was passed to the constructor, so either can
-    /// be null.
+    /// Message and GetBaseException return only what was passed to the constructor, so Message can
+    /// be null; GetBaseException returns this exception when none was passed.
     /// </summary>
     public class VirtualTicksException : Exception
     {
@@ -46,7 +46,7 @@ namespace PRIRONOR.StoredData
         
         public override Exception GetBaseException()
         {
-            return _baseEx;
+            return _baseEx ?? this;
         }
 
 

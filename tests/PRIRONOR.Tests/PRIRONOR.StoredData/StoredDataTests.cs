@@ -70,6 +70,8 @@ namespace PRIRONOR.Tests.StoredDataPart
 			var ticks = new VirtualTicks(sd, store.TicksPerPage);
 			Assert.Equal(4, ticks.Count);
 			Assert.Equal(prices, ticks.Select(t => t.Price).ToArray());
+			var past = Assert.Throws<VirtualTicksException>(() => ticks[4]);
+			Assert.Same(past, past.GetBaseException());
 
 			// only trades of 1000 shares or more pass
 			var big = new TickFilterTrades(ticks, 1000);

@@ -237,6 +237,7 @@ namespace PRIRONOR
         private Cursor CurrentTradeCursor = null;
         private Bitmap CursorImage = null;
         private IntPtr PrevHIcon = IntPtr.Zero;
+        private IntPtr PrevDragHIcon = IntPtr.Zero;
         private int ButtonRad = 0;
         private int MinButtonRad = -1;
         private int MaxButtonRad = 0;

@@ -257,6 +257,7 @@ namespace PRIRONOR
             bool modify = Cap.IsModify;
             TradeCapsule parentCap = modify ? Cap : VTR.FindRootCapsule(Cap) ?? Cap;
             _currentOrder = GetOrderFromTradeCapsule(parentCap, false, modify);
+            if (_currentOrder == null) return false;
             if (String.IsNullOrEmpty(xmit)) _currentOrder.CancelFirst = CancelFirstType.DoNotCancel;
             else
             {
@@ -269,7 +270,6 @@ namespace PRIRONOR
                 else if (xmit.Contains("cancelsellstopsthensend")) _currentOrder.CancelFirst = CancelFirstType.CancelSellStopsThenSend;
                 else _currentOrder.CancelFirst = CancelFirstType.DoNotCancel;
             }
-            if (_currentOrder == null) return false;
             if (modify)
             {
                 _currentOrder.RemoveAllLegsExcept(Cap.UniqueID);

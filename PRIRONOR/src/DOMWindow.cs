@@ -360,15 +360,18 @@ namespace PRIRONOR
                         {
                             using (Bitmap resizedBitmap = (Bitmap)croppedBitmap.Resize((int)(croppedBitmap.Width * scale), (int)(croppedBitmap.Height * scale)))
                             {
+                                if (PrevHIcon != IntPtr.Zero)
+                                    DestroyIcon(PrevHIcon);
                                 IntPtr ptr = WinAPI.GetHicon(resizedBitmap, new Point((int)(HotSpot.X * scale), (int)(HotSpot.Y * scale)));
                                 System.Windows.Forms.Cursor c = new System.Windows.Forms.Cursor(ptr);
+                                PrevHIcon = ptr;
                                 return c;
                             }
                         }
                         else
                         {
-                            // The icon handle from the previous unscaled cursor is released before
-                            // a new one is created, so only one such handle is held at a time.
+                            // The icon handle from the previous cursor, scaled or not, is released
+                            // before a new one is created, so only one such handle is held at a time.
                             if (PrevHIcon != IntPtr.Zero)
                                 DestroyIcon(PrevHIcon);
                             IntPtr ptr = WinAPI.GetHicon(croppedBitmap, HotSpot);
@@ -638,12 +641,14 @@ namespace PRIRONOR
                     bm.Dispose();
                     // The hotspot is the capsule centre, scaled along with the image.
                     IntPtr ptr = WinAPI.GetHicon(resizedBitmap, rectCenter);
+                    resizedBitmap.Dispose();
                     Cursor c = new Cursor(ptr);
                     return c;
                 }
                 else
                 {
                     IntPtr ptr = WinAPI.GetHicon(bm, rectCenter);
+                    bm.Dispose();
                     Cursor c = new Cursor(ptr);
                     return c;
 

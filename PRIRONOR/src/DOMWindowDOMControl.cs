@@ -525,7 +525,13 @@ namespace PRIRONOR
                         // then cleared so the check does not run again.
                         if (Math.Abs(e.Location.X - MouseDownPoint.X) >= 3 || Math.Abs(e.Location.Y - MouseDownPoint.Y) >= 3)
                         {
-                            Grid.Cursor = CreateDragCursor(MovingCap, MovingCapPrice);
+                            Cursor dragCursor = CreateDragCursor(MovingCap, MovingCapPrice);
+                            Grid.Cursor = dragCursor;
+                            // The handle of the drag cursor this one replaced is released only
+                            // now that it is no longer shown.
+                            if (PrevDragHIcon != IntPtr.Zero)
+                                DestroyIcon(PrevDragHIcon);
+                            PrevDragHIcon = dragCursor.Handle;
                             MouseDownPoint = Point.Empty;
                         }
                     }

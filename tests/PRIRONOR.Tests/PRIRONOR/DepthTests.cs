@@ -402,6 +402,16 @@ namespace PRIRONOR.Tests.Depth
 			Assert.Equal(OrderType.StopMarket, cap.OrderType);
 		}
 
+		// a capsule of a broker order the ladder no longer lists gives no order to send: submitting it is refused, not thrown
+		[Fact]
+		public void SubmitOrder_CapsuleWithNoOrderToBuild_IsRefused()
+		{
+			var w = Dom("AAPL");
+			typeof(PRIRONOR.Trading.TradeWindowBase).GetField("_account", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(w, new TradeAccount { AccountID = "A" });
+			var cap = new TradeCapsule { TheTransaction = new MTTradeTransaction("S", "A") { Symbol = "AAPL", OrderID = "1", Action = OrderAction.Buy, OrderType = OrderType.Limit, LimitPrice = 10, QTY = 100 } };
+			Assert.False((bool)typeof(DOMWindow).GetMethod("SubmitOrder", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w, new object[] { cap, null }));
+		}
+
 		// a short option position dropped on a Level II with trading on gives an order to buy it back, a long one to sell it
 		[Theory]
 		[InlineData(-2, OrderAction.BuyClose)]

@@ -418,7 +418,7 @@ namespace PRIRONOR
                     if (!def.HideParam && def.RelevantToPaintbars)
                     {
                         // Needed to shift by 23 for daily from -1 o +1 to all work
-                        hash = PBParamVals[def.ID].IntValue * 23 + hash;    //shifting by 23 guarantees unique values.(otherwise can get same hash for different values, max 10ish so 23 is safe)
+                        hash = hash * 23 + PBParamVals[def.ID].IntValue;    //shifting by 23 puts each value in its own place, so swapped values differ.(values from -1 to 21 give unique hashes, max 10ish so 23 is safe)
                     }
                 }
             }

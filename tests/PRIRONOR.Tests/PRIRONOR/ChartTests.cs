@@ -515,6 +515,22 @@ namespace PRIRONOR.Tests.Charts
 			Assert.Equal("CLOSEUP", pb.PaintbarID);
 		}
 
+		// a paintbar's two parameters swapped (10 and 20 become 20 and 10) give another hash, so the chart stops the alerts the old values raised
+		[Fact]
+		public void PaintbarParametersSwapped_GiveAnotherHash()
+		{
+			var layout = new MTLayoutChart { Symbol = new MTSymbol("AAPL") };
+			var w = new ChartWindowIntraday(layout) { LayoutParams = layout }; wins.Add(w);
+			var pb = new ChartIndicator(typeof(Ind_Paintbar), 0, true);
+			long Hash(int first, int second)
+			{
+				pb.ParamValues[Ind_Paintbar.PB_FIRST_PARAM].IntValue = first;
+				pb.ParamValues[Ind_Paintbar.PB_FIRST_PARAM + 1].IntValue = second;
+				return (long)Call(w, "GetHashForPaintbar", pb);
+			}
+			Assert.NotEqual(Hash(10, 20), Hash(20, 10));
+		}
+
 		// VScore added in the dialog to an intraday chart of two days gets its values: the last is the close less the last session's VWAP
 		// in its volume-weighted SDs
 		[Fact]

@@ -426,13 +426,13 @@ namespace PRIRONOR.HTTPHandler
 			DateTime getRespStartDT = DateTime.UtcNow;
 			Task<WebResponse> GetRespTask = Task.Factory.StartNew<WebResponse>(() =>
 			{
-				if (method == RequestMethod.POST && PostData != null)
+				if (method != RequestMethod.GET && PostData != null)
 				{
 					Stream dataStream;
 					if (PRIRONOR.Util.MTLogging.Level(200))
 						Trace.WriteLine($"Req# {reqNum}: HTTP.RunGetRequest - TASK: DoPostStreamCallback", "~INF~");
 					dataStream = request.GetRequestStream();
-					dataStream.WriteAsync(PostData, 0, PostData.Length);
+					dataStream.Write(PostData, 0, PostData.Length);
 					dataStream.Close();
 					if (PRIRONOR.Util.MTLogging.Level(200))
 						Trace.WriteLine($"Req# {reqNum}: HTTP.RunGetRequest - TASK: Done w/ DoPostStreamCallback", "~INF~");

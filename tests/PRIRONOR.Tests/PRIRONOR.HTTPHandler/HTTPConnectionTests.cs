@@ -39,6 +39,16 @@ namespace PRIRONOR.Tests.HTTPHandler
         }
 
         [Fact]
+        public void PutCarriesItsBody()
+        {
+            using (var server = new HttpServer())
+            {
+                string text = new HTTPConnection().REQ(server.Url + "p", "a=1&b=2", HTTPConnection.RequestMethod.PUT);
+                Assert.Equal("PUT /p\napplication/x-www-form-urlencoded\na=1&b=2", text);
+            }
+        }
+
+        [Fact]
         public void MultipartPostCarriesEachPart()
         {
             using (var server = new HttpServer())

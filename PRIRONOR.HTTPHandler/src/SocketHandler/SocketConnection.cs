@@ -221,6 +221,7 @@ namespace PRIRONOR.SocketHandler
                 try
                 {
                     MainSocket.Close();
+                    MainSocket = null;
                 }
                 catch (Exception ex)
                 {

@@ -179,10 +179,10 @@ namespace PRIRONOR.SocketHandler
                 //timeout
                 try
                 {
-                    // Timed out: the client is closed but MainClient stays non-null, so Connected
-                    // reads false and no receive task starts; a later Connect(int) reuses this
-                    // closed client.
+                    // Timed out: the client is closed and cleared, so Connected reads false, no
+                    // receive task starts, and a later Connect builds a new client.
                     MainClient.Close();
+                    MainClient = null;
                 }
                 catch (Exception ex)
                 {
@@ -565,9 +565,9 @@ namespace PRIRONOR.SocketHandler
                 int WaitCountdown = 50;
                 while (!Disconnecting)
                 {
-                    // The read is only done once bytes are waiting, so the blocking Read never
-                    // stalls the check of the Disconnecting flag.
-                    if (MainClient.Available == 0 && Connected)
+                    // The read is only done once bytes are waiting or the peer has closed, so the
+                    // blocking Read never stalls the check of the Disconnecting flag.
+                    if (MainClient.Available == 0 && Connected && !MainClient.Client.Poll(0, SelectMode.SelectRead))
                     {
                         Thread.Sleep(WaitCountdown);
                         continue;
@@ -592,10 +592,10 @@ namespace PRIRONOR.SocketHandler
                         break;
                     }
 
+                    // A read of 0 bytes means the peer closed the connection.
                     if (bytesReceived == 0)
                     {
-                        Thread.Sleep(WaitCountdown); // Needed to prevent Task from being hammered with a loop
-                        continue; // Read again.
+                        break;
                     }
 
                     if (bytesReceived < 0)

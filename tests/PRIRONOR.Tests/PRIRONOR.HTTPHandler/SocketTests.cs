@@ -31,6 +31,16 @@ namespace PRIRONOR.Tests.HTTPHandler
         }
 
         [Fact]
+        public void TcpClientConnectionSeesThePeerClose()
+        {
+            using (var server = new EchoServer(s => false))
+            using (var conn = new TCPClientConnection("127.0.0.1", server.Port))
+            {
+                Assert.NotNull(Loopback.WaitFor(() => conn.Connected ? null : ""));
+            }
+        }
+
+        [Fact]
         public void TcpClientConnectionRefusedAndUnconnectedSend()
         {
             var conn = new TCPClientConnection();
@@ -120,6 +130,41 @@ namespace PRIRONOR.Tests.HTTPHandler
                 conn.Send("ping " + type + "\n");
                 Assert.Equal("ping " + type + "\n", Loopback.WaitFor(() => conn.GetLine(out string s) ? s : null));
                 conn.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void SocketConnectionConnectsAgainAfterATimeout()
+        {
+            var release = new System.Threading.ManualResetEventSlim();
+            using (var proxy = new EchoServer(s => { release.Wait(); return false; }))
+            using (var server = new EchoServer())
+            {
+                SocketConnection.SocksProxyAddress = "127.0.0.1";
+                SocketConnection.SocksProxyPort = proxy.Port;
+                SocketConnection.SocksProxyType = ProxyTypes.Socks5;
+                SocketConnection.SocksProxyIgnoreAddresses = "";
+                SocketConnection conn;
+                try
+                {
+                    // The proxy never answers, so the connect times out.
+                    conn = new SocketConnection(name: "t");
+                    conn.Connect(IPAddress.Loopback, server.Port, 300);
+                    Assert.False(conn.Connected);
+                }
+                finally
+                {
+                    release.Set();
+                    SocketConnection.SocksProxyType = ProxyTypes.None;
+                    SocketConnection.SocksProxyAddress = null;
+                    SocketConnection.SocksProxyIgnoreAddresses = "127.0.0.1";
+                }
+                using (conn)
+                {
+                    conn.Connect(IPAddress.Loopback, server.Port, 5000);
+                    Assert.True(conn.Connected);
+                    conn.Disconnect();
+                }
             }
         }
 

@@ -99,5 +99,14 @@ namespace PRIRONOR.Tests.RApi
                 oServer.Stop();
             }
         }
+
+        [Fact]
+        public void WatchFinderRefusesAFieldInTheReservedBand()
+        {
+            WatchFinder oFinder = new WatchFinder(OMNMIds.MNM_WATCHTYPE_IMAGE, null);
+            oFinder.addSubscription(new[] { 10100 }, new[] { "ESZ6" });
+            OMException e = Assert.Throws<OMException>(() => oFinder.addSubscription(new[] { 32100 }, new[] { "x" }));
+            Assert.Equal(6, e.OMgetFirstError());
+        }
     }
 }

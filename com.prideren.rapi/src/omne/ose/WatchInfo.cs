@@ -26,6 +26,7 @@ namespace com.prideren.omne.ose
     {
         /// <summary>Field ids the library itself uses in requests and replies.</summary>
         protected internal static readonly int[] PRO_aiRsvd = { 0, 32764, 32765, 32766, 32767 };
+        public const int MNM_RSVD_MIN = 32000;
         public const int MNM_RSVD_MAX = 32767;
         protected internal int[] PRO_aiFields;
         protected internal string PRO_sRq;

@@ -121,8 +121,8 @@ namespace PRIRONOR.Arbitrage
 
 		/// <summary>
 		/// Start and Stop are reference counted. Only the first Start subscribes, and Stop
-		/// unsubscribes when the count reaches zero or force is true. A forced stop does not reset
-		/// StartCount.
+		/// unsubscribes when the count reaches zero or force is true. A forced stop also resets
+		/// StartCount, so the next Start subscribes again.
 		/// </summary>
 		public void Start()
 		{
@@ -140,6 +140,7 @@ namespace PRIRONOR.Arbitrage
 			if (StartCount == 0 || force == true)
 			{
 				StreamUnsubscribe();
+				StartCount = 0;
 				IsStarted = false;
 			}
 		}

@@ -86,6 +86,17 @@ namespace PRIRONOR.Tests.Trading
 			Assert.Equal(new[] { true, false, false }, shown);
 		}
 
+		// a site started by two pairs and stopped with force subscribes again on its next start (a site with no streamer says so when it subscribes)
+		[Fact]
+		public void ArbitrageSite_StartedTwiceThenForcedStop_NextStartSubscribesAgain()
+		{
+			var site = new ArbSite("NOFEED", "BTC-USD");
+			Assert.Throws<MTAppException>(() => site.Start());
+			site.Start();
+			site.Stop(true);
+			Assert.Throws<MTAppException>(() => site.Start());
+		}
+
 		[Fact]
 		public void TradingPassword_WrongOneRefused_RightOneAuthorizesTheAccount()
 		{

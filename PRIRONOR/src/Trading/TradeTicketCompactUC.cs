@@ -1815,9 +1815,9 @@ namespace PRIRONOR.Trading
                         }
                     }
                     // For STPLMT the limit follows the stop, so both start equal. This only
-                    // happens when a remembered limit exists and the leg's limit is zero or append
+                    // happens when no limit is remembered and the leg's limit is zero or append
                     // mode is on.
-                    if (newLimit != 0 && (firstLeg.LimitPrice == 0 || _appendMode))
+                    if (newLimit == 0 && (firstLeg.LimitPrice == 0 || _appendMode))
                         newLimit = newStop;
                     if (newStop != 0 && (firstLeg.StopPrice == 0 || _appendMode))
                     {

@@ -610,7 +610,7 @@ namespace PRIRONOR.Trading
 
                     // Here the stop value is copied only into the local oldLimitVal. The leg takes
                     // it below, so that the stop and limit default to the same price.
-                    if (oldLimitVal != decimal.Zero && (leg.LimitPrice == decimal.Zero || forceDefault))
+                    if (oldLimitVal == decimal.Zero && (leg.LimitPrice == decimal.Zero || forceDefault))
                         oldLimitVal = oldStopVal;
 
                     if (oldStopVal != decimal.Zero && (leg.StopPrice == decimal.Zero || forceDefault))

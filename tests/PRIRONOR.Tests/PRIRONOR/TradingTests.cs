@@ -380,6 +380,21 @@ namespace PRIRONOR.Tests.Trading
 			Assert.NotEqual(OrderPriceType.None, leg.LimitPriceType);
 		}
 
+		// a stop limit's stop and limit, left for a limit order and picked again: both come back as they were
+		[Fact]
+		public void StopLimitPickedAgain_BringsBackItsStopAndLimit()
+		{
+			Ready();
+			Pick("cmbOrderType", "Stop Limit");
+			((MTNumericEdit)Find("numPrice1")).Value = 5m;
+			((MTNumericEdit)Find("numPrice2")).Value = 6m;
+			TradeLeg Leg() => win.CurrentOrder.GetLeg(0);
+			Assert.Equal((5m, 6m), (Leg().StopPrice, Leg().LimitPrice));
+			Pick("cmbOrderType", "Limit");
+			Pick("cmbOrderType", "Stop Limit");
+			Assert.Equal((OrderType.StopLimit, 5m, 6m), (Leg().OrderType, Leg().StopPrice, Leg().LimitPrice));
+		}
+
 		// an OTOCA bracket from the ticket (the plus legs' prices offsets from the main price): the buy fills, then its
 		// target fills and the stop is canceled
 		[Fact]

@@ -505,9 +505,9 @@ namespace PRIRONOR
                 isBid = (actOrderType & (OrderUpdateType.BidCorrect | OrderUpdateType.BidChange)) == (OrderUpdateType.BidCorrect | OrderUpdateType.BidChange);
                 isAsk = (actOrderType & (OrderUpdateType.AskCorrect | OrderUpdateType.AskChange)) == (OrderUpdateType.AskCorrect | OrderUpdateType.AskChange);
             }
-            // The side is recomputed on a bid or ask click even if already set; otherwise it is
-            // only filled when missing.
-            if (isAsk || isBid || leg.Action == OrderAction.None)
+            // The side is recomputed on a bid or ask click even if already set, unless the update
+            // carries its own action (a dropped position); otherwise it is only filled when missing.
+            if (((isAsk || isBid) && (actOrderType & OrderUpdateType.Action) == 0) || leg.Action == OrderAction.None)
             {
                 if (actPosition == null)
                 {

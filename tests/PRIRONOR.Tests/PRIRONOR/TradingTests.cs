@@ -364,6 +364,23 @@ namespace PRIRONOR.Tests.Trading
 			Assert.NotEqual(1m, win.CurrentOrder.GetLeg(0).StopPrice);
 		}
 
+		// a short option position of the account dragged onto the ticket gives an order to buy it back
+		[Fact]
+		public void DroppedShortOptionPosition_IsBoughtToClose()
+		{
+			Ready();
+			var pos = new MTTradePosition(account.SiteID, account.AccountID) { Symbol = ".ACME_301220C100", QTY = -2, IsShort = true, SymbolType = PRIRONOR.Shared.SymbolType.Option };
+			var positions = MTTradeManager.Current.GetPositions(account.AccountKey);
+			positions.SetItem(pos, true);
+			try
+			{
+				var data = new DataObject("PRIRONOR.TradePositions", new List<MTTradePosition> { pos });
+				typeof(TradeTicketWindow).GetMethod("Window_DragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(win, new object[] { win, new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy) });
+				Assert.Equal((pos.Symbol, OrderAction.BuyClose), (win.CurrentOrder.GetLeg(0).Symbol, win.CurrentOrder.GetLeg(0).Action));
+			}
+			finally { positions.RemoveItem(pos.PositionID, true); }
+		}
+
 		// a trailing stop limit picked for a leg with no limit basis keeps the basis it is given
 		[Fact]
 		public void TrailingStopLimit_KeepsItsDefaultLimitBasis()

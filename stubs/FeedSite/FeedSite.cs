@@ -136,17 +136,23 @@ namespace StandInFeedScript
 				}
 				if (all.Count > 0)
 				{
-					// The file's days move up by whole weeks (weekdays stay weekdays) so that its last
-					// day falls in the week before today.
+					// The file's days move, newest first, onto the weekdays before today (New York's), so
+					// that its history ends the day before, as a live feed's does.
 					DateTime lastDay = all.Max(k => k.Time).Date;
-					int shift = ((int)(DateTime.UtcNow.Date.AddDays(-1) - lastDay).TotalDays / 7) * 7;
+					Dictionary<DateTime, DateTime> moved = new Dictionary<DateTime, DateTime>();
+					DateTime to = Day(DateTime.UtcNow);
+					foreach (DateTime d in all.Select(k => k.Time.Date).Distinct().OrderByDescending(d => d))
+					{
+						do to = to.AddDays(-1); while (to.DayOfWeek == DayOfWeek.Saturday || to.DayOfWeek == DayOfWeek.Sunday);
+						moved[d] = to;
+					}
 					foreach (var g in all.GroupBy(k => k.Symbol))
 					{
 						List<Tick> ticks = g.OrderBy(k => k.Time).ToList();
 						_replay[g.Key] = ticks.Where(k => k.Time.Date == lastDay).ToList();
 						Tick before = ticks.LastOrDefault(k => k.Time.Date < lastDay);
 						if (before != null) _prevClose[g.Key] = before.Price;
-						foreach (Tick k in ticks) k.Time = k.Time.AddDays(shift);
+						foreach (Tick k in ticks) k.Time = moved[k.Time.Date] + k.Time.TimeOfDay;
 						_history[g.Key] = ticks;
 						_range52[g.Key] = new[] { ticks.Max(k => k.Price), ticks.Min(k => k.Price) };
 						_quote[g.Key] = ticks[ticks.Count - 1];

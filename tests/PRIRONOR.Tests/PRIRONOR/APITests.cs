@@ -240,11 +240,11 @@ namespace PRIRONOR.Tests.API
 				Assert.NotNull(Ask("{\"cmd\":\"backfill\",\"streamerID\":\"FEED\",\"sym\":\"GLOBX\",\"type\":\"intra\"}", "backfill", "finished"));
 				JObject candles = Ask("{\"cmd\":\"backfillAndGetCandles\",\"streamerID\":\"FEED\",\"sym\":\"ACME\",\"type\":\"intra\",\"candleSize\":\"5\"}", "getCandles");
 				Assert.NotEmpty((JArray)candles?["payload"]?["data"]);
-				// the feed moves its rows by whole weeks: the ticks keep the rows' weekdays, times of day and prices
+				// the feed moves its rows onto the weekdays before today: the ticks keep the rows' times of day and prices
 				string[] row = File.ReadLines(Path.Combine(MTSettings.AppDataPath, "feed_prices.csv")).Last(l => l.Contains(",ACME,")).Split(',');
 				DateTime rowT = DateTime.Parse(row[0], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);
 				JArray ticks = (JArray)Ask("{\"cmd\":\"backfillAndGetTicks\",\"streamerID\":\"FEED\",\"sym\":\"ACME\",\"type\":\"intra\"}", "getTicks")?["payload"]?["data"];
-				Assert.Contains(ticks, t => ((DateTime)t["t"]).DayOfWeek == rowT.DayOfWeek && ((DateTime)t["t"]).TimeOfDay == rowT.TimeOfDay && (float)t["p"] == (float)Num(row[2]));
+				Assert.Contains(ticks, t => ((DateTime)t["t"]).TimeOfDay == rowT.TimeOfDay && (float)t["p"] == (float)Num(row[2]));
 			}
 		}
 	}

@@ -100,8 +100,8 @@ namespace PRIRONOR.SocketHandler
         /// <summary>
         /// Applies the static proxy settings to a socket. A proxy is used only when both an address
         /// and a proxy type other than None are set. If the address is not an IP literal it is
-        /// resolved, and the first result is used. If nothing resolves, the socket falls back to a
-        /// direct connection and a warning is logged.
+        /// resolved, and the first IPv4 result (else the first result) is used. If nothing
+        /// resolves, the socket falls back to a direct connection and a warning is logged.
         /// </summary>
         public void SetProxyOnSocket(ProxySocket sock)
         {
@@ -121,7 +121,7 @@ namespace PRIRONOR.SocketHandler
                             string.Format("SOCKET({0}) - couldnt find IP for proxy", SocketConnection.SocksProxyAddress));
                         return;
                     }
-                    proxyAddr = possibleHosts[0];
+                    proxyAddr = Array.Find(possibleHosts, a => a.AddressFamily == AddressFamily.InterNetwork) ?? possibleHosts[0];
                 }
 
                 sock.ProxyEndPoint = new IPEndPoint(proxyAddr, SocketConnection.SocksProxyPort);
@@ -272,9 +272,10 @@ namespace PRIRONOR.SocketHandler
             else if (!string.IsNullOrWhiteSpace(targetHost))
             {
                 // A name that is not an IP literal is resolved through DNS, and only the first
-                // returned address is tried. An empty or whitespace name does nothing.
+                // IPv4 address (the socket is IPv4) is tried, or the first address if none is
+                // IPv4. An empty or whitespace name does nothing.
                 var ipList = Dns.GetHostAddresses(targetHost);
-                this.Connect(ipList[0], port, Timeout);
+                this.Connect(Array.Find(ipList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? ipList[0], port, Timeout);
             }
         }
 

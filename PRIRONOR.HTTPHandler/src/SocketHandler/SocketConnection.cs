@@ -214,6 +214,11 @@ namespace PRIRONOR.SocketHandler
                 if (_sendTimeout > 0) MainSocket.SendTimeout = _sendTimeout;
             }
 
+            // The same proxy bypass list as in Connect().
+            if (!string.IsNullOrWhiteSpace(SocketConnection.SocksProxyIgnoreAddresses) && Array.Exists(SocketConnection.SocksProxyIgnoreAddresses.Split(new char[] { ' ', ',', ';', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries),
+                hostName => IPAddress.TryParse(hostName, out IPAddress tempIP) && tempIP.Equals(this.TargetHost)))
+                MainSocket.ProxyType = ProxyTypes.None;
+
             var conRes = MainSocket.BeginConnect(TargetEndpoint, _asyncConnectCallback, null);
             bool success = conRes.AsyncWaitHandle.WaitOne(Timeout, true);
             if (!success)

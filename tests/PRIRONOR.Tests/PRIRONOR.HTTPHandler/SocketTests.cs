@@ -187,6 +187,12 @@ namespace PRIRONOR.Tests.HTTPHandler
                 {
                     using (var conn = new SocketConnection("127.0.0.1", server.Port))
                         Assert.True(conn.Connected);
+                    // Connecting with a timeout too.
+                    using (var conn = new SocketConnection(name: "t"))
+                    {
+                        conn.Connect("127.0.0.1", server.Port, 5000);
+                        Assert.True(conn.Connected);
+                    }
                 }
                 finally { SocketConnection.SocksProxyType = ProxyTypes.None; SocketConnection.SocksProxyAddress = null; }
             }

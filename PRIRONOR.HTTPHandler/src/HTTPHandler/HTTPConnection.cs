@@ -651,7 +651,7 @@ namespace PRIRONOR.HTTPHandler
 				bool boolRes = false;
 				foreach (Exception Iex in (ex as AggregateException).InnerExceptions)
 				{
-					if (_GetResultHandleException(Iex, false, URL))
+					if (_GetResultHandleException(Iex, EatExceptions, URL))
 					{
 						boolRes = true;
 					}

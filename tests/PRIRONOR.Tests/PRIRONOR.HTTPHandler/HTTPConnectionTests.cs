@@ -74,6 +74,9 @@ namespace PRIRONOR.Tests.HTTPHandler
             {
                 var ex = Assert.IsType<WebException>(Failure(() => new HTTPConnection().GET(server.Url + "missing")));
                 Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)ex.Response).StatusCode);
+                // Asked to eat errors, GetTaskResult logs the failure and gives the default result.
+                var conn = new HTTPConnection();
+                Assert.Null(conn.GetTaskResult(conn.GETAsync(server.Url + "missing"), true));
             }
         }
 

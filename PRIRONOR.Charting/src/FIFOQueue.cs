@@ -216,7 +216,8 @@ namespace PRIRONOR.Charting
 
 		/// <summary>
 		/// Percent of values below val, returning 100 when val is at or above the high and 0 at or
-		/// below the low; it also refreshes high/low over the same values.
+		/// below the low; the high/low found here leave out the newest value, so they are marked
+		/// for a rescan.
 		/// </summary>
 		public double GetPercentRank(double val)
 		{
@@ -244,7 +245,7 @@ namespace PRIRONOR.Charting
 				j++; nTotal++;
 				if (j > capacity - 1) j = 0;
 			}
-			dirtyHighLow = false;
+			dirtyHighLow = true;
 
 			if (val >= high) return 100; 
 			else if (val <= low || nTotal == 0) return 0;

@@ -485,6 +485,23 @@ namespace PRIRONOR.Tests.Charting
             var roc = Run.Y(Run.Calc(new Ind_ROC(), Run.Closes(10, 11, 12), p => p[Ind_ROC.ID_Period].IntValue = 50)[0]);
             Assert.Equal(new[] { 0, 10, 20.0 }, roc, new Tol(1e-9));
         }
+
+        // ranking the newest value (as the percent-rank indicators do) leaves the high and low over every value
+        [Fact]
+        public void HighAndLowAfterAPercentRankTakeInTheNewestValue()
+        {
+            var q = new FIFOQueue(5);
+            q.Add(3); q.Add(1); q.Add(7);
+            Assert.Equal(100, q.GetPercentRank(7));
+            q.GetHighLow(out double high, out double low);
+            Assert.Equal((7.0, 1.0), (high, low));
+
+            var one = new FIFOQueue(3);
+            one.Add(5);
+            one.GetPercentRank(5);
+            one.GetHighLow(out high, out low);
+            Assert.Equal((5.0, 5.0), (high, low));
+        }
     }
 }
 

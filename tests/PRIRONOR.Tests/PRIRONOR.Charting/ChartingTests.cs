@@ -212,6 +212,8 @@ namespace PRIRONOR.Tests.Charting
             }
             // an expiration period begun after January 2024's third Friday (the 19th) runs to February's
             Assert.Equal(new[] { 10, 11.5 }, Run.Y(Calc(new Ind_VWAPHist(), VWAPPeriod.OptExp, new DateTime(2024, 1, 22), new DateTime(2024, 1, 23))[0]), new Tol(1e-9));
+            // and so does the VScore's: (close - VWAP) / deviation, 0 on the first day whose deviation is 0
+            Assert.Equal(new[] { 0, 0.5 / Math.Sqrt(0.75), 2 / Math.Sqrt(1.6) }, Run.Y(Calc(new Ind_VScoreHist(), VWAPPeriod.OptExp, new DateTime(2024, 1, 22), new DateTime(2024, 1, 23), new DateTime(2024, 1, 24))[0]), new Tol(1e-9));
             // an anchored period (anchor 0001-01-01) runs to the last quote's day
             Assert.Equal(new[] { 10, 11.5, 12 }, Run.Y(Calc(new Ind_VWAPBandsHist(), VWAPPeriod.Anchored, new DateTime(2024, 1, 2), new DateTime(2024, 1, 3), new DateTime(2024, 1, 4))[1]), new Tol(1e-9));
             // a quote on the week-start day opens a week of its own

@@ -597,8 +597,6 @@ namespace PRIRONOR.Charting
 					}
 				}
 			}
-			// A negative minimum is clamped to a small positive value.
-			if (min < 0) min = 0.00000001;
 		}
 
 		protected struct PivotLine

@@ -156,8 +156,6 @@ namespace PRIRONOR.Charting
                     }
                 }
             }
-            // The range is clamped so min never goes below zero.
-            if (min < 0) min = 1e-8;
         }
 
         public override bool DrawCustomAfterSeries(Graphics3D g, List<Series> series, Rectangle CRect, bool align)

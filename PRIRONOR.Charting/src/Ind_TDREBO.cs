@@ -544,10 +544,6 @@ namespace PRIRONOR.Charting
 					max = Math.Max(max, pline.y);
 				}
 			}
-			
-			// pivot points cannot be less than zero because the mouse coords won't work
-			if ( min < 0 )
-				min = 0.00000001;
 		}
 
 		

@@ -188,8 +188,6 @@ namespace PRIRONOR.Charting
           }
         }
       }
-      // The lower limit is kept just above zero.
-      if (min < 0) min = 0.00000001;
     }
     #endregion
 

@@ -272,6 +272,76 @@ namespace PRIRONOR.Tests.Charting
             Assert.Equal(label, l);
         }
 
+        // each probe gives the pivot scale of an inverted chart over candles 0 and 1, every line shown adjusting it
+        private static (double min, double max) InvertedScale(Indicator ind, Action set)
+        {
+            ind.Inverted = ind.IsOnMain = true;
+            for (int i = 0; i < 14; i++) if (ind.ParamValues[40 + i] != null) ind.ParamValues[40 + i].IntValue = 1;
+            set();
+            double min = double.MaxValue, max = double.MinValue;
+            ind.GetMinMaxY(null, ref min, ref max, 0, 2);
+            return (min, max);
+        }
+
+        private class InvertedPivots : Ind_PivotPoints
+        {
+            // high 110, low 90, close 100, upright as the full recalculation leaves them: the lines shown, S2 .. R2, run 80 .. 120
+            public (double, double) Scale() => InvertedScale(this, () =>
+            {
+                RecalcedOffsets = new[] { new TimeOffset { DayHighSingle = 110, DayLowSingle = 90, DayCloseSingle = 100, StartCandle = 0, EndCandle = 1 } };
+                totalNumDays = 1;
+                lines = new PivotLine[2, NumberOfPivotLines];
+                Recalculate(Run.Closes(100, 100), 1, null, false);
+            });
+        }
+
+        private class InvertedPivotsHist : Ind_PivotPointsHist
+        {
+            public (double, double) Scale() => InvertedScale(this, () =>
+            {
+                periods.Add(new HistPeriod());
+                lines = new PivotLine[1, NumberOfPivotLines];
+                for (int i = 0; i < NumberOfPivotLines; i++) lines[0, i] = new PivotLine { xLeft = -0.49, xRight = 1.49, y = 80 + i };
+            });
+        }
+
+        private class InvertedTdRebo : Ind_TDREBO
+        {
+            // the levels of the probe above, from day 0's range and day 1's open
+            public (double, double) Scale() => InvertedScale(this, () =>
+            {
+                var days = new[] { new TimeOffset { DayHighSingle = 110, DayLowSingle = 100, DayOpenSingle = 104, DayCloseSingle = 108 },
+                                   new TimeOffset { DayHighSingle = 206, DayLowSingle = 198, DayOpenSingle = 200, DayCloseSingle = 204, StartCandle = 0, EndCandle = 1 } };
+                days[0].Invert(); days[1].Invert();
+                RecalcedOffsets = days;
+                totalNumDays = 2;
+                lines = new PivotLine[3, NumberOfPivotLines];
+                Recalculate(Run.Closes(200, 200), 1, null, false);
+            });
+        }
+
+        private class InvertedTdReboHist : Ind_TDREBOHist
+        {
+            public (double, double) Scale() => InvertedScale(this, () =>
+            {
+                periods.Add(new HistPeriod());
+                lines = new PivotLine[1, NumberOfPivotLines];
+                for (int i = 0; i < NumberOfPivotLines; i++) lines[0, i] = new PivotLine { xLeft = -0.49, xRight = 1.49, y = 80 + i };
+            });
+        }
+
+        // an inverted chart holds negated prices: the pivot levels that adjust its scale stay negated, none is raised to zero
+        [Fact]
+        public void PivotScalesOnAnInvertedChartReachTheNegatedLevels()
+        {
+            Assert.Equal((-120.0, -80.0), new InvertedPivots().Scale());
+            Assert.Equal((-86.0, -80.0), new InvertedPivotsHist().Scale()); // P, R1, R2, S1, S2 shown
+            var (min, max) = new InvertedTdRebo().Scale();
+            Assert.Equal(-206.18, min, 9);
+            Assert.Equal(-193.82, max, 9);
+            Assert.Equal((-83.0, -80.0), new InvertedTdReboHist().Scale());
+        }
+
         [Fact]
         public void BollingerBandsAreTheAveragePlusAndMinusPopulationDeviations()
         {

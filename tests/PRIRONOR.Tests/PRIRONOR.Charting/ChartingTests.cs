@@ -212,6 +212,8 @@ namespace PRIRONOR.Tests.Charting
             }
             // an expiration period begun after January 2024's third Friday (the 19th) runs to February's
             Assert.Equal(new[] { 10, 11.5 }, Run.Y(Calc(new Ind_VWAPHist(), VWAPPeriod.OptExp, new DateTime(2024, 1, 22), new DateTime(2024, 1, 23))[0]), new Tol(1e-9));
+            // and so does the VScore's: (close - VWAP) / deviation, 0 on the first day whose deviation is 0
+            Assert.Equal(new[] { 0, 0.5 / Math.Sqrt(0.75), 2 / Math.Sqrt(1.6) }, Run.Y(Calc(new Ind_VScoreHist(), VWAPPeriod.OptExp, new DateTime(2024, 1, 22), new DateTime(2024, 1, 23), new DateTime(2024, 1, 24))[0]), new Tol(1e-9));
             // an anchored period (anchor 0001-01-01) runs to the last quote's day
             Assert.Equal(new[] { 10, 11.5, 12 }, Run.Y(Calc(new Ind_VWAPBandsHist(), VWAPPeriod.Anchored, new DateTime(2024, 1, 2), new DateTime(2024, 1, 3), new DateTime(2024, 1, 4))[1]), new Tol(1e-9));
             // a quote on the week-start day opens a week of its own
@@ -268,6 +270,76 @@ namespace PRIRONOR.Tests.Charting
             var (y, l) = new PivotProbe().Level(id, 24, 16, 20);
             Assert.Equal(expected, y, 9);
             Assert.Equal(label, l);
+        }
+
+        // each probe gives the pivot scale of an inverted chart over candles 0 and 1, every line shown adjusting it
+        private static (double min, double max) InvertedScale(Indicator ind, Action set)
+        {
+            ind.Inverted = ind.IsOnMain = true;
+            for (int i = 0; i < 14; i++) if (ind.ParamValues[40 + i] != null) ind.ParamValues[40 + i].IntValue = 1;
+            set();
+            double min = double.MaxValue, max = double.MinValue;
+            ind.GetMinMaxY(null, ref min, ref max, 0, 2);
+            return (min, max);
+        }
+
+        private class InvertedPivots : Ind_PivotPoints
+        {
+            // high 110, low 90, close 100, upright as the full recalculation leaves them: the lines shown, S2 .. R2, run 80 .. 120
+            public (double, double) Scale() => InvertedScale(this, () =>
+            {
+                RecalcedOffsets = new[] { new TimeOffset { DayHighSingle = 110, DayLowSingle = 90, DayCloseSingle = 100, StartCandle = 0, EndCandle = 1 } };
+                totalNumDays = 1;
+                lines = new PivotLine[2, NumberOfPivotLines];
+                Recalculate(Run.Closes(100, 100), 1, null, false);
+            });
+        }
+
+        private class InvertedPivotsHist : Ind_PivotPointsHist
+        {
+            public (double, double) Scale() => InvertedScale(this, () =>
+            {
+                periods.Add(new HistPeriod());
+                lines = new PivotLine[1, NumberOfPivotLines];
+                for (int i = 0; i < NumberOfPivotLines; i++) lines[0, i] = new PivotLine { xLeft = -0.49, xRight = 1.49, y = 80 + i };
+            });
+        }
+
+        private class InvertedTdRebo : Ind_TDREBO
+        {
+            // the levels of the probe above, from day 0's range and day 1's open
+            public (double, double) Scale() => InvertedScale(this, () =>
+            {
+                var days = new[] { new TimeOffset { DayHighSingle = 110, DayLowSingle = 100, DayOpenSingle = 104, DayCloseSingle = 108 },
+                                   new TimeOffset { DayHighSingle = 206, DayLowSingle = 198, DayOpenSingle = 200, DayCloseSingle = 204, StartCandle = 0, EndCandle = 1 } };
+                days[0].Invert(); days[1].Invert();
+                RecalcedOffsets = days;
+                totalNumDays = 2;
+                lines = new PivotLine[3, NumberOfPivotLines];
+                Recalculate(Run.Closes(200, 200), 1, null, false);
+            });
+        }
+
+        private class InvertedTdReboHist : Ind_TDREBOHist
+        {
+            public (double, double) Scale() => InvertedScale(this, () =>
+            {
+                periods.Add(new HistPeriod());
+                lines = new PivotLine[1, NumberOfPivotLines];
+                for (int i = 0; i < NumberOfPivotLines; i++) lines[0, i] = new PivotLine { xLeft = -0.49, xRight = 1.49, y = 80 + i };
+            });
+        }
+
+        // an inverted chart holds negated prices: the pivot levels that adjust its scale stay negated, none is raised to zero
+        [Fact]
+        public void PivotScalesOnAnInvertedChartReachTheNegatedLevels()
+        {
+            Assert.Equal((-120.0, -80.0), new InvertedPivots().Scale());
+            Assert.Equal((-86.0, -80.0), new InvertedPivotsHist().Scale()); // P, R1, R2, S1, S2 shown
+            var (min, max) = new InvertedTdRebo().Scale();
+            Assert.Equal(-206.18, min, 9);
+            Assert.Equal(-193.82, max, 9);
+            Assert.Equal((-83.0, -80.0), new InvertedTdReboHist().Scale());
         }
 
         [Fact]
@@ -484,6 +556,23 @@ namespace PRIRONOR.Tests.Charting
             Assert.Equal(new[] { 10, 10.5, 11 }, sma);
             var roc = Run.Y(Run.Calc(new Ind_ROC(), Run.Closes(10, 11, 12), p => p[Ind_ROC.ID_Period].IntValue = 50)[0]);
             Assert.Equal(new[] { 0, 10, 20.0 }, roc, new Tol(1e-9));
+        }
+
+        // ranking the newest value (as the percent-rank indicators do) leaves the high and low over every value
+        [Fact]
+        public void HighAndLowAfterAPercentRankTakeInTheNewestValue()
+        {
+            var q = new FIFOQueue(5);
+            q.Add(3); q.Add(1); q.Add(7);
+            Assert.Equal(100, q.GetPercentRank(7));
+            q.GetHighLow(out double high, out double low);
+            Assert.Equal((7.0, 1.0), (high, low));
+
+            var one = new FIFOQueue(3);
+            one.Add(5);
+            one.GetPercentRank(5);
+            one.GetHighLow(out high, out low);
+            Assert.Equal((5.0, 5.0), (high, low));
         }
     }
 }

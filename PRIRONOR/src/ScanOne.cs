@@ -403,7 +403,7 @@ namespace PRIRONOR
                     {
                         PB.ThePaintbar = Activator.CreateInstance(pbType) as PaintbarBase;
                         PB.ThePaintbar.ScanStarted = PBDef.ScanStartedJSON;
-                        PB.ThePaintbar.ScanNotifyJSON = PBDef.ScanStartedJSON;
+                        PB.ThePaintbar.ScanNotifyJSON = PBDef.ScanNotifyJSON;
                         PB.ThePaintbar.ShouldSendToAPI = PBDef.ShouldSendToAPI;
                         PB.ThePaintbar.ScanID = PBDef.APIScanID;
                     }

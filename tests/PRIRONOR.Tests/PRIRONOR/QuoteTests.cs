@@ -506,9 +506,12 @@ namespace PRIRONOR.Tests.Quotes
 		[Fact]
 		public void Scan_RunsThePaintbarOnEachRowsHistory_FillsItsResultColumn()
 		{
-			var result = StartUpScan(new PortfolioSimple("Scanned") { StreamerID = "YAHOO" }, "RISE", "FALL", out _);
+			var result = StartUpScan(new PortfolioSimple("Scanned") { StreamerID = "YAHOO" }, "RISE", "FALL", out var grid);
 			Assert.True(Pump(() => result("RISE") == "1.75"), $"RISE's last close is up 1.75: '{result("RISE")}'");
 			Assert.True(Pump(() => string.IsNullOrEmpty(result("FALL"))), $"FALL's last close is down: '{result("FALL")}'");
+			// each row's paintbar gets the definition's started and notify texts, each its own
+			var paintbar = Rows(grid)().First(q => q.GridSymbol.Symbol == "RISE").Scan.PB.ThePaintbar;
+			Assert.Equal((grid.ScanManager.ScanStartedString, grid.ScanManager.ScanNotifyString), (paintbar.ScanStarted, paintbar.ScanNotifyJSON));
 		}
 
 		// a scan running in a watchlist, Display Type Tiles and back to Grid: the scan's result column shows again, with its values

@@ -201,6 +201,7 @@ namespace PRIRONOR.Trading
             {
                 cb.AddItem(string.Format("{0} {1}", OrderSpInstructions.AON, OrderSpInstructions.MKT100));
                 if (currVal == (OrderSpInstructions.AON | OrderSpInstructions.MKT100)) index = i;
+                i++;
             }
 
             //Add AllOrNone/Snap To Midpoint as single item

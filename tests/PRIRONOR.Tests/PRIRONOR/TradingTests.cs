@@ -408,6 +408,25 @@ namespace PRIRONOR.Tests.Trading
 			Assert.NotEqual(OrderPriceType.None, leg.LimitPriceType);
 		}
 
+		// a leg with all-or-none at the midpoint, on a ticket offering both joined instructions: the list shows the midpoint one
+		[Fact]
+		public void JoinedInstructions_BothOffered_ShowTheLegsOwn()
+		{
+			Ready();
+			var settings = win.CurrentUC.CurrentTicketSettings;
+			var (oldSI, oldRouting) = (settings.SpInstructions, settings.RoutingSpInstructions);
+			settings.SpInstructions = OrderSpInstructions.AON | OrderSpInstructions.MID | OrderSpInstructions.MKT100;
+			settings.RoutingSpInstructions = null;
+			try
+			{
+				win.CurrentOrder.GetLeg(0).SpInstructions = OrderSpInstructions.AON | OrderSpInstructions.MID;
+				typeof(TradeTicketUC).GetMethod("PopulateSpInst", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(win.CurrentUC, null);
+				Assert.Same(settings, win.CurrentUC.CurrentTicketSettings);
+				Assert.Equal("AON MID", ((ComboBox)Find("cmbSpInst")).Text);
+			}
+			finally { (settings.SpInstructions, settings.RoutingSpInstructions) = (oldSI, oldRouting); }
+		}
+
 		// a stop limit's stop and limit, left for a limit order and picked again: both come back as they were
 		[Fact]
 		public void StopLimitPickedAgain_BringsBackItsStopAndLimit()

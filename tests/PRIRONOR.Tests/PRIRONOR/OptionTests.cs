@@ -245,12 +245,14 @@ namespace PRIRONOR.Tests.Options
 			Assert.Equal(e1.ToString("yyyy-MM-dd"), expiries.Items[0]);
 		}
 
-		// a chain listed by strike with its non-standard AAPL1 calls as well: each call shows once
-		[Fact]
-		public void ListByStrike_WithNonStandard_ListsEachContractOnce()
+		// a chain listed by strike with calls of a second root as well: each call shows once
+		[Theory]
+		[InlineData("AAPL1")]   // non-standard
+		[InlineData("AAPW")]    // standard, as AAPL's own
+		public void ListByStrike_WithASecondRoot_ListsEachContractOnce(string root)
 		{
 			var chain = Chain(out var e1);
-			foreach (int k in new[] { 140, 150, 160 }) chain.Options.Add(new MTSymbolContract($".AAPL1_{e1:yyMMdd}C{k}"));
+			foreach (int k in new[] { 140, 150, 160 }) chain.Options.Add(new MTSymbolContract($".{root}_{e1:yyMMdd}C{k}"));
 			var w = Received("AAPL", OptionChainType.ListByStrike, chain.LastRefreshed, x => Get(x, "CurrentChain") != null);
 			w.ChainIncludeNSOptions = true;
 			var strategy = (OptionChainStrategy)Get(w, "CurrentChainStrategy");

@@ -138,6 +138,8 @@ namespace PRIRONOR.Tests.Util
             Assert.True(float.IsNaN(float.NaN.Normalize()));
             Assert.Equal("100%zz 1", UrlHelper.UrlDecode("100%zz+1"));
             Assert.Equal("/a+b c", UrlHelper.UrlPathDecode("/a+b%20c"));
+            Assert.Equal("a&nbsp;b", UrlHelper.HtmlDecode("a&amp;nbsp;b"));
+            Assert.Equal("a\u00A0b\u00A0c", UrlHelper.HtmlDecode("a&nbspb&nbsp;c"));
         }
 
         [Theory]

@@ -124,7 +124,7 @@ namespace PRIRONOR.Util
         public static string HtmlDecode(string str)
         {
             if (str == null) return null;
-            return WebUtility.HtmlDecode(str).Replace("&nbsp","Š");
+            return WebUtility.HtmlDecode(Regex.Replace(str, "&nbsp(?!;)", "&nbsp;"));
         }
         /// <summary>
         /// Encodes only &amp;, ", ' and &lt;, while '&gt;' is left as is. Empty or null input gives

@@ -137,6 +137,19 @@ namespace PRIRONOR.Tests.Util
             Assert.Equal(data.Length, b.Count); // peeking takes nothing out
         }
 
+        [Fact]
+        public void ByteBufferQueue_GetFIXLine_WaitsForTheWholeChecksum()
+        {
+            var b = new ByteBufferQueue(64);
+            b.Enqueue(Encoding.ASCII.GetBytes("8=FIX.4.2\u00019=5\u000135=0\u000110=16"));
+            Assert.False(b.GetFIXLine(out string part));
+            Assert.Null(part);
+            b.Enqueue(Encoding.ASCII.GetBytes("1\u00018=FIX"));
+            Assert.True(b.GetFIXLine(out string msg));
+            Assert.Equal("8=FIX.4.2\u00019=5\u000135=0\u000110=161\u0001", msg);
+            Assert.Equal("8=FIX", b.AsASCII);
+        }
+
         [Theory]
         [InlineData("{\"a\":[1,\"}\"]}{\"b\":2}", 13)]
         [InlineData("[1,{2]", -2)]

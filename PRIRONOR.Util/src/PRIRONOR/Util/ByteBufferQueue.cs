@@ -333,15 +333,15 @@ namespace PRIRONOR.Util
         }
 
         /// <summary>
-        /// Returns a FIX message up to and including the start of its checksum tag
+        /// Returns a FIX message up to and including its checksum field (three digits and SOH)
         /// </summary>
-        /// <param name="buffer">The message, or null if no checksum tag is found</param>
+        /// <param name="buffer">The message, or null if no whole checksum field is found</param>
         /// <returns>True, if the message is found, otherwise false and the buffer is left unchanged.</returns>
         public bool GetFIXLine(out string buffer)
         {
             int lfpos = -1;
             lfpos = PeekPattern(new byte[] { 0x01, 0x31, 0x30, 0x3D });
-            if (lfpos >= 0)
+            if (lfpos >= 0 && lfpos + 4 <= Count)
             {
                 lfpos += 4;
                 buffer = DequeueASCII(lfpos);

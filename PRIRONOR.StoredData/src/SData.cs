@@ -3815,20 +3815,19 @@ namespace PRIRONOR.StoredData
                 var needClear = new List<string>();
                 try
                 {
+                    _availableScans.CallLocked(new Action(() =>
+                    {
+                        // The removed IDs are computed and the set replaced in one locked call, so
+                        // readers never see a half-replaced scan list.
+                        needClear = _availableScans.KeyListNoLock.Except(newIDs).ToList();
+                        _availableScans.ClearNoLock();
+                        foreach (var scan in newlist)
+                        {
+                            _availableScans.AddNoLock(scan.ScanID, scan);
+                        }
+                    }), true);
                 }
                 finally { OnAvailableScansChanged(); }
-
-                _availableScans.CallLocked(new Action(() =>
-                {
-                    // The removed IDs are computed and the set replaced in one locked call, so
-                    // readers never see a half-replaced scan list.
-                    needClear = _availableScans.KeyListNoLock.Except(newIDs).ToList();
-                    _availableScans.ClearNoLock();
-                    foreach (var scan in newlist)
-                    {
-                        _availableScans.AddNoLock(scan.ScanID, scan);
-                    }
-                }));
 
                 foreach (var scan in _availableScans.Values)
                 {

@@ -140,6 +140,16 @@ namespace PRIRONOR.Tests.StoredDataPart
 			}
 			finally { aapl.UnloadHistQuotes(); }
 		}
+
+		[Fact]
+		public void ScanListIsReplacedBeforeItsChangeIsAnnounced()
+		{
+			var hose = new SData.FireHoseManager();
+			List<string> seen = null;
+			hose.AvailableScansChanged += (s, e) => seen = hose.ScanGetAvailable().Select(d => d.ScanID).ToList();
+			hose.ScansSet(new List<SData.FireHoseManager.ScanDescription> { new SData.FireHoseManager.ScanDescription { ScanID = "gap", ColumnNames = new string[0] } });
+			Assert.Equal(new[] { "gap" }, seen);
+		}
 	}
 
 	public class SDrawTests : TempFolderTest

@@ -378,9 +378,9 @@ namespace PRIRONOR.StoredData
                     MTError.AddError(MTErrorObj.ErrorTypes.Error, MTErrorObj.Severities.High, MTErrorObj.Actions.Log, null, null, e, "SDATA.CreateMMF - Error backing up existing file");
                 }
             }
-            else if(!Directory.Exists(Path.GetDirectoryName(MMFQualifiedFileName)))
+            else if(!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(MMFQualifiedFileName))))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(MMFQualifiedFileName));
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(MMFQualifiedFileName)));
             }
 
             Header = new FileHeader();

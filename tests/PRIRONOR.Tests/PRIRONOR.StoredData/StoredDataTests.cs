@@ -142,6 +142,19 @@ namespace PRIRONOR.Tests.StoredDataPart
 		}
 
 		[Fact]
+		public void BareFileNameIsCreatedInTheWorkingFolder()
+		{
+			string name = "prironor009_" + Guid.NewGuid().ToString("N") + ".mmf";
+			var bare = new SData(true) { AppVersion = new Version(1, 0, 9000, 1) };
+			try
+			{
+				bare.CreateMMF(name);
+				Assert.True(File.Exists(Path.GetFullPath(name)));
+			}
+			finally { bare.CloseMMF(); File.Delete(name); }
+		}
+
+		[Fact]
 		public void ScanListIsReplacedBeforeItsChangeIsAnnounced()
 		{
 			var hose = new SData.FireHoseManager();

@@ -140,6 +140,29 @@ namespace PRIRONOR.Tests.StoredDataPart
 			}
 			finally { aapl.UnloadHistQuotes(); }
 		}
+
+		[Fact]
+		public void BareFileNameIsCreatedInTheWorkingFolder()
+		{
+			string name = "prironor009_" + Guid.NewGuid().ToString("N") + ".mmf";
+			var bare = new SData(true) { AppVersion = new Version(1, 0, 9000, 1) };
+			try
+			{
+				bare.CreateMMF(name);
+				Assert.True(File.Exists(Path.GetFullPath(name)));
+			}
+			finally { bare.CloseMMF(); File.Delete(name); }
+		}
+
+		[Fact]
+		public void ScanListIsReplacedBeforeItsChangeIsAnnounced()
+		{
+			var hose = new SData.FireHoseManager();
+			List<string> seen = null;
+			hose.AvailableScansChanged += (s, e) => seen = hose.ScanGetAvailable().Select(d => d.ScanID).ToList();
+			hose.ScansSet(new List<SData.FireHoseManager.ScanDescription> { new SData.FireHoseManager.ScanDescription { ScanID = "gap", ColumnNames = new string[0] } });
+			Assert.Equal(new[] { "gap" }, seen);
+		}
 	}
 
 	public class SDrawTests : TempFolderTest

@@ -1038,17 +1038,14 @@ namespace PRIRONOR
 					  string err = null;
 					  if (!string.IsNullOrWhiteSpace(sSymbol))
 					  {
-						  if (sLines.Length > 2)
+						  // without a color the symbol goes to the first (blue) link group
+						  var col = sLines.Length > 2 ? EnumUtil.GetStringEnum(typeof(MTLinkColor), sLines[2].ToUpperInvariant()) : MTLinkColor.Blue;
+						  if (col is MTLinkColor)
+							  eColor = (MTLinkColor) col;
+						  if (eColor != MTLinkColor.None)
 						  {
-							  var col = EnumUtil.GetStringEnum(typeof(MTLinkColor), sLines[2].ToUpperInvariant());
-							  if (col is MTLinkColor)
-								  eColor = (MTLinkColor) col;
-							  if (eColor != MTLinkColor.None)
-							  {
-								  MTSettings.SymbolLinkMgr.SetGroupSymbol(eColor, new MTSymbol(sSymbol), "HTTP API");
-								  return new ContentResponse(200, message: sb.ToString());
-							  }
-
+							  MTSettings.SymbolLinkMgr.SetGroupSymbol(eColor, new MTSymbol(sSymbol), "HTTP API");
+							  return new ContentResponse(200, message: sb.ToString());
 						  }
 					  }
 					  else

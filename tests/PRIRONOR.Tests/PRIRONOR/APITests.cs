@@ -124,6 +124,23 @@ namespace PRIRONOR.Tests.API
 			Assert.StartsWith(day.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + ",01:00:00", lines[1]);
 		}
 
+		// a symbol set without a color goes to the blue link group, as the request's syntax lets the color out
+		[Fact]
+		public void LinkedSymbolSetWithoutAColor_IsTheBlueGroupsSymbol()
+		{
+			SymbolLinkChangedEventHandler linked = (o, e) => { }; // a window linked to each group
+			MTSettings.SymbolLinkMgr.Subscribe(PRIRONOR.Util.MTLinkColor.Blue, linked);
+			MTSettings.SymbolLinkMgr.Subscribe(PRIRONOR.Util.MTLinkColor.Red, linked);
+			try
+			{
+				Assert.Equal(200, Get("SETLINKEDSYMBOL,GLOBX").code);
+				Assert.Equal(new[] { "OK", "GLOBX" }, Get("GETLINKEDSYMBOL,BLUE").body.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None));
+				Assert.Equal(200, Get("SETLINKEDSYMBOL,ACME,RED").code);
+				Assert.Equal(new[] { "OK", "ACME" }, Get("GETLINKEDSYMBOL,RED").body.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None));
+			}
+			finally { MTSettings.SymbolLinkMgr.Unsubscribe(linked); }
+		}
+
 		[Theory]
 		[InlineData("NOSUCHCMD,1", 404, "Error: Command")]
 		[InlineData("GETHISTORY,ACME", 400, "Error: Four parameters are required")]

@@ -306,9 +306,9 @@ namespace PRIRONOR
 						if (!(rec.MinAppVer != null && (MTSettings.AppVersion < rec.MinAppVer)) &&
 						    !(rec.MaxAppVer != null && (MTSettings.AppVersion > rec.MaxAppVer)) &&
 						    ((rec.Flags & FileUpdateFlags.Beta) == FileUpdateFlags.None || MTSettings.ShowBetaUpdates) &&
-						    !(!File.Exists(Path.Combine(GetPathConversion(rec.CFilePath), rec.CFileName)) &&
-	                          ((rec.Flags & FileUpdateFlags.DownloadOnlyIfMissing) > FileUpdateFlags.None || rec.UpdateCmd == "REN" ||
-	                           rec.UpdateCmd == "DEL")))
+						    !(File.Exists(Path.Combine(GetPathConversion(rec.CFilePath), rec.CFileName)) ?
+	                          (rec.Flags & FileUpdateFlags.DownloadOnlyIfMissing) > FileUpdateFlags.None : rec.UpdateCmd == "REN" ||
+	                           rec.UpdateCmd == "DEL"))
 						    continue;
 
 						ret.UpdateList.Remove(rec);

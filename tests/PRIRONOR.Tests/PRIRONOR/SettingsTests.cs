@@ -331,6 +331,13 @@ namespace PRIRONOR.Tests.Settings
 			var offered = check.GetUpdateRecord().UpdateList.Single(r => r.SFileName == "Ind_ADX.ind");
 			Assert.Equal("Ind_ADX.ind", offered.CFileName);
 			Assert.Equal(newer, offered.Ver);
+
+			// a file flagged to come only when missing is offered while it is missing, not once it is there
+			File.WriteAllText(Path.Combine(MTSettings.AppDataPath, "onlyifmissing_have.txt"), "x");
+			string rec(string name) => $"<FileRec><ID>1</ID><SFileName>{name}</SFileName><CFilePath>APPDATA</CFilePath><CFileName>{name}</CFileName><UpdateCmd>UPDATE</UpdateCmd><FlagsXML>32</FlagsXML></FileRec>";
+			var list = (PRIRONOR.Util.ServerShared.CheckUpdatesRec)typeof(CheckUpdates).GetMethod("ProcessUpdates", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(check, new object[] {
+				"<?xml version=\"1.0\" encoding=\"utf-8\"?><CheckUpdatesRec><UpdateList>" + rec("onlyifmissing_have.txt") + rec("onlyifmissing_lack.txt") + "</UpdateList><DLURLs /></CheckUpdatesRec>" });
+			Assert.Equal(new[] { "onlyifmissing_lack.txt" }, list.UpdateList.Select(r => r.CFileName));
 		}
 
 		// an update list of deletes alone, nothing in it to download, is applied once

@@ -307,8 +307,8 @@ namespace PRIRONOR
 						    !(rec.MaxAppVer != null && (MTSettings.AppVersion > rec.MaxAppVer)) &&
 						    ((rec.Flags & FileUpdateFlags.Beta) == FileUpdateFlags.None || MTSettings.ShowBetaUpdates) &&
 						    !(File.Exists(Path.Combine(GetPathConversion(rec.CFilePath), rec.CFileName)) ?
-	                          (rec.Flags & FileUpdateFlags.DownloadOnlyIfMissing) > FileUpdateFlags.None : rec.UpdateCmd == "REN" ||
-	                           rec.UpdateCmd == "DEL"))
+	                          (rec.Flags & FileUpdateFlags.DownloadOnlyIfMissing) > FileUpdateFlags.None :
+	                          (rec.UpdateCmd == "REN" || rec.UpdateCmd == "DEL")))
 						    continue;
 
 						ret.UpdateList.Remove(rec);
